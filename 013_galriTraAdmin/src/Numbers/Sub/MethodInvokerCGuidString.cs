@@ -1,0 +1,9 @@
+using lanvaria.Objects;
+
+namespace galriTra.Admin.Numbers.Sub
+{
+    /// <summary>
+    /// Callback that takes a single CGuidString value.
+    /// </summary>
+    public delegate void MethodInvokerCGuidString(CGuidString gs);
+}

@@ -1,0 +1,7 @@
+namespace galriTra.Admin.Workplaces.Sub
+{
+    /// <summary>
+    /// Returns whether the given address answered.
+    /// </summary>
+    public delegate bool PingHandler(string address);
+}

@@ -1,0 +1,14 @@
+namespace lanvaria.Objects
+{
+    /// <summary>
+    /// Команды клиенту
+    /// </summary>
+    public enum ECommands
+    {
+        /// <summary>
+        /// Command kinds sent to the client.
+        /// </summary>
+        cTakeFromTalking,
+        cInviteToConf,
+    }
+}

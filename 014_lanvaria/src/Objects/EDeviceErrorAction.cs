@@ -1,0 +1,12 @@
+namespace lanvaria.Objects
+{
+    public enum EDeviceErrorAction
+    {
+        /// <summary>
+        /// The action to take after a device error; None is the default 0.
+        /// </summary>
+        None,
+        RestartHAL,
+        RestartServer,
+    }
+}

@@ -1,0 +1,11 @@
+namespace lanvaria.Objects
+{
+    public enum EDialType
+    {
+        /// <summary>
+        /// Tone or pulse dialling.
+        /// </summary>
+        dtTone,
+        dtPulse,
+    }
+}

@@ -1,0 +1,12 @@
+namespace lanvaria.Objects
+{
+    public enum EEventMode
+    {
+        /// <summary>
+        /// How events are dispatched: synchronously, asynchronously, or on a single thread.
+        /// </summary>
+        Sync,
+        Async,
+        OneThread,
+    }
+}

@@ -1,0 +1,13 @@
+namespace lanvaria.Objects
+{
+    public enum EHardEventType
+    {
+        /// <summary>
+        /// hetNone is 0.
+        /// </summary>
+        hetNone,
+        hetLogin,
+        hetLogoff,
+        hetAction,
+    }
+}

@@ -1,0 +1,11 @@
+namespace lanvaria.Objects
+{
+    public enum EIMProxyProtocol
+    {
+        /// <summary>
+        /// The values are explicit, 0 and 1.
+        /// </summary>
+        HTTPS = 0,
+        SOCKS5 = 1,
+    }
+}

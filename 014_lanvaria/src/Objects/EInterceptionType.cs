@@ -1,0 +1,12 @@
+namespace lanvaria.Objects
+{
+    public enum EInterceptionType
+    {
+        /// <summary>
+        /// The interception mode.
+        /// </summary>
+        itSimpleOnly,
+        itByNumberOnly,
+        itBoth,
+    }
+}

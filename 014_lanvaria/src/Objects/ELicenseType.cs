@@ -1,0 +1,14 @@
+namespace lanvaria.Objects
+{
+    public enum ELicenseType
+    {
+        /// <summary>
+        /// None is 0, meaning no licence.
+        /// </summary>
+        None,
+        HW,
+        Free,
+        File,
+        ComVirtual,
+    }
+}

@@ -1,0 +1,13 @@
+namespace lanvaria.Objects
+{
+    public enum ELineEventType
+    {
+        /// <summary>
+        /// Line event kinds.
+        /// </summary>
+        letSimpleAction,
+        letDTMF,
+        letABORT,
+        letOTHER,
+    }
+}

@@ -1,0 +1,43 @@
+namespace lanvaria.Objects
+{
+    public enum EMessageFromServerToClient
+    {
+        /// <summary>
+        /// These numbers are fixed message codes shared with clients, so never renumber them; add
+        /// new codes after 29.
+        /// </summary>
+        Ping = 0,
+        Shutdown = 1,
+        Notify = 2,
+        UserStatusChanged = 3,
+        PersonalStatus = 4,
+        VoiceMail = 5,
+        LineTest = 6,
+        CardShow = 7,
+        CardInterface = 8,
+        UserMessage = 9,
+        LogObtain = 10, // 0x0000000A
+        PhoneEvent = 11, // 0x0000000B
+        HALReregister = 12, // 0x0000000C
+        ContentEvent = 13, // 0x0000000D
+        Plugins = 14, // 0x0000000E
+        /// <summary>
+        /// Codes 15 to 17 add detail to PhoneEvent at 11.
+        /// </summary>
+        ExtraPhoneEvent_FlashState = 15, // 0x0000000F
+        ExtraPhoneEvent_LineState = 16, // 0x00000010
+        ExtraPhoneEvent_ChainState = 17, // 0x00000011
+        ScreenShotRequest = 18, // 0x00000012
+        ScreenShotAnswer = 19, // 0x00000013
+        Conference = 20, // 0x00000014
+        NumberStateChanged = 21, // 0x00000015
+        NumbersStateChanged = 22, // 0x00000016
+        LeaveCC = 23, // 0x00000017
+        PluginInteraction = 24, // 0x00000018
+        CardInterfaceCOM = 25, // 0x00000019
+        FaceTimeVideo = 26, // 0x0000001A
+        UserMessageViewed = 27, // 0x0000001B
+        CustomWebsockEvent = 28, // 0x0000001C
+        NumbersListModified = 29, // 0x0000001D
+    }
+}

@@ -1,0 +1,14 @@
+namespace lanvaria.Objects
+{
+    /// <summary>
+    /// Тип события об очереди
+    /// </summary>
+    public enum EQueueEventType
+    {
+        /// <summary>
+        /// Queue events.
+        /// </summary>
+        qetQueueAdd,
+        qetQueueRemove,
+    }
+}

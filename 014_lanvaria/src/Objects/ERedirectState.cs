@@ -1,0 +1,12 @@
+namespace lanvaria.Objects
+{
+    public enum ERedirectState
+    {
+        /// <summary>
+        /// Disabled is 0.
+        /// </summary>
+        Disabled,
+        Enabled,
+        Active,
+    }
+}

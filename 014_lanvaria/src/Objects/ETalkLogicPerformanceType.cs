@@ -1,0 +1,18 @@
+namespace lanvaria.Objects
+{
+    public enum ETalkLogicPerformanceType
+    {
+        /// <summary>
+        /// staying in talk logic after final state
+        /// </summary>
+        tlptDisconnectStop,
+        /// <summary>
+        /// complete script anyway after disconnect
+        /// </summary>
+        tlptDisconnectLastCard,
+        /// <summary>
+        /// next script is loaded and passes
+        /// </summary>
+        tlptDisconnectFullScript,
+    }
+}

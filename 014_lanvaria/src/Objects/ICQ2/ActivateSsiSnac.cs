@@ -1,0 +1,50 @@
+namespace lanvaria.Objects.ICQ2
+{
+    /// <summary>
+    /// Snac from client to server requesting all the users stored on the
+    /// server side user list to start sending presence information.
+    /// </summary>
+    public sealed class ActivateSsiSnac : Snac
+    {
+        #region Static members
+
+		/// <summary>
+		/// Snac family for this snac.
+		/// </summary>
+		public static ushort SnacFamily = 0x0013;
+
+		/// <summary>
+		/// Snac subtype for this snac.
+		/// </summary>
+		public static ushort SnacType   = 0x0007;
+        #endregion
+
+        /// <summary>
+        /// Creates a new <see cref="ActivateSsiSnac"/> instance.
+        /// </summary>
+        public ActivateSsiSnac() : base (SnacFamily, SnacType)
+        {
+        }
+
+        /// <summary>
+        /// Constructs a new <see cref="ActivateSsiSnac"/> instance from the
+        /// given data buffer.
+        /// </summary>
+        /// <param name="data">The data buffer to use.</param>
+        public ActivateSsiSnac(byte[] data) : this(data, 0, data.Length)
+        {
+        }
+
+        /// <summary>
+        /// Constructs a new <see cref="ActivateSsiSnac"/> instance from the
+        /// given data buffer starting at the given position reading the given
+        /// length.
+        /// </summary>
+        /// <param name="data">The data buffer to use when constructing the new instance.</param>
+        /// <param name="index">The position within the buffer to start reading the snac from.</param>
+        /// <param name="count">The number of bytes to read from the buffer.</param>
+        public ActivateSsiSnac(byte[] data, int index, int count) : base (data, index, count)
+        {
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+
+namespace lanvaria.Objects.Mail.Pop3
+{
+    public class Pop3SendException : Exception
+    {
+	    //Member variables
+	    private string m_exceptionString; // custom string passed in constructor	
+
+	    //constructor, no custom string passed
+	    public Pop3SendException()
+	    {
+		    m_exceptionString = null;
+	    }
+
+	    //constructor, custom string passed
+	    public Pop3SendException(string exceptionString)
+	    {
+		    //save string passed in member variable
+		    m_exceptionString = exceptionString;
+	    }
+
+        public Pop3SendException(string exceptionString, Exception ex) : base(exceptionString, ex)
+        { }
+
+	    //our overridden ToString function
+	    public override string ToString()
+	    {
+		    // Returns only the string given to the one-argument constructor. After the other
+		    // constructors this is null, and Message and InnerException are never included.
+		    return m_exceptionString;
+	    }
+    }
+}

@@ -1,0 +1,14 @@
+using ICSharpCode.SharpZipLib.Zip;
+
+
+namespace lanvaria.Objects
+{
+	public class Test
+	{
+		public Test()
+		{
+		
+		}
+	}
+	
+}

@@ -1,0 +1,7 @@
+namespace galriTra.Controls.FormObjectInspector
+{
+    /// <summary>
+    /// At present the executer has only one mode.
+    /// </summary>
+    public enum EExecuterMode { DialogScripts, }
+}

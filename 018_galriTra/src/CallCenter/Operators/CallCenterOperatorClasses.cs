@@ -1,0 +1,9 @@
+using lanvaria.Objects;
+
+namespace galriTra.CallCenter.Operators
+{
+    /// <summary>
+    /// Raised with the operator concerned.
+    /// </summary>
+    public delegate void CCOperatorEventHandler(CCallCenterOperator cOperator);
+}

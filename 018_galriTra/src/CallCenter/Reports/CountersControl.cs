@@ -1,0 +1,128 @@
+using System.Drawing;
+using System.ComponentModel;
+using System.Windows.Forms;
+using galriTra.Controls;
+
+using lanvaria.Objects;
+
+namespace galriTra.CallCenter.Reports
+{
+	/// <summary>
+	/// Stacks the counter list above a splitter, with the chart report filling the rest.
+	/// </summary>
+	public class CountersControl : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown
+	{
+        #region Components
+		private galriTra.CallCenter.Reports.CCCounterList ccCounterList;
+		private System.Windows.Forms.Splitter splitter;
+		private galriTra.CallCenter.Reports.CCCounterReport ccCounterReport;
+        private System.ComponentModel.Container components = null;
+        #endregion
+
+        private string m_LangPref = "cli.modules.cc.reports.";
+
+		public CountersControl()
+		{
+			InitializeComponent();
+			SetLanguage();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				if (components != null)
+				{
+					components.Dispose();
+				}
+			}
+			base.Dispose(disposing);
+		}
+
+		#region Designer Generated Code
+		/// <summary> 
+		/// Required method for Designer support - do not modify 
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+            this.ccCounterList = new galriTra.CallCenter.Reports.CCCounterList();
+            this.splitter = new System.Windows.Forms.Splitter();
+            this.ccCounterReport = new galriTra.CallCenter.Reports.CCCounterReport();
+            this.SuspendLayout();
+            // 
+            // ccCounterList
+            // 
+            this.ccCounterList.BackColor = System.Drawing.Color.White;
+            this.ccCounterList.Dock = System.Windows.Forms.DockStyle.Top;
+            this.ccCounterList.Location = new System.Drawing.Point(0, 0);
+            this.ccCounterList.Name = "ccCounterList";
+            this.ccCounterList.Size = new System.Drawing.Size(640, 160);
+            this.ccCounterList.TabIndex = 1;
+            // 
+            // splitter
+            // 
+            this.splitter.Dock = System.Windows.Forms.DockStyle.Top;
+            this.splitter.Location = new System.Drawing.Point(0, 160);
+            this.splitter.MinExtra = 250;
+            this.splitter.MinSize = 0;
+            this.splitter.Name = "splitter";
+            this.splitter.Size = new System.Drawing.Size(640, 3);
+            this.splitter.TabIndex = 2;
+            this.splitter.TabStop = false;
+            // 
+            // ccCounterReport
+            // 
+            this.ccCounterReport.BackColor = System.Drawing.Color.White;
+            this.ccCounterReport.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.ccCounterReport.Location = new System.Drawing.Point(0, 163);
+            this.ccCounterReport.Name = "ccCounterReport";
+            this.ccCounterReport.Size = new System.Drawing.Size(640, 317);
+            this.ccCounterReport.TabIndex = 3;
+            // 
+            // CountersControl
+            // 
+            this.BackColor =System.Drawing.Color.White;
+            this.Controls.Add(this.ccCounterReport);
+            this.Controls.Add(this.splitter);
+            this.Controls.Add(this.ccCounterList);
+            this.Name = "CountersControl";
+            this.Size = new System.Drawing.Size(640, 480);
+            this.ResumeLayout(false);
+
+		}
+		#endregion
+
+		private void SetLanguage()
+		{
+		}
+
+		#region IClientControl Members
+
+		public void ClientShow()
+		{
+			// Visibility goes to both children so each can start or stop its own work.
+			this.ccCounterList.ClientShow();
+            this.ccCounterReport.ClientShow();
+		}
+
+		public void ClientHide()
+		{
+			this.ccCounterList.ClientHide();
+            this.ccCounterReport.ClientHide();
+		}
+
+		#endregion
+
+		#region IClientKeyDown Members
+
+		public void KeyDownFromMainForm(KeyEventArgs e)
+		{
+            // Keys go only to the report, which owns the button bar with the Ctrl+P print
+            // shortcut.
+            this.ccCounterReport.KeyDownFromMainForm(e);
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,7 @@
+namespace galriTra.WebFormDesignerCef
+{
+    public interface IMyHtmlDisablable
+    {
+        bool Disabled { get; set; }
+    }
+}

@@ -1,0 +1,274 @@
+using System;
+
+namespace lanvaria.HAL.Yealink
+{
+	/// <summary>
+	/// Events of YL_Tel.dll library
+	/// </summary>
+	enum YL_CALLBACK
+	{
+		/// <summary>
+		/// Warning and error events use negative values, so this enum keeps its signed int base and
+		/// cannot take the unsigned base YL_IOCTL uses.
+		/// </summary>
+		MSG_WARNING = -2,
+		MSG_ERROR = -1,
+		MSG_USBPHONE_VERSION = 0,
+		MSG_USBPHONE_SERIALNO = 1,
+		MSG_DIGIT_PRESSED = 2,
+		MSG_KEYBUF_CHANGED = 3,
+		MSG_KEYDOWN = 4,
+		MSG_KEYUP = 5,
+		MSG_OFFHOOK = 6,
+		MSG_HANGUP = 7,
+		MSG_HANDSET_OFFHOOK = 8,
+		MSG_HANDSET_HANGUP = 9,
+		GEN_KEYBUF_CHANGED = 10,
+		GEN_KEYDOWN = 11,
+		GEN_OFFHOOK = 12,
+		GEN_HANGUP = 13,
+		GEN_INUSB = 14,
+		GEN_INPSTN = 15,
+		GEN_PSTNRING_START = 16,
+		GEN_PSTNRING_STOP = 17,
+		GEN_PSTN_BUSY = 18,
+		GEN_W1D_DOCK = 19,					///< W1D Event: dock status change
+		GEN_W1D_LOWSIGNAL = 20,				///< W1D Event: low RF signal
+		GEN_PSTN_CALLERID = 21,				///< GEN Event: PSTN calling and receive caller id
+		GEN_ADJUST_DEVICE_TIME = 22			///< GEN Event: Calling time update (Hour/Minute/Sec)
+	};
+
+	/// <summary>
+	/// Parameters to YL_Tel.dll
+	/// </summary>
+	enum YL_IOCTL : uint
+	{
+		/// Common
+		YL_IOCTL_OPEN_DEVICE = 0,
+		/// <summary>
+		/// This is the only common command outside the 0x0000-0x9904 groupings. Keep it distinct
+		/// from any value added later.
+		/// </summary>
+		YL_IOCTL_CLOSE_DEVICE = 0xffff,
+
+		YL_IOCTL_GEN_READY = 0x1001,
+		YL_IOCTL_GEN_UNREADY = 0x1002,
+
+		YL_IOCTL_GEN_CALLIN = 0x1003,
+		YL_IOCTL_GEN_CALLOUT = 0x1004,
+		YL_IOCTL_GEN_RINGBACK = 0x1005,
+		YL_IOCTL_GEN_TALKING = 0x1006,
+		YL_IOCTL_GEN_OUTTALK = 0x1007,
+		/// <summary>
+		/// These three values sit in the 0x20xx block even though they are listed here. Every
+		/// member has an explicit value, so declaration order carries no meaning and entries can be
+		/// reordered or added anywhere.
+		/// </summary>
+		YL_IOCTL_GEN_DIALING = 0x2027,
+		YL_IOCTL_GEN_CALLFAILED = 0x2028,
+		YL_IOCTL_GEN_HOLD = 0x2029,
+		YL_IOCTL_GEN_RINGSELECT = 0x1008,
+		YL_IOCTL_GEN_GETRINGNO = 0x1009,
+
+		YL_IOCTL_GEN_GOTOUSB = 0x1010,
+		YL_IOCTL_GEN_GOTOPSTN = 0x1011,
+		YL_IOCTL_GEN_DEFAULTPSTN = 0x1012,
+		YL_IOCTL_GEN_DEFAULTUSB = 0x1013,
+		YL_IOCTL_GEN_ONLYUSB = 0x1014,
+
+		YL_IOCTL_GEN_GETCHANNEL = 0x1015,
+		YL_IOCTL_GEN_GETROUTECODE = 0x1016,
+		YL_IOCTL_GEN_SETROUTECODE = 0x1017,
+		YL_IOCTL_SET_DTMF_OOB = 0x1018,
+		YL_IOCTL_SET_MUTE_TIME = 0x1019,
+
+		YL_IOCTL_GEN_USB_OFFHOOK = 0x1021,
+		YL_IOCTL_GEN_USB_HANGUP = 0x1022,
+		YL_IOCTL_GEN_PSTN_OFFHOOK = 0x1023,
+		YL_IOCTL_GEN_PSTN_DIALING = 0x1024,
+		YL_IOCTL_GEN_PSTN_HANGUP = 0x1025,
+
+		YL_IOCTL_GEN_ENABLE_USBDTMF = 0x1026,
+
+		YL_IOCTL_OPEN_BUZZER = 0x0103,
+		YL_IOCTL_CLOSE_BUZZER = 0x0203,
+		YL_IOCTL_RING_BUZZER = 0x0303,
+
+		YL_IOCTL_SHOW_LCD = 0x0004,
+		YL_IOCTL_SET_LCD = 0x0104,
+		YL_IOCTL_FLASH_LED = 0x0306,
+
+		YL_IOCTL_OPEN_LED = 0x0106,
+		YL_IOCTL_CLOSE_LED = 0x0206,
+		YL_IOCTL_OPEN_SIGNAL = 0x0107,
+		YL_IOCTL_CLOSE_SIGNAL = 0x0207,
+		YL_IOCTL_OPEN_SPEAKER = 0x0109,
+		YL_IOCTL_CLOSE_SPEAKER = 0x0209,
+
+		YL_IOCTL_SET_CID_CODE = 0x0204,
+		YL_IOCTL_SET_SID_CODE = 0x0304,
+		YL_IOCTL_SET_STORE_CODE = 0x0404,
+
+		YL_IOCTL_OPEN_AUDIO_CIRCLE = 0x0105,
+		YL_IOCTL_CLOSE_AUDIO_CIRCLE = 0x0205,
+
+		YL_IOCTL_OPEN_MIC = 0x0108,
+		YL_IOCTL_CLOSE_MIC = 0x0208,
+
+		YL_IOCTL_OPEN_REDIAL = 0x010A,
+		YL_IOCTL_CLOSE_REDIAL = 0x020A,
+
+		YL_IOCTL_SEND_VIRTUAL_KEY = 0x0506,
+
+		YL_IOCTL_PSTN_DIALING = 0x2040,
+		YL_IOCTL_LCD_TEST = 0x9904,
+
+		// B5 Living
+		YL_IOCTL_GET_PHONEVERSION = 0x2001,
+		YL_IOCTL_GET_PHONESERIALNO = 0x2002,
+		YL_IOCTL_GET_SPEAKNAME = 0x2003,
+		YL_IOCTL_GET_MICNAME = 0x2004,
+		YL_IOCTL_GET_SPEAKVOLUME = 0x2005,
+		YL_IOCTL_GET_MICVOLUME = 0x2006,
+		YL_IOCTL_SET_SPEAKVOLUME = 0x2007,
+		YL_IOCTL_SET_MICVOLUME = 0x2008,
+		YL_IOCTL_SET_RING = 0x2009,
+		YL_IOCTL_SET_TONE = 0x200A,
+
+		// P1K
+		YL_IOCTL_SET_P1KLCDTEXT = 0x200B,
+
+		// P4K
+		YL_IOCTL_SET_P4KLCDTEXT = 0x200C,
+		YL_IOCTL_OPEN_P4KSPEAK = 0x200D,
+		YL_IOCTL_SET_P4KLED = 0x200E,
+
+		// P9K
+		YL_IOCTL_SET_P9KHEADSET = 0x200F,
+
+		// P8D
+		YL_IOCTL_SET_P8DLED = 0x2010,
+		YL_IOCTL_SET_P8DLOGO = 0x202A,
+		YL_IOCTL_DRAW_P8DTEXT = 0x2011,
+		YL_IOCTL_DRAW_P8DBMP = 0x2012,
+		YL_IOCTL_INVERT_P8DRECT = 0x2013,
+		YL_IOCTL_DRAWTODEVICE = 0x2014,
+
+		// W1D
+		YL_IOCTL_GET_W1DBATTERY = 0x2015,
+		YL_IOCTL_SET_W1DHANDFREE = 0x2016,
+		YL_IOCTL_GET_W1DRFCHANNEL = 0x2017,
+		YL_IOCTL_SET_W1DRFCHANNEL = 0x2018,
+
+		// B2K
+		YL_IOCTL_GET_B2KCURRENTCHANNEL = 0x2019,
+		YL_IOCTL_SET_B2KCURRENTCHANNEL = 0x201A,
+		YL_IOCTL_SET_B2KLED = 0x201B,
+		YL_IOCTL_SET_B2KDEFAULTCHANNEL = 0x201C,
+		YL_IOCTL_DIVERT_USBCALL = 0x201D,
+		YL_IOCTL_DIVERT_PSTNCALL = 0x201E,
+
+		// B3G
+		YL_IOCTL_GET_B3GCURRENTCHANNEL = 0x201F,
+		YL_IOCTL_SET_B3GCURRENTCHANNEL = 0x2020,
+		YL_IOCTL_SET_B3GDEFAULTCHANNEL = 0x2021,
+		YL_IOCTL_SET_B3GLED = 0x2022,
+		YL_IOCTL_SET_B3GPSTNHOOK = 0x2023,
+		YL_IOCTL_SET_B3GPLAYTOPSTN = 0x2024,
+		YL_IOCTL_SET_B3GDIALNUMBER = 0x2025,
+		YL_IOCTL_SET_B3GTONEDETECT = 0x2026,
+
+		YL_IOCTL_SET_DUALPHONE_CHANNEL = 0x2030,
+		YL_IOCTL_SET_PSTN_HOLD = 0x2031,
+		YL_IOCTL_SEND_DTMF_KEY = 0x2032,
+		YL_IOCTL_SEND_DEFAULT_CHANNEL = 0x2033,
+		YL_IOCTL_EEPROM_HANDLE = 0x2034,
+		YL_IOCTL_STOP_RING = 0x2035,
+
+	};
+
+/// <summary>
+/// Yealink phone buttons
+/// </summary>
+public enum YL_KEY
+{
+	/// T18 & T19
+	KEY_0		= 0x0080,
+	KEY_1		= 0x0081,
+	KEY_2		= 0x0082,
+	KEY_3		= 0x0083,
+	KEY_4		= 0x0084,
+	KEY_5		= 0x0085,
+	KEY_6		= 0x0086,
+	KEY_7		= 0x0087,
+	KEY_8		= 0x0088,
+	KEY_9		= 0x0089,
+	KEY_STAR	= 0x008B,
+	KEY_POUND	= 0x008C,
+	KEY_DOWN	= 0x008D,
+	KEY_UP		= 0x008E,
+	KEY_CLEAR	= 0x008F,
+	KEY_SEND	= 0x0091,
+	KEY_CENTER	= 0x0092,
+	KEY_HOT		= 0x0093,
+	KEY_WEB		= 0x0094,
+	KEY_HELP	= 0x0095,
+	KEY_SHOP	= 0x0096,
+	KEY_VDOWN	= 0x0097,
+	KEY_VUP		= 0x0098,
+	KEY_HOLD	= 0x0099,
+	KEY_VOL		= 0x009A,
+	KEY_REDIAL	= 0x009B,
+
+	KEY_STOP	= 0x00B0,
+
+	KEY_IN		= 0x0070,
+	KEY_OUT		= 0x0071,
+	/// <summary>
+	/// KEY_MUTE has the same value as KEY_OUT, so a switch over YL_KEY cannot have case labels for
+	/// both, and ToString of 0x0071 yields only one of the two names.
+	/// </summary>
+	KEY_MUTE	= 0x0071,
+	KEY_FLASH	= 0x0072,
+	KEY_HANDFREE= 0x0073,
+	KEY_CONTACTS= 0x0074,
+	KEY_CALLS	= 0x0075,
+	KEY_VIDEO	= 0x0076,
+	KEY_RING	= 0x0077,
+	KEY_HEADSET	= 0x0078,
+
+	/// B2K & B3G
+	KEY1_SEND	= 0x0003,
+	KEY1_END	= 0x0013,
+	KEY1_CLEAR	= 0x0014,
+	KEY1_IN		= 0x0023,
+	KEY1_OUT	= 0x0004,
+	KEY1_UP		= 0x0033,
+	KEY1_DOWN	= 0x0024,
+	KEY1_1		= 0x0000,
+	KEY1_2		= 0x0001,
+	KEY1_3		= 0x0002,
+	KEY1_4		= 0x0010,
+	KEY1_5		= 0x0011,
+	KEY1_6		= 0x0012,
+	KEY1_7		= 0x0020,
+	KEY1_8		= 0x0021,
+	KEY1_9		= 0x0022,
+	KEY1_STAR	= 0x0030,
+	KEY1_0		= 0x0031,
+	KEY1_POUND	= 0x0032,
+
+	/// B1G
+	KEY_VOIP_CALLS=0x0060,
+	KEY_SEND_VOIP=0x0061,
+	KEY_SEND_PSTN=0x0062
+};
+
+	/// <summary>
+	/// The driver calls this from native code. The delegate instance passed to it must stay
+	/// referenced for as long as the device is open, or the garbage collector may reclaim it while
+	/// the driver still calls it. It is marshalled with the platform default calling convention
+	/// (StdCall on Windows). How lParam should be read depends on event_id.
+	/// </summary>
+	delegate void callback_ylusbtel(YL_CALLBACK event_id, IntPtr lParam, uint ParameterOfApp);
+}

@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+using mshtml;
+
+namespace galriTra.WebFormDesigner
+{
+  /// <summary>
+  /// The designer's two views: the rendered page and its source.
+  /// </summary>
+  public enum EBrowserModes { bmBrowser, bmSource };
+}

@@ -1,0 +1,25 @@
+using lanvaria.Common;
+using lanvaria.Data;
+using lanvaria.Security;
+using lanvaria.Objects;
+using lanvaria.Exceptions;
+using lanvaria.Other;
+using contract = lanvaria.Data.SessionDataContract;
+
+namespace lanvaria.Tcp
+{
+	/// <summary>
+	/// Класс веб-запросов
+	/// </summary>
+	public class CWebRequest : CWebRequestNet
+	{
+		#region Конструкторы
+
+		/// <summary>
+		/// All request behaviour comes from CWebRequestNet; this class adds no members of its own.
+		/// </summary>
+		public CWebRequest() { }
+
+		#endregion
+	}
+}

@@ -1,0 +1,9 @@
+using Lanvaria.WebServerLibrary.Tcp.WSEngine;
+
+namespace Lanvaria.WebServerLibrary
+{
+    /// <summary>
+    /// Делегат, формирующий ответ на вэб-запрос к зарегистрированной странице
+    /// </summary>
+    public delegate string WebRequestHandler(WebRequestParam param);
+}
