@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Xml;
 using lanvaria.Objects;
+using galriTra.Starter;
 using System.ServiceProcess;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
@@ -522,7 +523,7 @@ namespace lanvaria.Server
                                         string[] sfiles = Directory.GetFiles(saveddir);
                                         foreach(string sfile in sfiles)
                                         {
-                                            string dname = olddir + "\\" + Path.GetFileName(sfile);
+                                            string dname = Path.Combine(olddir, Path.GetFileName(sfile));
                                             if( !File.Exists( dname ) )
                                                 File.Copy(sfile, dname);
                                         }
@@ -682,7 +683,7 @@ namespace lanvaria.Server
                                 else
                                 {
                                     // Second try: the portable executable in the startup folder.
-                                    string checkpath = serverAppPath_copy + "\\" + portableExe;
+                                    string checkpath = Path.Combine(serverAppPath_copy, portableExe);
                                     if (File.Exists(checkpath))
                                         Process.Start(checkpath);
                                     else

@@ -335,7 +335,7 @@ namespace galriTra.Starter
                             }
                             else 
                             {
-                                string filepath = StartupDir + "\\" + cexefile;
+                                string filepath = System.IO.Path.Combine(StartupDir, cexefile);
                                 if (File.Exists(filepath))
                                 {
                                     Process.Start(filepath);

@@ -1,4 +1,3 @@
-using lanvaria.Local;
 using lanvaria.Objects;
 using galriTra;
 using System;
@@ -597,7 +596,7 @@ namespace galriTra.Starter
 
 
                                 //Пытаемся обновить ошибки копирования
-                                string CopierFN = System.IO.Path.Combine(LanvariaApp.WorkDirectory, "LiveUpdate\\" + m_CopierFileName4);
+                                string CopierFN = System.IO.Path.Combine(LanvariaApp.WorkDirectory, System.IO.Path.Combine("LiveUpdate", m_CopierFileName4));
                                 string CopierFNout = System.IO.Path.Combine(LanvariaApp.StartupDirectory, m_CopierFileName4);
                                 if (System.IO.File.Exists(CopierFN))
                                 {
@@ -615,7 +614,7 @@ namespace galriTra.Starter
                                     }
                                 }
 
-                                string CopierFN1 = System.IO.Path.Combine(LanvariaApp.WorkDirectory, "LiveUpdate\\" + m_CopierFileName1);
+                                string CopierFN1 = System.IO.Path.Combine(LanvariaApp.WorkDirectory, System.IO.Path.Combine("LiveUpdate", m_CopierFileName1));
                                 string CopierFNout1 = System.IO.Path.Combine(LanvariaApp.StartupDirectory, m_CopierFileName1);
                                 if (System.IO.File.Exists(CopierFN1))
                                 {

@@ -665,8 +665,8 @@ namespace galriTra.Starter
             else
             {
 
-              string fileFW40 = sBasePath + "\\" + sExeName;
-              string fileFW11 = sBasePath + "\\" + sExeName1;
+              string fileFW40 = System.IO.Path.Combine(sBasePath, sExeName);
+              string fileFW11 = System.IO.Path.Combine(sBasePath, sExeName1);
               if (System.IO.File.Exists(fileFW40))
               {
                 System.Diagnostics.Process.Start(fileFW40);
