@@ -84,4 +84,32 @@ namespace Microsoft.Office.Interop.Excel
 		[ DispId( 1772 ), LCIDConversion( 8 ) ]
 		void PrintOut( [ Optional, In, MarshalAs( UnmanagedType.Struct ) ] object From, [ Optional, In, MarshalAs( UnmanagedType.Struct ) ] object To, [ Optional, In, MarshalAs( UnmanagedType.Struct ) ] object Copies, [ Optional, In, MarshalAs( UnmanagedType.Struct ) ] object Preview, [ Optional, In, MarshalAs( UnmanagedType.Struct ) ] object ActivePrinter, [ Optional, In, MarshalAs( UnmanagedType.Struct ) ] object PrintToFile, [ Optional, In, MarshalAs( UnmanagedType.Struct ) ] object Collate, [ Optional, In, MarshalAs( UnmanagedType.Struct ) ] object PrToFileName );
 	}
+
+	/// <summary>
+	/// <para>The spreadsheet application; created through its coclass.</para>
+	/// </summary>
+	[ ComImport ]
+	[ Guid( "000208D5-0000-0000-C000-000000000046" ) ]
+	[ CoClass( typeof( ApplicationClass ) ) ]
+	public interface Application : _Application
+	{
+	}
+	/// <summary>
+	/// The spreadsheet application's coclass, ProgId "Excel.Application".
+	/// </summary>
+	[ ComImport ]
+	[ Guid( "00024500-0000-0000-C000-000000000046" ) ]
+	[ ClassInterface( ClassInterfaceType.None ) ]
+	public class ApplicationClass
+	{
+	}
+	/// <summary>
+	/// <para>Represents one open workbook.</para>
+	/// </summary>
+	[ ComImport ]
+	[ Guid( "000208DA-0000-0000-C000-000000000046" ) ]
+	[ TypeIdentifier ]
+	public interface Workbook : _Workbook
+	{
+	}
 }

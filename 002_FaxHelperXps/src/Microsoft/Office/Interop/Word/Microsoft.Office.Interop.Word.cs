@@ -197,4 +197,31 @@ namespace Microsoft.Office.Interop.Word
 		[ DispId( 1105 ) ]
 		void Close( [ Optional, MarshalAs( UnmanagedType.Struct ), In ] ref object SaveChanges, [ Optional, MarshalAs( UnmanagedType.Struct ), In ] ref object OriginalFormat, [ Optional, MarshalAs( UnmanagedType.Struct ), In ] ref object RouteDocument );
 	}
+	/// <summary>
+	/// <para>The word processor application; created through its coclass.</para>
+	/// </summary>
+	[ ComImport ]
+	[ Guid( "00020970-0000-0000-C000-000000000046" ) ]
+	[ CoClass( typeof( ApplicationClass ) ) ]
+	public interface Application : _Application
+	{
+	}
+	/// <summary>
+	/// The word processor's coclass, ProgId "Word.Application"; creating it starts the program.
+	/// </summary>
+	[ ComImport ]
+	[ Guid( "000209FF-0000-0000-C000-000000000046" ) ]
+	[ ClassInterface( ClassInterfaceType.None ) ]
+	public class ApplicationClass
+	{
+	}
+	/// <summary>
+	/// <para>Represents a single Microsoft Word document.</para>
+	/// </summary>
+	[ ComImport ]
+	[ Guid( "0002096B-0000-0000-C000-000000000046" ) ]
+	[ TypeIdentifier ]
+	public interface Document : _Document
+	{
+	}
 }
