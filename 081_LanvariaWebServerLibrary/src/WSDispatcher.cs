@@ -188,7 +188,7 @@ namespace Lanvaria.WebServerLibrary
 
         static bool WS_OnFilter(IPEndPoint remoteep)
         {
-            //return false - запрет подключения, true - разрешить
+            //return false - разрешить подключение, true - запрет
             return false;
         }
 

@@ -6,7 +6,7 @@ namespace Lanvaria.Common.Logging
 	/// <summary>
 	/// Log base class
 	/// </summary>
-	public abstract class Log
+	public abstract class Log : ILog
 	{
 		/// <summary>
 		/// Global log flag
@@ -290,6 +290,30 @@ namespace Lanvaria.Common.Logging
 			object param5, object param6)
 		{
 			this.Error(String.Format(format, param1, param2, param3, param4, param5, param6));
+		}
+
+		/// <summary>
+		/// Write message with any number of parameters (ILog)
+		/// </summary>
+		public virtual void Write(string message, params object[] args)
+		{
+			this.Write(args.Length == 0 ? message : String.Format(message, args));
+		}
+
+		/// <summary>
+		/// Write warning message with any number of parameters (ILog)
+		/// </summary>
+		public virtual void Warning(string message, params object[] args)
+		{
+			this.Warning(args.Length == 0 ? message : String.Format(message, args));
+		}
+
+		/// <summary>
+		/// Write error message with any number of parameters (ILog)
+		/// </summary>
+		public virtual void Error(string message, params object[] args)
+		{
+			this.Error(args.Length == 0 ? message : String.Format(message, args));
 		}
 
 		/// <summary>

@@ -257,6 +257,20 @@ namespace Lanvaria.Common.Objects
 			return double.TryParse(s, NumberStyles.Any, null, out val);
 		}
 
+		/// <summary>
+		/// Reads a number written with either '.' or ',' as the decimal separator, whatever the
+		/// current culture; throws FormatException on other text.
+		/// </summary>
+		public static double ParseDouble(string s)
+		{
+			return double.Parse(s.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture);
+		}
+
+		public static decimal ParseDecimal(string s)
+		{
+			return decimal.Parse(s.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture);
+		}
+
 		static TraceSource logger = new TraceSource("log");
 
 		private static bool m_IsLoaded = false;

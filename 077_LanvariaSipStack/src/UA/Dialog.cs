@@ -12,12 +12,12 @@ namespace Lanvaria.SipStack.UA
     /// </summary>
     public class Dialog
     {
-        public enum EDialogSide { Client, Server }
+        public enum EDialogSide { NONE, Client, Server }
         public enum EDialogState { NONE, EARLY, CONFIRMED, TERMINATED }
 
         private object m_SyncRoot = new object();
 
-        private EDialogSide m_Side   = EDialogSide.Client;
+        private EDialogSide m_Side   = EDialogSide.NONE;
         private EDialogState m_State = EDialogState.NONE;
 
         private string      m_CallID    = "";

@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Net.Sockets;
 
@@ -10,25 +11,23 @@ namespace Lanvaria.WebServerLibrary.Tcp
     public interface ISocketLike
     {
         /// <summary>
-        /// Timeouts and buffer sizes mirror the Socket properties of the same names.
+        /// Available, Handle and SetSocketOption act on the underlying socket.
         /// </summary>
-        int SendTimeout { get; set; }
-        int ReceiveTimeout { get; set; }
-        int SendBufferSize { get; set; }
-        int ReceiveBufferSize { get; set; }
+        int Available { get; }
+        IntPtr Handle { get; }
+        void SetSocketOption(SocketOptionLevel optionLevel, SocketOptionName optionName, int optionValue);
+
         /// <summary>
         /// Send and Receive return the number of bytes actually transferred, as with Socket.
         /// </summary>
         int Send(byte[] buffer);
-        int Send(byte[] buffer, int offset, int size, int flags);
+        int Send(byte[] buffer, int offset, int size, SocketFlags socketFlags);
 
         int Receive(byte[] buffer);
-        int Receive(byte[] buffer, int offset, int size, int flags);
+        int Receive(byte[] buffer, int offset, int size, SocketFlags socketFlags);
 
         EndPoint RemoteEndPoint { get; }
         EndPoint LocalEndPoint { get; }
-
-        System.Net.Sockets.AddressFamily AddressFamily { get; }
 
         /// <summary>
         /// Call Shutdown before Close to end the exchange in order.
@@ -36,7 +35,7 @@ namespace Lanvaria.WebServerLibrary.Tcp
         void Shutdown(System.Net.Sockets.SocketShutdown how);
         void Close();
 
-
+        Socket GetRealSocket();
 
         bool Connected { get; }
     }

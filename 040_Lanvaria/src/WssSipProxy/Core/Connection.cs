@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using Lanvaria.Common;
 using Lanvaria.Common.Logging;
 using WebSocketSharp;
-using Lanvaria.SipStack.Helper;
-using Lanvaria.SipStack.Interface;
 using Lanvaria.SipStack.Protocol;
 
 namespace Lanvaria.WssSipProxy.Core

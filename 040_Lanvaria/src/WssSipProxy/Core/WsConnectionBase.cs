@@ -229,20 +229,15 @@ namespace Lanvaria.WssSipProxy.Core
 			try
 			{
 				int length = 0;
-				switch (eventArgs.Type)
-				{
-					case Opcode.TEXT:
-						length = eventArgs.Data.Length;
-						break;
-					case Opcode.BINARY:
-						length = eventArgs.RawData.Length;
-						break;
-				}
-				m_Log.Write("WsConnectionBase.Actor_WebSocket_OnMessage -- type: {0}, length: {1} ...", eventArgs.Type, length);
+				if (eventArgs.IsText)
+					length = eventArgs.Data.Length;
+				else if (eventArgs.IsBinary)
+					length = eventArgs.RawData.Length;
+				m_Log.Write("WsConnectionBase.Actor_WebSocket_OnMessage -- type: {0}, length: {1} ...", eventArgs.IsText ? "TEXT" : eventArgs.IsBinary ? "BINARY" : "OTHER", length);
 
 				// Only text frames reach the handler; binary frames are logged by length and
 				// dropped.
-				if (eventArgs.Type == Opcode.TEXT)
+				if (eventArgs.IsText)
 				{
 					RaiseOnMessage(eventArgs.Data);
 				}

@@ -93,7 +93,11 @@ namespace Lanvaria.WssSipProxy.Core
                     }
 
                     m_WebSocketServer = new WebSocketSharp.Server.WebSocketServer(IPAddress.Any, settings.LocalPort, (cert != null));
-                    m_WebSocketServer.Certificate = cert;
+                    // websocket-sharp's default (SslProtocols.Default) is TLS 1.0, which current clients refuse.
+                    if (cert != null) {
+                        m_WebSocketServer.SslConfiguration.ServerCertificate = cert;
+                        m_WebSocketServer.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
+                    }
                     // Each accepted socket gets its own behavior and a new IncomingWsConnection
                     // with a fresh ID, and that ID is the key used for the incoming side in both
                     // dictionaries.

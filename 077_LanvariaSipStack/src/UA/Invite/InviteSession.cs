@@ -5,7 +5,6 @@ using Lanvaria.Common.Logging;
 using Lanvaria.Common.Timers;
 using Lanvaria.Common.Utils;
 
-using Lanvaria.SipStack.Header;
 using Lanvaria.SipStack.Protocol;
 using Lanvaria.SipStack.Transactions;
 using Lanvaria.SipStack.Transport;

@@ -4,6 +4,7 @@ using Lanvaria.Common.Logging;
 using Lanvaria.SipStack.Transactions;
 using Lanvaria.SipStack.Transport;
 using Lanvaria.SipStack.Protocol;
+using Authorization = Lanvaria.SipStack.Protocol.Authorization;
 
 namespace Lanvaria.SipStack.UA.Registration
 {
@@ -75,7 +76,7 @@ namespace Lanvaria.SipStack.UA.Registration
 			{
 				m_Log.Write("RegisterSessionClient.StartClient -- id = '{0}'", m_SessionID);
 
-				if (m_Dialog.State == Dialog.EDialogState.EMPTY && m_ClientRegState == EClientRegState.STANDBY)
+				if (m_Dialog.State == Dialog.EDialogState.NONE && m_ClientRegState == EClientRegState.STANDBY)
 				{
                     m_Account = new SipAccount();
                     m_Account.CopyFrom(account);
@@ -301,7 +302,7 @@ namespace Lanvaria.SipStack.UA.Registration
 
             // The dialog is seeded from the first request sent. Later requests reuse its endpoints
             // and Call-ID.
-            if (m_Dialog.State == Dialog.EDialogState.EMPTY)
+            if (m_Dialog.State == Dialog.EDialogState.NONE)
             {
                 m_Dialog.PrepareAsUAC(register);
             }
@@ -368,7 +369,7 @@ namespace Lanvaria.SipStack.UA.Registration
 				m_ClientRegState = EClientRegState.UNREGISTERING;
 			}
 
-            if (m_Dialog.State == Dialog.EDialogState.EMPTY)
+            if (m_Dialog.State == Dialog.EDialogState.NONE)
             {
                 m_Dialog.PrepareAsUAC(register);
             }
@@ -380,7 +381,7 @@ namespace Lanvaria.SipStack.UA.Registration
 		{
 			m_Log.Write("RegisterSessionClient.PrepareRegister -- unregister = {0}", unregister);
 
-			if (m_Dialog.State == Dialog.EDialogState.EMPTY)
+			if (m_Dialog.State == Dialog.EDialogState.NONE)
 			{
 				m_Log.Write("RegisterSessionClient.PrepareRegister -- resolving '{0}'", m_Account.Domain);
 
@@ -441,7 +442,7 @@ namespace Lanvaria.SipStack.UA.Registration
 			register.Expires = new Expires();
 			register.Expires.UintValue = m_Account.OutcomingExpires;
 
-			if (m_Dialog.State != Dialog.EDialogState.EMPTY)
+			if (m_Dialog.State != Dialog.EDialogState.NONE)
 			{
 				CreateGeneralRequestInsideDialog(register);
 				// A REGISTER never carries a To tag, even inside the dialog.
@@ -728,7 +729,7 @@ namespace Lanvaria.SipStack.UA.Registration
 
 			// An early dialog is created from the first failure response, so the authenticated
 			// retry reuses its Call-ID and endpoints.
-			if (m_Dialog.State == Dialog.EDialogState.EMPTY)
+			if (m_Dialog.State == Dialog.EDialogState.NONE)
 			{
 				m_Dialog.CreateEarlyAsUAC(response);
 			}

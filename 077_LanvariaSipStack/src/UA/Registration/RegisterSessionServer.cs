@@ -202,10 +202,10 @@ namespace Lanvaria.SipStack.UA.Registration
 		{
 			m_Log.Write("RegisterSessionServer.CheckValidity --");
 
-			// A request is rejected with 400 if any of these holds: the request URI has no user,
-			// From and To users differ, the hosts differ, or the CSeq is not above the dialog's
-			// local CSeq.
-			if (m_LastRequest.StartLine.RequestUri.User == ""
+			// A request is rejected with 400 if any of these holds: the request URI has a user
+			// (RFC 3261 10.2 names only the domain there), From and To users differ, the hosts
+			// differ, or the CSeq is not above the dialog's local CSeq.
+			if (m_LastRequest.StartLine.RequestUri.User != ""
 				|| (m_LastRequest.From.Uri.User != m_LastRequest.To.Uri.User)
 				|| (m_LastRequest.StartLine.RequestUri.Host != m_LastRequest.To.Uri.Host)
 				|| (m_LastRequest.From.Uri.Host != m_LastRequest.To.Uri.Host)
@@ -213,6 +213,7 @@ namespace Lanvaria.SipStack.UA.Registration
 			{
 				SipMessage response = new SipMessage();
 				response.StartLine.StatusCode = EStatusCode.CODE_400_BAD_REQUEST;
+				CreateGeneralResponse(m_LastRequest, response);
 
 				if (!SendResponse(response))
 				{

@@ -581,7 +581,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 		public CBinaryTcpConnection ConnectToServer(CHttpConnectionInfo hconn, object queryhandler, ref EHttpConnectionResult connectres)
 			{
 			connectres = m_TCP.PrepareConnection(hconn);
-			if (connectres != EHttpConnectionResult.OK) return null;
+			if (connectres != EHttpConnectionResult.Success) return null;
 			return StartHandleConnection(hconn.sockActive, true, hconn, queryhandler);
 			}
 		/// <summary>

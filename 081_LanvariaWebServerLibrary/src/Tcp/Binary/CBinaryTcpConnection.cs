@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using Lanvaria.Common.Data;
 
 namespace Lanvaria.WebServerLibrary.Tcp.Binary
 {

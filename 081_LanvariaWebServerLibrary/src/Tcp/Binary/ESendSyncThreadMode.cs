@@ -1,4 +1,4 @@
-namespace Lanvaria.WebServerLibrary.Tcp.Binary
+namespace Lanvaria.WebServerLibrary
 {
     /// <summary>
     /// Values are explicit, so they keep their meaning when stored or compared as integers.

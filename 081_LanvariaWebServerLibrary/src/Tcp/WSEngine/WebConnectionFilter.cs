@@ -6,6 +6,6 @@ namespace Lanvaria.WebServerLibrary.Tcp.WSEngine
     /// Делегат, предоставляющий возможность контролировать входящие соединения
     /// </summary>
     /// <param name="remoteep">Удаленный адрес подключившегося клиента</param>
-    /// <returns>Возвращает true, если соединение принимается и false - если клиент должен быть отвергнут</returns>
+    /// <returns>Возвращает true, если клиент должен быть отвергнут, и false - если соединение принимается</returns>
     public delegate bool WebConnectionFilter(IPEndPoint remoteep);
 }
