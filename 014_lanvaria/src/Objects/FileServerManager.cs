@@ -9,7 +9,6 @@ using System.IO;
 using lanvaria.LogServer;
 using lanvaria.Classes;
 using System.Net;
-using lanvaria.Data;
 using lanvaria.Tcp;
 using System.Net.Sockets;
 
@@ -402,7 +401,7 @@ namespace lanvaria.Objects
 				return; 
 			}
 
-			if (m_Conn != null && m_Conn.sock != null && m_Conn.sock.Connected)
+			if (m_Conn != null && m_Conn.UnderlyingSocket != null && m_Conn.UnderlyingSocket.Connected)
 			{
 				if (m_IsReady)
 				{ 
@@ -472,7 +471,7 @@ namespace lanvaria.Objects
 		{
 			if (!m_IsStarted) { return; /*запрет после метода Stop*/}
 
-			if (m_Conn != null && m_Conn.sock != null && m_Conn.sock.Connected)
+			if (m_Conn != null && m_Conn.UnderlyingSocket != null && m_Conn.UnderlyingSocket.Connected)
 			{
 				TcpLog.Write(string.Format("FS. FileServer '{0}' already connected", m_Suffix));
 				LocalLog.Write(string.Format("FS. FileServer '{0}' already connected", m_Suffix));
@@ -516,7 +515,7 @@ namespace lanvaria.Objects
 				else
 				{
 					LocalLog.Write("FS-Conn. Connect success");
-					m_Conn.SocketClosed += new ThreadStart(Conn_SocketClosed);
+					m_Conn.SocketClosed += c => Conn_SocketClosed();
 
 					LocalLog.Write("FS-Conn. Initializing");
 					if (!m_IsInitialized)
@@ -582,7 +581,7 @@ namespace lanvaria.Objects
 		{
 			get
 			{
-				if (m_IsStarted && m_Conn != null && m_Conn.sock != null && m_Conn.sock.Connected)
+				if (m_IsStarted && m_Conn != null && m_Conn.UnderlyingSocket != null && m_Conn.UnderlyingSocket.Connected)
 				{ return true; }
 				return false;
 			}

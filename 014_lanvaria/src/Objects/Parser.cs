@@ -244,6 +244,19 @@ namespace lanvaria.Objects
 			// value unchanged.
 			return double.TryParse(s,NumberStyles.Any,null,out val);
 		}
+		/// <summary>
+		/// Parses a number written with a dot separator (as the XML writer writes it); throws when
+		/// the text is not a number.
+		/// </summary>
+		public static double ParseDouble(string s)
+		{
+			return double.Parse(s.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture);
+		}
+
+		public static decimal ParseDecimal(string s)
+		{
+			return decimal.Parse(s.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture);
+		}
 		#endregion
 	}
 }

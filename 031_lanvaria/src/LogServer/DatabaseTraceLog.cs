@@ -29,7 +29,7 @@ namespace lanvaria.LogServer
 		static DatabaseTraceLog()
 		{
 			// регистрируем обработчик дополнительных функций osLog.Close()
-			Log.OnCloseCommand += new lanvaria.Objects.MethodInvokerSimple(CloseLog);
+			Log.OnCloseCommand += new Lanvaria.Common.Utils.MethodInvokerSimple(CloseLog);
 		}
 
 		/// <summary>

@@ -29,10 +29,10 @@ namespace lanvaria.Objects {
         /// Both connection results start as Aborted, so a check that never ran reads as a failure
         /// rather than success.
         /// </summary>
-        public lanvaria.Tcp.EHttpConnectionResult resGoogle = lanvaria.Tcp.EHttpConnectionResult.Aborted;
+        public EHttpConnectionResult resGoogle = EHttpConnectionResult.Aborted;
         public string resGoogleStr = "";
 
-        public lanvaria.Tcp.EHttpConnectionResult resLanvaria = lanvaria.Tcp.EHttpConnectionResult.Aborted;
+        public EHttpConnectionResult resLanvaria = EHttpConnectionResult.Aborted;
         public string resLanvariaStr = "";
 
         public bool TotalSuccess = false;

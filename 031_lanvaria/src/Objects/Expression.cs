@@ -1,4 +1,5 @@
 using System;
+using static lanvaria.Objects.Expression.Operand;
 
 namespace lanvaria.Objects
 {

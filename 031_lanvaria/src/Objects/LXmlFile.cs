@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using lanvaria.Classes;
-using lanvaria.Classes.Utils;
 using lanvaria.LogServer;
 
 namespace lanvaria.Objects

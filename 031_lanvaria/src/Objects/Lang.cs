@@ -178,34 +178,34 @@ public class Lang
 			// name, e.g. Eng gives "LangEng.xml".
 			if(lang == ELanguage.Custom)
 			{
-				filepath = LanvariaApp.StartupDirectory + "\\Lang" + slang.ToString() + ".xml";
+				filepath = Path.Combine(LanvariaApp.StartupDirectory, "Lang" + slang.ToString() + ".xml");
 			}
 			else
 			{
-				filepath = LanvariaApp.StartupDirectory + "\\Lang" + lang.ToString() + ".xml";
+				filepath = Path.Combine(LanvariaApp.StartupDirectory, "Lang" + lang.ToString() + ".xml");
 			}
 
 			// если файл не найден - загружается LangEn.xml
 			if(!File.Exists(filepath) && lang != ELanguage.Rus)
 			{
-				filepath = LanvariaApp.StartupDirectory + "\\Lang" + ELanguage.Eng.ToString() + ".xml";
+				filepath = Path.Combine(LanvariaApp.StartupDirectory, "Lang" + ELanguage.Eng.ToString() + ".xml");
 				if(!File.Exists(filepath))
-					filepath = LanvariaApp.StartupDirectory + "\\LangEn.xml";
+					filepath = Path.Combine(LanvariaApp.StartupDirectory, "LangEn.xml");
 
 				if(!File.Exists(filepath))
-					filepath = LanvariaApp.StartupDirectory + "\\LangEng.xml";
+					filepath = Path.Combine(LanvariaApp.StartupDirectory, "LangEng.xml");
 			}
 
 			// Last fallback: LangRus.xml, LangRu.xml, LangRus.xml. If all are missing
 			// ReloadFromFile returns FileNotFound and Reload returns false.
 			if(!File.Exists(filepath))
 			{
-				filepath = LanvariaApp.StartupDirectory + "\\Lang" + ELanguage.Rus.ToString() + ".xml";
+				filepath = Path.Combine(LanvariaApp.StartupDirectory, "Lang" + ELanguage.Rus.ToString() + ".xml");
 				if(!File.Exists(filepath))
-					filepath = LanvariaApp.StartupDirectory + "\\LangRu.xml";
+					filepath = Path.Combine(LanvariaApp.StartupDirectory, "LangRu.xml");
 
 				if(!File.Exists(filepath))
-					filepath = LanvariaApp.StartupDirectory + "\\LangRus.xml";
+					filepath = Path.Combine(LanvariaApp.StartupDirectory, "LangRus.xml");
 			}
 
 			ELoadResult result = ReloadFromFile(lang, slang, filepath);

@@ -22,7 +22,7 @@ namespace lanvaria.Objects
                 // A negative or missing setting leaves the library's default code page for entry
                 // names untouched.
                 if (oemcp >= 0)
-                    ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = oemcp;
+                    ICSharpCode.SharpZipLib.Zip.ZipStrings.CodePage = oemcp;
 
                 FastZip z = new FastZip();
                 z.UseZip64 = UseZip64.Dynamic;

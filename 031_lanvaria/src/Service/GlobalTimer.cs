@@ -74,15 +74,15 @@ namespace lanvaria.Service
 			if(m_ThreadLimitCount>0)
 			{
 				m_InvokerQueue = new ThreadedSubscribedQueue(m_ThreadLimitCount, false);
-				Objects.MethodInvokerObject invoker = new lanvaria.Objects.MethodInvokerObject(PerformMessage);
+				Lanvaria.Common.Utils.MethodInvokerObject invoker = new Lanvaria.Common.Utils.MethodInvokerObject(PerformMessage);
 				m_InvokerQueue.Subscribe(Guid.Empty, invoker);
 				m_InvokerQueue.SetLogInfo("GlobalTimer", "TimerInvoker", false);
 			}
 
 			m_Started = true;
 
-			Classes.ResourceCounter.StartThread(
-						new lanvaria.Classes.ResourceCounter.CThreadStartInfo()
+			ResourceCounter.StartThread(
+						new lanvaria.Service.ResourceCounter.CThreadStartInfo()
 						{
 							ModuleLogPoint = "GlobalTimer",
 							Name = "TimerThread",
@@ -156,8 +156,8 @@ namespace lanvaria.Service
 									}
 									else
 									{
-										Classes.ResourceCounter.StartThread(
-											new lanvaria.Classes.ResourceCounter.CThreadStartInfo()
+										ResourceCounter.StartThread(
+											new lanvaria.Service.ResourceCounter.CThreadStartInfo()
 											{
 												ModuleLogPoint = "GlobalTimer",
 												Name = "TimerInvoker",

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using lanvaria.Objects;
 using System.Threading;
-using lanvaria.Common;
 
 namespace lanvaria.Service {
 	internal class LanvariaRWTester {

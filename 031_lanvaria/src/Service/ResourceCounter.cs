@@ -1084,7 +1084,7 @@ namespace lanvaria.Service
         {
             return StartThread(new CThreadStartInfo() { Invoker = invoker });
         }
-        public static Thread StartThread(Delegate invoker, object[] param)
+        public static Thread StartThread(Delegate invoker, params object[] param)
         {
             return StartThread(new CThreadStartInfo() { InvokerDelegate = invoker, InvokerParam = param });
         }

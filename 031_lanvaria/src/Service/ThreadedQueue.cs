@@ -1,7 +1,6 @@
 namespace lanvaria.Service
 {
     using lanvaria.Objects;
-    using lanvaria.Server;
     using System;
     using System.Collections;
     using System.Threading;

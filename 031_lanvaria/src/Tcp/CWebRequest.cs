@@ -1,10 +1,4 @@
-using lanvaria.Common;
-using lanvaria.Data;
-using lanvaria.Security;
 using lanvaria.Objects;
-using lanvaria.Exceptions;
-using lanvaria.Other;
-using contract = lanvaria.Data.SessionDataContract;
 
 namespace lanvaria.Tcp
 {

@@ -7,8 +7,6 @@ namespace lanvaria.Tcp {
     using System.Net;
     using System.Security.Cryptography.X509Certificates;
 	using System.Text;
-    using lanvaria.BaseLib.Components;
-    using lanvaria.BaseLib.Objects;
     using lanvaria.Classes;
     using lanvaria.LogServer;
     using lanvaria.Objects;

@@ -1,11 +1,6 @@
 using System;
 using System.Collections;
 using lanvaria.Objects;
-using lanvaria.Common;
-using lanvaria.Security;
-using lanvaria.Data;
-using lanvaria.Exceptions;
-using contract = lanvaria.Data.SessionDataContract;
 
 namespace lanvaria.Tcp
 {

@@ -19,7 +19,7 @@ namespace lanvaria.Tcp
 			m_TcpManager.ListenerPort           = (ushort)port;
 			m_TcpManager.QueryHandlerObject     = handlerObject;
 			m_TcpManager.DefaultTimeout         = 0;
-			m_TcpManager.TimeoutMaxQueryWaitSync= (uint)(255 * 500);
+			m_TcpManager.TimeoutMaxQueryWaitSync= (int)(255 * 500);
 
 			if (handlerObject is IRemoteProxy)
 			{

@@ -229,11 +229,11 @@ namespace lanvaria.Tcp
 				binaryporthandler.RegisterConnection(conn);
 
 			// The close handler is attached before the connect callback runs, so a close raised
-			// from inside that callback still reaches ci.
+			// from inside that callback still reaches ConnectionClosed.
 			conn.SocketClosed += conn_SocketClosed;
 
-			if (cj != null)
-				cj(this, conn);
+			if (ConnectionEstablished != null)
+				ConnectionEstablished(this, conn);
 
 			// Outgoing connections get their own listener thread. Accepted ones share listener
 			// threads, grouped by local endpoint, with at most m_MaxConnectionsOnThread sockets on
@@ -358,8 +358,8 @@ namespace lanvaria.Tcp
 		private void conn_SocketClosed(CBinaryTcpConnection obj)
 		{
 			var conn = obj as COkTcpConnection;
-			if (ci != null)
-				ci(this, conn);
+			if (ConnectionClosed != null)
+				ConnectionClosed(this, conn);
 		}
 
 		public void StopConnection(COkTcpConnection conn)

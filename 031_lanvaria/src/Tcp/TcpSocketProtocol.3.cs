@@ -178,8 +178,8 @@ namespace lanvaria.Tcp
                 if(conn.LogDebug && par.querytype != EQueryType.Answer)
                     TcpLog.Write(String.Format("$$$ <--- Executing method: {0}, qn:{1}", method, querynum));
 
-                if(cg != null)
-                    cg.Invoke(info);
+                if(OnIncomingMessage != null)
+                    OnIncomingMessage.Invoke(info);
 
                 switch(par.querytype)
                 {

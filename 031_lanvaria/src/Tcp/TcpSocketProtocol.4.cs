@@ -3,7 +3,6 @@ using System.Collections;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using lanvaria.Data;
 using lanvaria.Objects;
 using lanvaria.LogServer;
 using lanvaria.Tcp.Binary;

@@ -94,7 +94,7 @@ namespace lanvaria.Tcp
 					nparCount = 0;
 					npacCount = 0;
 
-					if ((ulong)(curtick - ntickClear) > m_ClearTimeout)
+					if ((ulong)(curtick - ntickClear) > (ulong)m_ClearTimeout)
 					{
 						ntickClear = curtick;
 						if (m_LogDebug)

@@ -4,7 +4,6 @@ using System.IO;
 using lanvaria.Classes;
 using lanvaria.Service;
 using lanvaria.Objects;
-using lanvaria.Data;
 
 namespace lanvaria.LogServer.Object
 {

@@ -1,4 +1,5 @@
 using System;
+using lanvaria.KeyManager;
 
 using System.Runtime.InteropServices;
 using lanvaria.Classes;

@@ -1,4 +1,5 @@
 using System;
+using lanvaria.KeyManager;
 using lanvaria.Classes;
 using lanvaria.LogServer;
 using CodeMeter.Managing;

@@ -10,7 +10,6 @@ using System.Threading;
 using lanvaria.Classes;
 using lanvaria.Objects;
 using lanvaria.Objects.Static;
-using lanvaria.Protocols.Text;
 using lanvaria.Service;
 using SyncTask = System.Threading.Tasks.Task;
 using lanvaria.LogServer;
@@ -24,6 +23,12 @@ namespace lanvaria.Tcp.Binary
 	public abstract class BinaryTcpProtocol
 	{
 		private const int WaitTimeoutResult = 258;
+
+		/// <summary>
+		/// OKTCP packet protocol whose header checksum is the first 4 bytes of an MD5 (the default; the
+		/// other value, 8794, uses CRC32 and acknowledges packets).
+		/// </summary>
+		public const short ProtoVersionMD5 = 8793;
 
 		// configs
 		protected bool m_LogDebug = false;

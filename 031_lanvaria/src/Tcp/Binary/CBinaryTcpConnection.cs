@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using lanvaria.Diagnostics;
 using lanvaria.Service;
 
 /// <summary>

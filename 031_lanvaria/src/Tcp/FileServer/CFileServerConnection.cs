@@ -1,6 +1,5 @@
 using System.Net;
 
-using lanvaria.Diagnostics;
 using lanvaria.Service;
 using lanvaria.Tcp.Binary;
 

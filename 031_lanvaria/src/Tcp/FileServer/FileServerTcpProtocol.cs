@@ -10,7 +10,6 @@ using System.Management;
 using System.ServiceProcess;
 using Microsoft.Win32;
 
-using lanvaria.Diagnostics;
 using lanvaria.Service;
 using lanvaria.Classes;
 using lanvaria.Objects;

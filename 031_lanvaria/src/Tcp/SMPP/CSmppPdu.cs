@@ -5,7 +5,6 @@ using System.Collections;
 
 using lanvaria.Service;
 using lanvaria.Objects;
-using lanvaria.Diagnostics;
 
 namespace lanvaria.Tcp.SMPP
 {

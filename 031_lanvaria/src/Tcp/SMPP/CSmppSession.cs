@@ -106,10 +106,12 @@ namespace lanvaria.Tcp.SMPP
 				case EPduType.unbind_resp:
 				case EPduType.bind_transceiver_resp:
 				case EPduType.data_sm_resp:
+				case EPduType.enquire_link_resp:
 					HandlePdu_Response( msgid, status, seqno, pdu );
 					break;
 
 				default:
+					HandlePdu_Request( msgid, status, seqno, pdu );
 					break;
 			}
 		}
@@ -395,7 +397,7 @@ namespace lanvaria.Tcp.SMPP
 			switch( m_SessionState )
 			{
 				case ESmppSessionState.Binded:
-					lanvaria.Objects.MethodInvokerSimple mth = new lanvaria.Objects.MethodInvokerSimple( EnquireLink_Elapsed );
+					Lanvaria.Common.Utils.MethodInvokerSimple mth = new Lanvaria.Common.Utils.MethodInvokerSimple( EnquireLink_Elapsed );
 					// Entering Binded starts the enquire_link timer and leaving through Unbound
 					// stops it.
 					lanvaria.Service.GlobalTimer.StartTimer( m_EnquireObj, (double)TimerInterval_EnquireLink, mth, false );

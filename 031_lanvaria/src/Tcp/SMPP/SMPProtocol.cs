@@ -20,6 +20,8 @@ namespace lanvaria.Tcp.SMPP
 		public SMPProtocol()
 			: base( "SMPP" )
 		{
+			// Every PDU starts with the 16-byte header that CheckHeader reads.
+			m_PacketHeaderSize = 16;
 
 		}
 		#endregion

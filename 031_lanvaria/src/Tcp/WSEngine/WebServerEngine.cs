@@ -387,7 +387,7 @@ namespace lanvaria.Tcp.WSEngine
 					httphead = null;
 					httpcontent = null;
 					
-					res = tcon.Sock_ReadHttpDataAsync( isock, 30000, ref headers, ref httpcontent );
+					res = tcon.Sock_ReadHttpDataAsync( isock, 30000, out headers, out httpcontent );
 					//если сокет было успешно прочитан
 					switch( res )
 					{

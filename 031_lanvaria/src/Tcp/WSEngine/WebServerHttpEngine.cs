@@ -441,7 +441,7 @@ namespace lanvaria.Tcp.WSEngine
                         // of the body.
                         if (h_OnRequestContent != null)
                         {
-                            _outfirstheader = h_OnRequestContent(_reqpage, _reqpagefull, _rcvcontent.GetFirstBytes(64 * 1024), out _outcontentbytes);
+                            _outfirstheader = h_OnRequestContent(_reqpage, _reqpagefull, _rcvcontent.GetFirstBytes(64 * 1024), ref _outcontentbytes);
                             // With no body returned, only the status line and the CORS header are
                             // sent, with no Content-Type.
                             if (_outcontentbytes == null)

@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+
+namespace lanvaria.Objects
+{
+	/// <summary>
+	/// File and folder helpers: sizes, MD5, whole or partial reads into CFileData, recursive copy
+	/// and delete.
+	/// </summary>
+	public static class FileOperator
+	{
+		/// <summary>
+		/// The file's length, or -1 when it does not exist.
+		/// </summary>
+		public static long GetFileSize(string path)
+		{
+			FileInfo fi = new FileInfo(path);
+			return fi.Exists ? fi.Length : -1;
+		}
+
+		public static string GetFileMD5(string path)
+		{
+			using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+				return BitConverter.ToString(md5.ComputeHash(fs)).Replace("-", "");
+		}
+
+		/// <summary>
+		/// The file with its content, or null when it does not exist.
+		/// </summary>
+		public static CFileData GetFileFromPath(string path)
+		{
+			if (!File.Exists(path))
+				return null;
+			CFileData fd = new CFileData();
+			FillInfo(fd, path);
+			fd.Bytes = File.ReadAllBytes(path);
+			return fd;
+		}
+
+		/// <summary>
+		/// A store entry for the file, to be read in parts later: it is registered in FileStore
+		/// for storeinterval ms (when above zero), and deleteafterdownload tells whether the file
+		/// goes when the entry leaves the store. Null when the file does not exist.
+		/// </summary>
+		public static CFileDataStore GetFileFromPath_PartialTemp_Server(string path, bool deleteafterdownload, int storeinterval)
+		{
+			if (!File.Exists(path))
+				return null;
+			CFileDataStore fd = new CFileDataStore();
+			FillInfo(fd, path);
+			fd.DeleteAfterDownload = deleteafterdownload;
+			if (storeinterval > 0)
+			{
+				fd.StoreInterval = (uint)storeinterval;
+				FileStore.RegisterFile(fd);
+			}
+			return fd;
+		}
+
+		private static void FillInfo(CFileData fd, string path)
+		{
+			FileInfo fi = new FileInfo(path);
+			fd.Name = fi.Name;
+			fd.Location = fi.FullName;
+			fd.Size = fi.Length;
+			fd.LastWrite = fi.LastWriteTime;
+		}
+
+		/// <summary>
+		/// Up to count bytes of the file from offset, or null when it does not exist.
+		/// </summary>
+		public static byte[] GetFileData(string path, long offset, int count)
+		{
+			if (!File.Exists(path))
+				return null;
+			using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			{
+				if (offset >= fs.Length)
+					return new byte[0];
+				fs.Seek(offset, SeekOrigin.Begin);
+				byte[] buf = new byte[(int)Math.Min(count, fs.Length - offset)];
+				int read = 0;
+				while (read < buf.Length)
+				{
+					int n = fs.Read(buf, read, buf.Length - read);
+					if (n <= 0) break;
+					read += n;
+				}
+				return buf;
+			}
+		}
+
+		public static void DirectoryDelete(string path)
+		{
+			if (Directory.Exists(path))
+				Directory.Delete(path, true);
+		}
+
+		/// <summary>
+		/// Copies the folder with its subfolders into dest, overwriting files there.
+		/// </summary>
+		public static void DirectoryCopy(string source, string dest)
+		{
+			Directory.CreateDirectory(dest);
+			foreach (string f in Directory.GetFiles(source))
+				File.Copy(f, Path.Combine(dest, Path.GetFileName(f)), true);
+			foreach (string d in Directory.GetDirectories(source))
+				DirectoryCopy(d, Path.Combine(dest, Path.GetFileName(d)));
+		}
+	}
+}

@@ -1,0 +1,199 @@
+using System;
+using System.Collections;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.IO;
+using System.Threading;
+using lanvaria.Classes;
+using lanvaria.Net.STUN;
+using lanvaria.Net.STUN.Message;
+using lanvaria.Objects;
+using lanvaria.Tcp.FileServer;
+using lanvaria.Tcp.SMPP;
+using Xunit;
+
+namespace SrvLib.Tests
+{
+	public class ProtocolTests
+	{
+		private static int ReadExactly(Stream s, byte[] buf, int count)
+		{
+			int pos = 0;
+			while (pos < count)
+			{
+				int n = s.Read(buf, pos, count - pos);
+				if (n <= 0) break;
+				pos += n;
+			}
+			return pos;
+		}
+
+		/// <summary>
+		/// A bind from the SMPP client reaches an SMSC on loopback as a bind_transceiver PDU with
+		/// the login, and the SMSC's bind response puts the session into the bound state.
+		/// </summary>
+		[Fact]
+		public void SmppSessionBindsWithSmsc()
+		{
+			TcpListener smsc = new TcpListener(IPAddress.Loopback, 0);
+			smsc.Start();
+			int port = ((IPEndPoint)smsc.LocalEndpoint).Port;
+			SMPProtocol smpp = new SMPProtocol();
+			smpp.UseAutoReconnect = false;
+			try
+			{
+				IAsyncResult accept = smsc.BeginAcceptTcpClient(null, null);
+				CSmppConnection conn = smpp.StartConnect(new CSmppConnectionInfo { Address = "127.0.0.1", Port = (ushort)port, Login = "esme", Password = "secret" });
+				Assert.NotNull(conn);
+				Assert.True(accept.AsyncWaitHandle.WaitOne(10000));
+				using (TcpClient peer = smsc.EndAcceptTcpClient(accept))
+				{
+					NetworkStream s = peer.GetStream();
+					s.ReadTimeout = 10000;
+					byte[] head = new byte[16];
+					Assert.Equal(16, ReadExactly(s, head, 16));
+					int size = BitConverter.ToInt32(head, 0);
+					Assert.Equal((uint)EPduType.bind_transceiver, BitConverter.ToUInt32(head, 4));
+					uint seqno = BitConverter.ToUInt32(head, 12);
+					byte[] body = new byte[size - 16];
+					Assert.Equal(body.Length, ReadExactly(s, body, body.Length));
+					Assert.StartsWith("esme\0secret\0", Encoding.ASCII.GetString(body));
+
+					CSmppPdu resp = new CSmppPdu(EPduType.bind_transceiver_resp) { seqno = seqno };
+					resp.standardparams.Add(new CSmppParam(ESmppParamType.pCString, "smsc"));
+					byte[] bytes = resp.GetPDUBytes();
+					s.Write(bytes, 0, bytes.Length);
+
+					for (int i = 0; i < 100 && conn.Session.SessionState != ESmppSessionState.Binded; i++)
+						Thread.Sleep(50);
+					Assert.Equal(ESmppSessionState.Binded, conn.Session.SessionState);
+				}
+			}
+			finally
+			{
+				smpp.StopConnection();
+				smsc.Stop();
+			}
+		}
+
+		[Fact]
+		public void StunMessageEncodesAndDecodes()
+		{
+			STUN_Message m = new STUN_Message();
+			m.Type = STUN_MessageType.BindingResponse;
+			m.MappedAddress = new IPEndPoint(IPAddress.Parse("192.0.2.7"), 40000);
+			m.ChangedAddress = new IPEndPoint(IPAddress.Parse("198.51.100.1"), 3479);
+			m.ChangeRequest = new STUN_t_ChangeRequest(false, true);
+			m.ErrorCode = new STUN_t_ErrorCode(420, "Unknown attribute");
+			byte[] bytes = m.ToByteData();
+			Assert.Equal(0, bytes.Length % 4);
+			Assert.Equal(bytes.Length - 20, (bytes[2] << 8) | bytes[3]);
+
+			STUN_Message back = new STUN_Message();
+			back.Parse(bytes);
+			Assert.Equal(STUN_MessageType.BindingResponse, back.Type);
+			Assert.Equal(m.TransactionID, back.TransactionID);
+			Assert.Equal(m.MappedAddress, back.MappedAddress);
+			Assert.Equal(m.ChangedAddress, back.ChangedAddress);
+			Assert.False(back.ChangeRequest.ChangeIP);
+			Assert.True(back.ChangeRequest.ChangePort);
+			Assert.Equal(420, back.ErrorCode.Code);
+			Assert.Equal("Unknown attribute", back.ErrorCode.ReasonText);
+
+			byte[] cut = new byte[bytes.Length - 4];
+			Array.Copy(bytes, cut, cut.Length);
+			Assert.Throws<ArgumentException>(() => new STUN_Message().Parse(cut));
+		}
+
+		/// <summary>
+		/// A STUN server on loopback answers every binding request with the address it came
+		/// from: Stun finds that address as the external one.
+		/// </summary>
+		[Fact]
+		public void StunFindsExternalAddress()
+		{
+			using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+			{
+				int port = ((IPEndPoint)server.Client.LocalEndPoint).Port;
+				Thread t = new Thread(() =>
+				{
+					try
+					{
+						while (true)
+						{
+							IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+							byte[] req = server.Receive(ref from);
+							STUN_Message q = new STUN_Message();
+							q.Parse(req);
+							STUN_Message a = new STUN_Message { Type = STUN_MessageType.BindingResponse, TransactionID = q.TransactionID, MappedAddress = from };
+							byte[] ans = a.ToByteData();
+							server.Send(ans, ans.Length, from);
+						}
+					}
+					catch (Exception) { }
+				});
+				t.IsBackground = true;
+				t.Start();
+				Assert.Equal(IPAddress.Loopback, new Stun().GetExternalIp("127.0.0.1", (ushort)port));
+			}
+		}
+
+		/// <summary>
+		/// The file-server manager, set up by its FileServer_ setting, connects to a file service on
+		/// loopback and asks it over the FSTCP protocol whether a file exists.
+		/// </summary>
+		[Fact]
+		public void FileServerManagerQueriesFileService()
+		{
+			ushort port = Loopback.FreePort();
+			FileServerTCPClient service = new FileServerTCPClient();
+			service.ListenerPort = port;
+			string asked = null;
+			service.OnIncomingMessage += param =>
+			{
+				CFileServerConnection conn = (CFileServerConnection)param[0];
+				byte[] q = (byte[])param[1];
+				int qid = BitConverter.ToInt32(q, 0);
+				int op = BitConverter.ToUInt16(q, 4);
+				int from = BitConverter.ToUInt16(q, 6);
+				Hashtable h = (Hashtable)ParserJSON.Parse(Encoding.UTF8.GetString(q, 20, from - 20));
+				Hashtable answer = new Hashtable();
+				if (op == (int)FileServerManager.EOperation.FileCheckExists)
+				{
+					asked = (string)h["path"];
+					answer["exists"] = asked == "rec/a.wav";
+				}
+				byte[] hb = Encoding.UTF8.GetBytes(ParserJSON.GetString(answer));
+				byte[] reply = new byte[20 + hb.Length];
+				BitConverter.GetBytes(qid).CopyTo(reply, 0);
+				BitConverter.GetBytes((ushort)op).CopyTo(reply, 4);
+				BitConverter.GetBytes((ushort)(20 + hb.Length)).CopyTo(reply, 6);
+				hb.CopyTo(reply, 20);
+				service.Send(conn, reply);
+			};
+			service.StartListener();
+
+			using (TestSettings.Use("FileServer_srvlibtest", "127.0.0.1:" + port))
+			{
+				FileServerManager fs = new FileServerManager("srvlibtest");
+				Assert.True(fs.IsConfigured);
+				fs.Start();
+				try
+				{
+					for (int i = 0; i < 100 && !fs.IsConnected; i++)
+						Thread.Sleep(100);
+					Assert.True(fs.IsConnected);
+					Assert.True(fs.Check_FileExists("rec/a.wav"));
+					Assert.Equal("rec/a.wav", asked);
+					Assert.False(fs.Check_FileExists("rec/b.wav"));
+				}
+				finally
+				{
+					fs.Stop();
+					service.StopListener();
+				}
+			}
+		}
+	}
+}

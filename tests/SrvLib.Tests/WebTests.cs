@@ -1,0 +1,98 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using lanvaria.Objects;
+using lanvaria.Tcp;
+using lanvaria.Tcp.WSEngine;
+using lanvaria.Tcp.WebSocket;
+using Xunit;
+using EHttpConnectionResult = Lanvaria.WebServerLibrary.Tcp.EHttpConnectionResult;
+
+namespace SrvLib.Tests
+{
+	public class WebTests
+	{
+		private static string Get(ushort port, string page, out HttpStatusCode code)
+		{
+			HttpWebRequest req = (HttpWebRequest)WebRequest.Create(string.Format("http://127.0.0.1:{0}{1}", port, page));
+			req.Proxy = null;
+			req.Timeout = 10000;
+			HttpWebResponse resp;
+			try { resp = (HttpWebResponse)req.GetResponse(); }
+			catch (WebException ex) when (ex.Response != null) { resp = (HttpWebResponse)ex.Response; }
+			using (resp)
+			using (StreamReader r = new StreamReader(resp.GetResponseStream(), Encoding.UTF8))
+			{
+				code = resp.StatusCode;
+				return r.ReadToEnd();
+			}
+		}
+
+		[Fact]
+		public void HttpServerAnswersRequest()
+		{
+			ushort port = Loopback.FreePort();
+			WebServerListener wsl = new WebServerListener();
+			HttpProtocol http = new HttpProtocol();
+			http.OnRequestMulti += p =>
+			{
+				p.outcontentbytes = Encoding.UTF8.GetBytes(string.Format("{0}:{1}", p.page, p.paramhash["name"]));
+				return TcpConnection.http_200OK;
+			};
+			http.LinkToWebServerListener(wsl);
+			wsl.Start(IPAddress.Loopback, port);
+			try
+			{
+				HttpStatusCode code = 0;
+				string body = Loopback.Retry(() => Get(port, "/hello?name=world", out code));
+				Assert.Equal(HttpStatusCode.OK, code);
+				Assert.Contains("hello", body);
+				Assert.EndsWith(":world", body);
+			}
+			finally
+			{
+				wsl.Stop();
+			}
+		}
+
+		[Fact]
+		public void WebSocketExchangesMessage()
+		{
+			ushort port = Loopback.FreePort();
+			WebSockProtocol server = new WebSockProtocol();
+			server.ListenerPort = port;
+			server.OnIncomingMessage += (obj, text, conn) =>
+			{
+				Hashtable h = (Hashtable)obj;
+				server.Send(new ArrayList { "echo", h["text"] }, conn);
+			};
+			server.StartListener();
+
+			WebSockProtocol client = new WebSockProtocol();
+			string reply = null;
+			ManualResetEvent got = new ManualResetEvent(false);
+			client.OnIncomingMessage += (obj, text, conn) => { reply = text; got.Set(); };
+			try
+			{
+				CWebSockConnection conn = Loopback.Retry(() =>
+				{
+					CHttpConnectionInfo hconn = new CHttpConnectionInfo { HostDomain = "127.0.0.1", HostPort = port, HostPage = "/", HostOrigin = "http://127.0.0.1" };
+					EHttpConnectionResult res = EHttpConnectionResult.Success;
+					return client.ConnectToServer(hconn, null, ref res) as CWebSockConnection;
+				});
+				Assert.NotNull(conn);
+				Assert.True(client.Send(new Hashtable { { "text", "привет" } }, conn));
+				Assert.True(got.WaitOne(10000));
+				Assert.Equal(new ArrayList { "echo", "привет" }, (ArrayList)ParserJSON.Parse(reply));
+				client.StopConnection(conn);
+			}
+			finally
+			{
+				server.StopListener();
+			}
+		}
+	}
+}
