@@ -440,6 +440,7 @@ namespace lanvaria.Tcp.WSEngine
 											{
 												return;
 											}
+											sendingerror = true; //ответ уже отправлен, запрос не обрабатываем
 										}
 										break;
 									}
@@ -451,6 +452,7 @@ namespace lanvaria.Tcp.WSEngine
 										{
 											return;
 										}
+										sendingerror = true; //ответ уже отправлен, запрос не обрабатываем
 
 										break;
 									}
