@@ -2,7 +2,8 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 
-using StrMeasure;
+using static lanvaria.UI.Classes.CStatic;
+using static lanvaria.UI.Classes.CStatic.StrMeasure;
 
 
 namespace lanvaria.UI

@@ -1,6 +1,7 @@
 using System;
 
-using StrMeasure;
+using static lanvaria.UI.Classes.CStatic;
+using static lanvaria.UI.Classes.CStatic.StrMeasure;
 namespace lanvaria.UI
 {
 	/// <summary>

@@ -7,6 +7,7 @@ namespace lanvaria.UI
 	using System.Drawing.Drawing2D;
 	using System.Windows.Forms;
 	using System.Threading;
+	using static lanvaria.UI.Classes.CStatic;
 
 	/// <summary>
 	/// Multi-line editor that draws its own text, selection, caret, scroll bars and search box. The

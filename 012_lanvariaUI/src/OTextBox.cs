@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using static lanvaria.UI.Classes.CStatic;
 
 namespace lanvaria.UI
 {
@@ -556,7 +557,7 @@ namespace lanvaria.UI
         /// </summary>
         [System.ComponentModel.DefaultValue(1)]
 		[System.ComponentModel.Category("Appearance")]
-		public int BorderWidth
+		public virtual int BorderWidth
 		{
 			get {return m_BorderWidth;}
 			set {m_BorderWidth = value; Invalidate();}
@@ -1542,9 +1543,27 @@ namespace lanvaria.UI
 			base.OnMouseMove (e);
 		}
 		
+		private bool m_MouseHover = false;
+
+		/// <summary>
+		/// True while the mouse is over the box; the box repaints when it changes.
+		/// </summary>
+		public bool IsMouseHover
+		{
+			get { return m_MouseHover; }
+		}
+
+		protected override void OnMouseEnter(EventArgs e)
+		{
+			m_MouseHover = true;
+			Invalidate();
+			base.OnMouseEnter(e);
+		}
+
 		protected override void OnMouseLeave(EventArgs e)
 		{
-			bool isChanged = false;
+			bool isChanged = m_MouseHover;
+			m_MouseHover = false;
 			if ( m_RightHover )
 			{
 				m_RightHover = false;

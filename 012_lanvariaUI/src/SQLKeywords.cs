@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
+using static lanvaria.UI.Classes.CStatic;
 
 namespace lanvaria.UI
 {

@@ -146,7 +146,7 @@ namespace lanvaria.Miniphone.UI
             // 
             // txtSerial
             // 
-            this.txtSerial.AutoResize = false;
+            this.txtSerial.AutoSize = false;
             this.txtSerial.BorderColorDark = System.Drawing.Color.FromArgb(((int)(((byte)(150)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))));
             this.txtSerial.BorderColorLight = System.Drawing.Color.FromArgb(((int)(((byte)(30)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))));
             this.txtSerial.BorderWidth = 0;

@@ -2,8 +2,6 @@ using System.Windows.Forms;
 
 using lanvaria;
 using galriTra.Activation.Controls;
-using lanvaria.ClientCommon;
-using lanvaria.ClientCore;
 
 namespace galriTra.Activation.Components
 {

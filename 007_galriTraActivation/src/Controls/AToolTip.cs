@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
 
-using galriTra.Activation.Properties;
 
 namespace galriTra.Activation.Controls
 {
@@ -11,12 +10,6 @@ namespace galriTra.Activation.Controls
     /// <param name="bytes"></param>
     /// <returns></returns>
     public delegate string CheckFileInvoker(byte[] bytes);
-
-    /// <summary>
-    /// Делегат проверки статуса ключа (где, не подключён, заблокирован или провалена диагностика)
-    /// </summary>
-    /// <returns></returns>
-    public delegate int CheckDongleInvoker();
 
     /// <summary>
     /// Делегат отрисовки изменения цвета контрола

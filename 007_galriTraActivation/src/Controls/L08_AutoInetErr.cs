@@ -154,7 +154,7 @@ namespace galriTra.Activation.Controls {
 				str2 += str;
 				lblInfo.Text = str2;
 			} else{
-				if (result.resGoogle != lanvaria.Tcp.EHttpConnectionResult.Success) {
+				if (result.resGoogle != Lanvaria.WebServerLibrary.Tcp.EHttpConnectionResult.Success) {
 					str = "Отсутствует доступ к интернету.\nПодробно: {0}.";
 					str = lanvaria.Objects.Lang.Get(m_LangPref + "reasoninet", str);
 					// Only one argument is passed, so a translated "reasoninet" containing {1} or

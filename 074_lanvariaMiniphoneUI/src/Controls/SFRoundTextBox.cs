@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using System.Drawing;
+using lanvaria.UI;
 using lanvaria.UI.Components;
 using lanvaria.UI.Classes;
 using lanvaria.Miniphone.UI.Classes;
@@ -17,7 +18,7 @@ namespace lanvaria.Miniphone.UI.Controls
         public SFRoundTextBox()
             : base()
         {
-            AutoResize = false;
+            AutoSize = false;
             Size = new System.Drawing.Size(192, 21);
             base.BorderWidth = 0;
 

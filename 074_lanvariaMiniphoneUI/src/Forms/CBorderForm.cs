@@ -245,16 +245,17 @@ namespace lanvaria.Miniphone.UI.Forms
             {
                 return;
             }
-            // Saved here because the close is cancelled below. ClosePlease reapplies it on the
-            // real close.
-            saveDialogResult = this.DialogResult;
-
-            // A repeat close request during the fade is swallowed.
+            // A repeat close request during the fade is swallowed, and keeps the result saved by
+            // the first one.
             if (closing)
             {
                 e.Cancel = true;
                 return;
             }
+
+            // Saved here because the close is cancelled below. ClosePlease reapplies it on the
+            // real close.
+            saveDialogResult = this.DialogResult;
 
             this.PrintScreen();
             closing = true;

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using lanvaria.UI.Classes.CStatic;
+using static lanvaria.UI.Classes.CStatic;
 
 #endregion Using Directives
 
