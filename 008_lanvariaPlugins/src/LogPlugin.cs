@@ -84,13 +84,13 @@ namespace lanvaria.Plugins
 
                 string thread = DateTime.Now.ToString("HH:mm:ss:fff");
 
-                m_Log.Write("{0} {1}   {2}", thread, number, Text);
+                m_Log.Write("{0} {1}   {2}", new object[] { thread, number, Text });
                 while (m_Queue.Count > 0)
                 {
                     string t = (string)m_Queue[0];
                     // Queued lines carry the time and thread of the flushing write, not of their
                     // own call.
-                    m_Log.Write("{0} {1}   {2}", thread, number, t);
+                    m_Log.Write("{0} {1}   {2}", new object[] { thread, number, t });
                     m_Queue.RemoveAt(0);
                 }
 

@@ -12,7 +12,6 @@ using System.Runtime.Remoting;
 using System.Security.Policy;
 using lanvaria.Objects;
 using lanvaria.Objects.Static;
-using lanvaria.Interface;
 using lanvaria.Classes;
 using lanvaria.Service;
 

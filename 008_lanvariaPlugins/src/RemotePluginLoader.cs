@@ -7,10 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 
-using lanvaria.BaseTypes;
-using lanvaria.BaseMessages;
-using lanvaria.BaseMessages.Helpers;
-using lanvaria.Serializer;
 
 namespace lanvaria.Plugins
 {

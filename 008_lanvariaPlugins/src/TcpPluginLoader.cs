@@ -74,7 +74,7 @@ namespace lanvaria.Plugins
                     catch(Exception ex)
                     {
                         trycount++;
-                        Static.ApiEvent.WaitForEventCtrl(ev, 50);
+                        lanvaria.Objects.Static.ApiEvent.WaitForEventCtrl(ev, 50);
                         if (trycount > 100) throw ex;
                     }
                 }

@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using lanvaria;
-using lanvaria.PluginsSystem;
 using lanvaria.Classes;
 using System.Reflection;
 using System.IO;
@@ -1158,7 +1157,7 @@ namespace WebClientPlugin
                             break;
 
                         case "20401": // loaded
-                            LogServer.CommonLog.Write("WebClientPlugin", "Module loaded");
+                            lanvaria.LogServer.CommonLog.Write("WebClientPlugin", "Module loaded");
                             break;
 
                         case "20402": // started
@@ -1167,7 +1166,7 @@ namespace WebClientPlugin
                             if (m_PluginStartedHandled)
                                 return "";
 
-                            LogServer.CommonLog.Write("WebClientPlugin", "Module started");
+                            lanvaria.LogServer.CommonLog.Write("WebClientPlugin", "Module started");
                             // The flag is set before the installer steps run. A failure in those
                             // steps therefore does not cause them to be retried on a later started
                             // notification.

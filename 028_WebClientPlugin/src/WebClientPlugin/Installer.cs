@@ -7,7 +7,6 @@ using System.IO;
 using System.Data;
 
 using lanvaria.Objects;
-using lanvaria.Forms;
 
 namespace WebClientPlugin
 {

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using lanvaria;
 using lanvaria.Objects;
-using lanvaria.Forms;
 
 namespace WebClientPlugin
 {

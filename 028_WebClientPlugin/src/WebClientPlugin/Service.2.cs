@@ -9,8 +9,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using lanvaria.Objects;
-using lanvaria.Business.OuterContent;
-using lanvaria.DataContracts.OuterContent;
 using Microsoft.Win32;
 using System.Security.AccessControl;
 using System.Security.Authentication;
@@ -247,8 +245,8 @@ namespace WebClientPlugin
                     {
 
                         //проверяем есть ли модуль в базе
-                        EDbModuleExistsResult dbExists = internal_CheckModuleExistsDB(act.moduleid);
-                        switch (dbExists)
+                        EDbModuleExistsResult dbExistsBefore = internal_CheckModuleExistsDB(act.moduleid);
+                        switch (dbExistsBefore)
                         {
                             case EDbModuleExistsResult.ErrorQuery:
                                 {

@@ -13,7 +13,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using lanvaria.Objects;
-using lanvaria.IDBaseMessanger;
 using WebClientPlugin.DynamicMethods;
 
 namespace WebClientPlugin
@@ -29,7 +28,7 @@ namespace WebClientPlugin
             
             string currentPath = Utils.IsNullString(data["path"], "").Replace("/", "\\");
 
-            OperationContext context = new OperationContext();
+            CServiceInstallModuleContext context = new CServiceInstallModuleContext();
             context.moduleid = Utils.IsNullString(data["moduleid"], "");
             if ((string.IsNullOrWhiteSpace(context.moduleid)) && (string.IsNullOrEmpty(currentPath)))
             {
@@ -177,23 +176,23 @@ namespace WebClientPlugin
                 CModuleData cModule = null;
                 try
                 {
-                    var service = new CServiceInternal();
-                    service.operationContext = context;
+                    var service = new ControlWebServiceContext();
+                    service.manifest = context;
 
                     if (!string.IsNullOrEmpty(currentPath))
                     {
                         string path1 = Path.Combine(tempDir, currentPath);
                         string path2 = Path.Combine(workDir, currentPath);
 
-                        if (IsPathInsideFolder(path1, tempDir) && File.Exists(path1))
+                        if (IsPathInsideFolder(tempDir, path1) && File.Exists(path1))
                         {
                             archiveFile = path1;
                         }
-                        if (IsPathInsideFolder(path2, tempDir) && File.Exists(path2))
+                        if (IsPathInsideFolder(tempDir, path2) && File.Exists(path2))
                         {
                             archiveFile = path2;
                         }
-                        if (IsPathInsideFolder(currentPath, tempDir) && File.Exists(currentPath))
+                        if (IsPathInsideFolder(tempDir, currentPath) && File.Exists(currentPath))
                         {
                             archiveFile = currentPath;
                         }
@@ -1359,7 +1358,7 @@ exec dbo.WO_UserRoles_AddRight
             return result;
         }
 
-        private static bool IsPathInsideFolder(string filePath, string baseDir)
+        private static bool IsFileInsideFolder(string filePath, string baseDir)
         {
             if (string.IsNullOrEmpty(filePath) || string.IsNullOrEmpty(baseDir))
             {

@@ -9,9 +9,7 @@ using VBSpace = Microsoft.VisualBasic;
 using Microsoft.Win32;
 using System.Data;
 using System.Linq;
-using lanvaria.Data;
 using lanvaria.Objects;
-using lanvaria.Security;
 namespace WebClientPlugin {
 	partial class Service {
 		public static Hashtable RemoveModule(Hashtable data)
@@ -140,7 +138,7 @@ namespace WebClientPlugin {
 				DataSet dbProcData = null;
 				string script = "";
 				if( !string.IsNullOrWhiteSpace(moduleDbData.dbname) ){
-					Hashtable dropRes = internal_DropModuleDB( modid, moduleDbData.dbuserlogin, moduleDbData.dbuserpass, moduleDbData.dbname,
+					bool dropRes = internal_DropModuleDB( modid, moduleDbData.dbuserlogin, moduleDbData.dbuserpass, moduleDbData.dbname,
 						dbnameOne, dbnameRT, dbnameSettings, true );
 				}
 				string webwwwpath = Path.Combine( wwwpath, moduleDbData.wwwrelativepath );

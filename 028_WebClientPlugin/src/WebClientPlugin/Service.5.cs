@@ -5,7 +5,6 @@ using System.Data;
 using System.Security.Cryptography;
 using lanvaria.Objects;
 using System.Windows.Forms;
-using lanvaria.Service.Data;
 
 namespace WebClientPlugin
 {

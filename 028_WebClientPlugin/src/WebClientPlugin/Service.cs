@@ -8,7 +8,6 @@ using lanvaria.Tcp;
 using lanvaria.LogServer;
 using System.Threading;
 using System.IO;
-using lanvaria.WebOperator;
 
 
 namespace WebClientPlugin

@@ -108,5 +108,79 @@ namespace lanvaria.Objects
 			foreach (string d in Directory.GetDirectories(source))
 				DirectoryCopy(d, Path.Combine(dest, Path.GetFileName(d)));
 		}
+
+		/// <summary>
+		/// Copies the folder into destdir, as a subfolder of its own name.
+		/// </summary>
+		public static void DirectoryCopyInto(string source, string destdir)
+		{
+			DirectoryCopy(source, Path.Combine(destdir, Path.GetFileName(source.TrimEnd('\\', '/'))));
+		}
+
+		/// <summary>
+		/// Writes the block at offset of the file (creating file and folder), and gives the file the
+		/// time dt; false when it can't be written.
+		/// </summary>
+		public static bool WriteFileBlockToPath(string path, DateTime dt, byte[] data, int offset)
+		{
+			try
+			{
+				string dir = Path.GetDirectoryName(path);
+				if (dir != "" && !Directory.Exists(dir)) Directory.CreateDirectory(dir);
+				using (FileStream fs = new FileStream(path, offset == 0 ? FileMode.Create : FileMode.OpenOrCreate, FileAccess.Write))
+				{
+					fs.Seek(offset, SeekOrigin.Begin);
+					if (data != null) fs.Write(data, 0, data.Length);
+				}
+				File.SetLastWriteTime(path, dt);
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Writes the file data to path (creating the folder) with the data's time.
+		/// </summary>
+		public static void PutFileToPath(string path, CFileData fd)
+		{
+			string dir = Path.GetDirectoryName(path);
+			if (dir != "" && !Directory.Exists(dir)) Directory.CreateDirectory(dir);
+			File.WriteAllBytes(path, fd.Bytes ?? new byte[0]);
+			File.SetLastWriteTime(path, fd.LastWrite);
+		}
+
+		/// <summary>
+		/// The file version of the file ("1.2.3.4"), or "" when it has none.
+		/// </summary>
+		public static string GetFileVersion(string path)
+		{
+			return System.Diagnostics.FileVersionInfo.GetVersionInfo(path).FileVersion ?? "";
+		}
+
+		/// <summary>
+		/// The file version of the file as {major, minor, build, private}.
+		/// </summary>
+		public static ushort[] GetFileVersionShorts(string path)
+		{
+			System.Diagnostics.FileVersionInfo vi = System.Diagnostics.FileVersionInfo.GetVersionInfo(path);
+			return new ushort[] { (ushort)vi.FileMajorPart, (ushort)vi.FileMinorPart, (ushort)vi.FileBuildPart, (ushort)vi.FilePrivatePart };
+		}
+		public static string ReadTextFileUTF8(string path)
+		{
+			return File.ReadAllText(path, System.Text.Encoding.UTF8);
+		}
+
+		public static void WriteTextFileUTF8(string path, string text)
+		{
+			File.WriteAllText(path, text, new System.Text.UTF8Encoding(true));
+		}
+
+		public static void WriteBinaryFile(string path, byte[] data)
+		{
+			File.WriteAllBytes(path, data);
+		}
 	}
 }

@@ -78,6 +78,14 @@ namespace lanvaria.Objects
 			return s ?? def;
 		}
 
+		/// <summary>
+		/// Registers this library's COM types (setting RegisterCOM of the client's updater).
+		/// </summary>
+		public static void RegisterComLib()
+		{
+			new System.Runtime.InteropServices.RegistrationServices().RegisterAssembly(typeof(Utils).Assembly, System.Runtime.InteropServices.AssemblyRegistrationFlags.SetCodeBase);
+		}
+
 		public static IntPtr GetWaitHandle(WaitHandle wh)
 		{
 			return CommonUtils.GetWaitHandle(wh);
@@ -148,6 +156,34 @@ namespace lanvaria.Objects
 			int end = charset.IndexOf(';');
 			if (end >= 0) charset = charset.Substring(0, end);
 			return DefineCharset(charset, def);
+		}
+		/// <summary>
+		/// The value when it is an int already (no parsing), else def.
+		/// </summary>
+		public static int IsNullIntStrict(object val, int def)
+		{
+			return val is int ? (int)val : def;
+		}
+
+		public static DateTime IsNullDateTime(object val, DateTime def)
+		{
+			if (val == null || val is DBNull) return def;
+			if (val is DateTime) return (DateTime)val;
+			DateTime res;
+			return DateTime.TryParse(val.ToString(), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out res) ? res : def;
+		}
+
+		/// <summary>
+		/// A random 12-character password of upper- and lower-case letters and digits.
+		/// </summary>
+		public static string GenerageStrongPassword()
+		{
+			const string chars = "ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnpqrstuvwxyz23456789";
+			byte[] rnd = new byte[12];
+			using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create()) rng.GetBytes(rnd);
+			StringBuilder sb = new StringBuilder();
+			foreach (byte b in rnd) sb.Append(chars[b % chars.Length]);
+			return sb.ToString();
 		}
 	}
 }
