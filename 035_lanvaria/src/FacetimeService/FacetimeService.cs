@@ -8,7 +8,6 @@ using System.Threading;
 using lanvaria.Classes;
 using lanvaria.LogServer;
 using lanvaria.Service;
-using lanvaria.ServerBase;
 using lanvaria.Tcp;
 using Application = System.Windows.Forms.Application;
 using Thread = System.Threading.Thread;

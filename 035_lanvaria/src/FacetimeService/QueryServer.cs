@@ -2,10 +2,8 @@
 
 using System;
 using System.Collections;
-using lanvaria.Data;
 using lanvaria.Service.FaceTime;
 using lanvaria.Tcp;
-using lanvaria.ServerBase;
 
 // ReSharper disable InconsistentNaming
 
