@@ -39,5 +39,35 @@ namespace lanvaria.Objects
         UserMessageViewed = 27, // 0x0000001B
         CustomWebsockEvent = 28, // 0x0000001C
         NumbersListModified = 29, // 0x0000001D
+        // 30 to 34 as the 028 copy numbers them; the codes after them are the ones the client's callers use.
+        Chat = 30,
+        ChatViewed = 31,
+        ReservedInTask = 32,
+        ManageCCManualMode = 33,
+        ExecProcessCustom = 34,
+        AdminTestLine = 35,
+        AdminTestLineAction = 36,
+        BreakCallback = 37,
+        CampaignPauseChanged = 38,
+        CampaignProgressChanged = 39,
+        CampaignStateChanged = 40,
+        ComponentCenter = 41,
+        ExitCallback = 42,
+        ExternalChatMessage = 43,
+        FaceTimeUserOut = 44,
+        FaceTime_Inv = 45,
+        FileReceived = 46,
+        FileSendResult = 47,
+        GetClientLog = 48,
+        GoOn = 49,
+        InternalChatMessage = 50,
+        LinkInfoChanged = 51,
+        QualityControlMessage = 52,
+        ServerError = 53,
+        SrvQueueChanged = 54,
+        SrvQueueDelete = 55,
+        SrvQueueNew = 56,
+        SrvQueueReorder = 57,
+        StatisticResult = 58,
     }
 }

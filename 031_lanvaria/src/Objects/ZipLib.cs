@@ -140,7 +140,7 @@ namespace lanvaria.Objects
                 {
                     if (zipEntry.IsDirectory)
                     {
-                        string fdir1 = ExtractDir + @"\" + zipEntry.Name;
+                        string fdir1 = Path.Combine(ExtractDir, zipEntry.Name);
                         // Directory entries are validated before being created, so no folder
                         // appears outside ExtractDir.
                         CheckEntryInsideDirectory(fdir1, ExtractDir, zipEntry.Name);
@@ -150,7 +150,7 @@ namespace lanvaria.Objects
                     }
                     else
                     {
-                        string fpath = ExtractDir + @"\" + zipEntry.Name;
+                        string fpath = Path.Combine(ExtractDir, zipEntry.Name);
                         fpath = CheckUpdateFilepath(fpath);
                         // Validation runs on the sanitised path because that is the path actually
                         // written.
@@ -228,7 +228,7 @@ namespace lanvaria.Objects
                 {
                     if (!zipEntry.IsDirectory)
                     {
-                        string fdir = ExtractDir + @"\" + zipEntry.Name;
+                        string fdir = Path.Combine(ExtractDir, zipEntry.Name);
                         bool matched = false;
                         string filename = Path.GetFileName(fdir);
                         // Segments come from the full target path, so a mask matching a folder
