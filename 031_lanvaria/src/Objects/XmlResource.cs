@@ -44,7 +44,7 @@ namespace lanvaria.Objects
 				Hash = new Hashtable(100);
 				if(m_FileName=="")
 				{
-					m_FileName=LanvariaApp.StartupDirectory+@"\lanvaria.res.xml";
+					m_FileName=System.IO.Path.Combine(LanvariaApp.StartupDirectory, "lanvaria.res.xml");
 				}
 				LoadHash(m_FileName);
 
