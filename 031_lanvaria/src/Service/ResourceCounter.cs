@@ -513,8 +513,10 @@ namespace lanvaria.Service
                                 }
                                 // ResetAbort keeps this pooled thread alive after an aborted job
                                 // so it can be reused. Without it the abort would rethrow at the
-                                // end of the catch and end the worker.
-                                System.Threading.Thread.ResetAbort();
+                                // end of the catch and end the worker. When the runtime aborts it
+                                // at shutdown (Mono aborts background threads and waits for them),
+                                // the abort is let through.
+                                if (!Environment.HasShutdownStarted) System.Threading.Thread.ResetAbort();
                                 aborted = true;
                                 // An aborted job may have left the registered reader/writer lock
                                 // held on this thread. It is released here so other threads are

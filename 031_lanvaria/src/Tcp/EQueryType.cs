@@ -51,9 +51,11 @@ namespace lanvaria.Tcp
 		X3 = 10,
 		X4 = 11,
 		X5 = 12,
-		MSG_QUERY = 13,
-		RemoteMethodExec = 14,
-		Binary = 15,
+		// Names other parts give a plain query (the default of CRemoteExecParam, Yealink's and the
+		// HAL's calls): the receiver queues them as None.
+		MSG_QUERY = None,
+		RemoteMethodExec = None,
+		Binary = None,
 	}
 
 	/// <summary>
