@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 using lanvaria.LogServer;
-using lanvaria.BaseLib;
 using lanvaria.Classes;
 using System.Text;
 
@@ -466,7 +465,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", exc.ToString());
                 if (_hal_trace_enties)
                 {
                     CommonLog.Write(LogCategory.HAL, "<---e---- Exception");
@@ -495,7 +494,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", exc.ToString());
                 if (_hal_trace_enties == true)
                 {
                     CommonLog.Write(LogCategory.HAL, "<---e---- Exception");
@@ -524,7 +523,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", exc.ToString());
                 if (_hal_trace_enties == true)
                 {
                     CommonLog.Write(LogCategory.HAL, "<---e---- Exception");
@@ -558,7 +557,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", exc.ToString());
                 if (_hal_trace_enties == true)
                 {
                     CommonLog.Write(LogCategory.HAL, "<---e---- Exception");
@@ -590,7 +589,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", exc.ToString());
                 if (_hal_trace_enties == true)
                 {
                     CommonLog.Write(LogCategory.HAL, "<---e---- Exception");
@@ -619,7 +618,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", exc.ToString());
                 if (_hal_trace_enties == true)
                 {
                     CommonLog.Write(LogCategory.HAL, "<---e---- Exception");
@@ -642,7 +641,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", exc.ToString());
                 if (_hal_trace_enties == true)
                 {
                     CommonLog.Write(LogCategory.HAL, "<---e---- Exception");
@@ -665,7 +664,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", exc.ToString());
                 if (_hal_trace_enties == true)
                 {
                     CommonLog.Write(LogCategory.HAL, "<---e---- Exception");
@@ -695,7 +694,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", exc.ToString());
                 if (_hal_trace_enties == true)
                 {
                     CommonLog.Write(LogCategory.HAL, "<---e---- Exception");
@@ -725,7 +724,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", exc.ToString());
                 if (_hal_trace_enties == true)
                 {
                     CommonLog.Write(LogCategory.HAL, "<---e---- Exception");
@@ -987,7 +986,7 @@ namespace lanvaria.HAL
             }
             catch (Exception ex)
             {
-                Log.Write(ELogType.Error, "HALService.dll", "SetRingFile() failed.", ex.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", "SetRingFile() failed.", ex.ToString());
             }
 
             if (_hal_trace_enties == true)
@@ -1012,7 +1011,7 @@ namespace lanvaria.HAL
             }
             catch (Exception ex)
             {
-                Log.Write(ELogType.Error, "HALService.dll", "RingTestStart() failed.", ex.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", "RingTestStart() failed.", ex.ToString());
             }
 
             if (_hal_trace_enties == true)
@@ -1037,7 +1036,7 @@ namespace lanvaria.HAL
             }
             catch (Exception ex)
             {
-                Log.Write(ELogType.Error, "HALService.dll", "RingTestStop() failed.", ex.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", "RingTestStop() failed.", ex.ToString());
             }
 
             if (_hal_trace_enties == true)
@@ -1101,7 +1100,7 @@ namespace lanvaria.HAL
             }
             catch (Exception ex)
             {
-                Log.Write(ELogType.Error, "HALService.dll", "SelectDevice() failed.", ex.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", "SelectDevice() failed.", ex.ToString());
             }
 
             if (_hal_trace_enties == true)

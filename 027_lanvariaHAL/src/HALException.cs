@@ -59,6 +59,14 @@ namespace lanvaria.HAL
 		}
 		#endregion
 
+		public HALException( System.UIntPtr host, uint channelIndex, Result code )
+			: base( string.Format( "HAL error {0} (point {1}, channel {2})", code, host, channelIndex ) )
+		{
+			this.m_Code = code;
+			this.m_Host = host;
+			this.m_ChannelIndex = channelIndex;
+		}
+
 		#region Сериализация
 		/// <summary>
 		/// Загрузка объекта из потока

@@ -1037,7 +1037,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService", "StopService()", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService", "StopService()", exc.ToString());
             }
         }
 
@@ -1531,13 +1531,13 @@ namespace lanvaria.HAL
             rslt = HAL_StartService(ref m_StartParams);
 
             string ver = string.Format("version {0}.{1}", HAL_VERSION_MAJOR, HAL_VERSION_MINOR);
-            Log.Write(ELogType.Info, "HALService", ver);
+            Log.Write(ELogType.Information, "HALService", ver);
 
             // When the service already exists the method returns before srvMagic is applied. The
             // previously set m_ServerMagic, zero by default, stays in effect.
             if (rslt == Result.AlreadyExist)
             {
-                Log.Write(ELogType.Warn, "HALService", "Service Already started.");
+                Log.Write(ELogType.HWError, "HALService", "Service Already started.");
                 return;
             }
 
@@ -1557,7 +1557,7 @@ namespace lanvaria.HAL
             }
             if (rslt != Result.Success)
             {
-                Log.Write(ELogType.Warn, "HALService", "Service started with code " + rslt);
+                Log.Write(ELogType.HWError, "HALService", "Service started with code " + rslt);
             }
         }
 
@@ -2285,7 +2285,7 @@ namespace lanvaria.HAL
 
                 if (!CheckProcess())
                 {
-                    var sAppPath = Application.StartupPath + "\\lanvaria.HALMixerApp.exe";
+                    var sAppPath = Path.Combine(Application.StartupPath, "lanvaria.HALMixerApp.exe");
                     if (File.Exists(sAppPath))
                     {
                         var exeAppConfig = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
@@ -2595,10 +2595,10 @@ namespace lanvaria.HAL
                     // how many characters to read. For example, a 42-character request is sent as
                     // "00000042" followed by the text.
                     start.ConsoleInput = arg.Length.ToString("00000000") + arg;
-                    start.ConsoleIO = CStartProcessInfo.EConsoleIO.StdIn_StdOut;
+                    start.ConsoleIO = CStartProcessInfo.EConsoleIO.InputOutput;
                     start.FilePath = execExePath;
                     start.IsRelativePath = false;
-                    start.Mode = CStartProcessInfo.EMode.Normal;
+                    start.Mode = CStartProcessInfo.EMode.NormalWindow;
                     start.ProcessPriority = ProcessPriorityClass.Idle;
                     start.WaitExec = true;
 
@@ -3092,7 +3092,7 @@ namespace lanvaria.HAL
                         sr.Close();
                         // The intermediate file is deleted as soon as it has been read, before it
                         // is parsed, so a parse error leaves nothing behind to read again.
-                        FileOperator.DeleteFile(file);
+                        File.Delete(file);
                         int length = stream.Length;
 
                         // Rounds the character count up to whole bytes. For example, 20 characters
@@ -3164,7 +3164,7 @@ namespace lanvaria.HAL
                     // truncated map.
                     if (!written)
                     {
-                        FileOperator.DeleteFile(target);
+                        File.Delete(target);
                     }
                 }
             }
@@ -3233,7 +3233,7 @@ namespace lanvaria.HAL
                         var sr = new StreamReader(file, Encoding.UTF8, true);
                         var stream = sr.ReadToEnd();
                         sr.Close();
-                        FileOperator.DeleteFile(file);
+                        File.Delete(file);
                         int length = stream.Length;
 
                         int bytecount = (length - 1) / 8 + 1;
@@ -3282,7 +3282,7 @@ namespace lanvaria.HAL
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService", "StopCTI()", exc.ToString());
+                Log.Write(ELogType.Exception, "HALService", "StopCTI()", exc.ToString());
             }
         }
 
@@ -3301,7 +3301,7 @@ namespace lanvaria.HAL
             }
             if (rslt != Result.Success)
             {
-                Log.Write(ELogType.Warn, "HALService", "CTI Servers restarted with code " + rslt);
+                Log.Write(ELogType.HWError, "HALService", "CTI Servers restarted with code " + rslt);
             }
         }
 
@@ -3379,7 +3379,7 @@ namespace lanvaria.HAL
 
             if (rslt >= Result.ErrorBase)
             {
-                Log.Write(ELogType.Warn, "HALService", "Error on update registrar.");
+                Log.Write(ELogType.HWError, "HALService", "Error on update registrar.");
             }
         }
 
@@ -4089,7 +4089,7 @@ namespace lanvaria.HAL
                     }
                     // ReSharper restore AssignNullToNotNullAttribute
                 }
-                else if (halEvent >= ChannelEvent.FaxFinished && halEvent <= ChannelEvent.FaxError)
+                else if (halEvent >= ChannelEvent.FaxRecvDone && halEvent <= ChannelEvent.FaxSendError)
                 {
                     if (m_FaxAction != null)
                     {
@@ -4123,12 +4123,12 @@ namespace lanvaria.HAL
                     {
                         msg = msg + " with param '" + Marshal.PtrToStringUni(wzParam) + '\'';
                     }
-                    Log.Write(ELogType.Warn, "HALService.dll", msg);
+                    Log.Write(ELogType.HWError, "HALService.dll", msg);
                 }
             }
             catch (Exception exc)
             {
-                Log.Write(ELogType.Error, "HALService.dll", "OnEvent handler failed with exception " + exc.ToString());
+                Log.Write(ELogType.Exception, "HALService.dll", "OnEvent handler failed with exception " + exc.ToString());
             }
         }
 

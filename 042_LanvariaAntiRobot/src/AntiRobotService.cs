@@ -570,10 +570,10 @@ namespace Lanvaria.AntiRobot
             {
                 logFlags = new[]
                 {
-                    MediaEngine.MediaEngineService.ELogFlags.Info,
-                    MediaEngine.MediaEngineService.ELogFlags.Warning,
-                    MediaEngine.MediaEngineService.ELogFlags.Error,
-                    MediaEngine.MediaEngineService.ELogFlags.Debug
+                    MediaEngine.MediaEngineService.ELogFlags.Enabled,
+                    MediaEngine.MediaEngineService.ELogFlags.CommonEnabled,
+                    MediaEngine.MediaEngineService.ELogFlags.NetEnabled,
+                    MediaEngine.MediaEngineService.ELogFlags.MediaEnabled
                 };
             }
 

@@ -45,7 +45,7 @@ namespace lanvaria.FileService
             catch { }
 
             m_HandlerThreads = new Service.ThreadedQueue[m_HandlerThreadCount + 2];
-            Objects.MethodInvokerObject obj1 = new lanvaria.Objects.MethodInvokerObject(OnHandlerThreadFunc);
+            MethodInvokerObject obj1 = new MethodInvokerObject(OnHandlerThreadFunc);
             for (int i = 0; i < m_HandlerThreadCount + 2; i++)
             {
                 m_HandlerThreads[i] = new Service.ThreadedQueue(obj1);
@@ -85,7 +85,7 @@ namespace lanvaria.FileService
             }
             DB_LoadPaths();
 
-            Objects.MethodInvokerSimple tickInvoker = new lanvaria.Objects.MethodInvokerSimple(Timer_Tick);
+            MethodInvokerSimple tickInvoker = new MethodInvokerSimple(Timer_Tick);
             lanvaria.Service.GlobalTimer.StartTimer(m_ClearTimerObj, 10000, tickInvoker, false);
 
             Objects.ParserJSON.UseIndents = false;
@@ -304,7 +304,7 @@ namespace lanvaria.FileService
 
         static string GetMD5(string val)
         {
-            return Objects.Crypt.GetMD5_ANSI(val);
+            return Lanvaria.Common.Crypto.MD5Calculator.GetMD5_ANSI(val);
         }
 
         static QueryData ParseContent(byte[] content)
@@ -1340,7 +1340,8 @@ namespace lanvaria.FileService
                 SendError(query, "Directory not found");                
                 return;
             }
-            bool result = Objects.FileOperator.DirectoryDelete(path);
+            Objects.FileOperator.DirectoryDelete(path);
+            bool result = !System.IO.Directory.Exists(path);
             CheckDeleteDirectoryOfMovedFile(path);
             
             Hashtable headerhash = new Hashtable();
@@ -1642,8 +1643,8 @@ namespace lanvaria.FileService
                 string hash = GetMD5(path.ToLower());
                 CloseHandle(hash);
             }
-            HAL.HALMixMode mixmode = HAL.HALMixMode.MixModeDefault;
-            HAL.HALMixCodec mixcodec = HAL.HALMixCodec.CODEC_PCM_22Khz16_Mono;
+            HAL.HALMixMode mixmode = HAL.HALMixMode.MIX_RTP_ASHEAR;
+            HAL.HALMixCodec mixcodec = HAL.HALMixCodec.MIX_CODEC_PCM;
             mixmode = (HAL.HALMixMode)GetFromHash(query, "mixmode", (int)mixmode);
             mixcodec = (HAL.HALMixCodec)GetFromHash(query, "mixcodec", (int)mixcodec);
             

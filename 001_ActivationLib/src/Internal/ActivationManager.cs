@@ -1,5 +1,7 @@
 using System;
 using Microsoft.Win32;
+using ActivationLib.Tcp;
+using EHttpConnectionResult = Lanvaria.WebServerLibrary.Tcp.EHttpConnectionResult;
 
 namespace ActivationLib.Internal
 {
@@ -38,9 +40,9 @@ namespace ActivationLib.Internal
 		private int m_ActivateTime_ProductType;
 		//------------------------------------------------------------------
 		// Previous license object
-		private ActivationLib.Objects.LXmlFile m_lfile2;
+		private lanvaria.Objects.LXmlFile m_lfile2;
 		// Common current object
-		private ActivationLib.Objects.LXmlFile m_lfile;
+		private lanvaria.Objects.LXmlFile m_lfile;
 		//------------------------------------------------------------------
 		//------------------------------------------------------------------
 		private volatile uint m_tickNextConfirmAttempt;
@@ -62,12 +64,12 @@ namespace ActivationLib.Internal
 			string pathtoconfig=System.Reflection.Assembly.GetExecutingAssembly().Location+".config";
 			if(System.IO.File.Exists(pathtoconfig))
 			{
-				ActivationLib.Classes.AppConfiguration.Init(pathtoconfig);
+				lanvaria.Classes.AppConfiguration.Init(pathtoconfig);
 			}
-			bool bwrlog=ActivationLib.Objects.Utils.IsNullBool(ActivationLib.Classes.AppConfiguration.AppSettings["WriteLogs"],false);
-			ActivationLib.LogServer.Log.Silent=!bwrlog;
-			ActivationLib.LogServer.TcpLog.Silent=!bwrlog;
-			ActivationLib.LogServer.ServiceLog.Silent=!bwrlog;
+			bool bwrlog=lanvaria.Objects.Utils.IsNullBool(lanvaria.Classes.AppConfiguration.AppSettings["WriteLogs"],false);
+			lanvaria.LogServer.Log.Silent=!bwrlog;
+			lanvaria.LogServer.TcpLog.Silent=!bwrlog;
+			lanvaria.LogServer.ServiceLog.Silent=!bwrlog;
 			DB=new DBProvider();
 		}
 		//------------------------------------------------------------------
@@ -88,7 +90,7 @@ namespace ActivationLib.Internal
 			}
 			catch(Exception e)
 			{
-				ActivationLib.LogServer.Log.Write("Registry",e.ToString());
+				lanvaria.LogServer.Log.Write("Registry",e.ToString());
 				if(regkey!=null)
 					regkey.Close();
 			}
@@ -109,7 +111,7 @@ namespace ActivationLib.Internal
 			}
 			catch(Exception e)
 			{
-				ActivationLib.LogServer.Log.Write("Registry",e.ToString());
+				lanvaria.LogServer.Log.Write("Registry",e.ToString());
 				if(regkey!=null)
 					regkey.Close();
 			}
@@ -130,7 +132,7 @@ namespace ActivationLib.Internal
 			}
 			catch(Exception e)
 			{
-				ActivationLib.LogServer.Log.Write("Registry",e.ToString());
+				lanvaria.LogServer.Log.Write("Registry",e.ToString());
 				if(regkey!=null)
 					regkey.Close();
 			}
@@ -151,7 +153,7 @@ namespace ActivationLib.Internal
 			}
 			catch(Exception e)
 			{
-				ActivationLib.LogServer.Log.Write("Registry",e.ToString());
+				lanvaria.LogServer.Log.Write("Registry",e.ToString());
 				if(regkey!=null)
 					regkey.Close();
 			}
@@ -171,13 +173,13 @@ namespace ActivationLib.Internal
 			}
 			catch(Exception e)
 			{
-				ActivationLib.LogServer.Log.Write("Registry",e.ToString());
+				lanvaria.LogServer.Log.Write("Registry",e.ToString());
 				if(regkey!=null)
 					regkey.Close();
 			}
 		}
 		//------------------------------------------------------------------
-		private void System_GetIEProxySettings(ref ActivationLib.Tcp.CHttpConnectionInfo conn)
+		private void System_GetIEProxySettings(ref lanvaria.Tcp.CHttpConnectionInfo conn)
 		{
 			string regpath="Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings";
 				object returnsetting=Registry_GetObjectUser(regpath,"ProxyEnable",0);
@@ -199,16 +201,16 @@ namespace ActivationLib.Internal
 			{
 				if(bProxyUseAuth)
 				{
-					conn.ProxyMode=ActivationLib.Tcp.CHttpConnectionInfo.EProxyMode.UseHttpBaseAuth;
+					conn.ProxyMode=lanvaria.Tcp.CHttpConnectionInfo.EProxyMode.UseHttpBaseAuth;
 				}
 				else
 				{
-					conn.ProxyMode=ActivationLib.Tcp.CHttpConnectionInfo.EProxyMode.UseHttp;
+					conn.ProxyMode=lanvaria.Tcp.CHttpConnectionInfo.EProxyMode.UseHttp;
 				}
 			}
 			else
 			{
-				conn.ProxyMode=ActivationLib.Tcp.CHttpConnectionInfo.EProxyMode.None;
+				conn.ProxyMode=lanvaria.Tcp.CHttpConnectionInfo.EProxyMode.None;
 			}
 			conn.ProxyDomain=strProxyDomain;
 			conn.ProxyPort=proxyPort;
@@ -216,32 +218,32 @@ namespace ActivationLib.Internal
 			conn.ProxyPass=strProxyPassword;
 		}
 		//------------------------------------------------------------------
-		private void System_GetDefaultProxySettings(ref ActivationLib.Tcp.CHttpConnectionInfo conn)
+		private void System_GetDefaultProxySettings(ref lanvaria.Tcp.CHttpConnectionInfo conn)
 		{
-			if(ActivationLib.Objects.Utils.IsNullBool(ActivationLib.Classes.AppConfiguration.AppSettings["UseProxy"],false))
+			if(lanvaria.Objects.Utils.IsNullBool(lanvaria.Classes.AppConfiguration.AppSettings["UseProxy"],false))
 			{
-				if(ActivationLib.Objects.Utils.IsNullBool(ActivationLib.Classes.AppConfiguration.AppSettings["ProxyAuth"],false))
+				if(lanvaria.Objects.Utils.IsNullBool(lanvaria.Classes.AppConfiguration.AppSettings["ProxyAuth"],false))
 				{
-					conn.ProxyMode=ActivationLib.Tcp.CHttpConnectionInfo.EProxyMode.UseHttpBaseAuth;
+					conn.ProxyMode=lanvaria.Tcp.CHttpConnectionInfo.EProxyMode.UseHttpBaseAuth;
 				}
 				else
 				{
-					conn.ProxyMode=ActivationLib.Tcp.CHttpConnectionInfo.EProxyMode.UseHttp;
+					conn.ProxyMode=lanvaria.Tcp.CHttpConnectionInfo.EProxyMode.UseHttp;
 				}
 			}
 			else
 			{
-				conn.ProxyMode=ActivationLib.Tcp.CHttpConnectionInfo.EProxyMode.None;
+				conn.ProxyMode=lanvaria.Tcp.CHttpConnectionInfo.EProxyMode.None;
 			}
-			conn.ProxyDomain=ActivationLib.Objects.Utils.IsNullString(ActivationLib.Classes.AppConfiguration.AppSettings["ProxyServerAddress"],"");
-			conn.ProxyPort=(ushort)ActivationLib.Objects.Utils.IsNullInt(ActivationLib.Classes.AppConfiguration.AppSettings["ProxyServerPort"],80);
-			conn.ProxyLogin=ActivationLib.Objects.Utils.IsNullString(ActivationLib.Classes.AppConfiguration.AppSettings["ProxyServerLogin"],"");
-			conn.ProxyPass=ActivationLib.Objects.Utils.IsNullString(ActivationLib.Classes.AppConfiguration.AppSettings["ProxyServerPassword"],"");
+			conn.ProxyDomain=lanvaria.Objects.Utils.IsNullString(lanvaria.Classes.AppConfiguration.AppSettings["ProxyServerAddress"],"");
+			conn.ProxyPort=(ushort)lanvaria.Objects.Utils.IsNullInt(lanvaria.Classes.AppConfiguration.AppSettings["ProxyServerPort"],80);
+			conn.ProxyLogin=lanvaria.Objects.Utils.IsNullString(lanvaria.Classes.AppConfiguration.AppSettings["ProxyServerLogin"],"");
+			conn.ProxyPass=lanvaria.Objects.Utils.IsNullString(lanvaria.Classes.AppConfiguration.AppSettings["ProxyServerPassword"],"");
 		}
 		//------------------------------------------------------------------
-		private void System_GetDirectProxySettings(ref ActivationLib.Tcp.CHttpConnectionInfo conn)
+		private void System_GetDirectProxySettings(ref lanvaria.Tcp.CHttpConnectionInfo conn)
 		{
-			conn.ProxyMode=ActivationLib.Tcp.CHttpConnectionInfo.EProxyMode.None;
+			conn.ProxyMode=lanvaria.Tcp.CHttpConnectionInfo.EProxyMode.None;
 			conn.ProxyDomain="";
 			conn.ProxyPort=0;
 			conn.ProxyLogin="";
@@ -252,7 +254,7 @@ namespace ActivationLib.Internal
 		//------------------------------------------------------------------
 		private static string System_GetLicFilePath()
 		{
-			return ActivationLib.Objects.KMStatic.GetLicFilePath();
+			return lanvaria.Service.KMLicense.KMStatic.GetLicFilePath();
 		}
 		//------------------------------------------------------------------
 		private int System_CheckLicFile()
@@ -268,7 +270,7 @@ namespace ActivationLib.Internal
 			return 0;
 		}
 		//------------------------------------------------------------------
-		private ActivationLib.Objects.LXmlFile k_GetLicenseFull()
+		private lanvaria.Objects.LXmlFile k_GetLicenseFull()
 		{
 			return m_lfile;
 		}
@@ -292,23 +294,23 @@ namespace ActivationLib.Internal
 				if(hwmode==1)
 				{
 					int hwbase=11;
-					string hwcode=ActivationLib.Objects.Crypt.GetMD5_ASCII(string.Format("Dongle_{0}",dongle));
+					string hwcode=lanvaria.Objects.Crypt.GetMD5_ASCII(string.Format("Dongle_{0}",dongle));
 					return AC.GenerateRegCode((ActivationLib.Objects.ActivationCode.ERegMode)producttype,hwcode,productcode,hwbase,true);
 				}
 				else if(hwmode==2)
 				{
 					int hwbase=0;
 					string hwcode="";
-					string logsystemhardware=ActivationLib.Classes.AppConfiguration.AppSettings["LogSystemHardware"];
+					string logsystemhardware=lanvaria.Classes.AppConfiguration.AppSettings["LogSystemHardware"];
 					if(logsystemhardware=="2")
-						hwcode=ActivationLib.Objects.WMI.GetHWCodeFull(ref hwbase);
+						hwcode=lanvaria.Objects.WMI.GetHWCodeFull(ref hwbase);
 					else if(logsystemhardware=="1")
-						hwcode=ActivationLib.Objects.WMI.GetHWCodeLog(ref hwbase);
+						hwcode=lanvaria.Objects.WMI.GetHWCodeLog(ref hwbase);
 					else
-						hwcode=ActivationLib.Objects.WMI.GetHWCodeSimple(ref hwbase);
-				    if((operationmode==2)&&ActivationLib.Objects.Utils.IsNullBool(ActivationLib.Classes.AppConfiguration.AppSettings["UseCurrentHWForConfirms"],true))
+						hwcode=lanvaria.Objects.WMI.GetHWCodeSimple(ref hwbase);
+				    if((operationmode==2)&&lanvaria.Objects.Utils.IsNullBool(lanvaria.Classes.AppConfiguration.AppSettings["UseCurrentHWForConfirms"],true))
 				    {
-					    ActivationLib.Objects.LXmlFile lf=k_GetLicenseFull();
+					    lanvaria.Objects.LXmlFile lf=k_GetLicenseFull();
 					    if((lf!=null)&&lf.UseCurrentHWForConfirms)
 					    {
 						    hwcode=lf.CurrentHW;
@@ -316,7 +318,7 @@ namespace ActivationLib.Internal
 						    if(currenthwbase!=0)
 							    hwbase=currenthwbase;
 						    if((logsystemhardware=="2")||(logsystemhardware=="1"))
-							    ActivationLib.LogServer.CommonLog.Write("HW","Used current hwcode");
+							    lanvaria.LogServer.CommonLog.Write("HW","Used current hwcode");
 					    }
 				    }
 					return AC.GenerateRegCode((ActivationLib.Objects.ActivationCode.ERegMode)producttype,
@@ -329,7 +331,7 @@ namespace ActivationLib.Internal
 			}
 			catch(Exception e)
 			{
-				ActivationLib.LogServer.Log.Write(e.ToString());
+				lanvaria.LogServer.Log.Write(e.ToString());
 				return "";
 			}
 		}
@@ -340,13 +342,13 @@ namespace ActivationLib.Internal
 			{
 				if(hwmode==1)
 				{
-					string hwcode=ActivationLib.Objects.Crypt.GetMD5_ASCII(string.Format("Dongle_{0}",dongle));
+					string hwcode=lanvaria.Objects.Crypt.GetMD5_ASCII(string.Format("Dongle_{0}",dongle));
 					return hwcode.Substring(0,24);
 				}
 				else if(hwmode==2)
 				{
 					int hwbase=0;
-					string hwcode=ActivationLib.Objects.WMI.GetHWCodeSimple(ref hwbase);
+					string hwcode=lanvaria.Objects.WMI.GetHWCodeSimple(ref hwbase);
 					if(hwcode.Length>=24)
 						return hwcode.Substring(0,24);
 				}
@@ -357,13 +359,13 @@ namespace ActivationLib.Internal
 			}
 			catch(Exception e)
 			{
-				ActivationLib.LogServer.Log.Write(e.ToString());
+				lanvaria.LogServer.Log.Write(e.ToString());
 				return "";
 			}
 			return "";
 		}
 		//------------------------------------------------------------------
-		private bool System_OpenLicFile(ActivationLib.Objects.CFileData fd,ref string result)
+		private bool System_OpenLicFile(lanvaria.Objects.CFileData fd,ref string result)
 		{
 			System.Collections.Hashtable codehash=new System.Collections.Hashtable();
 			codehash["hwmode"]=m_ActivateTime_HWMode;
@@ -371,7 +373,7 @@ namespace ActivationLib.Internal
 			return internal_OpenLicFile(fd,codehash,ref result);
 		}
 		//------------------------------------------------------------------
-		private bool internal_OpenLicFile(ActivationLib.Objects.CFileData fd,System.Collections.Hashtable codehash,ref string result)
+		private bool internal_OpenLicFile(lanvaria.Objects.CFileData fd,System.Collections.Hashtable codehash,ref string result)
 		{
 			try
 			{
@@ -380,22 +382,22 @@ namespace ActivationLib.Internal
 				string hwcode="";
 				if(hwmode==1)
 				{
-					string hwbase=ActivationLib.Objects.Crypt.GetMD5_ASCII(string.Format("Dongle_{0}",dongleid));
+					string hwbase=lanvaria.Objects.Crypt.GetMD5_ASCII(string.Format("Dongle_{0}",dongleid));
 					hwcode=hwbase.Substring(0,24);
 				}
 				else if(hwmode==2)
 				{
 					int hwbase=0;
-					string d=ActivationLib.Objects.WMI.GetHWCodeSimple(ref hwbase);
+					string d=lanvaria.Objects.WMI.GetHWCodeSimple(ref hwbase);
 					hwcode=d.Substring(0,24);
 				}
 				else
 				{
 					return false;
 				}
-				string hwcode_hash=ActivationLib.Objects.Crypt.GetMD5_ASCII(hwcode);
-				ActivationLib.Objects.LXmlFile lfile=new ActivationLib.Objects.LXmlFile();
-				if(lfile.CheckData(fd.Bytes,hwcode_hash,hwcode,ref result))
+				string hwcode_hash=lanvaria.Objects.Crypt.GetMD5_ASCII(hwcode);
+				lanvaria.Objects.LXmlFile lfile=new lanvaria.Objects.LXmlFile();
+				if(lfile.CheckData(fd.Bytes,hwcode_hash,hwcode,ref result,null))
 				{
 					return true;
 				}
@@ -406,12 +408,12 @@ namespace ActivationLib.Internal
 			}
 			catch(Exception e)
 			{
-				ActivationLib.LogServer.Log.Write(e.ToString());
+				lanvaria.LogServer.Log.Write(e.ToString());
 				return false;
 			}
 		}
 		//------------------------------------------------------------------
-		private ELicenseResult System_TrySaveLicense(ActivationLib.Objects.CFileData fd,Guid userid,string username)
+		private ELicenseResult System_TrySaveLicense(lanvaria.Objects.CFileData fd,Guid userid,string username)
 		{
 			try
 			{
@@ -422,11 +424,11 @@ namespace ActivationLib.Internal
 					return ELicenseResult.ErrorFileIO;
 				int productcode=m_ActivateTime_ProductCode;
 				int producttype=m_ActivateTime_ProductType;
-				ActivationLib.Objects.LXmlFile lic=new ActivationLib.Objects.LXmlFile();
+				lanvaria.Objects.LXmlFile lic=new lanvaria.Objects.LXmlFile();
 				string hwcode=System_GetHWCode(m_ActivateTime_HWMode,m_ActivateTime_DongleId);
-				string hwcode_hash=ActivationLib.Objects.Crypt.GetMD5_ASCII(hwcode);
-				ActivationLib.Objects.ELRes retgetxml=lic.LoadFromArray(fd.Bytes,hwcode_hash,hwcode);
-				if(retgetxml==ActivationLib.Objects.ELRes.Success)
+				string hwcode_hash=lanvaria.Objects.Crypt.GetMD5_ASCII(hwcode);
+				lanvaria.Objects.ELRes retgetxml=lic.LoadFromArray(fd.Bytes,hwcode_hash,hwcode);
+				if(retgetxml==lanvaria.Objects.ELRes.Success)
 				{
 					productcode=lic.Registration.GeneralProductCode;
 					producttype=lic.Registration.GeneralProductType;
@@ -452,20 +454,20 @@ namespace ActivationLib.Internal
 			}
 		}
 		//------------------------------------------------------------------
-		private bool internal_SaveGoodLicense(ActivationLib.Objects.CFileData fd,Guid userid,string username)
+		private bool internal_SaveGoodLicense(lanvaria.Objects.CFileData fd,Guid userid,string username)
 		{
 			try
 			{
-				string filepath=System.IO.Path.Combine(ActivationLib.Objects.LanvariaApp.WorkDirectory,ActivationLib.Objects.KMStatic.GetLicFilePath());
+				string filepath=System.IO.Path.Combine(lanvaria.Objects.LanvariaApp.WorkDirectory,lanvaria.Service.KMLicense.KMStatic.GetLicFilePath());
 				if(DB.CheckRunning())
 				{
 					if(System.IO.File.Exists(filepath))
 					{
 						System.IO.File.SetAttributes(filepath,System.IO.FileAttributes.Normal);
 					}
-					ActivationLib.Objects.FileOperator.PutFileToPath(filepath,fd);
+					lanvaria.Objects.FileOperator.PutFileToPath(filepath,fd);
 					System.IO.File.SetAttributes(filepath,System.IO.FileAttributes.ReadOnly|System.IO.FileAttributes.Hidden|System.IO.FileAttributes.Archive);
-					ActivationLib.LogServer.Log.Write(string.Format("{0}: Обновлен лицензионный файл!!!",username));
+					lanvaria.LogServer.Log.Write(string.Format("{0}: Обновлен лицензионный файл!!!",username));
 					return true;
 				}
 			}
@@ -505,20 +507,20 @@ namespace ActivationLib.Internal
 				m_tickNextConfirmAttempt=(uint)Environment.TickCount+1000*120;
 			}
 
-			bool licconfirmeveryday=ActivationLib.Objects.Utils.IsNullBool(ActivationLib.Classes.AppConfiguration.AppSettings["LicenseConfirmEveryday"],false);
-			ActivationLib.Objects.LXmlFile mylfile=m_lfile;
+			bool licconfirmeveryday=lanvaria.Objects.Utils.IsNullBool(lanvaria.Classes.AppConfiguration.AppSettings["LicenseConfirmEveryday"],false);
+			lanvaria.Objects.LXmlFile mylfile=m_lfile;
 			if(mylfile==null)
 			{
-				nextwait_timeout=(uint)ActivationLib.Objects.CVarInt.Next(1000*3600*24)+1000*3600*24;
+				nextwait_timeout=(uint)lanvaria.Objects.CVarInt.Next(1000*3600*24)+1000*3600*24;
 				m_tickNextConfirmAttempt=(uint)Environment.TickCount+nextwait_timeout;
 				return ELicenseResult.ErrorOperation;
 			}
 			if(tnow!=1)
 			{
-				bool allowsettime=ActivationLib.Objects.Utils.IsNullBool(ActivationLib.Classes.AppConfiguration.AppSettings["AllowLicenseAutoConfirm"],true);
+				bool allowsettime=lanvaria.Objects.Utils.IsNullBool(lanvaria.Classes.AppConfiguration.AppSettings["AllowLicenseAutoConfirm"],true);
 				if(!allowsettime)
 				{
-					nextwait_timeout=(uint)ActivationLib.Objects.CVarInt.Next(1000*3600*24)+1000*3600*4;
+					nextwait_timeout=(uint)lanvaria.Objects.CVarInt.Next(1000*3600*24)+1000*3600*4;
 					m_tickNextConfirmAttempt=(uint)Environment.TickCount+nextwait_timeout;
 					return ELicenseResult.Disabled;
 				}
@@ -527,7 +529,7 @@ namespace ActivationLib.Internal
 				int checkspread=licconfirmeveryday?1:10;
 				if(mylfile.Registration.StartPeriod.AddDays(checkspread)>tnowdt)
 				{
-					nextwait_timeout=(uint)ActivationLib.Objects.CVarInt.Next(1000*3600*24)+1000*3600*24;
+					nextwait_timeout=(uint)lanvaria.Objects.CVarInt.Next(1000*3600*24)+1000*3600*24;
 					m_tickNextConfirmAttempt=(uint)Environment.TickCount+nextwait_timeout;
 					return ELicenseResult.Skipped;
 				}
@@ -562,26 +564,26 @@ namespace ActivationLib.Internal
 			System.Collections.Hashtable codes=new System.Collections.Hashtable();
 			codes["hwmode"]=ActivateHWMode;
 			codes["dongle"]=ActivateHWDongle;
-			ActivationLib.Objects.CAServerConnectInfo retconn=internal_TryConnectAServer(query,conn,codes);
+			lanvaria.Objects.CAServerConnectInfo retconn=internal_TryConnectAServer(query,conn,codes);
 			if(retconn.TotalSuccess)
 			{
 				string hwcode=System_GetHWCode(ActivateHWMode,ActivateHWDongle);
-				string hwcode_hash=ActivationLib.Objects.Crypt.GetMD5_ASCII(hwcode);
-				ActivationLib.Objects.LXmlFile lf=new ActivationLib.Objects.LXmlFile();
-				ActivationLib.Objects.ELRes retcode=lf.LoadFromArray(retconn.Content,hwcode_hash,hwcode);
-				if(retcode!=ActivationLib.Objects.ELRes.Success)
+				string hwcode_hash=lanvaria.Objects.Crypt.GetMD5_ASCII(hwcode);
+				lanvaria.Objects.LXmlFile lf=new lanvaria.Objects.LXmlFile();
+				lanvaria.Objects.ELRes retcode=lf.LoadFromArray(retconn.Content,hwcode_hash,hwcode);
+				if(retcode!=lanvaria.Objects.ELRes.Success)
 				{
-					nextwait_timeout=(uint)ActivationLib.Objects.CVarInt.Next(1000*3600*24)+1000*3600*4;
+					nextwait_timeout=(uint)lanvaria.Objects.CVarInt.Next(1000*3600*24)+1000*3600*4;
 					m_tickNextConfirmAttempt=(uint)Environment.TickCount+nextwait_timeout;
 					return ELicenseResult.ErrorDecrypt;
 				}
 				if(lf.Registration.StopPeriod<mylfile.Registration.StopPeriod)
 				{
-					nextwait_timeout=(uint)ActivationLib.Objects.CVarInt.Next(1000*3600*24)+1000*3600*24;
+					nextwait_timeout=(uint)lanvaria.Objects.CVarInt.Next(1000*3600*24)+1000*3600*24;
 					m_tickNextConfirmAttempt=(uint)Environment.TickCount+nextwait_timeout;
 					return ELicenseResult.ErrorDatePeriod;
 				}
-				ActivationLib.Objects.CFileData fd=new ActivationLib.Objects.CFileData();
+				lanvaria.Objects.CFileData fd=new lanvaria.Objects.CFileData();
 				fd.Bytes=retconn.Content;
 				fd.Size=retconn.Content.Length;
 				fd.LastWrite=DateTime.Now;
@@ -615,28 +617,28 @@ namespace ActivationLib.Internal
 				TimeSpan dt=lf.Registration.StopPeriod-DateTime.Now;
 				if(dt.TotalDays>300)
 				{
-					nextwait_timeout=(uint)ActivationLib.Objects.CVarInt.Next(1000*3600*24)+3600u*1000*24*30;
+					nextwait_timeout=(uint)lanvaria.Objects.CVarInt.Next(1000*3600*24)+3600u*1000*24*30;
 				}
 				else
 				{
-					nextwait_timeout=(uint)ActivationLib.Objects.CVarInt.Next(1000*3600*24)+3600*1000*24*5;
+					nextwait_timeout=(uint)lanvaria.Objects.CVarInt.Next(1000*3600*24)+3600*1000*24*5;
 				}
 				if(licconfirmeveryday)
 				{
-					nextwait_timeout=(uint)ActivationLib.Objects.CVarInt.Next(1000*3600*4)+1000*3600*22;
+					nextwait_timeout=(uint)lanvaria.Objects.CVarInt.Next(1000*3600*4)+1000*3600*22;
 				}
 				m_tickNextConfirmAttempt=(uint)Environment.TickCount+nextwait_timeout;
 				return ELicenseResult.Success;
 			}
 			else
 			{
-				if(retconn.resGoogle!=ActivationLib.Tcp.EHttpConnectionResult.Success)
+				if(retconn.resGoogle!=EHttpConnectionResult.Success)
 				{
 					nextwait_timeout=1000*3600*2;
 					m_tickNextConfirmAttempt=(uint)Environment.TickCount+nextwait_timeout;
 					return ELicenseResult.ErrorConnectionInternet;
 				}
-				if(retconn.resLanvaria!=ActivationLib.Tcp.EHttpConnectionResult.Success)
+				if(retconn.resLanvaria!=EHttpConnectionResult.Success)
 				{
 					nextwait_timeout=1000*3600*2;
 					m_tickNextConfirmAttempt=(uint)Environment.TickCount+nextwait_timeout;
@@ -652,7 +654,7 @@ namespace ActivationLib.Internal
 		{
 			try
 			{
-				string path=System.IO.Path.Combine(ActivationLib.Objects.LanvariaApp.StartupDirectory,"lanvaria.SrvLib.dll");
+				string path=System.IO.Path.Combine(lanvaria.Objects.LanvariaApp.StartupDirectory,"lanvaria.SrvLib.dll");
 				System.Reflection.Assembly asm=System.Reflection.Assembly.GetExecutingAssembly();
 				if(asm!=null)
 					if(System.IO.File.Exists(asm.Location))
@@ -664,7 +666,7 @@ namespace ActivationLib.Internal
 			return 0;
 		}
 		//------------------------------------------------------------------
-		private ActivationLib.Objects.CAServerConnectInfo System_TryConnectAServer(System.Collections.Hashtable query,System.Collections.Hashtable conninfo)
+		private lanvaria.Objects.CAServerConnectInfo System_TryConnectAServer(System.Collections.Hashtable query,System.Collections.Hashtable conninfo)
 		{
 			System.Collections.Hashtable codehash=new System.Collections.Hashtable();
 			codehash["hwmode"]=m_ActivateTime_HWMode;
@@ -672,12 +674,12 @@ namespace ActivationLib.Internal
 			return internal_TryConnectAServer(query,conninfo,codehash);
 		}
 		//------------------------------------------------------------------
-		private ActivationLib.Objects.CAServerConnectInfo internal_TryConnectAServer(System.Collections.Hashtable query,System.Collections.Hashtable conninfo,System.Collections.Hashtable codes)
+		private lanvaria.Objects.CAServerConnectInfo internal_TryConnectAServer(System.Collections.Hashtable query,System.Collections.Hashtable conninfo,System.Collections.Hashtable codes)
 		{
-			ActivationLib.Objects.CAServerConnectInfo nret=new ActivationLib.Objects.CAServerConnectInfo();
-			ActivationLib.Objects.CAServerConnectInfo retbad=null;
-			ActivationLib.Tcp.CHttpConnectionInfo ConnInfo=null;
-			ActivationLib.Tcp.TcpConnection tcp=new ActivationLib.Tcp.TcpConnection();
+			lanvaria.Objects.CAServerConnectInfo nret=new lanvaria.Objects.CAServerConnectInfo();
+			lanvaria.Objects.CAServerConnectInfo retbad=null;
+			lanvaria.Tcp.CHttpConnectionInfo ConnInfo=null;
+			lanvaria.Tcp.TcpConnection tcp=new lanvaria.Tcp.TcpConnection();
 			System.Collections.Hashtable connchecked=new System.Collections.Hashtable();
 			try
 			{
@@ -694,11 +696,11 @@ namespace ActivationLib.Internal
 				//--------------------
 				if((conninfo!=null)&&(conninfo.Count>0))
 				{
-					ConnInfo=new ActivationLib.Tcp.CHttpConnectionInfo();
+					ConnInfo=new lanvaria.Tcp.CHttpConnectionInfo();
 					object omode=conninfo["mode"];
-					ConnInfo.ProxyMode=ActivationLib.Tcp.CHttpConnectionInfo.EProxyMode.None;
+					ConnInfo.ProxyMode=lanvaria.Tcp.CHttpConnectionInfo.EProxyMode.None;
 					if(omode is int)
-						ConnInfo.ProxyMode=(ActivationLib.Tcp.CHttpConnectionInfo.EProxyMode)((int)omode);
+						ConnInfo.ProxyMode=(lanvaria.Tcp.CHttpConnectionInfo.EProxyMode)((int)omode);
 					object oaddress=conninfo["proxyaddress"];
 					ConnInfo.ProxyDomain="";
 					if(oaddress is string)
@@ -717,8 +719,8 @@ namespace ActivationLib.Internal
 						ConnInfo.ProxyPass=(string)opass;
 					nret=internal_TryGetLicense(tcp,ConnInfo,codes,content);
 					retbad=nret;
-					if((nret.resGoogle==ActivationLib.Tcp.EHttpConnectionResult.Success)||
-						(nret.resLanvaria==ActivationLib.Tcp.EHttpConnectionResult.Success))
+					if((nret.resGoogle==EHttpConnectionResult.Success)||
+						(nret.resLanvaria==EHttpConnectionResult.Success))
 					{
 						return nret;
 					}
@@ -728,13 +730,13 @@ namespace ActivationLib.Internal
 					}
 				}
 				//--------------------
-				ConnInfo=new ActivationLib.Tcp.CHttpConnectionInfo();
+				ConnInfo=new lanvaria.Tcp.CHttpConnectionInfo();
 				System_GetIEProxySettings(ref ConnInfo);
 				if(!connchecked.Contains(internal_GetConnHashkey(ConnInfo)))
 				{
 					nret=internal_TryGetLicense(tcp,ConnInfo,codes,content);
-					if((nret.resGoogle==ActivationLib.Tcp.EHttpConnectionResult.Success)||
-						(nret.resLanvaria==ActivationLib.Tcp.EHttpConnectionResult.Success))
+					if((nret.resGoogle==EHttpConnectionResult.Success)||
+						(nret.resLanvaria==EHttpConnectionResult.Success))
 					{
 						return nret;
 					}
@@ -744,13 +746,13 @@ namespace ActivationLib.Internal
 					}
 				}
 				//--------------------
-				ConnInfo=new ActivationLib.Tcp.CHttpConnectionInfo();
-				ConnInfo.ProxyMode=ActivationLib.Tcp.CHttpConnectionInfo.EProxyMode.None;
+				ConnInfo=new lanvaria.Tcp.CHttpConnectionInfo();
+				ConnInfo.ProxyMode=lanvaria.Tcp.CHttpConnectionInfo.EProxyMode.None;
 				if(!connchecked.Contains(internal_GetConnHashkey(ConnInfo)))
 				{
 					nret=internal_TryGetLicense(tcp,ConnInfo,codes,content);
-					if((nret.resGoogle==ActivationLib.Tcp.EHttpConnectionResult.Success)||
-						(nret.resLanvaria==ActivationLib.Tcp.EHttpConnectionResult.Success))
+					if((nret.resGoogle==EHttpConnectionResult.Success)||
+						(nret.resLanvaria==EHttpConnectionResult.Success))
 					{
 						return nret;
 					}
@@ -760,13 +762,13 @@ namespace ActivationLib.Internal
 					}
 				}
 				//--------------------
-				ConnInfo=new ActivationLib.Tcp.CHttpConnectionInfo();
+				ConnInfo=new lanvaria.Tcp.CHttpConnectionInfo();
 				System_GetDefaultProxySettings(ref ConnInfo);
 				if(!connchecked.Contains(internal_GetConnHashkey(ConnInfo)))
 				{
 					nret=internal_TryGetLicense(tcp,ConnInfo,codes,content);
-					if((nret.resGoogle==ActivationLib.Tcp.EHttpConnectionResult.Success)||
-						(nret.resLanvaria==ActivationLib.Tcp.EHttpConnectionResult.Success))
+					if((nret.resGoogle==EHttpConnectionResult.Success)||
+						(nret.resLanvaria==EHttpConnectionResult.Success))
 					{
 						return nret;
 					}
@@ -786,22 +788,22 @@ namespace ActivationLib.Internal
 			catch(System.Net.Sockets.SocketException)
 			{
 				// неустановленный ендпоинт при коннекте - обычно DNS не рез
-				ActivationLib.Tcp.EHttpConnectionResult retgoogle=ActivationLib.Tcp.EHttpConnectionResult.ReceiveError;
-				nret.resGoogle=ActivationLib.Tcp.EHttpConnectionResult.ReceiveError;
+				EHttpConnectionResult retgoogle=EHttpConnectionResult.ReceiveError;
+				nret.resGoogle=EHttpConnectionResult.ReceiveError;
 				nret.resGoogleStr=ActivationLib.Objects.COkTcpConnectionErrorText.GetText(retgoogle);
-				ActivationLib.Tcp.EHttpConnectionResult retokt=ActivationLib.Tcp.EHttpConnectionResult.ReceiveError;
-				nret.resLanvaria=ActivationLib.Tcp.EHttpConnectionResult.ReceiveError;
+				EHttpConnectionResult retokt=EHttpConnectionResult.ReceiveError;
+				nret.resLanvaria=EHttpConnectionResult.ReceiveError;
 				nret.resLanvariaStr=ActivationLib.Objects.COkTcpConnectionErrorText.GetText(retokt);
 				return nret;
 			}
 			catch(Exception e)
 			{
-				ActivationLib.LogServer.Log.Write(e.ToString());
-				ActivationLib.Tcp.EHttpConnectionResult retgoogle=ActivationLib.Tcp.EHttpConnectionResult.ReceiveError;
-				nret.resGoogle=ActivationLib.Tcp.EHttpConnectionResult.ReceiveError;
+				lanvaria.LogServer.Log.Write(e.ToString());
+				EHttpConnectionResult retgoogle=EHttpConnectionResult.ReceiveError;
+				nret.resGoogle=EHttpConnectionResult.ReceiveError;
 				nret.resGoogleStr=ActivationLib.Objects.COkTcpConnectionErrorText.GetText(retgoogle);
-				ActivationLib.Tcp.EHttpConnectionResult retokt=ActivationLib.Tcp.EHttpConnectionResult.ReceiveError;
-				nret.resLanvaria=ActivationLib.Tcp.EHttpConnectionResult.ReceiveError;
+				EHttpConnectionResult retokt=EHttpConnectionResult.ReceiveError;
+				nret.resLanvaria=EHttpConnectionResult.ReceiveError;
 				nret.resLanvariaStr=ActivationLib.Objects.COkTcpConnectionErrorText.GetText(retokt);
 				return nret;
 			}
@@ -811,26 +813,26 @@ namespace ActivationLib.Internal
 			}
 		}
 		//------------------------------------------------------------------
-		private string internal_GetConnHashkey(ActivationLib.Tcp.CHttpConnectionInfo conn)
+		private string internal_GetConnHashkey(lanvaria.Tcp.CHttpConnectionInfo conn)
 		{
 			return conn.GetProxyHashKey();
 		}
 		//------------------------------------------------------------------
-		private ActivationLib.Objects.CAServerConnectInfo internal_TryGetLicense(ActivationLib.Tcp.TcpConnection tcp,ActivationLib.Tcp.CHttpConnectionInfo conn,System.Collections.Hashtable codes,byte[] content)
+		private lanvaria.Objects.CAServerConnectInfo internal_TryGetLicense(lanvaria.Tcp.TcpConnection tcp,lanvaria.Tcp.CHttpConnectionInfo conn,System.Collections.Hashtable codes,byte[] content)
 		{
-			ActivationLib.Objects.CAServerConnectInfo nret=new ActivationLib.Objects.CAServerConnectInfo();
+			lanvaria.Objects.CAServerConnectInfo nret=new lanvaria.Objects.CAServerConnectInfo();
 			nret.TotalSuccess=false;
-			ActivationLib.Tcp.EHttpConnectionResult retgoogle=ActivationLib.Tcp.EHttpConnectionResult.Aborted;
-			ActivationLib.Tcp.EHttpConnectionResult retokt=ActivationLib.Tcp.EHttpConnectionResult.Aborted;
+			EHttpConnectionResult retgoogle=EHttpConnectionResult.Aborted;
+			EHttpConnectionResult retokt=EHttpConnectionResult.Aborted;
 			retgoogle=internal_CheckHttpGoogle(tcp,conn);
-			if(retgoogle!=ActivationLib.Tcp.EHttpConnectionResult.Success)
+			if(retgoogle!=EHttpConnectionResult.Success)
 			{
 				retgoogle=internal_CheckHttpYandex(tcp,conn);
 			}
 			nret.resGoogle=retgoogle;
 			nret.resGoogleStr=ActivationLib.Objects.COkTcpConnectionErrorText.GetText(retgoogle);
-			ActivationLib.Tcp.CHttpContent request=new ActivationLib.Tcp.CHttpContent(content);
-			ActivationLib.Tcp.CHttpContent response=null;
+			lanvaria.Tcp.CHttpContent request=new lanvaria.Tcp.CHttpContent(content);
+			lanvaria.Tcp.CHttpContent response=null;
 			int srvidx=0;
 			int maxidx=6;
 			do
@@ -838,14 +840,14 @@ namespace ActivationLib.Internal
 				retokt=internal_CheckHttpActTS(srvidx,tcp,conn,request,ref response);
 				srvidx++;
 			}
-			while((retokt!=ActivationLib.Tcp.EHttpConnectionResult.Success)&&((retgoogle==ActivationLib.Tcp.EHttpConnectionResult.Success)&&(srvidx<=maxidx)));
+			while((retokt!=EHttpConnectionResult.Success)&&((retgoogle==EHttpConnectionResult.Success)&&(srvidx<=maxidx)));
 			nret.resLanvaria=retokt;
 			nret.resLanvariaStr=ActivationLib.Objects.COkTcpConnectionErrorText.GetText(retokt);
-			if(retokt==ActivationLib.Tcp.EHttpConnectionResult.Success)
+			if(retokt==EHttpConnectionResult.Success)
 			{
 				if(response==null)
 				{
-					response=new ActivationLib.Tcp.CHttpContent();
+					response=new lanvaria.Tcp.CHttpContent();
 					response.ContentBytes=new byte[0];
 				}
 				byte[] mycontent=response.GetFirstBytes(1024*1024*10);
@@ -865,8 +867,8 @@ namespace ActivationLib.Internal
 					double d=-1;
 					double.TryParse(errorcode,System.Globalization.NumberStyles.Any,null,out d);
 					int id=(int)d;
-					nret.srvError=(ActivationLib.Objects.EActivationServerError)id;
-					nret.srvErrorStr=ActivationLib.Objects.COkTcpConnectionErrorText.GetText((ActivationLib.Objects.EActivationServerError)id);
+					nret.srvError=(lanvaria.Objects.EActivationServerError)id;
+					nret.srvErrorStr=ActivationLib.Objects.COkTcpConnectionErrorText.GetText((lanvaria.Objects.EActivationServerError)id);
 				}
 				else if(responseStr.StartsWith("ERROR"))
 				{
@@ -876,18 +878,18 @@ namespace ActivationLib.Internal
 					{
 						strtruncatednamed=responseStr.Substring(0,50)+string.Format("... [{0}]",responseStr.Length);
 					}
-					nret.srvError=ActivationLib.Objects.EActivationServerError.GateError;
-					string text=ActivationLib.Objects.COkTcpConnectionErrorText.GetText(ActivationLib.Objects.EActivationServerError.GateError);
+					nret.srvError=lanvaria.Objects.EActivationServerError.GateError;
+					string text=ActivationLib.Objects.COkTcpConnectionErrorText.GetText(lanvaria.Objects.EActivationServerError.GateError);
 					nret.srvErrorStr=string.Format(text,strtruncatednamed);
 				}
 				else
 				{
-					nret.srvError=ActivationLib.Objects.EActivationServerError.Success;
+					nret.srvError=lanvaria.Objects.EActivationServerError.Success;
 					nret.TotalSuccess=true;
 					//----------
 					// Read checking data
 					string result="";
-					ActivationLib.Objects.CFileData fd=new ActivationLib.Objects.CFileData();
+					lanvaria.Objects.CFileData fd=new lanvaria.Objects.CFileData();
 					fd.Bytes=mycontent;
 					fd.Name="lic.code";
 					fd.Size=mycontent.Length;
@@ -898,19 +900,19 @@ namespace ActivationLib.Internal
 					{
 						// wrong lic in SRVC
 						nret.TotalSuccess=false;
-						nret.srvError=ActivationLib.Objects.EActivationServerError.ResultError;
-						nret.srvErrorStr=ActivationLib.Objects.COkTcpConnectionErrorText.GetText(ActivationLib.Objects.EActivationServerError.ResultError);
+						nret.srvError=lanvaria.Objects.EActivationServerError.ResultError;
+						nret.srvErrorStr=ActivationLib.Objects.COkTcpConnectionErrorText.GetText(lanvaria.Objects.EActivationServerError.ResultError);
 					}
 				}
 			}
 			return nret;
 		}
 		//------------------------------------------------------------------
-		private ActivationLib.Tcp.EHttpConnectionResult internal_CheckHttpGoogle(ActivationLib.Tcp.TcpConnection tcp,ActivationLib.Tcp.CHttpConnectionInfo baseconn)
+		private EHttpConnectionResult internal_CheckHttpGoogle(lanvaria.Tcp.TcpConnection tcp,lanvaria.Tcp.CHttpConnectionInfo baseconn)
 		{
-			ActivationLib.Tcp.CHttpConnectionInfo conn=baseconn.GetClone();
+			lanvaria.Tcp.CHttpConnectionInfo conn=baseconn.GetClone();
 			conn.HostDomain="www.google.ru";
-			if(ActivationLib.Objects.Utils.IsNullBool("UseFullDomainPage",false))
+			if(lanvaria.Objects.Utils.IsNullBool("UseFullDomainPage",false))
 			{
 				conn.HostPage="http://www.google.ru";
 			}
@@ -924,33 +926,33 @@ namespace ActivationLib.Internal
 			headers.Add(string.Format("GET {0} HTTP/1.0",conn.HostPage));
 			headers.Add(string.Format("Host: {0}",conn.HostDomain));
 			headers.Add(string.Format("User-Agent: {0}","Lanvaria"));
-			ActivationLib.Tcp.CHttpContent nullcontent=null;
-			ActivationLib.Tcp.CHttpContent emptycontent=null;
-			ActivationLib.Tcp.EHttpConnectionResult ret=internal_HttpExchange(tcp,conn,ref headers,nullcontent,ref emptycontent);
+			lanvaria.Tcp.CHttpContent nullcontent=null;
+			lanvaria.Tcp.CHttpContent emptycontent=null;
+			EHttpConnectionResult ret=internal_HttpExchange(tcp,conn,ref headers,nullcontent,ref emptycontent);
 			if(emptycontent!=null)
 				emptycontent.RemoveTemp();
 			switch(ret)
 			{
-				case (ActivationLib.Tcp.EHttpConnectionResult.Success):
-				case (ActivationLib.Tcp.EHttpConnectionResult.SockWasClosed):
-					ret=ActivationLib.Tcp.EHttpConnectionResult.Success;
+				case (EHttpConnectionResult.Success):
+				case (EHttpConnectionResult.SockWasClosed):
+					ret=EHttpConnectionResult.Success;
 					break;
 				default:
 					return ret;
 			}
-			if(!tcp.CheckResultHttp(headers,ActivationLib.Tcp.TcpConnection.http_200OK)&&
-				!tcp.CheckResultHttp(headers,ActivationLib.Tcp.TcpConnection.http_301Moved))
+			if(!tcp.CheckResultHttp(headers,lanvaria.Tcp.TcpConnection.http_200OK)&&
+				!tcp.CheckResultHttp(headers,lanvaria.Tcp.TcpConnection.http_301Moved))
 			{
-				return ActivationLib.Tcp.EHttpConnectionResult.HostResponseError;
+				return EHttpConnectionResult.HostResponseError;
 			}
 			return ret;
 		}
 		//------------------------------------------------------------------
-		private ActivationLib.Tcp.EHttpConnectionResult internal_CheckHttpYandex(ActivationLib.Tcp.TcpConnection tcp,ActivationLib.Tcp.CHttpConnectionInfo baseconn)
+		private EHttpConnectionResult internal_CheckHttpYandex(lanvaria.Tcp.TcpConnection tcp,lanvaria.Tcp.CHttpConnectionInfo baseconn)
 		{
-			ActivationLib.Tcp.CHttpConnectionInfo conn=baseconn.GetClone();
+			lanvaria.Tcp.CHttpConnectionInfo conn=baseconn.GetClone();
 			conn.HostDomain="www.ya.ru";
-			if(ActivationLib.Objects.Utils.IsNullBool("UseFullDomainPage",false))
+			if(lanvaria.Objects.Utils.IsNullBool("UseFullDomainPage",false))
 			{
 				conn.HostPage="http://www.yandex.ru";
 			}
@@ -964,33 +966,33 @@ namespace ActivationLib.Internal
 			headers.Add(string.Format("GET {0} HTTP/1.0",conn.HostPage));
 			headers.Add(string.Format("Host: {0}",conn.HostDomain));
 			headers.Add(string.Format("User-Agent: {0}","Lanvaria"));
-			ActivationLib.Tcp.CHttpContent nullcontent=null;
-			ActivationLib.Tcp.CHttpContent emptycontent=null;
-			ActivationLib.Tcp.EHttpConnectionResult ret=internal_HttpExchange(tcp,conn,ref headers,nullcontent,ref emptycontent);
+			lanvaria.Tcp.CHttpContent nullcontent=null;
+			lanvaria.Tcp.CHttpContent emptycontent=null;
+			EHttpConnectionResult ret=internal_HttpExchange(tcp,conn,ref headers,nullcontent,ref emptycontent);
 			if(emptycontent!=null)
 				emptycontent.RemoveTemp();
 			switch(ret)
 			{
-				case (ActivationLib.Tcp.EHttpConnectionResult.Success):
-				case (ActivationLib.Tcp.EHttpConnectionResult.SockWasClosed):
-					ret=ActivationLib.Tcp.EHttpConnectionResult.Success;
+				case (EHttpConnectionResult.Success):
+				case (EHttpConnectionResult.SockWasClosed):
+					ret=EHttpConnectionResult.Success;
 					break;
 				default:
 					return ret;
 			}
-			if(!tcp.CheckResultHttp(headers,ActivationLib.Tcp.TcpConnection.http_200OK)&&
-				!tcp.CheckResultHttp(headers,ActivationLib.Tcp.TcpConnection.http_301Moved))
+			if(!tcp.CheckResultHttp(headers,lanvaria.Tcp.TcpConnection.http_200OK)&&
+				!tcp.CheckResultHttp(headers,lanvaria.Tcp.TcpConnection.http_301Moved))
 			{
-				return ActivationLib.Tcp.EHttpConnectionResult.HostResponseError;
+				return EHttpConnectionResult.HostResponseError;
 			}
 			return ret;
 		}
 		//------------------------------------------------------------------
-		private ActivationLib.Tcp.EHttpConnectionResult internal_CheckHttpSyvovan(ActivationLib.Tcp.TcpConnection tcp,ActivationLib.Tcp.CHttpConnectionInfo baseconn)
+		private EHttpConnectionResult internal_CheckHttpSyvovan(lanvaria.Tcp.TcpConnection tcp,lanvaria.Tcp.CHttpConnectionInfo baseconn)
 		{
-			ActivationLib.Tcp.CHttpConnectionInfo conn=baseconn.GetClone();
+			lanvaria.Tcp.CHttpConnectionInfo conn=baseconn.GetClone();
 			conn.HostDomain="www.vendor.example";
-			if(ActivationLib.Objects.Utils.IsNullBool("UseFullDomainPage",false))
+			if(lanvaria.Objects.Utils.IsNullBool("UseFullDomainPage",false))
 			{
 				conn.HostPage="http://www.vendor.example";
 			}
@@ -1004,29 +1006,29 @@ namespace ActivationLib.Internal
 			headers.Add(string.Format("GET {0} HTTP/1.0",conn.HostPage));
 			headers.Add(string.Format("Host: {0}",conn.HostDomain));
 			headers.Add(string.Format("User-Agent: {0}","Lanvaria"));
-			ActivationLib.Tcp.CHttpContent nullcontent=null;
-			ActivationLib.Tcp.CHttpContent emptycontent=null;
-			ActivationLib.Tcp.EHttpConnectionResult ret=internal_HttpExchange(tcp,conn,ref headers,nullcontent,ref emptycontent);
+			lanvaria.Tcp.CHttpContent nullcontent=null;
+			lanvaria.Tcp.CHttpContent emptycontent=null;
+			EHttpConnectionResult ret=internal_HttpExchange(tcp,conn,ref headers,nullcontent,ref emptycontent);
 			if(emptycontent!=null)
 				emptycontent.RemoveTemp();
 			switch(ret)
 			{
-				case (ActivationLib.Tcp.EHttpConnectionResult.Success):
-				case (ActivationLib.Tcp.EHttpConnectionResult.SockWasClosed):
-					ret=ActivationLib.Tcp.EHttpConnectionResult.Success;
+				case (EHttpConnectionResult.Success):
+				case (EHttpConnectionResult.SockWasClosed):
+					ret=EHttpConnectionResult.Success;
 					break;
 				default:
 					return ret;
 			}
-			if(!tcp.CheckResultHttp(headers,ActivationLib.Tcp.TcpConnection.http_200OK)&&
-				!tcp.CheckResultHttp(headers,ActivationLib.Tcp.TcpConnection.http_301Moved))
+			if(!tcp.CheckResultHttp(headers,lanvaria.Tcp.TcpConnection.http_200OK)&&
+				!tcp.CheckResultHttp(headers,lanvaria.Tcp.TcpConnection.http_301Moved))
 			{
-				return ActivationLib.Tcp.EHttpConnectionResult.HostResponseError;
+				return EHttpConnectionResult.HostResponseError;
 			}
 			return ret;
 		}
 		//------------------------------------------------------------------
-		private ActivationLib.Tcp.EHttpConnectionResult internal_CheckHttpActTS(int srvidx,ActivationLib.Tcp.TcpConnection tcp,ActivationLib.Tcp.CHttpConnectionInfo baseconn,ActivationLib.Tcp.CHttpContent contentsnd,ref ActivationLib.Tcp.CHttpContent contentrcv)
+		private EHttpConnectionResult internal_CheckHttpActTS(int srvidx,lanvaria.Tcp.TcpConnection tcp,lanvaria.Tcp.CHttpConnectionInfo baseconn,lanvaria.Tcp.CHttpContent contentsnd,ref lanvaria.Tcp.CHttpContent contentrcv)
 		{
 			string numstr=srvidx==0?"":srvidx.ToString();
 			string domnumstr=srvidx==0?"":srvidx.ToString();
@@ -1037,24 +1039,24 @@ namespace ActivationLib.Internal
 				domnumstr=(srvidx==3)?"":(srvidx-3).ToString();
 			}
 			// Domain
-			string checkdomain=ActivationLib.Classes.AppConfiguration.AppSettings[("ActivationServerDomain"+numstr)];
+			string checkdomain=lanvaria.Classes.AppConfiguration.AppSettings[("ActivationServerDomain"+numstr)];
 			if((checkdomain==null)||(checkdomain==""))
 			{
 				checkdomain=string.Format("activate{0}.{1}",domnumstr,domain);
 			}
 			// Port
 			double checkport=80;
-			string checkportstr=ActivationLib.Classes.AppConfiguration.AppSettings[("ActivationServerPort"+numstr)];
+			string checkportstr=lanvaria.Classes.AppConfiguration.AppSettings[("ActivationServerPort"+numstr)];
 			if((checkportstr==null)||(checkportstr==""))
 			{
 				checkportstr="80";
 			}
 			double.TryParse(checkportstr,System.Globalization.NumberStyles.Any,null,out checkport);
 			// Page
-			string checkpage=ActivationLib.Classes.AppConfiguration.AppSettings[("ActivationServerPage"+numstr)];
+			string checkpage=lanvaria.Classes.AppConfiguration.AppSettings[("ActivationServerPage"+numstr)];
 			if((checkpage==null)||(checkpage==""))
 			{
-				if(ActivationLib.Classes.AppConfiguration.AppSettings["UseFullDomainPage"]=="1")
+				if(lanvaria.Classes.AppConfiguration.AppSettings["UseFullDomainPage"]=="1")
 				{
 					checkpage=string.Format("http://activate{0}.{1}/gate",domnumstr,domain);
 				}
@@ -1064,7 +1066,7 @@ namespace ActivationLib.Internal
 				}
 			}
 			// Configure connection
-			ActivationLib.Tcp.CHttpConnectionInfo conn=baseconn.GetClone();
+			lanvaria.Tcp.CHttpConnectionInfo conn=baseconn.GetClone();
 			conn.HostDomain=checkdomain;
 			conn.HostPage=checkpage;
 			conn.HostPort=(ushort)checkport;
@@ -1075,60 +1077,60 @@ namespace ActivationLib.Internal
 			headers.Add(string.Format("Host: {0}",conn.HostDomain));
 			headers.Add(string.Format("User-Agent: {0}","Lanvaria"));
 			// Exchange
-			ActivationLib.Tcp.EHttpConnectionResult ret=internal_HttpExchange(tcp,conn,ref headers,contentsnd,ref contentrcv);
+			EHttpConnectionResult ret=internal_HttpExchange(tcp,conn,ref headers,contentsnd,ref contentrcv);
 			switch(ret)
 			{
-				case (ActivationLib.Tcp.EHttpConnectionResult.Success):
-				case (ActivationLib.Tcp.EHttpConnectionResult.SockWasClosed):
-					ret=ActivationLib.Tcp.EHttpConnectionResult.Success;
+				case (EHttpConnectionResult.Success):
+				case (EHttpConnectionResult.SockWasClosed):
+					ret=EHttpConnectionResult.Success;
 					string rc="null";
 					if(contentrcv!=null)
 					{
 						rc=System.Text.Encoding.UTF8.GetString(contentrcv.GetFirstBytes(100));
 					}
-					ActivationLib.LogServer.TcpLog.Write(string.Format("Content: {0}",rc));
+					lanvaria.LogServer.TcpLog.Write(string.Format("Content: {0}",rc));
 					break;
 				default:
 					return ret;
 			}
-			if(!tcp.CheckResultHttp(headers,ActivationLib.Tcp.TcpConnection.http_200OK))
+			if(!tcp.CheckResultHttp(headers,lanvaria.Tcp.TcpConnection.http_200OK))
 			{
-				return ActivationLib.Tcp.EHttpConnectionResult.HostResponseError;
+				return EHttpConnectionResult.HostResponseError;
 			}
 			return ret;
 		}
 		//------------------------------------------------------------------
-		private ActivationLib.Tcp.EHttpConnectionResult internal_HttpExchange(ActivationLib.Tcp.TcpConnection tcp,ActivationLib.Tcp.CHttpConnectionInfo conn,ref System.Collections.Specialized.StringCollection headers,ActivationLib.Tcp.CHttpContent contentsnd,ref ActivationLib.Tcp.CHttpContent contentrcv)
+		private EHttpConnectionResult internal_HttpExchange(lanvaria.Tcp.TcpConnection tcp,lanvaria.Tcp.CHttpConnectionInfo conn,ref System.Collections.Specialized.StringCollection headers,lanvaria.Tcp.CHttpContent contentsnd,ref lanvaria.Tcp.CHttpContent contentrcv)
 		{
-			ActivationLib.LogServer.TcpLog.Write("---------- Preparing http query ----------");
-			ActivationLib.Tcp.EHttpConnectionResult ret=tcp.PrepareConnection(conn);
-			if(ret==ActivationLib.Tcp.EHttpConnectionResult.Success)
+			lanvaria.LogServer.TcpLog.Write("---------- Preparing http query ----------");
+			EHttpConnectionResult ret=tcp.PrepareConnection(conn);
+			if(ret==EHttpConnectionResult.Success)
 			{
 				tcp.Sock_WriteHttpDataAsync(conn.iSockActive,headers,contentsnd,10000);
-				if(ret==ActivationLib.Tcp.EHttpConnectionResult.Success)
+				if(ret==EHttpConnectionResult.Success)
 				{
-					ret=tcp.Sock_ReadHttpDataAsync(conn.iSockActive,10000,ref headers,ref contentrcv);
+					ret=tcp.Sock_ReadHttpDataAsync(conn.iSockActive,10000,out headers,out contentrcv);
 					switch(ret)
 					{
-						case(ActivationLib.Tcp.EHttpConnectionResult.Success):
+						case(EHttpConnectionResult.Success):
 							tcp.Sock_ReadToEnd(conn.iSockActive);
 							tcp.SocketGracefulClosing1(conn.iSockActive);
 							break;
-						case (ActivationLib.Tcp.EHttpConnectionResult.SockWasClosed):
+						case (EHttpConnectionResult.SockWasClosed):
 							// ну и что? уже считаем тречом пинок оттуда, если что
 							tcp.SocketClosing(conn.iSockActive);
-							ret=ActivationLib.Tcp.EHttpConnectionResult.Success;
+							ret=EHttpConnectionResult.Success;
 							break;
 						default:
 							tcp.SocketClosing(conn.iSockActive);
 							break;
 					}
-					ActivationLib.LogServer.TcpLog.Write("---------- Operation complete ----------");
+					lanvaria.LogServer.TcpLog.Write("---------- Operation complete ----------");
 					return ret;
 				}
 			}
 			tcp.SocketClosing(conn.iSockActive);
-			ActivationLib.LogServer.TcpLog.Write("---------- Operation complete ----------");
+			lanvaria.LogServer.TcpLog.Write("---------- Operation complete ----------");
 			return ret;
 		}
 		//------------------------------------------------------------------
@@ -1146,7 +1148,7 @@ namespace ActivationLib.Internal
 		{
 			// kill data
 			m_lfile=null;
-			ActivationLib.Service.ResourceCounter.StartThread(new System.Threading.ThreadStart(this.CheckEventUpdate));
+			lanvaria.Service.ResourceCounter.StartThread(new System.Threading.ThreadStart(this.CheckEventUpdate));
 		}
 		//------------------------------------------------------------------
 		private void CheckEventUpdate()
@@ -1176,9 +1178,9 @@ namespace ActivationLib.Internal
 		//------------------------------------------------------------------
 		private void k_Check()
 		{
-			ActivationLib.Service.GlobalTimer.StopTimer(m_TimerCheckObj);
-			ActivationLib.Service.GlobalTimer.StartTimer(m_TimerCheckObj,5*60*1000,new ActivationLib.Objects.MethodInvokerSimple(this.k_ActiveCheck),false);
-			ActivationLib.Service.ResourceCounter.StartThread(new System.Threading.ThreadStart(this.k_ActiveCheck));
+			lanvaria.Service.GlobalTimer.StopTimer(m_TimerCheckObj);
+			lanvaria.Service.GlobalTimer.StartTimer(m_TimerCheckObj,5*60*1000,new Lanvaria.Common.Utils.MethodInvokerSimple(this.k_ActiveCheck),false);
+			lanvaria.Service.ResourceCounter.StartThread(new System.Threading.ThreadStart(this.k_ActiveCheck));
 		}
 		//------------------------------------------------------------------
 		private void k_ActiveCheck()
@@ -1191,7 +1193,7 @@ namespace ActivationLib.Internal
 				{
 					m_countwokey=3;
 				}
-				ActivationLib.Objects.LXmlFile lfile=new ActivationLib.Objects.LXmlFile();
+				lanvaria.Objects.LXmlFile lfile=new lanvaria.Objects.LXmlFile();
 				string licfilepath=System_GetLicFilePath();
 				EFuckType fucktype=EFuckType.None;
 				// license
@@ -1224,37 +1226,37 @@ namespace ActivationLib.Internal
 					return;
 				}
 				string hwcode=System_GetHWCode(ihwmode,ihwdongle);
-				string hwcode_hash=ActivationLib.Objects.Crypt.GetMD5_ASCII(hwcode);
-				ActivationLib.Objects.ELRes retcheckfile=lfile.LoadFromFile(licfilepath,hwcode_hash,hwcode);
-				if(retcheckfile!=ActivationLib.Objects.ELRes.Success)
+				string hwcode_hash=lanvaria.Objects.Crypt.GetMD5_ASCII(hwcode);
+				lanvaria.Objects.ELRes retcheckfile=lfile.LoadFromFile(licfilepath,hwcode_hash,hwcode);
+				if(retcheckfile!=lanvaria.Objects.ELRes.Success)
 				{
 					switch(retcheckfile)
 					{
-						case ActivationLib.Objects.ELRes.FileNotExists:
+						case lanvaria.Objects.ELRes.FileNotExists:
 							fucktype=EFuckType.LicNotFound;
 							break;
-						case ActivationLib.Objects.ELRes.ExceptionLoad:
+						case lanvaria.Objects.ELRes.ExceptionLoad:
 							fucktype=EFuckType.LicAccessError;
 							break;
-						case ActivationLib.Objects.ELRes.ErrorFile:
+						case lanvaria.Objects.ELRes.ErrorFile:
 							fucktype=EFuckType.LicFileError;
 							break;
-						case ActivationLib.Objects.ELRes.ErrorCode:
+						case lanvaria.Objects.ELRes.ErrorCode:
 							fucktype=EFuckType.LicHWCodeError;
 							break;
-						case ActivationLib.Objects.ELRes.ExceptionCrypt:
+						case lanvaria.Objects.ELRes.ExceptionCrypt:
 							fucktype=EFuckType.LicFormatError;
 							break;
-						case ActivationLib.Objects.ELRes.WrongXmlFormat:
+						case lanvaria.Objects.ELRes.WrongXmlFormat:
 							fucktype=EFuckType.LicFormatError;
 							break;
-						case ActivationLib.Objects.ELRes.WrongHeader:
+						case lanvaria.Objects.ELRes.WrongHeader:
 							fucktype=EFuckType.LicFileError;
 							break;
-						case ActivationLib.Objects.ELRes.WrongSign1:
+						case lanvaria.Objects.ELRes.WrongSign1:
 							fucktype=EFuckType.LicFileError;
 							break;
-						case ActivationLib.Objects.ELRes.WrongSign2:
+						case lanvaria.Objects.ELRes.WrongSign2:
 							fucktype=EFuckType.LicFileError;
 							break;
 						default:
@@ -1272,9 +1274,9 @@ namespace ActivationLib.Internal
 						if(ohwcode==null)
 							ohwcode="-";
 						string diag=string.Format("reg: {0}, prod: {1}, link: {2}, dongle: {3}",ohwserial,ohwcode,ihwmode,ihwdongle);
-						ActivationLib.LogServer.Log.Write(diag);
+						lanvaria.LogServer.Log.Write(diag);
 						int hwkeycode=0;
-						string mb=ActivationLib.Objects.WMI.GetHWCodeFull(ref hwkeycode);
+						string mb=lanvaria.Objects.WMI.GetHWCodeFull(ref hwkeycode);
 					}
 					return;
 				}
@@ -1359,7 +1361,7 @@ namespace ActivationLib.Internal
 				m_lfile2=m_lfile;
 				m_lfile=lfile;
 				
-				ActivationLib.Service.ResourceCounter.StartThread(new System.Threading.ThreadStart(this.CheckEventUpdate));
+				lanvaria.Service.ResourceCounter.StartThread(new System.Threading.ThreadStart(this.CheckEventUpdate));
 				m_countwokey=3;
 			}
 		}
@@ -1383,12 +1385,12 @@ namespace ActivationLib.Internal
 		public void TryLoad()
 		{
 			k_ActiveCheck();
-			ActivationLib.Service.GlobalTimer.StartTimer(m_TimerCheckObj,5*60*1000,new ActivationLib.Objects.MethodInvokerSimple(this.k_ActiveCheck),false);
+			lanvaria.Service.GlobalTimer.StartTimer(m_TimerCheckObj,5*60*1000,new Lanvaria.Common.Utils.MethodInvokerSimple(this.k_ActiveCheck),false);
 		}
 		//------------------------------------------------------------------
 		public void StartPeriodicalConfirm()
 		{
-			ActivationLib.Service.GlobalTimer.StartTimer(m_TimerConfirmObj,5*60*1000,new System.Threading.ThreadStart(this.internal_TryAutoConfirmSystem),false);
+			lanvaria.Service.GlobalTimer.StartTimer(m_TimerConfirmObj,5*60*1000,new System.Threading.ThreadStart(this.internal_TryAutoConfirmSystem),false);
 		}
 		//------------------------------------------------------------------
 		public ELicenseResult TryConfirm()
@@ -1413,7 +1415,7 @@ namespace ActivationLib.Internal
 			string activation=System_GetActivation(1);
 			activation=activation.Replace("-","").Replace(" ","").Replace("—","");
 			string pwd=password.ToUpper().Replace(" ","").Replace("-","").Replace("—","");
-			pwd=ActivationLib.Objects.Crypt.GetMD5_ASCII(pwd);
+			pwd=lanvaria.Objects.Crypt.GetMD5_ASCII(pwd);
 			System.Collections.Hashtable query=new System.Collections.Hashtable();
 			query["_operationmode"]="1";
 			query["_reg"]=regserial.ToString();
@@ -1424,16 +1426,16 @@ namespace ActivationLib.Internal
 			query["_companyphone"]=m_CompanyPhone;
 			query["_companyemail"]=m_CompanyEmail;
 			System.Collections.Hashtable conn=new System.Collections.Hashtable();
-			ActivationLib.Objects.CAServerConnectInfo retconn=System_TryConnectAServer(query,conn);
+			lanvaria.Objects.CAServerConnectInfo retconn=System_TryConnectAServer(query,conn);
 			if(retconn.TotalSuccess)
 			{
 				int hwmode=this.m_ActivateTime_HWMode;
 				int dongle=this.m_ActivateTime_DongleId;
 				string hwcode=System_GetHWCode(hwmode,dongle);
-				string hwcode_hash=ActivationLib.Objects.Crypt.GetMD5_ASCII(hwcode);
-				ActivationLib.Objects.LXmlFile lic=new ActivationLib.Objects.LXmlFile();
-				ActivationLib.Objects.ELRes retcode=lic.LoadFromArray(retconn.Content,hwcode_hash,hwcode);
-				if(retcode!=ActivationLib.Objects.ELRes.Success)
+				string hwcode_hash=lanvaria.Objects.Crypt.GetMD5_ASCII(hwcode);
+				lanvaria.Objects.LXmlFile lic=new lanvaria.Objects.LXmlFile();
+				lanvaria.Objects.ELRes retcode=lic.LoadFromArray(retconn.Content,hwcode_hash,hwcode);
+				if(retcode!=lanvaria.Objects.ELRes.Success)
 				{
 					return ELicenseResult.ErrorDecrypt;
 				}
@@ -1444,7 +1446,7 @@ namespace ActivationLib.Internal
 					return ELicenseResult.ErrorDatePeriod;
 				}
 				// save
-				ActivationLib.Objects.CFileData fd=new ActivationLib.Objects.CFileData();
+				lanvaria.Objects.CFileData fd=new lanvaria.Objects.CFileData();
 				fd.Bytes=retconn.Content;
 				fd.Size=retconn.Content.Length;
 				fd.LastWrite=DateTime.Now;
@@ -1472,9 +1474,9 @@ namespace ActivationLib.Internal
 			}
 			else
 			{
-				if(retconn.resGoogle!=ActivationLib.Tcp.EHttpConnectionResult.Success)
+				if(retconn.resGoogle!=EHttpConnectionResult.Success)
 					return ELicenseResult.ErrorConnectionInternet;
-				if(retconn.resLanvaria!=ActivationLib.Tcp.EHttpConnectionResult.Success)
+				if(retconn.resLanvaria!=EHttpConnectionResult.Success)
 					return ELicenseResult.ErrorConnectionActivationServer;
 				return ELicenseResult.ErrorServerResponse;
 			}
@@ -1482,7 +1484,7 @@ namespace ActivationLib.Internal
 		//------------------------------------------------------------------
 		public ELicenseResult TryActivate(byte[] bytes)
 		{
-			ActivationLib.Objects.CFileData fd=new ActivationLib.Objects.CFileData();
+			lanvaria.Objects.CFileData fd=new lanvaria.Objects.CFileData();
 			fd.Bytes=bytes;
 			fd.Size=bytes.Length;
 			fd.LastWrite=DateTime.Now;
@@ -1496,10 +1498,10 @@ namespace ActivationLib.Internal
 			int hwmode=m_ActivateTime_HWMode;
 			int dongle=m_ActivateTime_DongleId;
 			string hwcode=System_GetHWCode(hwmode,dongle);
-			string hwcode_hash=ActivationLib.Objects.Crypt.GetMD5_ASCII(hwcode);
-			ActivationLib.Objects.LXmlFile lic=new ActivationLib.Objects.LXmlFile();
-			ActivationLib.Objects.ELRes retcode=lic.LoadFromArray(bytes,hwcode_hash,hwcode);
-			if(retcode!=ActivationLib.Objects.ELRes.Success)
+			string hwcode_hash=lanvaria.Objects.Crypt.GetMD5_ASCII(hwcode);
+			lanvaria.Objects.LXmlFile lic=new lanvaria.Objects.LXmlFile();
+			lanvaria.Objects.ELRes retcode=lic.LoadFromArray(bytes,hwcode_hash,hwcode);
+			if(retcode!=lanvaria.Objects.ELRes.Success)
 			{
 				return ELicenseResult.ErrorDecrypt;
 			}
@@ -1563,9 +1565,9 @@ namespace ActivationLib.Internal
 		//------------------------------------------------------------------
 		public string System_GetCurrentHWCode()
 		{
-			if(ActivationLib.Objects.Utils.IsNullBool(ActivationLib.Classes.AppConfiguration.AppSettings["UseCurrentHWForConfirms"],true))
+			if(lanvaria.Objects.Utils.IsNullBool(lanvaria.Classes.AppConfiguration.AppSettings["UseCurrentHWForConfirms"],true))
 			{
-				ActivationLib.Objects.LXmlFile lf=k_GetLicenseFull();
+				lanvaria.Objects.LXmlFile lf=k_GetLicenseFull();
 				if((lf!=null)&&lf.UseCurrentHWForConfirms)
 				{
 					return lf.CurrentHW;
@@ -1587,7 +1589,7 @@ namespace ActivationLib.Internal
 			}
 			else
 			{
-				return ActivationLib.Objects.Utils.IsNullInt(m_lfile.CurrentParams.DataHashInt[key],defaultvalue);
+				return lanvaria.Objects.Utils.IsNullInt(m_lfile.CurrentParams.HashedParams[key],defaultvalue);
 			}
 		}
 		//------------------------------------------------------------------

@@ -3,9 +3,9 @@ using System.Collections;
 using System.IO;
 using System.Text;
 using System.Collections.Generic;
-using ActivationLib.LogServer;
+using lanvaria.LogServer;
 
-using ActivationLib.Objects;
+using lanvaria.Objects;
 using Microsoft.Win32;
 
 namespace ActivationLib.Internal

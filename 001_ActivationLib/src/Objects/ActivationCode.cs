@@ -30,7 +30,7 @@ namespace ActivationLib.Objects
 				string uk_scode = first_part+second_part;
 
 				//first_part дополняем contrcode, который является контрсуммой (md5) полученной из uk_scode
-				string contrcode = Crypt.GetMD5_ASCII(uk_scode).Substring(0,4);
+				string contrcode = lanvaria.Objects.Crypt.GetMD5_ASCII(uk_scode).Substring(0,4);
 				//результат contrcode+first_part
 				string intercode = contrcode+first_part;
 
@@ -61,18 +61,18 @@ namespace ActivationLib.Objects
 						sb1.Append((int_i2^int_ri2).ToString("X"));//xor
 					}
 					//обычное X скобируем в ASCII 
-					string pe1_com = Crypt.HexToS(sb1.ToString());
+					string pe1_com = lanvaria.Objects.Crypt.HexToS(sb1.ToString());
 					string st1 = "SALT_PLACEHOLDER";
 					st1+=hwbase.ToString();
 					st1+="SECRET_PLACEHOLDER";
 					st1+=product.ToString();
-					enc2 = Crypt.GetSHA256Bytes(Encoding.Default.GetBytes(st1));
-					byte[] enc4 = Encoding.Default.GetBytes(Crypt.EncryptBFAnsi(pe1_com, Encoding.Default.GetString(enc2)));
+					enc2 = lanvaria.Objects.Crypt.GetSHA256Bytes(Encoding.Default.GetBytes(st1));
+					byte[] enc4 = Encoding.Default.GetBytes(lanvaria.Objects.Crypt.EncryptBFAnsi(pe1_com, Encoding.Default.GetString(enc2)));
 					enc5_d = Arithmetic.EncryptDbl34(Arithmetic.GetCopy(enc4), out repeat);
 				}while(repeat);
 
 
-				string pe2_com = Crypt.SToHex(Encoding.Default.GetString(enc5_d));
+				string pe2_com = lanvaria.Objects.Crypt.SToHex(Encoding.Default.GetString(enc5_d));
 
 				StringBuilder sb2 = new StringBuilder();
 				for(int i2=0;i2<second_part.Length;i2++)
@@ -142,7 +142,7 @@ namespace ActivationLib.Objects
 			}
 			catch(Exception ex)
 			{
-				ActivationLib.LogServer.Log.Write(ex.ToString());
+				lanvaria.LogServer.Log.Write(ex.ToString());
 				return "";
 			}
 		}

@@ -5,13 +5,13 @@ using System.Collections;
 using System.Threading;
 
 using SevenZip.Compression.LZMA;
-using ActivationLib.Objects.Static;
-using ActivationLib.LogServer;
+using lanvaria.Objects.Static;
+using lanvaria.LogServer;
 
-namespace ActivationLib.Objects
+namespace lanvaria.Objects
 {
 	/// Replacing System.IO.Compression
-    internal class FolderCompressor
+    public class FolderCompressor
     {
         private FolderCompressor()
         {

@@ -1,6 +1,5 @@
 using Lanvaria.MediaEngine;
 using System.Net;
-using Lanvaria.Network.TransportLayer;
 
 namespace Lanvaria.AntiRobot.Core
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Lanvaria.SipStack.Authentication;
 
 namespace Lanvaria.AntiRobot.Core
 {

@@ -7,7 +7,6 @@ using Lanvaria.Common;
 using Lanvaria.Common.Utils;
 using Lanvaria.Common.Threading;
 using Lanvaria.SipStack.Protocol;
-using Lanvaria.SipStack.Authentication;
 using Lanvaria.MediaEngine;
 using Lanvaria.AntiRobot.SIP;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Text;
-using Lanvaria.Common.Logger;
 using Lanvaria.Common.ResourceManagement;
 using Lanvaria.Common.Timers;
 using Lanvaria.Common.Utils;
@@ -301,7 +300,7 @@ namespace Lanvaria.AntiRobot.SIP
             response.ContentTypeList.Clear();
             response.MessageBody = "";
 
-            if (response.StartLine.StatusCode != EStatusCode.Trying && !response.To.HeaderParams.Contains("tag"))
+            if (response.StartLine.StatusCode != EStatusCode.CODE_100_TRYING && !response.To.HeaderParams.Contains("tag"))
                 response.To.HeaderParams["tag"] = SipMessage.GenerateHashString();
 
             return response;
@@ -317,7 +316,7 @@ namespace Lanvaria.AntiRobot.SIP
             if (transaction == null)
                 return;
 
-            SipMessage response = CreateResponse(request, EStatusCode.InternalServerError, SipTypes.StatusCodeToText(EStatusCode.InternalServerError));
+            SipMessage response = CreateResponse(request, EStatusCode.CODE_500_SERVER_INTERNAL_ERROR, SipTypes.StatusCodeToText(EStatusCode.CODE_500_SERVER_INTERNAL_ERROR));
 
             if (!transaction.SendMessage(response))
                 LogError("ProxyBaseSession.OnRequestHandlingError -- Transaction.SendMessage() failed");
@@ -353,7 +352,7 @@ namespace Lanvaria.AntiRobot.SIP
             // TransmitRequest adds.
             ITransaction otherTransaction = transaction == pair.ClientTransaction ? pair.ServerTransaction : pair.ClientTransaction;
 
-            SipMessage srvResponse = CreateResponse(otherTransaction.InitialRequest, EStatusCode.InternalServerError, SipTypes.StatusCodeToText(EStatusCode.InternalServerError));
+            SipMessage srvResponse = CreateResponse(otherTransaction.InitialRequest, EStatusCode.CODE_500_SERVER_INTERNAL_ERROR, SipTypes.StatusCodeToText(EStatusCode.CODE_500_SERVER_INTERNAL_ERROR));
 
             if (!transaction.SendMessage(srvResponse))
                 LogError("ProxyBaseSession.OnResponseHandlingError -- Transaction.SendMessage() failed");

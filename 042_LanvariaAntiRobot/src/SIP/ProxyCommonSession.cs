@@ -1,5 +1,4 @@
 using Lanvaria.AntiRobot.SIP;
-using Lanvaria.Common.Logger;
 using Lanvaria.Common.Utils;
 using Lanvaria.AntiRobot.Core;
 using Lanvaria.SipStack.Protocol;

@@ -123,7 +123,7 @@ namespace Lanvaria.AntiRobot.SIP
         {
             LogWrite("ProxyRegisterSession.HandleResponse -- response: '{0}', remote: {1}, local: {2}", response.StartLine, response.RemotePoint, response.LocalPoint);
 
-            if (response.CSeq.Method != Method.REGISTER)
+            if (response.CSeq.Method != SipMethod.REGISTER)
             {
                 LogWarning("ProxyRegisterSession.HandleResponse -- unexpected method: '{0}'", response.CSeq.Method);
                 return true; //SIP - игнорировать
@@ -205,7 +205,7 @@ namespace Lanvaria.AntiRobot.SIP
             }
             else if (response.StartLine.IsNegativeResponse)
             {
-                if (response.StartLine.StatusCode == 401 || response.StartLine.StatusCode == 407)
+                if ((int)response.StartLine.StatusCode == 401 || (int)response.StartLine.StatusCode == 407)
                 {
                     // The first 401 or 407 is the normal challenge, so the session waits for the
                     // client to resend with credentials; a second one in a row means those
@@ -329,7 +329,7 @@ namespace Lanvaria.AntiRobot.SIP
                 unregMessage.Expires = new Expires();
                 unregMessage.Expires.UintValue = 0;
                 unregMessage.CSeq = new CSeq();
-                unregMessage.CSeq.Method = Method.REGISTER;
+                unregMessage.CSeq.Method = SipMethod.REGISTER;
                 unregMessage.CSeq.Sequence = ++m_CurrentCSeq;
 
                 ITransaction transaction = GlobalStorage.SipStorage.TransactionManager.CreateTransaction(unregMessage, false);
@@ -393,13 +393,13 @@ namespace Lanvaria.AntiRobot.SIP
             IPEndPoint rp = m_Route.GetServerRemotePoint();
 
             // Both directions share the same delay variable; its returned value is not used.
-            if (!tm.SendMessage(m_KeepAliveData, ep, rp, ref delay))
+            if (!tm.SendMessage(m_KeepAliveData, ep, rp, out delay))
                 LogWarning("ProxyRegisterSession.KeepAliveTimerCallback -- TransportManager.SendMessage() failed.");
 
             ep = m_Route.GetClientLocalPoint();
             rp = m_Route.GetClientRemotePoint();
 
-            if (!tm.SendMessage(m_KeepAliveData, ep, rp, ref delay))
+            if (!tm.SendMessage(m_KeepAliveData, ep, rp, out delay))
                 LogWarning("ProxyRegisterSession.KeepAliveTimerCallback -- TransportManager.SendMessage() failed.");
         }
 

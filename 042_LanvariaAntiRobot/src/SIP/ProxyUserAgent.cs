@@ -419,7 +419,7 @@ namespace Lanvaria.AntiRobot.SIP
                 if (gateway == null)
                 {
                     GlobalStorage.Log.Warning("ProxyUserAgent.HandleRegister -- FindGatewayForRegister() failed");
-                    EStatusCode scode = EStatusCode.Forbidden;
+                    EStatusCode scode = EStatusCode.CODE_403_FORBIDDEN;
                     string str = SipTypes.StatusCodeToText(scode);
                     SendBaseResponse(transaction, register, scode, str);
                     return;
@@ -430,7 +430,7 @@ namespace Lanvaria.AntiRobot.SIP
                 if (route == null)
                 {
                     GlobalStorage.Log.Warning("ProxyUserAgent.HandleRegister -- FindRouteForRegister() failed");
-                    EStatusCode scode = EStatusCode.Forbidden;
+                    EStatusCode scode = EStatusCode.CODE_403_FORBIDDEN;
                     string str = SipTypes.StatusCodeToText(scode);
                     SendBaseResponse(transaction, register, scode, str);
                     return;
@@ -449,7 +449,7 @@ namespace Lanvaria.AntiRobot.SIP
             if (request.StartLine.Method == "INVITE")
             {
                 // Шлем на всякий случай 100trying
-                SendBaseResponse(transaction, request, EStatusCode.Trying, SipTypes.StatusCodeToText(EStatusCode.Trying));
+                SendBaseResponse(transaction, request, EStatusCode.CODE_100_TRYING, SipTypes.StatusCodeToText(EStatusCode.CODE_100_TRYING));
             }
 
             // Поиск сессии
@@ -479,7 +479,7 @@ namespace Lanvaria.AntiRobot.SIP
                     {
                         // Каковы шансы на starting BYE?
                         GlobalStorage.Log.Warning("ProxyUserAgent.HandleRequest -- invite-session not found for 'BYE'.");
-                        EStatusCode scode = EStatusCode.CallOrTransactionDoesNotExist;
+                        EStatusCode scode = EStatusCode.CODE_481_CALL_TRANSACTION_DOES_NOT_EXIST;
                         string str = SipTypes.StatusCodeToText(scode);
                         SendBaseResponse(transaction, request, scode, str);
                         return;
@@ -489,7 +489,7 @@ namespace Lanvaria.AntiRobot.SIP
                     if (gateway == null)
                     {
                         GlobalStorage.Log.Warning("ProxyUserAgent.HandleRequest -- FindGatewayForRequest() failed");
-                        EStatusCode scode = EStatusCode.Forbidden;
+                        EStatusCode scode = EStatusCode.CODE_403_FORBIDDEN;
                         string str = SipTypes.StatusCodeToText(scode);
                         SendBaseResponse(transaction, request, scode, str);
                         return;
@@ -500,7 +500,7 @@ namespace Lanvaria.AntiRobot.SIP
                     if (route == null)
                     {
                         GlobalStorage.Log.Warning("ProxyUserAgent.HandleRequest -- FindRouteForRequest() failed");
-                        EStatusCode scode = EStatusCode.Forbidden;
+                        EStatusCode scode = EStatusCode.CODE_403_FORBIDDEN;
                         string str = SipTypes.StatusCodeToText(scode);
                         SendBaseResponse(transaction, request, scode, str);
                         return;
@@ -515,7 +515,7 @@ namespace Lanvaria.AntiRobot.SIP
                         if (!GlobalStorage.ActivationStorage.ActivationManager.IncrementCallCount())
                         {
                             GlobalStorage.Log.Warning("ProxyUserAgent.HandleRequest -- call forbidden by license.");
-                            EStatusCode scode = EStatusCode.PaymentRequired;
+                            EStatusCode scode = EStatusCode.CODE_402_PAYMENT_REQUIRED;
                             string str = SipTypes.StatusCodeToText(scode);
                             SendBaseResponse(transaction, request, scode, str);
                             return;
@@ -1046,7 +1046,7 @@ namespace Lanvaria.AntiRobot.SIP
             response.ContentLengthList.Clear();
             response.ContentTypeList.Clear();
             response.MessageBody = "";
-            if (response.StartLine.StatusCode != EStatusCode.Trying)
+            if (response.StartLine.StatusCode != EStatusCode.CODE_100_TRYING)
                 if (!response.To.HeaderParams.Contains("tag"))
                     response.To.HeaderParams["tag"] = SipMessage.GenerateHashString();
 

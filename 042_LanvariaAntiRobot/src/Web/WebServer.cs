@@ -665,7 +665,7 @@ namespace Lanvaria.AntiRobot.Web
 					if (!checkOk)
 					{
 						AntiRobotNativeLib.ECheckWavFileError check = AntiRobotNativeLib.CheckWavFile(transaction.Etalon.FilePath);
-						if (check != AntiRobotNativeLib.ECheckWavFileError.Ok)
+						if (check != AntiRobotNativeLib.ECheckWavFileError.NoError)
 						{
 							FileSystem.File_Delete(transaction.Etalon.FilePath);
 							jsonOut.Value.Add(new JsonString(JSON_HEADER_RESULT), new JsonBool(false));
@@ -920,7 +920,7 @@ namespace Lanvaria.AntiRobot.Web
 					return TcpConnection.http_400BadRequest;
 				}
 				ActivationManager.EActivationError result = GlobalStorage.ActivationStorage.ActivationManager.Activate(jsonRegistration.Value, jsonPassword.Value);
-				if (result == ActivationManager.EActivationError.Ok)
+				if (result == ActivationManager.EActivationError.None)
 				{
 					jsonOut.Value.Add(new JsonString(JSON_HEADER_RESULT), new JsonBool(true));
 					jsonOut.Value.Add(new JsonString(JSON_HEADER_COMMENT), new JsonString("success."));
@@ -1205,7 +1205,7 @@ namespace Lanvaria.AntiRobot.Web
 				}
 				else
 				{
-					CFileData fdata = FileOperator.GetFileFromPath(filepath);
+					lanvaria.Objects.CFileData fdata = FileOperator.GetFileFromPath(filepath);
 					wrparam.outcontentbytes = fdata.Bytes;
 					wrparam.outheaders = new StringCollection();
 					wrparam.outheaders.Add("Connection: close");
@@ -1418,10 +1418,10 @@ namespace Lanvaria.AntiRobot.Web
 			if (gateway.ServerPort != 0 && gateway.ServerPort != 5060)
 				server += ":" + gateway.ServerPort.ToString();
 			json.Value.Add(new JsonString(JSON_HEADER_DOMAIN), new JsonString(server));
-			int registrationState = gateway.RegState == EGatewayRegState.NONE ? (int)0 : (int)1;
+			int registrationState = gateway.RegState == EGatewayRegState.IDLE ? (int)0 : (int)1;
 			json.Value.Add(new JsonString(JSON_HEADER_STATUS_REGISTRATION), new JsonNumber(registrationState));			
 			int serverState = 0;
-			if (gateway.RegState == EGatewayRegState.NONE)
+			if (gateway.RegState == EGatewayRegState.IDLE)
 				serverState = 0;
 			else if (gateway.RegState == EGatewayRegState.REGISTERED)
 				serverState = 1;

@@ -71,9 +71,9 @@ namespace lanvaria.FileService.Net
 
 		#endregion
 
-		#region override TcpConnectionFunc(Socket sock)
+		#region override TcpConnectionFunc(TcpSocketListener sender, ISocketLike sock)
 
-		protected override void TcpConnectionFunc(Socket sock)
+		protected override void TcpConnectionFunc(TcpSocketListener sender, ISocketLike sock)
 		{
 			// проверяем, можно ли соединяться с этим клиентом
 			if (m_AllowedAddresses.Count > 0)
@@ -86,7 +86,7 @@ namespace lanvaria.FileService.Net
 					return;
 				}
 			}
-			base.TcpConnectionFunc(sock);
+			base.TcpConnectionFunc(sender, sock);
 		}
 
 		#endregion

@@ -91,7 +91,7 @@ static public class Media
         m_callback_set.PlayStopped =  Event_PlayStopped;
         // Native play-stopped callbacks are queued here and run on the queue's thread, so
         // PlayStopped handlers never run on the native library's own thread.
-        m_EventQueue = new Service.ThreadedQueue(new Objects.MethodInvokerObject(OnEvent));
+        m_EventQueue = new Service.ThreadedQueue(new MethodInvokerObject(OnEvent));
     }
 
     /// <summary>

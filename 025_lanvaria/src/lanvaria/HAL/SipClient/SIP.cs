@@ -148,7 +148,7 @@ namespace lanvaria.HAL.SipClient
             // Every engine callback only puts an Action on this queue, so accounts and calls
             // handle events in arrival order on the queue's worker thread rather than on the
             // engine's thread.
-            m_EventQueue = new ThreadedQueue(new Objects.MethodInvokerObject(OnEvent));
+            m_EventQueue = new ThreadedQueue(new MethodInvokerObject(OnEvent));
         }
 
         #region обработчики событий

@@ -18,7 +18,7 @@ public class SIP_Account
     private ushort m_port = 0;
     private string m_auth_id = string.Empty;
     private string m_auth_password = string.Empty;
-    private SIP_TransportType m_transport = SIP_TransportType.SIP_TRANSPORT_UDP;
+    private SIP_TransportType m_transport = SIP_TransportType.UDP;
     private int m_expires = 3600;
     private string[] m_audiocodec_set = null;
     private string[] m_videocodec_set = null;

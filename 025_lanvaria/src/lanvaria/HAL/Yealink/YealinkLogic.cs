@@ -2,7 +2,7 @@ using System;
 
 using lanvaria.HAL.Client;
 using lanvaria.Service;
-using LogServer = lanvaria.LogServer.Log;
+using Log = lanvaria.LogServer.Log;
 using DebugLog = lanvaria.LogServer.DebugLog;
 using lanvaria.Classes;
 using lanvaria.Objects;
@@ -136,7 +136,7 @@ namespace lanvaria.HAL.Yealink
                 }
                 catch (Exception ex)
                 {
-                    LogServer.Write(ex.ToString());
+                    Log.Write(ex.ToString());
                 }
 
                 m_IsOpened = false;
@@ -194,7 +194,7 @@ namespace lanvaria.HAL.Yealink
             }
             catch (Exception ex)
             {
-                LogServer.Write(ex.ToString());
+                Log.Write(ex.ToString());
 
                 // Retries only when the failure came before the device was marked open; a failure
                 // in the attach handlers after that does not reopen the device.
@@ -518,7 +518,7 @@ namespace lanvaria.HAL.Yealink
             }
             catch (Exception ex)
             {
-                LogServer.Write(ex.ToString());
+                Log.Write(ex.ToString());
             }
         }
 
@@ -544,7 +544,7 @@ namespace lanvaria.HAL.Yealink
             }
             catch (Exception ex)
             {
-                LogServer.Write(ex.ToString());
+                Log.Write(ex.ToString());
             }
         }
 
@@ -567,7 +567,7 @@ namespace lanvaria.HAL.Yealink
             }
             catch (Exception ex)
             {
-                LogServer.Write(ex.ToString());
+                Log.Write(ex.ToString());
             }
         }
 
@@ -632,7 +632,7 @@ namespace lanvaria.HAL.Yealink
             {
                 // Re-arms itself every 4 seconds with the same text, so the ringing display is
                 // refreshed until Command_StopRinging stops the timer on the same lock object.
-                GlobalTimer.StartTimer(m_TimerObjRinging, 4 * 1000, new Action<string>(Command_StartRinging), text);
+                GlobalTimer.StartTimer(m_TimerObjRinging, 4 * 1000, new Action<string>(Command_StartRinging), new object[] { text });
                 internal_SetState("ringing", text);
             }
         }

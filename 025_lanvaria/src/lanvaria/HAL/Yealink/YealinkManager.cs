@@ -169,7 +169,7 @@ namespace lanvaria.HAL.Yealink
                     info.Timeout = 3000;
                     m_TcpManager = new TcpSocketProtocol();
 
-                    EHttpConnectionResult result = EHttpConnectionResult.NotConnected;
+                    EHttpConnectionResult result = EHttpConnectionResult.SockConnectError;
                     COkTcpConnection conn = null;
 
                     var eventobj = ResourceCounter.CreateEvent(false);

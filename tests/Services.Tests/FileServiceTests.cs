@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using lanvaria.Classes;
+using lanvaria.FileService;
+using lanvaria.FileService.Net;
+using lanvaria.Objects;
+using Xunit;
+
+namespace Services.Tests
+{
+	public class FileServiceTests
+	{
+		/// <summary>
+		/// The file service started as its StartFunc starts it, on a loopback port, serves the
+		/// product's file-server client (FileServerManager, set up by its FileServer_ setting): a
+		/// file uploaded through it exists, reads back, and is gone after a delete.
+		/// </summary>
+		[Fact]
+		public void FileService_StoresReadsAndDeletesFiles_ForFileServerManager()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			ushort port = (ushort)((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+
+			string settings = Path.Combine(Path.GetTempPath(), "fs-" + Guid.NewGuid().ToString("N") + ".config");
+			File.WriteAllText(settings, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration><appSettings>"
+				+ "<add key=\"HandlerThreadCount\" value=\"2\" /><add key=\"FileServer_fstest\" value=\"127.0.0.1:" + port + "\" />"
+				+ "</appSettings></configuration>\n");
+			AppConfiguration.Init(settings);
+
+			FileServerTCP manager = new FileServerTCP();
+			manager.AsyncPerformance = false;
+			manager.ListenerPort = port;
+			FileServer.SetTcpManager(manager);
+			manager.StartListener();
+
+			FileServerManager fs = new FileServerManager("fstest");
+			string local = Path.GetTempFileName();
+			File.WriteAllText(local, "recorded call");
+			try
+			{
+				fs.Start();
+				for (int i = 0; i < 100 && !fs.IsConnected; i++)
+					Thread.Sleep(100);
+				Assert.True(fs.IsConnected);
+
+				Assert.False(fs.FileCheckExists("rec\\call1.wav"));
+				Assert.True(fs.FileUpload("rec\\call1.wav", local));
+				Assert.True(fs.FileCheckExists("rec\\call1.wav"));
+				Assert.Equal("recorded call", Encoding.UTF8.GetString(fs.FileGetData("rec\\call1.wav", 0, 100)));
+				Assert.True(fs.FileDelete("rec\\call1.wav"));
+				Assert.False(fs.FileCheckExists("rec\\call1.wav"));
+			}
+			finally
+			{
+				fs.Stop();
+				manager.Stop();
+				AppConfiguration.Init();
+				File.Delete(settings);
+				File.Delete(local);
+			}
+		}
+	}
+}
