@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Runtime.Remoting;
 using System.Threading;
-using lanvaria.SrvLib;
 using lanvaria.LogServer;
 using lanvaria.Service;
 using lanvaria.Objects;
-using lanvaria.BaseLib;
 using lanvaria.Classes;
 //
 // Управление callback-ом файл: SrvCallback.cs

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Text;
 using lanvaria.Objects;
-using lanvaria.BaseLib;
 
 namespace galriTra
 {
@@ -419,12 +418,12 @@ namespace galriTra
 				if (m>60) {
 					h=m / 60;
 					m=m % 60;
-					str=TextRuler.GetLangNumber(h, false, ENumberText.Hour);
-					if (m>0)str+=" "+TextRuler.GetLangNumber(m, false, ENumberText.Minute);
+					str=TextRuler.GetLangNumber(h, false, ENumberText.Hours);
+					if (m>0)str+=" "+TextRuler.GetLangNumber(m, false, ENumberText.Minutes);
 				} else if (m==0) {
 					str=Lang.Get("cli.quantities.minute.less1", "менее минуты");
 				} else {
-					str=TextRuler.GetLangNumber(m, false, ENumberText.Minute);
+					str=TextRuler.GetLangNumber(m, false, ENumberText.Minutes);
 				}
 			}
 			return str;

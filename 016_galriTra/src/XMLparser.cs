@@ -198,7 +198,7 @@ namespace galriTra
                                                             if (isNumber == false)
                                                             {
                                                                 double dVal = 0;
-                                                                if (lanvaria.Objects.Parser.ParseDouble(value, out dVal))
+                                                                if (lanvaria.Objects.Parser.ParseDouble(value, ref dVal))
                                                                 {
                                                                     t_val = dVal;
                                                                     isNumber = true;

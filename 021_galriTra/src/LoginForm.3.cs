@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using galriTra.Controls;
 using lanvaria.Objects;
-using lanvaria.Objects.Enums;
+using ELineType = lanvaria.Objects.Enums.ELineType;
 using lanvaria.Objects.Static;
 using lanvaria.LogServer;
 using lanvaria.Classes;
@@ -72,7 +72,7 @@ namespace galriTra
 					m+="\n\nПродолжить запуск?";
 					m=Lang.Get("cli.errors.writedir",m);
 					m=string.Format(m,LanvariaApp.WorkDirectory);
-					DialogResult d=lanvariaMB.Show(m,StyleType.Confirmation,IconStyleType.Warning);
+					DialogResult d=lanvariaMB.Show(m,StyleType.mbsYesNo,IconStyleType.mbisAlert);
 					if(d==DialogResult.Yes)
 					{
 						m="Продолжается загрузка с ограниченными правами";
@@ -185,10 +185,10 @@ namespace galriTra
 			{
 				ClientStatic.Log("Создается экземпляр приложения в домене '"+AppDomain.CurrentDomain.FriendlyName+"'");
 				ClientStatic.Log("Загрузка ресурсов");
-				XmlResource.InitFromXml(LanvariaApp.StartupDirectory+"\\lanvaria.res.xml");
-				XmlResource.UpdateFromXml(LanvariaApp.StartupDirectory+"\\lanvaria.rescustom.xml");
-				ClientColors.LoadOnStart(LanvariaApp.StartupDirectory+"\\lanvaria.col.xml");
-				ClientColors.UpdateOnStart(LanvariaApp.StartupDirectory+"\\lanvaria.colcustom.xml");
+				XmlResource.InitFromXml(System.IO.Path.Combine(LanvariaApp.StartupDirectory,"lanvaria.res.xml"));
+				XmlResource.UpdateFromXml(System.IO.Path.Combine(LanvariaApp.StartupDirectory,"lanvaria.rescustom.xml"));
+				ClientColors.LoadOnStart(System.IO.Path.Combine(LanvariaApp.StartupDirectory,"lanvaria.col.xml"));
+				ClientColors.UpdateOnStart(System.IO.Path.Combine(LanvariaApp.StartupDirectory,"lanvaria.colcustom.xml"));
 				// The return value is discarded; the call is made only for what Lang.Get does on
 				// first use.
 				Lang.Get("#","#");
@@ -345,7 +345,7 @@ namespace galriTra
 									if(txt!="")
 									{
 										OAboutForm form1=new OAboutForm();
-										form1.AboutFormType=OAboutForm.EAboutFormType.LicenseAgreement;
+										form1.AboutFormType=OAboutForm.EAboutFormType.Licence;
 										form1.Size=new Size(640,520);
 										form1.ShowInTaskbar=true;
 										form1.Icon=CGraphic.GetAppIcon();
@@ -456,9 +456,9 @@ namespace galriTra
 						h_Ping=new CommonHandler(CP_OnPing);
 						ClientStatic.Callback.HandleEvent(EMessageFromServerToClient.Ping,h_Ping);
 						h_LogObtainer=new CommonHandler(CP_LogObtain);
-						ClientStatic.Callback.HandleEvent(EMessageFromServerToClient.GetClientLog,h_LogObtainer);
+						ClientStatic.Callback.HandleEvent(EMessageFromServerToClient.LogObtain,h_LogObtainer);
 						h_Plugins=new CommonHandler(CP_Plugins);
-						ClientStatic.Callback.HandleEvent(EMessageFromServerToClient.ComponentCenter,h_Plugins);
+						ClientStatic.Callback.HandleEvent(EMessageFromServerToClient.Plugins,h_Plugins);
 						ClientStatic.IsLoaded=true;
 						// Taken as the last back ping time, measured from here.
 						m_LastBackPingTick=(uint)Environment.TickCount;

@@ -8,6 +8,7 @@ using Microsoft.Win32;
 using lanvaria;
 using lanvaria.Objects;
 using lanvaria.Classes;
+using MethodInvokerInt = Lanvaria.Common.Utils.MethodInvokerInt;
 
 namespace galriTra
 {
@@ -105,7 +106,7 @@ namespace galriTra
         static private bool CheckUpdates(ref string[] updated)
         {
             maindir = LanvariaApp.AssemblyDirectory;
-            updatedir = LanvariaApp.WorkDirectory + @"\LiveUpdate";
+            updatedir = Path.Combine(LanvariaApp.WorkDirectory, "LiveUpdate");
 
             #region live update cfg
             // Load 'liveupdate' files list (can be null)
@@ -227,7 +228,7 @@ namespace galriTra
             try
             {
                 // load data of realy physical assembly files for check version
-                LoadVersionHash(LanvariaApp.AssemblyDirectory + @"\" + m_VersionFileName);
+                LoadVersionHash(Path.Combine(LanvariaApp.AssemblyDirectory, m_VersionFileName));
 
                 // collecting assemblies datatime
                 string[] assemblies = Directory.GetFiles(maindir);
@@ -305,8 +306,8 @@ namespace galriTra
                 }
                 #endregion
 
-                string temp = LanvariaApp.TempDirectory + "\\lu_" + Guid.NewGuid();
-                string ludir = temp + "\\LiveUpdate";
+                string temp = Path.Combine(LanvariaApp.TempDirectory, "lu_" + Guid.NewGuid());
+                string ludir = Path.Combine(temp, "LiveUpdate");
                 long size = 0;
                 int updft = ClientStatic.Registry_GetInt("updateformat", 0);
 
@@ -400,7 +401,7 @@ namespace galriTra
                             {
                                 try
                                 {
-                                    string filenametotar = updatedir + @"\" + Path.GetFileName(files[i]);
+                                    string filenametotar = Path.Combine(updatedir, Path.GetFileName(files[i]));
                                     if (File.Exists(filenametotar))
                                     {
                                         File.SetAttributes(filenametotar, FileAttributes.Normal);
@@ -438,17 +439,17 @@ namespace galriTra
                         {
                             string fname = updatedpaths[i];
                             string pr = "";
-                            if (File.Exists(LanvariaApp.AssemblyDirectory + @"\" + fname))
+                            if (File.Exists(Path.Combine(LanvariaApp.AssemblyDirectory, fname)))
                             {
-                                DateTime dt = File.GetLastWriteTime(LanvariaApp.AssemblyDirectory + @"\" + fname);
+                                DateTime dt = File.GetLastWriteTime(Path.Combine(LanvariaApp.AssemblyDirectory, fname));
                                 pr = dt.ToString();
                             }
 
                             string realpr = "";
                             string hashver = "?";
-                            if (File.Exists(updatedir + @"\" + fname))
+                            if (File.Exists(Path.Combine(updatedir, fname)))
                             {
-                                DateTime dt = File.GetLastWriteTime(updatedir + @"\" + fname);
+                                DateTime dt = File.GetLastWriteTime(Path.Combine(updatedir, fname));
                                 realpr = dt.ToString();
 
                                 object objhashver = updhash[fname];
@@ -505,7 +506,7 @@ namespace galriTra
 
                 savedversionhash = true;
 
-                SaveVersionHash(updatedir + @"\" + m_VersionFileName);
+                SaveVersionHash(Path.Combine(updatedir, m_VersionFileName));
 
                 if (Directory.Exists(updatedir))
                 {
@@ -547,7 +548,7 @@ namespace galriTra
                     {
                         // versions are different
                         // check SrvLib versions
-                        string loupdir_srvlibpath = updatedir + "\\lanvaria.SrvLib.dll";
+                        string loupdir_srvlibpath = Path.Combine(updatedir, "lanvaria.SrvLib.dll");
                         string mainsrvlibpath = Path.Combine(LanvariaApp.StartupDirectory, "lanvaria.SrvLib.dll");
                         if (File.Exists(loupdir_srvlibpath) &&
                             File.Exists(mainsrvlibpath))
@@ -669,7 +670,7 @@ namespace galriTra
             {
                 if (!savedversionhash)
                 {
-                    SaveVersionHash(updatedir + @"\" + m_VersionFileName);
+                    SaveVersionHash(Path.Combine(updatedir, m_VersionFileName));
                 }
             }
             return true;
@@ -970,7 +971,7 @@ namespace galriTra
             CNotifyLogRecord notrec = new CNotifyLogRecord();
             notrec.TextInfo = msgtext;
             notrec.TextSender = "Updater";
-            notrec.LogType = ENotifyLogType.Cancel;
+            notrec.LogType = ENotifyLogType.nltApplicationInfo;
             notrec.Id = Guid.NewGuid();
             notrec.AutoHide = false;
             notrec.NotifyDateTime = DateTime.Now;
@@ -1010,7 +1011,7 @@ namespace galriTra
 
                     try
                     {
-                        string ctemppath = tempdir + @"\lu.zip";
+                        string ctemppath = Path.Combine(tempdir, "lu.zip");
 
                         ClientStatic.PutFileToPath(ctemppath, dt, data);
 
@@ -1090,7 +1091,7 @@ namespace galriTra
 
                     try
                     {
-                        string ctemppath = tempdir + @"\lu.zip";
+                        string ctemppath = Path.Combine(tempdir, "lu.zip");
 
                         File.Move(tmpfile, ctemppath);
 
@@ -1141,7 +1142,7 @@ namespace galriTra
 
                     try
                     {
-                        string ctemppath = tempdir + @"\lu.zip";
+                        string ctemppath = Path.Combine(tempdir, "lu.zip");
 
                         ClientStatic.PutFileToPath(ctemppath, dt, data);
 
@@ -1221,7 +1222,7 @@ namespace galriTra
 
                     try
                     {
-                        string ctemppath = tempdir + @"\lu.zip";
+                        string ctemppath = Path.Combine(tempdir, "lu.zip");
 
                         File.Move(tmpfile, ctemppath);
 
@@ -1273,7 +1274,7 @@ namespace galriTra
 
                     try
                     {
-                        string ctemppath = tempdir + @"\lu.zip";
+                        string ctemppath = Path.Combine(tempdir, "lu.zip");
 
                         ClientStatic.PutFileToPath(ctemppath, dt, data);
 
@@ -1405,7 +1406,7 @@ namespace galriTra
 
                     try
                     {
-                        string ctemppath = tempdir + @"\lu.zip";
+                        string ctemppath = Path.Combine(tempdir, "lu.zip");
 
                         File.Move(tmpfile, ctemppath);
 

@@ -6,7 +6,7 @@ using lanvaria.SrvLib;
 
 namespace galriTra.Admin.Settings.Sub.Settings
 {
-    public partial class SystemSettingsControl : UserControl, IgalriTraControl
+    public partial class SystemSettingsControl : UserControl, IClientControl
     {
         public bool ReloadFromServer()
         {
@@ -38,7 +38,7 @@ namespace galriTra.Admin.Settings.Sub.Settings
           
         }
 
-        #region IgalriTraControl Members
+        #region IClientControl Members
 
         public bool LoadDefaults()
         {

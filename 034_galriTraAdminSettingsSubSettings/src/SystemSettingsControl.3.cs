@@ -8,7 +8,7 @@ using lanvaria.Service;
 
 namespace galriTra.Admin.Settings.Sub.Settings
 {
-	public partial class SystemSettingsControl : System.Windows.Forms.UserControl, IgalriTraControl
+	public partial class SystemSettingsControl : System.Windows.Forms.UserControl, IClientControl
 	{
         /// <summary>
         /// Reads every settings folder in a fixed order and maps each control to a typed key, sends

@@ -10,7 +10,7 @@ using lanvaria.Data;
 
 namespace galriTra.Admin.Settings.Sub.Settings
 {
-	public partial class SystemSettingsControl : System.Windows.Forms.UserControl, IgalriTraControl
+	public partial class SystemSettingsControl : System.Windows.Forms.UserControl, IClientControl
 	{
 		private galriTra.Admin.Settings.Sub.Settings.Controls.PackMixerSettingsControl PackMixer = null;
 		private galriTra.Admin.Settings.Sub.Settings.Controls.LogObtainerCtrl logobtainer = null;

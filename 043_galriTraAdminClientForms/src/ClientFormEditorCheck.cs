@@ -11,7 +11,7 @@ namespace galriTra.Admin.ClientForms {
     using galriTra.Controls;
     using galriTra.forms;
 
-    public class ClientFormEditorCheck: System.Windows.Forms.UserControl, IgalriTraKeyDown, IClientFormEditor
+    public class ClientFormEditorCheck: System.Windows.Forms.UserControl, IClientKeyDown, IClientFormEditor
     {
         #region Свойства и переменные
         private galriTra.Controls.lanvariaGridControl Grid;

@@ -15,7 +15,7 @@ namespace galriTra.Admin.ClientForms
     /// A wizard step that edits a client form's name and its list of sheets. It hands control back
     /// to the host through NextClick and CancelClick.
     /// </summary>
-    public class ClientFormEditorCommon : System.Windows.Forms.UserControl, IgalriTraKeyDown, IClientFormEditor
+    public class ClientFormEditorCommon : System.Windows.Forms.UserControl, IClientKeyDown, IClientFormEditor
     {
         private galriTra.Controls.lanvariaLabel lanvariaLabel3;
         private galriTra.Controls.lanvariaLabel lanvariaLabel1;
@@ -354,7 +354,7 @@ namespace galriTra.Admin.ClientForms
         }
         #endregion
         #endregion
-        #region IgalriTraKeyDown  Members
+        #region IClientKeyDown  Members
         public void KeyDownFromMainForm(System.Windows.Forms.KeyEventArgs e)
         {
             // Forwards keys from the main form so the F2 and Esc shortcuts on the button bar work

@@ -17,7 +17,7 @@ using galriTra.Controls.FormObjectInspector;
 
 namespace galriTra.Admin.ClientForms
 {
-	public class ClientFormEditorForm : UserControl, IgalriTraKeyDown, IClientFormEditor, IgalriTraControl
+	public class ClientFormEditorForm : UserControl, IClientKeyDown, IClientFormEditor, IClientControl
 	{
 		#region большой дизайнер
 		
@@ -240,12 +240,12 @@ namespace galriTra.Admin.ClientForms
 			// creates the designer that receives it.
 			if (Visible)
 				RefreshData();
-            if (m_CurrentFormEditor != null && m_CurrentFormEditor is IgalriTraControl)
+            if (m_CurrentFormEditor != null && m_CurrentFormEditor is IClientControl)
 			{
 				if (Visible)
-					(m_CurrentFormEditor as IgalriTraControl).ClientShow();
+					(m_CurrentFormEditor as IClientControl).ClientShow();
 				else
-					(m_CurrentFormEditor as IgalriTraControl).ClientHide();
+					(m_CurrentFormEditor as IClientControl).ClientHide();
 			}
 		}
 
@@ -287,9 +287,9 @@ namespace galriTra.Admin.ClientForms
 			// before the designer gets the same key.
 			ButtonBar.KeyDownFromMainForm(e);
 
-            if (m_CurrentFormEditor != null && m_CurrentFormEditor is IgalriTraKeyDown)
+            if (m_CurrentFormEditor != null && m_CurrentFormEditor is IClientKeyDown)
 			{
-				(m_CurrentFormEditor as IgalriTraKeyDown).KeyDownFromMainForm(e);
+				(m_CurrentFormEditor as IClientKeyDown).KeyDownFromMainForm(e);
 			}
 		}
 
@@ -351,7 +351,7 @@ namespace galriTra.Admin.ClientForms
 	
 		#endregion
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		/// <summary>
 		/// Текущий редактируемый элемент
@@ -383,8 +383,8 @@ namespace galriTra.Admin.ClientForms
 		/// </summary>
 		public void ClientShow()
 		{
-            if (m_CurrentFormEditor != null && m_CurrentFormEditor is IgalriTraControl)
-				(m_CurrentFormEditor as IgalriTraControl).ClientShow();
+            if (m_CurrentFormEditor != null && m_CurrentFormEditor is IClientControl)
+				(m_CurrentFormEditor as IClientControl).ClientShow();
 		}
 
 		/// <summary>
@@ -392,8 +392,8 @@ namespace galriTra.Admin.ClientForms
 		/// </summary>
 		public void ClientHide()
 		{
-            if (m_CurrentFormEditor != null && m_CurrentFormEditor is IgalriTraControl)
-				(m_CurrentFormEditor as IgalriTraControl).ClientHide();
+            if (m_CurrentFormEditor != null && m_CurrentFormEditor is IClientControl)
+				(m_CurrentFormEditor as IClientControl).ClientHide();
 		}
 		
 		#endregion

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace galriTra.Admin.ClientForms
 {
-	public class ClientFormEditorRights : UserControl, IgalriTraKeyDown, IClientFormEditor
+	public class ClientFormEditorRights : UserControl, IClientKeyDown, IClientFormEditor
 	{
 		private galriTra.Controls.lanvariaLabel lanvariaLabel3;
 		private galriTra.Controls.lanvariaLabel lanvariaLabel1;

@@ -13,7 +13,7 @@ namespace galriTra.Admin.ClientForms
 	/// <summary>
 	/// Содержит список клиентских форм в нквиде гриды
 	/// </summary>
-	public class ClientFormList : System.Windows.Forms.UserControl,IgalriTraKeyDown	
+	public class ClientFormList : System.Windows.Forms.UserControl,IClientKeyDown	
 	{
 		private galriTra.Controls.lanvariaLabel lanvariaLabel1;
 		private System.Windows.Forms.Panel panel1;

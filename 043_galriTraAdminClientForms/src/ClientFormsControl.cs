@@ -18,7 +18,7 @@ namespace galriTra.Admin.ClientForms
     /// <summary>
     /// Страница Формы клиентов.
     /// </summary>
-    public class ClientFormsControl : System.Windows.Forms.UserControl, IgalriTraKeyDown, IgalriTraControl
+    public class ClientFormsControl : System.Windows.Forms.UserControl, IClientKeyDown, IClientControl
     {
         private galriTra.Controls.lanvariaTabPanel atpHeader;
         private System.Windows.Forms.Panel pnlContainer;
@@ -332,7 +332,7 @@ namespace galriTra.Admin.ClientForms
         public void KeyDownFromMainForm(KeyEventArgs e)
         {
             // Keys are forwarded only when the visible page handles them itself.
-            IgalriTraKeyDown item = m_ActiveControl as IgalriTraKeyDown;
+            IClientKeyDown item = m_ActiveControl as IClientKeyDown;
             if (null != item)
             {
                 item.KeyDownFromMainForm(e);

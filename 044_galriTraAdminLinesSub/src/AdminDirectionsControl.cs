@@ -12,7 +12,7 @@ namespace galriTra.Admin.Lines.Sub
 	/// <summary>
 	/// Summary description for AdminDirectionsControl.
 	/// </summary>
-	public class AdminDirectionsControl : System.Windows.Forms.UserControl, IgalriTraControl
+	public class AdminDirectionsControl : System.Windows.Forms.UserControl, IClientControl
 	{
 		private DblClickHandler m_DblClick;
 

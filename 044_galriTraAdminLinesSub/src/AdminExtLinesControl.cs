@@ -14,7 +14,7 @@ using RowObjectEventArgs = galriTra.Controls.OGrid2.RowObjectEventArgs;
 
 namespace galriTra.Admin.Lines.Sub
 {
-    public class AdminExtLinesControl : UserControl, IgalriTraControl
+    public class AdminExtLinesControl : UserControl, IClientControl
     {
         static string m_LangPref = "cli.modules.admin.lines.";
 
@@ -402,7 +402,7 @@ namespace galriTra.Admin.Lines.Sub
 
         #endregion
 
-        // методы IgalriTraControl
+        // методы IClientControl
         // ======================================================================
 
         // вывод окна

@@ -12,7 +12,7 @@ namespace galriTra.Admin.Lines.Sub
 	/// Grid of a server's internal lines. In full mode the list is loaded from ClientStatic.CP and
 	/// row edits are sent back; otherwise it only shows IntLines as assigned and never sends edits.
 	/// </summary>
-	public class AdminIntLinesControl : System.Windows.Forms.UserControl, IgalriTraControl
+	public class AdminIntLinesControl : System.Windows.Forms.UserControl, IClientControl
 	{
 		new private galriTra.Controls.lanvariaLabel lblList;
 		private galriTra.Controls.lanvariaGridUI gridItems;
@@ -336,7 +336,7 @@ namespace galriTra.Admin.Lines.Sub
 			this.RefreshLines();
 		}
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		public void ClientShow()
 		{

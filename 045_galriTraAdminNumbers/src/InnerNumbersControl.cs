@@ -10,7 +10,7 @@ using galriTra.Admin.Numbers.Sub;
 
 namespace galriTra.Admin.Numbers
 {
-	public class InnerNumbersControl : System.Windows.Forms.UserControl, IgalriTraKeyDown,IgalriTraControl
+	public class InnerNumbersControl : System.Windows.Forms.UserControl, IClientKeyDown,IClientControl
 	{
 		private galriTra.Controls.lanvariaTabPanel	atpHeader;
 		private System.Windows.Forms.Panel pnlContainer;
@@ -175,13 +175,13 @@ namespace galriTra.Admin.Numbers
                 {
                     this.m_ActiveControl.Show();
                 }
-                if (m_ActiveControl is IgalriTraControl)
+                if (m_ActiveControl is IClientControl)
                 {
-                    (this.m_ActiveControl as IgalriTraControl).ClientShow();
+                    (this.m_ActiveControl as IClientControl).ClientShow();
                 }
-                if (prevCont is IgalriTraControl)
+                if (prevCont is IClientControl)
                 {
-                    (prevCont as IgalriTraControl).ClientHide();
+                    (prevCont as IClientControl).ClientHide();
                 }
                 if (prevCont != null)
                 {
@@ -238,14 +238,14 @@ namespace galriTra.Admin.Numbers
             }
         }
 
-        #region IgalriTraKeyDown Members
+        #region IClientKeyDown Members
 
         /// <summary>
         /// Passes keys from the main form on to whichever child is active, if it handles them.
         /// </summary>
         public void KeyDownFromMainForm(KeyEventArgs e)
         {
-            IgalriTraKeyDown clientControl = this.m_ActiveControl as IgalriTraKeyDown;
+            IClientKeyDown clientControl = this.m_ActiveControl as IClientKeyDown;
             if (clientControl != null)
             {
                 clientControl.KeyDownFromMainForm(e);
@@ -255,7 +255,7 @@ namespace galriTra.Admin.Numbers
 
         #endregion
 
-        #region IgalriTraControl Members
+        #region IClientControl Members
 
         /// <summary>
         /// Intentionally empty: this container has no work of its own on show or hide.

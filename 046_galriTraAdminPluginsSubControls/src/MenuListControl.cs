@@ -6,7 +6,7 @@ using lanvaria.Objects;
 
 namespace galriTra.Admin.Plugins.SubControls
 {
-    public class MenuListControl : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown
+    public class MenuListControl : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown
     {
         #region Declarations
         private galriTra.Controls.lanvariaButtonBar ButtonBar;

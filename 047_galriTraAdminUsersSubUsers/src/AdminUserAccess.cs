@@ -11,7 +11,7 @@ using galriTra.Types;
 namespace galriTra.Admin.Users.Sub.Users
 {
 	
-	public class AdminUserAccess : UserControl, IgalriTraControl
+	public class AdminUserAccess : UserControl, IClientControl
 	{
 		
 		#region Controls

@@ -15,7 +15,7 @@ using lanvaria.Security;
 
 namespace galriTra.Admin.UsersRoles
 {
-	public class RolesViewControl : System.Windows.Forms.UserControl, IgalriTraKeyDown, IgalriTraControl
+	public class RolesViewControl : System.Windows.Forms.UserControl, IClientKeyDown, IClientControl
 	{
 		private galriTra.Controls.lanvariaLabel lanvariaLabel1;
 		private galriTra.Controls.lanvariaGridControl grdRoles;

@@ -8,7 +8,7 @@ using DevExpress.XtraEditors.Controls;
 
 namespace galriTra.Admin.UsersRoles
 {
-  public class UserCardConrol : System.Windows.Forms.UserControl,IgalriTraControl,IgalriTraKeyDown
+  public class UserCardConrol : System.Windows.Forms.UserControl,IClientControl,IClientKeyDown
   {
     private const string m_NoDepartment = "Не входит ни в один отдел";
     private lanvariaLabel lanvariaLabel1;

@@ -16,7 +16,7 @@ namespace galriTra.Admin.UsersRoles
 /// <summary>
 /// Контрол для управления пользователями
 /// </summary>
-	public class UsersViewControl : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown
+	public class UsersViewControl : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown
 	{
 		/// <summary>
 		/// One department row in the left grid. Index defaults to 1; the synthetic all-users row

@@ -7,7 +7,7 @@ namespace galriTra.Admin.Workplaces
 	/// <summary>
 	/// Класс предстваляет собой контрол администратора для редактирования рабочих мест.
 	/// </summary>
-	public class galriTraAdminWP : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp, IoktellMouseWheel
+	public class galriTraAdminWP : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown, IgalriTraKeyUp, IoktellMouseWheel
 	{
 		private galriTra.Controls.lanvariaTabPanel Tab;
 		private Drawing.WPEditorControl WPEditor;
@@ -117,7 +117,7 @@ namespace galriTra.Admin.Workplaces
 		}
 
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		Control m_CurrentControl = null;
 		bool Monopoly = false;
@@ -163,8 +163,8 @@ namespace galriTra.Admin.Workplaces
 						// tab.
 						if( !(m_CurrentControl is Drawing.WPEditorControl) )
 						{
-							if( m_CurrentControl is IgalriTraControl )
-								(m_CurrentControl as IgalriTraControl).ClientHide();
+							if( m_CurrentControl is IClientControl )
+								(m_CurrentControl as IClientControl).ClientHide();
 							m_CurrentControl.Hide();
 							m_CurrentControl = null;
 						}
@@ -251,8 +251,8 @@ namespace galriTra.Admin.Workplaces
 			
 			else if( this.Tab.ActiveTabIndex == 1 )
 			{
-				if( ActivePropertyCtrl is galriTra.IgalriTraKeyDown )
-					(ActivePropertyCtrl as galriTra.IgalriTraKeyDown).KeyDownFromMainForm( e );
+				if( ActivePropertyCtrl is galriTra.IClientKeyDown )
+					(ActivePropertyCtrl as galriTra.IClientKeyDown).KeyDownFromMainForm( e );
 			}
 			
 			else if( this.Tab.ActiveTabIndex == 2 )
@@ -260,7 +260,7 @@ namespace galriTra.Admin.Workplaces
 				// This checks only for null before the cast, unlike KeyUpFromMainForm, which
 				// checks the interface.
 				if( tsCtrl != null )
-					(tsCtrl as galriTra.IgalriTraKeyDown).KeyDownFromMainForm( e );
+					(tsCtrl as galriTra.IClientKeyDown).KeyDownFromMainForm( e );
 			}
 		}
 
@@ -470,8 +470,8 @@ namespace galriTra.Admin.Workplaces
 							if( ActivePropertyCtrl is IWPPropertyCtrl )
 								(ActivePropertyCtrl as IWPPropertyCtrl).Objects = propertyobjects;
 							ActivePropertyCtrl.Show();
-							if( ActivePropertyCtrl is IgalriTraControl )
-								(ActivePropertyCtrl as IgalriTraControl).ClientShow();
+							if( ActivePropertyCtrl is IClientControl )
+								(ActivePropertyCtrl as IClientControl).ClientShow();
 						}
 
 						PressToMap = true;
@@ -512,8 +512,8 @@ namespace galriTra.Admin.Workplaces
 
 			if(m_CurrentControl != prevCtrl && prevCtrl != null )
 			{
-				if( prevCtrl is IgalriTraControl )
-					(prevCtrl as IgalriTraControl).ClientHide();
+				if( prevCtrl is IClientControl )
+					(prevCtrl as IClientControl).ClientHide();
 				prevCtrl.Hide();
 
 				// The save prompt is offered only when leaving a property page while objects are

@@ -8,7 +8,7 @@ using galriTra.Controls;
 
 namespace galriTra.CallCenter.Events
 {
-    public class BaseEventControl : UserControl, IgalriTraControl, IgalriTraKeyDown
+    public class BaseEventControl : UserControl, IClientControl, IClientKeyDown
     {
         #region Поля и свойства
         #region Окно
@@ -136,16 +136,16 @@ namespace galriTra.CallCenter.Events
         {
             // Show, hide and key events are forwarded only to the control on top; hidden controls
             // get nothing.
-            if (m_CurrentControl is IgalriTraControl)
-                (m_CurrentControl as IgalriTraControl).ClientShow();
+            if (m_CurrentControl is IClientControl)
+                (m_CurrentControl as IClientControl).ClientShow();
         }
         /// <summary>
         /// вызывается когда окно прячется
         /// </summary>
         public void ClientHide()
         {
-            if (m_CurrentControl is IgalriTraControl)
-                (m_CurrentControl as IgalriTraControl).ClientHide();
+            if (m_CurrentControl is IClientControl)
+                (m_CurrentControl as IClientControl).ClientHide();
         }
         /// <summary>
         /// Получает событие о нажатие клавиш
@@ -153,8 +153,8 @@ namespace galriTra.CallCenter.Events
         /// <param name="e">Клавиша</param>
         public void KeyDownFromMainForm(KeyEventArgs e)
         {
-            if (m_CurrentControl is IgalriTraKeyDown)
-                (m_CurrentControl as IgalriTraKeyDown).KeyDownFromMainForm(e);
+            if (m_CurrentControl is IClientKeyDown)
+                (m_CurrentControl as IClientKeyDown).KeyDownFromMainForm(e);
         }
         /// <summary>
         /// Rebuilds the tab set for the mode. The mode flag is set before the active index so the
@@ -301,13 +301,13 @@ namespace galriTra.CallCenter.Events
             if (m_CurrentControl != null)
             {
                 m_CurrentControl.Show();
-                if (m_CurrentControl is IgalriTraControl)
-                    (m_CurrentControl as IgalriTraControl).ClientShow();
+                if (m_CurrentControl is IClientControl)
+                    (m_CurrentControl as IClientControl).ClientShow();
             }
             if (TempControl != null)
             {
-                if (TempControl is IgalriTraControl)
-                    (TempControl as IgalriTraControl).ClientHide();
+                if (TempControl is IClientControl)
+                    (TempControl as IClientControl).ClientHide();
                 TempControl.Hide();
             }
         }

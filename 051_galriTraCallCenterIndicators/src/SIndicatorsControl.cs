@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 
 namespace galriTra.CallCenter.Indicators
 {
-	public class SIndicatorsControl : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown, IoktellMouseWheel
+	public class SIndicatorsControl : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown, IoktellMouseWheel
 	{
 		public static galriTra.Controls.EColorGroup ColorGroup = galriTra.Controls.EColorGroup.Red;
 		// Список "набранных" индикаторов
@@ -152,10 +152,10 @@ namespace galriTra.CallCenter.Indicators
 			tabPanel.Caption = lanvaria.Objects.Lang.Get(m_LangPref + "tab.header", "Индикаторы");
 		}
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 		public void ClientShow()
 		{
-			IgalriTraControl sc = m_ActiveControl as IgalriTraControl;
+			IClientControl sc = m_ActiveControl as IClientControl;
 			if (sc != null)
 			{
 				sc.ClientShow();
@@ -260,7 +260,7 @@ namespace galriTra.CallCenter.Indicators
 			// the tab and toggles as they are at this moment.
 			ClientStatic.UserSetting_Save("IndicatorModule_ActiveElements", msEleWrite);
 
-			IgalriTraControl sc = m_ActiveControl as IgalriTraControl;
+			IClientControl sc = m_ActiveControl as IClientControl;
 			if (sc != null)
 			{
 				sc.ClientHide();
@@ -270,7 +270,7 @@ namespace galriTra.CallCenter.Indicators
 
 		public void KeyDownFromMainForm(System.Windows.Forms.KeyEventArgs e)
 		{
-			IgalriTraKeyDown sc = m_ActiveControl as IgalriTraKeyDown;
+			IClientKeyDown sc = m_ActiveControl as IClientKeyDown;
 			if (sc != null)
 			{
 				sc.KeyDownFromMainForm(e);
@@ -405,7 +405,7 @@ namespace galriTra.CallCenter.Indicators
 			// Switching to the same control does nothing, so it is not hidden and shown again.
 			if (m_ActiveControl != prev)
 			{
-				IgalriTraControl sc = prev as IgalriTraControl;
+				IClientControl sc = prev as IClientControl;
 				if (sc != null)
 				{
 					sc.ClientHide();
@@ -416,7 +416,7 @@ namespace galriTra.CallCenter.Indicators
 				{
 					m_ActiveControl.Show();
 
-					sc = m_ActiveControl as IgalriTraControl;
+					sc = m_ActiveControl as IClientControl;
 					if (sc != null)
 					{
 						sc.ClientShow();

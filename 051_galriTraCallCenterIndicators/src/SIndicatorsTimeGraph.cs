@@ -14,7 +14,7 @@ using galriTra.Controls;
 
 namespace galriTra.CallCenter.Indicators
 {
-	public class SIndicatorsTimeGraph : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown
+	public class SIndicatorsTimeGraph : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown
 	{	
 		private galriTra.Controls.SettingsList SL;
 
@@ -397,7 +397,7 @@ namespace galriTra.CallCenter.Indicators
                     if (!oldImd.Name.Equals(indicator.Name))
                         foreach (SettingsFolder fold1 in SL.Folders)
                             if (fold1.Items.Count > 0)
-                                if (fold1.Items[0].Ctrl == (IgalriTraControl)iContr)
+                                if (fold1.Items[0].Ctrl == (IClientControl)iContr)
                                 {
                                     fold1.Caption = indicator.Name;
                                 }

@@ -9,7 +9,7 @@ using lanvaria.Objects;
 
 namespace galriTra.CallCenter.Lists
 {
-	public class CCListDataExtended : UserControl, IgalriTraKeyDown, IgalriTraControl
+	public class CCListDataExtended : UserControl, IClientKeyDown, IClientControl
 	{
 		// Fields ...................................................................................
 		private System.ComponentModel.Container components = null;

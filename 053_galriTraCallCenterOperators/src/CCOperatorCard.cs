@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace galriTra.CallCenter.Operators
 {
-	public class CCOperatorCard : UserControl, IgalriTraControl, IgalriTraKeyDown
+	public class CCOperatorCard : UserControl, IClientControl, IClientKeyDown
 	{
 		private galriTra.Controls.lanvariaButtonBar buttonBar;
 		private System.Windows.Forms.Panel pnlTop;
@@ -402,7 +402,7 @@ namespace galriTra.CallCenter.Operators
 			}
 		}
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 		/// <summary>
 		/// Loads the data before starting the timer so the first tick refreshes an already filled
 		/// card.
@@ -420,9 +420,9 @@ namespace galriTra.CallCenter.Operators
 		{
 			m_StateRefreshTimer.Stop();
 		}
-		#endregion IgalriTraControl Members
+		#endregion IClientControl Members
 
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 		public void KeyDownFromMainForm(KeyEventArgs e)
 		{
 			// ESC сворачивает таймтейбл
@@ -441,7 +441,7 @@ namespace galriTra.CallCenter.Operators
 			// shortcuts registered in the constructor.
 			buttonBar.KeyDownFromMainForm(e);
 		}
-		#endregion IgalriTraKeyDown Members
+		#endregion IClientKeyDown Members
 
 		#region Menthods
 		/// <summary>

@@ -13,7 +13,7 @@ namespace galriTra.CallCenter.Operators
     /// Hosts the operator list and, in edit mode, three pages for one operator; pages are created
     /// once on first use and then only shown or hidden.
     /// </summary>
-    public class CCOperators : UserControl, IgalriTraKeyDown, IgalriTraControl
+    public class CCOperators : UserControl, IClientKeyDown, IClientControl
     {
         private Container components = null;
         private int m_ColorScheme = 1;
@@ -77,7 +77,7 @@ namespace galriTra.CallCenter.Operators
         {
             // Show, hide and key events go only to the current page; pages without the interface
             // get nothing.
-            IgalriTraControl control = this.m_ActiveControl as IgalriTraControl;
+            IClientControl control = this.m_ActiveControl as IClientControl;
             if (control != null)
             {
                 control.ClientHide();
@@ -87,7 +87,7 @@ namespace galriTra.CallCenter.Operators
 
         public void ClientShow()
         {
-            IgalriTraControl control = this.m_ActiveControl as IgalriTraControl;
+            IClientControl control = this.m_ActiveControl as IClientControl;
             if (control != null)
             {
                 control.ClientShow();
@@ -125,7 +125,7 @@ namespace galriTra.CallCenter.Operators
 
         public void KeyDownFromMainForm(KeyEventArgs e)
         {
-            IgalriTraKeyDown keys = this.m_ActiveControl as IgalriTraKeyDown;
+            IClientKeyDown keys = this.m_ActiveControl as IClientKeyDown;
             if (keys != null)
             {
                 keys.KeyDownFromMainForm(e);
@@ -230,7 +230,7 @@ namespace galriTra.CallCenter.Operators
                         break;
                 }
             }
-            IgalriTraControl control2 = null;
+            IClientControl control2 = null;
             // Reselecting the same page, such as the list after save or cancel, skips Show/Hide
             // and the ClientShow/ClientHide calls.
             if (this.m_ActiveControl != control)
@@ -238,7 +238,7 @@ namespace galriTra.CallCenter.Operators
                 if (this.m_ActiveControl != null)
                 {
                     this.m_ActiveControl.Show();
-                    control2 = this.m_ActiveControl as IgalriTraControl;
+                    control2 = this.m_ActiveControl as IClientControl;
                     if (control2 != null)
                     {
                         control2.ClientShow();
@@ -247,7 +247,7 @@ namespace galriTra.CallCenter.Operators
                 }
                 if (control != null)
                 {
-                    control2 = control as IgalriTraControl;
+                    control2 = control as IClientControl;
                     if (control2 != null)
                     {
                         control2.ClientHide();

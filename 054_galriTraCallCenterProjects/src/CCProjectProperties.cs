@@ -14,7 +14,7 @@ namespace galriTra.CallCenter.Projects
     /// </summary>
     public delegate void ProjectEditInvoker(TaskProject tp);
 
-    public class CCProjectProperties : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown
+    public class CCProjectProperties : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown
     {
         /// <summary>
         /// Raised once per Save or Cancel press; without a subscriber neither button does anything,
@@ -131,12 +131,12 @@ namespace galriTra.CallCenter.Projects
 			if(newcontrol == null || newcontrol == m_CurrentControl)
 				return;
 			newcontrol.Show();
-			if(newcontrol is IgalriTraControl)
-				(newcontrol as IgalriTraControl).ClientShow();
+			if(newcontrol is IClientControl)
+				(newcontrol as IClientControl).ClientShow();
 			if(m_CurrentControl != null)
 			{
-				if(m_CurrentControl is IgalriTraControl)
-					(m_CurrentControl as IgalriTraControl).ClientHide();
+				if(m_CurrentControl is IClientControl)
+					(m_CurrentControl as IClientControl).ClientHide();
 				m_CurrentControl.Hide();
 			}
 			m_CurrentControl = newcontrol;
@@ -213,23 +213,23 @@ namespace galriTra.CallCenter.Projects
 			SwitchControls(newControl);
 		}
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		public void ClientShow()
 		{
-			if(m_CurrentControl is IgalriTraControl)
-				(m_CurrentControl as IgalriTraControl).ClientShow();
+			if(m_CurrentControl is IClientControl)
+				(m_CurrentControl as IClientControl).ClientShow();
 		}
 
 		public void ClientHide()
 		{
-			if(m_CurrentControl is IgalriTraControl)
-				(m_CurrentControl as IgalriTraControl).ClientHide();
+			if(m_CurrentControl is IClientControl)
+				(m_CurrentControl as IClientControl).ClientHide();
 		}
 
 		#endregion
 
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 
 		/// <summary>
 		/// The active tab sees the key first; the button bar gets it only if the tab left it
@@ -237,8 +237,8 @@ namespace galriTra.CallCenter.Projects
 		/// </summary>
 		public void KeyDownFromMainForm(KeyEventArgs e)
 		{
-			if(m_CurrentControl is IgalriTraKeyDown)
-				(m_CurrentControl as IgalriTraKeyDown).KeyDownFromMainForm(e);
+			if(m_CurrentControl is IClientKeyDown)
+				(m_CurrentControl as IClientKeyDown).KeyDownFromMainForm(e);
 			if(!e.Handled)
 				ButtonBar.KeyDownFromMainForm(e);
 		}

@@ -21,7 +21,7 @@ namespace galriTra.CallCenter.Projects
     /// Hosts either the project list or the property editor in one panel, choosing between them by
     /// m_TabMode and rebuilding the tab strip on each switch.
     /// </summary>
-    public class CallCenterProjects : UserControl, IgalriTraControl, IgalriTraKeyDown
+    public class CallCenterProjects : UserControl, IClientControl, IClientKeyDown
     {
         private galriTra.Controls.lanvariaTabPanel tabPanel;
         private System.Windows.Forms.Panel pnlContainer;
@@ -183,22 +183,22 @@ namespace galriTra.CallCenter.Projects
         /// </summary>
         public void ClientShow()
         {
-            IgalriTraControl c = m_ProjectList;
+            IClientControl c = m_ProjectList;
             if (c != null)
                 c.ClientShow();
         }
 
         public void ClientHide()
         {
-            IgalriTraControl c = m_ProjectList;
+            IClientControl c = m_ProjectList;
             if (c != null)
                 c.ClientHide();
         }
 
         public void KeyDownFromMainForm(KeyEventArgs e)
         {
-            if (this.m_CurrentControl is IgalriTraKeyDown)
-                (this.m_CurrentControl as IgalriTraKeyDown).KeyDownFromMainForm(e);
+            if (this.m_CurrentControl is IClientKeyDown)
+                (this.m_CurrentControl as IClientKeyDown).KeyDownFromMainForm(e);
         }
 
         /// <summary>
@@ -249,13 +249,13 @@ namespace galriTra.CallCenter.Projects
             // empty.
             newcontrol.Show();
 
-            if (newcontrol is IgalriTraControl)
-                (newcontrol as IgalriTraControl).ClientShow();
+            if (newcontrol is IClientControl)
+                (newcontrol as IClientControl).ClientShow();
 
             if (this.m_CurrentControl != null)
             {
-                if (m_CurrentControl is IgalriTraControl)
-                    (m_CurrentControl as IgalriTraControl).ClientHide();
+                if (m_CurrentControl is IClientControl)
+                    (m_CurrentControl as IClientControl).ClientHide();
 
                 m_CurrentControl.Hide();
             }

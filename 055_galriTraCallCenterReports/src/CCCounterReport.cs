@@ -8,7 +8,7 @@ using galriTra.Controls;
 
 namespace galriTra.CallCenter.Reports
 {
-	public class CCCounterReport : UserControl, IgalriTraKeyDown, IgalriTraControl
+	public class CCCounterReport : UserControl, IClientKeyDown, IClientControl
 	{
 		private string m_LangPref = "cli.modules.cc.reports.";
 
@@ -440,7 +440,7 @@ namespace galriTra.CallCenter.Reports
 					break;
 			}
 		}
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 		public void KeyDownFromMainForm(KeyEventArgs e)
 		{
 			lanvariaButtonBar1.KeyDownFromMainForm(e);
@@ -545,7 +545,7 @@ namespace galriTra.CallCenter.Reports
 			}
 		}
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		public void ClientShow()
 		{

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace galriTra.CallCenter.Reports
 {
-	public class CountersControl : UserControl, IgalriTraControl, IgalriTraKeyDown
+	public class CountersControl : UserControl, IClientControl, IClientKeyDown
 	{
 		private string m_LangPref = "cli.modules.cc.reports.";
 		private CCCounterList	ccCounterList;
@@ -94,7 +94,7 @@ namespace galriTra.CallCenter.Reports
 		private void SetLanguage()
 		{
 		}
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		/// <summary>
 		/// Both children start and stop together so the report's refresh timer runs only while this
@@ -113,7 +113,7 @@ namespace galriTra.CallCenter.Reports
 		}
 
 		#endregion
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 
 		/// <summary>
 		/// Keys go only to the report, which owns the print shortcut.

@@ -11,7 +11,7 @@ namespace galriTra.CallCenter.Resources
 	/// <summary>
 	/// Summary description for ResourceAbonentsControl.
 	/// </summary>
-	public class ResourceAbonentsControl : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown, IoktellMouseWheel
+	public class ResourceAbonentsControl : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown, IoktellMouseWheel
 	{
 		private OperAbonentGrid Grid;
 		private galriTra.Controls.lanvariaLabel lanvariaLabel2;

@@ -12,7 +12,7 @@ namespace galriTra.CallCenter.Statistics {
     using galriTra;
     using galriTra.Controls;
 
-    public partial class CCStatisticsJournal : System.Windows.Forms.UserControl, IgalriTraKeyDown, IgalriTraControl {
+    public partial class CCStatisticsJournal : System.Windows.Forms.UserControl, IClientKeyDown, IClientControl {
         private galriTra.Controls.lanvariaCalendarComboBox lanvariaCalendarComboBox1;
         private galriTra.Controls.lanvariaButtonBar buttonBar;
         private System.Windows.Forms.Panel pnlRight;

@@ -6,7 +6,7 @@ namespace galriTra.CallCenter.Statistics
     /// <summary>
     /// Контрол, управляющий страницей статистики
     /// </summary>
-    public class CallCenterStatistics : System.Windows.Forms.UserControl, IgalriTraKeyDown, IgalriTraControl
+    public class CallCenterStatistics : System.Windows.Forms.UserControl, IClientKeyDown, IClientControl
     {
         /// <summary>
         /// Таб панель
@@ -375,7 +375,7 @@ namespace galriTra.CallCenter.Statistics
        /// <param name="e"></param>
         public void KeyDownFromMainForm( System.Windows.Forms.KeyEventArgs e )
         {
-            IgalriTraKeyDown ctrl = m_ActiveControl as IgalriTraKeyDown;
+            IClientKeyDown ctrl = m_ActiveControl as IClientKeyDown;
             if( ctrl != null )
                 ctrl.KeyDownFromMainForm( e );
             ctrl = null;
@@ -385,7 +385,7 @@ namespace galriTra.CallCenter.Statistics
         /// </summary>
         public void ClientShow()
         {
-            IgalriTraControl ctrl = m_ActiveControl as IgalriTraControl;
+            IClientControl ctrl = m_ActiveControl as IClientControl;
             if( ctrl != null )
                 ctrl.ClientShow();
             ctrl = null;
@@ -403,7 +403,7 @@ namespace galriTra.CallCenter.Statistics
        /// <param name="ctrl">оотображаемый элемент</param>
         private void ClientHide( System.Windows.Forms.UserControl ctrl )
         {
-            IgalriTraControl ctcr = ctrl as IgalriTraControl;
+            IClientControl ctcr = ctrl as IClientControl;
             if( ctcr != null )
                 ctcr.ClientHide();
             ctcr = null;

@@ -18,7 +18,7 @@ namespace galriTra.CallCenter.Tasks
 	/// <summary>
 	/// Summary description for CCTaskEditOther.
 	/// </summary>
-	public class CCTaskEditOther : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown
+	public class CCTaskEditOther : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown
 	{
 		private SettingsList SL;
 		private lanvariaButtonBar buttonBar;

@@ -21,7 +21,7 @@ namespace galriTra.CallCenter.Tasks
 	/// otherwise a parameters/resources/subscribers/extras tab set is shown for a voice task, or
 	/// parameters/resources for an SMS task.
 	/// </summary>
-	public class CCTasksControl : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown, IoktellMouseWheel
+	public class CCTasksControl : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown, IoktellMouseWheel
 	{
 		private System.Windows.Forms.Panel pnlContainer;
 		private System.ComponentModel.Container components = null;
@@ -145,27 +145,27 @@ namespace galriTra.CallCenter.Tasks
 			this.tabPanel.Caption = lanvaria.Objects.Lang.Get(m_LangPref + "tab.header", "Задачи");
 		}
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		public void ClientShow()
 		{
-			IgalriTraControl tmp = m_ActiveControl as IgalriTraControl;
+			IClientControl tmp = m_ActiveControl as IClientControl;
 			if (tmp != null) tmp.ClientShow();
 		}
 
 		public void ClientHide()
 		{
-			IgalriTraControl tmp = m_ActiveControl as IgalriTraControl;
+			IClientControl tmp = m_ActiveControl as IClientControl;
 			if (tmp != null) tmp.ClientHide();
 		}
 
 		#endregion
 
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 
 		public void KeyDownFromMainForm(KeyEventArgs e)
 		{
-			IgalriTraKeyDown tmp = m_ActiveControl as IgalriTraKeyDown;
+			IClientKeyDown tmp = m_ActiveControl as IClientKeyDown;
 			if (tmp != null) tmp.KeyDownFromMainForm(e);
 		}
 
@@ -436,7 +436,7 @@ namespace galriTra.CallCenter.Tasks
 			// empty. The outgoing control gets ClientHide before Hide.
 			if (m_ActiveControl != preActive)
 			{
-				IgalriTraControl tmp = preActive as IgalriTraControl;
+				IClientControl tmp = preActive as IClientControl;
 				if (tmp != null) tmp.ClientHide();
 				
 				if (m_ActiveControl is UserControl)
@@ -449,7 +449,7 @@ namespace galriTra.CallCenter.Tasks
 					// active control through ClientShow above.
 					if (preActive != null)
 					{
-						IgalriTraControl iTmp = m_ActiveControl as IgalriTraControl;
+						IClientControl iTmp = m_ActiveControl as IClientControl;
 						if (iTmp != null) iTmp.ClientShow();
 					}
 				}

@@ -1392,9 +1392,9 @@ namespace galriTra.Management.ScriptRedactors
             // palette hides itself and marks the key as handled.
             if (e.KeyCode == Keys.F10)
             {
-                if (Owner is IgalriTraKeyDown)
+                if (Owner is IClientKeyDown)
                 {
-                    ((Owner as IgalriTraKeyDown)).KeyDownFromMainForm(e);
+                    ((Owner as IClientKeyDown)).KeyDownFromMainForm(e);
                 }
                 else
                 {
@@ -1404,9 +1404,9 @@ namespace galriTra.Management.ScriptRedactors
             }
             else
 
-                if (Owner is IgalriTraKeyDown)
+                if (Owner is IClientKeyDown)
                 {
-                    ((Owner as IgalriTraKeyDown)).KeyDownFromMainForm(e);
+                    ((Owner as IClientKeyDown)).KeyDownFromMainForm(e);
                 }
                 else
                 {

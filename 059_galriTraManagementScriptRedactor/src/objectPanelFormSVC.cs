@@ -1261,7 +1261,7 @@ namespace galriTra.Management.ScriptRedactors
         }
 
         /// <summary>
-        /// Keys are forwarded to the owner when it implements IgalriTraKeyDown, so editor shortcuts
+        /// Keys are forwarded to the owner when it implements IClientKeyDown, so editor shortcuts
         /// keep working while the palette has focus (KeyPreview is on). Only without such an owner
         /// does F10 hide the palette here.
         /// </summary>
@@ -1269,8 +1269,8 @@ namespace galriTra.Management.ScriptRedactors
         {
             if (e.KeyCode == Keys.F10)
             {
-                if (Owner is IgalriTraKeyDown)
-                    ((IgalriTraKeyDown)Owner).KeyDownFromMainForm(e);
+                if (Owner is IClientKeyDown)
+                    ((IClientKeyDown)Owner).KeyDownFromMainForm(e);
                 else
                 {
                     this.Hide();
@@ -1279,8 +1279,8 @@ namespace galriTra.Management.ScriptRedactors
             }
             else
             {
-                if (Owner is IgalriTraKeyDown)
-                    ((IgalriTraKeyDown)Owner).KeyDownFromMainForm(e);
+                if (Owner is IClientKeyDown)
+                    ((IClientKeyDown)Owner).KeyDownFromMainForm(e);
                 else
                     e.Handled = false;
             }

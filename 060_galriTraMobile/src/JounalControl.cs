@@ -18,7 +18,7 @@ namespace galriTra.Mobile
 	/// Shows mobile calls. Rows appear only through ShowJournal, and a double-click plays a
 	/// recorded call.
 	/// </summary>
-	public class JounalControl : UserControl, IgalriTraControl
+	public class JounalControl : UserControl, IClientControl
 	{	
 		
 
@@ -192,7 +192,7 @@ namespace galriTra.Mobile
 			}
 		}
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 		public void ClientShow()
 		{
 		}

@@ -14,7 +14,7 @@ namespace galriTra.Mobile
 	/// Lists the allowed number masks. Grid edits, spreadsheet paste and deletion all write
 	/// straight to the server through ClientStatic.CP.
 	/// </summary>
-	public class MaskedNumbersCtrl : UserControl, IgalriTraControl
+	public class MaskedNumbersCtrl : UserControl, IClientControl
 	{
 		#region Designer members
 
@@ -228,7 +228,7 @@ namespace galriTra.Mobile
 			}
 		}
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 		public void ClientShow()
 		{
 			RefreshGrid();

@@ -123,13 +123,13 @@ namespace galriTra.Mobile
       // The incoming control is shown and told to refresh before the outgoing one is hidden.
       if (CurrentCtrl != null)
       { CurrentCtrl.Show();
-        if (CurrentCtrl is IgalriTraControl)
-        (CurrentCtrl as IgalriTraControl).ClientShow();
+        if (CurrentCtrl is IClientControl)
+        (CurrentCtrl as IClientControl).ClientShow();
       } 
       
       if (Old != null)
-      { if (Old is IgalriTraControl)
-        ((IgalriTraControl)Old).ClientHide();
+      { if (Old is IClientControl)
+        ((IClientControl)Old).ClientHide();
         Old.Hide();
       }
     }
@@ -137,7 +137,7 @@ namespace galriTra.Mobile
   /// <summary>
   /// Общий класс для работы с маской номеров - вкладка "Маска номеров"
   /// </summary>
-  public class DeniedNumbersCtrl : System.Windows.Forms.UserControl, IgalriTraControl
+  public class DeniedNumbersCtrl : System.Windows.Forms.UserControl, IClientControl
   {
     private galriTra.Controls.lanvariaLabel lblHeader;
     private galriTra.Controls.lanvariaButtonBar lanvariaButtonBar;
@@ -369,7 +369,7 @@ namespace galriTra.Mobile
     private void NumbersGridView_ShowingEditor(object sender, System.ComponentModel.CancelEventArgs e)
     { 
     }
-    #region IgalriTraControl Members
+    #region IClientControl Members
 
     public void ClientShow()
     { RefreshGrid(); }

@@ -14,7 +14,7 @@ namespace galriTra
 	/// Hosts the client edit, journal and history screens in one panel, showing one at a time, with
 	/// a Save (F2) and Cancel (Esc) button bar.
 	/// </summary>
-	public class ClientEditControl : System.Windows.Forms.UserControl, IgalriTraKeyDown
+	public class ClientEditControl : System.Windows.Forms.UserControl, IClientKeyDown
 	{
 		private lanvariaButtonBar ButtonBar;
 		private System.Windows.Forms.Panel pnlContainer;
@@ -313,7 +313,7 @@ namespace galriTra
 		#endregion
 
 
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 
 		public void KeyDownFromMainForm(KeyEventArgs e)
 		{

@@ -13,7 +13,7 @@ namespace galriTra
 	/// Lists client groups in a grid with name and category columns. Edits are saved per row as
 	/// they are made, and Ctrl+N and Ctrl+Del add and delete groups.
 	/// </summary>
-	public class ClientGroupsControl : System.Windows.Forms.UserControl, IgalriTraKeyDown
+	public class ClientGroupsControl : System.Windows.Forms.UserControl, IClientKeyDown
 	{
 		private lanvariaButtonBar ButtonBar;
 		private lanvariaLabel lblGroups;
@@ -344,7 +344,7 @@ namespace galriTra
 		}
 		#endregion
 
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 
 		public void KeyDownFromMainForm(KeyEventArgs e)
 		{

@@ -16,7 +16,7 @@ namespace galriTra
 	/// <summary>
 	/// Summary description for lanvariaOfficeClients.
 	/// </summary>
-	public class lanvariaOfficeClients : System.Windows.Forms.UserControl, IgalriTraKeyDown, IgalriTraControl
+	public class lanvariaOfficeClients : System.Windows.Forms.UserControl, IClientKeyDown, IClientControl
 	{
 		#region Variables
 
@@ -239,21 +239,21 @@ namespace galriTra
             if (m_ActiveControl != prev_active)
             {
                 // The new control is shown before the old one is hidden. Each gets ClientShow or
-                // ClientHide only if it implements IgalriTraControl.
+                // ClientHide only if it implements IClientControl.
                 if (m_ActiveControl != null)
                 {
                     // новый активный контрол
                     m_ActiveControl.Show();
 
-                    if (m_ActiveControl is IgalriTraControl)
-                        ((m_ActiveControl as IgalriTraControl) as IgalriTraControl).ClientShow();
+                    if (m_ActiveControl is IClientControl)
+                        ((m_ActiveControl as IClientControl) as IClientControl).ClientShow();
                 }
 
                 if (prev_active != null)
                 {
                     // прошлый активный контрол
-                    if (prev_active is IgalriTraControl)
-                        ((prev_active as IgalriTraControl) as IgalriTraControl).ClientHide();
+                    if (prev_active is IClientControl)
+                        ((prev_active as IClientControl) as IClientControl).ClientHide();
 
                     prev_active.Hide();
                 }
@@ -314,15 +314,15 @@ namespace galriTra
             Tab.ActiveTabIndex = 0;
         }
 
-        #region IgalriTraKeyDown Members
+        #region IClientKeyDown Members
 
         public void KeyDownFromMainForm(KeyEventArgs e)
         {
             if (m_ActiveControl != null)
             {
                 // Keys from the main form go only to the active control, and only if it implements
-                // IgalriTraKeyDown.
-                IgalriTraKeyDown kf = m_ActiveControl as IgalriTraKeyDown;
+                // IClientKeyDown.
+                IClientKeyDown kf = m_ActiveControl as IClientKeyDown;
                 if (kf != null)
                 {
                     kf.KeyDownFromMainForm(e);
@@ -333,7 +333,7 @@ namespace galriTra
 
         #endregion
 
-        #region IgalriTraControl Members
+        #region IClientControl Members
 
         public void ClientShow()
         {

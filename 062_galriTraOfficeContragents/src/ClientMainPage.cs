@@ -10,7 +10,7 @@ using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 
 namespace galriTra.Office.Contragents
 {
-    public class ClientMainPage : System.Windows.Forms.UserControl, IContragentPage, IgalriTraControl
+    public class ClientMainPage : System.Windows.Forms.UserControl, IContragentPage, IClientControl
     {
         public ClientMainPage()
             : this(EColorGroup.Default)
@@ -1015,7 +1015,7 @@ namespace galriTra.Office.Contragents
             }
         }
         #endregion
-        #region IgalriTraControl
+        #region IClientControl
         public void ClientShow()
         {
         }

@@ -10,7 +10,7 @@ namespace galriTra.Office.Contragents
 	/// <summary>
 	/// »нициализирует страницы и обЁед€ет событи€ мевду ними
 	/// </summary>
-	public class ContragentControl : UserControl, IgalriTraKeyDown, IgalriTraControl
+	public class ContragentControl : UserControl, IClientKeyDown, IClientControl
 	{
 		private System.Windows.Forms.Panel pnlContainer;
 		private galriTra.Controls.lanvariaTabPanel tpHeader;
@@ -365,7 +365,7 @@ namespace galriTra.Office.Contragents
 		}
 		#endregion
 
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 
 		/// <summary>
 		/// Keys from the main form go only to the control currently shown, and only if it handles
@@ -373,7 +373,7 @@ namespace galriTra.Office.Contragents
 		/// </summary>
 		public void KeyDownFromMainForm(KeyEventArgs e)
 		{
-			IgalriTraKeyDown InterfaceControl = m_ActiveControl as IgalriTraKeyDown;
+			IClientKeyDown InterfaceControl = m_ActiveControl as IClientKeyDown;
 			if (InterfaceControl != null)
 			{
 				InterfaceControl.KeyDownFromMainForm(e);
@@ -383,7 +383,7 @@ namespace galriTra.Office.Contragents
 
 		#endregion
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		/// <summary>
 		/// Forwards show and hide to every page and editor that supports it, not only the visible
@@ -393,17 +393,17 @@ namespace galriTra.Office.Contragents
 		{
 			foreach (object Page in m_Pages)
 			{
-				if (Page is IgalriTraControl)
+				if (Page is IClientControl)
 				{
-					(Page as IgalriTraControl).ClientShow();
+					(Page as IClientControl).ClientShow();
 				}
 			}
 
 			foreach (object Editor in m_Editors)
 			{
-				if (Editor is IgalriTraControl)
+				if (Editor is IClientControl)
 				{
-					(Editor as IgalriTraControl).ClientShow();
+					(Editor as IClientControl).ClientShow();
 				}
 			}
 		}
@@ -412,17 +412,17 @@ namespace galriTra.Office.Contragents
 		{
 			foreach (object Page in m_Pages)
 			{
-				if (Page is IgalriTraControl)
+				if (Page is IClientControl)
 				{
-					(Page as IgalriTraControl).ClientHide();
+					(Page as IClientControl).ClientHide();
 				}
 			}
 
 			foreach (object Editor in m_Editors)
 			{
-				if (Editor is IgalriTraControl)
+				if (Editor is IClientControl)
 				{
-					(Editor as IgalriTraControl).ClientHide();
+					(Editor as IClientControl).ClientHide();
 				}
 			}
 		}

@@ -15,7 +15,7 @@ namespace galriTra.Office.Monitoring
     /// Host for the monitoring tabs. It creates each tab's control on first use and forwards show,
     /// hide, key and wheel events to the control that is currently active.
     /// </summary>
-    public class MonitoringControl : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp, IoktellMouseWheel
+    public class MonitoringControl : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown, IgalriTraKeyUp, IoktellMouseWheel
     {
         private galriTra.Controls.lanvariaTabPanel Tab;
 
@@ -213,16 +213,16 @@ namespace galriTra.Office.Monitoring
             if (m_CurrentControl != current)
             {
                 m_CurrentControl.Show();
-                if (m_CurrentControl is IgalriTraControl)
+                if (m_CurrentControl is IClientControl)
                 {
-                    ((IgalriTraControl)m_CurrentControl).ClientShow();
+                    ((IClientControl)m_CurrentControl).ClientShow();
                 }
 
                 if (current != null)
                 {
-                    if (current is IgalriTraControl)
+                    if (current is IClientControl)
                     {
-                        ((IgalriTraControl)current).ClientHide();
+                        ((IClientControl)current).ClientHide();
                     }
                     current.Hide();
                 }
@@ -239,25 +239,25 @@ namespace galriTra.Office.Monitoring
         /// </summary>
         public void ClientShow()
         {
-            if (m_CurrentControl is IgalriTraControl)
+            if (m_CurrentControl is IClientControl)
             {
-                ((IgalriTraControl)m_CurrentControl).ClientShow();
+                ((IClientControl)m_CurrentControl).ClientShow();
             }
         }
 
         public void ClientHide()
         {
-            if (m_CurrentControl is IgalriTraControl)
+            if (m_CurrentControl is IClientControl)
             {
-                ((IgalriTraControl)m_CurrentControl).ClientHide();
+                ((IClientControl)m_CurrentControl).ClientHide();
             }
         }
 
         public void KeyDownFromMainForm(System.Windows.Forms.KeyEventArgs e)
         {
-            if (m_CurrentControl is IgalriTraKeyDown)
+            if (m_CurrentControl is IClientKeyDown)
             {
-                ((IgalriTraKeyDown)m_CurrentControl).KeyDownFromMainForm(e);
+                ((IClientKeyDown)m_CurrentControl).KeyDownFromMainForm(e);
             }
         }
 

@@ -12,7 +12,7 @@ namespace galriTra.Office.Redirection
 	/// groups, company clients or client groups, or extra numbers. Save and cancel are raised as
 	/// events; the host writes the panel back into the rule by calling ApplyChanges.
 	/// </summary>
-	public class RedirectionAbonents : System.Windows.Forms.UserControl, IgalriTraKeyDown
+	public class RedirectionAbonents : System.Windows.Forms.UserControl, IClientKeyDown
 	{
 		private galriTra.Controls.lanvariaButtonBar buttonBar;
 		private galriTra.Controls.lanvariaCheckBox chkAllCalls;
@@ -402,7 +402,7 @@ namespace galriTra.Office.Redirection
 		}
 
 
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 
 		/// <summary>
 		/// Обработка нажатия клавиш сохранения и отмены

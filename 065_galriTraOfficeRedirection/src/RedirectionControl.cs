@@ -10,7 +10,7 @@ namespace galriTra.Office.Redirection
 	/// <summary>
 	/// Редактор правил переадресации
 	/// </summary>
-	public class RedirectionControl : UserControl, IgalriTraKeyDown, IgalriTraControl
+	public class RedirectionControl : UserControl, IClientKeyDown, IClientControl
 	{
 		#region Private Fields
 
@@ -252,7 +252,7 @@ namespace galriTra.Office.Redirection
 			this.m_Loaded2 = false;
 		}
 
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 
 		/// <summary>
 		/// Key presses from the main form are passed on to the active page only if that page
@@ -260,7 +260,7 @@ namespace galriTra.Office.Redirection
 		/// </summary>
 		public void KeyDownFromMainForm(System.Windows.Forms.KeyEventArgs e)
 		{
-			IgalriTraKeyDown ctrl = this.m_ActiveControl as IgalriTraKeyDown;
+			IClientKeyDown ctrl = this.m_ActiveControl as IClientKeyDown;
 			if (ctrl != null)
 			{
 				ctrl.KeyDownFromMainForm(e);
@@ -270,7 +270,7 @@ namespace galriTra.Office.Redirection
 
 		#endregion
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		public void ClientShow()
 		{

@@ -13,7 +13,7 @@ namespace galriTra.Office.Scheduler
 	using lanvaria.Client3;
 	using lanvaria.BaseLib;
 
-	public class TaskSchedulerControl : System.Windows.Forms.UserControl, IgalriTraKeyDown, IgalriTraControl
+	public class TaskSchedulerControl : System.Windows.Forms.UserControl, IClientKeyDown, IClientControl
 	{
 		private lanvariaTabPanel TabPanel;
 		private lanvariaButton btnCancel;
@@ -950,7 +950,7 @@ namespace galriTra.Office.Scheduler
 			Schedul.EndUpdate();
 		}
 
-		#region IgalriTraKeyDown Members
+		#region IClientKeyDown Members
 
 		public void KeyDownFromMainForm(KeyEventArgs e)
 		{
@@ -959,7 +959,7 @@ namespace galriTra.Office.Scheduler
 
 		#endregion
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		public void ClientShow()
 		{

@@ -8,7 +8,7 @@ using System.ComponentModel;
 
 namespace galriTra.Office.Stat
 {
-	public class lanvariaStatControl : UserControl, IgalriTraControl
+	public class lanvariaStatControl : UserControl, IClientControl
 	{
 		#region Components
 
@@ -1062,7 +1062,7 @@ namespace galriTra.Office.Stat
 			}
 		}
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 
 		public int HeaderHeight
 		{

@@ -2,13 +2,12 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
-using CGraphic;
 
 namespace galriTra.Controls
 {
 	public class AbonentList : Control
 	{
-		private StrMeasure mes = new StrMeasure();
+		private CGraphic.StrMeasure mes = new CGraphic.StrMeasure();
 		private ToolTip m_Hint = new ToolTip();
 
 		private const int rectStep = 20;
@@ -61,7 +60,7 @@ namespace galriTra.Controls
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			IntPtr hdc = e.Graphics.GetHdc();
-			StrMeasure.SetBkMode(hdc, 0);
+			CGraphic.StrMeasure.SetBkMode(hdc, 0);
 
 			// Hover rectangles are rebuilt on every paint, so they always match the current width,
 			// font and list.

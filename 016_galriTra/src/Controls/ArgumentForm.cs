@@ -9,7 +9,6 @@ using System.Reflection;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Objects;
 using lanvaria.Classes;
-using galriTra.BaseControls;
 
 
 

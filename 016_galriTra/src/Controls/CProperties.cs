@@ -50,8 +50,8 @@ namespace galriTra.Controls
 		private System.ComponentModel.CancelEventHandler m_QueryPopUp;
 		private bool m_CloseOnLostFocus = true;
 		private bool m_CloseOnOuterMouseClick = true;
-		private galriTra.BorderStyles m_BorderStyle = galriTra.BorderStyles.Simple;
-		private galriTra.BorderStyles m_ButtonsStyle = galriTra.BorderStyles.Simple;
+		private DevExpress.XtraEditors.Controls.BorderStyles m_BorderStyle = DevExpress.XtraEditors.Controls.BorderStyles.Simple;
+		private DevExpress.XtraEditors.Controls.BorderStyles m_ButtonsStyle = DevExpress.XtraEditors.Controls.BorderStyles.Simple;
 
 		/// <summary>
 		/// Receives every appearance and mode change. The sender carries the changed property's
@@ -524,7 +524,7 @@ namespace galriTra.Controls
 			}
 		}
 
-		public void DoDrawItem(ListBoxDrawItemEventArgs e)
+		public void DoDrawItem(DevExpress.XtraEditors.ListBoxDrawItemEventArgs e)
 		{
 			if (m_DrawItem != null)
 			{
@@ -809,7 +809,7 @@ namespace galriTra.Controls
 			}
 		}
 
-		public galriTra.BorderStyles BorderStyle
+		public DevExpress.XtraEditors.Controls.BorderStyles BorderStyle
 		{
 			get
 			{
@@ -821,7 +821,7 @@ namespace galriTra.Controls
 			}
 		}
 
-		public galriTra.BorderStyles ButtonsStyle
+		public DevExpress.XtraEditors.Controls.BorderStyles ButtonsStyle
 		{
 			get
 			{
@@ -870,7 +870,7 @@ namespace galriTra.Controls
 			if (m_EditValueChanging != null)
 			{
 				// Cancel starts as false, so handlers must opt in to veto the change.
-				galriTra.ChangingEventArgs e = new galriTra.ChangingEventArgs(oldValue, newValue, false);
+				ChangingEventArgs e = new ChangingEventArgs(oldValue, newValue, false);
 				m_EditValueChanging(ctrl, e);
 				return e.Cancel;
 			}

@@ -253,7 +253,7 @@ namespace galriTra.Controls
 			this.Label.Size = new System.Drawing.Size(100, 16);
 			this.Label.TabIndex = 0;
 			this.Label.Text = "Label";
-			this.Label.TextRendering = galriTra.CGraphic.TextRenderingHint;
+			this.Label.TextRendering = CGraphic.TextRenderingHint;
 			// 
 			// CheckBox
 			// 

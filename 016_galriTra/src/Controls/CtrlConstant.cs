@@ -123,7 +123,7 @@ namespace galriTra.Controls
 			this.cbxValueType.Properties.AppearanceDropDown.Options.UseBorderColor = true;
 			this.cbxValueType.Properties.AutoHeight = false;
 			this.cbxValueType.Properties.ShowPopupShadow = false;
-			this.cbxValueType.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+			this.cbxValueType.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
 			this.cbxValueType.Size = new System.Drawing.Size(136, 19);
 			this.cbxValueType.TabIndex = 0;
 			this.cbxValueType.UseLeftDots = false;
@@ -146,7 +146,7 @@ namespace galriTra.Controls
             | System.Windows.Forms.AnchorStyles.Right)));
 			this.txeValue.AutoSize = false;
 			this.txeValue.BorderColor = System.Drawing.Color.Gray;
-			this.txeValue.ColorGroup = galriTra.EColorGroup.cgOffice;
+			this.txeValue.ColorGroup = EColorGroup.cgOffice;
 			this.txeValue.EditValue = "";
 			this.txeValue.Location = new System.Drawing.Point(24, 72);
 			this.txeValue.MainColor = System.Drawing.Color.Empty;
@@ -185,7 +185,7 @@ namespace galriTra.Controls
 			// 
 			this.btnUpDown.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
 			this.btnUpDown.ButtonColor = System.Drawing.Color.FromArgb(((int)(((byte)(184)))), ((int)(((byte)(90)))), ((int)(((byte)(91)))));
-			this.btnUpDown.ButtonType = galriTra.EUpDownButtonType.Down;
+			this.btnUpDown.ButtonType = EUpDownButtonType.Down;
 			this.btnUpDown.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.btnUpDown.Location = new System.Drawing.Point(493, 76);
 			this.btnUpDown.Name = "btnUpDown";

@@ -122,7 +122,7 @@ namespace galriTra.Controls
 		    this.TreeFunc.AutoCheckParent = false;
 		    this.TreeFunc.BackColor = System.Drawing.Color.White;
 		    this.TreeFunc.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-		    this.TreeFunc.ColorGroup = galriTra.EColorGroup.cgOffice;
+		    this.TreeFunc.ColorGroup = EColorGroup.cgOffice;
 		    this.TreeFunc.DrawCheckBoxes = true;
 		    this.TreeFunc.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 		    this.TreeFunc.GrayColor = System.Drawing.Color.FromArgb(((int)(((byte)(220)))), ((int)(((byte)(230)))), ((int)(((byte)(220)))));
@@ -178,7 +178,7 @@ namespace galriTra.Controls
 		    this.TreeVars.AutoCheckParent = false;
 		    this.TreeVars.BackColor = System.Drawing.Color.White;
 		    this.TreeVars.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-		    this.TreeVars.ColorGroup = galriTra.EColorGroup.cgOffice;
+		    this.TreeVars.ColorGroup = EColorGroup.cgOffice;
 		    this.TreeVars.DrawCheckBoxes = true;
 		    this.TreeVars.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 		    this.TreeVars.GrayColor = System.Drawing.Color.FromArgb(((int)(((byte)(220)))), ((int)(((byte)(230)))), ((int)(((byte)(220)))));

@@ -19,7 +19,7 @@ namespace galriTra.Controls
 		private lanvariaButton BtnDel;
 		private System.ComponentModel.Container components = null;
 		private lanvariaGridUI Grid;
-		protected lanvaria.EColorGroup m_ColorGroup;
+		protected EColorGroup m_ColorGroup;
 
 		#region cols
 		private OGrid2.CDataColumn NameCol;
@@ -65,7 +65,7 @@ namespace galriTra.Controls
 		private EVarType m_AllowVarType = EVarType.All;
 
 
-		public CtrlVariable(lanvaria.EColorGroup cg)
+		public CtrlVariable(EColorGroup cg)
 		{
 			InitializeComponent();
 			// Must run after InitializeComponent, which creates Grid. SetLanguage must come after
@@ -125,7 +125,7 @@ namespace galriTra.Controls
 			Grid.DoubleClick += new System.EventHandler(Grid_DoubleClick);
 			Grid.CustomDrawCell += new OGrid2.CustomDrawHandler(Grid_CustomDrawCell);
 			Grid.CustomColumnDisplayText += new OGrid2.CustomColumnDisplayTextEventHandler(Grid_CustomColumnDisplayText);
-			Grid.SelectedIndexChanged += new OGrid2.FocusedRowChangedEventHandler(Grid_SelectedIndexChanged);
+			Grid.FocusedRowChanged += new OGrid2.FocusedRowChangedEventHandler(Grid_SelectedIndexChanged);
 		
 		}
 		/// <summary>
@@ -164,7 +164,7 @@ namespace galriTra.Controls
             this.BtnAdd.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.BtnAdd.BackColorPressedTop = System.Drawing.Color.Empty;
             this.BtnAdd.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
-            this.BtnAdd.ColorGroup = lanvaria.EColorGroup.@cgOffice;
+            this.BtnAdd.ColorGroup = EColorGroup.@cgOffice;
 			this.BtnAdd.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BtnAdd.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.BtnAdd.Image = null;
@@ -197,7 +197,7 @@ namespace galriTra.Controls
             this.BtnRen.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.BtnRen.BackColorPressedTop = System.Drawing.Color.Empty;
             this.BtnRen.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
-            this.BtnRen.ColorGroup = lanvaria.EColorGroup.@cgOffice;
+            this.BtnRen.ColorGroup = EColorGroup.@cgOffice;
 			this.BtnRen.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BtnRen.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.BtnRen.Image = null;
@@ -220,7 +220,7 @@ namespace galriTra.Controls
             this.BtnDel.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.BtnDel.BackColorPressedTop = System.Drawing.Color.Empty;
             this.BtnDel.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
-            this.BtnDel.ColorGroup = lanvaria.EColorGroup.@cgOffice;
+            this.BtnDel.ColorGroup = EColorGroup.@cgOffice;
 			this.BtnDel.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BtnDel.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.BtnDel.Image = null;
@@ -243,7 +243,7 @@ namespace galriTra.Controls
             this.Grid.BackColor = System.Drawing.Color.White;
             this.Grid.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
 			this.Grid.BorderWidth = 1;
-			this.Grid.ColorGroup = lanvaria.EColorGroup.@cgOffice;
+			this.Grid.ColorGroup = EColorGroup.@cgOffice;
 			this.Grid.Columns = new OGrid2.CDataColumn[0];
 			this.Grid.DataSource = null;
             this.Grid.DisabledBackColor = System.Drawing.Color.FromArgb(((System.Byte)(235)), ((System.Byte)(240)), ((System.Byte)(220)));

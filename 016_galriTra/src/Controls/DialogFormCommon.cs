@@ -242,7 +242,7 @@ namespace galriTra.Controls
             // Switch
             // 
             this.Switch.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.Switch.ColorGroup = lanvaria.EColorGroup.cgAdmin;
+            this.Switch.ColorGroup = EColorGroup.cgAdmin;
             this.Switch.Location = new System.Drawing.Point(203, 15);
             this.Switch.Name = "Switch";
             this.Switch.Size = new System.Drawing.Size(100, 24);
@@ -256,7 +256,7 @@ namespace galriTra.Controls
             this.btShow.BackColor2 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.btShow.BackColor3 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.btShow.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.btShow.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.btShow.ColorGroup = EColorGroup.cgOffice;
             this.btShow.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btShow.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btShow.Image = null;
@@ -277,7 +277,7 @@ namespace galriTra.Controls
             this.btStop.BackColor2 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.btStop.BackColor3 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.btStop.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.btStop.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.btStop.ColorGroup = EColorGroup.cgOffice;
             this.btStop.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btStop.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btStop.Image = null;
@@ -296,7 +296,7 @@ namespace galriTra.Controls
             this.btNext.BackColor2 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.btNext.BackColor3 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.btNext.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.btNext.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.btNext.ColorGroup = EColorGroup.cgOffice;
             this.btNext.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btNext.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btNext.Image = null;
@@ -315,7 +315,7 @@ namespace galriTra.Controls
             this.btPrev.BackColor2 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.btPrev.BackColor3 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.btPrev.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.btPrev.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.btPrev.ColorGroup = EColorGroup.cgOffice;
             this.btPrev.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btPrev.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btPrev.Image = null;
@@ -343,7 +343,7 @@ namespace galriTra.Controls
             this.lanvariaBevel1.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.lanvariaBevel1.BevelType = lanvaria.EBevelType.LineBottom;
+            this.lanvariaBevel1.BevelType = EBevelType.LineBottom;
             this.lanvariaBevel1.LineColor = System.Drawing.Color.FromArgb(((int)(((byte)(120)))), ((int)(((byte)(133)))), ((int)(((byte)(144)))));
             this.lanvariaBevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.lanvariaBevel1.LineMargin = 0;

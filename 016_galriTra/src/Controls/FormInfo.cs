@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
-using OKTELLDLG;
-using OKTELLDLG.Controls;
 
 namespace galriTra.Controls
 {
@@ -132,28 +130,28 @@ namespace galriTra.Controls
 		/// </summary>
 		private void InitializeComponent()
 		{
-            this.HeaderBox = new OKTELLDLG.Controls.PictureBoxMovingForm();
+            this.HeaderBox = new PictureBoxMovingForm();
             this.PanelInfo = new System.Windows.Forms.Panel();
             this.rtfInfo = new System.Windows.Forms.RichTextBox();
             this.PanelTitleInfo = new System.Windows.Forms.Panel();
-            this.UpDownInfo = new OKTELLDLG.Controls.lanvariaUpDownButton();
-            this.lblInfo = new OKTELLDLG.Controls.lanvariaLabel();
+            this.UpDownInfo = new lanvariaUpDownButton();
+            this.lblInfo = new lanvariaLabel();
             this.PanelComment = new System.Windows.Forms.Panel();
             this.panelBevel = new System.Windows.Forms.Panel();
             this.PanelTitleComment = new System.Windows.Forms.Panel();
-            this.UpDownComment = new OKTELLDLG.Controls.lanvariaUpDownButton();
-            this.lblComment = new OKTELLDLG.Controls.lanvariaLabel();
+            this.UpDownComment = new lanvariaUpDownButton();
+            this.lblComment = new lanvariaLabel();
             this.m_txtComment = new lanvaria.UI.OMultilineEditor();
             this.PanelPhone = new System.Windows.Forms.Panel();
             this.PanelPhoneIn = new System.Windows.Forms.Panel();
             this.PanelTitlePhone = new System.Windows.Forms.Panel();
-            this.UpDownPhone = new OKTELLDLG.Controls.lanvariaUpDownButton();
-            this.lblPhone = new OKTELLDLG.Controls.lanvariaLabel();
+            this.UpDownPhone = new lanvariaUpDownButton();
+            this.lblPhone = new lanvariaLabel();
             this.MainPanel = new System.Windows.Forms.Panel();
             this.splitter1 = new System.Windows.Forms.Splitter();
             this.PanelButton = new System.Windows.Forms.Panel();
-            this.lanvariaBevel1 = new OKTELLDLG.Controls.lanvariaBevel();
-            this.btHide = new OKTELLDLG.Controls.lanvariaButton();
+            this.lanvariaBevel1 = new lanvariaBevel();
+            this.btHide = new lanvariaButton();
             this.PanelInfo.SuspendLayout();
             this.PanelTitleInfo.SuspendLayout();
             this.PanelComment.SuspendLayout();
@@ -222,7 +220,7 @@ namespace galriTra.Controls
             this.UpDownInfo.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.UpDownInfo.ButtonColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.UpDownInfo.ButtonType = OKTELLDLG.Controls.EUpDownButtonType.Up;
+            this.UpDownInfo.ButtonType = EUpDownButtonType.Up;
             this.UpDownInfo.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.UpDownInfo.Location = new System.Drawing.Point(264, 0);
             this.UpDownInfo.Name = "UpDownInfo";
@@ -281,7 +279,7 @@ namespace galriTra.Controls
             this.UpDownComment.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.UpDownComment.ButtonColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.UpDownComment.ButtonType = OKTELLDLG.Controls.EUpDownButtonType.Up;
+            this.UpDownComment.ButtonType = EUpDownButtonType.Up;
             this.UpDownComment.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.UpDownComment.Location = new System.Drawing.Point(264, 0);
             this.UpDownComment.Name = "UpDownComment";
@@ -349,7 +347,7 @@ namespace galriTra.Controls
             this.UpDownPhone.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.UpDownPhone.ButtonColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.UpDownPhone.ButtonType = OKTELLDLG.Controls.EUpDownButtonType.Up;
+            this.UpDownPhone.ButtonType = EUpDownButtonType.Up;
             this.UpDownPhone.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.UpDownPhone.Location = new System.Drawing.Point(264, 0);
             this.UpDownPhone.Name = "UpDownPhone";
@@ -406,7 +404,7 @@ namespace galriTra.Controls
             // 
             this.lanvariaBevel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.lanvariaBevel1.BevelType = OKTELLDLG.Controls.EBevelType.LineBottom;
+            this.lanvariaBevel1.BevelType = EBevelType.LineBottom;
             this.lanvariaBevel1.LineColor = System.Drawing.Color.FromArgb(((int)(((byte)(120)))), ((int)(((byte)(133)))), ((int)(((byte)(144)))));
             this.lanvariaBevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.lanvariaBevel1.LineMargin = 0;
@@ -422,7 +420,7 @@ namespace galriTra.Controls
             this.btHide.BackColor2 = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.btHide.BackColor3 = System.Drawing.Color.White;
             this.btHide.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.btHide.ColorGroup = OKTELLDLG.Controls.EColorGroup.cgOffice;
+            this.btHide.ColorGroup = EColorGroup.cgOffice;
             this.btHide.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btHide.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btHide.Image = null;
@@ -473,8 +471,8 @@ namespace galriTra.Controls
             this.Hide();
 
             // The parent is told to show ButtonShow only when it is an IFormPreview.
-            if (this.ParentForm is OKTELLDLG.Controls.IFormPreview)
-                (this.ParentForm as OKTELLDLG.Controls.IFormPreview).ButtonShowVisible = true;
+            if (this.ParentForm is IFormPreview)
+                (this.ParentForm as IFormPreview).ButtonShowVisible = true;
         }
 
         private void HeaderBox_Paint(object sender, PaintEventArgs e)

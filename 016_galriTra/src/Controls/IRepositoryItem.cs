@@ -20,7 +20,7 @@ namespace galriTra.Controls
 
         // Bounds
         // Location and size of control
-        Rectangle Bounds { get; set; }
+        Rectangle Bounds { set; }
 
         // Visible
         bool Visible { get; set; }

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using lanvaria.Objects;
 
-using OGrid2;
+using static galriTra.Controls.OGrid2;
 
 namespace galriTra.Controls
 {
@@ -669,7 +669,7 @@ namespace galriTra.Controls
 			gridTable.HiddenEditor +=new EventHandler(gridTable_HiddenEditor);
 			gridTable.CustomDefineEditor +=new OGrid2.CustomDefineEditorHandler(gridTable_CustomDefineEditor);
 		
-			gridTable.SelectedIndexChanged +=new OGrid2.FocusedRowChangedEventHandler(gridTable_SelectedIndexChanged);
+			gridTable.FocusedRowChanged +=new OGrid2.FocusedRowChangedEventHandler(gridTable_SelectedIndexChanged);
 			gridTable.CustomUnboundColumnData +=new OGrid2.CustomColumnDataEventHandler(gridTable_CustomUnboundColumnData);
 			
 			gridTable.CellValueChanged +=new OGrid2.CellValueChangedEventHandler(gridTable_CellValueChanged);

@@ -7,7 +7,11 @@ namespace galriTra.Controls
 		public LanvariaScrollV()
 		{
 			this.FramesPerSecond=15;
+			this.OnScroll += delegate { if (Scroll != null) Scroll(this, GenerateParamScrollEvent(System.Windows.Forms.ScrollEventType.ThumbPosition)); };
 		}
+
+		/// <summary>Raised on each move of the bar, with the new Value.</summary>
+		public new event System.Windows.Forms.ScrollEventHandler Scroll;
 		#region Color
 		private EColorGroup m_ColorGroup;
 		public EColorGroup ColorGroup
@@ -85,7 +89,7 @@ namespace galriTra.Controls
 		#endregion
 
 		#region Prepaire message
-		protected override System.Windows.Forms.ScrollEventArgs GenerateParamScrollEvent(System.Windows.Forms.ScrollEventType type)
+		protected virtual System.Windows.Forms.ScrollEventArgs GenerateParamScrollEvent(System.Windows.Forms.ScrollEventType type)
 		{
 			// The event carries the public Value, not the raw PageTop, so handlers see numbers in
 			// the Minimum to Maximum range.

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using OGrid2;
+using static galriTra.Controls.OGrid2;
 using galriTra;
 
 namespace galriTra.Controls
@@ -36,7 +36,7 @@ namespace galriTra.Controls
 			grdLeft.BorderWidth = 0;
 			grdLeft.TopPixelChanged += new System.EventHandler(grdLeft_TopPixelChanged);
 			grdLeft.EndSorting += new System.EventHandler(grdLeft_EndSorting);
-			grdLeft.SelectedIndexChanged += new OGrid2.FocusedRowChangedEventHandler(grdLeft_SelectedIndexChanged);
+			grdLeft.FocusedRowChanged += new OGrid2.FocusedRowChangedEventHandler(grdLeft_SelectedIndexChanged);
 
 			grdRight.BorderWidth = 0;
 		}
@@ -79,7 +79,7 @@ namespace galriTra.Controls
 			this.grdRight.BackColor = System.Drawing.Color.White;
 			this.grdRight.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
 			this.grdRight.BorderWidth = 1;
-			this.grdRight.ColorGroup = galriTra.EColorGroup.cgOffice;
+			this.grdRight.ColorGroup = EColorGroup.cgOffice;
 			this.grdRight.Columns = new OGrid2.CDataColumn[0];
 			this.grdRight.DataSource = null;
 			this.grdRight.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -114,7 +114,7 @@ namespace galriTra.Controls
 			this.grdLeft.BackColor = System.Drawing.Color.White;
 			this.grdLeft.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
 			this.grdLeft.BorderWidth = 1;
-			this.grdLeft.ColorGroup = galriTra.EColorGroup.cgOffice;
+			this.grdLeft.ColorGroup = EColorGroup.cgOffice;
 			this.grdLeft.Columns = new OGrid2.CDataColumn[0];
 			this.grdLeft.DataSource = null;
 			this.grdLeft.Dock = System.Windows.Forms.DockStyle.Left;

@@ -14,18 +14,12 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.Utils.Drawing;
 
 
-using lanvaria.Tasks;
-using lanvaria.Library;
-using lanvaria.Library.OkTools;
 using lanvaria.Objects;
-using lanvaria.View.StaticClasses;
-using lanvaria.Data;
-using lanvaria.Data.Lanvaria;
 
 
 namespace galriTra.Controls
 {
-    public class ORepositoryItemContainerEdit : DevExpress.XtraEditors.PopupContainerEdit2, IRepositoryItem
+    public class ORepositoryItemContainerEdit : PopupContainerEdit2, IRepositoryItem
     {
 
         public event EventHandler ValueChanged;
@@ -268,7 +262,7 @@ namespace galriTra.Controls
 
                     // When the text does not parse, Value is not touched, so the commit below
                     // keeps whatever DateStart already held.
-                    if (lanvaria.Objects.Parser.ParseDateTime(txt, out parsError, out date))
+                    if (lanvaria.Objects.Parser.ParseDateTime(txt, out parsError, ref date))
                     {
                         Value = date;
                     }

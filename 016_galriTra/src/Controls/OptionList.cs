@@ -87,7 +87,7 @@ namespace galriTra.Controls
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.vScroll = new galriTra.lanvariaScrollV_up();
+			this.vScroll = new lanvariaScrollV_up();
 			this.pBox = new PictureBoxMouseWheel();
 			this.SuspendLayout();
 			// 
@@ -96,7 +96,7 @@ namespace galriTra.Controls
 			this.vScroll.ArrowColor = System.Drawing.Color.Empty;
 			this.vScroll.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(240)),((System.Byte)(241)),((System.Byte)(245)));
 			this.vScroll.BarColor = System.Drawing.Color.Empty;
-			this.vScroll.ColorGroup = galriTra.EColorGroup.cgCallcenter;
+			this.vScroll.ColorGroup = EColorGroup.cgCallcenter;
 			this.vScroll.Dock = System.Windows.Forms.DockStyle.Right;
 			this.vScroll.EmptyColor = System.Drawing.Color.Empty;
 			this.vScroll.ForeColor = System.Drawing.Color.FromArgb(((System.Byte)(151)),((System.Byte)(158)),((System.Byte)(166)));

@@ -14,7 +14,7 @@ namespace galriTra.Controls
         public string m_TxtHeaderLarge = "";
         public string m_TxtHeaderSmall = "";
 
-        private lanvaria.Objects.EColorGroup m_ColorGroup = lanvaria.Objects.EColorGroup.cgAdmin;
+        private EColorGroup m_ColorGroup = EColorGroup.cgAdmin;
         private Guid m_ObjectId = Guid.Empty;
         private int m_ObjectType = 0;
         private bool m_ObjectJustCreated = false;
@@ -36,15 +36,15 @@ namespace galriTra.Controls
         private OGrid2.CDataColumn colPriority;
         private ORepositoryItemComboBox PrivilegeEdit;
         private ORepositoryItemButtonEdit SubjectEdit;
-        private lanvaria.lanvariaLabel lblHeader;
-        private lanvaria.lanvariaGridUI Grid;
-        private lanvaria.lanvariaButton BtnAdd;
-        private lanvaria.lanvariaButton BtnDel;
+        private lanvariaLabel lblHeader;
+        private lanvariaGridUI Grid;
+        private lanvariaButton BtnAdd;
+        private lanvariaButton BtnDel;
         private System.ComponentModel.IContainer components;
         #endregion
         #endregion
 
-        public PolicyPage() : this(lanvaria.Objects.EColorGroup.cgAdmin)
+        public PolicyPage() : this(EColorGroup.cgAdmin)
         {
 
         }
@@ -52,7 +52,7 @@ namespace galriTra.Controls
         /// <summary>
         /// Constructor
         /// </summary>
-        public PolicyPage(lanvaria.Objects.EColorGroup cg)
+        public PolicyPage(EColorGroup cg)
         {
             // InitializeGridControl and SetLanguage use Grid, the buttons and the columns, so they
             // must follow InitializeComponent. SetColors runs after the color group is stored.
@@ -80,7 +80,7 @@ namespace galriTra.Controls
         /// <summary>
         /// Установить цветовую группу - для контрола и для всех дочерних объектов
         /// </summary>
-        public lanvaria.Objects.EColorGroup ColorGroup
+        public EColorGroup ColorGroup
         {
             get
             {
@@ -108,7 +108,7 @@ namespace galriTra.Controls
             SubjectEdit = new ORepositoryItemButtonEdit();
             SubjectEdit.Name = "SubjectEdit";
             // Typing is blocked, so a subject can only be set through the popup.
-            SubjectEdit.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+            SubjectEdit.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
             SubjectEdit.ButtonPressed += new ButtonPressedEventHandler(SubjectEdit_ButtonPressed);
             PrivilegeEdit = new ORepositoryItemComboBox();
             
@@ -116,18 +116,18 @@ namespace galriTra.Controls
             colSubjectName.Caption = "";
             colSubjectName.FieldName = "SubjectName";
             colSubjectName.ColumnEdit = SubjectEdit;
-            colSubjectName.Width = 100f;
+            colSubjectName.Width = 100;
 
 			colSubjectType = new OGrid2.CDataColumn();
             colSubjectType.Caption = "";
             colSubjectType.FieldName = "SubjectTypeName";
-            colSubjectType.Width = 50f;
+            colSubjectType.Width = 50;
 
 			colPrivilege = new OGrid2.CDataColumn();
             colPrivilege.Caption = "";
             colPrivilege.FieldName = "Privilege";
             colPrivilege.ColumnEdit = PrivilegeEdit;
-            colPrivilege.Width = 100f;
+            colPrivilege.Width = 100;
 
             colPriority = new OGrid2.CDataColumn();
             colPriority.Caption = "";
@@ -137,7 +137,7 @@ namespace galriTra.Controls
             Grid.LostFocus += new EventHandler(Grid_LostFocus);
             Grid.CustomDrawCell += new OGrid2.CustomDrawHandler(Grid_CustomDrawCell);
             Grid.ShowingEditor += new System.ComponentModel.CancelEventHandler(Grid_ShowingEditor);
-            Grid.SelectedIndexChanged += new OGrid2.FocusedRowChangedEventHandler(Grid_SelectedIndexChanged);
+            Grid.FocusedRowChanged += new OGrid2.FocusedRowChangedEventHandler(Grid_SelectedIndexChanged);
             Grid.AllowSort = false;
             Grid.Columns = new OGrid2.CDataColumn[]
             {
@@ -739,7 +739,7 @@ namespace galriTra.Controls
         /// <summary>
         /// Возвращает прямоугольник ячейки в пикселах
         /// </summary>
-        private Rectangle GetCellRect(OGrid2.OGrid2 grid, int rowHandle, int colHandle)
+        private Rectangle GetCellRect(OGrid2 grid, int rowHandle, int colHandle)
         {
             OGrid2.GridCellInfo CellInfo = grid.GetGridCellInfo(rowHandle, colHandle);
             if (CellInfo != null)
@@ -747,7 +747,7 @@ namespace galriTra.Controls
             return System.Drawing.Rectangle.Empty;
         }
 
-        private void SubjectEdit_ButtonPressed(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void SubjectEdit_ButtonPressed(object sender, ButtonPressedEventArgs e)
         {
             // Created once and reused. Each press toggles it, and showing it refreshes its subject
             // list.
@@ -889,10 +889,10 @@ namespace galriTra.Controls
 		/// </summary>
         private void InitializeComponent()
         {
-            this.lblHeader = new lanvaria.lanvariaLabel();
-            this.Grid = new lanvaria.lanvariaGridUI();
-            this.BtnAdd = new lanvaria.lanvariaButton();
-            this.BtnDel = new lanvaria.lanvariaButton();
+            this.lblHeader = new lanvariaLabel();
+            this.Grid = new lanvariaGridUI();
+            this.BtnAdd = new lanvariaButton();
+            this.BtnDel = new lanvariaButton();
             this.SuspendLayout();
             // 
             // lblHeader
@@ -914,7 +914,7 @@ namespace galriTra.Controls
             this.Grid.BackColor = System.Drawing.Color.White;
             this.Grid.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
             this.Grid.BorderWidth = 1;
-            this.Grid.ColorGroup = lanvaria.Objects.EColorGroup.cgOffice;
+            this.Grid.ColorGroup = EColorGroup.cgOffice;
             this.Grid.Columns = new OGrid2.CDataColumn[0];
             this.Grid.DataSource = null;
             this.Grid.DisabledBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
@@ -950,7 +950,7 @@ namespace galriTra.Controls
             this.BtnAdd.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.BtnAdd.BackColorPressedTop = System.Drawing.Color.Empty;
             this.BtnAdd.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.BtnAdd.ColorGroup = lanvaria.Objects.EColorGroup.cgOffice;
+            this.BtnAdd.ColorGroup = EColorGroup.cgOffice;
             this.BtnAdd.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BtnAdd.Image = null;
             this.BtnAdd.Location = new System.Drawing.Point(690, 32);
@@ -972,7 +972,7 @@ namespace galriTra.Controls
             this.BtnDel.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.BtnDel.BackColorPressedTop = System.Drawing.Color.Empty;
             this.BtnDel.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.BtnDel.ColorGroup = lanvaria.Objects.EColorGroup.cgOffice;
+            this.BtnDel.ColorGroup = EColorGroup.cgOffice;
             this.BtnDel.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BtnDel.Image = null;
             this.BtnDel.Location = new System.Drawing.Point(690, 64);

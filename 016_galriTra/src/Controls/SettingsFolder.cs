@@ -331,7 +331,7 @@ namespace galriTra.Controls
 				Bitmap bmp = new Bitmap(backrect.Width, this.m_BackPanel.ClientRectangle.Height);
 				Graphics localg = Graphics.FromImage(bmp);
 				localg.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-				localg.TextRenderingHint = galriTra.CGraphic.TextRenderingHint;
+				localg.TextRenderingHint = CGraphic.TextRenderingHint;
 
 				Brush backbr = new SolidBrush(((this.m_Collapsed)? Color.White : parent.ColorBack));
 				localg.FillRectangle(backbr, this.m_BackPanel.ClientRectangle);

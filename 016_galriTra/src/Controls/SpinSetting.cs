@@ -447,7 +447,7 @@ namespace galriTra.Controls
          // 
          // Spin
          // 
-			this.Spin.ColorGroup = lanvaria.UI.EColorGroup.cgOffice;
+			this.Spin.ColorGroup = EColorGroup.cgOffice;
 			this.Spin.EditValue = 0;
 			this.Spin.Location = new System.Drawing.Point(112, 13);
 			this.Spin.MainColor = System.Drawing.Color.FromArgb(((int)(((byte)(186)))), ((int)(((byte)(74)))), ((int)(((byte)(67)))));
@@ -492,7 +492,7 @@ namespace galriTra.Controls
          this.Slider.TabIndex = 4;
          this.Slider.MouseMove += new System.Windows.Forms.MouseEventHandler(this.Slider_MouseMove);
          this.Slider.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Slider_MouseDown);
-         this.Slider.ValueChanged += new lanvaria.Objects.MethodInvokerInt(this.Slider_ValueChanged);
+         this.Slider.ValueChanged += new Lanvaria.Common.Utils.MethodInvokerInt(this.Slider_ValueChanged);
          // 
          // Label
          // 

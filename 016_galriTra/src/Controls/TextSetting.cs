@@ -335,7 +335,7 @@ namespace galriTra.Controls
 			// 
 			this.TextEdit.AutoSize = false;
 			this.TextEdit.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(192)), ((System.Byte)(192)), ((System.Byte)(0)));
-			this.TextEdit.ColorGroup = lanvaria.UI.EColorGroup.cgOffice;
+			this.TextEdit.ColorGroup = EColorGroup.cgOffice;
 			this.TextEdit.EditValue = "";
 			this.TextEdit.Location = new System.Drawing.Point(80, 0);
 			this.TextEdit.MainColor = System.Drawing.Color.Empty;

@@ -110,7 +110,7 @@ namespace galriTra.Controls
             this.VarNameEdit.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right));
             this.VarNameEdit.BorderColor = System.Drawing.Color.FromArgb(120, 133, 144);
-            this.VarNameEdit.ColorGroup = galriTra.EColorGroup.cgOffice;
+            this.VarNameEdit.ColorGroup = EColorGroup.cgOffice;
             this.VarNameEdit.DisabledBackColor = System.Drawing.Color.Empty;
             this.VarNameEdit.DisabledBorderColor = System.Drawing.Color.Empty;
             this.VarNameEdit.DisabledForeColor = System.Drawing.Color.Empty;
@@ -153,7 +153,7 @@ namespace galriTra.Controls
             this.OkBtn.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.OkBtn.BackColorPressedTop = System.Drawing.Color.Empty;
             this.OkBtn.BorderColor = System.Drawing.Color.FromArgb(72, 93, 110);
-            this.OkBtn.ColorGroup = galriTra.EColorGroup.cgOffice;
+            this.OkBtn.ColorGroup = EColorGroup.cgOffice;
             this.OkBtn.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.OkBtn.Image = null;
             this.OkBtn.Location = new System.Drawing.Point(88, 217);
@@ -176,7 +176,7 @@ namespace galriTra.Controls
             this.CancelBtn.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.CancelBtn.BackColorPressedTop = System.Drawing.Color.Empty;
             this.CancelBtn.BorderColor = System.Drawing.Color.FromArgb(72, 93, 110);
-            this.CancelBtn.ColorGroup = galriTra.EColorGroup.cgOffice;
+            this.CancelBtn.ColorGroup = EColorGroup.cgOffice;
             this.CancelBtn.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.CancelBtn.Image = null;
             this.CancelBtn.Location = new System.Drawing.Point(184, 217);
@@ -192,7 +192,7 @@ namespace galriTra.Controls
             // 
             this.bevel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.bevel.BevelType = galriTra.EBevelType.LineBottom;
+            this.bevel.BevelType = EBevelType.LineBottom;
             this.bevel.LineColor = System.Drawing.Color.FromArgb(120, 133, 144);
             this.bevel.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
             this.bevel.LineMargin = 0;
@@ -279,7 +279,7 @@ namespace galriTra.Controls
             // 
             this.rLocal.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right));
-            this.rLocal.ColorGroup = galriTra.EColorGroup.cgOffice;
+            this.rLocal.ColorGroup = EColorGroup.cgOffice;
             this.rLocal.CyrcleColor = System.Drawing.Color.FromArgb(186, 74, 67);
             this.rLocal.Diameter = 14;
             this.rLocal.DisabledColor = System.Drawing.Color.LightGray;
@@ -305,7 +305,7 @@ namespace galriTra.Controls
             // 
             this.rSession.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right));
-            this.rSession.ColorGroup = galriTra.EColorGroup.cgOffice;
+            this.rSession.ColorGroup = EColorGroup.cgOffice;
             this.rSession.CyrcleColor = System.Drawing.Color.FromArgb(186, 74, 67);
             this.rSession.Diameter = 14;
             this.rSession.DisabledColor = System.Drawing.Color.LightGray;
@@ -323,7 +323,7 @@ namespace galriTra.Controls
             // 
             this.rGlobal.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right));
-            this.rGlobal.ColorGroup = galriTra.EColorGroup.cgOffice;
+            this.rGlobal.ColorGroup = EColorGroup.cgOffice;
             this.rGlobal.CyrcleColor = System.Drawing.Color.FromArgb(186, 74, 67);
             this.rGlobal.Diameter = 14;
             this.rGlobal.DisabledColor = System.Drawing.Color.LightGray;

@@ -7,5 +7,5 @@ namespace galriTra.Controls
     /// </summary>
     public delegate void Select(int id);
     public delegate void UpClick(int id);
-    public delegate void ListBoxDrawItemEventHandler(object sender, ListBoxDrawItemEventArgs e);
+    public delegate void ListBoxDrawItemEventHandler(object sender, DevExpress.XtraEditors.ListBoxDrawItemEventArgs e);
 }

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using lanvaria.ClientComponents;
 using lanvaria.Objects;
 
 namespace galriTra.Controls

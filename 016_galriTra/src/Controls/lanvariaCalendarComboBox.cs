@@ -7,7 +7,6 @@ using System.Threading;
 
 using galriTra;
 
-using lanvaria.Data;
 
 namespace galriTra.Controls
 {

@@ -2757,6 +2757,7 @@ namespace galriTra.Controls
 
         Rectangle ICalendarControl.Bounds
         {
+            get { return this.Bounds; }
             set
             {
                 this.Bounds = value;

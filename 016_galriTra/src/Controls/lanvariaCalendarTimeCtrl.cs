@@ -1,5 +1,4 @@
 using System;
-using lanvaria.BaseLib;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;

@@ -21,7 +21,7 @@ namespace galriTra.Controls
 		{
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
-            this.Font = galriTra.CGraphic.UpdateFont(this.Font, galriTra.CGraphic.DefaultFontSize);
+            this.Font = CGraphic.UpdateFont(this.Font, CGraphic.DefaultFontSize);
             FontText = this.Font;
             FontTextTitle = this.Font;
 			this.m_Items = new lanvariaCircleDiagrammItemCollection();
@@ -937,8 +937,8 @@ namespace galriTra.Controls
         /// </summary>
         int IComparer.Compare(object x, object y)
         {
-            lanvaria.lanvariaCircleDiagrammItem left = x as lanvaria.lanvariaCircleDiagrammItem;
-            lanvaria.lanvariaCircleDiagrammItem right = y as lanvaria.lanvariaCircleDiagrammItem;
+            lanvariaCircleDiagrammItem left = x as lanvariaCircleDiagrammItem;
+            lanvariaCircleDiagrammItem right = y as lanvariaCircleDiagrammItem;
             return left.Value.CompareTo(right.Value);
         }
         #endregion

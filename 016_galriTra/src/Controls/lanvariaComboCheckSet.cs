@@ -258,7 +258,7 @@ namespace galriTra.Controls
 			}
 
 			if (tsCount > 0)
-				Text = TextRuler.GetLangNumber(tsCount, true, ENumberText.ANY_OBJECT);
+				Text = TextRuler.GetLangNumber(tsCount, true, ENumberText.Elements);
 			else
 				Text = Lang.Get("cli.controls.tree.notselected","Не выбрано");
 		}

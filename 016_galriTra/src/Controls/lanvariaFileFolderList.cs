@@ -70,7 +70,7 @@ namespace galriTra.Controls
 
             // The text is editable by default, so a path can be typed and is then used as the
             // starting point when the tree is built.
-            this.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.Standard;
+            this.Properties.TextEditStyle = TextEditStyles.Standard;
         }
 
         /// <summary>
@@ -118,14 +118,14 @@ namespace galriTra.Controls
         {
             get 
             {
-                return (this.Properties.TextEditStyle == DevExpress.XtraEditors.Controls.TextEditStyles.Standard);
+                return (this.Properties.TextEditStyle == TextEditStyles.Standard);
             }
             set 
             {
                 if (value)
-                    this.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.Standard;
+                    this.Properties.TextEditStyle = TextEditStyles.Standard;
                 else
-                    this.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+                    this.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
             }
         }
 
@@ -453,16 +453,16 @@ namespace galriTra.Controls
                                 userText = "";
                                 switch (drvt)
                                 {                                    
-                                    case lanvaria.Objects.EDriveType.Hdd:
+                                    case lanvaria.Objects.EDriveType.Fixed:
                                         userText = lanvaria.Objects.Lang.Get(m_LangPref + "hdd", "Жесткий диск");
                                         break;
-                                    case lanvaria.Objects.EDriveType.CdRom:
+                                    case lanvaria.Objects.EDriveType.CDROM:
                                         userText = lanvaria.Objects.Lang.Get(m_LangPref + "cdrom", "CD/DVD-RAM");
                                         break;
                                     case lanvaria.Objects.EDriveType.Removable:
                                         userText = lanvaria.Objects.Lang.Get(m_LangPref + "removable", "Съемный диск");
                                         break;
-                                    case lanvaria.Objects.EDriveType.Net:
+                                    case lanvaria.Objects.EDriveType.Remote:
                                         userText = lanvaria.Objects.Lang.Get(m_LangPref + "net", "Сетевой диск");
                                         break;                                    
                                     default:

@@ -3,7 +3,7 @@ using System.Drawing;
 
 namespace galriTra.Controls
 {
-    public class lanvariaGridUI:UltraGrid.OGrid2
+    public class lanvariaGridUI:OGrid2
     {
         public lanvariaGridUI()
         {

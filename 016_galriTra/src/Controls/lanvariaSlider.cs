@@ -18,7 +18,7 @@ namespace galriTra.Controls
         /// Assigning Current in code never raises it.
         /// </summary>
         [Category("Events"), ]
-        public event MethodInvokerInt ValueChanged;
+        public event Lanvaria.Common.Utils.MethodInvokerInt ValueChanged;
 
         private System.Drawing.Color _BackColor = System.Drawing.Color.White;
         private System.Drawing.Color _ColorText = System.Drawing.Color.FromArgb(195, 202, 208);

@@ -40,33 +40,33 @@ namespace galriTra.Controls
         private void InitializeComponent()
         {
             this.panel1 = new System.Windows.Forms.Panel();
-            this.TitleEdit = new lanvaria.Objects.lanvariaTextEdit2();
-            this.lanvariaCheckBox1 = new lanvaria.Objects.lanvariaCheckBox();
-            this.SaveButton = new lanvaria.Objects.lanvariaButton();
-            this.CancelButton = new lanvaria.Objects.lanvariaButton();
-            this.lanvariaSlider1 = new lanvaria.Objects.lanvariaSlider();
-            this.label17 = new lanvaria.Objects.lanvariaLabel();
-            this.label16 = new lanvaria.Objects.lanvariaLabel();
-            this.lanvariaBevel3 = new lanvaria.Objects.lanvariaBevel();
-            this.CloseButton = new lanvaria.Objects.lanvariaButton();
-            this.lanvariaBevel2 = new lanvaria.Objects.lanvariaBevel();
-            this.lanvariaBevel1 = new lanvaria.Objects.lanvariaBevel();
-            this.lanvariaRichEdit1 = new lanvaria.Objects.lanvariaRichEdit();
-            this.label15 = new lanvaria.Objects.lanvariaLabel();
-            this.RemainMyLabel = new lanvaria.Objects.lanvariaLabel();
-            this.LenghtMyLabel = new lanvaria.Objects.lanvariaLabel();
-            this.EndMyLabel = new lanvaria.Objects.lanvariaLabel();
-            this.BeginMyLabel = new lanvaria.Objects.lanvariaLabel();
-            this.RemainLabel = new lanvaria.Objects.lanvariaLabel();
-            this.LenghtLabel = new lanvaria.Objects.lanvariaLabel();
-            this.EndLabel = new lanvaria.Objects.lanvariaLabel();
-            this.BeginLabel = new lanvaria.Objects.lanvariaLabel();
-            this.RemainTitleLabel = new lanvaria.Objects.lanvariaLabel();
-            this.LenghtTitleLabel = new lanvaria.Objects.lanvariaLabel();
-            this.EndTitleLabel = new lanvaria.Objects.lanvariaLabel();
-            this.BeginTitleLabel = new lanvaria.Objects.lanvariaLabel();
-            this.TitleLabel2 = new lanvaria.Objects.lanvariaLabel();
-            this.TitleLabel = new lanvaria.Objects.lanvariaLabel();
+            this.TitleEdit = new lanvariaTextEdit2();
+            this.lanvariaCheckBox1 = new lanvariaCheckBox();
+            this.SaveButton = new lanvariaButton();
+            this.CancelButton = new lanvariaButton();
+            this.lanvariaSlider1 = new lanvariaSlider();
+            this.label17 = new lanvariaLabel();
+            this.label16 = new lanvariaLabel();
+            this.lanvariaBevel3 = new lanvariaBevel();
+            this.CloseButton = new lanvariaButton();
+            this.lanvariaBevel2 = new lanvariaBevel();
+            this.lanvariaBevel1 = new lanvariaBevel();
+            this.lanvariaRichEdit1 = new lanvariaRichEdit();
+            this.label15 = new lanvariaLabel();
+            this.RemainMyLabel = new lanvariaLabel();
+            this.LenghtMyLabel = new lanvariaLabel();
+            this.EndMyLabel = new lanvariaLabel();
+            this.BeginMyLabel = new lanvariaLabel();
+            this.RemainLabel = new lanvariaLabel();
+            this.LenghtLabel = new lanvariaLabel();
+            this.EndLabel = new lanvariaLabel();
+            this.BeginLabel = new lanvariaLabel();
+            this.RemainTitleLabel = new lanvariaLabel();
+            this.LenghtTitleLabel = new lanvariaLabel();
+            this.EndTitleLabel = new lanvariaLabel();
+            this.BeginTitleLabel = new lanvariaLabel();
+            this.TitleLabel2 = new lanvariaLabel();
+            this.TitleLabel = new lanvariaLabel();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.panel1.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.TitleEdit.Properties)).BeginInit();
@@ -111,7 +111,7 @@ namespace galriTra.Controls
             // 
             // TitleEdit
             // 
-            this.TitleEdit.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.TitleEdit.ColorGroup = EColorGroup.cgOffice;
             this.TitleEdit.EditValue = "#Заголовок задачи";
             this.TitleEdit.Location = new System.Drawing.Point(42, 7);
             this.TitleEdit.MainColor = System.Drawing.Color.Black;
@@ -156,14 +156,14 @@ namespace galriTra.Controls
             this.lanvariaCheckBox1.Text = "#Пометить как выполненное";
             this.lanvariaCheckBox1.TopMargin = 3;
             this.lanvariaCheckBox1.WordWrap = false;
-            this.lanvariaCheckBox1.OnCheck += new lanvaria.Objects.DoCheck(this.lanvariaCheckBox1_OnCheck);
+            this.lanvariaCheckBox1.OnCheck += new DoCheck(this.lanvariaCheckBox1_OnCheck);
             // 
             // SaveButton
             // 
             this.SaveButton.BackColor2 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.SaveButton.BackColor3 = System.Drawing.Color.FromArgb(((int)(((byte)(230)))), ((int)(((byte)(220)))), ((int)(((byte)(200)))));
             this.SaveButton.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.SaveButton.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.SaveButton.ColorGroup = EColorGroup.cgOffice;
             this.SaveButton.DialogResult = System.Windows.Forms.DialogResult.None;
             this.SaveButton.Enabled = false;
             this.SaveButton.Font = new System.Drawing.Font("MS Reference Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
@@ -182,7 +182,7 @@ namespace galriTra.Controls
             this.CancelButton.BackColor2 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
             this.CancelButton.BackColor3 = System.Drawing.Color.FromArgb(((int)(((byte)(230)))), ((int)(((byte)(220)))), ((int)(((byte)(200)))));
             this.CancelButton.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.CancelButton.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.CancelButton.ColorGroup = EColorGroup.cgOffice;
             this.CancelButton.DialogResult = System.Windows.Forms.DialogResult.None;
             this.CancelButton.Font = new System.Drawing.Font("MS Reference Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
             this.CancelButton.Image = null;
@@ -213,7 +213,7 @@ namespace galriTra.Controls
             this.lanvariaSlider1.Size = new System.Drawing.Size(460, 35);
             this.lanvariaSlider1.Soft = true;
             this.lanvariaSlider1.TabIndex = 29;
-            this.lanvariaSlider1.ValueChanged += new lanvaria.Objects.MethodInvokerInt(this.lanvariaSlider1_ValueChanged);
+            this.lanvariaSlider1.ValueChanged += new Lanvaria.Common.Utils.MethodInvokerInt(this.lanvariaSlider1_ValueChanged);
             this.lanvariaSlider1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.lanvariaSlider1_MouseDown);
             // 
             // label17
@@ -238,7 +238,7 @@ namespace galriTra.Controls
             // 
             // lanvariaBevel3
             // 
-            this.lanvariaBevel3.BevelType = lanvaria.EBevelType.LineBottom;
+            this.lanvariaBevel3.BevelType = EBevelType.LineBottom;
             this.lanvariaBevel3.LineColor = System.Drawing.Color.Black;
             this.lanvariaBevel3.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
             this.lanvariaBevel3.LineMargin = 0;
@@ -254,7 +254,7 @@ namespace galriTra.Controls
             this.CloseButton.BackColor2 = System.Drawing.Color.FromArgb(((int)(((byte)(245)))), ((int)(((byte)(245)))), ((int)(((byte)(211)))));
             this.CloseButton.BackColor3 = System.Drawing.Color.FromArgb(((int)(((byte)(245)))), ((int)(((byte)(245)))), ((int)(((byte)(211)))));
             this.CloseButton.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.CloseButton.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.CloseButton.ColorGroup = EColorGroup.cgOffice;
             this.CloseButton.DialogResult = System.Windows.Forms.DialogResult.None;
             this.CloseButton.Font = new System.Drawing.Font("MS Reference Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
             this.CloseButton.Image = null;
@@ -269,7 +269,7 @@ namespace galriTra.Controls
             // 
             // lanvariaBevel2
             // 
-            this.lanvariaBevel2.BevelType = lanvaria.EBevelType.LineBottom;
+            this.lanvariaBevel2.BevelType = EBevelType.LineBottom;
             this.lanvariaBevel2.LineColor = System.Drawing.Color.Black;
             this.lanvariaBevel2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
             this.lanvariaBevel2.LineMargin = 0;
@@ -282,7 +282,7 @@ namespace galriTra.Controls
             // 
             // lanvariaBevel1
             // 
-            this.lanvariaBevel1.BevelType = lanvaria.EBevelType.LineBottom;
+            this.lanvariaBevel1.BevelType = EBevelType.LineBottom;
             this.lanvariaBevel1.ForeColor = System.Drawing.SystemColors.ControlText;
             this.lanvariaBevel1.LineColor = System.Drawing.Color.Black;
             this.lanvariaBevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
@@ -296,7 +296,7 @@ namespace galriTra.Controls
             // 
             // lanvariaRichEdit1
             // 
-            this.lanvariaRichEdit1.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.lanvariaRichEdit1.ColorGroup = EColorGroup.cgOffice;
             this.lanvariaRichEdit1.Location = new System.Drawing.Point(12, 192);
             this.lanvariaRichEdit1.MainColor = System.Drawing.Color.Empty;
             this.lanvariaRichEdit1.Name = "lanvariaRichEdit1";
@@ -774,28 +774,28 @@ namespace galriTra.Controls
 
         private System.Windows.Forms.Panel      panel1;
         private System.Windows.Forms.PictureBox pictureBox1;
-        private lanvaria.Objects.lanvariaLabel      label15;
-        private lanvaria.Objects.lanvariaRichEdit   lanvariaRichEdit1;
-        private lanvaria.Objects.lanvariaBevel      lanvariaBevel1;
-        private lanvaria.Objects.lanvariaBevel      lanvariaBevel2;
-        private lanvaria.Objects.lanvariaBevel      lanvariaBevel3;
-        private lanvaria.Objects.lanvariaLabel      label16;
-        private lanvaria.Objects.lanvariaLabel      label17;
-        private lanvaria.Objects.lanvariaLabel      EndTitleLabel;
-        private lanvaria.Objects.lanvariaLabel      BeginTitleLabel;
-        private lanvaria.Objects.lanvariaLabel      TitleLabel;
-        private lanvaria.Objects.lanvariaLabel      RemainMyLabel;
-        private lanvaria.Objects.lanvariaLabel      EndMyLabel;
-        private lanvaria.Objects.lanvariaLabel      BeginMyLabel;
-        private lanvaria.Objects.lanvariaLabel      RemainLabel;
-        private lanvaria.Objects.lanvariaLabel      EndLabel;
-        private lanvaria.Objects.lanvariaLabel      BeginLabel;
-        private lanvaria.Objects.lanvariaLabel      RemainTitleLabel;
-        private lanvaria.Objects.lanvariaLabel      TitleLabel2;
-        private lanvaria.Objects.lanvariaLabel      LenghtTitleLabel;
-        private lanvaria.Objects.lanvariaLabel      LenghtMyLabel;
-        private lanvaria.Objects.lanvariaLabel      LenghtLabel;
-        private lanvaria.Objects.lanvariaSlider     lanvariaSlider1;
+        private lanvariaLabel      label15;
+        private lanvariaRichEdit   lanvariaRichEdit1;
+        private lanvariaBevel      lanvariaBevel1;
+        private lanvariaBevel      lanvariaBevel2;
+        private lanvariaBevel      lanvariaBevel3;
+        private lanvariaLabel      label16;
+        private lanvariaLabel      label17;
+        private lanvariaLabel      EndTitleLabel;
+        private lanvariaLabel      BeginTitleLabel;
+        private lanvariaLabel      TitleLabel;
+        private lanvariaLabel      RemainMyLabel;
+        private lanvariaLabel      EndMyLabel;
+        private lanvariaLabel      BeginMyLabel;
+        private lanvariaLabel      RemainLabel;
+        private lanvariaLabel      EndLabel;
+        private lanvariaLabel      BeginLabel;
+        private lanvariaLabel      RemainTitleLabel;
+        private lanvariaLabel      TitleLabel2;
+        private lanvariaLabel      LenghtTitleLabel;
+        private lanvariaLabel      LenghtMyLabel;
+        private lanvariaLabel      LenghtLabel;
+        private lanvariaSlider     lanvariaSlider1;
 
         #endregion
 

@@ -7,7 +7,6 @@ namespace galriTra.Controls
 	using System.ComponentModel;
 	using System.Windows.Forms;
 	using lanvaria.Plugins;
-	using lanvaria.Embedded;
 	using galriTra;
 	
 	/// <summary>
@@ -282,7 +281,7 @@ namespace galriTra.Controls
 			this.editor.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
 				| System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
-			this.editor.ColorGroup = lanvaria.Plugins.EColorGroup.cgOffice;
+			this.editor.ColorGroup = EColorGroup.cgOffice;
 			this.editor.EditValue = "";
 			this.editor.Location = new System.Drawing.Point(0, 0);
 			this.editor.MainColor = System.Drawing.Color.Empty;
@@ -332,7 +331,7 @@ namespace galriTra.Controls
 			try
 			{
 				string s_imagename = m_HideChar ? "ICON_eyecharshow" : "ICON_eyecharhide";
-				Image i_Image = galriTra.XmlResource.GetImageByName(s_imagename);
+				Image i_Image = lanvaria.Objects.XmlResource.GetImageByName(s_imagename);
 
 				int i_ImageHeight = 0;
 				int i_ImageWidth = 0;

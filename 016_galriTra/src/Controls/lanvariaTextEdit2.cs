@@ -132,7 +132,7 @@ namespace galriTra.Controls
             string txt = base.Text;
             if (this.Properties.Mask != null)
             {
-                if (this.Properties.Mask.MaskType != lanvaria.Objects.TextMask.CMask.EMaskType.None)
+                if (this.Properties.Mask.MaskType != EMaskType.None)
                 {
                     if (this.Properties.Mask.CheckValid(txt) == false)
                     {
@@ -156,7 +156,7 @@ namespace galriTra.Controls
             {
                 if (this.Properties.Mask != null)
                 {
-                    if (this.Properties.Mask.MaskType != lanvaria.Objects.TextMask.CMask.EMaskType.None)
+                    if (this.Properties.Mask.MaskType != EMaskType.None)
                     {
                         if (this.Properties.Mask.CheckValid(e.NewValue) == true)
                         {

@@ -50,16 +50,16 @@ namespace galriTra.Controls
 		{
 			// Cells report a cell index through cbc, and the handlers below translate it to an
 			// item and re-raise it.
-			this.cbc.OnNodeCheck += new galriTra.Controls.Tree.NodeCheck(this.cbc_OnNodeCheck);
-			this.cbc.OnNodeExpand += new galriTra.Controls.Tree.NodeExpand(this.cbc_OnNodeExpand);
-			this.cbc.OnNodeSelect += new galriTra.Controls.Tree.NodeSelect(this.cbc_OnNodeSelect);
-			this.cbc.OnNodeDblClick += new galriTra.Controls.Tree.NodeDblClick(this.cbc_OnNodeDblClick);
+			this.cbc.OnNodeCheck += new NodeCheck(this.cbc_OnNodeCheck);
+			this.cbc.OnNodeExpand += new NodeExpand(this.cbc_OnNodeExpand);
+			this.cbc.OnNodeSelect += new NodeSelect(this.cbc_OnNodeSelect);
+			this.cbc.OnNodeDblClick += new NodeDblClick(this.cbc_OnNodeDblClick);
 			// Double buffering with all painting in WM_PAINT keeps redraws from flickering, and
 			// ResizeRedraw repaints the border on resize.
 			this.SetStyle(ControlStyles.UserPaint|ControlStyles.ResizeRedraw|ControlStyles.Selectable|ControlStyles.UserMouse| ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, true);
 			InitializeComponent();
 
-			this.Font = galriTra.Utils.CGraphic.UpdateFont( Font, galriTra.Utils.CGraphic.DefaultFontSize );
+			this.Font = CGraphic.UpdateFont( Font, CGraphic.DefaultFontSize );
 
 		}
 
@@ -91,7 +91,7 @@ namespace galriTra.Controls
 			this.Scroll.ArrowColor = System.Drawing.Color.Empty;
 			this.Scroll.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(240)), ((System.Byte)(241)), ((System.Byte)(245)));
 			this.Scroll.BarColor = System.Drawing.Color.Empty;
-			this.Scroll.ColorGroup = galriTra.EColorGroup.cgOffice;
+			this.Scroll.ColorGroup = EColorGroup.cgOffice;
 			this.Scroll.EmptyColor = System.Drawing.Color.Empty;
 			this.Scroll.ForeColor = System.Drawing.Color.FromArgb(((System.Byte)(151)), ((System.Byte)(158)), ((System.Byte)(166)));
 			this.Scroll.FramesPerSecond = 15;

@@ -1179,7 +1179,7 @@ namespace galriTra.Controls
 			this.v_Scroll.ArrowColor = System.Drawing.Color.Empty;
 			this.v_Scroll.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(240)), ((System.Byte)(241)), ((System.Byte)(245)));
 			this.v_Scroll.BarColor = System.Drawing.Color.Empty;
-			this.v_Scroll.ColorGroup = galriTra.EColorGroup.cgOffice;
+			this.v_Scroll.ColorGroup = EColorGroup.cgOffice;
 			this.v_Scroll.EmptyColor = System.Drawing.Color.Empty;
 			this.v_Scroll.ForeColor = System.Drawing.Color.FromArgb(((System.Byte)(151)), ((System.Byte)(158)), ((System.Byte)(166)));
 			this.v_Scroll.FramesPerSecond = 15;

@@ -1,4 +1,4 @@
-namespace galriTra.Connection
+namespace lanvaria.Plugins.Connection
 {
 	public delegate void UserStateChangedHandler(lanvaria.Objects.EUserState newstate, bool isredirect);
 

@@ -163,6 +163,32 @@ namespace lanvaria.Objects
 		public static byte[] RSADecrypt3(byte[] data) { throw NoProductCipher(); }
 
 		/// <summary>
+		/// The passwords the client keeps for autologin: RSA with a key pair of the current user's
+		/// key store (container "lanvaria.RSA3"), as Base64 text. RSADecrypt3 reads them back.
+		/// </summary>
+		public static string RSAEncrypt3(string text)
+		{
+			using (RSACryptoServiceProvider rsa = UserRsa3())
+				return Convert.ToBase64String(rsa.Encrypt(Encoding.UTF8.GetBytes(text ?? ""), false));
+		}
+
+		public static string RSADecrypt3(string text)
+		{
+			if (String.IsNullOrEmpty(text)) return "";
+			using (RSACryptoServiceProvider rsa = UserRsa3())
+				return Encoding.UTF8.GetString(rsa.Decrypt(Convert.FromBase64String(text), false));
+		}
+
+		private static RSACryptoServiceProvider UserRsa3()
+		{
+			CspParameters p = new CspParameters();
+			p.KeyContainerName = "lanvaria.RSA3";
+			RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048, p);
+			rsa.PersistKeyInCsp = true;
+			return rsa;
+		}
+
+		/// <summary>
 		/// Checks a licence signature with the product's public key. That key is not in this
 		/// repository, so no signature is accepted.
 		/// </summary>

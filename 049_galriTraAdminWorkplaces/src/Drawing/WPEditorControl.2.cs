@@ -7,7 +7,7 @@ using lanvaria.Objects;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {
-    public partial class WPEditorControl : UserControl, IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp
+    public partial class WPEditorControl : UserControl, IClientControl, IClientKeyDown, IgalriTraKeyUp
     {
         private void miObjectAddFunc(EObjectWPType wptype)
         {

@@ -9,7 +9,7 @@ using lanvaria.HALService.Localization;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {
-    public partial class WPEditorControl : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp
+    public partial class WPEditorControl : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown, IgalriTraKeyUp
     {
         /// <summary>
         /// Rebuilds the whole plan: groups the level's objects by type, sizes the gateway rooms and

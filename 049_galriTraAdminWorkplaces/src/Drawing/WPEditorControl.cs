@@ -19,7 +19,7 @@ namespace galriTra.Admin.Workplaces.Drawing
     ///<summary>
     ///Редактор карты рабочих мест
     ///</summary>
-    public partial class WPEditorControl : UserControl, IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp
+    public partial class WPEditorControl : UserControl, IClientControl, IClientKeyDown, IgalriTraKeyUp
     {
         #region ======================= Объявление полей =======================
 

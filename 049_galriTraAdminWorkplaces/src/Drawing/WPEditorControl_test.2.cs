@@ -21,7 +21,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 	/// <summary>
 	/// Тестовый класс редактора WPEditorControl_test
 	/// </summary>
-	public partial class WPEditorControl_test : UserControl , IgalriTraControl, IgalriTraKeyDown , IgalriTraKeyUp
+	public partial class WPEditorControl_test : UserControl , IClientControl, IClientKeyDown , IgalriTraKeyUp
 	{
 		#region InitializeComponent
 		private void InitializeComponent()

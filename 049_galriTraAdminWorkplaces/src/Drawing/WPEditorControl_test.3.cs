@@ -10,7 +10,7 @@ using galriTra.Admin.Workplaces.Script;
 namespace galriTra.Admin.Workplaces.Drawing
 {
 	public partial class WPEditorControl_test : System.Windows.Forms.UserControl,
-		IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp
+		IClientControl, IClientKeyDown, IgalriTraKeyUp
 	{
 		private void CreateGDIObjects()
 		{

@@ -10,7 +10,7 @@ using galriTra;
 
 namespace galriTra.Admin.Workplaces.Drawing 
 {
-    public partial class WPEditorControl_test : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp
+    public partial class WPEditorControl_test : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown, IgalriTraKeyUp
     {
         #region --- Создание дополнительных точек
         private void GetExtraPoints(Point P1, Point P2, ref Point P11, ref Point P12, ref Point P21, ref Point P22)

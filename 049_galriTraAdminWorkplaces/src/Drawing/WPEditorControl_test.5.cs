@@ -7,7 +7,7 @@ using galriTra.Admin.Workplaces.Drawing;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {
-	public partial class WPEditorControl_test : UserControl , IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp
+	public partial class WPEditorControl_test : UserControl , IClientControl, IClientKeyDown, IgalriTraKeyUp
 	{
 		#region private BuildRelationLineMethods
 

@@ -11,7 +11,7 @@ using galriTra.Admin.Workplaces.Drawing.Dialogs;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {
-	public partial class WPEditorControl_test : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp
+	public partial class WPEditorControl_test : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown, IgalriTraKeyUp
 	{
 		#region Context Menu
 

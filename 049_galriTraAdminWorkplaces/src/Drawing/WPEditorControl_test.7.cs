@@ -17,7 +17,7 @@ namespace galriTra.Admin.Workplaces.Drawing
     /// <summary>
     /// Сводка для WPEditorControl_test
     /// </summary>
-    public partial class WPEditorControl_test : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp
+    public partial class WPEditorControl_test : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown, IgalriTraKeyUp
     {
         /// <summary>
         /// Rebuilds the diagram from scratch. It groups objects by type, sizes a row width so the

@@ -8,7 +8,7 @@ using galriTra.Controls;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {
-	public partial class WPEditorControl_test : UserControl, IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp
+	public partial class WPEditorControl_test : UserControl, IClientControl, IClientKeyDown, IgalriTraKeyUp
 	{
 		#region Перестроение расположения файлов по комнатам
 

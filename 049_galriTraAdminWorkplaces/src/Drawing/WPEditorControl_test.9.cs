@@ -18,8 +18,8 @@ namespace galriTra.Admin.Workplaces.Drawing {
 	/// Summary description for WPEditorControl.
 	/// </summary>
 	public partial class WPEditorControl_test : System.Windows.Forms.UserControl
-		, IgalriTraControl
-		, IgalriTraKeyDown
+		, IClientControl
+		, IClientKeyDown
 		, IgalriTraKeyUp
 	{
 		private void WPEditorControl_MouseWheel(object sender, System.Windows.Forms.MouseEventArgs e)

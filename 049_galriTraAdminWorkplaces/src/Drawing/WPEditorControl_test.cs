@@ -16,7 +16,7 @@ using galriTra.Admin.Controls;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {
-	public partial class WPEditorControl_test : System.Windows.Forms.UserControl, IgalriTraControl, IgalriTraKeyDown, IgalriTraKeyUp
+	public partial class WPEditorControl_test : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown, IgalriTraKeyUp
 	{
 		#region members
 		/// <summary>

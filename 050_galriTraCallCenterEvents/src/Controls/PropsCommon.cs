@@ -13,7 +13,7 @@ namespace galriTra.CallCenter.Events.Controls
     /// a new one is built on save. Data is loaded on the first ClientShow after construction, after
     /// CtrlEvent is set, or after any button press.
     /// </summary>
-    public class PropsCommon : UserControl, IgalriTraControl, IgalriTraKeyDown
+    public class PropsCommon : UserControl, IClientControl, IClientKeyDown
     {
         private lanvariaButtonBar ButtonBar;
         private lanvariaComboBox2 cbxSvcScript;

@@ -13,7 +13,7 @@ namespace galriTra.CallCenter.Operators.Controls
     /// Supervisor view of one operator: today's indicators, the current call, queue state and
     /// active tasks, refreshed once a second while shown.
     /// </summary>
-    public class InformationControl : System.Windows.Forms.UserControl, IgalriTraControl
+    public class InformationControl : System.Windows.Forms.UserControl, IClientControl
     {
         private System.ComponentModel.Container components = null;
         private System.Guid m_OperatorId = System.Guid.Empty;

@@ -12,7 +12,7 @@ namespace galriTra.CallCenter.Operators.Controls
     /// Page that hosts an InformationControl above a bar with save and cancel buttons. It only
     /// forwards show and hide calls and raises events for the buttons.
     /// </summary>
-    public class InformationPage : System.Windows.Forms.UserControl, IgalriTraControl
+    public class InformationPage : System.Windows.Forms.UserControl, IClientControl
     {
         private System.ComponentModel.Container components = null;
         private EColorGroup m_ColorGroup = EColorGroup.Green;

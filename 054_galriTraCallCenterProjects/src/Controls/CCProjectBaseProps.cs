@@ -9,7 +9,7 @@ namespace galriTra.CallCenter.Projects.Controls
     using lanvaria.Service.TaskManagerSpace;
     using galriTra.Controls;
 
-    public class CCProjectBaseProps : System.Windows.Forms.UserControl, IgalriTraControl
+    public class CCProjectBaseProps : System.Windows.Forms.UserControl, IClientControl
     {
         private galriTra.Controls.lanvariaCheckBoxList cblUsers;
         private System.ComponentModel.Container components = null;
@@ -298,7 +298,7 @@ namespace galriTra.CallCenter.Projects.Controls
 			cblUsers.Visible = onlySelected;
 		}
 
-		#region IgalriTraControl Members
+		#region IClientControl Members
 		public void ClientShow()
 		{ }
 

@@ -17,7 +17,7 @@ using lanvaria.Service.TaskManagerSpace;
 
 namespace galriTra.CallCenter.Projects.Controls
 {
-	public class CCProjectUResults : System.Windows.Forms.UserControl, IgalriTraControl
+	public class CCProjectUResults : System.Windows.Forms.UserControl, IClientControl
 	{
 		#region  Designer variables
 

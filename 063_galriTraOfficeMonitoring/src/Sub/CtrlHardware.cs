@@ -8,7 +8,7 @@ using galriTra.Browser;
 
 namespace galriTra.Office.Monitoring.Sub
 {
-    public partial class CtrlHardware : UserControl, IgalriTraControl
+    public partial class CtrlHardware : UserControl, IClientControl
     {
         #region Private Fields
 
@@ -40,7 +40,7 @@ namespace galriTra.Office.Monitoring.Sub
         }
         #endregion
 
-        #region IgalriTraControl Members
+        #region IClientControl Members
         public void ClientShow()
         {            
             if (m_FirstShow)

@@ -10,7 +10,22 @@ namespace galriTra.Controls
         cgCallcenter,
         cgManagement,
         cgAdmin,
-        cgCommon
+        cgCommon,
+
+        // Names the callers also use, each the group whose main colour it names or means.
+        Green = cgOffice,
+        Yellow = cgCallcenter,
+        Red = cgManagement,
+        Gray = cgAdmin,
+        Grey = cgAdmin,
+        Admin = cgAdmin,
+        Administrator = cgAdmin,
+        Blue = cgCommon,
+        Default = cgCommon,
+        Common = cgCommon,
+        Standard = cgCommon,
+        Standart = cgCommon,
+        Main = cgCommon
     }
 
 

@@ -35,7 +35,7 @@ namespace galriTra.Controls.HardwareSelectorSubcontrols
 		private string m_DeviceAudioOutName = "";
 		private string m_DeviceAudioInName = "";
 		
-		private lanvaria.Objects.MethodInvokerBool hk;
+		private Lanvaria.Common.Utils.MethodInvokerBool hk;
 		private string	m_CurrentDevice = "";
 		private int		m_CurrentCodec = 0;
 		private bool	m_CurrentDX = false;
@@ -82,13 +82,13 @@ namespace galriTra.Controls.HardwareSelectorSubcontrols
 		private void InitializeComponent()
 		{
 			this.chkDirectSound = new lanvariaCheckBox();
-			this.lblRecord = new lanvaria.Objects.lanvariaLabel();
-			this.lblPlay = new lanvaria.Objects.lanvariaLabel();
-			this.lblCodec = new lanvaria.Objects.lanvariaLabel();
+			this.lblRecord = new lanvariaLabel();
+			this.lblPlay = new lanvariaLabel();
+			this.lblCodec = new lanvariaLabel();
 			this.cbxRecord = new lanvariaComboBox2();
 			this.cbxPlay = new lanvariaComboBox2();
 			this.cbxCodec = new lanvariaComboBox2();
-			this.lblType = new lanvaria.Objects.lanvariaLabel();
+			this.lblType = new lanvariaLabel();
 			this.cbxUnit = new lanvariaComboBox2();
 			((System.ComponentModel.ISupportInitialize)(this.cbxRecord.Properties)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.cbxPlay.Properties)).BeginInit();
@@ -174,7 +174,7 @@ namespace galriTra.Controls.HardwareSelectorSubcontrols
 			this.cbxRecord.Properties.AutoHeight = false;
 			this.cbxRecord.Properties.DropDownRows = 20;
 			this.cbxRecord.Properties.ShowPopupShadow = false;
-			this.cbxRecord.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+			this.cbxRecord.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
 			this.cbxRecord.Size = new System.Drawing.Size(208, 19);
 			this.cbxRecord.TabIndex = 12;
 			this.cbxRecord.UseLeftDots = false;
@@ -200,7 +200,7 @@ namespace galriTra.Controls.HardwareSelectorSubcontrols
 			this.cbxPlay.Properties.AutoHeight = false;
 			this.cbxPlay.Properties.DropDownRows = 20;
 			this.cbxPlay.Properties.ShowPopupShadow = false;
-			this.cbxPlay.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+			this.cbxPlay.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
 			this.cbxPlay.Size = new System.Drawing.Size(208, 19);
 			this.cbxPlay.TabIndex = 11;
 			this.cbxPlay.UseLeftDots = false;
@@ -226,7 +226,7 @@ namespace galriTra.Controls.HardwareSelectorSubcontrols
 			this.cbxCodec.Properties.AutoHeight = false;
 			this.cbxCodec.Properties.DropDownRows = 20;
 			this.cbxCodec.Properties.ShowPopupShadow = false;
-			this.cbxCodec.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+			this.cbxCodec.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
 			this.cbxCodec.Size = new System.Drawing.Size(208, 19);
 			this.cbxCodec.TabIndex = 9;
 			this.cbxCodec.UseLeftDots = false;
@@ -262,7 +262,7 @@ namespace galriTra.Controls.HardwareSelectorSubcontrols
 			this.cbxUnit.Properties.AutoHeight = false;
 			this.cbxUnit.Properties.DropDownRows = 20;
 			this.cbxUnit.Properties.ShowPopupShadow = false;
-			this.cbxUnit.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+			this.cbxUnit.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
 			this.cbxUnit.Size = new System.Drawing.Size(208, 19);
 			this.cbxUnit.TabIndex = 16;
 			this.cbxUnit.UseLeftDots = false;
@@ -335,10 +335,10 @@ namespace galriTra.Controls.HardwareSelectorSubcontrols
 
 		public bool IsHeadset { get { return m_IsHeadset; } set { m_IsHeadset = value; } }
 		
-		public event lanvaria.Objects.MethodInvokerBool OnDeviceSelected 
+		public event Lanvaria.Common.Utils.MethodInvokerBool OnDeviceSelected 
 		{
-			add { hk = (MethodInvokerBool)Delegate.Combine(hk, value); }
-			remove { hk = (MethodInvokerBool)Delegate.Remove(hk, value); }
+			add { hk = (Lanvaria.Common.Utils.MethodInvokerBool)Delegate.Combine(hk, value); }
+			remove { hk = (Lanvaria.Common.Utils.MethodInvokerBool)Delegate.Remove(hk, value); }
 		}
 
 		public void RefreshDevices(string currentdevice, ArrayList devicelist)

@@ -13,7 +13,6 @@ using System.Windows.Forms.VisualStyles;
 using lanvaria.Objects;
 using lanvaria.Classes;
 using galriTra.Controls;
-using lanvaria.Structs;
 
 #endregion
 

@@ -20,19 +20,19 @@ namespace galriTra.Controls.UserMessages
         private lanvariaSmallTabPanel Tab;
         private System.Windows.Forms.Panel PanelBottom;
         private lanvariaBevel bevel;
-        private lanvaria.UI.lanvariaButton BtnCloseWnd;
+        private lanvariaButton BtnCloseWnd;
         private System.Windows.Forms.Panel PanelMain;
-        private lanvaria.UI.lanvariaRichEdit MessageHistory;
-        private lanvaria.UI.lanvariaLabel lblHistory;
+        private lanvariaRichEdit MessageHistory;
+        private lanvariaLabel lblHistory;
         private System.Windows.Forms.Panel FilterPanel;
         private lanvariaButton btnFind;
         private lanvariaCalendarComboBox cbxPeriod;
-        private lanvaria.UI.lanvariaLabel lblPeriod;
-        private lanvaria.UI.lanvariaLabel lanvariaLabel1;
-        private lanvaria.UI.lanvariaLabel lblUser;
+        private lanvariaLabel lblPeriod;
+        private lanvariaLabel lanvariaLabel1;
+        private lanvariaLabel lblUser;
         private lanvariaTextEdit2 txMesasge;
-        private lanvaria.UI.lanvariaComboBox2 cbxUser;
-        private lanvaria.UI.lanvariaLabel lblMessage;
+        private lanvariaComboBox2 cbxUser;
+        private lanvariaLabel lblMessage;
         private System.ComponentModel.Container components = null;
         /// <summary>
         /// Set while Load applies the saved geometry so the SizeChanged and LocationChanged
@@ -51,7 +51,7 @@ namespace galriTra.Controls.UserMessages
             Font = Font;
             SetLanguage();
             BorderWidth = 3;
-            Font = Client.CGraphic.GetFontInPixel(11);
+            Font = CGraphic.GetFontInPixel(11);
             SetColors();
         }
         private void SetColors()
@@ -100,19 +100,19 @@ namespace galriTra.Controls.UserMessages
             this.Tab = new lanvaria.UI.lanvariaSmallTabPanel();
             this.PanelBottom = new System.Windows.Forms.Panel();
             this.bevel = new lanvaria.UI.lanvariaBevel();
-            this.BtnCloseWnd = new lanvaria.UI.lanvariaButton();
+            this.BtnCloseWnd = new lanvariaButton();
             this.PanelMain = new System.Windows.Forms.Panel();
-            this.MessageHistory = new lanvaria.UI.lanvariaRichEdit();
-            this.lblHistory = new lanvaria.UI.lanvariaLabel();
+            this.MessageHistory = new lanvariaRichEdit();
+            this.lblHistory = new lanvariaLabel();
             this.FilterPanel = new System.Windows.Forms.Panel();
-            this.btnFind = new lanvaria.UI.lanvariaButton();
+            this.btnFind = new lanvariaButton();
             this.txMesasge = new lanvaria.UI.lanvariaTextEdit2();
-            this.cbxUser = new lanvaria.UI.lanvariaComboBox2();
+            this.cbxUser = new lanvariaComboBox2();
             this.cbxPeriod = new lanvaria.UI.lanvariaCalendarComboBox();
-            this.lblPeriod = new lanvaria.UI.lanvariaLabel();
-            this.lanvariaLabel1 = new lanvaria.UI.lanvariaLabel();
-            this.lblUser = new lanvaria.UI.lanvariaLabel();
-            this.lblMessage = new lanvaria.UI.lanvariaLabel();
+            this.lblPeriod = new lanvariaLabel();
+            this.lanvariaLabel1 = new lanvariaLabel();
+            this.lblUser = new lanvariaLabel();
+            this.lblMessage = new lanvariaLabel();
             this.FormPanelMain.SuspendLayout();
             this.PanelBottom.SuspendLayout();
             this.PanelMain.SuspendLayout();
@@ -159,7 +159,7 @@ namespace galriTra.Controls.UserMessages
             // 
             this.bevel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.bevel.BevelType = lanvaria.UI.EBevelType.LineBottom;
+            this.bevel.BevelType = EBevelType.LineBottom;
             this.bevel.ForeColor = System.Drawing.Color.Gray;
             this.bevel.LineColor = System.Drawing.Color.Gray;
             this.bevel.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
@@ -180,7 +180,7 @@ namespace galriTra.Controls.UserMessages
             this.BtnCloseWnd.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.BtnCloseWnd.BackColorPressedTop = System.Drawing.Color.Empty;
             this.BtnCloseWnd.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(72)))), ((int)(((byte)(93)))), ((int)(((byte)(110)))));
-            this.BtnCloseWnd.ColorGroup = lanvaria.UI.EColorGroup.cgCommon;
+            this.BtnCloseWnd.ColorGroup = EColorGroup.cgCommon;
             this.BtnCloseWnd.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BtnCloseWnd.Image = null;
             this.BtnCloseWnd.Location = new System.Drawing.Point(440, 24);
@@ -210,7 +210,7 @@ namespace galriTra.Controls.UserMessages
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.MessageHistory.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(23)))), ((int)(((byte)(108)))), ((int)(((byte)(167)))));
-            this.MessageHistory.ColorGroup = lanvaria.UI.EColorGroup.cgCommon;
+            this.MessageHistory.ColorGroup = EColorGroup.cgCommon;
             this.MessageHistory.Location = new System.Drawing.Point(16, 148);
             this.MessageHistory.MainColor = System.Drawing.Color.FromArgb(((int)(((byte)(23)))), ((int)(((byte)(108)))), ((int)(((byte)(167)))));
             this.MessageHistory.Name = "MessageHistory";
@@ -254,7 +254,7 @@ namespace galriTra.Controls.UserMessages
             this.btnFind.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.btnFind.BackColorPressedTop = System.Drawing.Color.Empty;
             this.btnFind.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(72)))), ((int)(((byte)(93)))), ((int)(((byte)(110)))));
-            this.btnFind.ColorGroup = lanvaria.UI.EColorGroup.cgCommon;
+            this.btnFind.ColorGroup = EColorGroup.cgCommon;
             this.btnFind.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnFind.Image = null;
             this.btnFind.Location = new System.Drawing.Point(424, 72);
@@ -272,7 +272,7 @@ namespace galriTra.Controls.UserMessages
             this.txMesasge.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.txMesasge.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(23)))), ((int)(((byte)(108)))), ((int)(((byte)(167)))));
-            this.txMesasge.ColorGroup = lanvaria.UI.EColorGroup.cgCommon;
+            this.txMesasge.ColorGroup = EColorGroup.cgCommon;
             this.txMesasge.DisabledBackColor = System.Drawing.Color.Empty;
             this.txMesasge.DisabledBorderColor = System.Drawing.Color.Empty;
             this.txMesasge.DisabledForeColor = System.Drawing.Color.Empty;
@@ -533,13 +533,13 @@ namespace galriTra.Controls.UserMessages
             {
                 m_FirstShow = false;
                 m_SettingSize = true;
-                System.Drawing.Rectangle r = Client.CGraphic.GetScreenWorkingAreaOfMainform();
+                System.Drawing.Rectangle r = CGraphic.GetScreenWorkingAreaOfMainform();
                 Width = ClientStatic.Registry_GetInt("MessageHistoryWndW", 600);
                 Height = ClientStatic.Registry_GetInt("MessageHistoryWndH", 400);
                 // Without saved values the window is centred in the main form's working area.
                 Left = ClientStatic.Registry_GetInt("MessageHistoryWndL", (r.Width - Width) / 2);
                 Top = ClientStatic.Registry_GetInt("MessageHistoryWndT", (r.Height - Height) / 2);
-                Rectangle screen = Client.CGraphic.GetScreenBounds();
+                Rectangle screen = CGraphic.GetScreenBounds();
                 // Pulls the window back onto the screen if a saved position lies beyond its edges,
                 // e.g. after a monitor was removed.
                 if (Left >= screen.Right) Left = screen.Left;

@@ -94,18 +94,18 @@ namespace lanvaria.Plugins
 			// Same reasoning as for PluginWrapper: clear HAL static events before re-adding, so
 			// repeated construction does not duplicate handlers.
 			lanvaria.Plugins.Connection.HAL.ClearStaticEvents();
-			lanvaria.Plugins.Connection.HAL.OnACMStarted +=new lanvaria.Objects.MethodInvokerSimple(HAL_OnACMStarted);
-			lanvaria.Plugins.Connection.HAL.OnACMFinished +=new lanvaria.Objects.MethodInvokerSimple(HAL_OnACMFinished);
+			lanvaria.Plugins.Connection.HAL.OnACMStarted +=new Lanvaria.Common.Utils.MethodInvokerSimple(HAL_OnACMStarted);
+			lanvaria.Plugins.Connection.HAL.OnACMFinished +=new Lanvaria.Common.Utils.MethodInvokerSimple(HAL_OnACMFinished);
 			lanvaria.Plugins.Connection.HAL.OnCommStarted +=new lanvaria.Plugins.Connection.CommStartedHandler(HAL_OnCommStarted);
 			lanvaria.Plugins.Connection.HAL.OnCommStopped +=new lanvaria.Plugins.Connection.CommStoppedHandler(HAL_OnCommStopped);
 			lanvaria.Plugins.Connection.HAL.OnFaxStarted +=new lanvaria.Plugins.Connection.FaxStartedHandler(HAL_OnFaxStarted);
-			lanvaria.Plugins.Connection.HAL.OnFaxStopped +=new lanvaria.Objects.MethodInvokerSimple(HAL_OnFaxStopped);
+			lanvaria.Plugins.Connection.HAL.OnFaxStopped +=new Lanvaria.Common.Utils.MethodInvokerSimple(HAL_OnFaxStopped);
 			lanvaria.Plugins.Connection.HAL.OnFaxFilesReceived +=new lanvaria.Plugins.Connection.FaxFilesReceivedHandler(HAL_OnFaxFilesReceived);
 			lanvaria.Plugins.Connection.HAL.OnFlashHold +=new lanvaria.Plugins.Connection.FlashHoldHandler(HAL_OnFlashHold);
 			lanvaria.Plugins.Connection.HAL.OnLineStateChange +=new lanvaria.Plugins.Connection.LineStateHandler(HAL_OnLineStateChange);
 			lanvaria.Plugins.Connection.HAL.OnChainStateChange +=new lanvaria.Plugins.Connection.ChainStateHandler(HAL_OnChainStateChange);
 			lanvaria.Plugins.Connection.HAL.OnRingStarted +=new lanvaria.Plugins.Connection.RingStartedHandler(HAL_OnRingStarted);
-			lanvaria.Plugins.Connection.HAL.OnRingFinished +=new lanvaria.Objects.MethodInvokerSimple(HAL_OnRingFinished);
+			lanvaria.Plugins.Connection.HAL.OnRingFinished +=new Lanvaria.Common.Utils.MethodInvokerSimple(HAL_OnRingFinished);
 			lanvaria.Plugins.Connection.HAL.OnConference +=new lanvaria.Objects.CommonHandler(HAL_OnConference);
 
 			// Delegates are kept in fields so the same instances can later be used to unregister.

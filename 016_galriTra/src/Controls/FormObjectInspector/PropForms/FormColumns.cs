@@ -3,15 +3,14 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using lanvaria;
-using lanvaria.Controls;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 using lanvaria.Objects;
 using galriTra;
 using galriTra.Controls.FormObjectInspector;
 using galriTra.Controls.FormObjectInspector.PropForms;
-using OGrid2;
 
+using static galriTra.Controls.OGrid2;
 namespace galriTra.Controls.FormObjectInspector.PropForms
 {
     /// <summary>
@@ -248,7 +247,7 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
             this.btnAdd.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.btnAdd.BackColorPressedTop = System.Drawing.Color.Empty;
             this.btnAdd.BorderColor = System.Drawing.Color.FromArgb(((byte)(152)), ((byte)(192)), ((byte)(109)));
-            this.btnAdd.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.btnAdd.ColorGroup = EColorGroup.cgOffice;
             this.btnAdd.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnAdd.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnAdd.Image = null;
@@ -271,7 +270,7 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
             this.btnDelete.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.btnDelete.BackColorPressedTop = System.Drawing.Color.Empty;
             this.btnDelete.BorderColor = System.Drawing.Color.FromArgb(((byte)(152)), ((byte)(192)), ((byte)(109)));
-            this.btnDelete.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.btnDelete.ColorGroup = EColorGroup.cgOffice;
             this.btnDelete.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnDelete.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnDelete.Image = null;
@@ -294,7 +293,7 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
             this.btnDown.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.btnDown.BackColorPressedTop = System.Drawing.Color.Empty;
             this.btnDown.BorderColor = System.Drawing.Color.FromArgb(((byte)(152)), ((byte)(192)), ((byte)(109)));
-            this.btnDown.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.btnDown.ColorGroup = EColorGroup.cgOffice;
             this.btnDown.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnDown.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnDown.Image = null;
@@ -317,7 +316,7 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
             this.btnUp.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.btnUp.BackColorPressedTop = System.Drawing.Color.Empty;
             this.btnUp.BorderColor = System.Drawing.Color.FromArgb(((byte)(152)), ((byte)(192)), ((byte)(109)));
-            this.btnUp.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.btnUp.ColorGroup = EColorGroup.cgOffice;
             this.btnUp.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnUp.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnUp.Image = null;
@@ -342,7 +341,7 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
             this.m_Grid.BackColor = System.Drawing.Color.White;
             this.m_Grid.BorderColor = System.Drawing.Color.FromArgb(((byte)(152)), ((byte)(192)), ((byte)(109)));
             this.m_Grid.BorderWidth = 1;
-            this.m_Grid.ColorGroup = lanvaria.EColorGroup.cgOffice;
+            this.m_Grid.ColorGroup = EColorGroup.cgOffice;
             this.m_Grid.Columns = new OGrid2.CDataColumn[0];
             this.m_Grid.DataSource = null;
             this.m_Grid.DisabledBackColor = System.Drawing.Color.FromArgb(((byte)(235)), ((byte)(240)), ((byte)(220)));

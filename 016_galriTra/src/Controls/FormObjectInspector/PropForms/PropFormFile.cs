@@ -3,12 +3,10 @@ using System.IO;
 
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using lanvaria.Data;
 using lanvaria;
 using System.Drawing;
 using lanvaria.Objects.Script.Form;
 using galriTra;
-using galriTra.Collections;
 using lanvaria.Service.RpcLowCmd;
 
 

@@ -12,7 +12,7 @@ using galriTra.Controls;
 
 namespace galriTra.Admin.Settings.Sub
 {
-    public class SettingsPageControl : System.Windows.Forms.UserControl, IgalriTraKeyDown, IoktellMouseWheel
+    public class SettingsPageControl : System.Windows.Forms.UserControl, IClientKeyDown, IoktellMouseWheel
     {
         #region Members
         /// <summary>

@@ -1,0 +1,135 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace galriTra.Controls
+{
+	/// <summary>An item of lanvariaCheckBoxList.</summary>
+	public class ItemInfo
+	{
+		public Guid ID = Guid.Empty;
+		public string Text = "";
+		public string SubText = "";
+		public bool Checked = false;
+		public bool Selected = false;
+		public bool Enabled = true;
+		public object Tag = null;
+
+		public override string ToString()
+		{
+			return Text;
+		}
+	}
+
+	public class ItemInfoCollection : CollectionBase
+	{
+		public ItemInfo this[int index] { get { return (ItemInfo)List[index]; } set { List[index] = value; } }
+		public int Add(ItemInfo item) { return List.Add(item); }
+		public void Insert(int index, ItemInfo item) { List.Insert(index, item); }
+		public void Remove(ItemInfo item) { List.Remove(item); }
+		public int IndexOf(ItemInfo item) { return List.IndexOf(item); }
+		public bool Contains(ItemInfo item) { return List.Contains(item); }
+	}
+
+	/// <summary>
+	/// A scrolling list of check boxes, one per item of Items; Redraw shows the items, a click
+	/// checks them, and with ShowUpDown the arrows of a box move its item up or down.
+	/// </summary>
+	public class lanvariaCheckBoxList : UserControl
+	{
+		public ItemInfoCollection Items = new ItemInfoCollection();
+		private readonly Panel m_Panel = new Panel();
+		private EColorGroup m_ColorGroup = EColorGroup.cgCommon;
+		private bool m_UseColorGroup = false;
+
+		public Color BorderColor = Color.Gray;
+		public Color MarkColor = Color.Gray;
+		public Color RectColor = Color.Gray;
+		public Color SelColor = Color.Gray;
+		public Color GrayColor = Color.LightGray;
+		public Color DisabledColor = Color.WhiteSmoke;
+		public Color DisabledBackColor = Color.WhiteSmoke;
+		public Color ColorScrollArrow = Color.Gray;
+		public Color ColorScrollBar = Color.Gray;
+		public Color ColorScrollEmpty = Color.White;
+		public bool BlockCheckBoxes = false;
+		public bool ShowUpDown = false;
+
+		public event EventHandler ItemChecked;
+
+		public lanvariaCheckBoxList()
+		{
+			BackColor = Color.White;
+			Padding = new Padding(1);
+			m_Panel.Dock = DockStyle.Fill;
+			m_Panel.AutoScroll = true;
+			m_Panel.BackColor = Color.White;
+			Controls.Add(m_Panel);
+		}
+
+		public EColorGroup ColorGroup { get { return m_ColorGroup; } set { m_ColorGroup = value; ApplyColorGroup(); } }
+		public bool UseColorGroup { get { return m_UseColorGroup; } set { m_UseColorGroup = value; ApplyColorGroup(); } }
+
+		private void ApplyColorGroup()
+		{
+			if (!m_UseColorGroup) return;
+			Color c = ClientColors.c_MainColor[(int)m_ColorGroup];
+			BorderColor = MarkColor = RectColor = SelColor = ColorScrollArrow = ColorScrollBar = c;
+			Redraw();
+		}
+
+		/// <summary>The back colour the boxes paint with.</summary>
+		public Color CurrentBackColor { get { return Enabled ? m_Panel.BackColor : DisabledBackColor; } }
+
+		protected override void OnPaintBackground(PaintEventArgs e)
+		{
+			using (SolidBrush b = new SolidBrush(BorderColor)) e.Graphics.FillRectangle(b, ClientRectangle);
+		}
+
+		/// <summary>Shows the boxes for the items as they are now.</summary>
+		public void Redraw()
+		{
+			m_Panel.SuspendLayout();
+			foreach (Control c in m_Panel.Controls) c.Dispose();
+			m_Panel.Controls.Clear();
+			for (int i = 0; i < Items.Count; i++)
+			{
+				ItemInfo item = Items[i];
+				lanvariaCheckBox box = new lanvariaCheckBox();
+				box.Text = item.Text;
+				box.GrayText = item.SubText;
+				box.Checked = item.Checked;
+				box.Enabled = item.Enabled && !BlockCheckBoxes;
+				box.Selected = item.Selected;
+				box.ShowUpDown = ShowUpDown;
+				box.MarkColor = MarkColor; box.RectColor = RectColor; box.SelColor = SelColor;
+				box.GrayColor = GrayColor; box.DisabledColor = DisabledColor;
+				box.Tag = item;
+				box.Bounds = new Rectangle(2, 2 + i * 20, Math.Max(10, m_Panel.ClientSize.Width - 4), 20);
+				box.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+				box.CheckedChanged += Box_CheckedChanged;
+				box.OnUp += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, -1); };
+				box.OnDown += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, 1); };
+				m_Panel.Controls.Add(box);
+			}
+			m_Panel.ResumeLayout();
+		}
+
+		private void Box_CheckedChanged(object sender, EventArgs e)
+		{
+			lanvariaCheckBox box = (lanvariaCheckBox)sender;
+			((ItemInfo)box.Tag).Checked = box.Checked;
+			if (ItemChecked != null) ItemChecked(this, EventArgs.Empty);
+		}
+
+		private void Move(ItemInfo item, int step)
+		{
+			int i = Items.IndexOf(item), j = i + step;
+			if (i < 0 || j < 0 || j >= Items.Count) return;
+			Items.RemoveAt(i);
+			Items.Insert(j, item);
+			BeginInvoke(new MethodInvoker(Redraw));
+		}
+	}
+}
