@@ -50,7 +50,7 @@ namespace Lanvaria.SipStack.Protocol
 				case EStatusCode.CODE_421_EXTENSION_REQUIRED:					return "Extension Required";
 				// The text returned here is exactly what is written, so changing it changes the
 				// reason phrase sent.
-				case EStatusCode.CODE_423_INTERVAL_TOO_BRIEF:					return "Internal Too Brief";
+				case EStatusCode.CODE_423_INTERVAL_TOO_BRIEF:					return "Interval Too Brief";
 				case EStatusCode.CODE_480_TEMPORARILY_UNAVAILABLE:				return "Temporarily Unavailable";
 				// The text returned here is exactly what is written, so changing it changes the
 				// reason phrase sent.

@@ -40,7 +40,7 @@ namespace Lanvaria.SipStack.Protocol
         case EStatusCode.CODE_416_UNSUPPORTED_URI_SCHEME: return "Unsupported URI Scheme";
         case EStatusCode.CODE_420_BAD_EXTENSION: return "Bad Extension";
         case EStatusCode.CODE_421_EXTENSION_REQUIRED: return "Extension Required";
-        case EStatusCode.CODE_423_INTERVAL_TOO_BRIEF: return "Internal Too Brief";
+        case EStatusCode.CODE_423_INTERVAL_TOO_BRIEF: return "Interval Too Brief";
         case EStatusCode.CODE_480_TEMPORARILY_UNAVAILABLE: return "Temporarily Unavailable";
         case EStatusCode.CODE_481_CALL_TRANSACTION_DOES_NOT_EXIST: return "Call/Transaction Does Not Exists";
         case EStatusCode.CODE_482_LOOP_DETECTED: return "Loop Detected";
