@@ -78,6 +78,61 @@ namespace lanvaria.Objects.ICQ2
             }
         }
         
+        // The SSI edits behind the collections: the list held by the SsiManager changes at once, and
+        // the server is sent the matching SSI SNAC on the manager's connection; the callback runs on
+        // its acknowledgement (at once when no connection is attached).
+        internal void AddToSsi(Buddy buddy, EventHandler callback)
+        {
+            if (buddy.item != null)
+                Ssi.Remove(buddy.item);
+            ushort groupID = buddy.group == null ? (ushort)0 : buddy.group.GroupID;
+            buddy.item = new SsiItem(buddy.Name, groupID, Ssi.NewID(false), SsiItemType.Buddy);
+            Ssi.Add(buddy.item);
+            SendToSsi(new SsiCreateItemsSnac(new SsiItem[] { buddy.item }), callback);
+        }
+
+        internal void AddToSsi(BuddyGroup group, EventHandler callback)
+        {
+            group.groupID = Ssi.NewID(true);
+            SsiItem item = new SsiItem(group.Name, group.groupID, 0, SsiItemType.BuddyGroup);
+            Ssi.Add(item);
+            SendToSsi(new SsiCreateItemsSnac(new SsiItem[] { item }), callback);
+        }
+
+        internal void RemoveFromSsi(Buddy buddy, BuddyGroup group, EventHandler callback)
+        {
+            Ssi.Remove(buddy.item);
+            SendToSsi(new SsiDeleteItemsSnac(new SsiItem[] { buddy.item }), callback);
+        }
+
+        internal void RemoveFromSsi(BuddyGroup group, EventHandler callback)
+        {
+            // The group item goes with the buddy items that stand in it.
+            ArrayList removed = new ArrayList();
+            foreach (SsiItem item in Ssi)
+                if (item.GroupID == group.GroupID)
+                    removed.Add(item);
+            foreach (SsiItem item in removed)
+                Ssi.Remove(item);
+            SendToSsi(new SsiDeleteItemsSnac((SsiItem[])removed.ToArray(typeof(SsiItem))), callback);
+        }
+
+        internal void ChangeName(ushort groupID, ushort buddyID, string newName, EventHandler callback)
+        {
+            SsiItem item = Ssi.Find(groupID, buddyID);
+            item.Name = newName;
+            SendToSsi(new SsiModifyItemsSnac(new SsiItem[] { item }), callback);
+        }
+
+        private void SendToSsi(Snac snac, EventHandler callback)
+        {
+            if (Ssi.Connection != null)
+                SendSnacSequence.SendSnac(Ssi.Connection, snac, null,
+                    delegate(object sender, SnacEventArgs e) { if (callback != null) callback(this, e); });
+            else if (callback != null)
+                callback(this, EventArgs.Empty);
+        }
+
         /// <summary>
         /// Gets an enumerable collection of every <see cref="Buddy"/> managed by the given <see cref="SsiManager"/>.
         /// </summary>

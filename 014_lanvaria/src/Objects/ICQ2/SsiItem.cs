@@ -52,6 +52,7 @@ namespace lanvaria.Objects.ICQ2
 		public string Name
 		{
 			get { return name; }
+			internal set { name = value; }
 		}
 
 		public ushort GroupID

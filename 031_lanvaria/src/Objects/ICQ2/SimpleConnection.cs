@@ -50,7 +50,7 @@ namespace lanvaria.Objects.ICQ2
 		/// <param name="data">The <see cref="ConnectionData" />.</param>
 		/// <exception cref="ArgumentNullException">flapConnection is null.</exception>
 		/// <exception cref="ArgumentException">flapConnection is not connected-initialized.</exception>
-		public SimpleConnection(FlapConnection flapConnection, ConnectionData data)
+		public SimpleConnection(FlapConnection flapConnection, ConnectionData data) : base(data)
 		{
 			if (flapConnection == null)
 			{
