@@ -1,22 +1,19 @@
 using System;
-using System.Collections;
-using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using galriTra.Controls;
+using galriTra.Controls.PopupMessaging;
 using lanvaria.Objects;
 
 namespace galriTra
 {
 	/// <summary>
-	/// The client's notices (ClientStatic.Notify): small popups stacked at the bottom right of the
-	/// screen, shown from any thread. They run on a thread of their own, so that a notice shows
-	/// while the start is busy or a dialog is open. A notice that hides itself goes after 7 s.
+	/// The client's notices (ClientStatic.Notify): popups (lanvariaPopupForm, placed by
+	/// PopupManager) shown from any thread. They run on a thread of their own, so that a notice shows
+	/// while the start is busy or a dialog is open.
 	/// </summary>
 	public class ClientNotify
 	{
-		private const int AutoHideMs = 7000;
-		private readonly Hashtable m_Popups = Hashtable.Synchronized(new Hashtable());
 		private readonly object m_Lock = new object();
 		private Thread m_Thread;
 		private Control m_Host;
@@ -67,13 +64,12 @@ namespace galriTra
 			{
 				host.BeginInvoke(new MethodInvoker(delegate()
 				{
-					foreach (Form f in new ArrayList(m_Popups.Values)) f.Close();
+					PopupManager.DisposeAll();
 					context.ExitThread();
 				}));
 				t.Join(3000);
 			}
 			catch (Exception ex) { ClientStatic.Log(ex); }
-			m_Popups.Clear();
 			if (h_Notify != null && ClientStatic.Callback != null)
 			{
 				try { ClientStatic.Callback.UnhandleEvent(EMessageFromServerToClient.Notify, h_Notify); }
@@ -101,9 +97,12 @@ namespace galriTra
 		{
 			get
 			{
-				ArrayList res = new ArrayList();
-				foreach (Form f in new ArrayList(m_Popups.Values)) res.Add(f.Tag);
-				return (CNotifyLogRecord[])res.ToArray(typeof(CNotifyLogRecord));
+				Control host = m_Host;
+				if (host == null) return new CNotifyLogRecord[0];
+				return (CNotifyLogRecord[])host.Invoke(new Func<CNotifyLogRecord[]>(delegate()
+				{
+					return PopupManager.Shown.ConvertAll(f => f.LogRecord).ToArray();
+				}));
 			}
 		}
 
@@ -137,56 +136,15 @@ namespace galriTra
 			Start();
 			Control host = m_Host;
 			if (host == null) return rec.Id;
-			host.BeginInvoke(new MethodInvoker(delegate() { ShowPopup(rec); }));
+			host.BeginInvoke(new MethodInvoker(delegate() { PopupManager.Show(rec); }));
 			return rec.Id;
 		}
 
 		/// <summary>Takes the notice away; an unknown id does nothing.</summary>
 		public void Hide(Guid id)
 		{
-			Form f = m_Popups[id] as Form;
-			if (f == null) return;
-			m_Popups.Remove(id);
-			try { f.BeginInvoke(new MethodInvoker(f.Close)); }
-			catch (InvalidOperationException) { }
-		}
-
-		private void ShowPopup(CNotifyLogRecord rec)
-		{
-			Form f = new Form();
-			f.Tag = rec;
-			f.FormBorderStyle = FormBorderStyle.None;
-			f.ShowInTaskbar = false;
-			f.TopMost = true;
-			f.StartPosition = FormStartPosition.Manual;
-			f.Size = new Size(300, 80);
-			f.BackColor = ClientColors.c_HeaderBack;
-			switch (rec.LogType)
-			{
-				case ENotifyLogType.nltApplicationErr: f.BackColor = Color.FromArgb(186, 74, 67); break;
-				case ENotifyLogType.nltApplicationWarn: f.BackColor = Color.FromArgb(191, 146, 51); break;
-				case ENotifyLogType.nltApplication: f.BackColor = Color.FromArgb(120, 133, 144); break;
-			}
-			Label l = new Label();
-			l.Dock = DockStyle.Fill;
-			l.Padding = new Padding(8);
-			l.ForeColor = Color.White;
-			l.Font = CGraphic.GetFont(9);
-			l.Text = (rec.TextSender == "" ? "" : rec.TextSender + "\r\n") + rec.TextInfo.Trim();
-			l.Click += delegate { Hide(rec.Id); };
-			f.Controls.Add(l);
-			Rectangle wa = Screen.PrimaryScreen.WorkingArea;
-			f.Location = new Point(wa.Right - f.Width - 4, wa.Bottom - (f.Height + 4) * (m_Popups.Count + 1));
-			f.FormClosed += delegate { m_Popups.Remove(rec.Id); };
-			m_Popups[rec.Id] = f;
-			if (rec.AutoHide)
-			{
-				System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
-				t.Interval = AutoHideMs;
-				t.Tick += delegate { t.Stop(); t.Dispose(); Hide(rec.Id); };
-				t.Start();
-			}
-			f.Show();
+			Control host = m_Host;
+			if (host != null) host.BeginInvoke(new MethodInvoker(delegate() { PopupManager.Hide(id); }));
 		}
 	}
 }

@@ -971,7 +971,7 @@ namespace galriTra
             CNotifyLogRecord notrec = new CNotifyLogRecord();
             notrec.TextInfo = msgtext;
             notrec.TextSender = "Updater";
-            notrec.LogType = ENotifyLogType.nltApplicationInfo;
+            notrec.LogType = ENotifyLogType.Cancel;
             notrec.Id = Guid.NewGuid();
             notrec.AutoHide = false;
             notrec.NotifyDateTime = DateTime.Now;

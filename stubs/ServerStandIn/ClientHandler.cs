@@ -178,8 +178,7 @@ namespace lanvaria.ServerStandIn
 
 		public ArrayList Messaging_GetHistory(Guid iduser, DateTime from, DateTime to, string text)
 		{
-			RequireLogin();
-			return new ArrayList();
+			return Server.MessageHistory(Current.User.ID, iduser, from, to, text);
 		}
 
 		public string Messaging_GetUserName(Guid iduser)

@@ -24,6 +24,8 @@ namespace lanvaria.Objects
         nltApplicationWarn = 1024, // 0x00000400
         nltApplicationInfo = 2048, // 0x00000800
         nltApplicationErr = 4096, // 0x00001000
+        // Kinds of the client's own popups (bits 13..17, free between the types and the modifiers).
+        Alert = 8192, New = 16384, ControlServer = 32768, Cancel = 65536, Common = 131072,
         nltColor = 262144, // 0x00040000
         nltFocus = 524288, // 0x00080000
     }

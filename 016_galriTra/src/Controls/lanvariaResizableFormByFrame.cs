@@ -10,8 +10,17 @@ namespace galriTra.Controls
 	/// ShouldMaximize fills the working area of the screen; the Size* methods tell subclasses the
 	/// state the window has taken.
 	/// </summary>
+	/// <summary>The sides a frame drag may move.</summary>
+	public enum EResizeDirection { Both, Horizontal, Vertical }
+
 	public class lanvariaResizableFormByFrame : lanvariaForm
 	{
+		/// <summary>Colour of the strip round FormPanelMain (the form's back colour when empty) and of the border.</summary>
+		protected Color cResize = Color.Empty;
+		protected Color cBorder = ClientColors.c_FormBorder;
+		/// <summary>Whether a drag shows a frame of the new size (else the form follows the mouse).</summary>
+		public bool ShowResizeFrame = true;
+		public EResizeDirection ResizeDirection = EResizeDirection.Both;
 		protected int m_BorderWidth = 3;
 		protected int m_CornerSize = 12;
 		protected bool m_CanResize = true;
@@ -63,6 +72,12 @@ namespace galriTra.Controls
 			set { m_CanResize = value; }
 		}
 
+		public bool DrawBorder
+		{
+			get { return m_DrawBorder; }
+			set { m_DrawBorder = value; Invalidate(); }
+		}
+
 		public bool IsMaximized
 		{
 			get { return m_IsMaximized; }
@@ -101,8 +116,10 @@ namespace galriTra.Controls
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
+			if (cResize != Color.Empty)
+				using (Brush b = new SolidBrush(cResize)) e.Graphics.FillRectangle(b, ClientRectangle);
 			if (m_DrawBorder)
-				using (Pen pen = new Pen(ClientColors.c_FormBorder)) e.Graphics.DrawRectangle(pen, 0, 0, Width - 1, Height - 1);
+				using (Pen pen = new Pen(cBorder)) e.Graphics.DrawRectangle(pen, 0, 0, Width - 1, Height - 1);
 		}
 
 		#region Resizing by the frame
@@ -113,6 +130,8 @@ namespace galriTra.Controls
 			if (p.X > Width - m_BorderWidth || (p.X > Width - m_CornerSize && (p.Y < m_BorderWidth || p.Y > Height - m_BorderWidth))) a |= AnchorStyles.Right;
 			if (p.Y < m_BorderWidth || (p.Y < m_CornerSize && (p.X < m_BorderWidth || p.X > Width - m_BorderWidth))) a |= AnchorStyles.Top;
 			if (p.Y > Height - m_BorderWidth || (p.Y > Height - m_CornerSize && (p.X < m_BorderWidth || p.X > Width - m_BorderWidth))) a |= AnchorStyles.Bottom;
+			if (ResizeDirection == EResizeDirection.Vertical) a &= AnchorStyles.Top | AnchorStyles.Bottom;
+			if (ResizeDirection == EResizeDirection.Horizontal) a &= AnchorStyles.Left | AnchorStyles.Right;
 			return a;
 		}
 
@@ -149,7 +168,7 @@ namespace galriTra.Controls
 			m_DragStart = Cursor.Position;
 			m_DragBounds = Bounds;
 			m_Frame = Bounds;
-			ControlPaint.DrawReversibleFrame(m_Frame, Color.Gray, FrameStyle.Thick);
+			if (ShowResizeFrame) ControlPaint.DrawReversibleFrame(m_Frame, Color.Gray, FrameStyle.Thick);
 		}
 
 		protected override void OnMouseMove(MouseEventArgs e)
@@ -160,6 +179,7 @@ namespace galriTra.Controls
 				Cursor = m_CanResize && !m_IsMaximized ? CursorFor(GetDirection(e.Location)) : Cursors.Default;
 				return;
 			}
+			if (!ShowResizeFrame) { Bounds = FrameFor(Cursor.Position); return; }
 			ControlPaint.DrawReversibleFrame(m_Frame, Color.Gray, FrameStyle.Thick);
 			m_Frame = FrameFor(Cursor.Position);
 			ControlPaint.DrawReversibleFrame(m_Frame, Color.Gray, FrameStyle.Thick);
@@ -169,7 +189,7 @@ namespace galriTra.Controls
 		{
 			base.OnMouseUp(e);
 			if (m_Drag == AnchorStyles.None) return;
-			ControlPaint.DrawReversibleFrame(m_Frame, Color.Gray, FrameStyle.Thick);
+			if (ShowResizeFrame) ControlPaint.DrawReversibleFrame(m_Frame, Color.Gray, FrameStyle.Thick);
 			m_Drag = AnchorStyles.None;
 			Bounds = FrameFor(Cursor.Position);
 		}

@@ -788,7 +788,7 @@ namespace galriTra.Controls.PopupMessaging
 
 					string version = "";
 
-					if (Lang.CurrentLanguage == Lang.ELanguage.Russian)
+					if (Lang.CurrentLanguage == Lang.ELanguage.Rus)
 					{
 						string tlxt = "";
 						switch (Utils.IsNullInt(AppConfiguration.AppSettings["Author"], 0))

@@ -97,18 +97,18 @@ namespace galriTra.Controls.UserMessages
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(HistoryForm));
-            this.Tab = new lanvaria.UI.lanvariaSmallTabPanel();
+            this.Tab = new lanvariaSmallTabPanel();
             this.PanelBottom = new System.Windows.Forms.Panel();
-            this.bevel = new lanvaria.UI.lanvariaBevel();
+            this.bevel = new lanvariaBevel();
             this.BtnCloseWnd = new lanvariaButton();
             this.PanelMain = new System.Windows.Forms.Panel();
             this.MessageHistory = new lanvariaRichEdit();
             this.lblHistory = new lanvariaLabel();
             this.FilterPanel = new System.Windows.Forms.Panel();
             this.btnFind = new lanvariaButton();
-            this.txMesasge = new lanvaria.UI.lanvariaTextEdit2();
+            this.txMesasge = new lanvariaTextEdit2();
             this.cbxUser = new lanvariaComboBox2();
-            this.cbxPeriod = new lanvaria.UI.lanvariaCalendarComboBox();
+            this.cbxPeriod = new lanvariaCalendarComboBox();
             this.lblPeriod = new lanvariaLabel();
             this.lanvariaLabel1 = new lanvariaLabel();
             this.lblUser = new lanvariaLabel();
@@ -328,7 +328,7 @@ namespace galriTra.Controls.UserMessages
             controlButton2.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton2.ButtonUp")));
             controlButton2.Width = 16;
             this.cbxPeriod.ButtonRight = controlButton2;
-            this.cbxPeriod.CalendarType = lanvaria.UI.ECalendarType.ctPeriod;
+            this.cbxPeriod.CalendarType = ECalendarType.ctPeriod;
             this.cbxPeriod.DateStart = new System.DateTime(2013, 2, 15, 0, 0, 0, 0);
             this.cbxPeriod.DateStop = new System.DateTime(2013, 2, 15, 23, 59, 59, 964);
             this.cbxPeriod.DisabledBackColor = System.Drawing.Color.Empty;

@@ -1,0 +1,43 @@
+/*
+ * Stand-in for the Windows user32.dll call of lanvaria.Client's notice popup (016
+ * lanvariaPopupForm.ShowNoActive): ShowWindow. Under Mono a window handle belongs to Mono's own
+ * Windows Forms, so the window is shown or hidden through it: Control.FromHandle(hWnd).Visible,
+ * called with Mono's embedding API (its functions are those of the running mono process), in the
+ * calling thread's application domain.
+ * Returns whether the window was visible before, as ShowWindow does.
+ * Built by build/lanvaria.Client into bin/libclient-user32.so, mapped by lanvaria.Client.dll.config.
+ */
+#include <stdint.h>
+#include <stddef.h>
+
+typedef struct _Mono Mono;
+extern Mono *mono_assembly_name_new(const char *name);
+extern Mono *mono_assembly_loaded(Mono *aname);
+extern Mono *mono_assembly_get_image(Mono *assembly);
+extern Mono *mono_class_from_name(Mono *image, const char *name_space, const char *name);
+extern Mono *mono_class_get_method_from_name(Mono *klass, const char *name, int param_count);
+extern Mono *mono_runtime_invoke(Mono *method, void *obj, void **params, Mono **exc);
+extern void *mono_object_unbox(Mono *obj);
+
+#define SW_HIDE 0
+
+int ShowWindow(void *hwnd, int cmdshow)
+{
+	/* Called from a managed thread (the popup's): Mono's calls run in its current domain. */
+	Mono *aname = mono_assembly_name_new("System.Windows.Forms");
+	Mono *assembly = aname ? mono_assembly_loaded(aname) : NULL;
+	if (!assembly)
+		return 0;
+	Mono *control = mono_class_from_name(mono_assembly_get_image(assembly), "System.Windows.Forms", "Control");
+	Mono *exc = NULL;
+	void *args[1] = { &hwnd };
+	Mono *ctl = mono_runtime_invoke(mono_class_get_method_from_name(control, "FromHandle", 1), NULL, args, &exc);
+	if (!ctl || exc)
+		return 0;
+	Mono *was = mono_runtime_invoke(mono_class_get_method_from_name(control, "get_Visible", 0), ctl, NULL, &exc);
+	int visible = (was && !exc) ? *(uint8_t *)mono_object_unbox(was) : 0;
+	uint8_t show = cmdshow != SW_HIDE;
+	args[0] = &show;
+	mono_runtime_invoke(mono_class_get_method_from_name(control, "set_Visible", 1), ctl, args, &exc);
+	return visible;
+}
