@@ -433,7 +433,9 @@ namespace lanvaria.Service
                     int cachedCounter = Interlocked.Increment(ref m_CachedCounter);
                     threadId = lanvaria.Objects.Utils.GetCurrentThreadId_Native();
                     objectThread.Name = string.Format("poolThread #{0}({1})", cachedCounter, threadId);
-                    while (!m_Exit)
+                    // A job may reset the runtime's shutdown abort itself (the queue workers do):
+                    // once shutdown has started the worker ends instead of waiting for the next job.
+                    while (!m_Exit && !Environment.HasShutdownStarted)
                     {
                         resetEvent.WaitOne();
                         // The flag is checked again after waking, so a thread told to exit never
