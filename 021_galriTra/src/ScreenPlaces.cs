@@ -42,10 +42,17 @@ namespace galriTra
 		/// </summary>
 		public static readonly Place[] Groups = new Place[]
 		{
-			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null),
-			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null),
-			new Place(ERoleRights.ViewPlugins, "cli.modules.plugins.caption", "Плагины", null),
-			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null),
+			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null
+			),
+
+			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null
+			),
+
+			new Place(ERoleRights.ViewPlugins, "cli.modules.plugins.caption", "Плагины", null
+			),
+
+			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null
+			),
 		};
 
 		private readonly Panel m_Nav = new Panel();
