@@ -453,6 +453,7 @@ namespace galriTra
 						}
 
 						ClientStatic.Notify.HandleEvent();
+						UserMessageForm.HandleEvent();
 						h_Ping=new CommonHandler(CP_OnPing);
 						ClientStatic.Callback.HandleEvent(EMessageFromServerToClient.Ping,h_Ping);
 						h_LogObtainer=new CommonHandler(CP_LogObtain);

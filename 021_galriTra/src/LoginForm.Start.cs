@@ -382,14 +382,36 @@ namespace galriTra
 			m_LastBackPingTick = (uint)Environment.TickCount;
 		}
 
+		/// <summary>
+		/// The server asks for a log file of this client (param: request id, path, relative to the
+		/// work folder or full, date, start and stop time): read by Log_Obtain and handed back with
+		/// Log_ObtainResult, or the error that stopped it.
+		/// </summary>
 		private static void CP_LogObtain(object[] param)
 		{
-			ClientStatic.Log("The server asks for the client's log");
+			Guid id = (Guid)param[0];
+			ClientStatic.Log("The server asks for the client's log " + param[1]);
+			string filename = null, error = null;
+			DateTime lastwrite = DateTime.MinValue;
+			byte[] data = null;
+			try
+			{
+				LF.Log_Obtain(Path.Combine(LanvariaApp.WorkDirectory, (string)param[1]), (DateTime)param[2], (DateTime)param[3], (DateTime)param[4], out filename, out lastwrite, out data);
+			}
+			catch (Exception ex)
+			{
+				ClientStatic.Log(ex);
+				error = ex.Message;
+			}
+			ClientStatic.CP.Log_ObtainResult(id, filename, lastwrite, data, error);
 		}
 
+		/// <summary>The component centre changed the plugins: this client takes the server's plugin archives again.</summary>
 		private static void CP_Plugins(object[] param)
 		{
-			ClientStatic.Log("Component center event");
+			ArrayList ids = null;
+			bool ok = Updater.UpdatePluginsFull(ref ids);
+			ClientStatic.Log(String.Format("Component center event: plugins updated {0}, {1} archive(s)", ok, ids.Count));
 		}
 
 		/// <summary>Reads the log file whole.</summary>

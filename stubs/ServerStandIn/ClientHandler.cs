@@ -187,6 +187,11 @@ namespace lanvaria.ServerStandIn
 			return r == null ? "" : r.User.NonEmptyName;
 		}
 
+		public CUserMessage Messaging_SendMessage(Guid iduser, string text)
+		{
+			return Server.SendUserMessage(Current.User.ID, iduser, text);
+		}
+
 		public string User_GetReservedTaskName()
 		{
 			return "";
@@ -302,7 +307,7 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
-		#region scripts and plugins (none on this server)
+		#region scripts (none on this server; plugins: Plugins.cs)
 		public ArrayList GetServerIVRNames()
 		{
 			return new ArrayList();
@@ -314,16 +319,6 @@ namespace lanvaria.ServerStandIn
 		}
 
 		public ArrayList GetServerSvcNames()
-		{
-			return new ArrayList();
-		}
-
-		public ArrayList Plugin_GetArchivesInfo()
-		{
-			return new ArrayList();
-		}
-
-		public ArrayList Plugin_GetArchiveFiles(ArrayList archives)
 		{
 			return new ArrayList();
 		}

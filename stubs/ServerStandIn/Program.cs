@@ -19,6 +19,7 @@ namespace lanvaria.ServerStandIn
 			string data = Path.Combine(LanvariaApp.StartupDirectory, Utils.IsNullString(AppConfiguration.AppSettings["DataFile"], "lanvaria.ServerStandIn.data.txt"));
 			StandInServer server = new StandInServer(data, Utils.IsNullInt(AppConfiguration.AppSettings["PollWaitMs"], 10000));
 			server.LiveUpdateDirectory = Path.Combine(LanvariaApp.StartupDirectory, Utils.IsNullString(AppConfiguration.AppSettings["LiveUpdateDirectory"], "ServerLiveUpdate"));
+			server.PluginDirectory = Path.Combine(LanvariaApp.StartupDirectory, Utils.IsNullString(AppConfiguration.AppSettings["PluginDirectory"], "ServerPlugins"));
 			server.Start(address, port);
 			Console.WriteLine("Server stand-in listening on {0}:{1}. Press Enter to stop.", address, port);
 			if (Console.In.ReadLine() == null)

@@ -189,14 +189,14 @@ namespace lanvaria.ServerStandIn
 
 		public void CloseSession(Session s)
 		{
-			bool stillonline;
+			bool stillonline, removed;
 			lock (m_Lock)
 			{
-				m_Sessions.Remove(s);
+				removed = m_Sessions.Remove(s);
 				stillonline = m_Sessions.Exists(x => x.User.ID == s.User.ID);
 			}
 			s.Close();
-			if (!stillonline)
+			if (removed && !stillonline)
 				RaiseEvent(EMessageFromServerToClient.UserStatusChanged, new object[] { s.User.ID, EUserState.Offline }, s);
 		}
 
@@ -266,7 +266,7 @@ namespace lanvaria.ServerStandIn
 			if (DirectEventing) Flush();
 		}
 
-		/// <summary>Pushes what is queued to a direct-eventing client.</summary>
+		/// <summary>Pushes what is queued to a direct-eventing client; a session whose connection is gone is closed.</summary>
 		public void Flush()
 		{
 			ClientHandler h = Handler;
@@ -279,7 +279,15 @@ namespace lanvaria.ServerStandIn
 					if (m_Queue.Count == 0) return;
 					msg = m_Queue.Dequeue();
 				}
-				h.Server.Push(h, msg);
+				try
+				{
+					h.Server.Push(h, msg);
+				}
+				catch (Exception ex) when (ex is BinaryTcpException || ex is System.Net.Sockets.SocketException || ex is ObjectDisposedException)
+				{
+					h.Server.CloseSession(this);
+					return;
+				}
 			}
 		}
 

@@ -3,6 +3,8 @@ using System.IO;
 using System.Net.Sockets;
 using lanvaria.Objects;
 using lanvaria.Service;
+using lanvaria.Tcp;
+using lanvaria.Tcp.Binary;
 using Xunit;
 
 namespace ClientLink.Tests
@@ -60,6 +62,60 @@ namespace ClientLink.Tests
 			// The provider connects again and repeats its login, so the session goes on.
 			Assert.Equal(3, a.Info_GetAllUsersGS().Count);
 			a.Disconnect();
+		}
+
+		/// <summary>A server whose handler fails with the transport's own exception, as a failed push to another client does.</summary>
+		public class FailingHandler
+		{
+			public string AfterLoginMsg() { throw new BinaryTcpException("Sock error while sending"); }
+		}
+
+		[Fact]
+		public void TransportErrorThrownOnTheServer_IsNoLostConnection()
+		{
+			TcpSocketProtocol srv = new TcpSocketProtocol() { FilterTargetInvocationException = true, QueryHandlerObject = new FailingHandler() };
+			srv.IpInterface = System.Net.IPAddress.Loopback;
+			srv.ListenerPort = m_Server.Port;
+			m_Server.Server.Stop();
+			srv.StartListener();
+			try
+			{
+				SCProvider_B cp = new SCProvider_B("127.0.0.1", m_Server.Port, false);
+				for (int i = 0; i < 50 && !cp.IsConnected; i++, System.Threading.Thread.Sleep(100))
+					try { cp.PingAsync(); } catch (SocketException) { }
+				Assert.Equal("Sock error while sending", Assert.Throws<BinaryTcpException>(() => cp.AfterLoginMsg()).Message);
+				Assert.True(cp.IsConnected);
+				cp.Disconnect();
+			}
+			finally
+			{
+				srv.StopListener();
+			}
+		}
+
+		[Fact]
+		public void ADroppedDirectEventingClient_IsClosed_AndTheOthersGoOnLoggingInAndOff()
+		{
+			SCProvider_B watcher = LoggedIn("admin", "admin", false);
+			watcher.Callback_HandleEvent(EMessageFromServerToClient.UserStatusChanged);
+			SCProvider_B dropped = LoggedIn("ivanov", "1234", true);
+			dropped.Callback_HandleEvent(EMessageFromServerToClient.UserStatusChanged);
+			dropped.PingAsync();
+			// Its connection goes without a logoff.
+			dropped.Disconnect();
+			for (int i = 0; i < 3; i++)
+			{
+				SCProvider_B other = LoggedIn("petrova", "4321", false);
+				other.Logoff();
+				other.Disconnect();
+			}
+			Guid ivanov = m_Server.Server.FindUser("ivanov").User.ID;
+			// The others were told that the dropped user went offline.
+			bool offline = false;
+			for (object[] ev; (EMessageFromServerToClient)(ev = (object[])watcher.Callback_GetMessage())[0] != EMessageFromServerToClient.Ping; )
+				offline |= ((object[])ev[2])[0].Equals(ivanov) && ((object[])ev[2])[1].Equals(EUserState.Offline);
+			Assert.True(offline);
+			watcher.Disconnect();
 		}
 
 		[Fact]

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using galriTra;
 using galriTra.Controls;
+using galriTra.Controls.UserMessages;
 using lanvaria.Classes;
 using lanvaria.Objects;
 using lanvaria.ServerStandIn;
@@ -267,6 +268,76 @@ namespace ClientStart.Tests
 			Assert.True(Pump(() => mf.IsDisposed, 10000));
 			Assert.Equal(1, mf.ReturnCode);
 			t.Join(5000);
+		}
+
+		[Fact]
+		public void LoginWindow_ConnectsAgainFromItsMessageLoop_AfterTheConnectionWasLost()
+		{
+			// The client's notices run a message loop of their own, as when the lost connection was shown.
+			ClientStatic.Notify.Start();
+			using (LoginForm lf = new LoginForm())
+			{
+				Call(null, "StartProviderThread");
+				Assert.True(Pump(() => ClientStatic.CP != null, 10000));
+				m_Server.Stop();
+				Assert.True(Pump(() => !((SCProvider_B)ClientStatic.CP).IsConnected, 10000));
+				m_Server = StartServer();
+				Ctl<Control>(lf, "LoginEdit").Text = "admin";
+				Ctl<Control>(lf, "PasswordEdit").Text = "admin";
+				// OK is pressed inside the window's own message loop, where the connect waits.
+				lf.Shown += delegate { lf.BeginInvoke(new MethodInvoker(() => Call(lf, "OkButton_Click", lf, EventArgs.Empty))); };
+				System.Windows.Forms.Timer stop = new System.Windows.Forms.Timer() { Interval = 20000 };
+				stop.Tick += delegate { stop.Stop(); lf.Close(); };
+				stop.Start();
+				lf.ShowDialog();
+				stop.Stop();
+				Assert.Equal("", Ctl<Control>(lf, "StatusText").Text);
+				Assert.Equal(DialogResult.OK, lf.DialogResult);
+				Assert.Equal("admin", ClientStatic.User.Login);
+			}
+		}
+
+		[Fact]
+		public void Messages_OneUserSendsTwoToAnother_WhoGetsTheNoticesAndReadsBothInTheHistory()
+		{
+			LogIn("admin", "admin");
+			SCProvider_B admin = (SCProvider_B)ClientStatic.CP;
+			CUser adminuser = ClientStatic.User;
+			ClientStatic.StartCallback();
+			ClientStatic.Callback.Reattach();
+			ClientStatic.Notify.Start();
+			UserMessageForm.HandleEvent();
+
+			// Anna writes from her message window (her client's provider in place of this one's).
+			SCProvider_B anna = new SCProvider_B("127.0.0.1", m_Port, false);
+			CUser u = null; CWorkPlace wp = null; LoginData ld = null;
+			Assert.Equal(0, anna.Login(ELoginMode.Lanvaria, "petrova", "4321", "", "anna", ref u, ref wp, ref ld));
+			ClientStatic.CP = anna;
+			ClientStatic.User = u;
+			UserMessageForm.Messaging_ShowWindow(adminuser.ID);
+			UserMessageForm form = (UserMessageForm)typeof(UserMessageForm).GetField("m_Form", Any).GetValue(null);
+			SingleMsgControl page = (SingleMsgControl)typeof(UserMessageForm).GetField("m_Single", Any).GetValue(form);
+			foreach (string text in new[] { "Call the client back", "He is waiting" })
+			{
+				page.EditorText = text;
+				typeof(SingleMsgControl).GetMethod("BtnSend_Click", Any).Invoke(page, new object[] { page, EventArgs.Empty });
+			}
+			Assert.Equal("", page.EditorText);
+			ClientStatic.CP = admin;
+			ClientStatic.User = adminuser;
+			form.Close();
+
+			Assert.True(Pump(() => ClientStatic.Notify.Records.Count(r => r.LogType == ENotifyLogType.nltUserSent && r.TextSender == "Anna Petrova") == 2, 10000));
+			HistoryForm history = new HistoryForm();
+			history.Show();
+			history.SelectedUser = u.ID;
+			typeof(HistoryForm).GetMethod("btnFind_Click", Any).Invoke(history, new object[] { history, EventArgs.Empty });
+			string shown = ((lanvariaRichEdit)typeof(HistoryForm).GetField("MessageHistory", Any).GetValue(history)).Editor.Text;
+			Assert.True(shown.IndexOf("Call the client back") >= 0 && shown.IndexOf("Call the client back") < shown.IndexOf("He is waiting"));
+			ClientStatic.SessionEnding = true;
+			history.Close();
+			ClientStatic.SessionEnding = false;
+			anna.Disconnect();
 		}
 
 		[Fact]

@@ -49,6 +49,8 @@ namespace lanvaria.Service
 		GuidStringItemCollection Info_GetAllUsersGS();
 		ArrayList Messaging_GetHistory(Guid iduser, DateTime from, DateTime to, string text);
 		string Messaging_GetUserName(Guid iduser);
+		/// <summary>Sends a message to the user; returns it as the server keeps it.</summary>
+		CUserMessage Messaging_SendMessage(Guid iduser, string text);
 		string User_GetReservedTaskName();
 		#endregion
 
@@ -71,6 +73,11 @@ namespace lanvaria.Service
 		ArrayList GetServerSvcNames();
 		ArrayList Plugin_GetArchivesInfo();
 		ArrayList Plugin_GetArchiveFiles(ArrayList archives);
+		#endregion
+
+		#region logs
+		/// <summary>Answers the server's LogObtain request idrequest: the file read, or the error.</summary>
+		void Log_ObtainResult(Guid idrequest, string filename, DateTime lastwritetime, byte[] data, string error);
 		#endregion
 
 		#region video conference

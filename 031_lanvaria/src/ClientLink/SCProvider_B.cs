@@ -115,11 +115,12 @@ namespace lanvaria.Service
 
 		/// <summary>
 		/// The transport's own failures: a timeout or broken socket (BinaryTcpException), or a
-		/// socket already closed under the call.
+		/// socket already closed under the call. An error the server sent back is none of them.
 		/// </summary>
 		private static bool IsTransportFailure(Exception ex)
 		{
-			return ex is BinaryTcpException || ex is ObjectDisposedException || ex is SocketException;
+			return (ex is BinaryTcpException || ex is ObjectDisposedException || ex is SocketException)
+				&& !ex.Data.Contains(TcpSocketProtocol.RemoteExceptionKey);
 		}
 
 		private COkTcpConnection GetConnection()
@@ -328,6 +329,11 @@ namespace lanvaria.Service
 			return (string)Exec("Messaging_GetUserName", new object[] { iduser });
 		}
 
+		public CUserMessage Messaging_SendMessage(Guid iduser, string text)
+		{
+			return (CUserMessage)Exec("Messaging_SendMessage", new object[] { iduser, text });
+		}
+
 		public string User_GetReservedTaskName()
 		{
 			return (string)Exec("User_GetReservedTaskName", new object[0]);
@@ -437,6 +443,13 @@ namespace lanvaria.Service
 		public ArrayList Plugin_GetArchiveFiles(ArrayList archives)
 		{
 			return (ArrayList)Exec("Plugin_GetArchiveFiles", new object[] { archives });
+		}
+		#endregion
+
+		#region logs
+		public void Log_ObtainResult(Guid idrequest, string filename, DateTime lastwritetime, byte[] data, string error)
+		{
+			Exec("Log_ObtainResult", new object[] { idrequest, filename, lastwritetime, data, error });
 		}
 		#endregion
 

@@ -405,6 +405,9 @@ namespace lanvaria.Tcp
                                 waiter.ResponseObject = callparams[0];
                                 waiter.ResponseParams = callparams[1] as object[];
                                 waiter.ToThrow = callparams[1] as Exception; 
+                                // Marked, so the caller can tell the peer's error from a failure of the link.
+                                if(waiter.ToThrow != null)
+                                    waiter.ToThrow.Data[RemoteExceptionKey] = true;
                                 if(conn.LogDebug)
                                     try
                                     {

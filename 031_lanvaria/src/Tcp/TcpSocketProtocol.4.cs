@@ -669,7 +669,7 @@ public partial class TcpSocketProtocol {
 
             throw bae;
         }
-        catch (System.Net.Sockets.SocketException sex) {
+        catch (System.Net.Sockets.SocketException sex) when (!sex.Data.Contains(RemoteExceptionKey)) {
             throw new BinaryTcpException(sex);            
         }
         finally {

@@ -1071,6 +1071,8 @@ namespace lanvaria.Tcp
 		/// с дотнет компонентов
 		/// </summary>
 		private bool m_FilterTargetInvocationException = false;
+		/// <summary>The Data key marking an exception the peer sent back in its answer.</summary>
+		public const string RemoteExceptionKey = "lanvaria.Tcp.RemoteException";
 		/// <summary>
 		/// Intercpt TargetInvocationException для более кратких сообщений об ошибках
 		/// с дотнет компонентов
