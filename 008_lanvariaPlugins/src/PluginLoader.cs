@@ -343,7 +343,7 @@ namespace lanvaria.Plugins
 							// UTF-8, so paths containing spaces, quotes or semicolons pass through
 							// the command line unchanged. baseproc carries this process's handle
 							// value.
-							string sss = "port={0};asm={1};app={2};appname={3};appsubdir={4};baseproc={5}";
+							string sss = "port={0};asm={1};appfolder={2};appname={3};appsubdir={4};baseproc={5}";
 							string args = string.Format(sss, tcpport, asmpath, Application.StartupPath, LanvariaApp.ApplicationName, LanvariaApp.ApplicationSubDir, Process.GetCurrentProcess().Handle.ToInt32());
 							byte[] barr = System.Text.Encoding.UTF8.GetBytes(args);
 							string bas64 = Convert.ToBase64String(barr);

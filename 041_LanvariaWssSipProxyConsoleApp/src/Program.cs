@@ -28,11 +28,14 @@ namespace Lanvaria.WssSipProxy.ConsoleApp
       WssSipProxyService aWssSipProxyService = new WssSipProxyService();
       
       // Wait returns false after ten seconds without stopping the start, so a slow start is
-      // reported as failure while it keeps running.
-      if (!aWssSipProxyService.StartAsync(aSettings).Wait(10000))
+      // reported as failure while it keeps running; a start that ended false failed too.
+      System.Threading.Tasks.Task<bool> aStart = aWssSipProxyService.StartAsync(aSettings);
+      if (!aStart.Wait(10000) || !aStart.Result)
       {
         Console.WriteLine("Unable to start service.\nPress <Enter> to exit.");
         Console.ReadLine();
+        // The core's worker stays until it is stopped, failed start or not.
+        aWssSipProxyService.StopAsync().Wait();
         return;
       }
 

@@ -524,8 +524,9 @@ namespace lanvaria.FileService
         {
             try
             {
-                string root = Path.GetFullPath(baseDir).TrimEnd('\\') + "\\";
-                string full = Path.GetFullPath(path).TrimEnd('\\') + "\\";
+                char sep = Path.DirectorySeparatorChar;
+                string root = Path.GetFullPath(baseDir.Replace('\\', sep)).TrimEnd(sep) + sep;
+                string full = Path.GetFullPath(path.Replace('\\', sep)).TrimEnd(sep) + sep;
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
             catch

@@ -25,6 +25,8 @@ namespace ActivationServerStandIn
 		public const int NoRegistrationFound = 25;
 
 		private readonly HttpListener m_Listener = new HttpListener();
+		/// <summary>The code of the last refusal sent (0 before the first request).</summary>
+		public int LastCode { get; private set; }
 		private Thread m_Thread;
 
 		public ActivationServer(string address, int port)
@@ -68,7 +70,7 @@ namespace ActivationServerStandIn
 				string body;
 				using (StreamReader sr = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
 					body = sr.ReadToEnd();
-				int code = Refuse(ParseQuery(body));
+				int code = LastCode = Refuse(ParseQuery(body));
 				byte[] answer = Encoding.UTF8.GetBytes("_error&_errorcode=" + ToUrlB64(code.ToString()) + "&_");
 				ctx.Response.StatusCode = 200;
 				ctx.Response.ContentLength64 = answer.Length;
@@ -84,7 +86,7 @@ namespace ActivationServerStandIn
 		public static int Refuse(Dictionary<string, string> q)
 		{
 			if (!q.ContainsKey("_operationmode")) return MissingMode;
-			string[] keys = { "_reg", "_password", "_companyname", "_companyemail", "_companycity", "_companyphone" };
+			string[] keys = { "_reg", "_pwd", "_companyname", "_companyemail", "_companycity", "_companyphone" };
 			int[] codes = { MissingSerial, MissingPassword, MissingCompanyName, MissingCompanyEmail, MissingCompanyCity, MissingCompanyPhone };
 			for (int i = 0; i < keys.Length; i++)
 			{

@@ -152,10 +152,22 @@ int HAL_MixFiles2(const wchar16 *target, const wchar16 **sources, int n, int rtp
 { return mix(target, sources, n, 0) ? OK : ERR_IO; }
 /* HAL_JoinFiles2 is declared twice by the wrapper: (first, second) joined in place, and (target,
  * sources, count, ...). An array's first slot is a user-space pointer; a path's first four UTF-16
- * characters read as one 64-bit value lie far above that range. */
+ * characters read as one 64-bit value lie far above that range. The units are read no further
+ * than a path's end: a path shorter than three characters is no pointer. */
+static int is_pointer_slot(const wchar16 *s)
+{
+    uint64_t v = 0;
+    for (int i = 0; i < 4; i++) {
+        if (s[i] == 0 && i < 3)
+            return 0;
+        v |= (uint64_t)s[i] << (16 * i);
+    }
+    return v < 0x800000000000ULL;
+}
+
 int HAL_JoinFiles2(const wchar16 *target, const void *second, int n, int rtpMode, int codec, int align)
 {
-    if (n > 0 && n < 5000 && *(const uintptr_t *)second < (uintptr_t)0x800000000000ULL)
+    if (n > 0 && n < 5000 && is_pointer_slot((const wchar16 *)second))
         return mix(target, (const wchar16 **)second, n, 1) ? OK : ERR_IO;
     {
         const wchar16 *src[2] = { target, (const wchar16 *)second };

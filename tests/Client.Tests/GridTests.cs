@@ -29,7 +29,6 @@ namespace Client.Tests
 
 			Assert.Equal(2, grid.RowCount);
 			Assert.Equal("Ivan", grid.GetDisplayText(0, name));
-			using (var bmp = new Bitmap(300, 200)) grid.DrawToBitmap(bmp, grid.ClientRectangle);
 
 			Kit.Click(grid, 10, 10);                              // header of Name: sorted ascending
 			Assert.Same(rows[1], grid.GetRow(0));

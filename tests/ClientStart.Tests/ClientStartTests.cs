@@ -340,6 +340,63 @@ namespace ClientStart.Tests
 			anna.Disconnect();
 		}
 
+		/// <summary>Logs in and takes the server's event as the start does, with the login window's handler.</summary>
+		private void HandleAsTheStart(EMessageFromServerToClient type, string handler)
+		{
+			LogIn("admin", "admin");
+			ClientStatic.StartCallback();
+			ClientStatic.Callback.Reattach();
+			ClientStatic.Callback.HandleEvent(type, (CommonHandler)Delegate.CreateDelegate(typeof(CommonHandler), typeof(LoginForm).GetMethod(handler, Any)));
+		}
+
+		[Fact]
+		public void ServerLogRequest_IsAnsweredWithTheClientsLogFile_OrItsError()
+		{
+			HandleAsTheStart(EMessageFromServerToClient.LogObtain, "CP_LogObtain");
+			Set("LF", new LoginForm());
+			string rel = Path.Combine("Log", "clientstart-" + Guid.NewGuid().ToString("N") + ".log");
+			string path = Path.Combine(LanvariaApp.WorkDirectory, rel);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, "12:00:00:000 started");
+			try
+			{
+				CFileData f = m_Server.ObtainClientLog(ClientStatic.User.ID, rel, DateTime.Today, DateTime.MinValue, DateTime.MinValue, 10000);
+				Assert.Equal(Path.GetFileName(rel), f.Name);
+				Assert.Equal("12:00:00:000 started", Encoding.UTF8.GetString(f.Bytes));
+				Assert.Throws<IOException>(() => m_Server.ObtainClientLog(ClientStatic.User.ID, rel + ".none", DateTime.Today, DateTime.MinValue, DateTime.MinValue, 10000));
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void ComponentCentreEvent_FetchesAndUnpacksTheServersPluginArchives()
+		{
+			string srvdir = Path.Combine(Path.GetTempPath(), "clientstart-plug-" + Guid.NewGuid().ToString("N"));
+			string id = "[" + Guid.NewGuid() + "]";
+			string content = Path.Combine(srvdir, "content");
+			Directory.CreateDirectory(Path.Combine(srvdir, id, "Arch"));
+			Directory.CreateDirectory(content);
+			File.WriteAllText(Path.Combine(content, "plugin.txt"), "plugin");
+			ZipLib.Zip(Path.Combine(srvdir, id, "Arch", "plugin.zip"), content);
+			m_Server.PluginDirectory = srvdir;
+			string unpacked = Path.Combine(LanvariaApp.PluginDirectory, id, "Files", "plugin.txt");
+			try
+			{
+				HandleAsTheStart(EMessageFromServerToClient.Plugins, "CP_Plugins");
+				m_Server.RaiseEvent(EMessageFromServerToClient.Plugins, new object[0], null);
+				Assert.True(Pump(() => File.Exists(unpacked), 10000));
+				Assert.Equal("plugin", File.ReadAllText(unpacked));
+			}
+			finally
+			{
+				Directory.Delete(srvdir, true);
+				Directory.Delete(Path.Combine(LanvariaApp.PluginDirectory, id), true);
+			}
+		}
+
 		[Fact]
 		public void Updater_FindsNoUpdateWhenTheFilesMatch_AndPutsAChangedOneInPlaceThroughLiveUpdate()
 		{

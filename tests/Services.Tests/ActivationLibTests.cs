@@ -45,7 +45,9 @@ namespace Services.Tests
 			server.Start();
 			try
 			{
-				Assert.NotEqual(OperationResult.Success, license.TryActivate(1234567, "ABCDEF012345"));
+				// The internet check before it fails here; the server refuses the request, which names no company.
+				Assert.Equal(OperationResult.NoNetwork, license.TryActivate(1234567, "ABCDEF012345"));
+				Assert.Equal(ActivationServer.MissingCompanyName, server.LastCode);
 			}
 			finally
 			{

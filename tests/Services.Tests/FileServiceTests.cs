@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -55,6 +56,18 @@ namespace Services.Tests
 				Assert.Equal("recorded call", Encoding.UTF8.GetString(fs.FileGetData("rec\\call1.wav", 0, 100)));
 				Assert.True(fs.FileDelete("rec\\call1.wav"));
 				Assert.False(fs.FileCheckExists("rec\\call1.wav"));
+
+				// A registered folder: its files are listed, downloaded and deleted.
+				fs.UpdateSpecialDirectories("calls", "calls", 600000);
+				Assert.True(fs.FileUpload("calls\\a.wav", local));
+				Assert.True(fs.FileUpload("calls\\b.wav", local));
+				Assert.Equal(new[] { "calls\\a.wav", "calls\\b.wav" }, fs.DirectoryGetFiles("calls", "*.wav").OrderBy(f => f).ToArray());
+				string back = local + ".back";
+				Assert.True(fs.FileDownload("calls\\b.wav", back));
+				Assert.Equal("recorded call", File.ReadAllText(back));
+				File.Delete(back);
+				Assert.True(fs.FileDelete("calls\\a.wav") && fs.FileDelete("calls\\b.wav"));
+				Assert.Empty(fs.DirectoryGetFiles("calls", "*.wav"));
 			}
 			finally
 			{

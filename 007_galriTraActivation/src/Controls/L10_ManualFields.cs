@@ -141,8 +141,8 @@ namespace galriTra.Activation.Controls
 		}
 
 		/// <summary>
-		/// Reads the file and hands its bytes to the check. A file that cannot be read counts as
-		/// not accepted, with the read error as the reason.
+		/// Reads the file and hands its bytes to the check; with no check attached it is not
+		/// accepted. A file that cannot be read counts as not accepted, with the read error as the reason.
 		/// </summary>
 		public void LoadFile(string path)
 		{
@@ -150,7 +150,7 @@ namespace galriTra.Activation.Controls
 			try
 			{
 				byte[] bytes = File.ReadAllBytes(path);
-				m_CheckResult = OnCheckFile != null ? OnCheckFile(bytes) : "";
+				m_CheckResult = OnCheckFile != null ? OnCheckFile(bytes) : Lang.Get(m_LangPref + "nocheck", "Файл лицензии нечем проверить.");
 			}
 			catch (Exception e)
 			{

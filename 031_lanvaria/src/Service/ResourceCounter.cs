@@ -430,6 +430,9 @@ namespace lanvaria.Service
             {
                 try
                 {
+                    // The log is set up (its writer takes a pooled thread) before any job can log,
+                    // so a first log write at the runtime's shutdown needs no new thread.
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(lanvaria.LogServer.Object.LogObject).TypeHandle);
                     int cachedCounter = Interlocked.Increment(ref m_CachedCounter);
                     threadId = lanvaria.Objects.Utils.GetCurrentThreadId_Native();
                     objectThread.Name = string.Format("poolThread #{0}({1})", cachedCounter, threadId);
@@ -581,13 +584,14 @@ namespace lanvaria.Service
                 }
                 finally
                 {
-                    // The finally block always runs when the loop ends. It lowers the thread
-                    // counter, releases the event and drops the thread from both pools.
+                    // The finally block always runs when the loop ends. It drops the thread from
+                    // both pools first, so no job (a log write) is handed to it any more, then
+                    // lowers the thread counter and releases the event.
+                    ResourceCounter.RemoveThread(this);
                     DisposeThreadSimple(Thread.CurrentThread);
                     objectThread = null;
                     DisposeEvent(ref resetEvent);
                     resetEvent = null;
-                    ResourceCounter.RemoveThread(this);
                     if (m_CachedThreadFreeMode == 0)
                     {
                         Log.Write("CacheThread has exited");

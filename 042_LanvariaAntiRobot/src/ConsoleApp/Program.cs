@@ -13,7 +13,9 @@ namespace Lanvaria.AntiRobot.ConsoleApp
             service.Start();
 
             Console.WriteLine("Service started.\nPress <Enter> to stop the service.");
-            Console.ReadLine();
+            // Without a console (stdin at its end) it runs until it is stopped.
+            if (Console.ReadLine() == null)
+                System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 
             service.Stop();
             // The libraries' timer and log threads are foreground threads; the process ends here.

@@ -131,9 +131,9 @@ namespace Lanvaria.Common.ResourceManagement
 
                 tid = Thread.CurrentThread.ManagedThreadId;
                 bool flag2 = false;
-                // flag2 is never set in this method, so the loop ends only through an exception or
-                // abort.
-                while (!flag2)
+                // flag2 is never set in this method, so the loop ends through an exception or
+                // abort, or once the runtime's shutdown has started (a job may reset its abort).
+                while (!flag2 && !Environment.HasShutdownStarted)
                 {
                     // A ManualResetEvent stays signalled until the Reset below, so one Set runs
                     // exactly one pass of the loop.
@@ -193,8 +193,9 @@ namespace Lanvaria.Common.ResourceManagement
                         {
                             m_Log.Write("CachedThread.ThreadFunc -- aborted");
                             // ResetAbort cancels the abort, so an aborted job does not kill the
-                            // worker and it goes back to the pool.
-                            Thread.ResetAbort();
+                            // worker and it goes back to the pool; the abort of the runtime's
+                            // shutdown is let through.
+                            if (!Environment.HasShutdownStarted) Thread.ResetAbort();
                         }
                         catch (Exception e)
                         {

@@ -271,7 +271,7 @@ namespace Lanvaria.Common.ResourceManagement {
                     m_Exit = value;
                     // Setting the event wakes the waiting thread so it sees m_Exit and leaves its
                     // loop.
-                    if (value) {
+                    if (value && resetEvent != null) {
                         resetEvent.Set();
                     }
                 }
@@ -322,7 +322,9 @@ namespace Lanvaria.Common.ResourceManagement {
                         int cachedCounter = Interlocked.Increment(ref m_CachedCounter);
                         objectThread.Name = String.Format("poolThread #{0}({1})", cachedCounter, Objects.Utils.GetCurrentThreadId());
                         threadId = Objects.Utils.GetCurrentThreadId();
-                        while (!m_Exit) {
+                        // A job may reset the runtime's shutdown abort itself: once shutdown has
+                        // started the worker ends instead of waiting for the next job.
+                        while (!m_Exit && !Environment.HasShutdownStarted) {
                             resetEvent.WaitOne();
 
                             if (m_Exit) {
@@ -404,10 +406,11 @@ namespace Lanvaria.Common.ResourceManagement {
                                         }
                                     }
                                     // ResetAbort cancels the abort so this pooled thread survives
-                                    // and goes back to the pool instead of dying. A reader or
+                                    // and goes back to the pool instead of dying; when the runtime
+                                    // aborts it at shutdown, the abort is let through. A reader or
                                     // writer lock still held by the aborted task is then released
                                     // here.
-                                    Thread.ResetAbort();
+                                    if (!Environment.HasShutdownStarted) Thread.ResetAbort();
                                     isaborted = true;
                                     if (m_rwlock != null) {
                                         if (m_rwlock.IsReaderLockHeld || m_rwlock.IsWriterLockHeld) {
