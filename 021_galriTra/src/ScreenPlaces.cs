@@ -42,7 +42,8 @@ namespace galriTra
 		/// </summary>
 		public static readonly Place[] Groups = new Place[]
 		{
-			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null
+			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null,
+				new Place(ERoleRights.ViewOfficePersonels, "cli.modules.office.personal.caption", "Сотрудники", () => new galriTra.Office.Personal.PersonalControl())
 			),
 
 			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using lanvaria.JSON;
 using lanvaria.Objects;
 using lanvaria;
-using galriTra.UI;
 
 namespace galriTra.Office.Personal
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using lanvaria.Objects;
-using lanvaria.GUIObjects;
 
 namespace galriTra.Office.Personal
 {

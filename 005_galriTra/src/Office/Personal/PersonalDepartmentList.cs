@@ -4,7 +4,6 @@ using System.Collections;
 using System.Windows.Forms;
 using galriTra.Controls;
 using lanvaria.Objects;
-using lanvaria.Utils;
 using lanvaria.Classes;
 
 namespace galriTra.Office.Personal
@@ -571,7 +570,7 @@ namespace galriTra.Office.Personal
 			{
 				if (OnRefreshListNeed != null)
 				{
-					OnRefreshListNeed(hFilter);
+					OnRefreshListNeed(new object[] { hFilter });
 				}
 			}
 			// обновляем грид

@@ -9,7 +9,6 @@ using System.Drawing.Drawing2D;
 using lanvaria.Objects;
 using lanvaria.Classes;
 using galriTra.Controls;
-using lanvaria.Protocol;
 
 namespace galriTra.Office.Personal
 {
@@ -99,7 +98,7 @@ namespace galriTra.Office.Personal
 		private Point m_MovingStartPoint = new Point();
 		private Point m_MovingMouseStartPoint = new Point();
 
-		private EPersonalTab m_Tab = EPersonalTab.Full;
+		private EPersonalTab m_Tab = EPersonalTab.Organization;
 		public EPersonalTab Tab
 		{
 			get {return m_Tab;} 
@@ -701,23 +700,23 @@ namespace galriTra.Office.Personal
 
 			if (isgroup)
 			{
-				EIntNumberType t = (EIntNumberType) grouptype;
+				EPersonalGroupType t = (EPersonalGroupType) grouptype;
 				switch (t)
 				{
-					case EIntNumberType.Person:
+					case EPersonalGroupType.Person:
 						break; 
-					case EIntNumberType.FastConnect:
+					case EPersonalGroupType.FastConnect:
 						resname = "PERSONAL_fast"; 
 						break; 
-					case EIntNumberType.IVR:
+					case EPersonalGroupType.IVR:
 						resname = "PERSONAL_ivr";
 						break; 
 					// Robot groups share the fast-connect icon.
-					case EIntNumberType.Robot:
+					case EPersonalGroupType.Robot:
 						resname = "PERSONAL_fast";
 						break;
-					case EIntNumberType.Queue:
-					case EIntNumberType.Route:
+					case EPersonalGroupType.Queue:
+					case EPersonalGroupType.Route:
 						EUserState us = ustate;
 						switch (us)
 						{
