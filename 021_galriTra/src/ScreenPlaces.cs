@@ -51,7 +51,8 @@ namespace galriTra
 			new Place(ERoleRights.ViewPlugins, "cli.modules.plugins.caption", "Плагины", null
 			),
 
-			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null
+			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null,
+				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines())
 			),
 		};
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using lanvaria.Objects;
-using galriTra.Classes;
 using lanvaria;
 
 namespace galriTra.Admin.Lines.Sub

@@ -99,6 +99,7 @@ namespace lanvaria.ServerStandIn
 					case "privilege":
 						LoadPrivilege(f);
 						break;
+					case "extline": case "intline": case "setting": LoadAdmin(f); break;
 					default:
 						throw new InvalidDataException("Unknown record in " + datafile + ": " + line);
 				}

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using galriTra.Controls;
 using myDAP = lanvaria.Objects;
 using lanvaria.Objects;
-using okNetExt;
 using galriTra.Admin.Lines.Sub;
 
 namespace galriTra.Admin.Lines

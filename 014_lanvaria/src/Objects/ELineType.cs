@@ -22,5 +22,37 @@ namespace lanvaria.Objects
         ltE1native = 12, // 0x0000000C
         ltExchangeSip = 13, // 0x0000000D
         ltNotAvailable = 99, // 0x00000063
+
+        /// <summary>
+        /// The names the client's admin screens (013) give the same line kinds; kinds they tell
+        /// apart that the list above does not get values of their own.
+        /// </summary>
+        FXO = ltExtLine,
+        GSM = ltGSMLine,
+        GsmGateway = ltGSMLine,
+        FXS = ltIntAnalog,
+        USB = ltIntUSB,
+        SipIn = ltIntIP,
+        SIPInbound = ltIntIP,
+        E1 = ltE1,
+        E1in = ltE1,
+        E1MFC = ltE1native,
+        E1out = ltE1native,
+        SipOut = ltOutIP,
+        SIPOutbound = ltOutIP,
+        IPGate = ltIntIPGate,
+        Virtual = ltIntVirtual,
+        COM = ltOutSipXML,
+        Com = ltOutSipXML,
+        Dynamic = ltDynamicSip,
+        N_A = ltNotAvailable,
+        DefaultType = ltNotAvailable,
+        USBGSM = 14,
+        SIPOutMFC = 15,
+        InternetTel = 16,
+        GSMout = 17,
+        GSLine = 18,
+        Service = 19,
+        Loopback = 20,
     }
 }

@@ -11,5 +11,7 @@ namespace lanvaria.Objects
         srdSettings,
         srdLines,
         srdRights,
+        /// <summary>The name the lines screen (013) gives the lines target.</summary>
+        Lines = srdLines,
     }
 }

@@ -19,13 +19,13 @@ namespace galriTra.Controls
 	/// focuses it, and a click on the focused cell of a column with a ColumnEdit opens that editor
 	/// in the cell; the value it leaves is written back to the row and raised as CellValueChanged.
 	/// </summary>
-	public class OGrid2 : UserControl
+	public partial class OGrid2 : UserControl
 	{
 		public const int InvalidRowHandle = -1;
 
 		#region Nested types
 		/// <summary>A column of the grid.</summary>
-		public class CDataColumn
+		public partial class CDataColumn
 		{
 			public string Caption = "";
 			public string FieldName = "";

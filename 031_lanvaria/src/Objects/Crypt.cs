@@ -13,7 +13,7 @@ namespace lanvaria.Objects
 	/// licence signature keys) are not in this repository: those members refuse, so a licence
 	/// stays unreadable and every signature counts as wrong.
 	/// </summary>
-	public static class Crypt
+	public static partial class Crypt
 	{
 		private static readonly Encoding sm_Bytes = Encoding.GetEncoding(1250);
 

@@ -17,7 +17,7 @@ using lanvaria.UI;
 using galriTra;
 using galriTra.Controls;
 using galriTra.Controls.Accordion;
-using galriTra.Controls.OGrid2;
+using static galriTra.Controls.OGrid2;
 using galriTra.Controls.Operator;
 using galriTra.Controls.RTE;
 using galriTra.Controls.Views;

@@ -25,7 +25,35 @@ namespace galriTra.Controls
         Common = cgCommon,
         Standard = cgCommon,
         Standart = cgCommon,
-        Main = cgCommon
+        Main = cgCommon,
+
+        // More names the administration screens (013, 034, 044) use: numbered groups by their
+        // index, the others by the colour they name, the rest the common group.
+        cg0 = cgOffice,
+        cg3 = cgAdmin,
+        Group1 = cgOffice,
+        Group4 = cgAdmin,
+        GroupA = cgOffice,
+        GroupD = cgAdmin,
+        Office2007 = cgOffice,
+        egGreenApple = cgOffice,
+        Orange = cgCallcenter,
+        egSunkissed = cgCallcenter,
+        cgRed = cgManagement,
+        Dark = cgAdmin,
+        cgBlack = cgCommon,
+        Light = cgCommon,
+        Primary = cgCommon,
+        Secondary = cgCommon,
+        Smolensk = cgCommon,
+        White = cgCommon,
+        WhiteTheme = cgCommon,
+        KB = cgCommon,
+        BlueColor = cgCommon,
+        Templates = cgCommon,
+        Safety = cgCommon,
+        NotSet = cgCommon,
+        Background = cgCommon
     }
 
 

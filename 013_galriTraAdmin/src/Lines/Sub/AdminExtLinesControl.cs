@@ -1,10 +1,8 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using lanvaria.Client.Instance;
 using lanvaria.Objects;
 using galriTra.Controls;
-using galriTra.Controls.popups;
 using static galriTra.Controls.OGrid2;
 using System.ComponentModel;
 

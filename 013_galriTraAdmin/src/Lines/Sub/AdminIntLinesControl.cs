@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using galriTra.Controls;
-using galriTra.Controls.OGrid2;
+using static galriTra.Controls.OGrid2;
 using lanvaria.Objects;
 
 namespace galriTra.Admin.Lines.Sub
@@ -85,7 +85,7 @@ namespace galriTra.Admin.Lines.Sub
             this.colServer.Alignment = StringAlignment.Near;
             this.colServer.VisibleIndex = 0;
             this.colServer.HighLighted = true;
-            this.colServer.Width = 62F;
+            this.colServer.Width = 62;
             //Тип
             this.colImg = new CDataColumn();
             this.colImg.Caption = "";
@@ -93,7 +93,7 @@ namespace galriTra.Admin.Lines.Sub
             this.colImg.FixedWidth = true;
             this.colImg.VisibleIndex = 1;
             this.colImg.HighLighted = true;
-            this.colImg.Width = 35F;
+            this.colImg.Width = 35;
             //Номер потока
             this.colStream = new CDataColumn();
             this.colStream.Caption = "#Поток";
@@ -101,7 +101,7 @@ namespace galriTra.Admin.Lines.Sub
             this.colStream.Name = "colStream";
             this.colStream.VisibleIndex = 2;
             this.colStream.HighLighted = true;
-            this.colStream.Width = 68F;
+            this.colStream.Width = 68;
             //ID линии
             this.colId = new CDataColumn();
             this.colId.Caption = "#ID линии";
@@ -110,7 +110,7 @@ namespace galriTra.Admin.Lines.Sub
             this.colId.Alignment = StringAlignment.Center;
             this.colId.VisibleIndex = 3;
             this.colId.HighLighted = true;
-            this.colId.Width = 58F;
+            this.colId.Width = 58;
             //Название линии
             this.colName = new CDataColumn();
             this.colName.Caption = "#Название";
@@ -118,7 +118,7 @@ namespace galriTra.Admin.Lines.Sub
             this.colName.Name = "colName";
             this.colName.ColumnEdit = this.txtEdit;
             this.colName.VisibleIndex = 4;
-            this.colName.Width = 80F;
+            this.colName.Width = 80;
             //Включение линии
             this.colEnabled = new CDataColumn();
             this.colEnabled.Caption = "#Вкл";
@@ -127,7 +127,7 @@ namespace galriTra.Admin.Lines.Sub
             this.colEnabled.ColumnEdit = this.chkEdit;
             this.colEnabled.Alignment = StringAlignment.Center;
             this.colEnabled.VisibleIndex = 5;
-            this.colEnabled.Width = 54F;
+            this.colEnabled.Width = 54;
             //Город по умолчанию
             this.colCity = new CDataColumn();
             this.colCity.Caption = "#Город";
@@ -136,7 +136,7 @@ namespace galriTra.Admin.Lines.Sub
             this.colCity.ColumnEdit = this.chkEdit;
             this.colCity.Alignment = StringAlignment.Center;
             this.colCity.VisibleIndex = 6;
-            this.colCity.Width = 54F;
+            this.colCity.Width = 54;
             //Код линии
             this.colCode = new CDataColumn();
             this.colCode.Caption = "#Код";
@@ -144,7 +144,7 @@ namespace galriTra.Admin.Lines.Sub
             this.colCode.Name = "colCode";
             this.colCode.ColumnEdit = this.txtEdit;
             this.colCode.VisibleIndex = 7;
-            this.colCode.Width = 70F;
+            this.colCode.Width = 70;
 
             this.gridItems.CustomDrawCell += new CustomDrawHandler(gridItems_CustomDrawCell);
             this.gridItems.LostFocus += new EventHandler(gridItems_LostFocus);

@@ -11,7 +11,7 @@ using lanvaria.Plugins;
 using lanvaria.StaticFunctions;
 using galriTra;
 using galriTra.Controls;
-using galriTra.Controls.OGrid2;
+using static galriTra.Controls.OGrid2;
 
 namespace galriTra.Admin.Plugins.SubControls
 {

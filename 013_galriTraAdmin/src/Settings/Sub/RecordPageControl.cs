@@ -9,7 +9,7 @@ using lanvaria.Objects;
 using lanvaria.SrvLib;
 
 using galriTra.Controls;
-using galriTra.Controls.OGrid2;
+using static galriTra.Controls.OGrid2;
 
 namespace galriTra.Admin.Settings.Sub
 {

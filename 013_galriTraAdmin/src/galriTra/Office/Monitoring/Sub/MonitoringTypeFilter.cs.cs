@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using lanvaria.Objects;
 using lanvaria.ReflectionAdapter;
 using galriTra.Controls;
-using galriTra.Controls.OGrid2;
+using static galriTra.Controls.OGrid2;
 using galriTra.Office;
 
 namespace galriTra.Office.Monitoring.Sub

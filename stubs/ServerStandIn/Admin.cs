@@ -1,0 +1,170 @@
+// Stand-in for the product's telephony server: the administration calls (013's screens). The lines
+// and streams the real server takes from its telephony hardware come from the data file; what the
+// admin saves (line settings, routes, system settings, numbers, plugins …) is kept in memory and
+// given back.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using lanvaria.Objects;
+
+namespace lanvaria.ServerStandIn
+{
+	public partial class ClientHandler
+	{
+		#region lines and routes
+		public ExtLineItemCollection Admin_LinesExt_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return Copy(Server.ExtLines);
+		}
+
+		public IntLineItemCollection Admin_LinesInt_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return Copy(Server.IntLines);
+		}
+
+		public void Admin_LineExt_Set(CExtLine line)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Replace(Server.ExtLines, Server.ExtLines.GetById(line.ID), line);
+		}
+
+		public void Admin_LineInt_Set(CIntLine line)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Replace(Server.IntLines, Server.IntLines.GetById(line.ID), line);
+		}
+
+		public LineStreamCollection Admin_LineStream_GetAll_woLines()
+		{
+			RequireLogin();
+			LineStreamCollection res = Admin_LineStream_GetAll_withLines();
+			foreach (CLineStream s in res) s.IntLines = new IntLineItemCollection();
+			return res;
+		}
+
+		public LineStreamCollection Admin_LineStream_GetAll_withLines()
+		{
+			RequireLogin();
+			LineStreamCollection res = new LineStreamCollection();
+			lock (Server.AdminLock)
+				foreach (CIntLine l in Server.IntLines)
+				{
+					if (l.ParentStream.Name.Length == 0) continue;
+					CLineStream s = res.GetById(l.ParentStream.Id);
+					if (s == null) res.Add(s = new CLineStream() { Id = l.ParentStream.Id, Name = l.ParentStream.Name });
+					s.IntLines.Add(l);
+				}
+			return res;
+		}
+
+		public CCallRouteCollection Admin_CallRoutes_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return Copy(Server.Routes);
+		}
+
+		public void Admin_CallRoutes_Save(CCallRoute route)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Replace(Server.Routes, Server.Routes.Find(r => r.Id == route.Id), route);
+		}
+
+		public void Admin_CallRoutes_Delete(Guid id)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.Routes.RemoveAll(r => r.Id == id);
+		}
+
+		/// <summary>What is saved is kept in memory already: nothing is left to reload.</summary>
+		public bool Admin_ReloadServerFromDB(ESrvReloadDirection direction, ref string report)
+		{
+			RequireLogin();
+			report = "";
+			return true;
+		}
+		#endregion
+
+		#region settings
+		/// <summary>The system settings: a list holding one table of setting name to value.</summary>
+		public IList Admin_SettingsCommonGet()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new ArrayList() { new Hashtable(Server.Settings) };
+		}
+
+		public IList Admin_SettingsCommonGetDefaults()
+		{
+			RequireLogin();
+			return new ArrayList() { new Hashtable(Server.DefaultSettings) };
+		}
+
+		/// <summary>Takes the values of the tables in the list over the kept ones.</summary>
+		public void Admin_SettingsCommonSet(IList settings)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+				foreach (Hashtable ht in settings)
+					foreach (DictionaryEntry e in ht) Server.Settings[e.Key] = e.Value;
+		}
+		#endregion
+
+		/// <summary>A copy of a kept list, so what a client gets is apart from what is kept.</summary>
+		private static T Copy<T>(T list) where T : IList, new()
+		{
+			T res = new T();
+			foreach (object o in list) res.Add(o);
+			return res;
+		}
+
+		/// <summary>Puts item in old's place in the list, or at its end when old is null.</summary>
+		private static void Replace<T>(List<T> list, T old, T item) where T : class
+		{
+			int i = old == null ? -1 : list.IndexOf(old);
+			if (i < 0) list.Add(item); else list[i] = item;
+		}
+	}
+
+	public partial class StandInServer
+	{
+		public readonly object AdminLock = new object();
+		public readonly ExtLineItemCollection ExtLines = new ExtLineItemCollection();
+		public readonly IntLineItemCollection IntLines = new IntLineItemCollection();
+		public readonly CCallRouteCollection Routes = new CCallRouteCollection();
+		public readonly Hashtable Settings = new Hashtable();
+		public readonly Hashtable DefaultSettings = new Hashtable();
+
+		/// <summary>The administration's records of the data file (see its comments).</summary>
+		private void LoadAdmin(string[] f)
+		{
+			switch (f[0])
+			{
+				case "extline":
+					ExtLines.Add(new CExtLine()
+					{
+						ID = IdOf("line:" + f[1]), SystemNumStr = f[1], LineType = (ELineType)Enum.Parse(typeof(ELineType), f[2]),
+						ServerName = f[3], ParentStream = StreamOf(f[4]), Caption = f[5], LineCode = f[6], Enabled = f[7] == "1",
+					});
+					break;
+				case "intline":
+					IntLines.Add(new CIntLine()
+					{
+						ID = IdOf("line:" + f[1]), SystemNumStr = f[1], LineType = (ELineType)Enum.Parse(typeof(ELineType), f[2]),
+						ServerName = f[3], ParentStream = StreamOf(f[4]), Caption = f[5], LineCode = f[6], Enabled = f[7] == "1",
+					});
+					break;
+				case "setting":
+					object v = f[2] == "int" ? (object)int.Parse(f[3]) : f[2] == "bool" ? (object)(f[3] == "1") : f[3];
+					DefaultSettings[f[1]] = v;
+					Settings[f[1]] = v;
+					break;
+			}
+		}
+
+		private static CLineStream StreamOf(string name)
+		{
+			return new CLineStream() { Id = name.Length == 0 ? Guid.Empty : IdOf("stream:" + name), Name = name };
+		}
+	}
+}
