@@ -45,7 +45,8 @@ namespace galriTra
 			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null
 			),
 
-			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null
+			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null,
+				new Place(ERoleRights.ViewCallCenterControlEvents, "cli.modules.cc.cevents.tab.header", "Контрольные события", () => new galriTra.CallCenter.Events.ParentCallcenterEvents())
 			),
 
 			new Place(ERoleRights.ViewPlugins, "cli.modules.plugins.caption", "Плагины", null

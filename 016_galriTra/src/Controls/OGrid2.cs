@@ -1099,7 +1099,7 @@ namespace galriTra.Controls
 			((Control)editor).Leave += Editor_Leave;
 			editor.Focus();
 			editor.SelectAll();
-			if (ShownEditor != null) ShownEditor(this, EventArgs.Empty);
+			if (ShownEditor != null) ShownEditor(this, new ShownEditorEventArgs(editor));
 		}
 
 		private void Editor_KeyDown(object sender, KeyEventArgs e)

@@ -14,7 +14,7 @@ namespace galriTra.Controls
 	/// <summary>
 	/// Control TreeViewComboBox
 	/// </summary>
-	public class lanvariaComboCheckSet : PopupContainerEdit2
+	public partial class lanvariaComboCheckSet : PopupContainerEdit2
 	{
 		public event DoOnNodeCheckedTreeSimple OnNodeChecked;
 		public event DoOnNodeExpandedTreeSimple OnNodeExpanded;
@@ -261,6 +261,7 @@ namespace galriTra.Controls
 				Text = TextRuler.GetLangNumber(tsCount, true, ENumberText.Elements);
 			else
 				Text = Lang.Get("cli.controls.tree.notselected","Не выбрано");
+			OnQueryDisplayText();
 		}
 
 		/// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using lanvaria.UI;
-using lanvaria.SrvLib;
-using lanvaria.Update;
 using lanvaria.Objects;
 using galriTra.CallCenter.Events.Controls;
 using System.Windows.Forms;
@@ -16,7 +14,7 @@ namespace galriTra.CallCenter.Events
         /// CEParamPanel reads this group as well, so the editors on these pages use the same colors
         /// as the tab strip.
         /// </summary>
-        public static readonly galriTra.Controls.EColorGroup ColorGroup = galriTra.Controls.EColorGroup.RED;
+        public static readonly galriTra.Controls.EColorGroup ColorGroup = galriTra.Controls.EColorGroup.Red;
         
         private galriTra.Controls.lanvariaTabPanel Tab;
         private Panel BackPanel;

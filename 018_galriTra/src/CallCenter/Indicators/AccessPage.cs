@@ -84,7 +84,7 @@ namespace galriTra.CallCenter.Indicators
 			// 
 			// policyControl
 			// 
-			this.policyControl.ColorGroup = galriTra.Controls.EColorGroup.Pink;
+			this.policyControl.ColorGroup = galriTra.Controls.EColorGroup.Red;
 			this.policyControl.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.policyControl.Location = new System.Drawing.Point(0, 0);
 			this.policyControl.Name = "policyControl";

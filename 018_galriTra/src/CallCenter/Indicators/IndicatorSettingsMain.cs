@@ -31,7 +31,7 @@ namespace galriTra.CallCenter.Indicators
         private lanvariaLabel lblLevel1;
         private lanvariaLabel lblDescr;
 
-        private EColorGroup m_ColorGroup = EColorGroup.Beige;
+        private EColorGroup m_ColorGroup = EColorGroup.Yellow;
 		private string m_LangPref = "cli.modules.cc.indicators.";
 
 		private System.ComponentModel.Container components = null;
@@ -451,7 +451,7 @@ namespace galriTra.CallCenter.Indicators
 			// buttonBar
 			this.buttonBar.BackColor = System.Drawing.Color.White;
 			this.buttonBar.ButtonHeight = 24;
-			this.buttonBar.ColorGroup = EColorGroup.Beige;
+			this.buttonBar.ColorGroup = EColorGroup.Yellow;
 			this.buttonBar.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.buttonBar.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.buttonBar.Location = new System.Drawing.Point(0, 421);
@@ -568,7 +568,7 @@ namespace galriTra.CallCenter.Indicators
 			// bvl2
 			this.bvl2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-			this.bvl2.BevelType = galriTra.Controls.EBevelType.VerticalLine;
+			this.bvl2.BevelType = galriTra.Controls.EBevelType.LineLeft;
 			this.bvl2.LineColor = System.Drawing.Color.FromArgb(((int)(((byte)(191)))), ((int)(((byte)(186)))), ((int)(((byte)(111)))));
 			this.bvl2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.bvl2.LineMargin = 0;

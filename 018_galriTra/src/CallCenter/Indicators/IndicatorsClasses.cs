@@ -3,7 +3,6 @@ using lanvaria.Objects;
 using galriTra.CallCenter.Projects;
 using System.Windows.Forms;
 using System.Drawing;
-using lanvaria.ObjectDescription;
 
 namespace galriTra.CallCenter.Indicators
 {

@@ -1,6 +1,6 @@
 using lanvaria.Objects;
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
+using static galriTra.Controls.CProperties;
 
 using System;
 using System.Collections;
@@ -19,7 +19,7 @@ namespace galriTra.CallCenter.Indicators
     {
         public event MethodInvoker OnModified;
 
-        private EColorGroup m_ColorGroup = EColorGroup.GrayBlue;
+        private EColorGroup m_ColorGroup = EColorGroup.Gray;
         private string m_LangPref = "cli.modules.cc.indicators.";
 
         private lanvariaComboBox2 listInterval;
@@ -177,7 +177,7 @@ namespace galriTra.CallCenter.Indicators
             // cbxFilter
             // 
             this.cbxFilter.AutoWidth = true;
-            this.cbxFilter.ColorGroup = galriTra.Controls.EColorGroup.GrayBlue;
+            this.cbxFilter.ColorGroup = galriTra.Controls.EColorGroup.Gray;
             this.cbxFilter.EditValue = "";
             this.cbxFilter.Location = new System.Drawing.Point(144, 0);
             this.cbxFilter.Name = "cbxFilter";

@@ -384,7 +384,7 @@ namespace galriTra.CallCenter.Indicators
             // 
             this.bvl2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.bvl2.BevelType = galriTra.Controls.EBevelType.Horizontal;
+            this.bvl2.BevelType = galriTra.Controls.EBevelType.LineTop;
             this.bvl2.LineColor = System.Drawing.Color.FromArgb(((System.Byte)(191)), ((System.Byte)(186)), ((System.Byte)(111)));
             this.bvl2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.bvl2.LineMargin = 0;

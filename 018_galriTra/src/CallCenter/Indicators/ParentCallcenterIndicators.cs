@@ -29,8 +29,8 @@ namespace galriTra.CallCenter.Indicators
 		private IndicatorSettingsMain m_IndicatorSettingsMain;
 		private AccessPage m_Access;
 
-		public static galriTra.Controls.EColorGroup ColorGroup = galriTra.Controls.EColorGroup.DarkYellow;
-		private galriTra.Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.DarkYellow;
+		public static galriTra.Controls.EColorGroup ColorGroup = galriTra.Controls.EColorGroup.Yellow;
+		private galriTra.Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.Yellow;
 
 		private UserControl m_ActiveControl;
 		private string m_LangPref = "cli.modules.cc.indicators.";

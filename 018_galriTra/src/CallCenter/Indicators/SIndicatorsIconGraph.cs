@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Resources;
 using System.Windows.Forms;
 using System.Data;
-using galriTra.Language;
 using galriTra;
 using galriTra.CallCenter.Indicators;
 using lanvaria.Objects;
@@ -23,7 +22,7 @@ namespace galriTra.CallCenter.Indicators
 		private System.ComponentModel.Container components = null;
 		private System.Collections.ArrayList m_Indicators;
 		
-		private EColorGroup m_ColorGroup = EColorGroup.MetroBlue;
+		private EColorGroup m_ColorGroup = EColorGroup.Blue;
 		private string m_LangPref = "cli.modules.cc.indicators.";
 		private IndicatorsTimeGraphItemControl SelectedIndicator;
 		private System.Windows.Forms.Panel pnlGraph;

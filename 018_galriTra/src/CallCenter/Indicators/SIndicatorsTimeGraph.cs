@@ -15,7 +15,7 @@ namespace galriTra.CallCenter.Indicators
         private Container components = null;
         private ArrayList m_Indicators;
 
-        private EColorGroup m_ColorGroup = EColorGroup.Silver;
+        private EColorGroup m_ColorGroup = EColorGroup.Gray;
         private String m_LangPref = "cli.modules.cc.indicators.";
 
         private ArrayList m_OldIndicators = new ArrayList();

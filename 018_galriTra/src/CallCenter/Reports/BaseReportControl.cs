@@ -2,9 +2,6 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using lanvaria.Request;
-using lanvaria.Data;
-using lanvaria.BaseLib;
 using lanvaria.Objects;
 
 namespace galriTra.CallCenter.Reports
@@ -23,7 +20,7 @@ namespace galriTra.CallCenter.Reports
 		/// <summary>
 		/// Static, so every instance shares one colour group.
 		/// </summary>
-		private static galriTra.Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.Client_3;
+		private static galriTra.Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.Gray;
 		public static galriTra.Controls.EColorGroup ColorGroup
 		{
 			get { return m_ColorGroup; }

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using lanvaria.Objects;
 using galriTra;
 using galriTra.Controls;
-using lanvaria.Barev.I;
 #endregion
 
 namespace galriTra.CallCenter.Reports

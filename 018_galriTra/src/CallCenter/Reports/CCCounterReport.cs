@@ -162,7 +162,7 @@ namespace galriTra.CallCenter.Reports
             this.btnShow.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.btnShow.BackColorPressedTop = System.Drawing.Color.Empty;
             this.btnShow.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(191)), ((System.Byte)(186)), ((System.Byte)(111)));
-            this.btnShow.ColorGroup = galriTra.Controls.EColorGroup.IVR;
+            this.btnShow.ColorGroup = galriTra.Controls.EColorGroup.Yellow;
             this.btnShow.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnShow.Font = new System.Drawing.Font("Microsoft Sans Serif", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(204)));
             this.btnShow.Image = null;
@@ -259,7 +259,7 @@ namespace galriTra.CallCenter.Reports
             // 
             this.lanvariaButtonBar1.BackColor = System.Drawing.Color.White;
             this.lanvariaButtonBar1.ButtonHeight = 24;
-            this.lanvariaButtonBar1.ColorGroup = galriTra.Controls.EColorGroup.Recordings;
+            this.lanvariaButtonBar1.ColorGroup = galriTra.Controls.EColorGroup.Green;
             this.lanvariaButtonBar1.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.lanvariaButtonBar1.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.lanvariaButtonBar1.Location = new System.Drawing.Point(0, 421);

@@ -6,14 +6,12 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using lanvaria.Objects;
 using lanvaria.Service;
-using lanvaria.Management;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.Talk;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 using lanvaria.Service.TaskManagerSpace;
 using galriTra.Controls;
-using galriTra.Printing;
 using galriTra.CallCenter;
 using galriTra.Management.ScriptRedactors;
 
@@ -352,7 +350,7 @@ namespace galriTra.CallCenter.Reports
             this.cbxTime.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.cbxTime.AutoUpdateEditValue = false;
-            this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.rectangle;
+            this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
             this.cbxTime.EditValue = "8:00 - 20:00";
             this.cbxTime.HighLightColor = System.Drawing.Color.FromArgb(((int)(((byte)(223)))), ((int)(((byte)(220)))), ((int)(((byte)(183)))));
             this.cbxTime.Location = new System.Drawing.Point(72, 32);
@@ -384,7 +382,7 @@ namespace galriTra.CallCenter.Reports
             this.cbxDate.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.cbxDate.AutoUpdateEditValue = false;
-            this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.rectangle;
+            this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
             this.cbxDate.DateStart = new System.DateTime(2007, 4, 10, 0, 0, 0, 0);
             this.cbxDate.DateStop = new System.DateTime(2007, 4, 10, 23, 59, 59, 964);
             this.cbxDate.EditValue = "10.04.2007 - 10.04.2007";

@@ -205,7 +205,7 @@ namespace galriTra.CallCenter.Reports {
             this.pnlRight.TabIndex = 1;
             this.cbxTime.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.cbxTime.AutoUpdateEditValue = false;
-            this.cbxTime.CalendarType = ECalendarType.Day;
+            this.cbxTime.CalendarType = ECalendarType.ctPeriod;
             this.cbxTime.EditValue = "8:00 - 20:00";
             this.cbxTime.HighLightColor = Color.FromArgb(0xdf, 220, 0xb7);
             this.cbxTime.Location = new Point(0x48, 0x20);
@@ -233,7 +233,7 @@ namespace galriTra.CallCenter.Reports {
             this.cbxDate.AllowEdit = true;
             this.cbxDate.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.cbxDate.AutoUpdateEditValue = false;
-            this.cbxDate.CalendarType = ECalendarType.Day;
+            this.cbxDate.CalendarType = ECalendarType.ctPeriod;
             this.cbxDate.DateStart = new DateTime(0x7d7, 4, 10, 0, 0, 0, 0);
             this.cbxDate.DateStop = new DateTime(0x7d7, 4, 10, 0x17, 0x3b, 0x3b, 0x3cc);
             this.cbxDate.EditValue = "10.04.2007 - 10.04.2007";

@@ -4,16 +4,11 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using lanvaria.OC;
-using lanvaria.Client;
 using lanvaria.Objects;
-using OnlyDBI;
-using lanvaria.Data;
 using lanvaria.Service;
 using lanvaria.Service.TaskManagerSpace;
 using galriTra;
 using galriTra.Controls;
-using galriTra.WorkBench;
 using galriTra.CallCenter.Reports;
 
 namespace galriTra.CallCenter.Reports
@@ -195,7 +190,7 @@ namespace galriTra.CallCenter.Reports
 			this.SuspendLayout();
 			this.lanvariaButtons.BackColor = System.Drawing.Color.White;
 			this.lanvariaButtons.ButtonHeight = 24;
-			this.lanvariaButtons.ColorGroup = galriTra.Controls.EColorGroup.Regular;
+			this.lanvariaButtons.ColorGroup = galriTra.Controls.EColorGroup.Gray;
 			this.lanvariaButtons.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.lanvariaButtons.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.lanvariaButtons.Location = new System.Drawing.Point(0, 421);
@@ -554,7 +549,7 @@ namespace galriTra.CallCenter.Reports
                         string intNum = (string)dr[this.gridColumnNumber.ColumnHandle];
                         string extNum = (string)dr[this.gridColumnOperator.ColumnHandle];
                         DateTime dt = (DateTime)dr[this.gridColumnDateTime.ColumnHandle];
-                        ClientPlayer.CPlayerSetup cpSetup = new ClientPlayer.CPlayerSetup(false, true, false, 0, Guid.Empty, "", false, galriTra.Controls.EColorGroup.Regular);
+                        ClientPlayer.CPlayerSetup cpSetup = new ClientPlayer.CPlayerSetup(false, true, false, 0, Guid.Empty, "", false, galriTra.Controls.EColorGroup.Gray);
                         ClientPlayer.Setup(cpSetup);
                         ClientPlayer.PlayFilesCombined(this, id, dt, recdir, aline, bline, intNum, extNum);
                     }

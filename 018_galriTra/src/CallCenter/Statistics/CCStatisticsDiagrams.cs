@@ -6,7 +6,6 @@ using System.Data;
 using System.Windows.Forms;
 using lanvaria.Objects;
 using lanvaria.UI;
-using lanvaria.UI.Layout;
 using galriTra.Controls;
 using galriTra.CallCenter.Statistics.ViewControls;
 using System.Timers;
@@ -138,7 +137,7 @@ namespace galriTra.CallCenter.Statistics
             this.filter1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.filter1.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(240)))), ((int)(((byte)(235)))), ((int)(((byte)(220)))));
-            this.filter1.ColorGroup = galriTra.Controls.EColorGroup.Gold;
+            this.filter1.ColorGroup = galriTra.Controls.EColorGroup.Yellow;
             this.filter1.Location = new System.Drawing.Point(16, 72);
             this.filter1.Name = "filter1";
             this.filter1.ReportFilter = null;
@@ -241,7 +240,7 @@ namespace galriTra.CallCenter.Statistics
             // 
             this.buttonBar.BackColor = System.Drawing.Color.White;
             this.buttonBar.ButtonHeight = 24;
-            this.buttonBar.ColorGroup = galriTra.Controls.EColorGroup.Gold;
+            this.buttonBar.ColorGroup = galriTra.Controls.EColorGroup.Yellow;
             this.buttonBar.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.buttonBar.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.buttonBar.Location = new System.Drawing.Point(0, 421);

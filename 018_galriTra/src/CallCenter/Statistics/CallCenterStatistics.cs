@@ -36,7 +36,7 @@ namespace galriTra.CallCenter.Statistics
         /// Static, so every instance shares one colour group. It is read when the panel is built
         /// and when the access page is created.
         /// </summary>
-        private static EColorGroup m_ColorGroup = EColorGroup.blue;
+        private static EColorGroup m_ColorGroup = EColorGroup.Blue;
         public static galriTra.Controls.EColorGroup ColorGroup
         {
             get { return CallCenterStatistics.m_ColorGroup; }

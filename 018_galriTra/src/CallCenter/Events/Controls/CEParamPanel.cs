@@ -7,7 +7,7 @@ using lanvaria.Objects;
 using lanvaria.Service.ControlEvents;
 using lanvaria.UI;
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
+using static galriTra.Controls.CProperties;
 
 namespace galriTra.CallCenter.Events.Controls
 {
@@ -268,7 +268,7 @@ namespace galriTra.CallCenter.Events.Controls
             /// Without an argument the comparison defaults to Equals.
             /// </summary>
             public CCompareType()
-                : this(lanvaria.Objects.ECompareType.Equals)
+                : this(lanvaria.Objects.ECompareType.ctEqual)
             { }
 
             /// <summary>
@@ -279,22 +279,22 @@ namespace galriTra.CallCenter.Events.Controls
 
                 switch (compareType)
                 {
-                    case ECompareType.Equals:
+                    case ECompareType.ctEqual:
                         val = "=";
                         break;
-                    case ECompareType.NotEquals:
+                    case ECompareType.ctNotEqual:
                         val = "!=";
                         break;
-                    case ECompareType.LessOrEquals:
+                    case ECompareType.ctLowerEqual:
                         val = "<=";
                         break;
-                    case ECompareType.Less:
+                    case ECompareType.ctLower:
                         val = "<";
                         break;
-                    case ECompareType.Greater:
+                    case ECompareType.ctHigher:
                         val = ">";
                         break;
-                    case ECompareType.GreaterOrEquals:
+                    case ECompareType.ctHigherEqual:
                         val = ">=";
                         break;
                 }

@@ -71,7 +71,7 @@ namespace galriTra.CallCenter.Events.Controls
 			InitializeGridControl();
 			SetLanguage();
 
-            EColorGroup sColorGroup = this.ParentCallcenterEvents.ColorGroup;
+            EColorGroup sColorGroup = ParentCallcenterEvents.ColorGroup;
 
             this.pnlTopFilter.BackColor = ClientColors.c_FilterPanel[(int)sColorGroup];
             this.pnlShowHide.BackColor = ClientColors.c_FilterPanel[(int)sColorGroup];
@@ -297,7 +297,7 @@ namespace galriTra.CallCenter.Events.Controls
 			controlButton1.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton1.ButtonUp")));
 			controlButton1.Width = 18;
 			this.cbxEvent.ButtonRight = controlButton1;
-			this.cbxEvent.ColorGroup = galriTra.Controls.EColorGroup.Esino;
+			this.cbxEvent.ColorGroup = galriTra.Controls.EColorGroup.Blue;
 			this.cbxEvent.DisabledBackColor = System.Drawing.Color.Empty;
 			this.cbxEvent.DisabledBorderColor = System.Drawing.Color.Empty;
 			this.cbxEvent.DisabledForeColor = System.Drawing.Color.Empty;
@@ -332,7 +332,7 @@ namespace galriTra.CallCenter.Events.Controls
 			controlButton2.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton2.ButtonUp")));
 			controlButton2.Width = 18;
 			this.cbxTask.ButtonRight = controlButton2;
-			this.cbxTask.ColorGroup = galriTra.Controls.EColorGroup.Esino;
+			this.cbxTask.ColorGroup = galriTra.Controls.EColorGroup.Blue;
 			this.cbxTask.DisabledBackColor = System.Drawing.Color.Empty;
 			this.cbxTask.DisabledBorderColor = System.Drawing.Color.Empty;
 			this.cbxTask.DisabledForeColor = System.Drawing.Color.Empty;
@@ -367,7 +367,7 @@ namespace galriTra.CallCenter.Events.Controls
 			controlButton3.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton3.ButtonUp")));
 			controlButton3.Width = 18;
 			this.cbxOperator.ButtonRight = controlButton3;
-			this.cbxOperator.ColorGroup = galriTra.Controls.EColorGroup.Esino;
+			this.cbxOperator.ColorGroup = galriTra.Controls.EColorGroup.Blue;
 			this.cbxOperator.DisabledBackColor = System.Drawing.Color.Empty;
 			this.cbxOperator.DisabledBorderColor = System.Drawing.Color.Empty;
 			this.cbxOperator.DisabledForeColor = System.Drawing.Color.Empty;
@@ -448,7 +448,7 @@ namespace galriTra.CallCenter.Events.Controls
 			controlButton4.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton4.ButtonUp")));
 			controlButton4.Width = 16;
 			this.cbxTime.ButtonRight = controlButton4;
-			this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.SelectPeriod;
+			this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
 			this.cbxTime.DisabledBackColor = System.Drawing.Color.Empty;
 			this.cbxTime.DisabledBorderColor = System.Drawing.Color.Empty;
 			this.cbxTime.DisabledForeColor = System.Drawing.Color.Empty;
@@ -482,7 +482,7 @@ namespace galriTra.CallCenter.Events.Controls
 			controlButton5.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton5.ButtonUp")));
 			controlButton5.Width = 16;
 			this.cbxDate.ButtonRight = controlButton5;
-			this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.SelectPeriod;
+			this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
 			this.cbxDate.DateStart = new System.DateTime(2008, 12, 23, 0, 0, 0, 0);
 			this.cbxDate.DateStop = new System.DateTime(2008, 12, 23, 23, 59, 59, 964);
 			this.cbxDate.DisabledBackColor = System.Drawing.Color.Empty;
@@ -528,7 +528,7 @@ namespace galriTra.CallCenter.Events.Controls
 			controlButton6.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton6.ButtonUp")));
 			controlButton6.Width = 18;
 			this.cbxState.ButtonRight = controlButton6;
-			this.cbxState.ColorGroup = galriTra.Controls.EColorGroup.Esino;
+			this.cbxState.ColorGroup = galriTra.Controls.EColorGroup.Blue;
 			this.cbxState.DisabledBackColor = System.Drawing.Color.Empty;
 			this.cbxState.DisabledBorderColor = System.Drawing.Color.Empty;
 			this.cbxState.DisabledForeColor = System.Drawing.Color.Empty;
@@ -593,7 +593,7 @@ namespace galriTra.CallCenter.Events.Controls
 			this.btnShow.BackColorPressedBottom = System.Drawing.Color.Empty;
 			this.btnShow.BackColorPressedTop = System.Drawing.Color.Empty;
 			this.btnShow.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
-			this.btnShow.ColorGroup = galriTra.Controls.EColorGroup.Esino;
+			this.btnShow.ColorGroup = galriTra.Controls.EColorGroup.Blue;
 			this.btnShow.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.btnShow.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.btnShow.Image = null;
@@ -638,7 +638,7 @@ namespace galriTra.CallCenter.Events.Controls
 			this.grdJournal.BackColor = System.Drawing.Color.White;
 			this.grdJournal.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
 			this.grdJournal.BorderWidth = 1;
-			this.grdJournal.ColorGroup = galriTra.Controls.EColorGroup.Esino;
+			this.grdJournal.ColorGroup = galriTra.Controls.EColorGroup.Blue;
 			this.grdJournal.Columns = new galriTra.Controls.OGrid2.CDataColumn[0];
 			this.grdJournal.DataSource = null;
 			this.grdJournal.DisabledBackColor = System.Drawing.Color.FromArgb(((System.Byte)(235)), ((System.Byte)(240)), ((System.Byte)(220)));

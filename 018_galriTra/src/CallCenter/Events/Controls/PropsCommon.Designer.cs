@@ -94,7 +94,7 @@ namespace galriTra.CallCenter.Events.Controls
             // 
             this.bevel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.bevel1.BevelType = galriTra.Controls.EBevelType.Horizontal;
+            this.bevel1.BevelType = galriTra.Controls.EBevelType.LineTop;
             this.bevel1.LineColor = System.Drawing.Color.Black;
             this.bevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.bevel1.LineMargin = 0;
@@ -108,7 +108,7 @@ namespace galriTra.CallCenter.Events.Controls
             // 
             this.bevel2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.bevel2.BevelType = galriTra.Controls.EBevelType.Horizontal;
+            this.bevel2.BevelType = galriTra.Controls.EBevelType.LineTop;
             this.bevel2.LineColor = System.Drawing.Color.Black;
             this.bevel2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.bevel2.LineMargin = 0;

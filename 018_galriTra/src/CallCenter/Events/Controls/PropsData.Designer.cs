@@ -129,7 +129,7 @@ namespace galriTra.CallCenter.Events.Controls
 			// 
 			this.ButtonBar.BackColor = System.Drawing.Color.White;
 			this.ButtonBar.ButtonHeight = 24;
-			this.ButtonBar.ColorGroup = galriTra.Controls.EColorGroup.Group0;
+			this.ButtonBar.ColorGroup = galriTra.Controls.EColorGroup.Green;
 			this.ButtonBar.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.ButtonBar.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.ButtonBar.Location = new System.Drawing.Point(0, 421);
@@ -150,7 +150,7 @@ namespace galriTra.CallCenter.Events.Controls
 			this.btnRunSQL.BackColorPressedBottom = System.Drawing.Color.Empty;
 			this.btnRunSQL.BackColorPressedTop = System.Drawing.Color.Empty;
 			this.btnRunSQL.BorderColor = System.Drawing.Color.FromArgb(191, 186, 111);
-			this.btnRunSQL.ColorGroup = galriTra.Controls.EColorGroup.Group0;
+			this.btnRunSQL.ColorGroup = galriTra.Controls.EColorGroup.Green;
 			this.btnRunSQL.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.btnRunSQL.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.btnRunSQL.Image = null;
@@ -168,7 +168,7 @@ namespace galriTra.CallCenter.Events.Controls
 			// 
 			this.lanvariaBevel2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-			this.lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.Raised;
+			this.lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.LineTop;
 			this.lanvariaBevel2.LineColor = System.Drawing.Color.Black;
 			this.lanvariaBevel2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.lanvariaBevel2.LineMargin = 0;
@@ -236,7 +236,7 @@ namespace galriTra.CallCenter.Events.Controls
 			this.grdMapping.BackColor = System.Drawing.Color.White;
 			this.grdMapping.BorderColor = System.Drawing.Color.FromArgb(152, 192, 109);
 			this.grdMapping.BorderWidth = 1;
-			this.grdMapping.ColorGroup = galriTra.Controls.EColorGroup.Group0;
+			this.grdMapping.ColorGroup = galriTra.Controls.EColorGroup.Green;
             this.grdMapping.Columns = new galriTra.Controls.OGrid2.CDataColumn[0];
 			this.grdMapping.DataSource = null;
 			this.grdMapping.DisabledBackColor = System.Drawing.Color.FromArgb(235, 240, 220);

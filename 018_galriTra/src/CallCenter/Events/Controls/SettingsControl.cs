@@ -3,7 +3,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using galriTra.CallCenter.Indicators;
 using galriTra.Controls;
 using lanvaria.Service.ControlEvents;
 
@@ -107,18 +106,18 @@ namespace galriTra.CallCenter.Events.Controls
             chkSelected = new ORepositoryItemCheckEdit();
             colChecked = new OGrid2.CDataColumn("", "Active");
             colChecked.ColumnEdit = chkSelected;
-            colChecked.Width = 1.73f;
+            colChecked.Width = (int)(1.73f * 12);
 
             colName = new OGrid2.CDataColumn("", "Name");
-            colName.Width = 21.19f;
+            colName.Width = (int)(21.19f * 12);
             colConsistence = new OGrid2.CDataColumn("", "#Состав");
-            colConsistence.Width = 9.025f;
+            colConsistence.Width = (int)(9.025f * 12);
 
             colInterval = new OGrid2.CDataColumn("", "#Интервал");
-            colInterval.Width = 9.025f;
+            colInterval.Width = (int)(9.025f * 12);
 
             colLevel = new OGrid2.CDataColumn("", "#Граница");
-            colLevel.Width = 9.025f;
+            colLevel.Width = (int)(9.025f * 12);
 
             grdList.CellValueChanged += new OGrid2.CellValueChangedEventHandler(grdList_CellValueChanged);
             grdList.DoubleClick += new EventHandler(grdList_DoubleClick);

@@ -1,0 +1,93 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using lanvaria.Objects;
+using lanvaria.Service.ControlEvents;
+using lanvaria.Service.TaskManagerSpace;
+
+namespace lanvaria.Service
+{
+	/// <summary>The server calls of the call centre's control events, indicators, statistics and reports (018).</summary>
+	public partial interface ICPInternal
+	{
+		#region operators, projects, tasks (as the filters list them)
+		void CC_GetOperatorsAndGroups(out CallCenterGroupItemCollection groups, out CallCenterOperatorItemCollection operators);
+		List<TaskProject> CallCenter_Project_GetAll();
+		TaskItemCollection CallTask_GetAll();
+		GuidStringItemCollection CallTask_GetViewedGS(bool withprojects);
+		#endregion
+
+		#region control events
+		ArrayList CallCenter_Events_GetAll();
+		void CallCenter_Events_Save(CCEBase cevent);
+		void CallCenter_Events_Delete(Guid id);
+		void CallCenter_Events_ChangeActive(Guid id, bool active);
+		DataTable CallCenter_Events_GetJournal(CCEJournalFilter filter);
+		void CallCenter_EventSQL_Check(string sql, out DataTable result, out Exception error);
+		#endregion
+	}
+
+	public partial class SCProvider_B
+	{
+		#region operators, projects, tasks (as the filters list them)
+		public void CC_GetOperatorsAndGroups(out CallCenterGroupItemCollection groups, out CallCenterOperatorItemCollection operators)
+		{
+			object[] args = new object[] { null, null };
+			Exec("CC_GetOperatorsAndGroups", args);
+			groups = (CallCenterGroupItemCollection)args[0];
+			operators = (CallCenterOperatorItemCollection)args[1];
+		}
+
+		public List<TaskProject> CallCenter_Project_GetAll()
+		{
+			return (List<TaskProject>)Exec("CallCenter_Project_GetAll", new object[] { });
+		}
+
+		public TaskItemCollection CallTask_GetAll()
+		{
+			return (TaskItemCollection)Exec("CallTask_GetAll", new object[] { });
+		}
+
+		public GuidStringItemCollection CallTask_GetViewedGS(bool withprojects)
+		{
+			return (GuidStringItemCollection)Exec("CallTask_GetViewedGS", new object[] { withprojects });
+		}
+		#endregion
+
+		#region control events
+		public ArrayList CallCenter_Events_GetAll()
+		{
+			return (ArrayList)Exec("CallCenter_Events_GetAll", new object[] { });
+		}
+
+		public void CallCenter_Events_Save(CCEBase cevent)
+		{
+			Exec("CallCenter_Events_Save", new object[] { cevent });
+		}
+
+		public void CallCenter_Events_Delete(Guid id)
+		{
+			Exec("CallCenter_Events_Delete", new object[] { id });
+		}
+
+		public void CallCenter_Events_ChangeActive(Guid id, bool active)
+		{
+			Exec("CallCenter_Events_ChangeActive", new object[] { id, active });
+		}
+
+		public DataTable CallCenter_Events_GetJournal(CCEJournalFilter filter)
+		{
+			return (DataTable)Exec("CallCenter_Events_GetJournal", new object[] { filter });
+		}
+
+		public void CallCenter_EventSQL_Check(string sql, out DataTable result, out Exception error)
+		{
+			object[] args = new object[] { sql, null, null };
+			Exec("CallCenter_EventSQL_Check", args);
+			result = (DataTable)args[1];
+			error = (Exception)args[2];
+		}
+		#endregion
+	}
+}

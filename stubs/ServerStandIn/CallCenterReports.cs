@@ -1,0 +1,353 @@
+// Stand-in for the product's telephony server: the call centre's control events, indicators,
+// statistics and reports. What clients save (events, indicators, reports, counters) is kept in
+// memory and given back. The call records the real server collects from telephony come from the
+// data file (cccall lines, with the projects and tasks they name), and every figure, journal and
+// row given back is computed from them by the request's dates, operators and tasks. The SQL a client
+// defines (SQL events, indicators and reports) runs on an in-memory SQLite table "calls" holding
+// those records (Mono's own Mono.Data.Sqlite, loaded by name).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Reflection;
+using lanvaria.Objects;
+using lanvaria.Service.ControlEvents;
+using lanvaria.Service.TaskManagerSpace;
+
+namespace lanvaria.ServerStandIn
+{
+	public partial class StandInServer
+	{
+		/// <summary>A call the telephony handled: when, operator, task, number, waiting and talking seconds, answered or missed.</summary>
+		public class CallRecord
+		{
+			public Guid Id;
+			public DateTime Start;
+			public Guid OperatorId;
+			public string OperatorName;
+			public Guid TaskId;
+			public string TaskName;
+			public string Number;
+			public bool Incoming;
+			public int WaitSec;
+			public int TalkSec;
+			public bool Answered;
+			public string RecordFile;
+		}
+
+		private readonly List<TaskProject> m_CCProjects = new List<TaskProject>();
+		private readonly TaskItemCollection m_CCTasks = new TaskItemCollection();
+		private readonly List<CallRecord> m_Calls = new List<CallRecord>();
+		private readonly List<CCEBase> m_ControlEvents = new List<CCEBase>();
+
+		/// <summary>ccproject|name; cctask|name|project; cccall|yyyy-MM-dd HH:mm:ss|operator login|task|number|in or out|wait s|talk s|answered or missed|record file</summary>
+		private void LoadCallCenter(string[] f)
+		{
+			switch (f[0])
+			{
+				case "ccproject":
+					m_CCProjects.Add(new TaskProject() { Id = IdOf("project:" + f[1]), Name = f[1] });
+					break;
+				case "cctask":
+					m_CCTasks.Add(new Task() { Id = IdOf("task:" + f[1]), Name = f[1], IdProject = f[2].Length == 0 ? Guid.Empty : IdOf("project:" + f[2]) });
+					break;
+				case "cccall":
+					UserRecord op = FindUser(f[2]);
+					m_Calls.Add(new CallRecord()
+					{
+						Id = IdOf("call:" + m_Calls.Count),
+						Start = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+						OperatorId = op == null ? Guid.Empty : op.User.ID,
+						OperatorName = op == null ? "" : op.User.NonEmptyName,
+						TaskId = f[3].Length == 0 ? Guid.Empty : IdOf("task:" + f[3]),
+						TaskName = f[3],
+						Number = f[4],
+						Incoming = f[5] == "in",
+						WaitSec = int.Parse(f[6], CultureInfo.InvariantCulture),
+						TalkSec = int.Parse(f[7], CultureInfo.InvariantCulture),
+						Answered = f[8] == "answered",
+						RecordFile = f.Length > 9 ? f[9] : "",
+					});
+					break;
+			}
+		}
+
+		#region operators, projects, tasks
+		public CallCenterOperatorItemCollection CCOperators()
+		{
+			CallCenterOperatorItemCollection res = new CallCenterOperatorItemCollection();
+			foreach (UserRecord r in m_Users.Values)
+				res.Add(new CCallCenterOperator() { Id = r.User.ID, Name = r.User.NonEmptyName });
+			return res;
+		}
+
+		public CallCenterGroupItemCollection CCGroups()
+		{
+			CallCenterGroupItemCollection res = new CallCenterGroupItemCollection();
+			foreach (CUserGroup g in m_Groups)
+				res.Add(new CCallCenterGroup() { Id = g.ID, Name = g.Name });
+			return res;
+		}
+
+		public List<TaskProject> CCProjects() { lock (m_Lock) return new List<TaskProject>(m_CCProjects); }
+
+		public TaskItemCollection CCTasks()
+		{
+			TaskItemCollection res = new TaskItemCollection();
+			lock (m_Lock) res.AddRange(m_CCTasks);
+			return res;
+		}
+		#endregion
+
+		#region call records
+		/// <summary>The calls in the dates (whole days, the stop date included) and, when given, of the operators and tasks.</summary>
+		public List<CallRecord> Calls(DateTime datestart, DateTime datestop, ICollection<Guid> operators, ICollection<Guid> tasks)
+		{
+			lock (m_Lock)
+				return m_Calls.FindAll(c => c.Start >= datestart.Date && c.Start < datestop.Date.AddDays(1)
+					&& (operators == null || operators.Count == 0 || operators.Contains(c.OperatorId))
+					&& (tasks == null || tasks.Count == 0 || tasks.Contains(c.TaskId)));
+		}
+
+		/// <summary>
+		/// Runs a client's SQL on the table "calls" (CallDate, OperatorId, OperatorName, TaskId, TaskName,
+		/// Number, Incoming, WaitSec, TalkSec, Answered, RecordFile) of the call records, with the given
+		/// parameters (@name); the table a query gives.
+		/// </summary>
+		public DataTable RunCallsSql(string sql, IDictionary<string, object> parameters)
+		{
+			Type conntype = Type.GetType("Mono.Data.Sqlite.SqliteConnection, Mono.Data.Sqlite, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true);
+			using (IDbConnection conn = (IDbConnection)Activator.CreateInstance(conntype, "Data Source=:memory:"))
+			{
+				conn.Open();
+				Execute(conn, "CREATE TABLE calls (CallDate TEXT, OperatorId TEXT, OperatorName TEXT, TaskId TEXT, TaskName TEXT, Number TEXT, Incoming INTEGER, WaitSec INTEGER, TalkSec INTEGER, Answered INTEGER, RecordFile TEXT)", null);
+				List<CallRecord> calls;
+				lock (m_Lock) calls = new List<CallRecord>(m_Calls);
+				using (IDbTransaction t = conn.BeginTransaction())
+				{
+					foreach (CallRecord c in calls)
+						Execute(conn, "INSERT INTO calls VALUES (@d, @oid, @on, @tid, @tn, @n, @i, @w, @tk, @a, @r)", new Dictionary<string, object>()
+						{
+							{ "d", c.Start.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) }, { "oid", c.OperatorId.ToString() },
+							{ "on", c.OperatorName }, { "tid", c.TaskId.ToString() }, { "tn", c.TaskName }, { "n", c.Number },
+							{ "i", c.Incoming ? 1 : 0 }, { "w", c.WaitSec }, { "tk", c.TalkSec }, { "a", c.Answered ? 1 : 0 }, { "r", c.RecordFile },
+						});
+					t.Commit();
+				}
+				using (IDbCommand cmd = Command(conn, sql, parameters))
+				using (IDataReader reader = cmd.ExecuteReader())
+				{
+					DataTable res = new DataTable("result");
+					for (int i = 0; i < reader.FieldCount; i++)
+						res.Columns.Add(reader.GetName(i), typeof(object));
+					while (reader.Read())
+					{
+						object[] values = new object[reader.FieldCount];
+						reader.GetValues(values);
+						res.Rows.Add(values);
+					}
+					return res;
+				}
+			}
+		}
+
+		private static IDbCommand Command(IDbConnection conn, string sql, IDictionary<string, object> parameters)
+		{
+			IDbCommand cmd = conn.CreateCommand();
+			cmd.CommandText = sql;
+			if (parameters != null)
+				foreach (KeyValuePair<string, object> p in parameters)
+				{
+					IDbDataParameter dp = cmd.CreateParameter();
+					dp.ParameterName = "@" + p.Key;
+					dp.Value = p.Value ?? DBNull.Value;
+					cmd.Parameters.Add(dp);
+				}
+			return cmd;
+		}
+
+		private static void Execute(IDbConnection conn, string sql, IDictionary<string, object> parameters)
+		{
+			using (IDbCommand cmd = Command(conn, sql, parameters)) cmd.ExecuteNonQuery();
+		}
+		#endregion
+
+		#region control events
+		public ArrayList ControlEvents() { lock (m_Lock) return new ArrayList(m_ControlEvents); }
+
+		public void SaveControlEvent(CCEBase e)
+		{
+			lock (m_Lock)
+			{
+				int i = m_ControlEvents.FindIndex(x => x.Id == e.Id);
+				if (i < 0) m_ControlEvents.Add(e); else m_ControlEvents[i] = e;
+			}
+		}
+
+		public void DeleteControlEvent(Guid id) { lock (m_Lock) m_ControlEvents.RemoveAll(x => x.Id == id); }
+
+		public void SetControlEventActive(Guid id, bool active)
+		{
+			lock (m_Lock)
+			{
+				CCEBase e = m_ControlEvents.Find(x => x.Id == id);
+				if (e != null) e.Active = active;
+			}
+		}
+
+		/// <summary>
+		/// The journal of the events fired on the call records of the filter: a predefined event fires on
+		/// each call of its operators and tasks that breaks its rule (a missed call, a talk over the time
+		/// limit, a wait compared with the value); an SQL event fires on each row its query gives.
+		/// </summary>
+		public DataTable ControlEventJournal(CCEJournalFilter f)
+		{
+			DataTable res = new DataTable("journal");
+			res.Columns.Add("EventDateTime", typeof(DateTime));
+			res.Columns.Add("EventName", typeof(string));
+			res.Columns.Add("ValStr", typeof(string));
+			res.Columns.Add("TaskName", typeof(string));
+			res.Columns.Add("OperatorName", typeof(string));
+			List<Guid> ops = f.Operators.ConvertAll(x => x.Id), tasks = f.Tasks.ConvertAll(x => x.Id);
+			List<CallRecord> calls = Calls(f.DateStart, f.DateStop, ops, tasks).FindAll(c => InTime(c.Start, f.TimeStart, f.TimeStop));
+			foreach (CCEBase e in ControlEvents())
+			{
+				if (!e.Active || (f.Events.Count > 0 && !f.Events.Exists(x => x.Id == e.Id))) continue;
+				if (e is CCESQL)
+				{
+					CCESQL q = (CCESQL)e;
+					foreach (DataRow row in RunCallsSql(q.SQLText, null).Rows)
+						res.Rows.Add(DateTime.Now, e.Name, Column(row, q.ValueColumnIndex), Column(row, q.TaskColumnIndex), Column(row, q.OperatorColumnIndex));
+					continue;
+				}
+				foreach (CallRecord c in calls)
+				{
+					string value = Fires(e, c);
+					if (value != null) res.Rows.Add(c.Start, e.Name, value, c.TaskName, c.OperatorName);
+				}
+			}
+			return res;
+		}
+
+		private static bool InTime(DateTime t, DateTime start, DateTime stop)
+		{
+			if (start.TimeOfDay == stop.TimeOfDay) return true;
+			return t.TimeOfDay >= start.TimeOfDay && t.TimeOfDay <= stop.TimeOfDay;
+		}
+
+		private static string Column(DataRow row, int index)
+		{
+			return index < 0 || index >= row.Table.Columns.Count ? "" : Convert.ToString(row[index], CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>The value shown when the predefined event fires on the call, null when it does not.</summary>
+		private static string Fires(CCEBase e, CallRecord c)
+		{
+			CCEOperatorAction oa = e as CCEOperatorAction;
+			if (oa != null && ((oa.Operators.Count > 0 && !oa.Operators.Contains(c.OperatorId)) || (oa.Tasks.Count > 0 && !oa.Tasks.Contains(c.TaskId))))
+				return null;
+			CCETaskValue tv = e as CCETaskValue;
+			if (tv != null && tv.Tasks.Count > 0 && !tv.Tasks.Contains(c.TaskId)) return null;
+			switch ((ECEPredefined)e.Type2)
+			{
+				case ECEPredefined.CCEPredefined_CallMissed:
+					return c.Answered ? null : c.Number;
+				case ECEPredefined.CCEPredefined_MaxTMLTimeExceed:
+					return c.TalkSec > ((CCEOperatorTimeExceed)e).TimeLimit ? c.TalkSec.ToString(CultureInfo.InvariantCulture) : null;
+				case ECEPredefined.CCEPredefined_TaskQueueTimeSecMore:
+					return Compare(c.WaitSec, tv.Compare, tv.Value) ? c.WaitSec.ToString(CultureInfo.InvariantCulture) : null;
+				default:
+					// The other rules watch states and counts the call records do not hold.
+					return null;
+			}
+		}
+
+		private static bool Compare(double a, ECompareType t, double b)
+		{
+			switch (t)
+			{
+				case ECompareType.ctLower: return a < b;
+				case ECompareType.ctLowerEqual: return a <= b;
+				case ECompareType.ctEqual: return a == b;
+				case ECompareType.ctHigherEqual: return a >= b;
+				case ECompareType.ctHigher: return a > b;
+				default: return a != b;
+			}
+		}
+		#endregion
+	}
+
+	public partial class ClientHandler
+	{
+		#region operators, projects, tasks
+		public void CC_GetOperatorsAndGroups(out CallCenterGroupItemCollection groups, out CallCenterOperatorItemCollection operators)
+		{
+			RequireLogin();
+			groups = Server.CCGroups();
+			operators = Server.CCOperators();
+		}
+
+		public List<TaskProject> CallCenter_Project_GetAll()
+		{
+			RequireLogin();
+			return Server.CCProjects();
+		}
+
+		public TaskItemCollection CallTask_GetAll()
+		{
+			RequireLogin();
+			return Server.CCTasks();
+		}
+
+		public GuidStringItemCollection CallTask_GetViewedGS(bool withprojects)
+		{
+			RequireLogin();
+			GuidStringItemCollection res = new GuidStringItemCollection();
+			foreach (Task t in Server.CCTasks()) res.Add(new CGuidString(t.Id, t.Name));
+			return res;
+		}
+		#endregion
+
+		#region control events
+		public ArrayList CallCenter_Events_GetAll()
+		{
+			RequireLogin();
+			return Server.ControlEvents();
+		}
+
+		public void CallCenter_Events_Save(CCEBase cevent)
+		{
+			RequireLogin();
+			Server.SaveControlEvent(cevent);
+		}
+
+		public void CallCenter_Events_Delete(Guid id)
+		{
+			RequireLogin();
+			Server.DeleteControlEvent(id);
+		}
+
+		public void CallCenter_Events_ChangeActive(Guid id, bool active)
+		{
+			RequireLogin();
+			Server.SetControlEventActive(id, active);
+		}
+
+		public DataTable CallCenter_Events_GetJournal(CCEJournalFilter filter)
+		{
+			RequireLogin();
+			return Server.ControlEventJournal(filter);
+		}
+
+		public void CallCenter_EventSQL_Check(string sql, out DataTable result, out Exception error)
+		{
+			RequireLogin();
+			result = null;
+			error = null;
+			try { result = Server.RunCallsSql(sql, null); }
+			catch (Exception ex) { error = new Exception(ex.Message); }
+		}
+		#endregion
+	}
+}
