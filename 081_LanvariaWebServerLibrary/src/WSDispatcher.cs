@@ -5,9 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography.X509Certificates;
-using WSEngine = Lanvaria.WebServerLibrary.Tcp.WSEngine;
-using Lanvaria.WebServerLibrary.Tcp;
-using Lanvaria.WebServerLibrary.Tcp.WebSocket;
+using WSEngine = lanvaria.Tcp.WSEngine;
+using lanvaria.Tcp;
+using lanvaria.Tcp.WebSocket;
 
 namespace Lanvaria.WebServerLibrary
 {

@@ -1,4 +1,4 @@
-using Lanvaria.WebServerLibrary.Tcp.WSEngine;
+using lanvaria.Tcp.WSEngine;
 
 namespace Lanvaria.WebServerLibrary
 {

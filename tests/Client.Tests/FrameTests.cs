@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using galriTra;
 using galriTra.Controls;
+using galriTra.Activation.Components;
 using Xunit;
 
 namespace Client.Tests

@@ -39,7 +39,7 @@ namespace Client.Tests
 			Timer t = new Timer { Interval = 50 };
 			t.Tick += delegate
 			{
-				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is galriTra.Controls.lanvariaMB.MsgBox);
+				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is galriTra.Activation.Components.MsgBox);
 				if (box == null) return;
 				t.Stop();
 				((Button)box.Controls.Find("btn" + answer, false)[0]).PerformClick();

@@ -8,7 +8,6 @@ using Lanvaria.Common.Logging;
 using Lanvaria.Common.ResourceManagement;
 using Lanvaria.Common.Serialization.JSON;
 using Lanvaria.Common.Threading;
-using Lanvaria.Common.Timers;
 using Lanvaria.Common.Utils;
 using Xunit;
 
@@ -92,25 +91,6 @@ namespace LanvariaLibs.Tests
             Assert.Equal(Enumerable.Range(0, 20).Select(n => n * n), results);
         }
 
-        [Fact]
-        public void GlobalTimer_RepeatsUntilStopped()
-        {
-            object owner = new object();
-            int ticks = 0;
-            GlobalTimer.StartTimer(owner, 50, new MethodInvokerSimple(() => Interlocked.Increment(ref ticks)), false);
-
-            DateTime until = DateTime.Now.AddSeconds(5);
-            while (Volatile.Read(ref ticks) < 3 && DateTime.Now < until) Thread.Sleep(10);
-            Assert.True(Volatile.Read(ref ticks) >= 3);
-
-            Assert.True(GlobalTimer.StopTimer(owner));
-            Thread.Sleep(100);
-            int after = Volatile.Read(ref ticks);
-            Thread.Sleep(300);
-            Assert.Equal(after, Volatile.Read(ref ticks));
-            Assert.False(GlobalTimer.StopTimer(owner));
-        }
-    
         [Fact]
         public void Json_ParsesNestedText_KeepsRepeatedNames_AndWritesItBack()
         {

@@ -11,6 +11,8 @@ using Lanvaria.WebServerLibrary.Tcp;
 using Lanvaria.WebServerLibrary.Tcp.Binary;
 using Lanvaria.WebServerLibrary.Tcp.WebSocket;
 using Lanvaria.WebServerLibrary.Tcp.WSEngine;
+using CHttpConnectionInfo = lanvaria.Tcp.CHttpConnectionInfo;
+using TcpConnection = lanvaria.Tcp.TcpConnection;
 using Xunit;
 
 namespace LanvariaLibs.Tests
@@ -170,7 +172,7 @@ namespace LanvariaLibs.Tests
                 Assert.NotNull(conn);
                 Assert.True(client.Send(new Hashtable { { "text", "привет" } }, conn));
                 Assert.True(got.WaitOne(5000));
-                Assert.Equal(new ArrayList { "echo", "привет" }, (ArrayList)Lanvaria.WebServerLibrary.Objects.ParserJSON.Parse(reply));
+                Assert.Equal(new ArrayList { "echo", "привет" }, (ArrayList)lanvaria.Objects.ParserJSON.Parse(reply));
                 client.StopConnection(conn);
             }
             finally

@@ -151,6 +151,19 @@ namespace SrvLib.Tests
 			Assert.True(fired.WaitOne(10000));
 			Thread.Sleep(300);
 			Assert.False(stoppedfired);
+
+			// Without autostop a timer repeats until it is stopped.
+			object owner = new object();
+			int ticks = 0;
+			GlobalTimer.StartTimer(owner, 50, new Lanvaria.Common.Utils.MethodInvokerSimple(() => Interlocked.Increment(ref ticks)), false);
+			DateTime until = DateTime.Now.AddSeconds(5);
+			while (Volatile.Read(ref ticks) < 3 && DateTime.Now < until) Thread.Sleep(10);
+			Assert.True(Volatile.Read(ref ticks) >= 3);
+			Assert.True(GlobalTimer.StopTimer(owner));
+			Thread.Sleep(100);
+			int after = Volatile.Read(ref ticks);
+			Thread.Sleep(300);
+			Assert.Equal(after, Volatile.Read(ref ticks));
 		}
 	}
 }

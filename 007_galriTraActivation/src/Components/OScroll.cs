@@ -9,6 +9,9 @@ namespace galriTra.Activation.Components
 {
 	/// <summary>
 	/// Summary description for OScroll.
+	/// Also what lanvaria.UI's multi-line editor sets: a horizontal form (the vertical one drawn
+	/// and hit-tested transposed), the arrow step SmallChange, the repeat rate FramesPerSecond,
+	/// and the clamped value of a step.
 	/// </summary>
 	public class OScroll : Control
 	{ // нарисуем вертикальный скроллинг
@@ -145,6 +148,51 @@ namespace galriTra.Activation.Components
 			base.Dispose(disposing);
 		}
 		#region scrolling
+		private bool m_Horizontal = false;
+		public bool Horizontal
+		{
+			get { return m_Horizontal; }
+			set { m_Horizontal = value; Invalidate(); }
+		}
+		private int m_SmallChange = 0;
+		/// <summary>
+		/// Step of the arrow buttons; 0 keeps one pixel of the track per step.
+		/// </summary>
+		public int SmallChange
+		{
+			get { return m_SmallChange; }
+			set { m_SmallChange = value; }
+		}
+		private int m_FramesPerSecond = 200;
+		/// <summary>
+		/// Repeat rate of the arrow buttons while held.
+		/// </summary>
+		public int FramesPerSecond
+		{
+			get { return m_FramesPerSecond; }
+			set { m_FramesPerSecond = Math.Max(1, value); }
+		}
+		// Length and mouse position along the bar, so both forms share the vertical geometry.
+		int BarLength { get { return m_Horizontal ? Width : Height; } }
+		int BarThick { get { return m_Horizontal ? Height : Width; } }
+		Point Along(MouseEventArgs e) { return m_Horizontal ? new Point(e.Y, e.X) : new Point(e.X, e.Y); }
+		/// <summary>
+		/// PageTop after a step, clamped to ScreenHeight - PageHeight..0, without applying it.
+		/// </summary>
+		public int GetNewValue(int step)
+		{
+			return Math.Max(Math.Min(0, m_PageHeightSmall - m_PageHeightFull), Math.Min(0, m_PageTop + step));
+		}
+		/// <summary>
+		/// As GetNewValue, kept on a whole number of SmallChange steps (whole lines).
+		/// </summary>
+		public int GetNewCorrectValue(int step)
+		{
+			int value = GetNewValue(step);
+			if (m_SmallChange > 1 && value != m_PageHeightSmall - m_PageHeightFull)
+				value = (value / m_SmallChange) * m_SmallChange;
+			return value;
+		}
 		public int PageTop
 		{
 			get { return m_PageTop; }
@@ -180,6 +228,8 @@ namespace galriTra.Activation.Components
 		{
 			if (e.Button == MouseButtons.Left)
 			{
+				Point p = Along(e);
+				int Height = BarLength, Width = BarThick;
 				// The thumb geometry here must match PaintMethod, or hit-testing and drawing drift
 				// apart.
 				int visibleHeight = Height - 20;
@@ -188,29 +238,29 @@ namespace galriTra.Activation.Components
 
 				Rectangle visibleArea = new Rectangle(0, 10 + visibleTop, Width, visibleLength);
 
-				if (visibleArea.Contains(e.X, e.Y)) // в регионе перетаскивания области видимости
+				if (visibleArea.Contains(p.X, p.Y)) // в регионе перетаскивания области видимости
 				{
 					// downTop stores the grab offset inside the thumb so the thumb does not jump
 					// to the pointer. A value of -1 means no drag is in progress.
-					downTop = e.Y - (10 + visibleTop);
+					downTop = p.Y - (10 + visibleTop);
 				}
-				else if (e.Y < 10) // верхняя кнопка скролла
+				else if (p.Y < 10) // верхняя кнопка скролла
 				{
 					// 1 простой скроллинг
-					int step = Math.Max(1, m_PageHeightFull / (Height - 20));
-					StartTimer(step, 5);
+					int step = m_SmallChange > 0 ? m_SmallChange : Math.Max(1, m_PageHeightFull / (Height - 20));
+					StartTimer(step, 1000 / m_FramesPerSecond);
 				}
-				else if (e.Y >= Height - 10) // нижняя кнопка скролла
+				else if (p.Y >= Height - 10) // нижняя кнопка скролла
 				{ // 1 простой скроллинг
-					int step = -Math.Max(1, m_PageHeightFull / (Height - 20));
-					StartTimer(step, 5);
+					int step = -(m_SmallChange > 0 ? m_SmallChange : Math.Max(1, m_PageHeightFull / (Height - 20)));
+					StartTimer(step, 1000 / m_FramesPerSecond);
 				}
-				else if (e.Y < visibleArea.Top)
+				else if (p.Y < visibleArea.Top)
 				{ // по странице вверх
 					int step = m_PageHeightSmall;
 					StartTimer(step, 100);
 				}
-				else if (e.Y >= visibleArea.Bottom)
+				else if (p.Y >= visibleArea.Bottom)
 				{ // по странице вниз
 					int step = -m_PageHeightSmall;
 					StartTimer(step, 100);
@@ -220,10 +270,12 @@ namespace galriTra.Activation.Components
 		}
         protected override void OnMouseMove(MouseEventArgs e)
 		{
+			Point p = Along(e);
+			int Height = BarLength, Width = BarThick;
 			if ((Control.MouseButtons & MouseButtons.Left) != 0 && downTop != -1)
 			{
 				int visibleHeight = Height - 20;
-				int location = e.Y - downTop - 10;
+				int location = p.Y - downTop - 10;
 				// PageTop is never positive and never below ScreenHeight - PageHeight. At 100 and
 				// 10 its range is -90..0. Dragging 50 px on a 100 px track gives -50.
 				m_PageTop = Math.Max(m_PageHeightSmall - m_PageHeightFull, Math.Min(0, -(int)Math.Round((float)(location * (m_PageHeightFull)) / (float)visibleHeight)));
@@ -236,8 +288,8 @@ namespace galriTra.Activation.Components
 				Rectangle topArea = new Rectangle(0, 0, Width, 10);
 				Rectangle botArea = new Rectangle(0, Height - 10, Width, 10);
 
-				bool newTop = topArea.Contains(e.X, e.Y);
-				bool newBot = botArea.Contains(e.X, e.Y);
+				bool newTop = topArea.Contains(p.X, p.Y);
+				bool newBot = botArea.Contains(p.X, p.Y);
 				if (overTop != newTop || overBot != newBot)
 				{
 					overTop = newTop;
@@ -351,6 +403,13 @@ namespace galriTra.Activation.Components
 			{
 				g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
 				g.FillRectangle(Brushes.White, client);
+				int Height = BarLength;
+				if (m_Horizontal)
+				{
+					// Drawn as the vertical bar with x and y swapped.
+					g.Transform = new Matrix(0, 1, 1, 0, client.Left - client.Top, client.Top - client.Left);
+					client = new Rectangle(client.Left, client.Top, client.Height, client.Width);
+				}
 				// начнем рисование
 				int visibleHeight = Height - 20;
 				int visibleLength = (int)Math.Round((float)(m_PageHeightSmall * visibleHeight) / (float)m_PageHeightFull);

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 namespace galriTra.Controls
 {
-	public class LanvariaScrollV : lanvaria.UI.OScroll
+	public class LanvariaScrollV : galriTra.Activation.Components.OScroll
 	{
 		public LanvariaScrollV()
 		{

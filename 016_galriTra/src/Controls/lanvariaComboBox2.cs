@@ -7,6 +7,7 @@ using System.Threading;
 using System.Collections;
 using System.Drawing.Text;
 using lanvaria.UI;
+using OScroll = galriTra.Activation.Components.OScroll;
 
 namespace galriTra.Controls
 {

@@ -205,7 +205,7 @@ namespace lanvaria.Service
 		{
 			StartTimer(sender, interval, handler, null, true, true);
 		}
-		public static void StartTimer(object sender, double interval, System.Delegate handler, object[] eventparams)
+		public static void StartTimer(object sender, double interval, System.Delegate handler, params object[] eventparams)
 		{
 			StartTimer(sender, interval, handler, eventparams, true, true);
 		}

@@ -7,6 +7,8 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+// The socket members used here are the basic ones, so 081's sockets are served as well.
+using SocketLike = Lanvaria.WebServerLibrary.Tcp.ISocketLike;
 
 namespace lanvaria.Tcp
 {
@@ -51,7 +53,7 @@ namespace lanvaria.Tcp
         /// <summary>
         /// Closes at once, dropping what is still unsent.
         /// </summary>
-        public void SocketClosing(ISocketLike sock)
+        public void SocketClosing(SocketLike sock)
         {
             try { sock.Shutdown(SocketShutdown.Both); } catch { }
             try { sock.Close(); } catch { }
@@ -60,7 +62,7 @@ namespace lanvaria.Tcp
         /// <summary>
         /// Ends sending, so the peer reads the end of the stream; the socket stays open for reading.
         /// </summary>
-        public void SendShutdown(ISocketLike sock)
+        public void SendShutdown(SocketLike sock)
         {
             try { sock.Shutdown(SocketShutdown.Send); } catch { }
         }
@@ -69,7 +71,7 @@ namespace lanvaria.Tcp
         /// Our side ends the exchange: ends sending, waits up to 5 s for the peer to close, then
         /// closes.
         /// </summary>
-        public void SocketGracefulClosing1(ISocketLike sock)
+        public void SocketGracefulClosing1(SocketLike sock)
         {
             SendShutdown(sock);
             try
@@ -90,7 +92,7 @@ namespace lanvaria.Tcp
         /// <summary>
         /// The peer has ended the exchange: end ours and close.
         /// </summary>
-        public void SocketGracefulClosing2(ISocketLike sock)
+        public void SocketGracefulClosing2(SocketLike sock)
         {
             SendShutdown(sock);
             try { sock.Close(); } catch { }
@@ -100,7 +102,7 @@ namespace lanvaria.Tcp
         /// Closes a served HTTP connection after its last answer, letting the answer reach the
         /// peer before the socket goes.
         /// </summary>
-        public void SocketClosingProxy(ISocketLike sock)
+        public void SocketClosingProxy(SocketLike sock)
         {
             SocketGracefulClosing1(sock);
         }
@@ -108,7 +110,7 @@ namespace lanvaria.Tcp
         /// <summary>
         /// Closes a served connection on its own, once the answer has been sent.
         /// </summary>
-        public void SocketAutoStop(ISocketLike sock)
+        public void SocketAutoStop(SocketLike sock)
         {
             SocketGracefulClosing1(sock);
         }
@@ -121,7 +123,7 @@ namespace lanvaria.Tcp
         /// Reads bytes up to and including the empty line that ends a header block, one byte at a
         /// time so that nothing after the block is consumed. Null when the peer closed first.
         /// </summary>
-        private static StringCollection ReadHeaderBlock(ISocketLike sock, ref bool gotdata)
+        private static StringCollection ReadHeaderBlock(SocketLike sock, ref bool gotdata)
         {
             MemoryStream ms = new MemoryStream();
             byte[] one = new byte[1];
@@ -159,7 +161,7 @@ namespace lanvaria.Tcp
             return null;
         }
 
-        private static bool ReadExactly(ISocketLike sock, byte[] buffer, int count)
+        private static bool ReadExactly(SocketLike sock, byte[] buffer, int count)
         {
             int pos = 0;
             while (pos < count)
@@ -177,7 +179,7 @@ namespace lanvaria.Tcp
         /// Content-Length bytes. SockWasClosed when the peer closed before sending anything,
         /// ReceiveTimeout when nothing came within timeout ms.
         /// </summary>
-        public EHttpConnectionResult Sock_ReadHttpDataAsync(ISocketLike sock, int timeout, out StringCollection headers, out CHttpContent content)
+        public EHttpConnectionResult Sock_ReadHttpDataAsync(SocketLike sock, int timeout, out StringCollection headers, out CHttpContent content)
         {
             headers = new StringCollection();
             content = null;
@@ -221,7 +223,7 @@ namespace lanvaria.Tcp
         /// <summary>
         /// Reads and returns whatever is already waiting on the socket, or null when nothing is.
         /// </summary>
-        public byte[] Sock_ReadToEnd(ISocketLike sock)
+        public byte[] Sock_ReadToEnd(SocketLike sock)
         {
             int available = sock.Available;
             if (available <= 0)
@@ -235,7 +237,7 @@ namespace lanvaria.Tcp
             return buffer;
         }
 
-        private static bool SendAll(ISocketLike sock, byte[] bytes)
+        private static bool SendAll(SocketLike sock, byte[] bytes)
         {
             try
             {
@@ -258,12 +260,12 @@ namespace lanvaria.Tcp
         /// <summary>
         /// Sends the status line alone, with an empty body.
         /// </summary>
-        public bool Sock_HttpSendResponse(ISocketLike sock, string answer)
+        public bool Sock_HttpSendResponse(SocketLike sock, string answer)
         {
             return Sock_HttpSendResponse(sock, answer, null, null, Int32.MaxValue);
         }
 
-        public bool Sock_HttpSendResponse(ISocketLike sock, string answer, StringCollection headers, CHttpContent content)
+        public bool Sock_HttpSendResponse(SocketLike sock, string answer, StringCollection headers, CHttpContent content)
         {
             return Sock_HttpSendResponse(sock, answer, headers, content, Int32.MaxValue);
         }
@@ -272,7 +274,7 @@ namespace lanvaria.Tcp
         /// Sends the status line, the headers and at most maxlen bytes of the body. Content-Length
         /// is added unless the headers already carry one.
         /// </summary>
-        public bool Sock_HttpSendResponse(ISocketLike sock, string answer, StringCollection headers, CHttpContent content, int maxlen)
+        public bool Sock_HttpSendResponse(SocketLike sock, string answer, StringCollection headers, CHttpContent content, int maxlen)
         {
             byte[] body = content == null ? new byte[0] : content.GetFirstBytes(maxlen);
             StringBuilder sb = new StringBuilder();
@@ -345,7 +347,7 @@ namespace lanvaria.Tcp
         /// drafts 76 and 75. With Basic auth set, a request without those credentials is answered
         /// 401, and wsver "repeathandshake" asks the caller to wait for the client's next try.
         /// </summary>
-        public bool Sock_WebSock_WaitForInit(ISocketLike sock, int timeout, CWebSocketServerHandshakeContext ctx)
+        public bool Sock_WebSock_WaitForInit(SocketLike sock, int timeout, CWebSocketServerHandshakeContext ctx)
         {
             string proto = ctx.Proto, wsver = ctx.WebSocketVersion;
             bool res = Sock_WebSock_WaitForInit(sock, timeout, ctx, ctx.AllowedProtos, ref proto, ref wsver, ctx.AuthMode);
@@ -355,11 +357,19 @@ namespace lanvaria.Tcp
         }
 
         /// <summary>
+        /// The same with no context: the headers are read from the socket.
+        /// </summary>
+        public bool Sock_WebSock_WaitForInit(SocketLike sock, int timeout, string[] protos, ref string proto, ref string wsver, CHttpAuth auth)
+        {
+            return Sock_WebSock_WaitForInit(sock, timeout, new CWebSocketServerHandshakeContext(auth, protos, wsver, proto), protos, ref proto, ref wsver, auth);
+        }
+
+        /// <summary>
         /// The headers the HTTP listener has already read (ctx.ReceivedHeaders) are used instead of
         /// reading them. When ctx asks to move the client to TLS, RedirectLocation gets the wss
         /// address, and with RedirectThrough301Moved the client is answered 301 instead.
         /// </summary>
-        private bool Sock_WebSock_WaitForInit(ISocketLike sock, int timeout, CWebSocketServerHandshakeContext ctx, string[] protos, ref string proto, ref string wsver, CHttpAuth auth)
+        private bool Sock_WebSock_WaitForInit(SocketLike sock, int timeout, CWebSocketServerHandshakeContext ctx, string[] protos, ref string proto, ref string wsver, CHttpAuth auth)
         {
             StringCollection headers = null;
             Socket real = sock.GetRealSocket();
@@ -471,7 +481,7 @@ namespace lanvaria.Tcp
         /// <summary>
         /// Sends the client's request and reads the server's answer; the answer must be 101.
         /// </summary>
-        private StringCollection ClientHandshake(ISocketLike sock, CHttpConnectionInfo hconn, int timeout, string request, byte[] tail)
+        private StringCollection ClientHandshake(SocketLike sock, CHttpConnectionInfo hconn, int timeout, string request, byte[] tail)
         {
             Socket real = sock.GetRealSocket();
             try
@@ -517,7 +527,7 @@ namespace lanvaria.Tcp
         /// <summary>
         /// Client handshake of draft 75.
         /// </summary>
-        public bool Sock_WebSock_Init1(ISocketLike sock, CHttpConnectionInfo hconn, int timeout, string proto, CHttpAuth auth)
+        public bool Sock_WebSock_Init1(SocketLike sock, CHttpConnectionInfo hconn, int timeout, string proto, CHttpAuth auth)
         {
             StringBuilder sb = new StringBuilder(ClientRequestStart(hconn, auth));
             sb.Append("Upgrade: WebSocket\r\nConnection: Upgrade\r\n");
@@ -530,7 +540,7 @@ namespace lanvaria.Tcp
         /// <summary>
         /// Client handshake of draft 76: two keys and 8 bytes, answered with their MD5 challenge.
         /// </summary>
-        public bool Sock_WebSock_Init2(ISocketLike sock, CHttpConnectionInfo hconn, int timeout, string proto, CHttpAuth auth)
+        public bool Sock_WebSock_Init2(SocketLike sock, CHttpConnectionInfo hconn, int timeout, string proto, CHttpAuth auth)
         {
             Random rnd = new Random();
             string key1 = MakeKey76(rnd), key2 = MakeKey76(rnd);
@@ -578,7 +588,7 @@ namespace lanvaria.Tcp
         /// <summary>
         /// Client handshake of the RFC versions; version is "7", "8" or "13".
         /// </summary>
-        public bool Sock_WebSock_Init3(ISocketLike sock, CHttpConnectionInfo hconn, int timeout, string proto, CHttpAuth auth, string version)
+        public bool Sock_WebSock_Init3(SocketLike sock, CHttpConnectionInfo hconn, int timeout, string proto, CHttpAuth auth, string version)
         {
             byte[] nonce = new byte[16];
             new Random().NextBytes(nonce);
@@ -681,7 +691,7 @@ namespace lanvaria.Tcp
             return EHttpConnectionResult.Success;
         }
 
-        private EHttpConnectionResult HttpProxyConnect(ISocketLike sock, CHttpConnectionInfo hconn)
+        private EHttpConnectionResult HttpProxyConnect(SocketLike sock, CHttpConnectionInfo hconn)
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("CONNECT {0}:{1} HTTP/1.1\r\nHost: {0}:{1}\r\n", hconn.HostDomain, hconn.HostPort);
@@ -716,7 +726,7 @@ namespace lanvaria.Tcp
             }
         }
 
-        private EHttpConnectionResult Socks5Connect(ISocketLike sock, CHttpConnectionInfo hconn)
+        private EHttpConnectionResult Socks5Connect(SocketLike sock, CHttpConnectionInfo hconn)
         {
             bool useauth = hconn.ProxyMode == CHttpConnectionInfo.EProxyMode.UseSocks5BaseAuth;
             Socket real = sock.GetRealSocket();

@@ -158,7 +158,7 @@ namespace Lanvaria.AntiRobot.Core
             {
                 m_TimerContext = new object();
                 // The interval is 60 * 60 * 1000 = 3,600,000 ms, that is one hour.
-                Common.Timers.GlobalTimer.StartTimer(m_TimerContext, 60 * 60 * 1000, m_CheckLicenseStateDelegate, false);
+                GlobalTimer.StartTimer(m_TimerContext, 60 * 60 * 1000, m_CheckLicenseStateDelegate, false);
             }
         }
 
@@ -166,7 +166,7 @@ namespace Lanvaria.AntiRobot.Core
         {
             if (m_TimerContext != null)
             {
-                Common.Timers.GlobalTimer.StopTimer(m_TimerContext);
+                GlobalTimer.StopTimer(m_TimerContext);
                 m_TimerContext = null;
             }
         }

@@ -1248,14 +1248,14 @@ namespace Lanvaria.AntiRobot.SIP
             if (m_Timer == null)
             {
                 m_Timer = new object();
-                Lanvaria.Common.Timers.GlobalTimer.StartTimer(m_Timer, 60 * 1000, new MethodInvokerSimple(TimerTick), false);
+                GlobalTimer.StartTimer(m_Timer, 60 * 1000, new MethodInvokerSimple(TimerTick), false);
             }
         }
         private void StopTimer()
         {
             if (m_Timer != null)
             {
-                Lanvaria.Common.Timers.GlobalTimer.StopTimer(m_Timer);
+                GlobalTimer.StopTimer(m_Timer);
                 m_Timer = null;
             }
         }

@@ -578,7 +578,7 @@ namespace Lanvaria.SipStack.UA
 
 				// The timer is keyed by the m_KeepAliveTimer object, and StopTimer uses the same
 				// object to find it.
-				Common.Timers.GlobalTimer.StartTimer(m_KeepAliveTimer, interval, m_KeepAliveTimerCallback, false);
+				GlobalTimer.StartTimer(m_KeepAliveTimer, interval, m_KeepAliveTimerCallback, false);
 				m_KeepAliveStarted = true;
 			}
 		}
@@ -589,7 +589,7 @@ namespace Lanvaria.SipStack.UA
 				m_Log.Write("Session.StopKeepAliveTimer --");
 
 				// Stopping when the timer was never started does nothing.
-				Common.Timers.GlobalTimer.StopTimer(m_KeepAliveTimer);
+				GlobalTimer.StopTimer(m_KeepAliveTimer);
 				m_KeepAliveStarted = false;
 			}
 		}

@@ -115,21 +115,21 @@ namespace Lanvaria.WebServerLibrary.Tcp
 			m_ConfigS = "WSTCP";
 
 			MethodInvokerSimple GlobalTimerHandler = new MethodInvokerSimple(Timer_Tick);
-			Common.Timers.GlobalTimer.StartTimer(this, 10 * 1000, GlobalTimerHandler, false);
+			lanvaria.Service.GlobalTimer.StartTimer(this, 10 * 1000, GlobalTimerHandler, false);
 
 			MethodInvokerObject Handler = new MethodInvokerObject(SendQueueFunc);
 			m_SendQueue = new Common.Threading.ThreadedQueue(Handler);
 			m_SendQueue.SetLogInfo("WebSockProto", "", false);
 
 
-			m_UseJsonIndents = Objects.ParserJSON.UseIndents;
-			m_UseJsonUhex = Objects.ParserJSON.UseUnicodeEscape;
+			m_UseJsonIndents = lanvaria.Objects.ParserJSON.UseIndents;
+			m_UseJsonUhex = lanvaria.Objects.ParserJSON.UseUnicodeEscape;
 		}
 
 
 		~WebSockProtocol()
 		{
-			Common.Timers.GlobalTimer.StopTimer(this);
+			lanvaria.Service.GlobalTimer.StopTimer(this);
 		}
 		
 		#region ' Handlers '
@@ -888,10 +888,10 @@ namespace Lanvaria.WebServerLibrary.Tcp
 				switch (conn.WSFormat)
 				{
 					case EWebSocketFormat.JSON:
-						obj = Objects.ParserJSON.Parse(smessage);
+						obj = lanvaria.Objects.ParserJSON.Parse(smessage);
 						break;
 					case EWebSocketFormat.XML:
-						obj = Objects.ParserXML.Parse(smessage);
+						obj = lanvaria.Objects.ParserXML.Parse(smessage);
 						break;
 					default:
 						throw new Exception(string.Format("'{0}' is incorrect protocol format for websocket packets", conn.WSProto));
@@ -1150,10 +1150,10 @@ namespace Lanvaria.WebServerLibrary.Tcp
 			switch (conn.WSFormat)
 			{
 				case EWebSocketFormat.JSON:
-					message = Objects.ParserJSON.GetString(obj, m_UseJsonIndents, m_UseJsonUhex);
+					message = lanvaria.Objects.ParserJSON.GetString(obj, m_UseJsonIndents, m_UseJsonUhex);
 					break;
 				case EWebSocketFormat.XML:
-					message = Objects.ParserXML.GetString(obj, conn.WSProtoVer);
+					message = lanvaria.Objects.ParserXML.GetString(obj, conn.WSProtoVer);
 					break;
 				default:
 					return false;

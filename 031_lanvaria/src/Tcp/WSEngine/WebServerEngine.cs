@@ -164,6 +164,42 @@ namespace lanvaria.Tcp.WSEngine
 		public X509Certificate Certificate { get; set; }
 		#endregion
 
+		#region WebSocket
+		private WebSockProtocol m_WebSock = null;
+
+		/// <summary>
+		/// Start( ipinterface, port, wsport ) also opens a WebSocket listener when this is set.
+		/// </summary>
+		public bool UseWebsocket { get; set; }
+
+		/// <summary>
+		/// Receives the text messages of the WebSocket listener.
+		/// </summary>
+		public IncomingWebSockMessageInvoker WebsocketOnMessage { get; set; }
+
+		/// <summary>
+		/// Starts the HTTP listener on port and, when UseWebsocket is set, a WebSocket listener on
+		/// wsport with the same TLS settings, whose text messages go to WebsocketOnMessage.
+		/// </summary>
+		public void Start( IPAddress ipinterface, int port, int wsport )
+		{
+			Start( ipinterface, port );
+			if( UseWebsocket && m_WebSock == null )
+			{
+				m_WebSock = new WebSockProtocol();
+				m_WebSock.ListenerPort = (ushort)wsport;
+				m_WebSock.UseTls = UseTls;
+				m_WebSock.Certificate = Certificate;
+				m_WebSock.OnIncomingMessage += delegate( object obj, string smessage, WebSocket.CWebSockConnection conn )
+				{
+					IncomingWebSockMessageInvoker handler = WebsocketOnMessage;
+					if( handler != null ) handler( obj, smessage, conn );
+				};
+				m_WebSock.StartListener();
+			}
+		}
+		#endregion
+
 		#region constructor
 		/// <summary>
 		/// Конструктор для Singleton pattern
@@ -269,6 +305,11 @@ namespace lanvaria.Tcp.WSEngine
 			if( m_TcpSocket == null )
 			{
 				throw new ArgumentNullException( "TcpSocket is null" );
+			}
+			if( m_WebSock != null )
+			{
+				m_WebSock.StopListener();
+				m_WebSock = null;
 			}
 			if( ! m_TcpSocket.IsRunning )
 			{

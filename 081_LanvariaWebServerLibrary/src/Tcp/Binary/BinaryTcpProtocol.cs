@@ -560,7 +560,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				}
 
 			CHttpConnectionInfo hconn = new CHttpConnectionInfo();
-			hconn.sockActive = new SocketWrapper(sock);
+			hconn.iSockActive = new lanvaria.Tcp.SocketWrapper(sock);
 			hconn.HostPage = "/";
 			hconn.HostDomain = remoteep.Address.ToString();
 			hconn.HostPort = (ushort)remoteep.Port;
@@ -568,7 +568,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 
 			// Outgoing connections are marked as our own, which gives each one a dedicated reader
 			// thread.
-			return StartHandleConnection(hconn.sockActive, true, hconn, queryhandler);
+			return StartHandleConnection(hconn.iSockActive, true, hconn, queryhandler);
 			}
 
 		/// <summary>
@@ -582,7 +582,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 			{
 			connectres = m_TCP.PrepareConnection(hconn);
 			if (connectres != EHttpConnectionResult.Success) return null;
-			return StartHandleConnection(hconn.sockActive, true, hconn, queryhandler);
+			return StartHandleConnection(hconn.iSockActive, true, hconn, queryhandler);
 			}
 		/// <summary>
 		/// Начать обработку соединения
