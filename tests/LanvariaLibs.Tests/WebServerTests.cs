@@ -88,6 +88,37 @@ namespace LanvariaLibs.Tests
             }
         }
 
+        [Fact]
+        public void WSDispatcher_WithWebsocket_HandsTextMessagesOnFromItsOwnPort()
+        {
+            WSDispatcher.ListenerPort = FreePort();
+            WSDispatcher.WebsocketPort = FreePort();
+            WSDispatcher.Init(new List<Tuple<Regex, WebRequestHandler>>(), false, true);
+            string message = null;
+            ManualResetEvent got = new ManualResetEvent(false);
+            lanvaria.Tcp.WSEngine.WebServerEngine.WS.WebsocketOnMessage = (obj, text, c) => { message = text; got.Set(); };
+            WSDispatcher.Start();
+            var client = new lanvaria.Tcp.WebSockProtocol();
+            try
+            {
+                lanvaria.Tcp.WebSocket.CWebSockConnection conn = null;
+                for (DateTime until = DateTime.Now.AddSeconds(10); conn == null && DateTime.Now < until; Thread.Sleep(100))
+                {
+                    EHttpConnectionResult res = EHttpConnectionResult.Success;
+                    conn = client.ConnectToServer(new CHttpConnectionInfo { HostDomain = "127.0.0.1", HostPort = (ushort)WSDispatcher.WebsocketPort, HostPage = "/", HostOrigin = "http://127.0.0.1" }, null, ref res) as lanvaria.Tcp.WebSocket.CWebSockConnection;
+                }
+                Assert.True(client.Send(new ArrayList { "ping" }, conn));
+                Assert.True(got.WaitOne(5000));
+                Assert.Equal(new ArrayList { "ping" }, (ArrayList)lanvaria.Objects.ParserJSON.Parse(message));
+                client.StopConnection(conn);
+            }
+            finally
+            {
+                WSDispatcher.Stop();
+                WSDispatcher.Init(new List<Tuple<Regex, WebRequestHandler>>(), false, false);
+            }
+        }
+
         private static string Exchange(NetworkStream stream, string request)
         {
             byte[] req = Encoding.ASCII.GetBytes(request);

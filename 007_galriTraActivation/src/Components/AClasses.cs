@@ -157,7 +157,9 @@ namespace galriTra.Activation.Components
         mbisQuestion = 2,
         mbisInfo = 3,
         mbisAlert = 4,
-        mbisCoffee = 5
+        mbisCoffee = 5,
+        /// <summary>The name the client's screens use for mbisQuestion.</summary>
+        Question = mbisQuestion
     }
 
     /// <summary>
@@ -184,7 +186,17 @@ namespace galriTra.Activation.Components
         /// list would shift them out of step with the table.
         /// </summary>
         mbsLocalServer = 9,
-        mbsLocalServerCancel = 10
+        mbsLocalServerCancel = 10,
+        /// <summary>
+        /// The names the client's screens use: the same button sets (Warning and QuestionCancel ask
+        /// Yes, No or Cancel; List asks for a name, prefilled with the default).
+        /// </summary>
+        YesNo = mbsYesNo,
+        YesNoCancel = mbsYesNoCancel,
+        Warning = mbsYesNoCancel,
+        QuestionCancel = mbsYesNoCancel,
+        List = mbsInput,
+        LocalServerCancel = mbsLocalServerCancel
     }
 
     #region Делегаты

@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.Drawing;
+using System.Windows.Forms;
+using lanvaria.Objects;
 
 namespace galriTra.Activation.Components
 {
@@ -184,6 +187,35 @@ namespace galriTra.Activation.Components
 		public static System.Windows.Forms.DialogResult Show(string Text, StyleType Type, IconStyleType IconType)
 		{
 			return Show(Text,Type,IconType,"");
+		}
+		/// <summary>
+		/// Asks for the login and password a server (realm) wants; on OK they come back in User and
+		/// Password, otherwise those keep their values.
+		/// </summary>
+		public static System.Windows.Forms.DialogResult ShowLogin(string Server, string Realm, ref string User, ref string Password)
+		{
+			using (Form f = new Form())
+			{
+				f.Text = Server;
+				f.FormBorderStyle = FormBorderStyle.FixedDialog;
+				f.StartPosition = FormStartPosition.CenterScreen;
+				f.MinimizeBox = f.MaximizeBox = f.ShowInTaskbar = false;
+				f.ClientSize = new Size(320, 132);
+				TextBox user = new TextBox { Text = User, Bounds = new Rectangle(12, 44, 296, 20) };
+				TextBox pass = new TextBox { Text = Password, Bounds = new Rectangle(12, 70, 296, 20), UseSystemPasswordChar = true };
+				Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Bounds = new Rectangle(140, 100, 80, 24) };
+				Button cancel = new Button { Text = Lang.Get("cli.buttons.cancel", "Отмена"), DialogResult = DialogResult.Cancel, Bounds = new Rectangle(228, 100, 80, 24) };
+				f.Controls.AddRange(new Control[] { new Label { Text = Server + "\r\n" + Realm, Bounds = new Rectangle(12, 8, 296, 32) }, user, pass, ok, cancel });
+				f.AcceptButton = ok;
+				f.CancelButton = cancel;
+				DialogResult r = f.ShowDialog();
+				if (r == DialogResult.OK)
+				{
+					User = user.Text;
+					Password = pass.Text;
+				}
+				return r;
+			}
 		}
 		#endregion
 	}
