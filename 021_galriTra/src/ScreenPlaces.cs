@@ -42,16 +42,19 @@ namespace galriTra
 		/// </summary>
 		public static readonly Place[] Groups = new Place[]
 		{
-			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null
+			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null,
+				new Place(ERoleRights.ViewOfficePersonels, "cli.modules.office.personal.caption", "Сотрудники", () => new galriTra.Office.Personal.PersonalControl())
 			),
 
-			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null
+			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null,
+				new Place(ERoleRights.ViewCallCenterControlEvents, "cli.modules.cc.cevents.tab.header", "Контрольные события", () => new galriTra.CallCenter.Events.ParentCallcenterEvents())
 			),
 
 			new Place(ERoleRights.ViewPlugins, "cli.modules.plugins.caption", "Плагины", null
 			),
 
-			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null
+			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null,
+				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines())
 			),
 		};
 
