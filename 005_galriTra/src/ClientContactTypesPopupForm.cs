@@ -9,7 +9,7 @@ namespace galriTra
     using lanvaria.Objects;
     using galriTra;
     using galriTra.Controls;
-    using galriTra.Controls.OGrid2;
+    using static galriTra.Controls.OGrid2;
 
     public class ClientContactTypesPopupForm : lanvariaForm
     {

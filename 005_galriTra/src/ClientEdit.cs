@@ -4,17 +4,12 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using lanvaria.Objects;
-using lanvaria.Security;
 
 
 
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
-using galriTra.Controls.OGrid2;
-using galriTra.Data;
-using galriTra.Data.ObjTypes;
-using galriTra.Data.UI;
-using galriTra.Data.Functions;
+using static galriTra.Controls.CProperties;
+using static galriTra.Controls.OGrid2;
 
 
 namespace galriTra
@@ -128,7 +123,7 @@ namespace galriTra
 			colContent.FieldName = "Content";
 			colContent.Name = "colContent";
 			colContent.ColumnEdit = txtContent;
-			colContent.Width = 137f;
+			colContent.Width = 137;
 
 
 			colType = new CDataColumn();
@@ -136,7 +131,7 @@ namespace galriTra
 			colType.FieldName = "Type";
 			colType.Name = "colType";
 			colType.ColumnEdit = btnType;
-			colType.Width = 155f;
+			colType.Width = 155;
 
 
 			colDefault = new CDataColumn();
@@ -144,7 +139,7 @@ namespace galriTra
 			colDefault.FieldName = "IsDefault";
 			colDefault.Name = "colDefault";
 			colDefault.ColumnEdit = chkDefault;
-			colDefault.Width = 82f;
+			colDefault.Width = 82;
 			colDefault.AllowSort = false;
 
 			
@@ -274,7 +269,7 @@ namespace galriTra
 			// 
 			this.bvl1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
-			this.bvl1.BevelType = galriTra.Controls.EBevelType.Raised;
+			this.bvl1.BevelType = galriTra.Controls.EBevelType.LineTop;
 			this.bvl1.LineColor = System.Drawing.Color.Black;
 			this.bvl1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.bvl1.LineMargin = 0;

@@ -142,7 +142,7 @@ namespace galriTra
 			this.grdJournal.SortColumn(this.gridColumnDateTime, false);
 			
 			this.grdJournal.DoubleClick += this.grdJournal_DoubleClick;
-			this.grdJournal.SelectedIndexChanged += this.grdJournal_SelectedIndexChanged;
+			this.grdJournal.FocusedRowChanged += this.grdJournal_SelectedIndexChanged;
 			this.grdJournal.CustomDrawCell += this.grdJournal_CustomDrawCell;
 			this.grdJournal.CustomColumnDisplayText += this.grdJournal_CustomColumnDisplayText;
 		}
@@ -348,7 +348,7 @@ namespace galriTra
             controlButton2.ButtonUp = ((System.Drawing.Bitmap) (resources.GetObject("controlButton2.ButtonUp")));
             controlButton2.Width = 16;
             this.cbxDate.ButtonRight = controlButton2;
-            this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.HumanReadable;
+            this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
             this.cbxDate.DateStart = new System.DateTime(2010, 10, 1, 0, 0, 0, 0);
             this.cbxDate.DateStop = new System.DateTime(2010, 10, 1, 23, 59, 59, 964);
             this.cbxDate.DisabledBackColor = System.Drawing.Color.Empty;
@@ -392,7 +392,7 @@ namespace galriTra
             controlButton3.ButtonUp = ((System.Drawing.Bitmap) (resources.GetObject("controlButton3.ButtonUp")));
             controlButton3.Width = 16;
             this.cbxTime.ButtonRight = controlButton3;
-            this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.HumanReadable;
+            this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
             this.cbxTime.DisabledBackColor = System.Drawing.Color.Empty;
             this.cbxTime.DisabledBorderColor = System.Drawing.Color.Empty;
             this.cbxTime.DisabledForeColor = System.Drawing.Color.Empty;

@@ -227,7 +227,7 @@ namespace galriTra
             // 
             this.ButtonBar.BackColor = System.Drawing.Color.White;
             this.ButtonBar.ButtonHeight = 24;
-            this.ButtonBar.ColorGroup = galriTra.Controls.EColorGroup.oliveclassic;
+            this.ButtonBar.ColorGroup = galriTra.Controls.EColorGroup.Green;
             this.ButtonBar.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.ButtonBar.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.ButtonBar.Location = new System.Drawing.Point(0, 421);
@@ -249,7 +249,7 @@ namespace galriTra
             this.ogrdClients.BackColor = System.Drawing.Color.White;
             this.ogrdClients.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
             this.ogrdClients.BorderWidth = 1;
-            this.ogrdClients.ColorGroup = galriTra.Controls.EColorGroup.oliveclassic;
+            this.ogrdClients.ColorGroup = galriTra.Controls.EColorGroup.Green;
             this.ogrdClients.Columns = new galriTra.Controls.OGrid2.CDataColumn[0];
             this.ogrdClients.DataSource = null;
             this.ogrdClients.DisabledBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
@@ -654,7 +654,7 @@ namespace galriTra
 					// The phone cell holds the contacts joined by commas, so only the first is
 					// used. For example, "101, 202" gives "101".
 					docphone = docphone.Split(",".ToCharArray())[0];
-					PhoneActionBase.Call(docphone, EOutcomingDirection.diroutside);
+					PhoneActionBase.Call(docphone, EOutcomingDirection.ctCity);
 				}
 			}
         }
@@ -667,7 +667,7 @@ namespace galriTra
                 if (docphone != string.Empty)
                 {
                     docphone = docphone.Split(",".ToCharArray())[0];  
-                    PhoneActionBase.Switch(docphone, EOutcomingDirection.diroutside);
+                    PhoneActionBase.Switch(docphone, EOutcomingDirection.ctCity);
                 }
             }
         }
@@ -730,7 +730,7 @@ namespace galriTra
             if (item != null)
             {
                 string number = item.Text;
-                PhoneActionBase.Call(number, lanvaria.Objects.EOutcomingDirection.diroutside);
+                PhoneActionBase.Call(number, lanvaria.Objects.EOutcomingDirection.ctCity);
             }
         }
 
@@ -740,7 +740,7 @@ namespace galriTra
             if (item != null)
             {
                 string number = item.Text;
-                PhoneActionBase.Switch(number, lanvaria.Objects.EOutcomingDirection.diroutside);
+                PhoneActionBase.Switch(number, lanvaria.Objects.EOutcomingDirection.ctCity);
             }
         }
 

@@ -131,7 +131,7 @@ namespace galriTra
 			this.btnAddHistory.BackColorPressedBottom = System.Drawing.Color.Empty;
 			this.btnAddHistory.BackColorPressedTop = System.Drawing.Color.Empty;
 			this.btnAddHistory.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
-			this.btnAddHistory.ColorGroup = galriTra.Controls.EColorGroup.LightGreen;
+			this.btnAddHistory.ColorGroup = galriTra.Controls.EColorGroup.Green;
 			this.btnAddHistory.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.btnAddHistory.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.btnAddHistory.Image = null;
@@ -154,7 +154,7 @@ namespace galriTra
 			this.btnDeleteHistory.BackColorPressedBottom = System.Drawing.Color.Empty;
 			this.btnDeleteHistory.BackColorPressedTop = System.Drawing.Color.Empty;
 			this.btnDeleteHistory.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
-			this.btnDeleteHistory.ColorGroup = galriTra.Controls.EColorGroup.LightGreen;
+			this.btnDeleteHistory.ColorGroup = galriTra.Controls.EColorGroup.Green;
 			this.btnDeleteHistory.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.btnDeleteHistory.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.btnDeleteHistory.Image = null;
@@ -179,7 +179,7 @@ namespace galriTra
 			this.gridTable.BackColor = System.Drawing.Color.White;
 			this.gridTable.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
 			this.gridTable.BorderWidth = 1;
-			this.gridTable.ColorGroup = galriTra.Controls.EColorGroup.LightGreen;
+			this.gridTable.ColorGroup = galriTra.Controls.EColorGroup.Green;
 			this.gridTable.Columns = new galriTra.Controls.OGrid2.CDataColumn[0];
 			this.gridTable.DataSource = null;
 			this.gridTable.DisabledBackColor = System.Drawing.Color.FromArgb(((System.Byte)(235)), ((System.Byte)(240)), ((System.Byte)(220)));

@@ -43,7 +43,8 @@ namespace galriTra
 		public static readonly Place[] Groups = new Place[]
 		{
 			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null,
-				new Place(ERoleRights.ViewOfficePersonels, "cli.modules.office.personal.caption", "Сотрудники", () => new galriTra.Office.Personal.PersonalControl())
+				new Place(ERoleRights.ViewOfficePersonels, "cli.modules.office.personal.caption", "Сотрудники", () => new galriTra.Office.Personal.PersonalControl()),
+				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients())
 			),
 
 			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null

@@ -8,7 +8,7 @@ namespace galriTra.Mobile
 	using galriTra;
 	using galriTra.Controls;
 	using lanvaria.Service;
-	using galriTra.Controls.OGrid2;
+	using static galriTra.Controls.OGrid2;
 
 	public class SummaryControl : System.Windows.Forms.UserControl
 	{

@@ -4,10 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using lanvaria.Objects;
-using lanvaria.Data;
-using lanvaria.Settings;
 
-using galriTra.Objects;
 using galriTra.Controls;
 
 
@@ -28,7 +25,7 @@ namespace galriTra
 		/// </summary>
 		private System.ComponentModel.Container components = null;
 
-        private EColorGroup m_ColorGroup = EColorGroup.grayblue;
+        private EColorGroup m_ColorGroup = EColorGroup.Blue;
 		private bool m_ViewMode = true;   // если истина - просмотр, если ложь - редактирование
 
         private ClientView clientView = null;

@@ -10,8 +10,6 @@ namespace galriTra.Office.Scheduler
 	using lanvaria.Objects;
 	using lanvaria.Service;
 	using galriTra.Controls;
-	using lanvaria.Client3;
-	using lanvaria.BaseLib;
 
 	public class TaskSchedulerControl : System.Windows.Forms.UserControl, IClientKeyDown, IClientControl
 	{

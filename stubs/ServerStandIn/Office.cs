@@ -5,6 +5,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
 using lanvaria.Objects;
 
 namespace lanvaria.ServerStandIn
@@ -28,6 +30,94 @@ namespace lanvaria.ServerStandIn
 		{
 			Server.SetPersonalFilter(Current, filter);
 			return true;
+		}
+		#endregion
+
+		#region clients
+		public void OfficeClients_Clients_GetAllForUser(ref ClientCollection clients, ref ClientGroupCollection groups, ref ClientContactTypeCollection contacttypes)
+		{
+			Guid user = Current.User.ID;
+			clients = Server.Clients.FindAll(c => c.OwnerUserId == Guid.Empty || c.OwnerUserId == user);
+			groups = Server.ClientGroups.FindAll(g => true);
+			contacttypes = Server.ContactTypes.FindAll(t => true);
+		}
+
+		public void OfficeClients_Clients_Save(CClientInfo client)
+		{
+			RequireLogin();
+			Server.ClientsSave(client);
+		}
+
+		public void OfficeClients_Clients_Delete(ArrayList ids)
+		{
+			RequireLogin();
+			Server.Clients.Delete(ids);
+		}
+
+		public ClientGroupCollection OfficeClients_Group_GetAll()
+		{
+			RequireLogin();
+			return Server.ClientGroups.FindAll(g => true);
+		}
+
+		public void OfficeClients_Group_Save(CClientGroupInfo group)
+		{
+			RequireLogin();
+			Server.ClientGroups.Save(group);
+		}
+
+		public void OfficeClients_Group_Delete(ArrayList ids)
+		{
+			RequireLogin();
+			Server.ClientGroups.Delete(ids);
+		}
+
+		public ClientContactTypeCollection OfficeClients_ContactType_GetAll()
+		{
+			RequireLogin();
+			return Server.ContactTypes.FindAll(t => true);
+		}
+
+		public void OfficeClients_ContactType_Save(CClientContactType type)
+		{
+			RequireLogin();
+			Server.ContactTypes.Save(type);
+		}
+
+		public void OfficeClients_ContactTypes_Delete(ArrayList ids)
+		{
+			RequireLogin();
+			Server.ContactTypes.Delete(ids);
+		}
+
+		public void OfficeClients_GetJournal(Guid idclient, IStatFilter filter, ref DataSet journal)
+		{
+			RequireLogin();
+			journal = Server.ClientJournal(idclient, filter);
+		}
+
+		public ClientHistoryCollection OfficeClients_History_GetAllForClient(Guid idclient, DateTime start, DateTime stop)
+		{
+			RequireLogin();
+			return Server.ClientNotes.FindAll(n => n.ClientId == idclient && n.CreationDateTime >= start && n.CreationDateTime <= stop);
+		}
+
+		public void OfficeClients_History_Add(CClientHistoryString note)
+		{
+			RequireLogin();
+			Server.ClientNotes.Save(note);
+		}
+
+		public void OfficeClients_History_Delete(ArrayList ids)
+		{
+			RequireLogin();
+			Server.ClientNotes.Delete(ids);
+		}
+
+		/// <summary>No conference server stands behind this server: the invitation goes nowhere.</summary>
+		public void Conf_Invite(string xml)
+		{
+			RequireLogin();
 		}
 		#endregion
 	}
@@ -66,6 +156,176 @@ namespace lanvaria.ServerStandIn
 		public void SetPersonalFilter(Session s, Hashtable filter)
 		{
 			lock (m_Lock) m_PersonalFilters[s] = filter;
+		}
+		#endregion
+
+		#region clients
+		/// <summary>What clients save of one kind, by id, kept in memory.</summary>
+		public class Store<T>
+		{
+			private readonly List<T> m_Items = new List<T>();
+			private readonly Func<T, Guid> m_Id;
+
+			public Store(Func<T, Guid> id)
+			{
+				m_Id = id;
+			}
+
+			/// <summary>The items that match, in a list of the type the client takes.</summary>
+			public L FindAll<L>(Predicate<T> match) where L : List<T>, new()
+			{
+				L res = new L();
+				lock (m_Items) res.AddRange(m_Items.FindAll(match));
+				return res;
+			}
+
+			public T Get(Guid id)
+			{
+				lock (m_Items) return m_Items.Find(x => m_Id(x) == id);
+			}
+
+			/// <summary>Adds the item, or replaces the one with its id.</summary>
+			public void Save(T item)
+			{
+				lock (m_Items)
+				{
+					int i = m_Items.FindIndex(x => m_Id(x) == m_Id(item));
+					if (i >= 0) m_Items[i] = item;
+					else m_Items.Add(item);
+				}
+			}
+
+			public void Delete(ICollection ids)
+			{
+				lock (m_Items)
+					foreach (object id in ids) m_Items.RemoveAll(x => m_Id(x).Equals(id));
+			}
+		}
+
+		public class ClientStore : Store<CClientInfo>
+		{
+			public ClientStore() : base(c => c.Id) { }
+			public ClientCollection FindAll(Predicate<CClientInfo> match) { return FindAll<ClientCollection>(match); }
+		}
+
+		public class ClientGroupStore : Store<CClientGroupInfo>
+		{
+			public ClientGroupStore() : base(g => g.Id) { }
+			public ClientGroupCollection FindAll(Predicate<CClientGroupInfo> match) { return FindAll<ClientGroupCollection>(match); }
+		}
+
+		public class ContactTypeStore : Store<CClientContactType>
+		{
+			public ContactTypeStore() : base(t => t.Id) { }
+			public ClientContactTypeCollection FindAll(Predicate<CClientContactType> match) { return FindAll<ClientContactTypeCollection>(match); }
+		}
+
+		public class NoteStore : Store<CClientHistoryString>
+		{
+			public NoteStore() : base(n => n.Id) { }
+			public ClientHistoryCollection FindAll(Predicate<CClientHistoryString> match) { return FindAll<ClientHistoryCollection>(match); }
+		}
+
+		public readonly ClientStore Clients = new ClientStore();
+		public readonly ClientGroupStore ClientGroups = new ClientGroupStore();
+		public readonly ContactTypeStore ContactTypes = new ContactTypeStore();
+		public readonly NoteStore ClientNotes = new NoteStore();
+
+		/// <summary>Saves a client; a group it names that was renamed or deleted meanwhile is taken as the server holds it.</summary>
+		public void ClientsSave(CClientInfo client)
+		{
+			ClientGroupCollection groups = new ClientGroupCollection();
+			foreach (CClientGroupInfo g in client.Groups)
+			{
+				CClientGroupInfo held = g == null ? null : ClientGroups.Get(g.Id);
+				if (held != null) groups.Add(held);
+			}
+			client.Groups = groups;
+			Clients.Save(client);
+		}
+		#endregion
+
+		#region calls (collected from telephony: the data file's call records)
+		/// <summary>A call as the telephony records it: from A to B, when, how long, recorded or not.</summary>
+		public class CallRecord
+		{
+			public Guid Id;
+			public DateTime Start;
+			public int Length;
+			public string A;
+			public string B;
+			public bool Recorded;
+			public int RecDir;
+		}
+
+		private readonly List<CallRecord> m_Calls = new List<CallRecord>();
+
+		/// <summary>call|&lt;start yyyy-MM-dd HH:mm:ss&gt;|&lt;seconds&gt;|&lt;number A (caller)&gt;|&lt;number B&gt;|&lt;recorded 0/1&gt;</summary>
+		private void LoadOffice(string[] f)
+		{
+			switch (f[0])
+			{
+				case "call":
+					m_Calls.Add(new CallRecord()
+					{
+						Id = IdOf("call:" + String.Join("|", f)),
+						Start = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+						Length = int.Parse(f[2]),
+						A = f[3],
+						B = f[4],
+						Recorded = f[5] == "1",
+					});
+					break;
+			}
+		}
+
+		/// <summary>The calls on the filter's days, in its hours of the day.</summary>
+		public List<CallRecord> CallsIn(IStatFilter filter)
+		{
+			TimeSpan from = filter.StartTime.TimeOfDay, to = filter.StopTime.TimeOfDay;
+			return m_Calls.FindAll(c => c.Start.Date >= filter.StartDate.Date && c.Start.Date <= filter.StopDate.Date
+				&& c.Start.TimeOfDay >= from && c.Start.TimeOfDay <= to);
+		}
+
+		/// <summary>The user whose internal number this is, or null.</summary>
+		public UserRecord UserOfNumber(string number)
+		{
+			foreach (UserRecord r in m_Users.Values)
+				if (r.Number == number) return r;
+			return null;
+		}
+
+		/// <summary>
+		/// The calls with any of the client's numbers, by the filter (and its operator), as the
+		/// journal's table: outgoing (0) when the office called the client, else incoming (1).
+		/// </summary>
+		public DataSet ClientJournal(Guid idclient, IStatFilter filter)
+		{
+			DataTable t = new DataTable("Journal");
+			t.Columns.Add("Id", typeof(Guid));
+			t.Columns.Add("TimeStart", typeof(DateTime));
+			t.Columns.Add("Direction", typeof(int));
+			t.Columns.Add("Length", typeof(int));
+			t.Columns.Add("OperatorStr", typeof(string));
+			t.Columns.Add("IsRecorded", typeof(int));
+			t.Columns.Add("ALineNum", typeof(string));
+			t.Columns.Add("BLineNum", typeof(string));
+			t.Columns.Add("IdRecDir", typeof(int));
+			DataSet ds = new DataSet();
+			ds.Tables.Add(t);
+			CClientInfo client = Clients.Get(idclient);
+			if (client == null) return ds;
+			List<string> numbers = client.Contacts.ConvertAll(c => c.Content);
+			Guid op = filter.Operator == null ? Guid.Empty : filter.Operator.Id;
+			foreach (CallRecord c in CallsIn(filter))
+			{
+				bool incoming = numbers.Contains(c.A);
+				if (!incoming && !numbers.Contains(c.B)) continue;
+				UserRecord u = UserOfNumber(incoming ? c.B : c.A);
+				if (op != Guid.Empty && (u == null || u.User.ID != op)) continue;
+				t.Rows.Add(c.Id, c.Start, incoming ? 1 : 0, c.Length, u == null ? "" : u.User.NonEmptyName, c.Recorded ? 1 : 0, c.A, c.B, c.RecDir);
+			}
+			return ds;
 		}
 		#endregion
 	}

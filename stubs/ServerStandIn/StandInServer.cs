@@ -99,6 +99,7 @@ namespace lanvaria.ServerStandIn
 					case "privilege":
 						LoadPrivilege(f);
 						break;
+					case "call": LoadOffice(f); break;
 					default:
 						throw new InvalidDataException("Unknown record in " + datafile + ": " + line);
 				}

@@ -19,7 +19,7 @@ namespace galriTra.Controls
 	/// focuses it, and a click on the focused cell of a column with a ColumnEdit opens that editor
 	/// in the cell; the value it leaves is written back to the row and raised as CellValueChanged.
 	/// </summary>
-	public class OGrid2 : UserControl
+	public partial class OGrid2 : UserControl
 	{
 		public const int InvalidRowHandle = -1;
 
@@ -1143,7 +1143,7 @@ namespace galriTra.Controls
 			{
 				object old = GetRowCellValue(m_EditRow, m_EditColumn);
 				object value = editor.Value;
-				if (!(old == null ? value == null : old.Equals(value))) SetRowCellValue(m_EditRow, m_EditColumn, value);
+				if (ValidateEditor(ref value) && !(old == null ? value == null : old.Equals(value))) SetRowCellValue(m_EditRow, m_EditColumn, value);
 			}
 			editor.Visible = false;
 			editor.Parent = null;

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace galriTra.Controls
 {
 	/// <summary>A small flat button showing a triangle pointing up or down (ButtonType) in ButtonColor.</summary>
-	public class lanvariaUpDownButton : Control
+	public partial class lanvariaUpDownButton : Control
 	{
 		private EUpDownButtonType m_ButtonType = EUpDownButtonType.Up;
 		private Color m_ButtonColor = Color.DimGray;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using lanvaria.Objects;
 
 namespace lanvaria.Service
@@ -15,6 +16,26 @@ namespace lanvaria.Service
 		ObjectPersonalItemCollection OfficePersonal_GetObjects();
 		/// <summary>Narrows the state events this client gets to the numbers of the filter (null: all); true when set.</summary>
 		bool OfficePersonal_SetFilter(Hashtable filter);
+		#endregion
+
+		#region clients
+		/// <summary>The clients the user sees (his own and the common ones), all groups and contact types.</summary>
+		void OfficeClients_Clients_GetAllForUser(ref ClientCollection clients, ref ClientGroupCollection groups, ref ClientContactTypeCollection contacttypes);
+		void OfficeClients_Clients_Save(CClientInfo client);
+		void OfficeClients_Clients_Delete(ArrayList ids);
+		ClientGroupCollection OfficeClients_Group_GetAll();
+		void OfficeClients_Group_Save(CClientGroupInfo group);
+		void OfficeClients_Group_Delete(ArrayList ids);
+		ClientContactTypeCollection OfficeClients_ContactType_GetAll();
+		void OfficeClients_ContactType_Save(CClientContactType type);
+		void OfficeClients_ContactTypes_Delete(ArrayList ids);
+		/// <summary>The calls with the client's numbers, by the filter, as a table (TimeStart, Direction, Length, OperatorStr, IsRecorded…).</summary>
+		void OfficeClients_GetJournal(Guid idclient, IStatFilter filter, ref DataSet journal);
+		ClientHistoryCollection OfficeClients_History_GetAllForClient(Guid idclient, DateTime start, DateTime stop);
+		void OfficeClients_History_Add(CClientHistoryString note);
+		void OfficeClients_History_Delete(ArrayList ids);
+		/// <summary>Invites numbers to a conference (an "invite" document).</summary>
+		void Conf_Invite(string xml);
 		#endregion
 	}
 
@@ -34,6 +55,84 @@ namespace lanvaria.Service
 		public bool OfficePersonal_SetFilter(Hashtable filter)
 		{
 			return (bool)Exec("OfficePersonal_SetFilter", new object[] { filter });
+		}
+		#endregion
+
+		#region clients
+		public void OfficeClients_Clients_GetAllForUser(ref ClientCollection clients, ref ClientGroupCollection groups, ref ClientContactTypeCollection contacttypes)
+		{
+			object[] args = new object[] { clients, groups, contacttypes };
+			Exec("OfficeClients_Clients_GetAllForUser", args);
+			clients = (ClientCollection)args[0];
+			groups = (ClientGroupCollection)args[1];
+			contacttypes = (ClientContactTypeCollection)args[2];
+		}
+
+		public void OfficeClients_Clients_Save(CClientInfo client)
+		{
+			Exec("OfficeClients_Clients_Save", new object[] { client });
+		}
+
+		public void OfficeClients_Clients_Delete(ArrayList ids)
+		{
+			Exec("OfficeClients_Clients_Delete", new object[] { ids });
+		}
+
+		public ClientGroupCollection OfficeClients_Group_GetAll()
+		{
+			return (ClientGroupCollection)Exec("OfficeClients_Group_GetAll", new object[] { });
+		}
+
+		public void OfficeClients_Group_Save(CClientGroupInfo group)
+		{
+			Exec("OfficeClients_Group_Save", new object[] { group });
+		}
+
+		public void OfficeClients_Group_Delete(ArrayList ids)
+		{
+			Exec("OfficeClients_Group_Delete", new object[] { ids });
+		}
+
+		public ClientContactTypeCollection OfficeClients_ContactType_GetAll()
+		{
+			return (ClientContactTypeCollection)Exec("OfficeClients_ContactType_GetAll", new object[] { });
+		}
+
+		public void OfficeClients_ContactType_Save(CClientContactType type)
+		{
+			Exec("OfficeClients_ContactType_Save", new object[] { type });
+		}
+
+		public void OfficeClients_ContactTypes_Delete(ArrayList ids)
+		{
+			Exec("OfficeClients_ContactTypes_Delete", new object[] { ids });
+		}
+
+		public void OfficeClients_GetJournal(Guid idclient, IStatFilter filter, ref DataSet journal)
+		{
+			object[] args = new object[] { idclient, filter, journal };
+			Exec("OfficeClients_GetJournal", args);
+			journal = (DataSet)args[2];
+		}
+
+		public ClientHistoryCollection OfficeClients_History_GetAllForClient(Guid idclient, DateTime start, DateTime stop)
+		{
+			return (ClientHistoryCollection)Exec("OfficeClients_History_GetAllForClient", new object[] { idclient, start, stop });
+		}
+
+		public void OfficeClients_History_Add(CClientHistoryString note)
+		{
+			Exec("OfficeClients_History_Add", new object[] { note });
+		}
+
+		public void OfficeClients_History_Delete(ArrayList ids)
+		{
+			Exec("OfficeClients_History_Delete", new object[] { ids });
+		}
+
+		public void Conf_Invite(string xml)
+		{
+			Exec("Conf_Invite", new object[] { xml });
 		}
 		#endregion
 	}

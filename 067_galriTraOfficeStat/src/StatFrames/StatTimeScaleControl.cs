@@ -8,7 +8,6 @@ using lanvaria.Objects;
 using galriTra;
 
 using System.Windows.Forms;
-using galriTra.Core;
 using galriTra.Controls;
 using CDataColumn = galriTra.Controls.OVerticalGrid.CDataColumn;
 using CustomDrawHandler = galriTra.Controls.OVerticalGrid.CustomDrawHandler;

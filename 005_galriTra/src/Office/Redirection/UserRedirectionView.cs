@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using galriTra;
 using galriTra.Controls;
 using lanvaria.Objects;
-using galriTra.Controls.OGrid2;
+using static galriTra.Controls.OGrid2;
 
 namespace galriTra.Office.Redirection
 {

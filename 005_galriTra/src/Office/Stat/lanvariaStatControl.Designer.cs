@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using lanvaria.Objects;
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
+using static galriTra.Controls.CProperties;
 using lanvaria.UI;
 
 namespace galriTra.Office.Stat

@@ -1,10 +1,7 @@
-using lanvaria.Forms;
 using lanvaria.Objects;
-using lanvaria.OMaths;
 using lanvaria.Service;
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
-using galriTra.Properties;
+using static galriTra.Controls.CProperties;
 using System;
 using System.Collections;
 using System.ComponentModel;
