@@ -101,6 +101,7 @@ namespace lanvaria.ServerStandIn
 						LoadPrivilege(f);
 						break;
 					case "extline": case "intline": case "setting": LoadAdmin(f); break;
+					case "call": LoadOffice(f); break;
 					default:
 						throw new InvalidDataException("Unknown record in " + datafile + ": " + line);
 				}
