@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Collections;
 using System.Windows.Forms;
 
-using lanvaria.Authorize;
 using lanvaria.Objects;
 using lanvaria.Service.TaskManagerSpace;
 using lanvaria.Service.ScriptLogicSpace;

@@ -77,8 +77,9 @@ namespace lanvaria.ServerStandIn
 		public CallCenterOperatorItemCollection CCOperators()
 		{
 			CallCenterOperatorItemCollection res = new CallCenterOperatorItemCollection();
-			foreach (UserRecord r in m_Users.Values)
-				res.Add(new CCallCenterOperator() { Id = r.User.ID, Name = r.User.NonEmptyName });
+			lock (m_Lock)
+				foreach (UserRecord r in m_Users.Values)
+					res.Add(CCRecord(r.User.ID, true).Operator);
 			return res;
 		}
 

@@ -7,7 +7,7 @@ namespace lanvaria.Objects
 	/// The other side of a call as the phone panels show it.
 	/// </summary>
 	[Serializable]
-	public class CAbonentInfo
+	public partial class CAbonentInfo
 	{
 		public Guid idchain;
 		public string callerid = "";

@@ -8,7 +8,7 @@ namespace lanvaria.Objects
 	/// Two of them are equal when their ids are; they sort by name.
 	/// </summary>
 	[Serializable]
-	public class CGuidString : IComparable
+	public partial class CGuidString : IComparable
 	{
 		private Guid m_Id;
 		private string m_Name;

@@ -5,7 +5,7 @@ namespace lanvaria.Objects
 {
 	/// <summary>A weekly timetable: periods of time on days of the week.</summary>
 	[Serializable]
-	public class CTimePeriods
+	public partial class CTimePeriods
 	{
 		/// <summary>The periods (TimePeriod), in the order they were added.</summary>
 		public ArrayList PeriodArray;

@@ -2,12 +2,13 @@ using System;
 
 namespace lanvaria.Service.TaskManagerSpace
 {
-	/// <summary>A call task of the call centre (the least the statistics screens use).</summary>
+	/// <summary>A call task.</summary>
 	[Serializable]
-	public class Task
+	public class Task : CommonTask
 	{
-		public Guid Id { get; set; }
-		public Guid IdProject { get; set; }
-		public string Name { get; set; } = "";
+		public Task()
+		{
+			TaskContactType = ETaskContactType.Voice;
+		}
 	}
 }

@@ -21,7 +21,7 @@ namespace galriTra.CallCenter.Lists
                                                                         IClientKeyDown, 
                                                                         IClientControl
     {
-        private const galriTra.Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.Menu;
+        private const galriTra.Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.cgCallcenter;
 
         #region Контролы
 
@@ -205,19 +205,19 @@ namespace galriTra.CallCenter.Lists
             buttonBar.RightButtons.Add(new ButtonProperty(sButtonText, "Esc", Keys.Escape, 2));
             int nGrpIndex = (int)m_ColorGroup;
 
-            this.buttonBar.ColorGroup = EColorGroup.Menu;
+            this.buttonBar.ColorGroup = EColorGroup.cgCallcenter;
 
-            this.gridData.ColorGroup = EColorGroup.Menu;
+            this.gridData.ColorGroup = EColorGroup.cgCallcenter;
 
-            this.gridColumns.ColorGroup = EColorGroup.Menu;
+            this.gridColumns.ColorGroup = EColorGroup.cgCallcenter;
 
-            this.txtEdit.ColorGroup = EColorGroup.Menu;
+            this.txtEdit.ColorGroup = EColorGroup.cgCallcenter;
 
             this.cbxType.UseColorGroup = true;
-            this.cbxType.ColorGroup = EColorGroup.Menu;
+            this.cbxType.ColorGroup = EColorGroup.cgCallcenter;
 
             this.cbxTypData.UseColorGroup = true;
-            this.cbxTypData.ColorGroup = EColorGroup.Menu;
+            this.cbxTypData.ColorGroup = EColorGroup.cgCallcenter;
 
             this.btnRenameColumn.BackColor = ClientColors.c_ButtonBackColor[nGrpIndex];
             this.btnRenameColumn.BackColor2 = ClientColors.c_ButtonBackTopColor[nGrpIndex];
@@ -284,7 +284,7 @@ namespace galriTra.CallCenter.Lists
             this.gridColumns.ShowingEditor += new System.ComponentModel.CancelEventHandler(this.gridColumns_ShowingEditor);
             this.gridColumns.CellValueChanged += new OGrid2.CellValueChangedEventHandler(this.gridColumns_CellValueChanged);	
 			this.gridColumns.HiddenEditor += new System.EventHandler(this.gridColumns_HiddenEditor);
-			this.gridColumns.SelectedIndexChanged += new OGrid2.FocusedRowChangedEventHandler(this.gridColumns_SelectedIndexChanged);
+			this.gridColumns.FocusedRowChanged += new OGrid2.FocusedRowChangedEventHandler(this.gridColumns_SelectedIndexChanged);
 			this.gridData.TabIndex = 100;
 		}
 
@@ -334,7 +334,7 @@ namespace galriTra.CallCenter.Lists
 			// 
 			this.buttonBar.BackColor = System.Drawing.Color.White;
 			this.buttonBar.ButtonHeight = 24;
-			this.buttonBar.ColorGroup = galriTra.Controls.EColorGroup.White;
+			this.buttonBar.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.buttonBar.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.buttonBar.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.buttonBar.Location = new System.Drawing.Point(0, 421);
@@ -407,7 +407,7 @@ namespace galriTra.CallCenter.Lists
 			// 
 			this.lanvariaBevel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
-			this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.InsetLine;
+			this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.LineBottom;
 			this.lanvariaBevel1.LineColor = System.Drawing.Color.FromArgb(((System.Byte)(184)), ((System.Byte)(90)), ((System.Byte)(91)));
 			this.lanvariaBevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.lanvariaBevel1.LineMargin = 0;
@@ -529,7 +529,7 @@ namespace galriTra.CallCenter.Lists
 			this.gridData.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
 				| System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
-			this.gridData.ColorGroup = galriTra.Controls.EColorGroup.Menu;
+			this.gridData.ColorGroup = galriTra.Controls.EColorGroup.cgCallcenter;
 			this.gridData.Columns = ((System.Collections.ArrayList)(resources.GetObject("gridData.Columns")));
 			this.gridData.FocusedRowHandle = -1;
 			this.gridData.Location = new System.Drawing.Point(16, 208);

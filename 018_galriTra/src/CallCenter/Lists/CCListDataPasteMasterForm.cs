@@ -1,7 +1,7 @@
 using lanvaria.Objects;
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
-using galriTra.Controls.OGrid2;
+using static galriTra.Controls.CProperties;
+using static galriTra.Controls.OGrid2;
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -187,7 +187,7 @@ namespace galriTra.CallCenter.Lists
 			this.panel3.Size = new Size(477, 62);
 			this.panel3.TabIndex = 32;
 			this.lanvariaBevel1.Anchor = (AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
-			this.lanvariaBevel1.BevelType = EBevelType.BottomLine;
+			this.lanvariaBevel1.BevelType = EBevelType.LineBottom;
 			this.lanvariaBevel1.LineColor = Color.Gray;
 			this.lanvariaBevel1.LineDashStyle = DashStyle.Solid;
 			this.lanvariaBevel1.LineMargin = 0;
@@ -295,7 +295,7 @@ namespace galriTra.CallCenter.Lists
 			this.panel4.Size = new Size(477, 335);
 			this.panel4.TabIndex = 33;
 			this.BVL1.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
-			this.BVL1.BevelType = EBevelType.BottomLine;
+			this.BVL1.BevelType = EBevelType.LineBottom;
 			this.BVL1.LineColor = Color.FromArgb(186, 74, 67);
 			this.BVL1.LineDashStyle = DashStyle.Dot;
 			this.BVL1.LineMargin = 0;
@@ -342,7 +342,7 @@ namespace galriTra.CallCenter.Lists
 			this.cbxColumns.ViewOnly = true;
 			this.cbxColumns.SelectedIndexChanged += new EventHandler(this.cbxColumns_SelectedIndexChanged);
 			this.BVL2.Anchor = (AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
-			this.BVL2.BevelType = EBevelType.BottomLine;
+			this.BVL2.BevelType = EBevelType.LineBottom;
 			this.BVL2.LineColor = Color.FromArgb(186, 74, 67);
 			this.BVL2.LineDashStyle = DashStyle.Dot;
 			this.BVL2.LineMargin = 0;

@@ -32,7 +32,7 @@ namespace galriTra.CallCenter.Lists
         private Container components = null;
 
         private lanvariaSmallTabPanel HeaderTab;
-        private EColorGroup m_ColorGroup = EColorGroup.Banking;
+        private EColorGroup m_ColorGroup = EColorGroup.cgCommon;
         private DataTable m_Table;
         private string m_LangPref = "cli.modules.cc.lists.excelform.";
 
@@ -164,7 +164,7 @@ namespace galriTra.CallCenter.Lists
             btnCancel.UseColorGroup = false;
             lanvariaBevel1.Anchor = ((AnchorStyles)(((AnchorStyles.Bottom | AnchorStyles.Left) 
 				| AnchorStyles.Right)));
-            lanvariaBevel1.BevelType = EBevelType.Horizontal;
+            lanvariaBevel1.BevelType = EBevelType.LineBottom;
             lanvariaBevel1.LineColor = Color.Gray;
             lanvariaBevel1.LineDashStyle = DashStyle.Solid;
             lanvariaBevel1.LineMargin = 0;
@@ -240,7 +240,7 @@ namespace galriTra.CallCenter.Lists
             chkHeader.ArrowsColor = Color.FromArgb(120, 133, 144);
             chkHeader.BlockCheckBoxes = false;
             chkHeader.CheckByRow = true;
-            chkHeader.ColorGroup = EColorGroup.Simple;
+            chkHeader.ColorGroup = EColorGroup.cgCommon;
             chkHeader.DisabledBackColor = Color.FromArgb(248, 249, 250);
             chkHeader.DisabledColor = Color.FromArgb(248, 249, 250);
             chkHeader.Font = new Font("Microsoft Sans Serif", 11F, FontStyle.Regular, GraphicsUnit.Pixel);

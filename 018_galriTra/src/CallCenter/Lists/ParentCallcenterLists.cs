@@ -29,7 +29,7 @@ namespace galriTra.CallCenter.Lists
 
 		private System.Data.DataTable table = new System.Data.DataTable();
 
-		private Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.White;
+		private Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 
 		private int m_TotalRowCount = 0;
 

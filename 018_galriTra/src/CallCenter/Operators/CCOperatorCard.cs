@@ -225,7 +225,7 @@ namespace galriTra.CallCenter.Operators
 			// 
 			// bvl1
 			// 
-			this.bvl1.BevelType = galriTra.Controls.EBevelType.Line;
+			this.bvl1.BevelType = galriTra.Controls.EBevelType.LineBottom;
 			this.bvl1.Dock = System.Windows.Forms.DockStyle.Top;
 			this.bvl1.LineColor = System.Drawing.Color.Black;
 			this.bvl1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
@@ -256,7 +256,7 @@ namespace galriTra.CallCenter.Operators
 			this.Timetable.ColorFill1 = System.Drawing.Color.Teal;
 			this.Timetable.ColorFill2 = System.Drawing.Color.Yellow;
 			this.Timetable.ColorGrid = System.Drawing.Color.LightSteelBlue;
-			this.Timetable.ColorGroup = galriTra.Controls.EColorGroup.Orange;
+			this.Timetable.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.Timetable.ColorHeader = System.Drawing.Color.Azure;
 			this.Timetable.ColorMain = System.Drawing.Color.SteelBlue;
 			this.Timetable.ColorText = System.Drawing.Color.Gray;
@@ -282,7 +282,7 @@ namespace galriTra.CallCenter.Operators
 			// 
 			// bvl2
 			// 
-			this.bvl2.BevelType = galriTra.Controls.EBevelType.Line;
+			this.bvl2.BevelType = galriTra.Controls.EBevelType.LineBottom;
 			this.bvl2.Dock = System.Windows.Forms.DockStyle.Top;
 			this.bvl2.LineColor = System.Drawing.Color.Black;
 			this.bvl2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;

@@ -15,7 +15,7 @@ namespace galriTra.CallCenter.Operators
 		/// One colour group drives all theming in the constructor and overrides the designer
 		/// colours.
 		/// </summary>
-		private const Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.Operator;
+		private const galriTra.Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.cgCallcenter;
 		private System.Windows.Forms.Panel pnlClient;
 		private System.ComponentModel.Container components = null;
 		private galriTra.Controls.lanvariaComboBox2 cbxStatus;
@@ -39,20 +39,20 @@ namespace galriTra.CallCenter.Operators
         private Panel pnlFilter;
         private Panel pnlShowHide;
         private Panel pnlRight;
-        private Controls.lanvariaLabel pnlVert2;
+        private galriTra.Controls.lanvariaLabel pnlVert2;
         private Panel pnlLeft;
-        private Controls.lanvariaLabel pnlVert1;
+        private galriTra.Controls.lanvariaLabel pnlVert1;
         private Panel pnlTopFilter;
-        private Controls.lanvariaUpDownButton btnShowHide;
-        private Controls.lanvariaLabel lblFilter3;
-        private Controls.lanvariaLabel lblFilter2;
-        private Controls.lanvariaLabel lblFilter1;
-        private Controls.lanvariaLabel lblFilter;
-        private Controls.lanvariaGridUI grdStatuses;
-        private Controls.OGrid2.CDataColumn colPicState;
-        private Controls.OGrid2.CDataColumn colState;
-        private Controls.OGrid2.CDataColumn colDateTime;
-        private Controls.OGrid2.CDataColumn colComment;
+        private galriTra.Controls.lanvariaUpDownButton btnShowHide;
+        private galriTra.Controls.lanvariaLabel lblFilter3;
+        private galriTra.Controls.lanvariaLabel lblFilter2;
+        private galriTra.Controls.lanvariaLabel lblFilter1;
+        private galriTra.Controls.lanvariaLabel lblFilter;
+        private galriTra.Controls.lanvariaGridUI grdStatuses;
+        private galriTra.Controls.OGrid2.CDataColumn colPicState;
+        private galriTra.Controls.OGrid2.CDataColumn colState;
+        private galriTra.Controls.OGrid2.CDataColumn colDateTime;
+        private galriTra.Controls.OGrid2.CDataColumn colComment;
 
 		[System.ComponentModel.Browsable( false )]
 		public lanvaria.Objects.CCallCenterOperator Operator
@@ -230,7 +230,7 @@ namespace galriTra.CallCenter.Operators
 			}
 
 
-			Controls.EColorGroup cg = m_ColorGroup;
+			galriTra.Controls.EColorGroup cg = m_ColorGroup;
 
 			this.grdStatuses.ColorGroup = m_ColorGroup;
 			colState.HighLighted = true;
@@ -273,19 +273,19 @@ namespace galriTra.CallCenter.Operators
 		{
 			// The icon column and the text column both bind "state". One draws a picture and the
 			// other shows localized text.
-			colPicState = new Controls.OGrid2.CDataColumn("", "state");
+			colPicState = new galriTra.Controls.OGrid2.CDataColumn("", "state");
 			colPicState.Width = 10;
 
-			colState = new Controls.OGrid2.CDataColumn("", "state");
+			colState = new galriTra.Controls.OGrid2.CDataColumn("", "state");
 			colState.Width = 60;
 
-			colDateTime = new Controls.OGrid2.CDataColumn("", "date");
+			colDateTime = new galriTra.Controls.OGrid2.CDataColumn("", "date");
 			colDateTime.Width = 60;
 
-			colComment = new Controls.OGrid2.CDataColumn("", "info");
+			colComment = new galriTra.Controls.OGrid2.CDataColumn("", "info");
 			colComment.Width = 250;
 
-			this.grdStatuses.Columns = new Controls.OGrid2.CDataColumn[] 
+			this.grdStatuses.Columns = new galriTra.Controls.OGrid2.CDataColumn[] 
 			{
                 this.colPicState,
 				this.colState,
@@ -328,24 +328,24 @@ namespace galriTra.CallCenter.Operators
             lanvaria.UI.ControlButton controlButton6 = new lanvaria.UI.ControlButton();
             this.pnlFilter = new System.Windows.Forms.Panel();
             this.pnlShowHide = new System.Windows.Forms.Panel();
-            this.btnShow = new Controls.lanvariaButton();
+            this.btnShow = new galriTra.Controls.lanvariaButton();
             this.pnlRight = new System.Windows.Forms.Panel();
-            this.cbxTime = new Controls.lanvariaTimeComboBox();
-            this.cbxDate = new Controls.lanvariaCalendarComboBox();
-            this.pnlVert2 = new Controls.lanvariaLabel();
-            this.lblFilter2 = new Controls.lanvariaLabel();
-            this.lblFilter3 = new Controls.lanvariaLabel();
+            this.cbxTime = new galriTra.Controls.lanvariaTimeComboBox();
+            this.cbxDate = new galriTra.Controls.lanvariaCalendarComboBox();
+            this.pnlVert2 = new galriTra.Controls.lanvariaLabel();
+            this.lblFilter2 = new galriTra.Controls.lanvariaLabel();
+            this.lblFilter3 = new galriTra.Controls.lanvariaLabel();
             this.pnlLeft = new System.Windows.Forms.Panel();
-            this.pnlVert1 = new Controls.lanvariaLabel();
-            this.cbxStatus = new Controls.lanvariaComboBox2();
-            this.lblFilter1 = new Controls.lanvariaLabel();
+            this.pnlVert1 = new galriTra.Controls.lanvariaLabel();
+            this.cbxStatus = new galriTra.Controls.lanvariaComboBox2();
+            this.lblFilter1 = new galriTra.Controls.lanvariaLabel();
             this.pnlTopFilter = new System.Windows.Forms.Panel();
-            this.btnShowHide = new Controls.lanvariaUpDownButton();
-            this.lblFilter = new Controls.lanvariaLabel();
-            this.ButtonBar = new Controls.lanvariaButtonBar();
+            this.btnShowHide = new galriTra.Controls.lanvariaUpDownButton();
+            this.lblFilter = new galriTra.Controls.lanvariaLabel();
+            this.ButtonBar = new galriTra.Controls.lanvariaButtonBar();
             this.pnlClient = new System.Windows.Forms.Panel();
-            this.grdStatuses = new Controls.lanvariaGridUI();
-            this.lblOpStatus = new Controls.lanvariaLabel();
+            this.grdStatuses = new galriTra.Controls.lanvariaGridUI();
+            this.lblOpStatus = new galriTra.Controls.lanvariaLabel();
             this.pnlFilter.SuspendLayout();
             this.pnlShowHide.SuspendLayout();
             this.pnlRight.SuspendLayout();
@@ -388,7 +388,7 @@ namespace galriTra.CallCenter.Operators
             this.btnShow.BackColorPressedBottom = System.Drawing.Color.Empty;
             this.btnShow.BackColorPressedTop = System.Drawing.Color.Empty;
             this.btnShow.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(184)))), ((int)(((byte)(90)))), ((int)(((byte)(91)))));
-            this.btnShow.ColorGroup = galriTra.Controls.EColorGroup.General;
+            this.btnShow.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
             this.btnShow.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnShow.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(204)));
             this.btnShow.Image = null;
@@ -425,7 +425,7 @@ namespace galriTra.CallCenter.Operators
             controlButton4.ButtonUp = ((System.Drawing.Bitmap)(Langs.GetObject("controlButton4.ButtonUp")));
             controlButton4.Width = 16;
             this.cbxTime.ButtonRight = controlButton4;
-            this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.Week;
+            this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
             this.cbxTime.DisabledBackColor = System.Drawing.Color.Empty;
             this.cbxTime.DisabledBorderColor = System.Drawing.Color.Empty;
             this.cbxTime.DisabledForeColor = System.Drawing.Color.Empty;
@@ -459,7 +459,7 @@ namespace galriTra.CallCenter.Operators
             controlButton5.ButtonUp = ((System.Drawing.Bitmap)(Langs.GetObject("controlButton5.ButtonUp")));
             controlButton5.Width = 16;
             this.cbxDate.ButtonRight = controlButton5;
-            this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.Week;
+            this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
             this.cbxDate.DateStart = new System.DateTime(2007, 5, 5, 0, 0, 0, 0);
             this.cbxDate.DateStop = new System.DateTime(2007, 5, 5, 23, 59, 59, 964);
             this.cbxDate.DisabledBackColor = System.Drawing.Color.Empty;
@@ -588,7 +588,7 @@ namespace galriTra.CallCenter.Operators
             // 
             this.btnShowHide.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
             this.btnShowHide.ButtonColor = System.Drawing.Color.FromArgb(((int)(((byte)(184)))), ((int)(((byte)(90)))), ((int)(((byte)(91)))));
-            this.btnShowHide.ButtonType = galriTra.Controls.EUpDownButtonType.UP;
+            this.btnShowHide.ButtonType = galriTra.Controls.EUpDownButtonType.Up;
             this.btnShowHide.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnShowHide.Location = new System.Drawing.Point(588, 6);
             this.btnShowHide.Name = "btnShowHide";
@@ -611,7 +611,7 @@ namespace galriTra.CallCenter.Operators
             // 
             this.ButtonBar.BackColor = System.Drawing.Color.White;
             this.ButtonBar.ButtonHeight = 24;
-            this.ButtonBar.ColorGroup = galriTra.Controls.EColorGroup.Big;
+            this.ButtonBar.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
             this.ButtonBar.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.ButtonBar.Location = new System.Drawing.Point(0, 421);
             this.ButtonBar.MaxWidth = 110;
@@ -642,7 +642,7 @@ namespace galriTra.CallCenter.Operators
             this.grdStatuses.BackColor = System.Drawing.Color.White;
             this.grdStatuses.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
             this.grdStatuses.BorderWidth = 1;
-            this.grdStatuses.ColorGroup = galriTra.Controls.EColorGroup.General;
+            this.grdStatuses.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
             this.grdStatuses.Columns = new galriTra.Controls.OGrid2.CDataColumn[0];
             this.grdStatuses.DataSource = null;
             this.grdStatuses.DisabledBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
@@ -757,7 +757,7 @@ namespace galriTra.CallCenter.Operators
 
 		private void btnShowHide_Click( object sender, System.EventArgs e )
 		{
-			if ( this.btnShowHide.ButtonType == galriTra.Controls.EUpDownButtonType.DOWN )
+			if ( this.btnShowHide.ButtonType == galriTra.Controls.EUpDownButtonType.Down )
 			{
 				pnlFilter.SuspendLayout();
 				try
@@ -885,7 +885,7 @@ namespace galriTra.CallCenter.Operators
 		{
 		}
 
-		private void grdStatuses_CustomColumnDisplayText( object sender, Controls.OGrid2.CustomColumnDisplayTextEventArgs e )
+		private void grdStatuses_CustomColumnDisplayText( object sender, galriTra.Controls.OGrid2.CustomColumnDisplayTextEventArgs e )
 		{
 			try
 			{
@@ -900,7 +900,7 @@ namespace galriTra.CallCenter.Operators
 			}
 		}
 
-		private void grdStatuses_CustomDrawCell( object sender, Controls.OGrid2.CustomDrawEventArgs e )
+		private void grdStatuses_CustomDrawCell( object sender, galriTra.Controls.OGrid2.CustomDrawEventArgs e )
 		{
 			try
 			{

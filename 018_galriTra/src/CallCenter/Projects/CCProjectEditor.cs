@@ -7,13 +7,10 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Data;
 using System.Threading;
-using CP = lanvaria.SrvLib.ClientPolicies;
-using lanvaria.BaseLib.Logging;
 using lanvaria.Objects;
 using galriTra.Controls;
 using lanvaria.Service.TaskManagerSpace;
 using lanvaria.Service.TaskManagerSpace.Text;
-using galriTra.SrvLib;
 
 namespace galriTra.CallCenter.Projects
 {
@@ -33,14 +30,14 @@ namespace galriTra.CallCenter.Projects
 		private MenuItem miAdd;
 		private MenuItem menuItem6;
 		private lanvariaGridUI grdProjects;
-		private Controls.OGrid2.CDataColumn gridColumnId;
-		private Controls.OGrid2.CDataColumn colName;
-		private Controls.OGrid2.CDataColumn colCreationDate;
-		private Controls.OGrid2.CDataColumn colTasks;
-		private Controls.OGrid2.CDataColumn colLists;
-		private Controls.OGrid2.CDataColumn colScripts;
+		private galriTra.Controls.OGrid2.CDataColumn gridColumnId;
+		private galriTra.Controls.OGrid2.CDataColumn colName;
+		private galriTra.Controls.OGrid2.CDataColumn colCreationDate;
+		private galriTra.Controls.OGrid2.CDataColumn colTasks;
+		private galriTra.Controls.OGrid2.CDataColumn colLists;
+		private galriTra.Controls.OGrid2.CDataColumn colScripts;
 
-		private const EColorGroup m_ColorGroup = EColorGroup.CC;
+		private const EColorGroup m_ColorGroup = EColorGroup.cgCallcenter;
 
 
 		ArrayList gridRows = new ArrayList();
@@ -104,22 +101,22 @@ namespace galriTra.CallCenter.Projects
 
 		private void InitializeGridControl()
 		{
-			gridColumnId = new Controls.OGrid2.CDataColumn("", "Id");
+			gridColumnId = new galriTra.Controls.OGrid2.CDataColumn("", "Id");
 			gridColumnId.Visible = false;
-			colName = new Controls.OGrid2.CDataColumn("", "Name");
+			colName = new galriTra.Controls.OGrid2.CDataColumn("", "Name");
 			colName.Width = 170;
-			colCreationDate = new Controls.OGrid2.CDataColumn("", "CreationDate");
+			colCreationDate = new galriTra.Controls.OGrid2.CDataColumn("", "CreationDate");
 			colCreationDate.Width = 100;
-			colTasks = new Controls.OGrid2.CDataColumn("", "Tasks");
+			colTasks = new galriTra.Controls.OGrid2.CDataColumn("", "Tasks");
 			colTasks.Width = 100;
-			colLists = new Controls.OGrid2.CDataColumn("", "Lists");
+			colLists = new galriTra.Controls.OGrid2.CDataColumn("", "Lists");
 			colLists.Width = 100;
-			colScripts = new Controls.OGrid2.CDataColumn("", "Scripts");
+			colScripts = new galriTra.Controls.OGrid2.CDataColumn("", "Scripts");
 			colScripts.Width = 100;
 
 			// The field names given above are the CProjectRow property names. Tasks, Lists and
 			// Scripts show the worded text, not the raw counts.
-			grdProjects.Columns = new Controls.OGrid2.CDataColumn[] {
+			grdProjects.Columns = new galriTra.Controls.OGrid2.CDataColumn[] {
 									gridColumnId,
 									colName,
 									colCreationDate,
@@ -128,8 +125,8 @@ namespace galriTra.CallCenter.Projects
 									colScripts
 																	};
 			grdProjects.SortColumn(colName, true);
-			grdProjects.SelectedIndexChanged += new Controls.OGrid2.FocusedRowChangedEventHandler(grdProjects_SelectedIndexChanged);
-			grdProjects.CustomDrawCell += new Controls.OGrid2.CustomDrawHandler(this.grdProjects_CustomDrawCell);
+			grdProjects.FocusedRowChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(grdProjects_SelectedIndexChanged);
+			grdProjects.CustomDrawCell += new galriTra.Controls.OGrid2.CustomDrawHandler(this.grdProjects_CustomDrawCell);
 			this.grdProjects.DoubleClick += new System.EventHandler(this.grdProjects_DoubleClick);
 		}
 
@@ -166,7 +163,7 @@ namespace galriTra.CallCenter.Projects
 			// 
 			this.buttonBar.BackColor = System.Drawing.Color.White;
 			this.buttonBar.ButtonHeight = 24;
-			this.buttonBar.ColorGroup = galriTra.Controls.EColorGroup.CCReport;
+			this.buttonBar.ColorGroup = galriTra.Controls.EColorGroup.cgCallcenter;
 			this.buttonBar.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.buttonBar.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.buttonBar.Location = new System.Drawing.Point(0, 421);
@@ -532,11 +529,11 @@ namespace galriTra.CallCenter.Projects
 				Guid startexportnoteid = ClientStatic.Notify.ShowMild(notepattern, false);
 
 				//создаем временную папку для работы. в ней будем создавать файлы, которые будем архивировать
-				string tempdir = lanvaria.Objects.LanvariaApp.TempDirectory + "\\pr_" + Guid.NewGuid().ToString();
+				string tempdir = lanvaria.Objects.LanvariaApp.TempDirectory + Path.DirectorySeparatorChar + "pr_" + Guid.NewGuid().ToString();
 				Directory.CreateDirectory(tempdir);
 
 				//Под папку для файлов с названиями возможных привязок абонентных таблиц создадим директорию
-				string listdirpath = tempdir + "\\ListInfo";
+				string listdirpath = tempdir + Path.DirectorySeparatorChar + "ListInfo";
 
 				MemoryStream ms = null;
 				string str = "";
@@ -573,7 +570,7 @@ namespace galriTra.CallCenter.Projects
 					//*****************************************************************
 					// Формируем файл информации по проекту и его нутру
 					//*****************************************************************
-					string projectxmlfile = tempdir + "\\info.xml";
+					string projectxmlfile = tempdir + Path.DirectorySeparatorChar + "info.xml";
 					XmlTextWriter xmltw = new XmlTextWriter(projectxmlfile, System.Text.Encoding.Unicode);
 					xmltw.Formatting = Formatting.Indented;
 					xmltw.WriteStartDocument();
@@ -645,7 +642,7 @@ namespace galriTra.CallCenter.Projects
 							// The list's data goes into ListInfo\<Id>.xml with its schema. Import
 							// recreates Normal, Query and Mix lists only from this file, and skips
 							// them if the ListInfo folder is missing.
-							ds.WriteXml(listdirpath + "\\" + listinfo.Id.ToString() + ".xml", XmlWriteMode.WriteSchema);
+							ds.WriteXml(listdirpath + Path.DirectorySeparatorChar + listinfo.Id.ToString() + ".xml", XmlWriteMode.WriteSchema);
 						}
 					}
 					xmltw.WriteEndElement();
@@ -654,7 +651,7 @@ namespace galriTra.CallCenter.Projects
 					// Теперь сохраняем архив сценариев проекта
 					//*****************************************************************
 					CFileData scriptsarchive = ClientStatic.CP.CallCenter_Project_GetScriptsArchive(tp.Id, compresstype);
-					if(scriptsarchive != null) { ClientStatic.PutFileToPath(tempdir + @"\scr.zip", scriptsarchive); }
+					if(scriptsarchive != null) { ClientStatic.PutFileToPath(tempdir + Path.DirectorySeparatorChar + "scr.zip", scriptsarchive); }
 
 					//*****************************************************************
 					// Сохраняем задачи проекта
@@ -740,7 +737,7 @@ namespace galriTra.CallCenter.Projects
 							break;
 
 						case 2:
-							FolderCompressor.Encode(pr1, tempdir, tempdir);
+							FolderCompressor.Encode(pr1, tempdir, tempdir, 0, 0);
 							break;
 
 						case 3:
@@ -848,16 +845,16 @@ namespace galriTra.CallCenter.Projects
 
 					}
 							
-					string tempdir = LanvariaApp.TempDirectory + "\\pr_" + Guid.NewGuid().ToString();
+					string tempdir = LanvariaApp.TempDirectory + Path.DirectorySeparatorChar + "pr_" + Guid.NewGuid().ToString();
 					Directory.CreateDirectory(tempdir);
 
 					//Под папку для файлов с информацией о возможных привязках для абонентских таблиц
-					string listdirpath = tempdir + "\\ListInfo";
+					string listdirpath = tempdir + Path.DirectorySeparatorChar + "ListInfo";
 
 					try
 					{
 						//Копируем файл в temp-папку
-						string tempfile = tempdir + "\\1.pr";
+						string tempfile = tempdir + Path.DirectorySeparatorChar + "1.pr";
 						// The file is copied first so that extraction never reads the user's
 						// original in place.
 						File.Copy(importfile, tempfile, true);
@@ -869,7 +866,7 @@ namespace galriTra.CallCenter.Projects
 								CabCompressor.Extract(tempfile, tempdir);//распаковка cab-архива в папку tempdir
 								break;
 							case 2:
-								FolderCompressor.Decode(tempfile, tempdir);
+								FolderCompressor.Decode(tempfile, tempdir, 0);
 								break;
 							case 3:
 								ZipLib.UnZip(tempfile, tempdir);
@@ -879,7 +876,7 @@ namespace galriTra.CallCenter.Projects
 						File.Delete(tempfile);
 
 						//открываем файл информации
-						string projectxmlfile = tempdir + "\\info.xml";
+						string projectxmlfile = tempdir + Path.DirectorySeparatorChar + "info.xml";
 						xmlreader = new XmlTextReader(projectxmlfile);
 						// With no resolver, DTD or external entity references in the imported file
 						// are not fetched.
@@ -1019,7 +1016,7 @@ namespace galriTra.CallCenter.Projects
 										DataSet ds = new DataSet();
 										// The table is read from the file export wrote for this
 										// list id. A file with no table gives an empty one.
-										ds.ReadXml(listdirpath + "\\" + listinfo.Id.ToString() + ".xml");
+										ds.ReadXml(listdirpath + Path.DirectorySeparatorChar + listinfo.Id.ToString() + ".xml");
 										DataTable dt;
 										if(ds.Tables.Count > 0) { dt = ds.Tables[0]; }
 										else { dt = new System.Data.DataTable(); }
@@ -1034,7 +1031,7 @@ namespace galriTra.CallCenter.Projects
 						//*****************************************************************
 						// Загружаем и сохраняем архив сценариев
 						//*****************************************************************
-						string scriptsfile = tempdir + "\\scr.zip";
+						string scriptsfile = tempdir + Path.DirectorySeparatorChar + "scr.zip";
 						if(File.Exists(scriptsfile))
 						{
 							CFileData scriptsarchive = ClientStatic.GetFileFromPath(scriptsfile);
@@ -1311,7 +1308,7 @@ namespace galriTra.CallCenter.Projects
 		#endregion
 
 		#region Рисовалка
-		void grdProjects_CustomDrawCell(object sender, Controls.OGrid2.CustomDrawEventArgs e)
+		void grdProjects_CustomDrawCell(object sender, galriTra.Controls.OGrid2.CustomDrawEventArgs e)
 		{
 			// Cells with a zero or negative count are drawn in grey.
 			if(e.Column == colTasks)
@@ -1332,7 +1329,7 @@ namespace galriTra.CallCenter.Projects
 		}
 		#endregion
 		
-		void grdProjects_SelectedIndexChanged(object sender, Controls.OGrid2.FocusedRowChangedEventArgs e)
+		void grdProjects_SelectedIndexChanged(object sender, galriTra.Controls.OGrid2.FocusedRowChangedEventArgs e)
 		{
 			if(selfprojectchanged) { return; }
 			if(e.FocusedRowHandle < 0) { return; }

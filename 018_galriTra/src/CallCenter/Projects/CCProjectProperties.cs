@@ -32,7 +32,7 @@ namespace galriTra.CallCenter.Projects
         galriTra.CallCenter.Projects.Controls.CCProjectUResults m_UResults;
         galriTra.Controls.PolicyPage m_Access;
         galriTra.Controls.EColorGroup m_ColorGroup =
-            galriTra.Controls.EColorGroup.LightColor;
+            galriTra.Controls.EColorGroup.cgCommon;
 
         string m_LangPref = "cli.modules.cc.projects.";
 

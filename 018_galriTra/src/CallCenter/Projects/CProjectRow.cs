@@ -49,17 +49,17 @@ namespace galriTra.CallCenter.Projects
 				m_TaskCount = count;
 				// The int count drives the grey drawing of cells, and the text form is what the
 				// grid shows.
-				m_Tasks = TextRuler.GetLangNumber(count, true, ENumberText.CCTask18_5);
+				m_Tasks = TextRuler.GetLangNumber(count, true, ENumberText.Tasks);
 
 				count = project.Lists.Count;
 				m_ListCount = count;
-				m_Lists = TextRuler.GetLangNumber(count, true, ENumberText.CCTask21_5);
+				m_Lists = TextRuler.GetLangNumber(count, true, ENumberText.Lists);
 
 				// Scripts count dialog, IVR and service scripts together. For example, 2 + 1 + 0
 				// gives 3.
 				count = project.DialogScripts.Count + project.IvrScripts.Count + project.ServiceScripts.Count;
 				m_ScriptCount = count;
-				m_Scripts = TextRuler.GetLangNumber(count, true, ENumberText.CCTask27_5);
+				m_Scripts = TextRuler.GetLangNumber(count, true, ENumberText.Scripts);
 			}
 		}
 	}

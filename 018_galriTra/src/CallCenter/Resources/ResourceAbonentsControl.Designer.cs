@@ -171,7 +171,7 @@ namespace galriTra.CallCenter.Resources
             // 
             this.btnShowHide.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
             this.btnShowHide.ButtonColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.btnShowHide.ButtonType = galriTra.Controls.EUpDownButtonType.VerticalUp;
+            this.btnShowHide.ButtonType = galriTra.Controls.EUpDownButtonType.Up;
             this.btnShowHide.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnShowHide.Location = new System.Drawing.Point(698, 6);
             this.btnShowHide.Name = "btnShowHide";

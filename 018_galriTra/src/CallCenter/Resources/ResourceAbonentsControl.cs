@@ -461,7 +461,7 @@ namespace galriTra.CallCenter.Resources
         private void btnShowHide_Click(object sender, System.EventArgs e)
         {
 
-            if (btnShowHide.ButtonType == EUpDownButtonType.VerticalDown)
+            if (btnShowHide.ButtonType == EUpDownButtonType.Down)
             {
                 pnlFilter.SuspendLayout();
                 try

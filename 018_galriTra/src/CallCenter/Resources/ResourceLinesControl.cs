@@ -15,7 +15,7 @@ namespace galriTra.CallCenter.Resources
 	/// </summary>
 	public partial class ResourceLinesControl : System.Windows.Forms.UserControl,
 										IClientControl, IClientKeyDown,
-										IResourceModulePage, lanvaria.Objects.IoktellMouseWheel
+										IResourceModulePage, IoktellMouseWheel
 	{
 		#region Свойства
 

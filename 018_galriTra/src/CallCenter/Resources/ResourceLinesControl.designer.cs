@@ -44,7 +44,7 @@ namespace galriTra.CallCenter.Resources
 			// 
 			this.bevel1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
 									| System.Windows.Forms.AnchorStyles.Right));
-			this.bevel1.BevelType = galriTra.Controls.EBevelType.BottomLine;
+			this.bevel1.BevelType = galriTra.Controls.EBevelType.LineBottom;
 			this.bevel1.LineColor = System.Drawing.Color.Black;
 			this.bevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.bevel1.LineMargin = 0;

@@ -15,7 +15,7 @@ namespace galriTra.CallCenter.Resources
 	/// </summary>
 	public partial class ResourceOperatorsControl : System.Windows.Forms.UserControl,
 										IClientControl, IClientKeyDown,
-										IResourceModulePage, lanvaria.Objects.IoktellMouseWheel
+										IResourceModulePage, IoktellMouseWheel
 	{
 		#region Свойства
 		public int SelectedInterval

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 using lanvaria.Objects;
+using Lanvaria.Common.Utils;
 using lanvaria.Service.TaskManagerSpace;
 
 namespace galriTra.CallCenter.Resources

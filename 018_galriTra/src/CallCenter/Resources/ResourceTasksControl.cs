@@ -36,7 +36,7 @@ namespace galriTra.CallCenter.Resources
 		private System.Windows.Forms.Splitter splLine;
 		private ResourceSquareList LineSquareList;
 
-		EColorGroup m_ColorGroup = EColorGroup.Forest;
+		EColorGroup m_ColorGroup = EColorGroup.cgCommon;
 		string m_LangPref = "cli.modules.cc.resources.";
 		ArrayList m_TaskInfos = null;
 		DateTime m_LastRightsRefreshDT = DateTime.MinValue;
@@ -199,7 +199,7 @@ namespace galriTra.CallCenter.Resources
             // 
             this.bevel1.Anchor = ( (System.Windows.Forms.AnchorStyles) ( ( (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right) ) );
-            this.bevel1.BevelType = galriTra.Controls.EBevelType.Horizontal;
+            this.bevel1.BevelType = galriTra.Controls.EBevelType.LineBottom;
             this.bevel1.LineColor = System.Drawing.Color.Black;
             this.bevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.bevel1.LineMargin = 0;
@@ -304,7 +304,7 @@ namespace galriTra.CallCenter.Resources
             // 
             this.bevel2.Anchor = ( (System.Windows.Forms.AnchorStyles) ( ( (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right) ) );
-            this.bevel2.BevelType = galriTra.Controls.EBevelType.Horizontal;
+            this.bevel2.BevelType = galriTra.Controls.EBevelType.LineBottom;
             this.bevel2.LineColor = System.Drawing.Color.Black;
             this.bevel2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.bevel2.LineMargin = 0;

@@ -24,7 +24,7 @@ namespace galriTra.CallCenter.Resources
     private static FontFamily m_family = null;
     private static float m_sizecoef = 1.0f;
     private galriTra.Controls.PictureBoxMouseWheel HeaderBox;
-    private EColorGroup m_ColorGroup = EColorGroup.blue;
+    private EColorGroup m_ColorGroup = EColorGroup.cgCommon;
     private string m_LangPref = "cli.modules.cc.resources.";
 
     //colors
@@ -229,7 +229,7 @@ namespace galriTra.CallCenter.Resources
       this.v_Scroll.ArrowColor = System.Drawing.Color.Empty;
       this.v_Scroll.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(240)), ((System.Byte)(241)), ((System.Byte)(245)));
       this.v_Scroll.BarColor = System.Drawing.Color.Empty;
-      this.v_Scroll.ColorGroup = galriTra.Controls.EColorGroup.blue;
+      this.v_Scroll.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
       this.v_Scroll.EmptyColor = System.Drawing.Color.Empty;
       this.v_Scroll.ForeColor = System.Drawing.Color.FromArgb(((System.Byte)(151)), ((System.Byte)(158)), ((System.Byte)(166)));
       this.v_Scroll.FramesPerSecond = 15;

@@ -34,7 +34,7 @@ namespace galriTra.CallCenter.Resources
 
         private static Color c_SqBorder = Color.FromArgb(180, 180, 180);
 
-        private static Controls.EColorGroup m_ColorGroup = Controls.EColorGroup.ColumnBackColor;
+        private static Controls.EColorGroup m_ColorGroup = Controls.EColorGroup.cgCommon;
 
         static Pen m_BorderPen = null;
 

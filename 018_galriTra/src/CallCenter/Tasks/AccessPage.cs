@@ -2,13 +2,8 @@ using System;
 using System.Windows.Forms;
 using lanvaria.Objects;
 using lanvaria.Service;
-using lanvaria.Service.BaseSpace;
-using lanvaria.Service.StoreSpace;
-using lanvaria.Service.Policy;
-using lanvaria.Service.PolicyObject;
 using lanvaria.Service.TaskManagerSpace;
 using galriTra.Controls;
-using ResClient;
 
 namespace galriTra.CallCenter.Tasks
 {
@@ -23,7 +18,7 @@ namespace galriTra.CallCenter.Tasks
 
 		private System.ComponentModel.Container components = null;
 		private lanvariaButtonBar buttonBar;
-		private EColorGroup m_ColorGroup=EColorGroup.Original;
+		private EColorGroup m_ColorGroup=EColorGroup.cgCommon;
 		private string m_LangPref="cli.modules.cc.tasks.";
 		private PolicyPage policyControl;
 
@@ -76,7 +71,7 @@ namespace galriTra.CallCenter.Tasks
 			// 
 			this.buttonBar.BackColor = System.Drawing.Color.White;
 			this.buttonBar.ButtonHeight = 24;
-			this.buttonBar.ColorGroup = galriTra.Controls.EColorGroup.Original;
+			this.buttonBar.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.buttonBar.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.buttonBar.Location = new System.Drawing.Point(0, 421);
 			this.buttonBar.MaxWidth = 110;

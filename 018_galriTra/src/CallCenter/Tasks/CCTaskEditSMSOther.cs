@@ -4,10 +4,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using lanvaria.Objects;
 using lanvaria.Service.TaskManagerSpace.Text;
-using lanvaria.Service.ConnectionSpace;
 using lanvaria.Service.ScriptLogicSpace;
 using galriTra.Controls;
-using lanvaria.Service.OktelWebSpace;
 
 namespace galriTra.CallCenter.Tasks
 {

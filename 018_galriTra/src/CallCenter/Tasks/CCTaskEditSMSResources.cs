@@ -19,7 +19,7 @@ namespace galriTra.CallCenter.Tasks
 	/// </summary>
 	public class CCTaskEditSMSResources : UserControl, IClientControl, IClientKeyDown
 	{
-		private EColorGroup m_ColorGroup = EColorGroup.AGENT;
+		private EColorGroup m_ColorGroup = EColorGroup.cgCommon;
 		private galriTra.Controls.lanvariaButtonBar buttonBar;
 		private galriTra.Controls.lanvariaCheckBoxList listOpers;
 		private galriTra.Controls.lanvariaComboBox2 listChoose;
@@ -115,7 +115,7 @@ namespace galriTra.CallCenter.Tasks
             // 
             this.buttonBar.BackColor = System.Drawing.Color.White;
             this.buttonBar.ButtonHeight = 24;
-            this.buttonBar.ColorGroup = galriTra.Controls.EColorGroup.CALLCENTER;
+            this.buttonBar.ColorGroup = galriTra.Controls.EColorGroup.cgCallcenter;
             this.buttonBar.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.buttonBar.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.buttonBar.Location = new System.Drawing.Point(0, 445);
@@ -131,7 +131,7 @@ namespace galriTra.CallCenter.Tasks
             | System.Windows.Forms.AnchorStyles.Left)));
             this.listOpers.BlockCheckBoxes = false;
             this.listOpers.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.listOpers.ColorGroup = galriTra.Controls.EColorGroup.DEFAULT;
+            this.listOpers.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
             this.listOpers.ColorScrollArrow = System.Drawing.Color.FromArgb(((int)(((byte)(220)))), ((int)(((byte)(235)))), ((int)(((byte)(240)))));
             this.listOpers.ColorScrollBar = System.Drawing.Color.FromArgb(((int)(((byte)(195)))), ((int)(((byte)(202)))), ((int)(((byte)(208)))));
             this.listOpers.ColorScrollEmpty = System.Drawing.Color.FromArgb(((int)(((byte)(220)))), ((int)(((byte)(235)))), ((int)(((byte)(240)))));
@@ -211,7 +211,7 @@ namespace galriTra.CallCenter.Tasks
             this.listSupers.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
             this.listSupers.BlockCheckBoxes = false;
             this.listSupers.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.listSupers.ColorGroup = galriTra.Controls.EColorGroup.DEFAULT;
+            this.listSupers.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
             this.listSupers.ColorScrollArrow = System.Drawing.Color.FromArgb(((int)(((byte)(220)))), ((int)(((byte)(235)))), ((int)(((byte)(240)))));
             this.listSupers.ColorScrollBar = System.Drawing.Color.FromArgb(((int)(((byte)(195)))), ((int)(((byte)(202)))), ((int)(((byte)(208)))));
             this.listSupers.ColorScrollEmpty = System.Drawing.Color.FromArgb(((int)(((byte)(220)))), ((int)(((byte)(235)))), ((int)(((byte)(240)))));

@@ -2,18 +2,15 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using lanvaria;
-using lanvaria.Data;
-using lanvaria.SrvLib;
 using lanvaria.Service.TaskManagerSpace;
 
 using galriTra.Controls;
-using lanvaria.ConfigDefaults.Constants.UI.Data;
 using lanvaria.Service.TaskManagerSpace.Text;
 using lanvaria.Objects;
 
 namespace galriTra.CallCenter.Tasks
 {
-    public class CCTasksControl : System.Windows.Forms.UserControl, galriTra.IClientControl, lanvaria.Objects.IClientKeyDown, IoktellMouseWheel
+    public class CCTasksControl : System.Windows.Forms.UserControl, galriTra.IClientControl, IClientKeyDown, IoktellMouseWheel
     {
         /// <summary>
         /// Used as an index into ClientColors.c_MainColor and passed to the access page, so both

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using galriTra.Controls;
-using galriTra.Controls.Docking;
 
 namespace galriTra.CallCenter.Tasks
 {
@@ -139,7 +138,7 @@ namespace galriTra.CallCenter.Tasks
 			// 
 			// rCallOut
 			// 
-			this.rCallOut.ColorGroup = galriTra.Controls.EColorGroup.INFO;
+			this.rCallOut.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.rCallOut.CyrcleColor = System.Drawing.Color.FromArgb(((int)(((byte)(186)))), ((int)(((byte)(74)))), ((int)(((byte)(67)))));
 			this.rCallOut.Diameter = 13;
 			this.rCallOut.DisabledColor = System.Drawing.Color.LightGray;
@@ -156,7 +155,7 @@ namespace galriTra.CallCenter.Tasks
 			// 
 			// rCallIn
 			// 
-			this.rCallIn.ColorGroup = galriTra.Controls.EColorGroup.INFO;
+			this.rCallIn.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.rCallIn.CyrcleColor = System.Drawing.Color.FromArgb(((int)(((byte)(186)))), ((int)(((byte)(74)))), ((int)(((byte)(67)))));
 			this.rCallIn.Diameter = 13;
 			this.rCallIn.DisabledColor = System.Drawing.Color.LightGray;
@@ -174,7 +173,7 @@ namespace galriTra.CallCenter.Tasks
 			// NameEdit
 			// 
 			this.NameEdit.EditValue = "";
-			this.NameEdit.ColorGroup = galriTra.Controls.EColorGroup.INFO;
+			this.NameEdit.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.NameEdit.AutoSize = false;
 			this.NameEdit.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(192)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))));
 			this.NameEdit.Location = new System.Drawing.Point(70, 184);
@@ -189,7 +188,7 @@ namespace galriTra.CallCenter.Tasks
 			// 
 			// rTextOut
 			// 
-			this.rTextOut.ColorGroup = galriTra.Controls.EColorGroup.INFO;
+			this.rTextOut.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.rTextOut.CyrcleColor = System.Drawing.Color.FromArgb(((int)(((byte)(186)))), ((int)(((byte)(74)))), ((int)(((byte)(67)))));
 			this.rTextOut.Diameter = 13;
 			this.rTextOut.DisabledColor = System.Drawing.Color.LightGray;
@@ -215,7 +214,7 @@ namespace galriTra.CallCenter.Tasks
 			// 
 			// rTextIn
 			// 
-			this.rTextIn.ColorGroup = galriTra.Controls.EColorGroup.INFO;
+			this.rTextIn.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.rTextIn.CyrcleColor = System.Drawing.Color.FromArgb(((int)(((byte)(186)))), ((int)(((byte)(74)))), ((int)(((byte)(67)))));
 			this.rTextIn.Diameter = 13;
 			this.rTextIn.DisabledColor = System.Drawing.Color.LightGray;

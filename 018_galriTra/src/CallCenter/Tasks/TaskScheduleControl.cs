@@ -21,7 +21,7 @@ namespace galriTra.CallCenter.Tasks
 		private System.ComponentModel.Container components = null;
 		private galriTra.Controls.PreciseTimetableControl Timetable;
 		private MethodInvoker dl;
-		private EColorGroup m_ColorGroup = EColorGroup.MAINWND;
+		private EColorGroup m_ColorGroup = EColorGroup.cgCommon;
 		private string m_LangPref = "cli.modules.cc.tasks.";
 		public TaskScheduleControl()
 		{
@@ -83,7 +83,7 @@ namespace galriTra.CallCenter.Tasks
 			this.Timetable.ColorFill1 = System.Drawing.Color.Teal;
 			this.Timetable.ColorFill2 = System.Drawing.Color.Yellow;
 			this.Timetable.ColorGrid = System.Drawing.Color.LightSteelBlue;
-			this.Timetable.ColorGroup = galriTra.Controls.EColorGroup.Info;
+			this.Timetable.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.Timetable.ColorHeader = System.Drawing.Color.Azure;
 			this.Timetable.ColorMain = System.Drawing.Color.SteelBlue;
 			this.Timetable.ColorText = System.Drawing.Color.Gray;

@@ -2,9 +2,7 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using lanvaria.Components;
 using lanvaria.Objects;
-using lanvaria.Dialogs;
 using galriTra.Controls;
 
 namespace galriTra.CallCenter.Lists.Forms

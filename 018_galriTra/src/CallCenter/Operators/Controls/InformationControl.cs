@@ -154,7 +154,7 @@ namespace galriTra.CallCenter.Operators.Controls
 			// oList
 			// 
 			this.oList.BackColor = System.Drawing.Color.White;
-			this.oList.ColorGroup = galriTra.Controls.EColorGroup.Generic;
+			this.oList.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.oList.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.oList.Location = new System.Drawing.Point(0, 0);
 			this.oList.Name = "oList";

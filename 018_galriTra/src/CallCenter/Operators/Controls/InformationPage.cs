@@ -7,7 +7,6 @@ namespace galriTra.CallCenter.Operators.Controls
 
 	using lanvaria.Objects;
 	using galriTra.Controls;
-	using galriTra.Docker;
 
 	/// <summary>
 	/// Hosts the information panel above a bar of Save and Cancel buttons, and raises events for
@@ -28,7 +27,7 @@ namespace galriTra.CallCenter.Operators.Controls
 
 		private galriTra.CallCenter.Operators.Controls.InformationControl		m_InfoCtrl;
 
-		private galriTra.Controls.EColorGroup	m_ColorGroup = EColorGroup.Generic;
+		private galriTra.Controls.EColorGroup	m_ColorGroup = EColorGroup.cgCommon;
 
 		private string m_LangPref = "cli.modules.cc.operators.";
 		

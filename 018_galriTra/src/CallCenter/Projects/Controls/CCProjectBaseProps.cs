@@ -2,6 +2,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Resources;
+using lanvaria.Objects;
 
 
 namespace galriTra.CallCenter.Projects.Controls
@@ -19,7 +20,7 @@ namespace galriTra.CallCenter.Projects.Controls
 		private System.ComponentModel.Container components = null;
 
         galriTra.Controls.EColorGroup m_ColorGroup = 
-            galriTra.Controls.EColorGroup.LightColor;
+            galriTra.Controls.EColorGroup.cgCommon;
         string m_LangPref = "cli.modules.cc.projects.";
 
         public CCProjectBaseProps()
@@ -73,7 +74,7 @@ namespace galriTra.CallCenter.Projects.Controls
             this.teName.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.teName.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(191)))), ((int)(((byte)(186)))), ((int)(((byte)(111)))));
-            this.teName.ColorGroup = galriTra.Controls.EColorGroup.LightColor;
+            this.teName.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
             this.teName.DisabledBackColor = System.Drawing.Color.Empty;
             this.teName.DisabledBorderColor = System.Drawing.Color.Empty;
             this.teName.DisabledForeColor = System.Drawing.Color.Empty;

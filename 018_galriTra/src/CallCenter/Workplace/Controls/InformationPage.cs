@@ -141,7 +141,7 @@ namespace galriTra.CallCenter.Workplace.Controls
             group2.Items.Add("");
             this.tasks = group2;
             tasks.DoHover = true;
-            tasks.HoverMode = galriTra.Controls.OptionListSpace.GroupItem.EHoverMode.Left;            
+            tasks.HoverMode = galriTra.Controls.OptionListSpace.GroupItem.EHoverMode.Link;            
             tasks.HoverTextExtra = Lang.Get("cli.buttons.exec", "Запустить");
             tasks.Clicked += new galriTra.Controls.OptionListSpace.GroupItem.OptionItemClicked(this.tasks_Clicked);
         }

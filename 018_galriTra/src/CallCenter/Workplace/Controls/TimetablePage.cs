@@ -5,6 +5,7 @@ using lanvaria;
 using lanvaria.Objects;
 using galriTra.Controls;
 using System.Collections;
+using OptionListSpace = galriTra.Controls.OptionListSpace;
 
 
 namespace galriTra.CallCenter.Workplace.Controls

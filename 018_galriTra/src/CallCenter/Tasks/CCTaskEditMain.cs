@@ -1,0 +1,9 @@
+using System;
+using System.Windows.Forms;
+
+namespace galriTra.CallCenter.Tasks
+{
+	public class CCTaskEditMain : UserControl
+	{
+	}
+}

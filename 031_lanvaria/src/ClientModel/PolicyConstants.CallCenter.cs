@@ -1,0 +1,12 @@
+using System;
+
+namespace lanvaria.Objects
+{
+	public static partial class PolicyConstants
+	{
+		/// <summary>The privileges to edit a call-centre project, task and abonent list.</summary>
+		public static readonly Guid PrivilegeId_ProjectEdit = new Guid("6a0f3a52-4c1e-4d57-9b0e-0c1a1f2e3d41");
+		public static readonly Guid PrivilegeId_TaskEdit = new Guid("6a0f3a52-4c1e-4d57-9b0e-0c1a1f2e3d42");
+		public static readonly Guid PrivilegeId_CalllistEdit = new Guid("6a0f3a52-4c1e-4d57-9b0e-0c1a1f2e3d43");
+	}
+}

@@ -1,0 +1,219 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using galriTra;
+using galriTra.CallCenter.Operators;
+using galriTra.CallCenter.Projects;
+using galriTra.CallCenter.Projects.Controls;
+using galriTra.CallCenter.Workplace;
+using galriTra.CallCenter.Workplace.Controls;
+using galriTra.Controls;
+using galriTra.Controls.OptionListSpace;
+using lanvaria.Objects;
+using lanvaria.Service.TaskManagerSpace;
+using Xunit;
+
+namespace Screens.Tests
+{
+	/// <summary>The call centre's operators, projects, lists, tasks, resources and the operator's workplace (018).</summary>
+	public class CallCenterTests : ScreenSession
+	{
+		private static bool Shown(string text)
+		{
+			return ClientStatic.Notify.Records.Any(r => r.TextInfo.StartsWith(text));
+		}
+
+		/// <summary>Focuses the grid's row whose object passes the test.</summary>
+		private static T Focus<T>(OGrid2 grid, Func<T, bool> which) where T : class
+		{
+			for (int i = 0; i < grid.RowCount; i++)
+			{
+				int h = grid.GetRowHandle(i);
+				T row = grid.GetRow(h) as T;
+				if (row != null && which(row)) { grid.FocusedRowHandle = h; return row; }
+			}
+			throw new ArgumentException("No such row");
+		}
+
+		private static CTimePeriods Periods(DayOfWeek day, int from, int to)
+		{
+			CTimePeriods p = new CTimePeriods();
+			p.PeriodAdd(new TimePeriod(day, DateTime.Today.AddHours(from), DateTime.Today.AddHours(to)));
+			return p;
+		}
+
+		[Fact]
+		public void Operators_ListEditTimetableLunchSkillTags_StateJournal()
+		{
+			LogIn("admin", "admin");
+			CCOperators screen = (CCOperators)Open(ERoleRights.ViewCallCenterOperators);
+			CCOperatorsView view = Field<CCOperatorsView>(screen, "operatorsView");
+			Guid ivanov = Server.FindUser("ivanov").User.ID;
+			Focus<CCallCenterOperator>(Field<lanvariaGridUI>(view, "grdOperators"), o => o.Id == ivanov);
+			Invoke(view, "ButtonBar_OnButtonPressed", 1);
+
+			// The card: a work and a lunch timetable, skill tags put in their canonical form.
+			CCOperatorCard card = Field<CCOperatorCard>(screen, "operatorCard");
+			Assert.Equal("english, sales", Field<lanvariaTextEdit2>(card, "txtSkillTags").Text);
+			PreciseTimetableControl table = Field<PreciseTimetableControl>(card, "Timetable");
+			table.SetPeriods1(Periods(DayOfWeek.Tuesday, 8, 12));
+			table.SetPeriods2(Periods(DayOfWeek.Tuesday, 10, 11));
+			Field<lanvariaTextEdit2>(card, "txtSkillTags").Text = "Sales; VIP, sales";
+			Invoke(card, "buttonBar_OnButtonPressed", 1);
+			CCallCenterOperator saved = Server.CCOperators().GetById(ivanov);
+			Assert.Equal("sales, vip", saved.SkillTags);
+			TimePeriod work = (TimePeriod)saved.TimeTablePeriods.PeriodArray.Cast<TimePeriod>().Single();
+			Assert.Equal(DayOfWeek.Tuesday, work.WeekDay);
+			Assert.Equal(new TimeSpan(8, 0, 0), work.StartTime.TimeOfDay);
+			Assert.Equal(new TimeSpan(10, 0, 0), saved.TimeTablePeriodsLunch.PeriodArray.Cast<TimePeriod>().Single().StartTime.TimeOfDay);
+
+			// The state tab: the operator's state changes of a day, from the server's journal.
+			Focus<CCallCenterOperator>(Field<lanvariaGridUI>(view, "grdOperators"), o => o.Id == ivanov);
+			Invoke(view, "ButtonBar_OnButtonPressed", 1);
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			CCOperatorStatus status = Field<CCOperatorStatus>(screen, "operatorStatus");
+			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(status, "cbxDate");
+			dates.DateStart = dates.DateStop = new DateTime(2026, 12, 1);
+			Invoke(status, "btnShow_Click", null, EventArgs.Empty);
+			ArrayList states = (ArrayList)Field<lanvariaGridUI>(status, "grdStatuses").DataSource;
+			Assert.Equal(new[] { "Ready2", "Lunch", "Ready2" }, states.Cast<CUserStateInfo>().Select(s => s.state.ToString()));
+		}
+
+		[Fact]
+		public void Projects_CreateEditExportImportDelete()
+		{
+			LogIn("admin", "admin");
+			ClientStatic.User.Rights.AddRange(new[] { "CCProjects_Create", "CCProjects_Redactor", "CCProjects_Delete", "CCProjects_Save" });
+			CallCenterProjects screen = (CallCenterProjects)Open(ERoleRights.ViewCallCenterProjects);
+			CCProjectEditor list = Field<CCProjectEditor>(screen, "m_ProjectList");
+
+			// Two new projects, the second with its own user results.
+			foreach (string name in new[] { "Spring", "Autumn" })
+			{
+				Invoke(list, "buttonBar_OnButtonPressed", 1);
+				CCProjectProperties props = Field<CCProjectProperties>(screen, "m_ProjectEditor");
+				Field<lanvariaTextEdit2>(Field<CCProjectBaseProps>(props, "m_BaseProps"), "teName").Text = name;
+				if (name == "Autumn")
+				{
+					Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+					Field<lanvariaRadioBox>(Field<CCProjectUResults>(props, "m_UResults"), "rUProject").Checked = true;
+				}
+				Invoke(props, "ButtonBar_OnButtonPressed", 1);
+			}
+			Assert.Contains(Server.CC_Projects(), p => p.Name == "Spring");
+			TaskProject autumn = Server.CC_Projects().Single(p => p.Name == "Autumn");
+			Assert.Equal(TaskProject.EUserResultMode.ProjectOnly, autumn.UserResultMode);
+
+			// Edit one: rename it.
+			Invoke(list, "RefreshData");
+			Focus<object>(Field<lanvariaGridUI>(list, "grdProjects"), r => IdOf(r) == autumn.Id);
+			Invoke(list, "buttonBar_OnButtonPressed", 2);
+			CCProjectProperties editor = Field<CCProjectProperties>(screen, "m_ProjectEditor");
+			Field<lanvariaTextEdit2>(Field<CCProjectBaseProps>(editor, "m_BaseProps"), "teName").Text = "Autumn sale";
+			Invoke(editor, "ButtonBar_OnButtonPressed", 1);
+			Assert.Equal("Autumn sale", Server.CC_Projects().Single(p => p.Id == autumn.Id).Name);
+
+			// Export it to a file, delete it, import it back.
+			string file = Path.Combine(Path.GetTempPath(), "cc-" + Guid.NewGuid().ToString("N") + ".prz");
+			try
+			{
+				Set(list, "m_ExportTP", Server.CC_Projects().Single(p => p.Id == autumn.Id));
+				Set(list, "m_ExportFilename", file);
+				Invoke(list, "ExportThreadFunc");
+				Assert.True(Shown("Экспорт проекта завершен"));
+
+				Invoke(list, "RefreshData");
+				Focus<object>(Field<lanvariaGridUI>(list, "grdProjects"), r => IdOf(r) == autumn.Id);
+				Answer(DialogResult.Yes);
+				Invoke(list, "buttonBar_OnButtonPressed", 3);
+				Assert.DoesNotContain(Server.CC_Projects(), p => p.Id == autumn.Id);
+
+				Set(list, "m_ImportFilenames", new[] { file });
+				Invoke(list, "ImportThreadFunc");
+				TaskProject back = Server.CC_Projects().Single(p => p.Id == autumn.Id);
+				Assert.Equal("Autumn sale", back.Name);
+				Assert.Equal(TaskProject.EUserResultMode.ProjectOnly, back.UserResultMode);
+
+				// A file that is no project file gets the code's own message.
+				File.WriteAllText(file, "not a project");
+				Set(list, "m_ImportFilenames", new[] { file });
+				Invoke(list, "ImportThreadFunc");
+				Assert.True(Shown("При импорте проекта"));
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
+		public void Workplace_OwnIndexesQueueAndTasks_AttachTheCurrentCall()
+		{
+			LogIn("ivanov", "1234");
+			ClientStatic.User.Rights.AddRange(new[] { "ViewCallCenter", "ViewCallCenterWorkplace" });
+			Guid ivanov = ClientStatic.User.ID;
+			Task mine = new Task() { Name = "Spring sale" };
+			mine.Parameters.Operators.Add(ivanov);
+			Task other = new Task() { Name = "Hotline 2" };
+			Server.CC_SaveTask(mine);
+			Server.CC_SaveTask(other);
+
+			CCWorkplaceControl screen = (CCWorkplaceControl)Open(ERoleRights.ViewCallCenterWorkplace);
+			InformationPage info = (InformationPage)Field<UserControl[]>(screen, "m_Pages")[0];
+			Assert.Equal(ivanov, info.Operator.Id);
+			Invoke(info, "RefreshDbDataSync");
+			Invoke(info, "RefreshData", true, true, true);
+			Assert.Equal("12", Field<OptionItemLabel>(info, "dbsuccess").Value);
+			Assert.Equal("3", Field<OptionItemLabel>(info, "queuedepth").Value);
+			GroupItem tasks = Field<GroupItem>(info, "tasks");
+			IOptionItem task = tasks.Items[0];
+			Assert.Equal(mine.Id, (Guid)task.Tag);
+
+			// The current call goes to the task; to a task the operator is not in, the code's own warning.
+			Invoke(info, "tasks_Clicked", task);
+			Assert.Equal(mine.Id, Server.CC_Talk(ivanov).AttachedTask);
+			task.Tag = other.Id;
+			Invoke(info, "tasks_Clicked", task);
+			Assert.True(Shown("Не удалось запустить задачу с привязкой к текущему звонку"));
+
+			// The state page shows the own state journal.
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			StatePage state = (StatePage)Field<UserControl[]>(screen, "m_Pages")[1];
+			Assert.Equal(ivanov, state.Operator.Id);
+		}
+
+		/// <summary>The Id of a grid row (a screen's own row class).</summary>
+		private static Guid IdOf(object row)
+		{
+			return (Guid)row.GetType().GetProperty("Id").GetValue(row, null);
+		}
+
+		/// <summary>Answers the next message box shown (a modal lanvariaMB) with the given button.</summary>
+		private static void Answer(DialogResult result)
+		{
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				lanvariaMB.MsgBox mb = Application.OpenForms.OfType<lanvariaMB.MsgBox>().FirstOrDefault();
+				if (mb == null) return;
+				t.Stop();
+				mb.CanClose = true;
+				mb.DialogResult = result;
+				mb.Close();
+			};
+			t.Start();
+		}
+
+		private static void Set(object target, string field, object value)
+		{
+			for (Type t = target.GetType(); t != null; t = t.BaseType)
+			{
+				System.Reflection.FieldInfo f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+				if (f != null) { f.SetValue(target, value); return; }
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
+		}
+	}
+}
