@@ -356,10 +356,10 @@ namespace galriTra.CallCenter.Tasks
 			{
 				switch (item.Type)
 				{
-					case EScriptType.Service:
+					case EScriptType.SVCModule:
 						scriptDialScripts.Add(item);
 						break;
-					case EScriptType.Dialog:
+					case EScriptType.MainTalkModule:
 						scriptQuery.Add(item);
 						break;
 				}

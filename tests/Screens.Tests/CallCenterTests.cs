@@ -7,12 +7,14 @@ using galriTra;
 using galriTra.CallCenter.Operators;
 using galriTra.CallCenter.Projects;
 using galriTra.CallCenter.Projects.Controls;
+using galriTra.CallCenter.Tasks;
 using galriTra.CallCenter.Workplace;
 using galriTra.CallCenter.Workplace.Controls;
 using galriTra.Controls;
 using galriTra.Controls.OptionListSpace;
 using lanvaria.Objects;
 using lanvaria.Service.TaskManagerSpace;
+using lanvaria.Service.TaskManagerSpace.Text;
 using Xunit;
 
 namespace Screens.Tests
@@ -146,6 +148,75 @@ namespace Screens.Tests
 			{
 				File.Delete(file);
 			}
+		}
+
+		/// <summary>Creates a task through TaskCreationForm (the dialog answered with the kind and name).</summary>
+		private static void CreateTask(CCTasksView view, int type, string name)
+		{
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				TaskCreationForm f = Application.OpenForms.OfType<TaskCreationForm>().FirstOrDefault();
+				if (f == null) return;
+				t.Stop();
+				f.SelectedType = type;
+				f.SelectedName = name;
+				f.DialogResult = DialogResult.OK;
+			};
+			t.Start();
+			Invoke(view, "buttonBar_OnButtonPressed", 2);
+		}
+
+		[Fact]
+		public void Tasks_CreateCallAndTextTask_OperatorsQueueDialling_StartStop()
+		{
+			LogIn("admin", "admin");
+			TaskProject project = new TaskProject() { Name = "Winter" };
+			Server.CC_SaveProject(project);
+			Guid ivanov = Server.FindUser("ivanov").User.ID, petrova = Server.FindUser("petrova").User.ID;
+			CCTasksControl screen = (CCTasksControl)Open(ERoleRights.ViewCallCenterTasks);
+			CCTasksView view = Field<CCTasksView>(screen, "tasksView");
+			lanvariaComboBox2 projects = Field<lanvariaComboBox2>(view, "cbxProject");
+			for (int i = 0; i < projects.Properties.Items.Count; i++)
+				if (projects.Properties.Items[i].ToString() == "Winter") projects.SelectedIndex = i;
+			Assert.Equal(project.Id, view.projectId);
+
+			// An outgoing call task: dialling and queue on the first tab, two operators on the second.
+			CreateTask(view, 0, "Winter calls");
+			CCTaskEditMain main = Field<CCTaskEditMain>(screen, "taskEditMain");
+			Field<lanvariaCheckBox>(main, "chkProgress").Checked = true;
+			Field<NumericUpDown>(main, "numBusy").Value = 3;
+			Field<lanvariaCheckBox>(main, "chkQueue").Checked = true;
+			Field<NumericUpDown>(main, "numQueueCount").Value = 20;
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 3;
+			Assert.NotNull(Field<CCTaskEditOther>(screen, "taskEditOther").TaskInfo);
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			CCTaskEditResources res = Field<CCTaskEditResources>(screen, "taskEditResources");
+			lanvariaCheckBoxList opers = Field<lanvariaCheckBoxList>(res, "listOpers");
+			opers.Items.GetById(ivanov).Checked = true;
+			opers.Items.GetById(petrova).Checked = true;
+			Invoke(res, "buttonBar_OnButtonPressed", (int)ButtonTag.Save);
+			Task call = Server.CC_CallTasks(project.Id).Single();
+			Assert.Equal("Winter calls", call.Name);
+			Assert.True(call.Parameters.IsOutputTask && call.Parameters.ProgressCall && call.Parameters.QueueUse);
+			Assert.Equal(3, call.Parameters.MaxEffortCountBusy);
+			Assert.Equal(20, call.Parameters.QueueMaxCount);
+			Assert.Equal(new[] { ivanov, petrova }.OrderBy(x => x), call.Parameters.Operators.OrderBy(x => x));
+
+			// An incoming text task.
+			CreateTask(view, 3, "Winter SMS");
+			Invoke(Field<CCTaskEditSMS>(screen, "taskEditSMS"), "buttonBar_OnButtonPressed", (int)ButtonTag.Save);
+			TextTask text = Server.CC_TextTasks(project.Id).Single();
+			Assert.Equal("Winter SMS", text.Name);
+			Assert.False(text.Parameters.IsOutputTask);
+
+			// Start the call task, then stop it.
+			Invoke(view, "RefreshTasks");
+			Focus<object>(Field<lanvariaGridUI>(view, "grdTasks"), r => IdOf(r) == call.Id);
+			Invoke(view, "buttonBar_OnButtonPressed", 4);
+			Assert.True(Server.CC_CallTasks(project.Id).Single().Active);
+			Invoke(view, "buttonBar_OnButtonPressed", 4);
+			Assert.False(Server.CC_CallTasks(project.Id).Single().Active);
 		}
 
 		[Fact]

@@ -16,9 +16,40 @@ namespace galriTra.Controls
 		public bool Enabled = true;
 		public object Tag = null;
 
+		/// <summary>The value the item stands for (an id, a code); items with a value are equal when their values are.</summary>
+		public object Value = null;
+
+		public ItemInfo()
+		{
+		}
+
+		public ItemInfo(object value) : this(value, "")
+		{
+		}
+
+		/// <summary>An item for the value with the text; a Guid value is also the item's ID.</summary>
+		public ItemInfo(object value, string text)
+		{
+			Value = value;
+			Text = text;
+			if (value is Guid) ID = (Guid)value;
+		}
+
 		public override string ToString()
 		{
 			return Text;
+		}
+
+		public override bool Equals(object obj)
+		{
+			ItemInfo other = obj as ItemInfo;
+			if (other == null || Value == null || other.Value == null) return ReferenceEquals(this, obj);
+			return Value.Equals(other.Value);
+		}
+
+		public override int GetHashCode()
+		{
+			return Value == null ? base.GetHashCode() : Value.GetHashCode();
 		}
 	}
 
@@ -30,6 +61,43 @@ namespace galriTra.Controls
 		public void Remove(ItemInfo item) { List.Remove(item); }
 		public int IndexOf(ItemInfo item) { return List.IndexOf(item); }
 		public bool Contains(ItemInfo item) { return List.Contains(item); }
+		/// <summary>The item of the ID, or null.</summary>
+		public ItemInfo GetById(Guid id)
+		{
+			foreach (ItemInfo i in List) if (i.ID == id) return i;
+			return null;
+		}
+
+		/// <summary>Sorts the items by their text.</summary>
+		public void SortByName()
+		{
+			Sort((a, b) => string.Compare(a.Text, b.Text, StringComparison.CurrentCultureIgnoreCase));
+		}
+
+		/// <summary>Sorts the items by their tag (those without one last), then by their text.</summary>
+		public void SortByTagAndName()
+		{
+			Sort((a, b) =>
+			{
+				IComparable ta = a.Tag as IComparable;
+				if (ta != null && b.Tag != null && ta.GetType() == b.Tag.GetType())
+				{
+					int c = ta.CompareTo(b.Tag);
+					if (c != 0) return c;
+				}
+				else if ((a.Tag == null) != (b.Tag == null)) return a.Tag == null ? 1 : -1;
+				return string.Compare(a.Text, b.Text, StringComparison.CurrentCultureIgnoreCase);
+			});
+		}
+
+		private void Sort(Comparison<ItemInfo> comparison)
+		{
+			System.Collections.Generic.List<ItemInfo> l = new System.Collections.Generic.List<ItemInfo>();
+			foreach (ItemInfo i in List) l.Add(i);
+			l.Sort(comparison);
+			InnerList.Clear();
+			foreach (ItemInfo i in l) InnerList.Add(i);
+		}
 	}
 
 	/// <summary>
@@ -85,6 +153,12 @@ namespace galriTra.Controls
 		protected override void OnPaintBackground(PaintEventArgs e)
 		{
 			using (SolidBrush b = new SolidBrush(BorderColor)) e.Graphics.FillRectangle(b, ClientRectangle);
+		}
+
+		/// <summary>Unchecks every item (Redraw shows it).</summary>
+		public void DecheckAll()
+		{
+			for (int i = 0; i < Items.Count; i++) Items[i].Checked = false;
 		}
 
 		/// <summary>Shows the boxes for the items as they are now.</summary>

@@ -287,7 +287,7 @@ namespace galriTra.CallCenter.Tasks
 			{
 				switch (csi.Type)
 				{
-					case EScriptType.Service:
+					case EScriptType.SVCModule:
 						scripts.Add(csi);
 						break;
 				}

@@ -82,9 +82,7 @@ namespace galriTra.CallCenter.Tasks
 			this.lblName = new galriTra.Controls.lanvariaLabel();
 			this.rTextIn = new galriTra.Controls.lanvariaRadioBox();
 			this.MainPanel.SuspendLayout();
-			((System.ComponentModel.ISupportInitialize)(this.FormPanelMain)).BeginInit();
 			this.FormPanelMain.SuspendLayout();
-			((System.ComponentModel.ISupportInitialize)(this.PhotoBox)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.NameEdit.Properties)).BeginInit();
 			this.SuspendLayout();
 			// 
@@ -235,9 +233,7 @@ namespace galriTra.CallCenter.Tasks
 			this.ClientSize = new System.Drawing.Size(422, 350);
 			this.Name = "TaskCreationForm";
 			this.MainPanel.ResumeLayout(false);
-			((System.ComponentModel.ISupportInitialize)(this.FormPanelMain)).EndInit();
 			this.FormPanelMain.ResumeLayout(false);
-			((System.ComponentModel.ISupportInitialize)(this.PhotoBox)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.NameEdit.Properties)).EndInit();
 			this.ResumeLayout(false);
 		}
