@@ -247,7 +247,7 @@ namespace lanvaria.ServerStandIn
 
 		#region calls (collected from telephony: the data file's call records)
 		/// <summary>A call as the telephony records it: from A to B, when, how long, recorded or not.</summary>
-		public class CallRecord
+		public class OfficeCall
 		{
 			public Guid Id;
 			public DateTime Start;
@@ -258,7 +258,7 @@ namespace lanvaria.ServerStandIn
 			public int RecDir;
 		}
 
-		private readonly List<CallRecord> m_Calls = new List<CallRecord>();
+		private readonly List<OfficeCall> m_OfficeCalls = new List<OfficeCall>();
 
 		/// <summary>call|&lt;start yyyy-MM-dd HH:mm:ss&gt;|&lt;seconds&gt;|&lt;number A (caller)&gt;|&lt;number B&gt;|&lt;recorded 0/1&gt;</summary>
 		private void LoadOffice(string[] f)
@@ -266,7 +266,7 @@ namespace lanvaria.ServerStandIn
 			switch (f[0])
 			{
 				case "call":
-					m_Calls.Add(new CallRecord()
+					m_OfficeCalls.Add(new OfficeCall()
 					{
 						Id = IdOf("call:" + String.Join("|", f)),
 						Start = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
@@ -280,10 +280,10 @@ namespace lanvaria.ServerStandIn
 		}
 
 		/// <summary>The calls on the filter's days, in its hours of the day.</summary>
-		public List<CallRecord> CallsIn(IStatFilter filter)
+		public List<OfficeCall> CallsIn(IStatFilter filter)
 		{
 			TimeSpan from = filter.StartTime.TimeOfDay, to = filter.StopTime.TimeOfDay;
-			return m_Calls.FindAll(c => c.Start.Date >= filter.StartDate.Date && c.Start.Date <= filter.StopDate.Date
+			return m_OfficeCalls.FindAll(c => c.Start.Date >= filter.StartDate.Date && c.Start.Date <= filter.StopDate.Date
 				&& c.Start.TimeOfDay >= from && c.Start.TimeOfDay <= to);
 		}
 
@@ -317,7 +317,7 @@ namespace lanvaria.ServerStandIn
 			if (client == null) return ds;
 			List<string> numbers = client.Contacts.ConvertAll(c => c.Content);
 			Guid op = filter.Operator == null ? Guid.Empty : filter.Operator.Id;
-			foreach (CallRecord c in CallsIn(filter))
+			foreach (OfficeCall c in CallsIn(filter))
 			{
 				bool incoming = numbers.Contains(c.A);
 				if (!incoming && !numbers.Contains(c.B)) continue;
