@@ -9,6 +9,9 @@ namespace galriTra.Activation.Components
 	// Небольшая заплатка - MessageBox с жестко заданным шрифтом
 	public class lanvariaMB
 	{
+		/// <summary>The box the Show methods open, under the name the client's screens give it.</summary>
+		public class MsgBox : Components.MsgBox { }
+
 		/// <summary>
 		/// ShowCoffee, ShowInput(Text, Default) and Show set this value, while the ref overload of
 		/// ShowInput leaves it unchanged.
