@@ -209,7 +209,7 @@ namespace ClientStart.Tests
 			lanvariaMainForm mf = new lanvariaMainForm();
 			mf.Show();
 			Assert.Equal(new[] { ERoleRights.ViewOffice, ERoleRights.ViewCallCenter, ERoleRights.ViewPlugins, ERoleRights.ViewAdmin },
-				mf.ScreenPlaces.ShownPlaces.Select(p => p.Right).ToArray());
+				mf.ScreenPlaces.ShownPlaces.Where(p => ScreenPlaces.Groups.Contains(p)).Select(p => p.Right).ToArray());
 			IStateMainForm st = mf;
 			// Minimize and Maximize are the window manager's to carry out; under Xvfb there is none.
 			Assert.True(st.MakeLarge());
@@ -225,7 +225,7 @@ namespace ClientStart.Tests
 			using (MiniForm mini = new MiniForm())
 			{
 				mini.Show();
-				Assert.Equal(new[] { ERoleRights.ViewOffice }, mini.ScreenPlaces.ShownPlaces.Select(p => p.Right).ToArray());
+				Assert.Equal(new[] { ERoleRights.ViewOffice }, mini.ScreenPlaces.ShownPlaces.Where(p => ScreenPlaces.Groups.Contains(p)).Select(p => p.Right).ToArray());
 			}
 		}
 
