@@ -8,7 +8,7 @@ namespace lanvaria.Objects
 	/// Two of them are equal when their ids are; they sort by name.
 	/// </summary>
 	[Serializable]
-	public class CGuidString : IComparable
+	public partial class CGuidString : IComparable
 	{
 		private Guid m_Id;
 		private string m_Name;
@@ -63,7 +63,7 @@ namespace lanvaria.Objects
 	/// A list of CGuidString as the server returns it (Info_GetAllUsersGS).
 	/// </summary>
 	[Serializable]
-	public class GuidStringItemCollection : List<CGuidString>
+	public partial class GuidStringItemCollection : List<CGuidString>
 	{
 	}
 }

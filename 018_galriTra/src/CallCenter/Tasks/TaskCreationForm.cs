@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using galriTra.Controls;
-using galriTra.Controls.Docking;
 
 namespace galriTra.CallCenter.Tasks
 {
@@ -83,9 +82,7 @@ namespace galriTra.CallCenter.Tasks
 			this.lblName = new galriTra.Controls.lanvariaLabel();
 			this.rTextIn = new galriTra.Controls.lanvariaRadioBox();
 			this.MainPanel.SuspendLayout();
-			((System.ComponentModel.ISupportInitialize)(this.FormPanelMain)).BeginInit();
 			this.FormPanelMain.SuspendLayout();
-			((System.ComponentModel.ISupportInitialize)(this.PhotoBox)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.NameEdit.Properties)).BeginInit();
 			this.SuspendLayout();
 			// 
@@ -139,7 +136,7 @@ namespace galriTra.CallCenter.Tasks
 			// 
 			// rCallOut
 			// 
-			this.rCallOut.ColorGroup = galriTra.Controls.EColorGroup.INFO;
+			this.rCallOut.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.rCallOut.CyrcleColor = System.Drawing.Color.FromArgb(((int)(((byte)(186)))), ((int)(((byte)(74)))), ((int)(((byte)(67)))));
 			this.rCallOut.Diameter = 13;
 			this.rCallOut.DisabledColor = System.Drawing.Color.LightGray;
@@ -156,7 +153,7 @@ namespace galriTra.CallCenter.Tasks
 			// 
 			// rCallIn
 			// 
-			this.rCallIn.ColorGroup = galriTra.Controls.EColorGroup.INFO;
+			this.rCallIn.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.rCallIn.CyrcleColor = System.Drawing.Color.FromArgb(((int)(((byte)(186)))), ((int)(((byte)(74)))), ((int)(((byte)(67)))));
 			this.rCallIn.Diameter = 13;
 			this.rCallIn.DisabledColor = System.Drawing.Color.LightGray;
@@ -174,7 +171,7 @@ namespace galriTra.CallCenter.Tasks
 			// NameEdit
 			// 
 			this.NameEdit.EditValue = "";
-			this.NameEdit.ColorGroup = galriTra.Controls.EColorGroup.INFO;
+			this.NameEdit.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.NameEdit.AutoSize = false;
 			this.NameEdit.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(192)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))));
 			this.NameEdit.Location = new System.Drawing.Point(70, 184);
@@ -189,7 +186,7 @@ namespace galriTra.CallCenter.Tasks
 			// 
 			// rTextOut
 			// 
-			this.rTextOut.ColorGroup = galriTra.Controls.EColorGroup.INFO;
+			this.rTextOut.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.rTextOut.CyrcleColor = System.Drawing.Color.FromArgb(((int)(((byte)(186)))), ((int)(((byte)(74)))), ((int)(((byte)(67)))));
 			this.rTextOut.Diameter = 13;
 			this.rTextOut.DisabledColor = System.Drawing.Color.LightGray;
@@ -215,7 +212,7 @@ namespace galriTra.CallCenter.Tasks
 			// 
 			// rTextIn
 			// 
-			this.rTextIn.ColorGroup = galriTra.Controls.EColorGroup.INFO;
+			this.rTextIn.ColorGroup = galriTra.Controls.EColorGroup.cgCommon;
 			this.rTextIn.CyrcleColor = System.Drawing.Color.FromArgb(((int)(((byte)(186)))), ((int)(((byte)(74)))), ((int)(((byte)(67)))));
 			this.rTextIn.Diameter = 13;
 			this.rTextIn.DisabledColor = System.Drawing.Color.LightGray;
@@ -236,9 +233,7 @@ namespace galriTra.CallCenter.Tasks
 			this.ClientSize = new System.Drawing.Size(422, 350);
 			this.Name = "TaskCreationForm";
 			this.MainPanel.ResumeLayout(false);
-			((System.ComponentModel.ISupportInitialize)(this.FormPanelMain)).EndInit();
 			this.FormPanelMain.ResumeLayout(false);
-			((System.ComponentModel.ISupportInitialize)(this.PhotoBox)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.NameEdit.Properties)).EndInit();
 			this.ResumeLayout(false);
 		}
