@@ -44,7 +44,8 @@ namespace galriTra
 		{
 			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null,
 				new Place(ERoleRights.ViewOfficePersonels, "cli.modules.office.personal.caption", "Сотрудники", () => new galriTra.Office.Personal.PersonalControl()),
-				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients())
+				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients()),
+				new Place(ERoleRights.ViewOfficeRedirect, "cli.modules.office.redirect.caption", "Переадресация", () => new galriTra.Office.Redirection.RedirectionControl())
 			),
 
 			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null,

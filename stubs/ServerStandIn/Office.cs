@@ -39,6 +39,11 @@ namespace lanvaria.ServerStandIn
 			Guid user = Current.User.ID;
 			clients = Server.Clients.FindAll(c => c.OwnerUserId == Guid.Empty || c.OwnerUserId == user);
 			groups = Server.ClientGroups.FindAll(g => true);
+			foreach (CClientGroupInfo g in groups)
+			{
+				g.Clients = new ClientCollection();
+				g.Clients.AddRange(clients.FindAll(c => c.Groups.Contains(g.Id)));
+			}
 			contacttypes = Server.ContactTypes.FindAll(t => true);
 		}
 
@@ -118,6 +123,39 @@ namespace lanvaria.ServerStandIn
 		public void Conf_Invite(string xml)
 		{
 			RequireLogin();
+		}
+		#endregion
+
+		#region forwarding
+		public ArrayList Redirect_GetAll()
+		{
+			Guid user = Current.User.ID;
+			return new ArrayList(Server.RedirectRules.FindAll<List<CRedirectRule>>(r => r.UserId == user));
+		}
+
+		public void Redirect_SaveRule(CRedirectRule rule)
+		{
+			RequireLogin();
+			Server.RedirectRules.Save(rule);
+		}
+
+		public void Redirect_SetEnabled(Guid idrule, bool enabled)
+		{
+			RequireLogin();
+			CRedirectRule r = Server.RedirectRules.Get(idrule);
+			if (r != null) r.Enabled = enabled;
+		}
+
+		public void Redirect_DeleteRules(ArrayList ids)
+		{
+			RequireLogin();
+			Server.RedirectRules.Delete(ids);
+		}
+
+		public void Info_GetAllUsersAndGroupsSimple(ref ArrayList users, ref ArrayList groups)
+		{
+			RequireLogin();
+			Server.UsersAndGroupsSimple(out users, out groups);
 		}
 		#endregion
 	}
@@ -326,6 +364,34 @@ namespace lanvaria.ServerStandIn
 				t.Rows.Add(c.Id, c.Start, incoming ? 1 : 0, c.Length, u == null ? "" : u.User.NonEmptyName, c.Recorded ? 1 : 0, c.A, c.B, c.RecDir);
 			}
 			return ds;
+		}
+		#endregion
+
+		#region forwarding
+		public readonly Store<CRedirectRule> RedirectRules = new Store<CRedirectRule>(r => r.Id);
+
+		/// <summary>The users in short, and the groups with their users.</summary>
+		public void UsersAndGroupsSimple(out ArrayList users, out ArrayList groups)
+		{
+			users = new ArrayList();
+			groups = new ArrayList();
+			Dictionary<Guid, CGroupSimple> byid = new Dictionary<Guid, CGroupSimple>();
+			foreach (CUserGroup g in m_Groups)
+			{
+				CGroupSimple gs = new CGroupSimple() { Id = g.ID, Name = g.Name };
+				byid[g.ID] = gs;
+				groups.Add(gs);
+			}
+			foreach (UserRecord r in m_Users.Values)
+			{
+				CUserSimple u = new CUserSimple() { Id = r.User.ID, Name = r.User.NonEmptyName, HasGroup = r.User.ParentGroup != null };
+				if (r.User.ParentGroup != null)
+				{
+					u.DepartmentName = r.User.ParentGroup.Name;
+					byid[r.User.ParentGroup.ID].Users.Add(u);
+				}
+				users.Add(u);
+			}
 		}
 		#endregion
 	}

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using galriTra;
 using galriTra.Controls;
 using galriTra.Office.Personal;
+using galriTra.Office.Redirection;
 using lanvaria.Objects;
 using Xunit;
 
@@ -154,6 +155,58 @@ namespace Screens.Tests
 			Key(Keys.Control | Keys.Delete);
 			galriTra.ClientStatic.CP.OfficeClients_Clients_GetAllForUser(ref clients, ref gs, ref types);
 			Assert.Equal(new[] { "Romashka Ltd" }, clients.Select(c => c.Name));
+		}
+	
+
+		/// <summary>A new forwarding rule (Ctrl+N) with its name and number, saved with F2.</summary>
+		private void AddRule(RedirectionControl screen, string caption, string number)
+		{
+			Key(Keys.Control | Keys.N);
+			RedirectionRuleEditor editor = Field<RedirectionRuleEditor>(screen, "redirectRuleEditor");
+			Field<lanvariaTextEdit2>(editor, "txeCaption").Text = caption;
+			Field<lanvariaTextEdit2>(editor, "txeNumber").Text = number;
+			Key(Keys.F2);
+		}
+
+		[Fact]
+		public void Forwarding_AddEnableChooseCallersDelete_KeptAfterNewLogin()
+		{
+			RedirectionControl screen = Assert.IsType<RedirectionControl>(Open(ERoleRights.ViewOfficeRedirect));
+			UserRedirectionView view = Field<UserRedirectionView>(screen, "redirectView");
+			OGrid2 rules = Field<OGrid2>(view, "ogrdRedirect");
+			AddRule(screen, "To mobile", "89160000001");
+			AddRule(screen, "To Ivanov", "101");
+			AddRule(screen, "Spare", "102");
+			Assert.Equal(3, rules.RowCount);
+
+			// the second rule: off (Ctrl+A), and only for Petrova's calls (the Callers tab)
+			rules.FocusedRowHandle = rules.LocateByValue(0, Field<OGrid2.CDataColumn>(view, "ogridColumnName"), "To Ivanov");
+			Key(Keys.Control | Keys.A);
+			Key(Keys.Control | Keys.E);
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			RedirectionAbonents callers = Field<RedirectionAbonents>(screen, "redirectAbonents");
+			Field<lanvariaCheckBox>(callers, "chkAllCalls").Checked = false;
+			TreeSimpleItemInfo petrova = Field<lanvariaTreeSimple>(callers, "treePersonel").Items[0].Children.Cast<TreeSimpleItemInfo>()
+				.SelectMany(g => g.Children.Cast<TreeSimpleItemInfo>()).First(u => u.Text == "Anna Petrova");
+			petrova.Checked = true;
+			Key(Keys.F2);
+
+			// the third deleted (Ctrl+Del)
+			rules.FocusedRowHandle = rules.LocateByValue(0, Field<OGrid2.CDataColumn>(view, "ogridColumnName"), "Spare");
+			rules.ClearSelection();
+			rules.SelectRow(rules.FocusedRowHandle);
+			Key(Keys.Control | Keys.Delete);
+
+			// a new login gets them back
+			galriTra.ClientStatic.CP.Logoff();
+			LogIn("admin", "admin");
+			CRedirectRule[] kept = galriTra.ClientStatic.CP.Redirect_GetAll().Cast<CRedirectRule>().OrderBy(r => r.Priority).ToArray();
+			Assert.Equal(new[] { "To mobile", "To Ivanov" }, kept.Select(r => r.Caption));
+			Assert.Equal(new[] { true, false }, kept.Select(r => r.Enabled));
+			Assert.Equal("101", kept[1].NumberDestination);
+			CRedirectAbonent only = Assert.Single(kept[1].Sources);
+			Assert.Equal(ERedirectAbonentType.User, only.Type);
+			Assert.Empty(kept[0].Sources);
 		}
 	}
 }

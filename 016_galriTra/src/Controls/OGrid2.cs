@@ -193,6 +193,7 @@ namespace galriTra.Controls
 			public bool InHeader;
 			public bool InRow;
 			public bool InRowCell;
+			public Point HitPoint;
 			public int RowHandle = InvalidRowHandle;
 			public CDataColumn Column;
 		}
@@ -787,6 +788,7 @@ namespace galriTra.Controls
 		public GridHitInfo CalcHitInfo(Point pt)
 		{
 			GridHitInfo hi = new GridHitInfo();
+			hi.HitPoint = pt;
 			Rectangle d = DataArea;
 			if (!d.Contains(pt)) return hi;
 			foreach (CDataColumn c in VisibleColumns)

@@ -9,6 +9,8 @@ namespace lanvaria.Objects
 		public Guid Id { get; set; } = Guid.NewGuid();
 		public string Name { get; set; } = "";
 		public Guid OwnerUserId { get; set; }
+		/// <summary>The clients in the group, as the server lists them with the group.</summary>
+		public ClientCollection Clients { get; set; } = new ClientCollection();
 
 		/// <summary>Groups sort by name.</summary>
 		public int CompareTo(object obj)

@@ -4,7 +4,7 @@ namespace lanvaria.Objects
 {
 	/// <summary>A client of the office (Clients screen): name, contacts, groups and whose it is.</summary>
 	[Serializable]
-	public class CClientInfo
+	public class CClientInfo : IComparable
 	{
 		public Guid Id { get; set; } = Guid.NewGuid();
 		public string Name { get; set; } = "";
@@ -12,5 +12,12 @@ namespace lanvaria.Objects
 		public Guid OwnerUserId { get; set; }
 		public ClientContactCollection Contacts { get; set; } = new ClientContactCollection();
 		public ClientGroupCollection Groups { get; set; } = new ClientGroupCollection();
+
+		/// <summary>Clients sort by name.</summary>
+		public int CompareTo(object obj)
+		{
+			CClientInfo c = obj as CClientInfo;
+			return String.Compare(Name, c == null ? null : c.Name, StringComparison.CurrentCultureIgnoreCase);
+		}
 	}
 }

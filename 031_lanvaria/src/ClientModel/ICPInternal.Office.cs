@@ -37,6 +37,16 @@ namespace lanvaria.Service
 		/// <summary>Invites numbers to a conference (an "invite" document).</summary>
 		void Conf_Invite(string xml);
 		#endregion
+
+		#region forwarding
+		/// <summary>The user's forwarding rules (CRedirectRule).</summary>
+		ArrayList Redirect_GetAll();
+		void Redirect_SaveRule(CRedirectRule rule);
+		void Redirect_SetEnabled(Guid idrule, bool enabled);
+		void Redirect_DeleteRules(ArrayList ids);
+		/// <summary>All users (CUserSimple) and the departments with their users (CGroupSimple).</summary>
+		void Info_GetAllUsersAndGroupsSimple(ref ArrayList users, ref ArrayList groups);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -133,6 +143,36 @@ namespace lanvaria.Service
 		public void Conf_Invite(string xml)
 		{
 			Exec("Conf_Invite", new object[] { xml });
+		}
+		#endregion
+
+		#region forwarding
+		public ArrayList Redirect_GetAll()
+		{
+			return (ArrayList)Exec("Redirect_GetAll", new object[] { });
+		}
+
+		public void Redirect_SaveRule(CRedirectRule rule)
+		{
+			Exec("Redirect_SaveRule", new object[] { rule });
+		}
+
+		public void Redirect_SetEnabled(Guid idrule, bool enabled)
+		{
+			Exec("Redirect_SetEnabled", new object[] { idrule, enabled });
+		}
+
+		public void Redirect_DeleteRules(ArrayList ids)
+		{
+			Exec("Redirect_DeleteRules", new object[] { ids });
+		}
+
+		public void Info_GetAllUsersAndGroupsSimple(ref ArrayList users, ref ArrayList groups)
+		{
+			object[] args = new object[] { users, groups };
+			Exec("Info_GetAllUsersAndGroupsSimple", args);
+			users = (ArrayList)args[0];
+			groups = (ArrayList)args[1];
 		}
 		#endregion
 	}

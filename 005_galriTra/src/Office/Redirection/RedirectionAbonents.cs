@@ -157,11 +157,11 @@ namespace galriTra.Office.Redirection
 		{
 			// Колонка - Наименование
 			gridColumnName = new CDataColumn("", "Description");
-			gridColumnName.Width = (float) 100;
+			gridColumnName.Width = 100;
 
 			// Колонка - Номер
 			gridColumnNumber = new CDataColumn("", "Number");
-			gridColumnNumber.Width = (float) 100;
+			gridColumnNumber.Width = 100;
 
 			// Колонки грида
 			grdExtraNumbers.Columns = new CDataColumn[] { gridColumnName, gridColumnNumber };
@@ -234,7 +234,7 @@ namespace galriTra.Office.Redirection
 			this.chkAllCalls.ArrowsColor = System.Drawing.Color.FromArgb(((int)(((byte)(23)))), ((int)(((byte)(108)))), ((int)(((byte)(167)))));
 			this.chkAllCalls.BlockCheckBoxes = false;
 			this.chkAllCalls.CheckByRow = true;
-			this.chkAllCalls.ColorGroup = galriTra.Controls.EColorGroup.Client;
+			this.chkAllCalls.ColorGroup = galriTra.Controls.EColorGroup.Green;
 			this.chkAllCalls.DisabledBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(248)))), ((int)(((byte)(249)))), ((int)(((byte)(250)))));
 			this.chkAllCalls.DisabledColor = System.Drawing.Color.FromArgb(((int)(((byte)(248)))), ((int)(((byte)(249)))), ((int)(((byte)(250)))));
 			this.chkAllCalls.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
@@ -262,7 +262,7 @@ namespace galriTra.Office.Redirection
 			// 
 			this.bvl1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
-			this.bvl1.BevelType = galriTra.Controls.EBevelType.Horizontal;
+			this.bvl1.BevelType = galriTra.Controls.EBevelType.LineTop;
 			this.bvl1.LineColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
 			this.bvl1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.bvl1.LineMargin = 0;
@@ -354,7 +354,7 @@ namespace galriTra.Office.Redirection
 			// 
 			this.bvl2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
-			this.bvl2.BevelType = galriTra.Controls.EBevelType.Horizontal;
+			this.bvl2.BevelType = galriTra.Controls.EBevelType.LineTop;
 			this.bvl2.LineColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
 			this.bvl2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.bvl2.LineMargin = 0;
@@ -773,12 +773,12 @@ namespace galriTra.Office.Redirection
 				{
 					switch(Abonent.Type)
 					{
-						case ERedirectAbonentType.Phone:
+						case ERedirectAbonentType.ExtNumber:
 							m_ExtraNumbers.Add ( new CExtraNumber(Abonent.Number, Abonent.Description) );
 							break;
 
 						case ERedirectAbonentType.User:
-						case ERedirectAbonentType.UserGroup:
+						case ERedirectAbonentType.UserDepartment:
 						case ERedirectAbonentType.Client:
 						case ERedirectAbonentType.ClientGroup:
 							
@@ -970,6 +970,18 @@ namespace galriTra.Office.Redirection
 		/// scratch: phone numbers first, then client nodes, then personnel nodes. Phone sources get
 		/// no Id.
 		/// </summary>
+		/// <summary>The items with their children, all levels (the trees hold the roots; groups and their members hang below).</summary>
+		private static ArrayList AllItems(TreeSimpleItemCollection items)
+		{
+			ArrayList all = new ArrayList();
+			foreach (TreeSimpleItemInfo item in items)
+			{
+				all.Add(item);
+				all.AddRange(AllItems(item.Children));
+			}
+			return all;
+		}
+
 		public void ApplyChanges()
 		{
 			m_RedirectRule.Sources.Clear();
@@ -983,13 +995,13 @@ namespace galriTra.Office.Redirection
 						CRedirectAbonent Info = new CRedirectAbonent();
 						Info.Description	= ExtraNum.Description;
 						Info.Number		= ExtraNum.Number;
-						Info.Type			= ERedirectAbonentType.Phone;
+						Info.Type			= ERedirectAbonentType.ExtNumber;
 
 						m_RedirectRule.Sources.Add( Info );
 					}
 				}
 
-				foreach(TreeSimpleItemInfo Item in treeClients.Items)
+				foreach(TreeSimpleItemInfo Item in AllItems(treeClients.Items))
 				{
 					if (Item.Checked == true)
 					{
@@ -1021,7 +1033,7 @@ namespace galriTra.Office.Redirection
 					}
 				}
 
-				foreach(TreeSimpleItemInfo Item in treePersonel.Items)
+				foreach(TreeSimpleItemInfo Item in AllItems(treePersonel.Items))
 				{
 					if (Item.Checked == true)
 					{
@@ -1037,7 +1049,7 @@ namespace galriTra.Office.Redirection
 							switch (Type)
 							{
 								case 1:
-									Abonent.Type = ERedirectAbonentType.UserGroup;
+									Abonent.Type = ERedirectAbonentType.UserDepartment;
 									break;
 
 								case 2:

@@ -244,7 +244,7 @@ namespace galriTra.Office.Redirection
 					// rules it gets priority 4.
 					objNew.Priority = m_RedirectRules.Count + 1;
 					objNew.Caption = Lang.Get("cli.modules.office.redirect.newrule", "<новое правило>");
-					objNew.CurrentState = ERedirectState.On;
+					objNew.CurrentState = ERedirectState.Enabled;
 					objNew.OnlyForRedirectState = true;
 					objNew.Enabled = true;
 					objNew.TimePeriods = new CTimePeriods();
@@ -365,7 +365,7 @@ namespace galriTra.Office.Redirection
 			// && binds tighter than ||, so empty grid space always shows Move, even for foreign
 			// data. DragDrop then rejects that data through the handle < 0 check.
 			if (hitInfo.InRow && handle >= 0 && handle != hitInfo.RowHandle ||
-				hitInfo.RowHandle == oGrid.InvalidRowHandle)
+				hitInfo.RowHandle == OGrid2.InvalidRowHandle)
 			{
 				e.Effect = DragDropEffects.Move;
 				return;
@@ -382,7 +382,7 @@ namespace galriTra.Office.Redirection
 			if (handle < 0)
 				return;
 
-			if (hitInfo.InRow || hitInfo.RowHandle == oGrid.InvalidRowHandle)
+			if (hitInfo.InRow || hitInfo.RowHandle == OGrid2.InvalidRowHandle)
 			{
 				// A drop on empty grid space (InvalidRowHandle) moves the rule to the last row. A
 				// drop on a row moves it to that row's handle.
@@ -416,17 +416,17 @@ namespace galriTra.Office.Redirection
 				{
 					switch ((int)e.CellValue)
 					{
-						case (int)ERedirectState.Off:
+						case (int)ERedirectState.Disabled:
 							// The 8x8 icon is centred in the cell. In a 15 px column it starts at
 							// X + 3.
 							CGraphic.DrawResourceImage(e.Graphics, XmlResource.GetImageByName("ICON_statuspanel_gray"),
 								new Rectangle(e.Bounds.X + e.Bounds.Width / 2 - 4, e.Bounds.Y + e.Bounds.Height / 2 - 4, 8, 8));
 							break;
-						case (int)ERedirectState.Busy:
+						case (int)ERedirectState.Active:
 							CGraphic.DrawResourceImage(e.Graphics, XmlResource.GetImageByName("ICON_statuspanel_red"),
 								new Rectangle(e.Bounds.X + e.Bounds.Width / 2 - 4, e.Bounds.Y + e.Bounds.Height / 2 - 4, 8, 8));
 							break;
-						case (int)ERedirectState.On:
+						case (int)ERedirectState.Enabled:
 							CGraphic.DrawResourceImage(e.Graphics, XmlResource.GetImageByName("ICON_statuspanel_green"),
 								new Rectangle(e.Bounds.X + e.Bounds.Width / 2 - 4, e.Bounds.Y + e.Bounds.Height / 2 - 4, 8, 8));
 							break;
