@@ -343,7 +343,7 @@ namespace galriTra
 			this.cbxMessageType.ShouldUpdateText = true;
 			this.cbxMessageType.Size = new System.Drawing.Size(120, 19);
 			this.cbxMessageType.TabIndex = 50;
-			this.cbxMessageType.TextEditStyle = galriTra.Controls.TextEditStyles.FixedSimple;
+			this.cbxMessageType.TextEditStyle = galriTra.Controls.TextEditStyles.DisableTextEditor;
 			this.cbxMessageType.ViewOnly = true;
 			this.cbxMessageType.QueryDisplayText += new galriTra.Controls.QueryDisplayTextEventHandler(this.cbxMessageType_QueryDisplayText);
 			// 
@@ -402,7 +402,7 @@ namespace galriTra
 			controlButton2.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton2.ButtonUp")));
 			controlButton2.Width = 16;
 			this.DateCB.ButtonRight = controlButton2;
-			this.DateCB.CalendarType = galriTra.Controls.ECalendarType.DateInterval;
+			this.DateCB.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
 			this.DateCB.DateStart = new System.DateTime(2008, 12, 22, 0, 0, 0, 0);
 			this.DateCB.DateStop = new System.DateTime(2008, 12, 22, 23, 59, 59, 964);
 			this.DateCB.DisabledBackColor = System.Drawing.Color.Empty;
@@ -437,7 +437,7 @@ namespace galriTra
 			controlButton3.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton3.ButtonUp")));
 			controlButton3.Width = 16;
 			this.TimeCB.ButtonRight = controlButton3;
-			this.TimeCB.CalendarType = galriTra.Controls.ECalendarType.DateInterval;
+			this.TimeCB.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
 			this.TimeCB.DisabledBackColor = System.Drawing.Color.Empty;
 			this.TimeCB.DisabledBorderColor = System.Drawing.Color.Empty;
 			this.TimeCB.DisabledForeColor = System.Drawing.Color.Empty;

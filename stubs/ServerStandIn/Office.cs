@@ -158,6 +158,19 @@ namespace lanvaria.ServerStandIn
 			Server.UsersAndGroupsSimple(out users, out groups);
 		}
 		#endregion
+
+		#region notifications log (cabinet)
+		public CNotifyLogRecordItemCollection NotifyLog_GetDataByParams(DateTime datestart, DateTime datestop, DateTime timestart, DateTime timestop, ENotifyLogType type, string sender, string text)
+		{
+			return Server.NotifyLog(Current.User.ID, datestart, datestop, timestart, timestop, type, sender, text);
+		}
+
+		public void NotifyLog_DeleteItems(ArrayList ids)
+		{
+			RequireLogin();
+			Server.NotifyLogDelete(Current.User.ID, ids);
+		}
+		#endregion
 	}
 
 	public partial class StandInServer
@@ -303,6 +316,9 @@ namespace lanvaria.ServerStandIn
 		{
 			switch (f[0])
 			{
+				case "notify":
+					LoadNotify(f);
+					break;
 				case "call":
 					m_OfficeCalls.Add(new OfficeCall()
 					{
@@ -392,6 +408,45 @@ namespace lanvaria.ServerStandIn
 				}
 				users.Add(u);
 			}
+		}
+		#endregion
+
+		#region notifications log (cabinet)
+		/// <summary>The notices the server showed to each user (the data file's notify records).</summary>
+		private readonly List<KeyValuePair<Guid, CNotifyLogRecord>> m_NotifyLog = new List<KeyValuePair<Guid, CNotifyLogRecord>>();
+
+		/// <summary>notify|&lt;login&gt;|&lt;yyyy-MM-dd HH:mm:ss&gt;|&lt;ENotifyLogType&gt;|&lt;sender&gt;|&lt;text&gt;</summary>
+		private void LoadNotify(string[] f)
+		{
+			CNotifyLogRecord r = new CNotifyLogRecord();
+			r.Id = IdOf("notify:" + String.Join("|", f));
+			r.NotifyDateTime = DateTime.ParseExact(f[2], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+			r.LogType = (ENotifyLogType)Enum.Parse(typeof(ENotifyLogType), f[3]);
+			r.TextSender = f[4];
+			r.TextInfo = f[5];
+			m_NotifyLog.Add(new KeyValuePair<Guid, CNotifyLogRecord>(IdOf("user:" + f[1]), r));
+		}
+
+		public CNotifyLogRecordItemCollection NotifyLog(Guid user, DateTime datestart, DateTime datestop, DateTime timestart, DateTime timestop, ENotifyLogType type, string sender, string text)
+		{
+			CNotifyLogRecordItemCollection res = new CNotifyLogRecordItemCollection();
+			lock (m_Lock)
+				foreach (KeyValuePair<Guid, CNotifyLogRecord> e in m_NotifyLog)
+				{
+					CNotifyLogRecord r = e.Value;
+					if (e.Key != user || r.NotifyDateTime.Date < datestart.Date || r.NotifyDateTime.Date > datestop.Date) continue;
+					if (r.NotifyDateTime.TimeOfDay < timestart.TimeOfDay || r.NotifyDateTime.TimeOfDay > timestop.TimeOfDay) continue;
+					if (type != ENotifyLogType.nltNone && (r.LogType & type) == 0) continue;
+					if (!String.IsNullOrEmpty(sender) && r.TextSender != sender) continue;
+					if (!String.IsNullOrEmpty(text) && r.TextInfo.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) < 0) continue;
+					res.Add(r);
+				}
+			return res;
+		}
+
+		public void NotifyLogDelete(Guid user, ArrayList ids)
+		{
+			lock (m_Lock) m_NotifyLog.RemoveAll(e => e.Key == user && ids.Contains(e.Value.Id));
 		}
 		#endregion
 	}

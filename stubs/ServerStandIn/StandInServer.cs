@@ -101,7 +101,7 @@ namespace lanvaria.ServerStandIn
 						LoadPrivilege(f);
 						break;
 					case "extline": case "intline": case "setting": LoadAdmin(f); break;
-					case "call": LoadOffice(f); break;
+					case "call": case "notify": LoadOffice(f); break;
 					case "ccoperator": case "ccstate": case "ccindex": case "ccindexcustom": case "ccqueue": case "cctalk": case "ccabonentstate": case "ccabonents": LoadCallCenterOperators(f); break;
 					default:
 						throw new InvalidDataException("Unknown record in " + datafile + ": " + line);

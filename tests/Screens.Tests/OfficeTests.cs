@@ -208,5 +208,35 @@ namespace Screens.Tests
 			Assert.Equal(ERedirectAbonentType.User, only.Type);
 			Assert.Empty(kept[0].Sources);
 		}
+	
+
+		[Fact]
+		public void Cabinet_NotificationsLog_ByDatesAndText_DeleteOne()
+		{
+			CabinetMessageLogControl screen = Assert.IsType<CabinetMessageLogControl>(Open(ERoleRights.ViewOfficeCabinet));
+			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(screen, "DateCB");
+			dates.DateStart = new DateTime(2026, 12, 1);
+			dates.DateStop = new DateTime(2026, 12, 3);
+			Invoke(screen, "btnShow_Click", null, EventArgs.Empty);
+			OGrid2 log = Field<OGrid2>(screen, "MessageLogGridControl");
+			Assert.Equal(2, log.RowCount);
+
+			Field<lanvariaTextEdit2>(screen, "SearchTextEdit").Text = "the client";
+			Invoke(screen, "btnShow_Click", null, EventArgs.Empty);
+			Assert.Equal("Ivan Ivanov", Assert.Single(Field<CNotifyLogRecordItemCollection>(screen, "nlrcoll")).TextSender);
+
+			Field<lanvariaTextEdit2>(screen, "SearchTextEdit").Text = "";
+			Invoke(screen, "btnShow_Click", null, EventArgs.Empty);
+			log.FocusedRowHandle = 0;
+			log.ClearSelection();
+			log.SelectRow(0);
+			string deleted = (string)log.GetRowCellValue(0, Field<OGrid2.CDataColumn>(screen, "MessageGridColumn"));
+			Key(Keys.Control | Keys.Delete);
+			Assert.Equal(1, log.RowCount);
+			CNotifyLogRecordItemCollection left = galriTra.ClientStatic.CP.NotifyLog_GetDataByParams(new DateTime(2026, 1, 1), new DateTime(2026, 12, 31),
+				new DateTime(1, 1, 1), new DateTime(1, 1, 1, 23, 59, 59), ENotifyLogType.nltNone, "", "");
+			Assert.Equal(2, left.Count);
+			Assert.DoesNotContain(left, r => r.TextInfo == deleted);
+		}
 	}
 }

@@ -47,6 +47,12 @@ namespace lanvaria.Service
 		/// <summary>All users (CUserSimple) and the departments with their users (CGroupSimple).</summary>
 		void Info_GetAllUsersAndGroupsSimple(ref ArrayList users, ref ArrayList groups);
 		#endregion
+
+		#region notifications log (cabinet)
+		/// <summary>The user's logged notices on the days from datestart to datestop, at times of day from timestart to timestop, of the type (0: any), from the sender ("": any), with the text.</summary>
+		CNotifyLogRecordItemCollection NotifyLog_GetDataByParams(DateTime datestart, DateTime datestop, DateTime timestart, DateTime timestop, ENotifyLogType type, string sender, string text);
+		void NotifyLog_DeleteItems(ArrayList ids);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -173,6 +179,18 @@ namespace lanvaria.Service
 			Exec("Info_GetAllUsersAndGroupsSimple", args);
 			users = (ArrayList)args[0];
 			groups = (ArrayList)args[1];
+		}
+		#endregion
+
+		#region notifications log (cabinet)
+		public CNotifyLogRecordItemCollection NotifyLog_GetDataByParams(DateTime datestart, DateTime datestop, DateTime timestart, DateTime timestop, ENotifyLogType type, string sender, string text)
+		{
+			return (CNotifyLogRecordItemCollection)Exec("NotifyLog_GetDataByParams", new object[] { datestart, datestop, timestart, timestop, type, sender, text });
+		}
+
+		public void NotifyLog_DeleteItems(ArrayList ids)
+		{
+			Exec("NotifyLog_DeleteItems", new object[] { ids });
 		}
 		#endregion
 	}
