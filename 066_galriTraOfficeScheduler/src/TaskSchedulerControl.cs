@@ -1300,7 +1300,7 @@ namespace galriTra.Office.Scheduler
 			DirectorBox.ForeColor = Color.Black;
 			// Some but not all users are checked: only their count is shown, in words from the
 			// language helper.
-			return lanvaria.Objects.TextRuler.GetLangNumber(SelectedCount, true, ENumberText.Component);
+			return lanvaria.Objects.TextRuler.GetLangNumber(SelectedCount, true, ENumberText.Users);
 		}
 		private void DirectorBox_QueryDisplayText(object sender, QueryDisplayTextEventArgs e)
 		{
@@ -1336,7 +1336,7 @@ namespace galriTra.Office.Scheduler
 				return lanvaria.Objects.Lang.Get(m_LangPref + "all", "Все");
 			}
 			ExecuterBox.ForeColor = Color.Black;
-			return lanvaria.Objects.TextRuler.GetLangNumber(SelectedCount, true, ENumberText.Component);
+			return lanvaria.Objects.TextRuler.GetLangNumber(SelectedCount, true, ENumberText.Users);
 		}
 		private void ExecuterBox_QueryDisplayText(object sender, QueryDisplayTextEventArgs e)
 		{

@@ -171,6 +171,32 @@ namespace lanvaria.ServerStandIn
 			Server.NotifyLogDelete(Current.User.ID, ids);
 		}
 		#endregion
+
+		#region scheduler
+		public CScheduleTaskCollection OfficeScheduler_GetTasksByUser()
+		{
+			ArrayList mine = Server.UsersControlledBy(Current.User.ID, true);
+			return Server.ScheduleTasks.FindAll<CScheduleTaskCollection>(t => mine.Contains(t.Director.Id) || mine.Contains(t.Executor.Id));
+		}
+
+		public void OfficeScheduler_TaskSave(CScheduleTask task)
+		{
+			RequireLogin();
+			Server.ScheduleTasks.Save(task);
+		}
+
+		public GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS()
+		{
+			RequireLogin();
+			return Server.GetUsers();
+		}
+
+		public ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself)
+		{
+			RequireLogin();
+			return Server.UsersControlledBy(iduser, withself);
+		}
+		#endregion
 	}
 
 	public partial class StandInServer
@@ -447,6 +473,21 @@ namespace lanvaria.ServerStandIn
 		public void NotifyLogDelete(Guid user, ArrayList ids)
 		{
 			lock (m_Lock) m_NotifyLog.RemoveAll(e => e.Key == user && ids.Contains(e.Value.Id));
+		}
+		#endregion
+
+		#region scheduler
+		public readonly Store<CScheduleTask> ScheduleTasks = new Store<CScheduleTask>(t => t.Id);
+
+		/// <summary>The users a user controls: an administrator every user, any other user none but himself (withself).</summary>
+		public ArrayList UsersControlledBy(Guid iduser, bool withself)
+		{
+			ArrayList res = new ArrayList();
+			UserRecord me = FindUser(iduser);
+			bool admin = me != null && (me.User.UserType == EUserType.Administrator || me.User.UserType == EUserType.SuperAdmin);
+			foreach (UserRecord r in m_Users.Values)
+				if ((admin && r.User.ID != iduser) || (withself && r.User.ID == iduser)) res.Add(r.User.ID);
+			return res;
 		}
 		#endregion
 	}

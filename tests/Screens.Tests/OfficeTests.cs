@@ -7,6 +7,7 @@ using galriTra;
 using galriTra.Controls;
 using galriTra.Office.Personal;
 using galriTra.Office.Redirection;
+using galriTra.Office.Scheduler;
 using lanvaria.Objects;
 using Xunit;
 
@@ -237,6 +238,41 @@ namespace Screens.Tests
 				new DateTime(1, 1, 1), new DateTime(1, 1, 1, 23, 59, 59), ENotifyLogType.nltNone, "", "");
 			Assert.Equal(2, left.Count);
 			Assert.DoesNotContain(left, r => r.TextInfo == deleted);
+		}
+	
+
+		[Fact]
+		public void Scheduler_AddEditCancelTask_OnTheCalendar()
+		{
+			TaskSchedulerControl screen = Assert.IsType<TaskSchedulerControl>(Open(ERoleRights.ViewOfficeScheduler));
+			lanvariaScheduler calendar = Field<lanvariaScheduler>(screen, "Schedul");
+
+			// a new task on the "New task" page
+			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 1;
+			lanvariaCreateTaskControl create = Field<lanvariaCreateTaskControl>(screen, "TaskCreateControl");
+			Field<lanvariaTextEdit2>(create, "txeTitle").Text = "Call Romashka";
+			Field<DateTimePicker>(create, "dtStart").Value = DateTime.Now.AddHours(-1);
+			Field<DateTimePicker>(create, "dtStop").Value = DateTime.Now.AddDays(1);
+			Invoke(create, "Create");
+			int index = calendar.TaskList.FindIndex(t => t.Title == "Call Romashka");
+			Assert.True(index >= 0);
+			Assert.Equal(calendar.ColorTaskPresent, calendar.ColorOf(calendar.TaskList[index]));
+
+			// a click on it opens the editor: a new title, saved
+			Invoke(screen, "Schedul_TaskClick", index);
+			lanvariaTaskEditForm editor = Field<lanvariaTaskEditForm>(screen, "TaskEditForm");
+			Invoke(editor, "TitleLabel_MouseDown", null, null);
+			Field<lanvariaTextEdit2>(editor, "TitleEdit").Text = "Call Romashka back";
+			Invoke(editor, "SaveButton_Click", null, EventArgs.Empty);
+
+			// and canceled
+			Invoke(screen, "Schedul_TaskClick", index);
+			Invoke(Field<lanvariaTaskEditForm>(screen, "TaskEditForm"), "CancelButton_Click", null, EventArgs.Empty);
+
+			CScheduleTask saved = Assert.Single(galriTra.ClientStatic.CP.OfficeScheduler_GetTasksByUser());
+			Assert.Equal("Call Romashka back", saved.Title);
+			Assert.True(saved.Canceled);
+			Assert.Equal(galriTra.ClientStatic.User.ID, saved.Director.Id);
 		}
 	}
 }

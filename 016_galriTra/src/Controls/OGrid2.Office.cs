@@ -4,6 +4,18 @@ namespace galriTra.Controls
 {
 	public partial class OGrid2
 	{
+		/// <summary>How a column shows its values: a format string, and the kind of values it is for.</summary>
+		public class FormatInfo
+		{
+			public string FormatString = "";
+			public EFormatType FormatType = EFormatType.None;
+
+			public static implicit operator FormatInfo(string format)
+			{
+				return new FormatInfo() { FormatString = format ?? "" };
+			}
+		}
+
 		/// <summary>The value an editor leaves in a cell; a handler may replace it, or find it not valid (then the cell keeps its value).</summary>
 		public class BaseContainerValidateEditorEventArgs : EventArgs
 		{

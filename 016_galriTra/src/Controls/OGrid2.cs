@@ -41,8 +41,8 @@ namespace galriTra.Controls
 			public bool HighLighted = false;
 			/// <summary>The in-place editor of the column's cells; null makes them read-only.</summary>
 			public IRepositoryItem ColumnEdit = null;
-			/// <summary>A format for String.Format ("{0:dd.MM.yyyy}") applied to the cell value.</summary>
-			public string DisplayFormat = "";
+			/// <summary>A format for String.Format ("{0:dd.MM.yyyy}", or "dd.MM.yyyy") applied to the cell value.</summary>
+			public FormatInfo DisplayFormat = new FormatInfo();
 			public object Tag = null;
 			public bool FixedWidth = false;
 			internal int ColumnHandle = -1;
@@ -525,9 +525,10 @@ namespace galriTra.Controls
 			object value = GetRowCellValue(handle, column);
 			string text;
 			if (value == null) text = "";
-			else if (!string.IsNullOrEmpty(column.DisplayFormat))
+			else if (!string.IsNullOrEmpty(column.DisplayFormat.FormatString))
 			{
-				try { text = column.DisplayFormat.Contains("{") ? string.Format(column.DisplayFormat, value) : string.Format("{0:" + column.DisplayFormat + "}", value); }
+				string f = column.DisplayFormat.FormatString;
+				try { text = f.Contains("{") ? string.Format(f, value) : string.Format("{0:" + f + "}", value); }
 				catch { text = value.ToString(); }
 			}
 			else if (value is bool) text = "";

@@ -53,6 +53,16 @@ namespace lanvaria.Service
 		CNotifyLogRecordItemCollection NotifyLog_GetDataByParams(DateTime datestart, DateTime datestop, DateTime timestart, DateTime timestop, ENotifyLogType type, string sender, string text);
 		void NotifyLog_DeleteItems(ArrayList ids);
 		#endregion
+
+		#region scheduler
+		/// <summary>The tasks of the user and of the users the user controls.</summary>
+		CScheduleTaskCollection OfficeScheduler_GetTasksByUser();
+		void OfficeScheduler_TaskSave(CScheduleTask task);
+		/// <summary>All users, as id and name.</summary>
+		GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS();
+		/// <summary>The ids (Guid) of the users the user controls (with the user, when withself).</summary>
+		ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -191,6 +201,28 @@ namespace lanvaria.Service
 		public void NotifyLog_DeleteItems(ArrayList ids)
 		{
 			Exec("NotifyLog_DeleteItems", new object[] { ids });
+		}
+		#endregion
+
+		#region scheduler
+		public CScheduleTaskCollection OfficeScheduler_GetTasksByUser()
+		{
+			return (CScheduleTaskCollection)Exec("OfficeScheduler_GetTasksByUser", new object[] { });
+		}
+
+		public void OfficeScheduler_TaskSave(CScheduleTask task)
+		{
+			Exec("OfficeScheduler_TaskSave", new object[] { task });
+		}
+
+		public GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS()
+		{
+			return (GuidStringItemCollection)Exec("Admin_UserGroup_GetUsersDBInGS", new object[] { });
+		}
+
+		public ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself)
+		{
+			return (ArrayList)Exec("Admin_UserGroup_GetUsersControlsDB", new object[] { iduser, withself });
 		}
 		#endregion
 	}
