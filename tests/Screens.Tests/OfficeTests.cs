@@ -6,6 +6,8 @@ using System.Windows.Forms;
 using galriTra;
 using galriTra.Controls;
 using galriTra.Office.Personal;
+using galriTra.Office.Redirection;
+using galriTra.Office.Scheduler;
 using lanvaria.Objects;
 using Xunit;
 
@@ -154,6 +156,123 @@ namespace Screens.Tests
 			Key(Keys.Control | Keys.Delete);
 			galriTra.ClientStatic.CP.OfficeClients_Clients_GetAllForUser(ref clients, ref gs, ref types);
 			Assert.Equal(new[] { "Romashka Ltd" }, clients.Select(c => c.Name));
+		}
+	
+
+		/// <summary>A new forwarding rule (Ctrl+N) with its name and number, saved with F2.</summary>
+		private void AddRule(RedirectionControl screen, string caption, string number)
+		{
+			Key(Keys.Control | Keys.N);
+			RedirectionRuleEditor editor = Field<RedirectionRuleEditor>(screen, "redirectRuleEditor");
+			Field<lanvariaTextEdit2>(editor, "txeCaption").Text = caption;
+			Field<lanvariaTextEdit2>(editor, "txeNumber").Text = number;
+			Key(Keys.F2);
+		}
+
+		[Fact]
+		public void Forwarding_AddEnableChooseCallersDelete_KeptAfterNewLogin()
+		{
+			RedirectionControl screen = Assert.IsType<RedirectionControl>(Open(ERoleRights.ViewOfficeRedirect));
+			UserRedirectionView view = Field<UserRedirectionView>(screen, "redirectView");
+			OGrid2 rules = Field<OGrid2>(view, "ogrdRedirect");
+			AddRule(screen, "To mobile", "89160000001");
+			AddRule(screen, "To Ivanov", "101");
+			AddRule(screen, "Spare", "102");
+			Assert.Equal(3, rules.RowCount);
+
+			// the second rule: off (Ctrl+A), and only for Petrova's calls (the Callers tab)
+			rules.FocusedRowHandle = rules.LocateByValue(0, Field<OGrid2.CDataColumn>(view, "ogridColumnName"), "To Ivanov");
+			Key(Keys.Control | Keys.A);
+			Key(Keys.Control | Keys.E);
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			RedirectionAbonents callers = Field<RedirectionAbonents>(screen, "redirectAbonents");
+			Field<lanvariaCheckBox>(callers, "chkAllCalls").Checked = false;
+			TreeSimpleItemInfo petrova = Field<lanvariaTreeSimple>(callers, "treePersonel").Items[0].Children.Cast<TreeSimpleItemInfo>()
+				.SelectMany(g => g.Children.Cast<TreeSimpleItemInfo>()).First(u => u.Text == "Anna Petrova");
+			petrova.Checked = true;
+			Key(Keys.F2);
+
+			// the third deleted (Ctrl+Del)
+			rules.FocusedRowHandle = rules.LocateByValue(0, Field<OGrid2.CDataColumn>(view, "ogridColumnName"), "Spare");
+			rules.ClearSelection();
+			rules.SelectRow(rules.FocusedRowHandle);
+			Key(Keys.Control | Keys.Delete);
+
+			// a new login gets them back
+			galriTra.ClientStatic.CP.Logoff();
+			LogIn("admin", "admin");
+			CRedirectRule[] kept = galriTra.ClientStatic.CP.Redirect_GetAll().Cast<CRedirectRule>().OrderBy(r => r.Priority).ToArray();
+			Assert.Equal(new[] { "To mobile", "To Ivanov" }, kept.Select(r => r.Caption));
+			Assert.Equal(new[] { true, false }, kept.Select(r => r.Enabled));
+			Assert.Equal("101", kept[1].NumberDestination);
+			CRedirectAbonent only = Assert.Single(kept[1].Sources);
+			Assert.Equal(ERedirectAbonentType.User, only.Type);
+			Assert.Empty(kept[0].Sources);
+		}
+	
+
+		[Fact]
+		public void Cabinet_NotificationsLog_ByDatesAndText_DeleteOne()
+		{
+			CabinetMessageLogControl screen = Assert.IsType<CabinetMessageLogControl>(Open(ERoleRights.ViewOfficeCabinet));
+			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(screen, "DateCB");
+			dates.DateStart = new DateTime(2026, 12, 1);
+			dates.DateStop = new DateTime(2026, 12, 3);
+			Invoke(screen, "btnShow_Click", null, EventArgs.Empty);
+			OGrid2 log = Field<OGrid2>(screen, "MessageLogGridControl");
+			Assert.Equal(2, log.RowCount);
+
+			Field<lanvariaTextEdit2>(screen, "SearchTextEdit").Text = "the client";
+			Invoke(screen, "btnShow_Click", null, EventArgs.Empty);
+			Assert.Equal("Ivan Ivanov", Assert.Single(Field<CNotifyLogRecordItemCollection>(screen, "nlrcoll")).TextSender);
+
+			Field<lanvariaTextEdit2>(screen, "SearchTextEdit").Text = "";
+			Invoke(screen, "btnShow_Click", null, EventArgs.Empty);
+			log.FocusedRowHandle = 0;
+			log.ClearSelection();
+			log.SelectRow(0);
+			string deleted = (string)log.GetRowCellValue(0, Field<OGrid2.CDataColumn>(screen, "MessageGridColumn"));
+			Key(Keys.Control | Keys.Delete);
+			Assert.Equal(1, log.RowCount);
+			CNotifyLogRecordItemCollection left = galriTra.ClientStatic.CP.NotifyLog_GetDataByParams(new DateTime(2026, 1, 1), new DateTime(2026, 12, 31),
+				new DateTime(1, 1, 1), new DateTime(1, 1, 1, 23, 59, 59), ENotifyLogType.nltNone, "", "");
+			Assert.Equal(2, left.Count);
+			Assert.DoesNotContain(left, r => r.TextInfo == deleted);
+		}
+	
+
+		[Fact]
+		public void Scheduler_AddEditCancelTask_OnTheCalendar()
+		{
+			TaskSchedulerControl screen = Assert.IsType<TaskSchedulerControl>(Open(ERoleRights.ViewOfficeScheduler));
+			lanvariaScheduler calendar = Field<lanvariaScheduler>(screen, "Schedul");
+
+			// a new task on the "New task" page
+			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 1;
+			lanvariaCreateTaskControl create = Field<lanvariaCreateTaskControl>(screen, "TaskCreateControl");
+			Field<lanvariaTextEdit2>(create, "txeTitle").Text = "Call Romashka";
+			Field<DateTimePicker>(create, "dtStart").Value = DateTime.Now.AddHours(-1);
+			Field<DateTimePicker>(create, "dtStop").Value = DateTime.Now.AddDays(1);
+			Invoke(create, "Create");
+			int index = calendar.TaskList.FindIndex(t => t.Title == "Call Romashka");
+			Assert.True(index >= 0);
+			Assert.Equal(calendar.ColorTaskPresent, calendar.ColorOf(calendar.TaskList[index]));
+
+			// a click on it opens the editor: a new title, saved
+			Invoke(screen, "Schedul_TaskClick", index);
+			lanvariaTaskEditForm editor = Field<lanvariaTaskEditForm>(screen, "TaskEditForm");
+			Invoke(editor, "TitleLabel_MouseDown", null, null);
+			Field<lanvariaTextEdit2>(editor, "TitleEdit").Text = "Call Romashka back";
+			Invoke(editor, "SaveButton_Click", null, EventArgs.Empty);
+
+			// and canceled
+			Invoke(screen, "Schedul_TaskClick", index);
+			Invoke(Field<lanvariaTaskEditForm>(screen, "TaskEditForm"), "CancelButton_Click", null, EventArgs.Empty);
+
+			CScheduleTask saved = Assert.Single(galriTra.ClientStatic.CP.OfficeScheduler_GetTasksByUser());
+			Assert.Equal("Call Romashka back", saved.Title);
+			Assert.True(saved.Canceled);
+			Assert.Equal(galriTra.ClientStatic.User.ID, saved.Director.Id);
 		}
 	}
 }
