@@ -86,6 +86,62 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
+		#region numbers
+		public void Admin_Numbers_GetAll(ref NumberPlanCollection numbers)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) numbers = Copy(Server.Numbers);
+		}
+
+		public void Admin_Numbers_Save(CNumberPlan number)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Replace(Server.Numbers, Server.Numbers.GetById(number.ID), number);
+		}
+
+		public void Admin_Numbers_Delete(Guid id)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.Numbers.RemoveAll(n => n.ID == id);
+		}
+
+		#endregion
+
+		#region users and departments
+		public GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS()
+		{
+			RequireLogin();
+			return Server.GetUsers();
+		}
+
+		public GuidStringItemCollection Admin_UserGroup_GetGroupsDBInGS()
+		{
+			RequireLogin();
+			GuidStringItemCollection res = new GuidStringItemCollection();
+			foreach (CGroup g in Server.Departments()) res.Add(new CGuidString(g.ID, g.Name));
+			return res;
+		}
+
+		public GuidStringItemCollection Info_GetAllUsersGS_DB()
+		{
+			RequireLogin();
+			return Server.GetUsers();
+		}
+
+		/// <summary>The departments with their users (the flags of what else to load have nothing more to give here).</summary>
+		public void Admin_UserGroup_GetAllFromDB(ref CUserDBSearchParam search)
+		{
+			RequireLogin();
+			search.Groups = Server.Departments();
+		}
+
+		public void Admin_UserGroup_Group_Save(CGroup group)
+		{
+			RequireLogin();
+			Server.SaveDepartment(group);
+		}
+		#endregion
+
 		#region settings
 		/// <summary>The system settings: a list holding one table of setting name to value.</summary>
 		public IList Admin_SettingsCommonGet()
@@ -134,6 +190,34 @@ namespace lanvaria.ServerStandIn
 		public readonly CCallRouteCollection Routes = new CCallRouteCollection();
 		public readonly Hashtable Settings = new Hashtable();
 		public readonly Hashtable DefaultSettings = new Hashtable();
+
+		public readonly NumberPlanCollection Numbers = new NumberPlanCollection();
+
+		/// <summary>The loaded groups as departments, each with its users.</summary>
+		public CGroupCollection Departments()
+		{
+			CGroupCollection res = new CGroupCollection();
+			lock (m_Lock)
+				foreach (CUserGroup g in m_Groups)
+				{
+					CGroup d = new CGroup() { ID = g.ID, Name = g.Name };
+					foreach (UserRecord r in m_Users.Values)
+						if (r.User.ParentGroupID == g.ID) d.Users.Add(r.User);
+					res.Add(d);
+				}
+			return res;
+		}
+
+		/// <summary>A new department is added to the groups; a known one gets its new name.</summary>
+		public void SaveDepartment(CGroup group)
+		{
+			lock (m_Lock)
+			{
+				CUserGroup g = m_Groups.Find(x => x.ID == group.ID);
+				if (g == null) m_Groups.Add(new CUserGroup() { ID = group.ID, Name = group.Name });
+				else g.Name = group.Name;
+			}
+		}
 
 		/// <summary>The administration's records of the data file (see its comments).</summary>
 		private void LoadAdmin(string[] f)

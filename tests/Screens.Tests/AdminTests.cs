@@ -4,6 +4,10 @@ using System.Linq;
 using System.Windows.Forms;
 using galriTra.Admin.Lines;
 using galriTra.Admin.Lines.Sub;
+using galriTra.Admin.Numbers;
+using galriTra.Admin.Numbers.Sub;
+using galriTra.Admin.Numbers.Sub.Editors;
+using System.IO;
 using galriTra.Controls;
 using lanvaria.Objects;
 using Xunit;
@@ -94,6 +98,100 @@ namespace Screens.Tests
 			CancelEventArgs e = new CancelEventArgs();
 			Invoke(ext, "gridItems_ShowingEditor", grid, e);
 			Assert.True(e.Cancel);
+		}
+		}
+
+	public class NumbersTests : AdminSession
+	{
+		/// <summary>Opens the editor of a new number (the list's Add) and fills the number and its type.</summary>
+		private static InnerNumberEditor AddNumber(InnerNumbersControl scr, string number, int type)
+		{
+			Invoke(Field<InnerNumbersList>(scr, "numberList"), "ButtonBar_OnButtonPressed", 1);
+			InnerNumberEditor ed = Field<InnerNumberEditor>(scr, "numberEditor");
+			Assert.True(ed.Visible);
+			Field<lanvariaTextEdit2>(ed, "txeNumber").Text = number;
+			Field<lanvariaComboBox2>(ed, "cbxNumberType").SelectedIndex = type;
+			return ed;
+		}
+
+		[Fact]
+		public void NumbersAddedSearchedEditedExportedDeleted()
+		{
+			InnerNumbersControl scr = (InnerNumbersControl)Open(ERoleRights.ViewAdminInnerNumbers);
+			InnerNumbersList list = Field<InnerNumbersList>(scr, "numberList");
+
+			// A standard number ringing a user in turn.
+			InnerNumberEditor ed = AddNumber(scr, "200", 0);
+			Field<lanvariaTextEdit2>(ed, "txeDescription").Text = "Sales";
+			CtrlStandard std = Field<CtrlStandard>(ed, "m_CtrlStandard");
+			CGuidString ivanov = Server.GetUsers().Find(u => u.Name == "Ivan Ivanov");
+			Invoke(std, "OnItemSelectedTree", new object[] { new object[] { ivanov.Id, ivanov.Name, EInnerPhAddress.User } });
+			std.HuntMode = CRule.EMode.Circle;
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			CNumberPlan sales = Assert.Single(Server.Numbers);
+			CRule rule = (CRule)sales.Actions[0].ReactObject;
+			Assert.Equal(new object[] { "200", EIntNumberType.Standard, "Sales", CRule.EMode.Circle, ivanov.Id },
+				new object[] { sales.Prefix, sales.Actions[0].Type, rule.Name, rule.HuntMode, Assert.Single(rule.RuleRec).ReactID });
+
+			// An IVR number.
+			ed = AddNumber(scr, "300", 1);
+			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "Main menu";
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			CNumberPlan ivr = Server.Numbers.Find(n => n.Prefix == "300");
+			Assert.Equal(EIntNumberType.Ivr, ivr.Actions[0].Type);
+			Assert.Equal("Main menu", ivr.Actions[0].Address);
+
+			// Search puts the match on top; the edit of it is saved.
+			OGrid2 grid = Field<OGrid2>(list, "grdNumbers");
+			Assert.Equal(2, grid.RowCount);
+			Invoke(list, "GridSearch", "300");
+			grid.FocusedRowHandle = 0;
+			Assert.Equal("300", ((CNumberPlan)Field<object>(grid.GetRow(0), "m_NP")).Prefix);
+			Invoke(list, "ButtonBar_OnButtonPressed", 2);
+			ed = Field<InnerNumberEditor>(scr, "numberEditor");
+			Field<lanvariaTextEdit2>(ed, "txeNumber").Text = "301";
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Assert.Equal("301", Server.Numbers.Find(n => n.ID == ivr.ID).Prefix);
+
+			// Export, then delete.
+			string csv = Path.GetTempFileName();
+			grid.ExportToCsv(csv);
+			string text = File.ReadAllText(csv);
+			File.Delete(csv);
+			Assert.Contains("200", text);
+			Assert.Contains("301", text);
+			Invoke(list, "GridSearch", "");
+			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(h => grid.GetDisplayText(h, Field<CDataColumn>(list, "gridColumnNumber")) == "200");
+			Answer(DialogResult.Yes);
+			list.DeleteNumber();
+			Assert.Equal("301", Assert.Single(Server.Numbers).Prefix);
+		}
+
+		[Fact]
+		public void DuplicateNumberIsRefused()
+		{
+			InnerNumbersControl scr = (InnerNumbersControl)Open(ERoleRights.ViewAdminInnerNumbers);
+			InnerNumberEditor ed = AddNumber(scr, "400", 1);
+			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "Main menu";
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			ed = AddNumber(scr, "400", 1);
+			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "After hours";
+			string shown = null;
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				lanvariaMB.MsgBox mb = Application.OpenForms.OfType<lanvariaMB.MsgBox>().FirstOrDefault();
+				if (mb == null) return;
+				t.Stop();
+				shown = string.Join(" ", mb.Controls.OfType<lanvariaLabel>().Select(l => l.Text));
+				mb.CanClose = true;
+				mb.Close();
+			};
+			t.Start();
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Assert.Equal("Такой номер уже существует", shown);
+			Assert.Single(Server.Numbers);
+			Assert.True(ed.Visible);
 		}
 	}
 }

@@ -6,6 +6,8 @@ namespace galriTra.Admin.Numbers
     public enum EInnerNumbersControlsType
     {
         AllNumbers,
-        UserOnly
+        UserOnly,
+        /// <summary>The name the numbers list gives AllNumbers.</summary>
+        All = AllNumbers
     }
 }

@@ -11,5 +11,18 @@ namespace lanvaria.Objects
         intIVR,
         intEmergency,
         intRuleExtSrv = 10, // 0x0000000A
+
+        /// <summary>The names the admin screens (013) give the same kinds.</summary>
+        Standard = intRule,
+        itUsual = intRule,
+        LineInt = intRule,
+        Special = intSpecial,
+        itService = intSpecial,
+        Fast = intFast,
+        itFast = intFast,
+        Ivr = intIVR,
+        itIvr = intIVR,
+        Emergency = intEmergency,
+        itEmergency = intEmergency,
     }
 }

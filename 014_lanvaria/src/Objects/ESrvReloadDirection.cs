@@ -13,5 +13,7 @@ namespace lanvaria.Objects
         srdRights,
         /// <summary>The name the lines screen (013) gives the lines target.</summary>
         Lines = srdLines,
+        /// <summary>The name the numbers screen (013) gives the number plan target.</summary>
+        DBServer = srdNumbers,
     }
 }

@@ -14,7 +14,7 @@ namespace galriTra.Controls
 	/// The client's drawing and branding helpers: fonts, product name and icon, resource images,
 	/// colours and screen bounds.
 	/// </summary>
-	public class CGraphic
+	public partial class CGraphic
 	{
 		private static string fontname = "Microsoft Sans Serif";
 		private static FontFamily m_family = null;

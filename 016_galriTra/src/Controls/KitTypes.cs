@@ -71,7 +71,9 @@ namespace galriTra.Controls
 		LineTop,
 		LineBottom,
 		LineRight,
-		LineLeft
+		LineLeft,
+		/// <summary>The name the number editor (013) gives the line under its top panel.</summary>
+		RUBlack = LineBottom
 	}
 
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);

@@ -1,3 +1,7 @@
+using System;
+using System.Collections;
+using System.Drawing;
+
 namespace galriTra.Controls
 {
 	public partial class OGrid2
@@ -13,6 +17,45 @@ namespace galriTra.Controls
 
 			/// <summary>The kind of text editor of the column's cells (the admin lines tables set it).</summary>
 			public ETextEditorStyle TextEditorStyle = ETextEditorStyle.Default;
+		}
+
+		/// <summary>A colour laid over another by its alpha, as painting one on the other gives.</summary>
+		public static Color ColorOver(Color over, Color under)
+		{
+			return lanvaria.UI.Classes.CStatic.ColorOver(over, under);
+		}
+
+		private string m_HiddenSortField = "";
+
+		/// <summary>
+		/// Puts the rows whose member field (of the row objects, shown in no column) is greatest
+		/// first, keeping the column's sort within each value (a search's matches on top); an empty
+		/// field goes back to the column's sort alone.
+		/// </summary>
+		public void SortByHiddenField(string field)
+		{
+			m_HiddenSortField = field ?? "";
+			RefreshDataSource();
+		}
+
+		/// <summary>The order of SortByHiddenField over the column's sort (a stable sort).</summary>
+		private void ApplyHiddenSort()
+		{
+			if (m_HiddenSortField.Length == 0) return;
+			int n = m_View.Count;
+			object[] keys = new object[n];
+			bool found;
+			for (int h = 0; h < n; h++) keys[h] = ReadMember(GetRow(h), m_HiddenSortField, out found);
+			int[] order = new int[n];
+			for (int i = 0; i < n; i++) order[i] = i;
+			Array.Sort(order, (a, b) =>
+			{
+				int c = -CompareValues(keys[a], keys[b]);
+				return c != 0 ? c : a.CompareTo(b);
+			});
+			ArrayList view = new ArrayList(n);
+			foreach (int i in order) view.Add(m_View[i]);
+			m_View = view;
 		}
 	}
 }

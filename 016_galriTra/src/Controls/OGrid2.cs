@@ -350,6 +350,7 @@ namespace galriTra.Controls
 			m_View = new ArrayList();
 			for (int i = 0; i < m_List.Count; i++) m_View.Add(i);
 			ApplySort();
+			ApplyHiddenSort();
 			m_Selected.Clear();
 			foreach (object o in selected) { int h = FindHandle(o); if (h >= 0) m_Selected.Add(h); }
 			int oldFocused = m_Focused;

@@ -12,6 +12,12 @@ namespace galriTra
 	/// </summary>
 	public static partial class ClientStatic
 	{
+		/// <summary>Puts a cursor on the main window; CursorClear with the key puts back its own.</summary>
+		public static Guid CursorSet(Cursor cursor)
+		{
+			return CursorSet(cursor, MainForm);
+		}
+
 		#region admin lock
 		/// <summary>Set when the lock password was entered with "keep for the session".</summary>
 		private static bool sm_BlockAdminUnlocked;

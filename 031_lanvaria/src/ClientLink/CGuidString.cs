@@ -63,7 +63,7 @@ namespace lanvaria.Objects
 	/// A list of CGuidString as the server returns it (Info_GetAllUsersGS).
 	/// </summary>
 	[Serializable]
-	public class GuidStringItemCollection : List<CGuidString>
+	public partial class GuidStringItemCollection : List<CGuidString>
 	{
 	}
 }

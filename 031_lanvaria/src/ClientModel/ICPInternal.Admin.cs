@@ -24,6 +24,20 @@ namespace lanvaria.Service
 		bool Admin_ReloadServerFromDB(ESrvReloadDirection direction, ref string report);
 		#endregion
 
+		#region numbers
+		void Admin_Numbers_GetAll(ref NumberPlanCollection numbers);
+		void Admin_Numbers_Save(CNumberPlan number);
+		void Admin_Numbers_Delete(Guid id);
+		#endregion
+
+		#region users and departments (as the numbers and recording rules pick them)
+		GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS();
+		GuidStringItemCollection Admin_UserGroup_GetGroupsDBInGS();
+		GuidStringItemCollection Info_GetAllUsersGS_DB();
+		void Admin_UserGroup_GetAllFromDB(ref CUserDBSearchParam search);
+		void Admin_UserGroup_Group_Save(CGroup group);
+		#endregion
+
 		#region settings
 		IList Admin_SettingsCommonGet();
 		IList Admin_SettingsCommonGetDefaults();
@@ -85,6 +99,55 @@ namespace lanvaria.Service
 			bool res = (bool)Exec("Admin_ReloadServerFromDB", args);
 			report = (string)args[1];
 			return res;
+		}
+		#endregion
+
+		#region numbers
+		public void Admin_Numbers_GetAll(ref NumberPlanCollection numbers)
+		{
+			object[] args = new object[] { numbers };
+			Exec("Admin_Numbers_GetAll", args);
+			numbers = (NumberPlanCollection)args[0];
+		}
+
+		public void Admin_Numbers_Save(CNumberPlan number)
+		{
+			Exec("Admin_Numbers_Save", new object[] { number });
+		}
+
+		public void Admin_Numbers_Delete(Guid id)
+		{
+			Exec("Admin_Numbers_Delete", new object[] { id });
+		}
+
+		#endregion
+
+		#region users and departments (as the numbers and recording rules pick them)
+		public GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS()
+		{
+			return (GuidStringItemCollection)Exec("Admin_UserGroup_GetUsersDBInGS", new object[] { });
+		}
+
+		public GuidStringItemCollection Admin_UserGroup_GetGroupsDBInGS()
+		{
+			return (GuidStringItemCollection)Exec("Admin_UserGroup_GetGroupsDBInGS", new object[] { });
+		}
+
+		public GuidStringItemCollection Info_GetAllUsersGS_DB()
+		{
+			return (GuidStringItemCollection)Exec("Info_GetAllUsersGS_DB", new object[] { });
+		}
+
+		public void Admin_UserGroup_GetAllFromDB(ref CUserDBSearchParam search)
+		{
+			object[] args = new object[] { search };
+			Exec("Admin_UserGroup_GetAllFromDB", args);
+			search = (CUserDBSearchParam)args[0];
+		}
+
+		public void Admin_UserGroup_Group_Save(CGroup group)
+		{
+			Exec("Admin_UserGroup_Group_Save", new object[] { group });
 		}
 		#endregion
 

@@ -283,18 +283,18 @@ namespace galriTra.Admin.Numbers.Sub
 
         #endregion
 
-        private Controls.lanvariaLabel lblInnumber;
-        private Controls.lanvariaLabel lblType;
-        private Controls.lanvariaLabel lblDescription;
-        private Controls.lanvariaTextEdit2 txeNumber;
-        private Controls.lanvariaTextEdit2 txeDescription;
-        private Controls.lanvariaComboBox2 cbxNumberType;
-        private Controls.lanvariaButtonBar ButtonBar;
+        private galriTra.Controls.lanvariaLabel lblInnumber;
+        private galriTra.Controls.lanvariaLabel lblType;
+        private galriTra.Controls.lanvariaLabel lblDescription;
+        private galriTra.Controls.lanvariaTextEdit2 txeNumber;
+        private galriTra.Controls.lanvariaTextEdit2 txeDescription;
+        private galriTra.Controls.lanvariaComboBox2 cbxNumberType;
+        private galriTra.Controls.lanvariaButtonBar ButtonBar;
         private System.Windows.Forms.Panel pnlContainer;
         private System.Windows.Forms.Panel pntTop;
-        private Controls.lanvariaCheckBox chShow;
-        private Controls.lanvariaLabel lblParams;
+        private galriTra.Controls.lanvariaCheckBox chShow;
+        private galriTra.Controls.lanvariaLabel lblParams;
         private System.Windows.Forms.Panel FormatChangePanel;
-        private Controls.lanvariaBevel bevel;
+        private galriTra.Controls.lanvariaBevel bevel;
     }
 }

@@ -36,7 +36,7 @@ namespace galriTra.Admin.Numbers.Sub
 
         #region Поля
 
-        private Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.BlueColor;
+        private galriTra.Controls.EColorGroup m_ColorGroup = galriTra.Controls.EColorGroup.BlueColor;
         EInnerNumbersControlsType m_CType;
         private static string m_LangPref = "cli.modules.admin.numbers.";
 
@@ -292,7 +292,7 @@ namespace galriTra.Admin.Numbers.Sub
                     if (m_CtrlIvr == null)
                     {
                         m_CtrlIvr = new Editors.CtrlIvr();
-                        m_CtrlIvr.OnScriptSelected += new lanvaria.Objects.MethodInvokerString(m_CtrlIvr_OnScriptSelected);
+                        m_CtrlIvr.OnScriptSelected += new Lanvaria.Common.Utils.MethodInvokerString(m_CtrlIvr_OnScriptSelected);
                         m_CtrlIvr.OnDepartmentChanged += new MethodInvokerCGuidString(m_CtrlSub_OnDepartmentChanged);
                         m_CtrlIvr.UpdateDepartments(m_Departments);
                     }
@@ -318,7 +318,7 @@ namespace galriTra.Admin.Numbers.Sub
                     if (m_CtrlSpecial == null)
                     {
                         m_CtrlSpecial = new Editors.CtrlSpecial();
-                        m_CtrlSpecial.OnActionSelected += new lanvaria.Objects.MethodInvokerString(m_CtrlSpecial_OnActionSelected);
+                        m_CtrlSpecial.OnActionSelected += new Lanvaria.Common.Utils.MethodInvokerString(m_CtrlSpecial_OnActionSelected);
                     }
                     m_CtrlSpecial.UpdateOnShow();
                     newcontrol = m_CtrlSpecial;

@@ -292,7 +292,7 @@ namespace galriTra.Admin.Numbers.Sub
 			grdNumbers.Columns = new CDataColumn[]{ocolSearchSort, gridColumnId, gridColumnNumber, gridColumnType, gridColumnDescription};
 			grdNumbers.SortColumn(gridColumnNumber, true);
 			grdNumbers.CustomDrawCell += new CustomDrawHandler(grdNumbers_CustomDrawCell);
-			grdNumbers.SelectedIndexChanged += new FocusedRowChangedEventHandler(grdNumbers_SelectedIndexChanged);
+			grdNumbers.FocusedRowChanged += new FocusedRowChangedEventHandler(grdNumbers_SelectedIndexChanged);
 			grdNumbers.MouseDown += new MouseEventHandler(grdNumbers_MouseDown);
 			grdNumbers.DoubleClick +=new EventHandler(grdNumbers_DoubleClick);
 			grdNumbers.KeyDown += new KeyEventHandler(grdNumbers_KeyDown);

@@ -432,7 +432,7 @@ namespace galriTra.Admin.Numbers.Sub.Controls
 				}
 
 				if ( ItemSelected != null )
-					ItemSelected( id, add_val.Name, type2 );
+					ItemSelected( new object[] { id, add_val.Name, type2 } );
 			}
 			catch ( Exception ex )
 			{

@@ -38,7 +38,7 @@ namespace galriTra.Admin.Numbers.Sub.Editors
     private galriTra.Controls.lanvariaLabel lblIVR;
     private galriTra.Controls.lanvariaLabel lblDepIvr;
 
-    public event lanvaria.Objects.MethodInvokerString OnScriptSelected;
+    public event Lanvaria.Common.Utils.MethodInvokerString OnScriptSelected;
 
     public event MethodInvokerCGuidString OnDepartmentChanged;
 

@@ -29,7 +29,7 @@ namespace galriTra.Admin.Numbers.Sub.Editors
     private galriTra.Controls.lanvariaComboBox2 cbxAction;
     private galriTra.Controls.lanvariaLabel lblAction;
 
-    public event lanvaria.Objects.MethodInvokerString OnActionSelected;
+    public event Lanvaria.Common.Utils.MethodInvokerString OnActionSelected;
 
     public CtrlSpecial()
     {
