@@ -6,6 +6,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using lanvaria.Objects;
+using lanvaria.Service;
+using lanvaria.Service.TaskManagerSpace.SVC;
 
 namespace lanvaria.ServerStandIn
 {
@@ -142,7 +144,105 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
+		#region monitoring
+		/// <summary>The line states of the data file; EnabledOnly leaves out the lines that are off.</summary>
+		public void Monitoring_GetLineStatus(EMonitoringType type, ref ArrayList rows)
+		{
+			RequireLogin();
+			rows = new ArrayList();
+			lock (Server.AdminLock)
+				foreach (MonitoringOneRow r in Server.LineStates)
+					if (type == EMonitoringType.All || (r.state & (ELineStateExt.lseOff | ELineStateExt.lseDisconnected)) == 0) rows.Add(r);
+		}
+
+		/// <summary>No telephony stands behind the stand-in: a line to re-initialise or re-register is only checked to exist.</summary>
+		public void Monitoring_InitLine(Guid id)
+		{
+			RequireLogin();
+			if (Server.LineStates.Find(r => r.id == id) == null) throw new ArgumentException("No such line");
+		}
+
+		public void Monitoring_ReregisterLine(Guid id)
+		{
+			Monitoring_InitLine(id);
+		}
+
+		/// <summary>The clients connected now: a row a session.</summary>
+		public ArrayList Monitoring_Connections_GetAll()
+		{
+			RequireLogin();
+			ArrayList res = new ArrayList();
+			foreach (Session s in Server.SessionsNow())
+			{
+				StandInServer.UserRecord r = Server.FindUser(s.User.ID);
+				res.Add(new CUserConnection()
+				{
+					IdWorkplace = Server.WorkPlaceOf(r).Id, UserId = s.User.ID, UserName = s.User.NonEmptyName,
+					UserState = EUserState.Online, HostName = s.Terminal, IntLineNum = r.Number,
+					ConnectedTime = Server.SeenSince(s).ToString("dd.MM.yyyy HH:mm:ss"),
+				});
+			}
+			return res;
+		}
+
+		/// <summary>Closes the sessions at the workplace: they end, and their clients are told to stop.</summary>
+		public void Monitoring_Connection_Close(Guid idworkplace)
+		{
+			RequireLogin();
+			foreach (Session s in Server.SessionsNow())
+				if (Server.WorkPlaceOf(Server.FindUser(s.User.ID)).Id == idworkplace)
+				{
+					Server.ClosedWorkplaces.Add(idworkplace);
+					s.Exit();
+					Server.CloseSession(s);
+				}
+		}
+
+		public void Monitoring_Connections_Close(ArrayList idworkplaces)
+		{
+			foreach (Guid id in idworkplaces) Monitoring_Connection_Close(id);
+		}
+
+		/// <summary>A restart of a client is a close here (the client is started again by its user).</summary>
+		public void Monitoring_Connection_Restart(Guid idworkplace)
+		{
+			Monitoring_Connection_Close(idworkplace);
+		}
+
+		public void Monitoring_Connections_Restart(ArrayList idworkplaces)
+		{
+			Monitoring_Connections_Close(idworkplaces);
+		}
+
+		/// <summary>The service scripts running (from the data file, less those aborted).</summary>
+		public List<CSVCScriptRunningInfo> SvcScript_Monitoring_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new List<CSVCScriptRunningInfo>(Server.SvcScripts);
+		}
+
+		public void SvcScript_Monitoring_Abort(Guid logicid)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.SvcScripts.RemoveAll(x => x.LogicId == logicid);
+		}
+
+		/// <summary>The stand-in has no hardware web pages: no password to them.</summary>
+		public string Monitoring_Ixtanix_GetHardwareWebQuota()
+		{
+			RequireLogin();
+			return "";
+		}
+		#endregion
+
 		#region settings
+		/// <summary>The system settings the client applies to itself (ServiceSettings).</summary>
+		public ServiceSettings GetSettings()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new ServiceSettings(Server.Settings);
+		}
+
 		/// <summary>The system settings: a list holding one table of setting name to value.</summary>
 		public IList Admin_SettingsCommonGet()
 		{
@@ -219,6 +319,29 @@ namespace lanvaria.ServerStandIn
 			}
 		}
 
+		public readonly List<MonitoringOneRow> LineStates = new List<MonitoringOneRow>();
+		public readonly List<CSVCScriptRunningInfo> SvcScripts = new List<CSVCScriptRunningInfo>();
+		/// <summary>The workplaces whose connection an admin closed.</summary>
+		public readonly List<Guid> ClosedWorkplaces = new List<Guid>();
+
+		private readonly Dictionary<Session, DateTime> m_SeenSince = new Dictionary<Session, DateTime>();
+
+		public Session[] SessionsNow()
+		{
+			lock (m_Lock) return m_Sessions.ToArray();
+		}
+
+		/// <summary>Since when the monitoring has known the session (the session keeps no start time).</summary>
+		public DateTime SeenSince(Session s)
+		{
+			lock (m_SeenSince)
+			{
+				DateTime t;
+				if (!m_SeenSince.TryGetValue(s, out t)) m_SeenSince[s] = t = DateTime.Now;
+				return t;
+			}
+		}
+
 		/// <summary>The administration's records of the data file (see its comments).</summary>
 		private void LoadAdmin(string[] f)
 		{
@@ -236,6 +359,21 @@ namespace lanvaria.ServerStandIn
 					{
 						ID = IdOf("line:" + f[1]), SystemNumStr = f[1], LineType = (ELineType)Enum.Parse(typeof(ELineType), f[2]),
 						ServerName = f[3], ParentStream = StreamOf(f[4]), Caption = f[5], LineCode = f[6], Enabled = f[7] == "1",
+					});
+					break;
+				case "linestate":
+					LineStates.Add(new MonitoringOneRow()
+					{
+						id = IdOf("line:" + f[1]), linenumber = f[1], linecode = f[2], ctype = (ELineType)Enum.Parse(typeof(ELineType), f[3]),
+						StreamName = f[4], state = (ELineStateExt)Enum.Parse(typeof(ELineStateExt), f[5]), callerid = f[6], calledid = f[7],
+						talkid = int.Parse(f[8]), activetime = DateTime.Now.ToString("HH:mm:ss"),
+					});
+					break;
+				case "svcscript":
+					SvcScripts.Add(new CSVCScriptRunningInfo()
+					{
+						LogicId = IdOf("svcscript:" + f[1]), ScriptSessionIdx = SvcScripts.Count + 1, ScriptName = f[1], ScriptCurrentComponentName = f[2],
+						OwnerType = (ESVCScriptOwner)Enum.Parse(typeof(ESVCScriptOwner), f[3]), OwnerName = f[4], StartTime = DateTime.Now.AddSeconds(-int.Parse(f[5])),
 					});
 					break;
 				case "setting":

@@ -7,6 +7,10 @@ using galriTra.Admin.Lines.Sub;
 using galriTra.Admin.Numbers;
 using galriTra.Admin.Numbers.Sub;
 using galriTra.Admin.Numbers.Sub.Editors;
+using galriTra.Office.Monitoring;
+using galriTra.Office.Monitoring.Sub;
+using lanvaria.ServerStandIn;
+using lanvaria.Service;
 using System.IO;
 using galriTra.Controls;
 using lanvaria.Objects;
@@ -183,7 +187,7 @@ namespace Screens.Tests
 				lanvariaMB.MsgBox mb = Application.OpenForms.OfType<lanvariaMB.MsgBox>().FirstOrDefault();
 				if (mb == null) return;
 				t.Stop();
-				shown = string.Join(" ", mb.Controls.OfType<lanvariaLabel>().Select(l => l.Text));
+				shown = mb.Message;
 				mb.CanClose = true;
 				mb.Close();
 			};
@@ -192,6 +196,46 @@ namespace Screens.Tests
 			Assert.Equal("Такой номер уже существует", shown);
 			Assert.Single(Server.Numbers);
 			Assert.True(ed.Visible);
+		}
+		}
+
+	public class MonitoringTests : AdminSession
+	{
+		[Fact]
+		public void LinesClientsAndScriptsShowAndAreActedOn()
+		{
+			// A second client, logged in as ivanov.
+			CUser u = null; CWorkPlace wp = null; LoginData data = null;
+			Assert.Equal(0, new ClientHandler(Server).Login(ELoginMode.Lanvaria, "ivanov", "1234", "", "ivanov-pc", ref u, ref wp, ref data));
+
+			MonitoringControl scr = (MonitoringControl)Open(ERoleRights.ViewAdminMonitoring);
+			CtrlLines lines = Field<CtrlLines>(scr, "m_Lines");
+			Invoke(lines, "RefreshLinesSync");
+			OGrid2 grid = Field<OGrid2>(lines, "gridItems");
+			Assert.Equal(new[] { "101", "102", "E1", "E2" },
+				Enumerable.Range(0, grid.RowCount).Select(h => ((MonitoringOneRow)grid.GetRow(h)).linenumber).OrderBy(x => x).ToArray());
+
+			// The service scripts (tab 1 without the hardware page): listed, one aborted.
+			lanvariaTabPanel tab = Field<lanvariaTabPanel>(scr, "Tab");
+			tab.ActiveTabIndex = 1;
+			CtrlSvcScripts scripts = Field<CtrlSvcScripts>(scr, "m_Scripts");
+			Invoke(scripts, "RefreshData");
+			OGrid2 sgrid = Field<OGrid2>(scripts, "Grid");
+			Assert.Equal("Nightly report", ((lanvaria.Service.TaskManagerSpace.SVC.CSVCScriptRunningInfo)sgrid.GetRow(0)).ScriptName);
+			sgrid.FocusedRowHandle = 0;
+			Invoke(scripts, "AbortSelectedScript");
+			Assert.Empty(Server.SvcScripts);
+
+			// The connected clients: ivanov's connection closed.
+			tab.ActiveTabIndex = 2;
+			CtrlUsers users = Field<CtrlUsers>(scr, "m_Clients");
+			Invoke(users, "RefreshData");
+			OGrid2 ugrid = Field<OGrid2>(users, "Grid");
+			Assert.Equal(2, ugrid.RowCount);
+			ugrid.FocusedRowHandle = Enumerable.Range(0, ugrid.RowCount).First(h => ((CUserConnection)ugrid.GetRow(h)).UserName == "Ivan Ivanov");
+			Invoke(users, "miClose_Click", null, EventArgs.Empty);
+			Assert.Equal(wp.Id, Assert.Single(Server.ClosedWorkplaces));
+			Assert.DoesNotContain(Server.SessionsNow(), x => x.User.Login == "ivanov");
 		}
 	}
 }

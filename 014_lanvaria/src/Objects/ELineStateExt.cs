@@ -36,5 +36,31 @@ namespace lanvaria.Objects
         lseReserving = 262144, // 0x00040000
         lseFaxWaiting = 524288, // 0x00080000
         lseFaxAction = 1048576, // 0x00100000
+
+        // The names the monitoring screen (013) gives the states (its filter's and its captions').
+        Unknown = lseOff,
+        Closed = lseOff,
+        Off = lseDisconnected,
+        NotClosing = lseDisconnected,
+        Ready = lseReady,
+        HookUp = lseHookUp,
+        HangUp = lseHookUp,
+        IncomingCall = lseIncomingCall,
+        Ringing = lseIncomingCall,
+        Connected = lseCommutated,
+        Commutated = lseCommutated,
+        WaitingFor = lseWait,
+        Waiting = lseWait,
+        NotAvailable = lseListenBusy,
+        Dialing = lseListenBusy,
+        IVR = lseIVR,
+        Task = lseTask,
+        Queue = lseQueue,
+        WaitTone = lseQueue,
+        Conference = lseConference,
+        FaxActivated = lseFaxAction,
+        FaxReceiving = lseFaxAction,
+        FaxWaitingFor = lseFaxWaiting,
+        FaxWait1 = lseFaxWaiting,
     }
 }

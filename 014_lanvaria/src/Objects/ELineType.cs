@@ -28,7 +28,7 @@ namespace lanvaria.Objects
         /// apart that the list above does not get values of their own.
         /// </summary>
         FXO = ltExtLine,
-        GSM = ltGSMLine,
+        GSM = USBGSM,
         GsmGateway = ltGSMLine,
         FXS = ltIntAnalog,
         USB = ltIntUSB,
@@ -54,5 +54,23 @@ namespace lanvaria.Objects
         GSLine = 18,
         Service = 19,
         Loopback = 20,
+        D30 = 21,
+        Gate = 22,
+        // The names the monitoring screen (013) gives them.
+        GSM_GOIP = ltGSMLine,
+        SIP_INTER_automatic = ltIntIP,
+        SipInter = ltIntIP,
+        SIP_INTER_manual = ltOutIP,
+        SIP = ltOutIP,
+        SIP_INTER_LANVARIA_COM = ltOutSipXML,
+        SipCom = ltOutSipXML,
+        SIP_INTER_LANVARIA_inout = ltDynamicSip,
+        SIPDynamic = ltDynamicSip,
+        SIP_OUTER_gate = ltIntIPGate,
+        FXGate = ltIntIPGate,
+        SIP_INTER_exchange = ltExchangeSip,
+        Exchange = ltExchangeSip,
+        NotAvailable = ltNotAvailable,
+        NA = ltNotAvailable,
     }
 }

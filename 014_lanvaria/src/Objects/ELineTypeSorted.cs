@@ -23,5 +23,19 @@ namespace lanvaria.Objects
         /// NA is 99, which sorts after every other type.
         /// </summary>
         NA = 99, // 0x00000063
+
+        // The names the monitoring screen (013) gives them.
+        FXO = ExtFXO,
+        GSM = ExtGSM,
+        E1 = ExtE1,
+        SIP = ExtIP,
+        SipCom = ExtSipXML,
+        SIPDynamic = ExtSipDynamic,
+        SIPInter = ExtSipExchange,
+        FXS = IntFXS,
+        USB = IntUSB,
+        SIPInternal = IntIP,
+        Gate = IntGate,
+        Virtual = IntVirtual,
     }
 }

@@ -25,6 +25,30 @@ namespace galriTra.Controls
 			return lanvaria.UI.Classes.CStatic.ColorOver(over, under);
 		}
 
+		/// <summary>The height of the column header row.</summary>
+		public int ColumnPanelRowHeight
+		{
+			get { return HeaderHeight; }
+		}
+
+		/// <summary>The place of a row among those shown (handles are in shown order).</summary>
+		public int GetVisibleIndex(int handle)
+		{
+			return IsValidRowHandle(handle) ? handle : InvalidRowHandle;
+		}
+
+		/// <summary>The height of all rows, with their separators.</summary>
+		public int GetRowsHeight()
+		{
+			return RowCount * (RowHeight + RowSeparatorHeight);
+		}
+
+		/// <summary>The height of the grid's row area that no row fills.</summary>
+		public int GetEmptyRowsHeight()
+		{
+			return Math.Max(0, ClientSize.Height - 2 * BorderWidth - HeaderHeight - GetRowsHeight());
+		}
+
 		private string m_HiddenSortField = "";
 
 		/// <summary>

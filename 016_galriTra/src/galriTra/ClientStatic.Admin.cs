@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using galriTra.Controls;
+using lanvaria.Classes;
 using lanvaria.Objects;
+using lanvaria.Service;
 
 namespace galriTra
 {
@@ -12,6 +14,12 @@ namespace galriTra
 	/// </summary>
 	public static partial class ClientStatic
 	{
+		/// <summary>The server is of the Pridaro edition (the monitoring then shows no lines); set by nothing here, as no edition is licensed.</summary>
+		public static bool IsPridaro;
+
+		/// <summary>Asks for a view of a user's screen (the monitoring's connected clients).</summary>
+		public static readonly SpyViewer spyViewer = new SpyViewer();
+
 		/// <summary>Puts a cursor on the main window; CursorClear with the key puts back its own.</summary>
 		public static Guid CursorSet(Cursor cursor)
 		{
@@ -74,6 +82,30 @@ namespace galriTra
 			}
 		}
 		#endregion
+
+		/// <summary>The address of the server the client works with (the base connection's).</summary>
+		public static string ServerAddress
+		{
+			get { return Utils.IsNullString(AppConfiguration.AppSettings["LogicServerAddress"], "127.0.0.1"); }
+		}
+
+		/// <summary>Takes the server's settings (ServiceSettings) anew, as after they were changed.</summary>
+		public static void MergeSettings()
+		{
+			try
+			{
+				MergeSettings(CP.GetSettings());
+			}
+			catch (Exception ex)
+			{
+				Log(ex);
+			}
+		}
+
+		public static void MergeSettings(ServiceSettings settings)
+		{
+			if (settings != null) settings.Apply();
+		}
 
 		/// <summary>Has the server reload its data of the direction from its database; report gets its message.</summary>
 		public static bool Admin_ReloadServerFromDB(ESrvReloadDirection direction, ref string report)

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using lanvaria.Objects;
+using lanvaria.Service.TaskManagerSpace.SVC;
 
 namespace lanvaria.Service
 {
@@ -38,7 +39,22 @@ namespace lanvaria.Service
 		void Admin_UserGroup_Group_Save(CGroup group);
 		#endregion
 
+		#region monitoring
+		void Monitoring_GetLineStatus(EMonitoringType type, ref ArrayList rows);
+		void Monitoring_InitLine(Guid id);
+		void Monitoring_ReregisterLine(Guid id);
+		ArrayList Monitoring_Connections_GetAll();
+		void Monitoring_Connection_Close(Guid idworkplace);
+		void Monitoring_Connections_Close(ArrayList idworkplaces);
+		void Monitoring_Connection_Restart(Guid idworkplace);
+		void Monitoring_Connections_Restart(ArrayList idworkplaces);
+		List<CSVCScriptRunningInfo> SvcScript_Monitoring_GetAll();
+		void SvcScript_Monitoring_Abort(Guid logicid);
+		string Monitoring_Ixtanix_GetHardwareWebQuota();
+		#endregion
+
 		#region settings
+		ServiceSettings GetSettings();
 		IList Admin_SettingsCommonGet();
 		IList Admin_SettingsCommonGetDefaults();
 		void Admin_SettingsCommonSet(IList settings);
@@ -151,7 +167,72 @@ namespace lanvaria.Service
 		}
 		#endregion
 
+		#region monitoring
+		public void Monitoring_GetLineStatus(EMonitoringType type, ref ArrayList rows)
+		{
+			object[] args = new object[] { type, rows };
+			Exec("Monitoring_GetLineStatus", args);
+			rows = (ArrayList)args[1];
+		}
+
+		public void Monitoring_InitLine(Guid id)
+		{
+			Exec("Monitoring_InitLine", new object[] { id });
+		}
+
+		public void Monitoring_ReregisterLine(Guid id)
+		{
+			Exec("Monitoring_ReregisterLine", new object[] { id });
+		}
+
+
+		public ArrayList Monitoring_Connections_GetAll()
+		{
+			return (ArrayList)Exec("Monitoring_Connections_GetAll", new object[] { });
+		}
+
+		public void Monitoring_Connection_Close(Guid idworkplace)
+		{
+			Exec("Monitoring_Connection_Close", new object[] { idworkplace });
+		}
+
+		public void Monitoring_Connections_Close(ArrayList idworkplaces)
+		{
+			Exec("Monitoring_Connections_Close", new object[] { idworkplaces });
+		}
+
+		public void Monitoring_Connection_Restart(Guid idworkplace)
+		{
+			Exec("Monitoring_Connection_Restart", new object[] { idworkplace });
+		}
+
+		public void Monitoring_Connections_Restart(ArrayList idworkplaces)
+		{
+			Exec("Monitoring_Connections_Restart", new object[] { idworkplaces });
+		}
+
+		public List<CSVCScriptRunningInfo> SvcScript_Monitoring_GetAll()
+		{
+			return (List<CSVCScriptRunningInfo>)Exec("SvcScript_Monitoring_GetAll", new object[] { });
+		}
+
+		public void SvcScript_Monitoring_Abort(Guid logicid)
+		{
+			Exec("SvcScript_Monitoring_Abort", new object[] { logicid });
+		}
+
+		public string Monitoring_Ixtanix_GetHardwareWebQuota()
+		{
+			return (string)Exec("Monitoring_Ixtanix_GetHardwareWebQuota", new object[] { });
+		}
+		#endregion
+
 		#region settings
+		public ServiceSettings GetSettings()
+		{
+			return (ServiceSettings)Exec("GetSettings", new object[] { });
+		}
+
 		public IList Admin_SettingsCommonGet()
 		{
 			return (IList)Exec("Admin_SettingsCommonGet", new object[] { });

@@ -124,7 +124,7 @@ namespace galriTra.Office.Monitoring.Sub
 
                         string route = ClientStatic.ServerAddress;
                         int port = ServiceSettings.i_TcpListenerPort;
-                        string url = string.Format("http://{0}:{1}@{2}:{3}/hms/", SrvLib.ServerConnectionHelper.WebInterfaceUserName, GuestPassword, route, port);
+                        string url = string.Format("http://{0}:{1}@{2}:{3}/hms/", lanvaria.SrvLib.ServerConnectionHelper.WebInterfaceUserName, GuestPassword, route, port);
                         m_Browser.Navigate(url);
                         break;
                     }
@@ -132,7 +132,7 @@ namespace galriTra.Office.Monitoring.Sub
                     {
                         string route = ClientStatic.ServerAddress;
                         int port = ServiceSettings.i_TcpListenerPort;
-                        string url = string.Format("http://{0}:{1}@{2}:{3}/hms/", SrvLib.ServerConnectionHelper.WebInterfaceUserName, GuestPassword, route, port);
+                        string url = string.Format("http://{0}:{1}@{2}:{3}/hms/", lanvaria.SrvLib.ServerConnectionHelper.WebInterfaceUserName, GuestPassword, route, port);
                         m_Browser.Navigate(url);
                         break;
                     }

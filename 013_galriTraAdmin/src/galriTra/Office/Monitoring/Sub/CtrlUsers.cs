@@ -7,7 +7,6 @@ using System.ComponentModel;
 using lanvaria.Objects;
 using galriTra.Controls;
 using static galriTra.Controls.OGrid2;
-using galriTra.Controls.ColorConfig;
 
 namespace galriTra.Office.Monitoring.Sub
 {
@@ -619,7 +618,7 @@ namespace galriTra.Office.Monitoring.Sub
                 }
                 Guid id = (Guid)users[0];
                 int error = 0;
-                if (!ClientStatic.CP.Conf_AttachToGhost(id, out error))
+                if (!ClientStatic.CP.Conf_AttachToGhost(id, ref error))
                 {
                     ClientStatic.Notify.ShowWarning(ErrorPack.GetMessage(error));
                 }

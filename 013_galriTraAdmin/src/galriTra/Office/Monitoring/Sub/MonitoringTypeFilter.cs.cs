@@ -3,7 +3,6 @@ using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 using lanvaria.Objects;
-using lanvaria.ReflectionAdapter;
 using galriTra.Controls;
 using static galriTra.Controls.OGrid2;
 using galriTra.Office;
@@ -74,7 +73,7 @@ namespace galriTra.Office.Monitoring.Sub
 			colLine.Name		= "colLine";
 			colLine.AllowSort	= true;
             colLine.HighLighted = true;
-            colLine.Width = 40f;
+            colLine.Width = 40;
 
 			colCode	= new CDataColumn();
 			colCode.Caption		= "#Код";
@@ -82,7 +81,7 @@ namespace galriTra.Office.Monitoring.Sub
 			colCode.Name		= "colCode";
 			colCode.AllowSort	= true;
             colCode.HighLighted = true;
-            colCode.Width = 25f;
+            colCode.Width = 25;
 
 			colType = new CDataColumn();			
 			colType.Caption		= "#Тип";
@@ -90,7 +89,7 @@ namespace galriTra.Office.Monitoring.Sub
 			colType.Name		= "colType";
 			colType.AllowSort	= true;
             colType.HighLighted = true;
-            colType.Width = 25f;
+            colType.Width = 25;
 
             colStream = new CDataColumn();
             colStream.Caption = "#Поток";
@@ -98,14 +97,14 @@ namespace galriTra.Office.Monitoring.Sub
             colStream.Name = "colStream";
             colStream.AllowSort = true;
             colStream.HighLighted = true;
-            colStream.Width = 55f;
+            colStream.Width = 55;
 
             colState = new CDataColumn();
             colState.Caption = "#Состояние";
             colState.FieldName = "stateint";
             colState.Name = "StateGridColumn";
             colState.AllowSort = true;
-            colState.Width = 53f;
+            colState.Width = 53;
 
             colTime = new CDataColumn();
 			colTime.Caption		= "#Время";
@@ -113,42 +112,42 @@ namespace galriTra.Office.Monitoring.Sub
 			colTime.Alignment	= System.Drawing.StringAlignment.Far;
 			colTime.Name		= "colTime";
 			colTime.AllowSort	= true;
-            colTime.Width = 40f;
+            colTime.Width = 40;
 
 			colRecMode = new CDataColumn();
 			colRecMode.Caption		= "#Режим";
 			colRecMode.FieldName	= "recint";
 			colRecMode.Name			= "colRecMode";
 			colRecMode.AllowSort	= false;
-            colRecMode.Width = 35f;
+            colRecMode.Width = 35;
 
             colDigits = new CDataColumn();
             colDigits.Caption		= "#Ввод цифр";
 			colDigits.FieldName		= "dtmf";
 			colDigits.Name			= "colDigits";
 			colDigits.AllowSort		= false;
-            colDigits.Width = 70f;
+            colDigits.Width = 70;
 
 			colCalledId = new CDataColumn();
 			colCalledId.Caption		= "#Номер";
 			colCalledId.FieldName	= "calledid";
 			colCalledId.Name		= "colCalledId";
 			colCalledId.AllowSort	= true;
-            colCalledId.Width = 50f;
+            colCalledId.Width = 50;
 
 			colCallerId = new CDataColumn();
 			colCallerId.Caption		= "#Абонент";
 			colCallerId.FieldName	= "callerid";
 			colCallerId.Name		= "colCallerId";
 			colCallerId.AllowSort	= true;
-            colCallerId.Width = 62f;
+            colCallerId.Width = 62;
 
 			colDescription = new CDataColumn();
 			colDescription.Caption		= "#Описание";
 			colDescription.FieldName	= "Description";
 			colDescription.Name			= "colDescription";
 			colDescription.AllowSort	= true;
-            colDescription.Width = 163f;
+            colDescription.Width = 163;
 
 
 			//GRID !!!
@@ -1370,7 +1369,7 @@ namespace galriTra.Office.Monitoring.Sub
 
                     // Resetting DataSource moves the scroll and focus, so both are saved here and
                     // put back in the finally block.
-                    GridColumn Column = this.gridItems.FocusedColumn;
+                    CDataColumn Column = this.gridItems.FocusedColumn;
                     int CurRow = this.gridItems.FocusedRowHandle;
                     int topPixel = this.gridItems.TopPixel;
                     int oldTopRow = (int)topPixel / (int)(this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight);
@@ -1927,7 +1926,7 @@ namespace galriTra.Office.Monitoring.Sub
                 MonitoringOneRow mr = this.gridItems.GetRow(h) as MonitoringOneRow;
                 Guid id = mr.id;
                 int err = 0;
-                bool attached = ClientStatic.CP.Conf_AttachToGhost(id, out err);
+                bool attached = ClientStatic.CP.Conf_AttachToGhost(id, ref err);
                 if (!attached)
                 {
                     // On failure, the server's error code is turned into a user message.
