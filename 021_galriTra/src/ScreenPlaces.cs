@@ -61,7 +61,8 @@ namespace galriTra
 			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null,
 				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines()),
 				new Place(ERoleRights.ViewAdminInnerNumbers, "cli.modules.admin.numbers.caption", "Внутренние номера", () => new galriTra.Admin.Numbers.InnerNumbersControl()),
-				new Place(ERoleRights.ViewAdminMonitoring, "cli.modules.admin.monitoring.caption", "Мониторинг", () => new galriTra.Office.Monitoring.MonitoringControl())
+				new Place(ERoleRights.ViewAdminMonitoring, "cli.modules.admin.monitoring.caption", "Мониторинг", () => new galriTra.Office.Monitoring.MonitoringControl()),
+				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.hardware.caption", "Оборудование", () => new galriTra.Admin.Hardware.ParentAdminHardware())
 			),
 		};
 

@@ -235,6 +235,22 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
+		#region hardware
+		/// <summary>The parameters of the hardware layer (from the data file, as saved since).</summary>
+		public Hashtable Admin_HAL_GetSettings()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new Hashtable(Server.HalSettings);
+		}
+
+		public void Admin_HAL_SetSettings(Hashtable settings)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+				foreach (DictionaryEntry e in settings) Server.HalSettings[e.Key] = e.Value;
+		}
+		#endregion
+
 		#region settings
 		/// <summary>The system settings the client applies to itself (ServiceSettings).</summary>
 		public ServiceSettings GetSettings()
@@ -290,6 +306,7 @@ namespace lanvaria.ServerStandIn
 		public readonly CCallRouteCollection Routes = new CCallRouteCollection();
 		public readonly Hashtable Settings = new Hashtable();
 		public readonly Hashtable DefaultSettings = new Hashtable();
+		public readonly Hashtable HalSettings = new Hashtable();
 
 		public readonly NumberPlanCollection Numbers = new NumberPlanCollection();
 
@@ -375,6 +392,9 @@ namespace lanvaria.ServerStandIn
 						LogicId = IdOf("svcscript:" + f[1]), ScriptSessionIdx = SvcScripts.Count + 1, ScriptName = f[1], ScriptCurrentComponentName = f[2],
 						OwnerType = (ESVCScriptOwner)Enum.Parse(typeof(ESVCScriptOwner), f[3]), OwnerName = f[4], StartTime = DateTime.Now.AddSeconds(-int.Parse(f[5])),
 					});
+					break;
+				case "halsetting":
+					HalSettings[f[1]] = f[2];
 					break;
 				case "setting":
 					object v = f[2] == "int" ? (object)int.Parse(f[3]) : f[2] == "bool" ? (object)(f[3] == "1") : f[3];

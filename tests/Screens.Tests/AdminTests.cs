@@ -2,6 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using galriTra;
+using galriTra.Admin.Hardware;
+using galriTra.Admin.Hardware.Sub;
 using galriTra.Admin.Lines;
 using galriTra.Admin.Lines.Sub;
 using galriTra.Admin.Numbers;
@@ -36,6 +39,16 @@ namespace Screens.Tests
 				mb.Close();
 			};
 			t.Start();
+		}
+
+		/// <summary>Shows the screen of the administration place with this caption (one with no right of its own).</summary>
+		protected Control OpenAdmin(string caption)
+		{
+			Open(ERoleRights.ViewAdminLines);
+			ScreenPlaces.Place p = MainForm.ScreenPlaces.ShownPlaces.First(x => x.Caption == caption);
+			MainForm.ScreenPlaces.ShowPlace(p);
+			Application.DoEvents();
+			return MainForm.ScreenPlaces.CurrentScreen;
 		}
 
 		/// <summary>Writes a cell as the grid's editor does (the row's value, then RowUpdated).</summary>
@@ -236,6 +249,23 @@ namespace Screens.Tests
 			Invoke(users, "miClose_Click", null, EventArgs.Empty);
 			Assert.Equal(wp.Id, Assert.Single(Server.ClosedWorkplaces));
 			Assert.DoesNotContain(Server.SessionsNow(), x => x.User.Login == "ivanov");
+		}
+		}
+
+	public class HardwareTests : AdminSession
+	{
+		[Fact]
+		public void HalSettingsAreSavedAndReadBack()
+		{
+			ParentAdminHardware scr = (ParentAdminHardware)OpenAdmin("Оборудование");
+			HalSettings hal = Field<HalSettings>(scr, "m_SettingsCtrl");
+			Assert.True(hal.Visible);
+			OGrid2 grid = Field<OGrid2>(hal, "gridItems");
+			Edit(grid, "colValue", hal, r => ((HalSettings.CHalSetting)r).Name == "JitterBufferMs", "80");
+			Invoke(hal, "ButtonBar_OnButtonPressed", 1);
+			Assert.Equal("80", Server.HalSettings["JitterBufferMs"]);
+			Invoke(hal, "ButtonBar_OnButtonPressed", 4);
+			Assert.Equal("80", Enumerable.Range(0, grid.RowCount).Select(h => (HalSettings.CHalSetting)grid.GetRow(h)).First(x => x.Name == "JitterBufferMs").Value);
 		}
 	}
 }

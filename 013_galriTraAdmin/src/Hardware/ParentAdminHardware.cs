@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using lanvaria;
 using lanvaria.Objects;
-using lanvaria.Interfaces;
 
 using galriTra;
 using galriTra.Controls;

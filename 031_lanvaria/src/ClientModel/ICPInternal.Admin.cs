@@ -53,6 +53,11 @@ namespace lanvaria.Service
 		string Monitoring_Ixtanix_GetHardwareWebQuota();
 		#endregion
 
+		#region hardware
+		Hashtable Admin_HAL_GetSettings();
+		void Admin_HAL_SetSettings(Hashtable settings);
+		#endregion
+
 		#region settings
 		ServiceSettings GetSettings();
 		IList Admin_SettingsCommonGet();
@@ -224,6 +229,18 @@ namespace lanvaria.Service
 		public string Monitoring_Ixtanix_GetHardwareWebQuota()
 		{
 			return (string)Exec("Monitoring_Ixtanix_GetHardwareWebQuota", new object[] { });
+		}
+		#endregion
+
+		#region hardware
+		public Hashtable Admin_HAL_GetSettings()
+		{
+			return (Hashtable)Exec("Admin_HAL_GetSettings", new object[] { });
+		}
+
+		public void Admin_HAL_SetSettings(Hashtable settings)
+		{
+			Exec("Admin_HAL_SetSettings", new object[] { settings });
 		}
 		#endregion
 
