@@ -100,8 +100,8 @@ namespace lanvaria.ServerStandIn
 					case "privilege":
 						LoadPrivilege(f);
 						break;
-					case "extline": case "intline": case "setting": LoadAdmin(f); break;
 					case "call": case "notify": LoadOffice(f); break;
+					case "extline": case "intline": case "setting": case "linestate": case "svcscript": case "halsetting": LoadAdmin(f); break;
 					case "ccoperator": case "ccstate": case "ccindex": case "ccindexcustom": case "ccqueue": case "cctalk": case "ccabonentstate": case "ccabonents": LoadCallCenterOperators(f); break;
 					default:
 						throw new InvalidDataException("Unknown record in " + datafile + ": " + line);
