@@ -42,10 +42,17 @@ namespace galriTra
 		/// </summary>
 		public static readonly Place[] Groups = new Place[]
 		{
-			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null
+			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null,
+				new Place(ERoleRights.ViewOfficePersonels, "cli.modules.office.personal.caption", "Сотрудники", () => new galriTra.Office.Personal.PersonalControl()),
+				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients())
 			),
 
-			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null
+			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null,
+				new Place(ERoleRights.ViewCallCenterOperators, "cli.modules.cc.operators.tab.header", "Операторы", () => new galriTra.CallCenter.Operators.CCOperators()),
+				new Place(ERoleRights.ViewCallCenterProjects, "cli.modules.cc.projects.tab.header", "Проекты", () => new galriTra.CallCenter.Projects.CallCenterProjects()),
+				new Place(ERoleRights.ViewCallCenterTasks, "cli.modules.cc.tasks.tab.header", "Задачи", () => new galriTra.CallCenter.Tasks.CCTasksControl()),
+				new Place(ERoleRights.ViewCallCenterWorkplace, "cli.modules.cc.workplace.tab.header", "Рабочее место оператора", () => new galriTra.CallCenter.Workplace.CCWorkplaceControl()),
+				new Place(ERoleRights.ViewCallCenterControlEvents, "cli.modules.cc.cevents.tab.header", "Контрольные события", () => new galriTra.CallCenter.Events.ParentCallcenterEvents())
 			),
 
 			new Place(ERoleRights.ViewPlugins, "cli.modules.plugins.caption", "Плагины", null

@@ -1100,7 +1100,7 @@ namespace galriTra.Controls
 			((Control)editor).Leave += Editor_Leave;
 			editor.Focus();
 			editor.SelectAll();
-			if (ShownEditor != null) ShownEditor(this, EventArgs.Empty);
+			if (ShownEditor != null) ShownEditor(this, new ShownEditorEventArgs(editor));
 		}
 
 		private void Editor_KeyDown(object sender, KeyEventArgs e)
@@ -1144,7 +1144,7 @@ namespace galriTra.Controls
 			{
 				object old = GetRowCellValue(m_EditRow, m_EditColumn);
 				object value = editor.Value;
-				if (!(old == null ? value == null : old.Equals(value))) SetRowCellValue(m_EditRow, m_EditColumn, value);
+				if (ValidateEditor(ref value) && !(old == null ? value == null : old.Equals(value))) SetRowCellValue(m_EditRow, m_EditColumn, value);
 			}
 			editor.Visible = false;
 			editor.Parent = null;

@@ -4,10 +4,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using lanvaria.Objects;
 using lanvaria.Service.TaskManagerSpace.Text;
-using lanvaria.Service.ConnectionSpace;
 using lanvaria.Service.ScriptLogicSpace;
 using galriTra.Controls;
-using lanvaria.Service.OktelWebSpace;
 
 namespace galriTra.CallCenter.Tasks
 {
@@ -289,7 +287,7 @@ namespace galriTra.CallCenter.Tasks
 			{
 				switch (csi.Type)
 				{
-					case EScriptType.Service:
+					case EScriptType.SVCModule:
 						scripts.Add(csi);
 						break;
 				}
