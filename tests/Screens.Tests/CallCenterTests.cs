@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using galriTra;
+using galriTra.CallCenter.Lists;
 using galriTra.CallCenter.Operators;
 using galriTra.CallCenter.Projects;
 using galriTra.CallCenter.Projects.Controls;
@@ -148,6 +150,80 @@ namespace Screens.Tests
 			{
 				File.Delete(file);
 			}
+		}
+
+		[Fact]
+		public void Lists_CreateTableWithColumns_ImportCsvRows_Edit_TheListOfATask()
+		{
+			LogIn("admin", "admin");
+			TaskProject project = new TaskProject() { Name = "Lists" };
+			Server.CC_SaveProject(project);
+			ParentCallcenterLists screen = (ParentCallcenterLists)Open(ERoleRights.ViewCallCenterLists);
+			CCListsView view = Field<CCListsView>(screen, "listsView");
+			lanvariaComboBox2 projects = Field<lanvariaComboBox2>(view, "cbxProject");
+			for (int i = 0; i < projects.Properties.Items.Count; i++)
+				if (projects.Properties.Items[i].ToString() == "Lists") projects.SelectedIndex = i;
+			Invoke(view, "buttonBar_OnButtonPressed", 2);
+			lanvariaTabPanel tab = Field<lanvariaTabPanel>(screen, "tabPanel");
+
+			// No table given: the code's own alert, and the screen stays on the connection tab.
+			CCListParamsExtended par = Field<CCListParamsExtended>(screen, "listParams");
+			Field<lanvariaTextEdit2>(par, "txtName").Text = "Winter abonents";
+			Answer(DialogResult.OK);
+			tab.ActiveTabIndex = 1;
+			Assert.Same(par, Field<UserControl>(screen, "m_ActiveControl"));
+
+			// A table of its own; its columns and rows come from a CSV file.
+			Field<lanvariaTextEdit2>(par, "txtTable").Text = "winter_abonents";
+			tab.ActiveTabIndex = 1;
+			CCListDataExtended data = Field<CCListDataExtended>(screen, "listData");
+			string csv = Path.Combine(Path.GetTempPath(), "cc-" + Guid.NewGuid().ToString("N") + ".csv");
+			File.WriteAllText(csv, "Name,Phone\r\nOlga Smirnova,+74951234567\r\nIgor Petrov,+74957654321\r\n");
+			try
+			{
+				using (ExcelImportForm import = new ExcelImportForm())
+				{
+					Field<lanvariaButtonEdit2>(import, "bteFileName").Text = csv;
+					Field<lanvariaComboBox2>(import, "cbxListsNames").SelectedIndex = 1;
+					Field<lanvariaCheckBox>(import, "chkHeader").Checked = true;
+					Invoke(import, "btnOk_Click", null, EventArgs.Empty);
+					Invoke(data, "ImportFromExcel", import.Table);
+				}
+			}
+			finally
+			{
+				File.Delete(csv);
+			}
+			foreach (object c in Field<ArrayList>(data, "m_Columns"))
+			{
+				bool phone = (string)c.GetType().GetProperty("Name").GetValue(c, null) == "Phone";
+				c.GetType().GetProperty("ColumnType").SetValue(c, phone ? EColumnType.Phone : EColumnType.Name, null);
+			}
+			DataTable rows = Field<DataTable>(data, "table");
+			DataRow added = rows.NewRow();
+			added["Name"] = "Anna Orlova";
+			added["Phone"] = "+74950000000";
+			rows.Rows.Add(added);
+			Invoke(data, "buttonBar_OnButtonPressed", 1);
+			CTaskListInfo list = (CTaskListInfo)Server.CC_Lists(project.Id).Cast<CTaskListInfo>().Single();
+			Assert.Equal("Winter abonents", list.Name);
+			Assert.Equal(new[] { "Phone" }, list.ColumnsPhone);
+			Assert.Equal("Name", list.ColumnName);
+			Assert.Equal(new[] { "Anna Orlova", "Igor Petrov", "Olga Smirnova" }, Server.CC_ListData(list).Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(x => x));
+
+			// Edit it: a phone changes; a task working on the list shows beside it.
+			Task task = new Task() { Name = "Winter calls", IdProject = project.Id };
+			task.Parameters.IdList = list.Id;
+			Server.CC_SaveTask(task);
+			Invoke(view, "RefreshLists");
+			object row = Focus<object>(Field<lanvariaGridUI>(view, "grdLists"), r => IdOf(r) == list.Id);
+			Assert.Equal("Winter calls", row.GetType().GetProperty("Tasks").GetValue(row, null));
+			Invoke(view, "buttonBar_OnButtonPressed", 1);
+			tab.ActiveTabIndex = 1;
+			rows = Field<DataTable>(data, "table");
+			rows.Select("Name = 'Igor Petrov'")[0]["Phone"] = "+74951112233";
+			Invoke(data, "buttonBar_OnButtonPressed", 1);
+			Assert.Equal("+74951112233", Server.CC_ListData(list).Select("Name = 'Igor Petrov'")[0]["Phone"]);
 		}
 
 		/// <summary>Creates a task through TaskCreationForm (the dialog answered with the kind and name).</summary>

@@ -7,6 +7,18 @@ namespace galriTra
 	/// <summary>The call centre's members of the client's static hub.</summary>
 	public static partial class ClientStatic
 	{
+		private static galriTra.Controls.LoadingForm sm_LF;
+
+		/// <summary>The wait form screens show over themselves while they load.</summary>
+		public static galriTra.Controls.LoadingForm LF
+		{
+			get
+			{
+				if (sm_LF == null || sm_LF.IsDisposed) sm_LF = new galriTra.Controls.LoadingForm();
+				return sm_LF;
+			}
+		}
+
 		/// <summary>The logged-in user's state in the call centre, as the server has it.</summary>
 		public static EUserState CurrentUserState
 		{

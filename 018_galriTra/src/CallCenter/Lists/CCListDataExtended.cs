@@ -530,7 +530,6 @@ namespace galriTra.CallCenter.Lists
 				| System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
 			this.gridData.ColorGroup = galriTra.Controls.EColorGroup.cgCallcenter;
-			this.gridData.Columns = ((System.Collections.ArrayList)(resources.GetObject("gridData.Columns")));
 			this.gridData.FocusedRowHandle = -1;
 			this.gridData.Location = new System.Drawing.Point(16, 208);
 			this.gridData.Name = "gridData";
@@ -922,7 +921,7 @@ namespace galriTra.CallCenter.Lists
                     text = m_TotalRowCount <= 10
                         ? Lang.Get(m_LangPref + "label.resultsetexttable", "Записи прикрепленной таблицы ({0}):")
                         : Lang.Get(m_LangPref + "label.resultsetexttable10", "Первые 10 записей прикрепленной таблицы ({0}):");
-                lblData.Text = string.Format(text, TextRuler.GetLangNumber(m_TotalRowCount, false, ENumberText.Records));
+                lblData.Text = string.Format(text, TextRuler.GetLangNumber(m_TotalRowCount, false, ENumberText.Rows));
             }
             else
             {

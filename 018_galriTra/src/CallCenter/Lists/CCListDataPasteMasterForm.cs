@@ -550,14 +550,14 @@ namespace galriTra.CallCenter.Lists
 		private string Stolbec(int count)
 		{
 			string result = "";
-			result = TextRuler.GetLangNumber(count, true, ENumberText.Stolbec);
+			result = TextRuler.GetLangNumber(count, true, ENumberText.Columns);
 			return result;
 		}
 
 		private string Stroka(int count)
 		{
 			string result = "";
-			result = TextRuler.GetLangNumber(count, true, ENumberText.Stroka);
+			result = TextRuler.GetLangNumber(count, true, ENumberText.Rows);
 			return result;
 		}
 

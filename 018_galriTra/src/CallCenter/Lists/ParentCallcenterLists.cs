@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Reflection;
 using lanvaria.Objects;
+using galriTra.Controls;
 using lanvaria.Service.TaskManagerSpace;
 
 namespace galriTra.CallCenter.Lists
@@ -424,7 +425,7 @@ namespace galriTra.CallCenter.Lists
                             {
                                 string NotifyText = "Объем локальной таблицы слишком велик ({0}). Возможно появление ошибки при загрузке данных.\nРекомендуется сформировать внешнюю таблицу на базе текущей локальной.";
                                 NotifyText = Lang.Get(m_LangPref + "notify.toolargelocaltableload", NotifyText);
-                                NotifyText = string.Format(NotifyText, TextRuler.GetLangNumber(ci, false, ENumberText.RecordsM));
+                                NotifyText = string.Format(NotifyText, TextRuler.GetLangNumber(ci, false, ENumberText.Rows));
                                 ClientStatic.Notify.ShowWarning(NotifyText);
                             }
 						}
@@ -524,7 +525,7 @@ namespace galriTra.CallCenter.Lists
 				if (curProject != null)
 				{
 					ShowLoading();
-					Guid cursorSetGuid = ClientStatic.CursorSet(Cursors.WaitCursor);
+					Guid cursorSetGuid = ClientStatic.CursorSet(Cursors.WaitCursor, this);
 
 					try
 					{
@@ -595,7 +596,7 @@ namespace galriTra.CallCenter.Lists
 										{
                                             string NotifyText = "Объем данных слишком велик для локальной таблицы ({0}). Возможно появление ошибки при последующей загрузке таблицы для редактирования.\nРекомендуется сформировать внешнюю таблицу на базе текущей информации.";
                                             NotifyText = Lang.Get(m_LangPref + "notify.toolargelocaltablesave", NotifyText);
-                                            NotifyText = string.Format(NotifyText, TextRuler.GetLangNumber(count, false, ENumberText.RecordsM));
+                                            NotifyText = string.Format(NotifyText, TextRuler.GetLangNumber(count, false, ENumberText.Rows));
                                             ClientStatic.Notify.ShowWarning(NotifyText);
 										}
 									}
