@@ -52,6 +52,7 @@ namespace galriTra
 				new Place(ERoleRights.ViewCallCenterProjects, "cli.modules.cc.projects.tab.header", "Проекты", () => new galriTra.CallCenter.Projects.CallCenterProjects()),
 				new Place(ERoleRights.ViewCallCenterLists, "cli.modules.cc.lists.tab.header", "Таблицы абонентов", () => new galriTra.CallCenter.Lists.ParentCallcenterLists()),
 				new Place(ERoleRights.ViewCallCenterTasks, "cli.modules.cc.tasks.tab.header", "Задачи", () => new galriTra.CallCenter.Tasks.CCTasksControl()),
+				new Place(ERoleRights.ViewCallCenterResources, "cli.modules.cc.resources.tab.header", "Ресурсы", () => new galriTra.CallCenter.Resources.BaseResourceControl()),
 				new Place(ERoleRights.ViewCallCenterWorkplace, "cli.modules.cc.workplace.tab.header", "Рабочее место оператора", () => new galriTra.CallCenter.Workplace.CCWorkplaceControl()),
 				new Place(ERoleRights.ViewCallCenterControlEvents, "cli.modules.cc.cevents.tab.header", "Контрольные события", () => new galriTra.CallCenter.Events.ParentCallcenterEvents())
 			),

@@ -697,7 +697,7 @@ namespace lanvaria.ServerStandIn
 				List<TaskProject> res = new List<TaskProject>();
 				foreach (TaskProject p in m_CCProjects)
 				{
-					p.Tasks = CCAllTasks().FindAll(t => t.IdProject == p.Id).ConvertAll(t => t.Id);
+					p.Tasks = CCAllTasks().FindAll(t => t.IdProject == p.Id).ConvertAll(t => new CGuidString(t.Id, t.Name));
 					p.Lists = m_CCLists.FindAll(l => l.Project == p.Id).ConvertAll(l => l.Info.Id);
 					res.Add(p);
 				}
@@ -869,7 +869,7 @@ namespace lanvaria.ServerStandIn
 		/// <summary>
 		/// The board: the call tasks (Val: done, queue, operators, the lines of an outgoing task
 		/// or the incoming call count), the operators (Val: load, -1 off the call centre; Tag:
-		/// 19 in manual mode) and the lines.
+		/// 0 off the call centre, 10 in it, 19 in manual mode) and the lines.
 		/// </summary>
 		public ArrayList CC_Resources()
 		{
@@ -896,7 +896,7 @@ namespace lanvaria.ServerStandIn
 					CTaskResourceInfo o = new CTaskResourceInfo()
 					{
 						Id = r.Operator.Id, Name = r.Operator.Name, Type = ETaskResourceType.Operator,
-						Val = st == EUserState.Off2 ? -1.0 : 0.0, Tag = r.Manual ? 19 : (int)st,
+						Val = st == EUserState.Off2 ? -1.0 : 0.0, Tag = st == EUserState.Off2 ? 0 : r.Manual ? 19 : 10,
 					};
 					foreach (CommonTask t in CCAllTasks())
 						if (t.Parameters.Operators.Contains(r.Operator.Id)) o.Tasks.Add(t.Id);
@@ -960,17 +960,20 @@ namespace lanvaria.ServerStandIn
 			return t != null && m_CCAbonents.TryGetValue(t.Name, out a) ? a : new Dictionary<Guid, Dictionary<int, int>>();
 		}
 
-		/// <summary>Operator → state → abonents of the task in the states asked for; the total of them.</summary>
+		/// <summary>Operator → state → abonents of the task in the states asked for (each {state id, kind}); the total of them.</summary>
 		public Hashtable CC_AbonentCross(Guid idtask, ArrayList states, ref int totalcount)
 		{
 			Hashtable res = new Hashtable();
 			totalcount = 0;
+			HashSet<int> ids = new HashSet<int>();
+			if (states != null)
+				foreach (object st in states) ids.Add((int)((object[])st)[0]);
 			lock (m_Lock)
 				foreach (KeyValuePair<Guid, Dictionary<int, int>> op in CCAbonents(idtask))
 				{
 					Hashtable h = new Hashtable();
 					foreach (KeyValuePair<int, int> s in op.Value)
-						if (states == null || states.Contains(s.Key))
+						if (states == null || ids.Contains(s.Key))
 						{
 							h[s.Key] = s.Value;
 							totalcount += s.Value;

@@ -9,6 +9,7 @@ using galriTra.CallCenter.Lists;
 using galriTra.CallCenter.Operators;
 using galriTra.CallCenter.Projects;
 using galriTra.CallCenter.Projects.Controls;
+using galriTra.CallCenter.Resources;
 using galriTra.CallCenter.Tasks;
 using galriTra.CallCenter.Workplace;
 using galriTra.CallCenter.Workplace.Controls;
@@ -224,6 +225,78 @@ namespace Screens.Tests
 			rows.Select("Name = 'Igor Petrov'")[0]["Phone"] = "+74951112233";
 			Invoke(data, "buttonBar_OnButtonPressed", 1);
 			Assert.Equal("+74951112233", Server.CC_ListData(list).Select("Name = 'Igor Petrov'")[0]["Phone"]);
+		}
+
+		[Fact]
+		public void Resources_TasksOperatorsLines_TwoOperatorsToATask_MoveAbonents()
+		{
+			LogIn("admin", "admin");
+			ClientStatic.User.Rights.Add("CCResources_Abonents");
+			TaskProject project = new TaskProject() { Name = "Spring" };
+			Server.CC_SaveProject(project);
+			Task task = new Task() { Name = "Spring sale", IdProject = project.Id };
+			task.Parameters.IsOutputTask = true;
+			task.ExtraParameters.OperatorQueryType = EOperatorQueryType.OutputQuery_PersonalCarusels;
+			Server.CC_SaveTask(task);
+			Guid ivanov = Server.FindUser("ivanov").User.ID, petrova = Server.FindUser("petrova").User.ID;
+
+			// Tasks, operators and lines as the board shows them.
+			BaseResourceControl screen = (BaseResourceControl)Open(ERoleRights.ViewCallCenterResources);
+			Invoke(screen, "RefreshDataSync", true);
+			ResourceTasksControl tasks = Field<ResourceTasksControl>(screen, "m_TaskPage");
+			Assert.Contains(Field<TaskGrid>(tasks, "TaskList").Items.Cast<CTaskResourceInfo>(), r => r.Id == task.Id);
+			Assert.Contains(Field<ResourceSquareList>(tasks, "OperatorSquareList").Items.Cast<CTaskResourceInfo>(), r => r.Id == ivanov);
+			Assert.Contains(Field<ResourceSquareList>(tasks, "LineSquareList").Items.Cast<CTaskResourceInfo>(), r => r.Name == "City line 1");
+
+			// An operator's state: taken off the call centre, put into manual mode.
+			ResourceSquareList squares = Field<ResourceSquareList>(tasks, "OperatorSquareList");
+			Set(squares, "m_SelectedIndex", Field<ArrayList>(squares, "m_Items").Cast<CTaskResourceInfo>().ToList().FindIndex(r => r.Id == petrova));
+			Invoke(squares, "miTakeOffCC_Click", null, EventArgs.Empty);
+			Assert.Equal("Off2", Server.CC_State(petrova).ToString());
+			Invoke(screen, "RefreshDataSync", true);
+			Set(squares, "m_SelectedIndex", Field<ArrayList>(squares, "m_Items").Cast<CTaskResourceInfo>().ToList().FindIndex(r => r.Id == ivanov));
+			Invoke(squares, "miPutOnCCManualMode_Click", null, EventArgs.Empty);
+			Invoke(screen, "RefreshDataSync", true);
+			Assert.Equal(19, Field<ResourceSquareList>(tasks, "OperatorSquareList").Items.Cast<CTaskResourceInfo>().Single(r => r.Id == ivanov).Tag);
+
+			// Two operators dragged onto the task.
+			Assert.True((bool)Invoke(tasks, "TaskList_OnDragIntoTask", task.Id, ivanov, (int)ETaskResourceType.Operator));
+			Assert.True((bool)Invoke(tasks, "TaskList_OnDragIntoTask", task.Id, petrova, (int)ETaskResourceType.Operator));
+			Assert.Equal(new[] { ivanov, petrova }.OrderBy(x => x), Server.CC_CallTasks(project.Id).Single().Parameters.Operators.OrderBy(x => x));
+			Field<lanvariaTabPanel>(screen, "Tab").ActiveTabIndex = 1;
+			Invoke(screen, "RefreshDataSync", true);
+			TaskResourceGrid cross = Field<TaskResourceGrid>(Field<ResourceOperatorsControl>(screen, "m_OperatorPage"), "Grid");
+			Assert.Equal(100.0, cross.GetCross(task.Id, ivanov));
+
+			// Abonents: ivanov's five "call back" ones go to petrova.
+			Field<lanvariaTabPanel>(screen, "Tab").ActiveTabIndex = 3;
+			ResourceAbonentsControl abon = Field<ResourceAbonentsControl>(screen, "m_AbonPage");
+			lanvariaComboBox2 projectbox = Field<lanvariaComboBox2>(abon, "cbxProject");
+			for (int i = 0; i < projectbox.Properties.Items.Count; i++)
+				if (((CGuidString)projectbox.Properties.Items[i]).Id == project.Id) projectbox.SelectedIndex = i;
+			lanvariaComboBox2 taskbox = Field<lanvariaComboBox2>(abon, "cbxTask");
+			for (int i = 0; i < taskbox.Properties.Items.Count; i++)
+				if (taskbox.Properties.Items[i].ToString().StartsWith("Spring sale")) taskbox.SelectedIndex = i;
+			foreach (TreeSimpleItemInfo st in Field<lanvariaComboCheckSet>(abon, "cbxState").Items) st.Checked = true;
+			Invoke(abon, "btnShow_Click", null, EventArgs.Empty);
+			OperAbonentGrid grid = Field<OperAbonentGrid>(abon, "Grid");
+			int from = grid.Items.Cast<CGuidString>().ToList().FindIndex(o => o.Id == ivanov);
+			int to = grid.Items.Cast<CGuidString>().ToList().FindIndex(o => o.Id == petrova);
+			int callback = grid.States.Cast<CIntString>().ToList().FindIndex(st => st.Id == 2);
+			Assert.Equal(5, grid.GetCount(from, callback));
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				MoveAbonentsQueryForm f = Application.OpenForms.OfType<MoveAbonentsQueryForm>().FirstOrDefault();
+				if (f == null) return;
+				t.Stop();
+				f.SelectedCount = 3;
+				f.DialogResult = DialogResult.OK;
+			};
+			t.Start();
+			Invoke(grid, "MoveAbonents", from, to, callback);
+			Assert.Equal(2, grid.GetCount(from, callback));
+			Assert.Equal(3, grid.GetCount(to, callback));
 		}
 
 		/// <summary>Creates a task through TaskCreationForm (the dialog answered with the kind and name).</summary>

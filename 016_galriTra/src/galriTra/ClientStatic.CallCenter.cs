@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.IO;
+using galriTra.Controls;
 using lanvaria.Objects;
 
 namespace galriTra
@@ -17,6 +19,18 @@ namespace galriTra
 				if (sm_LF == null || sm_LF.IsDisposed) sm_LF = new galriTra.Controls.LoadingForm();
 				return sm_LF;
 			}
+		}
+
+		public static readonly StringFormat SF_NearCenter = SF(StringAlignment.Near, StringAlignment.Center, false);
+		public static readonly StringFormat SF_CenterCenter = SF(StringAlignment.Center, StringAlignment.Center, false);
+
+		/// <summary>The operator's screen view (the server's screenshot exchange is not behind the stand-in).</summary>
+		public static readonly SpyViewer spyViewer = new SpyViewer();
+
+		/// <summary>Calls a user (the address is "U" and the user's id) through the phone.</summary>
+		public static bool Call(Guid iduser, string number, EOutcomingDirection direction)
+		{
+			return PhoneActionBase.Call(number, direction);
 		}
 
 		/// <summary>The logged-in user's state in the call centre, as the server has it.</summary>

@@ -11,7 +11,8 @@ namespace lanvaria.Service.TaskManagerSpace
 		Operator,
 		Line,
 		Virtual,
-		CTaskResourceType_User,
+		/// <summary>The operators' squares name the operator kind so.</summary>
+		CTaskResourceType_User = Operator,
 		ExternalLine = Line,
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
+using lanvaria.Objects;
 
 namespace lanvaria.Service.TaskManagerSpace
 {
@@ -9,7 +10,7 @@ namespace lanvaria.Service.TaskManagerSpace
 	/// A call-centre project: it groups the tasks, abonent lists and scripts of one campaign.
 	/// </summary>
 	[Serializable]
-	public class TaskProject
+	public class TaskProject : IComparable
 	{
 		/// <summary>Where the user results of the project's talks come from.</summary>
 		public enum EUserResultMode
@@ -24,8 +25,8 @@ namespace lanvaria.Service.TaskManagerSpace
 		public string Description = "";
 		public DateTime CreationDT = DateTime.MinValue;
 		public EUserResultMode UserResultMode = EUserResultMode.CommonOnly;
-		/// <summary>Ids of the project's call and text tasks.</summary>
-		public List<Guid> Tasks = new List<Guid>();
+		/// <summary>The project's call and text tasks (id and name).</summary>
+		public List<CGuidString> Tasks = new List<CGuidString>();
 		/// <summary>Ids of the project's abonent lists.</summary>
 		public List<Guid> Lists = new List<Guid>();
 		/// <summary>Names of the project's scripts, by kind.</summary>
@@ -46,6 +47,13 @@ namespace lanvaria.Service.TaskManagerSpace
 		public void FromXml(Stream stream)
 		{
 			XmlCopy.Read(this, stream);
+		}
+
+		/// <summary>Projects sort by name.</summary>
+		public int CompareTo(object obj)
+		{
+			TaskProject other = obj as TaskProject;
+			return string.Compare(Name, other == null ? null : other.Name, StringComparison.CurrentCultureIgnoreCase);
 		}
 
 		public override string ToString()

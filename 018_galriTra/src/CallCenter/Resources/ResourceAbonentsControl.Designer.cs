@@ -141,7 +141,7 @@ namespace galriTra.CallCenter.Resources
             this.cbxState.ShouldUpdateText = true;
             this.cbxState.Size = new System.Drawing.Size(216, 19);
             this.cbxState.TabIndex = 3;
-            this.cbxState.TextEditStyle = galriTra.Controls.TextEditStyles.DisableExpand;
+            this.cbxState.TextEditStyle = galriTra.Controls.TextEditStyles.DisableTextEditor;
             this.cbxState.ViewOnly = true;
             // 
             // pnlFilter

@@ -499,9 +499,9 @@ namespace galriTra.CallCenter.Resources
 
 		private void SetColors()
 		{
-			с_SqBorder = galriTra.Controls.ClientColors.c_ResourceSquareBorder;
-			с_EnlargeBack = galriTra.Controls.ClientColors.c_ResourceEnlargeBack;
-			с_EnlargeBorder = galriTra.Controls.ClientColors.c_ResourceEnlargeBorder;
+			с_SqBorder = galriTra.ClientColors.c_ResourceSquareBorder;
+			с_EnlargeBack = galriTra.ClientColors.c_ResourceEnlargeBack;
+			с_EnlargeBorder = galriTra.ClientColors.c_ResourceEnlargeBorder;
 			if (m_BorderPen != null)
 			{
 				m_BorderPen.Color = с_SqBorder;
@@ -878,7 +878,7 @@ namespace galriTra.CallCenter.Resources
 					int sel_y = m_YOffset + sel_row * (m_SquareSize + m_SquareDistance);
 					g.TextRenderingHint = galriTra.Controls.CGraphic.TextRenderingHint;
 					g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-					Pen selPen = new Pen(galriTra.Controls.ClientColors.c_MainColor[1], m_SelectionWidth);
+					Pen selPen = new Pen(galriTra.ClientColors.c_MainColor[1], m_SelectionWidth);
 					// The ring is centred on the square's edge, so half the pen width lies outside
 					// it.
 					g.DrawRectangle(selPen, sel_x - m_SelectionWidth / 2, sel_y - m_SelectionWidth / 2, m_SquareSize + m_SelectionWidth, m_SquareSize + m_SelectionWidth);
@@ -898,7 +898,7 @@ namespace galriTra.CallCenter.Resources
 					{
 						int l = 30;
 						Font fName = galriTra.Controls.CGraphic.GetFontInPixel(11);
-						string str_name = galriTra.Controls.TextFunctions.GetTextInWidth(g, xm.Name, fName, pBox.Width - 16-m_TitleHeaderRight  - l - 20) + ", ";
+						string str_name = galriTra.TextFunctions.GetTextInWidth(g, xm.Name, fName, pBox.Width - 16-m_TitleHeaderRight  - l - 20) + ", ";
 						SizeF sName = g.MeasureString(str_name, fName, pBox.Width - 16-m_TitleHeaderRight  - l);
 						SizeF sLevel = g.MeasureString(str_level, fName, pBox.Width - 16-m_TitleHeaderRight  - l - (int)sName.Width - 1);
 						StringFormat sfCenter=new StringFormat();
@@ -926,12 +926,12 @@ namespace galriTra.CallCenter.Resources
 						if(inshortmode)
 						{
 						Font fMain = galriTra.Controls.CGraphic.GetFont(7.5f);
-						string str_name = galriTra.Controls.TextFunctions.GetTextInWidth(g, xm.Name, fMain, pBox.Width - 100 - 10) + ", ";
+						string str_name = galriTra.TextFunctions.GetTextInWidth(g, xm.Name, fMain, pBox.Width - 100 - 10) + ", ";
 						SizeF sName = g.MeasureString(str_name, fMain, pBox.Width - 0 - 100 - 0);
 						SizeF sLevel = g.MeasureString(str_level, fMain, 100);
 
 						int tail=7;
-						Color backdark=Color.FromArgb(255,galriTra.Controls.ClientColors.c_GridMainColumnBackColor[1]);
+						Color backdark=Color.FromArgb(255,galriTra.ClientColors.c_GridMainColumnBackColor[1]);
 						Brush backBr = new SolidBrush(backdark);
 						Rectangle rectBack = new Rectangle(sel_x - 4, sel_y, (int)(sName.Width + sLevel.Width + 8), (int)(sLevel.Height + 3));
 						rectBack.Offset(0,-rectBack.Height-tail);
@@ -1005,7 +1005,7 @@ namespace galriTra.CallCenter.Resources
 						{
 							int l = 30;
 							Font fName = galriTra.Controls.CGraphic.GetFontInPixel(11);
-							string str_name = galriTra.Controls.TextFunctions.GetTextInWidth(g, xm.Name, fName, pBox.Width - 16-m_TitleHeaderRight  - l - 20) + ", ";
+							string str_name = galriTra.TextFunctions.GetTextInWidth(g, xm.Name, fName, pBox.Width - 16-m_TitleHeaderRight  - l - 20) + ", ";
 							SizeF sName = g.MeasureString(str_name, fName, pBox.Width - 16-m_TitleHeaderRight  - l);
 							SizeF sLevel = g.MeasureString(str_level, fName, pBox.Width - 16-m_TitleHeaderRight  - l - (int)sName.Width - 1);
 							StringFormat sfCenter=new StringFormat();
@@ -1395,7 +1395,7 @@ namespace galriTra.CallCenter.Resources
 				Guid operatorKey = xm.Id;
 				// The call target is "U" followed by the id as 32 hex digits without dashes.
 				string name = string.Format("U{0}", operatorKey.ToString("N"));
-				ClientStatic.Call(operatorKey, name, lanvaria.Objects.EOutcomingDirection.Internal);
+				ClientStatic.Call(operatorKey, name, lanvaria.Objects.EOutcomingDirection.ctATS);
 			}
 		}
 

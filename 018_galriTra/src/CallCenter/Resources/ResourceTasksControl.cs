@@ -320,7 +320,6 @@ namespace galriTra.CallCenter.Resources
             | System.Windows.Forms.AnchorStyles.Right) ) );
             this.TaskList.BackColor = System.Drawing.Color.White;
             this.TaskList.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
-            this.TaskList.Items = ( (System.Collections.ArrayList) ( resources.GetObject("TaskList.Items") ) );
             this.TaskList.Location = new System.Drawing.Point(16, 32);
             this.TaskList.Name = "TaskList";
             this.TaskList.Size = new System.Drawing.Size(568, 226);
@@ -1422,7 +1421,7 @@ namespace galriTra.CallCenter.Resources
 			// With no task selected the text says so, whatever the project count.
 			if (selt > 0)
 			{
-				txt = TextRuler.GetLangNumber(selpr, false, ENumberText.PropertyUpdate_3) + "; " + TextRuler.GetLangNumber(selt, false, ENumberText.PropertyUpdate_2);
+				txt = TextRuler.GetLangNumber(selpr, false, ENumberText.Projects) + "; " + TextRuler.GetLangNumber(selt, false, ENumberText.Tasks);
 			}
 
 			cbsProjects.Text = txt;

@@ -800,7 +800,7 @@ namespace galriTra.CallCenter.Resources
     }
     private void DrawColumn1(Graphics g, int top, string project, string task, int done, int queue, bool isoutput)
     {
-      CResourceDrawing.DrawTaskText(g, new Point(0, top + 5), 6, project, task, done, queue, isoutput, m_Column1Width, false);
+      CResourceDrawing.DrawTaskText(g, new Point(0, top + 5), 6, project, task, done, queue, isoutput, m_Column1Width, false, 0);
     }
 
     // света
@@ -1193,7 +1193,7 @@ namespace galriTra.CallCenter.Resources
           // текст о количестве линий
           Font lf = CGraphic.GetFont(8);
           Brush lb = new SolidBrush(m_LineColor);
-          string txt = TextFunctions.GetLangNumber(usedlinecount, false, lanvaria.Objects.ENumberText.LinesCount);
+          string txt = TextFunctions.GetLangNumber(usedlinecount, false, lanvaria.Objects.ENumberText.Lines);
           g.DrawString(txt, lf, lb, new Rectangle(m_Column1Width + m_Column2Width + m_ResourceOffset,
                                               height,
                                               200, m_SquareSize + 2),
@@ -1980,7 +1980,7 @@ namespace galriTra.CallCenter.Resources
       {
         // The address is "U" followed by the id as 32 hex digits without hyphens.
         string xmlstring = "U" + sopid.ToString("N");
-        ClientStatic.Call(sopid, xmlstring, lanvaria.Objects.EOutcomingDirection.Call);
+        ClientStatic.Call(sopid, xmlstring, lanvaria.Objects.EOutcomingDirection.ctATS);
       }
     }
     private void miGhost_Click(object sender, System.EventArgs e)
