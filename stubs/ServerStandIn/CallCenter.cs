@@ -868,8 +868,8 @@ namespace lanvaria.ServerStandIn
 		#region resources
 		/// <summary>
 		/// The board: the call tasks (Val: done, queue, operators, the lines of an outgoing task
-		/// or the incoming call count), the operators (Val: load, -1 off the call centre; Tag:
-		/// 0 off the call centre, 10 in it, 19 in manual mode) and the lines.
+		/// or the incoming call count, the lines in use), the operators (Val: load, -1 off the
+		/// call centre; Tag: CCMonitorTag) and the lines.
 		/// </summary>
 		public ArrayList CC_Resources()
 		{
@@ -887,7 +887,7 @@ namespace lanvaria.ServerStandIn
 					res.Add(new CTaskResourceInfo()
 					{
 						Id = t.Id, Name = t.Name, Type = ETaskResourceType.Task, ExtId = t.IdProject, ExtName = p == null ? "" : p.Name,
-						Val = new object[] { 0.0, 0, new ArrayList(t.Parameters.Operators), lines }, Tag = t.Active ? 1 : 0,
+						Val = new object[] { 0.0, 0, new ArrayList(t.Parameters.Operators), lines, 0 }, Tag = t.Active ? 1 : 0,
 					});
 				}
 				foreach (CCOperatorRecord r in m_CCOperators.Values)
@@ -896,7 +896,7 @@ namespace lanvaria.ServerStandIn
 					CTaskResourceInfo o = new CTaskResourceInfo()
 					{
 						Id = r.Operator.Id, Name = r.Operator.Name, Type = ETaskResourceType.Operator,
-						Val = st == EUserState.Off2 ? -1.0 : 0.0, Tag = st == EUserState.Off2 ? 0 : r.Manual ? 19 : 10,
+						Val = st == EUserState.Off2 ? -1.0 : 0.0, Tag = CCMonitorTag(st, r.Manual),
 					};
 					foreach (CommonTask t in CCAllTasks())
 						if (t.Parameters.Operators.Contains(r.Operator.Id)) o.Tasks.Add(t.Id);
@@ -911,6 +911,18 @@ namespace lanvaria.ServerStandIn
 				}
 			}
 			return res;
+		}
+
+		/// <summary>
+		/// An operator's state as the board draws it: below 10 off the call centre, 10 in it but
+		/// not reachable (not connected), 15 at lunch, 17 working, 19 in manual mode.
+		/// </summary>
+		private static int CCMonitorTag(EUserState st, bool manual)
+		{
+			if (st == EUserState.Off2 || st == EUserState.Off) return 0;
+			if (manual) return 19;
+			if (st == EUserState.Disconnected || st == EUserState.Offline) return 10;
+			return st == EUserState.Lunch ? 15 : 17;
 		}
 
 		/// <summary>Task → resource → share of the resource's work in the task (all of it where it serves one task).</summary>
