@@ -17,6 +17,12 @@ namespace lanvaria.Service
 		public static CTimePeriods o_WorkTime = new CTimePeriods();
 		/// <summary>The price of a minute of a mobile call (the mobile calls summary).</summary>
 		public static double d_PriceMobile;
+		/// <summary>Seconds between two refreshes of the resources board.</summary>
+		public static int i_ResourceRefreshIntervalSec = 5;
+		/// <summary>Whether the resources board shows the lines.</summary>
+		public static bool b_ResourceModuleShowLines = true;
+		/// <summary>Whether the client may drag virtual lines onto tasks on the resources board.</summary>
+		public static bool b_ClientResourcesCanDragVirtualLines = false;
 		public static int i_TcpListenerPort = 4080;
 		public static string s_WebClientAddressFormat = "";
 		public static bool b_CheckUpdateKeyVersions;
