@@ -46,7 +46,8 @@ namespace galriTra
 			),
 
 			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null,
-				new Place(ERoleRights.ViewCallCenterControlEvents, "cli.modules.cc.cevents.tab.header", "Контрольные события", () => new galriTra.CallCenter.Events.ParentCallcenterEvents())
+				new Place(ERoleRights.ViewCallCenterControlEvents, "cli.modules.cc.cevents.tab.header", "Контрольные события", () => new galriTra.CallCenter.Events.ParentCallcenterEvents()),
+				new Place(ERoleRights.ViewCallCenterIndicators, "cli.modules.cc.indicators.tab.header", "Индикаторы", () => new galriTra.CallCenter.Indicators.ParentCallcenterIndicators())
 			),
 
 			new Place(ERoleRights.ViewPlugins, "cli.modules.plugins.caption", "Плагины", null

@@ -117,10 +117,20 @@ namespace lanvaria.ServerStandIn
 		/// </summary>
 		public DataTable RunCallsSql(string sql, IDictionary<string, object> parameters)
 		{
+			return RunCallsSql(sql, parameters, null);
+		}
+
+		/// <summary>As RunCallsSql, with the table "objects" (Id) holding the ids a request names (none: empty).</summary>
+		public DataTable RunCallsSql(string sql, IDictionary<string, object> parameters, ICollection objects)
+		{
 			Type conntype = Type.GetType("Mono.Data.Sqlite.SqliteConnection, Mono.Data.Sqlite, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true);
 			using (IDbConnection conn = (IDbConnection)Activator.CreateInstance(conntype, "Data Source=:memory:"))
 			{
 				conn.Open();
+				Execute(conn, "CREATE TABLE objects (Id TEXT)", null);
+				if (objects != null)
+					foreach (object o in objects)
+						Execute(conn, "INSERT INTO objects VALUES (@id)", new Dictionary<string, object>() { { "id", Convert.ToString(o, CultureInfo.InvariantCulture) } });
 				Execute(conn, "CREATE TABLE calls (CallDate TEXT, OperatorId TEXT, OperatorName TEXT, TaskId TEXT, TaskName TEXT, Number TEXT, Incoming INTEGER, WaitSec INTEGER, TalkSec INTEGER, Answered INTEGER, RecordFile TEXT)", null);
 				List<CallRecord> calls;
 				lock (m_Lock) calls = new List<CallRecord>(m_Calls);
@@ -145,11 +155,24 @@ namespace lanvaria.ServerStandIn
 					{
 						object[] values = new object[reader.FieldCount];
 						reader.GetValues(values);
+						for (int i = 0; i < values.Length; i++) values[i] = Typed(values[i]);
 						res.Rows.Add(values);
 					}
 					return res;
 				}
 			}
+		}
+
+		/// <summary>
+		/// SQLite keeps whole numbers as Int64 and dates as text: a value is given back as a database
+		/// server would type it, an int when it fits and a DateTime when it is a date of the calls table.
+		/// </summary>
+		private static object Typed(object v)
+		{
+			if (v is long && (long)v >= int.MinValue && (long)v <= int.MaxValue) return (int)(long)v;
+			DateTime d;
+			if (v is string && DateTime.TryParseExact((string)v, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out d)) return d;
+			return v;
 		}
 
 		private static IDbCommand Command(IDbConnection conn, string sql, IDictionary<string, object> parameters)
@@ -170,6 +193,88 @@ namespace lanvaria.ServerStandIn
 		private static void Execute(IDbConnection conn, string sql, IDictionary<string, object> parameters)
 		{
 			using (IDbCommand cmd = Command(conn, sql, parameters)) cmd.ExecuteNonQuery();
+		}
+		#endregion
+
+		#region indicators, the users' settings
+		private readonly List<CCubeIndicator> m_Indicators = new List<CCubeIndicator>();
+		private readonly Dictionary<string, byte[]> m_UserSettings = new Dictionary<string, byte[]>();
+
+		/// <summary>The indicators; the user gets the edit privilege of each when an administrator.</summary>
+		public ArrayList Indicators(CUser user)
+		{
+			ArrayList res = new ArrayList();
+			lock (m_Lock)
+				foreach (CCubeIndicator i in m_Indicators)
+				{
+					i.UserPrivileges = new List<Guid>();
+					if (user.UserType == EUserType.Administrator || user.UserType == EUserType.SuperAdmin)
+						i.UserPrivileges.Add(PolicyConstants.PrivilegeId_IndicatorEdit);
+					res.Add(i);
+				}
+			return res;
+		}
+
+		public void SaveIndicator(CCubeIndicator ind)
+		{
+			ind.IsJustCreated = false;
+			lock (m_Lock)
+			{
+				int i = m_Indicators.FindIndex(x => x.Id == ind.Id);
+				if (i < 0) m_Indicators.Add(ind); else m_Indicators[i] = ind;
+			}
+		}
+
+		/// <summary>
+		/// Runs an indicator's SQL on the call records, with @IntervalMinutes and @IntervalCount and the
+		/// table "objects" of the ids asked for; the answer is the column names, then the rows.
+		/// </summary>
+		public ArrayList RunIndicator(CCubeIndicator ind, IndicatorExecParams p)
+		{
+			CCubeIndicatorSQL sql = (CCubeIndicatorSQL)ind.Parameters;
+			DataTable t = RunCallsSql(sql.SQLText, new Dictionary<string, object>()
+				{ { "IntervalMinutes", p == null ? 0 : p.IntervalMinutes }, { "IntervalCount", p == null ? 0 : p.IntervalCount } },
+				p == null ? null : p.ObjectIds);
+			ArrayList res = new ArrayList();
+			object[] names = new object[t.Columns.Count];
+			for (int i = 0; i < names.Length; i++) names[i] = t.Columns[i].ColumnName;
+			res.Add(names);
+			foreach (DataRow r in t.Rows) res.Add(r.ItemArray);
+			return res;
+		}
+
+		/// <summary>The objects of a category: tasks, projects, operators (Guid ids), operator states (int ids).</summary>
+		public ArrayList Category(ECallCenterCategory c)
+		{
+			ArrayList res = new ArrayList();
+			switch (c)
+			{
+				case ECallCenterCategory.Tasks:
+					foreach (Task t in CCTasks()) res.Add(new CDateTimeGuidStringIntFloat() { GuidParam = t.Id, StringParam = t.Name });
+					break;
+				case ECallCenterCategory.Projects:
+					foreach (TaskProject pr in CCProjects()) res.Add(new CDateTimeGuidStringIntFloat() { GuidParam = pr.Id, StringParam = pr.Name });
+					break;
+				case ECallCenterCategory.Operators:
+					foreach (CCallCenterOperator o in CCOperators()) res.Add(new CDateTimeGuidStringIntFloat() { GuidParam = o.Id, StringParam = o.Name });
+					break;
+				case ECallCenterCategory.OperatorStates:
+					foreach (EUserState st in Enum.GetValues(typeof(EUserState))) res.Add(new CDateTimeGuidStringIntFloat() { IntParam = (int)st, StringParam = st.ToString() });
+					break;
+				// The results of the talk scripts come from the scripts' runs, which this stand-in has none of.
+			}
+			return res;
+		}
+
+		public byte[] UserSetting(Guid user, string name)
+		{
+			byte[] v;
+			lock (m_Lock) return m_UserSettings.TryGetValue(user + "/" + name, out v) ? v : null;
+		}
+
+		public void SaveUserSetting(Guid user, string name, byte[] value)
+		{
+			lock (m_Lock) m_UserSettings[user + "/" + name] = value;
 		}
 		#endregion
 
@@ -347,6 +452,51 @@ namespace lanvaria.ServerStandIn
 			error = null;
 			try { result = Server.RunCallsSql(sql, null); }
 			catch (Exception ex) { error = new Exception(ex.Message); }
+		}
+		#endregion
+
+		#region indicators
+		public ArrayList CallCenter_Indicator_GetAll()
+		{
+			return Server.Indicators(Current.User);
+		}
+
+		public void CallCenter_Indicator_Save(CCubeIndicator indicator)
+		{
+			RequireLogin();
+			Server.SaveIndicator(indicator);
+		}
+
+		public void CallCenter_IndicatorSQL_Check(CCubeIndicator indicator, ref DataTable result, ref Exception error)
+		{
+			RequireLogin();
+			try { result = Server.RunCallsSql(((CCubeIndicatorSQL)indicator.Parameters).SQLText, new Dictionary<string, object>() { { "IntervalMinutes", 10 }, { "IntervalCount", 200 } }); error = null; }
+			catch (Exception ex) { result = null; error = new Exception(ex.Message); }
+		}
+
+		public void CallCenter_IndicatorSQL_Exec(CCubeIndicator indicator, IndicatorExecParams execparams, ref ArrayList answer, ref Exception error)
+		{
+			RequireLogin();
+			try { answer = Server.RunIndicator(indicator, execparams); error = null; }
+			catch (Exception ex) { error = new Exception(ex.Message); }
+		}
+
+		public ArrayList CallCenter_Category_GetCollection(ECallCenterCategory category)
+		{
+			RequireLogin();
+			return Server.Category(category);
+		}
+		#endregion
+
+		#region the user's settings
+		public byte[] UserSetting_Get(string name)
+		{
+			return Server.UserSetting(Current.User.ID, name);
+		}
+
+		public void UserSetting_Save(string name, byte[] value)
+		{
+			Server.SaveUserSetting(Current.User.ID, name, value);
 		}
 		#endregion
 	}

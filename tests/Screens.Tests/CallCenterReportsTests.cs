@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using galriTra;
 using galriTra.CallCenter.Events;
 using galriTra.CallCenter.Events.Controls;
+using galriTra.CallCenter.Indicators;
 using galriTra.Controls;
 using lanvaria.Objects;
 using lanvaria.Service.ControlEvents;
@@ -19,6 +20,28 @@ namespace Screens.Tests
 		private static bool Shown(string text)
 		{
 			return ClientStatic.Notify.Records.Any(r => r.TextInfo.StartsWith(text));
+		}
+
+		/// <summary>Runs an action that shows the client's message box; gives the box's text and closes it.</summary>
+		private static string Modal(Action action)
+		{
+			string text = null;
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f is lanvariaMB.MsgBox && f.Visible)
+					{
+						t.Stop();
+						text = Field<lanvariaLabel>(f, "m_Label").Text;
+						lanvariaMB.CloseDialog();
+						return;
+					}
+			};
+			t.Start();
+			try { action(); }
+			finally { t.Stop(); t.Dispose(); }
+			return text;
 		}
 
 		/// <summary>Picks the item of a combo whose text is given.</summary>
@@ -104,6 +127,79 @@ namespace Screens.Tests
 			list.FocusedRowHandle = list.GetRowHandle(0);
 			Invoke(settings, "ButtonBar_OnButtonPressed", 3);
 			Assert.Single(Server.ControlEvents());
+		}
+
+		/// <summary>Defines an SQL indicator on the settings tab: its name, thresholds, query and the roles of its columns; saved.</summary>
+		private void DefineIndicator(ParentCallcenterIndicators screen, string name, string low, string high, string sql)
+		{
+			Invoke(Field<SIndicatorsSettings>(screen, "m_IndicatorsSettings"), "ButtonBar_OnButtonPressed", 1);
+			IndicatorSettingsMain main = Field<IndicatorSettingsMain>(screen, "m_IndicatorSettingsMain");
+			Field<lanvariaTextEdit2>(main, "txeName").Text = name;
+			Field<lanvariaTextEdit2>(main, "txeLow").Text = low;
+			Field<lanvariaTextEdit2>(main, "txeHigh").Text = high;
+			Invoke(main, "buttonBar_OnButtonPressed", 1);
+			IndicatorsSettingsEdit edit = Field<IndicatorsSettingsEdit>(screen, "m_IndicatorsSettingsEdit");
+			Field<lanvariaSqlTextEditor>(edit, "mmeSQL").MultilineText = sql;
+			Invoke(edit, "btnRunSQL_Click", null, EventArgs.Empty);
+			foreach (IndicatorsSettingsEdit.CAssignmentRow row in (IList)Field<OGrid2>(edit, "gridItems").DataSource)
+				row.AssignType.AssignType = row.Name == "Interval" ? IndicatorsSettingsEdit.EAssignType.Interval
+					: row.Name == "Time" ? IndicatorsSettingsEdit.EAssignType.Time : IndicatorsSettingsEdit.EAssignType.Value;
+			Invoke(edit, "buttonBar_OnButtonPressed", 1);
+		}
+
+		/// <summary>Opens the folders of a page's indicators, as a click on each folder's triangle does.</summary>
+		private static void OpenFolders(Control page)
+		{
+			foreach (SettingsFolder f in Field<SettingsList>(page, "SL").Folders)
+				if (f.Collapsed) Invoke(f, "ChangeSize");
+		}
+
+		[Fact]
+		public void Indicators_TwoWithThresholds_ValuesAndTimeGraphFromCallRecords_OverTheThresholdMarked()
+		{
+			ParentCallcenterIndicators screen = (ParentCallcenterIndicators)Open(ERoleRights.ViewCallCenterIndicators);
+			// With nothing watched yet the screen opens on its settings tab.
+			Assert.Equal(2, Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex);
+
+			// A query that does not run gets the code's own message.
+			Invoke(Field<SIndicatorsSettings>(screen, "m_IndicatorsSettings"), "ButtonBar_OnButtonPressed", 1);
+			Invoke(Field<IndicatorSettingsMain>(screen, "m_IndicatorSettingsMain"), "buttonBar_OnButtonPressed", 1);
+			IndicatorsSettingsEdit edit = Field<IndicatorsSettingsEdit>(screen, "m_IndicatorsSettingsEdit");
+			Field<lanvariaSqlTextEditor>(edit, "mmeSQL").MultilineText = "SELEC 1";
+			Assert.StartsWith("Проверка завершилась неудачей", Modal(() => Invoke(edit, "btnRunSQL_Click", null, EventArgs.Empty)));
+			Invoke(edit, "buttonBar_OnButtonPressed", 2);
+
+			// Interval 0 is the last day of the records, 1 the day before it (2 Dec).
+			const string day = "CAST(julianday(substr((SELECT MAX(CallDate) FROM calls), 1, 10)) - julianday(substr(CallDate, 1, 10)) AS INTEGER) AS Interval, MAX(CallDate) AS Time";
+			DefineIndicator(screen, "Missed", "0", "5", "SELECT " + day + ", SUM(CASE WHEN Answered = 0 THEN 1 ELSE 0 END) AS Missed FROM calls GROUP BY 1");
+			DefineIndicator(screen, "Talk", "100", "500", "SELECT " + day + ", SUM(TalkSec) AS Talk FROM calls GROUP BY 1");
+			ArrayList saved = Server.Indicators(ClientStatic.User);
+			Assert.Equal(new[] { "Missed", "Talk" }, saved.Cast<CCubeIndicator>().Select(i => i.Name));
+			Assert.Equal(500, ((CCubeIndicator)saved[1]).HighValue);
+			Assert.Equal("Talk", ((CCubeIndicatorSQL)((CCubeIndicator)saved[1]).Parameters).ValueField);
+
+			// Watch both: each shows in its folder with the value of 2 Dec; 850 s of talk is over 500.
+			SIndicatorsSettings settings = Field<SIndicatorsSettings>(screen, "m_IndicatorsSettings");
+			foreach (SIndicatorsSettings.CIndicatorRow row in (IList)Field<OGrid2>(settings, "grdList").DataSource) row.Selected = true;
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 0;
+			OpenFolders(Field<SIndicatorsIconGraph>(screen, "m_IndicatorsIconGraph"));
+			IndicatorGraphs.RefreshGraphs(true);
+			Func<CCubeIndicator, lanvariaBoxDiagramm> tile = i => (lanvariaBoxDiagramm)Field<IList>(IndicatorsIconGraphControl.GetByVGI(IndicatorGraphs.VGC.GetByRule(i.Id)), "graphs")[0];
+			lanvariaBoxDiagramm missed = tile((CCubeIndicator)saved[0]), talk = tile((CCubeIndicator)saved[1]);
+			Assert.Equal(1, missed.Value);
+			Assert.True(missed.Value < missed.HighAlarmValue);
+			Assert.Equal(850, talk.Value);
+			Assert.True(talk.Value >= talk.HighAlarmValue);
+
+			// The time graph: the bars of the days before the last, the latest 2 Dec.
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			OpenFolders(Field<SIndicatorsTimeGraph>(screen, "m_IndicatorsTimeGraph"));
+			IndicatorGraphs.RefreshGraphs(true);
+			IndicatorsTimeGraphControl graph = IndicatorsTimeGraphControl.GetByVGI(IndicatorGraphs.VGC.GetByRule(((CCubeIndicator)saved[1]).Id));
+			IndicatorsTimeGraphItemControl strip = (IndicatorsTimeGraphItemControl)Field<IList>(graph, "graphs")[0];
+			Assert.Equal(850, strip.Value);
+			Assert.Equal(new DateTime(2026, 12, 2, 16, 45, 0), ((BarItem)strip.GII.Graph[strip.GII.Graph.Count - 1]).Date);
+			Assert.Equal(695, ((BarItem)strip.GII.Graph[strip.GII.Graph.Count - 2]).Value);
 		}
 	}
 }

@@ -79,7 +79,7 @@ namespace lanvaria.Objects
 	}
 
 	/// <summary>The privileges every object of a type starts with.</summary>
-	public static class PolicyConstants
+	public static partial class PolicyConstants
 	{
 		/// <summary>
 		/// The basic privileges of an object type with their default subjects. The client holds

@@ -26,6 +26,19 @@ namespace lanvaria.Service
 		DataTable CallCenter_Events_GetJournal(CCEJournalFilter filter);
 		void CallCenter_EventSQL_Check(string sql, out DataTable result, out Exception error);
 		#endregion
+
+		#region indicators
+		ArrayList CallCenter_Indicator_GetAll();
+		void CallCenter_Indicator_Save(CCubeIndicator indicator);
+		void CallCenter_IndicatorSQL_Check(CCubeIndicator indicator, ref DataTable result, ref Exception error);
+		void CallCenter_IndicatorSQL_Exec(CCubeIndicator indicator, IndicatorExecParams execparams, ref ArrayList answer, ref Exception error);
+		ArrayList CallCenter_Category_GetCollection(ECallCenterCategory category);
+		#endregion
+
+		#region the user's settings
+		byte[] UserSetting_Get(string name);
+		void UserSetting_Save(string name, byte[] value);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -87,6 +100,51 @@ namespace lanvaria.Service
 			Exec("CallCenter_EventSQL_Check", args);
 			result = (DataTable)args[1];
 			error = (Exception)args[2];
+		}
+		#endregion
+
+		#region indicators
+		public ArrayList CallCenter_Indicator_GetAll()
+		{
+			return (ArrayList)Exec("CallCenter_Indicator_GetAll", new object[] { });
+		}
+
+		public void CallCenter_Indicator_Save(CCubeIndicator indicator)
+		{
+			Exec("CallCenter_Indicator_Save", new object[] { indicator });
+		}
+
+		public void CallCenter_IndicatorSQL_Check(CCubeIndicator indicator, ref DataTable result, ref Exception error)
+		{
+			object[] args = new object[] { indicator, result, error };
+			Exec("CallCenter_IndicatorSQL_Check", args);
+			result = (DataTable)args[1];
+			error = (Exception)args[2];
+		}
+
+		public void CallCenter_IndicatorSQL_Exec(CCubeIndicator indicator, IndicatorExecParams execparams, ref ArrayList answer, ref Exception error)
+		{
+			object[] args = new object[] { indicator, execparams, answer, error };
+			Exec("CallCenter_IndicatorSQL_Exec", args);
+			answer = (ArrayList)args[2];
+			error = (Exception)args[3];
+		}
+
+		public ArrayList CallCenter_Category_GetCollection(ECallCenterCategory category)
+		{
+			return (ArrayList)Exec("CallCenter_Category_GetCollection", new object[] { category });
+		}
+		#endregion
+
+		#region the user's settings
+		public byte[] UserSetting_Get(string name)
+		{
+			return (byte[])Exec("UserSetting_Get", new object[] { name });
+		}
+
+		public void UserSetting_Save(string name, byte[] value)
+		{
+			Exec("UserSetting_Save", new object[] { name, value });
 		}
 		#endregion
 	}

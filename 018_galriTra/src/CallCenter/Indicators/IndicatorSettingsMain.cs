@@ -318,19 +318,19 @@ namespace galriTra.CallCenter.Indicators
                     case EIndicatorFilter.None:
                         return Lang.Get(spref + "none", "Нет");
 
-                    case EIndicatorFilter.Task:
+                    case EIndicatorFilter.Tasks:
                         return Lang.Get(spref + "tasks", "Задачи");
 
-                    case EIndicatorFilter.Project:
+                    case EIndicatorFilter.Projects:
                         return Lang.Get(spref + "projects", "Проекты");
 
-                    case EIndicatorFilter.Operator:
+                    case EIndicatorFilter.Operators:
                         return Lang.Get(spref + "operators", "Операторы");
 
-                    case EIndicatorFilter.TaskResult:
+                    case EIndicatorFilter.TaskResults:
                         return Lang.Get(spref + "taskresults", "Результаты задач");
 
-                    case EIndicatorFilter.OperatorState:
+                    case EIndicatorFilter.OperatorStates:
                         return Lang.Get(spref + "operatorstates", "Статусы операторов");
 
                     case EIndicatorFilter.CallCenter:

@@ -1,6 +1,5 @@
 using System;
 using lanvaria.Objects;
-using galriTra.CallCenter.Projects;
 using System.Windows.Forms;
 using System.Drawing;
 

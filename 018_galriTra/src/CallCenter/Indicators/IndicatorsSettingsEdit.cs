@@ -769,7 +769,7 @@ namespace galriTra.CallCenter.Indicators
                     // Status.
                     if (assignTypes[EAssignType.Group] == null || assignTypes[EAssignType.Group].Equals(false))
                         if (m_CubeIndicator.Filter != lanvaria.Objects.EIndicatorFilter.None)
-                            if (m_CubeIndicator.Filter != lanvaria.Objects.EIndicatorFilter.Status)
+                            if (m_CubeIndicator.Filter != lanvaria.Objects.EIndicatorFilter.OperatorStates)
                                 combo.Properties.Items.Add(new CAssignType(EAssignType.Group));
                     if (assignTypes[EAssignType.Interval] == null || assignTypes[EAssignType.Interval].Equals(false))
                         combo.Properties.Items.Add(new CAssignType(EAssignType.Interval));

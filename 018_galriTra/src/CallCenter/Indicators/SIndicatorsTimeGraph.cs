@@ -265,8 +265,8 @@ namespace galriTra.CallCenter.Indicators
                     // The graph uses a fixed 0 to 100 scale shown with a "%" suffix.
                     indicatorsTimeGraphControl.MaxValue = 100;
                     indicatorsTimeGraphControl.MinValue = 0;
-                    indicatorsTimeGraphControl.HighAlarmValue = indicator.HighValue;
-                    indicatorsTimeGraphControl.LowAlarmValue = indicator.LowValue;
+                    indicatorsTimeGraphControl.HighAlarmValue = (float)indicator.HighValue;
+                    indicatorsTimeGraphControl.LowAlarmValue = (float)indicator.LowValue;
                     indicatorsTimeGraphControl.Interval = localInterval;
                     indicatorsTimeGraphControl.BoxSubText = "%";
                     indicatorsTimeGraphControl.ParentFolder = settingsFolder;
@@ -275,8 +275,8 @@ namespace galriTra.CallCenter.Indicators
                 }
                 else
                 {
-                    indicatorsTimeGraphControl.HighAlarmValue = indicator.HighValue;
-                    indicatorsTimeGraphControl.LowAlarmValue = indicator.LowValue;
+                    indicatorsTimeGraphControl.HighAlarmValue = (float)indicator.HighValue;
+                    indicatorsTimeGraphControl.LowAlarmValue = (float)indicator.LowValue;
                     // For an existing control, its current interval overrides any saved one.
                     vgi.Interval = indicatorsTimeGraphControl.Interval;
                 }
