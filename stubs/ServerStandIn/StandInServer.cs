@@ -100,6 +100,7 @@ namespace lanvaria.ServerStandIn
 					case "privilege":
 						LoadPrivilege(f);
 						break;
+					case "extline": case "intline": case "setting": LoadAdmin(f); break;
 					default:
 						throw new InvalidDataException("Unknown record in " + datafile + ": " + line);
 				}
@@ -190,14 +191,14 @@ namespace lanvaria.ServerStandIn
 
 		public void CloseSession(Session s)
 		{
-			bool stillonline;
+			bool stillonline, removed;
 			lock (m_Lock)
 			{
-				m_Sessions.Remove(s);
+				removed = m_Sessions.Remove(s);
 				stillonline = m_Sessions.Exists(x => x.User.ID == s.User.ID);
 			}
 			s.Close();
-			if (!stillonline)
+			if (removed && !stillonline)
 				RaiseEvent(EMessageFromServerToClient.UserStatusChanged, new object[] { s.User.ID, EUserState.Offline }, s);
 		}
 
@@ -267,7 +268,7 @@ namespace lanvaria.ServerStandIn
 			if (DirectEventing) Flush();
 		}
 
-		/// <summary>Pushes what is queued to a direct-eventing client.</summary>
+		/// <summary>Pushes what is queued to a direct-eventing client; a session whose connection is gone is closed.</summary>
 		public void Flush()
 		{
 			ClientHandler h = Handler;
@@ -280,7 +281,15 @@ namespace lanvaria.ServerStandIn
 					if (m_Queue.Count == 0) return;
 					msg = m_Queue.Dequeue();
 				}
-				h.Server.Push(h, msg);
+				try
+				{
+					h.Server.Push(h, msg);
+				}
+				catch (Exception ex) when (ex is BinaryTcpException || ex is System.Net.Sockets.SocketException || ex is ObjectDisposedException)
+				{
+					h.Server.CloseSession(this);
+					return;
+				}
 			}
 		}
 
