@@ -30,11 +30,11 @@ namespace Screens.Tests
 			t.Tick += delegate
 			{
 				foreach (Form f in Application.OpenForms)
-					if (f is lanvariaMB.MsgBox && f.Visible)
+					if (f is galriTra.Activation.Components.MsgBox && f.Visible)
 					{
 						t.Stop();
-						text = Field<lanvariaLabel>(f, "m_Label").Text;
-						lanvariaMB.CloseDialog();
+						text = ((galriTra.Activation.Components.MsgBox)f).Message;
+						galriTra.Activation.Components.lanvariaMB.CloseDialog();
 						return;
 					}
 			};
