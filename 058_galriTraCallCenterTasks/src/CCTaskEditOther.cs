@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Collections;
 using System.Windows.Forms;
 
-using lanvaria.Authorize;
 using lanvaria.Objects;
 using lanvaria.Service.TaskManagerSpace;
 using lanvaria.Service.ScriptLogicSpace;
@@ -357,10 +356,10 @@ namespace galriTra.CallCenter.Tasks
 			{
 				switch (item.Type)
 				{
-					case EScriptType.Service:
+					case EScriptType.SVCModule:
 						scriptDialScripts.Add(item);
 						break;
-					case EScriptType.Dialog:
+					case EScriptType.MainTalkModule:
 						scriptQuery.Add(item);
 						break;
 				}

@@ -1143,7 +1143,7 @@ namespace galriTra.Controls
 			{
 				object old = GetRowCellValue(m_EditRow, m_EditColumn);
 				object value = editor.Value;
-				if (!(old == null ? value == null : old.Equals(value))) SetRowCellValue(m_EditRow, m_EditColumn, value);
+				if (ValidateEditor(ref value) && !(old == null ? value == null : old.Equals(value))) SetRowCellValue(m_EditRow, m_EditColumn, value);
 			}
 			editor.Visible = false;
 			editor.Parent = null;
