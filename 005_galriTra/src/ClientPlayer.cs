@@ -10,10 +10,10 @@ namespace galriTra
 	/// starts it; it belongs to that journal until hidden. The sound goes out through the HAL
 	/// client's sound device.
 	/// </summary>
-	public static class ClientPlayer
+	public static partial class ClientPlayer
 	{
 		/// <summary>How the player shows: its buttons, the task and number it plays for, its colours.</summary>
-		public class CPlayerSetup
+		public partial class CPlayerSetup
 		{
 			public bool ShowComment;
 			public bool ShowDownload;

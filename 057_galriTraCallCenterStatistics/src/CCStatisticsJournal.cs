@@ -136,21 +136,20 @@ namespace galriTra.CallCenter.Statistics {
             this.colId = new galriTra.Controls.OGrid2.CDataColumn("", "Id");
             this.colId.Visible = false;
             this.colDateTime = new galriTra.Controls.OGrid2.CDataColumn("", "DateTimeStart");
-            this.colDateTime.DisplayFormat.FormatString = "g";
-            this.colDateTime.DisplayFormat.FormatType = galriTra.Controls.EFormatType.DateTime;
-            this.colDateTime.Width = 100.0f;
+            this.colDateTime.DisplayFormat = "{0:g}";
+            this.colDateTime.Width = (int)100.0f;
             this.colType = new galriTra.Controls.OGrid2.CDataColumn("", "ConnType");
-            this.colType.Width = 80.0f;
+            this.colType.Width = (int)80.0f;
             this.colNumber = new galriTra.Controls.OGrid2.CDataColumn("", "AbonentNumber");
-            this.colNumber.Width = 80.0f;
+            this.colNumber.Width = (int)80.0f;
             this.colTask = new galriTra.Controls.OGrid2.CDataColumn("", "Task");
             this.colTask.Width = 203;
             this.colOperator = new galriTra.Controls.OGrid2.CDataColumn("", "Operator");
-            this.colOperator.Width = 92.0f;
+            this.colOperator.Width = (int)92.0f;
             this.colLength = new galriTra.Controls.OGrid2.CDataColumn("", "LenTime");
-            this.colLength.Width = 80.0f;
+            this.colLength.Width = (int)80.0f;
             this.colIsRecorded = new galriTra.Controls.OGrid2.CDataColumn("", "IsRecorded");
-            this.colIsRecorded.Width = 45.0f;
+            this.colIsRecorded.Width = (int)45.0f;
             this.colComment = new galriTra.Controls.OGrid2.CDataColumn("", "HasComment");
             this.colComment.Visible = false;
             
@@ -179,7 +178,7 @@ namespace galriTra.CallCenter.Statistics {
             // and its meaning comes from the grid.
             this.grdJournal.SortColumn(this.colDateTime, false);
             this.grdJournal.DoubleClick += new System.EventHandler(this.grdJournal_DoubleClick);
-            this.grdJournal.SelectedIndexChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(this.grdJournal_SelectedIndexChanged);
+            this.grdJournal.FocusedRowChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(this.grdJournal_SelectedIndexChanged);
             this.grdJournal.CustomColumnDisplayText += new galriTra.Controls.OGrid2.CustomColumnDisplayTextEventHandler(this.grdJournal_CustomColumnDisplayText);
             this.grdJournal.CustomDrawCell += new galriTra.Controls.OGrid2.CustomDrawHandler(this.grdJournal_CustomDrawCell);
             this.grdJournal.CustomRowBackColor += new galriTra.Controls.OGrid2.CustomRowBackColorEventHandler(this.grdJournal_CustomRowBackColor);
@@ -620,7 +619,7 @@ namespace galriTra.CallCenter.Statistics {
             this.cbxTime.AutoSize = false;
             this.cbxTime.AutoUpdateEditValue = false;
             this.cbxTime.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(191)), ((System.Byte)(186)), ((System.Byte)(111)));
-            this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.DateAndTime;
+            this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
             this.cbxTime.DisabledBackColor = System.Drawing.Color.Empty;
             this.cbxTime.DisabledBorderColor = System.Drawing.Color.Empty;
             this.cbxTime.DisabledForeColor = System.Drawing.Color.Empty;
@@ -649,7 +648,7 @@ namespace galriTra.CallCenter.Statistics {
             this.cbxDate.AutoSize = false;
             this.cbxDate.AutoUpdateEditValue = false;
             this.cbxDate.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(191)), ((System.Byte)(186)), ((System.Byte)(111)));
-            this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.DateAndTime;
+            this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
             this.cbxDate.DateStart = new System.DateTime(2007, 3, 9, 0, 0, 0, 0);
             this.cbxDate.DateStop = new System.DateTime(2007, 3, 9, 23, 59, 59, 964);
             this.cbxDate.DisabledBackColor = System.Drawing.Color.Empty;
@@ -720,7 +719,7 @@ namespace galriTra.CallCenter.Statistics {
             this.lanvariaCalendarComboBox1.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(191)),
                                                                                      ((System.Byte)(186)),
                                                                                      ((System.Byte)(111)));
-            this.lanvariaCalendarComboBox1.CalendarType = galriTra.Controls.ECalendarType.DateAndTime;
+            this.lanvariaCalendarComboBox1.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
             this.lanvariaCalendarComboBox1.DateStart = new System.DateTime(2007,
                                                                          3,
                                                                          9,
@@ -1273,9 +1272,41 @@ namespace galriTra.CallCenter.Statistics {
             }
         }
 
+        /// <summary>The row whose link (the record or the comment icon) the mouse went down on, -1 none.</summary>
+        private int m_LinkDownRow = -1;
+        private bool m_LinkDownComment;
+
+        private void grdJournal_MouseDown(object sender, MouseEventArgs e)
+        {
+            m_LinkDownRow = -1;
+            if (e.Button != MouseButtons.Left) return;
+            galriTra.Controls.OGrid2.GridHitInfo hi = this.grdJournal.CalcHitInfo(new Point(e.X, e.Y));
+            if (this.LinksRecord.Contains(hi.RowHandle) && ((Rectangle)this.LinksRecord[hi.RowHandle]).Contains(e.X, e.Y))
+            {
+                m_LinkDownRow = hi.RowHandle;
+                m_LinkDownComment = false;
+            }
+            else if (this.LinksComment.Contains(hi.RowHandle) && ((Rectangle)this.LinksComment[hi.RowHandle]).Contains(e.X, e.Y))
+            {
+                m_LinkDownRow = hi.RowHandle;
+                m_LinkDownComment = true;
+            }
+        }
+
+        /// <summary>A click on a row's record icon plays it, on its comment icon opens the comment.</summary>
+        private void grdJournal_MouseUp(object sender, MouseEventArgs e)
+        {
+            int row = m_LinkDownRow;
+            m_LinkDownRow = -1;
+            if (row < 0 || e.Button != MouseButtons.Left) return;
+            Hashtable links = m_LinkDownComment ? this.LinksComment : this.LinksRecord;
+            if (links.Contains(row) && ((Rectangle)links[row]).Contains(e.X, e.Y))
+                this.PlayFiles(row, m_LinkDownComment);
+        }
+
         private void grdJournal_MouseMove(object sender, MouseEventArgs e)
         {
-            galriTra.Controls.OGrid2.GridHitInfo hi = this.grdJournal.CalcHitInfo(e.X, e.Y);
+            galriTra.Controls.OGrid2.GridHitInfo hi = this.grdJournal.CalcHitInfo(new Point(e.X, e.Y));
             bool hand = false;
 
             if (!hand)
@@ -1376,7 +1407,7 @@ namespace galriTra.CallCenter.Statistics {
 
             string s = "";
             int n = checkedItems.Count;
-            s = TextRuler.GetLangNumber(n, true, lanvaria.Objects.ENumberText.Task18);
+            s = TextRuler.GetLangNumber(n, true, lanvaria.Objects.ENumberText.Tasks);
 
             e.DisplayText = s;
         }
@@ -1397,7 +1428,7 @@ namespace galriTra.CallCenter.Statistics {
 
             string s = "";
             int n = checkedItems.Count;
-            s = TextRuler.GetLangNumber(n, true, lanvaria.Objects.ENumberText.Operator17);
+            s = TextRuler.GetLangNumber(n, true, lanvaria.Objects.ENumberText.Operators);
             e.DisplayText = s;
         }
 
@@ -1418,7 +1449,7 @@ namespace galriTra.CallCenter.Statistics {
 
             string s = "";
             int n = checkedItems.Count;
-            s = TextRuler.GetLangNumber(n, true, lanvaria.Objects.ENumberText.Line26);
+            s = TextRuler.GetLangNumber(n, true, lanvaria.Objects.ENumberText.Lines);
             e.DisplayText = s;
         }
 
@@ -1914,7 +1945,7 @@ namespace galriTra.CallCenter.Statistics {
                     case galriTra.Controls.OGrid2.RowState.Unselected:
                         e.BackColor = this.m_ChainColor;
                         break;
-                    case galriTra.Controls.OGrid2.RowState.Hower:
+                    case galriTra.Controls.OGrid2.RowState.RowHovered:
                         e.BackColor = galriTra.Controls.CGraphic.GetDarkerColor(this.m_ChainColor, 0.04f);
                         break;
                 }
@@ -2018,7 +2049,7 @@ namespace galriTra.CallCenter.Statistics {
                     //перерисовываем записочку
                     imgr = "ICON_stickynote_small";
 
-                    Bitmap img = galriTra.XmlResource.GetImageByName(imgr);
+                    Bitmap img = lanvaria.Objects.XmlResource.GetImageByName(imgr);
 
                     // The faded copy at 0.16 opacity is made once and cached for the life of the
                     // control, and Dispose releases it. It is built from the first icon returned,
@@ -2068,7 +2099,7 @@ namespace galriTra.CallCenter.Statistics {
                     {
                         imgr = "ICON_stickynote_small";
 
-                        Bitmap img = galriTra.XmlResource.GetImageByName(imgr);
+                        Bitmap img = lanvaria.Objects.XmlResource.GetImageByName(imgr);
                         int iw = 0;
                         int ih = 0;
 

@@ -124,6 +124,12 @@ namespace lanvaria.ServerStandIn
 		/// <summary>As RunCallsSql, with the table "objects" (Id) holding the ids a request names (none: empty).</summary>
 		public DataTable RunCallsSql(string sql, IDictionary<string, object> parameters, ICollection objects)
 		{
+			return RunCallsSql(sql, parameters, objects, null);
+		}
+
+		/// <summary>As RunCallsSql, with "objects" and a table (Id) for each set of values given by its name.</summary>
+		public DataTable RunCallsSql(string sql, IDictionary<string, object> parameters, ICollection objects, IDictionary<string, ICollection> sets)
+		{
 			Type conntype = Type.GetType("Mono.Data.Sqlite.SqliteConnection, Mono.Data.Sqlite, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true);
 			using (IDbConnection conn = (IDbConnection)Activator.CreateInstance(conntype, "Data Source=:memory:"))
 			{
@@ -132,6 +138,13 @@ namespace lanvaria.ServerStandIn
 				if (objects != null)
 					foreach (object o in objects)
 						Execute(conn, "INSERT INTO objects VALUES (@id)", new Dictionary<string, object>() { { "id", Convert.ToString(o, CultureInfo.InvariantCulture) } });
+				if (sets != null)
+					foreach (KeyValuePair<string, ICollection> set in sets)
+					{
+						Execute(conn, "CREATE TABLE \"" + set.Key.Replace("\"", "") + "\" (Id TEXT)", null);
+						foreach (object o in set.Value)
+							Execute(conn, "INSERT INTO \"" + set.Key.Replace("\"", "") + "\" VALUES (@id)", new Dictionary<string, object>() { { "id", Convert.ToString(o, CultureInfo.InvariantCulture) } });
+					}
 				Execute(conn, "CREATE TABLE calls (CallDate TEXT, OperatorId TEXT, OperatorName TEXT, TaskId TEXT, TaskName TEXT, Number TEXT, Incoming INTEGER, WaitSec INTEGER, TalkSec INTEGER, Answered INTEGER, RecordFile TEXT)", null);
 				List<CallRecord> calls;
 				lock (m_Lock) calls = new List<CallRecord>(m_Calls);
@@ -276,6 +289,106 @@ namespace lanvaria.ServerStandIn
 		public void SaveUserSetting(Guid user, string name, byte[] value)
 		{
 			lock (m_Lock) m_UserSettings[user + "/" + name] = value;
+		}
+		#endregion
+
+		#region statistics
+		private readonly List<CCubeReport> m_Reports = new List<CCubeReport>();
+		private readonly Dictionary<Guid, string> m_CallComments = new Dictionary<Guid, string>();
+		private readonly List<string> m_ClientLog = new List<string>();
+
+		/// <summary>The reports; the user gets the edit privilege of each when an administrator.</summary>
+		public ArrayList Reports(CUser user)
+		{
+			ArrayList res = new ArrayList();
+			lock (m_Lock)
+				foreach (CCubeReport r in m_Reports)
+				{
+					r.UserPrivileges = new List<Guid>();
+					if (user.UserType == EUserType.Administrator || user.UserType == EUserType.SuperAdmin)
+						r.UserPrivileges.Add(PolicyConstants.PrivilegeId_ReportEdit);
+					res.Add(r);
+				}
+			return res;
+		}
+
+		public void SaveReport(CCubeReport report)
+		{
+			report.IsJustCreated = false;
+			lock (m_Lock)
+			{
+				int i = m_Reports.FindIndex(x => x.Id == report.Id);
+				if (i < 0) m_Reports.Add(report); else m_Reports[i] = report;
+			}
+		}
+
+		/// <summary>
+		/// Runs a report's SQL on the call records: each item of its filter gives its value as @Code
+		/// (dates and times as "yyyy-MM-dd HH:mm:ss" text like CallDate, ids as text), and a set gives a
+		/// table named by its code (Id) of the values chosen (none yet: empty).
+		/// </summary>
+		public DataTable RunReport(CCubeReportSQL report)
+		{
+			Dictionary<string, object> parameters = new Dictionary<string, object>();
+			Dictionary<string, ICollection> sets = new Dictionary<string, ICollection>();
+			foreach (CCubeReportFilterItem i in report.Filter.Items)
+			{
+				if (String.IsNullOrEmpty(i.Code)) continue;
+				object v = i.FilterElement;
+				if (v is Array || i.FilterType.ToString().EndsWith("Set")) { sets[i.Code] = v as Array ?? new object[0]; continue; }
+				if (v is DateTime) v = ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+				else if (v is Guid) v = v.ToString();
+				else if (v is bool) v = (bool)v ? 1 : 0;
+				parameters[i.Code] = v;
+			}
+			return RunCallsSql(report.SQLText, parameters, null, sets);
+		}
+
+		/// <summary>The call journal of the call centre: the calls of the filter, newest last.</summary>
+		public DataTable CallJournal(CCallCenterFilter f)
+		{
+			DataTable t = new DataTable("journal");
+			t.Columns.Add("Id", typeof(Guid));
+			t.Columns.Add("ConnType", typeof(string));
+			t.Columns.Add("DateTimeStart", typeof(DateTime));
+			t.Columns.Add("AbonentNumber", typeof(string));
+			t.Columns.Add("Task", typeof(string));
+			t.Columns.Add("Operator", typeof(string));
+			t.Columns.Add("LenTime", typeof(string));
+			t.Columns.Add("IsRecorded", typeof(int));
+			t.Columns.Add("IdRecDir", typeof(int));
+			t.Columns.Add("IdChain", typeof(Guid));
+			t.Columns.Add("ALineNum", typeof(string));
+			t.Columns.Add("BLineNum", typeof(string));
+			t.Columns.Add("HasComment", typeof(int));
+			foreach (CallRecord c in Calls(f.DateStart, f.DateStop, f.Operator, f.Task))
+			{
+				string comment;
+				lock (m_Lock) m_CallComments.TryGetValue(c.Id, out comment);
+				if (!InTime(c.Start, f.TimeStart, f.TimeStop)) continue;
+				if (c.TalkSec < f.Length.TotalSeconds) continue;
+				if (!String.IsNullOrEmpty(f.AbonentNumber) && c.Number.IndexOf(f.AbonentNumber, StringComparison.OrdinalIgnoreCase) < 0) continue;
+				if ((f.ConnectionType == 1 && !c.Incoming) || (f.ConnectionType == 2 && c.Incoming) || f.ConnectionType == 3) continue;
+				if (!String.IsNullOrEmpty(f.Comment) && (comment ?? "").IndexOf(f.Comment, StringComparison.OrdinalIgnoreCase) < 0) continue;
+				TaskProject project = null;
+				Task task = CCTasks().GetById(c.TaskId);
+				if (task != null) project = CCProjects().Find(p => p.Id == task.IdProject);
+				t.Rows.Add(c.Id, c.Incoming ? "in" : "out", c.Start, c.Number, (project == null ? "" : project.Name + ". ") + c.TaskName,
+					c.OperatorName, TimeSpan.FromSeconds(c.TalkSec).ToString(), c.RecordFile.Length > 0 ? 1 : 0, 0, c.Id,
+					c.RecordFile, "", comment == null ? 0 : 1);
+			}
+			return t;
+		}
+
+		public string CallComment(Guid id)
+		{
+			string c;
+			lock (m_Lock) return m_CallComments.TryGetValue(id, out c) ? c : "";
+		}
+
+		public void WriteClientLog(string log, string text)
+		{
+			lock (m_Lock) m_ClientLog.Add(log + ": " + text);
 		}
 		#endregion
 
@@ -486,6 +599,60 @@ namespace lanvaria.ServerStandIn
 		{
 			RequireLogin();
 			return Server.Category(category);
+		}
+		#endregion
+
+		#region statistics
+		public ArrayList CallCenter_Report_GetAll()
+		{
+			return Server.Reports(Current.User);
+		}
+
+		public void CallCenter_Report_Save(CCubeReport report)
+		{
+			RequireLogin();
+			Server.SaveReport(report);
+		}
+
+		public void CallCenter_ReportSQL_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error)
+		{
+			RequireLogin();
+			try { result = Server.RunReport(report); error = null; }
+			catch (Exception ex) { result = null; error = new Exception(ex.Message); }
+		}
+
+		/// <summary>This server has no database of its own, so it has no stored procedures to run.</summary>
+		public void CallCenter_ReportStoredProc_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error)
+		{
+			RequireLogin();
+			result = null;
+			error = new Exception("No stored procedure " + report.SQLText + " on this server");
+		}
+
+		public ArrayList CallCenter_ReportSQL_GetUserFilterData(string sql)
+		{
+			RequireLogin();
+			ArrayList res = new ArrayList();
+			foreach (DataRow r in Server.RunCallsSql(sql, null).Rows) res.Add(r.ItemArray);
+			return res;
+		}
+
+		public DataTable CallCenter_GetJournal(CCallCenterFilter filter)
+		{
+			RequireLogin();
+			return Server.CallJournal(filter);
+		}
+
+		public string OfficeStat_GetComment(Guid idconnection)
+		{
+			RequireLogin();
+			return Server.CallComment(idconnection);
+		}
+
+		public void Log_Write(string log, string text)
+		{
+			RequireLogin();
+			Server.WriteClientLog(log, text);
 		}
 		#endregion
 

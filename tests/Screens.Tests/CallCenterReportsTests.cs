@@ -7,6 +7,8 @@ using galriTra;
 using galriTra.CallCenter.Events;
 using galriTra.CallCenter.Events.Controls;
 using galriTra.CallCenter.Indicators;
+using galriTra.CallCenter.Statistics;
+using galriTra.CallCenter.Statistics.ViewControls;
 using galriTra.Controls;
 using lanvaria.Objects;
 using lanvaria.Service.ControlEvents;
@@ -200,6 +202,105 @@ namespace Screens.Tests
 			Assert.Equal(850, strip.Value);
 			Assert.Equal(new DateTime(2026, 12, 2, 16, 45, 0), ((BarItem)strip.GII.Graph[strip.GII.Graph.Count - 1]).Date);
 			Assert.Equal(695, ((BarItem)strip.GII.Graph[strip.GII.Graph.Count - 2]).Value);
+		}
+
+		/// <summary>Defines or edits a report on the settings tab: its name and view, its query, filter and columns' roles; saved.</summary>
+		private void DefineReport(CallCenterStatistics screen, bool edit, string name, int view, string sql)
+		{
+			lanvariaTabPanel tab = Field<lanvariaTabPanel>(screen, "tabPanel");
+			tab.ActiveTabIndex = 2;
+			Invoke(Field<CCStatisticsSettings>(screen, "m_settings"), "buttonBar_OnButtonPressed", edit ? 2 : 1);
+			CCStatisticsDiagramProperties props = Field<CCStatisticsDiagramProperties>(screen, "m_properties");
+			Field<lanvariaTextEdit2>(props, "txeName").Text = name;
+			Field<lanvariaComboBox2>(props, "cbxDiagramType").SelectedIndex = view;
+			Invoke(props, "buttonBar_OnButtonPressed", 1);
+			CCStatisticsDiagramData data = Field<CCStatisticsDiagramData>(screen, "m_data");
+			Field<lanvariaSqlTextEditor>(data, "mmeSQL").MultilineText = sql;
+			if (!edit)
+			{
+				for (int i = 0; i < 3; i++) Invoke(data, "buttonBar_OnButtonPressed", 3);
+				IList filter = (IList)Field<OGrid2>(data, "grdFilter").DataSource;
+				((CCStatisticsDiagramData.CFilterRow)filter[0]).Code = "From";
+				((CCStatisticsDiagramData.CFilterRow)filter[0]).Caption = "Даты";
+				((CCStatisticsDiagramData.CFilterRow)filter[1]).Code = "To";
+				((CCStatisticsDiagramData.CFilterRow)filter[1]).FilterType = EFilterType.DateTimeStop;
+				((CCStatisticsDiagramData.CFilterRow)filter[2]).Code = "Ops";
+				((CCStatisticsDiagramData.CFilterRow)filter[2]).Caption = "Операторы";
+				((CCStatisticsDiagramData.CFilterRow)filter[2]).FilterType = EFilterType.OperatorSet;
+			}
+			Invoke(data, "btnCheck_Click", null, EventArgs.Empty);
+			foreach (CCStatisticsDiagramData.CFieldRow row in (IList)Field<OGrid2>(data, "grdFields").DataSource)
+				row.RoleItem = new CCStatisticsDiagramData.CRole(row.Field == "OperatorName" ? CCStatisticsDiagramData.EFieldRole.Group1 : CCStatisticsDiagramData.EFieldRole.Value);
+			Invoke(data, "buttonBar_OnButtonPressed", 1);
+		}
+
+		/// <summary>Shows the report on the diagrams tab for 1-2 December and ivanov; waits for the calculation.</summary>
+		private ILanvariaCallCenterViewCtrl ShowReport(CallCenterStatistics screen, CCubeReport report)
+		{
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			CCStatisticsDiagrams diagrams = Field<CCStatisticsDiagrams>(screen, "m_diagrams");
+			diagrams.SetCubeReport(report);
+			CCFilterControl filter = Field<CCFilterControl>(diagrams, "m_ActiveFilter");
+			IList controls = Field<IList>(filter, "m_FilterControls");
+			lanvariaCalendarComboBox dates = (lanvariaCalendarComboBox)controls[0];
+			dates.DateStart = new DateTime(2026, 12, 1);
+			dates.DateStop = new DateTime(2026, 12, 2);
+			foreach (TreeSimpleItemInfo op in ((lanvariaComboCheckSet)controls[1]).Items) op.Checked = op.Text == "Ivan Ivanov";
+			Invoke(filter, "btnShow_Click", null, EventArgs.Empty);
+			Assert.True(Pump(() => Field<System.Threading.Thread>(diagrams, "m_QueryThread") == null, 10000));
+			Pump(() => false, 200);
+			return (ILanvariaCallCenterViewCtrl)Field<UserControl>(diagrams, "m_ActiveControl");
+		}
+
+		[Fact]
+		public void Statistics_CubeReportWithFilter_AsTableAndDiagram_CsvExport_Journal()
+		{
+			CallCenterStatistics screen = (CallCenterStatistics)Open(ERoleRights.ViewCallCenterStat);
+			const string sql = "SELECT OperatorName, COUNT(*) AS Calls, SUM(TalkSec) AS Talk FROM calls"
+				+ " WHERE substr(CallDate, 1, 10) BETWEEN substr(@From, 1, 10) AND substr(@To, 1, 10)"
+				+ " AND (NOT EXISTS (SELECT 1 FROM Ops) OR OperatorId IN (SELECT Id FROM Ops)) GROUP BY OperatorName";
+
+			// A query with a mistake is saved, and running it gets the code's own warning.
+			DefineReport(screen, false, "Operators", 6, sql.Replace("COUNT(*)", "COUNT(Nothing)"));
+			CCubeReport report = (CCubeReport)Server.Reports(ClientStatic.User)[0];
+			Assert.Equal(3, ((CCubeReportSQL)report.Parameters).Filter.Items.Count);
+			ShowReport(screen, report);
+			Assert.True(Shown("При расчете возникло исключение"));
+
+			// Mended, as a table: ivanov's calls of 1-2 December, summed; exported to CSV.
+			DefineReport(screen, true, "Operators", 6, sql);
+			report = (CCubeReport)Server.Reports(ClientStatic.User)[0];
+			Assert.Equal(new[] { "Calls", "Talk" }, ((CCubeReportSQL)report.Parameters).ValueFields);
+			CtrlTable table = (CtrlTable)ShowReport(screen, report);
+			DataTable rows = table.Table;
+			Assert.Equal(1, rows.Rows.Count);
+			Assert.Equal("Ivan Ivanov", rows.Rows[0]["OperatorName"]);
+			Assert.Equal(4, Convert.ToInt32(rows.Rows[0]["Calls"]));
+			Assert.Equal(1030, Convert.ToInt32(rows.Rows[0]["Talk"]));
+			string csv = System.IO.Path.GetTempFileName();
+			table.Export(csv);
+			Assert.Contains("Ivan Ivanov;4;1030", System.IO.File.ReadAllText(csv));
+			System.IO.File.Delete(csv);
+
+			// As a diagram: a slice for ivanov of 4 calls.
+			DefineReport(screen, true, "Operators", 3, sql);
+			CtrlDiagramm pie = (CtrlDiagramm)ShowReport(screen, (CCubeReport)Server.Reports(ClientStatic.User)[0]);
+			lanvariaCircleDiagramm dia = Field<lanvariaCircleDiagramm>(pie, "Dia");
+			Assert.Equal(1, dia.Items.Count);
+			Assert.Equal(4, dia.Items[0].Value);
+
+			// The call journal of 1-2 December: seven calls, two of them missed without a record.
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 0;
+			CCStatisticsJournal journal = Field<CCStatisticsJournal>(screen, "m_journal");
+			lanvariaCalendarComboBox jdates = Field<lanvariaCalendarComboBox>(journal, "cbxDate");
+			jdates.DateStart = new DateTime(2026, 12, 1);
+			jdates.DateStop = new DateTime(2026, 12, 2);
+			Field<lanvariaTimeComboBox>(journal, "cbxTime").TimeStart = DateTime.Today;
+			Field<lanvariaTimeComboBox>(journal, "cbxTime").TimeStop = DateTime.Today;
+			Invoke(journal, "RefreshData");
+			DataTable calls = (DataTable)Field<OGrid2>(journal, "grdJournal").DataSource;
+			Assert.Equal(7, calls.Rows.Count);
+			Assert.Equal(5, calls.Select("IsRecorded = 1").Length);
 		}
 	}
 }

@@ -6,7 +6,7 @@ namespace lanvaria.Objects
 	/// A notice shown to the user (a popup): its text, sender, kind and time.
 	/// </summary>
 	[Serializable]
-	public class CNotifyLogRecord
+	public partial class CNotifyLogRecord
 	{
 		private Guid m_Id;
 		private string m_TextInfo = "";

@@ -35,6 +35,17 @@ namespace lanvaria.Service
 		ArrayList CallCenter_Category_GetCollection(ECallCenterCategory category);
 		#endregion
 
+		#region statistics
+		ArrayList CallCenter_Report_GetAll();
+		void CallCenter_Report_Save(CCubeReport report);
+		void CallCenter_ReportSQL_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error);
+		void CallCenter_ReportStoredProc_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error);
+		ArrayList CallCenter_ReportSQL_GetUserFilterData(string sql);
+		DataTable CallCenter_GetJournal(CCallCenterFilter filter);
+		string OfficeStat_GetComment(Guid idconnection);
+		void Log_Write(string log, string text);
+		#endregion
+
 		#region the user's settings
 		byte[] UserSetting_Get(string name);
 		void UserSetting_Save(string name, byte[] value);
@@ -133,6 +144,54 @@ namespace lanvaria.Service
 		public ArrayList CallCenter_Category_GetCollection(ECallCenterCategory category)
 		{
 			return (ArrayList)Exec("CallCenter_Category_GetCollection", new object[] { category });
+		}
+		#endregion
+
+		#region statistics
+		public ArrayList CallCenter_Report_GetAll()
+		{
+			return (ArrayList)Exec("CallCenter_Report_GetAll", new object[] { });
+		}
+
+		public void CallCenter_Report_Save(CCubeReport report)
+		{
+			Exec("CallCenter_Report_Save", new object[] { report });
+		}
+
+		public void CallCenter_ReportSQL_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error)
+		{
+			object[] args = new object[] { report, result, error };
+			Exec("CallCenter_ReportSQL_Exec", args);
+			result = (DataTable)args[1];
+			error = (Exception)args[2];
+		}
+
+		public void CallCenter_ReportStoredProc_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error)
+		{
+			object[] args = new object[] { report, result, error };
+			Exec("CallCenter_ReportStoredProc_Exec", args);
+			result = (DataTable)args[1];
+			error = (Exception)args[2];
+		}
+
+		public ArrayList CallCenter_ReportSQL_GetUserFilterData(string sql)
+		{
+			return (ArrayList)Exec("CallCenter_ReportSQL_GetUserFilterData", new object[] { sql });
+		}
+
+		public DataTable CallCenter_GetJournal(CCallCenterFilter filter)
+		{
+			return (DataTable)Exec("CallCenter_GetJournal", new object[] { filter });
+		}
+
+		public string OfficeStat_GetComment(Guid idconnection)
+		{
+			return (string)Exec("OfficeStat_GetComment", new object[] { idconnection });
+		}
+
+		public void Log_Write(string log, string text)
+		{
+			Exec("Log_Write", new object[] { log, text });
 		}
 		#endregion
 

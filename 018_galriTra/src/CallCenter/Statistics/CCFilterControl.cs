@@ -522,7 +522,7 @@ namespace galriTra.CallCenter.Statistics
                                         }
                                     }
                                     ((lanvariaComboCheckSet)o).Items.Clear();
-                                    ((lanvariaComboCheckSet)o).Properties.PopupControl.TreeCheck.Redraw();
+                                    ((lanvariaComboCheckSet)o).Redraw();
                                     foreach (CDateTimeGuidStringIntFloat obj in operators)
                                     {
                                         TreeSimpleItemInfo item = new TreeSimpleItemInfo();
@@ -584,7 +584,7 @@ namespace galriTra.CallCenter.Statistics
                                         }
                                     }
                                     ((lanvariaComboCheckSet)o).Items.Clear();
-                                    ((lanvariaComboCheckSet)o).Properties.PopupControl.TreeCheck.Redraw();
+                                    ((lanvariaComboCheckSet)o).Redraw();
                                     foreach (CDateTimeGuidStringIntFloat obj in tasks)
                                     {
                                         TreeSimpleItemInfo item = new TreeSimpleItemInfo();
@@ -594,7 +594,7 @@ namespace galriTra.CallCenter.Statistics
                                         ((lanvariaComboCheckSet)o).Items.Add(item);
                                     }
                                     ((lanvariaComboCheckSet)o).SortByName();
-                                    ((lanvariaComboCheckSet)o).Properties.PopupControl.TreeCheck.Redraw();
+                                    ((lanvariaComboCheckSet)o).Redraw();
                                     ((lanvariaComboCheckSet)o).UpdateText();
                                     ((lanvariaComboCheckSet)o).QueryPopUp += new CancelEventHandler(this.TaskSetCombo_QueryPopUp);
                                     break;
@@ -645,7 +645,7 @@ namespace galriTra.CallCenter.Statistics
                                         }
                                     }
                                     ((lanvariaComboCheckSet)o).Items.Clear();
-                                    ((lanvariaComboCheckSet)o).Properties.PopupControl.TreeCheck.Redraw();
+                                    ((lanvariaComboCheckSet)o).Redraw();
                                     foreach (CDateTimeGuidStringIntFloat obj in projects)
                                     {
                                         TreeSimpleItemInfo item = new TreeSimpleItemInfo();
@@ -655,7 +655,7 @@ namespace galriTra.CallCenter.Statistics
                                         ((lanvariaComboCheckSet)o).Items.Add(item);
                                     }
                                     ((lanvariaComboCheckSet)o).SortByName();
-                                    ((lanvariaComboCheckSet)o).Properties.PopupControl.TreeCheck.Redraw();
+                                    ((lanvariaComboCheckSet)o).Redraw();
                                     ((lanvariaComboCheckSet)o).UpdateText();
                                     break;
                                 case EFilterType.OperatorState:
@@ -706,7 +706,7 @@ namespace galriTra.CallCenter.Statistics
                                         item.Checked = alist4.Contains(obj.IntParam);
                                         ((lanvariaComboCheckSet)o).Items.Add(item);
                                     }
-                                    ((lanvariaComboCheckSet)o).Properties.PopupControl.TreeCheck.Redraw();
+                                    ((lanvariaComboCheckSet)o).Redraw();
                                     ((lanvariaComboCheckSet)o).UpdateText();
                                     break;
                                 case EFilterType.TaskResult:
@@ -755,7 +755,7 @@ namespace galriTra.CallCenter.Statistics
                                         item.Checked = alist5.Contains(obj.IntParam);
                                         ((lanvariaComboCheckSet)o).Items.Add(item);
                                     }
-                                    ((lanvariaComboCheckSet)o).Properties.PopupControl.TreeCheck.Redraw();
+                                    ((lanvariaComboCheckSet)o).Redraw();
                                     ((lanvariaComboCheckSet)o).UpdateText();
                                     break;
                                 case EFilterType.UserFilterSql:
@@ -845,7 +845,7 @@ namespace galriTra.CallCenter.Statistics
                                         treeItem.Checked = arrayList.Contains(item.ObjIndex);
                                         ((lanvariaComboCheckSet)o).Items.Add(treeItem);
                                     }
-                                    ((lanvariaComboCheckSet)o).Properties.PopupControl.TreeCheck.Redraw();
+                                    ((lanvariaComboCheckSet)o).Redraw();
                                     ((lanvariaComboCheckSet)o).UpdateText();
                                     break;
                             }
@@ -1301,8 +1301,8 @@ namespace galriTra.CallCenter.Statistics
             // Tag is cleared for the same reason as in GetComboBox: Combo_QueryPopUp reloads by
             // tag.
             res.Tag = null;
-            res.Properties.PopupControl.TreeCheck.Items.Clear();
-            res.Properties.PopupControl.TreeCheck.Redraw();
+            res.BoxTree.Items.Clear();
+            res.BoxTree.Redraw();
             return res;
         }
 

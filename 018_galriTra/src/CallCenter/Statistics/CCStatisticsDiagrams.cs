@@ -206,7 +206,7 @@ namespace galriTra.CallCenter.Statistics
             // 
             this.btnShowFilter.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
             this.btnShowFilter.ButtonColor = System.Drawing.Color.FromArgb(((int)(((byte)(191)))), ((int)(((byte)(186)))), ((int)(((byte)(111)))));
-            this.btnShowFilter.ButtonType = galriTra.Controls.EUpDownButtonType.ArrowDown;
+            this.btnShowFilter.ButtonType = galriTra.Controls.EUpDownButtonType.Down;
             this.btnShowFilter.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnShowFilter.Location = new System.Drawing.Point(578, 6);
             this.btnShowFilter.Name = "btnShowFilter";
@@ -407,7 +407,7 @@ namespace galriTra.CallCenter.Statistics
 		//out filterX, pnlTop
 		private void btnShowFilter_Click(object sender, System.EventArgs e)
 		{
-            if (btnShowFilter.ButtonType == EUpDownButtonType.ArrowDown)
+            if (btnShowFilter.ButtonType == EUpDownButtonType.Down)
             {
                 // Expanded height adds the active filter's height to the collapsed 24 +
                 // panel1.Height.
@@ -871,7 +871,7 @@ namespace galriTra.CallCenter.Statistics
 						m_ActiveFilter.ReportFilter = (report.Parameters as CCubeReportSQL).Filter;
 						m_ActiveFilter.Show();
 						saveFilter.Hide();
-						btnShowFilter.ButtonType = EUpDownButtonType.ArrowDown;
+						btnShowFilter.ButtonType = EUpDownButtonType.Down;
                         pnlTop.Height = 24 + panel1.Height + m_ActiveFilter.Height;
 						ShowControls();
 
