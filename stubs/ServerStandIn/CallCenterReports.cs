@@ -39,9 +39,20 @@ namespace lanvaria.ServerStandIn
 		private readonly List<TaskProject> m_CCProjects = new List<TaskProject>();
 		private readonly TaskItemCollection m_CCTasks = new TaskItemCollection();
 		private readonly List<CallRecord> m_Calls = new List<CallRecord>();
+		private readonly List<TalkResult> m_TalkResults = new List<TalkResult>();
+
+		/// <summary>An answer an operator's talk script took down in a call: the card (the script's form object, by its table id), the option's index, its text.</summary>
+		public class TalkResult
+		{
+			public CallRecord Call;
+			public Guid Card;
+			public int Index;
+			public string Value;
+		}
 		private readonly List<CCEBase> m_ControlEvents = new List<CCEBase>();
 
-		/// <summary>ccproject|name; cctask|name|project; cccall|yyyy-MM-dd HH:mm:ss|operator login|task|number|in or out|wait s|talk s|answered or missed|record file</summary>
+		/// <summary>ccproject|name; cctask|name|project; cccall|yyyy-MM-dd HH:mm:ss|operator login|task|number|in or out|wait s|talk s|answered or missed|record file;
+		/// cctalkresult|call's start yyyy-MM-dd HH:mm:ss|operator login|card id|option index|text</summary>
 		private void LoadCallCenter(string[] f)
 		{
 			switch (f[0])
@@ -68,6 +79,15 @@ namespace lanvaria.ServerStandIn
 						TalkSec = int.Parse(f[7], CultureInfo.InvariantCulture),
 						Answered = f[8] == "answered",
 						RecordFile = f.Length > 9 ? f[9] : "",
+					});
+					break;
+				case "cctalkresult":
+					UserRecord who = FindUser(f[2]);
+					DateTime start = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+					m_TalkResults.Add(new TalkResult()
+					{
+						Call = m_Calls.Find(c => c.Start == start && who != null && c.OperatorId == who.User.ID),
+						Card = new Guid(f[3]), Index = int.Parse(f[4], CultureInfo.InvariantCulture), Value = f[5],
 					});
 					break;
 			}
@@ -392,6 +412,85 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
+		#region reports
+		private readonly CounterCollection m_Counters = new CounterCollection();
+
+		public CounterCollection Counters()
+		{
+			CounterCollection res = new CounterCollection();
+			lock (m_Lock) res.AddRange(m_Counters);
+			return res;
+		}
+
+		/// <summary>A new counter starts at its reset value.</summary>
+		public void CreateCounter(CCounter c)
+		{
+			c.Value = c.ResetValue;
+			c.DateCreation = DateTime.Now;
+			lock (m_Lock) m_Counters.Add(c);
+		}
+
+		public void DeleteCounters(ArrayList ids)
+		{
+			lock (m_Lock) m_Counters.RemoveAll(c => ids.Contains(c.Id));
+		}
+
+		/// <summary>Puts a counter back to the reset value the client gives.</summary>
+		public void ResetCounter(CCounter c)
+		{
+			lock (m_Lock)
+			{
+				CCounter mine = m_Counters.GetById(c.Id);
+				if (mine == null) return;
+				mine.ResetValue = c.ResetValue;
+				mine.Value = c.ResetValue;
+			}
+		}
+
+		public void RenameCounter(CCounter c)
+		{
+			lock (m_Lock)
+			{
+				CCounter mine = m_Counters.GetById(c.Id);
+				if (mine == null) return;
+				mine.Name = c.Name;
+				mine.Description = c.Description;
+			}
+		}
+
+		/// <summary>
+		/// The calls of a task whose talk script took down an answer on the card (the option of the
+		/// index, -1 any), in the dates and hours, of the operator (an empty id: all) and the number.
+		/// </summary>
+		public DataSet TalkResultsJournal(Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime, Guid iduser, string number, Guid idcard, int index)
+		{
+			DataTable t = new DataTable("journal");
+			t.Columns.Add("Number", typeof(string));
+			t.Columns.Add("FullName", typeof(string));
+			t.Columns.Add("CallTime", typeof(DateTime));
+			t.Columns.Add("Length", typeof(DateTime));
+			t.Columns.Add("Info", typeof(string));
+			t.Columns.Add("IsRecorded", typeof(int));
+			t.Columns.Add("ALineNum", typeof(string));
+			t.Columns.Add("BLineNum", typeof(string));
+			t.Columns.Add("IdChain", typeof(Guid));
+			t.Columns.Add("IdRecDir", typeof(int));
+			List<TalkResult> results;
+			lock (m_Lock) results = new List<TalkResult>(m_TalkResults);
+			foreach (TalkResult r in results)
+			{
+				CallRecord c = r.Call;
+				if (c == null || c.TaskId != idtask || r.Card != idcard || (index >= 0 && r.Index != index)) continue;
+				if (c.Start < startdate.Date || c.Start >= stopdate.Date.AddDays(1) || !InTime(c.Start, starttime, stoptime)) continue;
+				if ((iduser != Guid.Empty && c.OperatorId != iduser) || (!String.IsNullOrEmpty(number) && c.Number.IndexOf(number, StringComparison.OrdinalIgnoreCase) < 0)) continue;
+				t.Rows.Add(c.Number, c.OperatorName, c.Start, new DateTime(1, 1, 1).AddSeconds(c.TalkSec), r.Value, c.RecordFile.Length > 0 ? 1 : 0, c.RecordFile, "", c.Id, 0);
+			}
+			DataSet ds = new DataSet();
+			ds.Tables.Add(t);
+			return ds;
+		}
+		#endregion
+
 		#region control events
 		public ArrayList ControlEvents() { lock (m_Lock) return new ArrayList(m_ControlEvents); }
 
@@ -653,6 +752,51 @@ namespace lanvaria.ServerStandIn
 		{
 			RequireLogin();
 			Server.WriteClientLog(log, text);
+		}
+		#endregion
+
+		#region reports
+		public CounterCollection CallCenter_Counters_GetAll()
+		{
+			RequireLogin();
+			return Server.Counters();
+		}
+
+		public void CallCenter_Counters_Create(CCounter counter)
+		{
+			RequireLogin();
+			Server.CreateCounter(counter);
+		}
+
+		public void CallCenter_Counters_Delete(ArrayList ids)
+		{
+			RequireLogin();
+			Server.DeleteCounters(ids);
+		}
+
+		public void CallCenter_Counters_Reset(CCounter counter)
+		{
+			RequireLogin();
+			Server.ResetCounter(counter);
+		}
+
+		public void CallCenter_Counters_ModifyText(CCounter counter)
+		{
+			RequireLogin();
+			Server.RenameCounter(counter);
+		}
+
+		public CommonTask CallTask_Get(Guid id)
+		{
+			RequireLogin();
+			return Server.CCTasks().GetById(id);
+		}
+
+		public void CallCenter_TalkResultsFilterJournal(ref DataSet journal, Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime,
+			Guid iduser, string number, bool showefforts, Guid idcard, int index, int type)
+		{
+			RequireLogin();
+			journal = Server.TalkResultsJournal(idtask, startdate, stopdate, starttime, stoptime, iduser, number, idcard, index);
 		}
 		#endregion
 

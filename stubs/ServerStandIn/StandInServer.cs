@@ -96,7 +96,7 @@ namespace lanvaria.ServerStandIn
 						u.Rights = new ArrayList(f[7].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 						m_Users[u.Login] = new UserRecord() { User = u, Password = f[2], Number = f[6] };
 						break;
-					case "ccproject": case "cctask": case "cccall": LoadCallCenter(f); break;
+					case "ccproject": case "cctask": case "cccall": case "cctalkresult": LoadCallCenter(f); break;
 					case "privilege":
 						LoadPrivilege(f);
 						break;

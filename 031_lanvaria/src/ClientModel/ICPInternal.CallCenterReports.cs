@@ -46,6 +46,17 @@ namespace lanvaria.Service
 		void Log_Write(string log, string text);
 		#endregion
 
+		#region reports
+		CounterCollection CallCenter_Counters_GetAll();
+		void CallCenter_Counters_Create(CCounter counter);
+		void CallCenter_Counters_Delete(ArrayList ids);
+		void CallCenter_Counters_Reset(CCounter counter);
+		void CallCenter_Counters_ModifyText(CCounter counter);
+		CommonTask CallTask_Get(Guid id);
+		void CallCenter_TalkResultsFilterJournal(ref DataSet journal, Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime,
+			Guid iduser, string number, bool showefforts, Guid idcard, int index, int type);
+		#endregion
+
 		#region the user's settings
 		byte[] UserSetting_Get(string name);
 		void UserSetting_Save(string name, byte[] value);
@@ -192,6 +203,46 @@ namespace lanvaria.Service
 		public void Log_Write(string log, string text)
 		{
 			Exec("Log_Write", new object[] { log, text });
+		}
+		#endregion
+
+		#region reports
+		public CounterCollection CallCenter_Counters_GetAll()
+		{
+			return (CounterCollection)Exec("CallCenter_Counters_GetAll", new object[] { });
+		}
+
+		public void CallCenter_Counters_Create(CCounter counter)
+		{
+			Exec("CallCenter_Counters_Create", new object[] { counter });
+		}
+
+		public void CallCenter_Counters_Delete(ArrayList ids)
+		{
+			Exec("CallCenter_Counters_Delete", new object[] { ids });
+		}
+
+		public void CallCenter_Counters_Reset(CCounter counter)
+		{
+			Exec("CallCenter_Counters_Reset", new object[] { counter });
+		}
+
+		public void CallCenter_Counters_ModifyText(CCounter counter)
+		{
+			Exec("CallCenter_Counters_ModifyText", new object[] { counter });
+		}
+
+		public CommonTask CallTask_Get(Guid id)
+		{
+			return (CommonTask)Exec("CallTask_Get", new object[] { id });
+		}
+
+		public void CallCenter_TalkResultsFilterJournal(ref DataSet journal, Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime,
+			Guid iduser, string number, bool showefforts, Guid idcard, int index, int type)
+		{
+			object[] args = new object[] { journal, idtask, startdate, stopdate, starttime, stoptime, iduser, number, showefforts, idcard, index, type };
+			Exec("CallCenter_TalkResultsFilterJournal", args);
+			journal = (DataSet)args[0];
 		}
 		#endregion
 

@@ -439,7 +439,7 @@ namespace galriTra.CallCenter.Reports
                         string sInputString_ResetValue = "Начальное значение";
                         sInputString_ResetValue = Lang.Get(m_LangPref + "notify.counterstartvalue", sInputString_ResetValue);
 
-                        DialogResult drInputResetValue = lanvariaMB.ShowInput(sInputString_ResetValue, sInputResetValue, out sInputResetValue);
+                        DialogResult drInputResetValue = lanvariaMB.ShowInput(sInputString_ResetValue, sInputResetValue, ref sInputResetValue);
 
                         if (drInputResetValue == DialogResult.OK)
                         {

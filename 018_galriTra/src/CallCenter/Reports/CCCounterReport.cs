@@ -60,7 +60,7 @@ namespace galriTra.CallCenter.Reports
 			diagram.ColorMain = ClientColors.c_MainColor[(int)USEGROUP];
             #endregion
 
-            string s1 = Objects.Lang.Get("cli.buttons.print", "Печать");
+            string s1 = Lang.Get("cli.buttons.print", "Печать");
 			lanvariaButtonBar1.RightButtons.Add(new ButtonProperty(s1, "Ctrl+P", Keys.P | Keys.Control, (int)1));
 
             // Fills the base-counter list up front so SelectedIndex is valid before the first
@@ -296,10 +296,10 @@ namespace galriTra.CallCenter.Reports
 
 		private void SetLanguage()
 		{
-            btnShow.Text = Objects.Lang.Get("cli.buttons.show", "Показать");
-			lblBase.Text = Objects.Lang.Get(m_LangPref + "label.basecounter", "Базовый счетчик:");
-			lblCounters.Text = Objects.Lang.Get(m_LangPref + "label.counters", "Счетчики:");
-			diagram.CaptionText = Objects.Lang.Get(m_LangPref + "label.diagramcounters", "Счетчики");
+            btnShow.Text = Lang.Get("cli.buttons.show", "Показать");
+			lblBase.Text = Lang.Get(m_LangPref + "label.basecounter", "Базовый счетчик:");
+			lblCounters.Text = Lang.Get(m_LangPref + "label.counters", "Счетчики:");
+			diagram.CaptionText = Lang.Get(m_LangPref + "label.diagramcounters", "Счетчики");
 		}
 
 		/// <summary>
@@ -348,7 +348,7 @@ namespace galriTra.CallCenter.Reports
                         // Выводим значение "прочего" если base_value > others_value
                         if (others_value < base_value)
                         {
-                            string other_name = Objects.Lang.Get(m_LangPref + "label.diagramother", "Прочее");                            
+                            string other_name = Lang.Get(m_LangPref + "label.diagramother", "Прочее");                            
                             diagram.Items.Add(new lanvariaCircleDiagrammItem(other_name, base_value - others_value));
                         }
                         else
@@ -434,7 +434,7 @@ namespace galriTra.CallCenter.Reports
                     {
                         if (base_count.Id.Equals(cc.Id))
                         {
-                            string _1 = " " + Objects.Lang.Get(m_LangPref + "counteracceptedas100", "принят за 100%");
+                            string _1 = " " + Lang.Get(m_LangPref + "counteracceptedas100", "принят за 100%");
                             str += _1;
                             printed = true;
                         }
@@ -446,7 +446,7 @@ namespace galriTra.CallCenter.Reports
             // Не было выведено (работает только когда выбран не хотя бы один счетчик, но не было выведено)            
             if (base_count != null && printed == false)
             {
-                string _1 = " " + Objects.Lang.Get(m_LangPref + "counteracceptedas100", "принят за 100%");
+                string _1 = " " + Lang.Get(m_LangPref + "counteracceptedas100", "принят за 100%");
                 str = base_count.Name + " - " + base_count.Description + _1;
                 e.Graphics.DrawString(str, f, Brushes.Black, e.MarginBounds.Left, r.Bottom + 10 + sf.Height * 1.2f * n);
             }
@@ -481,7 +481,7 @@ namespace galriTra.CallCenter.Reports
                 cbxBaseCounter.Properties.Items.Clear();
                 m_Counters = ClientStatic.CP.CallCenter_Counters_GetAll();
 
-                string not_sel = Objects.Lang.Get(m_LangPref + "basecounternotselected", "<не выбран>");
+                string not_sel = Lang.Get(m_LangPref + "basecounternotselected", "<не выбран>");
                 cbxBaseCounter.Properties.Items.Add(not_sel);
 
                 int selected_index = 0;

@@ -4,7 +4,7 @@ namespace galriTra.CallCenter.Reports {
     using lanvaria.Objects;
     using lanvaria.Service.TaskManagerSpace;
     using galriTra.Controls;
-    using galriTra.Controls.CProperties;
+    using static galriTra.Controls.CProperties;
     using System;
     using System.Collections.Generic;
     using System.Drawing;

@@ -125,12 +125,10 @@ namespace galriTra.CallCenter.Reports
             gridColumnOperator = new galriTra.Controls.OGrid2.CDataColumn("", "FullName");
             gridColumnOperator.Width = 130;
             gridColumnDateTime = new galriTra.Controls.OGrid2.CDataColumn("", "CallTime");
-            gridColumnDateTime.DisplayFormat.FormatString = "G";
-            gridColumnDateTime.DisplayFormat.FormatType = galriTra.Controls.EFormatType.DateTime; ;
+            gridColumnDateTime.DisplayFormat = "{0:G}";
             gridColumnDateTime.Width = 90;
             gridColumnTalkTime = new galriTra.Controls.OGrid2.CDataColumn("", "Length");
-            gridColumnTalkTime.DisplayFormat.FormatString = "HH:mm:ss";
-            gridColumnTalkTime.DisplayFormat.FormatType = galriTra.Controls.EFormatType.DateTime; ;
+            gridColumnTalkTime.DisplayFormat = "{0:HH:mm:ss}";
             gridColumnTalkTime.Width = 90;
             gridColumnComment = new galriTra.Controls.OGrid2.CDataColumn("", "Info");
             gridColumnComment.Width = 130;
@@ -165,7 +163,7 @@ namespace galriTra.CallCenter.Reports
             this.grdJournal.CustomDrawCell += new galriTra.Controls.OGrid2.CustomDrawHandler(this.grdJournal_CustomDrawCell);
             this.grdJournal.CustomColumnDisplayText += new galriTra.Controls.OGrid2.CustomColumnDisplayTextEventHandler(this.grdJournal_CustomColumnDisplayText);
             this.grdJournal.DoubleClick += new EventHandler(grdJournal_DoubleClick);
-            this.grdJournal.SelectedIndexChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(grdJournal_SelectedIndexChanged);
+            this.grdJournal.FocusedRowChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(grdJournal_SelectedIndexChanged);
         }
 
         protected override void Dispose( bool disposing )
@@ -447,10 +445,10 @@ namespace galriTra.CallCenter.Reports
                 // the grid's own colours.
                 switch (e.RowState)
                 {
-                    case galriTra.Controls.OGrid2.RowState.DefaultBackColor:
+                    case galriTra.Controls.OGrid2.RowState.Unselected:
                         e.BackColor = m_ChainColor;
                         break;
-                    case galriTra.Controls.OGrid2.RowState.HoverOverRow:
+                    case galriTra.Controls.OGrid2.RowState.RowHovered:
                         e.BackColor = galriTra.Controls.CGraphic.GetDarkerColor(m_ChainColor, 0.04f);
                         break;
                 }
