@@ -44,7 +44,10 @@ namespace galriTra
 		{
 			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null,
 				new Place(ERoleRights.ViewOfficePersonels, "cli.modules.office.personal.caption", "Сотрудники", () => new galriTra.Office.Personal.PersonalControl()),
-				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients())
+				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients()),
+				new Place(ERoleRights.ViewOfficeCabinet, "cli.modules.office.cab.caption", "Кабинет", () => new CabinetMessageLogControl()),
+				new Place(ERoleRights.ViewOfficeRedirect, "cli.modules.office.redirect.caption", "Переадресация", () => new galriTra.Office.Redirection.RedirectionControl()),
+				new Place(ERoleRights.ViewOfficeScheduler, "cli.modules.office.scheduler.caption", "Планировщик", () => new galriTra.Office.Scheduler.TaskSchedulerControl())
 			),
 
 			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null,
@@ -61,7 +64,10 @@ namespace galriTra
 			),
 
 			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null,
-				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines())
+				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines()),
+				new Place(ERoleRights.ViewAdminInnerNumbers, "cli.modules.admin.numbers.caption", "Внутренние номера", () => new galriTra.Admin.Numbers.InnerNumbersControl()),
+				new Place(ERoleRights.ViewAdminMonitoring, "cli.modules.admin.monitoring.caption", "Мониторинг", () => new galriTra.Office.Monitoring.MonitoringControl()),
+				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.hardware.caption", "Оборудование", () => new galriTra.Admin.Hardware.ParentAdminHardware())
 			),
 		};
 

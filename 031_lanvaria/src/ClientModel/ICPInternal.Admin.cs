@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using lanvaria.Objects;
+using lanvaria.Service.TaskManagerSpace.SVC;
 
 namespace lanvaria.Service
 {
@@ -24,7 +25,41 @@ namespace lanvaria.Service
 		bool Admin_ReloadServerFromDB(ESrvReloadDirection direction, ref string report);
 		#endregion
 
+		#region numbers
+		void Admin_Numbers_GetAll(ref NumberPlanCollection numbers);
+		void Admin_Numbers_Save(CNumberPlan number);
+		void Admin_Numbers_Delete(Guid id);
+		#endregion
+
+		#region users and departments (as the numbers and recording rules pick them)
+		GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS();
+		GuidStringItemCollection Admin_UserGroup_GetGroupsDBInGS();
+		GuidStringItemCollection Info_GetAllUsersGS_DB();
+		void Admin_UserGroup_GetAllFromDB(ref CUserDBSearchParam search);
+		void Admin_UserGroup_Group_Save(CGroup group);
+		#endregion
+
+		#region monitoring
+		void Monitoring_GetLineStatus(EMonitoringType type, ref ArrayList rows);
+		void Monitoring_InitLine(Guid id);
+		void Monitoring_ReregisterLine(Guid id);
+		ArrayList Monitoring_Connections_GetAll();
+		void Monitoring_Connection_Close(Guid idworkplace);
+		void Monitoring_Connections_Close(ArrayList idworkplaces);
+		void Monitoring_Connection_Restart(Guid idworkplace);
+		void Monitoring_Connections_Restart(ArrayList idworkplaces);
+		List<CSVCScriptRunningInfo> SvcScript_Monitoring_GetAll();
+		void SvcScript_Monitoring_Abort(Guid logicid);
+		string Monitoring_Ixtanix_GetHardwareWebQuota();
+		#endregion
+
+		#region hardware
+		Hashtable Admin_HAL_GetSettings();
+		void Admin_HAL_SetSettings(Hashtable settings);
+		#endregion
+
 		#region settings
+		ServiceSettings GetSettings();
 		IList Admin_SettingsCommonGet();
 		IList Admin_SettingsCommonGetDefaults();
 		void Admin_SettingsCommonSet(IList settings);
@@ -88,7 +123,133 @@ namespace lanvaria.Service
 		}
 		#endregion
 
+		#region numbers
+		public void Admin_Numbers_GetAll(ref NumberPlanCollection numbers)
+		{
+			object[] args = new object[] { numbers };
+			Exec("Admin_Numbers_GetAll", args);
+			numbers = (NumberPlanCollection)args[0];
+		}
+
+		public void Admin_Numbers_Save(CNumberPlan number)
+		{
+			Exec("Admin_Numbers_Save", new object[] { number });
+		}
+
+		public void Admin_Numbers_Delete(Guid id)
+		{
+			Exec("Admin_Numbers_Delete", new object[] { id });
+		}
+
+		#endregion
+
+		#region users and departments (as the numbers and recording rules pick them)
+		public GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS()
+		{
+			return (GuidStringItemCollection)Exec("Admin_UserGroup_GetUsersDBInGS", new object[] { });
+		}
+
+		public GuidStringItemCollection Admin_UserGroup_GetGroupsDBInGS()
+		{
+			return (GuidStringItemCollection)Exec("Admin_UserGroup_GetGroupsDBInGS", new object[] { });
+		}
+
+		public GuidStringItemCollection Info_GetAllUsersGS_DB()
+		{
+			return (GuidStringItemCollection)Exec("Info_GetAllUsersGS_DB", new object[] { });
+		}
+
+		public void Admin_UserGroup_GetAllFromDB(ref CUserDBSearchParam search)
+		{
+			object[] args = new object[] { search };
+			Exec("Admin_UserGroup_GetAllFromDB", args);
+			search = (CUserDBSearchParam)args[0];
+		}
+
+		public void Admin_UserGroup_Group_Save(CGroup group)
+		{
+			Exec("Admin_UserGroup_Group_Save", new object[] { group });
+		}
+		#endregion
+
+		#region monitoring
+		public void Monitoring_GetLineStatus(EMonitoringType type, ref ArrayList rows)
+		{
+			object[] args = new object[] { type, rows };
+			Exec("Monitoring_GetLineStatus", args);
+			rows = (ArrayList)args[1];
+		}
+
+		public void Monitoring_InitLine(Guid id)
+		{
+			Exec("Monitoring_InitLine", new object[] { id });
+		}
+
+		public void Monitoring_ReregisterLine(Guid id)
+		{
+			Exec("Monitoring_ReregisterLine", new object[] { id });
+		}
+
+
+		public ArrayList Monitoring_Connections_GetAll()
+		{
+			return (ArrayList)Exec("Monitoring_Connections_GetAll", new object[] { });
+		}
+
+		public void Monitoring_Connection_Close(Guid idworkplace)
+		{
+			Exec("Monitoring_Connection_Close", new object[] { idworkplace });
+		}
+
+		public void Monitoring_Connections_Close(ArrayList idworkplaces)
+		{
+			Exec("Monitoring_Connections_Close", new object[] { idworkplaces });
+		}
+
+		public void Monitoring_Connection_Restart(Guid idworkplace)
+		{
+			Exec("Monitoring_Connection_Restart", new object[] { idworkplace });
+		}
+
+		public void Monitoring_Connections_Restart(ArrayList idworkplaces)
+		{
+			Exec("Monitoring_Connections_Restart", new object[] { idworkplaces });
+		}
+
+		public List<CSVCScriptRunningInfo> SvcScript_Monitoring_GetAll()
+		{
+			return (List<CSVCScriptRunningInfo>)Exec("SvcScript_Monitoring_GetAll", new object[] { });
+		}
+
+		public void SvcScript_Monitoring_Abort(Guid logicid)
+		{
+			Exec("SvcScript_Monitoring_Abort", new object[] { logicid });
+		}
+
+		public string Monitoring_Ixtanix_GetHardwareWebQuota()
+		{
+			return (string)Exec("Monitoring_Ixtanix_GetHardwareWebQuota", new object[] { });
+		}
+		#endregion
+
+		#region hardware
+		public Hashtable Admin_HAL_GetSettings()
+		{
+			return (Hashtable)Exec("Admin_HAL_GetSettings", new object[] { });
+		}
+
+		public void Admin_HAL_SetSettings(Hashtable settings)
+		{
+			Exec("Admin_HAL_SetSettings", new object[] { settings });
+		}
+		#endregion
+
 		#region settings
+		public ServiceSettings GetSettings()
+		{
+			return (ServiceSettings)Exec("GetSettings", new object[] { });
+		}
+
 		public IList Admin_SettingsCommonGet()
 		{
 			return (IList)Exec("Admin_SettingsCommonGet", new object[] { });

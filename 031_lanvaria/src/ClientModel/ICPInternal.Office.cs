@@ -37,6 +37,32 @@ namespace lanvaria.Service
 		/// <summary>Invites numbers to a conference (an "invite" document).</summary>
 		void Conf_Invite(string xml);
 		#endregion
+
+		#region forwarding
+		/// <summary>The user's forwarding rules (CRedirectRule).</summary>
+		ArrayList Redirect_GetAll();
+		void Redirect_SaveRule(CRedirectRule rule);
+		void Redirect_SetEnabled(Guid idrule, bool enabled);
+		void Redirect_DeleteRules(ArrayList ids);
+		/// <summary>All users (CUserSimple) and the departments with their users (CGroupSimple).</summary>
+		void Info_GetAllUsersAndGroupsSimple(ref ArrayList users, ref ArrayList groups);
+		#endregion
+
+		#region notifications log (cabinet)
+		/// <summary>The user's logged notices on the days from datestart to datestop, at times of day from timestart to timestop, of the type (0: any), from the sender ("": any), with the text.</summary>
+		CNotifyLogRecordItemCollection NotifyLog_GetDataByParams(DateTime datestart, DateTime datestop, DateTime timestart, DateTime timestop, ENotifyLogType type, string sender, string text);
+		void NotifyLog_DeleteItems(ArrayList ids);
+		#endregion
+
+		#region scheduler
+		/// <summary>The tasks of the user and of the users the user controls.</summary>
+		CScheduleTaskCollection OfficeScheduler_GetTasksByUser();
+		void OfficeScheduler_TaskSave(CScheduleTask task);
+		/// <summary>All users, as id and name.</summary>
+		GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS();
+		/// <summary>The ids (Guid) of the users the user controls (with the user, when withself).</summary>
+		ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -133,6 +159,70 @@ namespace lanvaria.Service
 		public void Conf_Invite(string xml)
 		{
 			Exec("Conf_Invite", new object[] { xml });
+		}
+		#endregion
+
+		#region forwarding
+		public ArrayList Redirect_GetAll()
+		{
+			return (ArrayList)Exec("Redirect_GetAll", new object[] { });
+		}
+
+		public void Redirect_SaveRule(CRedirectRule rule)
+		{
+			Exec("Redirect_SaveRule", new object[] { rule });
+		}
+
+		public void Redirect_SetEnabled(Guid idrule, bool enabled)
+		{
+			Exec("Redirect_SetEnabled", new object[] { idrule, enabled });
+		}
+
+		public void Redirect_DeleteRules(ArrayList ids)
+		{
+			Exec("Redirect_DeleteRules", new object[] { ids });
+		}
+
+		public void Info_GetAllUsersAndGroupsSimple(ref ArrayList users, ref ArrayList groups)
+		{
+			object[] args = new object[] { users, groups };
+			Exec("Info_GetAllUsersAndGroupsSimple", args);
+			users = (ArrayList)args[0];
+			groups = (ArrayList)args[1];
+		}
+		#endregion
+
+		#region notifications log (cabinet)
+		public CNotifyLogRecordItemCollection NotifyLog_GetDataByParams(DateTime datestart, DateTime datestop, DateTime timestart, DateTime timestop, ENotifyLogType type, string sender, string text)
+		{
+			return (CNotifyLogRecordItemCollection)Exec("NotifyLog_GetDataByParams", new object[] { datestart, datestop, timestart, timestop, type, sender, text });
+		}
+
+		public void NotifyLog_DeleteItems(ArrayList ids)
+		{
+			Exec("NotifyLog_DeleteItems", new object[] { ids });
+		}
+		#endregion
+
+		#region scheduler
+		public CScheduleTaskCollection OfficeScheduler_GetTasksByUser()
+		{
+			return (CScheduleTaskCollection)Exec("OfficeScheduler_GetTasksByUser", new object[] { });
+		}
+
+		public void OfficeScheduler_TaskSave(CScheduleTask task)
+		{
+			Exec("OfficeScheduler_TaskSave", new object[] { task });
+		}
+
+		public GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS()
+		{
+			return (GuidStringItemCollection)Exec("Admin_UserGroup_GetUsersDBInGS", new object[] { });
+		}
+
+		public ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself)
+		{
+			return (ArrayList)Exec("Admin_UserGroup_GetUsersControlsDB", new object[] { iduser, withself });
 		}
 		#endregion
 	}
