@@ -2,6 +2,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
+using galriTra.WebFormDesigner;
 
 namespace galriTra.Controls
 {

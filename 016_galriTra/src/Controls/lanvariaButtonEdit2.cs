@@ -8,7 +8,7 @@ namespace galriTra.Controls
 	/// A text box with a "..." button at its right; pressing it raises ButtonPressed (and
 	/// Properties.ButtonPressed), where the owner opens its picker.
 	/// </summary>
-	public class lanvariaButtonEdit2 : lanvariaTextEdit2
+	public partial class lanvariaButtonEdit2 : lanvariaTextEdit2
 	{
 		public event ButtonPressedEventHandler ButtonPressed;
 

@@ -24,7 +24,17 @@ namespace lanvaria.Service.ScriptLogicSpace
 		vtDouble = 32,
 		/// <summary>A regular expression.</summary>
 		vtRegExp = 64,
+		/// <summary>An array (a list of values).</summary>
+		Array = 128,
+		/// <summary>The value is a variable / a constant / a function (what an argument may be).</summary>
+		Variable = 256,
+		Constant = 512,
+		Function = 1024,
+		/// <summary>The result of a query of a table.</summary>
+		TableQuery = 2048,
 		All = Number | String | DateTime | DBField | ServiceVariables | vtDouble | vtRegExp,
+		/// <summary>All the variables but those of the service.</summary>
+		VarsWithoutDev = Number | String | DateTime | DBField,
 
 		NUMBER = Number,
 		STRING = String,
@@ -33,6 +43,20 @@ namespace lanvaria.Service.ScriptLogicSpace
 		vtInteger = Number,
 		vtString = String,
 		vtDateTime = DateTime,
+		Int = Number,
+		Numeric = Number,
+		D_INTEGER = Number,
+		Str = String,
+		Text = String,
+		userstring = String,
+		D_STRING = String,
+		D_MEMO = String,
+		Строка = String,
+		Field = DBField,
+		Var = Variable,
+		Const = Constant,
+		Global = ServiceVariables,
+		Local = VarsWithoutDev,
 	}
 
 	/// <summary>Where a script variable lives: in one run of the script, the session, or globally.</summary>
@@ -71,7 +95,7 @@ namespace lanvaria.Service.ScriptLogicSpace
 
 	/// <summary>What the script editors see of a script: its variables and the service's.</summary>
 	[Serializable]
-	public class CScriptHandle
+	public partial class CScriptHandle
 	{
 		private ArrayList m_Variables = new ArrayList();
 		private ArrayList m_ServiceVariables = new ArrayList();
@@ -84,7 +108,7 @@ namespace lanvaria.Service.ScriptLogicSpace
 
 	/// <summary>An argument of a script block: here a constant value of a type.</summary>
 	[Serializable]
-	public class CArgument
+	public partial class CArgument
 	{
 		private object m_Value = "";
 		private EVarType m_VarType = EVarType.String;

@@ -8,13 +8,11 @@ using System.Xml.Serialization;
 using System.Linq;
 
 using lanvaria;
-using lanvaria.Controls;
 using lanvaria.Service;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.IVR;
 using lanvaria.Service.ScriptLogicSpace.Talk;
 using lanvaria.Objects;
-using lanvaria.Service.ScriptLogicSpace.Objects.IVR;
 using galriTra.Controls;
 
 namespace galriTra.Management.ScriptRedactors

@@ -2,13 +2,9 @@ using System;
 using galriTra.Controls;
 using System.ComponentModel;
 using System.Windows.Forms;
-using lanvaria.Management;
 using lanvaria.Objects;
-using lanvaria.Permissions;
 using lanvaria.Service;
-using lanvaria.ServiceQuery;
 using System.Drawing;
-using lanvaria.Commands;
 using lanvaria.Service.ScriptLogicSpace;
 
 namespace galriTra.Management.ScriptRedactors

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace;
 using galriTra.Controls;
-using galriTra.Controls.OGrid2;
+using static galriTra.Controls.OGrid2;
 
 namespace galriTra.Management.ScriptRedactors
 {

@@ -5,14 +5,13 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using lanvaria;
-using lanvaria.Administration;
 using lanvaria.Objects;
 using lanvaria.Service;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.UI;
 using galriTra;
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
+using static galriTra.Controls.CProperties;
 
 namespace galriTra.Management.ScriptRedactors
 {

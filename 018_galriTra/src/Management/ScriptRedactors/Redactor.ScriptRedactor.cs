@@ -12,17 +12,11 @@ using System.Xml;
 
 using galriTra.Controls;
 using lanvaria.Objects;
-using lanvaria.ClientCallcenter.Script;
-using lanvaria.Menu.Dialplan;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.IVR;
 using lanvaria.Service.ScriptLogicSpace.Talk;
 using lanvaria.Service.ScriptLogicSpace.SVC;
-using lanvaria.ClientCallcenter;
-using lanvaria.ClientCallcenter.Script.Redactor;
 using Encoding = System.Text.Encoding;
-using lanvaria.ClientComponents;
-using lanvaria.ClientComponents.Dialog;
 
 namespace galriTra.Management.ScriptRedactors
 {

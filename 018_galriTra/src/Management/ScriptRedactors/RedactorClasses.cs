@@ -6,30 +6,6 @@ using lanvaria;
 using lanvaria.Objects;
 using lanvaria.Service;
 using lanvaria.Service.ScriptLogicSpace;
-using lanvaria.Service.CallCenterSpace;
-using lanvaria.Service.DBTables;
-using lanvaria.Service.DBFunction;
-using lanvaria.Database;
-using lanvaria.Security;
-using lanvaria.Service.UserSpace;
-using lanvaria.Service.MonitorSpace;
-using lanvaria.Service.TaskManagerSpace;
-using lanvaria.Service.MediaExportSpace;
-using lanvaria.Service.SimpleClasses;
-using lanvaria.Service.ScriptExecution.DBFuncEmul;
-using galriTra.CallCenter.Operators;
-using galriTra.CallCenter.CommonData;
-using galriTra.CallCenter.Tasks;
-using galriTra.CallCenter.Aps.Objects.RouteNode;
-using lanvaria.Service.ScriptLogicSpace.Aps;
-using lanvaria.Service.ScriptLogicSpace.Aps.Contexts;
-using galriTra.CallCenter.Resources;
-using galriTra.CallCenter.Projects;
-using galriTra.CallCenter.TaskLists.Lists;
-using galriTra.CallCenter.Indicators;
-using galriTra.CallCenter.Statistics;
-using galriTra.CallCenter.Statistics.ViewControls;
-using galriTra.CallCenter.Reports;
 namespace galriTra.Management.ScriptRedactors {
 /// <summary>
 /// Drawing settings shared by the script-flow editor surface: colours, schema bounds, object box

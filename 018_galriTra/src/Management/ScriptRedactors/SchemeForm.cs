@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using PictureBoxForm = galriTra.Controls.PictureBoxForm;
 using PictureBoxMovingForm = galriTra.Controls.PictureBoxMovingForm;
 using galriTra.Controls;
 using lanvaria.Objects;

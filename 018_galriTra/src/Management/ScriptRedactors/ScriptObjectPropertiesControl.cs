@@ -12,10 +12,7 @@ using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
 using galriTra.Controls;
 using galriTra.FormDesigner;
-using galriTra.FormDesigner.Common;
 using galriTra.Management.ScriptRedactors.Common;
-using galriTra.WebFormDesigner.Common;
-using galriTra.WebFormDesignerCef.Common;
 
 namespace galriTra.Management.ScriptRedactors
 {

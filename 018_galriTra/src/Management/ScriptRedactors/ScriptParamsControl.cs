@@ -13,7 +13,6 @@ using lanvaria.Service.ScriptLogicSpace.Talk;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
-using lanvaria.Service.ScriptLogicSpace.Talk.WebForm.Routines;
 using EIdentificatorType = lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines.EIdentificatorType;
 using EWebIdentificatorType = lanvaria.Service.ScriptLogicSpace.Talk.WebForm.Routines.EIdentificatorType;
 

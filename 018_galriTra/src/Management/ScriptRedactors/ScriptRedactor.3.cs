@@ -7,18 +7,10 @@ using System.Linq;
 using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service;
-using lanvaria.Service.AstLogicSpace;
-using lanvaria.Synchro;
 
 using galriTra.Controls;
-using galriTra.Methods;
-using galriTra.PropertyWindows;
 
-using lanvaria.BaseLib;
 
-using galriTra.Management.ScriptEventArguments;
-using galriTra.Phone.Interfaces;
-using galriTra.UserForms;
 
 namespace galriTra.Management.ScriptRedactors
 {

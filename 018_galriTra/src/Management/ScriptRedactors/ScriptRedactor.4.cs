@@ -8,8 +8,6 @@ using lanvaria.Service;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.IVR;
 using galriTra.Controls;
-using galriTra.MyForms;
-using galriTra.MyForms.Management.Designer;
 
 namespace galriTra.Management.ScriptRedactors
 {
@@ -405,12 +403,12 @@ namespace galriTra.Management.ScriptRedactors
             CAttachedFile playedfile = null;
 
                 //для объектов плей
-            if (obj.TypeH == EScriptObjectH.PlayFile)
+            if (obj.TypeH == EObjectH.PlayFile)
             {
                 CObjectHPlayFile playfile = obj as CObjectHPlayFile;
                 playedfile = playfile.PlayedFile;
             }
-            else if (obj.TypeH == EScriptObjectH.PlayInput)
+            else if (obj.TypeH == EObjectH.PlayInput)
             {
                 CObjectHPlayInput playfile = obj as CObjectHPlayInput;
                 playedfile = playfile.PlayedFile;

@@ -10,9 +10,6 @@ using System.Linq;
 using lanvaria.Service.ScriptLogicSpace;
 using galriTra.Controls;
 using lanvaria.Service;
-using galriTra.Management.UIMainWindow;
-using galriTra.Controls.ObjectSelection;
-using galriTra.Management.UILogicRecursiveFrames;
 
 #endregion
 

@@ -7,16 +7,9 @@ namespace galriTra.Management.ScriptRedactors.Common
 	using lanvaria;
 	using lanvaria.Service;
 	using lanvaria.Service.ScriptLogicSpace;
-	using lanvaria.Packets;
-	using lanvaria.Packets.BaseDataSpace;
-	using lanvaria.SrvLib;
 	using lanvaria.Objects;
-	using lanvaria.Definitions;
 	using galriTra;
 	using galriTra.Controls;
-	using galriTra.ScriptClientLogic;
-	using galriTra.Settings;
-	using galriTra.FormatProviders;
 
 	public class EmailSmtpSettingsForm : PropertyForm
 	{

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using lanvaria.Service;
 using lanvaria.Objects;
 using lanvaria.UI;
-using lanvaria.Service.Recording;
 
 namespace galriTra.Management.ScriptRedactors.Common
 {

@@ -1,8 +1,5 @@
 using lanvaria.Service.ScriptLogicSpace;
 using galriTra.Controls;
-using galriTra.Controls.App;
-using galriTra.Management.ScriptRedactors.PhoneRedactor;
-using galriTra.Service;
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -5,9 +5,8 @@ using System.Windows.Forms;
 using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service;
-using galriTra.clGlobal.Objects;
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
+using static galriTra.Controls.CProperties;
 
 namespace galriTra.Management.ScriptRedactors.Common
 {

@@ -4,9 +4,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using lanvaria;
-using lanvaria.Callcenter;
-using lanvaria.Log;
-using lanvaria.ServiceUsers;
 using lanvaria.Objects;
 using lanvaria.Service;
 using lanvaria.Service.ScriptLogicSpace;
@@ -16,9 +13,8 @@ using lanvaria.UI;
 using System.ComponentModel;
 using System.Drawing.Drawing2D;
 using galriTra.Controls;
-using galriTra.Controls.OGrid2;
-using galriTra.Controls.CProperties;
-using galriTra.CompanyStructure;
+using static galriTra.Controls.OGrid2;
+using static galriTra.Controls.CProperties;
 using lanvaria.Objects;
 
 namespace galriTra.Management.ScriptRedactors.Talk

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
+using static galriTra.Controls.CProperties;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.UI;
 using lanvaria.Objects;

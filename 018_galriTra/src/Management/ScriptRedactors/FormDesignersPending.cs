@@ -1,0 +1,117 @@
+// Stands in, until the form designers issue builds them (026 FormCtrl, 030 and 020 web form
+// designers; see README), for the designer controls the script editor's properties tab creates.
+// They hold what they are given and show nothing: a form object's properties page is empty.
+// Remove this file when 026/020/030 join lanvaria.Client.
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using galriTra.Controls;
+using lanvaria.Objects;
+using lanvaria.Service.ScriptLogicSpace;
+using lanvaria.Service.ScriptLogicSpace.Talk.Form;
+using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
+
+namespace galriTra.FormDesigner
+{
+	public class FormCtrl : UserControl
+	{
+		public CScriptHandle Script { get; set; }
+		public DataForm SelectedObject { get; set; }
+		public bool IsModified { get { return false; } }
+		public EColorGroup ColorGroup { get; set; }
+		public Color ColorBack { get { return BackColor; } set { BackColor = value; } }
+		public Color ColorGroupOpenBack { get; set; }
+		public Color ColorGroupTriangle { get; set; }
+		public Color ColorCellSelectedBack { get; set; }
+		public Color ColorCellAddBack { get; set; }
+		public Color ColorCellAddSelectedBack { get; set; }
+		public Color ColorElementDisabledBack { get; set; }
+		public Color ColorCellBorder { get; set; }
+		public Color ColorCellSelectedBorder { get; set; }
+		public Color ColorElementBorder { get; set; }
+		public Color ColorText { get; set; }
+		public Color ColorGroupText { get; set; }
+		public Color ColorElementText { get; set; }
+		public Color ColorElementDisabledText { get; set; }
+		public Color ColorElementSubscriptionText { get; set; }
+	}
+}
+
+namespace galriTra.Management.ScriptRedactors
+{
+	/// <summary>The web form designer control both engines' placeholders share.</summary>
+	public class PendingWebFormCtrl : UserControl, IWebFormCtrl
+	{
+		public CScriptHandle Script { get; set; }
+		public DataWebForm SelectedObject { get; set; }
+		public CWebFormSource WebFormSource { get; set; }
+		public bool IsModified { get { return false; } }
+		public EColorGroup ColorGroup { get; set; }
+		public Color ColorBack { get { return BackColor; } set { BackColor = value; } }
+		public galriTra.WebFormDesigner.EBrowserModes BrowserMode { get; set; }
+		public bool CanShowSource() { return false; }
+		public bool CanPreview() { return false; }
+		public void SaveCurrentDomDocumentToTemp() { }
+		public void GetCurrentDom(ref string sDOM) { }
+	}
+
+	/// <summary>The web form preview both engines' placeholders share: a card that answers nothing.</summary>
+	public class PendingWebFormPreview : Form, IWebFormPreview
+	{
+		public new bool Disposing { get; set; }
+		public bool HideInsteadClose { get; set; }
+		public bool SaveBounds { get; set; }
+		public bool ShowSwitch { get; set; }
+		public Guid TaskId { get; set; }
+		public bool SendAnswerToServerSelf { get; set; }
+		public void SetPhoneControl(Control phoneControl) { }
+		public int InfoWidth { set { } }
+		public bool SwitchEnabled { set { } }
+		public void PrepareShow(CShowCardCommandParams param) { }
+		public DialogResult RetDialogResult { get { return DialogResult.Cancel; } }
+		public CShowCardAnswerParams Answer { get { return new CShowCardAnswerParams(); } }
+		public void SetCloseNoNext() { }
+		public string Comment { get { return ""; } }
+		public object GetUserValues() { return null; }
+		public bool PublicNext() { return false; }
+		public bool PublicStop() { return false; }
+		public bool PublicPrev() { return false; }
+		public void ActivateCloseBtn(bool active) { }
+	}
+}
+
+namespace galriTra.WebFormDesigner
+{
+	public class WebDesigner
+	{
+		public void Init(WebFormCtrl ctrl) { }
+	}
+
+	public class WebFormCtrl : galriTra.Management.ScriptRedactors.PendingWebFormCtrl
+	{
+		public WebFormCtrl(WebDesigner designer) { }
+	}
+
+	public class WebFormPreview : galriTra.Management.ScriptRedactors.PendingWebFormPreview
+	{
+		public WebFormPreview(DataWebForm data, CWebFormSource source, CScriptHandle script, ref string sDom) { }
+	}
+}
+
+namespace galriTra.WebFormDesignerCef
+{
+	public class WebDesigner
+	{
+		public void Init(WebFormCtrl ctrl) { }
+	}
+
+	public class WebFormCtrl : galriTra.Management.ScriptRedactors.PendingWebFormCtrl
+	{
+		public WebFormCtrl(WebDesigner designer) { }
+	}
+
+	public class WebFormPreview : galriTra.Management.ScriptRedactors.PendingWebFormPreview
+	{
+		public WebFormPreview(DataWebForm data, CWebFormSource source, CScriptHandle script, ref string sDom) { }
+	}
+}

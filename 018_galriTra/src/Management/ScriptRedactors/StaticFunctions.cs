@@ -1,0 +1,28 @@
+using lanvaria.Service.ScriptLogicSpace;
+
+namespace galriTra.Management.ScriptRedactors
+{
+	/// <summary>
+	/// Where scripts are kept, here under the client's work directory and on the server alike: a
+	/// folder of scripts and in it a folder a kind (IVR, talk, service), a folder a script.
+	/// </summary>
+	public static class StaticFunctions
+	{
+		public const string ScriptDir = "Scripts";
+		public const string IvrDir = "IVR";
+		public const string TalkDir = "Talk";
+		public const string SvcDir = "SVC";
+
+		/// <summary>The folder of a kind of script, in a folder of scripts.</summary>
+		public static string GetDir(EScriptType type)
+		{
+			switch (type)
+			{
+				case EScriptType.IVR: return IvrDir;
+				case EScriptType.Talk: return TalkDir;
+				case EScriptType.SVC: return SvcDir;
+			}
+			return type.ToString();
+		}
+	}
+}
