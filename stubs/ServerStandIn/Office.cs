@@ -185,12 +185,6 @@ namespace lanvaria.ServerStandIn
 			Server.ScheduleTasks.Save(task);
 		}
 
-		public GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS()
-		{
-			RequireLogin();
-			return Server.GetUsers();
-		}
-
 		public ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself)
 		{
 			RequireLogin();

@@ -24,9 +24,6 @@ namespace galriTra
 		public static readonly StringFormat SF_NearCenter = SF(StringAlignment.Near, StringAlignment.Center, false);
 		public static readonly StringFormat SF_CenterCenter = SF(StringAlignment.Center, StringAlignment.Center, false);
 
-		/// <summary>The operator's screen view (the server's screenshot exchange is not behind the stand-in).</summary>
-		public static readonly SpyViewer spyViewer = new SpyViewer();
-
 		/// <summary>Calls a user (the address is "U" and the user's id) through the phone.</summary>
 		public static bool Call(Guid iduser, string number, EOutcomingDirection direction)
 		{

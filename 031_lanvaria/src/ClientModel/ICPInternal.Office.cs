@@ -58,8 +58,6 @@ namespace lanvaria.Service
 		/// <summary>The tasks of the user and of the users the user controls.</summary>
 		CScheduleTaskCollection OfficeScheduler_GetTasksByUser();
 		void OfficeScheduler_TaskSave(CScheduleTask task);
-		/// <summary>All users, as id and name.</summary>
-		GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS();
 		/// <summary>The ids (Guid) of the users the user controls (with the user, when withself).</summary>
 		ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself);
 		#endregion
@@ -213,11 +211,6 @@ namespace lanvaria.Service
 		public void OfficeScheduler_TaskSave(CScheduleTask task)
 		{
 			Exec("OfficeScheduler_TaskSave", new object[] { task });
-		}
-
-		public GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS()
-		{
-			return (GuidStringItemCollection)Exec("Admin_UserGroup_GetUsersDBInGS", new object[] { });
 		}
 
 		public ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself)
