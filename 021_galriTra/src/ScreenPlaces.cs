@@ -69,6 +69,8 @@ namespace galriTra
 				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines()),
 				new Place(ERoleRights.ViewAdminInnerNumbers, "cli.modules.admin.numbers.caption", "Внутренние номера", () => new galriTra.Admin.Numbers.InnerNumbersControl()),
 				new Place(ERoleRights.ViewAdminMonitoring, "cli.modules.admin.monitoring.caption", "Мониторинг", () => new galriTra.Office.Monitoring.MonitoringControl()),
+				new Place(ERoleRights.ViewAdminMobileMasks, "cli.modules.admin.mobile.masks.caption", "Мобильные номера", () => new galriTra.Mobile.lanvariaDisabledNumbersControl()),
+				new Place(ERoleRights.ViewAdminMobileStatistics, "cli.modules.admin.mobile.stat.caption", "Мобильная статистика", () => new galriTra.Mobile.MobileNumbersControl()),
 				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.hardware.caption", "Оборудование", () => new galriTra.Admin.Hardware.ParentAdminHardware())
 			),
 		};

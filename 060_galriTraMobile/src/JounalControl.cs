@@ -54,30 +54,30 @@ namespace galriTra.Mobile
 			this.DateTimeGridColumn=	new galriTra.Controls.OGrid2.CDataColumn("","Start");
 			this.DateTimeGridColumn.DisplayFormat.FormatString=	"G";
 			this.DateTimeGridColumn.DisplayFormat.FormatType=	galriTra.Controls.EFormatType.DateTime;
-			this.DateTimeGridColumn.Width=100.0f;
+			this.DateTimeGridColumn.Width=100;
 
 			this.SotrudnikGridColumn=	new galriTra.Controls.OGrid2.CDataColumn("","UserName");
-			this.SotrudnikGridColumn.Width=150.0f;
+			this.SotrudnikGridColumn.Width=150;
 
 			this.TypeGridColumn			=	new galriTra.Controls.OGrid2.CDataColumn("","");
-			this.TypeGridColumn.Width	=	70.0f;
+			this.TypeGridColumn.Width	=	70;
 
 			this.AbonentGridColumn=	new galriTra.Controls.OGrid2.CDataColumn("","OutNumber");
-			this.AbonentGridColumn.Width=150.0f;
+			this.AbonentGridColumn.Width=150;
 
 			this.LengthGridColumn=	new galriTra.Controls.OGrid2.CDataColumn("","Length");
 			this.LengthGridColumn.DisplayFormat.FormatString=	"d";
 			this.LengthGridColumn.DisplayFormat.FormatType	=	galriTra.Controls.EFormatType.DateTime;			
-			this.LengthGridColumn.Width=80.0f;
+			this.LengthGridColumn.Width=80;
 
 			this.RecGridColumn=	new galriTra.Controls.OGrid2.CDataColumn("","IsRecorded");
-			this.RecGridColumn.Width=40.0f;
+			this.RecGridColumn.Width=40;
 
 			this.TalkTableGridControl.Columns		= new CDataColumn[]{ DateTimeGridColumn, SotrudnikGridColumn, TypeGridColumn,
 										 AbonentGridColumn,LengthGridColumn,RecGridColumn							};
 			this.TalkTableGridControl.SortColumn(DateTimeGridColumn, false);
 			this.TalkTableGridControl.DoubleClick +=new EventHandler(TalkTableGridControl_DoubleClick);
-			TalkTableGridControl.SelectedIndexChanged	+= new FocusedRowChangedEventHandler(TalkTableGridControl_SelectedIndexChanged);
+			TalkTableGridControl.FocusedRowChanged	+= new FocusedRowChangedEventHandler(TalkTableGridControl_SelectedIndexChanged);
 			TalkTableGridControl.CustomDrawCell			+= new CustomDrawHandler(TalkTableGridControl_CustomDrawCell);
 		}
 

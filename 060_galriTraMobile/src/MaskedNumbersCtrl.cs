@@ -53,9 +53,9 @@ namespace galriTra.Mobile
 		void InitializeGridControl()
 		{
 			this.MaskGridColumn=new CDataColumn("","Mask");
-			this.MaskGridColumn.Width=100.0f;
+			this.MaskGridColumn.Width=100;
 			this.DescriptionGridColumn=new CDataColumn("","Description");
-			this.DescriptionGridColumn.Width=200.0f;
+			this.DescriptionGridColumn.Width=200;
 
 			this.NumbersGridControl.Columns=new CDataColumn[] { MaskGridColumn, DescriptionGridColumn };
 			this.NumbersGridControl.SortColumn(MaskGridColumn, true);

@@ -367,7 +367,7 @@ namespace galriTra.Mobile
 			this.HourHistogramm.ShowCaption = true;
 			this.HourHistogramm.Size = new System.Drawing.Size(728, 508);
 			this.HourHistogramm.TabIndex = 2;
-			this.HourHistogramm.Type = galriTra.Controls.EHistogrammType.LevelLines;
+			this.HourHistogramm.Type = galriTra.Controls.EHistogrammType.Lines;
 			this.HourHistogramm.WidthEmptyToBoxCoef = 1.3F;
 			// 
 			// lanvariaLabel3

@@ -48,7 +48,7 @@ namespace galriTra.Mobile
 
 
 			this.LengthGridColumn.DisplayFormat.FormatString ="HH:mm:ss";
-			this.LengthGridColumn.DisplayFormat.FormatType=galriTra.Controls.EFormatType.DateTimeFormat;
+			this.LengthGridColumn.DisplayFormat.FormatType=galriTra.Controls.EFormatType.DateTime;
 
 			this.SummaGridColumn.Alignment=StringAlignment.Far;
 

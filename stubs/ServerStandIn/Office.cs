@@ -191,6 +191,50 @@ namespace lanvaria.ServerStandIn
 			return Server.UsersControlledBy(iduser, withself);
 		}
 		#endregion
+
+		#region mobile control
+		public MobileJournalRecordCollection MobileControl_Journal_Get(CMobileControlFilter filter)
+		{
+			RequireLogin();
+			return Server.MobileJournal(filter);
+		}
+
+		public MobileMaskCollection MobileControl_MaskDenied_GetAll()
+		{
+			RequireLogin();
+			return Server.MasksDenied.FindAll<MobileMaskCollection>(m => true);
+		}
+
+		public void MobileControl_MaskDenied_Save(CMobileMask mask)
+		{
+			RequireLogin();
+			Server.MasksDenied.Save(mask);
+		}
+
+		public void MobileControl_MaskDenied_Delete(Guid id)
+		{
+			RequireLogin();
+			Server.MasksDenied.Delete(new Guid[] { id });
+		}
+
+		public MobileMaskCollection MobileControl_MaskFree_GetAll()
+		{
+			RequireLogin();
+			return Server.MasksFree.FindAll<MobileMaskCollection>(m => true);
+		}
+
+		public void MobileControl_MaskFree_Save(CMobileMask mask)
+		{
+			RequireLogin();
+			Server.MasksFree.Save(mask);
+		}
+
+		public void MobileControl_MaskFree_Delete(Guid id)
+		{
+			RequireLogin();
+			Server.MasksFree.Delete(new Guid[] { id });
+		}
+		#endregion
 	}
 
 	public partial class StandInServer
@@ -339,6 +383,9 @@ namespace lanvaria.ServerStandIn
 				case "notify":
 					LoadNotify(f);
 					break;
+				case "mobilecall":
+					LoadMobileCall(f);
+					break;
 				case "call":
 					m_OfficeCalls.Add(new OfficeCall()
 					{
@@ -481,6 +528,46 @@ namespace lanvaria.ServerStandIn
 			bool admin = me != null && (me.User.UserType == EUserType.Administrator || me.User.UserType == EUserType.SuperAdmin);
 			foreach (UserRecord r in m_Users.Values)
 				if ((admin && r.User.ID != iduser) || (withself && r.User.ID == iduser)) res.Add(r.User.ID);
+			return res;
+		}
+		#endregion
+
+		#region mobile control
+		public readonly Store<CMobileMask> MasksDenied = new Store<CMobileMask>(m => m.Id);
+		public readonly Store<CMobileMask> MasksFree = new Store<CMobileMask>(m => m.Id);
+		private readonly List<CMobileJournalRecord> m_MobileCalls = new List<CMobileJournalRecord>();
+
+		/// <summary>mobilecall|&lt;start yyyy-MM-dd HH:mm:ss&gt;|&lt;login&gt;|&lt;mobile number&gt;|&lt;seconds&gt;|&lt;recorded 0/1&gt;</summary>
+		private void LoadMobileCall(string[] f)
+		{
+			UserRecord u = FindUser(f[2]);
+			m_MobileCalls.Add(new CMobileJournalRecord()
+			{
+				Id = IdOf("mobilecall:" + String.Join("|", f)),
+				Start = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+				UserId = u == null ? Guid.Empty : u.User.ID,
+				UserName = u == null ? f[2] : u.User.NonEmptyName,
+				OutNumber = f[3],
+				Length = int.Parse(f[4]) / 86400.0,
+				IsRecorded = f[5] == "1" ? 1 : 0,
+				ALineNum = u == null ? "" : u.Number,
+				BLineNum = f[3],
+			});
+		}
+
+		/// <summary>The mobile calls on the filter's days, in its hours, of its user (or all), to numbers holding its number.</summary>
+		public MobileJournalRecordCollection MobileJournal(CMobileControlFilter filter)
+		{
+			MobileJournalRecordCollection res = new MobileJournalRecordCollection();
+			TimeSpan from = filter.StartTime.TimeOfDay, to = filter.FinishTime.TimeOfDay;
+			foreach (CMobileJournalRecord r in m_MobileCalls)
+			{
+				if (r.Start.Date < filter.StartDate.Date || r.Start.Date > filter.FinishDate.Date) continue;
+				if (r.Start.TimeOfDay < from || r.Start.TimeOfDay > to) continue;
+				if (filter.UserId != Guid.Empty && r.UserId != filter.UserId) continue;
+				if (!String.IsNullOrEmpty(filter.Number) && r.OutNumber.IndexOf(filter.Number) < 0) continue;
+				res.Add(r);
+			}
 			return res;
 		}
 		#endregion

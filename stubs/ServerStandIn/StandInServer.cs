@@ -100,7 +100,7 @@ namespace lanvaria.ServerStandIn
 					case "privilege":
 						LoadPrivilege(f);
 						break;
-					case "call": case "notify": LoadOffice(f); break;
+					case "call": case "notify": case "mobilecall": LoadOffice(f); break;
 					case "extline": case "intline": case "setting": case "linestate": case "svcscript": case "halsetting": LoadAdmin(f); break;
 					case "ccoperator": case "ccstate": case "ccindex": case "ccindexcustom": case "ccqueue": case "cctalk": case "ccabonentstate": case "ccabonents": LoadCallCenterOperators(f); break;
 					default:

@@ -8,6 +8,7 @@ using galriTra.Controls;
 using galriTra.Office.Personal;
 using galriTra.Office.Redirection;
 using galriTra.Office.Scheduler;
+using galriTra.Mobile;
 using lanvaria.Objects;
 using Xunit;
 
@@ -273,6 +274,78 @@ namespace Screens.Tests
 			Assert.Equal("Call Romashka back", saved.Title);
 			Assert.True(saved.Canceled);
 			Assert.Equal(galriTra.ClientStatic.User.ID, saved.Director.Id);
+		}
+	
+
+		/// <summary>Presses a mask list's button; "Add" (1) opens the modal dialog, which gets the mask and is saved.</summary>
+		private static void MaskButton(Control list, int button, string mask = null, string note = null)
+		{
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				AddNumbersForm f = Application.OpenForms.OfType<AddNumbersForm>().FirstOrDefault();
+				if (f == null || !f.Visible) return;
+				t.Stop();
+				Field<lanvariaTextEdit2>(f, "MaskTextEdit").Text = mask;
+				Field<lanvaria.UI.OMultilineEditor>(f, "DescrEdit").MultilineText = note;
+				Invoke(f, "lanvariaButtonBar_OnButtonPressed", 1);
+				// an empty mask keeps the dialog open, saving nothing: it is closed with Esc's button
+				if (f.Visible) Invoke(f, "lanvariaButtonBar_OnButtonPressed", 2);
+			};
+			if (button == 1) t.Start();
+			Invoke(list, "lanvariaButtonBar_OnButtonPressed", button);
+			t.Dispose();
+		}
+
+		/// <summary>Two rows of two columns as Excel puts them on the clipboard ("XML Spreadsheet").</summary>
+		private static void CopyFromExcel(string mask1, string note1, string mask2, string note2)
+		{
+			string xml = "<?xml version=\"1.0\"?><Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\">"
+				+ "<Worksheet ss:Name=\"Sheet1\"><Table ss:ExpandedColumnCount=\"2\" ss:ExpandedRowCount=\"2\">"
+				+ "<Row><Cell><Data ss:Type=\"String\">" + mask1 + "</Data></Cell><Cell><Data ss:Type=\"String\">" + note1 + "</Data></Cell></Row>"
+				+ "<Row><Cell><Data ss:Type=\"String\">" + mask2 + "</Data></Cell><Cell><Data ss:Type=\"String\">" + note2 + "</Data></Cell></Row>"
+				+ "</Table></Worksheet></Workbook>";
+			DataObject data = new DataObject();
+			data.SetData("XML Spreadsheet", new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)));
+			Clipboard.SetDataObject(data);
+		}
+
+		[Fact]
+		public void Mobile_DeniedAndAllowedMasks_AddPasteEditDelete_JournalWithSummary()
+		{
+			lanvariaDisabledNumbersControl masks = Assert.IsType<lanvariaDisabledNumbersControl>(Open(ERoleRights.ViewAdminMobileMasks));
+			DeniedNumbersCtrl denied = Field<DeniedNumbersCtrl>(masks, "deniedNumbersCtrl");
+			MaskButton(denied, 1, "8916*", "MTS");
+			MaskButton(denied, 1, "", "");
+			CopyFromExcel("8903*", "Beeline", "8926*", "Megafon");
+			MaskButton(denied, 2);
+			OGrid2 grid = Field<OGrid2>(denied, "NumbersGridControl");
+			Assert.Equal(3, grid.RowCount);
+			grid.FocusedRowHandle = grid.LocateByValue(0, Field<OGrid2.CDataColumn>(denied, "DescrGridColumn"), "MTS");
+			grid.SetRowCellValue(grid.FocusedRowHandle, Field<OGrid2.CDataColumn>(denied, "DescrGridColumn"), "MTS Moscow");
+			grid.FocusedRowHandle = grid.LocateByValue(0, Field<OGrid2.CDataColumn>(denied, "DescrGridColumn"), "Beeline");
+			MaskButton(denied, 3);
+			Assert.Equal(new[] { "8916*:MTS Moscow", "8926*:Megafon" },
+				galriTra.ClientStatic.CP.MobileControl_MaskDenied_GetAll().Select(m => m.Mask + ":" + m.Description).OrderBy(x => x));
+
+			Field<lanvariaTabPanel>(masks, "lanvariaTabPanel").ActiveTabIndex = 1;
+			MaskButton(Field<MaskedNumbersCtrl>(masks, "maskedNumbersCtrl"), 1, "89161234567", "Director");
+			Assert.Equal("89161234567", Assert.Single(galriTra.ClientStatic.CP.MobileControl_MaskFree_GetAll()).Mask);
+
+			// the journal of December's first three days, and the per-user summary
+			MobileNumbersControl stat = Assert.IsType<MobileNumbersControl>(Open(ERoleRights.ViewAdminMobileStatistics));
+			MobileStatControl body = Field<MobileStatControl>(stat, "mobileStatControl");
+			Field<DateTimePicker>(body, "dtStartDate").Value = new DateTime(2026, 12, 1);
+			Field<DateTimePicker>(body, "dtFinishDate").Value = new DateTime(2026, 12, 3);
+			body.ShowTab(0);
+			Assert.Equal(3, Field<MobileJournalRecordCollection>(Field<JounalControl>(body, "m_Journal"), "RC").Count);
+			body.ShowTab(2);
+			Assert.Equal(new[] { "Anna Petrova:5", "Ivan Ivanov:4" }, Field<ArrayList>(Field<SummaryControl>(body, "m_Summary"), "m_Sum").Cast<SumInfo>()
+				.Select(x => x.UserName + ":" + Math.Round(x.Length)).OrderBy(x => x));
+			body.ShowTab(1);
+			lanvariaHistogrammItemCollection byhours = Field<lanvariaHistogramm>(Field<StatsControl>(body, "m_Stats"), "HourHistogramm").Items;
+			Assert.Equal(24, byhours.Count);
+			Assert.Equal(new[] { "10:00", "11:00", "15:00" }, Enumerable.Range(0, 24).Where(i => byhours[i].Value > 0).Select(i => byhours[i].Caption.Name));
 		}
 	}
 }

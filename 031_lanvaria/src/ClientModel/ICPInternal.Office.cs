@@ -61,6 +61,19 @@ namespace lanvaria.Service
 		/// <summary>The ids (Guid) of the users the user controls (with the user, when withself).</summary>
 		ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself);
 		#endregion
+
+		#region mobile control
+		/// <summary>The mobile calls by the filter.</summary>
+		MobileJournalRecordCollection MobileControl_Journal_Get(CMobileControlFilter filter);
+		/// <summary>Masks of mobile numbers calls to which are denied.</summary>
+		MobileMaskCollection MobileControl_MaskDenied_GetAll();
+		void MobileControl_MaskDenied_Save(CMobileMask mask);
+		void MobileControl_MaskDenied_Delete(Guid id);
+		/// <summary>Masks of mobile numbers calls to which are allowed.</summary>
+		MobileMaskCollection MobileControl_MaskFree_GetAll();
+		void MobileControl_MaskFree_Save(CMobileMask mask);
+		void MobileControl_MaskFree_Delete(Guid id);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -216,6 +229,43 @@ namespace lanvaria.Service
 		public ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself)
 		{
 			return (ArrayList)Exec("Admin_UserGroup_GetUsersControlsDB", new object[] { iduser, withself });
+		}
+		#endregion
+
+		#region mobile control
+		public MobileJournalRecordCollection MobileControl_Journal_Get(CMobileControlFilter filter)
+		{
+			return (MobileJournalRecordCollection)Exec("MobileControl_Journal_Get", new object[] { filter });
+		}
+
+		public MobileMaskCollection MobileControl_MaskDenied_GetAll()
+		{
+			return (MobileMaskCollection)Exec("MobileControl_MaskDenied_GetAll", new object[] { });
+		}
+
+		public void MobileControl_MaskDenied_Save(CMobileMask mask)
+		{
+			Exec("MobileControl_MaskDenied_Save", new object[] { mask });
+		}
+
+		public void MobileControl_MaskDenied_Delete(Guid id)
+		{
+			Exec("MobileControl_MaskDenied_Delete", new object[] { id });
+		}
+
+		public MobileMaskCollection MobileControl_MaskFree_GetAll()
+		{
+			return (MobileMaskCollection)Exec("MobileControl_MaskFree_GetAll", new object[] { });
+		}
+
+		public void MobileControl_MaskFree_Save(CMobileMask mask)
+		{
+			Exec("MobileControl_MaskFree_Save", new object[] { mask });
+		}
+
+		public void MobileControl_MaskFree_Delete(Guid id)
+		{
+			Exec("MobileControl_MaskFree_Delete", new object[] { id });
 		}
 		#endregion
 	}
