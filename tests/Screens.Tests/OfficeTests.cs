@@ -171,6 +171,29 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void Clients_ContactTypes_AddRenameDelete_DuplicateNameRefused()
+		{
+			Open(ERoleRights.ViewOfficeClients);
+			Key(Keys.Control | Keys.N);
+			lanvariaOfficeClients screen = (lanvariaOfficeClients)MainForm.ScreenPlaces.CurrentScreen;
+			ClientEdit edit = Field<ClientEdit>(Field<ClientEditControl>(screen, "clientEdit"), "clientEdit");
+			Invoke(edit, "btnType_ButtonPressed", null, null);
+			ClientContactTypesPopupForm types = Field<ClientContactTypesPopupForm>(edit, "m_ContactTypesPopup");
+			OGrid2 grid = Field<OGrid2>(types, "grdContactTypes");
+			OGrid2.CDataColumn name = Field<OGrid2.CDataColumn>(types, "gridColumnTypeName");
+			Invoke(types, "mniAddCType_Click", null, EventArgs.Empty);
+			grid.SetRowCellValue(grid.FocusedRowHandle, name, "E-mail");
+			Invoke(types, "mniAddCType_Click", null, EventArgs.Empty);
+			grid.SetRowCellValue(grid.FocusedRowHandle, name, "e-mail");
+			Assert.Equal(new[] { "E-mail" }, galriTra.ClientStatic.CP.OfficeClients_ContactType_GetAll().Select(t => t.Name));
+			grid.SetRowCellValue(grid.FocusedRowHandle, name, "Skype");
+			grid.FocusedRowHandle = grid.LocateByValue(0, name, "E-mail");
+			Invoke(types, "mniDeleteCType_Click", null, EventArgs.Empty);
+			Assert.Equal(new[] { "Skype" }, galriTra.ClientStatic.CP.OfficeClients_ContactType_GetAll().Select(t => t.Name));
+			types.Hide();
+		}
+
+		[Fact]
 		public void Forwarding_AddEnableChooseCallersDelete_KeptAfterNewLogin()
 		{
 			RedirectionControl screen = Assert.IsType<RedirectionControl>(Open(ERoleRights.ViewOfficeRedirect));
