@@ -44,6 +44,7 @@ namespace galriTra
 		{
 			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null,
 				new Place(ERoleRights.ViewOfficePersonels, "cli.modules.office.personal.caption", "Сотрудники", () => new galriTra.Office.Personal.PersonalControl()),
+				new Place(ERoleRights.ViewOfficeStatistics, "cli.modules.office.stat.caption", "Статистика", () => new galriTra.Office.Stat.lanvariaStatControl()),
 				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients()),
 				new Place(ERoleRights.ViewOfficeCabinet, "cli.modules.office.cab.caption", "Кабинет", () => new CabinetMessageLogControl()),
 				new Place(ERoleRights.ViewOfficeRedirect, "cli.modules.office.redirect.caption", "Переадресация", () => new galriTra.Office.Redirection.RedirectionControl()),

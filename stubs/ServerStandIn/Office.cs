@@ -235,6 +235,32 @@ namespace lanvaria.ServerStandIn
 			Server.MasksFree.Delete(new Guid[] { id });
 		}
 		#endregion
+
+		#region statistics
+		public ArrayList Info_GetAllPBXNumbersInString()
+		{
+			RequireLogin();
+			return Server.PbxNumbers();
+		}
+
+		public ArrayList OfficeStat_GetData(StatFilter filter, EStatisticsViewMode mode, EStatisticsViewValue value)
+		{
+			RequireLogin();
+			return Server.OfficeStatData(filter, mode, value);
+		}
+
+		public DataSet OfficeStat_GetScale(StatFilter filter, ref int min, ref int max)
+		{
+			RequireLogin();
+			return Server.OfficeStatScale(filter, out min, out max);
+		}
+
+		public DataSet OfficeStat_GetJournal(StatFilter filter)
+		{
+			RequireLogin();
+			return Server.OfficeStatJournal(filter);
+		}
+		#endregion
 	}
 
 	public partial class StandInServer
@@ -569,6 +595,139 @@ namespace lanvaria.ServerStandIn
 				res.Add(r);
 			}
 			return res;
+		}
+		#endregion
+
+		#region statistics (on the data file's call records)
+		public ArrayList PbxNumbers()
+		{
+			ArrayList res = new ArrayList();
+			foreach (UserRecord r in m_Users.Values) res.Add(r.Number);
+			return res;
+		}
+
+		/// <summary>The calls of the filter: its days and hours, least length, numbers (internal, operator's, external); failed (unanswered) calls unless ShowFailed is 0.</summary>
+		public List<OfficeCall> StatCalls(StatFilter filter)
+		{
+			string op = null;
+			if (filter.Operator != null && filter.Operator.Id != Guid.Empty)
+			{
+				UserRecord u = FindUser(filter.Operator.Id);
+				op = u == null ? "" : u.Number;
+			}
+			return CallsIn(filter).FindAll(c =>
+				c.Length >= (int)filter.Length.TotalSeconds
+				&& (String.IsNullOrEmpty(filter.Inner) || c.A == filter.Inner || c.B == filter.Inner)
+				&& (op == null || c.A == op || c.B == op)
+				&& (String.IsNullOrEmpty(filter.Outer) || c.A.Contains(filter.Outer) || c.B.Contains(filter.Outer))
+				&& (filter.ShowFailed != 0 || c.Length > 0));
+		}
+
+		/// <summary>The internal side of a call (the number of a user), or "".</summary>
+		private string InnerOf(OfficeCall c)
+		{
+			return UserOfNumber(c.A) != null ? c.A : UserOfNumber(c.B) != null ? c.B : "";
+		}
+
+		public ArrayList OfficeStatData(StatFilter filter, EStatisticsViewMode mode, EStatisticsViewValue value)
+		{
+			SortedDictionary<string, List<OfficeCall>> groups = new SortedDictionary<string, List<OfficeCall>>();
+			Dictionary<string, CDateTimeGuidStringIntFloat> keys = new Dictionary<string, CDateTimeGuidStringIntFloat>();
+			foreach (OfficeCall c in StatCalls(filter))
+			{
+				CDateTimeGuidStringIntFloat k = new CDateTimeGuidStringIntFloat();
+				switch (mode)
+				{
+					case EStatisticsViewMode.svmByDay: k.DateTimeParam = c.Start.Date; k.StringParam = c.Start.ToString("yyyy-MM-dd"); break;
+					case EStatisticsViewMode.svmByHour: k.StringParam = c.Start.Hour.ToString("00") + ":00"; break;
+					case EStatisticsViewMode.svmByWeekDay: k.IntParam = ((int)c.Start.DayOfWeek + 6) % 7; k.StringParam = k.IntParam.ToString(); break;
+					case EStatisticsViewMode.svmByOperator:
+						UserRecord u = UserOfNumber(InnerOf(c));
+						if (u == null) continue;
+						k.GuidParam = u.User.ID; k.StringParam = u.User.NonEmptyName; break;
+					case EStatisticsViewMode.svmByNumber: k.StringParam = InnerOf(c); break;
+					default: k.StringParam = UserOfNumber(c.A) == null ? c.A : c.B; break;
+				}
+				if (!groups.ContainsKey(k.StringParam)) { groups[k.StringParam] = new List<OfficeCall>(); keys[k.StringParam] = k; }
+				groups[k.StringParam].Add(c);
+			}
+			double span = ((filter.StopDate.Date - filter.StartDate.Date).TotalDays + 1) * 86400;
+			ArrayList res = new ArrayList();
+			foreach (KeyValuePair<string, List<OfficeCall>> g in groups)
+			{
+				CDateTimeGuidStringIntFloat k = keys[g.Key];
+				double total = 0;
+				foreach (OfficeCall c in g.Value) total += c.Length;
+				switch (value)
+				{
+					case EStatisticsViewValue.svvTotalTime: k.FloatParam = (float)total; break;
+					case EStatisticsViewValue.svvAvgTime: k.FloatParam = (float)(total / g.Value.Count); break;
+					case EStatisticsViewValue.svvBusiness: k.FloatParam = (float)(total / span * 100); break;
+					case EStatisticsViewValue.svvCallServiced: k.FloatParam = g.Value.FindAll(c => c.Length > 0).Count; break;
+					case EStatisticsViewValue.svvCallMissed: k.FloatParam = g.Value.FindAll(c => c.Length == 0).Count; break;
+					default: k.FloatParam = g.Value.Count; break;
+				}
+				res.Add(k);
+			}
+			return res;
+		}
+
+		public DataSet OfficeStatScale(StatFilter filter, out int min, out int max)
+		{
+			DataTable t = new DataTable("Scale");
+			t.Columns.Add("cdate", typeof(string));
+			t.Columns.Add("cbottom", typeof(int));
+			for (int h = 0; h < 24; h++) t.Columns.Add("c" + h, typeof(int));
+			t.Columns.Add("ctop", typeof(int));
+			StatFilter allday = filter.Copy();
+			allday.StartTime = new DateTime(1, 1, 1, 0, 0, 0);
+			allday.StopTime = new DateTime(1, 1, 1, 23, 59, 59);
+			List<OfficeCall> calls = StatCalls(allday);
+			min = int.MaxValue;
+			max = 0;
+			for (DateTime d = filter.StartDate.Date; d <= filter.StopDate.Date; d = d.AddDays(1))
+			{
+				DataRow row = t.NewRow();
+				row["cdate"] = d.ToString("yyyy-MM-dd");
+				int bottom = 0, top = 0;
+				int[] hours = new int[24];
+				foreach (OfficeCall c in calls)
+				{
+					if (c.Start.Date != d) continue;
+					if (c.Start.TimeOfDay < filter.StartTime.TimeOfDay) bottom++;
+					else if (c.Start.TimeOfDay > filter.StopTime.TimeOfDay) top++;
+					else hours[c.Start.Hour]++;
+				}
+				row["cbottom"] = bottom;
+				row["ctop"] = top;
+				for (int h = 0; h < 24; h++)
+				{
+					row["c" + h] = hours[h];
+					min = Math.Min(min, hours[h]);
+					max = Math.Max(max, hours[h]);
+				}
+				t.Rows.Add(row);
+			}
+			if (min == int.MaxValue) min = 0;
+			DataSet ds = new DataSet();
+			ds.Tables.Add(t);
+			return ds;
+		}
+
+		public DataSet OfficeStatJournal(StatFilter filter)
+		{
+			DataTable t = new DataTable("Journal");
+			t.Columns.Add("Id", typeof(Guid));
+			t.Columns.Add("TimeStart", typeof(DateTime));
+			t.Columns.Add("ALineNum", typeof(string));
+			t.Columns.Add("BLineNum", typeof(string));
+			t.Columns.Add("Length", typeof(int));
+			t.Columns.Add("IsRecorded", typeof(int));
+			foreach (OfficeCall c in StatCalls(filter))
+				t.Rows.Add(c.Id, c.Start, c.A, c.B, c.Length, c.Recorded ? 1 : 0);
+			DataSet ds = new DataSet();
+			ds.Tables.Add(t);
+			return ds;
 		}
 		#endregion
 	}

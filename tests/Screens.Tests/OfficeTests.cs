@@ -9,6 +9,8 @@ using galriTra.Office.Personal;
 using galriTra.Office.Redirection;
 using galriTra.Office.Scheduler;
 using galriTra.Mobile;
+using galriTra.Office.Stat;
+using galriTra.Office.Stat.StatFrames;
 using lanvaria.Objects;
 using Xunit;
 
@@ -369,6 +371,33 @@ namespace Screens.Tests
 			lanvariaHistogrammItemCollection byhours = Field<lanvariaHistogramm>(Field<StatsControl>(body, "m_Stats"), "HourHistogramm").Items;
 			Assert.Equal(24, byhours.Count);
 			Assert.Equal(new[] { "10:00", "11:00", "15:00" }, Enumerable.Range(0, 24).Where(i => byhours[i].Value > 0).Select(i => byhours[i].Caption.Name));
+		}
+	
+
+		[Fact]
+		public void Statistics_JournalDiagramsAndTimeScale_ForADateRange()
+		{
+			lanvariaStatControl screen = Assert.IsType<lanvariaStatControl>(Open(ERoleRights.ViewOfficeStatistics));
+			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(screen, "cbxDate");
+			dates.DateStart = new DateTime(2026, 12, 1);
+			dates.DateStop = new DateTime(2026, 12, 3);
+			Invoke(screen, "btnApply_Click", null, EventArgs.Empty);
+			// the journal: the calls of the three days that were talked (the least talk time is a second)
+			DataTable journal = Field<StatJournalControl>(screen, "m_StatJournal").Journal;
+			Assert.Equal(4, journal.Rows.Count);
+
+			// the diagram, calls by day, queried in the background
+			Field<lanvariaTabPanel>(screen, "atpTop").ActiveTabIndex = 1;
+			lanvariaHistogramm byday = Field<lanvariaHistogramm>(Field<StatDiagramsControl>(screen, "m_StatDiagrams"), "ahgInfo");
+			Assert.True(Pump(() => byday.Items.Count == 3, 5000));
+			Assert.Equal(new float[] { 2, 1, 1 }, Enumerable.Range(0, 3).Select(i => byday.Items[i].Value));
+
+			// the time scale: a column a day, the calls by hour
+			Field<lanvariaTabPanel>(screen, "atpTop").ActiveTabIndex = 2;
+			OVerticalGrid scale = Field<OVerticalGrid>(Field<StatTimeScaleControl>(screen, "m_StatTimeScale"), "gridScale");
+			Assert.Equal(3, scale.RecordCount);
+			Assert.Equal(1, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col9"))));
+			Assert.Equal(0, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col10"))));
 		}
 	}
 }

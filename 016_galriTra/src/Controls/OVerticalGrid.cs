@@ -11,10 +11,10 @@ namespace galriTra.Controls
 	/// column. The header row shows the values of HeaderColumn, the header column the fields'
 	/// captions, and Caption sits in the corner. Cells can be drawn by the owner (CustomDrawCell).
 	/// </summary>
-	public class OVerticalGrid : UserControl
+	public partial class OVerticalGrid : UserControl
 	{
 		/// <summary>A field of the data, shown as a row.</summary>
-		public class CDataColumn
+		public partial class CDataColumn
 		{
 			public string FieldName = "";
 			public string Caption = "";
@@ -111,7 +111,7 @@ namespace galriTra.Controls
 			int y = HeaderRowHeight;
 			foreach (CDataColumn c in Columns)
 			{
-				if (c == HeaderColumn) continue;
+				if (c == HeaderColumn || !c.Visible) continue;
 				Cell(g, new Rectangle(0, y, HeaderColumnWidth, c.RowHeight), c, -1, c.Caption, c.Caption, false, true, pen);
 				for (int r = 0; r < records; r++)
 				{

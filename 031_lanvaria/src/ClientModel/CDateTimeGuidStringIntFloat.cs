@@ -4,7 +4,7 @@ namespace lanvaria.Objects
 {
 	/// <summary>An object of a category list: its Guid or int id, its name, a date and a number as the list needs.</summary>
 	[Serializable]
-	public class CDateTimeGuidStringIntFloat
+	public partial class CDateTimeGuidStringIntFloat
 	{
 		public DateTime DateTimeParam { get; set; }
 		public Guid GuidParam { get; set; }

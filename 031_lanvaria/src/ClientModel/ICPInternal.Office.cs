@@ -74,6 +74,17 @@ namespace lanvaria.Service
 		void MobileControl_MaskFree_Save(CMobileMask mask);
 		void MobileControl_MaskFree_Delete(Guid id);
 		#endregion
+
+		#region statistics
+		/// <summary>The PBX's numbers (the internal numbers of the users).</summary>
+		ArrayList Info_GetAllPBXNumbersInString();
+		/// <summary>The calls of the filter grouped by the mode, each group's value (CDateTimeGuidStringIntFloat; lengths in seconds).</summary>
+		ArrayList OfficeStat_GetData(StatFilter filter, EStatisticsViewMode mode, EStatisticsViewValue value);
+		/// <summary>The calls of the filter by day (cdate) and hour (c0..c23; cbottom before, ctop after the filter's hours), with the least and greatest hour count.</summary>
+		DataSet OfficeStat_GetScale(StatFilter filter, ref int min, ref int max);
+		/// <summary>The calls of the filter, a row each (Id, TimeStart, ALineNum, BLineNum, Length, IsRecorded).</summary>
+		DataSet OfficeStat_GetJournal(StatFilter filter);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -266,6 +277,32 @@ namespace lanvaria.Service
 		public void MobileControl_MaskFree_Delete(Guid id)
 		{
 			Exec("MobileControl_MaskFree_Delete", new object[] { id });
+		}
+		#endregion
+
+		#region statistics
+		public ArrayList Info_GetAllPBXNumbersInString()
+		{
+			return (ArrayList)Exec("Info_GetAllPBXNumbersInString", new object[] { });
+		}
+
+		public ArrayList OfficeStat_GetData(StatFilter filter, EStatisticsViewMode mode, EStatisticsViewValue value)
+		{
+			return (ArrayList)Exec("OfficeStat_GetData", new object[] { filter, mode, value });
+		}
+
+		public DataSet OfficeStat_GetScale(StatFilter filter, ref int min, ref int max)
+		{
+			object[] args = new object[] { filter, min, max };
+			DataSet res = (DataSet)Exec("OfficeStat_GetScale", args);
+			min = (int)args[1];
+			max = (int)args[2];
+			return res;
+		}
+
+		public DataSet OfficeStat_GetJournal(StatFilter filter)
+		{
+			return (DataSet)Exec("OfficeStat_GetJournal", new object[] { filter });
 		}
 		#endregion
 	}

@@ -6,8 +6,8 @@ namespace lanvaria.Objects
 	/// The filter of the office statistics and call journals, as the server applies it: the days
 	/// (StartDate..StopDate), the time of day on each (StartTime..StopTime), the least length,
 	/// the internal (Inner, or the Operator user) and external (Outer) number, the connection
-	/// type, conferences and failed calls (-1 any, 0 no, 1 only), call-centre task data and a
-	/// comment text.
+	/// type (-1 any), conferences (-1 any), whether failed calls count (ShowFailed: 0 leaves them
+	/// out), call-centre task data and a comment text.
 	/// </summary>
 	[Serializable]
 	public class StatFilter : IStatFilter

@@ -108,7 +108,7 @@ namespace galriTra.Office.Stat.StatFrames
         /// <summary>
         /// Цветовая гамма контрола.
         /// </summary>
-        private EColorGroup m_ColorGroup = EColorGroup.Normal;
+        private EColorGroup m_ColorGroup = EColorGroup.Standard;
 
         /// <summary>
         /// Были ли когда-нибудь выведены данные.
@@ -342,7 +342,7 @@ namespace galriTra.Office.Stat.StatFrames
             this.btnShow.BackColorPressedBottom = Color.Empty;
             this.btnShow.BackColorPressedTop = Color.Empty;
             this.btnShow.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-            this.btnShow.ColorGroup = galriTra.Controls.EColorGroup.Normal;
+            this.btnShow.ColorGroup = galriTra.Controls.EColorGroup.Standard;
             this.btnShow.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnShow.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnShow.Image = null;
@@ -431,7 +431,7 @@ namespace galriTra.Office.Stat.StatFrames
             this.ahgInfo.ShowCaption = true;
             this.ahgInfo.Size = new System.Drawing.Size(224, 176);
             this.ahgInfo.TabIndex = 0;
-            this.ahgInfo.Type = galriTra.Controls.EHistogrammType.Cylinder;
+            this.ahgInfo.Type = galriTra.Controls.EHistogrammType.Vertical;
             this.ahgInfo.Visible = false;
             this.ahgInfo.WidthEmptyToBoxCoef = 1.3F;
             this.ahgInfo.OnItemDblClicked += new galriTra.Controls.ItemSelectedHistogramm_handler(this.ahgInfo_OnItemDblClicked);
