@@ -103,6 +103,7 @@ namespace Screens.Tests
 			Key(Keys.F2);
 			Assert.Equal(0, tab.ActiveTabIndex);
 			Assert.Equal(3, tab.TabCount);
+			Assert.Contains(galriTra.ClientStatic.Notify.Records, r => r.TextInfo == "Не задано имя клиента");
 			FillCard(screen, "Romashka Ltd", "5551001", vip);
 			Key(Keys.F2);
 			Key(Keys.Control | Keys.N);
@@ -188,6 +189,7 @@ namespace Screens.Tests
 			Invoke(types, "mniAddCType_Click", null, EventArgs.Empty);
 			grid.SetRowCellValue(grid.FocusedRowHandle, name, "e-mail");
 			Assert.Equal(new[] { "E-mail" }, galriTra.ClientStatic.CP.OfficeClients_ContactType_GetAll().Select(t => t.Name));
+			Assert.Contains(galriTra.ClientStatic.Notify.Records, r => r.TextInfo == "Тип с названием «e-mail» уже существует в списке");
 			grid.SetRowCellValue(grid.FocusedRowHandle, name, "Skype");
 			grid.FocusedRowHandle = grid.LocateByValue(0, name, "E-mail");
 			Invoke(types, "mniDeleteCType_Click", null, EventArgs.Empty);
