@@ -251,6 +251,138 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
+		#region plugins
+		public ArrayList Admin_Plugins_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new ArrayList(Server.Plugins);
+		}
+
+		/// <summary>The files kept with the plugin other than its assembly.</summary>
+		public ArrayList Admin_Plugins_GetFilesForId(Guid idplugin, string pluginfilename)
+		{
+			RequireLogin();
+			ArrayList res = new ArrayList();
+			lock (Server.AdminLock)
+			{
+				List<CPluginFile> files;
+				if (Server.PluginFiles.TryGetValue(idplugin, out files))
+					foreach (CPluginFile f in files)
+						if (!String.Equals(f.FileName, pluginfilename, StringComparison.OrdinalIgnoreCase)) res.Add(new CPluginFile(f) { FileData = null });
+			}
+			return res;
+		}
+
+		/// <summary>Keeps the plugin, its assembly (files) and its other files as the admin changed them.</summary>
+		public void Admin_Plugin_Save(CPluginInfo plugin, ArrayList files, ArrayList extrafiles)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				Replace(Server.Plugins, Server.Plugins.Find(p => p.Id == plugin.Id), plugin);
+				List<CPluginFile> kept;
+				if (!Server.PluginFiles.TryGetValue(plugin.Id, out kept)) Server.PluginFiles[plugin.Id] = kept = new List<CPluginFile>();
+				if (files != null)
+					foreach (CFileData fd in files)
+					{
+						string name = System.IO.Path.GetFileName(plugin.Path.Replace('\\', '/'));
+						kept.RemoveAll(f => String.Equals(f.FileName, name, StringComparison.OrdinalIgnoreCase));
+						kept.Add(new CPluginFile() { FileName = name, FilePath = plugin.Path, FileData = fd });
+					}
+				if (extrafiles != null)
+					foreach (CPluginFile f in extrafiles)
+					{
+						kept.RemoveAll(k => String.Equals(k.FileName, f.FileName, StringComparison.OrdinalIgnoreCase) && k.Location == (f.ModifyType == CPluginFile.EModifyType.Move ? f.PreviousLocation : f.Location));
+						if (f.ModifyType != CPluginFile.EModifyType.Delete) kept.Add(new CPluginFile(f) { ModifyType = CPluginFile.EModifyType.None });
+					}
+			}
+		}
+
+		public void Admin_Plugin_Save(CPluginInfo plugin, ArrayList extrafiles)
+		{
+			Admin_Plugin_Save(plugin, null, extrafiles);
+		}
+
+		public void Admin_Plugin_Delete(Guid idplugin)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				Server.Plugins.RemoveAll(p => p.Id == idplugin);
+				Server.PluginFiles.Remove(idplugin);
+			}
+		}
+
+		/// <summary>The clients load the plugins as they are kept; nothing else is to be done here.</summary>
+		public void Admin_Plugin_Apply()
+		{
+			RequireLogin();
+		}
+
+		/// <summary>The stand-in has no database: a plugin's update scripts are kept, not run.</summary>
+		public void Admin_Plugins_DBUpdate(ArrayList sqltexts)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) foreach (string sql in sqltexts) Server.PluginDBUpdates.Add(sql);
+		}
+
+		public ArrayList Admin_PluginMenuModules_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				List<CPluginMenuModuleInfo> all = new List<CPluginMenuModuleInfo>(Server.MenuModules);
+				all.Sort((a, b) => a.OrderIndex.CompareTo(b.OrderIndex));
+				return new ArrayList(all);
+			}
+		}
+
+		/// <summary>The users set apart from the entry's default visibility.</summary>
+		public ArrayList Admin_PluginMenuModules_GetNegativeUsers(Guid idmenu)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				ArrayList users;
+				return Server.MenuNegativeUsers.TryGetValue(idmenu, out users) ? new ArrayList(users) : new ArrayList();
+			}
+		}
+
+		public void Admin_PluginMenuModules_Save(CPluginMenuModuleInfo menu, ArrayList negativeusers)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				Replace(Server.MenuModules, Server.MenuModules.Find(m => m.Id == menu.Id), menu);
+				Server.MenuNegativeUsers[menu.Id] = new ArrayList(negativeusers ?? new ArrayList());
+			}
+		}
+
+		/// <summary>The entry itself (order, on/off), its users set apart unchanged.</summary>
+		public void Admin_PluginMenuModules_SaveSimple(CPluginMenuModuleInfo menu)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Replace(Server.MenuModules, Server.MenuModules.Find(m => m.Id == menu.Id), menu);
+		}
+
+		public void Admin_PluginMenuModules_Delete(Guid idmenu)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				Server.MenuModules.RemoveAll(m => m.Id == idmenu);
+				Server.MenuNegativeUsers.Remove(idmenu);
+			}
+		}
+
+		/// <summary>The stand-in's version: that of the library it is built with.</summary>
+		public string System_GetVersionBuild()
+		{
+			RequireLogin();
+			return typeof(CPluginInfo).Assembly.GetName().Version.ToString();
+		}
+		#endregion
+
 		#region settings
 		/// <summary>The system settings the client applies to itself (ServiceSettings).</summary>
 		public ServiceSettings GetSettings()
@@ -307,6 +439,11 @@ namespace lanvaria.ServerStandIn
 		public readonly Hashtable Settings = new Hashtable();
 		public readonly Hashtable DefaultSettings = new Hashtable();
 		public readonly Hashtable HalSettings = new Hashtable();
+		public readonly List<CPluginInfo> Plugins = new List<CPluginInfo>();
+		public readonly Dictionary<Guid, List<CPluginFile>> PluginFiles = new Dictionary<Guid, List<CPluginFile>>();
+		public readonly List<string> PluginDBUpdates = new List<string>();
+		public readonly List<CPluginMenuModuleInfo> MenuModules = new List<CPluginMenuModuleInfo>();
+		public readonly Dictionary<Guid, ArrayList> MenuNegativeUsers = new Dictionary<Guid, ArrayList>();
 
 		public readonly NumberPlanCollection Numbers = new NumberPlanCollection();
 

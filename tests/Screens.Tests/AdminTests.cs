@@ -10,6 +10,9 @@ using galriTra.Admin.Lines.Sub;
 using galriTra.Admin.Numbers;
 using galriTra.Admin.Numbers.Sub;
 using galriTra.Admin.Numbers.Sub.Editors;
+using galriTra.Admin.Plugins;
+using galriTra.Admin.Plugins.SubControls;
+using System.Reflection;
 using galriTra.Office.Monitoring;
 using galriTra.Office.Monitoring.Sub;
 using lanvaria.ServerStandIn;
@@ -49,6 +52,23 @@ namespace Screens.Tests
 			MainForm.ScreenPlaces.ShowPlace(p);
 			Application.DoEvents();
 			return MainForm.ScreenPlaces.CurrentScreen;
+		}
+
+		/// <summary>Answers the next file dialog with the file (Mono's dialog: its name box, then Open).</summary>
+		protected static void AnswerFile(string path)
+		{
+			const BindingFlags A = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "DialogForm");
+				if (f == null) return;
+				t.Stop();
+				object dlg = f.GetType().GetFields(A).Where(x => typeof(CommonDialog).IsAssignableFrom(x.FieldType)).Select(x => x.GetValue(f)).First();
+				((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", A).GetValue(dlg)).Text = path;
+				((Button)typeof(FileDialog).GetField("openSaveButton", A).GetValue(dlg)).PerformClick();
+			};
+			t.Start();
 		}
 
 		/// <summary>Writes a cell as the grid's editor does (the row's value, then RowUpdated).</summary>
@@ -266,6 +286,66 @@ namespace Screens.Tests
 			Assert.Equal("80", Server.HalSettings["JitterBufferMs"]);
 			Invoke(hal, "ButtonBar_OnButtonPressed", 4);
 			Assert.Equal("80", Enumerable.Range(0, grid.RowCount).Select(h => (HalSettings.CHalSetting)grid.GetRow(h)).First(x => x.Name == "JitterBufferMs").Value);
+		}
+		}
+
+	public class PluginsTests : AdminSession
+	{
+		/// <summary>The product's own plugin (WebClientPlugin.dll, built into bin/), copied into a folder of its own.</summary>
+		private static string PluginCopy()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "bin", "WebClientPlugin.dll"))) dir = Path.GetDirectoryName(dir);
+			string to = Path.Combine(Path.GetTempPath(), "plugin-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(to);
+			File.Copy(Path.Combine(dir, "bin", "WebClientPlugin.dll"), Path.Combine(to, "WebClientPlugin.dll"));
+			return Path.Combine(to, "WebClientPlugin.dll");
+		}
+
+		[Fact]
+		public void PluginRegisteredWithLoadModeAndMenuEntryWithRights()
+		{
+			// The plugin is checked in a domain of its own (the default, a process of its own, needs
+			// lanvaria.PluginStarter.exe beside the client, which the tests' folder lacks).
+			lanvaria.Classes.AppConfiguration.UpdateValues(new System.Collections.Hashtable() { { "PlugRegLoadType", "0" } });
+			AdminPluginsMainControl scr = (AdminPluginsMainControl)Open(ERoleRights.ViewAdminPlugins);
+
+			// Register the assembly: the check reads its id, name and version; the load mode set.
+			Invoke(scr, "m_PluginListControl_CreatePlugin");
+			PluginEditControl ed = Field<PluginEditControl>(scr, "m_PluginEditControl");
+			AnswerFile(PluginCopy());
+			Invoke(ed, "btnBrowse_Click", null, EventArgs.Empty);
+			lanvariaComboBox2 load = Field<lanvariaComboBox2>(ed, "cbLoadType");
+			load.SelectedItem = load.Properties.Items.Cast<object>().First(i => ((CIntString)i).Id == (int)CPluginInfo.ELoadType.Far);
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Assert.True(Pump(() => Server.Plugins.Count == 1, 10000));
+			CPluginInfo saved = Server.Plugins[0];
+			Assert.Equal(new Guid("C71615EA-8088-440B-AF71-ED5EBFF395D8"), saved.Id);
+			Assert.Equal(CPluginInfo.ELoadType.Far, saved.LoadType);
+			Assert.Contains(Server.PluginFiles[saved.Id], f => f.FileName == "WebClientPlugin.dll" && f.FileData != null);
+
+			// A menu entry: a web page, hidden from ivanov.
+			Invoke(scr, "m_MenuListControl_CreateMenuLink");
+			MenuEditControl menu = Field<MenuEditControl>(scr, "m_MenuEditPropsControl");
+			lanvariaComboBox2 type = Field<lanvariaComboBox2>(menu, "cbxType");
+			type.SelectedItem = type.Properties.Items.Cast<object>().First(i => ((CIntString)i).Id == (int)CPluginMenuModuleInfo.EMenuPluginType.Web);
+			Field<lanvariaTextEdit2>(menu, "txtMenu").Text = "Portal";
+			Field<lanvariaTextEdit2>(menu, "txtLink").Text = "http://127.0.0.1/portal?user=[user_login]";
+			MenuEditRightsControl rights = Field<MenuEditRightsControl>(scr, "m_MenuEditRightsControl");
+			lanvariaCheckBoxList users = Field<lanvariaCheckBoxList>(rights, "lstUsers");
+			Guid ivanov = Server.FindUser("ivanov").User.ID;
+			users.Items.GetById(ivanov).Checked = true;
+			Invoke(scr, "m_MenuEditControl_SaveChanges");
+			CPluginMenuModuleInfo entry = Assert.Single(Server.MenuModules);
+			Assert.Equal(new object[] { "Portal", CPluginMenuModuleInfo.EMenuPluginType.Web, "http://127.0.0.1/portal?user=[user_login]" },
+				new object[] { entry.MenuItemText, entry.Type, entry.AddressString });
+			Assert.Equal(new object[] { ivanov }, Server.MenuNegativeUsers[entry.Id].ToArray());
+
+			// Both deleted.
+			Invoke(scr, "m_MenuListControl_DeleteMenuLink", entry);
+			Assert.Empty(Server.MenuModules);
+			Invoke(scr, "m_PluginListControl_DeletePlugin", saved);
+			Assert.Empty(Server.Plugins);
 		}
 	}
 }

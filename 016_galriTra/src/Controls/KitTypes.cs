@@ -73,7 +73,10 @@ namespace galriTra.Controls
 		LineRight,
 		LineLeft,
 		/// <summary>The name the number editor (013) gives the line under its top panel.</summary>
-		RUBlack = LineBottom
+		RUBlack = LineBottom,
+		/// <summary>The names the plugins screen (013) gives a horizontal line.</summary>
+		Horizontal = LineBottom,
+		Horizonal = LineBottom
 	}
 
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);

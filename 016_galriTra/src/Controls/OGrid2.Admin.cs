@@ -19,6 +19,15 @@ namespace galriTra.Controls
 			public ETextEditorStyle TextEditorStyle = ETextEditorStyle.Default;
 		}
 
+		public partial class GraphicsCache
+		{
+			/// <summary>A pen of the colour and width (not kept: the caller's drawing disposes nothing).</summary>
+			public Pen GetPen(Color color, float width)
+			{
+				return new Pen(color, width);
+			}
+		}
+
 		/// <summary>A colour laid over another by its alpha, as painting one on the other gives.</summary>
 		public static Color ColorOver(Color over, Color under)
 		{

@@ -72,7 +72,7 @@ namespace galriTra.Controls
 		}
 
 		/// <summary>Drawing helpers shared by custom draw handlers.</summary>
-		public class GraphicsCache
+		public partial class GraphicsCache
 		{
 			private readonly Hashtable m_Brushes = new Hashtable();
 			private readonly Hashtable m_Pens = new Hashtable();

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace galriTra.Controls
 {
 	/// <summary>An item of lanvariaCheckBoxList.</summary>
-	public class ItemInfo
+	public partial class ItemInfo
 	{
 		public Guid ID = Guid.Empty;
 		public string Text = "";
@@ -104,7 +104,7 @@ namespace galriTra.Controls
 	/// A scrolling list of check boxes, one per item of Items; Redraw shows the items, a click
 	/// checks them, and with ShowUpDown the arrows of a box move its item up or down.
 	/// </summary>
-	public class lanvariaCheckBoxList : UserControl
+	public partial class lanvariaCheckBoxList : UserControl
 	{
 		public ItemInfoCollection Items = new ItemInfoCollection();
 		private readonly Panel m_Panel = new Panel();

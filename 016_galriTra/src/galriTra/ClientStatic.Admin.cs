@@ -20,6 +20,24 @@ namespace galriTra
 		/// <summary>Asks for a view of a user's screen (the monitoring's connected clients).</summary>
 		public static readonly SpyViewer spyViewer = new SpyViewer();
 
+		public static readonly System.Drawing.StringFormat SF_NearCenter = SF(System.Drawing.StringAlignment.Near, System.Drawing.StringAlignment.Center, false);
+
+		/// <summary>Raised when a plugin of this client was updated (the admin's plugin list then refreshes).</summary>
+		public static event MethodInvoker OnPluginUpdated;
+
+		/// <summary>Tells the screens that a plugin was updated.</summary>
+		public static void PluginUpdated()
+		{
+			MethodInvoker h = OnPluginUpdated;
+			if (h != null) h();
+		}
+
+		/// <summary>The plugins as the server has them registered (what this client loads them from).</summary>
+		public static ArrayList GetPluginInfos()
+		{
+			return CP.Admin_Plugins_GetAll();
+		}
+
 		/// <summary>Puts a cursor on the main window; CursorClear with the key puts back its own.</summary>
 		public static Guid CursorSet(Cursor cursor)
 		{

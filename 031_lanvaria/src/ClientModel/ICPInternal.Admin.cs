@@ -58,6 +58,22 @@ namespace lanvaria.Service
 		void Admin_HAL_SetSettings(Hashtable settings);
 		#endregion
 
+		#region plugins
+		ArrayList Admin_Plugins_GetAll();
+		ArrayList Admin_Plugins_GetFilesForId(Guid idplugin, string pluginfilename);
+		void Admin_Plugin_Save(CPluginInfo plugin, ArrayList files, ArrayList extrafiles);
+		void Admin_Plugin_Save(CPluginInfo plugin, ArrayList extrafiles);
+		void Admin_Plugin_Delete(Guid idplugin);
+		void Admin_Plugin_Apply();
+		void Admin_Plugins_DBUpdate(ArrayList sqltexts);
+		ArrayList Admin_PluginMenuModules_GetAll();
+		ArrayList Admin_PluginMenuModules_GetNegativeUsers(Guid idmenu);
+		void Admin_PluginMenuModules_Save(CPluginMenuModuleInfo menu, ArrayList negativeusers);
+		void Admin_PluginMenuModules_SaveSimple(CPluginMenuModuleInfo menu);
+		void Admin_PluginMenuModules_Delete(Guid idmenu);
+		string System_GetVersionBuild();
+		#endregion
+
 		#region settings
 		ServiceSettings GetSettings();
 		IList Admin_SettingsCommonGet();
@@ -241,6 +257,73 @@ namespace lanvaria.Service
 		public void Admin_HAL_SetSettings(Hashtable settings)
 		{
 			Exec("Admin_HAL_SetSettings", new object[] { settings });
+		}
+		#endregion
+
+		#region plugins
+		public ArrayList Admin_Plugins_GetAll()
+		{
+			return (ArrayList)Exec("Admin_Plugins_GetAll", new object[] { });
+		}
+
+		public ArrayList Admin_Plugins_GetFilesForId(Guid idplugin, string pluginfilename)
+		{
+			return (ArrayList)Exec("Admin_Plugins_GetFilesForId", new object[] { idplugin, pluginfilename });
+		}
+
+		public void Admin_Plugin_Save(CPluginInfo plugin, ArrayList files, ArrayList extrafiles)
+		{
+			Exec("Admin_Plugin_Save", new object[] { plugin, files, extrafiles });
+		}
+
+		public void Admin_Plugin_Save(CPluginInfo plugin, ArrayList extrafiles)
+		{
+			Exec("Admin_Plugin_Save", new object[] { plugin, extrafiles });
+		}
+
+		public void Admin_Plugin_Delete(Guid idplugin)
+		{
+			Exec("Admin_Plugin_Delete", new object[] { idplugin });
+		}
+
+		public void Admin_Plugin_Apply()
+		{
+			Exec("Admin_Plugin_Apply", new object[] { });
+		}
+
+		public void Admin_Plugins_DBUpdate(ArrayList sqltexts)
+		{
+			Exec("Admin_Plugins_DBUpdate", new object[] { sqltexts });
+		}
+
+		public ArrayList Admin_PluginMenuModules_GetAll()
+		{
+			return (ArrayList)Exec("Admin_PluginMenuModules_GetAll", new object[] { });
+		}
+
+		public ArrayList Admin_PluginMenuModules_GetNegativeUsers(Guid idmenu)
+		{
+			return (ArrayList)Exec("Admin_PluginMenuModules_GetNegativeUsers", new object[] { idmenu });
+		}
+
+		public void Admin_PluginMenuModules_Save(CPluginMenuModuleInfo menu, ArrayList negativeusers)
+		{
+			Exec("Admin_PluginMenuModules_Save", new object[] { menu, negativeusers });
+		}
+
+		public void Admin_PluginMenuModules_SaveSimple(CPluginMenuModuleInfo menu)
+		{
+			Exec("Admin_PluginMenuModules_SaveSimple", new object[] { menu });
+		}
+
+		public void Admin_PluginMenuModules_Delete(Guid idmenu)
+		{
+			Exec("Admin_PluginMenuModules_Delete", new object[] { idmenu });
+		}
+
+		public string System_GetVersionBuild()
+		{
+			return (string)Exec("System_GetVersionBuild", new object[] { });
 		}
 		#endregion
 

@@ -22,7 +22,6 @@ namespace galriTra.Admin.Plugins.SubControls
         /// Обработчик операции над пунктом меню
         /// </summary>
         /// <param name="item">объект, характеризующий страницу</param>
-        public delegate void MenuOperationHandler(CPluginMenuModuleInfo item);
 
         #region Events
 
@@ -142,23 +141,23 @@ namespace galriTra.Admin.Plugins.SubControls
             // Sorting by column header is off for every column. Row order comes only from the
             // initial SortColumn on colOrder.
             colState.AllowSort = false;
-            colState.Width = 2f;
+            colState.Width = 2;
 
             colOrder = new CDataColumn("", "OrderIndex");
             colOrder.AllowSort = false;
-            colOrder.Width = 1f;
+            colOrder.Width = 1;
 
             colName = new CDataColumn("", "MenuItemText");
             colName.AllowSort = false;
-            colName.Width = 4f;
+            colName.Width = 4;
 
             colType = new CDataColumn("", "TypeString");
             colType.AllowSort = false;
-            colType.Width = 1f;
+            colType.Width = 1;
 
             colModuleInfo = new CDataColumn("", "AddressString");
             colModuleInfo.AllowSort = false;
-            colModuleInfo.Width = 4f;
+            colModuleInfo.Width = 4;
 
             //============================
             // Добавляем колонки

@@ -10,7 +10,7 @@ using lanvaria.Plugins;
 using lanvaria.UI;
 using galriTra;
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
+using static galriTra.Controls.CProperties;
 
 namespace galriTra.Admin.Plugins.SubControls
 {

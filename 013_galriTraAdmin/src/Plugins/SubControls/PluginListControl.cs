@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using lanvaria.SrvLib;
 using lanvaria.Objects;
 using lanvaria.Plugins;
-using lanvaria.StaticFunctions;
 using galriTra;
 using galriTra.Controls;
 using static galriTra.Controls.OGrid2;
@@ -96,7 +95,7 @@ namespace galriTra.Admin.Plugins.SubControls
 
 			this.grdList.DoubleClick += new System.EventHandler(this.grdList_DoubleClick);
 			this.grdList.KeyDown += new System.Windows.Forms.KeyEventHandler(this.grdList_KeyDown);
-			this.grdList.SelectedIndexChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(this.grdList_SelectedIndexChanged);
+			this.grdList.FocusedRowChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(this.grdList_SelectedIndexChanged);
 			this.grdList.CustomDrawCell += new galriTra.Controls.OGrid2.CustomDrawHandler(this.grdList_CustomDrawCell);
 		}
 		#endregion
