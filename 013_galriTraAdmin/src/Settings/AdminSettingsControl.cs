@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using lanvaria.Objects;
-using galriTra.Commands;
 using galriTra.Admin.Settings.Sub;
 using System.ComponentModel;
 using galriTra.Controls;

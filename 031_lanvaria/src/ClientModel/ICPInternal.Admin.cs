@@ -74,6 +74,12 @@ namespace lanvaria.Service
 		string System_GetVersionBuild();
 		#endregion
 
+		#region service tasks
+		List<SvcTask> Admin_SvcTasks_GetAll();
+		void Admin_SvcTasks_Save(SvcTask task);
+		void Admin_SvcTasks_Delete(Guid id);
+		#endregion
+
 		#region settings
 		ServiceSettings GetSettings();
 		IList Admin_SettingsCommonGet();
@@ -324,6 +330,23 @@ namespace lanvaria.Service
 		public string System_GetVersionBuild()
 		{
 			return (string)Exec("System_GetVersionBuild", new object[] { });
+		}
+		#endregion
+
+		#region service tasks
+		public List<SvcTask> Admin_SvcTasks_GetAll()
+		{
+			return (List<SvcTask>)Exec("Admin_SvcTasks_GetAll", new object[] { });
+		}
+
+		public void Admin_SvcTasks_Save(SvcTask task)
+		{
+			Exec("Admin_SvcTasks_Save", new object[] { task });
+		}
+
+		public void Admin_SvcTasks_Delete(Guid id)
+		{
+			Exec("Admin_SvcTasks_Delete", new object[] { id });
 		}
 		#endregion
 

@@ -10,19 +10,12 @@ using System.Resources;
 
 using lanvaria;
 using lanvaria.Objects;
-using lanvaria.Formats;
 using lanvaria.UI;
 
 
 using galriTra;
 using galriTra.Controls;
-using galriTra.Controls.Accordion;
 using static galriTra.Controls.OGrid2;
-using galriTra.Controls.Operator;
-using galriTra.Controls.RTE;
-using galriTra.Controls.Views;
-using galriTra.Entry;
-using galriTra.Description;
 
 namespace galriTra.Admin.Settings.Sub.Settings.Controls
 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using lanvaria.BaseLib;
 using lanvaria.Objects;
 using lanvaria.SrvLib;
 

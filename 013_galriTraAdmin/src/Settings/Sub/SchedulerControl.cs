@@ -4,12 +4,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Resources;
 
-using lanvaria.Client;
-using lanvaria.Common.oldUI.Managed;
-using lanvaria.Client.UI.Office2003;
-using lanvaria.Client.UI.Managed;
 using lanvaria.Service.TaskManagerSpace.SVC;
-using lanvaria.Client.UI;
 
 namespace galriTra.Admin.Settings.Sub
 {

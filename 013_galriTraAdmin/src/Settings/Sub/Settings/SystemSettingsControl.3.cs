@@ -6,13 +6,8 @@ using lanvaria;
 using lanvaria.Objects;
 using lanvaria.Service;
 using lanvaria.Tcp;
-using galriTra.SainEmail;
-using lanvaria.Service.Watcher;
+using static lanvaria.Service.Watcher;
 using galriTra.Controls;
-using galriTra.DBTaskSwitches;
-using galriTra.Base.ConvControls;
-using galriTra.Tasks;
-using galriTra.DBTaskManager;
 
 namespace galriTra.Admin.Settings.Sub.Settings
 {

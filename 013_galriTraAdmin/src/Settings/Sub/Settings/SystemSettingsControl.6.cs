@@ -3,13 +3,9 @@ using System.Collections.Generic;
 
 using System.Windows.Forms;
 using System.Xml.Linq;
-using lanvaria.ClientComponents;
-using lanvaria.ClientUI.Controls;
 using lanvaria.Objects;
 using galriTra.Admin.Settings.Sub.Settings.Controls;
 using galriTra.Controls;
-using galriTra.Controls.Helper;
-using galriTra.NPS;
 
 namespace galriTra.Admin.Settings.Sub.Settings
 {

@@ -8,14 +8,12 @@ namespace galriTra.Admin.Settings.Sub.Settings
     using lanvaria;
     using galriTra;
     using galriTra.Controls;
-    using lanvaria.Protocol;
-    using galriTra.HAL;
     #endregion
 
     /// <summary>
     /// Summary description for SystemSettingsControl.
     /// </summary>
-    public partial class SystemSettingsControl : System.Windows.Forms.UserControl, lanvaria.IClientControl
+    public partial class SystemSettingsControl : System.Windows.Forms.UserControl, galriTra.IClientControl
     {
 
 #region --- Fields ---

@@ -4,10 +4,8 @@ using System.Windows.Forms;
 using System.ComponentModel;
 
 using lanvaria.Objects;
-using lanvaria.Localizer;
 
 using galriTra.Controls;
-using galriTra.Dialogs;
 
 namespace galriTra.Admin.Settings.Sub.Settings.Controls
 {

@@ -5,10 +5,8 @@ using System.Data;
 using System.Windows.Forms;
 
 using lanvaria.Objects;
-using lanvaria.Localizer;
 
 using galriTra.Controls;
-using galriTra.Dialogs;
 
 namespace galriTra.Admin.Settings.Sub.Settings.Controls
 {

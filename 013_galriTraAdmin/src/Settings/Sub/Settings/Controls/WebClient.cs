@@ -1039,7 +1039,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 
 		#region ISettingItem Members
 
-		public event lanvaria.Objects.MethodInvokerBool WebClientEnabledChanged;
+		public event Lanvaria.Common.Utils.MethodInvokerBool WebClientEnabledChanged;
 
 		public event MethodInvoker OnModified;
 

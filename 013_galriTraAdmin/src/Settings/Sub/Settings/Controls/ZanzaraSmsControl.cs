@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using lanvaria.Objects;
-using galriTra.Admin.Settings.Sub.Settings.Smslabel;
 using galriTra.Controls;
 
 namespace galriTra.Admin.Settings.Sub.Settings.Controls
