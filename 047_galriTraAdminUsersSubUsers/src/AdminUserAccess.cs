@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using lanvaria.Objects;
 using galriTra.Controls;
 using galriTra.Admin.Users.Sub.Roles;
-using galriTra.Types;
 
 namespace galriTra.Admin.Users.Sub.Users
 {

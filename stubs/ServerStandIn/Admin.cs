@@ -133,6 +133,7 @@ namespace lanvaria.ServerStandIn
 		{
 			RequireLogin();
 			search.Groups = Server.Departments();
+			search.Users = Server.UsersFor(search);
 		}
 
 		public void Admin_UserGroup_Group_Save(CGroup group)

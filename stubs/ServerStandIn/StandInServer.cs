@@ -101,6 +101,7 @@ namespace lanvaria.ServerStandIn
 						LoadPrivilege(f);
 						break;
 					case "extline": case "intline": case "setting": LoadAdmin(f); break;
+					case "role": LoadRole(f); break;
 					case "call": LoadOffice(f); break;
 					case "ccoperator": case "ccstate": case "ccindex": case "ccindexcustom": case "ccqueue": case "cctalk": case "ccabonentstate": case "ccabonents": LoadCallCenterOperators(f); break;
 					default:

@@ -104,7 +104,7 @@ namespace galriTra.Controls
 	/// A scrolling list of check boxes, one per item of Items; Redraw shows the items, a click
 	/// checks them, and with ShowUpDown the arrows of a box move its item up or down.
 	/// </summary>
-	public class lanvariaCheckBoxList : UserControl
+	public partial class lanvariaCheckBoxList : UserControl
 	{
 		public ItemInfoCollection Items = new ItemInfoCollection();
 		private readonly Panel m_Panel = new Panel();
@@ -165,7 +165,9 @@ namespace galriTra.Controls
 		public void Redraw()
 		{
 			m_Panel.SuspendLayout();
-			foreach (Control c in m_Panel.Controls) c.Dispose();
+			Control[] old = new Control[m_Panel.Controls.Count];
+			m_Panel.Controls.CopyTo(old, 0);
+			foreach (Control c in old) c.Dispose();
 			m_Panel.Controls.Clear();
 			for (int i = 0; i < Items.Count; i++)
 			{

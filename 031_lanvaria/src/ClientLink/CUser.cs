@@ -18,7 +18,7 @@ namespace lanvaria.Objects
 	/// role and the users it controls.
 	/// </summary>
 	[Serializable]
-	public class CUser : CUserGroup
+	public partial class CUser : CUserGroup
 	{
 		private string m_Login = "";
 		private EUserType m_UserType;

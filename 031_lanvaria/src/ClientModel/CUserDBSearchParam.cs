@@ -7,7 +7,7 @@ namespace lanvaria.Objects
 	/// what it found (Groups, each with its users).
 	/// </summary>
 	[Serializable]
-	public class CUserDBSearchParam
+	public partial class CUserDBSearchParam
 	{
 		public bool bLoadDeleted;
 		public bool bLoadGroups;

@@ -53,7 +53,15 @@ namespace galriTra.Controls
         Templates = cgCommon,
         Safety = cgCommon,
         NotSet = cgCommon,
-        Background = cgCommon
+        Background = cgCommon,
+
+        // The users screens (013 Users, 047): the group each name means.
+        Grape = cgManagement,
+        Office2003 = cgCommon,
+        Normal = cgCommon,
+        TSubSection = cgCommon,
+        IN = cgCommon,
+        email = cgCommon
     }
 
 

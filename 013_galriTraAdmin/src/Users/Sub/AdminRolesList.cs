@@ -5,13 +5,9 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using lanvaria.Objects;
-using lanvaria.Messages;
-using lanvaria.Controls;
-using lanvaria.Client.Controls;
-using lanvaria.Common.CallBack;
 
 using galriTra.Controls;
-using galriTra.Controls.OGrid2;
+using static galriTra.Controls.OGrid2;
 using galriTra.Admin.Users.Sub.Roles;
 namespace galriTra.Admin.Users.Sub
 {
@@ -75,7 +71,7 @@ namespace galriTra.Admin.Users.Sub
 
 			RolesGridControl.SortColumn(ColName, true);
 
-			RolesGridControl.SelectedIndexChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(RolesGridControl_SelectedIndexChanged);
+			RolesGridControl.FocusedRowChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(RolesGridControl_SelectedIndexChanged);
 			RolesGridControl.DoubleClick += new EventHandler(RolesGridControl_DoubleClick);
 		}
 
@@ -319,7 +315,7 @@ namespace galriTra.Admin.Users.Sub
 									msg1 = lanvaria.Objects.Lang.Get(AdminRolesList.m_LangPref+"notify.roledescendantsquery", msg1);
 									string _msg2 = string.Format(msg1, count);
 
-									DialogResult result = lanvariaMB.ShowQuestion((count==1?_msg1:_msg2), StyleType.YesNoCancel);
+									DialogResult result = lanvariaMB.ShowQuestion((count==1?_msg1:_msg2), StyleType.mbsYesNoCancel);
 									switch(result)
 									{
 										case DialogResult.Yes: //подтвержение да
@@ -365,7 +361,7 @@ namespace galriTra.Admin.Users.Sub
 								{
 									string msg = "Данная роль назначена некоторым пользователям, удалить?";
 									msg = lanvaria.Objects.Lang.Get(AdminRolesList.m_LangPref+"notify.deleteroleusersquery", msg);
-									if(lanvariaMB.ShowQuestion(msg, StyleType.YesNo)!=DialogResult.Yes)
+									if(lanvariaMB.ShowQuestion(msg, StyleType.mbsYesNo)!=DialogResult.Yes)
 									{
 										return;
 									}
@@ -374,7 +370,7 @@ namespace galriTra.Admin.Users.Sub
 								{
 									string msg = "Удалить выбранную роль?";
 									msg = lanvaria.Objects.Lang.Get(AdminRolesList.m_LangPref+"notify.deleterolequery", msg);				
-									if(lanvariaMB.ShowQuestion(msg, StyleType.YesNo)!=DialogResult.Yes)
+									if(lanvariaMB.ShowQuestion(msg, StyleType.mbsYesNo)!=DialogResult.Yes)
 									{
 										return;
 									}

@@ -1,5 +1,4 @@
 using lanvaria.Objects;
-using lanvaria.SrvLib;
 using galriTra.Controls;
 using static galriTra.Controls.OGrid2;
 using System;
@@ -146,7 +145,7 @@ namespace galriTra.Admin.Users.Sub
 
 			oUserGridControl.DoubleClick += new EventHandler(oUserGridControl_DoubleClick);
 			oUserGridControl.CustomDrawCell += new CustomDrawHandler(oUserGridControl_CustomDrawCell);
-			oUserGridControl.SelectedIndexChanged += new FocusedRowChangedEventHandler(oUserGridControl_SelectedIndexChanged);
+			oUserGridControl.FocusedRowChanged += new FocusedRowChangedEventHandler(oUserGridControl_SelectedIndexChanged);
 		}
 
 		protected override void Dispose(bool disposing)
@@ -345,14 +344,14 @@ namespace galriTra.Admin.Users.Sub
 				for (int k2 = 0; k2 < np.Actions.Count; k2++)
 				{
 					CNumberAction act = (CNumberAction)np.Actions[k2];
-					if (act.Type == EIntNumberType.Rule)
+					if (act.Type == EIntNumberType.intRule)
 					{
 						CRule r = act.ReactObject as CRule;
 						if (r != null)
 						{
 							foreach (CRuleRecord rr in r.RuleRec)
 							{
-								if (rr.AddrType == EInnerPhAddress.Operator && rr.ReactID == userid)
+								if (rr.AddrType == EInnerPhAddress.ipaUser && rr.ReactID == userid)
 								{
 									b = true;
 									al.Add(np.Prefix);
@@ -724,10 +723,10 @@ namespace galriTra.Admin.Users.Sub
 						{
 							switch (e.RowState)
 							{
-								case RowState.Selected:
+								case RowState.RowSelected:
 									e.Graphics.FillRectangle(e.Cache.GetSolidBrush(ColorOver(oUserGridControl.SelectColor, e.Appearance.BackColor)), R);
 									break;
-								case RowState.Hover:
+								case RowState.RowHovered:
 									e.Graphics.FillRectangle(e.Cache.GetSolidBrush(ColorOver(oUserGridControl.HoverColor, e.Appearance.BackColor)), R);
 									break;
 								default:
@@ -791,7 +790,7 @@ namespace galriTra.Admin.Users.Sub
 						if (ClientStatic.BlockAdmin_Check() == false)
 							return;
 						string TechMessage = "";
-						ClientStatic.Admin_ReloadServerFromDB(ESrvReloadDirection.ReloadDownload, ref TechMessage);
+						ClientStatic.Admin_ReloadServerFromDB(ESrvReloadDirection.srdUsers, ref TechMessage);
 						break;
 				}
 			}

@@ -257,7 +257,7 @@ namespace galriTra.Admin.Users.Sub.Roles
 				// departments" bucket.
 				if (cu.ParentGroup != null) 
 				{
-					OtdelName = cu.ParentGroup.NonEmptyName;
+					OtdelName = cu.ParentGroup.Name;
 					OtdelID   = cu.ParentGroup.ID;
 				}
 

@@ -5,22 +5,18 @@ using System.Drawing.Drawing2D;
 using System.IO;
 using System.Windows.Forms;
 
-using lanvaria.Data;
 using lanvaria.HAL;
 using lanvaria.Objects;
 using lanvaria.Service;
-using lanvaria.Web;
 using lanvaria.UI;
-using lanvaria.WinApplication.ClientStaff;
 
 using galriTra.Controls;
-using galriTra.Controls.SOftButtons;
 
 namespace galriTra.Admin.Users.Sub.Users
 {
 	/// <summary>Клиентский элемент управления информации об операторе</summary>
 	[System.Reflection.Obfuscation(Exclude = true)]
-	public class AdminUserCardControl : System.Windows.Forms.UserControl, galriTra.Components.IClientControl
+	public class AdminUserCardControl : System.Windows.Forms.UserControl, galriTra.IClientControl
 	{
 		private static string m_LangPref = "cli.modules.admin.users.";
 
@@ -257,7 +253,7 @@ namespace galriTra.Admin.Users.Sub.Users
 			// 
 			this.lanvariaBevel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-			this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.Solid;
+			this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.LineBottom;
 			this.lanvariaBevel1.LineColor = System.Drawing.Color.FromArgb(((int)(((byte)(120)))), ((int)(((byte)(133)))), ((int)(((byte)(144)))));
 			this.lanvariaBevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.lanvariaBevel1.LineMargin = 0;
@@ -350,7 +346,7 @@ namespace galriTra.Admin.Users.Sub.Users
 			// 
 			this.lanvariaBevel2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-			this.lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.Solid;
+			this.lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.LineBottom;
 			this.lanvariaBevel2.LineColor = System.Drawing.Color.FromArgb(((int)(((byte)(120)))), ((int)(((byte)(133)))), ((int)(((byte)(144)))));
 			this.lanvariaBevel2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.lanvariaBevel2.LineMargin = 0;

@@ -94,7 +94,7 @@ namespace galriTra.Admin.Users.Sub.Users
 			// bevel
 			// 
 			this.bevel.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
-			this.bevel.BevelType = galriTra.Controls.EBevelType.Horizontal;
+			this.bevel.BevelType = galriTra.Controls.EBevelType.LineBottom;
 			this.bevel.LineColor = System.Drawing.Color.FromArgb( ((System.Byte)(120)), ((System.Byte)(133)), ((System.Byte)(144)));
 			this.bevel.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.bevel.LineMargin = 0;

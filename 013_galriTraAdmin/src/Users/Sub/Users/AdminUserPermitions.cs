@@ -185,9 +185,9 @@ namespace galriTra.Admin.Users.Sub.Users
 		/// </summary>
 		public void AddItem( Guid id, string Name, bool Check1, bool Check2 )
 		{
-			galriTra.Controls.ItemInfo Item1 = new galriTra.Controls.ItemInfo( id, id, Name, "", Check1 );
+			galriTra.Controls.ItemInfo Item1 = new galriTra.Controls.ItemInfo( id, Name ) { Tag = id, Checked = Check1 };
 			DependCheckBoxControl.Items.Add( Item1 );
-			galriTra.Controls.ItemInfo Item2 = new galriTra.Controls.ItemInfo( id, id, Name, "", Check2 );
+			galriTra.Controls.ItemInfo Item2 = new galriTra.Controls.ItemInfo( id, Name ) { Tag = id, Checked = Check2 };
 			MasterCheckBoxControl.Items.Add( Item2 );
 		}
 

@@ -5,10 +5,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 
-using SrvLib;
 using lanvaria.Objects;
-using lanvaria.Controls;
-using s = SrvLib.StaticSrv;
 using galriTra.Controls;
 
 namespace galriTra.Admin.Users.Sub.Users

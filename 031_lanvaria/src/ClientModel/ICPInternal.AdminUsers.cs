@@ -1,0 +1,107 @@
+using System;
+using System.Collections;
+using lanvaria.Objects;
+
+namespace lanvaria.Service
+{
+	/// <summary>The server calls of the administration's users, roles, rights and office map (013 Users, Rights, Workplaces; 047).</summary>
+	public partial interface ICPInternal
+	{
+		#region users
+		CUser Admin_UserGroup_GetUserDB(Guid id);
+		void Admin_UserGroup_User_Save(CUser user);
+		void Admin_UserGroup_User_Delete(Guid id);
+		/// <summary>The numbers of the number plan that ring each user: user id to an ArrayList of the numbers.</summary>
+		Hashtable Admin_Numbers_GetUserNumbers();
+		CUserPhotoImage Admin_GetUserPhotoImage(Guid iduser);
+		void Admin_SetUserPhotoImage(CUserPhotoImage image);
+		/// <summary>A new file name in the server's temporary folder.</summary>
+		string Files_GetTempFilePath();
+		/// <summary>Writes data at offset of the server's file (a new file at offset 0).</summary>
+		void UploadFileToServerNoDT(string path, bool isrelative, int offset, byte[] data);
+		#endregion
+
+		#region roles
+		/// <summary>The rights (CRoleRight2) roles may set.</summary>
+		ArrayList AdminRoles_GetAllRights();
+		/// <summary>The roles (CRole2), linked to their base roles; withusercount counts the users of each.</summary>
+		ArrayList AdminRoles_LoadRoles(bool withusercount);
+		void AdminRole_SaveRole(CRole2 role);
+		void AdminRole_RemoveRole(CRole2 role);
+		/// <summary>Gives the user its roles, and its own rights: granted and denied (ids of CRoleRight2).</summary>
+		void AdminRoles_SaveUserRoles(CUser user, ArrayList checkedrights, ArrayList uncheckedrights);
+		#endregion
+	}
+
+	public partial class SCProvider_B
+	{
+		#region users
+		public CUser Admin_UserGroup_GetUserDB(Guid id)
+		{
+			return (CUser)Exec("Admin_UserGroup_GetUserDB", new object[] { id });
+		}
+
+		public void Admin_UserGroup_User_Save(CUser user)
+		{
+			Exec("Admin_UserGroup_User_Save", new object[] { user });
+		}
+
+		public void Admin_UserGroup_User_Delete(Guid id)
+		{
+			Exec("Admin_UserGroup_User_Delete", new object[] { id });
+		}
+
+		public Hashtable Admin_Numbers_GetUserNumbers()
+		{
+			return (Hashtable)Exec("Admin_Numbers_GetUserNumbers", new object[] { });
+		}
+
+		public CUserPhotoImage Admin_GetUserPhotoImage(Guid iduser)
+		{
+			return (CUserPhotoImage)Exec("Admin_GetUserPhotoImage", new object[] { iduser });
+		}
+
+		public void Admin_SetUserPhotoImage(CUserPhotoImage image)
+		{
+			Exec("Admin_SetUserPhotoImage", new object[] { image });
+		}
+
+		public string Files_GetTempFilePath()
+		{
+			return (string)Exec("Files_GetTempFilePath", new object[] { });
+		}
+
+		public void UploadFileToServerNoDT(string path, bool isrelative, int offset, byte[] data)
+		{
+			Exec("UploadFileToServerNoDT", new object[] { path, isrelative, offset, data });
+		}
+		#endregion
+
+		#region roles
+		public ArrayList AdminRoles_GetAllRights()
+		{
+			return (ArrayList)Exec("AdminRoles_GetAllRights", new object[] { });
+		}
+
+		public ArrayList AdminRoles_LoadRoles(bool withusercount)
+		{
+			return (ArrayList)Exec("AdminRoles_LoadRoles", new object[] { withusercount });
+		}
+
+		public void AdminRole_SaveRole(CRole2 role)
+		{
+			Exec("AdminRole_SaveRole", new object[] { role });
+		}
+
+		public void AdminRole_RemoveRole(CRole2 role)
+		{
+			Exec("AdminRole_RemoveRole", new object[] { role });
+		}
+
+		public void AdminRoles_SaveUserRoles(CUser user, ArrayList checkedrights, ArrayList uncheckedrights)
+		{
+			Exec("AdminRoles_SaveUserRoles", new object[] { user, checkedrights, uncheckedrights });
+		}
+		#endregion
+	}
+}

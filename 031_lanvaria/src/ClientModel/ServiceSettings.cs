@@ -1,0 +1,56 @@
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace lanvaria.Service
+{
+	/// <summary>
+	/// The server's settings as the client uses them: static fields named as the settings are
+	/// (i_TcpListenerPort, s_SMTPAddress …). An instance carries the server's values of them over
+	/// the link (GetSettings); Apply takes them into the fields.
+	/// </summary>
+	[Serializable]
+	public class ServiceSettings
+	{
+		public static int i_TcpListenerPort = 4080;
+		public static string s_WebClientAddressFormat = "";
+		public static bool b_CheckUpdateKeyVersions;
+		public static string s_SMTPAddress = "";
+		public static int i_SMTPPort = 25;
+		public static string s_SMTPLogin = "";
+		public static string s_SMTPPassword = "";
+		public static string s_SMTPFrom = "";
+		public static bool b_SMTPUseAuthorization;
+		public static bool b_SMTPUseSSLAuthorization;
+		/// <summary>Passwords must be strong (Utils.CheckStrongPassword); the user card clears a weak one.</summary>
+		public static bool b_UseStrongPasswords;
+
+		/// <summary>The server's values by setting name.</summary>
+		public Hashtable Values = new Hashtable();
+
+		public ServiceSettings()
+		{
+		}
+
+		public ServiceSettings(Hashtable values)
+		{
+			Values = new Hashtable(values);
+		}
+
+		/// <summary>
+		/// Sets each static field that has a value of its name; the server keeps flags as 0/1,
+		/// which a bool field takes as false/true.
+		/// </summary>
+		public void Apply()
+		{
+			foreach (DictionaryEntry e in Values)
+			{
+				FieldInfo f = typeof(ServiceSettings).GetField(e.Key as string ?? "", BindingFlags.Public | BindingFlags.Static);
+				if (f == null || e.Value == null) continue;
+				object v = e.Value;
+				if (f.FieldType == typeof(bool) && v is int) v = (int)v != 0;
+				if (f.FieldType.IsInstanceOfType(v)) f.SetValue(null, v);
+			}
+		}
+	}
+}

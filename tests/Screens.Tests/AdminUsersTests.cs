@@ -1,0 +1,167 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using galriTra;
+using galriTra.Admin.Numbers.Sub;
+using galriTra.Admin.Users;
+using galriTra.Admin.Users.Sub;
+using galriTra.Admin.Users.Sub.Roles;
+using galriTra.Admin.Users.Sub.Users;
+using galriTra.Controls;
+using lanvaria.Objects;
+using lanvaria.ServerStandIn;
+using lanvaria.Service;
+using Xunit;
+
+namespace Screens.Tests
+{
+	public class AdminUsersTests : AdminSession
+	{
+		/// <summary>Opens the editor of a new user and fills its card (a generated password); returns the password.</summary>
+		private static string FillNewUser(AdminUserViewControl scr, string name, string login, string department)
+		{
+			Invoke(scr, "UserList_OnEditUser", new object[] { null });
+			AdminUserSettings ed = Field<AdminUserSettings>(scr, "m_UserEdit");
+			AdminUserCardControl card = Field<AdminUserCardControl>(ed, "adminUserCardControl");
+			Field<lanvariaTextEdit2>(card, "FullNameTextEdit").Text = name;
+			Field<lanvariaTextEdit2>(card, "LoginTextEdit").Text = login;
+			lanvariaComboBox2 dep = Field<lanvariaComboBox2>(card, "OtdelComboBox");
+			dep.SelectedIndex = Enumerable.Range(0, dep.Properties.Items.Count).First(i => dep.Properties.Items[i].ToString() == department);
+			Invoke(card, "lblLinkGeneratePass_LinkClicked", null, null);
+			return Field<lanvariaTextEditPass2>(card, "PasswordTextEdit").Text;
+		}
+
+		private static void Save(AdminUserViewControl scr)
+		{
+			Invoke(Field<AdminUserSettings>(scr, "m_UserEdit"), "ButtonBar_OnButtonPressed", 1);
+		}
+
+		private static void Focus(AdminViewUserControl list, string login)
+		{
+			OGrid2 grid = Field<OGrid2>(list, "oUserGridControl");
+			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(i => ((AdminViewUserControl.CUserInfo)grid.GetRow(i)).Login == login);
+		}
+
+		/// <summary>Reloads the list (the list takes a reload a second after the last).</summary>
+		private static void Refresh(AdminViewUserControl list)
+		{
+			Pump(() => false, 1100);
+			Invoke(list, "UserRefresh");
+		}
+
+		[Fact]
+		public void UsersAddedWithPhotoRoleAndNumberSearchedEditedDeletedAndLogIn()
+		{
+			AdminUserViewControl scr = (AdminUserViewControl)Open(ERoleRights.ViewAdminUsers);
+			AdminViewUserControl list = Field<AdminViewUserControl>(scr, "m_UserList");
+
+			// A user with a photo (as the card's Choose makes it), the Operators role and a number.
+			string pass = FillNewUser(scr, "Petr Sidorov", "sidorov", "Operators");
+			AdminUserSettings ed = Field<AdminUserSettings>(scr, "m_UserEdit");
+			string photo = Path.Combine(LanvariaApp.TempDirectory, "UserPhoto", "new.jpg");
+			Directory.CreateDirectory(Path.GetDirectoryName(photo));
+			using (Bitmap bmp = new Bitmap(40, 30)) bmp.Save(photo, ImageFormat.Jpeg);
+			CUserPhotoImage img = new CUserPhotoImage() { ModifiedUser = new CGuidString(ClientStatic.User.ID, ClientStatic.User.Name), Data = File.ReadAllBytes(photo) };
+			img.ImageFileInfo.Name = "new.jpg";
+			img.ImageFileInfo.Location = photo;
+			Field<AdminUserCardControl>(ed, "adminUserCardControl").UserImageData = img;
+			lanvariaTabPanel tab = Field<lanvariaTabPanel>(scr, "Tab");
+			tab.ActiveTabIndex = 1;
+			AdminUserAccess access = Field<AdminUserAccess>(ed, "adminUserAccess");
+			TreeSimpleItemInfo operators = Field<lanvariaTreeSimple>(access, "roleTree").Items.Cast<TreeSimpleItemInfo>().First(i => i.Text == "Operators");
+			operators.Checked = true;
+			Invoke(access, "roleTree_NodeChecked", operators, true);
+			tab.ActiveTabIndex = 2;
+			AdminUserNumbersControl nums = Field<AdminUserNumbersControl>(ed, "adminUserNumbersControl");
+			Invoke(nums, "CrButton_Click", null, EventArgs.Empty);
+			InnerNumberEditor numed = Field<InnerNumberEditor>(nums, "innerNumberEditor");
+			Field<lanvariaTextEdit2>(numed, "txeNumber").Text = "150";
+			Field<lanvariaTextEdit2>(numed, "txeDescription").Text = "Sidorov";
+			Field<galriTra.Admin.Numbers.Sub.Editors.CtrlStandard>(numed, "m_CtrlStandard").HuntMode = CRule.EMode.Circle;
+			Save(scr);
+			StandInServer.UserRecord sid = Server.FindUser("sidorov");
+			Assert.Equal(new object[] { "Petr Sidorov", "Operators", pass }, new object[] { sid.User.Name, sid.User.ParentGroup.Name, sid.Password });
+			Assert.NotNull(Server.Photos[sid.User.ID].Data);
+			Assert.Contains(Server.Numbers, n => n.Prefix == "150");
+
+			// The new user logs in, with the rights of its role.
+			CUser user = null; CWorkPlace wp = null; LoginData data = null;
+			Assert.Equal(0, new ClientHandler(Server).Login(ELoginMode.Lanvaria, "sidorov", pass, "", "t2", ref user, ref wp, ref data));
+			Assert.True(user.RightIsSet("ViewOfficePersonels"));
+
+			// A second user; search; edit; delete.
+			FillNewUser(scr, "Olga Smirnova", "smirnova", "Administrators");
+			Save(scr);
+			Assert.NotNull(Server.FindUser("smirnova"));
+			Refresh(list);
+			Invoke(list, "GridSearch", "Smirn");
+			Assert.True(((IList)Field<ArrayList>(list, "m_UserInfo")).Cast<AdminViewUserControl.CUserInfo>().Single(u => u.SearchTop).Login == "smirnova");
+			Focus(list, "smirnova");
+			Invoke(list, "EditUser");
+			Field<lanvariaTextEdit2>(Field<AdminUserCardControl>(ed, "adminUserCardControl"), "FullNameTextEdit").Text = "Olga Smirnova-Petrova";
+			Save(scr);
+			Assert.Equal("Olga Smirnova-Petrova", Server.FindUser("smirnova").User.Name);
+			Refresh(list);
+			Focus(list, "smirnova");
+			Answer(DialogResult.Yes);
+			Invoke(list, "DeleteUser");
+			Assert.Null(Server.FindUser("smirnova"));
+
+			// A duplicate login is refused with the screen's message; the editor stays open.
+			FillNewUser(scr, "Ivan Second", "ivanov", "Operators");
+			Answer(DialogResult.OK);
+			Save(scr);
+			Assert.Equal("Ivan Ivanov", Server.FindUser("ivanov").User.Name);
+			Assert.True(Field<AdminUserSettings>(scr, "m_UserEdit").Visible);
+		}
+
+		[Fact]
+		public void RolesCreatedWithUsersEditedDeleted()
+		{
+			AdminUserViewControl scr = (AdminUserViewControl)Open(ERoleRights.ViewAdminUsers);
+			Field<lanvariaTabPanel>(scr, "Tab").ActiveTabIndex = 1;
+			AdminRolesList roles = Field<AdminRolesList>(scr, "m_RolesList");
+			Invoke(roles, "ButtonBar_OnButtonPressed", (int)BtnClicked.Add);
+			AdminRolesEdit ed = Field<AdminRolesEdit>(scr, "m_RoleEdit");
+			Field<lanvariaTextEdit2>(ed, "NameEdit").Text = "Supervisors";
+			TreeSimpleItemInfo right = Field<lanvariaTreeSimple>(ed, "RightsTree").Items.Cast<TreeSimpleItemInfo>().First(i => i.Text == "VoiceMonitor");
+			Invoke(ed, "RightsTree_NodeCanChecked", right, true);
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			CRole2 saved = Server.BuildRoles().Values.Single(r => r.Name == "Supervisors");
+			Assert.Equal(1, saved.Rights["VoiceMonitor"]);
+
+			// The users that have it: ivanov is given it through his access, then shown and taken off.
+			CUser ivanov = ClientStatic.CP.Admin_UserGroup_GetUserDB(Server.FindUser("ivanov").User.ID);
+			ivanov.Roles.Add(saved);
+			ClientStatic.CP.AdminRoles_SaveUserRoles(ivanov, new ArrayList(), new ArrayList());
+			Assert.True(Server.FindUser("ivanov").User.RightIsSet("VoiceMonitor"));
+			AdminRolesList.BtnClickHandler open = (AdminRolesList.BtnClickHandler)Delegate.CreateDelegate(typeof(AdminRolesList.BtnClickHandler), scr, "RolesList_BtnClick");
+			open(roles.RolesList.Cast<CRole2>().Single(r => r.Name == "Supervisors"));
+			AdminRightsTree users = Field<AdminRightsTree>(scr, "m_RoleUsers");
+			TreeSimpleItemInfo dep = Field<lanvariaTreeSimple>(users, "UsersTree").Items[0].Children[0];
+			TreeSimpleItemInfo iv = dep.Children.Cast<TreeSimpleItemInfo>().Single();
+			Assert.Equal(new object[] { "Ivan Ivanov", true }, new object[] { iv.Text, iv.Checked });
+			iv.Checked = false;
+			Invoke(users, "UsersTree_NodeChecked", iv, false);
+			Field<lanvariaTextEdit2>(ed, "NameEdit").Text = "Seniors";
+			Invoke(users, "ButtonBar_OnButtonPressed", 1);
+			Assert.Equal(0, Server.BuildRoles().Values.Single(r => r.Name == "Seniors").UserCount);
+			Assert.False(Server.FindUser("ivanov").User.RightIsSet("VoiceMonitor"));
+
+			// Deleted; the administrators' role cannot be.
+			OGrid2 grid = Field<OGrid2>(roles, "RolesGridControl");
+			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(i => ((CRole2)grid.GetRow(i)).Name == "Seniors");
+			Answer(DialogResult.Yes);
+			Invoke(roles, "ButtonBar_OnButtonPressed", (int)BtnClicked.Delete);
+			Assert.DoesNotContain(Server.BuildRoles().Values, r => r.Name == "Seniors");
+			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(i => ((CRole2)grid.GetRow(i)).Name == "Administrators");
+			Answer(DialogResult.OK);
+			Invoke(roles, "ButtonBar_OnButtonPressed", (int)BtnClicked.Delete);
+			Assert.Contains(Server.BuildRoles().Values, r => r.Name == "Administrators");
+		}
+	}
+}
