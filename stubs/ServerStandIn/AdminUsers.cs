@@ -149,10 +149,139 @@ namespace lanvaria.ServerStandIn
 			lock (Server.AdminLock) Server.SaveUserRoles(user, checkedrights, uncheckedrights);
 		}
 		#endregion
+		#region rights (who controls whom, lines, the outgoing line order)
+		public ArrayList Admin_UserGroup_GetUserNamesAndGroupsDB()
+		{
+			RequireLogin();
+			ArrayList res = new ArrayList();
+			foreach (CUser u in Server.UsersFor(new CUserDBSearchParam()))
+				res.Add(new CUserSimple() { Id = u.ID, Name = u.NonEmptyName, DepartmentName = u.ParentGroup == null ? "" : u.ParentGroup.Name });
+			return res;
+		}
+
+		public Hashtable Admin_UserGroup_GetUsersControlsDB()
+		{
+			RequireLogin();
+			Hashtable res = new Hashtable();
+			foreach (CUser u in Server.UsersFor(new CUserDBSearchParam() { bLoadDeleted = true }))
+				res[u.ID] = new ArrayList(u.ControlledByMeGuids ?? new ArrayList());
+			return res;
+		}
+
+		public void Admin_UserGroup_SaveControlled(Hashtable controls, bool bycontroller)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.SaveControlled(controls, bycontroller);
+		}
+
+		public Hashtable Admin_UserGroup_GetUsersLineControlsDB()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return StandInServer.Pairs(Server.LineControls, true);
+		}
+
+		public void Admin_UserControlledLines_SaveHashes(Hashtable controls, bool byuser)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) StandInServer.SavePairs(Server.LineControls, controls, byuser);
+		}
+
+		public void Admin_UserExtLineSequence_GetHashes(ref Hashtable users, ref Hashtable lines)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				users = StandInServer.Pairs(Server.ExtLineOrder, true);
+				lines = StandInServer.Pairs(Server.ExtLineOrder, false);
+			}
+		}
+
+		public void Admin_UserExtLineSequence_SaveHashes(Hashtable users)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) StandInServer.SavePairs(Server.ExtLineOrder, users, true);
+		}
+		#endregion
 	}
 
 	public partial class StandInServer
 	{
+		/// <summary>The lines and routes each user controls, and each user's external lines in the order of its outgoing calls (user id to ids).</summary>
+		public readonly Dictionary<Guid, List<Guid>> LineControls = new Dictionary<Guid, List<Guid>>();
+		public readonly Dictionary<Guid, List<Guid>> ExtLineOrder = new Dictionary<Guid, List<Guid>>();
+
+		/// <summary>The kept pairs as a table: by user (user to its ids, in order) or by the other side (id to its users).</summary>
+		public static Hashtable Pairs(Dictionary<Guid, List<Guid>> kept, bool byuser)
+		{
+			Hashtable res = new Hashtable();
+			foreach (KeyValuePair<Guid, List<Guid>> e in kept)
+				foreach (Guid id in e.Value)
+				{
+					Guid key = byuser ? e.Key : id, val = byuser ? id : e.Key;
+					ArrayList l = res[key] as ArrayList;
+					if (l == null) res[key] = l = new ArrayList();
+					l.Add(val);
+				}
+			if (byuser)
+				foreach (Guid u in kept.Keys)
+					if (!res.ContainsKey(u)) res[u] = new ArrayList();
+			return res;
+		}
+
+		/// <summary>Takes the full lists of the table: by user (user to its ids) or by the other side (id to its users).</summary>
+		public static void SavePairs(Dictionary<Guid, List<Guid>> kept, Hashtable table, bool byuser)
+		{
+			foreach (DictionaryEntry e in table)
+			{
+				Guid key = (Guid)e.Key;
+				List<Guid> ids = new List<Guid>();
+				foreach (object o in (ArrayList)e.Value)
+					if (o is Guid && !ids.Contains((Guid)o)) ids.Add((Guid)o);
+				if (byuser) { kept[key] = ids; continue; }
+				foreach (List<Guid> l in kept.Values) l.Remove(key);
+				foreach (Guid u in ids)
+				{
+					List<Guid> l;
+					if (!kept.TryGetValue(u, out l)) kept[u] = l = new List<Guid>();
+					l.Add(key);
+				}
+			}
+		}
+
+		/// <summary>Sets whom the users control (their ControlledByMeGuids) and who controls them (ControlsMeGuids).</summary>
+		public void SaveControlled(Hashtable controls, bool bycontroller)
+		{
+			lock (m_Lock)
+			{
+				Dictionary<Guid, List<Guid>> kept = new Dictionary<Guid, List<Guid>>();
+				foreach (UserRecord r in m_Users.Values)
+				{
+					List<Guid> l = new List<Guid>();
+					if (r.User.ControlledByMeGuids != null)
+						foreach (object o in r.User.ControlledByMeGuids) if (o is Guid) l.Add((Guid)o);
+					kept[r.User.ID] = l;
+				}
+				SavePairs(kept, controls, bycontroller);
+				foreach (UserRecord r in m_Users.Values)
+				{
+					r.User.ControlledByMeGuids = new ArrayList();
+					r.User.ControlsMeGuids = new ArrayList();
+				}
+				foreach (KeyValuePair<Guid, List<Guid>> e in kept)
+				{
+					UserRecord boss = FindUser(e.Key);
+					if (boss == null) continue;
+					foreach (Guid id in e.Value)
+					{
+						UserRecord u = FindUser(id);
+						if (u == null || id == e.Key) continue;
+						boss.User.ControlledByMeGuids.Add(id);
+						u.User.ControlsMeGuids.Add(e.Key);
+					}
+				}
+			}
+		}
+
 		/// <summary>A role as kept: its base role by id and its own values of the rights.</summary>
 		private class RoleRecord
 		{

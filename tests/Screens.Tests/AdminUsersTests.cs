@@ -7,6 +7,8 @@ using System.Linq;
 using System.Windows.Forms;
 using galriTra;
 using galriTra.Admin.Numbers.Sub;
+using galriTra.Admin.Rights;
+using galriTra.Admin.Rights.Sub;
 using galriTra.Admin.Users;
 using galriTra.Admin.Users.Sub;
 using galriTra.Admin.Users.Sub.Roles;
@@ -162,6 +164,63 @@ namespace Screens.Tests
 			Answer(DialogResult.OK);
 			Invoke(roles, "ButtonBar_OnButtonPressed", (int)BtnClicked.Delete);
 			Assert.Contains(Server.BuildRoles().Values, r => r.Name == "Administrators");
+		}
+	}
+
+	public class AdminRightsTests : AdminSession
+	{
+		/// <summary>Shows the tab, chooses the user on the left and ticks the items of these texts on the right, then Apply.</summary>
+		private static Control Tick(AdminRightsControl scr, int tab, Guid user, params string[] items)
+		{
+			Field<lanvariaTabPanel>(scr, "TabPanel").ActiveTabIndex = tab;
+			Control page = Field<Control>(scr, "m_CurrentControl");
+			((IAdminRightsSelectedUser)page).SelectedUser = user;
+			lanvariaCheckBoxList right = Field<lanvariaCheckBoxList>(page, "List2");
+			foreach (string text in items)
+			{
+				ItemInfo item = right.Items.Cast<ItemInfo>().First(i => i.Text.StartsWith(text));
+				item.Checked = true;
+				Invoke(page, "List2_ItemChecked", item, true);
+			}
+			Invoke(page, "ButtonBar_OnButtonPressed", 1);
+			return page;
+		}
+
+		private static string[] Checked(Control page)
+		{
+			return Field<lanvariaCheckBoxList>(page, "List2").Items.Cast<ItemInfo>().Where(i => i.Checked && i.Enabled).Select(i => i.Text).ToArray();
+		}
+
+		[Fact]
+		public void ControlledUsersLinesAndLineOrderAreSavedAndShownAgain()
+		{
+			AdminRightsControl scr = (AdminRightsControl)Open(ERoleRights.ViewAdminRights);
+			StandInServer.UserRecord admin = Server.FindUser("admin"), ivanov = Server.FindUser("ivanov"), petrova = Server.FindUser("petrova");
+			Tick(scr, 0, admin.User.ID, "Ivan Ivanov", "Anna Petrova");
+			Tick(scr, 1, admin.User.ID, "101", "102");
+			Tick(scr, 2, admin.User.ID, "E2", "E1");
+			Assert.Equal(new[] { ivanov.User.ID, petrova.User.ID }.OrderBy(g => g), admin.User.ControlledByMeGuids.Cast<Guid>().OrderBy(g => g));
+			Assert.Contains(admin.User.ID, ivanov.User.ControlsMeGuids.Cast<Guid>());
+			Assert.Equal(2, Server.LineControls[admin.User.ID].Count);
+			Assert.Equal(new[] { Server.ExtLines.Find(l => l.SystemNumStr == "E2").ID, Server.ExtLines.Find(l => l.SystemNumStr == "E1").ID }, Server.ExtLineOrder[admin.User.ID]);
+
+			// A new login gets whom it controls; the screen shown again has it all.
+			CUser user = null; CWorkPlace wp = null; LoginData data = null;
+			Assert.Equal(0, new ClientHandler(Server).Login(ELoginMode.Lanvaria, "admin", "admin", "", "t3", ref user, ref wp, ref data));
+			Assert.Equal(2, user.ControlledByMeGuids.Count);
+			scr.ClientHide();
+			scr.ClientShow();
+			string[][] shown = new string[3][];
+			for (int tab = 0; tab < 3; tab++)
+			{
+				Field<lanvariaTabPanel>(scr, "TabPanel").ActiveTabIndex = tab;
+				Control page = Field<Control>(scr, "m_CurrentControl");
+				((IAdminRightsSelectedUser)page).SelectedUser = admin.User.ID;
+				shown[tab] = Checked(page);
+			}
+			Assert.Equal(new[] { "Anna Petrova", "Ivan Ivanov" }, shown[0].OrderBy(t => t));
+			Assert.Equal(2, shown[1].Count(t => t.StartsWith("101") || t.StartsWith("102")));
+			Assert.Equal(new[] { "E2", "E1" }, shown[2].Select(t => t.Substring(0, 2)));
 		}
 	}
 }

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using lanvaria.Objects;
 using galriTra;
 using galriTra.Controls;
-using lanvaria.SrvLib;
 using galriTra.Admin.Rights.Sub;
 
 namespace galriTra.Admin.Rights

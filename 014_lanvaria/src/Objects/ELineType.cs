@@ -54,5 +54,11 @@ namespace lanvaria.Objects
         GSLine = 18,
         Service = 19,
         Loopback = 20,
+        // The kinds the rights screens (013 Rights) leave out of their lists, and the none kind.
+        SIP_Stream = 21,
+        SIP_Line = 22,
+        Invitation = 23,
+        OpcServer = 24,
+        NoLineType = 0,
     }
 }

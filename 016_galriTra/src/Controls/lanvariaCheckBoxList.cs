@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace galriTra.Controls
 {
 	/// <summary>An item of lanvariaCheckBoxList.</summary>
-	public class ItemInfo
+	public partial class ItemInfo
 	{
 		public Guid ID = Guid.Empty;
 		public string Text = "";
@@ -124,7 +124,7 @@ namespace galriTra.Controls
 		public bool BlockCheckBoxes = false;
 		public bool ShowUpDown = false;
 
-		public event EventHandler ItemChecked;
+		public event DoOnItemChecked ItemChecked;
 
 		public lanvariaCheckBoxList()
 		{
@@ -187,6 +187,7 @@ namespace galriTra.Controls
 				box.CheckedChanged += Box_CheckedChanged;
 				box.OnUp += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, -1); };
 				box.OnDown += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, 1); };
+				Hook(box);
 				m_Panel.Controls.Add(box);
 			}
 			m_Panel.ResumeLayout();
@@ -196,7 +197,7 @@ namespace galriTra.Controls
 		{
 			lanvariaCheckBox box = (lanvariaCheckBox)sender;
 			((ItemInfo)box.Tag).Checked = box.Checked;
-			if (ItemChecked != null) ItemChecked(this, EventArgs.Empty);
+			if (ItemChecked != null) ItemChecked((ItemInfo)box.Tag, box.Checked);
 		}
 
 		private void Move(ItemInfo item, int step)

@@ -8,7 +8,7 @@ namespace lanvaria.Objects
 	/// the order of its rule, with the code that dials it.
 	/// </summary>
 	[Serializable]
-	public class CCallRoute
+	public partial class CCallRoute
 	{
 		public Guid Id;
 		public string Name = "";

@@ -7,7 +7,7 @@ namespace lanvaria.Objects
 	/// An internal line of the server (a phone's line) as the admin screens list and edit it.
 	/// </summary>
 	[Serializable]
-	public class CIntLine
+	public partial class CIntLine
 	{
 		public Guid ID;
 		public string SystemNumStr = "";

@@ -31,6 +31,21 @@ namespace lanvaria.Service
 		/// <summary>Gives the user its roles, and its own rights: granted and denied (ids of CRoleRight2).</summary>
 		void AdminRoles_SaveUserRoles(CUser user, ArrayList checkedrights, ArrayList uncheckedrights);
 		#endregion
+		#region rights (who controls whom, lines, the outgoing line order)
+		/// <summary>The users (CUserSimple) with their departments.</summary>
+		ArrayList Admin_UserGroup_GetUserNamesAndGroupsDB();
+		/// <summary>Controller id to an ArrayList of the ids of the users it controls.</summary>
+		Hashtable Admin_UserGroup_GetUsersControlsDB();
+		/// <summary>Saves whom the users control: keyed by controller (bycontroller) or by the controlled, each with its full list.</summary>
+		void Admin_UserGroup_SaveControlled(Hashtable controls, bool bycontroller);
+		/// <summary>User id to an ArrayList of the ids of the lines and routes the user controls.</summary>
+		Hashtable Admin_UserGroup_GetUsersLineControlsDB();
+		/// <summary>Saves the lines users control: keyed by user (byuser) or by line, each with its full list.</summary>
+		void Admin_UserControlledLines_SaveHashes(Hashtable controls, bool byuser);
+		/// <summary>The order of the external lines for each user's outgoing calls (user to lines) and its inverse (line to users).</summary>
+		void Admin_UserExtLineSequence_GetHashes(ref Hashtable users, ref Hashtable lines);
+		void Admin_UserExtLineSequence_SaveHashes(Hashtable users);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -101,6 +116,45 @@ namespace lanvaria.Service
 		public void AdminRoles_SaveUserRoles(CUser user, ArrayList checkedrights, ArrayList uncheckedrights)
 		{
 			Exec("AdminRoles_SaveUserRoles", new object[] { user, checkedrights, uncheckedrights });
+		}
+		#endregion
+			#region rights (who controls whom, lines, the outgoing line order)
+		public ArrayList Admin_UserGroup_GetUserNamesAndGroupsDB()
+		{
+			return (ArrayList)Exec("Admin_UserGroup_GetUserNamesAndGroupsDB", new object[] { });
+		}
+
+		public Hashtable Admin_UserGroup_GetUsersControlsDB()
+		{
+			return (Hashtable)Exec("Admin_UserGroup_GetUsersControlsDB", new object[] { });
+		}
+
+		public void Admin_UserGroup_SaveControlled(Hashtable controls, bool bycontroller)
+		{
+			Exec("Admin_UserGroup_SaveControlled", new object[] { controls, bycontroller });
+		}
+
+		public Hashtable Admin_UserGroup_GetUsersLineControlsDB()
+		{
+			return (Hashtable)Exec("Admin_UserGroup_GetUsersLineControlsDB", new object[] { });
+		}
+
+		public void Admin_UserControlledLines_SaveHashes(Hashtable controls, bool byuser)
+		{
+			Exec("Admin_UserControlledLines_SaveHashes", new object[] { controls, byuser });
+		}
+
+		public void Admin_UserExtLineSequence_GetHashes(ref Hashtable users, ref Hashtable lines)
+		{
+			object[] args = new object[] { users, lines };
+			Exec("Admin_UserExtLineSequence_GetHashes", args);
+			users = (Hashtable)args[0];
+			lines = (Hashtable)args[1];
+		}
+
+		public void Admin_UserExtLineSequence_SaveHashes(Hashtable users)
+		{
+			Exec("Admin_UserExtLineSequence_SaveHashes", new object[] { users });
 		}
 		#endregion
 	}

@@ -270,7 +270,7 @@ namespace galriTra.Admin.Rights.Sub
 					case 1:
 						Save();
 						string comment = "";
-						ClientStatic.Admin_ReloadServerFromDB(ESrvReloadDirection.Both, ref comment);
+						ClientStatic.Admin_ReloadServerFromDB(ESrvReloadDirection.srdRights, ref comment);
 						break;
 				}
 			}

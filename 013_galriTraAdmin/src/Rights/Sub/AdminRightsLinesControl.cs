@@ -286,7 +286,7 @@ namespace galriTra.Admin.Rights.Sub
 					case 1:
 						Save();
 						string strErr = "";
-						ClientStatic.Admin_ReloadServerFromDB((lanvaria.Objects.ESrvReloadDirection)ReloadDirection.rdCommon, ref strErr);
+						ClientStatic.Admin_ReloadServerFromDB(lanvaria.Objects.ESrvReloadDirection.srdRights, ref strErr);
 						break;
 				}
 			}
@@ -450,7 +450,7 @@ namespace galriTra.Admin.Rights.Sub
 			{
 				lanvaria.Objects.CIntLine intLineItem = m_Lines[i];
 				// OPC server lines are never listed, so their ids have no right-side item.
-				if (intLineItem.LineType != (ELineType)LineType.ltOpcServer)
+				if (intLineItem.LineType != ELineType.OpcServer)
 				{
 					rightItem = new ItemInfo();
 					rightItem.ID = intLineItem.ID;

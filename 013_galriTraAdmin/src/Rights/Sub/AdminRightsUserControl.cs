@@ -6,7 +6,6 @@ using galriTra;
 using galriTra.Controls;
 using lanvaria;
 using lanvaria.Objects;
-using lanvaria.BasicObjects;
 using lanvaria.Classes;
 
 namespace galriTra.Admin.Rights.Sub
@@ -298,7 +297,7 @@ namespace galriTra.Admin.Rights.Sub
                     case 1:
                         Save();
                         string ErrorString = "";
-                        ClientStatic.Admin_ReloadServerFromDB(ESrvReloadDirection.Load | ESrvReloadDirection.All, ref ErrorString);
+                        ClientStatic.Admin_ReloadServerFromDB(ESrvReloadDirection.srdRights, ref ErrorString);
                         break;
                 }
             }
