@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using System.Xml;
-using lanvaria.BaseLib;
-using lanvaria.HALService;
 using lanvaria.Objects;
 using System.Net;
 

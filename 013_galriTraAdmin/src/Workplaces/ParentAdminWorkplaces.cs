@@ -8,9 +8,7 @@ using lanvaria;
 using lanvaria.Service;
 using lanvaria.HAL;
 using lanvaria.Objects;
-using lanvaria.BaseLib;
 
-using galriTra.Objects;
 using galriTra.Admin.Workplaces.Sub;
 using galriTra.Admin.Workplaces.Drawing;
 using galriTra.Admin.Workplaces.PropertyPages;
@@ -558,7 +556,7 @@ namespace galriTra.Admin.Workplaces
                 if (this.tsCtrl == null)
                 {
                     tsCtrl = new galriTra.Admin.Workplaces.Sub.TestSave();
-                    tsCtrl.OnCloseClick += new galriTra.Objects.ClosingHandler(this.tsCtrl_OnCloseClick);
+                    tsCtrl.OnCloseClick += new ClosingHandler(this.tsCtrl_OnCloseClick);
                     tsCtrl.OnLocate += new handler_Locate(this.tsCtrl_OnLocate);
                     tsCtrl.Hide();
                     // A small height before docking keeps the page from laying out at its default

@@ -38,7 +38,7 @@ namespace lanvaria.Objects
 	}
 
 	[Serializable]
-	public class ExtLineItemCollection : List<CExtLine>
+	public partial class ExtLineItemCollection : List<CExtLine>
 	{
 		public CExtLine GetById(Guid id)
 		{

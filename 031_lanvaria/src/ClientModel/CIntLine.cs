@@ -32,7 +32,7 @@ namespace lanvaria.Objects
 	}
 
 	[Serializable]
-	public class IntLineItemCollection : List<CIntLine>
+	public partial class IntLineItemCollection : List<CIntLine>
 	{
 		public CIntLine GetById(Guid id)
 		{

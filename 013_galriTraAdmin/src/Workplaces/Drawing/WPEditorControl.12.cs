@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Net;
 using System.Windows.Forms;
 using lanvaria.Objects;
-using galriTra.Controls.CProperties;
+using static galriTra.Controls.CProperties;
 
 
 namespace galriTra.Admin.Workplaces.Drawing

@@ -9,15 +9,11 @@ using System.Data;
 using DevExpress.XtraEditors;
 
 using lanvaria;
-using lanvaria.Data;
 using lanvaria.Objects;
-using lanvaria.Interface;
-using lanvaria.Constants;
-using lanvaria.Interface.Actions;
 using lanvaria.Net;
 
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
+using static galriTra.Controls.CProperties;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {

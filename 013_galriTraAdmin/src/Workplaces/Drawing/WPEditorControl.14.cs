@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Forms;
-using galriTra.Forms;
 using lanvaria;
 using lanvaria.Objects;
-using lanvaria.Constants;
 using galriTra.Admin.Workplaces;
 using galriTra.Controls;
 using galriTra.Admin.Workplaces.Drawing;

@@ -5,22 +5,8 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 using lanvaria;
-using lanvaria.Data;
-using lanvaria.Script;
-using lanvaria.Script.HalAssembly;
-using lanvaria.Common.Resources;
-using lanvaria.SrvLib;
-using lanvaria.Utils;
-using lanvaria.Logging;
-using lanvaria.Settings;
-using lanvaria.Security;
 using lanvaria.Objects;
 using galriTra.Controls;
-using galriTra.Admin.Dialogs;
-using galriTra.Admin.Shared;
-using galriTra.Admin.Components;
-using galriTra.Admin.Schedule;
-using galriTra.Admin.Scripts;
 using galriTra.Admin.Workplaces;
 
 namespace galriTra.Admin.Workplaces.Drawing

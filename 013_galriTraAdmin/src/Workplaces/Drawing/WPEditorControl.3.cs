@@ -1,9 +1,7 @@
 #region Using Directives
 
 using lanvaria;
-using lanvaria.Core;
 using galriTra.Controls;
-using galriTra.Properties;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;

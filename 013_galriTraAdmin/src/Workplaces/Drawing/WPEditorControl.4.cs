@@ -9,8 +9,6 @@ using System.Drawing.Drawing2D;
 using Microsoft.Win32;
 using Timer = System.Timers.Timer;
 using lanvaria.Objects;
-using lanvaria.Common;
-using lanvaria.Common.Messages;
 using galriTra.Controls;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Collections;
 using System.Windows.Forms;
-using lanvaria.SrvLib;
 using galriTra.Controls;
 using System.Xml.Serialization;
 

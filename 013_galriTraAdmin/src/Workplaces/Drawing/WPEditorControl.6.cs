@@ -7,8 +7,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using lanvaria.Objects;
 using galriTra.Controls;
-using galriTra.Properties;
-using galriTra.Selector;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {

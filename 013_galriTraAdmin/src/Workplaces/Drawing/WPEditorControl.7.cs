@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using lanvaria.UserAdministration.Workplaces;
-using lanvaria.UserAdministration.Workplaces.Objects;
 using galriTra.Controls;
 using lanvaria.Objects;
 

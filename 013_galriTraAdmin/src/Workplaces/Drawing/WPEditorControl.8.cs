@@ -4,16 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using lanvaria.Objects;
 using galriTra.Controls;
-using lanvariaSrvLib;
-using lanvariaSrvLib.Capsule;
-using lanvariaSrvLib.Capsule.Params;
-using lanvariaSrvLib.Types;
-using galriTra.Admin.Capsules1;
-using galriTra.Admin.Workplaces.Capsules;
-using galriTra.Admin.Workplaces.Forms;
-using galriTra.Controls.Panels;
-using lanvaria.Objects.SipCtiGate;
-using galriTra.Admin.Users.Forms;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {

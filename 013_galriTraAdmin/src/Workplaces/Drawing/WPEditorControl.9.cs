@@ -6,13 +6,8 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 
 using lanvaria.Objects;
-using lanvaria.Client;
-using lanvaria.ClientUI;
 using System.Text;
 using lanvaria.HAL;
-using lanvaria.Client.Admin.SL;
-using lanvaria.Client.Admin.Plugin.WP;
-using lanvaria.HALService.ActivationLicenseService;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {

@@ -7,15 +7,12 @@ using System.Drawing.Drawing2D;
 
 using lanvaria;
 using lanvaria.Objects;
-using lanvaria.Structs;
 
 using lanvaria.UI;
 
-using lanvaria.Client.HAL;
 
 using galriTra.Controls;
 using galriTra.Admin;
-using galriTra.Admin.Workplaces.Drawing.Editors;
 
 
 

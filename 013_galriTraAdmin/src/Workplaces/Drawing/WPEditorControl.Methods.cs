@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Collections;
-using lanvaria.SrvLib;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {

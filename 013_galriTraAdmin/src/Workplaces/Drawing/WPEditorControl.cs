@@ -6,8 +6,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using lanvaria.Objects;
-using lanvaria.Devices;
-using lanvaria.Generic;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {
@@ -382,7 +380,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 
         public bool ModifiedFlag{get{return m_ModifiedFlag;} set{m_ModifiedFlag=value;}}
 		private System.Collections.ArrayList RelationTypesAllowed=new System.Collections.ArrayList();
-		private SchemeForm SchemeF;
+		private galriTra.Office.Personal.SchemeForm SchemeF;
         private bool m_ModifiedFlag = false;
         private bool m_AttachMovingPosition=true; 
         /// <summary>
@@ -516,7 +514,7 @@ namespace galriTra.Admin.Workplaces.Drawing
             // The selection lists, the line hash and the lock objects are created here, in the
             // constructor. Members that touch them, such as SelCount, must not be called before
             // construction finishes.
-            SchemeF=new SchemeForm();
+            SchemeF=new galriTra.Office.Personal.SchemeForm();
             SelectedObjects=new ArrayList(50);
             ObjectLineHash=new Hashtable(200);
             PreviousCoordMoving=new System.Collections.ArrayList(50);

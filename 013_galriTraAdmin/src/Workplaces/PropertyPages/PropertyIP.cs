@@ -5,11 +5,10 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using lanvaria.Objects;
-using lanvaria.Enums;
 using lanvaria.UI;
 
 using galriTra.Controls;
-using galriTra.Controls.CProperties;
+using static galriTra.Controls.CProperties;
 using galriTra.Admin.Lines.Sub;
 
 namespace galriTra.Admin.Workplaces.PropertyPages
@@ -949,7 +948,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 			}
 		}
 
-		public lanvaria.Objects.CWPScript Script
+		public galriTra.Admin.Workplaces.CWPScript Script
 		{
 			get
 			{
@@ -1139,7 +1138,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 		}
 
 
-		public event galriTra.Controls.ClosingHandler OnCloseClick
+		public event galriTra.Admin.Workplaces.ClosingHandler OnCloseClick
 		{
 			add
 			{

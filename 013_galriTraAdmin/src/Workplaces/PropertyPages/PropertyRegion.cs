@@ -8,8 +8,6 @@ using System.Windows.Forms;
 using System.Drawing.Imaging;
 
 using lanvaria.Objects;
-using galriTra.Admin.Workplaces.Objects;
-using galriTra.Admin.Controls;
 using galriTra.Controls;
 #endregion
 

@@ -7,8 +7,6 @@ using System.Collections;
 using System.Drawing.Drawing2D;
 using System.Text.RegularExpressions;
 using galriTra.Controls;
-using lanvaria.Data;
-using galriTra.Admin.Package;
 
 namespace galriTra.Admin.Workplaces.PropertyPages
 {

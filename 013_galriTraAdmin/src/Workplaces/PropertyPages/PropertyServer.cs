@@ -5,9 +5,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 	using System.ComponentModel;
 	using System.Drawing;
 	using System.Windows.Forms;
-	using lanvaria.BaseLib;
 	using lanvaria.Objects;
-	using galriTra.Admin.LineTemplatesList;
 	using galriTra.Admin.Lines.Sub;
 	using galriTra.Controls;
 

@@ -8,7 +8,6 @@ using lanvaria;
 using lanvaria.Objects;
 using galriTra.Controls;
 using galriTra;
-using galriTra.Objects;
 
 namespace galriTra.Admin.Workplaces.PropertyPages
 {
@@ -762,7 +761,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 			}
 		}
 
-		public galriTra.Objects.CWPScript Script
+		public galriTra.Admin.Workplaces.CWPScript Script
 		{
 			get { return m_Script; }
 			set 
@@ -983,7 +982,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 
 		
 
-		public event galriTra.ClosingHandler OnCloseClick
+		public event galriTra.Admin.Workplaces.ClosingHandler OnCloseClick
 		{
 			add
 			{

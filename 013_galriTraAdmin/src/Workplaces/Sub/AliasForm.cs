@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using lanvaria;
-using lanvaria.Constants;
 using galriTra.Controls;
 using lanvaria.Objects;
 

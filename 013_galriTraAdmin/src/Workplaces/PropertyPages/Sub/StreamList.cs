@@ -2,11 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using galriTra.Controls;
-using galriTra.Controls.OGrid2;
-using lanvaria.Data;
+using static galriTra.Controls.OGrid2;
 using lanvaria.Objects;
-using lanvaria.ActiveData;
-using galriTra.Webphone;
 
 namespace galriTra.Admin.Workplaces.PropertyPages.Sub
 {
