@@ -124,7 +124,7 @@ namespace galriTra.Controls
 		public bool BlockCheckBoxes = false;
 		public bool ShowUpDown = false;
 
-		public event EventHandler ItemChecked;
+		public event DoOnItemChecked ItemChecked;
 
 		public lanvariaCheckBoxList()
 		{
@@ -165,7 +165,9 @@ namespace galriTra.Controls
 		public void Redraw()
 		{
 			m_Panel.SuspendLayout();
-			foreach (Control c in m_Panel.Controls) c.Dispose();
+			Control[] old = new Control[m_Panel.Controls.Count];
+			m_Panel.Controls.CopyTo(old, 0);
+			foreach (Control c in old) c.Dispose();
 			m_Panel.Controls.Clear();
 			for (int i = 0; i < Items.Count; i++)
 			{
@@ -185,6 +187,7 @@ namespace galriTra.Controls
 				box.CheckedChanged += Box_CheckedChanged;
 				box.OnUp += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, -1); };
 				box.OnDown += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, 1); };
+				Hook(box);
 				m_Panel.Controls.Add(box);
 			}
 			m_Panel.ResumeLayout();
@@ -194,7 +197,7 @@ namespace galriTra.Controls
 		{
 			lanvariaCheckBox box = (lanvariaCheckBox)sender;
 			((ItemInfo)box.Tag).Checked = box.Checked;
-			if (ItemChecked != null) ItemChecked(this, EventArgs.Empty);
+			if (ItemChecked != null) ItemChecked((ItemInfo)box.Tag, box.Checked);
 		}
 
 		private void Move(ItemInfo item, int step)

@@ -18,5 +18,10 @@ namespace lanvaria.Objects
 			CUserSimple u = obj as CUserSimple;
 			return String.Compare(Name, u == null ? null : u.Name, StringComparison.CurrentCultureIgnoreCase);
 		}
+
+		public override string ToString()
+		{
+			return Name;
+		}
 	}
 }
