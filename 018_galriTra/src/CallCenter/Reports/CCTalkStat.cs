@@ -1120,7 +1120,7 @@ namespace galriTra.CallCenter.Reports
         }
 
         #region cbxElement
-        private void cbxElement_DrawItem(object sender, ListBoxDrawItemEventArgs e)
+        private void cbxElement_DrawItem(object sender, DevExpress.XtraEditors.ListBoxDrawItemEventArgs e)
         {
             try
             {
