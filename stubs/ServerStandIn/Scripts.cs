@@ -1,0 +1,115 @@
+// Stand-in for the product's telephony server: the calls of the script editor (018
+// ScriptRedactors). The scripts are the files clients send: a script is a folder
+// Scripts/<kind>/<name>/ (a project's under Scripts/Projects/<id>/<kind>/<name>/) in the stand-in's
+// work directory holding root.json; the main IVR script's name is kept in memory. A service
+// script is "started" when its file is there (no script engine runs it).
+using System;
+using System.Collections;
+using System.IO;
+using lanvaria.Objects;
+using lanvaria.Service.ScriptLogicSpace;
+
+namespace lanvaria.ServerStandIn
+{
+	public partial class ClientHandler
+	{
+		private static string ScriptKindDir(EScriptType type)
+		{
+			switch (type)
+			{
+				case EScriptType.IVR: return "IVR";
+				case EScriptType.Talk: return "Talk";
+				case EScriptType.SVC: return "SVC";
+			}
+			return type.ToString();
+		}
+
+		private static string ScriptRelDir(EScriptType type, Guid projectid, string name)
+		{
+			string root = projectid == Guid.Empty ? "Scripts" : Path.Combine("Scripts", "Projects", projectid.ToString());
+			return Path.Combine(root, ScriptKindDir(type), name);
+		}
+
+		private CScriptInfo ScriptInfoOf(EScriptType type, Guid projectid, string name)
+		{
+			string rel = Path.Combine(ScriptRelDir(type, projectid, name), "root.json");
+			string abs = FilesPath(rel, true);
+			if (!File.Exists(abs)) return null;
+			CScriptInfo si = new CScriptInfo();
+			si.Name = name;
+			si.Type = type;
+			si.ProjectId = projectid;
+			si.ServerPath = rel;
+			si.ServerMD5 = FileOperator.GetFileMD5(abs);
+			si.ServerModified = File.GetLastWriteTime(abs);
+			si.IsMain = type == EScriptType.IVR && projectid == Guid.Empty && string.Equals(Server.MainIVRScript, name, StringComparison.OrdinalIgnoreCase);
+			return si;
+		}
+
+		public ArrayList GetServerScriptInfoObjectsAll()
+		{
+			RequireLogin();
+			ArrayList l = new ArrayList();
+			foreach (EScriptType type in new EScriptType[] { EScriptType.IVR, EScriptType.Talk, EScriptType.SVC })
+			{
+				string dir = FilesPath(Path.Combine("Scripts", ScriptKindDir(type)), true);
+				if (!Directory.Exists(dir)) continue;
+				foreach (string d in Directory.GetDirectories(dir))
+				{
+					CScriptInfo si = ScriptInfoOf(type, Guid.Empty, Path.GetFileName(d));
+					if (si != null) l.Add(si);
+				}
+			}
+			return l;
+		}
+
+		public CScriptInfo GetServerScriptInfo(EScriptType type, Guid projectid, string name)
+		{
+			RequireLogin();
+			return ScriptInfoOf(type, projectid, name);
+		}
+
+		public bool Script_Save(EScriptType type, Guid projectid, string name, bool update)
+		{
+			RequireLogin();
+			return ScriptInfoOf(type, projectid, name) != null;
+		}
+
+		public bool Script_Delete(EScriptType type, Guid projectid, string name)
+		{
+			RequireLogin();
+			string dir = FilesPath(ScriptRelDir(type, projectid, name), true);
+			if (!Directory.Exists(dir)) return false;
+			Directory.Delete(dir, true);
+			if (type == EScriptType.IVR && string.Equals(Server.MainIVRScript, name, StringComparison.OrdinalIgnoreCase))
+				Server.MainIVRScript = "";
+			return true;
+		}
+
+		public bool IVRSetMainScriptName(string name)
+		{
+			RequireLogin();
+			if (!string.IsNullOrEmpty(name) && ScriptInfoOf(EScriptType.IVR, Guid.Empty, name) == null) return false;
+			Server.MainIVRScript = name ?? "";
+			return true;
+		}
+
+		public bool SvcScript_StartAsync(string name, Guid idtask, string iduser, ref int errnum)
+		{
+			RequireLogin();
+			errnum = ScriptInfoOf(EScriptType.SVC, Guid.Empty, name) == null ? 1 : 0;
+			return errnum == 0;
+		}
+
+		public bool Files_Exists(string path, bool isrelative)
+		{
+			return File.Exists(FilesPath(path, isrelative));
+		}
+	}
+
+	public partial class StandInServer
+	{
+		/// <summary>The name of the main IVR script ("" for none).</summary>
+		public string MainIVRScript = "";
+	}
+}
