@@ -6,6 +6,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using lanvaria.Objects;
+using lanvaria.Service;
+using lanvaria.Service.TaskManagerSpace.SVC;
 
 namespace lanvaria.ServerStandIn
 {
@@ -86,7 +88,177 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
+		#region numbers
+		public void Admin_Numbers_GetAll(ref NumberPlanCollection numbers)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) numbers = Copy(Server.Numbers);
+		}
+
+		public void Admin_Numbers_Save(CNumberPlan number)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Replace(Server.Numbers, Server.Numbers.GetById(number.ID), number);
+		}
+
+		public void Admin_Numbers_Delete(Guid id)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.Numbers.RemoveAll(n => n.ID == id);
+		}
+
+		#endregion
+
+		#region users and departments
+		public GuidStringItemCollection Admin_UserGroup_GetUsersDBInGS()
+		{
+			RequireLogin();
+			return Server.GetUsers();
+		}
+
+		public GuidStringItemCollection Admin_UserGroup_GetGroupsDBInGS()
+		{
+			RequireLogin();
+			GuidStringItemCollection res = new GuidStringItemCollection();
+			foreach (CGroup g in Server.Departments()) res.Add(new CGuidString(g.ID, g.Name));
+			return res;
+		}
+
+		public GuidStringItemCollection Info_GetAllUsersGS_DB()
+		{
+			RequireLogin();
+			return Server.GetUsers();
+		}
+
+		/// <summary>The departments with their users (the flags of what else to load have nothing more to give here).</summary>
+		public void Admin_UserGroup_GetAllFromDB(ref CUserDBSearchParam search)
+		{
+			RequireLogin();
+			search.Groups = Server.Departments();
+		}
+
+		public void Admin_UserGroup_Group_Save(CGroup group)
+		{
+			RequireLogin();
+			Server.SaveDepartment(group);
+		}
+		#endregion
+
+		#region monitoring
+		/// <summary>The line states of the data file; EnabledOnly leaves out the lines that are off.</summary>
+		public void Monitoring_GetLineStatus(EMonitoringType type, ref ArrayList rows)
+		{
+			RequireLogin();
+			rows = new ArrayList();
+			lock (Server.AdminLock)
+				foreach (MonitoringOneRow r in Server.LineStates)
+					if (type == EMonitoringType.All || (r.state & (ELineStateExt.lseOff | ELineStateExt.lseDisconnected)) == 0) rows.Add(r);
+		}
+
+		/// <summary>No telephony stands behind the stand-in: a line to re-initialise or re-register is only checked to exist.</summary>
+		public void Monitoring_InitLine(Guid id)
+		{
+			RequireLogin();
+			if (Server.LineStates.Find(r => r.id == id) == null) throw new ArgumentException("No such line");
+		}
+
+		public void Monitoring_ReregisterLine(Guid id)
+		{
+			Monitoring_InitLine(id);
+		}
+
+		/// <summary>The clients connected now: a row a session.</summary>
+		public ArrayList Monitoring_Connections_GetAll()
+		{
+			RequireLogin();
+			ArrayList res = new ArrayList();
+			foreach (Session s in Server.SessionsNow())
+			{
+				StandInServer.UserRecord r = Server.FindUser(s.User.ID);
+				res.Add(new CUserConnection()
+				{
+					IdWorkplace = Server.WorkPlaceOf(r).Id, UserId = s.User.ID, UserName = s.User.NonEmptyName,
+					UserState = EUserState.Online, HostName = s.Terminal, IntLineNum = r.Number,
+					ConnectedTime = Server.SeenSince(s).ToString("dd.MM.yyyy HH:mm:ss"),
+				});
+			}
+			return res;
+		}
+
+		/// <summary>Closes the sessions at the workplace: they end, and their clients are told to stop.</summary>
+		public void Monitoring_Connection_Close(Guid idworkplace)
+		{
+			RequireLogin();
+			foreach (Session s in Server.SessionsNow())
+				if (Server.WorkPlaceOf(Server.FindUser(s.User.ID)).Id == idworkplace)
+				{
+					Server.ClosedWorkplaces.Add(idworkplace);
+					s.Exit();
+					Server.CloseSession(s);
+				}
+		}
+
+		public void Monitoring_Connections_Close(ArrayList idworkplaces)
+		{
+			foreach (Guid id in idworkplaces) Monitoring_Connection_Close(id);
+		}
+
+		/// <summary>A restart of a client is a close here (the client is started again by its user).</summary>
+		public void Monitoring_Connection_Restart(Guid idworkplace)
+		{
+			Monitoring_Connection_Close(idworkplace);
+		}
+
+		public void Monitoring_Connections_Restart(ArrayList idworkplaces)
+		{
+			Monitoring_Connections_Close(idworkplaces);
+		}
+
+		/// <summary>The service scripts running (from the data file, less those aborted).</summary>
+		public List<CSVCScriptRunningInfo> SvcScript_Monitoring_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new List<CSVCScriptRunningInfo>(Server.SvcScripts);
+		}
+
+		public void SvcScript_Monitoring_Abort(Guid logicid)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.SvcScripts.RemoveAll(x => x.LogicId == logicid);
+		}
+
+		/// <summary>The stand-in has no hardware web pages: no password to them.</summary>
+		public string Monitoring_Ixtanix_GetHardwareWebQuota()
+		{
+			RequireLogin();
+			return "";
+		}
+		#endregion
+
+		#region hardware
+		/// <summary>The parameters of the hardware layer (from the data file, as saved since).</summary>
+		public Hashtable Admin_HAL_GetSettings()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new Hashtable(Server.HalSettings);
+		}
+
+		public void Admin_HAL_SetSettings(Hashtable settings)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+				foreach (DictionaryEntry e in settings) Server.HalSettings[e.Key] = e.Value;
+		}
+		#endregion
+
 		#region settings
+		/// <summary>The system settings the client applies to itself (ServiceSettings).</summary>
+		public ServiceSettings GetSettings()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new ServiceSettings(Server.Settings);
+		}
+
 		/// <summary>The system settings: a list holding one table of setting name to value.</summary>
 		public IList Admin_SettingsCommonGet()
 		{
@@ -134,6 +306,58 @@ namespace lanvaria.ServerStandIn
 		public readonly CCallRouteCollection Routes = new CCallRouteCollection();
 		public readonly Hashtable Settings = new Hashtable();
 		public readonly Hashtable DefaultSettings = new Hashtable();
+		public readonly Hashtable HalSettings = new Hashtable();
+
+		public readonly NumberPlanCollection Numbers = new NumberPlanCollection();
+
+		/// <summary>The loaded groups as departments, each with its users.</summary>
+		public CGroupCollection Departments()
+		{
+			CGroupCollection res = new CGroupCollection();
+			lock (m_Lock)
+				foreach (CUserGroup g in m_Groups)
+				{
+					CGroup d = new CGroup() { ID = g.ID, Name = g.Name };
+					foreach (UserRecord r in m_Users.Values)
+						if (r.User.ParentGroupID == g.ID) d.Users.Add(r.User);
+					res.Add(d);
+				}
+			return res;
+		}
+
+		/// <summary>A new department is added to the groups; a known one gets its new name.</summary>
+		public void SaveDepartment(CGroup group)
+		{
+			lock (m_Lock)
+			{
+				CUserGroup g = m_Groups.Find(x => x.ID == group.ID);
+				if (g == null) m_Groups.Add(new CUserGroup() { ID = group.ID, Name = group.Name });
+				else g.Name = group.Name;
+			}
+		}
+
+		public readonly List<MonitoringOneRow> LineStates = new List<MonitoringOneRow>();
+		public readonly List<CSVCScriptRunningInfo> SvcScripts = new List<CSVCScriptRunningInfo>();
+		/// <summary>The workplaces whose connection an admin closed.</summary>
+		public readonly List<Guid> ClosedWorkplaces = new List<Guid>();
+
+		private readonly Dictionary<Session, DateTime> m_SeenSince = new Dictionary<Session, DateTime>();
+
+		public Session[] SessionsNow()
+		{
+			lock (m_Lock) return m_Sessions.ToArray();
+		}
+
+		/// <summary>Since when the monitoring has known the session (the session keeps no start time).</summary>
+		public DateTime SeenSince(Session s)
+		{
+			lock (m_SeenSince)
+			{
+				DateTime t;
+				if (!m_SeenSince.TryGetValue(s, out t)) m_SeenSince[s] = t = DateTime.Now;
+				return t;
+			}
+		}
 
 		/// <summary>The administration's records of the data file (see its comments).</summary>
 		private void LoadAdmin(string[] f)
@@ -153,6 +377,24 @@ namespace lanvaria.ServerStandIn
 						ID = IdOf("line:" + f[1]), SystemNumStr = f[1], LineType = (ELineType)Enum.Parse(typeof(ELineType), f[2]),
 						ServerName = f[3], ParentStream = StreamOf(f[4]), Caption = f[5], LineCode = f[6], Enabled = f[7] == "1",
 					});
+					break;
+				case "linestate":
+					LineStates.Add(new MonitoringOneRow()
+					{
+						id = IdOf("line:" + f[1]), linenumber = f[1], linecode = f[2], ctype = (ELineType)Enum.Parse(typeof(ELineType), f[3]),
+						StreamName = f[4], state = (ELineStateExt)Enum.Parse(typeof(ELineStateExt), f[5]), callerid = f[6], calledid = f[7],
+						talkid = int.Parse(f[8]), activetime = DateTime.Now.ToString("HH:mm:ss"),
+					});
+					break;
+				case "svcscript":
+					SvcScripts.Add(new CSVCScriptRunningInfo()
+					{
+						LogicId = IdOf("svcscript:" + f[1]), ScriptSessionIdx = SvcScripts.Count + 1, ScriptName = f[1], ScriptCurrentComponentName = f[2],
+						OwnerType = (ESVCScriptOwner)Enum.Parse(typeof(ESVCScriptOwner), f[3]), OwnerName = f[4], StartTime = DateTime.Now.AddSeconds(-int.Parse(f[5])),
+					});
+					break;
+				case "halsetting":
+					HalSettings[f[1]] = f[2];
 					break;
 				case "setting":
 					object v = f[2] == "int" ? (object)int.Parse(f[3]) : f[2] == "bool" ? (object)(f[3] == "1") : f[3];

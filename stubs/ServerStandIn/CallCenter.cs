@@ -697,7 +697,7 @@ namespace lanvaria.ServerStandIn
 				List<TaskProject> res = new List<TaskProject>();
 				foreach (TaskProject p in m_CCProjects)
 				{
-					p.Tasks = CCAllTasks().FindAll(t => t.IdProject == p.Id).ConvertAll(t => t.Id);
+					p.Tasks = CCAllTasks().FindAll(t => t.IdProject == p.Id).ConvertAll(t => new CGuidString(t.Id, t.Name));
 					p.Lists = m_CCLists.FindAll(l => l.Project == p.Id).ConvertAll(l => l.Info.Id);
 					res.Add(p);
 				}
@@ -868,8 +868,8 @@ namespace lanvaria.ServerStandIn
 		#region resources
 		/// <summary>
 		/// The board: the call tasks (Val: done, queue, operators, the lines of an outgoing task
-		/// or the incoming call count), the operators (Val: load, -1 off the call centre; Tag:
-		/// 19 in manual mode) and the lines.
+		/// or the incoming call count, the lines in use), the operators (Val: load, -1 off the
+		/// call centre; Tag: CCMonitorTag) and the lines.
 		/// </summary>
 		public ArrayList CC_Resources()
 		{
@@ -887,7 +887,7 @@ namespace lanvaria.ServerStandIn
 					res.Add(new CTaskResourceInfo()
 					{
 						Id = t.Id, Name = t.Name, Type = ETaskResourceType.Task, ExtId = t.IdProject, ExtName = p == null ? "" : p.Name,
-						Val = new object[] { 0.0, 0, new ArrayList(t.Parameters.Operators), lines }, Tag = t.Active ? 1 : 0,
+						Val = new object[] { 0.0, 0, new ArrayList(t.Parameters.Operators), lines, 0 }, Tag = t.Active ? 1 : 0,
 					});
 				}
 				foreach (CCOperatorRecord r in m_CCOperators.Values)
@@ -896,7 +896,7 @@ namespace lanvaria.ServerStandIn
 					CTaskResourceInfo o = new CTaskResourceInfo()
 					{
 						Id = r.Operator.Id, Name = r.Operator.Name, Type = ETaskResourceType.Operator,
-						Val = st == EUserState.Off2 ? -1.0 : 0.0, Tag = r.Manual ? 19 : (int)st,
+						Val = st == EUserState.Off2 ? -1.0 : 0.0, Tag = CCMonitorTag(st, r.Manual),
 					};
 					foreach (CommonTask t in CCAllTasks())
 						if (t.Parameters.Operators.Contains(r.Operator.Id)) o.Tasks.Add(t.Id);
@@ -911,6 +911,18 @@ namespace lanvaria.ServerStandIn
 				}
 			}
 			return res;
+		}
+
+		/// <summary>
+		/// An operator's state as the board draws it: below 10 off the call centre, 10 in it but
+		/// not reachable (not connected), 15 at lunch, 17 working, 19 in manual mode.
+		/// </summary>
+		private static int CCMonitorTag(EUserState st, bool manual)
+		{
+			if (st == EUserState.Off2 || st == EUserState.Off) return 0;
+			if (manual) return 19;
+			if (st == EUserState.Disconnected || st == EUserState.Offline) return 10;
+			return st == EUserState.Lunch ? 15 : 17;
 		}
 
 		/// <summary>Task → resource → share of the resource's work in the task (all of it where it serves one task).</summary>
@@ -960,17 +972,20 @@ namespace lanvaria.ServerStandIn
 			return t != null && m_CCAbonents.TryGetValue(t.Name, out a) ? a : new Dictionary<Guid, Dictionary<int, int>>();
 		}
 
-		/// <summary>Operator → state → abonents of the task in the states asked for; the total of them.</summary>
+		/// <summary>Operator → state → abonents of the task in the states asked for (each {state id, kind}); the total of them.</summary>
 		public Hashtable CC_AbonentCross(Guid idtask, ArrayList states, ref int totalcount)
 		{
 			Hashtable res = new Hashtable();
 			totalcount = 0;
+			HashSet<int> ids = new HashSet<int>();
+			if (states != null)
+				foreach (object st in states) ids.Add((int)((object[])st)[0]);
 			lock (m_Lock)
 				foreach (KeyValuePair<Guid, Dictionary<int, int>> op in CCAbonents(idtask))
 				{
 					Hashtable h = new Hashtable();
 					foreach (KeyValuePair<int, int> s in op.Value)
-						if (states == null || states.Contains(s.Key))
+						if (states == null || ids.Contains(s.Key))
 						{
 							h[s.Key] = s.Value;
 							totalcount += s.Value;

@@ -1,12 +1,15 @@
 using System;
 using System.Collections;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using galriTra;
+using galriTra.CallCenter.Lists;
 using galriTra.CallCenter.Operators;
 using galriTra.CallCenter.Projects;
 using galriTra.CallCenter.Projects.Controls;
+using galriTra.CallCenter.Resources;
 using galriTra.CallCenter.Tasks;
 using galriTra.CallCenter.Workplace;
 using galriTra.CallCenter.Workplace.Controls;
@@ -148,6 +151,152 @@ namespace Screens.Tests
 			{
 				File.Delete(file);
 			}
+		}
+
+		[Fact]
+		public void Lists_CreateTableWithColumns_ImportCsvRows_Edit_TheListOfATask()
+		{
+			LogIn("admin", "admin");
+			TaskProject project = new TaskProject() { Name = "Lists" };
+			Server.CC_SaveProject(project);
+			ParentCallcenterLists screen = (ParentCallcenterLists)Open(ERoleRights.ViewCallCenterLists);
+			CCListsView view = Field<CCListsView>(screen, "listsView");
+			lanvariaComboBox2 projects = Field<lanvariaComboBox2>(view, "cbxProject");
+			for (int i = 0; i < projects.Properties.Items.Count; i++)
+				if (projects.Properties.Items[i].ToString() == "Lists") projects.SelectedIndex = i;
+			Invoke(view, "buttonBar_OnButtonPressed", 2);
+			lanvariaTabPanel tab = Field<lanvariaTabPanel>(screen, "tabPanel");
+
+			// No table given: the code's own alert, and the screen stays on the connection tab.
+			CCListParamsExtended par = Field<CCListParamsExtended>(screen, "listParams");
+			Field<lanvariaTextEdit2>(par, "txtName").Text = "Winter abonents";
+			Answer(DialogResult.OK);
+			tab.ActiveTabIndex = 1;
+			Assert.Same(par, Field<UserControl>(screen, "m_ActiveControl"));
+
+			// A table of its own; its columns and rows come from a CSV file.
+			Field<lanvariaTextEdit2>(par, "txtTable").Text = "winter_abonents";
+			tab.ActiveTabIndex = 1;
+			CCListDataExtended data = Field<CCListDataExtended>(screen, "listData");
+			string csv = Path.Combine(Path.GetTempPath(), "cc-" + Guid.NewGuid().ToString("N") + ".csv");
+			File.WriteAllText(csv, "Name,Phone\r\nOlga Smirnova,+74951234567\r\nIgor Petrov,+74957654321\r\n");
+			try
+			{
+				using (ExcelImportForm import = new ExcelImportForm())
+				{
+					Field<lanvariaButtonEdit2>(import, "bteFileName").Text = csv;
+					Field<lanvariaComboBox2>(import, "cbxListsNames").SelectedIndex = 1;
+					Field<lanvariaCheckBox>(import, "chkHeader").Checked = true;
+					Invoke(import, "btnOk_Click", null, EventArgs.Empty);
+					Invoke(data, "ImportFromExcel", import.Table);
+				}
+			}
+			finally
+			{
+				File.Delete(csv);
+			}
+			foreach (object c in Field<ArrayList>(data, "m_Columns"))
+			{
+				bool phone = (string)c.GetType().GetProperty("Name").GetValue(c, null) == "Phone";
+				c.GetType().GetProperty("ColumnType").SetValue(c, phone ? EColumnType.Phone : EColumnType.Name, null);
+			}
+			DataTable rows = Field<DataTable>(data, "table");
+			DataRow added = rows.NewRow();
+			added["Name"] = "Anna Orlova";
+			added["Phone"] = "+74950000000";
+			rows.Rows.Add(added);
+			Invoke(data, "buttonBar_OnButtonPressed", 1);
+			CTaskListInfo list = (CTaskListInfo)Server.CC_Lists(project.Id).Cast<CTaskListInfo>().Single();
+			Assert.Equal("Winter abonents", list.Name);
+			Assert.Equal(new[] { "Phone" }, list.ColumnsPhone);
+			Assert.Equal("Name", list.ColumnName);
+			Assert.Equal(new[] { "Anna Orlova", "Igor Petrov", "Olga Smirnova" }, Server.CC_ListData(list).Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(x => x));
+
+			// Edit it: a phone changes; a task working on the list shows beside it.
+			Task task = new Task() { Name = "Winter calls", IdProject = project.Id };
+			task.Parameters.IdList = list.Id;
+			Server.CC_SaveTask(task);
+			Invoke(view, "RefreshLists");
+			object row = Focus<object>(Field<lanvariaGridUI>(view, "grdLists"), r => IdOf(r) == list.Id);
+			Assert.Equal("Winter calls", row.GetType().GetProperty("Tasks").GetValue(row, null));
+			Invoke(view, "buttonBar_OnButtonPressed", 1);
+			tab.ActiveTabIndex = 1;
+			rows = Field<DataTable>(data, "table");
+			rows.Select("Name = 'Igor Petrov'")[0]["Phone"] = "+74951112233";
+			Invoke(data, "buttonBar_OnButtonPressed", 1);
+			Assert.Equal("+74951112233", Server.CC_ListData(list).Select("Name = 'Igor Petrov'")[0]["Phone"]);
+		}
+
+		[Fact]
+		public void Resources_TasksOperatorsLines_TwoOperatorsToATask_MoveAbonents()
+		{
+			LogIn("admin", "admin");
+			ClientStatic.User.Rights.Add("CCResources_Abonents");
+			TaskProject project = new TaskProject() { Name = "Spring" };
+			Server.CC_SaveProject(project);
+			Task task = new Task() { Name = "Spring sale", IdProject = project.Id };
+			task.Parameters.IsOutputTask = true;
+			task.ExtraParameters.OperatorQueryType = EOperatorQueryType.OutputQuery_PersonalCarusels;
+			Server.CC_SaveTask(task);
+			Guid ivanov = Server.FindUser("ivanov").User.ID, petrova = Server.FindUser("petrova").User.ID;
+
+			// Tasks, operators and lines as the board shows them.
+			BaseResourceControl screen = (BaseResourceControl)Open(ERoleRights.ViewCallCenterResources);
+			Invoke(screen, "RefreshDataSync", true);
+			ResourceTasksControl tasks = Field<ResourceTasksControl>(screen, "m_TaskPage");
+			Assert.Contains(Field<TaskGrid>(tasks, "TaskList").Items.Cast<CTaskResourceInfo>(), r => r.Id == task.Id);
+			Assert.Contains(Field<ResourceSquareList>(tasks, "OperatorSquareList").Items.Cast<CTaskResourceInfo>(), r => r.Id == ivanov);
+			Assert.Contains(Field<ResourceSquareList>(tasks, "LineSquareList").Items.Cast<CTaskResourceInfo>(), r => r.Name == "City line 1");
+
+			// An operator's state: taken off the call centre, put into manual mode.
+			ResourceSquareList squares = Field<ResourceSquareList>(tasks, "OperatorSquareList");
+			Set(squares, "m_SelectedIndex", Field<ArrayList>(squares, "m_Items").Cast<CTaskResourceInfo>().ToList().FindIndex(r => r.Id == petrova));
+			Invoke(squares, "miTakeOffCC_Click", null, EventArgs.Empty);
+			Assert.Equal("Off2", Server.CC_State(petrova).ToString());
+			Invoke(screen, "RefreshDataSync", true);
+			Set(squares, "m_SelectedIndex", Field<ArrayList>(squares, "m_Items").Cast<CTaskResourceInfo>().ToList().FindIndex(r => r.Id == ivanov));
+			Invoke(squares, "miPutOnCCManualMode_Click", null, EventArgs.Empty);
+			Invoke(screen, "RefreshDataSync", true);
+			Assert.Equal(19, Field<ResourceSquareList>(tasks, "OperatorSquareList").Items.Cast<CTaskResourceInfo>().Single(r => r.Id == ivanov).Tag);
+
+			// Two operators dragged onto the task.
+			Assert.True((bool)Invoke(tasks, "TaskList_OnDragIntoTask", task.Id, ivanov, (int)ETaskResourceType.Operator));
+			Assert.True((bool)Invoke(tasks, "TaskList_OnDragIntoTask", task.Id, petrova, (int)ETaskResourceType.Operator));
+			Assert.Equal(new[] { ivanov, petrova }.OrderBy(x => x), Server.CC_CallTasks(project.Id).Single().Parameters.Operators.OrderBy(x => x));
+			Field<lanvariaTabPanel>(screen, "Tab").ActiveTabIndex = 1;
+			Invoke(screen, "RefreshDataSync", true);
+			TaskResourceGrid cross = Field<TaskResourceGrid>(Field<ResourceOperatorsControl>(screen, "m_OperatorPage"), "Grid");
+			Assert.Equal(100.0, cross.GetCross(task.Id, ivanov));
+
+			// Abonents: ivanov's five "call back" ones go to petrova.
+			Field<lanvariaTabPanel>(screen, "Tab").ActiveTabIndex = 3;
+			ResourceAbonentsControl abon = Field<ResourceAbonentsControl>(screen, "m_AbonPage");
+			lanvariaComboBox2 projectbox = Field<lanvariaComboBox2>(abon, "cbxProject");
+			for (int i = 0; i < projectbox.Properties.Items.Count; i++)
+				if (((CGuidString)projectbox.Properties.Items[i]).Id == project.Id) projectbox.SelectedIndex = i;
+			lanvariaComboBox2 taskbox = Field<lanvariaComboBox2>(abon, "cbxTask");
+			for (int i = 0; i < taskbox.Properties.Items.Count; i++)
+				if (taskbox.Properties.Items[i].ToString().StartsWith("Spring sale")) taskbox.SelectedIndex = i;
+			foreach (TreeSimpleItemInfo st in Field<lanvariaComboCheckSet>(abon, "cbxState").Items) st.Checked = true;
+			Invoke(abon, "btnShow_Click", null, EventArgs.Empty);
+			OperAbonentGrid grid = Field<OperAbonentGrid>(abon, "Grid");
+			int from = grid.Items.Cast<CGuidString>().ToList().FindIndex(o => o.Id == ivanov);
+			int to = grid.Items.Cast<CGuidString>().ToList().FindIndex(o => o.Id == petrova);
+			int callback = grid.States.Cast<CIntString>().ToList().FindIndex(st => st.Id == 2);
+			Assert.Equal(5, grid.GetCount(from, callback));
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				MoveAbonentsQueryForm f = Application.OpenForms.OfType<MoveAbonentsQueryForm>().FirstOrDefault();
+				if (f == null) return;
+				t.Stop();
+				f.SelectedCount = 3;
+				f.DialogResult = DialogResult.OK;
+			};
+			t.Start();
+			Invoke(grid, "MoveAbonents", from, to, callback);
+			Assert.Equal(2, grid.GetCount(from, callback));
+			Assert.Equal(3, grid.GetCount(to, callback));
 		}
 
 		/// <summary>Creates a task through TaskCreationForm (the dialog answered with the kind and name).</summary>
