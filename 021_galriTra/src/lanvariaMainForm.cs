@@ -12,7 +12,7 @@ namespace galriTra
 	/// administration included. The screens' own headers change the window through IStateMainForm.
 	/// The server's Shutdown event closes it: with restart the start ends with code 1.
 	/// </summary>
-	public class lanvariaMainForm : lanvariaForm, IoktellMainForm, IStateMainForm
+	public partial class lanvariaMainForm : lanvariaForm, IoktellMainForm, IStateMainForm
 	{
 		protected readonly ScreenPlaces Places;
 		private readonly Panel m_Header = new Panel();
@@ -53,6 +53,7 @@ namespace galriTra
 			Places = new ScreenPlaces(admin, EColorGroup.cgCommon);
 			Places.Dock = DockStyle.Fill;
 			Controls.Add(Places);
+			AddPhonePanel();
 			Controls.Add(m_Header);
 
 			if (ClientStatic.Callback != null)

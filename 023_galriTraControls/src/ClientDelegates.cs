@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-using lanvaria.HALService;
 
 
 namespace galriTra.Controls

@@ -143,7 +143,8 @@ int SIP_CallTo(id tr, const wchar16 *number, const wchar16 *caller_id, const wch
     }
     trunk *in = new_trunk(a);
     wcopy(in->called, NAME, number);
-    wcopy(in->caller_id, NAME, caller_id);
+    /* the PBX presents the calling account when the caller gives no caller id */
+    wcopy(in->caller_id, NAME, caller_id && caller_id[0] ? caller_id : t->acc->user);
     wcopy(in->caller_name, NAME, caller_name);
     in->peer = t;
     t->peer = in;

@@ -60,7 +60,7 @@ namespace ClientLink.Tests
 
 			m_Server.Start();
 			// The provider connects again and repeats its login, so the session goes on.
-			Assert.Equal(3, a.Info_GetAllUsersGS().Count);
+			Assert.Equal(4, a.Info_GetAllUsersGS().Count);
 			a.Disconnect();
 		}
 

@@ -28,7 +28,7 @@ namespace Screens.Tests
 		{
 			PersonalControl screen = Assert.IsType<PersonalControl>(OpenWithEvents(ERoleRights.ViewOfficePersonels));
 			PersonalViewControl icons = Assert.IsType<PersonalViewControl>(screen.CurrentView);
-			Assert.Equal(new[] { "100", "101", "102" }, icons.Objects.Select(o => o.Number.Name).OrderBy(x => x));
+			Assert.Equal(new[] { "100", "101", "102", "103" }, icons.Objects.Select(o => o.Number.Name).OrderBy(x => x));
 			CObjectPersonal admin = icons.Objects.First(o => o.Number.Name == "100");
 			Assert.Equal(EUserState.Online, admin.UserState);
 
@@ -37,7 +37,7 @@ namespace Screens.Tests
 			PersonalDepartmentList deps = Assert.IsType<PersonalDepartmentList>(screen.CurrentView);
 			Assert.Equal(EPersonalViewMode.Table, deps.View);
 			galriTra.Controls.OGrid2 table = Field<galriTra.Controls.OGrid2>(Field<PersonalTable>(deps, "m_PersonalTable"), "Grid");
-			Assert.Equal(3, table.RowCount);
+			Assert.Equal(4, table.RowCount);
 
 			CObjectPersonal ivanov = icons.Objects.First(o => o.Number.Name == "101");
 			Server.RaiseEvent(EMessageFromServerToClient.UserStatusChanged, new object[] { ivanov.NumberId, EUserState.Busy }, null);

@@ -49,7 +49,8 @@ namespace galriTra.Controls
 		public Color BorderColor { get { return m_BorderColor; } set { m_BorderColor = value; Invalidate(); } }
 		public bool ShowFocusRect { get { return m_ShowFocusRect; } set { m_ShowFocusRect = value; Invalidate(); } }
 		/// <summary>Whether a press is drawn with the pressed colours.</summary>
-		public bool ShowPressed { get { return m_ShowPressed; } set { m_ShowPressed = value; Invalidate(); } }
+		/// <summary>Shows the button pressed (the phone panel lights the key of a digit typed elsewhere), or released.</summary>
+		public void ShowPressed(bool pressed) { m_Pressed = pressed; Invalidate(); }
 		public SmoothingMode SmoothingMode { get { return m_SmoothingMode; } set { m_SmoothingMode = value; Invalidate(); } }
 		public TextRenderingHint TextRender { get { return m_TextRender; } set { m_TextRender = value; Invalidate(); } }
 

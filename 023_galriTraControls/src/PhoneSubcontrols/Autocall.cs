@@ -9,19 +9,10 @@ using System.Drawing.Imaging;
 
 using lanvaria;
 using lanvaria.Objects;
-using lanvaria.Funcs;
-using lanvaria.Constants;
-using lanvaria.UserAnswers;
-using lanvaria.Structures;
-using galriTra.Forms;
-using lanvaria.Client.Services.AgentsControl;
-using CParamsUser = lanvaria.CParamsUser;
 using galriTra;
-using lanvaria.Client.Phone;
 
 namespace galriTra.Controls.PhoneSubcontrols {
 	using Lang = lanvaria.Objects.Lang;
-	using Types = lanvaria.Constants.Types;
 
 	/// <summary>
 	/// Panel shown while the system auto-dials. The pick-up button is shown only for a headset;
@@ -90,8 +81,8 @@ namespace galriTra.Controls.PhoneSubcontrols {
 		/// the contents of this method with the code editor.
 		/// </summary>
 		private void InitializeComponent() {
-			this.btnAbort = new galriTra.lanvariaButtonImage();
-			this.btnHookup = new galriTra.lanvariaButtonImage();
+			this.btnAbort = new lanvariaButtonImage();
+			this.btnHookup = new lanvariaButtonImage();
 			this.SuspendLayout();
 			// 
 			// btnAbort
@@ -99,7 +90,7 @@ namespace galriTra.Controls.PhoneSubcontrols {
 			this.btnAbort.BackColor2 = Color.FromArgb(250, 240, 220);
 			this.btnAbort.BackColor3 = Color.FromArgb(230, 220, 200);
 			this.btnAbort.BorderColor = Color.FromArgb(152, 192, 109);
-			this.btnAbort.ColorGroup = galriTra.EColorGroup.Win98;
+			this.btnAbort.ColorGroup = EColorGroup.Default;
 			this.btnAbort.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.btnAbort.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, GraphicsUnit.Pixel);
 			this.btnAbort.Image = null;
@@ -107,7 +98,7 @@ namespace galriTra.Controls.PhoneSubcontrols {
 			this.btnAbort.Name = "btnAbort";
 			this.btnAbort.ResourceImage = "";
 			this.btnAbort.ResourceImageHeight = 0;
-			this.btnAbort.ResourceImagePlace = galriTra.lanvariaButtonImage.EImagePlace.Left;
+			this.btnAbort.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
 			this.btnAbort.ResourceImageWidth = 0;
 			this.btnAbort.Size = new System.Drawing.Size(78, 24);
 			this.btnAbort.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -121,7 +112,7 @@ namespace galriTra.Controls.PhoneSubcontrols {
 			this.btnHookup.BackColor2 = Color.FromArgb(250, 240, 220);
 			this.btnHookup.BackColor3 = Color.FromArgb(230, 220, 200);
 			this.btnHookup.BorderColor = Color.FromArgb(152, 192, 109);
-			this.btnHookup.ColorGroup = galriTra.EColorGroup.Win98;
+			this.btnHookup.ColorGroup = EColorGroup.Default;
 			this.btnHookup.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.btnHookup.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, GraphicsUnit.Pixel);
 			this.btnHookup.Image = null;
@@ -129,7 +120,7 @@ namespace galriTra.Controls.PhoneSubcontrols {
 			this.btnHookup.Name = "btnHookup";
 			this.btnHookup.ResourceImage = "";
 			this.btnHookup.ResourceImageHeight = 0;
-			this.btnHookup.ResourceImagePlace = galriTra.lanvariaButtonImage.EImagePlace.Left;
+			this.btnHookup.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
 			this.btnHookup.ResourceImageWidth = 0;
 			this.btnHookup.Size = new System.Drawing.Size(78, 24);
 			this.btnHookup.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;

@@ -7,18 +7,9 @@ using System.Drawing.Imaging;
 
 using lanvaria;
 using lanvaria.Objects;
-using lanvaria.Funcs;
-using lanvaria.Constants;
-using lanvaria.UserAnswers;
-using lanvaria.Structures;
-using galriTra.Forms;
-using lanvaria.Client.Services.AgentsControl;
-using CParamsUser = lanvaria.CParamsUser;
-using lanvaria.Client.Phone;
 
 namespace galriTra.Controls.PhoneSubcontrols {
 	using Lang = lanvaria.Objects.Lang;
-	using Types = lanvaria.Constants.Types;
 
 	/// <summary>
 	/// Panel telling the agent, in localized text, why the phone is locked.

@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using lanvaria;
-using lanvaria.Constants;
-using lanvaria.Data;
 using lanvaria.Objects;
 
 namespace galriTra.Controls.PhoneSubcontrols
@@ -35,10 +33,10 @@ namespace galriTra.Controls.PhoneSubcontrols
 
             SetLanguage();
 
-            btnHookdown.ResourceImagePlace = lanvariaButtonImage.EImagePlace.ImageSizeLeft;
+            btnHookdown.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
             btnHookdown.ResourceImage = "ICON_phone_hangup";
 
-            btnStop.ResourceImagePlace = lanvariaButtonImage.EImagePlace.ImageSizeLeft;
+            btnStop.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
             btnStop.ResourceImage = "ICON_phone_stop";
 
             btnHookdown.BackColor = ClientColors.c_PhoneBtnCmd1;
@@ -80,7 +78,7 @@ namespace galriTra.Controls.PhoneSubcontrols
             this.btnHookdown.Name = "btnHookdown";
             this.btnHookdown.ResourceImage = "";
             this.btnHookdown.ResourceImageHeight = 0;
-            this.btnHookdown.ResourceImagePlace = lanvariaButtonImage.EImagePlace.ImageSizeLeft;
+            this.btnHookdown.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
             this.btnHookdown.ResourceImageWidth = 0;
             this.btnHookdown.Size = new System.Drawing.Size(84, 24);
             this.btnHookdown.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -105,7 +103,7 @@ namespace galriTra.Controls.PhoneSubcontrols
             this.btnStop.Name = "btnStop";
             this.btnStop.ResourceImage = "";
             this.btnStop.ResourceImageHeight = 0;
-            this.btnStop.ResourceImagePlace = lanvariaButtonImage.EImagePlace.ImageSizeLeft;
+            this.btnStop.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
             this.btnStop.ResourceImageWidth = 0;
             this.btnStop.Size = new System.Drawing.Size(84, 24);
             this.btnStop.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;

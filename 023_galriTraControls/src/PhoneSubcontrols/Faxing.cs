@@ -36,7 +36,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 			// Replaces the designer's placeholder caption with the localized one.
 			SetLanguage();
 			//............................................
-			this.btnCancel.ResourceImagePlace=lanvariaButtonImage.EImagePlace.LeftOfText ;
+			this.btnCancel.ResourceImagePlace=lanvariaButtonImage.EImagePlace.Left ;
 			this.btnCancel.ResourceImage="ICON_phone_stop";
 			//............................................
 			this.BackColor=Color.FromArgb(240,246,232);
@@ -77,7 +77,7 @@ namespace galriTra.Controls.PhoneSubcontrols
           this.btnCancel.BackColor2 = System.Drawing.Color.FromArgb(((int)(((byte)(250)))), ((int)(((byte)(240)))), ((int)(((byte)(220)))));
           this.btnCancel.BackColor3 = System.Drawing.Color.FromArgb(((int)(((byte)(230)))), ((int)(((byte)(220)))), ((int)(((byte)(200)))));
           this.btnCancel.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(152)))), ((int)(((byte)(192)))), ((int)(((byte)(109)))));
-          this.btnCancel.ColorGroup = lanvaria.Font.EColorGroup.Blue;
+          this.btnCancel.ColorGroup = EColorGroup.Blue;
           this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.None;
           this.btnCancel.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
           this.btnCancel.Image = null;
@@ -85,7 +85,7 @@ namespace galriTra.Controls.PhoneSubcontrols
           this.btnCancel.Name = "btnCancel";
           this.btnCancel.ResourceImage = "";
           this.btnCancel.ResourceImageHeight = 0;
-          this.btnCancel.ResourceImagePlace = lanvariaButtonImage.EImagePlace.LeftOfText;
+          this.btnCancel.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
           this.btnCancel.ResourceImageWidth = 0;
           this.btnCancel.Size = new System.Drawing.Size(84, 24);
           this.btnCancel.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;

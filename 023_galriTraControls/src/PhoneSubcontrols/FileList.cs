@@ -98,8 +98,8 @@ namespace galriTra.Controls.PhoneSubcontrols
 				ControlStyles.ResizeRedraw, true);
 
 			SetLanguage();
-			m_ColorHovered = ClientColors.c_GridFocusedRowBackColor[(int)EControlID.Phone];
-			vScroll.ColorGroup = EColorGroup.Phone;
+			m_ColorHovered = ClientColors.c_GridFocusedRowBackColor[(int)EColorGroup.cgOffice];
+			vScroll.ColorGroup = EColorGroup.cgOffice;
 		}
 
 		/// <summary> 
@@ -137,7 +137,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 			this.vScroll.ArrowColor = System.Drawing.Color.Empty;
 			this.vScroll.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(240)), ((System.Byte)(241)), ((System.Byte)(245)));
 			this.vScroll.BarColor = System.Drawing.Color.Empty;
-			this.vScroll.ColorGroup = lanvaria.Constants.EColorGroup.System;
+			this.vScroll.ColorGroup = EColorGroup.Default;
 			this.vScroll.Dock = System.Windows.Forms.DockStyle.Left;
 			this.vScroll.EmptyColor = System.Drawing.Color.Empty;
 			this.vScroll.ForeColor = System.Drawing.Color.FromArgb(((System.Byte)(151)), ((System.Byte)(158)), ((System.Byte)(166)));

@@ -130,11 +130,11 @@ namespace galriTra.Controls.PhoneSubcontrols
 			InitializeComponent();
 			SetStyle(ControlStyles.Opaque | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, true);
 			SetLanguage();
-			btnConnect.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.CenterBeforeText;
+			btnConnect.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.Left;
 			btnConnect.ResourceImage = "ICON_phone_refer";
-			btnTogather.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.CenterBeforeText;
+			btnTogather.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.Left;
 			btnTogather.ResourceImage = "ICON_phone_invite";
-			btnSwitchBetween.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.CenterBeforeText;
+			btnSwitchBetween.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.Left;
 			btnSwitchBetween.ResourceImage = "ICON_phone_switchbetween";
 			#region Установка цветов
 			btnConnect.BackColor = galriTra.ClientColors.c_PhoneBtnCmd1;
@@ -197,7 +197,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 			this.btnConnect.Name = "btnConnect";
 			this.btnConnect.ResourceImage = "";
 			this.btnConnect.ResourceImageHeight = 0;
-			this.btnConnect.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.CenterBeforeText;
+			this.btnConnect.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.Left;
 			this.btnConnect.ResourceImageWidth = 0;
 			this.btnConnect.ShowFocusRect = true;
 			this.btnConnect.Size = new System.Drawing.Size(84, 24);
@@ -223,7 +223,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 			this.btnTogather.Name = "btnTogather";
 			this.btnTogather.ResourceImage = "";
 			this.btnTogather.ResourceImageHeight = 0;
-			this.btnTogather.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.CenterBeforeText;
+			this.btnTogather.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.Left;
 			this.btnTogather.ResourceImageWidth = 0;
 			this.btnTogather.ShowFocusRect = true;
 			this.btnTogather.Size = new System.Drawing.Size(84, 24);
@@ -249,7 +249,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 			this.btnSwitchBetween.Name = "btnSwitchBetween";
 			this.btnSwitchBetween.ResourceImage = "";
 			this.btnSwitchBetween.ResourceImageHeight = 0;
-			this.btnSwitchBetween.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.CenterBeforeText;
+			this.btnSwitchBetween.ResourceImagePlace = galriTra.Controls.lanvariaButtonImage.EImagePlace.Left;
 			this.btnSwitchBetween.ResourceImageWidth = 0;
 			this.btnSwitchBetween.ShowFocusRect = true;
 			this.btnSwitchBetween.Size = new System.Drawing.Size(84, 24);
@@ -389,7 +389,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 				case EVisualMode.CommConf:
 					{
 						btnConnect.Visible = true;
-						btnTogather.Visible = !(PhoneActionBase.LineType == lanvaria.Objects.ELineType.Tapi);
+						btnTogather.Visible = !(PhoneActionBase.LineType == lanvaria.Objects.Enums.ELineType.TAPI);
 						btnSwitchBetween.Visible = true;
 						this.Height = 64 + (btnTogather.Visible ? 28 : 0);
 						break;
@@ -397,7 +397,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 				case EVisualMode.CommConfFlash:
 					{
 						btnConnect.Visible = true;
-						btnTogather.Visible = !(PhoneActionBase.LineType == lanvaria.Objects.ELineType.Tapi);
+						btnTogather.Visible = !(PhoneActionBase.LineType == lanvaria.Objects.Enums.ELineType.TAPI);
 						btnSwitchBetween.Visible = true;
 						this.Height = 64 + (btnTogather.Visible ? 28 : 0);
 						break;

@@ -1,4 +1,3 @@
-using lanvaria.Clients.Windows.Phone.DialF;
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -10,9 +10,9 @@ using System.Text.RegularExpressions;
 
 using lanvaria;
 using lanvaria.Classes;
-using lanvaria.Controls;
 using lanvaria.Objects;
 using lanvaria.Service;
+using MethodInvokerSimple = Lanvaria.Common.Utils.MethodInvokerSimple;
 
 using galriTra;
 
@@ -149,9 +149,9 @@ namespace galriTra.Controls.PhoneSubcontrols
 			font3 = CGraphic.GetFont(17f);
 
 			btnAnswer.UseColorGroup = true;
-			btnAnswer.ColorGroup = EColorGroup.Positive;
+			btnAnswer.ColorGroup = EColorGroup.Green;
 			btnDecline.UseColorGroup = true;
-			btnDecline.ColorGroup = EColorGroup.Positive;
+			btnDecline.ColorGroup = EColorGroup.Green;
 
 			m_ParentControl = parent;
 			// The owner is set only when the configuration value is exactly "1" and a parent is
@@ -688,7 +688,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 				if(autoButtonSelect)
 					btnAnswer.Select();
 			}
-			else if (ClientStatic.LocalLineType == ELineType.SIP)
+			else if (ClientStatic.LocalLineType == lanvaria.Objects.Enums.ELineType.SIPPhone)
 			{
 				btnAnswer.Visible = true;
 				btnDecline.Left = btnAnswer.Right + 16;

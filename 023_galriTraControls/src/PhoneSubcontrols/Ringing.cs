@@ -52,9 +52,9 @@ namespace galriTra.Controls.PhoneSubcontrols
 			
 			SetLanguage();
 
-			btnAnswer.ResourceImagePlace=lanvariaButtonImage.EImagePlace.RightCenter;
+			btnAnswer.ResourceImagePlace=lanvariaButtonImage.EImagePlace.Right;
 			btnAnswer.ResourceImage="ICON_phone_call";
-			btnDecline.ResourceImagePlace=lanvariaButtonImage.EImagePlace.RightCenter;
+			btnDecline.ResourceImagePlace=lanvariaButtonImage.EImagePlace.Right;
 			btnDecline.ResourceImage="ICON_phone_hangup";
 
 				// These client colours override the designer colours set in InitializeComponent.
@@ -95,7 +95,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 				this.btnDecline.BackColor2 = System.Drawing.Color.FromArgb(250, 240, 220);
 				this.btnDecline.BackColor3 = System.Drawing.Color.FromArgb(230, 220, 200);
 				this.btnDecline.BorderColor = System.Drawing.Color.FromArgb(152, 192, 109);
-				this.btnDecline.ColorGroup = lanvaria.Client.EColorGroup.ColorGroup1;
+				this.btnDecline.ColorGroup = EColorGroup.Group1;
 				this.btnDecline.DialogResult = System.Windows.Forms.DialogResult.None;
 				this.btnDecline.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 				this.btnDecline.Image = null;
@@ -116,7 +116,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 			this.btnAnswer.BackColor2 = System.Drawing.Color.FromArgb(250, 240, 220);
 			this.btnAnswer.BackColor3 = System.Drawing.Color.FromArgb(230, 220, 200);
 			this.btnAnswer.BorderColor = System.Drawing.Color.FromArgb(152, 192, 109);
-			this.btnAnswer.ColorGroup = lanvaria.Client.EColorGroup.ColorGroup1;
+			this.btnAnswer.ColorGroup = EColorGroup.Group1;
 			this.btnAnswer.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.btnAnswer.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.btnAnswer.Image = null;
@@ -417,7 +417,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 
 			bool showcmde=m_IsHeadset;
 			//Для линии ForStaff всегда показывать кнопку ответа
-			if(ClientStatic.LocalLineType==lanvaria.Objects.ELineType.forstaff) showcmde=true;
+			if(ClientStatic.LocalLineType==lanvaria.Objects.Enums.ELineType.SIPPhone) showcmde=true;
 			
 			if(showcmde)
 			{

@@ -10,11 +10,9 @@ using System.ComponentModel;
 using lanvaria;
 using lanvaria.Objects;
 using lanvaria.Service;
-using lanvaria.HALHost;
+using MethodInvokerSimple = Lanvaria.Common.Utils.MethodInvokerSimple;
 using lanvaria.UI;
-using galriTra.ClientUI;
-using galriTra.Objects;
-using OGrid2;
+using static galriTra.Controls.OGrid2;
 
 namespace galriTra.Controls.PhoneSubcontrols
 {
@@ -118,7 +116,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 
         #region [ Initial Part ]
 
-        private EColorGroup m_ColorGroup = EColorGroup.AmberEdition;
+        private EColorGroup m_ColorGroup = EColorGroup.Yellow;
         private string m_LangPref = "cli.modules.phone.";
         private string m_HeaderSms = "#Отправка SMS-сообщения";
         private string m_HeaderEmail = "#Отправка E-mail";
@@ -272,7 +270,7 @@ namespace galriTra.Controls.PhoneSubcontrols
             gridTable.BorderWidth = 0;
             gridTable.BorderColor = Color.White;
             gridTable.HeaderHeight = 0;
-            gridTable.SelectedIndexChanged +=new FocusedRowChangedEventHandler(gridTable_SelectedIndexChanged);
+            gridTable.FocusedRowChanged +=new FocusedRowChangedEventHandler(gridTable_SelectedIndexChanged);
             gridTable.CustomColumnDisplayText += new CustomColumnDisplayTextEventHandler(gridTable_CustomColumnDisplayText);
             gridTable.DoubleClick += new EventHandler(gridTable_DoubleClick);
             gridTable.Click += new EventHandler(gridTable_Click);
@@ -388,7 +386,7 @@ namespace galriTra.Controls.PhoneSubcontrols
             this.cbTrans.ArrowsColor = Color.FromArgb(23, 108, 167);
             this.cbTrans.BlockCheckBoxes = false;
             this.cbTrans.CheckByRow = false;
-            this.cbTrans.ColorGroup = EColorGroup.AmberEdition;
+            this.cbTrans.ColorGroup = EColorGroup.Yellow;
             this.cbTrans.DisabledBackColor = Color.FromArgb(248, 249, 250);
             this.cbTrans.DisabledColor = Color.FromArgb(248, 249, 250);
             this.cbTrans.Font = new Font("Microsoft Sans Serif", 11F, FontStyle.Regular, GraphicsUnit.Pixel);

@@ -6,10 +6,6 @@ using System.Drawing.Drawing2D;
 
 using lanvaria;
 using lanvaria.Objects;
-using lanvaria.Client.Controls;
-using lanvaria.Types;
-using lanvaria.Client;
-using galriTra.Facetime;
 using galriTra;
 
 
@@ -107,11 +103,11 @@ namespace galriTra.Controls.PhoneSubcontrols
             SetLanguage();
 
 			//Все кнопки
-			btnHookdown.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Center;
+			btnHookdown.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
 			// Icons and colours set after InitializeComponent override the designer values.
 			// SetColors can override them again later.
 			btnHookdown.ResourceImage = "ICON_phone_hangup";
-            btnStop.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Center;
+            btnStop.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
             btnStop.ResourceImage = "ICON_phone_stop";
 			
 			// Цвета кнопок
@@ -148,8 +144,8 @@ namespace galriTra.Controls.PhoneSubcontrols
 		/// </summary>
 		private void InitializeComponent()
 		{
-            this.btnHookdown = new lanvaria.Client.Controls.lanvariaButtonImage();
-            this.btnStop = new lanvaria.Client.Controls.lanvariaButtonImage();
+            this.btnHookdown = new lanvariaButtonImage();
+            this.btnStop = new lanvariaButtonImage();
             this.SuspendLayout();
             // 
             // btnHookdown
@@ -157,7 +153,7 @@ namespace galriTra.Controls.PhoneSubcontrols
             this.btnHookdown.BackColor2 = System.Drawing.Color.FromArgb(((int) (((byte) (250)))), ((int) (((byte) (240)))), ((int) (((byte) (220)))));
             this.btnHookdown.BackColor3 = System.Drawing.Color.FromArgb(((int) (((byte) (230)))), ((int) (((byte) (220)))), ((int) (((byte) (200)))));
             this.btnHookdown.BorderColor = System.Drawing.Color.FromArgb(((int) (((byte) (152)))), ((int) (((byte) (192)))), ((int) (((byte) (109)))));
-            this.btnHookdown.ColorGroup = lanvaria.EColorGroup.LanvariaRed;
+            this.btnHookdown.ColorGroup = EColorGroup.Red;
             this.btnHookdown.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnHookdown.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnHookdown.Image = null;
@@ -165,7 +161,7 @@ namespace galriTra.Controls.PhoneSubcontrols
             this.btnHookdown.Name = "btnHookdown";
             this.btnHookdown.ResourceImage = "";
             this.btnHookdown.ResourceImageHeight = 0;
-            this.btnHookdown.ResourceImagePlace = lanvaria.Client.Controls.lanvariaButtonImage.EImagePlace.Center;
+            this.btnHookdown.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
             this.btnHookdown.ResourceImageWidth = 0;
             this.btnHookdown.Size = new System.Drawing.Size(84, 24);
             this.btnHookdown.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -180,7 +176,7 @@ namespace galriTra.Controls.PhoneSubcontrols
             this.btnStop.BackColor2 = System.Drawing.Color.FromArgb(((int) (((byte) (250)))), ((int) (((byte) (240)))), ((int) (((byte) (220)))));
             this.btnStop.BackColor3 = System.Drawing.Color.FromArgb(((int) (((byte) (230)))), ((int) (((byte) (220)))), ((int) (((byte) (200)))));
             this.btnStop.BorderColor = System.Drawing.Color.FromArgb(((int) (((byte) (152)))), ((int) (((byte) (192)))), ((int) (((byte) (109)))));
-            this.btnStop.ColorGroup = lanvaria.EColorGroup.LanvariaRed;
+            this.btnStop.ColorGroup = EColorGroup.Red;
             this.btnStop.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnStop.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnStop.Image = null;
@@ -188,7 +184,7 @@ namespace galriTra.Controls.PhoneSubcontrols
             this.btnStop.Name = "btnStop";
             this.btnStop.ResourceImage = "";
             this.btnStop.ResourceImageHeight = 0;
-            this.btnStop.ResourceImagePlace = lanvaria.Client.Controls.lanvariaButtonImage.EImagePlace.Center;
+            this.btnStop.ResourceImagePlace = lanvariaButtonImage.EImagePlace.Left;
             this.btnStop.ResourceImageWidth = 0;
             this.btnStop.Size = new System.Drawing.Size(84, 24);
             this.btnStop.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -621,7 +617,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 			{
 				KeyLightenTimer.Stop();
 				if( m_LightBtn != null )
-					m_LightBtn.ShowPressed( false );
+					m_LightBtn.ShowPressed(false);
 			}
 
 			m_LightBtn = btn;
@@ -637,7 +633,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 				KeyLightenTimer.Interval = 200;
 			}
 
-			btn.ShowPressed( true );
+			btn.ShowPressed(true);
 			KeyLightenTimer.Start();
 		}
 
@@ -645,7 +641,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 		{
 			(sender as Timer).Stop();
 			if( m_LightBtn != null )
-				m_LightBtn.ShowPressed( false );
+				m_LightBtn.ShowPressed(false);
 			m_LightBtn = null;
 		}
 

@@ -20,7 +20,7 @@ namespace lanvaria.Service
 	/// of the workplace, if it has one.
 	/// </summary>
 	[Serializable]
-	public class LoginData
+	public partial class LoginData
 	{
 		private bool m_HasSipServer;
 		private string m_SipUser = "";

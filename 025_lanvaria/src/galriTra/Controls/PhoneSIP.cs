@@ -9,6 +9,8 @@ using lanvaria;
 using lanvaria.Objects; 
 using lanvaria.Classes; 
 using lanvaria.Service;
+using MethodInvokerSimple = Lanvaria.Common.Utils.MethodInvokerSimple;
+using LogServer = lanvaria.LogServer;
 using lanvaria.Tcp;
 
 using galriTra; 

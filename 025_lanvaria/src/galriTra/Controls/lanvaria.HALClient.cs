@@ -10,6 +10,7 @@ using lanvaria.HAL.Yealink;
 using lanvaria.KeyHook;
 using lanvaria.LogServer;
 using lanvaria.Service;
+using MethodInvokerSimple = Lanvaria.Common.Utils.MethodInvokerSimple;
 
 
 namespace galriTra.Controls
@@ -207,7 +208,7 @@ namespace galriTra.Controls
             UpdateKeyboardAndRingDevices();
 
             m_KeyProcHandler = new KeyInterceptor.KeyProc(OnKeyHook);
-            m_DigitQueue = new ThreadedQueue(new lanvaria.Objects.MethodInvokerObject(Queue_DigitToSipChannel));
+            m_DigitQueue = new ThreadedQueue(new Lanvaria.Common.Utils.MethodInvokerObject(Queue_DigitToSipChannel));
 
             // The registry value "HeadsetDevice" selects the headset driver, and "none" is the
             // default. Any value other than the active one replaces the headset in
@@ -520,7 +521,7 @@ namespace galriTra.Controls
         /// </summary>
         private static void internal_StopDeviceLogic()
         {
-            ResourceCounter.StartThread(new lanvaria.Objects.MethodInvokerSimple(YealinkManager.Stop), null);
+            ResourceCounter.StartThread(new MethodInvokerSimple(YealinkManager.Stop), null);
         }
         /// <summary>
         /// Handles keys from the global keyboard hook in headset mode when keyboard control of the
@@ -1070,7 +1071,7 @@ namespace galriTra.Controls
             double t = SipClientStatic.HALHeadSetAutoHookUpTimeoutSec * 1000;
             if (t > 0)
             {
-                GlobalTimer.StartTimer(m_AutoHookupTimerObj, t, new lanvaria.Objects.MethodInvokerSimple(Timer_AutoHookup));
+                GlobalTimer.StartTimer(m_AutoHookupTimerObj, t, new MethodInvokerSimple(Timer_AutoHookup));
             }
             else
             {

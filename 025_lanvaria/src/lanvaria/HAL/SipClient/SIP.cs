@@ -700,7 +700,7 @@ namespace lanvaria.HAL.SipClient
         /// Removing an unknown account does nothing. The account's native side is not destroyed by
         /// this call.
         /// </summary>
-        internal static void RemoveAccount(SIP_Account account)
+        public static void RemoveAccount(SIP_Account account)
         {
             lock (m_sync)
             {

@@ -83,7 +83,7 @@ public class SIP_Account
         }
     }
 
-    internal nint Id { get { return m_account_id; } }
+    public nint Id { get { return m_account_id; } }
 
     public string UserName { get { return m_username; } }
 

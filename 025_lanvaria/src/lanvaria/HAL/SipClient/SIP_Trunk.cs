@@ -133,7 +133,7 @@ namespace lanvaria.HAL.SipClient
 
         #region internal - дергают аккаунт, для информирования траков
 
-        internal IntPtr Id { get { return m_trunk_id; } }
+        public IntPtr Id { get { return m_trunk_id; } }
 
         /// <summary>
         /// State and status are updated only when CallRinging has a subscriber. Without one,
