@@ -44,22 +44,32 @@ namespace galriTra
 		{
 			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null,
 				new Place(ERoleRights.ViewOfficePersonels, "cli.modules.office.personal.caption", "Сотрудники", () => new galriTra.Office.Personal.PersonalControl()),
-				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients())
+				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients()),
+				new Place(ERoleRights.ViewOfficeCabinet, "cli.modules.office.cab.caption", "Кабинет", () => new CabinetMessageLogControl()),
+				new Place(ERoleRights.ViewOfficeRedirect, "cli.modules.office.redirect.caption", "Переадресация", () => new galriTra.Office.Redirection.RedirectionControl()),
+				new Place(ERoleRights.ViewOfficeScheduler, "cli.modules.office.scheduler.caption", "Планировщик", () => new galriTra.Office.Scheduler.TaskSchedulerControl())
 			),
 
 			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null,
 				new Place(ERoleRights.ViewCallCenterOperators, "cli.modules.cc.operators.tab.header", "Операторы", () => new galriTra.CallCenter.Operators.CCOperators()),
 				new Place(ERoleRights.ViewCallCenterProjects, "cli.modules.cc.projects.tab.header", "Проекты", () => new galriTra.CallCenter.Projects.CallCenterProjects()),
+				new Place(ERoleRights.ViewCallCenterLists, "cli.modules.cc.lists.tab.header", "Таблицы абонентов", () => new galriTra.CallCenter.Lists.ParentCallcenterLists()),
 				new Place(ERoleRights.ViewCallCenterTasks, "cli.modules.cc.tasks.tab.header", "Задачи", () => new galriTra.CallCenter.Tasks.CCTasksControl()),
+				new Place(ERoleRights.ViewCallCenterResources, "cli.modules.cc.resources.tab.header", "Ресурсы", () => new galriTra.CallCenter.Resources.BaseResourceControl()),
 				new Place(ERoleRights.ViewCallCenterWorkplace, "cli.modules.cc.workplace.tab.header", "Рабочее место оператора", () => new galriTra.CallCenter.Workplace.CCWorkplaceControl()),
-				new Place(ERoleRights.ViewCallCenterControlEvents, "cli.modules.cc.cevents.tab.header", "Контрольные события", () => new galriTra.CallCenter.Events.ParentCallcenterEvents())
+				new Place(ERoleRights.ViewCallCenterControlEvents, "cli.modules.cc.cevents.tab.header", "Контрольные события", () => new galriTra.CallCenter.Events.ParentCallcenterEvents()),
+				new Place(ERoleRights.ViewCallCenterIndicators, "cli.modules.cc.indicators.tab.header", "Индикаторы", () => new galriTra.CallCenter.Indicators.ParentCallcenterIndicators()),
+				new Place(ERoleRights.ViewCallCenterStat, "cli.modules.cc.stat.tab.header", "Статистика", () => new galriTra.CallCenter.Statistics.CallCenterStatistics())
 			),
 
 			new Place(ERoleRights.ViewPlugins, "cli.modules.plugins.caption", "Плагины", null
 			),
 
 			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null,
-				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines())
+				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines()),
+				new Place(ERoleRights.ViewAdminInnerNumbers, "cli.modules.admin.numbers.caption", "Внутренние номера", () => new galriTra.Admin.Numbers.InnerNumbersControl()),
+				new Place(ERoleRights.ViewAdminMonitoring, "cli.modules.admin.monitoring.caption", "Мониторинг", () => new galriTra.Office.Monitoring.MonitoringControl()),
+				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.hardware.caption", "Оборудование", () => new galriTra.Admin.Hardware.ParentAdminHardware())
 			),
 		};
 

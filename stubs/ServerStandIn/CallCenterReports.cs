@@ -39,9 +39,20 @@ namespace lanvaria.ServerStandIn
 		private readonly List<TaskProject> m_CCProjects = new List<TaskProject>();
 		private readonly TaskItemCollection m_CCTasks = new TaskItemCollection();
 		private readonly List<CallRecord> m_Calls = new List<CallRecord>();
+		private readonly List<TalkResult> m_TalkResults = new List<TalkResult>();
+
+		/// <summary>An answer an operator's talk script took down in a call: the card (the script's form object, by its table id), the option's index, its text.</summary>
+		public class TalkResult
+		{
+			public CallRecord Call;
+			public Guid Card;
+			public int Index;
+			public string Value;
+		}
 		private readonly List<CCEBase> m_ControlEvents = new List<CCEBase>();
 
-		/// <summary>ccproject|name; cctask|name|project; cccall|yyyy-MM-dd HH:mm:ss|operator login|task|number|in or out|wait s|talk s|answered or missed|record file</summary>
+		/// <summary>ccproject|name; cctask|name|project; cccall|yyyy-MM-dd HH:mm:ss|operator login|task|number|in or out|wait s|talk s|answered or missed|record file;
+		/// cctalkresult|call's start yyyy-MM-dd HH:mm:ss|operator login|card id|option index|text</summary>
 		private void LoadCallCenter(string[] f)
 		{
 			switch (f[0])
@@ -68,6 +79,15 @@ namespace lanvaria.ServerStandIn
 						TalkSec = int.Parse(f[7], CultureInfo.InvariantCulture),
 						Answered = f[8] == "answered",
 						RecordFile = f.Length > 9 ? f[9] : "",
+					});
+					break;
+				case "cctalkresult":
+					UserRecord who = FindUser(f[2]);
+					DateTime start = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+					m_TalkResults.Add(new TalkResult()
+					{
+						Call = m_Calls.Find(c => c.Start == start && who != null && c.OperatorId == who.User.ID),
+						Card = new Guid(f[3]), Index = int.Parse(f[4], CultureInfo.InvariantCulture), Value = f[5],
 					});
 					break;
 			}
@@ -118,10 +138,33 @@ namespace lanvaria.ServerStandIn
 		/// </summary>
 		public DataTable RunCallsSql(string sql, IDictionary<string, object> parameters)
 		{
+			return RunCallsSql(sql, parameters, null);
+		}
+
+		/// <summary>As RunCallsSql, with the table "objects" (Id) holding the ids a request names (none: empty).</summary>
+		public DataTable RunCallsSql(string sql, IDictionary<string, object> parameters, ICollection objects)
+		{
+			return RunCallsSql(sql, parameters, objects, null);
+		}
+
+		/// <summary>As RunCallsSql, with "objects" and a table (Id) for each set of values given by its name.</summary>
+		public DataTable RunCallsSql(string sql, IDictionary<string, object> parameters, ICollection objects, IDictionary<string, ICollection> sets)
+		{
 			Type conntype = Type.GetType("Mono.Data.Sqlite.SqliteConnection, Mono.Data.Sqlite, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true);
 			using (IDbConnection conn = (IDbConnection)Activator.CreateInstance(conntype, "Data Source=:memory:"))
 			{
 				conn.Open();
+				Execute(conn, "CREATE TABLE objects (Id TEXT)", null);
+				if (objects != null)
+					foreach (object o in objects)
+						Execute(conn, "INSERT INTO objects VALUES (@id)", new Dictionary<string, object>() { { "id", Convert.ToString(o, CultureInfo.InvariantCulture) } });
+				if (sets != null)
+					foreach (KeyValuePair<string, ICollection> set in sets)
+					{
+						Execute(conn, "CREATE TABLE \"" + set.Key.Replace("\"", "") + "\" (Id TEXT)", null);
+						foreach (object o in set.Value)
+							Execute(conn, "INSERT INTO \"" + set.Key.Replace("\"", "") + "\" VALUES (@id)", new Dictionary<string, object>() { { "id", Convert.ToString(o, CultureInfo.InvariantCulture) } });
+					}
 				Execute(conn, "CREATE TABLE calls (CallDate TEXT, OperatorId TEXT, OperatorName TEXT, TaskId TEXT, TaskName TEXT, Number TEXT, Incoming INTEGER, WaitSec INTEGER, TalkSec INTEGER, Answered INTEGER, RecordFile TEXT)", null);
 				List<CallRecord> calls;
 				lock (m_Lock) calls = new List<CallRecord>(m_Calls);
@@ -146,11 +189,24 @@ namespace lanvaria.ServerStandIn
 					{
 						object[] values = new object[reader.FieldCount];
 						reader.GetValues(values);
+						for (int i = 0; i < values.Length; i++) values[i] = Typed(values[i]);
 						res.Rows.Add(values);
 					}
 					return res;
 				}
 			}
+		}
+
+		/// <summary>
+		/// SQLite keeps whole numbers as Int64 and dates as text: a value is given back as a database
+		/// server would type it, an int when it fits and a DateTime when it is a date of the calls table.
+		/// </summary>
+		private static object Typed(object v)
+		{
+			if (v is long && (long)v >= int.MinValue && (long)v <= int.MaxValue) return (int)(long)v;
+			DateTime d;
+			if (v is string && DateTime.TryParseExact((string)v, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out d)) return d;
+			return v;
 		}
 
 		private static IDbCommand Command(IDbConnection conn, string sql, IDictionary<string, object> parameters)
@@ -171,6 +227,267 @@ namespace lanvaria.ServerStandIn
 		private static void Execute(IDbConnection conn, string sql, IDictionary<string, object> parameters)
 		{
 			using (IDbCommand cmd = Command(conn, sql, parameters)) cmd.ExecuteNonQuery();
+		}
+		#endregion
+
+		#region indicators, the users' settings
+		private readonly List<CCubeIndicator> m_Indicators = new List<CCubeIndicator>();
+		private readonly Dictionary<string, byte[]> m_UserSettings = new Dictionary<string, byte[]>();
+
+		/// <summary>The indicators; the user gets the edit privilege of each when an administrator.</summary>
+		public ArrayList Indicators(CUser user)
+		{
+			ArrayList res = new ArrayList();
+			lock (m_Lock)
+				foreach (CCubeIndicator i in m_Indicators)
+				{
+					i.UserPrivileges = new List<Guid>();
+					if (user.UserType == EUserType.Administrator || user.UserType == EUserType.SuperAdmin)
+						i.UserPrivileges.Add(PolicyConstants.PrivilegeId_IndicatorEdit);
+					res.Add(i);
+				}
+			return res;
+		}
+
+		public void SaveIndicator(CCubeIndicator ind)
+		{
+			ind.IsJustCreated = false;
+			lock (m_Lock)
+			{
+				int i = m_Indicators.FindIndex(x => x.Id == ind.Id);
+				if (i < 0) m_Indicators.Add(ind); else m_Indicators[i] = ind;
+			}
+		}
+
+		/// <summary>
+		/// Runs an indicator's SQL on the call records, with @IntervalMinutes and @IntervalCount and the
+		/// table "objects" of the ids asked for; the answer is the column names, then the rows.
+		/// </summary>
+		public ArrayList RunIndicator(CCubeIndicator ind, IndicatorExecParams p)
+		{
+			CCubeIndicatorSQL sql = (CCubeIndicatorSQL)ind.Parameters;
+			DataTable t = RunCallsSql(sql.SQLText, new Dictionary<string, object>()
+				{ { "IntervalMinutes", p == null ? 0 : p.IntervalMinutes }, { "IntervalCount", p == null ? 0 : p.IntervalCount } },
+				p == null ? null : p.ObjectIds);
+			ArrayList res = new ArrayList();
+			object[] names = new object[t.Columns.Count];
+			for (int i = 0; i < names.Length; i++) names[i] = t.Columns[i].ColumnName;
+			res.Add(names);
+			foreach (DataRow r in t.Rows) res.Add(r.ItemArray);
+			return res;
+		}
+
+		/// <summary>The objects of a category: tasks, projects, operators (Guid ids), operator states (int ids).</summary>
+		public ArrayList Category(ECallCenterCategory c)
+		{
+			ArrayList res = new ArrayList();
+			switch (c)
+			{
+				case ECallCenterCategory.Tasks:
+					foreach (Task t in CCTasks()) res.Add(new CDateTimeGuidStringIntFloat() { GuidParam = t.Id, StringParam = t.Name });
+					break;
+				case ECallCenterCategory.Projects:
+					foreach (TaskProject pr in CCProjects()) res.Add(new CDateTimeGuidStringIntFloat() { GuidParam = pr.Id, StringParam = pr.Name });
+					break;
+				case ECallCenterCategory.Operators:
+					foreach (CCallCenterOperator o in CCOperators()) res.Add(new CDateTimeGuidStringIntFloat() { GuidParam = o.Id, StringParam = o.Name });
+					break;
+				case ECallCenterCategory.OperatorStates:
+					foreach (EUserState st in Enum.GetValues(typeof(EUserState))) res.Add(new CDateTimeGuidStringIntFloat() { IntParam = (int)st, StringParam = st.ToString() });
+					break;
+				// The results of the talk scripts come from the scripts' runs, which this stand-in has none of.
+			}
+			return res;
+		}
+
+		public byte[] UserSetting(Guid user, string name)
+		{
+			byte[] v;
+			lock (m_Lock) return m_UserSettings.TryGetValue(user + "/" + name, out v) ? v : null;
+		}
+
+		public void SaveUserSetting(Guid user, string name, byte[] value)
+		{
+			lock (m_Lock) m_UserSettings[user + "/" + name] = value;
+		}
+		#endregion
+
+		#region statistics
+		private readonly List<CCubeReport> m_Reports = new List<CCubeReport>();
+		private readonly Dictionary<Guid, string> m_CallComments = new Dictionary<Guid, string>();
+		private readonly List<string> m_ClientLog = new List<string>();
+
+		/// <summary>The reports; the user gets the edit privilege of each when an administrator.</summary>
+		public ArrayList Reports(CUser user)
+		{
+			ArrayList res = new ArrayList();
+			lock (m_Lock)
+				foreach (CCubeReport r in m_Reports)
+				{
+					r.UserPrivileges = new List<Guid>();
+					if (user.UserType == EUserType.Administrator || user.UserType == EUserType.SuperAdmin)
+						r.UserPrivileges.Add(PolicyConstants.PrivilegeId_ReportEdit);
+					res.Add(r);
+				}
+			return res;
+		}
+
+		public void SaveReport(CCubeReport report)
+		{
+			report.IsJustCreated = false;
+			lock (m_Lock)
+			{
+				int i = m_Reports.FindIndex(x => x.Id == report.Id);
+				if (i < 0) m_Reports.Add(report); else m_Reports[i] = report;
+			}
+		}
+
+		/// <summary>
+		/// Runs a report's SQL on the call records: each item of its filter gives its value as @Code
+		/// (dates and times as "yyyy-MM-dd HH:mm:ss" text like CallDate, ids as text), and a set gives a
+		/// table named by its code (Id) of the values chosen (none yet: empty).
+		/// </summary>
+		public DataTable RunReport(CCubeReportSQL report)
+		{
+			Dictionary<string, object> parameters = new Dictionary<string, object>();
+			Dictionary<string, ICollection> sets = new Dictionary<string, ICollection>();
+			foreach (CCubeReportFilterItem i in report.Filter.Items)
+			{
+				if (String.IsNullOrEmpty(i.Code)) continue;
+				object v = i.FilterElement;
+				if (v is Array || i.FilterType.ToString().EndsWith("Set")) { sets[i.Code] = v as Array ?? new object[0]; continue; }
+				if (v is DateTime) v = ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+				else if (v is Guid) v = v.ToString();
+				else if (v is bool) v = (bool)v ? 1 : 0;
+				parameters[i.Code] = v;
+			}
+			return RunCallsSql(report.SQLText, parameters, null, sets);
+		}
+
+		/// <summary>The call journal of the call centre: the calls of the filter, newest last.</summary>
+		public DataTable CallJournal(CCallCenterFilter f)
+		{
+			DataTable t = new DataTable("journal");
+			t.Columns.Add("Id", typeof(Guid));
+			t.Columns.Add("ConnType", typeof(string));
+			t.Columns.Add("DateTimeStart", typeof(DateTime));
+			t.Columns.Add("AbonentNumber", typeof(string));
+			t.Columns.Add("Task", typeof(string));
+			t.Columns.Add("Operator", typeof(string));
+			t.Columns.Add("LenTime", typeof(string));
+			t.Columns.Add("IsRecorded", typeof(int));
+			t.Columns.Add("IdRecDir", typeof(int));
+			t.Columns.Add("IdChain", typeof(Guid));
+			t.Columns.Add("ALineNum", typeof(string));
+			t.Columns.Add("BLineNum", typeof(string));
+			t.Columns.Add("HasComment", typeof(int));
+			foreach (CallRecord c in Calls(f.DateStart, f.DateStop, f.Operator, f.Task))
+			{
+				string comment;
+				lock (m_Lock) m_CallComments.TryGetValue(c.Id, out comment);
+				if (!InTime(c.Start, f.TimeStart, f.TimeStop)) continue;
+				if (c.TalkSec < f.Length.TotalSeconds) continue;
+				if (!String.IsNullOrEmpty(f.AbonentNumber) && c.Number.IndexOf(f.AbonentNumber, StringComparison.OrdinalIgnoreCase) < 0) continue;
+				if ((f.ConnectionType == 1 && !c.Incoming) || (f.ConnectionType == 2 && c.Incoming) || f.ConnectionType == 3) continue;
+				if (!String.IsNullOrEmpty(f.Comment) && (comment ?? "").IndexOf(f.Comment, StringComparison.OrdinalIgnoreCase) < 0) continue;
+				TaskProject project = null;
+				Task task = CCTasks().GetById(c.TaskId);
+				if (task != null) project = CCProjects().Find(p => p.Id == task.IdProject);
+				t.Rows.Add(c.Id, c.Incoming ? "in" : "out", c.Start, c.Number, (project == null ? "" : project.Name + ". ") + c.TaskName,
+					c.OperatorName, TimeSpan.FromSeconds(c.TalkSec).ToString(), c.RecordFile.Length > 0 ? 1 : 0, 0, c.Id,
+					c.RecordFile, "", comment == null ? 0 : 1);
+			}
+			return t;
+		}
+
+		public string CallComment(Guid id)
+		{
+			string c;
+			lock (m_Lock) return m_CallComments.TryGetValue(id, out c) ? c : "";
+		}
+
+		public void WriteClientLog(string log, string text)
+		{
+			lock (m_Lock) m_ClientLog.Add(log + ": " + text);
+		}
+		#endregion
+
+		#region reports
+		private readonly CounterCollection m_Counters = new CounterCollection();
+
+		public CounterCollection Counters()
+		{
+			CounterCollection res = new CounterCollection();
+			lock (m_Lock) res.AddRange(m_Counters);
+			return res;
+		}
+
+		/// <summary>A new counter starts at its reset value.</summary>
+		public void CreateCounter(CCounter c)
+		{
+			c.Value = c.ResetValue;
+			c.DateCreation = DateTime.Now;
+			lock (m_Lock) m_Counters.Add(c);
+		}
+
+		public void DeleteCounters(ArrayList ids)
+		{
+			lock (m_Lock) m_Counters.RemoveAll(c => ids.Contains(c.Id));
+		}
+
+		/// <summary>Puts a counter back to the reset value the client gives.</summary>
+		public void ResetCounter(CCounter c)
+		{
+			lock (m_Lock)
+			{
+				CCounter mine = m_Counters.GetById(c.Id);
+				if (mine == null) return;
+				mine.ResetValue = c.ResetValue;
+				mine.Value = c.ResetValue;
+			}
+		}
+
+		public void RenameCounter(CCounter c)
+		{
+			lock (m_Lock)
+			{
+				CCounter mine = m_Counters.GetById(c.Id);
+				if (mine == null) return;
+				mine.Name = c.Name;
+				mine.Description = c.Description;
+			}
+		}
+
+		/// <summary>
+		/// The calls of a task whose talk script took down an answer on the card (the option of the
+		/// index, -1 any), in the dates and hours, of the operator (an empty id: all) and the number.
+		/// </summary>
+		public DataSet TalkResultsJournal(Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime, Guid iduser, string number, Guid idcard, int index)
+		{
+			DataTable t = new DataTable("journal");
+			t.Columns.Add("Number", typeof(string));
+			t.Columns.Add("FullName", typeof(string));
+			t.Columns.Add("CallTime", typeof(DateTime));
+			t.Columns.Add("Length", typeof(DateTime));
+			t.Columns.Add("Info", typeof(string));
+			t.Columns.Add("IsRecorded", typeof(int));
+			t.Columns.Add("ALineNum", typeof(string));
+			t.Columns.Add("BLineNum", typeof(string));
+			t.Columns.Add("IdChain", typeof(Guid));
+			t.Columns.Add("IdRecDir", typeof(int));
+			List<TalkResult> results;
+			lock (m_Lock) results = new List<TalkResult>(m_TalkResults);
+			foreach (TalkResult r in results)
+			{
+				CallRecord c = r.Call;
+				if (c == null || c.TaskId != idtask || r.Card != idcard || (index >= 0 && r.Index != index)) continue;
+				if (c.Start < startdate.Date || c.Start >= stopdate.Date.AddDays(1) || !InTime(c.Start, starttime, stoptime)) continue;
+				if ((iduser != Guid.Empty && c.OperatorId != iduser) || (!String.IsNullOrEmpty(number) && c.Number.IndexOf(number, StringComparison.OrdinalIgnoreCase) < 0)) continue;
+				t.Rows.Add(c.Number, c.OperatorName, c.Start, new DateTime(1, 1, 1).AddSeconds(c.TalkSec), r.Value, c.RecordFile.Length > 0 ? 1 : 0, c.RecordFile, "", c.Id, 0);
+			}
+			DataSet ds = new DataSet();
+			ds.Tables.Add(t);
+			return ds;
 		}
 		#endregion
 
@@ -348,6 +665,150 @@ namespace lanvaria.ServerStandIn
 			error = null;
 			try { result = Server.RunCallsSql(sql, null); }
 			catch (Exception ex) { error = new Exception(ex.Message); }
+		}
+		#endregion
+
+		#region indicators
+		public ArrayList CallCenter_Indicator_GetAll()
+		{
+			return Server.Indicators(Current.User);
+		}
+
+		public void CallCenter_Indicator_Save(CCubeIndicator indicator)
+		{
+			RequireLogin();
+			Server.SaveIndicator(indicator);
+		}
+
+		public void CallCenter_IndicatorSQL_Check(CCubeIndicator indicator, ref DataTable result, ref Exception error)
+		{
+			RequireLogin();
+			try { result = Server.RunCallsSql(((CCubeIndicatorSQL)indicator.Parameters).SQLText, new Dictionary<string, object>() { { "IntervalMinutes", 10 }, { "IntervalCount", 200 } }); error = null; }
+			catch (Exception ex) { result = null; error = new Exception(ex.Message); }
+		}
+
+		public void CallCenter_IndicatorSQL_Exec(CCubeIndicator indicator, IndicatorExecParams execparams, ref ArrayList answer, ref Exception error)
+		{
+			RequireLogin();
+			try { answer = Server.RunIndicator(indicator, execparams); error = null; }
+			catch (Exception ex) { error = new Exception(ex.Message); }
+		}
+
+		public ArrayList CallCenter_Category_GetCollection(ECallCenterCategory category)
+		{
+			RequireLogin();
+			return Server.Category(category);
+		}
+		#endregion
+
+		#region statistics
+		public ArrayList CallCenter_Report_GetAll()
+		{
+			return Server.Reports(Current.User);
+		}
+
+		public void CallCenter_Report_Save(CCubeReport report)
+		{
+			RequireLogin();
+			Server.SaveReport(report);
+		}
+
+		public void CallCenter_ReportSQL_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error)
+		{
+			RequireLogin();
+			try { result = Server.RunReport(report); error = null; }
+			catch (Exception ex) { result = null; error = new Exception(ex.Message); }
+		}
+
+		/// <summary>This server has no database of its own, so it has no stored procedures to run.</summary>
+		public void CallCenter_ReportStoredProc_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error)
+		{
+			RequireLogin();
+			result = null;
+			error = new Exception("No stored procedure " + report.SQLText + " on this server");
+		}
+
+		public ArrayList CallCenter_ReportSQL_GetUserFilterData(string sql)
+		{
+			RequireLogin();
+			ArrayList res = new ArrayList();
+			foreach (DataRow r in Server.RunCallsSql(sql, null).Rows) res.Add(r.ItemArray);
+			return res;
+		}
+
+		public DataTable CallCenter_GetJournal(CCallCenterFilter filter)
+		{
+			RequireLogin();
+			return Server.CallJournal(filter);
+		}
+
+		public string OfficeStat_GetComment(Guid idconnection)
+		{
+			RequireLogin();
+			return Server.CallComment(idconnection);
+		}
+
+		public void Log_Write(string log, string text)
+		{
+			RequireLogin();
+			Server.WriteClientLog(log, text);
+		}
+		#endregion
+
+		#region reports
+		public CounterCollection CallCenter_Counters_GetAll()
+		{
+			RequireLogin();
+			return Server.Counters();
+		}
+
+		public void CallCenter_Counters_Create(CCounter counter)
+		{
+			RequireLogin();
+			Server.CreateCounter(counter);
+		}
+
+		public void CallCenter_Counters_Delete(ArrayList ids)
+		{
+			RequireLogin();
+			Server.DeleteCounters(ids);
+		}
+
+		public void CallCenter_Counters_Reset(CCounter counter)
+		{
+			RequireLogin();
+			Server.ResetCounter(counter);
+		}
+
+		public void CallCenter_Counters_ModifyText(CCounter counter)
+		{
+			RequireLogin();
+			Server.RenameCounter(counter);
+		}
+
+		public CommonTask CallTask_Get(Guid id)
+		{
+			RequireLogin();
+			return Server.CCTasks().GetById(id);
+		}
+
+		public void CallCenter_TalkResultsFilterJournal(ref DataSet journal, Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime,
+			Guid iduser, string number, bool showefforts, Guid idcard, int index, int type)
+		{
+			RequireLogin();
+			journal = Server.TalkResultsJournal(idtask, startdate, stopdate, starttime, stoptime, iduser, number, idcard, index);
+		}
+		#endregion
+
+		#region the user's settings
+		public byte[] UserSetting_Get(string name)
+		{
+			return Server.UserSetting(Current.User.ID, name);
+		}
+
+		public void UserSetting_Save(string name, byte[] value)
+		{
+			Server.SaveUserSetting(Current.User.ID, name, value);
 		}
 		#endregion
 	}

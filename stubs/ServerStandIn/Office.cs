@@ -39,6 +39,11 @@ namespace lanvaria.ServerStandIn
 			Guid user = Current.User.ID;
 			clients = Server.Clients.FindAll(c => c.OwnerUserId == Guid.Empty || c.OwnerUserId == user);
 			groups = Server.ClientGroups.FindAll(g => true);
+			foreach (CClientGroupInfo g in groups)
+			{
+				g.Clients = new ClientCollection();
+				g.Clients.AddRange(clients.FindAll(c => c.Groups.Contains(g.Id)));
+			}
 			contacttypes = Server.ContactTypes.FindAll(t => true);
 		}
 
@@ -118,6 +123,72 @@ namespace lanvaria.ServerStandIn
 		public void Conf_Invite(string xml)
 		{
 			RequireLogin();
+		}
+		#endregion
+
+		#region forwarding
+		public ArrayList Redirect_GetAll()
+		{
+			Guid user = Current.User.ID;
+			return new ArrayList(Server.RedirectRules.FindAll<List<CRedirectRule>>(r => r.UserId == user));
+		}
+
+		public void Redirect_SaveRule(CRedirectRule rule)
+		{
+			RequireLogin();
+			Server.RedirectRules.Save(rule);
+		}
+
+		public void Redirect_SetEnabled(Guid idrule, bool enabled)
+		{
+			RequireLogin();
+			CRedirectRule r = Server.RedirectRules.Get(idrule);
+			if (r != null) r.Enabled = enabled;
+		}
+
+		public void Redirect_DeleteRules(ArrayList ids)
+		{
+			RequireLogin();
+			Server.RedirectRules.Delete(ids);
+		}
+
+		public void Info_GetAllUsersAndGroupsSimple(ref ArrayList users, ref ArrayList groups)
+		{
+			RequireLogin();
+			Server.UsersAndGroupsSimple(out users, out groups);
+		}
+		#endregion
+
+		#region notifications log (cabinet)
+		public CNotifyLogRecordItemCollection NotifyLog_GetDataByParams(DateTime datestart, DateTime datestop, DateTime timestart, DateTime timestop, ENotifyLogType type, string sender, string text)
+		{
+			return Server.NotifyLog(Current.User.ID, datestart, datestop, timestart, timestop, type, sender, text);
+		}
+
+		public void NotifyLog_DeleteItems(ArrayList ids)
+		{
+			RequireLogin();
+			Server.NotifyLogDelete(Current.User.ID, ids);
+		}
+		#endregion
+
+		#region scheduler
+		public CScheduleTaskCollection OfficeScheduler_GetTasksByUser()
+		{
+			ArrayList mine = Server.UsersControlledBy(Current.User.ID, true);
+			return Server.ScheduleTasks.FindAll<CScheduleTaskCollection>(t => mine.Contains(t.Director.Id) || mine.Contains(t.Executor.Id));
+		}
+
+		public void OfficeScheduler_TaskSave(CScheduleTask task)
+		{
+			RequireLogin();
+			Server.ScheduleTasks.Save(task);
+		}
+
+		public ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself)
+		{
+			RequireLogin();
+			return Server.UsersControlledBy(iduser, withself);
 		}
 		#endregion
 	}
@@ -265,6 +336,9 @@ namespace lanvaria.ServerStandIn
 		{
 			switch (f[0])
 			{
+				case "notify":
+					LoadNotify(f);
+					break;
 				case "call":
 					m_OfficeCalls.Add(new OfficeCall()
 					{
@@ -326,6 +400,88 @@ namespace lanvaria.ServerStandIn
 				t.Rows.Add(c.Id, c.Start, incoming ? 1 : 0, c.Length, u == null ? "" : u.User.NonEmptyName, c.Recorded ? 1 : 0, c.A, c.B, c.RecDir);
 			}
 			return ds;
+		}
+		#endregion
+
+		#region forwarding
+		public readonly Store<CRedirectRule> RedirectRules = new Store<CRedirectRule>(r => r.Id);
+
+		/// <summary>The users in short, and the groups with their users.</summary>
+		public void UsersAndGroupsSimple(out ArrayList users, out ArrayList groups)
+		{
+			users = new ArrayList();
+			groups = new ArrayList();
+			Dictionary<Guid, CGroupSimple> byid = new Dictionary<Guid, CGroupSimple>();
+			foreach (CUserGroup g in m_Groups)
+			{
+				CGroupSimple gs = new CGroupSimple() { Id = g.ID, Name = g.Name };
+				byid[g.ID] = gs;
+				groups.Add(gs);
+			}
+			foreach (UserRecord r in m_Users.Values)
+			{
+				CUserSimple u = new CUserSimple() { Id = r.User.ID, Name = r.User.NonEmptyName, HasGroup = r.User.ParentGroup != null };
+				if (r.User.ParentGroup != null)
+				{
+					u.DepartmentName = r.User.ParentGroup.Name;
+					byid[r.User.ParentGroup.ID].Users.Add(u);
+				}
+				users.Add(u);
+			}
+		}
+		#endregion
+
+		#region notifications log (cabinet)
+		/// <summary>The notices the server showed to each user (the data file's notify records).</summary>
+		private readonly List<KeyValuePair<Guid, CNotifyLogRecord>> m_NotifyLog = new List<KeyValuePair<Guid, CNotifyLogRecord>>();
+
+		/// <summary>notify|&lt;login&gt;|&lt;yyyy-MM-dd HH:mm:ss&gt;|&lt;ENotifyLogType&gt;|&lt;sender&gt;|&lt;text&gt;</summary>
+		private void LoadNotify(string[] f)
+		{
+			CNotifyLogRecord r = new CNotifyLogRecord();
+			r.Id = IdOf("notify:" + String.Join("|", f));
+			r.NotifyDateTime = DateTime.ParseExact(f[2], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+			r.LogType = (ENotifyLogType)Enum.Parse(typeof(ENotifyLogType), f[3]);
+			r.TextSender = f[4];
+			r.TextInfo = f[5];
+			m_NotifyLog.Add(new KeyValuePair<Guid, CNotifyLogRecord>(IdOf("user:" + f[1]), r));
+		}
+
+		public CNotifyLogRecordItemCollection NotifyLog(Guid user, DateTime datestart, DateTime datestop, DateTime timestart, DateTime timestop, ENotifyLogType type, string sender, string text)
+		{
+			CNotifyLogRecordItemCollection res = new CNotifyLogRecordItemCollection();
+			lock (m_Lock)
+				foreach (KeyValuePair<Guid, CNotifyLogRecord> e in m_NotifyLog)
+				{
+					CNotifyLogRecord r = e.Value;
+					if (e.Key != user || r.NotifyDateTime.Date < datestart.Date || r.NotifyDateTime.Date > datestop.Date) continue;
+					if (r.NotifyDateTime.TimeOfDay < timestart.TimeOfDay || r.NotifyDateTime.TimeOfDay > timestop.TimeOfDay) continue;
+					if (type != ENotifyLogType.nltNone && (r.LogType & type) == 0) continue;
+					if (!String.IsNullOrEmpty(sender) && r.TextSender != sender) continue;
+					if (!String.IsNullOrEmpty(text) && r.TextInfo.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) < 0) continue;
+					res.Add(r);
+				}
+			return res;
+		}
+
+		public void NotifyLogDelete(Guid user, ArrayList ids)
+		{
+			lock (m_Lock) m_NotifyLog.RemoveAll(e => e.Key == user && ids.Contains(e.Value.Id));
+		}
+		#endregion
+
+		#region scheduler
+		public readonly Store<CScheduleTask> ScheduleTasks = new Store<CScheduleTask>(t => t.Id);
+
+		/// <summary>The users a user controls: an administrator every user, any other user none but himself (withself).</summary>
+		public ArrayList UsersControlledBy(Guid iduser, bool withself)
+		{
+			ArrayList res = new ArrayList();
+			UserRecord me = FindUser(iduser);
+			bool admin = me != null && (me.User.UserType == EUserType.Administrator || me.User.UserType == EUserType.SuperAdmin);
+			foreach (UserRecord r in m_Users.Values)
+				if ((admin && r.User.ID != iduser) || (withself && r.User.ID == iduser)) res.Add(r.User.ID);
+			return res;
 		}
 		#endregion
 	}
