@@ -19,6 +19,22 @@ namespace galriTra.Controls
 		/// <summary>The phone works through a headset (answering from the panel is possible).</summary>
 		public static bool IsHeadset { get { return PhoneAUX.IsHeadset; } }
 
+		/// <summary>This workplace's camera is on, or starting or stopping (023 Camera).</summary>
+		public static bool CameraOn { get { return Camera.CameraOn; } }
+		public static bool CameraProcessing { get { return Camera.CameraProcessing; } }
+		/// <summary>The camera's last frame and when it came.</summary>
+		public static Bitmap LastCameraFrame { get { return Camera.LastCameraFrame; } }
+		public static uint LastCameraFrameTick { get { return Camera.LastCameraFrameTick; } }
+		/// <summary>The last frame of the other side's video (the SIP call's video session) and when it came.</summary>
+		public static Bitmap LastNetFrame { get; private set; }
+		public static uint LastNetFrameTick { get; private set; }
+
+		static void PhoneSIP_OnVideoFrameReady(SIP_Trunk trunk, Bitmap frame)
+		{
+			LastNetFrame = frame;
+			LastNetFrameTick = (uint)Environment.TickCount;
+		}
+
 		/// <summary>Set once StartPhone has started the devices and the SIP account.</summary>
 		public static bool IsPhoneStarted { get; private set; }
 
@@ -40,6 +56,7 @@ namespace galriTra.Controls
 				SipClientStatic.HALUseKeyHook = ClientStatic.HALUseKeyHook;
 				PhoneAUX.StartAUX(false);
 				PhoneSIP.StartSIP();
+				PhoneSIP.OnVideoFrameReady += PhoneSIP_OnVideoFrameReady;
 				IsPhoneStarted = true;
 			}
 			catch (Exception ex)
@@ -65,6 +82,14 @@ namespace galriTra.Controls
 			}
 			CallerConnected = null;
 			CallerFlashed = null;
+		}
+
+		/// <summary>The video conference of the phone: the conference it is in, else the current call's chain.</summary>
+		public static Guid GetFaceTimeId()
+		{
+			if (IsConnectedToConference) return IdConference;
+			CAbonentInfo a = CallerConnected;
+			return a == null ? Guid.Empty : a.idchain;
 		}
 
 		/// <summary>Deletes a file the other side sent into the call from the server's chain.</summary>

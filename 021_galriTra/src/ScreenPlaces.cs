@@ -47,7 +47,8 @@ namespace galriTra
 				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients()),
 				new Place(ERoleRights.ViewOfficeCabinet, "cli.modules.office.cab.caption", "Кабинет", () => new CabinetMessageLogControl()),
 				new Place(ERoleRights.ViewOfficeRedirect, "cli.modules.office.redirect.caption", "Переадресация", () => new galriTra.Office.Redirection.RedirectionControl()),
-				new Place(ERoleRights.ViewOfficeScheduler, "cli.modules.office.scheduler.caption", "Планировщик", () => new galriTra.Office.Scheduler.TaskSchedulerControl())
+				new Place(ERoleRights.ViewOfficeScheduler, "cli.modules.office.scheduler.caption", "Планировщик", () => new galriTra.Office.Scheduler.TaskSchedulerControl()),
+				new Place(ERoleRights.ViewOffice, "cli.modules.phone.videoconf.title", "Конференция", () => new galriTra.Controls.VideoConferenceControl())
 			),
 
 			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null,

@@ -91,10 +91,10 @@ namespace galriTra.Controls
                     default:
                         br = 512000;
                         break;
-                    case CameraShell.EVideoQuality.Better:
+                    case CameraShell.EVideoQuality.High:
                         br = 1024000;
                         break;
-                    case CameraShell.EVideoQuality.Best:
+                    case CameraShell.EVideoQuality.VeryHigh:
                         br = 2048000;
                         break;
                 }

@@ -1,6 +1,9 @@
 using System;
 using System.Windows.Forms;
 using lanvaria.Objects;
+using MethodInvokerBool = Lanvaria.Common.Utils.MethodInvokerBool;
+using MethodInvokerSimple = Lanvaria.Common.Utils.MethodInvokerSimple;
+using MethodInvokerObject = Lanvaria.Common.Utils.MethodInvokerObject;
 using lanvaria.Service;
 using lanvaria.HAL.Video;
 using lanvaria.HAL;

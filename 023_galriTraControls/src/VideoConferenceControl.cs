@@ -12,7 +12,7 @@ namespace galriTra.Controls
 	{
 		private System.ComponentModel.Container components = null;
 
-		private EColorGroup m_ColorGroup = EColorGroup.Button;
+		private EColorGroup m_ColorGroup = EColorGroup.Default;
 		private string m_LangPref = "cli.modules.phone.videoconf.";
 		private OVideoConf videoconf;
 		private lanvariaTabPanel atpTop;

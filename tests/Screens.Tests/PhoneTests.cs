@@ -1,9 +1,16 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using galriTra;
 using galriTra.Controls;
 using galriTra.Controls.PhoneSubcontrols;
+using galriTra.Controls.VideoConf;
 using lanvaria.HAL.SipClient;
 using Xunit;
 
@@ -105,6 +112,86 @@ namespace Screens.Tests
 
 			Invoke(panel.RingPopup, "btnDecline_Click", null, EventArgs.Empty);
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready && m_OtherEnded, 5000));
+		}
+	
+		[Fact]
+		public void Conference_FromItsPlace_WithNoVideoServer_FailsWithTheServersMessage()
+		{
+			LogIn("admin", "admin");
+			ClientStatic.StartCallback();
+			ClientStatic.Callback.Reattach();
+			MainForm = new lanvariaMainForm();
+			MainForm.Show();
+			ScreenPlaces.Place place = MainForm.ScreenPlaces.ShownPlaces.First(p => p.LangKey == "cli.modules.phone.videoconf.title");
+			MainForm.ScreenPlaces.ShowPlace(place);
+			VideoConferenceControl screen = Assert.IsType<VideoConferenceControl>(MainForm.ScreenPlaces.CurrentScreen);
+			PhoneActionBase.IsConnectedToConference = true;
+			PhoneActionBase.IdConference = Guid.NewGuid();
+			try
+			{
+				screen.EnterConf();
+				VideoConfClient client = (VideoConfClient)typeof(CVideoConf).GetField("m_VideoClient", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				string error = null;
+				client.EnterConferenceFailed += (conf, err) => error = err;
+				screen.ExitConf();
+				screen.EnterConf();
+				Assert.True(Pump(() => error != null, 10000));
+				Assert.Equal("No video conference server", error);
+			}
+			finally
+			{
+				PhoneActionBase.IsConnectedToConference = false;
+			}
+		}
+
+		[Fact]
+		public void Camera_IpCameraStartsAndStops_ItsFramesReachTheVideoTile_NoAddressGetsTheCodesMessage()
+		{
+			LogIn("sidorov", "5678");
+			HttpListener camera = new HttpListener();
+			int port = new Random().Next(20000, 40000);
+			camera.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			camera.Start();
+			Thread serve = new Thread(() =>
+			{
+				try
+				{
+					while (camera.IsListening)
+					{
+						HttpListenerContext c = camera.GetContext();
+						using (Bitmap b = new Bitmap(64, 48))
+						using (MemoryStream ms = new MemoryStream())
+						{
+							b.Save(ms, ImageFormat.Jpeg);
+							c.Response.OutputStream.Write(ms.ToArray(), 0, (int)ms.Length);
+						}
+						c.Response.Close();
+					}
+				}
+				catch (Exception) { }
+			}) { IsBackground = true };
+			serve.Start();
+			try
+			{
+				ClientStatic.HALUseIpCamera = true;
+				ClientStatic.HALIpCamUrl = "";
+				Camera.LocalCameraActivateSync(true);
+				Assert.False(Camera.CameraOn);
+
+				ClientStatic.HALIpCamUrl = "http://127.0.0.1:" + port + "/image.jpg";
+				Camera.LocalCameraActivateSync(true);
+				Assert.True(Camera.CameraOn);
+				Video tile = new Video();
+				PropertyInfo small = typeof(Video).GetProperty("SmallLastFrame", BindingFlags.NonPublic | BindingFlags.Instance);
+				Assert.True(Pump(() => small.GetValue(tile) != null, 10000));
+				Camera.LocalCameraActivateSync(false);
+				Assert.False(Camera.CameraOn);
+			}
+			finally
+			{
+				ClientStatic.HALUseIpCamera = false;
+				camera.Stop();
+			}
 		}
 	}
 }

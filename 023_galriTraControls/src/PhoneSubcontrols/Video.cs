@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Threading;
 using System.IO;
 using lanvaria.Objects;
+using MethodInvokerBool = Lanvaria.Common.Utils.MethodInvokerBool;
 using System.Runtime.InteropServices;
 
 namespace galriTra.Controls.PhoneSubcontrols

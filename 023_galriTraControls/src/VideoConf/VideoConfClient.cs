@@ -12,6 +12,8 @@ using lanvaria.VideoConf.Cli.HALWrapper;
 using lanvaria.VideoConf.Common;
 using lanvaria.Tcp;
 using lanvaria.LogServer;
+using MethodInvokerObject = Lanvaria.Common.Utils.MethodInvokerObject;
+using EHttpConnectionResult = Lanvaria.WebServerLibrary.Tcp.EHttpConnectionResult;
 
 namespace galriTra.Controls.VideoConf
 {
@@ -259,12 +261,12 @@ namespace galriTra.Controls.VideoConf
 			httpInfo.HostPort = (ushort)ep.Port;
 			httpInfo.Timeout = 10000;
 
-			EHttpConnectionResult eresult = EHttpConnectionResult.Undefined;
-			transport.ConnectToServer(httpInfo, this, out eresult);
+			EHttpConnectionResult eresult = EHttpConnectionResult.Aborted;
+			transport.ConnectToServer(httpInfo, this, ref eresult);
 			bool brest = false;
 			string serr = "";
 			IPEndPoint selfAddress = null;
-			if (eresult != EHttpConnectionResult.Successfull)
+			if (eresult != EHttpConnectionResult.Success)
 			{
 				brest = true;
 				serr = "Test connect error";

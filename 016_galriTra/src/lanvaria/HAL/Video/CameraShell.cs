@@ -471,7 +471,7 @@ namespace lanvaria.HAL.Video
                                 // keeps its own default resolution.
                                 switch (ipcamModel)
                                 {
-                                    case (int)lanvaria.HAL.galriTra.Controls.EIpCamModel.AxisCamera:
+                                    case (int)global::galriTra.Controls.EIpCamModel.AxisCamera:
                                     default:
                                         {
                                             lanvariaAXISVideo ax = new lanvariaAXISVideo();
@@ -494,7 +494,7 @@ namespace lanvaria.HAL.Video
                                             startinfo_IpCam = ax;
                                         }
                                         break;
-                                    case (int)lanvaria.HAL.galriTra.Controls.EIpCamModel.DLINK:
+                                    case (int)global::galriTra.Controls.EIpCamModel.DLINK:
                                         {
                                             startinfo_IpCam = new lanvariaDLINKVideo();
                                         }
@@ -580,7 +580,7 @@ namespace lanvaria.HAL.Video
                             {
                                 switch (ipcamModel)
                                 {
-                                    case (int)lanvaria.HAL.galriTra.Controls.EIpCamModel.AxisCamera:
+                                    case (int)global::galriTra.Controls.EIpCamModel.AxisCamera:
                                     default:
                                         {
                                             lanvariaAXISVideo ax = new lanvariaAXISVideo();
@@ -599,7 +599,7 @@ namespace lanvaria.HAL.Video
                                             startinfo_IpCam = ax;
                                         }
                                         break;
-                                    case (int)lanvaria.HAL.galriTra.Controls.EIpCamModel.DLINK:
+                                    case (int)global::galriTra.Controls.EIpCamModel.DLINK:
                                         {
                                             startinfo_IpCam = new lanvariaDLINKVideo();
                                         }
@@ -1265,7 +1265,7 @@ namespace lanvaria.HAL.Video
                         if (i == 0)
                             w(bmp2);
                         else 
-                            w(lanvaria.HAL.galriTra.Controls.CGraphic.CloneBitmap(bmp2));
+                            w(global::galriTra.Controls.CGraphic.CloneBitmap(bmp2));
                     }
                 }
                 catch
