@@ -48,7 +48,8 @@ namespace galriTra
 				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients()),
 				new Place(ERoleRights.ViewOfficeCabinet, "cli.modules.office.cab.caption", "Кабинет", () => new CabinetMessageLogControl()),
 				new Place(ERoleRights.ViewOfficeRedirect, "cli.modules.office.redirect.caption", "Переадресация", () => new galriTra.Office.Redirection.RedirectionControl()),
-				new Place(ERoleRights.ViewOfficeScheduler, "cli.modules.office.scheduler.caption", "Планировщик", () => new galriTra.Office.Scheduler.TaskSchedulerControl())
+				new Place(ERoleRights.ViewOfficeScheduler, "cli.modules.office.scheduler.caption", "Планировщик", () => new galriTra.Office.Scheduler.TaskSchedulerControl()),
+				new Place(ERoleRights.ViewOffice, "cli.modules.phone.videoconf.title", "Конференция", () => new galriTra.Controls.VideoConferenceControl())
 			),
 
 			new Place(ERoleRights.ViewCallCenter, "cli.modules.callcenter.caption", "Колл-центр", null,
@@ -67,11 +68,14 @@ namespace galriTra
 			),
 
 			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null,
+				new Place(ERoleRights.ViewAdminUsers, "cli.modules.admin.users.caption", "Пользователи", () => new galriTra.Admin.Users.AdminUserViewControl()),
 				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines()),
+				new Place(ERoleRights.ViewAdminRights, "cli.modules.admin.rights.caption", "Права", () => new galriTra.Admin.Rights.AdminRightsControl()),
 				new Place(ERoleRights.ViewAdminInnerNumbers, "cli.modules.admin.numbers.caption", "Внутренние номера", () => new galriTra.Admin.Numbers.InnerNumbersControl()),
 				new Place(ERoleRights.ViewAdminMonitoring, "cli.modules.admin.monitoring.caption", "Мониторинг", () => new galriTra.Office.Monitoring.MonitoringControl()),
 				new Place(ERoleRights.ViewAdminMobileMasks, "cli.modules.admin.mobile.masks.caption", "Мобильные номера", () => new galriTra.Mobile.lanvariaDisabledNumbersControl()),
 				new Place(ERoleRights.ViewAdminMobileStatistics, "cli.modules.admin.mobile.stat.caption", "Мобильная статистика", () => new galriTra.Mobile.MobileNumbersControl()),
+				new Place(ERoleRights.ViewAdminPlugins, "cli.modules.admin.plugins.caption", "Плагины", () => new galriTra.Admin.Plugins.AdminPluginsMainControl()),
 				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.hardware.caption", "Оборудование", () => new galriTra.Admin.Hardware.ParentAdminHardware())
 			),
 		};

@@ -102,6 +102,7 @@ namespace lanvaria.ServerStandIn
 						break;
 					case "call": case "notify": case "mobilecall": LoadOffice(f); break;
 					case "extline": case "intline": case "setting": case "linestate": case "svcscript": case "halsetting": LoadAdmin(f); break;
+					case "role": LoadRole(f); break;
 					case "ccoperator": case "ccstate": case "ccindex": case "ccindexcustom": case "ccqueue": case "cctalk": case "ccabonentstate": case "ccabonents": LoadCallCenterOperators(f); break;
 					default:
 						throw new InvalidDataException("Unknown record in " + datafile + ": " + line);
