@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using System.Windows.Forms;
 
 namespace galriTra.Controls
 {
@@ -11,41 +9,6 @@ namespace galriTra.Controls
 		{
 			get { return Value; }
 			set { Value = value; }
-		}
-	}
-
-	public partial class lanvariaCheckBoxList
-	{
-		/// <summary>The index of the first item in view; setting it scrolls there.</summary>
-		public int FirstVisible
-		{
-			get
-			{
-				for (int i = 0; i < m_Panel.Controls.Count; i++)
-					if (m_Panel.Controls[i].Bottom > 0) return i;
-				return 0;
-			}
-			set
-			{
-				if (value >= 0 && value < m_Panel.Controls.Count) m_Panel.ScrollControlIntoView(m_Panel.Controls[value]);
-				else m_Panel.AutoScrollPosition = new Point(0, 0);
-			}
-		}
-
-		/// <summary>The item marked selected (one at a time), or null.</summary>
-		public ItemInfo SelectedItem
-		{
-			get
-			{
-				for (int i = 0; i < Items.Count; i++)
-					if (Items[i].Selected) return Items[i];
-				return null;
-			}
-			set
-			{
-				for (int i = 0; i < Items.Count; i++) Items[i].Selected = Items[i] == value;
-				if (IsHandleCreated) Redraw();
-			}
 		}
 	}
 }
