@@ -60,6 +60,7 @@ namespace galriTra
 
 			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null,
 				new Place(ERoleRights.ViewAdminUsers, "cli.modules.admin.users.caption", "Пользователи", () => new galriTra.Admin.Users.AdminUserViewControl()),
+				new Place(ERoleRights.ViewAdminOfficeMap, "cli.modules.admin.map.caption", "Карта сети", () => new galriTra.Admin.Workplaces.ParentAdminWorkplaces()),
 				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines()),
 				new Place(ERoleRights.ViewAdminRights, "cli.modules.admin.rights.caption", "Права", () => new galriTra.Admin.Rights.AdminRightsControl()),
 				new Place(ERoleRights.ViewAdminInnerNumbers, "cli.modules.admin.numbers.caption", "Внутренние номера", () => new galriTra.Admin.Numbers.InnerNumbersControl())

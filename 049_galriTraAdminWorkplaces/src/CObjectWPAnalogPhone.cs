@@ -5,7 +5,7 @@ using lanvaria.Objects;
 namespace galriTra.Admin.Workplaces
 {
     [Serializable]
-    public class CObjectWPAnalogPhone : CObjectWP,IWP, IWPPhone, IWPDefaultUser, IWPWebsockUser
+    public partial class CObjectWPAnalogPhone : CObjectWP,IWP, IWPPhone, IWPDefaultUser, IWPWebsockUser
     {
         #region Data
         private CObjectWP m_ParentFXS = null;

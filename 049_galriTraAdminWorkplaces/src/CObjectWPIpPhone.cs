@@ -6,7 +6,7 @@ using System.Collections;
 namespace galriTra.Admin.Workplaces
 {
     [Serializable]
-    public class CObjectWPIpPhone : CObjectWP, IWP, IWPLAN, IWPPhone, IWPDefaultUser, IWPWebsockUser
+    public partial class CObjectWPIpPhone : CObjectWP, IWP, IWPLAN, IWPPhone, IWPDefaultUser, IWPWebsockUser
     {
         #region Data
         private IWPParentLAN m_ParentLAN = null;

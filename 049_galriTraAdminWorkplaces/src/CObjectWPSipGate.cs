@@ -12,7 +12,7 @@ namespace galriTra.Admin.Workplaces
 {
     #region CObjectWPSipGate
     [Serializable]
-    public class CObjectWPSipGate : CObjectWP, IWP, IWPLAN, IWPParentLAN
+    public partial class CObjectWPSipGate : CObjectWP, IWP, IWPLAN, IWPParentLAN
     {
         private IWPParentLAN m_ParentLAN = null;
         private CObjectWPRoom m_ParentRoom = null;

@@ -5,7 +5,7 @@ using lanvaria.Objects;
 namespace galriTra.Admin.Workplaces
 {
     [Serializable]
-    public class CObjectWPUSBPhone : CObjectWP, IWP, IWPPhone
+    public partial class CObjectWPUSBPhone : CObjectWP, IWP, IWPPhone
     {
         #region Data
         private CObjectWPRoom m_ParentRoom = null;

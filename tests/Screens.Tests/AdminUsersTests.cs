@@ -8,6 +8,10 @@ using System.Windows.Forms;
 using galriTra;
 using galriTra.Admin.Numbers.Sub;
 using galriTra.Admin.Rights;
+using galriTra.Admin.Workplaces;
+using galriTra.Admin.Workplaces.Drawing;
+using galriTra.Admin.Workplaces.PropertyPages;
+using galriTra.Admin.Workplaces.Sub;
 using galriTra.Admin.Rights.Sub;
 using galriTra.Admin.Users;
 using galriTra.Admin.Users.Sub;
@@ -221,6 +225,72 @@ namespace Screens.Tests
 			Assert.Equal(new[] { "Anna Petrova", "Ivan Ivanov" }, shown[0].OrderBy(t => t));
 			Assert.Equal(2, shown[1].Count(t => t.StartsWith("101") || t.StartsWith("102")));
 			Assert.Equal(new[] { "E2", "E1" }, shown[2].Select(t => t.Substring(0, 2)));
+		}
+	}
+
+	public class AdminWorkplacesTests : AdminSession
+	{
+		/// <summary>Adds an object of the kind as the map's context menu does, at the point.</summary>
+		private static CObjectWP Add(WPEditorControl ed, string menu, int x, int y)
+		{
+			typeof(WPEditorControl).GetField("PopupMouseX", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ed, x);
+			typeof(WPEditorControl).GetField("PopupMouseY", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ed, y);
+			Invoke(ed, menu, null, EventArgs.Empty);
+			return (CObjectWP)ed.Script.ObjectList[ed.Script.ObjectList.Count - 1];
+		}
+
+		[Fact]
+		public void MapIsLockedDrawnSavedLoadedExportedAndSavedAsImage()
+		{
+			LogIn("admin", "admin");
+			ClientStatic.StartCallback();
+			ParentAdminWorkplaces scr = (ParentAdminWorkplaces)Open(ERoleRights.ViewAdminOfficeMap);
+			WPEditorControl ed = Field<WPEditorControl>(scr, "WPEditor");
+
+			// The map's lock is this session's: another admin session is refused it, and its save too.
+			CUser other = null; CWorkPlace wp = null; LoginData data = null;
+			ClientHandler second = new ClientHandler(Server);
+			Assert.Equal(0, second.Login(ELoginMode.Lanvaria, "admin", "admin", "", "t4", ref other, ref wp, ref data));
+			Assert.False(second.Admin_SetMonopoly("WP"));
+			Assert.NotNull(second.Admin_SaveWPStreamArray(new byte[] { 1 })[0]);
+
+			// A server, two IP phones linked to it, and a room.
+			CObjectWP srv = Add(ed, "miAddSrv_Click", 100, 100);
+			CObjectWPIpPhone ph1 = (CObjectWPIpPhone)Add(ed, "miAddSip_Click", 300, 100);
+			CObjectWPIpPhone ph2 = (CObjectWPIpPhone)Add(ed, "miAddSip_Click", 300, 200);
+			Invoke(ed, "CreateNewObject", EObjectWPType.wptypeRoom, 250, 50, 200, 250, true);
+			Invoke(ed, "BuildRelationLine", srv, ph1, ERelationType.rtypeTCP, "");
+			Invoke(ed, "BuildRelationLine", srv, ph2, ERelationType.rtypeTCP, "");
+			Assert.Equal(2, ed.Script.LineList.Count);
+
+			// The first phone's properties.
+			ed.Locate(ph1);
+			ed.SetProperties();
+			PropertyIP pip = Field<PropertyIP>(scr, "pIP");
+			Field<lanvariaTextEdit2>(pip, "NameEdit").Text = "Reception";
+			Field<lanvariaTextEdit2>(pip, "AccountEdit").Text = "201";
+			Invoke(pip, "ButtonBar_OnButtonPressed", 0);
+			Assert.Equal(new object[] { "Reception", "201" }, new object[] { ph1.Name, ph1.AccountName });
+
+			// Saved from the saving page, and loaded again as saved.
+			Field<lanvariaTabPanel>(scr, "Tab").ActiveTabIndex = 2;
+			Invoke(Field<TestSave>(scr, "tsCtrl"), "ButtonBar_OnButtonPressed", 1);
+			Assert.NotNull(Server.Map);
+			ed.ReloadDB();
+			CObjectWPIpPhone back = ed.Script.ObjectList.OfType<CObjectWPIpPhone>().Single(o => o.Name == "Reception");
+			Assert.Equal("201", back.AccountName);
+			Assert.Equal(4, ed.Script.ObjectList.Count);
+			Assert.Equal(2, ed.Script.LineList.Count);
+
+			// Exported to CSV, saved as an image.
+			string csv = Path.Combine(Path.GetTempPath(), "map-" + Guid.NewGuid().ToString("N") + ".csv");
+			string png = Path.ChangeExtension(csv, ".png");
+			Invoke(ed, "ExportSettingsCSV", csv, false);
+			Assert.Contains("Reception", File.ReadAllText(csv));
+			ed.SaveToBitmap(png, true, 1.0f);
+			using (Image img = Image.FromFile(png)) Assert.True(img.Width > 0);
+			File.Delete(csv);
+			File.Delete(png);
 		}
 	}
 }

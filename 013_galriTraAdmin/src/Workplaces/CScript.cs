@@ -15,6 +15,22 @@ namespace galriTra.Admin.Workplaces
 		private ArrayList m_ObjectList = new ArrayList();
 		private ArrayList m_LineList = new ArrayList();
 		private string m_LocalAddress = "";
+		private int m_MaxId;
+		private int m_MaxLayer;
+
+		/// <summary>The highest object id given (a new object takes the next).</summary>
+		public int MaxId
+		{
+			get { return m_MaxId; }
+			set { m_MaxId = value; }
+		}
+
+		/// <summary>The highest drawing layer given.</summary>
+		public int MaxLayer
+		{
+			get { return m_MaxLayer; }
+			set { m_MaxLayer = value; }
+		}
 
 		/// <summary>The objects of the scheme.</summary>
 		public ArrayList ObjectList

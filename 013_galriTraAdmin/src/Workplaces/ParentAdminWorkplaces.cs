@@ -157,12 +157,9 @@ namespace galriTra.Admin.Workplaces
                 // handler is active only while this module is visible.
                 ClientStatic.Callback.HandleEvent(EMessageFromServerToClient.AdminTestLine, this.h_AdminTestLineAction);
 
-                // On the very first show the map is loaded and tab 0 selected, so the staleness
-                // check below is skipped that time.
-                if (FirstLoad())
-                {
-                    return;
-                }
+                // On the very first show the map is loaded and tab 0 selected; the map just loaded
+                // is actual, so the staleness check below passes, and the map's lock is taken below.
+                FirstLoad();
 
                 // When the stored map has changed, unsaved edits are kept unless the user agrees
                 // to discard them; with no edits the reload happens without asking.
@@ -356,14 +353,14 @@ namespace galriTra.Admin.Workplaces
                 // through to the staleness check instead.
                 m_WPAlreadyLoaded = true;
 
-                System.Guid uGuid = lanvaria.Service.ClientStatic.CursorSet(System.Windows.Forms.Cursors.WaitCursor);
+                System.Guid uGuid = ClientStatic.CursorSet(System.Windows.Forms.Cursors.WaitCursor);
                 try
                 {
                     WPEditor.ReloadDB();
                 }
                 finally
                 {
-                    lanvaria.Service.ClientStatic.CursorClear(uGuid);
+                    ClientStatic.CursorClear(uGuid);
                 }
                 
                 Tab.ActiveTabIndex = 0;
@@ -719,11 +716,11 @@ namespace galriTra.Admin.Workplaces
         {
             if (save)
             {
-                if (!lanvaria.Service.ClientStatic.BlockAdmin_Check())
+                if (!ClientStatic.BlockAdmin_Check())
                     return false;
                 
                 // Save and exit
-                System.Guid uGuid = lanvaria.Service.ClientStatic.CursorSet(System.Windows.Forms.Cursors.WaitCursor);
+                System.Guid uGuid = ClientStatic.CursorSet(System.Windows.Forms.Cursors.WaitCursor);
                 bool result = false;
                 try
                 {
@@ -731,14 +728,14 @@ namespace galriTra.Admin.Workplaces
                 }
                 finally
                 {
-                    lanvaria.Service.ClientStatic.CursorClear(uGuid);
+                    ClientStatic.CursorClear(uGuid);
                 }
                 return result;
             }
             else
             {
                 // Exit only
-                System.Guid uGuid = lanvaria.Service.ClientStatic.CursorSet(System.Windows.Forms.Cursors.WaitCursor);
+                System.Guid uGuid = ClientStatic.CursorSet(System.Windows.Forms.Cursors.WaitCursor);
                 try
                 {
                     // Leaving without saving reloads the stored map, so every unsaved edit is
@@ -747,7 +744,7 @@ namespace galriTra.Admin.Workplaces
                 }
                 finally
                 {
-                    lanvaria.Service.ClientStatic.CursorClear(uGuid);
+                    ClientStatic.CursorClear(uGuid);
                 }
                 Tab.ActiveTabIndex = 0;
                 return true;

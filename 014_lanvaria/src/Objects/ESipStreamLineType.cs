@@ -8,5 +8,10 @@ namespace lanvaria.Objects
         External,
         Internal,
         Phone,
+        // The names the office network map (013 Workplaces, 049) gives the kinds of streams.
+        Incoming = External,
+        In = External,
+        Lines = 10,
+        Simulator = 11,
     }
 }

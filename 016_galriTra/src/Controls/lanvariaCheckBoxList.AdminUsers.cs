@@ -12,6 +12,8 @@ namespace galriTra.Controls
 	{
 		/// <summary>A mark that is not the item's own (inherited, say): drawn gray.</summary>
 		public bool Gray = false;
+		/// <summary>The value the item stands for on the network map's pages (a codec, a stream's id).</summary>
+		public object Object;
 	}
 
 	public partial class lanvariaCheckBoxList

@@ -8,7 +8,7 @@ namespace lanvaria.Objects
 	/// stream and server, and the flags of what it may be used for.
 	/// </summary>
 	[Serializable]
-	public class CExtLine
+	public partial class CExtLine
 	{
 		public Guid ID;
 		public string SystemNumStr = "";

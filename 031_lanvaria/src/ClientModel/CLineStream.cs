@@ -7,7 +7,7 @@ namespace lanvaria.Objects
 	/// A stream of lines (a SIP trunk or a gate's channels) with the internal lines in it.
 	/// </summary>
 	[Serializable]
-	public class CLineStream
+	public partial class CLineStream
 	{
 		public Guid Id;
 		public string Name = "";

@@ -46,6 +46,25 @@ namespace lanvaria.Service
 		void Admin_UserExtLineSequence_GetHashes(ref Hashtable users, ref Hashtable lines);
 		void Admin_UserExtLineSequence_SaveHashes(Hashtable users);
 		#endregion
+		#region the office network map (013 Workplaces)
+		/// <summary>Takes the server's lock of an editor (of the map: "WP") for this session; false while another session holds it.</summary>
+		bool Admin_SetMonopoly(string what);
+		void Admin_ClearMonopoly(string what);
+		/// <summary>The map as saved (its XML), or null.</summary>
+		byte[] Admin_LoadWPStreamArray();
+		/// <summary>Saves the map; null, or the errors of storing it, applying it on the server and preparing its data.</summary>
+		Exception[] Admin_SaveWPStreamArray(byte[] data);
+		/// <summary>The IP settings of the gates, streams and phones (XML by their ids).</summary>
+		string Admin_WP_GetIPStreamConfig();
+		/// <summary>A value of the server's configuration, or null.</summary>
+		object System_GetServerConfigurationValue(string name);
+		GuidStringItemCollection Info_GetAllGroupsGS_DB();
+		/// <summary>The lines of the server named so (with its number and address); the lines come back.</summary>
+		EReturnCode Admin_Lines_Update(ref ExtLineItemCollection extlines, ref IntLineItemCollection intlines, Guid idserver, string name, int number, string address);
+		/// <summary>Starts a test ring of a phone's line (channel: the line's HAL channel) for seconds.</summary>
+		ETestModeResult Admin_OfficeMap_TestMode_Start(Guid idline, object channel, int seconds);
+		void Admin_OfficeMap_TestMode_Ring(Guid idline, object channel);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -155,6 +174,61 @@ namespace lanvaria.Service
 		public void Admin_UserExtLineSequence_SaveHashes(Hashtable users)
 		{
 			Exec("Admin_UserExtLineSequence_SaveHashes", new object[] { users });
+		}
+		#endregion
+			#region the office network map (013 Workplaces)
+		public bool Admin_SetMonopoly(string what)
+		{
+			return (bool)Exec("Admin_SetMonopoly", new object[] { what });
+		}
+
+		public void Admin_ClearMonopoly(string what)
+		{
+			Exec("Admin_ClearMonopoly", new object[] { what });
+		}
+
+		public byte[] Admin_LoadWPStreamArray()
+		{
+			return (byte[])Exec("Admin_LoadWPStreamArray", new object[] { });
+		}
+
+		public Exception[] Admin_SaveWPStreamArray(byte[] data)
+		{
+			return (Exception[])Exec("Admin_SaveWPStreamArray", new object[] { data });
+		}
+
+		public string Admin_WP_GetIPStreamConfig()
+		{
+			return (string)Exec("Admin_WP_GetIPStreamConfig", new object[] { });
+		}
+
+		public object System_GetServerConfigurationValue(string name)
+		{
+			return Exec("System_GetServerConfigurationValue", new object[] { name });
+		}
+
+		public GuidStringItemCollection Info_GetAllGroupsGS_DB()
+		{
+			return (GuidStringItemCollection)Exec("Info_GetAllGroupsGS_DB", new object[] { });
+		}
+
+		public EReturnCode Admin_Lines_Update(ref ExtLineItemCollection extlines, ref IntLineItemCollection intlines, Guid idserver, string name, int number, string address)
+		{
+			object[] args = new object[] { extlines, intlines, idserver, name, number, address };
+			EReturnCode res = (EReturnCode)Exec("Admin_Lines_Update", args);
+			extlines = (ExtLineItemCollection)args[0];
+			intlines = (IntLineItemCollection)args[1];
+			return res;
+		}
+
+		public ETestModeResult Admin_OfficeMap_TestMode_Start(Guid idline, object channel, int seconds)
+		{
+			return (ETestModeResult)Exec("Admin_OfficeMap_TestMode_Start", new object[] { idline, channel, seconds });
+		}
+
+		public void Admin_OfficeMap_TestMode_Ring(Guid idline, object channel)
+		{
+			Exec("Admin_OfficeMap_TestMode_Ring", new object[] { idline, channel });
 		}
 		#endregion
 	}

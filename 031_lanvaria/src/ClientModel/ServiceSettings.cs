@@ -24,6 +24,8 @@ namespace lanvaria.Service
 		public static bool b_SMTPUseSSLAuthorization;
 		/// <summary>Passwords must be strong (Utils.CheckStrongPassword); the user card clears a weak one.</summary>
 		public static bool b_UseStrongPasswords;
+		/// <summary>The network map asks whether to save an object's properties when its page is left.</summary>
+		public static bool b_AskSavePropsWhenTabChange;
 
 		/// <summary>The server's values by setting name.</summary>
 		public Hashtable Values = new Hashtable();

@@ -13,5 +13,11 @@ namespace lanvaria.Objects
 				if (!TryParseFromHex(c, out v)) return false;
 			return true;
 		}
+	
+		/// <summary>The MD5 of the text in the system's ANSI code page.</summary>
+		public static string GetMD5_ANSI(string val)
+		{
+			return GetMD5(System.Text.Encoding.Default.GetBytes(val ?? ""));
+		}
 	}
 }

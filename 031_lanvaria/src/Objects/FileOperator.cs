@@ -7,7 +7,7 @@ namespace lanvaria.Objects
 	/// File and folder helpers: sizes, MD5, whole or partial reads into CFileData, recursive copy
 	/// and delete.
 	/// </summary>
-	public static class FileOperator
+	public static partial class FileOperator
 	{
 		/// <summary>
 		/// The file's length, or -1 when it does not exist.

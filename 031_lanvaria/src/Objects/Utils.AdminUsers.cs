@@ -20,5 +20,14 @@ namespace lanvaria.Objects
 			}
 			return upper && lower && digit;
 		}
+	
+		/// <summary>The value as an unsigned number (a number or its text), else def.</summary>
+		public static uint IsNullUInt(object val, uint def)
+		{
+			if (val == null || val is DBNull) return def;
+			if (val is uint) return (uint)val;
+			uint res;
+			return uint.TryParse(val.ToString(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out res) ? res : def;
+		}
 	}
 }

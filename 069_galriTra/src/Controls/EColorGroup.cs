@@ -61,7 +61,15 @@ namespace galriTra.Controls
         Normal = cgCommon,
         TSubSection = cgCommon,
         IN = cgCommon,
-        email = cgCommon
+        email = cgCommon,
+
+        // The office network map (013 Workplaces).
+        red = cgManagement,
+        blue = cgCommon,
+        gray = cgAdmin,
+        System = cgAdmin,
+        Modules = cgCommon,
+        CPhone = cgOffice
     }
 
 

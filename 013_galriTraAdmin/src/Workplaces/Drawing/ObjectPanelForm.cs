@@ -69,6 +69,12 @@ namespace galriTra.Admin.Workplaces.Drawing
 			CurrentType = EObjectWPPanelType.pt_Select;
 		}
 
+		/// <summary>An object of the kind was drawn: the next drawing starts from the selection arrow again.</summary>
+		public void SetObjectCreated()
+		{
+			SetSelection();
+		}
+
 		/// <summary>The window stays for the editor: closing it hides it.</summary>
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{

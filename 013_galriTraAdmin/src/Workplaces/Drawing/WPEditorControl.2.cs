@@ -700,7 +700,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                     {
                         Point pt = (Point)ln.Points[i];
                         if (!fullsize) pt.Offset(-offsX, -offsY);
-                        float rr = StaticWP.m_PointRadius;
+                        float rr = (float)StaticWP.m_PointRadius;
                         G.FillEllipse(brSel, pt.X - rr, pt.Y - rr, rr * 2, rr * 2);
                     }
                     brSel.Dispose();
@@ -809,7 +809,7 @@ namespace galriTra.Admin.Workplaces.Drawing
             if (m_ApiRevers)
             {
                 // because there are problems with display
-                DrawReversible.DrawLine(pt1, pt2, 1, color);
+                DrawReversible.DrawLine(pt1.X, pt1.Y, pt2.X, pt2.Y, 1, color);
                 return;
             }
             ControlPaint.DrawReversibleLine(pt1, pt2, color);

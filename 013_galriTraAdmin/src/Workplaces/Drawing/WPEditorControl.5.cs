@@ -457,7 +457,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 						RelationLineItemCollection lines = ObjectLineHash[ obj.Id ] as RelationLineItemCollection;
 						for( int j = 0; j < lines.Count; j++ )
 						{
-							lanvaria.SrvLib.CRelationLine line = lines[j];
+							CRelationLine line = lines[j];
 							// When both ends move, every point shifts, but only on Object1's pass.
 							// Otherwise the line would shift twice.
 							if( SelObjsTmp.Contains( line.Object1 ) && SelObjsTmp.Contains( line.Object2 ) )
@@ -937,7 +937,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 					if (TransferTo is CRelationLine)
 					{
             //cозданная линия прилипает к выбранной линии
-            lanvaria.SrvLib.CRelationLine line_old = TransferTo as lanvaria.SrvLib.CRelationLine;
+            CRelationLine line_old = TransferTo as CRelationLine;
             Point pt = new Point(EndSelection.X, EndSelection.Y);
             int posInterval;
             // When no existing point is close enough, a new point is inserted into the old line at

@@ -261,7 +261,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 			ArrayList ids = new ArrayList();
 			for (int i = 0; i < srv.IntLines.Count; i++)
 			{
-				ids.Add(((CommonLineParams)srv.IntLines[i]).ID);
+				ids.Add(srv.IntLines[i].ID);
 			}
 			for (int i = 0; i < srv.FXSColl.Count; i++)
 			{

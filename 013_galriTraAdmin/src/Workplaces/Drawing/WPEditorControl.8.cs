@@ -723,8 +723,8 @@ namespace galriTra.Admin.Workplaces.Drawing
 		/// </summary>
 		public void SetProperties()
 		{
-			if (bx != null)
-				bx(SelectedObjects);
+			if (OnPropertiesClicked != null)
+				OnPropertiesClicked(SelectedObjects);
 		}
 
 		private void miSaveImage_Click(object sender, System.EventArgs e)

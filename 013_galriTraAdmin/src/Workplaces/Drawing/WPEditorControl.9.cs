@@ -419,8 +419,8 @@ namespace galriTra.Admin.Workplaces.Drawing
                     {
                         if (phone.ParentFXS != null)
                         {
-                            id = ((lanvaria.Objects.CommonLineParams)phone.IntLine).ID;
-                            hal_ChF = phone.IntLine.AdminTest_ChFA;
+                            id = phone.IntLine.ID;
+                            hal_ChF = (HALChannelId)phone.IntLine.AdminTest_ChFA;
                         }
                         else
                         {

@@ -19,6 +19,31 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 		private readonly lanvariaButtonBar ButtonBar = new lanvariaButtonBar();
 		private readonly Font m_Font = new Font("Microsoft Sans Serif", 11F, FontStyle.Regular, GraphicsUnit.Pixel);
 		private int m_Y = 16;
+		private CWPScript m_Script;
+		private Hashtable m_ObjectLineHash;
+
+		/// <summary>The map the gate is on.</summary>
+		public CWPScript Script
+		{
+			get { return m_Script; }
+			set { m_Script = value; }
+		}
+
+		/// <summary>The map's links by object id.</summary>
+		public Hashtable ObjectLineHash
+		{
+			get { return m_ObjectLineHash; }
+			set { m_ObjectLineHash = value; }
+		}
+
+		/// <summary>A new SIP stream of a gate, with its own id.</summary>
+		public static CSipChannelStream StaticGetNewStream()
+		{
+			CSipChannelStream s = new CSipChannelStream();
+			s.Id = Guid.NewGuid();
+			s.Name = Lang.Get(m_LangPref + "newstream", "Новый поток");
+			return s;
+		}
 		private lanvariaTextEdit2 txtName;
 		private lanvariaTextEdit2 txtAddress;
 		private lanvariaTextEdit2 txtProxy;

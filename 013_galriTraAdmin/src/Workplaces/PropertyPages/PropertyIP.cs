@@ -330,7 +330,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 			// lanvariaBevel2
 			//
 			lanvariaBevel2.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right));
-			lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.Horizontal;
+			lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.LineBottom;
 			lanvariaBevel2.LineColor = System.Drawing.Color.Black;
 			lanvariaBevel2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			lanvariaBevel2.LineMargin = 0;
@@ -427,7 +427,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 			// lanvariaBevel1
 			//
 			lanvariaBevel1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right));
-			lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.Horizontal;
+			lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.LineBottom;
 			lanvariaBevel1.LineColor = System.Drawing.Color.Black;
 			lanvariaBevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			lanvariaBevel1.LineMargin = 0;
@@ -1112,7 +1112,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
                             cblCodecs.Items.Add(info);
                         }
                     }
-                    cblCodecs.RedrawTop();
+                    cblCodecs.Redraw();
 
                     // На отбой
                     if (objIP.IntLine != null)

@@ -66,7 +66,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
             // 
             this.lanvariaBevel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.Horizontal;
+            this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.LineBottom;
             this.lanvariaBevel1.LineColor = System.Drawing.Color.Black;
             this.lanvariaBevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.lanvariaBevel1.LineMargin = 0;

@@ -200,7 +200,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
             // 
             this.bevel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.bevel.BevelType = galriTra.Controls.EBevelType.Line;
+            this.bevel.BevelType = galriTra.Controls.EBevelType.LineBottom;
             this.bevel.LineColor = System.Drawing.Color.Black;
             this.bevel.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.bevel.LineMargin = 0;

@@ -151,7 +151,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 			// 
 			this.lanvariaBevel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
-			this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.Vertical;
+			this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.LineLeft;
 			this.lanvariaBevel1.LineColor = System.Drawing.Color.Black;
 			this.lanvariaBevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.lanvariaBevel1.LineMargin = 0;
@@ -270,7 +270,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 			// 
 			this.lanvariaBevel2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
-			this.lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.Vertical;
+			this.lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.LineLeft;
 			this.lanvariaBevel2.LineColor = System.Drawing.Color.Black;
 			this.lanvariaBevel2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			this.lanvariaBevel2.LineMargin = 0;

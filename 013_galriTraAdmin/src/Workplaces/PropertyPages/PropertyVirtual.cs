@@ -273,7 +273,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
             // 
             this.lanvariaBevel2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
                         | System.Windows.Forms.AnchorStyles.Right)));
-            this.lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.Lowered;
+            this.lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.LineBottom;
             this.lanvariaBevel2.LineColor = System.Drawing.Color.Black;
             this.lanvariaBevel2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.lanvariaBevel2.LineMargin = 0;
@@ -377,7 +377,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
             // 
             this.lanvariaBevel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
                         | System.Windows.Forms.AnchorStyles.Right)));
-            this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.Lowered;
+            this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.LineBottom;
             this.lanvariaBevel1.LineColor = System.Drawing.Color.Black;
             this.lanvariaBevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.lanvariaBevel1.LineMargin = 0;
@@ -902,7 +902,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 									Item.Object = NP.Id;
 									Item.Checked = true;
 									Item.Text = NP.Name;
-									Item.SubText = (NP.LineType == ESipStreamLineType.External?sExt:sInt) + ", " + TextRuler.GetLangNumber(NP.TrunkCount, false, ENumberText.Line);
+									Item.SubText = (NP.LineType == ESipStreamLineType.External?sExt:sInt) + ", " + TextRuler.GetLangNumber(NP.TrunkCount, false, ENumberText.Lines);
 									cblStream.Items.Add(Item);
 									HTstream.Remove(gd);
 								}
@@ -921,12 +921,12 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 									Item.Object = NP.Id;
 									Item.Checked = false;
 									Item.Text = NP.Name;
-									Item.SubText = (NP.LineType == ESipStreamLineType.External?sExt:sInt) + ", " + NP.TrunkCount.ToString() + " " + TextRuler.GetLangNumber(NP.TrunkCount, false, ENumberText.Line);
+									Item.SubText = (NP.LineType == ESipStreamLineType.External?sExt:sInt) + ", " + NP.TrunkCount.ToString() + " " + TextRuler.GetLangNumber(NP.TrunkCount, false, ENumberText.Lines);
 									cblStream.Items.Add(Item);
 								}
 							}
 
-							cblStream.RedrawTop();
+							cblStream.Redraw();
 						}
 						else if ((OBJ.ParentVirtual) is CObjectWPServer) 
 						{
@@ -972,7 +972,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 									cblStream.Items.Add(Item);
 								}
 							}
-							cblStream.RedrawTop();
+							cblStream.Redraw();
 						}
 					}
 				}								

@@ -143,7 +143,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages.Sub
 				colTrunk
 			};
 
-            grdStreams.SortColumn(colName);
+            grdStreams.SortColumn(colName, true);
 
 			grdStreams.CustomDrawCell += new CustomDrawHandler(grdStreams_CustomDrawCell);
 			grdStreams.DoubleClick += new EventHandler(grdStreams_DoubleClick);			
