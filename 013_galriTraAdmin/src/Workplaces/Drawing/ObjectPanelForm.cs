@@ -45,7 +45,8 @@ namespace galriTra.Admin.Workplaces.Drawing
 			b.Appearance = Appearance.Button;
 			b.Text = Lang.Get(m_LangPref + "objects." + key, caption);
 			b.Tag = type;
-			b.Size = new Size(150, 24);
+			b.Size = new Size(90, 24);
+			b.AutoEllipsis = true;
 			b.Checked = type == m_CurrentType;
 			b.CheckedChanged += delegate { if (b.Checked) m_CurrentType = type; };
 			m_Buttons.Controls.Add(b);
