@@ -6,6 +6,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using lanvaria.Objects;
+using lanvaria.Service;
+using lanvaria.Service.TaskManagerSpace.SVC;
 
 namespace lanvaria.ServerStandIn
 {
@@ -143,7 +145,253 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
+		#region monitoring
+		/// <summary>The line states of the data file; EnabledOnly leaves out the lines that are off.</summary>
+		public void Monitoring_GetLineStatus(EMonitoringType type, ref ArrayList rows)
+		{
+			RequireLogin();
+			rows = new ArrayList();
+			lock (Server.AdminLock)
+				foreach (MonitoringOneRow r in Server.LineStates)
+					if (type == EMonitoringType.All || (r.state & (ELineStateExt.lseOff | ELineStateExt.lseDisconnected)) == 0) rows.Add(r);
+		}
+
+		/// <summary>No telephony stands behind the stand-in: a line to re-initialise or re-register is only checked to exist.</summary>
+		public void Monitoring_InitLine(Guid id)
+		{
+			RequireLogin();
+			if (Server.LineStates.Find(r => r.id == id) == null) throw new ArgumentException("No such line");
+		}
+
+		public void Monitoring_ReregisterLine(Guid id)
+		{
+			Monitoring_InitLine(id);
+		}
+
+		/// <summary>The clients connected now: a row a session.</summary>
+		public ArrayList Monitoring_Connections_GetAll()
+		{
+			RequireLogin();
+			ArrayList res = new ArrayList();
+			foreach (Session s in Server.SessionsNow())
+			{
+				StandInServer.UserRecord r = Server.FindUser(s.User.ID);
+				res.Add(new CUserConnection()
+				{
+					IdWorkplace = Server.WorkPlaceOf(r).Id, UserId = s.User.ID, UserName = s.User.NonEmptyName,
+					UserState = EUserState.Online, HostName = s.Terminal, IntLineNum = r.Number,
+					ConnectedTime = Server.SeenSince(s).ToString("dd.MM.yyyy HH:mm:ss"),
+				});
+			}
+			return res;
+		}
+
+		/// <summary>Closes the sessions at the workplace: they end, and their clients are told to stop.</summary>
+		public void Monitoring_Connection_Close(Guid idworkplace)
+		{
+			RequireLogin();
+			foreach (Session s in Server.SessionsNow())
+				if (Server.WorkPlaceOf(Server.FindUser(s.User.ID)).Id == idworkplace)
+				{
+					Server.ClosedWorkplaces.Add(idworkplace);
+					s.Exit();
+					Server.CloseSession(s);
+				}
+		}
+
+		public void Monitoring_Connections_Close(ArrayList idworkplaces)
+		{
+			foreach (Guid id in idworkplaces) Monitoring_Connection_Close(id);
+		}
+
+		/// <summary>A restart of a client is a close here (the client is started again by its user).</summary>
+		public void Monitoring_Connection_Restart(Guid idworkplace)
+		{
+			Monitoring_Connection_Close(idworkplace);
+		}
+
+		public void Monitoring_Connections_Restart(ArrayList idworkplaces)
+		{
+			Monitoring_Connections_Close(idworkplaces);
+		}
+
+		/// <summary>The service scripts running (from the data file, less those aborted).</summary>
+		public List<CSVCScriptRunningInfo> SvcScript_Monitoring_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new List<CSVCScriptRunningInfo>(Server.SvcScripts);
+		}
+
+		public void SvcScript_Monitoring_Abort(Guid logicid)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.SvcScripts.RemoveAll(x => x.LogicId == logicid);
+		}
+
+		/// <summary>The stand-in has no hardware web pages: no password to them.</summary>
+		public string Monitoring_Ixtanix_GetHardwareWebQuota()
+		{
+			RequireLogin();
+			return "";
+		}
+		#endregion
+
+		#region hardware
+		/// <summary>The parameters of the hardware layer (from the data file, as saved since).</summary>
+		public Hashtable Admin_HAL_GetSettings()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new Hashtable(Server.HalSettings);
+		}
+
+		public void Admin_HAL_SetSettings(Hashtable settings)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+				foreach (DictionaryEntry e in settings) Server.HalSettings[e.Key] = e.Value;
+		}
+		#endregion
+
+		#region plugins
+		public ArrayList Admin_Plugins_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new ArrayList(Server.Plugins);
+		}
+
+		/// <summary>The files kept with the plugin other than its assembly.</summary>
+		public ArrayList Admin_Plugins_GetFilesForId(Guid idplugin, string pluginfilename)
+		{
+			RequireLogin();
+			ArrayList res = new ArrayList();
+			lock (Server.AdminLock)
+			{
+				List<CPluginFile> files;
+				if (Server.PluginFiles.TryGetValue(idplugin, out files))
+					foreach (CPluginFile f in files)
+						if (!String.Equals(f.FileName, pluginfilename, StringComparison.OrdinalIgnoreCase)) res.Add(new CPluginFile(f) { FileData = null });
+			}
+			return res;
+		}
+
+		/// <summary>Keeps the plugin, its assembly (files) and its other files as the admin changed them.</summary>
+		public void Admin_Plugin_Save(CPluginInfo plugin, ArrayList files, ArrayList extrafiles)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				Replace(Server.Plugins, Server.Plugins.Find(p => p.Id == plugin.Id), plugin);
+				List<CPluginFile> kept;
+				if (!Server.PluginFiles.TryGetValue(plugin.Id, out kept)) Server.PluginFiles[plugin.Id] = kept = new List<CPluginFile>();
+				if (files != null)
+					foreach (CFileData fd in files)
+					{
+						string name = System.IO.Path.GetFileName(plugin.Path.Replace('\\', '/'));
+						kept.RemoveAll(f => String.Equals(f.FileName, name, StringComparison.OrdinalIgnoreCase));
+						kept.Add(new CPluginFile() { FileName = name, FilePath = plugin.Path, FileData = fd });
+					}
+				if (extrafiles != null)
+					foreach (CPluginFile f in extrafiles)
+					{
+						kept.RemoveAll(k => String.Equals(k.FileName, f.FileName, StringComparison.OrdinalIgnoreCase) && k.Location == (f.ModifyType == CPluginFile.EModifyType.Move ? f.PreviousLocation : f.Location));
+						if (f.ModifyType != CPluginFile.EModifyType.Delete) kept.Add(new CPluginFile(f) { ModifyType = CPluginFile.EModifyType.None });
+					}
+			}
+		}
+
+		public void Admin_Plugin_Save(CPluginInfo plugin, ArrayList extrafiles)
+		{
+			Admin_Plugin_Save(plugin, null, extrafiles);
+		}
+
+		public void Admin_Plugin_Delete(Guid idplugin)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				Server.Plugins.RemoveAll(p => p.Id == idplugin);
+				Server.PluginFiles.Remove(idplugin);
+			}
+		}
+
+		/// <summary>The clients load the plugins as they are kept; nothing else is to be done here.</summary>
+		public void Admin_Plugin_Apply()
+		{
+			RequireLogin();
+		}
+
+		/// <summary>The stand-in has no database: a plugin's update scripts are kept, not run.</summary>
+		public void Admin_Plugins_DBUpdate(ArrayList sqltexts)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) foreach (string sql in sqltexts) Server.PluginDBUpdates.Add(sql);
+		}
+
+		public ArrayList Admin_PluginMenuModules_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				List<CPluginMenuModuleInfo> all = new List<CPluginMenuModuleInfo>(Server.MenuModules);
+				all.Sort((a, b) => a.OrderIndex.CompareTo(b.OrderIndex));
+				return new ArrayList(all);
+			}
+		}
+
+		/// <summary>The users set apart from the entry's default visibility.</summary>
+		public ArrayList Admin_PluginMenuModules_GetNegativeUsers(Guid idmenu)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				ArrayList users;
+				return Server.MenuNegativeUsers.TryGetValue(idmenu, out users) ? new ArrayList(users) : new ArrayList();
+			}
+		}
+
+		public void Admin_PluginMenuModules_Save(CPluginMenuModuleInfo menu, ArrayList negativeusers)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				Replace(Server.MenuModules, Server.MenuModules.Find(m => m.Id == menu.Id), menu);
+				Server.MenuNegativeUsers[menu.Id] = new ArrayList(negativeusers ?? new ArrayList());
+			}
+		}
+
+		/// <summary>The entry itself (order, on/off), its users set apart unchanged.</summary>
+		public void Admin_PluginMenuModules_SaveSimple(CPluginMenuModuleInfo menu)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Replace(Server.MenuModules, Server.MenuModules.Find(m => m.Id == menu.Id), menu);
+		}
+
+		public void Admin_PluginMenuModules_Delete(Guid idmenu)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				Server.MenuModules.RemoveAll(m => m.Id == idmenu);
+				Server.MenuNegativeUsers.Remove(idmenu);
+			}
+		}
+
+		/// <summary>The stand-in's version: that of the library it is built with.</summary>
+		public string System_GetVersionBuild()
+		{
+			RequireLogin();
+			return typeof(CPluginInfo).Assembly.GetName().Version.ToString();
+		}
+		#endregion
+
 		#region settings
+		/// <summary>The system settings the client applies to itself (ServiceSettings).</summary>
+		public ServiceSettings GetSettings()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new ServiceSettings(Server.Settings);
+		}
+
 		/// <summary>The system settings: a list holding one table of setting name to value.</summary>
 		public IList Admin_SettingsCommonGet()
 		{
@@ -191,6 +439,12 @@ namespace lanvaria.ServerStandIn
 		public readonly CCallRouteCollection Routes = new CCallRouteCollection();
 		public readonly Hashtable Settings = new Hashtable();
 		public readonly Hashtable DefaultSettings = new Hashtable();
+		public readonly Hashtable HalSettings = new Hashtable();
+		public readonly List<CPluginInfo> Plugins = new List<CPluginInfo>();
+		public readonly Dictionary<Guid, List<CPluginFile>> PluginFiles = new Dictionary<Guid, List<CPluginFile>>();
+		public readonly List<string> PluginDBUpdates = new List<string>();
+		public readonly List<CPluginMenuModuleInfo> MenuModules = new List<CPluginMenuModuleInfo>();
+		public readonly Dictionary<Guid, ArrayList> MenuNegativeUsers = new Dictionary<Guid, ArrayList>();
 
 		public readonly NumberPlanCollection Numbers = new NumberPlanCollection();
 
@@ -220,6 +474,29 @@ namespace lanvaria.ServerStandIn
 			}
 		}
 
+		public readonly List<MonitoringOneRow> LineStates = new List<MonitoringOneRow>();
+		public readonly List<CSVCScriptRunningInfo> SvcScripts = new List<CSVCScriptRunningInfo>();
+		/// <summary>The workplaces whose connection an admin closed.</summary>
+		public readonly List<Guid> ClosedWorkplaces = new List<Guid>();
+
+		private readonly Dictionary<Session, DateTime> m_SeenSince = new Dictionary<Session, DateTime>();
+
+		public Session[] SessionsNow()
+		{
+			lock (m_Lock) return m_Sessions.ToArray();
+		}
+
+		/// <summary>Since when the monitoring has known the session (the session keeps no start time).</summary>
+		public DateTime SeenSince(Session s)
+		{
+			lock (m_SeenSince)
+			{
+				DateTime t;
+				if (!m_SeenSince.TryGetValue(s, out t)) m_SeenSince[s] = t = DateTime.Now;
+				return t;
+			}
+		}
+
 		/// <summary>The administration's records of the data file (see its comments).</summary>
 		private void LoadAdmin(string[] f)
 		{
@@ -238,6 +515,24 @@ namespace lanvaria.ServerStandIn
 						ID = IdOf("line:" + f[1]), SystemNumStr = f[1], LineType = (ELineType)Enum.Parse(typeof(ELineType), f[2]),
 						ServerName = f[3], ParentStream = StreamOf(f[4]), Caption = f[5], LineCode = f[6], Enabled = f[7] == "1",
 					});
+					break;
+				case "linestate":
+					LineStates.Add(new MonitoringOneRow()
+					{
+						id = IdOf("line:" + f[1]), linenumber = f[1], linecode = f[2], ctype = (ELineType)Enum.Parse(typeof(ELineType), f[3]),
+						StreamName = f[4], state = (ELineStateExt)Enum.Parse(typeof(ELineStateExt), f[5]), callerid = f[6], calledid = f[7],
+						talkid = int.Parse(f[8]), activetime = DateTime.Now.ToString("HH:mm:ss"),
+					});
+					break;
+				case "svcscript":
+					SvcScripts.Add(new CSVCScriptRunningInfo()
+					{
+						LogicId = IdOf("svcscript:" + f[1]), ScriptSessionIdx = SvcScripts.Count + 1, ScriptName = f[1], ScriptCurrentComponentName = f[2],
+						OwnerType = (ESVCScriptOwner)Enum.Parse(typeof(ESVCScriptOwner), f[3]), OwnerName = f[4], StartTime = DateTime.Now.AddSeconds(-int.Parse(f[5])),
+					});
+					break;
+				case "halsetting":
+					HalSettings[f[1]] = f[2];
 					break;
 				case "setting":
 					object v = f[2] == "int" ? (object)int.Parse(f[3]) : f[2] == "bool" ? (object)(f[3] == "1") : f[3];

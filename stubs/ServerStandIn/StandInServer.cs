@@ -96,13 +96,13 @@ namespace lanvaria.ServerStandIn
 						u.Rights = new ArrayList(f[7].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 						m_Users[u.Login] = new UserRecord() { User = u, Password = f[2], Number = f[6] };
 						break;
-					case "ccproject": case "cctask": case "cccall": LoadCallCenter(f); break;
+					case "ccproject": case "cctask": case "cccall": case "cctalkresult": LoadCallCenter(f); break;
 					case "privilege":
 						LoadPrivilege(f);
 						break;
-					case "extline": case "intline": case "setting": LoadAdmin(f); break;
+					case "call": case "notify": LoadOffice(f); break;
+					case "extline": case "intline": case "setting": case "linestate": case "svcscript": case "halsetting": LoadAdmin(f); break;
 					case "role": LoadRole(f); break;
-					case "call": LoadOffice(f); break;
 					case "ccoperator": case "ccstate": case "ccindex": case "ccindexcustom": case "ccqueue": case "cctalk": case "ccabonentstate": case "ccabonents": LoadCallCenterOperators(f); break;
 					default:
 						throw new InvalidDataException("Unknown record in " + datafile + ": " + line);

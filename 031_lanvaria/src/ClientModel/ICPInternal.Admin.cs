@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using lanvaria.Objects;
+using lanvaria.Service.TaskManagerSpace.SVC;
 
 namespace lanvaria.Service
 {
@@ -38,7 +39,49 @@ namespace lanvaria.Service
 		void Admin_UserGroup_Group_Save(CGroup group);
 		#endregion
 
+		#region monitoring
+		void Monitoring_GetLineStatus(EMonitoringType type, ref ArrayList rows);
+		void Monitoring_InitLine(Guid id);
+		void Monitoring_ReregisterLine(Guid id);
+		ArrayList Monitoring_Connections_GetAll();
+		void Monitoring_Connection_Close(Guid idworkplace);
+		void Monitoring_Connections_Close(ArrayList idworkplaces);
+		void Monitoring_Connection_Restart(Guid idworkplace);
+		void Monitoring_Connections_Restart(ArrayList idworkplaces);
+		List<CSVCScriptRunningInfo> SvcScript_Monitoring_GetAll();
+		void SvcScript_Monitoring_Abort(Guid logicid);
+		string Monitoring_Ixtanix_GetHardwareWebQuota();
+		#endregion
+
+		#region hardware
+		Hashtable Admin_HAL_GetSettings();
+		void Admin_HAL_SetSettings(Hashtable settings);
+		#endregion
+
+		#region plugins
+		ArrayList Admin_Plugins_GetAll();
+		ArrayList Admin_Plugins_GetFilesForId(Guid idplugin, string pluginfilename);
+		void Admin_Plugin_Save(CPluginInfo plugin, ArrayList files, ArrayList extrafiles);
+		void Admin_Plugin_Save(CPluginInfo plugin, ArrayList extrafiles);
+		void Admin_Plugin_Delete(Guid idplugin);
+		void Admin_Plugin_Apply();
+		void Admin_Plugins_DBUpdate(ArrayList sqltexts);
+		ArrayList Admin_PluginMenuModules_GetAll();
+		ArrayList Admin_PluginMenuModules_GetNegativeUsers(Guid idmenu);
+		void Admin_PluginMenuModules_Save(CPluginMenuModuleInfo menu, ArrayList negativeusers);
+		void Admin_PluginMenuModules_SaveSimple(CPluginMenuModuleInfo menu);
+		void Admin_PluginMenuModules_Delete(Guid idmenu);
+		string System_GetVersionBuild();
+		#endregion
+
+		#region service tasks
+		List<SvcTask> Admin_SvcTasks_GetAll();
+		void Admin_SvcTasks_Save(SvcTask task);
+		void Admin_SvcTasks_Delete(Guid id);
+		#endregion
+
 		#region settings
+		ServiceSettings GetSettings();
 		IList Admin_SettingsCommonGet();
 		IList Admin_SettingsCommonGetDefaults();
 		void Admin_SettingsCommonSet(IList settings);
@@ -151,7 +194,168 @@ namespace lanvaria.Service
 		}
 		#endregion
 
+		#region monitoring
+		public void Monitoring_GetLineStatus(EMonitoringType type, ref ArrayList rows)
+		{
+			object[] args = new object[] { type, rows };
+			Exec("Monitoring_GetLineStatus", args);
+			rows = (ArrayList)args[1];
+		}
+
+		public void Monitoring_InitLine(Guid id)
+		{
+			Exec("Monitoring_InitLine", new object[] { id });
+		}
+
+		public void Monitoring_ReregisterLine(Guid id)
+		{
+			Exec("Monitoring_ReregisterLine", new object[] { id });
+		}
+
+
+		public ArrayList Monitoring_Connections_GetAll()
+		{
+			return (ArrayList)Exec("Monitoring_Connections_GetAll", new object[] { });
+		}
+
+		public void Monitoring_Connection_Close(Guid idworkplace)
+		{
+			Exec("Monitoring_Connection_Close", new object[] { idworkplace });
+		}
+
+		public void Monitoring_Connections_Close(ArrayList idworkplaces)
+		{
+			Exec("Monitoring_Connections_Close", new object[] { idworkplaces });
+		}
+
+		public void Monitoring_Connection_Restart(Guid idworkplace)
+		{
+			Exec("Monitoring_Connection_Restart", new object[] { idworkplace });
+		}
+
+		public void Monitoring_Connections_Restart(ArrayList idworkplaces)
+		{
+			Exec("Monitoring_Connections_Restart", new object[] { idworkplaces });
+		}
+
+		public List<CSVCScriptRunningInfo> SvcScript_Monitoring_GetAll()
+		{
+			return (List<CSVCScriptRunningInfo>)Exec("SvcScript_Monitoring_GetAll", new object[] { });
+		}
+
+		public void SvcScript_Monitoring_Abort(Guid logicid)
+		{
+			Exec("SvcScript_Monitoring_Abort", new object[] { logicid });
+		}
+
+		public string Monitoring_Ixtanix_GetHardwareWebQuota()
+		{
+			return (string)Exec("Monitoring_Ixtanix_GetHardwareWebQuota", new object[] { });
+		}
+		#endregion
+
+		#region hardware
+		public Hashtable Admin_HAL_GetSettings()
+		{
+			return (Hashtable)Exec("Admin_HAL_GetSettings", new object[] { });
+		}
+
+		public void Admin_HAL_SetSettings(Hashtable settings)
+		{
+			Exec("Admin_HAL_SetSettings", new object[] { settings });
+		}
+		#endregion
+
+		#region plugins
+		public ArrayList Admin_Plugins_GetAll()
+		{
+			return (ArrayList)Exec("Admin_Plugins_GetAll", new object[] { });
+		}
+
+		public ArrayList Admin_Plugins_GetFilesForId(Guid idplugin, string pluginfilename)
+		{
+			return (ArrayList)Exec("Admin_Plugins_GetFilesForId", new object[] { idplugin, pluginfilename });
+		}
+
+		public void Admin_Plugin_Save(CPluginInfo plugin, ArrayList files, ArrayList extrafiles)
+		{
+			Exec("Admin_Plugin_Save", new object[] { plugin, files, extrafiles });
+		}
+
+		public void Admin_Plugin_Save(CPluginInfo plugin, ArrayList extrafiles)
+		{
+			Exec("Admin_Plugin_Save", new object[] { plugin, extrafiles });
+		}
+
+		public void Admin_Plugin_Delete(Guid idplugin)
+		{
+			Exec("Admin_Plugin_Delete", new object[] { idplugin });
+		}
+
+		public void Admin_Plugin_Apply()
+		{
+			Exec("Admin_Plugin_Apply", new object[] { });
+		}
+
+		public void Admin_Plugins_DBUpdate(ArrayList sqltexts)
+		{
+			Exec("Admin_Plugins_DBUpdate", new object[] { sqltexts });
+		}
+
+		public ArrayList Admin_PluginMenuModules_GetAll()
+		{
+			return (ArrayList)Exec("Admin_PluginMenuModules_GetAll", new object[] { });
+		}
+
+		public ArrayList Admin_PluginMenuModules_GetNegativeUsers(Guid idmenu)
+		{
+			return (ArrayList)Exec("Admin_PluginMenuModules_GetNegativeUsers", new object[] { idmenu });
+		}
+
+		public void Admin_PluginMenuModules_Save(CPluginMenuModuleInfo menu, ArrayList negativeusers)
+		{
+			Exec("Admin_PluginMenuModules_Save", new object[] { menu, negativeusers });
+		}
+
+		public void Admin_PluginMenuModules_SaveSimple(CPluginMenuModuleInfo menu)
+		{
+			Exec("Admin_PluginMenuModules_SaveSimple", new object[] { menu });
+		}
+
+		public void Admin_PluginMenuModules_Delete(Guid idmenu)
+		{
+			Exec("Admin_PluginMenuModules_Delete", new object[] { idmenu });
+		}
+
+		public string System_GetVersionBuild()
+		{
+			return (string)Exec("System_GetVersionBuild", new object[] { });
+		}
+		#endregion
+
+		#region service tasks
+		public List<SvcTask> Admin_SvcTasks_GetAll()
+		{
+			return (List<SvcTask>)Exec("Admin_SvcTasks_GetAll", new object[] { });
+		}
+
+		public void Admin_SvcTasks_Save(SvcTask task)
+		{
+			Exec("Admin_SvcTasks_Save", new object[] { task });
+		}
+
+		public void Admin_SvcTasks_Delete(Guid id)
+		{
+			Exec("Admin_SvcTasks_Delete", new object[] { id });
+		}
+		#endregion
+
 		#region settings
+		public ServiceSettings GetSettings()
+		{
+			return (ServiceSettings)Exec("GetSettings", new object[] { });
+		}
+
 		public IList Admin_SettingsCommonGet()
 		{
 			return (IList)Exec("Admin_SettingsCommonGet", new object[] { });
