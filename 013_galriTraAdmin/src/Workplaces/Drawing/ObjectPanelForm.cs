@@ -45,7 +45,8 @@ namespace galriTra.Admin.Workplaces.Drawing
 			b.Appearance = Appearance.Button;
 			b.Text = Lang.Get(m_LangPref + "objects." + key, caption);
 			b.Tag = type;
-			b.Size = new Size(150, 24);
+			b.Size = new Size(90, 24);
+			b.AutoEllipsis = true;
 			b.Checked = type == m_CurrentType;
 			b.CheckedChanged += delegate { if (b.Checked) m_CurrentType = type; };
 			m_Buttons.Controls.Add(b);
@@ -67,6 +68,12 @@ namespace galriTra.Admin.Workplaces.Drawing
 		public void SetSelection()
 		{
 			CurrentType = EObjectWPPanelType.pt_Select;
+		}
+
+		/// <summary>An object of the kind was drawn: the next drawing starts from the selection arrow again.</summary>
+		public void SetObjectCreated()
+		{
+			SetSelection();
 		}
 
 		/// <summary>The window stays for the editor: closing it hides it.</summary>
