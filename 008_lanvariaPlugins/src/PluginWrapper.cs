@@ -22,7 +22,16 @@ namespace lanvaria.Plugins
         ptArgument = 4,
         ptTable = 5,
         ptTableQuery = 6,
-        ptFixedList = 7
+        ptFixedList = 7,
+
+        // The names the script editor's plugin parameter page (018) uses.
+        String = ptString,
+        Int = ptInt,
+        DateTime = ptDateTime,
+        Argument = ptArgument,
+        Table = ptTable,
+        TableQuery = ptTableQuery,
+        FixedList = ptFixedList
     }
 
     /// <summary>

@@ -54,6 +54,7 @@ namespace galriTra
 				new Place(ERoleRights.ViewCallCenterOperators, "cli.modules.cc.operators.tab.header", "Операторы", () => new galriTra.CallCenter.Operators.CCOperators()),
 				new Place(ERoleRights.ViewCallCenterProjects, "cli.modules.cc.projects.tab.header", "Проекты", () => new galriTra.CallCenter.Projects.CallCenterProjects()),
 				new Place(ERoleRights.ViewCallCenterLists, "cli.modules.cc.lists.tab.header", "Таблицы абонентов", () => new galriTra.CallCenter.Lists.ParentCallcenterLists()),
+				new Place(ERoleRights.ViewCallCenterScripts, "cli.modules.cc.scripts.tab.header", "Сценарии", () => new galriTra.Management.ScriptRedactors.BaseControl(true)),
 				new Place(ERoleRights.ViewCallCenterTasks, "cli.modules.cc.tasks.tab.header", "Задачи", () => new galriTra.CallCenter.Tasks.CCTasksControl()),
 				new Place(ERoleRights.ViewCallCenterResources, "cli.modules.cc.resources.tab.header", "Ресурсы", () => new galriTra.CallCenter.Resources.BaseResourceControl()),
 				new Place(ERoleRights.ViewCallCenterWorkplace, "cli.modules.cc.workplace.tab.header", "Рабочее место оператора", () => new galriTra.CallCenter.Workplace.CCWorkplaceControl()),
@@ -68,6 +69,7 @@ namespace galriTra
 			new Place(ERoleRights.ViewAdmin, "cli.modules.admin.caption", "Администрирование", null,
 				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines()),
 				new Place(ERoleRights.ViewAdminInnerNumbers, "cli.modules.admin.numbers.caption", "Внутренние номера", () => new galriTra.Admin.Numbers.InnerNumbersControl()),
+				new Place(ERoleRights.ViewAdminScripts, "cli.modules.admin.scripts.caption", "Сценарии", () => new galriTra.Management.ScriptRedactors.BaseControl(false)),
 				new Place(ERoleRights.ViewAdminMonitoring, "cli.modules.admin.monitoring.caption", "Мониторинг", () => new galriTra.Office.Monitoring.MonitoringControl()),
 				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.hardware.caption", "Оборудование", () => new galriTra.Admin.Hardware.ParentAdminHardware())
 			),

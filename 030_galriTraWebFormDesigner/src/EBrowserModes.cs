@@ -5,5 +5,5 @@ namespace galriTra.WebFormDesigner
   /// <summary>
   /// The designer's two views: the rendered page and its source.
   /// </summary>
-  public enum EBrowserModes { bmBrowser, bmSource };
+  public enum EBrowserModes { bmBrowser, bmSource, Sources = bmSource };
 }

@@ -1,6 +1,6 @@
 // Stand-in for the product's telephony server: the calls of the script editor (018
 // ScriptRedactors). The scripts are the files clients send: a script is a folder
-// Scripts/<kind>/<name>/ (a project's under Scripts/Projects/<id>/<kind>/<name>/) in the stand-in's
+// Scripts/<kind>/<name>/ (a project's under Projects/<id>/<kind>/<name>/) in the stand-in's
 // work directory holding root.json; the main IVR script's name is kept in memory. A service
 // script is "started" when its file is there (no script engine runs it).
 using System;
@@ -26,7 +26,7 @@ namespace lanvaria.ServerStandIn
 
 		private static string ScriptRelDir(EScriptType type, Guid projectid, string name)
 		{
-			string root = projectid == Guid.Empty ? "Scripts" : Path.Combine("Scripts", "Projects", projectid.ToString());
+			string root = projectid == Guid.Empty ? "Scripts" : Path.Combine("Projects", projectid.ToString());
 			return Path.Combine(root, ScriptKindDir(type), name);
 		}
 
@@ -105,11 +105,55 @@ namespace lanvaria.ServerStandIn
 		{
 			return File.Exists(FilesPath(path, isrelative));
 		}
+
+		/// <summary>Keeps a file a client sends (a part at a time).</summary>
+		public bool Files_UploadPart(string path, bool isrelative, int offset, byte[] data)
+		{
+			RequireLogin();
+			string p = FilesPath(path, isrelative);
+			string dir = Path.GetDirectoryName(p);
+			if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
+			using (FileStream fs = new FileStream(p, offset == 0 ? FileMode.Create : FileMode.OpenOrCreate, FileAccess.Write))
+			{
+				fs.Seek(offset, SeekOrigin.Begin);
+				if (data != null) fs.Write(data, 0, data.Length);
+			}
+			return true;
+		}
+
+		/// <summary>A plugin on the server says what its form takes and gives: the stand-in runs no plugins.</summary>
+		public bool Plugin_GetFormParameters(Guid idmodule, string formkey, ref string xmlinput, ref string xmloutput)
+		{
+			RequireLogin();
+			return false;
+		}
+
+		/// <summary>The stand-in is joined to no WebCRM.</summary>
+		public CWebCrmFormInfoCollection Admin_WebCrmForm_GetAll()
+		{
+			RequireLogin();
+			return null;
+		}
+
+		public CWebCrmMethodInfoCollection Admin_WebCrmMethod_GetAll()
+		{
+			RequireLogin();
+			return null;
+		}
+
+		/// <summary>The plugins the server knows: the stand-in holds none.</summary>
+		public ArrayList Admin_Plugins_GetAll()
+		{
+			RequireLogin();
+			return new ArrayList(Server.Plugins);
+		}
 	}
 
 	public partial class StandInServer
 	{
 		/// <summary>The name of the main IVR script ("" for none).</summary>
 		public string MainIVRScript = "";
+		/// <summary>The plugins registered with the server (CPluginInfo; none here).</summary>
+		public readonly ArrayList Plugins = new ArrayList();
 	}
 }

@@ -1,4 +1,9 @@
+using System;
 using System.Collections;
+using System.IO;
+using System.Linq;
+using galriTra;
+using galriTra.Management.ScriptRedactors;
 using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.IVR;
@@ -6,13 +11,42 @@ using Xunit;
 
 namespace Screens.Tests
 {
-	/// <summary>
-	/// The script editor (issue 20): the script model it saves and opens, and the check of
-	/// expressions its argument dialog makes. The screen itself (018 BaseControl) is not in the
-	/// build yet (see README).
-	/// </summary>
-	public class ScriptEditorTests
+	/// <summary>The script editor (issue 20): the scripts screen (018 BaseControl), the script model it saves and opens, the argument dialog's check of expressions.</summary>
+	public class ScriptEditorTests : ScreenSession
 	{
+		[Fact]
+		public void AdminScripts_CreateDrawSaveToServer_ListedAndOpenedAgain()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			string name = "Greeting" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.IVR, name);
+			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
+			ScriptRedactor redactor = editor.Redactor;
+			Assert.Equal(2, redactor.ScriptH.ObjectList.Count);
+			Assert.Single(redactor.ScriptH.LineList);
+
+			CObjectHMenu menu = (CObjectHMenu)Invoke(redactor, "CreateNewObject", (int)EObjectH.IVRMenu, 200, 150);
+			redactor.Locate(menu);
+			Invoke(redactor, "OperationCopyObject");
+			Invoke(redactor, "OperationPasteObject");
+			Assert.Equal(4, redactor.ScriptH.ObjectList.Count);
+			Invoke(redactor, "OperationUndo");
+			Assert.Equal(3, redactor.ScriptH.ObjectList.Count);
+
+			string local = (string)Invoke(screen, "c_Params_OnSaveLocal");
+			Assert.True(File.Exists(local));
+			Invoke(screen, "c_Params_OnSaveServer", local);
+			CScriptInfo si = ClientStatic.CP.GetServerScriptInfoObjectsAll().Cast<CScriptInfo>().Single(x => x.Name == name);
+			Assert.Equal(EScriptType.IVR, si.Type);
+
+			CIVRScript again = new CIVRScript();
+			again.ParseJson(ParserJSON.Parse(File.ReadAllText(Path.Combine(LanvariaApp.WorkDirectory, si.ServerPath))));
+			Assert.Equal(3, again.ObjectList.Count);
+			Assert.Contains(again.ObjectList.Cast<CObject>(), o => o.Type2 == (int)EObjectH.IVRMenu && o.Name == menu.Name);
+			Assert.Single(again.LineList);
+		}
+
 		[Fact]
 		public void ScriptSavedAsJsonOpensWithTheSameObjectsLinesAndProperties()
 		{
@@ -26,7 +60,7 @@ namespace Screens.Tests
 			CObjectHPlayFile play = (CObjectHPlayFile)CScriptHandle.static_GetObjectByType((int)EObjectH.PlayFile);
 			play.Id = 3; play.Name = "Play"; play.PlayedFile.FileNameConst = "hello.wav";
 			CObjectHSendEmail mail = (CObjectHSendEmail)CScriptHandle.static_GetObjectByType((int)EObjectH.SendEmail);
-			mail.Id = 4; mail.Settings.EmailSendType = EEmailSendType.Custom; mail.Settings.SMTPAddress = "smtp.example.org";
+			mail.Id = 4; mail.Settings.SMTPType = EProxyType.Separate; mail.Settings.SMTPAddress = "smtp.example.org";
 			CObjectH_Comment note = (CObjectH_Comment)CScriptHandle.static_GetObjectByType((int)EObjectH.Comment);
 			note.Id = 5; note.Text = "region"; note.Width = 200; note.Height = 80;
 			start.Transfer = menu;
@@ -54,7 +88,7 @@ namespace Screens.Tests
 			Assert.Equal("digit", rm.Argument.Variable.Name);
 			Assert.Equal("hello.wav", ((CObjectHPlayFile)r.GetObjectById(3)).PlayedFile.FileNameConst);
 			Assert.Equal("smtp.example.org", ((CObjectHSendEmail)r.GetObjectById(4)).Settings.SMTPAddress);
-			Assert.Equal(EEmailSendType.Custom, ((CObjectHSendEmail)r.GetObjectById(4)).Settings.EmailSendType);
+			Assert.Equal(EProxyType.Separate, ((CObjectHSendEmail)r.GetObjectById(4)).Settings.SMTPType);
 			Assert.Equal("region", ((CObjectH_Comment)r.GetObjectById(5)).Text);
 			CTransferLine line = (CTransferLine)Assert.Single(r.LineList);
 			Assert.Same(r.GetObjectById(1), line.object1);

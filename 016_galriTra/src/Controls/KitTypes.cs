@@ -73,7 +73,10 @@ namespace galriTra.Controls
 		LineRight,
 		LineLeft,
 		/// <summary>The name the number editor (013) gives the line under its top panel.</summary>
-		RUBlack = LineBottom
+		RUBlack = LineBottom,
+		/// <summary>The names the script editor's files (018) use: a line at the top, a line at the bottom.</summary>
+		Horizontal = LineTop,
+		lanvariaBevelBottom = LineBottom
 	}
 
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);

@@ -39,6 +39,15 @@ namespace lanvaria.Objects
 		public bool IsMain { get { return m_IsMain; } set { m_IsMain = value; } }
 		public Guid ProjectId { get { return m_ProjectId; } set { m_ProjectId = value; } }
 
+		/// <summary>Whether the PBX uses the script (its dial plan names it).</summary>
+		public bool IsPBX { get; set; }
+		/// <summary>Whether a flash (call transfer) setting uses the script.</summary>
+		public bool IsFlash { get; set; }
+		/// <summary>Whether the exchange with another server uses the script.</summary>
+		public bool IsExchange { get; set; }
+		/// <summary>Whether the server itself uses the script (a system script).</summary>
+		public bool IsSystemUsed { get; set; }
+
 		public EScriptPlaceType PlaceType
 		{
 			get

@@ -493,14 +493,17 @@ namespace lanvaria.Service.ScriptLogicSpace
 		public Talk.WebForm.DataWebForm Properties { get { return m_Properties; } set { m_Properties = value; } }
 	}
 
-	/// <summary>A visual form (a designed window).</summary>
+	/// <summary>A visual form (a window a plugin module designs), with its parameters.</summary>
 	[Serializable]
 	public class CObjectHVisualForm : CObjectHTransfer
 	{
-		private Talk.Form.DataForm m_Properties = new Talk.Form.DataForm();
+		private CPluginModuleForm m_ModuleForm = new CPluginModuleForm();
+		private CPluginModuleParamData m_Properties = new CPluginModuleParamData();
 
-		[InspectorParams(EFillEditType.InspectorPropertyPage, "form", "Форма")]
-		public Talk.Form.DataForm Properties { get { return m_Properties; } set { m_Properties = value; } }
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "module", "Модуль")]
+		public CPluginModuleForm ModuleForm { get { return m_ModuleForm; } set { m_ModuleForm = value; } }
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "properties", "Параметры")]
+		public CPluginModuleParamData Properties { get { return m_Properties; } set { m_Properties = value; } }
 	}
 
 	/// <summary>A module of a plugin, with its parameters.</summary>
@@ -508,12 +511,12 @@ namespace lanvaria.Service.ScriptLogicSpace
 	public class CObjectHPlugin : CObjectHTransfer
 	{
 		private CPluginModuleForm m_PluginModuleForm = new CPluginModuleForm();
-		private CDynamicProperties m_Properties = new CDynamicProperties();
+		private CPluginModuleParamData m_Properties = new CPluginModuleParamData();
 
 		[InspectorParams(EFillEditType.InspectorPropertyPage, "plugin", "Модуль")]
 		public CPluginModuleForm PluginModuleForm { get { return m_PluginModuleForm; } set { m_PluginModuleForm = value; } }
 		[InspectorParams(EFillEditType.InspectorPropertyPage, "properties", "Параметры")]
-		public CDynamicProperties Properties { get { return m_Properties; } set { m_Properties = value; } }
+		public CPluginModuleParamData Properties { get { return m_Properties; } set { m_Properties = value; } }
 	}
 
 	/// <summary>A form of a plugin shown to the operator.</summary>

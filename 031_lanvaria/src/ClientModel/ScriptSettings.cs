@@ -1,13 +1,15 @@
 using System;
 using System.Collections;
+using lanvaria.Objects;
 
 namespace lanvaria.Service.ScriptLogicSpace
 {
-	/// <summary>How a script object sends e-mail: through the server's general settings or its own SMTP server.</summary>
+	/// <summary>How a script object sends e-mail: through an SMTP server or the built-in mail client.</summary>
 	public enum EEmailSendType
 	{
-		Common,
-		Custom,
+		None = 0,
+		SMTP = 1,
+		MailClient = 2,
 	}
 
 	/// <summary>How a script object receives e-mail: through the server's general settings, its own server, or the mail client.</summary>
@@ -18,16 +20,19 @@ namespace lanvaria.Service.ScriptLogicSpace
 		MailClient,
 	}
 
-	/// <summary>Which proxy a script object's connection goes through.</summary>
+	/// <summary>
+	/// Whose server a script object's connection (SMTP, proxy, messenger) goes through: the
+	/// operator's own (0), the common one of the general settings (1), or one of its own (2).
+	/// </summary>
 	public enum EProxyType
 	{
-		None,
-		Common,
-		Custom,
-		Separate,
-		Special,
-		SpecialConnectionSettings = Special,
-		special = Special,
+		None = 0,
+		Common = 1,
+		Separate = 2,
+		Special = Separate,
+		SpecialConnectionSettings = Separate,
+		special = Separate,
+		Custom = Separate,
 		PROXY_ICQ = Separate,
 	}
 
@@ -42,17 +47,19 @@ namespace lanvaria.Service.ScriptLogicSpace
 	[Serializable]
 	public class CEMailSMTPSettings
 	{
-		public EEmailSendType EmailSendType { get; set; } = EEmailSendType.Common;
+		public EEmailSendType EmailSendType { get; set; } = EEmailSendType.SMTP;
+		/// <summary>Whose SMTP server: the common one or one of its own (SMTPAddress, SMTPPort…).</summary>
+		public EProxyType SMTPType { get; set; } = EProxyType.Common;
 		public string SMTPAddress { get; set; } = "";
 		public int SMTPPort { get; set; } = 25;
-		public string SMTPLogin { get; set; } = "";
-		public string SMTPPassword { get; set; } = "";
+		public CArgument SMTPLogin { get; set; } = new CArgument();
+		public CArgument SMTPPassword { get; set; } = new CArgument();
 		public bool UseAuthorization { get; set; }
 		public bool UseSSLAuthorization { get; set; }
 
 		public override string ToString()
 		{
-			return EmailSendType == EEmailSendType.Common ? "-" : SMTPAddress + ":" + SMTPPort;
+			return SMTPType == EProxyType.Separate ? SMTPAddress + ":" + SMTPPort : "-";
 		}
 	}
 
@@ -171,28 +178,81 @@ namespace lanvaria.Service.ScriptLogicSpace
 		}
 	}
 
-	/// <summary>A module (form) of a plugin a script object runs, with its parameters.</summary>
+	/// <summary>A module of a plugin and the form of it a script object runs.</summary>
 	[Serializable]
 	public class CPluginModuleForm
 	{
-		public Guid Module { get; set; } = Guid.Empty;
-		public string Form { get; set; } = "";
-		public string Name { get; set; } = "";
-		/// <summary>The parameters (CPluginModuleParamData).</summary>
-		public ArrayList Params { get; set; } = new ArrayList();
+		/// <summary>The module id that stands for the WebCRM the server is joined to (its forms and methods are the forms).</summary>
+		public static readonly Guid WebCrmGuid = new Guid("5e1c0a7d-3b1f-4c6e-9a52-0c6f1b2d7e41");
+
+		/// <summary>The plugin module (its id and name).</summary>
+		public CGuidString Module { get; set; } = new CGuidString();
+		/// <summary>The module's form (its key and name).</summary>
+		public CTypeKeyValue Form { get; set; } = new CTypeKeyValue();
 
 		public override string ToString()
 		{
-			return Name;
+			return Module == null ? "" : Module.ToString() + (Form == null || Form.Key == "" ? "" : ": " + Form.ToString());
 		}
 	}
 
-	/// <summary>A parameter of a plugin module and its value.</summary>
+	/// <summary>A parameter a script object hands to a plugin module or takes back: its key, kind and value (an argument, a query, a variable).</summary>
+	[Serializable]
+	public class CPluginModuleParam
+	{
+		public string Key { get; set; } = "";
+		public int Type { get; set; }
+		/// <summary>0 into the module, 1 back from it.</summary>
+		public int Direction { get; set; }
+		public string ExtraDefinition { get; set; } = "";
+		public object Value { get; set; }
+	}
+
+	/// <summary>Parameters by their keys.</summary>
+	[Serializable]
+	public class CPluginModuleParamCollection
+	{
+		private ArrayList m_Items = new ArrayList();
+
+		public ArrayList Items { get { return m_Items; } set { m_Items = value ?? new ArrayList(); } }
+		public int Count { get { return m_Items.Count; } }
+		public CPluginModuleParam this[int index] { get { return (CPluginModuleParam)m_Items[index]; } }
+
+		public void Add(CPluginModuleParam p)
+		{
+			m_Items.Add(p);
+		}
+
+		public void RemoveAt(int index)
+		{
+			m_Items.RemoveAt(index);
+		}
+
+		public CPluginModuleParam GetByKey(string key)
+		{
+			foreach (CPluginModuleParam p in m_Items)
+				if (p.Key == key) return p;
+			return null;
+		}
+
+		public void RemoveByKey(string key)
+		{
+			CPluginModuleParam p = GetByKey(key);
+			if (p != null) m_Items.Remove(p);
+		}
+	}
+
+	/// <summary>The parameters of a plugin module a script object runs: those handed in and those taken back.</summary>
 	[Serializable]
 	public class CPluginModuleParamData
 	{
-		public string Name { get; set; } = "";
-		public CArgument Value { get; set; } = new CArgument();
+		public CPluginModuleParamCollection Input { get; set; } = new CPluginModuleParamCollection();
+		public CPluginModuleParamCollection Output { get; set; } = new CPluginModuleParamCollection();
+
+		public override string ToString()
+		{
+			return "(" + Input.Count + "/" + Output.Count + ")";
+		}
 	}
 
 	/// <summary>The parameters a script object hands to a module (Input) and takes back (Output).</summary>

@@ -40,6 +40,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 	public class DataGroup
 	{
 		public string Name { get; set; } = "";
+		public string Caption { get; set; } = "";
 		/// <summary>The group's elements' identifiers (CIdentificator).</summary>
 		public ArrayList Identificators { get; set; } = new ArrayList();
 	}
@@ -50,6 +51,12 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 	{
 		public string LoadQuery { get; set; } = "";
 		public string SaveQuery { get; set; } = "";
+
+		/// <summary>Whether a name is used by the queries.</summary>
+		public bool CheckIndicator(string name)
+		{
+			return CheckIndicator(null, null, name);
+		}
 
 		/// <summary>Whether a name is used by the queries of group dg (the group being current).</summary>
 		public bool CheckIndicator(DataGroup current, DataGroup dg, string name)
@@ -94,6 +101,8 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.WebForm
 		public string Name { get; set; } = "";
 		public string NameValue { get; set; } = "";
 		public string NameCheck { get; set; } = "";
+		public string NameHref { get; set; } = "";
+		public string NameChecked { get; set; } = "";
 	}
 
 	/// <summary>A web form: its elements' identifiers and how it saves them.</summary>

@@ -11,7 +11,7 @@ namespace lanvaria.Service
 	/// the link (GetSettings); Apply takes them into the fields.
 	/// </summary>
 	[Serializable]
-	public class ServiceSettings
+	public partial class ServiceSettings
 	{
 		/// <summary>The office's working time: periods on days of the week.</summary>
 		public static CTimePeriods o_WorkTime = new CTimePeriods();

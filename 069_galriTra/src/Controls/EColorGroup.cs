@@ -53,7 +53,17 @@ namespace galriTra.Controls
         Templates = cgCommon,
         Safety = cgCommon,
         NotSet = cgCommon,
-        Background = cgCommon
+        Background = cgCommon,
+
+        // Names the script editor (018 ScriptRedactors) uses: the call-centre's colours for the
+        // player and the project scripts, the common group for the rest.
+        First = cgOffice,
+        YellowOrange = cgCallcenter,
+        Brown = cgCallcenter,
+        Cancel = cgCommon,
+        GridCheck = cgCommon,
+        Base = cgCommon,
+        Client = cgCommon
     }
 
 

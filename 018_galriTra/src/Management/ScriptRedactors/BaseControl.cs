@@ -714,7 +714,7 @@ namespace galriTra.Management.ScriptRedactors
                 msg = Lang.Get(m_LangPref + "notify.savescript", msg);
                 msg = string.Format(msg, CurrentOpenedScriptName);
 
-                DialogResult res = lanvariaMB.Show(msg, lanvariaMB.StyleType.YesNoCancel, lanvariaMB.IconStyleType.Question);
+                DialogResult res = lanvariaMB.Show(msg, StyleType.YesNoCancel, IconStyleType.Question);
                 if (res == DialogResult.Yes)
                 {
                     c_Editor.SaveScript();
@@ -822,7 +822,7 @@ namespace galriTra.Management.ScriptRedactors
                         si.LocalModified.ToString("dd.MM.yy HH:mm:ss"));
 
                     DialogResult res = lanvariaMB.Show(msg,
-                        lanvariaMB.StyleType.LocalServerCancel, lanvariaMB.IconStyleType.Question);
+                        StyleType.LocalServerCancel, IconStyleType.Question);
 
                     // In the LocalServerCancel dialog, Yes means the local file and No means the
                     // server one. Any other answer aborts the open.

@@ -13,8 +13,21 @@ using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
 
 namespace galriTra.FormDesigner
 {
+	public class Designer
+	{
+		public void Init(FormCtrl ctrl) { }
+	}
+
+	public class FormPreview : Form
+	{
+		public FormPreview(DataForm data, CScriptHandle script) { }
+		public bool SwitchEnabled { get; set; }
+	}
+
 	public class FormCtrl : UserControl
 	{
+		public FormCtrl(Designer designer) { }
+
 		public CScriptHandle Script { get; set; }
 		public DataForm SelectedObject { get; set; }
 		public bool IsModified { get { return false; } }
@@ -85,6 +98,8 @@ namespace galriTra.WebFormDesigner
 	public class WebDesigner
 	{
 		public void Init(WebFormCtrl ctrl) { }
+		/// <summary>Makes a web archive of a form: nothing without the designer.</summary>
+		public static void GenerateArchive(string htmlname, string scriptpath) { }
 	}
 
 	public class WebFormCtrl : galriTra.Management.ScriptRedactors.PendingWebFormCtrl
@@ -103,6 +118,8 @@ namespace galriTra.WebFormDesignerCef
 	public class WebDesigner
 	{
 		public void Init(WebFormCtrl ctrl) { }
+		/// <summary>Makes a web archive of a form: nothing without the designer.</summary>
+		public static void GenerateArchive(string htmlname, string scriptpath) { }
 	}
 
 	public class WebFormCtrl : galriTra.Management.ScriptRedactors.PendingWebFormCtrl

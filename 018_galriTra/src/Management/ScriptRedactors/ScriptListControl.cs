@@ -241,7 +241,7 @@ namespace galriTra.Management.ScriptRedactors
             Grid.CustomDrawCell += new CustomDrawHandler(Grid_CustomDrawCell);
             Grid.DoubleClick += new EventHandler(Grid_DoubleClick);
             Grid.SizeChanged += new EventHandler(Grid_SizeChanged);
-            Grid.SelectedIndexChanged += new FocusedRowChangedEventHandler(Grid_SelectedIndexChanged);
+            Grid.FocusedRowChanged += new FocusedRowChangedEventHandler(Grid_SelectedIndexChanged);
             Grid.MouseUp += new MouseEventHandler(Grid_MouseUp);
         }
 
@@ -511,7 +511,7 @@ namespace galriTra.Management.ScriptRedactors
 
             //для операторов исключим отдельные скрипты из домашнего каталога
             //иначе операторы кому не надо будут "видеть" эти сценарии
-            if(ClientStatic.User.UserType != EUserType.Admin && !ClientStatic.User.RightIsSet("ShowSpecialScripts"))
+            if(ClientStatic.User.UserType != EUserType.Administrator && !ClientStatic.User.RightIsSet("ShowSpecialScripts"))
             {
                 // The localized prefix and each name are both lowered, so the prefix check ignores
                 // case.

@@ -12,6 +12,7 @@ using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
 using galriTra.Controls;
 using galriTra.FormDesigner;
+using galriTra.WebFormDesigner;
 using galriTra.Management.ScriptRedactors.Common;
 
 namespace galriTra.Management.ScriptRedactors

@@ -20,15 +20,10 @@ namespace galriTra.Management.ScriptRedactors
 {
 	public partial class ScriptParamsControl : System.Windows.Forms.UserControl, IClientKeyDown, IClientControl
 	{
-		public delegate string handler_SaveLocal();
 		public event handler_SaveLocal OnSaveLocal;
-		public delegate void handler_SaveServer(string LocalAddress);
 		public event handler_SaveServer OnSaveServer;
-		public delegate string handler_SaveAs(string NewName);
 		public event handler_SaveAs OnSaveAs;
-		public delegate void handler_Exit();
 		public event handler_Exit OnExit;
-		public delegate void handler_Locate(CObjectH osrc);
 		public event handler_Locate OnLocate;
 
 		#region private fields

@@ -857,6 +857,7 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
         clickedOnButLeft = ClickedOnObject(ref ClickIfInSelection, ref ClickedOnObject2);
       }
 
+      bool chg = false;
       // A click on empty space clears the whole selection.
       if (!ClickedOnObject2 && isstaticselection != false) {
         UnselectObjects();
@@ -864,7 +865,6 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
         ArrayList a1 = new ArrayList();
         ArrayList a2 = new ArrayList();
 
-        bool chg = false;
 
         for (int i = ((CScript)m_ScriptH).ObjectList.Count - 1; i >= 0; i--) {
           CObject Obj = (CObject)((CScript)m_ScriptH).ObjectList[i];

@@ -135,7 +135,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 			colValueInput.Name = "paramValueInput";
 			colValueInput.Width = 120;
 
-			gridInput.SelectedIndexChanged  += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(this.gridInput_SelectedIndexChanged);
+			gridInput.FocusedRowChanged  += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(this.gridInput_SelectedIndexChanged);
 			gridInput.ShowingEditor += new System.ComponentModel.CancelEventHandler(gridInput_ShowingEditor);
 			gridInput.HiddenEditor +=new EventHandler(gridInput_HiddenEditor);
 			gridInput.CustomUnboundColumnData += new galriTra.Controls.OGrid2.CustomColumnDataEventHandler(gridInput_CustomUnboundColumnData);

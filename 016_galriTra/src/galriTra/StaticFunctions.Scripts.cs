@@ -1,12 +1,12 @@
 using lanvaria.Service.ScriptLogicSpace;
 
-namespace galriTra.Management.ScriptRedactors
+namespace galriTra
 {
 	/// <summary>
 	/// Where scripts are kept, here under the client's work directory and on the server alike: a
 	/// folder of scripts and in it a folder a kind (IVR, talk, service), a folder a script.
 	/// </summary>
-	public static class StaticFunctions
+	public static partial class StaticFunctions
 	{
 		public const string ScriptDir = "Scripts";
 		public const string IvrDir = "IVR";
