@@ -40,11 +40,58 @@ namespace Screens.Tests
 			CScriptInfo si = ClientStatic.CP.GetServerScriptInfoObjectsAll().Cast<CScriptInfo>().Single(x => x.Name == name);
 			Assert.Equal(EScriptType.IVR, si.Type);
 
+			ScriptListControl list = Field<ScriptListControl>(screen, "c_List");
+			list.LoadScripts();
+			CScriptInfo row = ((ArrayList)Field<galriTra.Controls.lanvariaGridUI>(list, "Grid").DataSource).Cast<CScriptInfo>().Single(x => x.Name == name);
+			Assert.Equal(EScriptPlaceType.Both, row.PlaceType);
+
 			CIVRScript again = new CIVRScript();
 			again.ParseJson(ParserJSON.Parse(File.ReadAllText(Path.Combine(LanvariaApp.WorkDirectory, si.ServerPath))));
 			Assert.Equal(3, again.ObjectList.Count);
 			Assert.Contains(again.ObjectList.Cast<CObject>(), o => o.Type2 == (int)EObjectH.IVRMenu && o.Name == menu.Name);
 			Assert.Single(again.LineList);
+		}
+
+		/// <summary>Runs an action that shows the client's message box; gives the box's text and closes it.</summary>
+		private static string Modal(Action action)
+		{
+			string text = null;
+			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms)
+					if (f is galriTra.Activation.Components.MsgBox && f.Visible)
+					{
+						t.Stop();
+						text = ((galriTra.Activation.Components.MsgBox)f).Message;
+						galriTra.Activation.Components.lanvariaMB.CloseDialog();
+						return;
+					}
+			};
+			t.Start();
+			try { action(); }
+			finally { t.Stop(); t.Dispose(); }
+			return text;
+		}
+
+		[Fact]
+		public void Check_FindsAnObjectNothingLeadsTo_AndAnEmptyNameGetsTheCodesMessage()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.IVR, "Check" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptRedactor redactor = Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor;
+			CObjectHMenu menu = (CObjectHMenu)Invoke(redactor, "CreateNewObject", (int)EObjectH.IVRMenu, 200, 150);
+
+			Invoke(screen, "ShowParams");
+			ScriptParamsControl check = Field<ScriptParamsControl>(screen, "c_Params");
+			Invoke(check, "StartCheck");
+			OneGridRow[] rows = Field<ArrayList>(check, "m_List").Cast<OneGridRow>().ToArray();
+			Assert.Contains(rows, r => r.Object == menu && r.Description == "На элемент не ссылается ни один объект");
+			Assert.DoesNotContain(rows, r => r.Object != null && r.Object != menu);
+
+			Field<galriTra.Controls.lanvariaTextEdit2>(check, "NameEdit").Text = "";
+			Assert.Equal("Задайте имя для сценария", Modal(() => Invoke(check, "ButtonBar_OnButtonPressed", 0)));
 		}
 
 		[Fact]

@@ -1161,7 +1161,7 @@ namespace galriTra.Management.ScriptRedactors
             // The server-relative folder is the local folder with the WorkDirectory prefix
             // removed. For example, WorkDirectory "C:\W" and "C:\W\Scripts\IVR\Menu1\root.json"
             // give "Scripts\IVR\Menu1". A folder outside WorkDirectory passes through unchanged.
-            string RelFDir = fdir.Replace(lanvaria.Objects.LanvariaApp.WorkDirectory + "\\", "");
+            string RelFDir = fdir.Replace(lanvaria.Objects.LanvariaApp.WorkDirectory + Path.DirectorySeparatorChar.ToString(), "");
             MoveDirectoryIntoNet(fdir, RelFDir);
 
             string aax = Path.GetFileName(fdir);
@@ -1177,7 +1177,7 @@ namespace galriTra.Management.ScriptRedactors
             string cdir = Path.GetDirectoryName(ToLocalFile);
             // The server folder to copy comes from the local target's folder relative to
             // WorkDirectory. Local and server layouts must therefore match.
-            string RelCDir = cdir.Replace(lanvaria.Objects.LanvariaApp.WorkDirectory + "\\", "");
+            string RelCDir = cdir.Replace(lanvaria.Objects.LanvariaApp.WorkDirectory + Path.DirectorySeparatorChar.ToString(), "");
 
             return MoveDirectoryFromNet(RelCDir, cdir, true);
         }
@@ -1190,7 +1190,7 @@ namespace galriTra.Management.ScriptRedactors
                 string[] files = Directory.GetFiles(FromLocal);
                 for (int i = 0; i < files.Length; i++)
                 {
-                    string ttt = ToNetRel + "\\" + Path.GetFileName(files[i]);
+                    string ttt = ToNetRel + Path.DirectorySeparatorChar.ToString() + Path.GetFileName(files[i]);
                     string lmd5 = FileOperator.GetFileMD5(files[i]);
 
                     string rmd5 = ClientStatic.CP.Files_GetMD5(ttt, true);
@@ -1210,7 +1210,7 @@ namespace galriTra.Management.ScriptRedactors
                     // downloading. Its name is compared case-insensitively.
                     if (Path.GetFileName(dirs[i]).ToLower() != "_localcategory")
                     {
-                        string ttt = ToNetRel + "\\" + Path.GetFileName(dirs[i]);
+                        string ttt = ToNetRel + Path.DirectorySeparatorChar.ToString() + Path.GetFileName(dirs[i]);
                         subdircount = Math.Max(subdircount, MoveDirectoryIntoNet(dirs[i], ttt));
                     }
                 }

@@ -572,7 +572,7 @@ namespace galriTra.Management.ScriptRedactors
         {
             // The three local roots are WorkDirectory\ScriptDir\IvrDir, TalkDir and SvcDir, one
             // per script type.
-            string ServerScriptDir = LanvariaApp.WorkDirectory + "\\" + StaticFunctions.ScriptDir;
+            string ServerScriptDir = LanvariaApp.WorkDirectory + Path.DirectorySeparatorChar.ToString() + StaticFunctions.ScriptDir;
             ScriptsAddLocal(ref ScriptList, ServerScriptDir, StaticFunctions.IvrDir, EScriptType.IVR);
             ScriptsAddLocal(ref ScriptList, ServerScriptDir, StaticFunctions.TalkDir, EScriptType.Talk);
             ScriptsAddLocal(ref ScriptList, ServerScriptDir, StaticFunctions.SvcDir, EScriptType.Service);
@@ -586,7 +586,7 @@ namespace galriTra.Management.ScriptRedactors
         /// </summary>
         protected void ScriptsAddLocal(ref ArrayList ScriptList, string dir, string subdir, EScriptType type)
         {
-            dir = dir + "\\" + subdir;
+            dir = dir + Path.DirectorySeparatorChar.ToString() + subdir;
             if(Directory.Exists(dir))
             {
                 string[] ld = Directory.GetDirectories(dir);
@@ -770,9 +770,9 @@ namespace galriTra.Management.ScriptRedactors
                 }
                 else
                 {
-                    if(!Directory.Exists(LanvariaApp.WorkDirectory + "\\" + StaticFunctions.ScriptDir + "\\" + StaticFunctions.GetDir(EScriptType.IVR) + "\\" + string.Format(newName, i.ToString())))
-                        if(!Directory.Exists(LanvariaApp.WorkDirectory + "\\" + StaticFunctions.ScriptDir + "\\" + StaticFunctions.GetDir(EScriptType.Talk) + "\\" + string.Format(newName, i.ToString())))
-                            if(!Directory.Exists(LanvariaApp.WorkDirectory + "\\" + StaticFunctions.ScriptDir + "\\" + StaticFunctions.GetDir(EScriptType.Service) + "\\" + string.Format(newName, i.ToString())))
+                    if(!Directory.Exists(LanvariaApp.WorkDirectory + Path.DirectorySeparatorChar.ToString() + StaticFunctions.ScriptDir + Path.DirectorySeparatorChar.ToString() + StaticFunctions.GetDir(EScriptType.IVR) + Path.DirectorySeparatorChar.ToString() + string.Format(newName, i.ToString())))
+                        if(!Directory.Exists(LanvariaApp.WorkDirectory + Path.DirectorySeparatorChar.ToString() + StaticFunctions.ScriptDir + Path.DirectorySeparatorChar.ToString() + StaticFunctions.GetDir(EScriptType.Talk) + Path.DirectorySeparatorChar.ToString() + string.Format(newName, i.ToString())))
+                            if(!Directory.Exists(LanvariaApp.WorkDirectory + Path.DirectorySeparatorChar.ToString() + StaticFunctions.ScriptDir + Path.DirectorySeparatorChar.ToString() + StaticFunctions.GetDir(EScriptType.Service) + Path.DirectorySeparatorChar.ToString() + string.Format(newName, i.ToString())))
                                 break;
                     i++;
                 }
@@ -924,7 +924,7 @@ namespace galriTra.Management.ScriptRedactors
                 {
                     try
                     {
-                        bool folderExists = Directory.Exists(LanvariaApp.WorkDirectory + "\\" + StaticFunctions.ScriptDir + "\\" + StaticFunctions.GetDir(NewType) + "\\" + NewName);
+                        bool folderExists = Directory.Exists(LanvariaApp.WorkDirectory + Path.DirectorySeparatorChar.ToString() + StaticFunctions.ScriptDir + Path.DirectorySeparatorChar.ToString() + StaticFunctions.GetDir(NewType) + Path.DirectorySeparatorChar.ToString() + NewName);
                         if(folderExists)
                         {
                             string message = "Сценарий с таким именем уже существует";
@@ -1139,7 +1139,7 @@ namespace galriTra.Management.ScriptRedactors
 
                     // Each archive unpacks into its own GUID-named temporary folder, so files from
                     // one archive never mix with those of another.
-                    string tempdir = LanvariaApp.TempDirectory + "\\" + Guid.NewGuid().ToString();
+                    string tempdir = LanvariaApp.TempDirectory + Path.DirectorySeparatorChar.ToString() + Guid.NewGuid().ToString();
                     Directory.CreateDirectory(tempdir);
 
                     // Decode returns the script type that was stored in the archive. Export writes
@@ -1155,7 +1155,7 @@ namespace galriTra.Management.ScriptRedactors
                         string dirname = dirs[0];
                         newscriptname = dirname;
 
-                        string scriptpath = LanvariaApp.WorkDirectory + "\\" + StaticFunctions.ScriptDir + "\\";
+                        string scriptpath = LanvariaApp.WorkDirectory + Path.DirectorySeparatorChar.ToString() + StaticFunctions.ScriptDir + Path.DirectorySeparatorChar.ToString();
                         switch((EScriptType)type)
                         {
                             case EScriptType.IVR:
@@ -1169,7 +1169,7 @@ namespace galriTra.Management.ScriptRedactors
                                 break;
 
                         }
-                        scriptpath = scriptpath + "\\" + Path.GetFileName(dirname);
+                        scriptpath = scriptpath + Path.DirectorySeparatorChar.ToString() + Path.GetFileName(dirname);
 
                         if(Directory.Exists(scriptpath))
                         {
