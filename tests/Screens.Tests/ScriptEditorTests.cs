@@ -74,6 +74,58 @@ namespace Screens.Tests
 			return text;
 		}
 
+		/// <summary>Runs an action that shows a dialog of type T; fills the dialog once it is shown (the fill presses its button).</summary>
+		private static void InDialog<T>(Action action, Action<T> fill) where T : System.Windows.Forms.Form
+		{
+			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				T f = System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
+				if (f == null) return;
+				t.Stop();
+				fill(f);
+			};
+			t.Start();
+			try { action(); }
+			finally { t.Stop(); t.Dispose(); }
+		}
+
+		[Fact]
+		public void Inspector_MenuChoicesAndSmtpSettingsThroughTheirDialogs()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.IVR, "Props" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
+			ScriptRedactor redactor = editor.Redactor;
+			CObjectHMenu menu = (CObjectHMenu)Invoke(redactor, "CreateNewObject", (int)EObjectH.IVRMenu, 200, 150);
+			CObjectH play = (CObjectH)Invoke(redactor, "CreateNewObject", (int)EObjectH.PlayFile, 350, 150);
+			CObjectHSendEmail mail = (CObjectHSendEmail)Invoke(redactor, "CreateNewObject", (int)EObjectH.SendEmail, 350, 250);
+
+			redactor.Locate(menu);
+			Assert.Same(menu, editor.Inspector.SelectedObject);
+			InDialog<MenuForm>(() => editor.Inspector.EditProperty("Pairs"), f =>
+			{
+				ArrayList data = Field<ArrayList>(f, "m_Data");
+				data.Add(new GridRow("1", play));
+				data.Add(new GridRow("2", mail));
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			});
+			Assert.Equal(new[] { "1", "2" }, menu.Pairs.Arr.Cast<CMenuPair>().Select(p => p.Argument.ToString()).ToArray());
+			Assert.Same(mail, ((CMenuPair)menu.Pairs.Arr[1]).Object);
+			Assert.Equal(2, redactor.ScriptH.LineList.Cast<CTransferLine>().Count(l => l.object1 == menu && l.Sense == ETransferLineSense.MenuPair));
+
+			redactor.Locate(mail);
+			InDialog<galriTra.Management.ScriptRedactors.Common.EmailSmtpSettingsForm>(() => editor.Inspector.EditProperty("Settings"), f =>
+			{
+				Field<galriTra.Controls.lanvariaComboBox2>(f, "cbProxyType").SelectedIndex = 2;
+				Field<galriTra.Controls.lanvariaTextEdit2>(f, "txtAddress").Text = "smtp.example.org";
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			});
+			Assert.Equal(EProxyType.Separate, mail.Settings.SMTPType);
+			Assert.Equal("smtp.example.org", mail.Settings.SMTPAddress);
+		}
+
 		[Fact]
 		public void Check_FindsAnObjectNothingLeadsTo_AndAnEmptyNameGetsTheCodesMessage()
 		{

@@ -7,7 +7,7 @@ namespace lanvaria.Objects
 	/// Selected and PrevSelected are the editor's selection state and are not saved.
 	/// </summary>
 	[Serializable]
-	public class CObject
+	public class CObject : IComparable
 	{
 		private int m_Id;
 		private string m_Name = "";
@@ -38,6 +38,13 @@ namespace lanvaria.Objects
 		public override string ToString()
 		{
 			return m_Name;
+		}
+
+		/// <summary>Objects sort by their names (the lists the editors show them in).</summary>
+		public int CompareTo(object obj)
+		{
+			CObject o = obj as CObject;
+			return o == null ? 1 : string.Compare(m_Name, o.m_Name, StringComparison.CurrentCulture);
 		}
 	}
 }

@@ -21,6 +21,7 @@ namespace galriTra.Management.ScriptRedactors
 		private readonly EColorGroup m_ColorGroup;
 		private ObjectPanelFormTalk m_PanelTalk;
 		private ObjectPanelFormSVC m_PanelSVC;
+		private ScriptInspectorForm m_Inspector;
 		private EScriptType m_ScriptType = EScriptType.Talk;
 		private readonly ArrayList m_Buffer = new ArrayList();
 		private readonly ArrayList m_Buffer2 = new ArrayList();
@@ -44,10 +45,10 @@ namespace galriTra.Management.ScriptRedactors
 			m_Redactor = new ScriptRedactor(cg);
 			m_Redactor.Dock = DockStyle.Fill;
 			Controls.Add(m_Redactor);
-			m_Redactor.ChangeSelectionEvent += delegate(CObject obj) { if (OnChangeSelection != null) OnChangeSelection(obj); };
-			m_Redactor.ChangeSelectionEventArray += delegate(ArrayList a) { if (OnChangeSelectionArray != null) OnChangeSelectionArray(a); };
-			m_Redactor.ChangeSelectionEventArrayForce += delegate(ArrayList a) { if (OnChangeSelectionArrayForce != null) OnChangeSelectionArrayForce(a); };
-			m_Redactor.ClickedObject += delegate(CObject obj) { if (OnClickedObject != null) OnClickedObject(obj); };
+			m_Redactor.ChangeSelectionEvent += delegate(CObject obj) { ShowInInspector(obj); if (OnChangeSelection != null) OnChangeSelection(obj); };
+			m_Redactor.ChangeSelectionEventArray += delegate(ArrayList a) { ShowInInspector(a.Count == 1 ? a[0] as CObject : null); if (OnChangeSelectionArray != null) OnChangeSelectionArray(a); };
+			m_Redactor.ChangeSelectionEventArrayForce += delegate(ArrayList a) { ShowInInspector(a.Count == 1 ? a[0] as CObject : null); if (OnChangeSelectionArrayForce != null) OnChangeSelectionArrayForce(a); };
+			m_Redactor.ClickedObject += delegate(CObject obj) { ShowInInspector(obj); if (OnClickedObject != null) OnClickedObject(obj); };
 			m_Redactor.DblClickedObject += delegate(CObject obj)
 			{
 				if (OnDblClickedObject != null) OnDblClickedObject(obj);
@@ -168,12 +169,34 @@ namespace galriTra.Management.ScriptRedactors
 		/// <summary>Closes the palettes (they are made again when shown).</summary>
 		public void KillObjectForm()
 		{
+			if (m_Inspector != null) { m_Inspector.Dispose(); m_Inspector = null; }
 			if (m_PanelTalk != null) { m_PanelTalk.Dispose(); m_PanelTalk = null; }
 			if (m_PanelSVC != null) { m_PanelSVC.Dispose(); m_PanelSVC = null; }
 		}
 
+		/// <summary>The object inspector (made when first shown).</summary>
+		public ScriptInspectorForm Inspector
+		{
+			get
+			{
+				if (m_Inspector == null || m_Inspector.IsDisposed) m_Inspector = new ScriptInspectorForm(this, m_ColorGroup);
+				return m_Inspector;
+			}
+		}
+
+		/// <summary>Shows an object's properties in the inspector (beside the palette).</summary>
+		private void ShowInInspector(CObject obj)
+		{
+			Inspector.SelectedObject = obj as CObjectH;
+			if (obj == null || !Visible || FindForm() == null || m_Inspector.Visible) return;
+			m_Inspector.StartPosition = FormStartPosition.Manual;
+			m_Inspector.Location = PointToScreen(new Point(Math.Max(0, Width - m_Inspector.Width - 24), Math.Max(8, Height - m_Inspector.Height - 24)));
+			m_Inspector.Show(FindForm());
+		}
+
 		public void HideInspectorForm()
 		{
+			if (m_Inspector != null) m_Inspector.Hide();
 		}
 
 		#endregion
@@ -234,6 +257,7 @@ namespace galriTra.Management.ScriptRedactors
 		public void ClientHide()
 		{
 			HideObjectForm();
+			HideInspectorForm();
 		}
 
 		public void KeyDownFromMainForm(KeyEventArgs e)

@@ -1,0 +1,185 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using galriTra.Controls;
+using galriTra.Management.ScriptRedactors.Common;
+using lanvaria.Objects;
+using lanvaria.Service.ScriptLogicSpace;
+
+namespace galriTra.Management.ScriptRedactors
+{
+	/// <summary>
+	/// The object inspector of the script editor: the properties of the selected object that its
+	/// kind marks with InspectorParams (those the editor's program shows), by their captions, with
+	/// their values. Double-clicking a property opens its dialog: the argument dialog for an
+	/// argument (a constant, a variable, an expression…), the menu's choices, the SMTP settings; a
+	/// text asks for the new text. The objects a property goes on to are drawn as lines (no dialog).
+	/// </summary>
+	public class ScriptInspectorForm : Form
+	{
+		private readonly ListView m_List = new ListView();
+		private readonly ScriptEditorHolderControl m_Holder;
+		private readonly EColorGroup m_ColorGroup;
+		private CObjectH m_Object;
+
+		public ScriptInspectorForm(ScriptEditorHolderControl holder, EColorGroup cg)
+		{
+			m_Holder = holder;
+			m_ColorGroup = cg;
+			Text = Lang.Get("cli.modules.admin.scripts.inspector.caption", "Свойства объекта");
+			FormBorderStyle = FormBorderStyle.SizableToolWindow;
+			ShowInTaskbar = false;
+			Size = new Size(300, 320);
+			m_List.Dock = DockStyle.Fill;
+			m_List.View = View.Details;
+			m_List.FullRowSelect = true;
+			m_List.HeaderStyle = ColumnHeaderStyle.Nonclickable;
+			m_List.Columns.Add(Lang.Get("cli.modules.admin.scripts.inspector.property", "Свойство"), 120);
+			m_List.Columns.Add(Lang.Get("cli.modules.admin.scripts.inspector.value", "Значение"), 160);
+			m_List.DoubleClick += delegate { if (m_List.SelectedItems.Count == 1) EditProperty((PropertyInfo)m_List.SelectedItems[0].Tag); };
+			Controls.Add(m_List);
+		}
+
+		/// <summary>The object shown (null: none).</summary>
+		public CObjectH SelectedObject
+		{
+			get { return m_Object; }
+			set { m_Object = value; Fill(); }
+		}
+
+		private static InspectorParams GetParams(PropertyInfo pi)
+		{
+			object[] a = pi.GetCustomAttributes(typeof(InspectorParams), true);
+			return a.Length == 0 ? null : (InspectorParams)a[0];
+		}
+
+		private void Fill()
+		{
+			m_List.BeginUpdate();
+			m_List.Items.Clear();
+			if (m_Object != null)
+			{
+				ListViewItem name = new ListViewItem(new string[] { Lang.Get("cli.modules.admin.scripts.inspector.name", "Название"), m_Object.Name });
+				m_List.Items.Add(name);
+				foreach (PropertyInfo pi in m_Object.GetType().GetProperties())
+				{
+					InspectorParams ip = GetParams(pi);
+					if (ip == null || !pi.CanWrite || !ScriptClientApp.CanViewPropertyOnApp(pi, EClientApp.Redactor)) continue;
+					object v = pi.GetValue(m_Object, null);
+					string caption = Lang.Get("cli.modules.admin.scripts.properties." + ip.JsonKey, ip.Caption);
+					ListViewItem it = new ListViewItem(new string[] { caption, v == null ? "" : v.ToString() });
+					it.Tag = pi;
+					m_List.Items.Add(it);
+				}
+			}
+			m_List.EndUpdate();
+		}
+
+		/// <summary>Opens the dialog of a property of the object shown (by the property's name); true when the value was changed.</summary>
+		public bool EditProperty(string propertyname)
+		{
+			if (m_Object == null) return false;
+			PropertyInfo pi = m_Object.GetType().GetProperty(propertyname);
+			return pi != null && EditProperty(pi);
+		}
+
+		private bool EditProperty(PropertyInfo pi)
+		{
+			if (m_Object == null) return false;
+			ScriptRedactor redactor = m_Holder.Redactor;
+			CScriptHandle script = redactor.ScriptH;
+			object value = pi == null ? m_Object.Name : pi.GetValue(m_Object, null);
+			object newvalue = null;
+			bool changed = false;
+			if (pi == null || value is string)
+			{
+				if (lanvariaMB.ShowInput(pi == null ? Lang.Get("cli.modules.admin.scripts.inspector.name", "Название") : GetParams(pi).Caption, (string)value) == DialogResult.OK)
+				{
+					newvalue = lanvariaMB.TextValue;
+					changed = true;
+				}
+			}
+			else if (pi.PropertyType == typeof(CArgument))
+			{
+				ArgumentForm af = new ArgumentForm(m_ColorGroup);
+				try
+				{
+					af.ScriptH = script;
+					af.ScriptType = m_Holder.ScriptType;
+					af.allowarg = EArgumentType.Const | EArgumentType.Variable | EArgumentType.Expression;
+					af.allowvar = EVarType.All;
+					af.Caption = GetParams(pi).Caption;
+					af.SelectedArgument = value as CArgument;
+					af.PrepareShowing();
+					af.ShowDialog(FindForm() ?? m_Holder.FindForm());
+					if (af.IsSelected)
+					{
+						newvalue = af.SelectedArgument;
+						changed = true;
+					}
+				}
+				finally { af.Dispose(); }
+			}
+			else if (value is CMenuPairArray)
+			{
+				MenuForm mf = new MenuForm(m_ColorGroup);
+				try
+				{
+					CMenuPairArray copy = new CMenuPairArray();
+					foreach (CMenuPair p in ((CMenuPairArray)value).Arr)
+						copy.Arr.Add(new CMenuPair(CArgument.GetAnotherExample(p.Argument), p.Object, p.Index));
+					mf.MPA = copy;
+					ArrayList selected = new ArrayList();
+					selected.Add(m_Object);
+					mf.CreateView(ref script, ref selected, EVarType.All);
+					mf.ShowDialog(m_Holder.FindForm());
+					if (mf.IsSelected)
+					{
+						newvalue = mf.MPA;
+						changed = true;
+					}
+				}
+				finally { mf.Dispose(); }
+			}
+			else if (value is CEMailSMTPSettings)
+			{
+				EmailSmtpSettingsForm ef = new EmailSmtpSettingsForm(m_ColorGroup);
+				ArgumentForm af = new ArgumentForm(m_ColorGroup);
+				try
+				{
+					af.ScriptH = script;
+					ef.ArgForm = af;
+					ef.ScriptH = script;
+					ef.Selected = (CEMailSMTPSettings)value.GetAnotherExample();
+					ef.ShowDialog(m_Holder.FindForm());
+					if (ef.IsSelected)
+					{
+						newvalue = ef.Selected;
+						changed = true;
+					}
+				}
+				finally { ef.Dispose(); af.Dispose(); }
+			}
+			if (!changed) return false;
+			if (pi == null) m_Object.Name = (string)newvalue;
+			else pi.SetValue(m_Object, newvalue, null);
+			if (m_Object is CObjectHMenu) redactor.ClearTransferLinesForMenuObject((CObjectHMenu)m_Object);
+			redactor.Modified = true;
+			redactor.RedrawWindowSelf();
+			Fill();
+			return true;
+		}
+
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (e.CloseReason == CloseReason.UserClosing)
+			{
+				e.Cancel = true;
+				Hide();
+			}
+			base.OnFormClosing(e);
+		}
+	}
+}
