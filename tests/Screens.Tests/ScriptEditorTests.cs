@@ -34,6 +34,17 @@ namespace Screens.Tests
 			Invoke(redactor, "OperationUndo");
 			Assert.Equal(3, redactor.ScriptH.ObjectList.Count);
 
+			// A transfer drawn with the right button from a condition to the menu: its "no" way.
+			CObjectH cond = (CObjectH)Invoke(redactor, "CreateNewObject", (int)EObjectH.Condition, 200, 300);
+			redactor.Locate(cond);
+			Invoke(redactor, "StartTransfer", false, -1);
+			redactor.GetType().GetField("m_ObjTransferTo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(redactor, menu);
+			Invoke(redactor, "StopTransfer");
+			Assert.Same(menu, ((CObjectHCondition)cond).TransferFalse);
+			CTransferLine no = redactor.ScriptH.LineList.Cast<CTransferLine>().Single(l => l.object1 == cond);
+			Assert.Equal(ETransferLineSense.TransferFalse, no.Sense);
+			Assert.Equal("нет", no.Title);
+
 			string local = (string)Invoke(screen, "c_Params_OnSaveLocal");
 			Assert.True(File.Exists(local));
 			Invoke(screen, "c_Params_OnSaveServer", local);
@@ -47,13 +58,22 @@ namespace Screens.Tests
 
 			CIVRScript again = new CIVRScript();
 			again.ParseJson(ParserJSON.Parse(File.ReadAllText(Path.Combine(LanvariaApp.WorkDirectory, si.ServerPath))));
-			Assert.Equal(3, again.ObjectList.Count);
+			Assert.Equal(4, again.ObjectList.Count);
 			Assert.Contains(again.ObjectList.Cast<CObject>(), o => o.Type2 == (int)EObjectH.IVRMenu && o.Name == menu.Name);
-			Assert.Single(again.LineList);
+			Assert.Equal(2, again.LineList.Count);
+			CTransferLine back = again.LineList.Cast<CTransferLine>().Single(l => l.object1.Id == cond.Id);
+			Assert.Equal(ETransferLineSense.TransferFalse, back.Sense);
+			Assert.Same(back.object2, ((CObjectHCondition)again.GetObjectById(cond.Id)).TransferFalse);
 		}
 
 		/// <summary>Runs an action that shows the client's message box; gives the box's text and closes it.</summary>
 		private static string Modal(Action action)
+		{
+			return Modal(action, System.Windows.Forms.DialogResult.OK);
+		}
+
+		/// <summary>Runs an action that shows the client's message box; gives the box's text and answers it.</summary>
+		private static string Modal(Action action, System.Windows.Forms.DialogResult answer)
 		{
 			string text = null;
 			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer() { Interval = 50 };
@@ -63,8 +83,11 @@ namespace Screens.Tests
 					if (f is galriTra.Activation.Components.MsgBox && f.Visible)
 					{
 						t.Stop();
-						text = ((galriTra.Activation.Components.MsgBox)f).Message;
-						galriTra.Activation.Components.lanvariaMB.CloseDialog();
+						galriTra.Activation.Components.MsgBox mb = (galriTra.Activation.Components.MsgBox)f;
+						text = mb.Message;
+						mb.CanClose = true;
+						mb.DialogResult = answer;
+						mb.Close();
 						return;
 					}
 			};
@@ -124,6 +147,53 @@ namespace Screens.Tests
 			});
 			Assert.Equal(EProxyType.Separate, mail.Settings.SMTPType);
 			Assert.Equal("smtp.example.org", mail.Settings.SMTPAddress);
+		}
+
+		/// <summary>Creates a script of a kind in the screen's editor and saves it to the server.</summary>
+		private static void CreateAndSave(BaseControl screen, EScriptType type, string name)
+		{
+			Invoke(screen, "c_List_OnCreateScript", type, name);
+			string local = (string)Invoke(screen, "c_Params_OnSaveLocal");
+			Invoke(screen, "c_Params_OnSaveServer", local);
+		}
+
+		/// <summary>Focuses the list's row of a script.</summary>
+		private static CScriptInfo FocusScript(ScriptListControl list, string name)
+		{
+			galriTra.Controls.lanvariaGridUI grid = Field<galriTra.Controls.lanvariaGridUI>(list, "Grid");
+			for (int i = 0; i < grid.RowCount; i++)
+			{
+				int h = grid.GetRowHandle(i);
+				CScriptInfo si = grid.GetRow(h) as CScriptInfo;
+				if (si != null && si.Name == name) { grid.FocusedRowHandle = h; return si; }
+			}
+			throw new ArgumentException(name);
+		}
+
+		[Fact]
+		public void List_MakeMainStartServiceScriptDelete()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			string ivr = "Main" + Guid.NewGuid().ToString("N").Substring(0, 6), svc = "Svc" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			CreateAndSave(screen, EScriptType.IVR, ivr);
+			CreateAndSave(screen, EScriptType.SVC, svc);
+			ScriptListControl list = Field<ScriptListControl>(screen, "c_List");
+			list.LoadScripts();
+
+			FocusScript(list, ivr);
+			Invoke(list, "ButtonBar_OnButtonPressed", 0);
+			Assert.True(ClientStatic.CP.GetServerScriptInfo(EScriptType.IVR, Guid.Empty, ivr).IsMain);
+
+			FocusScript(list, svc);
+			Invoke(list, "ButtonBar_OnButtonPressed", 20);
+			Assert.Contains(ClientStatic.Notify.Records, r => r.TextInfo == "Сценарий " + svc + " запущен");
+
+			CScriptInfo si = FocusScript(list, ivr);
+			string localdir = Path.GetDirectoryName(si.LocalPath);
+			Assert.Equal("Удалить сценарий «" + ivr + "» ?", Modal(() => Invoke(list, "ButtonBar_OnButtonPressed", 2), System.Windows.Forms.DialogResult.Yes));
+			Assert.Null(ClientStatic.CP.GetServerScriptInfo(EScriptType.IVR, Guid.Empty, ivr));
+			Assert.False(Directory.Exists(localdir));
 		}
 
 		[Fact]
