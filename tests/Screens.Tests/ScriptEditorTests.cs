@@ -45,6 +45,17 @@ namespace Screens.Tests
 			Assert.Equal(ETransferLineSense.TransferFalse, no.Sense);
 			Assert.Equal("нет", no.Title);
 
+			// The overview window shows the whole scheme within its largest size; a bitmap of the scheme.
+			System.Windows.Forms.PictureBox box = Field<System.Windows.Forms.PictureBox>(redactor, "SchemeBox");
+			InDialog<SchemeForm>(() => Invoke(redactor, "SchemeBox_MouseDown", box, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 2, 2, 0)), f =>
+			{
+				Assert.True(f.SchemeBitmap.Width <= redactor.SchemaMaxWidth && f.SchemeBitmap.Height <= redactor.SchemaMaxHeight);
+				f.Hide();
+			});
+			string png = Path.Combine(Path.GetTempPath(), name + ".png");
+			redactor.SaveToBitmap(png, false, 1f);
+			using (System.Drawing.Image img = System.Drawing.Image.FromFile(png)) Assert.True(img.Width > 300);
+
 			string local = (string)Invoke(screen, "c_Params_OnSaveLocal");
 			Assert.True(File.Exists(local));
 			Invoke(screen, "c_Params_OnSaveServer", local);
@@ -168,6 +179,28 @@ namespace Screens.Tests
 				if (si != null && si.Name == name) { grid.FocusedRowHandle = h; return si; }
 			}
 			throw new ArgumentException(name);
+		}
+
+		[Fact]
+		public void CallCentreScripts_AProjectsScriptIsSavedInTheProject()
+		{
+			LogIn("admin", "admin");
+			lanvaria.Service.TaskManagerSpace.TaskProject project = new lanvaria.Service.TaskManagerSpace.TaskProject();
+			project.Id = Guid.NewGuid();
+			project.Name = "Scripts project";
+			ClientStatic.CP.CallCenter_Project_Save(project);
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewCallCenterScripts);
+			Assert.True(screen.UseProject);
+			ScriptListProjectControl list = Field<ScriptListProjectControl>(screen, "c_ListProj");
+			System.Windows.Forms.ComboBox combo = Field<System.Windows.Forms.ComboBox>(list, "cbProject");
+			combo.SelectedItem = combo.Items.Cast<lanvaria.Service.TaskManagerSpace.TaskProject>().Single(p => p.Id == project.Id);
+			Assert.Equal(project.Id, list.CurrentProject.Id);
+
+			string name = "Talk" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			CreateAndSave(screen, EScriptType.Talk, name);
+			CScriptInfo si = ClientStatic.CP.GetServerScriptInfo(EScriptType.Talk, project.Id, name);
+			Assert.NotNull(si);
+			Assert.Equal(Path.Combine(StaticFunctions.GetProjectPath(project.Id), "Talk", name, "root.json"), si.ServerPath.Replace('\\', Path.DirectorySeparatorChar));
 		}
 
 		[Fact]

@@ -40,8 +40,9 @@ namespace galriTra.Management.ScriptRedactors
 		private Color c_BackObj1 = Color.White;
 		private Color c_BackObj2 = Color.FromArgb(246, 246, 232);
 		private Color c_UnderText;
-		private int m_SchemaMaxWidth = 10000;
-		private int m_SchemaMaxHeight = 10000;
+		// The largest size of the overview window (SchemeForm).
+		private int m_SchemaMaxWidth = 600;
+		private int m_SchemaMaxHeight = 400;
 		private int m_MaxTitleWidth = 120;
 		private int m_ObjectSizeX = 32;
 		private int m_ObjectSizeY = 32;
