@@ -76,7 +76,9 @@ namespace galriTra.Controls
 		RUBlack = LineBottom,
 		/// <summary>The names the plugins screen (013) gives a horizontal line.</summary>
 		Horizontal = LineBottom,
-		Horizonal = LineBottom
+		Horizonal = LineBottom,
+		/// <summary>The name the script editor's files (018) give a line at the bottom.</summary>
+		lanvariaBevelBottom = LineBottom
 	}
 
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);

@@ -55,6 +55,10 @@ namespace lanvaria.Objects
 			NotFoundOnDisk = 3,
 			FileWrongType = 4,
 			FailedByLicense = 5,
+			// The states the script editor's plugin list (018) sets after its own check.
+			Enabled = 6,
+			Damaged = 7,
+			Unavailable = 8,
 		}
 
 		public Guid Id;
