@@ -5,8 +5,8 @@ namespace galriTra.Controls
 {
 	/// <summary>
 	/// The phone actions the Office screens ask for (call a client, switch the call to him, invite
-	/// him to the conference). The phone panel that carries them out is not in this build yet: a
-	/// call asked for is written to the log and reported as not made.
+	/// him to the conference), carried out by the softphone (PhoneAUX); without a phone on this
+	/// workplace a call asked for is written to the log and reported as not made.
 	/// </summary>
 	public partial class PhoneActionBase
 	{
@@ -19,14 +19,16 @@ namespace galriTra.Controls
 		/// <summary>Calls the number from this client's phone; false when no call is made.</summary>
 		public static bool Call(string number, EOutcomingDirection direction)
 		{
-			ClientStatic.Log("Phone: no phone panel to call " + number);
+			if (IsPhoneStarted) return PhoneAUX.Call(number);
+			ClientStatic.Log("Phone: no phone to call " + number);
 			return false;
 		}
 
 		/// <summary>Switches the current call to the number; false when nothing is switched.</summary>
 		public static bool Switch(string number, EOutcomingDirection direction)
 		{
-			ClientStatic.Log("Phone: no phone panel to switch to " + number);
+			if (IsPhoneStarted) return PhoneAUX.ReferLine(number);
+			ClientStatic.Log("Phone: no phone to switch to " + number);
 			return false;
 		}
 	}
