@@ -72,5 +72,11 @@ namespace lanvaria.Objects
         Exchange = ltExchangeSip,
         NotAvailable = ltNotAvailable,
         NA = ltNotAvailable,
+        // The kinds the rights screens (013 Rights) leave out of their lists, and the none kind.
+        SIP_Stream = 23,
+        SIP_Line = 24,
+        Invitation = 25,
+        OpcServer = 26,
+        NoLineType = 0,
     }
 }

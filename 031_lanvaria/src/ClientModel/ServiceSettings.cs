@@ -33,6 +33,8 @@ namespace lanvaria.Service
 		public static string s_SMTPFrom = "";
 		public static bool b_SMTPUseAuthorization;
 		public static bool b_SMTPUseSSLAuthorization;
+		/// <summary>Passwords must be strong (Utils.CheckStrongPassword); the user card clears a weak one.</summary>
+		public static bool b_UseStrongPasswords;
 
 		/// <summary>The server's values by setting name.</summary>
 		public Hashtable Values = new Hashtable();
