@@ -62,6 +62,7 @@ namespace galriTra
 				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines()),
 				new Place(ERoleRights.ViewAdminInnerNumbers, "cli.modules.admin.numbers.caption", "Внутренние номера", () => new galriTra.Admin.Numbers.InnerNumbersControl()),
 				new Place(ERoleRights.ViewAdminMonitoring, "cli.modules.admin.monitoring.caption", "Мониторинг", () => new galriTra.Office.Monitoring.MonitoringControl()),
+				new Place(ERoleRights.ViewAdminSettings, "cli.modules.admin.settings.caption", "Настройки", () => new galriTra.Admin.Settings.AdminSettingsControl()),
 				new Place(ERoleRights.ViewAdminPlugins, "cli.modules.admin.plugins.caption", "Плагины", () => new galriTra.Admin.Plugins.AdminPluginsMainControl()),
 				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.hardware.caption", "Оборудование", () => new galriTra.Admin.Hardware.ParentAdminHardware())
 			),

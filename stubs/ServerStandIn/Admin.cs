@@ -383,6 +383,273 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
+		#region system settings' pages
+		public ArrayList Admin_RecordRules_Get()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new ArrayList(Server.RecordRules);
+		}
+
+		public void Admin_RecordRules_Set(ArrayList rules)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.RecordRules = new ArrayList(rules);
+		}
+
+		/// <summary>No integration with the vendor's firm list is licensed here.</summary>
+		public bool Admin_Settings_CheckUseRosFirm()
+		{
+			RequireLogin();
+			return false;
+		}
+
+		/// <summary>The external lines and routes emergency calls go out by (ids), as saved.</summary>
+		public ArrayList Admin_Settings_GetEmergencyLines()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new ArrayList(Server.EmergencyLines);
+		}
+
+		public void Admin_Settings_SetEmergencyLines(ArrayList lines)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.EmergencyLines = new ArrayList(lines);
+		}
+
+		/// <summary>The rows of a settings table the admin edits (kept as saved; a new table is empty).</summary>
+		public System.Data.DataTable Admin_Settings_GetDBTableData(string table)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+			{
+				System.Data.DataTable dt;
+				if (!Server.SettingTables.TryGetValue(table, out dt))
+				{
+					dt = new System.Data.DataTable(table);
+					dt.Columns.Add("Id", typeof(int));
+					dt.Columns.Add("Name", typeof(string));
+				}
+				return dt.Copy();
+			}
+		}
+
+		public void Admin_Settings_SetDBTableData(string table, System.Data.DataTable data)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.SettingTables[table] = data.Copy();
+		}
+
+		/// <summary>No Bpium account is linked to the stand-in.</summary>
+		public object Bpium_GetStatus()
+		{
+			RequireLogin();
+			return null;
+		}
+
+		public void Bpium_ClearCookies()
+		{
+			RequireLogin();
+		}
+
+		public void Bpium_RefreshCache()
+		{
+			RequireLogin();
+		}
+
+		/// <summary>Whether a file is under the stand-in's file folder (relative) or at the path.</summary>
+		public bool Files_Exists(string path, bool isrelative)
+		{
+			RequireLogin();
+			return System.IO.File.Exists(Server.FilePath(path, isrelative));
+		}
+
+		public string Files_GetTempFilePath()
+		{
+			RequireLogin();
+			return System.IO.Path.GetTempFileName();
+		}
+
+		public void Files_Upload(string path, CFileData data, bool isrelative)
+		{
+			RequireLogin();
+			string full = Server.FilePath(path, isrelative);
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(full));
+			System.IO.File.WriteAllBytes(full, data.Bytes ?? new byte[0]);
+		}
+
+		/// <summary>The voices and other lists of the script engine: the stand-in has none.</summary>
+		public object GetScriptDynamicList(string name, lanvaria.Service.ScriptLogicSpace.EScriptType type, Guid idscript, string param)
+		{
+			RequireLogin();
+			return new ArrayList();
+		}
+
+		/// <summary>The stand-in's own log folder for the day: its subfolders and the files of that date.</summary>
+		public LogTreeItem Log_GetTree(DateTime date)
+		{
+			RequireLogin();
+			return Server.LogTree(date);
+		}
+
+		/// <summary>The files picked of the tree, those holding the text (any with none), packed into a zip.</summary>
+		public CFileData Log_GetPack(DateTime date, DateTime from, DateTime to, LogTreeItem tree, string text)
+		{
+			RequireLogin();
+			return Server.LogPack(date, tree, text);
+		}
+
+		public void System_BackupDB_All()
+		{
+			RequireLogin();
+			Server.SystemJobs.Add("BackupDB");
+		}
+
+		public void System_BackupScripts()
+		{
+			RequireLogin();
+			Server.SystemJobs.Add("BackupScripts");
+		}
+
+		/// <summary>The framework the stand-in runs on.</summary>
+		public void System_CheckFW(int major, int minor, ref bool installed, ref bool full)
+		{
+			RequireLogin();
+			Version v = Environment.Version;
+			installed = v.Major > major || (v.Major == major && v.Minor >= minor);
+			full = installed;
+		}
+
+		/// <summary>Closing every client: each session is told to stop.</summary>
+		public void System_CloseClients()
+		{
+			RequireLogin();
+			foreach (Session s in Server.SessionsNow())
+				if (s != m_Session) { s.Exit(); Server.CloseSession(s); }
+		}
+
+		public int System_GetVersionBuildDate()
+		{
+			RequireLogin();
+			return lanvaria.Objects.FileOperator.GetBuildDate((ushort)typeof(CFileData).Assembly.GetName().Version.Build);
+		}
+
+		public string System_GetVersionDbServer()
+		{
+			RequireLogin();
+			return "";
+		}
+
+		public int System_GetVersionInternal()
+		{
+			RequireLogin();
+			return typeof(CFileData).Assembly.GetName().Version.Revision;
+		}
+
+		public string System_GetVersionProduct()
+		{
+			RequireLogin();
+			return "lanvaria.ServerStandIn";
+		}
+
+		public string System_GetVersionText()
+		{
+			RequireLogin();
+			return typeof(CFileData).Assembly.GetName().Version.ToString();
+		}
+
+		/// <summary>The stand-in installs nothing on its machine.</summary>
+		public bool System_InstallFW(int major, int minor)
+		{
+			RequireLogin();
+			return false;
+		}
+
+		public void System_OptimizeDb_Optimize()
+		{
+			RequireLogin();
+			Server.SystemJobs.Add("OptimizeDb");
+		}
+
+		public void System_OptimizeDb_Remove()
+		{
+			RequireLogin();
+			Server.SystemJobs.Add("RemoveOldData");
+		}
+
+		public void System_OptimizeDb_ClearTasks()
+		{
+			RequireLogin();
+			Server.SystemJobs.Add("ClearTasks");
+		}
+
+		public void System_OptimizeDb_SeedResources()
+		{
+			RequireLogin();
+			Server.SystemJobs.Add("SeedResources");
+		}
+
+		public void System_OptimizeDb_SeedStatistics()
+		{
+			RequireLogin();
+			Server.SystemJobs.Add("SeedStatistics");
+		}
+
+		/// <summary>The stand-in has no database: the last job asked for is reported as not done.</summary>
+		public bool System_OptimizeDb_GetResult(ref string result)
+		{
+			RequireLogin();
+			lock (Server.AdminLock)
+				result = Server.SystemJobs.Count == 0 ? "" : "No database: " + Server.SystemJobs[Server.SystemJobs.Count - 1] + " not done";
+			return false;
+		}
+
+		public bool System_RegisterFrameworkInstaller(int major, int minor, string path)
+		{
+			RequireLogin();
+			return false;
+		}
+
+		/// <summary>The stand-in is not restarted from a client.</summary>
+		public bool System_RestartServer(ref string message)
+		{
+			RequireLogin();
+			message = "The server stand-in is not restarted from a client";
+			return false;
+		}
+
+		public string System_UpdateFromArhiveFile(CFileData file, bool skipversion)
+		{
+			RequireLogin();
+			return "The server stand-in is not updated from a client";
+		}
+
+		public string System_UpdateFromWebManual()
+		{
+			RequireLogin();
+			return "The server stand-in is not updated from a client";
+		}
+		#endregion
+
+		#region service tasks
+		public List<SvcTask> Admin_SvcTasks_GetAll()
+		{
+			RequireLogin();
+			lock (Server.AdminLock) return new List<SvcTask>(Server.SvcTasks);
+		}
+
+		public void Admin_SvcTasks_Save(SvcTask task)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Replace(Server.SvcTasks, Server.SvcTasks.Find(t => t.Id == task.Id), task);
+		}
+
+		public void Admin_SvcTasks_Delete(Guid id)
+		{
+			RequireLogin();
+			lock (Server.AdminLock) Server.SvcTasks.RemoveAll(t => t.Id == id);
+		}
+		#endregion
+
 		#region settings
 		/// <summary>The system settings the client applies to itself (ServiceSettings).</summary>
 		public ServiceSettings GetSettings()
@@ -496,6 +763,77 @@ namespace lanvaria.ServerStandIn
 			}
 		}
 
+		public ArrayList RecordRules = new ArrayList();
+		public ArrayList EmergencyLines = new ArrayList();
+		public readonly Dictionary<string, System.Data.DataTable> SettingTables = new Dictionary<string, System.Data.DataTable>();
+		public readonly List<SvcTask> SvcTasks = new List<SvcTask>();
+		/// <summary>The maintenance jobs asked for (the stand-in has no database to run them on).</summary>
+		public readonly List<string> SystemJobs = new List<string>();
+
+		/// <summary>A path of the stand-in's file folder (relative) or as given.</summary>
+		public string FilePath(string path, bool isrelative)
+		{
+			path = path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+			return isrelative ? System.IO.Path.Combine(LanvariaApp.StartupDirectory, "Files", path) : path;
+		}
+
+		/// <summary>The stand-in's log folder as a tree for the day: a folder a kind of log, its files of the date.</summary>
+		public LogTreeItem LogTree(DateTime date)
+		{
+			string root = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
+			LogTreeItem top = new LogTreeItem() { Name = "Log", Path = "", Date = date };
+			if (!System.IO.Directory.Exists(root)) return top;
+			string day = date.ToString("yyyy-MM-dd");
+			foreach (string dir in System.IO.Directory.GetDirectories(root))
+			{
+				LogTreeItem folder = new LogTreeItem() { Name = System.IO.Path.GetFileName(dir), LogDir = System.IO.Path.GetFileName(dir), Path = System.IO.Path.GetFileName(dir), Date = date };
+				foreach (string file in System.IO.Directory.GetFiles(dir))
+					if (System.IO.Path.GetFileName(file).Contains(day))
+						folder.Items.Add(new LogTreeItem() { Name = System.IO.Path.GetFileName(file), IsFile = true, LogDir = folder.LogDir, Path = System.IO.Path.Combine(folder.Path, System.IO.Path.GetFileName(file)), Date = date });
+				if (folder.Items.Count > 0) top.Items.Add(folder);
+			}
+			return top;
+		}
+
+		/// <summary>A zip of the tree's files (those holding the text, when one is given).</summary>
+		public CFileData LogPack(DateTime date, LogTreeItem tree, string text)
+		{
+			string root = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
+			string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "logpack-" + Guid.NewGuid().ToString("N"));
+			string zip = dir + ".zip";
+			System.IO.Directory.CreateDirectory(dir);
+			try
+			{
+				CopyToPack(root, dir, tree, text);
+				ZipLib.Zip(zip, dir);
+				byte[] bytes = System.IO.File.ReadAllBytes(zip);
+				return new CFileData() { Name = "logs_" + date.ToString("yyyyMMdd") + ".zip", Bytes = bytes, Size = bytes.Length, LastWrite = DateTime.Now };
+			}
+			finally
+			{
+				System.IO.Directory.Delete(dir, true);
+				System.IO.File.Delete(zip);
+			}
+		}
+
+		private static void CopyToPack(string root, string to, LogTreeItem item, string text)
+		{
+			if (item == null) return;
+			if (item.IsFile)
+			{
+				string full = System.IO.Path.Combine(root, item.Path);
+				if (!System.IO.File.Exists(full)) return;
+				string content;
+				using (System.IO.FileStream fs = new System.IO.FileStream(full, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
+				using (System.IO.StreamReader r = new System.IO.StreamReader(fs)) content = r.ReadToEnd();
+				if (!String.IsNullOrEmpty(text) && content.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) < 0) return;
+				string target = System.IO.Path.Combine(to, item.Path);
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
+				System.IO.File.WriteAllText(target, content);
+			}
+			foreach (LogTreeItem child in item.Items) CopyToPack(root, to, child, text);
+		}
+
 		/// <summary>The administration's records of the data file (see its comments).</summary>
 		private void LoadAdmin(string[] f)
 		{
@@ -534,7 +872,10 @@ namespace lanvaria.ServerStandIn
 					HalSettings[f[1]] = f[2];
 					break;
 				case "setting":
-					object v = f[2] == "int" ? (object)int.Parse(f[3]) : f[2] == "bool" ? (object)(f[3] == "1") : f[3];
+					object v = f[2] == "int" ? (object)int.Parse(f[3]) : f[2] == "bool" ? (object)(f[3] == "1")
+						: f[2] == "datetime" ? (object)DateTime.Today.Add(TimeSpan.Parse(f[3]))
+						: f[2] == "list" ? (object)new ArrayList(f[3].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+						: f[2] == "holidays" ? (object)new CHolidaysObject() : f[3];
 					DefaultSettings[f[1]] = v;
 					Settings[f[1]] = v;
 					break;

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Windows user32.dll call of lanvaria.Client's notice popup (016
+ * Stand-in for the Windows user32.dll calls of lanvaria.Client: the notice popup (016
  * lanvariaPopupForm.ShowNoActive): ShowWindow. Under Mono a window handle belongs to Mono's own
  * Windows Forms, so the window is shown or hidden through it: Control.FromHandle(hWnd).Visible,
  * called with Mono's embedding API (its functions are those of the running mono process), in the
@@ -40,4 +40,24 @@ int ShowWindow(void *hwnd, int cmdshow)
 	args[0] = &show;
 	mono_runtime_invoke(mono_class_get_method_from_name(control, "set_Visible", 1), ctl, args, &exc);
 	return visible;
+}
+
+/*
+ * BringWindowToTop (the settings' log page raises its window around its dialog): the window
+ * is brought to the front through Mono's Control.BringToFront. Returns whether it was found.
+ */
+int BringWindowToTop(void *hwnd)
+{
+	Mono *aname = mono_assembly_name_new("System.Windows.Forms");
+	Mono *assembly = aname ? mono_assembly_loaded(aname) : NULL;
+	if (!assembly)
+		return 0;
+	Mono *control = mono_class_from_name(mono_assembly_get_image(assembly), "System.Windows.Forms", "Control");
+	Mono *exc = NULL;
+	void *args[1] = { &hwnd };
+	Mono *ctl = mono_runtime_invoke(mono_class_get_method_from_name(control, "FromHandle", 1), NULL, args, &exc);
+	if (!ctl || exc)
+		return 0;
+	mono_runtime_invoke(mono_class_get_method_from_name(control, "BringToFront", 0), ctl, NULL, &exc);
+	return exc == NULL;
 }

@@ -11,6 +11,11 @@ using galriTra.Admin.Numbers;
 using galriTra.Admin.Numbers.Sub;
 using galriTra.Admin.Numbers.Sub.Editors;
 using galriTra.Admin.Plugins;
+using galriTra.Admin.Settings;
+using galriTra.Admin.Settings.Sub;
+using galriTra.Admin.Settings.Sub.Settings;
+using galriTra.Admin.Settings.Sub.Settings.Controls;
+using lanvaria.Service.TaskManagerSpace.SVC;
 using galriTra.Admin.Plugins.SubControls;
 using System.Reflection;
 using galriTra.Office.Monitoring;
@@ -346,6 +351,136 @@ namespace Screens.Tests
 			Assert.Empty(Server.MenuModules);
 			Invoke(scr, "m_PluginListControl_DeletePlugin", saved);
 			Assert.Empty(Server.Plugins);
+		}
+		}
+
+	public class SettingsTests : AdminSession
+	{
+		private static System.Collections.Generic.IEnumerable<ISettingItem> Items(SystemSettingsControl sys)
+		{
+			SettingsList list = Field<SettingsList>(sys, "List");
+			for (int i = 0; i < list.Folders.Count; i++)
+				for (int j = 0; j < list.Folders[i].Items.Count; j++)
+					if (list.Folders[i].Items[j].Ctrl != null) yield return list.Folders[i].Items[j].Ctrl;
+		}
+
+		private SystemSettingsControl OpenSettings(out SettingsPageControl page)
+		{
+			AdminSettingsControl scr = (AdminSettingsControl)Open(ERoleRights.ViewAdminSettings);
+			page = Field<SettingsPageControl>(scr, "m_Settings");
+			return Field<SystemSettingsControl>(page, "SysSet");
+		}
+
+		[Fact]
+		public void SystemSettingsSavedShownAgainAndDefaults()
+		{
+			Server.Settings["s_SMTPAddress"] = "mail.local";
+			Server.Settings["s_SMTPFrom"] = "pbx@local";
+			SettingsPageControl page;
+			SystemSettingsControl sys = OpenSettings(out page);
+			Items(sys).First(i => "mail.local".Equals(i.Value)).Value = "mail2.local";
+			Items(sys).First(i => "pbx@local".Equals(i.Value)).Value = "pbx2@local";
+			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Save);
+			Assert.Equal("mail2.local", Server.Settings["s_SMTPAddress"]);
+			Assert.Equal("pbx2@local", Server.Settings["s_SMTPFrom"]);
+
+			// The main window anew: the screen loads what was saved; Defaults shows the server's defaults.
+			MainForm.Dispose();
+			sys = OpenSettings(out page);
+			Assert.Contains(Items(sys), i => "mail2.local".Equals(i.Value));
+			Assert.Contains(Items(sys), i => "pbx2@local".Equals(i.Value));
+			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Defaults);
+			Assert.DoesNotContain(Items(sys), i => "mail2.local".Equals(i.Value) || "pbx2@local".Equals(i.Value));
+		}
+
+		[Fact]
+		public void RecordingRulesServiceTaskHolidaysAndLogs()
+		{
+			AdminSettingsControl scr = (AdminSettingsControl)Open(ERoleRights.ViewAdminSettings);
+			SystemSettingsControl sys = Field<SystemSettingsControl>(Field<SettingsPageControl>(scr, "m_Settings"), "SysSet");
+			lanvariaTabPanel tab = Field<lanvariaTabPanel>(scr, "Tab");
+
+			// Holidays of a year: one added, saved with the settings.
+			HolidaysControl hol = Field<HolidaysControl>(Items(sys).OfType<WeekWorkTimeControl>().Single(), "HControl");
+			int year = int.Parse(Field<lanvariaComboBox2>(hol, "ComboYears").Text);
+			Invoke(hol, "ButtonAdd_Click", null, EventArgs.Empty);
+			OGrid2 hgrid = Field<OGrid2>(hol, "grdHoliday");
+			int h = Enumerable.Range(0, hgrid.RowCount).First(i => ((CHolidaysField)hgrid.GetRow(i)).IsNew);
+			hgrid.SetRowCellValue(h, Field<CDataColumn>(hol, "pDate"), new DateTime(year, 1, 7));
+			hgrid.SetRowCellValue(h, Field<CDataColumn>(hol, "pDescription"), "Christmas");
+			Invoke(Field<SettingsPageControl>(scr, "m_Settings"), "ButtonBar_OnButtonPressed", ButtonTag.Save);
+			CHolidaysField saved = ((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().Single();
+			Assert.Equal(new object[] { new DateTime(year, 1, 7), "Christmas", true }, new object[] { saved.Date, saved.Description, saved.Type });
+
+			// The server's log tree for today, packed into an archive.
+			LogObtainerCtrl log = Items(sys).OfType<LogObtainerCtrl>().Single();
+			SettingsList list = Field<SettingsList>(sys, "List");
+			for (int i = 0; i < list.Folders.Count; i++)
+				for (int j = 0; j < list.Folders[i].Items.Count; j++)
+					if (list.Folders[i].Items[j].Ctrl == log) Invoke(list.Folders[i], "Enlarge", true);
+			Pump(() => log.ParentForm != null, 2000);
+			Invoke(log, "internal_UpdateTree");
+			LogTreeItem tree = Field<LogTreeItem>(log, "MainItem");
+			Assert.NotEmpty(tree.Items);
+			Invoke(log, "SetChildren", Field<lanvariaTreeSimple>(log, "TreeLog").Items[0], true);
+			string dest = Path.Combine(Path.GetTempPath(), "logs-" + Guid.NewGuid().ToString("N"));
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				LogQueryForm f = Application.OpenForms.OfType<LogQueryForm>().FirstOrDefault();
+				if (f == null) return;
+				t.Stop();
+				f.DestinationPath = dest;
+				f.IsSelected = true;
+				f.Close();
+			};
+			t.Start();
+			Invoke(log, "btnGet_Click", null, EventArgs.Empty);
+			string archive = dest + "\\logs_" + DateTime.Today.ToString("yyyyMMdd") + ".zip";
+			Assert.True(Pump(() => File.Exists(archive), 10000));
+			Assert.True(new FileInfo(archive).Length > 0);
+			File.Delete(archive);
+
+			// A recording rule added and saved.
+			tab.ActiveTabIndex = 1;
+			RecordPageControl rec = Field<RecordPageControl>(scr, "m_Record");
+			Invoke(rec, "bAdd_Click", null, EventArgs.Empty);
+			Invoke(rec, "buttonBar_OnButtonPressed", 0);
+			Assert.Equal(new[] { 1, 2 }, Server.RecordRules.Cast<RecordRuleInfo>().Select(r => r.Number).ToArray());
+
+			// A service task added.
+			tab.ActiveTabIndex = 2;
+			SchedulerControl sch = Field<SchedulerControl>(scr, "m_Scheduler");
+			Invoke(Field<ScheduleListControl>(sch, "scheduleList"), "ButtonBar_OnButtonPressed", 1);
+			ScheduleEditControl ed = Field<ScheduleEditControl>(sch, "scheduleEditor");
+			Field<lanvariaTextEdit2>(ed, "txtName").Text = "Nightly report";
+			Field<ComboBox>(ed, "cbxScript").Text = "Report";
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			SvcTask task = Assert.Single(Server.SvcTasks);
+			Assert.Equal(new object[] { "Nightly report", "Report" }, new object[] { task.Name, task.ScriptName });
+		}
+
+		[Fact]
+		public void AdminLockAsksForItsPassword()
+		{
+			Server.Settings["b_BlockAdmin"] = 1;
+			Server.Settings["s_BlockAdminPass"] = Crypt.GetMD5_ANSI_1251("secret");
+			Open(ERoleRights.ViewAdminSettings);
+			foreach (string pass in new[] { "wrong", "secret" })
+			{
+				Timer t = new Timer() { Interval = 50 };
+				t.Tick += delegate
+				{
+					BlockAdminForm f = Application.OpenForms.OfType<BlockAdminForm>().FirstOrDefault();
+					if (f == null) return;
+					t.Stop();
+					Field<lanvariaTextEditPass2>(f, "txtPass").Text = pass;
+					f.DialogResult = DialogResult.OK;
+				};
+				t.Start();
+				if (pass == "wrong") Answer(DialogResult.OK);
+				Assert.Equal(pass == "secret", galriTra.ClientStatic.BlockAdmin_Check());
+			}
 		}
 	}
 }

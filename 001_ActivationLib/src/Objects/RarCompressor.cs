@@ -1,12 +1,12 @@
 using System;
 using System.Diagnostics;
 
-namespace ActivationLib.Objects
+namespace lanvaria.Objects
 {
 	/// <summary>
 	/// Класс для распаковки RAR-архивов. Требуется установленный WinRar
 	/// </summary>
-	internal class RarCompressor
+	public class RarCompressor
 	{
 		private RarCompressor(){}
 
@@ -36,7 +36,7 @@ namespace ActivationLib.Objects
 			}
 			catch(Exception e)
 			{
-				ActivationLib.LogServer.Log.Write(e.ToString());
+				lanvaria.LogServer.Log.Write(e.ToString());
 				return false;
 			}
 		}

@@ -8,5 +8,9 @@ namespace lanvaria.Objects
         celtE1Connect,
         celtMinE1ConnectBackRing,
         celtMinSound,
+
+        // The names the system settings (013) give them.
+        WaitForConnect = celtE1Connect,
+        BackRing = celtMinE1ConnectBackRing
     }
 }

@@ -8,5 +8,10 @@ namespace lanvaria.Objects
         None,
         RestartHAL,
         RestartServer,
+
+        // The names the system settings (013) give them.
+        none = None,
+        restarthal = RestartHAL,
+        restartserver = RestartServer
     }
 }

@@ -7,5 +7,8 @@ namespace lanvaria.Objects
         /// </summary>
         HTTPS = 0,
         SOCKS5 = 1,
+
+        // The names the system settings (013) give them.
+        HTTP = HTTPS
     }
 }

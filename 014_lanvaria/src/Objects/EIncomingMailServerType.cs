@@ -7,5 +7,9 @@ namespace lanvaria.Objects
         /// </summary>
         POP3,
         IMAP,
+
+        // The names the system settings (013) give them.
+        pop3 = POP3,
+        imap = IMAP
     }
 }

@@ -8,5 +8,10 @@ namespace lanvaria.Objects
         itSimpleOnly,
         itByNumberOnly,
         itBoth,
+
+        // The names the system settings (013) give them.
+        Group = itSimpleOnly,
+        Number = itByNumberOnly,
+        Both = itBoth
     }
 }

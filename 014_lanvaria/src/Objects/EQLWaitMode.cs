@@ -13,5 +13,10 @@ namespace lanvaria.Objects
         QueueRestricted,
         FoundReady,
         Everytime,
+
+        // The names the system settings (013) give them.
+        deny = QueueRestricted,
+        available = FoundReady,
+        everytime = Everytime
     }
 }

@@ -13,5 +13,8 @@ namespace lanvaria.Objects
         /// LanvaRia username only (or line caption, if user is not identified)
         /// </summary>
         UserName,
+
+        // The names the system settings (013) give them.
+        Account = UserName
     }
 }

@@ -14,5 +14,10 @@ namespace lanvaria.Objects
         /// next script is loaded and passes
         /// </summary>
         tlptDisconnectFullScript,
+
+        // The names the system settings (013) give them.
+        eNoPerformance = tlptDisconnectStop,
+        ePerformOneCard = tlptDisconnectLastCard,
+        ePerformCardSeries = tlptDisconnectFullScript
     }
 }

@@ -17,7 +17,11 @@ namespace galriTra.Controls
 		ctDate,
 		ctMoment,
 		ctSingle,
-		ctPeriod
+		ctPeriod,
+
+		// The names the log page of the settings (013) gives them.
+		ShowDate = ctDate,
+		ShowTime = ctMoment
 	}
 
 	/// <summary>What a calendar combo shows: a date, dates of a period, a time or times of a period.</summary>
@@ -26,7 +30,10 @@ namespace galriTra.Controls
 		Date,
 		Dates,
 		Time,
-		Times
+		Times,
+
+		// The names the system settings (013) give them.
+		TimeOnly = Time
 	}
 
 	/// <summary>The kind of a row of SettingsList.</summary>
@@ -76,7 +83,11 @@ namespace galriTra.Controls
 		RUBlack = LineBottom,
 		/// <summary>The names the plugins screen (013) gives a horizontal line.</summary>
 		Horizontal = LineBottom,
-		Horizonal = LineBottom
+		Horizonal = LineBottom,
+		// The names the settings pages (013) give their separator lines.
+		TopLine = LineTop,
+		Raised = LineBottom,
+		Vertical = LineLeft
 	}
 
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);

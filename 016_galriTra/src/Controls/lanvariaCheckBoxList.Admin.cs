@@ -4,8 +4,18 @@ using System.Windows.Forms;
 
 namespace galriTra.Controls
 {
+	/// <summary>An item's box was checked or unchecked.</summary>
+	public delegate void DoOnItemChecked(ItemInfo item, bool value);
+	/// <summary>An item was moved up (its box's up arrow).</summary>
+	public delegate void DoOnItemUp(ItemInfo item);
+	/// <summary>An item was moved down (its box's down arrow).</summary>
+	public delegate void DoOnItemDown(ItemInfo item);
+
 	public partial class ItemInfo
 	{
+		/// <summary>The item is shown greyed.</summary>
+		public bool Gray;
+
 		/// <summary>The object the item stands for (its Value).</summary>
 		public object Object
 		{
@@ -16,6 +26,9 @@ namespace galriTra.Controls
 
 	public partial class lanvariaCheckBoxList
 	{
+		public event DoOnItemUp ItemUpClick;
+		public event DoOnItemDown ItemDownClick;
+
 		/// <summary>The index of the first item in view; setting it scrolls there.</summary>
 		public int FirstVisible
 		{

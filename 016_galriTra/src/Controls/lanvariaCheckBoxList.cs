@@ -124,7 +124,7 @@ namespace galriTra.Controls
 		public bool BlockCheckBoxes = false;
 		public bool ShowUpDown = false;
 
-		public event EventHandler ItemChecked;
+		public event DoOnItemChecked ItemChecked;
 
 		public lanvariaCheckBoxList()
 		{
@@ -183,8 +183,8 @@ namespace galriTra.Controls
 				box.Bounds = new Rectangle(2, 2 + i * 20, Math.Max(10, m_Panel.ClientSize.Width - 4), 20);
 				box.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 				box.CheckedChanged += Box_CheckedChanged;
-				box.OnUp += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, -1); };
-				box.OnDown += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, 1); };
+				box.OnUp += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, -1); if (ItemUpClick != null) ItemUpClick((ItemInfo)s.Tag); };
+				box.OnDown += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, 1); if (ItemDownClick != null) ItemDownClick((ItemInfo)s.Tag); };
 				m_Panel.Controls.Add(box);
 			}
 			m_Panel.ResumeLayout();
@@ -194,7 +194,7 @@ namespace galriTra.Controls
 		{
 			lanvariaCheckBox box = (lanvariaCheckBox)sender;
 			((ItemInfo)box.Tag).Checked = box.Checked;
-			if (ItemChecked != null) ItemChecked(this, EventArgs.Empty);
+			if (ItemChecked != null) ItemChecked((ItemInfo)box.Tag, box.Checked);
 		}
 
 		private void Move(ItemInfo item, int step)

@@ -6,7 +6,7 @@ namespace lanvaria.Objects
 	/// A value with its caption, as a combo box lists it; equal when the values are.
 	/// </summary>
 	[Serializable]
-	public class CObjectString
+	public partial class CObjectString
 	{
 		private object m_ObjIndex;
 		private string m_Caption;

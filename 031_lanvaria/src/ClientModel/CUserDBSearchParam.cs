@@ -17,5 +17,7 @@ namespace lanvaria.Objects
 		public bool bLoadControlledUsers;
 		public bool bLoadControlledLines;
 		public CGroupCollection Groups = new CGroupCollection();
+		/// <summary>All the users found (each with its department as ParentGroupID).</summary>
+		public CUserCollection Users = new CUserCollection();
 	}
 }

@@ -5,6 +5,10 @@ namespace lanvaria.Service.ScriptLogicSpace
 	{
 		MainSVYModule,
 		MainTalkModule,
-		SVCModule
+		SVCModule,
+
+		// The names the system settings (013) give the IVR and the service scripts.
+		IVR = MainSVYModule,
+		Service = SVCModule,
 	}
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
+using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Objects;
 using lanvaria.Service.TaskManagerSpace.SVC;
 
@@ -78,6 +80,45 @@ namespace lanvaria.Service
 		List<SvcTask> Admin_SvcTasks_GetAll();
 		void Admin_SvcTasks_Save(SvcTask task);
 		void Admin_SvcTasks_Delete(Guid id);
+		#endregion
+
+		#region system settings' pages
+		ArrayList Admin_RecordRules_Get();
+		void Admin_RecordRules_Set(ArrayList rules);
+		bool Admin_Settings_CheckUseRosFirm();
+		ArrayList Admin_Settings_GetEmergencyLines();
+		void Admin_Settings_SetEmergencyLines(ArrayList lines);
+		DataTable Admin_Settings_GetDBTableData(string table);
+		void Admin_Settings_SetDBTableData(string table, DataTable data);
+		object Bpium_GetStatus();
+		void Bpium_ClearCookies();
+		void Bpium_RefreshCache();
+		bool Files_Exists(string path, bool isrelative);
+		string Files_GetTempFilePath();
+		void Files_Upload(string path, CFileData data, bool isrelative);
+		object GetScriptDynamicList(string name, EScriptType type, Guid idscript, string param);
+		LogTreeItem Log_GetTree(DateTime date);
+		CFileData Log_GetPack(DateTime date, DateTime from, DateTime to, LogTreeItem tree, string text);
+		void System_BackupDB_All();
+		void System_BackupScripts();
+		void System_CheckFW(int major, int minor, ref bool installed, ref bool full);
+		void System_CloseClients();
+		int System_GetVersionBuildDate();
+		string System_GetVersionDbServer();
+		int System_GetVersionInternal();
+		string System_GetVersionProduct();
+		string System_GetVersionText();
+		bool System_InstallFW(int major, int minor);
+		void System_OptimizeDb_Optimize();
+		void System_OptimizeDb_Remove();
+		void System_OptimizeDb_ClearTasks();
+		void System_OptimizeDb_SeedResources();
+		void System_OptimizeDb_SeedStatistics();
+		bool System_OptimizeDb_GetResult(ref string result);
+		bool System_RegisterFrameworkInstaller(int major, int minor, string path);
+		bool System_RestartServer(ref string message);
+		string System_UpdateFromArhiveFile(CFileData file, bool skipversion);
+		string System_UpdateFromWebManual();
 		#endregion
 
 		#region settings
@@ -347,6 +388,197 @@ namespace lanvaria.Service
 		public void Admin_SvcTasks_Delete(Guid id)
 		{
 			Exec("Admin_SvcTasks_Delete", new object[] { id });
+		}
+		#endregion
+
+		#region system settings' pages
+		public ArrayList Admin_RecordRules_Get()
+		{
+			return (ArrayList)Exec("Admin_RecordRules_Get", new object[] {  });
+		}
+
+		public void Admin_RecordRules_Set(ArrayList rules)
+		{
+			Exec("Admin_RecordRules_Set", new object[] { rules });
+		}
+
+		public bool Admin_Settings_CheckUseRosFirm()
+		{
+			return (bool)Exec("Admin_Settings_CheckUseRosFirm", new object[] {  });
+		}
+
+		public ArrayList Admin_Settings_GetEmergencyLines()
+		{
+			return (ArrayList)Exec("Admin_Settings_GetEmergencyLines", new object[] {  });
+		}
+
+		public void Admin_Settings_SetEmergencyLines(ArrayList lines)
+		{
+			Exec("Admin_Settings_SetEmergencyLines", new object[] { lines });
+		}
+
+		public DataTable Admin_Settings_GetDBTableData(string table)
+		{
+			return (DataTable)Exec("Admin_Settings_GetDBTableData", new object[] { table });
+		}
+
+		public void Admin_Settings_SetDBTableData(string table, DataTable data)
+		{
+			Exec("Admin_Settings_SetDBTableData", new object[] { table, data });
+		}
+
+		public object Bpium_GetStatus()
+		{
+			return (object)Exec("Bpium_GetStatus", new object[] {  });
+		}
+
+		public void Bpium_ClearCookies()
+		{
+			Exec("Bpium_ClearCookies", new object[] {  });
+		}
+
+		public void Bpium_RefreshCache()
+		{
+			Exec("Bpium_RefreshCache", new object[] {  });
+		}
+
+		public bool Files_Exists(string path, bool isrelative)
+		{
+			return (bool)Exec("Files_Exists", new object[] { path, isrelative });
+		}
+
+		public string Files_GetTempFilePath()
+		{
+			return (string)Exec("Files_GetTempFilePath", new object[] {  });
+		}
+
+		public void Files_Upload(string path, CFileData data, bool isrelative)
+		{
+			Exec("Files_Upload", new object[] { path, data, isrelative });
+		}
+
+		public object GetScriptDynamicList(string name, EScriptType type, Guid idscript, string param)
+		{
+			return (object)Exec("GetScriptDynamicList", new object[] { name, type, idscript, param });
+		}
+
+		public LogTreeItem Log_GetTree(DateTime date)
+		{
+			return (LogTreeItem)Exec("Log_GetTree", new object[] { date });
+		}
+
+		public CFileData Log_GetPack(DateTime date, DateTime from, DateTime to, LogTreeItem tree, string text)
+		{
+			return (CFileData)Exec("Log_GetPack", new object[] { date, from, to, tree, text });
+		}
+
+		public void System_BackupDB_All()
+		{
+			Exec("System_BackupDB_All", new object[] {  });
+		}
+
+		public void System_BackupScripts()
+		{
+			Exec("System_BackupScripts", new object[] {  });
+		}
+
+		public void System_CheckFW(int major, int minor, ref bool installed, ref bool full)
+		{
+			object[] args = new object[] { major, minor, installed, full };
+			Exec("System_CheckFW", args);
+			installed = (bool)args[2];
+			full = (bool)args[3];
+		}
+
+		public void System_CloseClients()
+		{
+			Exec("System_CloseClients", new object[] {  });
+		}
+
+		public int System_GetVersionBuildDate()
+		{
+			return (int)Exec("System_GetVersionBuildDate", new object[] {  });
+		}
+
+		public string System_GetVersionDbServer()
+		{
+			return (string)Exec("System_GetVersionDbServer", new object[] {  });
+		}
+
+		public int System_GetVersionInternal()
+		{
+			return (int)Exec("System_GetVersionInternal", new object[] {  });
+		}
+
+		public string System_GetVersionProduct()
+		{
+			return (string)Exec("System_GetVersionProduct", new object[] {  });
+		}
+
+		public string System_GetVersionText()
+		{
+			return (string)Exec("System_GetVersionText", new object[] {  });
+		}
+
+		public bool System_InstallFW(int major, int minor)
+		{
+			return (bool)Exec("System_InstallFW", new object[] { major, minor });
+		}
+
+		public void System_OptimizeDb_Optimize()
+		{
+			Exec("System_OptimizeDb_Optimize", new object[] {  });
+		}
+
+		public void System_OptimizeDb_Remove()
+		{
+			Exec("System_OptimizeDb_Remove", new object[] {  });
+		}
+
+		public void System_OptimizeDb_ClearTasks()
+		{
+			Exec("System_OptimizeDb_ClearTasks", new object[] {  });
+		}
+
+		public void System_OptimizeDb_SeedResources()
+		{
+			Exec("System_OptimizeDb_SeedResources", new object[] {  });
+		}
+
+		public void System_OptimizeDb_SeedStatistics()
+		{
+			Exec("System_OptimizeDb_SeedStatistics", new object[] {  });
+		}
+
+		public bool System_OptimizeDb_GetResult(ref string result)
+		{
+			object[] args = new object[] { result };
+			bool res = (bool)Exec("System_OptimizeDb_GetResult", args);
+			result = (string)args[0];
+			return res;
+		}
+
+		public bool System_RegisterFrameworkInstaller(int major, int minor, string path)
+		{
+			return (bool)Exec("System_RegisterFrameworkInstaller", new object[] { major, minor, path });
+		}
+
+		public bool System_RestartServer(ref string message)
+		{
+			object[] args = new object[] { message };
+			bool res = (bool)Exec("System_RestartServer", args);
+			message = (string)args[0];
+			return res;
+		}
+
+		public string System_UpdateFromArhiveFile(CFileData file, bool skipversion)
+		{
+			return (string)Exec("System_UpdateFromArhiveFile", new object[] { file, skipversion });
+		}
+
+		public string System_UpdateFromWebManual()
+		{
+			return (string)Exec("System_UpdateFromWebManual", new object[] {  });
 		}
 		#endregion
 

@@ -9,7 +9,7 @@ namespace lanvaria.Objects
 	/// Abonent1 and Abonent2 (RecordRuleTreeInfo each), in the direction, are recorded.
 	/// </summary>
 	[Serializable]
-	public class RecordRuleInfo
+	public class RecordRuleInfo : IComparable
 	{
 		public enum DirectionType
 		{
@@ -23,11 +23,13 @@ namespace lanvaria.Objects
 		public DirectionType Direction;
 		public ArrayList Abonent1 = new ArrayList();
 		public ArrayList Abonent2 = new ArrayList();
-	}
 
-	[Serializable]
-	public class RecordRuleCollection : List<RecordRuleInfo>
-	{
+		/// <summary>Rules go in the order of their numbers.</summary>
+		public int CompareTo(object obj)
+		{
+			RecordRuleInfo r = obj as RecordRuleInfo;
+			return r == null ? 1 : Number.CompareTo(r.Number);
+		}
 	}
 
 	/// <summary>An abonent of a recording rule: a user, a department, a line, or one of the groups of all of them.</summary>

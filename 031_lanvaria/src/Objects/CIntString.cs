@@ -8,7 +8,7 @@ namespace lanvaria.Objects
 	/// Тривиальный класс, содержащий целочисленный код и строковое описание этого кода.
 	/// </summary>
 	[Serializable]
-	public class CIntString : IComparable, ICloneable, ICopyInProps, IScriptProperty, IJSON
+	public partial class CIntString : IComparable, ICloneable, ICopyInProps, IScriptProperty, IJSON
 	{
 		private int m_Id = -1;
 		private string m_Name = "";

@@ -10,7 +10,7 @@ namespace lanvaria.Objects
 	/// Value conversions with a default (settings, hashtables, DB values), thread and handle
 	/// helpers. The thread, handle and address helpers are those of Lanvaria.Common.
 	/// </summary>
-	public static class Utils
+	public static partial class Utils
 	{
 		public static int IsNullInt(object val, int def)
 		{

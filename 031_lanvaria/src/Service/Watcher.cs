@@ -19,17 +19,23 @@ namespace lanvaria.Service
         /// The values are cast from the integer in WatcherPerformanceCounterType, clamped to 0..3.
         /// Basic and Custom combine into BasicAndCustom.
         /// </summary>
-        public enum EPerformanceLogType { None = 0, Basic = 1, Custom = 2, BasicAndCustom = 3 }
+        public enum EPerformanceLogType { None = 0, Basic = 1, Custom = 2, BasicAndCustom = 3,
+            // The names the system settings (013) give them.
+            BaseCounters = Basic, CustomCounters = Custom, BaseAndCustomCounters = BasicAndCustom }
         /// <summary>
         /// The values are cast from WatcherResourceLogType, clamped to 0..4. ProcessesMin logs once
         /// every 60 accepted ticks; every other non-None value logs on every tick.
         /// </summary>
-        public enum EResourceLogType { None = 0, ProcessesSec = 1, ProcessesAndActiveThreads = 2, ProcessesAndAllThreads = 3, ProcessesMin = 4 }
+        public enum EResourceLogType { None = 0, ProcessesSec = 1, ProcessesAndActiveThreads = 2, ProcessesAndAllThreads = 3, ProcessesMin = 4,
+            // The names the system settings (013) give them.
+            Process = ProcessesSec, ProcessAndActiveThreads = ProcessesAndActiveThreads, ProcessAndAllThreads = ProcessesAndAllThreads, ProcessWithTimeByMinutes = ProcessesMin }
         /// <summary>
         /// Each value sets the smallest delay, in ms, of a 100 ms tactator period that gets logged.
         /// For example, g500 logs only periods of 500 ms or more.
         /// </summary>
-        public enum ETactatorLogType { None = 0, g120 = 1, g200 = 2, g500 = 3, g1000 = 4, g5000 = 5 }
+        public enum ETactatorLogType { None = 0, g120 = 1, g200 = 2, g500 = 3, g1000 = 4, g5000 = 5,
+            // The names the system settings (013) give them.
+            Pause120ms = g120, Pause200ms = g200, Pause500ms = g500, Pause1s = g1000, Pause5s = g5000 }
         public enum EPrintMemoryMap { None = 0, m5 = 5, m10 = 10, m30 = 30, h1 = 60, h6 = 360 }
 
         private volatile bool m_TactatorActive = false;

@@ -7,5 +7,11 @@ namespace lanvaria.Tcp
 	{
 		None = 0,
 		HttpsWss = 1,
+
+		// The names the system settings (013) give them; Default is the plain web server.
+		none = None,
+		Default = 2,
+		TLS = HttpsWss,
+		https = HttpsWss
 	}
 }

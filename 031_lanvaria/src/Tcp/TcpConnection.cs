@@ -17,7 +17,7 @@ namespace lanvaria.Tcp
     /// lines, reading a request and sending a response, the WebSocket handshakes on both sides,
     /// connecting directly or through a proxy, and the ways of closing a socket.
     /// </summary>
-    public class TcpConnection
+    public partial class TcpConnection
     {
         public const string http_ = "HTTP/";
         public const string https_ = "HTTPS/";

@@ -143,7 +143,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
             this.grdHoliday.CustomUnboundColumnData += new galriTra.Controls.OGrid2.CustomColumnDataEventHandler(this.grdHoliday_CustomUnboundColumnData);
             this.grdHoliday.CustomDrawCell += new galriTra.Controls.OGrid2.CustomDrawHandler(this.grdHoliday_CustomDrawCell);
             this.grdHoliday.ShowingEditor += new System.ComponentModel.CancelEventHandler(this.grdHoliday_ShowingEditor);
-            this.grdHoliday.SelectedIndexChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(this.grdHoliday_SelectedIndexChanged);
+            this.grdHoliday.FocusedRowChanged += new galriTra.Controls.OGrid2.FocusedRowChangedEventHandler(this.grdHoliday_SelectedIndexChanged);
             this.grdHoliday.CellValueChanged += new galriTra.Controls.OGrid2.CellValueChangedEventHandler(this.grdHoliday_CellValueChanged);
             this.grdHoliday.Resize += new EventHandler(grdHoliday_Resize);
         }
@@ -321,7 +321,8 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
             }
             set
             {
-                _HolidaysSettings = value;
+                // The designer's empty calendar (its resource) is not in the sources: none given is an empty one.
+                _HolidaysSettings = value ?? new CHolidaysObject();
                 for (int i = 0; i < _HolidaysSettings.Holidays.Count; i++)
                 {
                     CHolidaysField fld = (CHolidaysField)_HolidaysSettings.Holidays[i];

@@ -125,7 +125,7 @@ namespace galriTra.Admin.Settings.Sub
 			this.cbxAbonent = new ORepositoryItemContainerEdit();
 			this.cbxAbonent.Name = "cbxAbonent";
 			this.cbxAbonent.QueryPopUp += new System.ComponentModel.CancelEventHandler(this.cbxAbonent_QueryPopUp);
-			this.cbxAbonent.PopupClosed += new EventHandler(this.cbxAbonent_PopupClosed);
+			this.cbxAbonent.Properties.Closed += new ClosedEventHandler(this.cbxAbonent_PopupClosed);
 			this.cbxAbonent.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
 			// Both abonent columns share this editor and its tree popup; which list gets edited is
 			// decided by the focused column.
@@ -601,7 +601,7 @@ namespace galriTra.Admin.Settings.Sub
 				{
 					// Users are matched to groups by ParentGroupID, so every group scans the whole
 					// user list. Users whose group is not loaded appear nowhere in the tree.
-					if (((CUserGroup)u).ParentGroupID == ((CUserGroup)g).ID)
+					if (u.ParentGroupID == ((CUserGroup)g).ID)
 					{
 						item = new TreeSimpleItemInfo();
 						item.Text = ((CUserGroup)u).Name;
@@ -628,7 +628,7 @@ namespace galriTra.Admin.Settings.Sub
 			{
 				// Users with an empty ParentGroupID go under the "outside departments" node, with
 				// its fixed ID.
-				if (((CUserGroup)u).ParentGroupID == Guid.Empty)
+				if (u.ParentGroupID == Guid.Empty)
 				{
 					item = new TreeSimpleItemInfo();
 					item.Text = ((CUserGroup)u).Name;

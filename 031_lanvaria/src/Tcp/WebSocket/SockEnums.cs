@@ -26,6 +26,13 @@ namespace lanvaria.Tcp.WebSocket
 
         v7 = 7,
         v8 = 8,
-        v13rfc = 13
+        v13rfc = 13,
+
+        // The names the CRM settings (034) give them.
+        Ver75 = v75,
+        Ver76 = v76,
+        Ver07 = v7,
+        Ver08 = v8,
+        Ver13 = v13rfc
     }
 }

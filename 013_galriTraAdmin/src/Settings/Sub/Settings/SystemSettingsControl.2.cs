@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Xml.XPath;
 using lanvaria.Objects;
 using lanvaria.Service;
+using lanvaria.Tcp;
 using lanvaria.Service.ScriptLogicSpace;
 using static lanvaria.Service.Watcher;
 using Timer = System.Windows.Forms.Timer;

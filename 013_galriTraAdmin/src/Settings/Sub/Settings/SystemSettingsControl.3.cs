@@ -386,7 +386,7 @@ namespace galriTra.Admin.Settings.Sub.Settings
 				++folderIndex;
 				pos = 0;
 				webcrmsettings.ConnectionMode = (EWebSockCRMConnectionMode)(int)ht["e_CRM_ConnectionMode"];
-				webcrmsettings.ProtoVersion = (WebSocket.EWebSocketProtoVersion)(int)ht["e_CRM_WebSocketProto"];
+				webcrmsettings.ProtoVersion = (lanvaria.Tcp.WebSocket.EWebSocketProtoVersion)(int)ht["e_CRM_WebSocketProto"];
 				webcrmsettings.CrmAddressPort = (string)ht["s_CRM_AddressPort"];
 				webcrmsettings.CrmUrl = (string)ht["s_CRM_Url"];
 				webcrmsettings.LocalPort = (int)ht["i_CRM_LocalPort"];

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using lanvaria.Objects;
+using lanvaria.Tcp;
 using galriTra.Admin.Settings.Sub.Settings.Controls;
 using galriTra.Controls;
 

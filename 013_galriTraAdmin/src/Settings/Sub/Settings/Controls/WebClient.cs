@@ -8,6 +8,7 @@ using System.Text;
 
 using lanvaria.SrvLib;
 using lanvaria.Tcp;
+using EHttpConnectionResult = Lanvaria.WebServerLibrary.Tcp.EHttpConnectionResult;
 using lanvaria.Objects;
 using System.Threading;
 using System.Text.RegularExpressions;
@@ -331,7 +332,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 				#region Response
 
 				CHttpContent hdr = new CHttpContent();
-				connres = tc.Sock_ReadHttpDataAsync(hi.iSockActive, 10000, ref hr, ref hdr);
+				connres = tc.Sock_ReadHttpDataAsync(hi.iSockActive, 10000, out hr, out hdr);
 				if (connres != EHttpConnectionResult.Success)
 				{
 					return;
@@ -475,7 +476,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 				#region Response
 
 				CHttpContent hdr = new CHttpContent();
-				connres = tc.Sock_ReadHttpDataAsync(hi.iSockActive, 10000, ref hr, ref hdr);
+				connres = tc.Sock_ReadHttpDataAsync(hi.iSockActive, 10000, out hr, out hdr);
 				if (connres != EHttpConnectionResult.Success)
 				{
 					return 0;
@@ -523,7 +524,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 			int res = internal_CheckDomain(domain);
 			// The result is shown through BeginInvoke because CheckDomain is started on a separate
 			// thread from txtDomain_Leave.
-			BeginInvoke(new MethodInvokerInt(UpdateCheckError), res);
+			BeginInvoke(new Lanvaria.Common.Utils.MethodInvokerInt(UpdateCheckError), res);
 		}
 
         private void UpdateCheckError(int res)
@@ -669,7 +670,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 				#region Response
 
 				CHttpContent hdr = new CHttpContent();
-				connres = tc.Sock_ReadHttpDataAsync(hi.iSockActive, 10000, ref hr, ref hdr);
+				connres = tc.Sock_ReadHttpDataAsync(hi.iSockActive, 10000, out hr, out hdr);
 				if (connres != EHttpConnectionResult.Success)
 				{
 					return 0;
@@ -1002,7 +1003,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 				&& !domain.ToLower().Equals(ExtractDomain(m_CurrentUrl).ToLower()))
 			{
 				m_LastCheckedDomain = domain.ToLower();
-				MethodInvokerString mis = new MethodInvokerString(CheckDomain);
+				Lanvaria.Common.Utils.MethodInvokerString mis = new Lanvaria.Common.Utils.MethodInvokerString(CheckDomain);
 				ResourceCounter.StartThread(mis, new object[] {domain});
 			}
 		}
