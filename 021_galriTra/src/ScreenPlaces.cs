@@ -74,6 +74,7 @@ namespace galriTra
 				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines()),
 				new Place(ERoleRights.ViewAdminRights, "cli.modules.admin.rights.caption", "Права", () => new galriTra.Admin.Rights.AdminRightsControl()),
 				new Place(ERoleRights.ViewAdminInnerNumbers, "cli.modules.admin.numbers.caption", "Внутренние номера", () => new galriTra.Admin.Numbers.InnerNumbersControl()),
+				new Place(ERoleRights.ViewAdminSettings, "cli.modules.admin.settings.caption", "Настройки", () => new galriTra.Admin.Settings.AdminSettingsControl()),
 				new Place(ERoleRights.ViewAdminScripts, "cli.modules.admin.scripts.caption", "Сценарии", () => new galriTra.Management.ScriptRedactors.BaseControl(false)),
 				new Place(ERoleRights.ViewAdminMonitoring, "cli.modules.admin.monitoring.caption", "Мониторинг", () => new galriTra.Office.Monitoring.MonitoringControl()),
 				new Place(ERoleRights.ViewAdminMobileMasks, "cli.modules.admin.mobile.masks.caption", "Мобильные номера", () => new galriTra.Mobile.lanvariaDisabledNumbersControl()),

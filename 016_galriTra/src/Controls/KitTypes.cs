@@ -17,7 +17,11 @@ namespace galriTra.Controls
 		ctDate,
 		ctMoment,
 		ctSingle,
-		ctPeriod
+		ctPeriod,
+
+		// The names the log page of the settings (013) gives them.
+		ShowDate = ctDate,
+		ShowTime = ctMoment
 	}
 
 	/// <summary>What a calendar combo shows: a date, dates of a period, a time or times of a period.</summary>
@@ -26,7 +30,10 @@ namespace galriTra.Controls
 		Date,
 		Dates,
 		Time,
-		Times
+		Times,
+
+		// The names the system settings (013) give them.
+		TimeOnly = Time
 	}
 
 	/// <summary>The kind of a row of SettingsList.</summary>
@@ -78,7 +85,11 @@ namespace galriTra.Controls
 		Horizontal = LineBottom,
 		Horizonal = LineBottom,
 		/// <summary>The name the script editor's files (018) give a line at the bottom.</summary>
-		lanvariaBevelBottom = LineBottom
+		lanvariaBevelBottom = LineBottom,
+		// The names the settings pages (013) give their separator lines.
+		TopLine = LineTop,
+		Raised = LineBottom,
+		Vertical = LineLeft
 	}
 
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);
