@@ -90,7 +90,6 @@ namespace Screens.Tests
 		public void Projects_CreateEditExportImportDelete()
 		{
 			LogIn("admin", "admin");
-			ClientStatic.User.Rights.AddRange(new[] { "CCProjects_Create", "CCProjects_Redactor", "CCProjects_Delete", "CCProjects_Save" });
 			CallCenterProjects screen = (CallCenterProjects)Open(ERoleRights.ViewCallCenterProjects);
 			CCProjectEditor list = Field<CCProjectEditor>(screen, "m_ProjectList");
 
@@ -231,7 +230,6 @@ namespace Screens.Tests
 		public void Resources_TasksOperatorsLines_TwoOperatorsToATask_MoveAbonents()
 		{
 			LogIn("admin", "admin");
-			ClientStatic.User.Rights.Add("CCResources_Abonents");
 			TaskProject project = new TaskProject() { Name = "Spring" };
 			Server.CC_SaveProject(project);
 			Task task = new Task() { Name = "Spring sale", IdProject = project.Id };
