@@ -775,7 +775,7 @@ namespace lanvaria.ServerStandIn
 		public string FilePath(string path, bool isrelative)
 		{
 			path = path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
-			return isrelative ? System.IO.Path.Combine(LanvariaApp.StartupDirectory, "Files", path) : path;
+			return isrelative ? System.IO.Path.Combine(LanvariaApp.WorkDirectory, path) : path;
 		}
 
 		/// <summary>The stand-in's log folder as a tree for the day: a folder a kind of log, its files of the date.</summary>

@@ -101,11 +101,6 @@ namespace lanvaria.ServerStandIn
 			return errnum == 0;
 		}
 
-		public bool Files_Exists(string path, bool isrelative)
-		{
-			return File.Exists(FilesPath(path, isrelative));
-		}
-
 		/// <summary>Keeps a file a client sends (a part at a time).</summary>
 		public bool Files_UploadPart(string path, bool isrelative, int offset, byte[] data)
 		{
@@ -141,12 +136,6 @@ namespace lanvaria.ServerStandIn
 			return null;
 		}
 
-		/// <summary>The plugins the server knows: the stand-in holds none.</summary>
-		public ArrayList Admin_Plugins_GetAll()
-		{
-			RequireLogin();
-			return new ArrayList(Server.Plugins);
-		}
 	}
 
 	public partial class StandInServer
@@ -154,6 +143,5 @@ namespace lanvaria.ServerStandIn
 		/// <summary>The name of the main IVR script ("" for none).</summary>
 		public string MainIVRScript = "";
 		/// <summary>The plugins registered with the server (CPluginInfo; none here).</summary>
-		public readonly ArrayList Plugins = new ArrayList();
 	}
 }

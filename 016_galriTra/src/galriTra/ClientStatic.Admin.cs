@@ -131,22 +131,10 @@ namespace galriTra
 			return WaitForEvent(ev, System.Threading.Timeout.Infinite);
 		}
 
-		/// <summary>Writes a file the server sent to the path.</summary>
-		public static void PutFileToPath_PartialTemp_ClientFromServer(string path, CFileData file)
-		{
-			FileOperator.PutFileToPath(path, file);
-		}
-
 		/// <summary>A file of this machine as it is sent to the server.</summary>
 		public static CFileData GetFileFromPath_PartialTemp_ClientToServer(string path, bool deleteafterupload, int storeinterval)
 		{
 			return FileOperator.GetFileFromPath(path);
-		}
-
-		/// <summary>Sends a file of this machine to the server's path (relative to its folder).</summary>
-		public static void Files_UploadToServer(string localpath, string serverpath, bool isrelative)
-		{
-			CP.Files_Upload(serverpath, FileOperator.GetFileFromPath(localpath), isrelative);
 		}
 
 		/// <summary>Has the server reload its data of the direction from its database; report gets its message.</summary>

@@ -16,12 +16,6 @@ namespace galriTra
 			return c;
 		}
 
-		/// <summary>Waits until the event is set; a missing event is never set.</summary>
-		public static bool WaitForEvent(System.Threading.WaitHandle ev)
-		{
-			return ev != null && ev.WaitOne();
-		}
-
 		/// <summary>Calls a static method of the HAL client with the arguments given (none for null).</summary>
 		public static object HALClientMethod(string method, object[] args)
 		{

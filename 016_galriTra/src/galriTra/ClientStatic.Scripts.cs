@@ -42,31 +42,6 @@ namespace galriTra
 			}
 		}
 
-		/// <summary>Sends a file here to the server (path relative to its work directory, or not); gives "" when done, else why not.</summary>
-		public static string Files_UploadToServer(string localpath, string serverpath, bool isrelative)
-		{
-			try
-			{
-				byte[] all = File.ReadAllBytes(localpath);
-				int offset = 0;
-				do
-				{
-					int n = Math.Min(FilePart, all.Length - offset);
-					byte[] part = new byte[n];
-					Array.Copy(all, offset, part, 0, n);
-					if (!CP.Files_UploadPart(serverpath, isrelative, offset, part)) return "upload refused";
-					offset += n;
-				}
-				while (offset < all.Length);
-				return "";
-			}
-			catch (Exception ex)
-			{
-				Log("Files_UploadToServer " + localpath, ex);
-				return ex.Message;
-			}
-		}
-
 		/// <summary>Copies a folder here with all it holds.</summary>
 		public static void DirectoryCopy(string from, string to)
 		{
@@ -75,13 +50,6 @@ namespace galriTra
 				File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
 			foreach (string d in Directory.GetDirectories(from))
 				DirectoryCopy(d, Path.Combine(to, Path.GetFileName(d)));
-		}
-
-		/// <summary>The plugins the server knows (CPluginInfo).</summary>
-		public static ArrayList GetPluginInfos()
-		{
-			ArrayList l = CP == null ? null : CP.Admin_Plugins_GetAll();
-			return l ?? new ArrayList();
 		}
 
 		/// <summary>Whether a plugin module runs on the server (else in the client).</summary>

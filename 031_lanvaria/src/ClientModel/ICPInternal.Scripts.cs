@@ -20,15 +20,12 @@ namespace lanvaria.Service
 		bool IVRSetMainScriptName(string name);
 		/// <summary>Starts a service script; errnum tells why it did not start.</summary>
 		bool SvcScript_StartAsync(string name, Guid idtask, string iduser, ref int errnum);
-		bool Files_Exists(string path, bool isrelative);
 		bool Files_DirectoryExists(string path, bool isrelative);
 		string Files_GetMD5(string path, bool isrelative);
 		/// <summary>Writes a part of a file on the server at offset (offset 0 starts the file anew).</summary>
 		bool Files_UploadPart(string path, bool isrelative, int offset, byte[] data);
 		/// <summary>Reads count bytes of a file on the server from offset (null when there is no such file).</summary>
 		void DownloadFileFromLiveUpdateNoDT(string path, bool isrelative, int offset, int count, ref byte[] data);
-		/// <summary>The plugins the server knows (CPluginInfo).</summary>
-		ArrayList Admin_Plugins_GetAll();
 		/// <summary>The parameters a plugin module's form takes and gives (XML), asked of a plugin on the server.</summary>
 		bool Plugin_GetFormParameters(Guid idmodule, string formkey, ref string xmlinput, ref string xmloutput);
 		/// <summary>The forms and methods of the WebCRM the server is joined to (null when it is joined to none).</summary>
@@ -73,19 +70,9 @@ namespace lanvaria.Service
 			return ret;
 		}
 
-		public bool Files_Exists(string path, bool isrelative)
-		{
-			return (bool)Exec("Files_Exists", new object[] { path, isrelative });
-		}
-
 		public bool Files_UploadPart(string path, bool isrelative, int offset, byte[] data)
 		{
 			return (bool)Exec("Files_UploadPart", new object[] { path, isrelative, offset, data });
-		}
-
-		public ArrayList Admin_Plugins_GetAll()
-		{
-			return (ArrayList)Exec("Admin_Plugins_GetAll", new object[] { });
 		}
 
 		public bool Plugin_GetFormParameters(Guid idmodule, string formkey, ref string xmlinput, ref string xmloutput)
