@@ -807,13 +807,12 @@ namespace lanvaria.ServerStandIn
 			{
 				CopyToPack(root, dir, tree, text);
 				ZipLib.Zip(zip, dir);
-				byte[] bytes = System.IO.File.ReadAllBytes(zip);
-				return new CFileData() { Name = "logs_" + date.ToString("yyyyMMdd") + ".zip", Bytes = bytes, Size = bytes.Length, LastWrite = DateTime.Now };
+				// The archive stays in the temporary folder, where the client fetches it in parts.
+				return new CFileData() { Name = "logs_" + date.ToString("yyyyMMdd") + ".zip", Location = zip, Size = new System.IO.FileInfo(zip).Length, LastWrite = DateTime.Now };
 			}
 			finally
 			{
 				System.IO.Directory.Delete(dir, true);
-				System.IO.File.Delete(zip);
 			}
 		}
 
