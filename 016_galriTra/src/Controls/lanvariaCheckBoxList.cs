@@ -165,7 +165,9 @@ namespace galriTra.Controls
 		public void Redraw()
 		{
 			m_Panel.SuspendLayout();
-			foreach (Control c in m_Panel.Controls) c.Dispose();
+			Control[] old = new Control[m_Panel.Controls.Count];
+			m_Panel.Controls.CopyTo(old, 0);
+			foreach (Control c in old) c.Dispose();
 			m_Panel.Controls.Clear();
 			for (int i = 0; i < Items.Count; i++)
 			{
@@ -183,8 +185,9 @@ namespace galriTra.Controls
 				box.Bounds = new Rectangle(2, 2 + i * 20, Math.Max(10, m_Panel.ClientSize.Width - 4), 20);
 				box.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 				box.CheckedChanged += Box_CheckedChanged;
-				box.OnUp += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, -1); if (ItemUpClick != null) ItemUpClick((ItemInfo)s.Tag); };
-				box.OnDown += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, 1); if (ItemDownClick != null) ItemDownClick((ItemInfo)s.Tag); };
+				box.OnUp += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, -1); };
+				box.OnDown += delegate(lanvariaCheckBox s) { Move((ItemInfo)s.Tag, 1); };
+				Hook(box);
 				m_Panel.Controls.Add(box);
 			}
 			m_Panel.ResumeLayout();

@@ -20,8 +20,6 @@ namespace galriTra
 		/// <summary>Asks for a view of a user's screen (the monitoring's connected clients).</summary>
 		public static readonly SpyViewer spyViewer = new SpyViewer();
 
-		public static readonly System.Drawing.StringFormat SF_NearCenter = SF(System.Drawing.StringAlignment.Near, System.Drawing.StringAlignment.Center, false);
-
 		/// <summary>Raised when a plugin of this client was updated (the admin's plugin list then refreshes).</summary>
 		public static event MethodInvoker OnPluginUpdated;
 
@@ -125,28 +123,10 @@ namespace galriTra
 			if (settings != null) settings.Apply();
 		}
 
-		/// <summary>Waits for the event to be set.</summary>
-		public static bool WaitForEvent(System.Threading.WaitHandle ev)
-		{
-			return WaitForEvent(ev, System.Threading.Timeout.Infinite);
-		}
-
-		/// <summary>Writes a file the server sent to the path.</summary>
-		public static void PutFileToPath_PartialTemp_ClientFromServer(string path, CFileData file)
-		{
-			FileOperator.PutFileToPath(path, file);
-		}
-
 		/// <summary>A file of this machine as it is sent to the server.</summary>
 		public static CFileData GetFileFromPath_PartialTemp_ClientToServer(string path, bool deleteafterupload, int storeinterval)
 		{
 			return FileOperator.GetFileFromPath(path);
-		}
-
-		/// <summary>Sends a file of this machine to the server's path (relative to its folder).</summary>
-		public static void Files_UploadToServer(string localpath, string serverpath, bool isrelative)
-		{
-			CP.Files_Upload(serverpath, FileOperator.GetFileFromPath(localpath), isrelative);
 		}
 
 		/// <summary>Has the server reload its data of the direction from its database; report gets its message.</summary>

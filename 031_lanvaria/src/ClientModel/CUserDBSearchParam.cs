@@ -7,7 +7,7 @@ namespace lanvaria.Objects
 	/// what it found (Groups, each with its users).
 	/// </summary>
 	[Serializable]
-	public class CUserDBSearchParam
+	public partial class CUserDBSearchParam
 	{
 		public bool bLoadDeleted;
 		public bool bLoadGroups;
@@ -17,7 +17,5 @@ namespace lanvaria.Objects
 		public bool bLoadControlledUsers;
 		public bool bLoadControlledLines;
 		public CGroupCollection Groups = new CGroupCollection();
-		/// <summary>All the users found (each with its department as ParentGroupID).</summary>
-		public CUserCollection Users = new CUserCollection();
 	}
 }

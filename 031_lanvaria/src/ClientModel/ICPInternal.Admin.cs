@@ -93,9 +93,6 @@ namespace lanvaria.Service
 		object Bpium_GetStatus();
 		void Bpium_ClearCookies();
 		void Bpium_RefreshCache();
-		bool Files_Exists(string path, bool isrelative);
-		string Files_GetTempFilePath();
-		void Files_Upload(string path, CFileData data, bool isrelative);
 		object GetScriptDynamicList(string name, EScriptType type, Guid idscript, string param);
 		LogTreeItem Log_GetTree(DateTime date);
 		CFileData Log_GetPack(DateTime date, DateTime from, DateTime to, LogTreeItem tree, string text);
@@ -440,21 +437,6 @@ namespace lanvaria.Service
 		public void Bpium_RefreshCache()
 		{
 			Exec("Bpium_RefreshCache", new object[] {  });
-		}
-
-		public bool Files_Exists(string path, bool isrelative)
-		{
-			return (bool)Exec("Files_Exists", new object[] { path, isrelative });
-		}
-
-		public string Files_GetTempFilePath()
-		{
-			return (string)Exec("Files_GetTempFilePath", new object[] {  });
-		}
-
-		public void Files_Upload(string path, CFileData data, bool isrelative)
-		{
-			Exec("Files_Upload", new object[] { path, data, isrelative });
 		}
 
 		public object GetScriptDynamicList(string name, EScriptType type, Guid idscript, string param)

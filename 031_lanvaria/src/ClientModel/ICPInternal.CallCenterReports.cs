@@ -26,6 +26,41 @@ namespace lanvaria.Service
 		DataTable CallCenter_Events_GetJournal(CCEJournalFilter filter);
 		void CallCenter_EventSQL_Check(string sql, out DataTable result, out Exception error);
 		#endregion
+
+		#region indicators
+		ArrayList CallCenter_Indicator_GetAll();
+		void CallCenter_Indicator_Save(CCubeIndicator indicator);
+		void CallCenter_IndicatorSQL_Check(CCubeIndicator indicator, ref DataTable result, ref Exception error);
+		void CallCenter_IndicatorSQL_Exec(CCubeIndicator indicator, IndicatorExecParams execparams, ref ArrayList answer, ref Exception error);
+		ArrayList CallCenter_Category_GetCollection(ECallCenterCategory category);
+		#endregion
+
+		#region statistics
+		ArrayList CallCenter_Report_GetAll();
+		void CallCenter_Report_Save(CCubeReport report);
+		void CallCenter_ReportSQL_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error);
+		void CallCenter_ReportStoredProc_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error);
+		ArrayList CallCenter_ReportSQL_GetUserFilterData(string sql);
+		DataTable CallCenter_GetJournal(CCallCenterFilter filter);
+		string OfficeStat_GetComment(Guid idconnection);
+		void Log_Write(string log, string text);
+		#endregion
+
+		#region reports
+		CounterCollection CallCenter_Counters_GetAll();
+		void CallCenter_Counters_Create(CCounter counter);
+		void CallCenter_Counters_Delete(ArrayList ids);
+		void CallCenter_Counters_Reset(CCounter counter);
+		void CallCenter_Counters_ModifyText(CCounter counter);
+		CommonTask CallTask_Get(Guid id);
+		void CallCenter_TalkResultsFilterJournal(ref DataSet journal, Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime,
+			Guid iduser, string number, bool showefforts, Guid idcard, int index, int type);
+		#endregion
+
+		#region the user's settings
+		byte[] UserSetting_Get(string name);
+		void UserSetting_Save(string name, byte[] value);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -87,6 +122,139 @@ namespace lanvaria.Service
 			Exec("CallCenter_EventSQL_Check", args);
 			result = (DataTable)args[1];
 			error = (Exception)args[2];
+		}
+		#endregion
+
+		#region indicators
+		public ArrayList CallCenter_Indicator_GetAll()
+		{
+			return (ArrayList)Exec("CallCenter_Indicator_GetAll", new object[] { });
+		}
+
+		public void CallCenter_Indicator_Save(CCubeIndicator indicator)
+		{
+			Exec("CallCenter_Indicator_Save", new object[] { indicator });
+		}
+
+		public void CallCenter_IndicatorSQL_Check(CCubeIndicator indicator, ref DataTable result, ref Exception error)
+		{
+			object[] args = new object[] { indicator, result, error };
+			Exec("CallCenter_IndicatorSQL_Check", args);
+			result = (DataTable)args[1];
+			error = (Exception)args[2];
+		}
+
+		public void CallCenter_IndicatorSQL_Exec(CCubeIndicator indicator, IndicatorExecParams execparams, ref ArrayList answer, ref Exception error)
+		{
+			object[] args = new object[] { indicator, execparams, answer, error };
+			Exec("CallCenter_IndicatorSQL_Exec", args);
+			answer = (ArrayList)args[2];
+			error = (Exception)args[3];
+		}
+
+		public ArrayList CallCenter_Category_GetCollection(ECallCenterCategory category)
+		{
+			return (ArrayList)Exec("CallCenter_Category_GetCollection", new object[] { category });
+		}
+		#endregion
+
+		#region statistics
+		public ArrayList CallCenter_Report_GetAll()
+		{
+			return (ArrayList)Exec("CallCenter_Report_GetAll", new object[] { });
+		}
+
+		public void CallCenter_Report_Save(CCubeReport report)
+		{
+			Exec("CallCenter_Report_Save", new object[] { report });
+		}
+
+		public void CallCenter_ReportSQL_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error)
+		{
+			object[] args = new object[] { report, result, error };
+			Exec("CallCenter_ReportSQL_Exec", args);
+			result = (DataTable)args[1];
+			error = (Exception)args[2];
+		}
+
+		public void CallCenter_ReportStoredProc_Exec(CCubeReportSQL report, ref DataTable result, ref Exception error)
+		{
+			object[] args = new object[] { report, result, error };
+			Exec("CallCenter_ReportStoredProc_Exec", args);
+			result = (DataTable)args[1];
+			error = (Exception)args[2];
+		}
+
+		public ArrayList CallCenter_ReportSQL_GetUserFilterData(string sql)
+		{
+			return (ArrayList)Exec("CallCenter_ReportSQL_GetUserFilterData", new object[] { sql });
+		}
+
+		public DataTable CallCenter_GetJournal(CCallCenterFilter filter)
+		{
+			return (DataTable)Exec("CallCenter_GetJournal", new object[] { filter });
+		}
+
+		public string OfficeStat_GetComment(Guid idconnection)
+		{
+			return (string)Exec("OfficeStat_GetComment", new object[] { idconnection });
+		}
+
+		public void Log_Write(string log, string text)
+		{
+			Exec("Log_Write", new object[] { log, text });
+		}
+		#endregion
+
+		#region reports
+		public CounterCollection CallCenter_Counters_GetAll()
+		{
+			return (CounterCollection)Exec("CallCenter_Counters_GetAll", new object[] { });
+		}
+
+		public void CallCenter_Counters_Create(CCounter counter)
+		{
+			Exec("CallCenter_Counters_Create", new object[] { counter });
+		}
+
+		public void CallCenter_Counters_Delete(ArrayList ids)
+		{
+			Exec("CallCenter_Counters_Delete", new object[] { ids });
+		}
+
+		public void CallCenter_Counters_Reset(CCounter counter)
+		{
+			Exec("CallCenter_Counters_Reset", new object[] { counter });
+		}
+
+		public void CallCenter_Counters_ModifyText(CCounter counter)
+		{
+			Exec("CallCenter_Counters_ModifyText", new object[] { counter });
+		}
+
+		public CommonTask CallTask_Get(Guid id)
+		{
+			return (CommonTask)Exec("CallTask_Get", new object[] { id });
+		}
+
+		public void CallCenter_TalkResultsFilterJournal(ref DataSet journal, Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime,
+			Guid iduser, string number, bool showefforts, Guid idcard, int index, int type)
+		{
+			object[] args = new object[] { journal, idtask, startdate, stopdate, starttime, stoptime, iduser, number, showefforts, idcard, index, type };
+			Exec("CallCenter_TalkResultsFilterJournal", args);
+			journal = (DataSet)args[0];
+		}
+		#endregion
+
+		#region the user's settings
+		public byte[] UserSetting_Get(string name)
+		{
+			return (byte[])Exec("UserSetting_Get", new object[] { name });
+		}
+
+		public void UserSetting_Save(string name, byte[] value)
+		{
+			Exec("UserSetting_Save", new object[] { name, value });
 		}
 		#endregion
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Reflection;
+using lanvaria.Objects;
 
 namespace lanvaria.Service
 {
@@ -12,6 +13,16 @@ namespace lanvaria.Service
 	[Serializable]
 	public class ServiceSettings
 	{
+		/// <summary>The office's working time: periods on days of the week.</summary>
+		public static CTimePeriods o_WorkTime = new CTimePeriods();
+		/// <summary>The price of a minute of a mobile call (the mobile calls summary).</summary>
+		public static double d_PriceMobile;
+		/// <summary>Seconds between two refreshes of the resources board.</summary>
+		public static int i_ResourceRefreshIntervalSec = 5;
+		/// <summary>Whether the resources board shows the lines.</summary>
+		public static bool b_ResourceModuleShowLines = true;
+		/// <summary>Whether the client may drag virtual lines onto tasks on the resources board.</summary>
+		public static bool b_ClientResourcesCanDragVirtualLines = false;
 		public static int i_TcpListenerPort = 4080;
 		public static string s_WebClientAddressFormat = "";
 		public static bool b_CheckUpdateKeyVersions;
@@ -22,6 +33,8 @@ namespace lanvaria.Service
 		public static string s_SMTPFrom = "";
 		public static bool b_SMTPUseAuthorization;
 		public static bool b_SMTPUseSSLAuthorization;
+		/// <summary>Passwords must be strong (Utils.CheckStrongPassword); the user card clears a weak one.</summary>
+		public static bool b_UseStrongPasswords;
 
 		/// <summary>The server's values by setting name.</summary>
 		public Hashtable Values = new Hashtable();
