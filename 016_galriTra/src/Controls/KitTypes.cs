@@ -76,7 +76,10 @@ namespace galriTra.Controls
 		RUBlack = LineBottom,
 		/// <summary>The names the script editor's files (018) use: a line at the top, a line at the bottom.</summary>
 		Horizontal = LineTop,
-		lanvariaBevelBottom = LineBottom
+		lanvariaBevelBottom = LineBottom,
+		Bottom = LineBottom,
+		HorizontalLine = LineTop,
+		VerticalBevel = LineLeft
 	}
 
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);

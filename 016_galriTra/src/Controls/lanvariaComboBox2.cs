@@ -11,7 +11,7 @@ using OScroll = galriTra.Activation.Components.OScroll;
 
 namespace galriTra.Controls
 {
-	public class lanvariaComboBox2: OTextBox
+	public partial class lanvariaComboBox2: OTextBox
 	{
 		private static Hashtable m_Hash = new Hashtable();
 		private EColorGroup m_ColorGroup = EColorGroup.cgCallcenter;

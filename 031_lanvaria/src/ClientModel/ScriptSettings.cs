@@ -12,12 +12,13 @@ namespace lanvaria.Service.ScriptLogicSpace
 		MailClient = 2,
 	}
 
-	/// <summary>How a script object receives e-mail: through the server's general settings, its own server, or the mail client.</summary>
+	/// <summary>How a script object receives e-mail: from a POP3 or IMAP4 server, or through the built-in mail client.</summary>
 	public enum EEmailReceiveType
 	{
-		Common,
-		Custom,
-		MailClient,
+		None = 0,
+		POP3 = 1,
+		IMAP4 = 2,
+		MailClient = 3,
 	}
 
 	/// <summary>
@@ -67,33 +68,37 @@ namespace lanvaria.Service.ScriptLogicSpace
 	[Serializable]
 	public class CEMailReceiveSettings
 	{
-		public EEmailReceiveType EmailReceiveType { get; set; } = EEmailReceiveType.Common;
-		public string ServerAddress { get; set; } = "";
-		public int ServerPort { get; set; } = 110;
+		public EEmailReceiveType EmailReceiveType { get; set; } = EEmailReceiveType.POP3;
+		/// <summary>Whose mail server: the common one or one of its own (Address, Port…).</summary>
+		public EProxyType ServerSettingsType { get; set; } = EProxyType.Common;
+		public string Address { get; set; } = "";
+		public int Port { get; set; } = 110;
+		public bool UseAuthorization { get; set; }
+		public bool UseSSLAuthorization { get; set; }
 		public string Login { get; set; } = "";
 		public string Password { get; set; } = "";
-		public bool UseSSLAuthorization { get; set; }
 
 		public override string ToString()
 		{
-			return EmailReceiveType == EEmailReceiveType.Custom ? ServerAddress + ":" + ServerPort : "-";
+			return ServerSettingsType == EProxyType.Separate ? Address + ":" + Port : "-";
 		}
 	}
 
-	/// <summary>The proxy a script object's connection goes through.</summary>
+	/// <summary>The proxy a script object's connection goes through: none, the common one, or one of its own.</summary>
 	[Serializable]
 	public class CProxySettings
 	{
-		public EProxyType ProxyType { get; set; } = EProxyType.None;
-		public string ProxyAddress { get; set; } = "";
-		public int ProxyPort { get; set; }
+		public EProxyType ServerSettingsType { get; set; } = EProxyType.None;
+		public string ProxyServer { get; set; } = "";
+		public string ProxyPort { get; set; } = "";
+		public bool UseAuthorization { get; set; }
 		public string ProxyLogin { get; set; } = "";
 		public string ProxyPassword { get; set; } = "";
-		public string ProxyProtocol { get; set; } = "";
+		public EIMProxyProtocol ProxyProtocol { get; set; }
 
 		public override string ToString()
 		{
-			return ProxyType == EProxyType.None ? "-" : ProxyAddress + ":" + ProxyPort;
+			return ServerSettingsType == EProxyType.Separate ? ProxyServer + ":" + ProxyPort : "-";
 		}
 	}
 

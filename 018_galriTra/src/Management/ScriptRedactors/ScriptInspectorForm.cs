@@ -14,7 +14,8 @@ namespace galriTra.Management.ScriptRedactors
 	/// The object inspector of the script editor: the properties of the selected object that its
 	/// kind marks with InspectorParams (those the editor's program shows), by their captions, with
 	/// their values. Double-clicking a property opens its dialog: the argument dialog for an
-	/// argument (a constant, a variable, an expression…), the menu's choices, the SMTP settings; a
+	/// argument (a constant, a variable, an expression…), the menu's choices, the settings dialogs (SMTP, mail
+	/// receiving, proxy, ICQ, Jabber, the file an IVR object plays); a
 	/// text asks for the new text. The objects a property goes on to are drawn as lines (no dialog).
 	/// </summary>
 	public class ScriptInspectorForm : Form
@@ -47,6 +48,28 @@ namespace galriTra.Management.ScriptRedactors
 		{
 			get { return m_Object; }
 			set { m_Object = value; Fill(); }
+		}
+
+		/// <summary>The dialogs of the settings values: the dialog's type and the property it edits the value in.</summary>
+		private static readonly Hashtable s_Dialogs = new Hashtable();
+
+		static ScriptInspectorForm()
+		{
+			s_Dialogs[typeof(CEMailSMTPSettings)] = new object[] { typeof(EmailSmtpSettingsForm), "Selected" };
+			s_Dialogs[typeof(CEMailReceiveSettings)] = new object[] { typeof(EmailReceiveSettingsForm), "Selected" };
+			s_Dialogs[typeof(CProxySettings)] = new object[] { typeof(ProxySettingsForm), "Selected" };
+			s_Dialogs[typeof(CICQUserSettings)] = new object[] { typeof(ICQUserSettingsForm), "Selected" };
+			s_Dialogs[typeof(CJabberUserSettings)] = new object[] { typeof(JabberUserSettingsForm), "Selected" };
+			s_Dialogs[typeof(CAttachedFile)] = new object[] { typeof(galriTra.Management.ScriptRedactors.IVR.FileAttachForm2), "SelectedAttachedFile" };
+		}
+
+		/// <summary>Hands a dialog what it works with (its public field or property of that name), where it has one.</summary>
+		private static void SetMember(object dialog, string name, object value)
+		{
+			FieldInfo f = dialog.GetType().GetField(name);
+			if (f != null) { f.SetValue(dialog, value); return; }
+			PropertyInfo p = dialog.GetType().GetProperty(name);
+			if (p != null && p.CanWrite) p.SetValue(dialog, value, null);
 		}
 
 		private static InspectorParams GetParams(PropertyInfo pi)
@@ -143,24 +166,27 @@ namespace galriTra.Management.ScriptRedactors
 				}
 				finally { mf.Dispose(); }
 			}
-			else if (value is CEMailSMTPSettings)
+			else if (value != null && s_Dialogs.Contains(value.GetType()))
 			{
-				EmailSmtpSettingsForm ef = new EmailSmtpSettingsForm(m_ColorGroup);
+				// A settings value: its dialog (a PropertyForm) edits a copy of it.
+				object[] d = (object[])s_Dialogs[value.GetType()];
+				PropertyForm pf = (PropertyForm)Activator.CreateInstance((Type)d[0], m_ColorGroup);
 				ArgumentForm af = new ArgumentForm(m_ColorGroup);
 				try
 				{
 					af.ScriptH = script;
-					ef.ArgForm = af;
-					ef.ScriptH = script;
-					ef.Selected = (CEMailSMTPSettings)value.GetAnotherExample();
-					ef.ShowDialog(m_Holder.FindForm());
-					if (ef.IsSelected)
+					SetMember(pf, "ArgForm", af);
+					SetMember(pf, "ScriptH", script);
+					PropertyInfo sel = pf.GetType().GetProperty((string)d[1]);
+					sel.SetValue(pf, value.GetAnotherExample(), null);
+					pf.ShowDialog(m_Holder.FindForm());
+					if (pf.IsSelected)
 					{
-						newvalue = ef.Selected;
+						newvalue = sel.GetValue(pf, null);
 						changed = true;
 					}
 				}
-				finally { ef.Dispose(); af.Dispose(); }
+				finally { pf.Dispose(); af.Dispose(); }
 			}
 			if (!changed) return false;
 			if (pi == null) m_Object.Name = (string)newvalue;
