@@ -10,6 +10,14 @@ using galriTra.Admin.Lines.Sub;
 using galriTra.Admin.Numbers;
 using galriTra.Admin.Numbers.Sub;
 using galriTra.Admin.Numbers.Sub.Editors;
+using galriTra.Admin.Plugins;
+using galriTra.Admin.Settings;
+using galriTra.Admin.Settings.Sub;
+using galriTra.Admin.Settings.Sub.Settings;
+using galriTra.Admin.Settings.Sub.Settings.Controls;
+using lanvaria.Service.TaskManagerSpace.SVC;
+using galriTra.Admin.Plugins.SubControls;
+using System.Reflection;
 using galriTra.Office.Monitoring;
 using galriTra.Office.Monitoring.Sub;
 using lanvaria.ServerStandIn;
@@ -49,6 +57,23 @@ namespace Screens.Tests
 			MainForm.ScreenPlaces.ShowPlace(p);
 			Application.DoEvents();
 			return MainForm.ScreenPlaces.CurrentScreen;
+		}
+
+		/// <summary>Answers the next file dialog with the file (Mono's dialog: its name box, then Open).</summary>
+		protected static void AnswerFile(string path)
+		{
+			const BindingFlags A = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "DialogForm");
+				if (f == null) return;
+				t.Stop();
+				object dlg = f.GetType().GetFields(A).Where(x => typeof(CommonDialog).IsAssignableFrom(x.FieldType)).Select(x => x.GetValue(f)).First();
+				((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", A).GetValue(dlg)).Text = path;
+				((Button)typeof(FileDialog).GetField("openSaveButton", A).GetValue(dlg)).PerformClick();
+			};
+			t.Start();
 		}
 
 		/// <summary>Writes a cell as the grid's editor does (the row's value, then RowUpdated).</summary>
@@ -266,6 +291,196 @@ namespace Screens.Tests
 			Assert.Equal("80", Server.HalSettings["JitterBufferMs"]);
 			Invoke(hal, "ButtonBar_OnButtonPressed", 4);
 			Assert.Equal("80", Enumerable.Range(0, grid.RowCount).Select(h => (HalSettings.CHalSetting)grid.GetRow(h)).First(x => x.Name == "JitterBufferMs").Value);
+		}
+		}
+
+	public class PluginsTests : AdminSession
+	{
+		/// <summary>The product's own plugin (WebClientPlugin.dll, built into bin/), copied into a folder of its own.</summary>
+		private static string PluginCopy()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "bin", "WebClientPlugin.dll"))) dir = Path.GetDirectoryName(dir);
+			string to = Path.Combine(Path.GetTempPath(), "plugin-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(to);
+			File.Copy(Path.Combine(dir, "bin", "WebClientPlugin.dll"), Path.Combine(to, "WebClientPlugin.dll"));
+			return Path.Combine(to, "WebClientPlugin.dll");
+		}
+
+		[Fact]
+		public void PluginRegisteredWithLoadModeAndMenuEntryWithRights()
+		{
+			// The plugin is checked in a domain of its own (the default, a process of its own, needs
+			// lanvaria.PluginStarter.exe beside the client, which the tests' folder lacks).
+			lanvaria.Classes.AppConfiguration.UpdateValues(new System.Collections.Hashtable() { { "PlugRegLoadType", "0" } });
+			AdminPluginsMainControl scr = (AdminPluginsMainControl)Open(ERoleRights.ViewAdminPlugins);
+
+			// Register the assembly: the check reads its id, name and version; the load mode set.
+			Invoke(scr, "m_PluginListControl_CreatePlugin");
+			PluginEditControl ed = Field<PluginEditControl>(scr, "m_PluginEditControl");
+			AnswerFile(PluginCopy());
+			Invoke(ed, "btnBrowse_Click", null, EventArgs.Empty);
+			lanvariaComboBox2 load = Field<lanvariaComboBox2>(ed, "cbLoadType");
+			load.SelectedItem = load.Properties.Items.Cast<object>().First(i => ((CIntString)i).Id == (int)CPluginInfo.ELoadType.Far);
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Assert.True(Pump(() => Server.Plugins.Count == 1, 10000));
+			CPluginInfo saved = Server.Plugins[0];
+			Assert.Equal(new Guid("C71615EA-8088-440B-AF71-ED5EBFF395D8"), saved.Id);
+			Assert.Equal(CPluginInfo.ELoadType.Far, saved.LoadType);
+			Assert.Contains(Server.PluginFiles[saved.Id], f => f.FileName == "WebClientPlugin.dll" && f.FileData != null);
+
+			// A menu entry: a web page, hidden from ivanov.
+			Invoke(scr, "m_MenuListControl_CreateMenuLink");
+			MenuEditControl menu = Field<MenuEditControl>(scr, "m_MenuEditPropsControl");
+			lanvariaComboBox2 type = Field<lanvariaComboBox2>(menu, "cbxType");
+			type.SelectedItem = type.Properties.Items.Cast<object>().First(i => ((CIntString)i).Id == (int)CPluginMenuModuleInfo.EMenuPluginType.Web);
+			Field<lanvariaTextEdit2>(menu, "txtMenu").Text = "Portal";
+			Field<lanvariaTextEdit2>(menu, "txtLink").Text = "http://127.0.0.1/portal?user=[user_login]";
+			MenuEditRightsControl rights = Field<MenuEditRightsControl>(scr, "m_MenuEditRightsControl");
+			lanvariaCheckBoxList users = Field<lanvariaCheckBoxList>(rights, "lstUsers");
+			Guid ivanov = Server.FindUser("ivanov").User.ID;
+			users.Items.GetById(ivanov).Checked = true;
+			Invoke(scr, "m_MenuEditControl_SaveChanges");
+			CPluginMenuModuleInfo entry = Assert.Single(Server.MenuModules);
+			Assert.Equal(new object[] { "Portal", CPluginMenuModuleInfo.EMenuPluginType.Web, "http://127.0.0.1/portal?user=[user_login]" },
+				new object[] { entry.MenuItemText, entry.Type, entry.AddressString });
+			Assert.Equal(new object[] { ivanov }, Server.MenuNegativeUsers[entry.Id].ToArray());
+
+			// Both deleted.
+			Invoke(scr, "m_MenuListControl_DeleteMenuLink", entry);
+			Assert.Empty(Server.MenuModules);
+			Invoke(scr, "m_PluginListControl_DeletePlugin", saved);
+			Assert.Empty(Server.Plugins);
+		}
+		}
+
+	public class SettingsTests : AdminSession
+	{
+		private static System.Collections.Generic.IEnumerable<ISettingItem> Items(SystemSettingsControl sys)
+		{
+			SettingsList list = Field<SettingsList>(sys, "List");
+			for (int i = 0; i < list.Folders.Count; i++)
+				for (int j = 0; j < list.Folders[i].Items.Count; j++)
+					if (list.Folders[i].Items[j].Ctrl != null) yield return list.Folders[i].Items[j].Ctrl;
+		}
+
+		private SystemSettingsControl OpenSettings(out SettingsPageControl page)
+		{
+			AdminSettingsControl scr = (AdminSettingsControl)Open(ERoleRights.ViewAdminSettings);
+			page = Field<SettingsPageControl>(scr, "m_Settings");
+			return Field<SystemSettingsControl>(page, "SysSet");
+		}
+
+		[Fact]
+		public void SystemSettingsSavedShownAgainAndDefaults()
+		{
+			Server.Settings["s_SMTPAddress"] = "mail.local";
+			Server.Settings["s_SMTPFrom"] = "pbx@local";
+			SettingsPageControl page;
+			SystemSettingsControl sys = OpenSettings(out page);
+			Items(sys).First(i => "mail.local".Equals(i.Value)).Value = "mail2.local";
+			Items(sys).First(i => "pbx@local".Equals(i.Value)).Value = "pbx2@local";
+			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Save);
+			Assert.Equal("mail2.local", Server.Settings["s_SMTPAddress"]);
+			Assert.Equal("pbx2@local", Server.Settings["s_SMTPFrom"]);
+
+			// The main window anew: the screen loads what was saved; Defaults shows the server's defaults.
+			MainForm.Dispose();
+			sys = OpenSettings(out page);
+			Assert.Contains(Items(sys), i => "mail2.local".Equals(i.Value));
+			Assert.Contains(Items(sys), i => "pbx2@local".Equals(i.Value));
+			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Defaults);
+			Assert.DoesNotContain(Items(sys), i => "mail2.local".Equals(i.Value) || "pbx2@local".Equals(i.Value));
+		}
+
+		[Fact]
+		public void RecordingRulesServiceTaskHolidaysAndLogs()
+		{
+			AdminSettingsControl scr = (AdminSettingsControl)Open(ERoleRights.ViewAdminSettings);
+			SystemSettingsControl sys = Field<SystemSettingsControl>(Field<SettingsPageControl>(scr, "m_Settings"), "SysSet");
+			lanvariaTabPanel tab = Field<lanvariaTabPanel>(scr, "Tab");
+
+			// Holidays of a year: one added, saved with the settings.
+			HolidaysControl hol = Field<HolidaysControl>(Items(sys).OfType<WeekWorkTimeControl>().Single(), "HControl");
+			int year = int.Parse(Field<lanvariaComboBox2>(hol, "ComboYears").Text);
+			Invoke(hol, "ButtonAdd_Click", null, EventArgs.Empty);
+			OGrid2 hgrid = Field<OGrid2>(hol, "grdHoliday");
+			int h = Enumerable.Range(0, hgrid.RowCount).First(i => ((CHolidaysField)hgrid.GetRow(i)).IsNew);
+			hgrid.SetRowCellValue(h, Field<CDataColumn>(hol, "pDate"), new DateTime(year, 1, 7));
+			hgrid.SetRowCellValue(h, Field<CDataColumn>(hol, "pDescription"), "Christmas");
+			Invoke(Field<SettingsPageControl>(scr, "m_Settings"), "ButtonBar_OnButtonPressed", ButtonTag.Save);
+			CHolidaysField saved = ((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().Single();
+			Assert.Equal(new object[] { new DateTime(year, 1, 7), "Christmas", true }, new object[] { saved.Date, saved.Description, saved.Type });
+
+			// The server's log tree for today, packed into an archive.
+			LogObtainerCtrl log = Items(sys).OfType<LogObtainerCtrl>().Single();
+			SettingsList list = Field<SettingsList>(sys, "List");
+			for (int i = 0; i < list.Folders.Count; i++)
+				for (int j = 0; j < list.Folders[i].Items.Count; j++)
+					if (list.Folders[i].Items[j].Ctrl == log) Invoke(list.Folders[i], "Enlarge", true);
+			Pump(() => log.ParentForm != null, 2000);
+			Invoke(log, "internal_UpdateTree");
+			LogTreeItem tree = Field<LogTreeItem>(log, "MainItem");
+			Assert.NotEmpty(tree.Items);
+			Invoke(log, "SetChildren", Field<lanvariaTreeSimple>(log, "TreeLog").Items[0], true);
+			string dest = Path.Combine(Path.GetTempPath(), "logs-" + Guid.NewGuid().ToString("N"));
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				LogQueryForm f = Application.OpenForms.OfType<LogQueryForm>().FirstOrDefault();
+				if (f == null) return;
+				t.Stop();
+				f.DestinationPath = dest;
+				f.IsSelected = true;
+				f.Close();
+			};
+			t.Start();
+			Invoke(log, "btnGet_Click", null, EventArgs.Empty);
+			string archive = dest + "\\logs_" + DateTime.Today.ToString("yyyyMMdd") + ".zip";
+			Assert.True(Pump(() => File.Exists(archive), 10000));
+			Assert.True(new FileInfo(archive).Length > 0);
+			File.Delete(archive);
+
+			// A recording rule added and saved.
+			tab.ActiveTabIndex = 1;
+			RecordPageControl rec = Field<RecordPageControl>(scr, "m_Record");
+			Invoke(rec, "bAdd_Click", null, EventArgs.Empty);
+			Invoke(rec, "buttonBar_OnButtonPressed", 0);
+			Assert.Equal(new[] { 1, 2 }, Server.RecordRules.Cast<RecordRuleInfo>().Select(r => r.Number).ToArray());
+
+			// A service task added.
+			tab.ActiveTabIndex = 2;
+			SchedulerControl sch = Field<SchedulerControl>(scr, "m_Scheduler");
+			Invoke(Field<ScheduleListControl>(sch, "scheduleList"), "ButtonBar_OnButtonPressed", 1);
+			ScheduleEditControl ed = Field<ScheduleEditControl>(sch, "scheduleEditor");
+			Field<lanvariaTextEdit2>(ed, "txtName").Text = "Nightly report";
+			Field<ComboBox>(ed, "cbxScript").Text = "Report";
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			SvcTask task = Assert.Single(Server.SvcTasks);
+			Assert.Equal(new object[] { "Nightly report", "Report" }, new object[] { task.Name, task.ScriptName });
+		}
+
+		[Fact]
+		public void AdminLockAsksForItsPassword()
+		{
+			Server.Settings["b_BlockAdmin"] = 1;
+			Server.Settings["s_BlockAdminPass"] = Crypt.GetMD5_ANSI_1251("secret");
+			Open(ERoleRights.ViewAdminSettings);
+			foreach (string pass in new[] { "wrong", "secret" })
+			{
+				Timer t = new Timer() { Interval = 50 };
+				t.Tick += delegate
+				{
+					BlockAdminForm f = Application.OpenForms.OfType<BlockAdminForm>().FirstOrDefault();
+					if (f == null) return;
+					t.Stop();
+					Field<lanvariaTextEditPass2>(f, "txtPass").Text = pass;
+					f.DialogResult = DialogResult.OK;
+				};
+				t.Start();
+				if (pass == "wrong") Answer(DialogResult.OK);
+				Assert.Equal(pass == "secret", galriTra.ClientStatic.BlockAdmin_Check());
+			}
 		}
 	}
 }

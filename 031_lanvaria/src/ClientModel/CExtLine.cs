@@ -8,7 +8,7 @@ namespace lanvaria.Objects
 	/// stream and server, and the flags of what it may be used for.
 	/// </summary>
 	[Serializable]
-	public class CExtLine
+	public partial class CExtLine
 	{
 		public Guid ID;
 		public string SystemNumStr = "";
@@ -38,7 +38,7 @@ namespace lanvaria.Objects
 	}
 
 	[Serializable]
-	public class ExtLineItemCollection : List<CExtLine>
+	public partial class ExtLineItemCollection : List<CExtLine>
 	{
 		public CExtLine GetById(Guid id)
 		{

@@ -55,6 +55,22 @@ namespace galriTra.Controls
         NotSet = cgCommon,
         Background = cgCommon,
 
+        // The users screens (013 Users, 047): the group each name means.
+        Grape = cgManagement,
+        Office2003 = cgCommon,
+        Normal = cgCommon,
+        TSubSection = cgCommon,
+        IN = cgCommon,
+        email = cgCommon,
+
+        // The office network map (013 Workplaces).
+        red = cgManagement,
+        blue = cgCommon,
+        gray = cgAdmin,
+        System = cgAdmin,
+        Modules = cgCommon,
+        CPhone = cgOffice,
+
         // Names the script editor (018 ScriptRedactors) uses: the call-centre's colours for the
         // player and the project scripts, the common group for the rest.
         First = cgOffice,

@@ -5,22 +5,8 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 using lanvaria;
-using lanvaria.Data;
-using lanvaria.Script;
-using lanvaria.Script.HalAssembly;
-using lanvaria.Common.Resources;
-using lanvaria.SrvLib;
-using lanvaria.Utils;
-using lanvaria.Logging;
-using lanvaria.Settings;
-using lanvaria.Security;
 using lanvaria.Objects;
 using galriTra.Controls;
-using galriTra.Admin.Dialogs;
-using galriTra.Admin.Shared;
-using galriTra.Admin.Components;
-using galriTra.Admin.Schedule;
-using galriTra.Admin.Scripts;
 using galriTra.Admin.Workplaces;
 
 namespace galriTra.Admin.Workplaces.Drawing
@@ -714,7 +700,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                     {
                         Point pt = (Point)ln.Points[i];
                         if (!fullsize) pt.Offset(-offsX, -offsY);
-                        float rr = StaticWP.m_PointRadius;
+                        float rr = (float)StaticWP.m_PointRadius;
                         G.FillEllipse(brSel, pt.X - rr, pt.Y - rr, rr * 2, rr * 2);
                     }
                     brSel.Dispose();
@@ -823,7 +809,7 @@ namespace galriTra.Admin.Workplaces.Drawing
             if (m_ApiRevers)
             {
                 // because there are problems with display
-                DrawReversible.DrawLine(pt1, pt2, 1, color);
+                DrawReversible.DrawLine(pt1.X, pt1.Y, pt2.X, pt2.Y, 1, color);
                 return;
             }
             ControlPaint.DrawReversibleLine(pt1, pt2, color);

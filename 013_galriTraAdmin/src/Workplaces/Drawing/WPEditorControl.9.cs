@@ -6,13 +6,8 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 
 using lanvaria.Objects;
-using lanvaria.Client;
-using lanvaria.ClientUI;
 using System.Text;
 using lanvaria.HAL;
-using lanvaria.Client.Admin.SL;
-using lanvaria.Client.Admin.Plugin.WP;
-using lanvaria.HALService.ActivationLicenseService;
 
 namespace galriTra.Admin.Workplaces.Drawing
 {
@@ -424,8 +419,8 @@ namespace galriTra.Admin.Workplaces.Drawing
                     {
                         if (phone.ParentFXS != null)
                         {
-                            id = ((lanvaria.Objects.CommonLineParams)phone.IntLine).ID;
-                            hal_ChF = phone.IntLine.AdminTest_ChFA;
+                            id = phone.IntLine.ID;
+                            hal_ChF = (HALChannelId)phone.IntLine.AdminTest_ChFA;
                         }
                         else
                         {

@@ -5,9 +5,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 	using System.ComponentModel;
 	using System.Drawing;
 	using System.Windows.Forms;
-	using lanvaria.BaseLib;
 	using lanvaria.Objects;
-	using galriTra.Admin.LineTemplatesList;
 	using galriTra.Admin.Lines.Sub;
 	using galriTra.Controls;
 
@@ -202,7 +200,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
             // 
             this.bevel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.bevel.BevelType = galriTra.Controls.EBevelType.Line;
+            this.bevel.BevelType = galriTra.Controls.EBevelType.LineBottom;
             this.bevel.LineColor = System.Drawing.Color.Black;
             this.bevel.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.bevel.LineMargin = 0;

@@ -8,7 +8,6 @@ using lanvaria;
 using lanvaria.Objects;
 using galriTra.Controls;
 using galriTra;
-using galriTra.Objects;
 
 namespace galriTra.Admin.Workplaces.PropertyPages
 {
@@ -274,7 +273,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
             // 
             this.lanvariaBevel2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
                         | System.Windows.Forms.AnchorStyles.Right)));
-            this.lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.Lowered;
+            this.lanvariaBevel2.BevelType = galriTra.Controls.EBevelType.LineBottom;
             this.lanvariaBevel2.LineColor = System.Drawing.Color.Black;
             this.lanvariaBevel2.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.lanvariaBevel2.LineMargin = 0;
@@ -378,7 +377,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
             // 
             this.lanvariaBevel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
                         | System.Windows.Forms.AnchorStyles.Right)));
-            this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.Lowered;
+            this.lanvariaBevel1.BevelType = galriTra.Controls.EBevelType.LineBottom;
             this.lanvariaBevel1.LineColor = System.Drawing.Color.Black;
             this.lanvariaBevel1.LineDashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             this.lanvariaBevel1.LineMargin = 0;
@@ -762,7 +761,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 			}
 		}
 
-		public galriTra.Objects.CWPScript Script
+		public galriTra.Admin.Workplaces.CWPScript Script
 		{
 			get { return m_Script; }
 			set 
@@ -903,7 +902,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 									Item.Object = NP.Id;
 									Item.Checked = true;
 									Item.Text = NP.Name;
-									Item.SubText = (NP.LineType == ESipStreamLineType.External?sExt:sInt) + ", " + TextRuler.GetLangNumber(NP.TrunkCount, false, ENumberText.Line);
+									Item.SubText = (NP.LineType == ESipStreamLineType.External?sExt:sInt) + ", " + TextRuler.GetLangNumber(NP.TrunkCount, false, ENumberText.Lines);
 									cblStream.Items.Add(Item);
 									HTstream.Remove(gd);
 								}
@@ -922,12 +921,12 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 									Item.Object = NP.Id;
 									Item.Checked = false;
 									Item.Text = NP.Name;
-									Item.SubText = (NP.LineType == ESipStreamLineType.External?sExt:sInt) + ", " + NP.TrunkCount.ToString() + " " + TextRuler.GetLangNumber(NP.TrunkCount, false, ENumberText.Line);
+									Item.SubText = (NP.LineType == ESipStreamLineType.External?sExt:sInt) + ", " + NP.TrunkCount.ToString() + " " + TextRuler.GetLangNumber(NP.TrunkCount, false, ENumberText.Lines);
 									cblStream.Items.Add(Item);
 								}
 							}
 
-							cblStream.RedrawTop();
+							cblStream.Redraw();
 						}
 						else if ((OBJ.ParentVirtual) is CObjectWPServer) 
 						{
@@ -973,7 +972,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 									cblStream.Items.Add(Item);
 								}
 							}
-							cblStream.RedrawTop();
+							cblStream.Redraw();
 						}
 					}
 				}								
@@ -983,7 +982,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 
 		
 
-		public event galriTra.ClosingHandler OnCloseClick
+		public event galriTra.Admin.Workplaces.ClosingHandler OnCloseClick
 		{
 			add
 			{

@@ -6,13 +6,8 @@ using lanvaria;
 using lanvaria.Objects;
 using lanvaria.Service;
 using lanvaria.Tcp;
-using galriTra.SainEmail;
-using lanvaria.Service.Watcher;
+using static lanvaria.Service.Watcher;
 using galriTra.Controls;
-using galriTra.DBTaskSwitches;
-using galriTra.Base.ConvControls;
-using galriTra.Tasks;
-using galriTra.DBTaskManager;
 
 namespace galriTra.Admin.Settings.Sub.Settings
 {
@@ -391,7 +386,7 @@ namespace galriTra.Admin.Settings.Sub.Settings
 				++folderIndex;
 				pos = 0;
 				webcrmsettings.ConnectionMode = (EWebSockCRMConnectionMode)(int)ht["e_CRM_ConnectionMode"];
-				webcrmsettings.ProtoVersion = (WebSocket.EWebSocketProtoVersion)(int)ht["e_CRM_WebSocketProto"];
+				webcrmsettings.ProtoVersion = (lanvaria.Tcp.WebSocket.EWebSocketProtoVersion)(int)ht["e_CRM_WebSocketProto"];
 				webcrmsettings.CrmAddressPort = (string)ht["s_CRM_AddressPort"];
 				webcrmsettings.CrmUrl = (string)ht["s_CRM_Url"];
 				webcrmsettings.LocalPort = (int)ht["i_CRM_LocalPort"];

@@ -2,11 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using galriTra.Controls;
-using galriTra.Controls.OGrid2;
-using lanvaria.Data;
+using static galriTra.Controls.OGrid2;
 using lanvaria.Objects;
-using lanvaria.ActiveData;
-using galriTra.Webphone;
 
 namespace galriTra.Admin.Workplaces.PropertyPages.Sub
 {
@@ -146,7 +143,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages.Sub
 				colTrunk
 			};
 
-            grdStreams.SortColumn(colName);
+            grdStreams.SortColumn(colName, true);
 
 			grdStreams.CustomDrawCell += new CustomDrawHandler(grdStreams_CustomDrawCell);
 			grdStreams.DoubleClick += new EventHandler(grdStreams_DoubleClick);			

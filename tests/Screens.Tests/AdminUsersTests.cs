@@ -1,0 +1,296 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using galriTra;
+using galriTra.Admin.Numbers.Sub;
+using galriTra.Admin.Rights;
+using galriTra.Admin.Workplaces;
+using galriTra.Admin.Workplaces.Drawing;
+using galriTra.Admin.Workplaces.PropertyPages;
+using galriTra.Admin.Workplaces.Sub;
+using galriTra.Admin.Rights.Sub;
+using galriTra.Admin.Users;
+using galriTra.Admin.Users.Sub;
+using galriTra.Admin.Users.Sub.Roles;
+using galriTra.Admin.Users.Sub.Users;
+using galriTra.Controls;
+using lanvaria.Objects;
+using lanvaria.ServerStandIn;
+using lanvaria.Service;
+using Xunit;
+
+namespace Screens.Tests
+{
+	public class AdminUsersTests : AdminSession
+	{
+		/// <summary>Opens the editor of a new user and fills its card (a generated password); returns the password.</summary>
+		private static string FillNewUser(AdminUserViewControl scr, string name, string login, string department)
+		{
+			Invoke(scr, "UserList_OnEditUser", new object[] { null });
+			AdminUserSettings ed = Field<AdminUserSettings>(scr, "m_UserEdit");
+			AdminUserCardControl card = Field<AdminUserCardControl>(ed, "adminUserCardControl");
+			Field<lanvariaTextEdit2>(card, "FullNameTextEdit").Text = name;
+			Field<lanvariaTextEdit2>(card, "LoginTextEdit").Text = login;
+			lanvariaComboBox2 dep = Field<lanvariaComboBox2>(card, "OtdelComboBox");
+			dep.SelectedIndex = Enumerable.Range(0, dep.Properties.Items.Count).First(i => dep.Properties.Items[i].ToString() == department);
+			Invoke(card, "lblLinkGeneratePass_LinkClicked", null, null);
+			return Field<lanvariaTextEditPass2>(card, "PasswordTextEdit").Text;
+		}
+
+		private static void Save(AdminUserViewControl scr)
+		{
+			Invoke(Field<AdminUserSettings>(scr, "m_UserEdit"), "ButtonBar_OnButtonPressed", 1);
+		}
+
+		private static void Focus(AdminViewUserControl list, string login)
+		{
+			OGrid2 grid = Field<OGrid2>(list, "oUserGridControl");
+			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(i => ((AdminViewUserControl.CUserInfo)grid.GetRow(i)).Login == login);
+		}
+
+		/// <summary>Reloads the list (the list takes a reload a second after the last).</summary>
+		private static void Refresh(AdminViewUserControl list)
+		{
+			Pump(() => false, 1100);
+			Invoke(list, "UserRefresh");
+		}
+
+		[Fact]
+		public void UsersAddedWithPhotoRoleAndNumberSearchedEditedDeletedAndLogIn()
+		{
+			AdminUserViewControl scr = (AdminUserViewControl)Open(ERoleRights.ViewAdminUsers);
+			AdminViewUserControl list = Field<AdminViewUserControl>(scr, "m_UserList");
+
+			// A user with a photo (as the card's Choose makes it), the Operators role and a number.
+			string pass = FillNewUser(scr, "Petr Sidorov", "sidorov", "Operators");
+			AdminUserSettings ed = Field<AdminUserSettings>(scr, "m_UserEdit");
+			string photo = Path.Combine(LanvariaApp.TempDirectory, "UserPhoto", "new.jpg");
+			Directory.CreateDirectory(Path.GetDirectoryName(photo));
+			using (Bitmap bmp = new Bitmap(40, 30)) bmp.Save(photo, ImageFormat.Jpeg);
+			CUserPhotoImage img = new CUserPhotoImage() { ModifiedUser = new CGuidString(ClientStatic.User.ID, ClientStatic.User.Name), Data = File.ReadAllBytes(photo) };
+			img.ImageFileInfo.Name = "new.jpg";
+			img.ImageFileInfo.Location = photo;
+			Field<AdminUserCardControl>(ed, "adminUserCardControl").UserImageData = img;
+			lanvariaTabPanel tab = Field<lanvariaTabPanel>(scr, "Tab");
+			tab.ActiveTabIndex = 1;
+			AdminUserAccess access = Field<AdminUserAccess>(ed, "adminUserAccess");
+			TreeSimpleItemInfo operators = Field<lanvariaTreeSimple>(access, "roleTree").Items.Cast<TreeSimpleItemInfo>().First(i => i.Text == "Operators");
+			operators.Checked = true;
+			Invoke(access, "roleTree_NodeChecked", operators, true);
+			tab.ActiveTabIndex = 2;
+			AdminUserNumbersControl nums = Field<AdminUserNumbersControl>(ed, "adminUserNumbersControl");
+			Invoke(nums, "CrButton_Click", null, EventArgs.Empty);
+			InnerNumberEditor numed = Field<InnerNumberEditor>(nums, "innerNumberEditor");
+			Field<lanvariaTextEdit2>(numed, "txeNumber").Text = "150";
+			Field<lanvariaTextEdit2>(numed, "txeDescription").Text = "Sidorov";
+			Field<galriTra.Admin.Numbers.Sub.Editors.CtrlStandard>(numed, "m_CtrlStandard").HuntMode = CRule.EMode.Circle;
+			Save(scr);
+			StandInServer.UserRecord sid = Server.FindUser("sidorov");
+			Assert.Equal(new object[] { "Petr Sidorov", "Operators", pass }, new object[] { sid.User.Name, sid.User.ParentGroup.Name, sid.Password });
+			Assert.NotNull(Server.Photos[sid.User.ID].Data);
+			Assert.Contains(Server.Numbers, n => n.Prefix == "150");
+
+			// The new user logs in, with the rights of its role.
+			CUser user = null; CWorkPlace wp = null; LoginData data = null;
+			Assert.Equal(0, new ClientHandler(Server).Login(ELoginMode.Lanvaria, "sidorov", pass, "", "t2", ref user, ref wp, ref data));
+			Assert.True(user.RightIsSet("ViewOfficePersonels"));
+
+			// A second user; search; edit; delete.
+			FillNewUser(scr, "Olga Smirnova", "smirnova", "Administrators");
+			Save(scr);
+			Assert.NotNull(Server.FindUser("smirnova"));
+			Refresh(list);
+			Invoke(list, "GridSearch", "Smirn");
+			Assert.True(((IList)Field<ArrayList>(list, "m_UserInfo")).Cast<AdminViewUserControl.CUserInfo>().Single(u => u.SearchTop).Login == "smirnova");
+			Focus(list, "smirnova");
+			Invoke(list, "EditUser");
+			Field<lanvariaTextEdit2>(Field<AdminUserCardControl>(ed, "adminUserCardControl"), "FullNameTextEdit").Text = "Olga Smirnova-Petrova";
+			Save(scr);
+			Assert.Equal("Olga Smirnova-Petrova", Server.FindUser("smirnova").User.Name);
+			Refresh(list);
+			Focus(list, "smirnova");
+			Answer(DialogResult.Yes);
+			Invoke(list, "DeleteUser");
+			Assert.Null(Server.FindUser("smirnova"));
+
+			// A duplicate login is refused with the screen's message; the editor stays open.
+			FillNewUser(scr, "Ivan Second", "ivanov", "Operators");
+			Answer(DialogResult.OK);
+			Save(scr);
+			Assert.Equal("Ivan Ivanov", Server.FindUser("ivanov").User.Name);
+			Assert.True(Field<AdminUserSettings>(scr, "m_UserEdit").Visible);
+		}
+
+		[Fact]
+		public void RolesCreatedWithUsersEditedDeleted()
+		{
+			AdminUserViewControl scr = (AdminUserViewControl)Open(ERoleRights.ViewAdminUsers);
+			Field<lanvariaTabPanel>(scr, "Tab").ActiveTabIndex = 1;
+			AdminRolesList roles = Field<AdminRolesList>(scr, "m_RolesList");
+			Invoke(roles, "ButtonBar_OnButtonPressed", (int)BtnClicked.Add);
+			AdminRolesEdit ed = Field<AdminRolesEdit>(scr, "m_RoleEdit");
+			Field<lanvariaTextEdit2>(ed, "NameEdit").Text = "Supervisors";
+			TreeSimpleItemInfo right = Field<lanvariaTreeSimple>(ed, "RightsTree").Items.Cast<TreeSimpleItemInfo>().First(i => i.Text == "VoiceMonitor");
+			Invoke(ed, "RightsTree_NodeCanChecked", right, true);
+			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			CRole2 saved = Server.BuildRoles().Values.Single(r => r.Name == "Supervisors");
+			Assert.Equal(1, saved.Rights["VoiceMonitor"]);
+
+			// The users that have it: ivanov is given it through his access, then shown and taken off.
+			CUser ivanov = ClientStatic.CP.Admin_UserGroup_GetUserDB(Server.FindUser("ivanov").User.ID);
+			ivanov.Roles.Add(saved);
+			ClientStatic.CP.AdminRoles_SaveUserRoles(ivanov, new ArrayList(), new ArrayList());
+			Assert.True(Server.FindUser("ivanov").User.RightIsSet("VoiceMonitor"));
+			AdminRolesList.BtnClickHandler open = (AdminRolesList.BtnClickHandler)Delegate.CreateDelegate(typeof(AdminRolesList.BtnClickHandler), scr, "RolesList_BtnClick");
+			open(roles.RolesList.Cast<CRole2>().Single(r => r.Name == "Supervisors"));
+			AdminRightsTree users = Field<AdminRightsTree>(scr, "m_RoleUsers");
+			TreeSimpleItemInfo dep = Field<lanvariaTreeSimple>(users, "UsersTree").Items[0].Children[0];
+			TreeSimpleItemInfo iv = dep.Children.Cast<TreeSimpleItemInfo>().Single();
+			Assert.Equal(new object[] { "Ivan Ivanov", true }, new object[] { iv.Text, iv.Checked });
+			iv.Checked = false;
+			Invoke(users, "UsersTree_NodeChecked", iv, false);
+			Field<lanvariaTextEdit2>(ed, "NameEdit").Text = "Seniors";
+			Invoke(users, "ButtonBar_OnButtonPressed", 1);
+			Assert.Equal(0, Server.BuildRoles().Values.Single(r => r.Name == "Seniors").UserCount);
+			Assert.False(Server.FindUser("ivanov").User.RightIsSet("VoiceMonitor"));
+
+			// Deleted; the administrators' role cannot be.
+			OGrid2 grid = Field<OGrid2>(roles, "RolesGridControl");
+			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(i => ((CRole2)grid.GetRow(i)).Name == "Seniors");
+			Answer(DialogResult.Yes);
+			Invoke(roles, "ButtonBar_OnButtonPressed", (int)BtnClicked.Delete);
+			Assert.DoesNotContain(Server.BuildRoles().Values, r => r.Name == "Seniors");
+			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(i => ((CRole2)grid.GetRow(i)).Name == "Administrators");
+			Answer(DialogResult.OK);
+			Invoke(roles, "ButtonBar_OnButtonPressed", (int)BtnClicked.Delete);
+			Assert.Contains(Server.BuildRoles().Values, r => r.Name == "Administrators");
+		}
+	}
+
+	public class AdminRightsTests : AdminSession
+	{
+		/// <summary>Shows the tab, chooses the user on the left and ticks the items of these texts on the right, then Apply.</summary>
+		private static Control Tick(AdminRightsControl scr, int tab, Guid user, params string[] items)
+		{
+			Field<lanvariaTabPanel>(scr, "TabPanel").ActiveTabIndex = tab;
+			Control page = Field<Control>(scr, "m_CurrentControl");
+			((IAdminRightsSelectedUser)page).SelectedUser = user;
+			lanvariaCheckBoxList right = Field<lanvariaCheckBoxList>(page, "List2");
+			foreach (string text in items)
+			{
+				ItemInfo item = right.Items.Cast<ItemInfo>().First(i => i.Text.StartsWith(text));
+				item.Checked = true;
+				Invoke(page, "List2_ItemChecked", item, true);
+			}
+			Invoke(page, "ButtonBar_OnButtonPressed", 1);
+			return page;
+		}
+
+		private static string[] Checked(Control page)
+		{
+			return Field<lanvariaCheckBoxList>(page, "List2").Items.Cast<ItemInfo>().Where(i => i.Checked && i.Enabled).Select(i => i.Text).ToArray();
+		}
+
+		[Fact]
+		public void ControlledUsersLinesAndLineOrderAreSavedAndShownAgain()
+		{
+			AdminRightsControl scr = (AdminRightsControl)Open(ERoleRights.ViewAdminRights);
+			StandInServer.UserRecord admin = Server.FindUser("admin"), ivanov = Server.FindUser("ivanov"), petrova = Server.FindUser("petrova");
+			Tick(scr, 0, admin.User.ID, "Ivan Ivanov", "Anna Petrova");
+			Tick(scr, 1, admin.User.ID, "101", "102");
+			Tick(scr, 2, admin.User.ID, "E2", "E1");
+			Assert.Equal(new[] { ivanov.User.ID, petrova.User.ID }.OrderBy(g => g), admin.User.ControlledByMeGuids.Cast<Guid>().OrderBy(g => g));
+			Assert.Contains(admin.User.ID, ivanov.User.ControlsMeGuids.Cast<Guid>());
+			Assert.Equal(2, Server.LineControls[admin.User.ID].Count);
+			Assert.Equal(new[] { Server.ExtLines.Find(l => l.SystemNumStr == "E2").ID, Server.ExtLines.Find(l => l.SystemNumStr == "E1").ID }, Server.ExtLineOrder[admin.User.ID]);
+
+			// A new login gets whom it controls; the screen shown again has it all.
+			CUser user = null; CWorkPlace wp = null; LoginData data = null;
+			Assert.Equal(0, new ClientHandler(Server).Login(ELoginMode.Lanvaria, "admin", "admin", "", "t3", ref user, ref wp, ref data));
+			Assert.Equal(2, user.ControlledByMeGuids.Count);
+			scr.ClientHide();
+			scr.ClientShow();
+			string[][] shown = new string[3][];
+			for (int tab = 0; tab < 3; tab++)
+			{
+				Field<lanvariaTabPanel>(scr, "TabPanel").ActiveTabIndex = tab;
+				Control page = Field<Control>(scr, "m_CurrentControl");
+				((IAdminRightsSelectedUser)page).SelectedUser = admin.User.ID;
+				shown[tab] = Checked(page);
+			}
+			Assert.Equal(new[] { "Anna Petrova", "Ivan Ivanov" }, shown[0].OrderBy(t => t));
+			Assert.Equal(2, shown[1].Count(t => t.StartsWith("101") || t.StartsWith("102")));
+			Assert.Equal(new[] { "E2", "E1" }, shown[2].Select(t => t.Substring(0, 2)));
+		}
+	}
+
+	public class AdminWorkplacesTests : AdminSession
+	{
+		/// <summary>Adds an object of the kind as the map's context menu does, at the point.</summary>
+		private static CObjectWP Add(WPEditorControl ed, string menu, int x, int y)
+		{
+			typeof(WPEditorControl).GetField("PopupMouseX", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ed, x);
+			typeof(WPEditorControl).GetField("PopupMouseY", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ed, y);
+			Invoke(ed, menu, null, EventArgs.Empty);
+			return (CObjectWP)ed.Script.ObjectList[ed.Script.ObjectList.Count - 1];
+		}
+
+		[Fact]
+		public void MapIsLockedDrawnSavedLoadedExportedAndSavedAsImage()
+		{
+			LogIn("admin", "admin");
+			ClientStatic.StartCallback();
+			ParentAdminWorkplaces scr = (ParentAdminWorkplaces)Open(ERoleRights.ViewAdminOfficeMap);
+			WPEditorControl ed = Field<WPEditorControl>(scr, "WPEditor");
+
+			// The map's lock is this session's: another admin session is refused it, and its save too.
+			CUser other = null; CWorkPlace wp = null; LoginData data = null;
+			ClientHandler second = new ClientHandler(Server);
+			Assert.Equal(0, second.Login(ELoginMode.Lanvaria, "admin", "admin", "", "t4", ref other, ref wp, ref data));
+			Assert.False(second.Admin_SetMonopoly("WP"));
+			Assert.NotNull(second.Admin_SaveWPStreamArray(new byte[] { 1 })[0]);
+
+			// A server, two IP phones linked to it, and a room.
+			CObjectWP srv = Add(ed, "miAddSrv_Click", 100, 100);
+			CObjectWPIpPhone ph1 = (CObjectWPIpPhone)Add(ed, "miAddSip_Click", 300, 100);
+			CObjectWPIpPhone ph2 = (CObjectWPIpPhone)Add(ed, "miAddSip_Click", 300, 200);
+			Invoke(ed, "CreateNewObject", EObjectWPType.wptypeRoom, 250, 50, 200, 250, true);
+			Invoke(ed, "BuildRelationLine", srv, ph1, ERelationType.rtypeTCP, "");
+			Invoke(ed, "BuildRelationLine", srv, ph2, ERelationType.rtypeTCP, "");
+			Assert.Equal(2, ed.Script.LineList.Count);
+
+			// The first phone's properties.
+			ed.Locate(ph1);
+			ed.SetProperties();
+			PropertyIP pip = Field<PropertyIP>(scr, "pIP");
+			Field<lanvariaTextEdit2>(pip, "NameEdit").Text = "Reception";
+			Field<lanvariaTextEdit2>(pip, "AccountEdit").Text = "201";
+			Invoke(pip, "ButtonBar_OnButtonPressed", 0);
+			Assert.Equal(new object[] { "Reception", "201" }, new object[] { ph1.Name, ph1.AccountName });
+
+			// Saved from the saving page, and loaded again as saved.
+			Field<lanvariaTabPanel>(scr, "Tab").ActiveTabIndex = 2;
+			Invoke(Field<TestSave>(scr, "tsCtrl"), "ButtonBar_OnButtonPressed", 1);
+			Assert.NotNull(Server.Map);
+			ed.ReloadDB();
+			CObjectWPIpPhone back = ed.Script.ObjectList.OfType<CObjectWPIpPhone>().Single(o => o.Name == "Reception");
+			Assert.Equal("201", back.AccountName);
+			Assert.Equal(4, ed.Script.ObjectList.Count);
+			Assert.Equal(2, ed.Script.LineList.Count);
+
+			// Exported to CSV, saved as an image.
+			string csv = Path.Combine(Path.GetTempPath(), "map-" + Guid.NewGuid().ToString("N") + ".csv");
+			string png = Path.ChangeExtension(csv, ".png");
+			Invoke(ed, "ExportSettingsCSV", csv, false);
+			Assert.Contains("Reception", File.ReadAllText(csv));
+			ed.SaveToBitmap(png, true, 1.0f);
+			using (Image img = Image.FromFile(png)) Assert.True(img.Width > 0);
+			File.Delete(csv);
+			File.Delete(png);
+		}
+	}
+}
