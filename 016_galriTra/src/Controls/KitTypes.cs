@@ -89,7 +89,11 @@ namespace galriTra.Controls
 		// The names the settings pages (013) give their separator lines.
 		TopLine = LineTop,
 		Raised = LineBottom,
-		Vertical = LineLeft
+		Vertical = LineLeft,
+		// More names the script editor's files (018) use.
+		Bottom = LineBottom,
+		HorizontalLine = LineTop,
+		VerticalBevel = LineLeft
 	}
 
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);
