@@ -99,6 +99,12 @@ namespace lanvaria.ServerStandIn
 			}
 		}
 
+		public string Files_GetTempFilePath()
+		{
+			RequireLogin();
+			return Path.Combine(Path.GetTempPath(), "lanvaria-" + Guid.NewGuid().ToString("N") + ".tmp");
+		}
+
 		public void UploadFileToServerNoDT(string path, bool isrelative, int offset, byte[] data)
 		{
 			RequireLogin();

@@ -101,6 +101,11 @@ namespace lanvaria.ServerStandIn
 			return errnum == 0;
 		}
 
+		public bool Files_Exists(string path, bool isrelative)
+		{
+			return File.Exists(FilesPath(path, isrelative));
+		}
+
 		/// <summary>Keeps a file a client sends (a part at a time).</summary>
 		public bool Files_UploadPart(string path, bool isrelative, int offset, byte[] data)
 		{

@@ -15,6 +15,8 @@ namespace lanvaria.Service
 		Hashtable Admin_Numbers_GetUserNumbers();
 		CUserPhotoImage Admin_GetUserPhotoImage(Guid iduser);
 		void Admin_SetUserPhotoImage(CUserPhotoImage image);
+		/// <summary>A new file name in the server's temporary folder.</summary>
+		string Files_GetTempFilePath();
 		/// <summary>Writes data at offset of the server's file (a new file at offset 0).</summary>
 		void UploadFileToServerNoDT(string path, bool isrelative, int offset, byte[] data);
 		#endregion
@@ -96,6 +98,11 @@ namespace lanvaria.Service
 		public void Admin_SetUserPhotoImage(CUserPhotoImage image)
 		{
 			Exec("Admin_SetUserPhotoImage", new object[] { image });
+		}
+
+		public string Files_GetTempFilePath()
+		{
+			return (string)Exec("Files_GetTempFilePath", new object[] { });
 		}
 
 		public void UploadFileToServerNoDT(string path, bool isrelative, int offset, byte[] data)

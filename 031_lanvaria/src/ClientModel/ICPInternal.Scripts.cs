@@ -20,6 +20,7 @@ namespace lanvaria.Service
 		bool IVRSetMainScriptName(string name);
 		/// <summary>Starts a service script; errnum tells why it did not start.</summary>
 		bool SvcScript_StartAsync(string name, Guid idtask, string iduser, ref int errnum);
+		bool Files_Exists(string path, bool isrelative);
 		bool Files_DirectoryExists(string path, bool isrelative);
 		string Files_GetMD5(string path, bool isrelative);
 		/// <summary>Writes a part of a file on the server at offset (offset 0 starts the file anew).</summary>
@@ -68,6 +69,11 @@ namespace lanvaria.Service
 			bool ret = (bool)Exec("SvcScript_StartAsync", args);
 			errnum = (int)args[3];
 			return ret;
+		}
+
+		public bool Files_Exists(string path, bool isrelative)
+		{
+			return (bool)Exec("Files_Exists", new object[] { path, isrelative });
 		}
 
 		public bool Files_UploadPart(string path, bool isrelative, int offset, byte[] data)
