@@ -147,6 +147,5 @@ namespace lanvaria.ServerStandIn
 	{
 		/// <summary>The name of the main IVR script ("" for none).</summary>
 		public string MainIVRScript = "";
-		/// <summary>The plugins registered with the server (CPluginInfo; none here).</summary>
 	}
 }
