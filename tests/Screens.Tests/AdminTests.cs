@@ -36,7 +36,7 @@ namespace Screens.Tests
 		/// <summary>Answers the next message box shown (a modal lanvariaMB) with the given button.</summary>
 		protected static void Answer(DialogResult result)
 		{
-			Timer t = new Timer() { Interval = 50 };
+			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				lanvariaMB.MsgBox mb = Application.OpenForms.OfType<lanvariaMB.MsgBox>().FirstOrDefault();
@@ -63,7 +63,7 @@ namespace Screens.Tests
 		protected static void AnswerFile(string path)
 		{
 			const BindingFlags A = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-			Timer t = new Timer() { Interval = 50 };
+			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "DialogForm");
@@ -219,7 +219,7 @@ namespace Screens.Tests
 			ed = AddNumber(scr, "400", 1);
 			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "After hours";
 			string shown = null;
-			Timer t = new Timer() { Interval = 50 };
+			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				lanvariaMB.MsgBox mb = Application.OpenForms.OfType<lanvariaMB.MsgBox>().FirstOrDefault();
@@ -424,7 +424,7 @@ namespace Screens.Tests
 			Assert.NotEmpty(tree.Items);
 			Invoke(log, "SetChildren", Field<lanvariaTreeSimple>(log, "TreeLog").Items[0], true);
 			string dest = Path.Combine(Path.GetTempPath(), "logs-" + Guid.NewGuid().ToString("N"));
-			Timer t = new Timer() { Interval = 50 };
+			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				LogQueryForm f = Application.OpenForms.OfType<LogQueryForm>().FirstOrDefault();
@@ -468,7 +468,7 @@ namespace Screens.Tests
 			Open(ERoleRights.ViewAdminSettings);
 			foreach (string pass in new[] { "wrong", "secret" })
 			{
-				Timer t = new Timer() { Interval = 50 };
+				Timer t = NewTimer();
 				t.Tick += delegate
 				{
 					BlockAdminForm f = Application.OpenForms.OfType<BlockAdminForm>().FirstOrDefault();

@@ -28,7 +28,7 @@ namespace Screens.Tests
 		private static string Modal(Action action)
 		{
 			string text = null;
-			Timer t = new Timer() { Interval = 50 };
+			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				foreach (Form f in Application.OpenForms)

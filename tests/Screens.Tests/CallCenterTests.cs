@@ -282,7 +282,7 @@ namespace Screens.Tests
 			int to = grid.Items.Cast<CGuidString>().ToList().FindIndex(o => o.Id == petrova);
 			int callback = grid.States.Cast<CIntString>().ToList().FindIndex(st => st.Id == 2);
 			Assert.Equal(5, grid.GetCount(from, callback));
-			Timer t = new Timer() { Interval = 50 };
+			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				MoveAbonentsQueryForm f = Application.OpenForms.OfType<MoveAbonentsQueryForm>().FirstOrDefault();
@@ -300,7 +300,7 @@ namespace Screens.Tests
 		/// <summary>Creates a task through TaskCreationForm (the dialog answered with the kind and name).</summary>
 		private static void CreateTask(CCTasksView view, int type, string name)
 		{
-			Timer t = new Timer() { Interval = 50 };
+			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				TaskCreationForm f = Application.OpenForms.OfType<TaskCreationForm>().FirstOrDefault();
@@ -411,7 +411,7 @@ namespace Screens.Tests
 		/// <summary>Answers the next message box shown (a modal lanvariaMB) with the given button.</summary>
 		private static void Answer(DialogResult result)
 		{
-			Timer t = new Timer() { Interval = 50 };
+			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				lanvariaMB.MsgBox mb = Application.OpenForms.OfType<lanvariaMB.MsgBox>().FirstOrDefault();

@@ -307,7 +307,7 @@ namespace Screens.Tests
 		/// <summary>Presses a mask list's button; "Add" (1) opens the modal dialog, which gets the mask and is saved.</summary>
 		private static void MaskButton(Control list, int button, string mask = null, string note = null)
 		{
-			Timer t = new Timer() { Interval = 50 };
+			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				AddNumbersForm f = Application.OpenForms.OfType<AddNumbersForm>().FirstOrDefault();

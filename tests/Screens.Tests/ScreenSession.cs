@@ -27,8 +27,17 @@ namespace Screens.Tests
 		private const BindingFlags Any = BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 		private readonly ushort m_Port = FreePort();
 		private readonly string m_Config = Path.Combine(Path.GetTempPath(), "screens-" + Guid.NewGuid().ToString("N") + ".config");
+		private static readonly System.Collections.Generic.List<System.Windows.Forms.Timer> s_Timers = new System.Collections.Generic.List<System.Windows.Forms.Timer>();
 		protected StandInServer Server;
 		protected lanvariaMainForm MainForm;
+
+		static ScreenSession()
+		{
+			// As the client's start does (LoginForm): an exception in a window's event is logged and
+			// noticed, not shown in a dialog that nobody closes.
+			Application.ThreadException += (ThreadExceptionEventHandler)Delegate.CreateDelegate(typeof(ThreadExceptionEventHandler),
+				typeof(LoginForm).GetMethod("Application_ThreadException", Any));
+		}
 
 		protected ScreenSession()
 		{
@@ -56,6 +65,8 @@ namespace Screens.Tests
 
 		public virtual void Dispose()
 		{
+			foreach (System.Windows.Forms.Timer t in s_Timers) t.Dispose();
+			s_Timers.Clear();
 			if (MainForm != null && !MainForm.IsDisposed) MainForm.Dispose();
 			Set("m_FinishCPThread", true);
 			Set("m_FinishPingThread", true);
@@ -94,6 +105,14 @@ namespace Screens.Tests
 		private static object Get(string field) { return typeof(LoginForm).GetField(field, Any).GetValue(null); }
 		private static void Set(string field, object value) { typeof(LoginForm).GetField(field, Any).SetValue(null, value); }
 		private static object Call(object target, string method, params object[] args) { return typeof(LoginForm).GetMethod(method, Any).Invoke(target, args); }
+
+		/// <summary>A 50 ms timer for answering a dialog the test expects; stopped when the test ends, so it answers no later test's dialog.</summary>
+		protected static System.Windows.Forms.Timer NewTimer()
+		{
+			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer() { Interval = 50 };
+			s_Timers.Add(t);
+			return t;
+		}
 
 		/// <summary>Runs the window messages until done or ms have passed.</summary>
 		protected static bool Pump(Func<bool> done, int ms)

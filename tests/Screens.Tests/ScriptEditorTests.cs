@@ -87,7 +87,7 @@ namespace Screens.Tests
 		private static string Modal(Action action, System.Windows.Forms.DialogResult answer)
 		{
 			string text = null;
-			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer() { Interval = 50 };
+			System.Windows.Forms.Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms)
@@ -111,7 +111,7 @@ namespace Screens.Tests
 		/// <summary>Runs an action that shows a dialog of type T; fills the dialog once it is shown (the fill presses its button).</summary>
 		private static void InDialog<T>(Action action, Action<T> fill) where T : System.Windows.Forms.Form
 		{
-			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer() { Interval = 50 };
+			System.Windows.Forms.Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				T f = System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
