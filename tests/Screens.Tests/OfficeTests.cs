@@ -194,7 +194,7 @@ namespace Screens.Tests
 			grid.FocusedRowHandle = grid.LocateByValue(0, name, "E-mail");
 			Invoke(types, "mniDeleteCType_Click", null, EventArgs.Empty);
 			Assert.Equal(new[] { "Skype" }, galriTra.ClientStatic.CP.OfficeClients_ContactType_GetAll().Select(t => t.Name));
-			types.Hide();
+			types.Dispose();
 		}
 
 		[Fact]
