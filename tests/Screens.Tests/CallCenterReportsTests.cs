@@ -202,6 +202,8 @@ namespace Screens.Tests
 			Assert.Equal(850, strip.Value);
 			Assert.Equal(new DateTime(2026, 12, 2, 16, 45, 0), ((BarItem)strip.GII.Graph[strip.GII.Graph.Count - 1]).Date);
 			Assert.Equal(695, ((BarItem)strip.GII.Graph[strip.GII.Graph.Count - 2]).Value);
+			// As the window's close does: the graphs' refresh timer stops with the screen hidden.
+			MainForm.ScreenPlaces.HideCurrent();
 		}
 
 		/// <summary>Defines or edits a report on the settings tab: its name and view, its query, filter and columns' roles; saved.</summary>
