@@ -80,7 +80,8 @@ namespace galriTra
 				new Place(ERoleRights.ViewAdminMobileMasks, "cli.modules.admin.mobile.masks.caption", "Мобильные номера", () => new galriTra.Mobile.lanvariaDisabledNumbersControl()),
 				new Place(ERoleRights.ViewAdminMobileStatistics, "cli.modules.admin.mobile.stat.caption", "Мобильная статистика", () => new galriTra.Mobile.MobileNumbersControl()),
 				new Place(ERoleRights.ViewAdminPlugins, "cli.modules.admin.plugins.caption", "Плагины", () => new galriTra.Admin.Plugins.AdminPluginsMainControl()),
-				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.hardware.caption", "Оборудование", () => new galriTra.Admin.Hardware.ParentAdminHardware())
+				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.hardware.caption", "Оборудование", () => new galriTra.Admin.Hardware.ParentAdminHardware()),
+				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.clientforms.caption", "Формы клиентов", () => new galriTra.Admin.ClientForms.ClientFormsControl())
 			),
 		};
 

@@ -4,12 +4,8 @@ namespace galriTra.Admin.ClientForms {
     using System.ComponentModel;
     using System.Windows.Forms;
 
-    using lanvaria.objects;
-    using galriTra.Admin.forms;
-    using galriTra.Admin.Events;
 
     using galriTra.Controls;
-    using galriTra.forms;
 
     public class ClientFormEditorCheck: System.Windows.Forms.UserControl, IClientKeyDown, IClientFormEditor
     {

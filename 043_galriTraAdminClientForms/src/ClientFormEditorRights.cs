@@ -351,7 +351,7 @@ namespace galriTra.Admin.ClientForms
 					// Only users with no ParentGroup go under "Прочие". Users in groups were
 					// already added under their group, and adding one twice would throw on the
 					// duplicate key.
-					if (((lanvaria.Objects.CUserGroup)User).ParentGroup == null)
+					if (User.ParentGroup == null)
 					{
 						galriTra.Controls.TreeSimpleItemInfo parentRoot = new galriTra.Controls.TreeSimpleItemInfo();
 						parentRoot.Tag      = ((lanvaria.Objects.CUserGroup)User).ID;

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Windows.Forms;
 
-using lanvaria.Data;
 using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 
@@ -22,7 +21,7 @@ namespace galriTra.Admin.ClientForms
         /// </summary>
         public static string ClientFormFileLocalAbsPath(CClientForm ClientForm)
         {
-            return Application.StartupPath + StaticFunctions.GetClientFormsPath() + "\\" + ClientForm.Name + ".xml";
+            return Application.StartupPath + StaticFunctions.GetClientFormsPath() + System.IO.Path.DirectorySeparatorChar + ClientForm.Name + ".xml";
         }//ClientFormFileLocalAbsPath
 
         /// <summary>

@@ -8,7 +8,6 @@ using System.Threading;
 using System.IO;
 using System.Text;
 using System.Net;
-using lanvaria.Data;
 using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using galriTra.Controls;
@@ -501,7 +500,7 @@ namespace galriTra.Admin.ClientForms
         {
             XmlTextWriter xmlFile = null;
             string ret = "";
-            string FileName = Application.StartupPath + StaticFunctions.GetClientFormsPath() + "\\" + ClientForm.Name + ".xml";
+            string FileName = Application.StartupPath + StaticFunctions.GetClientFormsPath() + Path.DirectorySeparatorChar + ClientForm.Name + ".xml";
             // The mutex is created with initiallyOwned true, so the creating thread already owns
             // it; WaitOne(0) then returns at once for that thread. A second process finding the
             // named mutex held gets false and the save is refused rather than waiting.
@@ -555,7 +554,7 @@ namespace galriTra.Admin.ClientForms
 
 
                     //возвращаем относительный путь в случае успеха
-                    ret = StaticFunctions.GetClientFormsPath() + "\\" + ClientForm.Name + ".xml";
+                    ret = StaticFunctions.GetClientFormsPath() + Path.DirectorySeparatorChar + ClientForm.Name + ".xml";
                 }
                 catch (Exception exc)
                 {

@@ -89,7 +89,9 @@ namespace galriTra.Controls
 		// The names the settings pages (013) give their separator lines.
 		TopLine = LineTop,
 		Raised = LineBottom,
-		Vertical = LineLeft
+		Vertical = LineLeft,
+		/// <summary>The name the client forms' saving page (043) gives the line under its header.</summary>
+		eSunkenOuter = LineBottom
 	}
 
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);

@@ -69,7 +69,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 
 	/// <summary>A talk form: its groups of elements and how it saves them.</summary>
 	[Serializable]
-	public class DataForm
+	public partial class DataForm
 	{
 		public ArrayList ItemCollection { get; set; } = new ArrayList();
 		public DataSave GroupData { get; set; } = new DataSave();

@@ -79,7 +79,20 @@ namespace galriTra.Controls
         Cancel = cgCommon,
         GridCheck = cgCommon,
         Base = cgCommon,
-        Client = cgCommon
+        Client = cgCommon,
+
+        // The names the client forms screen (043) gives its pages' colours.
+        eBlue = cgCommon,
+        eGreen = cgOffice,
+        ecg1 = cgCallcenter,
+        ecg3 = cgAdmin,
+        ecg4 = cgCommon,
+        Attention = cgManagement,
+        Small = cgCommon,
+        ST1_Blue = cgCommon,
+        ST1_Green = cgOffice,
+        ST1_BUTTONS2 = cgCommon,
+        LightGreen = cgOffice
     }
 
 

@@ -1,7 +1,8 @@
 namespace galriTra.Controls.FormObjectInspector
 {
     /// <summary>
-    /// At present the executer has only one mode.
+    /// What a form executer serves: the script editor's dialogs, a form at work (the client forms),
+    /// the web form designer.
     /// </summary>
-    public enum EExecuterMode { DialogScripts, }
+    public enum EExecuterMode { DialogScripts, Work, WebFormDesigner, }
 }

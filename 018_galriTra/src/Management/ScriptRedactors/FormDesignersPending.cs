@@ -13,9 +13,8 @@ using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
 
 namespace galriTra.FormDesigner
 {
-	public class Designer
+	public class Designer : galriTra.FormDesigner.Common.AbstractExecuter
 	{
-		public void Init(FormCtrl ctrl) { }
 	}
 
 	public class FormPreview : Form
@@ -26,7 +25,9 @@ namespace galriTra.FormDesigner
 
 	public class FormCtrl : UserControl
 	{
-		public FormCtrl(Designer designer) { }
+		public FormCtrl(Designer designer) { Designer = designer; }
+
+		public Designer Designer { get; private set; }
 
 		public CScriptHandle Script { get; set; }
 		public DataForm SelectedObject { get; set; }
