@@ -457,27 +457,6 @@ namespace lanvaria.ServerStandIn
 			RequireLogin();
 		}
 
-		/// <summary>Whether a file is under the stand-in's file folder (relative) or at the path.</summary>
-		public bool Files_Exists(string path, bool isrelative)
-		{
-			RequireLogin();
-			return System.IO.File.Exists(Server.FilePath(path, isrelative));
-		}
-
-		public string Files_GetTempFilePath()
-		{
-			RequireLogin();
-			return System.IO.Path.GetTempFileName();
-		}
-
-		public void Files_Upload(string path, CFileData data, bool isrelative)
-		{
-			RequireLogin();
-			string full = Server.FilePath(path, isrelative);
-			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(full));
-			System.IO.File.WriteAllBytes(full, data.Bytes ?? new byte[0]);
-		}
-
 		/// <summary>The voices and other lists of the script engine: the stand-in has none.</summary>
 		public object GetScriptDynamicList(string name, lanvaria.Service.ScriptLogicSpace.EScriptType type, Guid idscript, string param)
 		{
@@ -771,13 +750,6 @@ namespace lanvaria.ServerStandIn
 		/// <summary>The maintenance jobs asked for (the stand-in has no database to run them on).</summary>
 		public readonly List<string> SystemJobs = new List<string>();
 
-		/// <summary>A path of the stand-in's file folder (relative) or as given.</summary>
-		public string FilePath(string path, bool isrelative)
-		{
-			path = path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
-			return isrelative ? System.IO.Path.Combine(LanvariaApp.WorkDirectory, path) : path;
-		}
-
 		/// <summary>The stand-in's log folder as a tree for the day: a folder a kind of log, its files of the date.</summary>
 		public LogTreeItem LogTree(DateTime date)
 		{
@@ -807,14 +779,13 @@ namespace lanvaria.ServerStandIn
 			{
 				CopyToPack(root, dir, tree, text);
 				ZipLib.Zip(zip, dir);
-				byte[] bytes = System.IO.File.ReadAllBytes(zip);
-				return new CFileData() { Name = "logs_" + date.ToString("yyyyMMdd") + ".zip", Bytes = bytes, Size = bytes.Length, LastWrite = DateTime.Now };
 			}
 			finally
 			{
 				System.IO.Directory.Delete(dir, true);
-				System.IO.File.Delete(zip);
 			}
+			// The client fetches the archive from Location in parts (the server's temporary file).
+			return new CFileData() { Name = "logs_" + date.ToString("yyyyMMdd") + ".zip", Location = zip, Size = new System.IO.FileInfo(zip).Length, LastWrite = DateTime.Now };
 		}
 
 		private static void CopyToPack(string root, string to, LogTreeItem item, string text)

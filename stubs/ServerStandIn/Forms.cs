@@ -57,7 +57,7 @@ namespace lanvaria.ServerStandIn
 		public long GetFileFromRelativePath(string path, out DateTime lastwrite, out byte[] data)
 		{
 			RequireLogin();
-			string full = Server.FilePath(path, true);
+			string full = FilesPath(path.TrimStart('\\', '/'), true);
 			lastwrite = DateTime.MinValue;
 			data = null;
 			if (!File.Exists(full)) return 0;
@@ -69,7 +69,7 @@ namespace lanvaria.ServerStandIn
 		public void PutFileToRelativePath(string path, DateTime lastwrite, byte[] data)
 		{
 			RequireLogin();
-			string full = Server.FilePath(path, true);
+			string full = FilesPath(path.TrimStart('\\', '/'), true);
 			Directory.CreateDirectory(Path.GetDirectoryName(full));
 			File.WriteAllBytes(full, data ?? new byte[0]);
 			File.SetLastWriteTime(full, lastwrite);
@@ -78,7 +78,7 @@ namespace lanvaria.ServerStandIn
 		public void FileRelativeDelete(string path)
 		{
 			RequireLogin();
-			string full = Server.FilePath(path, true);
+			string full = FilesPath(path.TrimStart('\\', '/'), true);
 			if (File.Exists(full)) File.Delete(full);
 		}
 	}

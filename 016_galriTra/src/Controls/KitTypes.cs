@@ -90,6 +90,10 @@ namespace galriTra.Controls
 		TopLine = LineTop,
 		Raised = LineBottom,
 		Vertical = LineLeft,
+		// More names the script editor's files (018) use.
+		Bottom = LineBottom,
+		HorizontalLine = LineTop,
+		VerticalBevel = LineLeft,
 		/// <summary>The name the client forms' saving page (043) gives the line under its header.</summary>
 		eSunkenOuter = LineBottom
 	}
