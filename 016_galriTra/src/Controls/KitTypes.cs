@@ -93,7 +93,9 @@ namespace galriTra.Controls
 		// More names the script editor's files (018) use.
 		Bottom = LineBottom,
 		HorizontalLine = LineTop,
-		VerticalBevel = LineLeft
+		VerticalBevel = LineLeft,
+		/// <summary>The name the client forms' saving page (043) gives the line under its header.</summary>
+		eSunkenOuter = LineBottom
 	}
 
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);
