@@ -66,7 +66,7 @@ namespace Screens.Tests
 			AdminViewUserControl list = Field<AdminViewUserControl>(scr, "m_UserList");
 
 			// A user with a photo (as the card's Choose makes it), the Operators role and a number.
-			string pass = FillNewUser(scr, "Petr Sidorov", "sidorov", "Operators");
+			string pass = FillNewUser(scr, "Oleg Kuzmin", "kuzmin", "Operators");
 			AdminUserSettings ed = Field<AdminUserSettings>(scr, "m_UserEdit");
 			string photo = Path.Combine(LanvariaApp.TempDirectory, "UserPhoto", "new.jpg");
 			Directory.CreateDirectory(Path.GetDirectoryName(photo));
@@ -86,17 +86,17 @@ namespace Screens.Tests
 			Invoke(nums, "CrButton_Click", null, EventArgs.Empty);
 			InnerNumberEditor numed = Field<InnerNumberEditor>(nums, "innerNumberEditor");
 			Field<lanvariaTextEdit2>(numed, "txeNumber").Text = "150";
-			Field<lanvariaTextEdit2>(numed, "txeDescription").Text = "Sidorov";
+			Field<lanvariaTextEdit2>(numed, "txeDescription").Text = "Kuzmin";
 			Field<galriTra.Admin.Numbers.Sub.Editors.CtrlStandard>(numed, "m_CtrlStandard").HuntMode = CRule.EMode.Circle;
 			Save(scr);
-			StandInServer.UserRecord sid = Server.FindUser("sidorov");
-			Assert.Equal(new object[] { "Petr Sidorov", "Operators", pass }, new object[] { sid.User.Name, sid.User.ParentGroup.Name, sid.Password });
+			StandInServer.UserRecord sid = Server.FindUser("kuzmin");
+			Assert.Equal(new object[] { "Oleg Kuzmin", "Operators", pass }, new object[] { sid.User.Name, sid.User.ParentGroup.Name, sid.Password });
 			Assert.NotNull(Server.Photos[sid.User.ID].Data);
 			Assert.Contains(Server.Numbers, n => n.Prefix == "150");
 
 			// The new user logs in, with the rights of its role.
 			CUser user = null; CWorkPlace wp = null; LoginData data = null;
-			Assert.Equal(0, new ClientHandler(Server).Login(ELoginMode.Lanvaria, "sidorov", pass, "", "t2", ref user, ref wp, ref data));
+			Assert.Equal(0, new ClientHandler(Server).Login(ELoginMode.Lanvaria, "kuzmin", pass, "", "t2", ref user, ref wp, ref data));
 			Assert.True(user.RightIsSet("ViewOfficePersonels"));
 
 			// A second user; search; edit; delete.

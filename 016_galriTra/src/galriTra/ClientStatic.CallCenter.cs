@@ -21,7 +21,6 @@ namespace galriTra
 			}
 		}
 
-		public static readonly StringFormat SF_NearCenter = SF(StringAlignment.Near, StringAlignment.Center, false);
 		public static readonly StringFormat SF_CenterCenter = SF(StringAlignment.Center, StringAlignment.Center, false);
 
 		/// <summary>Calls a user (the address is "U" and the user's id) through the phone.</summary>
