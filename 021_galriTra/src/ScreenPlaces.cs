@@ -44,6 +44,7 @@ namespace galriTra
 		{
 			new Place(ERoleRights.ViewOffice, "cli.modules.office.caption", "Офис", null,
 				new Place(ERoleRights.ViewOfficePersonels, "cli.modules.office.personal.caption", "Сотрудники", () => new galriTra.Office.Personal.PersonalControl()),
+				new Place(ERoleRights.ViewOfficeStatistics, "cli.modules.office.stat.caption", "Статистика", () => new galriTra.Office.Stat.lanvariaStatControl()),
 				new Place(ERoleRights.ViewOfficeClients, "cli.modules.office.contacts.caption", "Контакты", () => new lanvariaOfficeClients()),
 				new Place(ERoleRights.ViewOfficeCabinet, "cli.modules.office.cab.caption", "Кабинет", () => new CabinetMessageLogControl()),
 				new Place(ERoleRights.ViewOfficeRedirect, "cli.modules.office.redirect.caption", "Переадресация", () => new galriTra.Office.Redirection.RedirectionControl()),
@@ -55,6 +56,7 @@ namespace galriTra
 				new Place(ERoleRights.ViewCallCenterOperators, "cli.modules.cc.operators.tab.header", "Операторы", () => new galriTra.CallCenter.Operators.CCOperators()),
 				new Place(ERoleRights.ViewCallCenterProjects, "cli.modules.cc.projects.tab.header", "Проекты", () => new galriTra.CallCenter.Projects.CallCenterProjects()),
 				new Place(ERoleRights.ViewCallCenterLists, "cli.modules.cc.lists.tab.header", "Таблицы абонентов", () => new galriTra.CallCenter.Lists.ParentCallcenterLists()),
+				new Place(ERoleRights.ViewCallCenterScripts, "cli.modules.cc.scripts.tab.header", "Сценарии", () => new galriTra.Management.ScriptRedactors.BaseControl(true)),
 				new Place(ERoleRights.ViewCallCenterTasks, "cli.modules.cc.tasks.tab.header", "Задачи", () => new galriTra.CallCenter.Tasks.CCTasksControl()),
 				new Place(ERoleRights.ViewCallCenterResources, "cli.modules.cc.resources.tab.header", "Ресурсы", () => new galriTra.CallCenter.Resources.BaseResourceControl()),
 				new Place(ERoleRights.ViewCallCenterWorkplace, "cli.modules.cc.workplace.tab.header", "Рабочее место оператора", () => new galriTra.CallCenter.Workplace.CCWorkplaceControl()),
@@ -72,7 +74,11 @@ namespace galriTra
 				new Place(ERoleRights.ViewAdminLines, "cli.modules.admin.lines.caption", "Линии", () => new galriTra.Admin.Lines.ParentAdminLines()),
 				new Place(ERoleRights.ViewAdminRights, "cli.modules.admin.rights.caption", "Права", () => new galriTra.Admin.Rights.AdminRightsControl()),
 				new Place(ERoleRights.ViewAdminInnerNumbers, "cli.modules.admin.numbers.caption", "Внутренние номера", () => new galriTra.Admin.Numbers.InnerNumbersControl()),
+				new Place(ERoleRights.ViewAdminSettings, "cli.modules.admin.settings.caption", "Настройки", () => new galriTra.Admin.Settings.AdminSettingsControl()),
+				new Place(ERoleRights.ViewAdminScripts, "cli.modules.admin.scripts.caption", "Сценарии", () => new galriTra.Management.ScriptRedactors.BaseControl(false)),
 				new Place(ERoleRights.ViewAdminMonitoring, "cli.modules.admin.monitoring.caption", "Мониторинг", () => new galriTra.Office.Monitoring.MonitoringControl()),
+				new Place(ERoleRights.ViewAdminMobileMasks, "cli.modules.admin.mobile.masks.caption", "Мобильные номера", () => new galriTra.Mobile.lanvariaDisabledNumbersControl()),
+				new Place(ERoleRights.ViewAdminMobileStatistics, "cli.modules.admin.mobile.stat.caption", "Мобильная статистика", () => new galriTra.Mobile.MobileNumbersControl()),
 				new Place(ERoleRights.ViewAdminPlugins, "cli.modules.admin.plugins.caption", "Плагины", () => new galriTra.Admin.Plugins.AdminPluginsMainControl()),
 				new Place(ERoleRights.ViewAdmin, "cli.modules.admin.hardware.caption", "Оборудование", () => new galriTra.Admin.Hardware.ParentAdminHardware())
 			),

@@ -8,6 +8,9 @@ using galriTra.Controls;
 using galriTra.Office.Personal;
 using galriTra.Office.Redirection;
 using galriTra.Office.Scheduler;
+using galriTra.Mobile;
+using galriTra.Office.Stat;
+using galriTra.Office.Stat.StatFrames;
 using lanvaria.Objects;
 using Xunit;
 
@@ -100,6 +103,7 @@ namespace Screens.Tests
 			Key(Keys.F2);
 			Assert.Equal(0, tab.ActiveTabIndex);
 			Assert.Equal(3, tab.TabCount);
+			Assert.Contains(galriTra.ClientStatic.Notify.Records, r => r.TextInfo == "Не задано имя клиента");
 			FillCard(screen, "Romashka Ltd", "5551001", vip);
 			Key(Keys.F2);
 			Key(Keys.Control | Keys.N);
@@ -167,6 +171,30 @@ namespace Screens.Tests
 			Field<lanvariaTextEdit2>(editor, "txeCaption").Text = caption;
 			Field<lanvariaTextEdit2>(editor, "txeNumber").Text = number;
 			Key(Keys.F2);
+		}
+
+		[Fact]
+		public void Clients_ContactTypes_AddRenameDelete_DuplicateNameRefused()
+		{
+			Open(ERoleRights.ViewOfficeClients);
+			Key(Keys.Control | Keys.N);
+			lanvariaOfficeClients screen = (lanvariaOfficeClients)MainForm.ScreenPlaces.CurrentScreen;
+			ClientEdit edit = Field<ClientEdit>(Field<ClientEditControl>(screen, "clientEdit"), "clientEdit");
+			Invoke(edit, "btnType_ButtonPressed", null, null);
+			ClientContactTypesPopupForm types = Field<ClientContactTypesPopupForm>(edit, "m_ContactTypesPopup");
+			OGrid2 grid = Field<OGrid2>(types, "grdContactTypes");
+			OGrid2.CDataColumn name = Field<OGrid2.CDataColumn>(types, "gridColumnTypeName");
+			Invoke(types, "mniAddCType_Click", null, EventArgs.Empty);
+			grid.SetRowCellValue(grid.FocusedRowHandle, name, "E-mail");
+			Invoke(types, "mniAddCType_Click", null, EventArgs.Empty);
+			grid.SetRowCellValue(grid.FocusedRowHandle, name, "e-mail");
+			Assert.Equal(new[] { "E-mail" }, galriTra.ClientStatic.CP.OfficeClients_ContactType_GetAll().Select(t => t.Name));
+			Assert.Contains(galriTra.ClientStatic.Notify.Records, r => r.TextInfo == "Тип с названием «e-mail» уже существует в списке");
+			grid.SetRowCellValue(grid.FocusedRowHandle, name, "Skype");
+			grid.FocusedRowHandle = grid.LocateByValue(0, name, "E-mail");
+			Invoke(types, "mniDeleteCType_Click", null, EventArgs.Empty);
+			Assert.Equal(new[] { "Skype" }, galriTra.ClientStatic.CP.OfficeClients_ContactType_GetAll().Select(t => t.Name));
+			types.Hide();
 		}
 
 		[Fact]
@@ -273,6 +301,105 @@ namespace Screens.Tests
 			Assert.Equal("Call Romashka back", saved.Title);
 			Assert.True(saved.Canceled);
 			Assert.Equal(galriTra.ClientStatic.User.ID, saved.Director.Id);
+		}
+	
+
+		/// <summary>Presses a mask list's button; "Add" (1) opens the modal dialog, which gets the mask and is saved.</summary>
+		private static void MaskButton(Control list, int button, string mask = null, string note = null)
+		{
+			Timer t = new Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				AddNumbersForm f = Application.OpenForms.OfType<AddNumbersForm>().FirstOrDefault();
+				if (f == null || !f.Visible) return;
+				t.Stop();
+				Field<lanvariaTextEdit2>(f, "MaskTextEdit").Text = mask;
+				Field<lanvaria.UI.OMultilineEditor>(f, "DescrEdit").MultilineText = note;
+				Invoke(f, "lanvariaButtonBar_OnButtonPressed", 1);
+				// an empty mask keeps the dialog open, saving nothing: it is closed with Esc's button
+				if (f.Visible) Invoke(f, "lanvariaButtonBar_OnButtonPressed", 2);
+			};
+			if (button == 1) t.Start();
+			Invoke(list, "lanvariaButtonBar_OnButtonPressed", button);
+			t.Dispose();
+		}
+
+		/// <summary>Two rows of two columns as Excel puts them on the clipboard ("XML Spreadsheet").</summary>
+		private static void CopyFromExcel(string mask1, string note1, string mask2, string note2)
+		{
+			string xml = "<?xml version=\"1.0\"?><Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\">"
+				+ "<Worksheet ss:Name=\"Sheet1\"><Table ss:ExpandedColumnCount=\"2\" ss:ExpandedRowCount=\"2\">"
+				+ "<Row><Cell><Data ss:Type=\"String\">" + mask1 + "</Data></Cell><Cell><Data ss:Type=\"String\">" + note1 + "</Data></Cell></Row>"
+				+ "<Row><Cell><Data ss:Type=\"String\">" + mask2 + "</Data></Cell><Cell><Data ss:Type=\"String\">" + note2 + "</Data></Cell></Row>"
+				+ "</Table></Worksheet></Workbook>";
+			DataObject data = new DataObject();
+			data.SetData("XML Spreadsheet", new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)));
+			Clipboard.SetDataObject(data);
+		}
+
+		[Fact]
+		public void Mobile_DeniedAndAllowedMasks_AddPasteEditDelete_JournalWithSummary()
+		{
+			lanvariaDisabledNumbersControl masks = Assert.IsType<lanvariaDisabledNumbersControl>(Open(ERoleRights.ViewAdminMobileMasks));
+			DeniedNumbersCtrl denied = Field<DeniedNumbersCtrl>(masks, "deniedNumbersCtrl");
+			MaskButton(denied, 1, "8916*", "MTS");
+			MaskButton(denied, 1, "", "");
+			CopyFromExcel("8903*", "Beeline", "8926*", "Megafon");
+			MaskButton(denied, 2);
+			OGrid2 grid = Field<OGrid2>(denied, "NumbersGridControl");
+			Assert.Equal(3, grid.RowCount);
+			grid.FocusedRowHandle = grid.LocateByValue(0, Field<OGrid2.CDataColumn>(denied, "DescrGridColumn"), "MTS");
+			grid.SetRowCellValue(grid.FocusedRowHandle, Field<OGrid2.CDataColumn>(denied, "DescrGridColumn"), "MTS Moscow");
+			grid.FocusedRowHandle = grid.LocateByValue(0, Field<OGrid2.CDataColumn>(denied, "DescrGridColumn"), "Beeline");
+			MaskButton(denied, 3);
+			Assert.Equal(new[] { "8916*:MTS Moscow", "8926*:Megafon" },
+				galriTra.ClientStatic.CP.MobileControl_MaskDenied_GetAll().Select(m => m.Mask + ":" + m.Description).OrderBy(x => x));
+
+			Field<lanvariaTabPanel>(masks, "lanvariaTabPanel").ActiveTabIndex = 1;
+			MaskButton(Field<MaskedNumbersCtrl>(masks, "maskedNumbersCtrl"), 1, "89161234567", "Director");
+			Assert.Equal("89161234567", Assert.Single(galriTra.ClientStatic.CP.MobileControl_MaskFree_GetAll()).Mask);
+
+			// the journal of December's first three days, and the per-user summary
+			MobileNumbersControl stat = Assert.IsType<MobileNumbersControl>(Open(ERoleRights.ViewAdminMobileStatistics));
+			MobileStatControl body = Field<MobileStatControl>(stat, "mobileStatControl");
+			Field<DateTimePicker>(body, "dtStartDate").Value = new DateTime(2026, 12, 1);
+			Field<DateTimePicker>(body, "dtFinishDate").Value = new DateTime(2026, 12, 3);
+			body.ShowTab(0);
+			Assert.Equal(3, Field<MobileJournalRecordCollection>(Field<JounalControl>(body, "m_Journal"), "RC").Count);
+			body.ShowTab(2);
+			Assert.Equal(new[] { "Anna Petrova:5", "Ivan Ivanov:4" }, Field<ArrayList>(Field<SummaryControl>(body, "m_Summary"), "m_Sum").Cast<SumInfo>()
+				.Select(x => x.UserName + ":" + Math.Round(x.Length)).OrderBy(x => x));
+			body.ShowTab(1);
+			lanvariaHistogrammItemCollection byhours = Field<lanvariaHistogramm>(Field<StatsControl>(body, "m_Stats"), "HourHistogramm").Items;
+			Assert.Equal(24, byhours.Count);
+			Assert.Equal(new[] { "10:00", "11:00", "15:00" }, Enumerable.Range(0, 24).Where(i => byhours[i].Value > 0).Select(i => byhours[i].Caption.Name));
+		}
+	
+
+		[Fact]
+		public void Statistics_JournalDiagramsAndTimeScale_ForADateRange()
+		{
+			lanvariaStatControl screen = Assert.IsType<lanvariaStatControl>(Open(ERoleRights.ViewOfficeStatistics));
+			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(screen, "cbxDate");
+			dates.DateStart = new DateTime(2026, 12, 1);
+			dates.DateStop = new DateTime(2026, 12, 3);
+			Invoke(screen, "btnApply_Click", null, EventArgs.Empty);
+			// the journal: the calls of the three days that were talked (the least talk time is a second)
+			DataTable journal = Field<StatJournalControl>(screen, "m_StatJournal").Journal;
+			Assert.Equal(4, journal.Rows.Count);
+
+			// the diagram, calls by day, queried in the background
+			Field<lanvariaTabPanel>(screen, "atpTop").ActiveTabIndex = 1;
+			lanvariaHistogramm byday = Field<lanvariaHistogramm>(Field<StatDiagramsControl>(screen, "m_StatDiagrams"), "ahgInfo");
+			Assert.True(Pump(() => byday.Items.Count == 3, 5000));
+			Assert.Equal(new float[] { 2, 1, 1 }, Enumerable.Range(0, 3).Select(i => byday.Items[i].Value));
+
+			// the time scale: a column a day, the calls by hour
+			Field<lanvariaTabPanel>(screen, "atpTop").ActiveTabIndex = 2;
+			OVerticalGrid scale = Field<OVerticalGrid>(Field<StatTimeScaleControl>(screen, "m_StatTimeScale"), "gridScale");
+			Assert.Equal(3, scale.RecordCount);
+			Assert.Equal(1, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col9"))));
+			Assert.Equal(0, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col10"))));
 		}
 	}
 }

@@ -1,4 +1,9 @@
+using System;
 using System.Collections;
+using System.IO;
+using System.Linq;
+using galriTra;
+using galriTra.Management.ScriptRedactors;
 using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.IVR;
@@ -6,13 +11,244 @@ using Xunit;
 
 namespace Screens.Tests
 {
-	/// <summary>
-	/// The script editor (issue 20): the script model it saves and opens, and the check of
-	/// expressions its argument dialog makes. The screen itself (018 BaseControl) is not in the
-	/// build yet (see README).
-	/// </summary>
-	public class ScriptEditorTests
+	/// <summary>The script editor (issue 20): the scripts screen (018 BaseControl), the script model it saves and opens, the argument dialog's check of expressions.</summary>
+	public class ScriptEditorTests : ScreenSession
 	{
+		[Fact]
+		public void AdminScripts_CreateDrawSaveToServer_ListedAndOpenedAgain()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			string name = "Greeting" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.IVR, name);
+			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
+			ScriptRedactor redactor = editor.Redactor;
+			Assert.Equal(2, redactor.ScriptH.ObjectList.Count);
+			Assert.Single(redactor.ScriptH.LineList);
+
+			CObjectHMenu menu = (CObjectHMenu)Invoke(redactor, "CreateNewObject", (int)EObjectH.IVRMenu, 200, 150);
+			redactor.Locate(menu);
+			Invoke(redactor, "OperationCopyObject");
+			Invoke(redactor, "OperationPasteObject");
+			Assert.Equal(4, redactor.ScriptH.ObjectList.Count);
+			Invoke(redactor, "OperationUndo");
+			Assert.Equal(3, redactor.ScriptH.ObjectList.Count);
+
+			// A transfer drawn with the right button from a condition to the menu: its "no" way.
+			CObjectH cond = (CObjectH)Invoke(redactor, "CreateNewObject", (int)EObjectH.Condition, 200, 300);
+			redactor.Locate(cond);
+			Invoke(redactor, "StartTransfer", false, -1);
+			redactor.GetType().GetField("m_ObjTransferTo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(redactor, menu);
+			Invoke(redactor, "StopTransfer");
+			Assert.Same(menu, ((CObjectHCondition)cond).TransferFalse);
+			CTransferLine no = redactor.ScriptH.LineList.Cast<CTransferLine>().Single(l => l.object1 == cond);
+			Assert.Equal(ETransferLineSense.TransferFalse, no.Sense);
+			Assert.Equal("нет", no.Title);
+
+			// The overview window shows the whole scheme within its largest size; a bitmap of the scheme.
+			System.Windows.Forms.PictureBox box = Field<System.Windows.Forms.PictureBox>(redactor, "SchemeBox");
+			InDialog<SchemeForm>(() => Invoke(redactor, "SchemeBox_MouseDown", box, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 2, 2, 0)), f =>
+			{
+				Assert.True(f.SchemeBitmap.Width <= redactor.SchemaMaxWidth && f.SchemeBitmap.Height <= redactor.SchemaMaxHeight);
+				f.Hide();
+			});
+			string png = Path.Combine(Path.GetTempPath(), name + ".png");
+			redactor.SaveToBitmap(png, false, 1f);
+			using (System.Drawing.Image img = System.Drawing.Image.FromFile(png)) Assert.True(img.Width > 300);
+
+			string local = (string)Invoke(screen, "c_Params_OnSaveLocal");
+			Assert.True(File.Exists(local));
+			Invoke(screen, "c_Params_OnSaveServer", local);
+			CScriptInfo si = ClientStatic.CP.GetServerScriptInfoObjectsAll().Cast<CScriptInfo>().Single(x => x.Name == name);
+			Assert.Equal(EScriptType.IVR, si.Type);
+
+			ScriptListControl list = Field<ScriptListControl>(screen, "c_List");
+			list.LoadScripts();
+			CScriptInfo row = ((ArrayList)Field<galriTra.Controls.lanvariaGridUI>(list, "Grid").DataSource).Cast<CScriptInfo>().Single(x => x.Name == name);
+			Assert.Equal(EScriptPlaceType.Both, row.PlaceType);
+
+			CIVRScript again = new CIVRScript();
+			again.ParseJson(ParserJSON.Parse(File.ReadAllText(Path.Combine(LanvariaApp.WorkDirectory, si.ServerPath))));
+			Assert.Equal(4, again.ObjectList.Count);
+			Assert.Contains(again.ObjectList.Cast<CObject>(), o => o.Type2 == (int)EObjectH.IVRMenu && o.Name == menu.Name);
+			Assert.Equal(2, again.LineList.Count);
+			CTransferLine back = again.LineList.Cast<CTransferLine>().Single(l => l.object1.Id == cond.Id);
+			Assert.Equal(ETransferLineSense.TransferFalse, back.Sense);
+			Assert.Same(back.object2, ((CObjectHCondition)again.GetObjectById(cond.Id)).TransferFalse);
+		}
+
+		/// <summary>Runs an action that shows the client's message box; gives the box's text and closes it.</summary>
+		private static string Modal(Action action)
+		{
+			return Modal(action, System.Windows.Forms.DialogResult.OK);
+		}
+
+		/// <summary>Runs an action that shows the client's message box; gives the box's text and answers it.</summary>
+		private static string Modal(Action action, System.Windows.Forms.DialogResult answer)
+		{
+			string text = null;
+			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms)
+					if (f is galriTra.Activation.Components.MsgBox && f.Visible)
+					{
+						t.Stop();
+						galriTra.Activation.Components.MsgBox mb = (galriTra.Activation.Components.MsgBox)f;
+						text = mb.Message;
+						mb.CanClose = true;
+						mb.DialogResult = answer;
+						mb.Close();
+						return;
+					}
+			};
+			t.Start();
+			try { action(); }
+			finally { t.Stop(); t.Dispose(); }
+			return text;
+		}
+
+		/// <summary>Runs an action that shows a dialog of type T; fills the dialog once it is shown (the fill presses its button).</summary>
+		private static void InDialog<T>(Action action, Action<T> fill) where T : System.Windows.Forms.Form
+		{
+			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer() { Interval = 50 };
+			t.Tick += delegate
+			{
+				T f = System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
+				if (f == null) return;
+				t.Stop();
+				fill(f);
+			};
+			t.Start();
+			try { action(); }
+			finally { t.Stop(); t.Dispose(); }
+		}
+
+		[Fact]
+		public void Inspector_MenuChoicesAndSmtpSettingsThroughTheirDialogs()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.IVR, "Props" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
+			ScriptRedactor redactor = editor.Redactor;
+			CObjectHMenu menu = (CObjectHMenu)Invoke(redactor, "CreateNewObject", (int)EObjectH.IVRMenu, 200, 150);
+			CObjectH play = (CObjectH)Invoke(redactor, "CreateNewObject", (int)EObjectH.PlayFile, 350, 150);
+			CObjectHSendEmail mail = (CObjectHSendEmail)Invoke(redactor, "CreateNewObject", (int)EObjectH.SendEmail, 350, 250);
+
+			redactor.Locate(menu);
+			Assert.Same(menu, editor.Inspector.SelectedObject);
+			InDialog<MenuForm>(() => editor.Inspector.EditProperty("Pairs"), f =>
+			{
+				ArrayList data = Field<ArrayList>(f, "m_Data");
+				data.Add(new GridRow("1", play));
+				data.Add(new GridRow("2", mail));
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			});
+			Assert.Equal(new[] { "1", "2" }, menu.Pairs.Arr.Cast<CMenuPair>().Select(p => p.Argument.ToString()).ToArray());
+			Assert.Same(mail, ((CMenuPair)menu.Pairs.Arr[1]).Object);
+			Assert.Equal(2, redactor.ScriptH.LineList.Cast<CTransferLine>().Count(l => l.object1 == menu && l.Sense == ETransferLineSense.MenuPair));
+
+			redactor.Locate(mail);
+			InDialog<galriTra.Management.ScriptRedactors.Common.EmailSmtpSettingsForm>(() => editor.Inspector.EditProperty("Settings"), f =>
+			{
+				Field<galriTra.Controls.lanvariaComboBox2>(f, "cbProxyType").SelectedIndex = 2;
+				Field<galriTra.Controls.lanvariaTextEdit2>(f, "txtAddress").Text = "smtp.example.org";
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			});
+			Assert.Equal(EProxyType.Separate, mail.Settings.SMTPType);
+			Assert.Equal("smtp.example.org", mail.Settings.SMTPAddress);
+		}
+
+		/// <summary>Creates a script of a kind in the screen's editor and saves it to the server.</summary>
+		private static void CreateAndSave(BaseControl screen, EScriptType type, string name)
+		{
+			Invoke(screen, "c_List_OnCreateScript", type, name);
+			string local = (string)Invoke(screen, "c_Params_OnSaveLocal");
+			Invoke(screen, "c_Params_OnSaveServer", local);
+		}
+
+		/// <summary>Focuses the list's row of a script.</summary>
+		private static CScriptInfo FocusScript(ScriptListControl list, string name)
+		{
+			galriTra.Controls.lanvariaGridUI grid = Field<galriTra.Controls.lanvariaGridUI>(list, "Grid");
+			for (int i = 0; i < grid.RowCount; i++)
+			{
+				int h = grid.GetRowHandle(i);
+				CScriptInfo si = grid.GetRow(h) as CScriptInfo;
+				if (si != null && si.Name == name) { grid.FocusedRowHandle = h; return si; }
+			}
+			throw new ArgumentException(name);
+		}
+
+		[Fact]
+		public void CallCentreScripts_AProjectsScriptIsSavedInTheProject()
+		{
+			LogIn("admin", "admin");
+			lanvaria.Service.TaskManagerSpace.TaskProject project = new lanvaria.Service.TaskManagerSpace.TaskProject();
+			project.Id = Guid.NewGuid();
+			project.Name = "Scripts project";
+			ClientStatic.CP.CallCenter_Project_Save(project);
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewCallCenterScripts);
+			Assert.True(screen.UseProject);
+			ScriptListProjectControl list = Field<ScriptListProjectControl>(screen, "c_ListProj");
+			System.Windows.Forms.ComboBox combo = Field<System.Windows.Forms.ComboBox>(list, "cbProject");
+			combo.SelectedItem = combo.Items.Cast<lanvaria.Service.TaskManagerSpace.TaskProject>().Single(p => p.Id == project.Id);
+			Assert.Equal(project.Id, list.CurrentProject.Id);
+
+			string name = "Talk" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			CreateAndSave(screen, EScriptType.Talk, name);
+			CScriptInfo si = ClientStatic.CP.GetServerScriptInfo(EScriptType.Talk, project.Id, name);
+			Assert.NotNull(si);
+			Assert.Equal(Path.Combine(StaticFunctions.GetProjectPath(project.Id), "Talk", name, "root.json"), si.ServerPath.Replace('\\', Path.DirectorySeparatorChar));
+		}
+
+		[Fact]
+		public void List_MakeMainStartServiceScriptDelete()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			string ivr = "Main" + Guid.NewGuid().ToString("N").Substring(0, 6), svc = "Svc" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			CreateAndSave(screen, EScriptType.IVR, ivr);
+			CreateAndSave(screen, EScriptType.SVC, svc);
+			ScriptListControl list = Field<ScriptListControl>(screen, "c_List");
+			list.LoadScripts();
+
+			FocusScript(list, ivr);
+			Invoke(list, "ButtonBar_OnButtonPressed", 0);
+			Assert.True(ClientStatic.CP.GetServerScriptInfo(EScriptType.IVR, Guid.Empty, ivr).IsMain);
+
+			FocusScript(list, svc);
+			Invoke(list, "ButtonBar_OnButtonPressed", 20);
+			Assert.Contains(ClientStatic.Notify.Records, r => r.TextInfo == "Сценарий " + svc + " запущен");
+
+			CScriptInfo si = FocusScript(list, ivr);
+			string localdir = Path.GetDirectoryName(si.LocalPath);
+			Assert.Equal("Удалить сценарий «" + ivr + "» ?", Modal(() => Invoke(list, "ButtonBar_OnButtonPressed", 2), System.Windows.Forms.DialogResult.Yes));
+			Assert.Null(ClientStatic.CP.GetServerScriptInfo(EScriptType.IVR, Guid.Empty, ivr));
+			Assert.False(Directory.Exists(localdir));
+		}
+
+		[Fact]
+		public void Check_FindsAnObjectNothingLeadsTo_AndAnEmptyNameGetsTheCodesMessage()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.IVR, "Check" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptRedactor redactor = Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor;
+			CObjectHMenu menu = (CObjectHMenu)Invoke(redactor, "CreateNewObject", (int)EObjectH.IVRMenu, 200, 150);
+
+			Invoke(screen, "ShowParams");
+			ScriptParamsControl check = Field<ScriptParamsControl>(screen, "c_Params");
+			Invoke(check, "StartCheck");
+			OneGridRow[] rows = Field<ArrayList>(check, "m_List").Cast<OneGridRow>().ToArray();
+			Assert.Contains(rows, r => r.Object == menu && r.Description == "На элемент не ссылается ни один объект");
+			Assert.DoesNotContain(rows, r => r.Object != null && r.Object != menu);
+
+			Field<galriTra.Controls.lanvariaTextEdit2>(check, "NameEdit").Text = "";
+			Assert.Equal("Задайте имя для сценария", Modal(() => Invoke(check, "ButtonBar_OnButtonPressed", 0)));
+		}
+
 		[Fact]
 		public void ScriptSavedAsJsonOpensWithTheSameObjectsLinesAndProperties()
 		{
@@ -26,7 +262,7 @@ namespace Screens.Tests
 			CObjectHPlayFile play = (CObjectHPlayFile)CScriptHandle.static_GetObjectByType((int)EObjectH.PlayFile);
 			play.Id = 3; play.Name = "Play"; play.PlayedFile.FileNameConst = "hello.wav";
 			CObjectHSendEmail mail = (CObjectHSendEmail)CScriptHandle.static_GetObjectByType((int)EObjectH.SendEmail);
-			mail.Id = 4; mail.Settings.EmailSendType = EEmailSendType.Custom; mail.Settings.SMTPAddress = "smtp.example.org";
+			mail.Id = 4; mail.Settings.SMTPType = EProxyType.Separate; mail.Settings.SMTPAddress = "smtp.example.org";
 			CObjectH_Comment note = (CObjectH_Comment)CScriptHandle.static_GetObjectByType((int)EObjectH.Comment);
 			note.Id = 5; note.Text = "region"; note.Width = 200; note.Height = 80;
 			start.Transfer = menu;
@@ -54,7 +290,7 @@ namespace Screens.Tests
 			Assert.Equal("digit", rm.Argument.Variable.Name);
 			Assert.Equal("hello.wav", ((CObjectHPlayFile)r.GetObjectById(3)).PlayedFile.FileNameConst);
 			Assert.Equal("smtp.example.org", ((CObjectHSendEmail)r.GetObjectById(4)).Settings.SMTPAddress);
-			Assert.Equal(EEmailSendType.Custom, ((CObjectHSendEmail)r.GetObjectById(4)).Settings.EmailSendType);
+			Assert.Equal(EProxyType.Separate, ((CObjectHSendEmail)r.GetObjectById(4)).Settings.SMTPType);
 			Assert.Equal("region", ((CObjectH_Comment)r.GetObjectById(5)).Text);
 			CTransferLine line = (CTransferLine)Assert.Single(r.LineList);
 			Assert.Same(r.GetObjectById(1), line.object1);

@@ -125,6 +125,18 @@ namespace galriTra
 			if (settings != null) settings.Apply();
 		}
 
+		/// <summary>Waits for the event to be set.</summary>
+		public static bool WaitForEvent(System.Threading.WaitHandle ev)
+		{
+			return WaitForEvent(ev, System.Threading.Timeout.Infinite);
+		}
+
+		/// <summary>A file of this machine as it is sent to the server.</summary>
+		public static CFileData GetFileFromPath_PartialTemp_ClientToServer(string path, bool deleteafterupload, int storeinterval)
+		{
+			return FileOperator.GetFileFromPath(path);
+		}
+
 		/// <summary>Has the server reload its data of the direction from its database; report gets its message.</summary>
 		public static bool Admin_ReloadServerFromDB(ESrvReloadDirection direction, ref string report)
 		{

@@ -61,6 +61,30 @@ namespace lanvaria.Service
 		/// <summary>The ids (Guid) of the users the user controls (with the user, when withself).</summary>
 		ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself);
 		#endregion
+
+		#region mobile control
+		/// <summary>The mobile calls by the filter.</summary>
+		MobileJournalRecordCollection MobileControl_Journal_Get(CMobileControlFilter filter);
+		/// <summary>Masks of mobile numbers calls to which are denied.</summary>
+		MobileMaskCollection MobileControl_MaskDenied_GetAll();
+		void MobileControl_MaskDenied_Save(CMobileMask mask);
+		void MobileControl_MaskDenied_Delete(Guid id);
+		/// <summary>Masks of mobile numbers calls to which are allowed.</summary>
+		MobileMaskCollection MobileControl_MaskFree_GetAll();
+		void MobileControl_MaskFree_Save(CMobileMask mask);
+		void MobileControl_MaskFree_Delete(Guid id);
+		#endregion
+
+		#region statistics
+		/// <summary>The PBX's numbers (the internal numbers of the users).</summary>
+		ArrayList Info_GetAllPBXNumbersInString();
+		/// <summary>The calls of the filter grouped by the mode, each group's value (CDateTimeGuidStringIntFloat; lengths in seconds).</summary>
+		ArrayList OfficeStat_GetData(StatFilter filter, EStatisticsViewMode mode, EStatisticsViewValue value);
+		/// <summary>The calls of the filter by day (cdate) and hour (c0..c23; cbottom before, ctop after the filter's hours), with the least and greatest hour count.</summary>
+		DataSet OfficeStat_GetScale(StatFilter filter, ref int min, ref int max);
+		/// <summary>The calls of the filter, a row each (Id, TimeStart, ALineNum, BLineNum, Length, IsRecorded).</summary>
+		DataSet OfficeStat_GetJournal(StatFilter filter);
+		#endregion
 	}
 
 	public partial class SCProvider_B
@@ -216,6 +240,69 @@ namespace lanvaria.Service
 		public ArrayList Admin_UserGroup_GetUsersControlsDB(Guid iduser, bool withself)
 		{
 			return (ArrayList)Exec("Admin_UserGroup_GetUsersControlsDB", new object[] { iduser, withself });
+		}
+		#endregion
+
+		#region mobile control
+		public MobileJournalRecordCollection MobileControl_Journal_Get(CMobileControlFilter filter)
+		{
+			return (MobileJournalRecordCollection)Exec("MobileControl_Journal_Get", new object[] { filter });
+		}
+
+		public MobileMaskCollection MobileControl_MaskDenied_GetAll()
+		{
+			return (MobileMaskCollection)Exec("MobileControl_MaskDenied_GetAll", new object[] { });
+		}
+
+		public void MobileControl_MaskDenied_Save(CMobileMask mask)
+		{
+			Exec("MobileControl_MaskDenied_Save", new object[] { mask });
+		}
+
+		public void MobileControl_MaskDenied_Delete(Guid id)
+		{
+			Exec("MobileControl_MaskDenied_Delete", new object[] { id });
+		}
+
+		public MobileMaskCollection MobileControl_MaskFree_GetAll()
+		{
+			return (MobileMaskCollection)Exec("MobileControl_MaskFree_GetAll", new object[] { });
+		}
+
+		public void MobileControl_MaskFree_Save(CMobileMask mask)
+		{
+			Exec("MobileControl_MaskFree_Save", new object[] { mask });
+		}
+
+		public void MobileControl_MaskFree_Delete(Guid id)
+		{
+			Exec("MobileControl_MaskFree_Delete", new object[] { id });
+		}
+		#endregion
+
+		#region statistics
+		public ArrayList Info_GetAllPBXNumbersInString()
+		{
+			return (ArrayList)Exec("Info_GetAllPBXNumbersInString", new object[] { });
+		}
+
+		public ArrayList OfficeStat_GetData(StatFilter filter, EStatisticsViewMode mode, EStatisticsViewValue value)
+		{
+			return (ArrayList)Exec("OfficeStat_GetData", new object[] { filter, mode, value });
+		}
+
+		public DataSet OfficeStat_GetScale(StatFilter filter, ref int min, ref int max)
+		{
+			object[] args = new object[] { filter, min, max };
+			DataSet res = (DataSet)Exec("OfficeStat_GetScale", args);
+			min = (int)args[1];
+			max = (int)args[2];
+			return res;
+		}
+
+		public DataSet OfficeStat_GetJournal(StatFilter filter)
+		{
+			return (DataSet)Exec("OfficeStat_GetJournal", new object[] { filter });
 		}
 		#endregion
 	}

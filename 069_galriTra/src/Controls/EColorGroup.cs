@@ -69,7 +69,17 @@ namespace galriTra.Controls
         gray = cgAdmin,
         System = cgAdmin,
         Modules = cgCommon,
-        CPhone = cgOffice
+        CPhone = cgOffice,
+
+        // Names the script editor (018 ScriptRedactors) uses: the call-centre's colours for the
+        // player and the project scripts, the common group for the rest.
+        First = cgOffice,
+        YellowOrange = cgCallcenter,
+        Brown = cgCallcenter,
+        Cancel = cgCommon,
+        GridCheck = cgCommon,
+        Base = cgCommon,
+        Client = cgCommon
     }
 
 
