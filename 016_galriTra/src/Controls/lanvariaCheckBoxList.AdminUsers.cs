@@ -12,21 +12,43 @@ namespace galriTra.Controls
 	{
 		/// <summary>A mark that is not the item's own (inherited, say): drawn gray.</summary>
 		public bool Gray = false;
+		/// <summary>The value the item stands for on the network map's pages (a codec, a stream's id).</summary>
+		public object Object;
 	}
 
 	public partial class lanvariaCheckBoxList
 	{
+		private ItemInfo m_SelectedItem;
+
 		/// <summary>An item was chosen (clicked).</summary>
 		public event DoOnItemSelected ItemSelected;
 		/// <summary>An item was moved up or down with its arrows.</summary>
 		public event DoOnItemUp ItemUpClick;
 		public event DoOnItemDown ItemDownClick;
 
+		/// <summary>The index of the first item in view; setting it scrolls the list there.</summary>
+		public int FirstVisible
+		{
+			get { return Math.Max(0, -m_Panel.AutoScrollPosition.Y / 20); }
+			set { m_Panel.AutoScrollPosition = new Point(0, Math.Max(0, value) * 20); }
+		}
+
+		/// <summary>The item chosen in the list (shown selected after Redraw).</summary>
+		public ItemInfo SelectedItem
+		{
+			get { return m_SelectedItem; }
+			set
+			{
+				if (m_SelectedItem != null) m_SelectedItem.Selected = false;
+				m_SelectedItem = value;
+				if (value != null) value.Selected = true;
+			}
+		}
+
 		/// <summary>Scrolls the list so the chosen item is in view.</summary>
 		public void MakeSelectedVisible()
 		{
-			ItemInfo sel = SelectedItem;
-			int i = sel == null ? -1 : Items.IndexOf(sel);
+			int i = m_SelectedItem == null ? -1 : Items.IndexOf(m_SelectedItem);
 			if (i < 0) return;
 			int shown = Math.Max(1, m_Panel.ClientSize.Height / 20);
 			if (i < FirstVisible || i >= FirstVisible + shown) FirstVisible = i;
@@ -41,6 +63,7 @@ namespace galriTra.Controls
 				Items[i].Selected = false;
 				Items[i].Checked = false;
 			}
+			m_SelectedItem = null;
 		}
 
 		public void EnableAll()
@@ -63,7 +86,7 @@ namespace galriTra.Controls
 			{
 				foreach (System.Windows.Forms.Control c in m_Panel.Controls)
 					if (c is lanvariaCheckBox) ((lanvariaCheckBox)c).Selected = c == s;
-				for (int i = 0; i < Items.Count; i++) Items[i].Selected = Items[i] == item;
+				SelectedItem = item;
 				if (ItemSelected != null) ItemSelected(item);
 			};
 			box.OnUp += delegate { if (ItemUpClick != null) ItemUpClick(item); };
