@@ -17,16 +17,6 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 				writer.WriteStartElement("Group");
 				writer.WriteAttributeString("Name", g.Name);
 				writer.WriteAttributeString("Caption", g.Caption);
-				foreach (CIdentificator id in g.Identificators)
-				{
-					writer.WriteStartElement("Identificator");
-					writer.WriteAttributeString("Type", id.Type.ToString());
-					writer.WriteAttributeString("Name", id.Name);
-					writer.WriteAttributeString("NameValue", id.NameValue);
-					writer.WriteAttributeString("NameCheck", id.NameCheck);
-					writer.WriteAttributeString("NameIndex", id.NameIndex);
-					writer.WriteEndElement();
-				}
 				writer.WriteEndElement();
 			}
 			writer.WriteStartElement("Save");
@@ -56,16 +46,6 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 					case "Group":
 						group = new DataGroup() { Name = reader.GetAttribute("Name") ?? "", Caption = reader.GetAttribute("Caption") ?? "" };
 						form.ItemCollection.Add(group);
-						break;
-					case "Identificator":
-						if (group == null) break;
-						CIdentificator id = new CIdentificator();
-						id.Type = (EIdentificatorType)Enum.Parse(typeof(EIdentificatorType), reader.GetAttribute("Type"));
-						id.Name = reader.GetAttribute("Name") ?? "";
-						id.NameValue = reader.GetAttribute("NameValue") ?? "";
-						id.NameCheck = reader.GetAttribute("NameCheck") ?? "";
-						id.NameIndex = reader.GetAttribute("NameIndex") ?? "";
-						group.Identificators.Add(id);
 						break;
 					case "Save":
 						form.GroupData.LoadQuery = reader.GetAttribute("LoadQuery") ?? "";

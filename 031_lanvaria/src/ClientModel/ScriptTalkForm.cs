@@ -34,46 +34,6 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 		public string NameValueMin { get; set; } = "";
 		public string NameValueMax { get; set; } = "";
 	}
-
-	/// <summary>A group of elements of a talk form.</summary>
-	[Serializable]
-	public class DataGroup
-	{
-		public string Name { get; set; } = "";
-		public string Caption { get; set; } = "";
-		/// <summary>The group's elements' identifiers (CIdentificator).</summary>
-		public ArrayList Identificators { get; set; } = new ArrayList();
-	}
-
-	/// <summary>How a talk form's group loads and saves its values (its queries).</summary>
-	[Serializable]
-	public class DataSave
-	{
-		public string LoadQuery { get; set; } = "";
-		public string SaveQuery { get; set; } = "";
-
-		/// <summary>Whether a name is used by the queries.</summary>
-		public bool CheckIndicator(string name)
-		{
-			return CheckIndicator(null, null, name);
-		}
-
-		/// <summary>Whether a name is used by the queries of group dg (the group being current).</summary>
-		public bool CheckIndicator(DataGroup current, DataGroup dg, string name)
-		{
-			if (string.IsNullOrEmpty(name)) return false;
-			string token = "[" + name + "]";
-			return LoadQuery.Contains(token) || SaveQuery.Contains(token);
-		}
-	}
-
-	/// <summary>A talk form: its groups of elements and how it saves them.</summary>
-	[Serializable]
-	public partial class DataForm
-	{
-		public ArrayList ItemCollection { get; set; } = new ArrayList();
-		public DataSave GroupData { get; set; } = new DataSave();
-	}
 }
 
 namespace lanvaria.Service.ScriptLogicSpace.Talk.WebForm.Routines
@@ -110,6 +70,6 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.WebForm
 	public class DataWebForm
 	{
 		public ArrayList Identificators { get; set; } = new ArrayList();
-		public Talk.Form.DataSave GroupData { get; set; } = new Talk.Form.DataSave();
+		public Talk.Form.Routines.DataSave GroupData { get; set; } = new Talk.Form.Routines.DataSave();
 	}
 }
