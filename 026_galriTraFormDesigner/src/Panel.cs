@@ -6,12 +6,11 @@ using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 using galriTra.Controls;
-using galriTra.Windows;
 
 
 namespace galriTra.FormDesigner
 {
-	public class Panel : lanvariaForm
+	public class ObjectPanelForm : lanvariaForm
 	{
 
 		private ToolTip Hint;
@@ -50,7 +49,7 @@ namespace galriTra.FormDesigner
 		/// </summary>
 		public EFormObject SelectedType { get { return m_SelectedType; } }
 
-		public Panel( Designer parenteditor )
+		public ObjectPanelForm( Designer parenteditor )
 		{
 			InitializeComponent();
 			SetLanguage();

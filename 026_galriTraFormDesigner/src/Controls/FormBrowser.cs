@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using lanvaria.Objects.UIResize;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 using lanvaria.Service.ScriptLogicSpace.Talk.Common;
@@ -13,7 +12,6 @@ using System.Threading;
 using galriTra.Controls;
 using galriTra.FormDesigner.DataElements;
 using galriTra.Controls.FormObjectInspector;
-using galriTra.Properties;
 using galriTra.Browser;
 
 using IDataObject = lanvaria.Service.ScriptLogicSpace.Talk.Common.IDataObject;

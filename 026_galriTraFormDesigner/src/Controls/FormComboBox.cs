@@ -1,4 +1,5 @@
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
+using Routines = lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 using galriTra.Controls;
 using galriTra.Controls.FormObjectInspector;
 using System;

@@ -5,18 +5,15 @@ using System.Windows.Forms;
 using System.Data;
 
 using lanvaria.Objects;
-using lanvaria.Objects.UIResize;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 using lanvaria.Service.ScriptLogicSpace.Talk.Common;
-using lanvaria.Objects.Grid2;
 
 using galriTra.Controls;
 
 using galriTra.FormDesigner.DataElements;
 using galriTra.Controls.FormObjectInspector;
-using galriTra.Properties;
 
 using IDataObject = lanvaria.Service.ScriptLogicSpace.Talk.Common.IDataObject;
 

@@ -1,12 +1,9 @@
 using System;
-using galriTra.FormDesigner.DataSet;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using galriTra.FormDesigner.Controls.Base;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 
-using lanvaria.Common.Log;
 
 namespace galriTra.FormDesigner.Controls
 {

@@ -1,6 +1,7 @@
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.Talk.Common;
 using System.Windows.Forms;
+using IDataObject = lanvaria.Service.ScriptLogicSpace.Talk.Common.IDataObject;
 
 namespace galriTra.Controls.FormObjectInspector
 {

@@ -1,7 +1,7 @@
-// Stands in, until the form designers issue builds them (026 FormCtrl, 030 and 020 web form
-// designers; see README), for the designer controls the script editor's properties tab creates.
-// They hold what they are given and show nothing: a form object's properties page is empty.
-// Remove this file when 026/020/030 join lanvaria.Client.
+// Stands in, until the form designers issue builds them (030 and 020 web form designers; see
+// README), for the web designer controls the script editor's properties tab creates.
+// They hold what they are given and show nothing: a web form object's properties page is empty.
+// Remove this file when 020/030 join lanvaria.Client.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -10,46 +10,6 @@ using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
-
-namespace galriTra.FormDesigner
-{
-	public class Designer : galriTra.FormDesigner.Common.AbstractExecuter
-	{
-	}
-
-	public class FormPreview : Form
-	{
-		public FormPreview(DataForm data, CScriptHandle script) { }
-		public bool SwitchEnabled { get; set; }
-	}
-
-	public class FormCtrl : UserControl
-	{
-		public FormCtrl(Designer designer) { Designer = designer; }
-
-		public Designer Designer { get; private set; }
-
-		public CScriptHandle Script { get; set; }
-		public DataForm SelectedObject { get; set; }
-		public bool IsModified { get { return false; } }
-		public EColorGroup ColorGroup { get; set; }
-		public Color ColorBack { get { return BackColor; } set { BackColor = value; } }
-		public Color ColorGroupOpenBack { get; set; }
-		public Color ColorGroupTriangle { get; set; }
-		public Color ColorCellSelectedBack { get; set; }
-		public Color ColorCellAddBack { get; set; }
-		public Color ColorCellAddSelectedBack { get; set; }
-		public Color ColorElementDisabledBack { get; set; }
-		public Color ColorCellBorder { get; set; }
-		public Color ColorCellSelectedBorder { get; set; }
-		public Color ColorElementBorder { get; set; }
-		public Color ColorText { get; set; }
-		public Color ColorGroupText { get; set; }
-		public Color ColorElementText { get; set; }
-		public Color ColorElementDisabledText { get; set; }
-		public Color ColorElementSubscriptionText { get; set; }
-	}
-}
 
 namespace galriTra.Management.ScriptRedactors
 {
