@@ -109,9 +109,9 @@ namespace galriTra.FormDesigner.Controls
             // True when there is no group or the group has no back colour; then the fixed palette
             // entry is used, otherwise shades derive from the group colour.
             bool bHasGroupColor = ( grp == null || grp.BackColor == null );
-            Color BorderColor = bHasGroupColor ? ClientColors.c_ButtonBorderColor[m_set_nColorGroupNum] : lanvaria.Objects.StaticFunctions.GetDarkerColor( grp.BackColor.Colour, 0.4 );
-            Color BackColor = bHasGroupColor ? lanvaria.Objects.StaticFunctions.GetDarkerColor( ClientColors.c_ButtonBackColor[m_set_nColorGroupNum], 0.1 ) : lanvaria.Objects.StaticFunctions.GetDarkerColor( grp.BackColor.Colour, 0.2 );
-            Color BackColor2 = bHasGroupColor ? ClientColors.c_ButtonBackTopColor[m_set_nColorGroupNum] : lanvaria.Objects.StaticFunctions.GetLighterColor( grp.BackColor.Colour, 0.8 );
+            Color BorderColor = bHasGroupColor ? ClientColors.c_ButtonBorderColor[m_set_nColorGroupNum] : StaticFunctions.GetDarkerColor( grp.BackColor.Colour, 0.4 );
+            Color BackColor = bHasGroupColor ? StaticFunctions.GetDarkerColor( ClientColors.c_ButtonBackColor[m_set_nColorGroupNum], 0.1 ) : StaticFunctions.GetDarkerColor( grp.BackColor.Colour, 0.2 );
+            Color BackColor2 = bHasGroupColor ? ClientColors.c_ButtonBackTopColor[m_set_nColorGroupNum] : StaticFunctions.GetLighterColor( grp.BackColor.Colour, 0.8 );
             Color BackColor3 = bHasGroupColor ? ClientColors.c_ButtonBackTopDownColor[m_set_nColorGroupNum] : Color.White;
             Color TextColor = bHasGroupColor ? Container.ColorElementText : Color.Black;
 

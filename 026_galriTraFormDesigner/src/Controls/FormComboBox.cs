@@ -161,10 +161,10 @@ namespace galriTra.FormDesigner.Controls
             // otherwise border and disabled colours are derived from the group's back colour with
             // factor 0.4.
             bool flag = dataGroup == null || dataGroup.BackColor == null;
-            Color mainColor = flag ? Container.ColorElementBorder : lanvaria.Objects.StaticFunctions.GetDarkerColor(dataGroup.BackColor.Colour, 0.4);
+            Color mainColor = flag ? Container.ColorElementBorder : StaticFunctions.GetDarkerColor(dataGroup.BackColor.Colour, 0.4);
             Color color = flag ? Container.ColorElementText : Color.Black;
             Color color2 = Color.White;
-            Color disabledBack = flag ? Container.ColorElementDisabledBack : lanvaria.Objects.StaticFunctions.GetGrayerColor(dataGroup.BackColor.Colour, 0.4);
+            Color disabledBack = flag ? Container.ColorElementDisabledBack : StaticFunctions.GetGrayerColor(dataGroup.BackColor.Colour, 0.4);
             Color disabledFore = flag ? Container.ColorElementDisabledText : Color.Gray;
             lanvariaComboBox2 lanvariaComboBox = (lanvariaComboBox2)m_Control;
             lanvariaComboBox.MainColor = mainColor;

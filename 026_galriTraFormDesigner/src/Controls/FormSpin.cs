@@ -216,11 +216,11 @@ namespace galriTra.FormDesigner.Controls
 
             // Borders are drawn in a darker shade of the group colour, and the disabled background
             // in a greyer shade, with 0.4 as the strength of the change.
-            Color BordersColor = DefaultColors ? Container.ColorElementBorder : lanvaria.Objects.StaticFunctions.GetDarkerColor(DataGroup.BackColor.Colour, 0.4);
+            Color BordersColor = DefaultColors ? Container.ColorElementBorder : StaticFunctions.GetDarkerColor(DataGroup.BackColor.Colour, 0.4);
             Color TextColor = DefaultColors ? Container.ColorElementText : Color.Black;
             // The background is always white, whatever the group colour is.
             Color BackColor = Color.White;
-            Color DisabledBackColor = DefaultColors ? Container.ColorElementDisabledBack : lanvaria.Objects.StaticFunctions.GetGrayerColor(DataGroup.BackColor.Colour, 0.4);
+            Color DisabledBackColor = DefaultColors ? Container.ColorElementDisabledBack : StaticFunctions.GetGrayerColor(DataGroup.BackColor.Colour, 0.4);
             Color DisabledTextColor = DefaultColors ? Container.ColorElementDisabledText : Color.Gray;
             galriTra.Controls.lanvariaSpinEdit2 Control = (galriTra.Controls.lanvariaSpinEdit2)m_Control;
             Control.MainColor = BordersColor;

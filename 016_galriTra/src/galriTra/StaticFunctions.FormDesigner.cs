@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace lanvaria.Objects
+namespace galriTra
 {
 	/// <summary>The colours the form designer derives from a group's colour for its elements.</summary>
 	public static partial class StaticFunctions
