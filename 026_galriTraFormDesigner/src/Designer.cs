@@ -26,6 +26,22 @@ namespace galriTra.FormDesigner
 			base.Init(form);
 			m_Context = new Context(form);
 			form.KeyDown += new KeyEventHandler(Form_KeyDown);
+			form.VisibleChanged += new EventHandler(Form_VisibleChanged);
+			form.Disposed += delegate { if (m_Palette != null) m_Palette.Dispose(); };
+		}
+
+		/// <summary>The palette floats beside the form while the form is shown.</summary>
+		private void Form_VisibleChanged(object sender, EventArgs e)
+		{
+			Form owner = m_Form.FindForm();
+			if (m_Form.Visible && owner != null && owner.Visible)
+			{
+				ObjectPanelForm p = Palette;
+				if (p.Owner == null) p.Owner = owner;
+				if (!p.Visible) p.Show();
+			}
+			else if (m_Palette != null && !m_Palette.IsDisposed)
+				m_Palette.Hide();
 		}
 
 		/// <summary>The palette of the designer (made when first asked for).</summary>
@@ -126,7 +142,8 @@ namespace galriTra.FormDesigner
 			cell.AddControl(ctrl);
 			SetModifierFlag();
 			m_Context.SetSelection(m_eTool, EDesignArea.Designer, ctrl);
-			SetSelection(EFormObject.Select);
+			if (m_Palette != null && !m_Palette.IsDisposed) m_Palette.SetObjectCreated();
+			else SetSelection(EFormObject.Select);
 			return ctrl;
 		}
 

@@ -6,7 +6,11 @@ using System.Windows.Forms;
 using galriTra;
 using galriTra.Admin.ClientForms;
 using galriTra.Controls;
+using galriTra.FormDesigner;
+using galriTra.FormDesigner.Controls;
 using lanvaria.Objects;
+using lanvaria.Service.ScriptLogicSpace.Talk.Form;
+using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 using Xunit;
 
 namespace Screens.Tests
@@ -17,6 +21,22 @@ namespace Screens.Tests
 		private static bool Notified(string text)
 		{
 			return ClientStatic.Notify.Records.Any(r => r.TextInfo.StartsWith(text));
+		}
+
+		private static readonly MouseEventArgs Click = new MouseEventArgs(MouseButtons.Left, 1, 40, 40, 0);
+
+		/// <summary>Picks a kind on the designer's palette (its button of that tag) and clicks a part of the form.</summary>
+		internal static void Place(Designer d, EFormObject type, AbstractFormHolder target)
+		{
+			PictureBox btn = Field<PictureBox>(d.Palette, "SelectBtn").Parent.Controls.OfType<PictureBox>().First(b => (string)b.Tag == ((int)type).ToString());
+			Invoke(d.Palette, "ObjectBtn_Click", btn, EventArgs.Empty);
+			target.UserPaintPanel_MouseDown(target.Panel, Click);
+		}
+
+		internal static EFormObject[][] Layout(DataForm f)
+		{
+			return f.ItemCollection.Cast<DataGroup>().SelectMany(g => g.ItemCollection.Cast<DataLine>())
+				.Select(l => l.ItemCollection.Cast<DataCell>().SelectMany(c => c.ItemCollection.Cast<AbstractDataObject>()).Select(o => o.m_Type).ToArray()).ToArray();
 		}
 
 		[Fact]
@@ -37,6 +57,21 @@ namespace Screens.Tests
 			Assert.Single(common.FormLists);
 			common.FormLists.Add(new CClientFormList("Реквизиты"));
 			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
+			Application.DoEvents();
+
+			// The designer: a group on the place under the groups, in it a text field on a line,
+			// a combo box beside it, a grid on a second line.
+			FormCtrl designer = Field<FormCtrl>(Field<ClientFormEditorForm>(scr, "m_EditorForm"), "m_FormDesigner");
+			Assert.True(designer.Designer.Palette.Visible);
+			FormGroupPlace place = Field<FormGroupPlace>(designer, "m_Place");
+			place.UserPaintPanel_MouseDown(place.Panel, Click);
+			FormGroup group = (FormGroup)Assert.Single(designer.Groups);
+			Place(designer.Designer, EFormObject.TextEdit, group);
+			Place(designer.Designer, EFormObject.Combobox, (FormRow)group.Rows[0]);
+			Place(designer.Designer, EFormObject.Grid, group);
+			Assert.Equal(EFormObject.Select, designer.Designer.CurrentTool);
+			EFormObject[][] layout = { new[] { EFormObject.TextEdit, EFormObject.Combobox }, new[] { EFormObject.Grid } };
+			Assert.Equal(layout, Layout(designer.SelectedObject));
 			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
 			Application.DoEvents();
 
@@ -60,6 +95,16 @@ namespace Screens.Tests
 			list.RefreshData();
 			ArrayList rows = Field<ArrayList>(list, "alForms");
 			Assert.Single(rows);
+
+			// Opened again as saved: the designer shows the body read back, with its layout.
+			Invoke(list, "lanvariaButtonBar1_OnButtonPressed", 2);
+			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
+			Application.DoEvents();
+			Assert.Equal(layout, Layout(designer.SelectedObject));
+			FormRow first = (FormRow)((FormGroup)Assert.Single(designer.Groups)).Rows[0];
+			Assert.IsType<FormTextEdit>(((FormCell)first.Cells[0]).Controls[0]);
+			Assert.IsType<FormComboBox>(((FormCell)first.Cells[1]).Controls[0]);
+			Invoke(scr, "Editor_ExitClick");
 
 			// Deleting it (its maker keeps the right to edit it) removes the record and both files.
 			Invoke(list, "lanvariaButtonBar1_OnButtonPressed", 3);
