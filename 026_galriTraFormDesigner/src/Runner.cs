@@ -69,9 +69,26 @@ namespace galriTra.FormDesigner
 			foreach (AbstractFormUICompositControl c in GetControls())
 			{
 				c.DataSync();
+				if (c is FormComboBox) FillList((FormComboBox)c);
 				AbstractDataObject_Control d = c.Data as AbstractDataObject_Control;
 				object v = d == null || d.ControlId.Length == 0 ? null : GetVariableValue(d.ControlId);
 				if (v != null) c.ControlText = Convert.ToString(v);
+			}
+		}
+
+		/// <summary>A combo box offers its data's values (by their index).</summary>
+		private void FillList(FormComboBox combo)
+		{
+			DataComboBox d = combo.Data as DataComboBox;
+			combo.ClearItems();
+			galriTra.Controls.lanvariaComboBox2 box = (galriTra.Controls.lanvariaComboBox2)combo.InnerControl;
+			for (int i = 0; i < d.SubItems.Count; i++)
+			{
+				lanvaria.Service.ScriptLogicSpace.CArgument a = d.SubItems[i] as lanvaria.Service.ScriptLogicSpace.CArgument;
+				string text = a == null ? Convert.ToString(d.SubItems[i]) : a.ArgType == lanvaria.Service.ScriptLogicSpace.EArgumentType.Variable && a.Variable != null ? Convert.ToString(GetVariableValue(a.Variable.Name)) : a.ToString();
+				box.Properties.Items.Add(text);
+				combo.Items[i] = i;
+				combo.ItemIndexes[i] = i;
 			}
 		}
 

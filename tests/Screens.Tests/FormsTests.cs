@@ -114,3 +114,96 @@ namespace Screens.Tests
 		}
 	}
 }
+
+namespace Screens.Tests
+{
+	using galriTra.Management.ScriptRedactors;
+	using lanvaria.Service.ScriptLogicSpace;
+
+	/// <summary>The talk form designer of the script editor's properties tab (026), with its preview.</summary>
+	public class TalkFormsTests : ScreenSession
+	{
+		/// <summary>Runs an action that shows a dialog of type T modally; acts in it once it is shown.</summary>
+		private static void InDialog<T>(Action action, Action<T> fill) where T : Form
+		{
+			Timer t = NewTimer();
+			t.Tick += delegate
+			{
+				T f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
+				if (f == null) return;
+				t.Stop();
+				fill(f);
+			};
+			t.Start();
+			try { action(); }
+			finally { t.Stop(); t.Dispose(); }
+		}
+
+		private static CArgument Const(string text)
+		{
+			return new CArgument(EArgumentType.Const) { Value = text };
+		}
+
+		[Fact]
+		public void FormObject_LaidOutAndPreviewed_RunnerFillsFromScriptDataAndReadsBack()
+		{
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.Talk, "Anketa" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptRedactor redactor = Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor;
+			CObjectHDlgForm obj = (CObjectHDlgForm)Invoke(redactor, "CreateNewObject", (int)EObjectH.DlgForm, 200, 150);
+			redactor.Locate(obj);
+			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 2;
+			Application.DoEvents();
+
+			ScriptObjectPropertiesControl props = Field<ScriptObjectPropertiesControl>(screen, "c_Properties");
+			FormCtrl designer = Field<FormCtrl>(props, "m_FormDesigner");
+			Assert.True(designer.Visible);
+			FormGroupPlace place = Field<FormGroupPlace>(designer, "m_Place");
+			place.UserPaintPanel_MouseDown(place.Panel, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+			FormGroup group = (FormGroup)designer.Groups[0];
+			ClientFormsTests.Place(designer.Designer, EFormObject.TextEdit, group);
+			ClientFormsTests.Place(designer.Designer, EFormObject.Combobox, (FormRow)group.Rows[0]);
+			ClientFormsTests.Place(designer.Designer, EFormObject._Button, group);
+
+			// The elements' data, as the object inspector sets it: the text field shows a script
+			// variable, the combo box offers two values; the button has no number.
+			DataForm form = designer.SelectedObject;
+			DataTextEdit name = form.GetAllItems().OfType<DataTextEdit>().Single();
+			name.ControlId = "name";
+			CVariable client = new CVariable("client", EVarType.String);
+			redactor.ScriptH.Variables.Add(client);
+			name.Text = new CArgument(EArgumentType.Variable) { Variable = client };
+			DataComboBox answer = form.GetAllItems().OfType<DataComboBox>().Single();
+			answer.ControlId = "answer";
+			answer.SubItems.Add(Const("да"));
+			answer.SubItems.Add(Const("нет"));
+
+			ArrayList values = null;
+			InDialog<FormPreview>(() => Invoke(props, "ButtonBar_OnButtonPressed", 2), p =>
+			{
+				p.Runner.Values.Add(new galriTra.FormDesigner.DataElements.FormValue("client", "Иванов"));
+				p.Runner.Execute();
+				AbstractFormUICompositControl[] shown = p.Runner.GetControls().Cast<AbstractFormUICompositControl>().ToArray();
+				Assert.Equal("Иванов", shown[0].ControlText);
+				galriTra.Controls.lanvariaComboBox2 box = (galriTra.Controls.lanvariaComboBox2)shown[1].InnerControl;
+				Assert.Equal(2, box.Properties.Items.Count);
+
+				// A button with no number to call: the code's own warning.
+				Invoke(shown[2], "Button_Click", shown[2].InnerControl, EventArgs.Empty);
+				Assert.Contains(ClientStatic.Notify.Records, r => r.TextInfo.StartsWith("Номер для переключения не задан"));
+
+				shown[0].ControlText = "Петров";
+				box.SelectedIndex = 1;
+				values = p.Runner.Values;
+				Field<Button>(p, "m_BtnOk").PerformClick();
+			});
+			Assert.Equal("Петров", values.Cast<galriTra.FormDesigner.DataElements.FormValue>().Single(v => v.Name == "name").Value);
+			Assert.Equal("нет", values.Cast<galriTra.FormDesigner.DataElements.FormValue>().Single(v => v.Name == "answer").Value);
+
+			// What was laid out is the form object's data, kept in the script.
+			Invoke(props, "ButtonBar_OnButtonPressed", 0);
+			Assert.Same(form, obj.Properties);
+			Assert.Equal(3, form.GetAllItems().OfType<AbstractDataObject_Control>().Count());
+		}
+	}
+}

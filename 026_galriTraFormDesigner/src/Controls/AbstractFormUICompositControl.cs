@@ -71,6 +71,9 @@ namespace galriTra.FormDesigner.Controls
 			set { m_sCaption = value ?? ""; m_Panel.Invalidate(); }
 		}
 
+		/// <summary>The element's inner control (what the operator types in or chooses from).</summary>
+		public Control InnerControl { get { return m_Control; } }
+
 		/// <summary>The text of the inner control (what the operator typed or chose).</summary>
 		public string ControlText
 		{
