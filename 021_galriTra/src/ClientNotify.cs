@@ -17,7 +17,7 @@ namespace galriTra
 		private readonly object m_Lock = new object();
 		private Thread m_Thread;
 		private Control m_Host;
-		private ApplicationContext m_Context;
+		private ManualResetEvent m_Stop;
 		private CommonHandler h_Notify;
 
 		/// <summary>Starts the thread of the popups.</summary>
@@ -27,15 +27,21 @@ namespace galriTra
 			{
 				if (m_Thread != null) return;
 				ManualResetEvent ready = new ManualResetEvent(false);
-				ApplicationContext context = new ApplicationContext();
-				m_Context = context;
+				ManualResetEvent stop = new ManualResetEvent(false);
+				m_Stop = stop;
 				m_Thread = new Thread(delegate()
 				{
-					m_Host = new Control();
-					m_Host.CreateControl();
-					IntPtr h = m_Host.Handle;
+					Control host = new Control();
+					host.CreateControl();
+					IntPtr h = host.Handle;
+					m_Host = host;
 					ready.Set();
-					Application.Run(context);
+					// The thread's own message pump, not Application.Run: under Mono a quit message that
+					// another thread posts may land in this thread's queue and would end its loop, leaving
+					// the host's Invoke calls waiting on a thread that is gone.
+					while (!stop.WaitOne(20)) Application.DoEvents();
+					PopupManager.DisposeAll();
+					host.Dispose();
 				});
 				m_Thread.Name = "Notify thread";
 				m_Thread.IsBackground = true;
@@ -49,27 +55,17 @@ namespace galriTra
 		public void Stop()
 		{
 			Thread t;
-			Control host;
-			ApplicationContext context;
+			ManualResetEvent stop;
 			lock (m_Lock)
 			{
 				t = m_Thread;
-				host = m_Host;
-				context = m_Context;
+				stop = m_Stop;
 				m_Thread = null;
 				m_Host = null;
 			}
 			if (t == null) return;
-			try
-			{
-				host.BeginInvoke(new MethodInvoker(delegate()
-				{
-					PopupManager.DisposeAll();
-					context.ExitThread();
-				}));
-				t.Join(3000);
-			}
-			catch (Exception ex) { ClientStatic.Log(ex); }
+			stop.Set();
+			t.Join(3000);
 			if (h_Notify != null && ClientStatic.Callback != null)
 			{
 				try { ClientStatic.Callback.UnhandleEvent(EMessageFromServerToClient.Notify, h_Notify); }
