@@ -19,6 +19,7 @@ namespace galriTra.FormDesigner
 	{
 		private Context m_Context;
 		private ObjectPanelForm m_Palette;
+		private ObjectInspector m_Inspector;
 		private EFormObject m_eTool = EFormObject.Select;
 
 		public override void Init(FormCtrl form)
@@ -27,7 +28,11 @@ namespace galriTra.FormDesigner
 			m_Context = new Context(form);
 			form.KeyDown += new KeyEventHandler(Form_KeyDown);
 			form.VisibleChanged += new EventHandler(Form_VisibleChanged);
-			form.Disposed += delegate { if (m_Palette != null) m_Palette.Dispose(); };
+			form.Disposed += delegate
+			{
+				if (m_Palette != null) m_Palette.Dispose();
+				if (m_Inspector != null) m_Inspector.Dispose();
+			};
 		}
 
 		/// <summary>The palette floats beside the form while the form is shown.</summary>
@@ -39,9 +44,34 @@ namespace galriTra.FormDesigner
 				ObjectPanelForm p = Palette;
 				if (p.Owner == null) p.Owner = owner;
 				if (!p.Visible) p.Show();
+				ObjectInspector i = Inspector;
+				if (i.Owner == null) i.Owner = owner;
+				if (!i.Visible) i.Show();
+				UpdateInspector();
 			}
-			else if (m_Palette != null && !m_Palette.IsDisposed)
-				m_Palette.Hide();
+			else
+			{
+				if (m_Palette != null && !m_Palette.IsDisposed) m_Palette.Hide();
+				if (m_Inspector != null && !m_Inspector.IsDisposed) m_Inspector.Hide();
+			}
+		}
+
+		/// <summary>The object inspector of the designer (made when first asked for): the properties of the selection.</summary>
+		public ObjectInspector Inspector
+		{
+			get
+			{
+				if (m_Inspector == null || m_Inspector.IsDisposed) m_Inspector = new ObjectInspector(this);
+				return m_Inspector;
+			}
+		}
+
+		/// <summary>Shows the selection's properties in the inspector: the selected elements', else the selected groups'.</summary>
+		private void UpdateInspector()
+		{
+			if (m_Inspector == null || m_Inspector.IsDisposed) return;
+			if (m_Context.m_SelectedControls.Count > 0) m_Inspector.ShowObjectParams(m_Context.m_SelectedControls);
+			else m_Inspector.ShowObjectParams(m_Context.m_SelectedGroups);
 		}
 
 		/// <summary>The palette of the designer (made when first asked for).</summary>
@@ -101,6 +131,7 @@ namespace galriTra.FormDesigner
 		{
 			m_Form.InsertGroup(group, m_Form.Groups.Count);
 			m_Context.SetSelection(EFormObject.Group, EDesignArea.Designer, group);
+			UpdateInspector();
 		}
 
 		/// <summary>Moves a group to the place (the end of the form).</summary>
@@ -120,6 +151,7 @@ namespace galriTra.FormDesigner
 				return;
 			}
 			m_Context.SetSelection(EFormObject.Group, EDesignArea.Designer, group);
+			UpdateInspector();
 		}
 
 		/// <summary>A click on a line (beside its cells): the picked element goes into a new cell at its end.</summary>
@@ -141,9 +173,11 @@ namespace galriTra.FormDesigner
 			}
 			cell.AddControl(ctrl);
 			SetModifierFlag();
-			m_Context.SetSelection(m_eTool, EDesignArea.Designer, ctrl);
+			// The pointer is picked again (which drops the selection), then the new element is selected.
 			if (m_Palette != null && !m_Palette.IsDisposed) m_Palette.SetObjectCreated();
 			else SetSelection(EFormObject.Select);
+			m_Context.SetSelection(ctrl.Type, EDesignArea.Designer, ctrl);
+			UpdateInspector();
 			return ctrl;
 		}
 
@@ -157,6 +191,7 @@ namespace galriTra.FormDesigner
 			}
 			if (multiple) m_Context.SetMultipleSelection(ctrl.Type, EDesignArea.Designer, ctrl);
 			else m_Context.SetSelection(ctrl.Type, EDesignArea.Designer, ctrl);
+			UpdateInspector();
 		}
 
 		/// <summary>Removes the selected elements and groups.</summary>
@@ -172,6 +207,7 @@ namespace galriTra.FormDesigner
 			m_Context.RemoveAllSelectedUIControls();
 			m_Context.RemoveAllSelectedGroups();
 			SetModifierFlag();
+			UpdateInspector();
 		}
 
 		private bool PlacesElement()

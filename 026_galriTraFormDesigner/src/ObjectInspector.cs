@@ -2,13 +2,11 @@ using System;
 using System.Collections;
 using System.Reflection;
 using System.Windows.Forms;
-using lanvaria.Common;
 using lanvaria.Service;
 using lanvaria.Service.ScriptLogicSpace;
 
 using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 
-using galriTra.Common.Item;
 
 using galriTra.Controls;
 using galriTra.Controls.FormObjectInspector;
@@ -90,7 +88,7 @@ namespace galriTra.FormDesigner {
 					case ESelectType.Single:
 						// A single line element has no editable settings, so only the "no
 						// properties" label is shown.
-						if (SelectedCollection[0] is FormLine) {
+						if (SelectedCollection[0] is FormRow) {
 							LabelNoProperties.Visible = true;
 							return;
 						}
@@ -135,7 +133,7 @@ namespace galriTra.FormDesigner {
 			foreach (IForm frmOne in SelectedCollection) {
 				// Any line element in a multiple selection leaves the grid empty and shows the
 				// "empty" label, even if other elements have properties.
-				if (frmOne is FormLine) {
+				if (frmOne is FormRow) {
 					LabelEmpty.Visible = true;
 					return;
 				}

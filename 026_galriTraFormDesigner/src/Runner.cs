@@ -71,7 +71,7 @@ namespace galriTra.FormDesigner
 				c.DataSync();
 				if (c is FormComboBox) FillList((FormComboBox)c);
 				AbstractDataObject_Control d = c.Data as AbstractDataObject_Control;
-				object v = d == null || d.ControlId.Length == 0 ? null : GetVariableValue(d.ControlId);
+				object v = d == null || d.ControlName.Length == 0 ? null : GetVariableValue(d.ControlName);
 				if (v != null) c.ControlText = Convert.ToString(v);
 			}
 		}
@@ -98,10 +98,10 @@ namespace galriTra.FormDesigner
 			foreach (AbstractFormUICompositControl c in GetControls())
 			{
 				AbstractDataObject_Control d = c.Data as AbstractDataObject_Control;
-				if (d == null || d.ControlId.Length == 0) continue;
+				if (d == null || d.ControlName.Length == 0) continue;
 				object value = c.ControlText;
 				if (c is FormSpin) value = ((FormSpin)c).Value;
-				SetValue(d.ControlId, value);
+				SetValue(d.ControlName, value);
 			}
 		}
 

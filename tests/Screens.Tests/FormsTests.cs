@@ -139,6 +139,15 @@ namespace Screens.Tests
 			finally { t.Stop(); t.Dispose(); }
 		}
 
+		/// <summary>Types a value into the inspector's row of a property of the selection.</summary>
+		private static void SetInInspector(ObjectInspector inspector, string property, string value)
+		{
+			InspectorGrid grid = Field<InspectorGrid>(inspector, "gridInspector");
+			InspectorGrid.CEditorRow row = grid.Rows.GetByKey(property);
+			grid.FocusedRow = row;
+			Invoke(inspector, "gridInspector_CellValueChanged", grid, new InspectorGrid.CellValueChangedEventArgs(row, value));
+		}
+
 		private static CArgument Const(string text)
 		{
 			return new CArgument(EArgumentType.Const) { Value = text };
@@ -161,20 +170,25 @@ namespace Screens.Tests
 			FormGroupPlace place = Field<FormGroupPlace>(designer, "m_Place");
 			place.UserPaintPanel_MouseDown(place.Panel, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
 			FormGroup group = (FormGroup)designer.Groups[0];
+			// Each element placed is selected and named in the object inspector.
+			ObjectInspector inspector = designer.Designer.Inspector;
+			Assert.True(inspector.Visible);
 			ClientFormsTests.Place(designer.Designer, EFormObject.TextEdit, group);
+			SetInInspector(inspector, "ControlId", "name");
 			ClientFormsTests.Place(designer.Designer, EFormObject.Combobox, (FormRow)group.Rows[0]);
+			SetInInspector(inspector, "ControlId", "answer");
 			ClientFormsTests.Place(designer.Designer, EFormObject._Button, group);
 
-			// The elements' data, as the object inspector sets it: the text field shows a script
-			// variable, the combo box offers two values; the button has no number.
+			// The text field shows a script variable, the combo box offers two values (their
+			// dialogs' results); the button has no number.
 			DataForm form = designer.SelectedObject;
 			DataTextEdit name = form.GetAllItems().OfType<DataTextEdit>().Single();
-			name.ControlId = "name";
+			Assert.Equal("name", name.ControlId.Name);
 			CVariable client = new CVariable("client", EVarType.String);
 			redactor.ScriptH.Variables.Add(client);
 			name.Text = new CArgument(EArgumentType.Variable) { Variable = client };
 			DataComboBox answer = form.GetAllItems().OfType<DataComboBox>().Single();
-			answer.ControlId = "answer";
+			Assert.Equal("answer", answer.ControlId.Name);
 			answer.SubItems.Add(Const("да"));
 			answer.SubItems.Add(Const("нет"));
 

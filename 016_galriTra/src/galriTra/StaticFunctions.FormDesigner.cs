@@ -25,6 +25,13 @@ namespace galriTra
 			return Mix(c, Color.FromArgb(g, g, g), share);
 		}
 
+		/// <summary>A colour from its ARGB number (opaque when the number has no alpha).</summary>
+		public static Color ColorFromInt(int argb)
+		{
+			Color c = Color.FromArgb(argb);
+			return c.A == 0 ? Color.FromArgb(255, c) : c;
+		}
+
 		private static Color Mix(Color c, Color to, double share)
 		{
 			share = Math.Max(0, Math.Min(1, share));

@@ -9,6 +9,9 @@ namespace galriTra.FormDesigner.Classes
 		public EDesignArea m_eSelectedLocation = EDesignArea.Null;
 		public ESelectType m_eSelectType = ESelectType.Null;
 
+		/// <summary>Whether the selection was made on the form (not on the palette).</summary>
+		public bool IsDesigner { get { return m_eSelectedLocation == EDesignArea.Designer; } }
+
 		public void InitSelection(EFormObject eControlType, EDesignArea eSelectedLocation, ESelectType eSelectType)
 		{
 			m_eControlType = eControlType;

@@ -25,7 +25,7 @@ namespace galriTra.FormDesigner.Classes {
     /// <summary>
     /// тип выделения
     /// </summary>
-    public enum ESelectType { Null, Single, Multiple };
+    public enum ESelectType { Null, Single, Multiple, None = Null };
 
     /// <summary>
     /// область дизайнера, над которой был клик

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using galriTra.Controls.FormObjectInspector;
 using galriTra.FormDesigner.Common;
 using galriTra.FormDesigner.Controls.Collections;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
@@ -13,7 +14,7 @@ namespace galriTra.FormDesigner.Controls
 	/// under it its lines. In the designer a click on the header selects it; a click on its body
 	/// with an element picked on the palette places the element on a new line.
 	/// </summary>
-	public class FormGroup : AbstractFormHolder, ISelectable
+	public class FormGroup : AbstractFormHolder, ISelectable, IDataSync
 	{
 		public static readonly Point m_set_StartLocation = new Point(0, 0);
 		public const int m_set_nHeaderHeight = 22;
@@ -45,6 +46,12 @@ namespace galriTra.FormDesigner.Controls
 		public bool Selected { get { return m_bSelected; } set { m_bSelected = value; m_Panel.Invalidate(); } }
 
 		public bool Locked { get { return m_bLocked; } set { m_bLocked = value; } }
+
+		/// <summary>Shows the group's data after the inspector changed it (caption, colour, open).</summary>
+		public void DataSync()
+		{
+			UpdateSize(null);
+		}
 
 		public void Collapse()
 		{

@@ -110,10 +110,13 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 		protected AbstractDataObject_Control(EFormObject type, string text) : base(type)
 		{
 			Caption = Const(text);
+			ControlId = new CIdentificator();
+			ControlId.Type = IdentificatorType;
 		}
 
+		/// <summary>The element's identifier: the name its values go by.</summary>
 		[PropertyParams("#Идентификатор", EFieldType.TextEdit, EFieldFillType.Naming, true, false)]
-		public string ControlId { get; set; } = "";
+		public CIdentificator ControlId { get; set; }
 
 		[PropertyParams("#Заголовок", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, true)]
 		public CArgument Caption { get; set; }
@@ -141,13 +144,18 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 		/// <summary>The identifier of the element as the script's checks read it (none when it has no name).</summary>
 		public virtual CIdentificator GetIdentificator()
 		{
-			if (string.IsNullOrEmpty(ControlId)) return null;
-			CIdentificator id = new CIdentificator();
+			if (ControlId == null || string.IsNullOrEmpty(ControlId.Name)) return null;
+			// The names of the element's values are its name unless given their own.
+			CIdentificator id = (CIdentificator)ScriptValueCopy.GetAnotherExample(ControlId);
 			id.Type = IdentificatorType;
-			id.Name = id.NameValue = id.NameCheck = id.NameIndex = ControlId;
-			id.NameValue1 = id.NameValue2 = id.NameValueMin = id.NameValueMax = ControlId;
+			foreach (System.Reflection.PropertyInfo pi in typeof(CIdentificator).GetProperties())
+				if (pi.PropertyType == typeof(string) && pi.Name.StartsWith("Name") && string.IsNullOrEmpty((string)pi.GetValue(id, null)))
+					pi.SetValue(id, id.Name, null);
 			return id;
 		}
+
+		/// <summary>The element's name (empty when it has none).</summary>
+		public string ControlName { get { return ControlId == null ? "" : ControlId.Name; } }
 
 		protected virtual EIdentificatorType IdentificatorType { get { return EIdentificatorType.textfield; } }
 
@@ -208,7 +216,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 		protected AbstractDataListControl(EFormObject type, string text) : base(type, text) { }
 
 		[PropertyParams("#Элементы", EFieldType.ButtonEdit, EFieldFillType.FormElements, true, false)]
-		public ArrayList SubItems { get; set; } = new ArrayList();
+		public FormComboBoxColection SubItems { get; set; } = new FormComboBoxColection();
 	}
 
 	/// <summary>A group of radio buttons: one of SubItems.</summary>

@@ -99,6 +99,8 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines
 		public bool m_bIsMutiple;
 		public EArgumentType m_eArgType = EArgumentType.All;
 		public EVarType m_eVarType = EVarType.All;
+		/// <summary>The property's key in the conditions (Depend) of the other properties.</summary>
+		public string m_sJsonKey = "";
 		public int ObjectType;
 		public PropertyInfo ParentPropertyInfo;
 
@@ -126,14 +128,25 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines
 	[AttributeUsage(AttributeTargets.Property, AllowMultiple = false, Inherited = true)]
 	public class Items : Attribute
 	{
-		public SortedList ItemCollection = new SortedList();
+		/// <summary>The values (Keys) and their captions (Values), in order.</summary>
+		public class CItemCollection
+		{
+			public ArrayList Keys = new ArrayList();
+			public ArrayList Values = new ArrayList();
+			public int Count { get { return Keys.Count; } }
+		}
+
+		public CItemCollection ItemCollection = new CItemCollection();
 		public int ObjectType;
 		public PropertyInfo ParentPropertyInfo;
 
 		public Items(params object[] valuesandcaptions)
 		{
 			for (int i = 0; i + 1 < valuesandcaptions.Length; i += 2)
-				ItemCollection.Add(valuesandcaptions[i], valuesandcaptions[i + 1]);
+			{
+				ItemCollection.Keys.Add(valuesandcaptions[i]);
+				ItemCollection.Values.Add(valuesandcaptions[i + 1]);
+			}
 		}
 	}
 
@@ -254,13 +267,31 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines
 		public CTrueFalse Visible { get; set; } = new CTrueFalse(true);
 	}
 
-	/// <summary>The columns of a form's grid (GridColumnItem).</summary>
+	/// <summary>A list a property of a form element holds, edited in its own dialog on a copy.</summary>
 	[Serializable]
-	public class GridColumnsColection : ArrayList
+	public class ObjectInspectorCollection : ArrayList
 	{
+		/// <summary>A copy of the list and of its items.</summary>
+		public object GetAnotherExample()
+		{
+			return ScriptValueCopy.GetAnotherExample(this);
+		}
+
 		public override string ToString()
 		{
 			return Count.ToString();
 		}
+	}
+
+	/// <summary>The columns of a form's grid (GridColumnItem).</summary>
+	[Serializable]
+	public class GridColumnsColection : ObjectInspectorCollection
+	{
+	}
+
+	/// <summary>The values a list element of a form offers (CArgument), in order.</summary>
+	[Serializable]
+	public class FormComboBoxColection : ObjectInspectorCollection
+	{
 	}
 }

@@ -347,7 +347,7 @@ namespace galriTra.Controls.FormObjectInspector
 
             btnEdit_Editable = new ORepositoryItemButtonEdit();
             this.btnEdit_Editable.Name = "btnEdit_Editable";
-            this.btnEdit_Editable.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed);
+            this.btnEdit_Editable.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed);
             this.btnEdit_Editable.Enter += new EventHandler(this.Editor_Enter);
             this.btnEdit_Editable.Leave += new EventHandler(this.Editor_Leave);
             this.btnEdit_Editable.KeyPress += new KeyPressEventHandler(this.Editor_KeyPress);
@@ -358,7 +358,7 @@ namespace galriTra.Controls.FormObjectInspector
 
             btnEdit_Readonly = new ORepositoryItemButtonEdit();
             this.btnEdit_Readonly.Name = "btnEdit_Readonly";
-            this.btnEdit_Readonly.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed);
+            this.btnEdit_Readonly.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed);
             this.btnEdit_Readonly.Enter += new EventHandler(this.Editor_Enter);
             this.btnEdit_Readonly.Leave += new EventHandler(this.Editor_Leave);
             this.btnEdit_Readonly.KeyPress += new KeyPressEventHandler(this.Editor_KeyPress);
@@ -367,7 +367,7 @@ namespace galriTra.Controls.FormObjectInspector
 
             #region _cbxEdit_Editable
 
-            cbxEdit_Editable = new lanvaria.Objects.ORepositoryItemComboBox();
+            cbxEdit_Editable = new galriTra.Controls.ORepositoryItemComboBox();
             this.cbxEdit_Editable.Name = "cbxEdit_Editable";
             this.cbxEdit_Editable.Enter += new EventHandler(this.Editor_Enter);
 
@@ -375,7 +375,7 @@ namespace galriTra.Controls.FormObjectInspector
 
             #region _cbxEdit_Readonly
 
-            cbxEdit_Readonly = new lanvaria.Objects.ORepositoryItemComboBox();
+            cbxEdit_Readonly = new galriTra.Controls.ORepositoryItemComboBox();
             this.cbxEdit_Readonly.Name = "cbxEdit_Readonly";
             this.cbxEdit_Readonly.Enter += new EventHandler(this.Editor_Enter);
 
@@ -412,7 +412,7 @@ namespace galriTra.Controls.FormObjectInspector
         /// </summary>
         protected void Init()
         {
-            m_ArgForm = new galriTra.Controls.FormObjectInspector.PropForms.ArgumentForm(this.ColorGroup);
+            m_ArgForm = new galriTra.Controls.ArgumentForm(this.ColorGroup);
             m_FormElements = new FormElements(this.ColorGroup);
 
             m_FormColumns = new FormColumns(this.ColorGroup);
@@ -728,41 +728,41 @@ namespace galriTra.Controls.FormObjectInspector
             bool bCanEdit = attrParams.m_bCanEdit;
             // Each button row gets its own editor because the handlers attached depend on the fill
             // type, whereas text rows share the two editors above.
-            Editor = new lanvaria.Objects.ORepositoryItemButtonEdit();
+            Editor = new galriTra.Controls.ORepositoryItemButtonEdit();
             Editor.ColorGroup = this.m_ColorGroup;
-            lanvaria.Objects.ORepositoryItemButtonEdit EditorButton = Editor as lanvaria.Objects.ORepositoryItemButtonEdit;
+            galriTra.Controls.ORepositoryItemButtonEdit EditorButton = Editor as galriTra.Controls.ORepositoryItemButtonEdit;
             EditorButton.ReadOnly = !bCanEdit;
-            EditorButton.Properties.TextEditStyle = bCanEdit ? DevExpress.XtraEditors.Controls.TextEditStyles.Standard : DevExpress.XtraEditors.Controls.TextEditStyles.HideTextEditor;
-            EditorButton.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed);
+            EditorButton.Properties.TextEditStyle = bCanEdit ? TextEditStyles.Standard : TextEditStyles.HideTextEditor;
+            EditorButton.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed);
 
             switch (attrParams.m_eFieldFillType)
             {
                 case EFieldFillType.FormSourceGroup:
-                    EditorButton.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed_DataSource);
+                    EditorButton.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed_DataSource);
                     break;
                 case EFieldFillType.FormSourceBinded:
-                    EditorButton.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed_DataSourceBinded);
+                    EditorButton.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed_DataSourceBinded);
                     break;
                 case EFieldFillType.GroupQuery:
-                    EditorButton.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed_DataSourceGroup);
+                    EditorButton.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed_DataSourceGroup);
                     break;
                 case EFieldFillType.FormImageSource:
-                    EditorButton.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed_DataImageSource);
+                    EditorButton.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed_DataImageSource);
                     break;
                 case EFieldFillType.GroupSave:
-                    EditorButton.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed_DataSave);
+                    EditorButton.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed_DataSave);
                     break;
                 case EFieldFillType.FormElements:
-                    EditorButton.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed_FormElements);
+                    EditorButton.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed_FormElements);
                     break;
                 case EFieldFillType.FormColumns:
-                    EditorButton.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed_FormColumns);
+                    EditorButton.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed_FormColumns);
                     break;
                 case EFieldFillType.FormArgument:
-                    EditorButton.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed_FormArgument);
+                    EditorButton.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed_FormArgument);
                     break;
                 case EFieldFillType.Color:
-                    EditorButton.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(this.Editor_ButtonPressed_FormColor);
+                    EditorButton.ButtonPressed += new ButtonPressedEventHandler(this.Editor_ButtonPressed_FormColor);
                     EditorButton.Enter += new System.EventHandler(this.editor_Color_Enter);
                     EditorButton.EditValueChanged += new System.EventHandler(this.editor_Color_EditValueChanged);
                     break;
@@ -789,10 +789,10 @@ namespace galriTra.Controls.FormObjectInspector
                 return;
 
             bool bCanEdit = attrParams.m_bCanEdit;
-            Editor = new lanvaria.Objects.ORepositoryItemComboBox();
+            Editor = new galriTra.Controls.ORepositoryItemComboBox();
             Editor.ColorGroup = this.m_ColorGroup;
-            lanvaria.Objects.ORepositoryItemComboBox EditorCombo = Editor as lanvaria.Objects.ORepositoryItemComboBox;
-            EditorCombo.Properties.TextEditStyle = bCanEdit ? DevExpress.XtraEditors.Controls.TextEditStyles.Standard : DevExpress.XtraEditors.Controls.TextEditStyles.HideTextEditor;
+            galriTra.Controls.ORepositoryItemComboBox EditorCombo = Editor as galriTra.Controls.ORepositoryItemComboBox;
+            EditorCombo.Properties.TextEditStyle = bCanEdit ? TextEditStyles.Standard : TextEditStyles.HideTextEditor;
             EditorCombo.Properties.DropDownRows = 10;
             EditorCombo.Properties.Sorted = false;
             EditorCombo.Enter += new EventHandler(this.Editor_Enter);
@@ -807,7 +807,7 @@ namespace galriTra.Controls.FormObjectInspector
         /// </summary>
         /// <param name="Combo">Комбо, которое нужно заполнить</param>
         /// <param name="Attr">Атрибут, содержащий параметры заполнения комбо</param>
-        private void FillCombo(ref lanvaria.Objects.ORepositoryItemComboBox Combo, lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines.Items Attr, int rowindex, object oValue, out object oReturnValue)
+        private void FillCombo(ref galriTra.Controls.ORepositoryItemComboBox Combo, lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines.Items Attr, int rowindex, object oValue, out object oReturnValue)
         {
             oReturnValue = null;
 
@@ -1210,7 +1210,7 @@ namespace galriTra.Controls.FormObjectInspector
         /// unchanged. A plain CArgument is replaced with the dialog's result, while a CDataArgument
         /// keeps its wrapper and receives the new inner argument.
         /// </summary>
-        private void Editor_ButtonPressed_DataSource(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void Editor_ButtonPressed_DataSource(object sender, ButtonPressedEventArgs e)
         {
             InspectorGrid.CEditorRow oSelectedRow = gridInspector.FocusedRow;
             CArgument oArg = null;
@@ -1267,7 +1267,7 @@ namespace galriTra.Controls.FormObjectInspector
             }
         }
 
-        private void Editor_ButtonPressed_DataSourceBinded(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void Editor_ButtonPressed_DataSourceBinded(object sender, ButtonPressedEventArgs e)
         {
             InspectorGrid.CEditorRow oSelectedRow = gridInspector.FocusedRow;
             CArgument oArg = null;
@@ -1327,7 +1327,7 @@ namespace galriTra.Controls.FormObjectInspector
         /// The dialog edits a copy from GetAnotherExample. The copy reaches the cell only when the
         /// dialog reports IsSelected, so cancelling leaves the original untouched.
         /// </summary>
-        private void Editor_ButtonPressed_DataSourceGroup(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void Editor_ButtonPressed_DataSourceGroup(object sender, ButtonPressedEventArgs e)
         {
             InspectorGrid.CEditorRow oSelectedRow = gridInspector.FocusedRow;
             DataSave arg = oSelectedRow.Value as DataSave;
@@ -1356,7 +1356,7 @@ namespace galriTra.Controls.FormObjectInspector
             }
         }
 
-        private void Editor_ButtonPressed_DataImageSource(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void Editor_ButtonPressed_DataImageSource(object sender, ButtonPressedEventArgs e)
         {
 
             InspectorGrid.CEditorRow oSelectedRow = gridInspector.FocusedRow;
@@ -1382,7 +1382,7 @@ namespace galriTra.Controls.FormObjectInspector
             }
         }
 
-        private void Editor_ButtonPressed_DataSave(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void Editor_ButtonPressed_DataSave(object sender, ButtonPressedEventArgs e)
         {
             InspectorGrid.CEditorRow oSelectedRow = gridInspector.FocusedRow;
             DataSave arg = oSelectedRow.Value as DataSave;
@@ -1409,7 +1409,7 @@ namespace galriTra.Controls.FormObjectInspector
             }
         }
 
-        private void Editor_ButtonPressed_FormElements(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void Editor_ButtonPressed_FormElements(object sender, ButtonPressedEventArgs e)
         {
             InspectorGrid.CEditorRow oSelectedRow = gridInspector.FocusedRow;
             FormComboBoxColection arg = oSelectedRow.Value as FormComboBoxColection;
@@ -1439,7 +1439,7 @@ namespace galriTra.Controls.FormObjectInspector
 
         }
 
-        private void Editor_ButtonPressed_FormColumns(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void Editor_ButtonPressed_FormColumns(object sender, ButtonPressedEventArgs e)
         {
             InspectorGrid.CEditorRow oSelectedRow = gridInspector.FocusedRow;
             GridColumnsColection arg = oSelectedRow.Value as GridColumnsColection;
@@ -1465,7 +1465,7 @@ namespace galriTra.Controls.FormObjectInspector
             }
         }
 
-        private void Editor_ButtonPressed_FormArgument(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void Editor_ButtonPressed_FormArgument(object sender, ButtonPressedEventArgs e)
         {
             InspectorGrid.CEditorRow oSelectedRow = gridInspector.FocusedRow;
             CArgument arg = oSelectedRow.Value as CArgument;
@@ -1494,7 +1494,7 @@ namespace galriTra.Controls.FormObjectInspector
             }
         }
 
-        private void Editor_ButtonPressed_FormColor(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void Editor_ButtonPressed_FormColor(object sender, ButtonPressedEventArgs e)
         {
             InspectorGrid.CEditorRow oSelectedRow = gridInspector.FocusedRow;
             object oValue = oSelectedRow.Value;
@@ -1579,7 +1579,7 @@ namespace galriTra.Controls.FormObjectInspector
             {
                 // Numeric values are converted through ColorFromInt; a double is rounded by
                 // Convert.ToInt32.
-                Color clr = lanvaria.Objects.StaticFunctions.ColorFromInt(Convert.ToInt32(editor.Value));
+                Color clr = StaticFunctions.ColorFromInt(Convert.ToInt32(editor.Value));
                 editor.BackColor = clr;
                 editor.Properties.Appearance.BackColor = clr;
                 editor.Properties.AppearanceFocused.BackColor = clr;
@@ -1622,7 +1622,7 @@ namespace galriTra.Controls.FormObjectInspector
         /// type so that pressing the button writes nothing by itself; a later value change sets the
         /// type again.
         /// </summary>
-        private void Editor_ButtonPressed(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        private void Editor_ButtonPressed(object sender, ButtonPressedEventArgs e)
         {
             m_eSelectedEditorType = EEditorType.etNone;
         }

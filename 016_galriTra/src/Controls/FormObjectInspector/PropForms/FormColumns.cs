@@ -133,7 +133,7 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
             this.txtWidth = new ORepositoryItemTextBox();
             txtField = new ORepositoryItemTextBox();
             btnName = new ORepositoryItemButtonEdit();
-            btnName.ButtonPressed += new DevExpress.XtraEditors.Controls.ButtonPressedEventHandler(btnName_ButtonPressed);
+            btnName.ButtonPressed += new ButtonPressedEventHandler(btnName_ButtonPressed);
 
             cbxVisible = new ORepositoryItemComboBox();
             
@@ -187,12 +187,12 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
         #region Windows Form Designer generated code
         private void InitializeComponent()
         {
-            this.lblJournal = new lanvaria.Controls.lanvariaLabel();
-            this.btnAdd = new lanvaria.Controls.lanvariaButton();
-            this.btnDelete = new lanvaria.Controls.lanvariaButton();
-            this.btnDown = new lanvaria.Controls.lanvariaButton();
-            this.btnUp = new lanvaria.Controls.lanvariaButton();
-            this.m_Grid = new lanvaria.Controls.lanvariaGridUI();
+            this.lblJournal = new galriTra.Controls.lanvariaLabel();
+            this.btnAdd = new galriTra.Controls.lanvariaButton();
+            this.btnDelete = new galriTra.Controls.lanvariaButton();
+            this.btnDown = new galriTra.Controls.lanvariaButton();
+            this.btnUp = new galriTra.Controls.lanvariaButton();
+            this.m_Grid = new galriTra.Controls.lanvariaGridUI();
             this.MainPanel.SuspendLayout();
             this.FormPanelMain.SuspendLayout();
             this.SuspendLayout();
@@ -750,7 +750,7 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
         }
 
         private void btnName_ButtonPressed(object sender,
-            DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+            ButtonPressedEventArgs e)
         {
             int rowhandle = m_Grid.FocusedRowHandle;
             // The picker opens only for a real data row. An invalid handle, such as a new-item

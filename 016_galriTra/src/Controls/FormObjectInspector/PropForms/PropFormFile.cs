@@ -5,9 +5,7 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using lanvaria;
 using System.Drawing;
-using lanvaria.Objects.Script.Form;
 using galriTra;
-using lanvaria.Service.RpcLowCmd;
 
 
 namespace galriTra.Controls.FormObjectInspector.PropForms
@@ -224,7 +222,7 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
 			catch (Exception ex)
 			{
 				// The log line reads m_Script, so ScriptH needs to be set before a copy can fail.
-				ClientStatic.Log("FormDataImageSource btBrowse_Click,\r\n\tfilepath = "+sFilePath+"\r\n\tscriptpath = "+((lanvaria.Objects.CScript)m_Script).LocalAddress+"\r\n\t", ex);
+				ClientStatic.Log("FormDataImageSource btBrowse_Click,\r\n\tfilepath = "+sFilePath+"\r\n\tscriptpath = "+((lanvaria.Service.ScriptLogicSpace.CScript)m_Script).LocalAddress+"\r\n\t", ex);
 				string sErrorSave = "Ошибка при попытке сохранить файл";
 				sErrorSave = lanvaria.Objects.Lang.Get(m_LangPref+"errorsave", sErrorSave);
 				ClientStatic.Notify.ShowError(sErrorSave);
