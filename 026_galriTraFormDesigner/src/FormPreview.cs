@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 using galriTra.Controls;
 using lanvaria.Objects;
@@ -9,47 +8,25 @@ using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 namespace galriTra.FormDesigner
 {
 	/// <summary>
-	/// Shows a talk form as the operator gets it: a Runner fills it (the script's variables are its
-	/// values, to be given before Execute) and reads back what is entered when it is closed with
-	/// "OK".
+	/// A talk form shown as the operator's card shows it (DialogFormCommon, with the sample client
+	/// data of a preview): a Runner fills it — the script's variables' values are its Values, to be
+	/// given before Execute — and "Next" reads back what was entered into the answer.
 	/// </summary>
-	public class FormPreview : Form
+	public class FormPreview : DialogFormCommon
 	{
 		private readonly Runner m_Runner;
 		private readonly FormCtrl m_FormCtrl;
-		private readonly Button m_BtnOk;
-		private readonly Button m_BtnCancel;
 
 		public FormPreview(DataForm data, CScriptHandle script)
 		{
-			Text = Lang.Get("cli.modules.admin.scripts.formdesigner.preview", "Просмотр формы");
-			Size = new Size(640, 480);
-			StartPosition = FormStartPosition.CenterParent;
 			m_Runner = new Runner(this);
 			m_FormCtrl = new FormCtrl(m_Runner);
 			m_Runner.Init(m_FormCtrl);
 			m_FormCtrl.Script = script;
 			m_FormCtrl.Dock = DockStyle.Fill;
-			Panel bottom = new Panel();
-			bottom.Dock = DockStyle.Bottom;
-			bottom.Height = 36;
-			m_BtnOk = new Button();
-			m_BtnOk.Text = Lang.Get("cli.buttons.ok", "OK");
-			m_BtnOk.Anchor = AnchorStyles.Right | AnchorStyles.Top;
-			m_BtnOk.Location = new Point(bottom.Width - 170, 6);
-			m_BtnOk.Click += delegate { m_Runner.GetUserValues(); DialogResult = DialogResult.OK; };
-			m_BtnCancel = new Button();
-			m_BtnCancel.Text = Lang.Get("cli.buttons.cancel", "Отмена");
-			m_BtnCancel.Anchor = AnchorStyles.Right | AnchorStyles.Top;
-			m_BtnCancel.Location = new Point(bottom.Width - 85, 6);
-			m_BtnCancel.Click += delegate { DialogResult = DialogResult.Cancel; };
-			bottom.Controls.Add(m_BtnOk);
-			bottom.Controls.Add(m_BtnCancel);
-			Controls.Add(m_FormCtrl);
-			Controls.Add(bottom);
-			AcceptButton = m_BtnOk;
-			CancelButton = m_BtnCancel;
+			m_FormCtrl.Parent = PanelControl;
 			m_FormCtrl.Data = data;
+			DemoConstruction();
 			m_Runner.Execute();
 		}
 
@@ -57,7 +34,21 @@ namespace galriTra.FormDesigner
 
 		public FormCtrl FormCtrl { get { return m_FormCtrl; } }
 
-		/// <summary>Whether the operator may switch to the next form (a preview has no next form).</summary>
-		public bool SwitchEnabled { get; set; }
+		/// <summary>What the operator entered (the runner's Values).</summary>
+		public override object GetUserValues()
+		{
+			m_Runner.GetUserValues();
+			return m_Runner.Values;
+		}
+
+		protected override object GetResultInfo()
+		{
+			return GetUserValues();
+		}
+
+		protected override void MouseWheelDetected(object sender, MouseEventArgs e)
+		{
+			m_FormCtrl.MouseWheelFromMainForm(e);
+		}
 	}
 }

@@ -208,8 +208,8 @@ namespace Screens.Tests
 
 				shown[0].ControlText = "Петров";
 				box.SelectedIndex = 1;
-				values = p.Runner.Values;
-				Field<Button>(p, "m_BtnOk").PerformClick();
+				Assert.True(p.PublicNext());
+				values = (ArrayList)p.Answer.ExtInfo;
 			});
 			Assert.Equal("Петров", values.Cast<galriTra.FormDesigner.DataElements.FormValue>().Single(v => v.Name == "name").Value);
 			Assert.Equal("нет", values.Cast<galriTra.FormDesigner.DataElements.FormValue>().Single(v => v.Name == "answer").Value);

@@ -14,5 +14,9 @@ namespace lanvaria.Objects
         orSuccess = 7,
         orPrevious = 8,
         orDelete = 9,
+
+        Next = orNext,
+        Prev = orPrevious,
+        Stop = orStop,
     }
 }

@@ -13,7 +13,7 @@ namespace galriTra.Controls
 	/// <summary>The sides a frame drag may move.</summary>
 	public enum EResizeDirection { Both, Horizontal, Vertical }
 
-	public class lanvariaResizableFormByFrame : lanvariaForm
+	public partial class lanvariaResizableFormByFrame : lanvariaForm
 	{
 		/// <summary>Colour of the strip round FormPanelMain (the form's back colour when empty) and of the border.</summary>
 		protected Color cResize = Color.Empty;

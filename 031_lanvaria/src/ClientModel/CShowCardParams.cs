@@ -5,7 +5,7 @@ namespace lanvaria.Objects
 {
 	/// <summary>What the server sends to show an operator a card (a form of a talk script).</summary>
 	[Serializable]
-	public class CShowCardCommandParams
+	public partial class CShowCardCommandParams
 	{
 		public Guid TaskId { get; set; } = Guid.Empty;
 		public string Caption { get; set; } = "";
@@ -15,7 +15,7 @@ namespace lanvaria.Objects
 
 	/// <summary>The operator's answer to a card: the button pressed and the values filled in.</summary>
 	[Serializable]
-	public class CShowCardAnswerParams
+	public partial class CShowCardAnswerParams
 	{
 		public Guid TaskId { get; set; } = Guid.Empty;
 		public int Result { get; set; }
