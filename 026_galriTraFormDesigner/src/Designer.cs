@@ -41,11 +41,22 @@ namespace galriTra.FormDesigner
 			Form owner = m_Form.FindForm();
 			if (m_Form.Visible && owner != null && owner.Visible)
 			{
+				// Both float at the right of the window: the palette, under it the inspector.
 				ObjectPanelForm p = Palette;
-				if (p.Owner == null) p.Owner = owner;
-				if (!p.Visible) p.Show();
 				ObjectInspector i = Inspector;
-				if (i.Owner == null) i.Owner = owner;
+				if (p.Owner == null)
+				{
+					p.Owner = owner;
+					p.StartPosition = FormStartPosition.Manual;
+					p.Location = new Point(Math.Max(0, owner.Right - p.Width - 24), owner.Top + 120);
+				}
+				if (i.Owner == null)
+				{
+					i.Owner = owner;
+					i.StartPosition = FormStartPosition.Manual;
+					i.Location = new Point(Math.Max(0, owner.Right - i.Width - 24), p.Bottom + 8);
+				}
+				if (!p.Visible) p.Show();
 				if (!i.Visible) i.Show();
 				UpdateInspector();
 			}

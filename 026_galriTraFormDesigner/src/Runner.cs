@@ -72,7 +72,7 @@ namespace galriTra.FormDesigner
 				if (c is FormComboBox) FillList((FormComboBox)c);
 				AbstractDataObject_Control d = c.Data as AbstractDataObject_Control;
 				object v = d == null || d.ControlName.Length == 0 ? null : GetVariableValue(d.ControlName);
-				if (v != null) c.ControlText = Convert.ToString(v);
+				if (v != null) c.Text = Convert.ToString(v);
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace galriTra.FormDesigner
 			{
 				AbstractDataObject_Control d = c.Data as AbstractDataObject_Control;
 				if (d == null || d.ControlName.Length == 0) continue;
-				object value = c.ControlText;
+				object value = c.Text;
 				if (c is FormSpin) value = ((FormSpin)c).Value;
 				SetValue(d.ControlName, value);
 			}

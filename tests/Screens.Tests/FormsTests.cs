@@ -198,7 +198,7 @@ namespace Screens.Tests
 				p.Runner.Values.Add(new galriTra.FormDesigner.DataElements.FormValue("client", "Иванов"));
 				p.Runner.Execute();
 				AbstractFormUICompositControl[] shown = p.Runner.GetControls().Cast<AbstractFormUICompositControl>().ToArray();
-				Assert.Equal("Иванов", shown[0].ControlText);
+				Assert.Equal("Иванов", shown[0].Text);
 				galriTra.Controls.lanvariaComboBox2 box = (galriTra.Controls.lanvariaComboBox2)shown[1].InnerControl;
 				Assert.Equal(2, box.Properties.Items.Count);
 
@@ -206,7 +206,7 @@ namespace Screens.Tests
 				Invoke(shown[2], "Button_Click", shown[2].InnerControl, EventArgs.Empty);
 				Assert.Contains(ClientStatic.Notify.Records, r => r.TextInfo.StartsWith("Номер для переключения не задан"));
 
-				shown[0].ControlText = "Петров";
+				shown[0].Text = "Петров";
 				box.SelectedIndex = 1;
 				Assert.True(p.PublicNext());
 				values = (ArrayList)p.Answer.ExtInfo;

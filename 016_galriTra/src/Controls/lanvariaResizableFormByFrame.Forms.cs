@@ -10,7 +10,8 @@ namespace galriTra.Controls
 
 		protected override void OnShown(EventArgs e)
 		{
-			if (AutoMaximizable && !IsMaximized) ShouldMaximize();
+			// Showing places the form by its start position: it fills the working area again.
+			if (AutoMaximizable) ShouldMaximize();
 			base.OnShown(e);
 		}
 

@@ -65,7 +65,7 @@ namespace galriTra.FormDesigner.Controls
 		}
 
 		/// <summary>The caption shown before the inner control.</summary>
-		public string Text
+		public string Caption
 		{
 			get { return m_sCaption; }
 			set { m_sCaption = value ?? ""; m_Panel.Invalidate(); }
@@ -75,7 +75,7 @@ namespace galriTra.FormDesigner.Controls
 		public Control InnerControl { get { return m_Control; } }
 
 		/// <summary>The text of the inner control (what the operator typed or chose).</summary>
-		public string ControlText
+		public string Text
 		{
 			get { return m_Control == null ? "" : m_Control.Text; }
 			set { if (m_Control != null) m_Control.Text = value ?? ""; }
@@ -143,7 +143,7 @@ namespace galriTra.FormDesigner.Controls
 		{
 			AbstractDataObject_Control d = Data as AbstractDataObject_Control;
 			if (d == null) return;
-			Text = GetArgumentStringByTypeForLayout(d.Caption);
+			Caption = GetArgumentStringByTypeForLayout(d.Caption);
 			m_Check.Visible = d.HasCheck;
 			m_LabelSubscription.Text = GetArgumentStringByTypeForLayout(d.Subscription);
 			if (m_Control != null && Executer is Runner) m_Control.Enabled = d.Enabled;

@@ -218,6 +218,13 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines
 			m_DWebControl = webcontrol;
 		}
 
+		public override string ToString()
+		{
+			if (SaveToVar && VarValue != null) return VarValue.Name;
+			if (RunQuery) return SQL;
+			return LoadQuery.Length > 0 ? LoadQuery : SaveQuery;
+		}
+
 		/// <summary>Whether a name is used by the queries.</summary>
 		public bool CheckIndicator(string name)
 		{
