@@ -23,6 +23,8 @@ namespace galriTra.FormDesigner.Controls
 		protected CheckBox m_Check;
 		protected Label m_LabelSubscription;
 		protected int m_nWidth;
+		/// <summary>How an element with a size of its own fits it (1 its content's size, 2 the width it is given, 3-5 stretched).</summary>
+		protected int m_nSizeType;
 		private readonly FormCell m_Cell;
 		private readonly string m_sDefaultText;
 		private bool m_bSelected;
@@ -108,6 +110,20 @@ namespace galriTra.FormDesigner.Controls
 				if (m_Control != null) m_Control.Width = value;
 				SetControl(LeftInterval);
 			}
+		}
+
+		public virtual int SizeType
+		{
+			get { return m_nSizeType; }
+			set { m_nSizeType = value; }
+		}
+
+		/// <summary>The inner control takes the width its group leaves it (the size type that is not fixed).</summary>
+		protected void SetSizeTypeNoFixed()
+		{
+			FormGroup g = ParentGroup;
+			if (m_Control == null || g == null) return;
+			m_Control.Width = Math.Max(m_set_MinWidth, g.Panel.ClientSize.Width - m_Control.Left - 24);
 		}
 
 		public bool Selected

@@ -43,6 +43,7 @@ namespace galriTra.FormDesigner.Controls
 				case EFormObject.Combobox: return new FormComboBox(cell, data);
 				case EFormObject.fSpin: return new FormSpin(cell, data);
 				case EFormObject.Grid: return new FormGrid(cell, data);
+				case EFormObject.FormImage: return new FormImage(cell, data);
 				case EFormObject._Button: return new FormButton(cell, data);
 				default: return null;
 			}
@@ -57,6 +58,7 @@ namespace galriTra.FormDesigner.Controls
 				case EFormObject.Combobox: return new FormComboBox(cell);
 				case EFormObject.fSpin: return new FormSpin(cell);
 				case EFormObject.Grid: return new FormGrid(cell);
+				case EFormObject.FormImage: return new FormImage(cell);
 				case EFormObject._Button: return new FormButton(cell);
 				default: return null;
 			}

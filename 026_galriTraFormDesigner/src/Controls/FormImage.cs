@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using lanvaria;
 using lanvaria.Objects;
+using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 using galriTra.Controls;
