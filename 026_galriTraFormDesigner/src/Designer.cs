@@ -228,7 +228,23 @@ namespace galriTra.FormDesigner
 
 		private void Form_KeyDown(object sender, KeyEventArgs e)
 		{
+			KeyDown(e);
+		}
+
+		/// <summary>F10 shows or hides the palette, F11 the inspector (their captions name the keys); Delete removes the selection.</summary>
+		public void KeyDown(KeyEventArgs e)
+		{
 			if (e.KeyCode == Keys.Delete) DeleteSelection();
+			else if (e.KeyCode == Keys.F10) Toggle(Palette);
+			else if (e.KeyCode == Keys.F11) Toggle(Inspector);
+			else return;
+			e.Handled = true;
+		}
+
+		private void Toggle(Form f)
+		{
+			if (f.Visible) f.Hide();
+			else if (m_Form.Visible) f.Show();
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace galriTra.FormDesigner
 	/// the form's groups one under another, in the designer with a place under them for a new
 	/// group; and the colours its parts are drawn in.
 	/// </summary>
-	public class FormCtrl : UserControl, IForm
+	public class FormCtrl : UserControl, IForm, IClientKeyDown
 	{
 		private readonly AbstractExecuter m_Executer;
 		private DataForm m_Data;
@@ -152,6 +152,12 @@ namespace galriTra.FormDesigner
 		{
 			base.OnResize(e);
 			UpdateLayout();
+		}
+
+		/// <summary>The main window's keys while the form is shown: the designer's (F10 the palette, F11 the inspector, Delete).</summary>
+		public void KeyDownFromMainForm(KeyEventArgs e)
+		{
+			if (Designer != null) Designer.KeyDown(e);
 		}
 
 		public void MouseWheelFromMainForm(MouseEventArgs e)

@@ -179,6 +179,12 @@ namespace Screens.Tests
 			SetInInspector(inspector, "ControlId", "answer");
 			ClientFormsTests.Place(designer.Designer, EFormObject._Button, group);
 
+			// A number field's step of 0: the element refuses it with its own message, the inspector puts the old one back.
+			ClientFormsTests.Place(designer.Designer, EFormObject.fSpin, (FormRow)group.Rows[1]);
+			SetInInspector(inspector, "Increment", "0");
+			Assert.Contains(ClientStatic.Notify.Records, r => r.TextInfo.StartsWith("Недопустимое значение инкремента"));
+			Assert.Equal(1, designer.SelectedObject.GetAllItems().OfType<DataSpin>().Single().Increment);
+
 			// The text field shows a script variable, the combo box offers two values (their
 			// dialogs' results); the button has no number.
 			DataForm form = designer.SelectedObject;
@@ -217,7 +223,7 @@ namespace Screens.Tests
 			// What was laid out is the form object's data, kept in the script.
 			Invoke(props, "ButtonBar_OnButtonPressed", 0);
 			Assert.Same(form, obj.Properties);
-			Assert.Equal(3, form.GetAllItems().OfType<AbstractDataObject_Control>().Count());
+			Assert.Equal(4, form.GetAllItems().OfType<AbstractDataObject_Control>().Count());
 		}
 	}
 }
