@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using System.Windows.Forms;
 using galriTra.Controls;
 using galriTra.Controls.PopupMessaging;
@@ -9,63 +8,49 @@ namespace galriTra
 {
 	/// <summary>
 	/// The client's notices (ClientStatic.Notify): popups (lanvariaPopupForm, placed by
-	/// PopupManager) shown from any thread. They run on a thread of their own, so that a notice shows
-	/// while the start is busy or a dialog is open.
+	/// PopupManager) shown from any thread. They live on the thread that starts them (the start's
+	/// window thread, which runs the login window and the main window); other threads hand them over.
 	/// </summary>
 	public class ClientNotify
 	{
 		private readonly object m_Lock = new object();
-		private Thread m_Thread;
 		private Control m_Host;
-		private ManualResetEvent m_Stop;
 		private CommonHandler h_Notify;
 
-		/// <summary>Starts the thread of the popups.</summary>
+		/// <summary>Makes the calling thread the one of the popups.</summary>
 		public void Start()
 		{
 			lock (m_Lock)
 			{
-				if (m_Thread != null) return;
-				ManualResetEvent ready = new ManualResetEvent(false);
-				ManualResetEvent stop = new ManualResetEvent(false);
-				m_Stop = stop;
-				m_Thread = new Thread(delegate()
-				{
-					Control host = new Control();
-					host.CreateControl();
-					IntPtr h = host.Handle;
-					m_Host = host;
-					ready.Set();
-					// The thread's own message pump, not Application.Run: under Mono a quit message that
-					// another thread posts may land in this thread's queue and would end its loop, leaving
-					// the host's Invoke calls waiting on a thread that is gone.
-					while (!stop.WaitOne(20)) Application.DoEvents();
-					PopupManager.DisposeAll();
-					host.Dispose();
-				});
-				m_Thread.Name = "Notify thread";
-				m_Thread.IsBackground = true;
-				m_Thread.SetApartmentState(ApartmentState.STA);
-				m_Thread.Start();
-				ready.WaitOne();
+				if (m_Host != null) return;
+				Control host = new Control();
+				host.CreateControl();
+				IntPtr h = host.Handle;
+				m_Host = host;
 			}
 		}
 
-		/// <summary>Closes every popup and ends the thread.</summary>
+		/// <summary>Closes every popup.</summary>
 		public void Stop()
 		{
-			Thread t;
-			ManualResetEvent stop;
+			Control host;
 			lock (m_Lock)
 			{
-				t = m_Thread;
-				stop = m_Stop;
-				m_Thread = null;
+				host = m_Host;
 				m_Host = null;
 			}
-			if (t == null) return;
-			stop.Set();
-			t.Join(3000);
+			if (host == null) return;
+			MethodInvoker close = delegate()
+			{
+				PopupManager.DisposeAll();
+				host.Dispose();
+			};
+			try
+			{
+				if (host.InvokeRequired) host.BeginInvoke(close);
+				else close();
+			}
+			catch (Exception ex) { ClientStatic.Log(ex); }
 			if (h_Notify != null && ClientStatic.Callback != null)
 			{
 				try { ClientStatic.Callback.UnhandleEvent(EMessageFromServerToClient.Notify, h_Notify); }
@@ -129,10 +114,10 @@ namespace galriTra
 		{
 			if (rec.Id == Guid.Empty) rec.Id = Guid.NewGuid();
 			ClientStatic.Log("Notify: " + rec.TextInfo);
-			Start();
 			Control host = m_Host;
 			if (host == null) return rec.Id;
-			host.BeginInvoke(new MethodInvoker(delegate() { PopupManager.Show(rec); }));
+			if (host.InvokeRequired) host.BeginInvoke(new MethodInvoker(delegate() { PopupManager.Show(rec); }));
+			else PopupManager.Show(rec);
 			return rec.Id;
 		}
 
@@ -140,7 +125,9 @@ namespace galriTra
 		public void Hide(Guid id)
 		{
 			Control host = m_Host;
-			if (host != null) host.BeginInvoke(new MethodInvoker(delegate() { PopupManager.Hide(id); }));
+			if (host == null) return;
+			if (host.InvokeRequired) host.BeginInvoke(new MethodInvoker(delegate() { PopupManager.Hide(id); }));
+			else PopupManager.Hide(id);
 		}
 	}
 }

@@ -62,6 +62,7 @@ namespace ClientStart.Tests
 			((ManualResetEvent)Get("StopPingEvent")).Set();
 			foreach (string t in new[] { "ProviderThread", "PingThread" })
 				if (Get(t) != null) ((Thread)Get(t)).Join(5000);
+			ClientStatic.Notify.Stop();
 			ClientStatic.ExitCallback();
 			ClientStatic.SetClientProvider(null);
 			Registry.CurrentUser.DeleteSubKeyTree(@"Software\lanvaria\" + ClientStatic.TerminalAddress, false);
@@ -113,6 +114,8 @@ namespace ClientStart.Tests
 		/// <summary>Connects as the start does and logs in (behind the login window).</summary>
 		private static void LogIn(string login, string password)
 		{
+			// As the start does, on the window thread (the test's) before it connects.
+			ClientStatic.Notify.Start();
 			if (Get("ProviderThread") == null) Call(null, "StartProviderThread");
 			object[] args = { ELoginMode.Lanvaria, login, new[] { password }, "", false, null };
 			Assert.Equal(0, Call(null, "LoginToServer", args));
@@ -273,8 +276,6 @@ namespace ClientStart.Tests
 		[Fact]
 		public void LoginWindow_ConnectsAgainFromItsMessageLoop_AfterTheConnectionWasLost()
 		{
-			// The client's notices run a message loop of their own, as when the lost connection was shown.
-			ClientStatic.Notify.Start();
 			using (LoginForm lf = new LoginForm())
 			{
 				Call(null, "StartProviderThread");
@@ -305,7 +306,6 @@ namespace ClientStart.Tests
 			CUser adminuser = ClientStatic.User;
 			ClientStatic.StartCallback();
 			ClientStatic.Callback.Reattach();
-			ClientStatic.Notify.Start();
 			UserMessageForm.HandleEvent();
 
 			// Anna writes from her message window (her client's provider in place of this one's).

@@ -437,8 +437,7 @@ namespace Screens.Tests
 			t.Start();
 			Invoke(log, "btnGet_Click", null, EventArgs.Empty);
 			string archive = dest + "\\logs_" + DateTime.Today.ToString("yyyyMMdd") + ".zip";
-			Assert.True(Pump(() => File.Exists(archive), 10000));
-			Assert.True(new FileInfo(archive).Length > 0);
+			Assert.True(Pump(() => File.Exists(archive) && new FileInfo(archive).Length > 0, 10000));
 			File.Delete(archive);
 
 			// A recording rule added and saved.

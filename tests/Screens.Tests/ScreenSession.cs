@@ -73,6 +73,7 @@ namespace Screens.Tests
 			((ManualResetEvent)Get("StopPingEvent")).Set();
 			foreach (string t in new[] { "ProviderThread", "PingThread" })
 				if (Get(t) != null) ((Thread)Get(t)).Join(5000);
+			ClientStatic.Notify.Stop();
 			ClientStatic.ExitCallback();
 			ClientStatic.SetClientProvider(null);
 			Registry.CurrentUser.DeleteSubKeyTree(@"Software\lanvaria\" + ClientStatic.TerminalAddress, false);
@@ -130,6 +131,8 @@ namespace Screens.Tests
 		/// <summary>Connects as the start does and logs in (behind the login window).</summary>
 		protected static void LogIn(string login, string password)
 		{
+			// As the start does, on the window thread (the test's) before it connects.
+			ClientStatic.Notify.Start();
 			if (Get("ProviderThread") == null) Call(null, "StartProviderThread");
 			object[] args = { ELoginMode.Lanvaria, login, new[] { password }, "", false, null };
 			Assert.Equal(0, Call(null, "LoginToServer", args));
