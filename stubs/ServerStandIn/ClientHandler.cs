@@ -324,17 +324,22 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
-		#region video conference (no conference server stands behind this server)
+		#region video conference (the service and the relay: Phone.cs)
+		/// <summary>The video servers the client may take for the conference: the configured service, if any.</summary>
 		public bool FaceTime_Connect(Guid idconf, out string error, out IPEndPoint[] addresses, out Guid key)
 		{
-			error = "No video conference server";
-			addresses = new IPEndPoint[0];
-			key = Guid.Empty;
-			return false;
+			RequireLogin();
+			IPEndPoint server = Server.VideoConfServer;
+			error = server == null ? "No video conference server" : "";
+			addresses = server == null ? new IPEndPoint[0] : new[] { server };
+			key = idconf;
+			return server != null;
 		}
 
 		public void FaceTime_SendMessage(Guid idconf, string message)
 		{
+			RequireLogin();
+			Server.SendToVideoConf(idconf, message);
 		}
 		#endregion
 	}

@@ -2,9 +2,17 @@
 // files the other side of a call sends into its chain. The server receives them from telephony;
 // this one keeps the chains' files in memory (none arrive here without telephony), so the client's
 // deletions and aborted downloads are kept and given back.
+// The video conference: the server hands out the video conference service (lanvaria.VideoConfService,
+// settings VideoConfServerAddress/VideoConfServerPort) and relays the conference messages between the
+// clients and that service: a client's message goes on to the service, the service's message for a
+// user goes to that user's clients (FaceTimeUserOut).
 using System;
 using System.Collections.Generic;
+using System.Net;
+using lanvaria.Classes;
 using lanvaria.Objects;
+using lanvaria.Service;
+using lanvaria.Tcp;
 
 namespace lanvaria.ServerStandIn
 {
@@ -23,6 +31,61 @@ namespace lanvaria.ServerStandIn
 				if (!m_ChainFiles.TryGetValue(idchain, out files) || !files.TryGetValue(filename, out f)) return;
 				if (!abort || !f.isfinished) files.Remove(filename);
 			}
+		}
+	}
+
+	public partial class StandInServer
+	{
+		private readonly TcpSocketProtocol m_VideoTcp = new TcpSocketProtocol();
+		private COkTcpConnection m_VideoConn;
+
+		/// <summary>The video conference service handed out to the clients; none when not set.</summary>
+		public IPEndPoint VideoConfServer { get; set; } = ReadVideoConfServer();
+
+		private static IPEndPoint ReadVideoConfServer()
+		{
+			string address = AppConfiguration.AppSettings["VideoConfServerAddress"];
+			if (String.IsNullOrEmpty(address)) return null;
+			return new IPEndPoint(IPAddress.Parse(address), Utils.IsNullInt(AppConfiguration.AppSettings["VideoConfServerPort"], 4089));
+		}
+
+		/// <summary>Sends a client's conference message on to the video service, connecting to it first if need be.</summary>
+		public void SendToVideoConf(Guid idconf, string message)
+		{
+			COkTcpConnection conn;
+			lock (m_VideoTcp)
+			{
+				if (m_VideoConn == null || !m_VideoTcp.GetConnections().Contains(m_VideoConn))
+					m_VideoConn = VideoConfServer == null ? null
+						: m_VideoTcp.ConnectToServer(VideoConfServer.Address.ToString(), (ushort)VideoConfServer.Port, new VideoConfLink(this));
+				conn = m_VideoConn;
+			}
+			// With no service to reach, the message goes nowhere (the client's conference fails on its own test of the server).
+			if (conn != null) m_VideoTcp.ExecRemoteMethod_OneWay("FaceTime_SendMessage", new object[] { idconf, message }, conn);
+		}
+
+		/// <summary>A message of the video service for a user: to each of the user's clients.</summary>
+		public void VideoConfToUser(Guid user, string message)
+		{
+			Session[] sessions;
+			lock (m_Lock) sessions = m_Sessions.FindAll(s => s.User.ID == user).ToArray();
+			foreach (Session s in sessions) s.Post(EMessageFromServerToClient.FaceTimeUserOut, new object[] { message });
+		}
+	}
+
+	/// <summary>The server's side of its connection to the video service, which calls it back.</summary>
+	public class VideoConfLink
+	{
+		private readonly StandInServer m_Server;
+
+		public VideoConfLink(StandInServer server)
+		{
+			m_Server = server;
+		}
+
+		public void OnServerEvent(string conferenceId, string userId, string message)
+		{
+			m_Server.VideoConfToUser(new Guid(userId), message);
 		}
 	}
 

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -11,7 +13,15 @@ using galriTra;
 using galriTra.Controls;
 using galriTra.Controls.PhoneSubcontrols;
 using galriTra.Controls.VideoConf;
+using lanvaria.Classes;
 using lanvaria.HAL.SipClient;
+using lanvaria.Objects;
+using lanvaria.ServerStandIn;
+using lanvaria.Service;
+using lanvaria.Tcp;
+using lanvaria.VideoConf;
+using lanvaria.VideoConf.Cli;
+using lanvaria.VideoConf.Cli.HALWrapper;
 using Xunit;
 
 namespace Screens.Tests
@@ -114,8 +124,8 @@ namespace Screens.Tests
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready && m_OtherEnded, 5000));
 		}
 	
-		[Fact]
-		public void Conference_FromItsPlace_WithNoVideoServer_FailsWithTheServersMessage()
+		/// <summary>Logs in as admin with the server's events and shows the conference's place.</summary>
+		private VideoConferenceControl OpenConference()
 		{
 			LogIn("admin", "admin");
 			ClientStatic.StartCallback();
@@ -124,7 +134,30 @@ namespace Screens.Tests
 			MainForm.Show();
 			ScreenPlaces.Place place = MainForm.ScreenPlaces.ShownPlaces.First(p => p.LangKey == "cli.modules.phone.videoconf.title");
 			MainForm.ScreenPlaces.ShowPlace(place);
-			VideoConferenceControl screen = Assert.IsType<VideoConferenceControl>(MainForm.ScreenPlaces.CurrentScreen);
+			return Assert.IsType<VideoConferenceControl>(MainForm.ScreenPlaces.CurrentScreen);
+		}
+
+		/// <summary>
+		/// CVideoConf is the conference of the process's one session (static): after a test it is
+		/// dropped with its user and handlers, so the next test's session gets its own, as a new start would.
+		/// </summary>
+		private static void DropConference()
+		{
+			PhoneActionBase.IsConnectedToConference = false;
+			const BindingFlags S = BindingFlags.NonPublic | BindingFlags.Static;
+			VideoConfClient client = (VideoConfClient)typeof(CVideoConf).GetField("m_VideoClient", S).GetValue(null);
+			if (client != null) client.Stop();
+			foreach (FieldInfo f in typeof(CVideoConf).GetFields(S))
+				if (f.FieldType.DeclaringType == typeof(CVideoConf) || f.FieldType == typeof(VideoConfClient)) f.SetValue(null, null);
+			typeof(CVideoConf).GetField("m_UserID", S).SetValue(null, Guid.Empty);
+			typeof(CVideoConf).GetField("m_Entered", S).SetValue(null, false);
+			typeof(CVideoConf).GetField("m_InExit", S).SetValue(null, false);
+		}
+
+		[Fact]
+		public void Conference_FromItsPlace_WithNoVideoServer_FailsWithTheServersMessage()
+		{
+			VideoConferenceControl screen = OpenConference();
 			PhoneActionBase.IsConnectedToConference = true;
 			PhoneActionBase.IdConference = Guid.NewGuid();
 			try
@@ -140,7 +173,118 @@ namespace Screens.Tests
 			}
 			finally
 			{
-				PhoneActionBase.IsConnectedToConference = false;
+				DropConference();
+			}
+		}
+
+		/// <summary>
+		/// The other member of a conference: a second client of the stand-in, driven below the screens
+		/// as the second SIP account is: its own connection logs in and takes its events pushed, and the
+		/// client's conference core (009) sends its messages through the stand-in.
+		/// </summary>
+		public sealed class ConferencePeer : IDisposable
+		{
+			public readonly VideoConfClientImpl Impl = new VideoConfClientImpl();
+			public readonly Guid User;
+			public HALVideoChannel Output;
+			private readonly List<string> m_Events = new List<string>();
+			private readonly TcpSocketProtocol m_Tcp = new TcpSocketProtocol();
+			private readonly COkTcpConnection m_Conn;
+
+			public ConferencePeer(StandInServer server, string login, string password)
+			{
+				User = server.FindUser(login).User.ID;
+				Impl.UserID = User.ToString();
+				Impl.SendMessage += (conf, user, msg) => m_Tcp.ExecRemoteMethod_OneWay("FaceTime_SendMessage", new object[] { new Guid(conf), msg }, m_Conn);
+				Impl.EnterConferenceOk += (conf, channel) => { Output = channel; Add("ok"); };
+				Impl.UserAdded += (conf, user, channel) => Add("added " + user);
+				Impl.UserRemoved += (conf, user) => Add("removed " + user);
+				Impl.UserMuted += (conf, user) => Add("muted " + user);
+				m_Conn = m_Tcp.ConnectToServer("127.0.0.1", ushort.Parse(AppConfiguration.AppSettings["LogicServerPort"]), this);
+				object[] args = { ELoginMode.Lanvaria, login, password, "", "peer", null, null, null };
+				Assert.Equal(0, m_Tcp.ExecRemoteMethod("Login", args, m_Conn));
+				m_Tcp.ExecRemoteMethod("Callback_HandleEvent", new object[] { EMessageFromServerToClient.FaceTimeUserOut }, m_Conn);
+				m_Tcp.ExecRemoteMethod("Callback_SetDirectEventing", new object[] { true }, m_Conn);
+				m_Tcp.ExecRemoteMethod("Ping", new object[0], m_Conn);
+				Impl.Start("", "", false);
+			}
+
+			/// <summary>An event the stand-in pushes: { type, number, arguments }.</summary>
+			public void OnServerEvent(object[] message)
+			{
+				if ((EMessageFromServerToClient)message[0] == EMessageFromServerToClient.FaceTimeUserOut)
+					Impl.MessageReceived((string)((object[])message[2])[0], IPAddress.Loopback);
+			}
+
+			public bool Has(string ev)
+			{
+				lock (m_Events) return m_Events.Contains(ev);
+			}
+
+			private void Add(string ev)
+			{
+				lock (m_Events) m_Events.Add(ev);
+			}
+
+			public void Dispose()
+			{
+				Impl.Stop();
+				m_Tcp.StopConnection(m_Conn);
+			}
+		}
+
+		[Fact]
+		public void Conference_TwoClientsMeetThroughTheVideoService_MuteHideExitReachTheOther()
+		{
+			// The video conference service (lanvaria.VideoConfService) in this process, handed out by the stand-in.
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			ushort port = (ushort)((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			TcpSocketProtocol service = new TcpSocketProtocol() { QueryHandlerObject = QueryServer.Manager, ListenerPort = port };
+			QueryServer.Manager.SetTcpManager(service);
+			service.StartListener();
+			Server.VideoConfServer = new IPEndPoint(IPAddress.Parse("127.0.0.1"), port);
+
+			VideoConferenceControl screen = OpenConference();
+			OVideoConf view = Field<OVideoConf>(screen, "videoconf");
+			Guid me = ClientStatic.User.ID, conf = Guid.NewGuid();
+			PhoneActionBase.IsConnectedToConference = true;
+			PhoneActionBase.IdConference = conf;
+			ConferencePeer other = new ConferencePeer(Server, "ivanov", "1234");
+			try
+			{
+				Invoke(screen, "btnEnter_Click", null, EventArgs.Empty);
+				Assert.True(Pump(() => view.Users.Contains(me), 10000));
+				other.Impl.EnterConference(conf.ToString(), IPAddress.Loopback);
+				Assert.True(Pump(() => other.Has("ok") && other.Has("added " + me) && view.Users.Contains(other.User), 10000));
+
+				// The other's video reaches his tile until this user hides him.
+				OVideoMain tiles = Field<OVideoMain>(view, "m_Main");
+				int tile = Array.IndexOf(view.Users, other.User);
+				Assert.True(Pump(() => { other.Output.SendFrame(new Bitmap(32, 24).GetHbitmap()); return tiles.GetBitmap(tile) != null; }, 10000));
+				Invoke(view, "Main_ItemMinimizeClick", tile, EventArgs.Empty);
+				Assert.False(CVideoConf.IsVisible(other.User));
+				Pump(() => false, 300);
+				Bitmap shown = tiles.GetBitmap(tile);
+				for (int i = 0; i < 10; i++) other.Output.SendFrame(new Bitmap(32, 24).GetHbitmap());
+				Pump(() => false, 500);
+				Assert.Same(shown, tiles.GetBitmap(tile));
+
+				Invoke(screen, "videoconf_Mute", null, EventArgs.Empty);
+				Assert.True(Pump(() => other.Has("muted " + me), 10000));
+				other.Impl.Mute();
+				Assert.True(Pump(() => view.IsUserMuted(other.User), 10000));
+
+				Invoke(screen, "btnExit_Click", null, EventArgs.Empty);
+				Assert.True(Pump(() => other.Has("removed " + me) && view.Users.Length == 0, 10000));
+			}
+			finally
+			{
+				other.Dispose();
+				DropConference();
+				service.StopListener();
+				foreach (COkTcpConnection c in service.GetConnections().ToArray()) service.StopConnection(c);
 			}
 		}
 
