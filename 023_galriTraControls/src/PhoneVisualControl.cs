@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
@@ -76,6 +77,8 @@ namespace galriTra.Controls
 		/// <summary>The abonents of the calls, by the SIP call.</summary>
 		Dictionary<SIP_Trunk, CAbonentInfo> m_Abonents = new Dictionary<SIP_Trunk, CAbonentInfo>();
 		SIP_Trunk m_ShownTrunk;
+		SrvCallback m_Callback;
+		CommonHandler m_FileReceived;
 
 		public PhoneVisualControl()
 		{
@@ -149,6 +152,12 @@ namespace galriTra.Controls
 				PhoneAUX.OnRemoveSymbolFromFieldText += new Action(AUX_RemoveSymbol);
 				PhoneAUX.OnLightenBtn += new Action<string>(AUX_LightenBtn);
 			}
+			m_Callback = ClientStatic.Callback;
+			if (m_Callback != null)
+			{
+				m_FileReceived = new CommonHandler(Server_FileReceived);
+				m_Callback.HandleEvent(EMessageFromServerToClient.FileReceived, m_FileReceived);
+			}
 			m_Timer.Start();
 			UpdateState();
 		}
@@ -160,6 +169,7 @@ namespace galriTra.Controls
 				m_Timer.Stop();
 				m_Timer.Dispose();
 				if (m_RingPopup != null) m_RingPopup.Dispose();
+				if (m_FileReceived != null) m_Callback.UnhandleEvent(EMessageFromServerToClient.FileReceived, m_FileReceived);
 				PhoneActionBase.StopPhone();
 			}
 			base.Dispose(disposing);
@@ -174,6 +184,21 @@ namespace galriTra.Controls
 		void Phone_HoldChanged(bool hold)
 		{
 			Phone_Changed();
+		}
+
+		/// <summary>The server's FileReceived (its CIncomingStreamData): a file the other side sent into a call, listed with the current call's files.</summary>
+		void Server_FileReceived(object[] args)
+		{
+			if (IsHandleCreated) BeginInvoke(new Action<CIncomingStreamData>(AddIncomingFile), args[0] as CIncomingStreamData);
+		}
+
+		void AddIncomingFile(CIncomingStreamData data)
+		{
+			CAbonentInfo a = PhoneActionBase.CallerConnected;
+			if (data == null || a == null || a.idchain != data.idchain) return;
+			if (a.incomingfiles == null) a.incomingfiles = new ArrayList();
+			a.incomingfiles.Add(new object[] { data.filename, data });
+			m_FileList.UpdateFileInfo();
 		}
 
 		string AUX_GetFieldText()

@@ -300,10 +300,11 @@ namespace lanvaria.ServerStandIn
 			}
 		}
 
-		/// <summary>No call has files on this server.</summary>
+		/// <summary>A file the other side sent into the call (Phone.cs).</summary>
 		public CFileData IncomingFiles_DownloadFileFromChain(Guid idchain, string filename, string md5)
 		{
-			return null;
+			RequireLogin();
+			return Server.ChainFile(idchain, filename, md5);
 		}
 		#endregion
 

@@ -1,7 +1,8 @@
 // Stand-in for the product's telephony server: the calls of the client's phone panel (023): the
-// files the other side of a call sends into its chain. The server receives them from telephony;
-// this one keeps the chains' files in memory (none arrive here without telephony), so the client's
-// deletions and aborted downloads are kept and given back.
+// files the other side of a call sends into its chain. The server receives them from telephony
+// (here ReceiveChainFile stands for it) and tells the user's clients (FileReceived); this one keeps
+// the chains' files in memory, gives them for download and keeps the client's deletions and aborted
+// downloads.
 // The video conference: the server hands out the video conference service (lanvaria.VideoConfService,
 // settings VideoConfServerAddress/VideoConfServerPort) and relays the conference messages between the
 // clients and that service: a client's message goes on to the service, the service's message for a
@@ -18,8 +19,45 @@ namespace lanvaria.ServerStandIn
 {
 	public partial class StandInServer
 	{
-		/// <summary>The files of each call chain, by name.</summary>
+		/// <summary>The files of each call chain, by name, and the content of each.</summary>
 		private readonly Dictionary<Guid, Dictionary<string, CIncomingStreamData>> m_ChainFiles = new Dictionary<Guid, Dictionary<string, CIncomingStreamData>>();
+		private readonly Dictionary<CIncomingStreamData, byte[]> m_ChainFileBytes = new Dictionary<CIncomingStreamData, byte[]>();
+
+		/// <summary>
+		/// A file the other side of a user's call sent into the call's chain (as telephony brings it
+		/// to the server): kept, and told to the user's clients (FileReceived, its stream data).
+		/// </summary>
+		public CIncomingStreamData ReceiveChainFile(Guid user, Guid idchain, string filename, byte[] bytes)
+		{
+			CIncomingStreamData f = new CIncomingStreamData() { idchain = idchain, filename = filename, filesize = bytes.Length, loadedsize = bytes.Length, isfinished = true };
+			Session[] sessions;
+			lock (m_Lock)
+			{
+				Dictionary<string, CIncomingStreamData> files;
+				if (!m_ChainFiles.TryGetValue(idchain, out files)) m_ChainFiles[idchain] = files = new Dictionary<string, CIncomingStreamData>();
+				files[filename] = f;
+				m_ChainFileBytes[f] = bytes;
+				sessions = m_Sessions.FindAll(s => s.User.ID == user).ToArray();
+			}
+			foreach (Session s in sessions) s.Post(EMessageFromServerToClient.FileReceived, new object[] { f });
+			return f;
+		}
+
+		/// <summary>A file of the chain for download: null when there is none; empty (Size 0) when the client's copy has its MD5.</summary>
+		public CFileData ChainFile(Guid idchain, string filename, string md5)
+		{
+			byte[] bytes;
+			lock (m_Lock)
+			{
+				Dictionary<string, CIncomingStreamData> files;
+				CIncomingStreamData f;
+				if (!m_ChainFiles.TryGetValue(idchain, out files) || !files.TryGetValue(filename, out f) || !m_ChainFileBytes.TryGetValue(f, out bytes)) return null;
+			}
+			using (System.Security.Cryptography.MD5 hash = System.Security.Cryptography.MD5.Create())
+				if (BitConverter.ToString(hash.ComputeHash(bytes)).Replace("-", "") == md5)
+					return new CFileData() { Name = filename, Location = filename, LastWrite = DateTime.Now };
+			return new CFileData() { Name = filename, Location = filename, LastWrite = DateTime.Now, Bytes = bytes, Size = bytes.Length };
+		}
 
 		/// <summary>Drops a file from the chain; with abort only one still coming in.</summary>
 		public void RemoveChainFile(Guid idchain, string filename, bool abort)
@@ -29,7 +67,9 @@ namespace lanvaria.ServerStandIn
 				Dictionary<string, CIncomingStreamData> files;
 				CIncomingStreamData f;
 				if (!m_ChainFiles.TryGetValue(idchain, out files) || !files.TryGetValue(filename, out f)) return;
-				if (!abort || !f.isfinished) files.Remove(filename);
+				if (abort && f.isfinished) return;
+				files.Remove(filename);
+				m_ChainFileBytes.Remove(f);
 			}
 		}
 	}

@@ -42,6 +42,8 @@ namespace Screens.Tests
 		private PhoneVisualControl OpenPanel()
 		{
 			LogIn("sidorov", "5678");
+			ClientStatic.StartCallback();
+			ClientStatic.Callback.Reattach();
 			ClientStatic.LocalLineType = lanvaria.Objects.Enums.ELineType.SIPPhone;
 			ClientStatic.HALClientSvcLoaded = true;
 			MainForm = new galriTra.Controls.MiniForm();
@@ -102,6 +104,37 @@ namespace Screens.Tests
 			Invoke(talk, "btnHookdown_Click", null, EventArgs.Empty);
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready && m_OtherEnded, 5000));
 			Assert.Null(PhoneActionBase.CallerConnected);
+		}
+
+		[Fact]
+		public void FileSentIntoTheCall_IsListed_DownloadedAndDeleted()
+		{
+			PhoneVisualControl panel = OpenPanel();
+			RegisterOther();
+			m_Other.CreateCall().Callto("103", "", "");
+			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ringing, 5000));
+			Invoke(panel, "Ringing_OnButtonClicked", Ringing.ECmdButtons.Answer);
+			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Connected, 5000));
+			CAbonentInfo call = PhoneActionBase.CallerConnected;
+
+			// The other side sends a file into the call; the server tells this user's client.
+			byte[] bytes = System.Text.Encoding.UTF8.GetBytes("price list");
+			Server.ReceiveChainFile(ClientStatic.User.ID, call.idchain, "price.txt", bytes);
+			FileList files = Field<FileList>(panel, "m_FileList");
+			System.Collections.ArrayList listed = Field<System.Collections.ArrayList>(files, "m_FileData");
+			Assert.True(Pump(() => listed.Count == 1, 5000));
+			CIncomingStreamData file = (CIncomingStreamData)listed[0];
+
+			string path = Path.Combine(LanvariaApp.TempDirectory, call.idchain.ToString(), "price.txt");
+			Invoke(files, "ClickOnFile", file);
+			Assert.Equal(bytes, File.ReadAllBytes(path));
+			Assert.True(file.downloadedtoclient);
+
+			Invoke(files, "ClickOnCross", file);
+			Assert.False(File.Exists(path));
+			Assert.Null(Server.ChainFile(call.idchain, "price.txt", ""));
+			Invoke(Field<Connected>(panel, "m_Connected"), "btnHookdown_Click", null, EventArgs.Empty);
+			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready, 5000));
 		}
 
 		[Fact]

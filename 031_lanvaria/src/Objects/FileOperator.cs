@@ -18,8 +18,11 @@ namespace lanvaria.Objects
 			return fi.Exists ? fi.Length : -1;
 		}
 
+		/// <summary>The MD5 of the file as hex, or "" when there is no such file (the phone's file list asks before it downloads one).</summary>
 		public static string GetFileMD5(string path)
 		{
+			if (!File.Exists(path))
+				return "";
 			using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
 				return BitConverter.ToString(md5.ComputeHash(fs)).Replace("-", "");
