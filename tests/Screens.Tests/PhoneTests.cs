@@ -16,6 +16,7 @@ using galriTra.Controls.VideoConf;
 using lanvaria.Classes;
 using lanvaria.HAL.SipClient;
 using lanvaria.Objects;
+using lanvaria.Plugins;
 using lanvaria.ServerStandIn;
 using lanvaria.Service;
 using lanvaria.Tcp;
@@ -135,6 +136,47 @@ namespace Screens.Tests
 			Assert.Null(Server.ChainFile(call.idchain, "price.txt", ""));
 			Invoke(Field<Connected>(panel, "m_Connected"), "btnHookdown_Click", null, EventArgs.Empty);
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready, 5000));
+		}
+
+		/// <summary>A plugin's query of one command with its parameters, answered by the client's plugin query handler.</summary>
+		private static CMapperXmlItemSet PluginQuery(string command, params string[] keyvalues)
+		{
+			CMapperXmlItemSet set = new CMapperXmlItemSet() { Name = command };
+			for (int i = 0; i < keyvalues.Length; i += 2) set.Add(CMapperXmlItem.GetItem(keyvalues[i], keyvalues[i + 1]));
+			CMapperXmlItemSetCollection query = new CMapperXmlItemSetCollection("queries");
+			query.Add(set);
+			string answer = (string)Invoke(PluginQueryHandler.Handler, "plugin_OnQuery", null, CMapperXmlItemSetCollection.ToXml("queries", query));
+			return CMapperXmlItemSetCollection.FromXml(answer)[0];
+		}
+
+		[Fact]
+		public void PluginFileQueries_UploadListDownloadDeleteOnTheServer_UnknownCommandSaysSo()
+		{
+			LogIn("admin", "admin");
+			ClientStatic.StartCallback();
+			PluginQueryHandler.Init();
+			string name = "plugin-" + Guid.NewGuid().ToString("N") + ".txt";
+			string local = Path.Combine(Path.GetTempPath(), name), back = local + ".back";
+			File.WriteAllText(local, "plugin report");
+			try
+			{
+				CMapperXmlItemSet r = PluginQuery("uploadfiletoserver", "localpath", local, "serverpath", name, "isrelative", "1");
+				Assert.Equal(name, CMapperXmlItem.GetNameValue(r.Cast<CMapperXmlItem>().First(x => x.Key == "serverfilepath")));
+				r = PluginQuery("showdirectoryonserver", "serverpath", ".", "isrelative", "1", "showfiles", "1", "searchpattern", name);
+				Assert.Equal(name, CMapperXmlItem.GetNameValue(r.SubSets[0][0]));
+				r = PluginQuery("downloadfilefromserver", "serverpath", name, "isrelative", "1", "localpath", back);
+				Assert.Equal("plugin report", File.ReadAllText(back));
+				r = PluginQuery("deletefilefromserver", "serverpath", name, "isrelative", "1");
+				Assert.Equal("1", r.Cast<CMapperXmlItem>().First(x => x.Key == "deleteresult").Value);
+				Assert.False(File.Exists(Path.Combine(LanvariaApp.WorkDirectory, name)));
+				r = PluginQuery("nosuchcommand");
+				Assert.Equal(((int)lanvaria.Plugins.Connection.EQueryResult.UnknownCommand).ToString(), r.Cast<CMapperXmlItem>().First(x => x.Key == "resultcode").Value);
+			}
+			finally
+			{
+				File.Delete(local);
+				File.Delete(back);
+			}
 		}
 
 		[Fact]

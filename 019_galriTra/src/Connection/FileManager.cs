@@ -3,6 +3,7 @@ using System.IO;
 using lanvaria;
 using lanvaria.Classes;
 using lanvaria.Objects;
+using lanvaria.Plugins.Connection;
 
 
 namespace galriTra.Connection
@@ -113,7 +114,7 @@ namespace galriTra.Connection
 
                             // ----------------------------- SEND TO SERVER ----------------------
 
-                            string result = BaseStatic.Files_UploadToServer(sLocalPath, sServerPath, IsServerPathRelative);
+                            string result = ClientStatic.Files_UploadToServer(sLocalPath, sServerPath, IsServerPathRelative);
 
 
                             r = EQueryResult.Success;
@@ -170,7 +171,7 @@ namespace galriTra.Connection
                             
                             // ----------------------------- SEND TO SERVER ----------------------
 
-                            bool result2 = BaseStatic.Files_DownloadFromServer(sServerPath2, IsServerPathRelative2, sLocalPath2);
+                            bool result2 = ClientStatic.Files_DownloadFromServer(sServerPath2, IsServerPathRelative2, sLocalPath2);
 
                             r2 = EQueryResult.Success;
                             resultset.Add(CMapperXmlItem.GetItem("resultcode", ((int)r2).ToString(), r2.ToString()));
@@ -178,7 +179,7 @@ namespace galriTra.Connection
 
                             if (result2)
                             {
-                                BaseStatic.Log("File was downloaded: SRV\\" + sServerPath2 + " into CLI\\" + sLocalPath2);
+                                ClientStatic.Log("File was downloaded: SRV\\" + sServerPath2 + " into CLI\\" + sLocalPath2);
                                 resultset.Add(CMapperXmlItem.GetItem("downloadresult", "1", "success"));
                             }
                             else
@@ -225,7 +226,7 @@ namespace galriTra.Connection
 
                             // ----------------------------- SEND TO SERVER ----------------------
 
-                            bool result3 = BaseStatic.CP.Files_Delete(sServerPath3, IsServerPathRelative3);
+                            bool result3 = ClientStatic.CP.Files_Delete(sServerPath3, IsServerPathRelative3);
 
                             r3 = EQueryResult.Success;
                             resultset.Add(CMapperXmlItem.GetItem("resultcode", ((int)r3).ToString(), r3.ToString()));
@@ -290,7 +291,7 @@ namespace galriTra.Connection
 
                             // ----------------------------- SEND TO SERVER ----------------------
 
-                            CDirInfo info = BaseStatic.CP.Files_ShowDirectory(sServerPath4, IsServerPathRelative4, IsShowFiles, IsShowDirs, SearchPattern);
+                            CDirInfo info = ClientStatic.CP.Files_ShowDirectory(sServerPath4, IsServerPathRelative4, IsShowFiles, IsShowDirs, SearchPattern);
                             
                             r4 = EQueryResult.Success;
                             resultset.Add(CMapperXmlItem.GetItem("resultcode", ((int)r4).ToString(), r4.ToString()));
@@ -313,7 +314,7 @@ namespace galriTra.Connection
                                     for (int jj = 0; jj < info.Directories.Length; jj++)
                                     {
                                         string value = info.Directories[jj];
-                                        directories.Add(new CMapperXmlItem(CMapperXmlItem.EItemType.Attr, "dir", jj.ToString(), value));
+                                        directories.Add(new CMapperXmlItem(CMapperXmlItem.EItemType.Simple, "dir", jj.ToString(), value));
                                     }
                                 }
 
@@ -327,7 +328,7 @@ namespace galriTra.Connection
                                     for (int jj = 0; jj < info.Files.Length; jj++)
                                     {
                                         string value = info.Files[jj];
-                                        _files.Add(new CMapperXmlItem(CMapperXmlItem.EItemType.Attr, "file", jj.ToString(), value));
+                                        _files.Add(new CMapperXmlItem(CMapperXmlItem.EItemType.Simple, "file", jj.ToString(), value));
                                     }
                                 }
                             }

@@ -23,6 +23,18 @@ namespace lanvaria.Plugins
 			int n = coll == null ? 1 : coll.Count;
 			for (int i = 0; i < n; i++)
 			{
+				// The file commands (019 FileManager: upload, download, delete, list on the server) answer their set.
+				if (coll != null)
+				{
+					CMapperXmlItemSetCollection one = new CMapperXmlItemSetCollection();
+					one.Add(coll[i]);
+					CMapperXmlItemSet answer = galriTra.Connection.FileManager.ExecQuery(one)[0];
+					if (answer.Count > 0)
+					{
+						res.Add(answer);
+						continue;
+					}
+				}
 				EQueryResult r = coll == null ? EQueryResult.ErrorInputXml : EQueryResult.UnknownCommand;
 				CMapperXmlItemSet set = new CMapperXmlItemSet();
 				set.Name = "commonresult";
