@@ -229,22 +229,32 @@ namespace Screens.Tests
 			typeof(CVideoConf).GetField("m_InExit", S).SetValue(null, false);
 		}
 
-		[Fact]
-		public void Conference_FromItsPlace_WithNoVideoServer_FailsWithTheServersMessage()
+		private static ushort FreePort()
 		{
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			ushort port = (ushort)((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			return port;
+		}
+
+		[Fact]
+		public void Conference_FromItsPlace_WithTheVideoServerNotRunning_FailsWithTheCodesMessage()
+		{
+			Server.VideoConfServer = new IPEndPoint(IPAddress.Parse("127.0.0.1"), FreePort());
 			VideoConferenceControl screen = OpenConference();
 			PhoneActionBase.IsConnectedToConference = true;
 			PhoneActionBase.IdConference = Guid.NewGuid();
 			try
 			{
-				screen.EnterConf();
+				// The first subscription brings the conference client up.
+				CVideoConf.EnterConferenceFailed += delegate { };
 				VideoConfClient client = (VideoConfClient)typeof(CVideoConf).GetField("m_VideoClient", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 				string error = null;
 				client.EnterConferenceFailed += (conf, err) => error = err;
-				screen.ExitConf();
 				screen.EnterConf();
 				Assert.True(Pump(() => error != null, 10000));
-				Assert.Equal("No video conference server", error);
+				Assert.Equal("Error connecting to videoserver", error);
 			}
 			finally
 			{
@@ -312,10 +322,7 @@ namespace Screens.Tests
 		public void Conference_TwoClientsMeetThroughTheVideoService_MuteHideExitReachTheOther()
 		{
 			// The video conference service (lanvaria.VideoConfService) in this process, handed out by the stand-in.
-			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			ushort port = (ushort)((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
+			ushort port = FreePort();
 			TcpSocketProtocol service = new TcpSocketProtocol() { QueryHandlerObject = QueryServer.Manager, ListenerPort = port };
 			QueryServer.Manager.SetTcpManager(service);
 			service.StartListener();
