@@ -16,6 +16,8 @@ namespace lanvaria.Plugins
     /// </summary>
     public enum EPluginInputParamType
     {
+        /// <summary>A type a plugin did not give (or gave by name).</summary>
+        NotDefined = 0,
         ptString = 1,
         ptInt = 2,
         ptDateTime = 3,
@@ -369,9 +371,18 @@ namespace lanvaria.Plugins
             }
         }
 
+        /// <summary>The codes CheckAssemblyState gives, by the names the script editor's plugin dialog (018 PluginModuleForm) checks them under.</summary>
+        public const int CAC_NoError = 0;
+        public const int CAC_FileNameNotFormatted = 1;
+        public const int CAC_ResolveEventException = 2;
+        public const int CAC_CfgVarIsEmpty = 3;
+        public const int CAC_PluginIdNotMatch = 4;
+        public const int CAC_PlatformNotMatch = 5;
+
         /// <summary>
         /// Returns 1 when the file is missing, 2 when the assembly cannot be loaded, otherwise the
-        /// loader's own check code; map carries the check details back.
+        /// loader's own check code (3 no exported types, 4 no type passed the check, 5 no assembly
+        /// loaded); map carries the check details back.
         /// </summary>
         public static int CheckAssemblyState(string filepath, int loadtype, ref string map)
         {

@@ -141,6 +141,31 @@ namespace lanvaria.ServerStandIn
 			return null;
 		}
 
+		public string Admin_WebCrm_GetName()
+		{
+			RequireLogin();
+			return null;
+		}
+
+		public string Admin_WebCrm_GetVersion()
+		{
+			RequireLogin();
+			return null;
+		}
+
+		public ArrayList Admin_WebCrmDynamicItems_GetAll()
+		{
+			RequireLogin();
+			return null;
+		}
+
+		/// <summary>A plugin on the server lists its forms: the stand-in runs no plugins.</summary>
+		public bool Plugin_GetForms(Guid idmodule, ref string xmlforms)
+		{
+			RequireLogin();
+			return false;
+		}
+
 	}
 
 	public partial class StandInServer

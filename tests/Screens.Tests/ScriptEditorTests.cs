@@ -160,6 +160,34 @@ namespace Screens.Tests
 			Assert.Equal("smtp.example.org", mail.Settings.SMTPAddress);
 		}
 
+		[Fact]
+		public void Inspector_RoutesChosenInTheirDialog_AreInTheSavedScriptFile()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.IVR, "Routes" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
+			CObjectHRoutes routes = (CObjectHRoutes)Invoke(editor.Redactor, "CreateNewObject", (int)EObjectH.Routes, 200, 150);
+			CExtLine line = ClientStatic.CP.Admin_LinesExt_GetAll().First(l => l.Caption == "City line 2");
+
+			editor.Redactor.Locate(routes);
+			InDialog<RoutesForm>(() => editor.Inspector.EditProperty("Routes"), f =>
+			{
+				galriTra.Controls.lanvariaCheckBoxList list = Field<galriTra.Controls.lanvariaCheckBoxList>(f, "CheckBoxList");
+				for (int i = 0; i < list.Items.Count; i++)
+					if (list.Items[i].ID == line.ID) list.Items[i].Checked = true;
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			});
+			Assert.Equal(new[] { line.ID }, routes.Routes.Items.Select(r => r.Id).ToArray());
+
+			string local = (string)Invoke(screen, "c_Params_OnSaveLocal");
+			CIVRScript again = new CIVRScript();
+			again.ParseJson(ParserJSON.Parse(File.ReadAllText(local)));
+			CObjectHRoutes read = again.ObjectList.OfType<CObjectHRoutes>().Single();
+			Assert.Equal(line.ID, read.Routes.Items.Single().Id);
+			Assert.Equal(ERouteItemType.Object, read.Routes.Items.Single().Type);
+		}
+
 		/// <summary>Creates a script of a kind in the screen's editor and saves it to the server.</summary>
 		private static void CreateAndSave(BaseControl screen, EScriptType type, string name)
 		{

@@ -11,5 +11,11 @@ namespace lanvaria.Objects
         OLE,
         Oracle,
         Odbc,
+
+        // The names the script editor's connection dialog (018 DBConnectionForm) gives them:
+        // ADO is the .NET SqlClient connection to another SQL server.
+        ADO = SQLServerOther,
+        ORACLE = Oracle,
+        ODBC = Odbc,
     }
 }

@@ -74,6 +74,7 @@ namespace galriTra.Controls
 		public ORadioGroup()
 		{
 			m_Items = new CRadioGrupItemCollection(this);
+			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
 			BackColor = Color.Transparent;
 		}
 

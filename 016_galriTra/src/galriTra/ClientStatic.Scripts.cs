@@ -12,6 +12,9 @@ namespace galriTra
 	{
 		private const int FilePart = 64 * 1024;
 
+		/// <summary>Text at the left and the bottom, not cut (the value grouping dialog measures its hint with it).</summary>
+		public static readonly StringFormat SF_NearFar = SF(StringAlignment.Near, StringAlignment.Far, false);
+
 		/// <summary>Takes a file of the server (path relative to its work directory, or not) into a file here; false when the server has none.</summary>
 		public static bool Files_DownloadFromServer(string serverpath, bool isrelative, string localpath)
 		{

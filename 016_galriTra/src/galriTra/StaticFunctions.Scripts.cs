@@ -13,6 +13,12 @@ namespace galriTra
 		public const string TalkDir = "Talk";
 		public const string SvcDir = "SVC";
 
+		/// <summary>The folder of the IVR scripts on the server (their categories of files are in it and in each script's folder).</summary>
+		public static string GetProjectIvrPath()
+		{
+			return System.IO.Path.Combine(ScriptDir, IvrDir);
+		}
+
 		/// <summary>The folder of a kind of script, in a folder of scripts.</summary>
 		public static string GetDir(EScriptType type)
 		{

@@ -97,6 +97,13 @@ namespace lanvaria.Service.ScriptLogicSpace
 			s_Kinds[(int)EObjectH.DlgMenu] = typeof(CObjectHMenu);
 			s_Kinds[(int)EObjectH.Plugin] = typeof(CObjectHPlugin);
 			s_Kinds[(int)EObjectH.MSPlugin] = typeof(CObjectHPlugin);
+			s_Kinds[(int)EObjectH.ValueGrouping] = typeof(CObjectHValueGrouping);
+			s_Kinds[(int)EObjectH.MultipleAssign] = typeof(CObjectHMultipleAssign);
+			s_Kinds[(int)EObjectH.Routes] = typeof(CObjectHRoutes);
+			s_Kinds[(int)EObjectH.XMLQuery] = typeof(CObjectHXMLQuery);
+			s_Kinds[(int)EObjectH.SaveFile] = typeof(CObjectHSaveFile);
+			s_Kinds[(int)EObjectH.Record] = typeof(CObjectHRecord);
+			s_Kinds[(int)EObjectH.PluginQuery] = typeof(CObjectHPluginQuery);
 		}
 
 		/// <summary>A new object of a kind (its Type2 set); null for no kind (0 and below).</summary>

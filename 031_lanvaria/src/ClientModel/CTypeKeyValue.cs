@@ -6,8 +6,20 @@ namespace lanvaria.Objects
 	[Serializable]
 	public class CTypeKeyValue
 	{
+		/// <summary>What a key is (a plugin's form is keyed by its Guid).</summary>
+		public enum ETypeCode
+		{
+			String,
+			Guid,
+		}
+
 		public CTypeKeyValue()
 		{
+		}
+
+		public CTypeKeyValue(ETypeCode type, object key, string value) : this(Convert.ToString(key), value)
+		{
+			Type = type;
 		}
 
 		public CTypeKeyValue(string key, string value)
@@ -18,6 +30,7 @@ namespace lanvaria.Objects
 
 		public string Key { get; set; } = "";
 		public string Value { get; set; } = "";
+		public ETypeCode Type { get; set; }
 
 		public override string ToString()
 		{

@@ -19,6 +19,7 @@ namespace lanvaria.Objects
 	{
 		string Key { get; }
 		string Name { get; }
+		string Description { get; }
 		List<CWebCrmParamInfo> InputParams { get; }
 		List<CWebCrmParamInfo> OutputParams { get; }
 	}
@@ -28,6 +29,7 @@ namespace lanvaria.Objects
 	{
 		public string Key { get; set; } = "";
 		public string Name { get; set; } = "";
+		public string Description { get; set; } = "";
 		public List<CWebCrmParamInfo> InputParams { get; set; } = new List<CWebCrmParamInfo>();
 		public List<CWebCrmParamInfo> OutputParams { get; set; } = new List<CWebCrmParamInfo>();
 	}

@@ -32,6 +32,13 @@ namespace lanvaria.Service
 		/// <summary>The forms and methods of the WebCRM the server is joined to (null when it is joined to none).</summary>
 		CWebCrmFormInfoCollection Admin_WebCrmForm_GetAll();
 		CWebCrmMethodInfoCollection Admin_WebCrmMethod_GetAll();
+		/// <summary>The forms of a plugin module on the server (XML), asked of the plugin.</summary>
+		bool Plugin_GetForms(Guid idmodule, out string xmlforms);
+		/// <summary>The name and version of the WebCRM the server is joined to (null when none).</summary>
+		string Admin_WebCrm_GetName();
+		string Admin_WebCrm_GetVersion();
+		/// <summary>The WebCRM's forms and methods a script can run (IWebCrmItemInfo; null when none).</summary>
+		ArrayList Admin_WebCrmDynamicItems_GetAll();
 		#endregion
 	}
 
@@ -98,6 +105,29 @@ namespace lanvaria.Service
 		public CWebCrmMethodInfoCollection Admin_WebCrmMethod_GetAll()
 		{
 			return (CWebCrmMethodInfoCollection)Exec("Admin_WebCrmMethod_GetAll", new object[] { });
+		}
+
+		public bool Plugin_GetForms(Guid idmodule, out string xmlforms)
+		{
+			object[] args = new object[] { idmodule, null };
+			bool res = (bool)Exec("Plugin_GetForms", args);
+			xmlforms = args[1] as string;
+			return res;
+		}
+
+		public string Admin_WebCrm_GetName()
+		{
+			return (string)Exec("Admin_WebCrm_GetName", new object[] { });
+		}
+
+		public string Admin_WebCrm_GetVersion()
+		{
+			return (string)Exec("Admin_WebCrm_GetVersion", new object[] { });
+		}
+
+		public ArrayList Admin_WebCrmDynamicItems_GetAll()
+		{
+			return (ArrayList)Exec("Admin_WebCrmDynamicItems_GetAll", new object[] { });
 		}
 		#endregion
 	}

@@ -408,6 +408,85 @@ namespace lanvaria.Service.ScriptLogicSpace
 		public CArgument ScriptName { get { return m_ScriptName; } set { m_ScriptName = value; } }
 	}
 
+	/// <summary>Groups a value: the code of the group its phrase falls into.</summary>
+	[Serializable]
+	public class CObjectHValueGrouping : CObjectHTransfer
+	{
+		private CArgument m_Argument = new CArgument();
+		private CValueGroupCollProp m_Groups = new CValueGroupCollProp();
+
+		[InspectorParams(EFillEditType.InspectorArgument, "argument", "Значение")]
+		public CArgument Argument { get { return m_Argument; } set { m_Argument = value; } }
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "groups", "Группы значений")]
+		public CValueGroupCollProp Groups { get { return m_Groups; } set { m_Groups = value; } }
+	}
+
+	/// <summary>Sets several variables, each to its value.</summary>
+	[Serializable]
+	public class CObjectHMultipleAssign : CObjectHTransfer
+	{
+		private CApproprColl m_Operations = new CApproprColl();
+
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "operations", "Присвоения")]
+		public CApproprColl Operations { get { return m_Operations; } set { m_Operations = value; } }
+	}
+
+	/// <summary>Calls out through the routes and external lines chosen.</summary>
+	[Serializable]
+	public class CObjectHRoutes : CObjectHTransfer
+	{
+		private CRoutesColl m_Routes = new CRoutesColl();
+
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "routes", "Направления и линии")]
+		public CRoutesColl Routes { get { return m_Routes; } set { m_Routes = value; } }
+	}
+
+	/// <summary>Sends an HTTP/XML query to a server.</summary>
+	[Serializable]
+	public class CObjectHXMLQuery : CObjectHTransfer
+	{
+		private CXMLConnection m_Connection = new CXMLConnection();
+
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "connection", "Подключение")]
+		public CXMLConnection Connection { get { return m_Connection; } set { m_Connection = value; } }
+	}
+
+	/// <summary>Saves a file (the one the script made) into a folder.</summary>
+	[Serializable]
+	public class CObjectHSaveFile : CObjectHTransfer
+	{
+		private CRecordedFile m_File = new CRecordedFile();
+
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "file", "Файл")]
+		public CRecordedFile File { get { return m_File; } set { m_File = value; } }
+	}
+
+	/// <summary>Records what the caller says into a file, a message for its addressees.</summary>
+	[Serializable]
+	public class CObjectHRecord : CObjectHTransfer
+	{
+		private CRecordedFile m_RecordedFile = new CRecordedFile();
+		private CMailBox m_MailBox = new CMailBox();
+
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "recordedfile", "Файл записи")]
+		public CRecordedFile RecordedFile { get { return m_RecordedFile; } set { m_RecordedFile = value; } }
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "mailbox", "Адресаты")]
+		public CMailBox MailBox { get { return m_MailBox; } set { m_MailBox = value; } }
+	}
+
+	/// <summary>Runs a dynamic method of a module (of the WebCRM) with the values it is handed.</summary>
+	[Serializable]
+	public class CObjectHPluginQuery : CObjectHTransfer
+	{
+		private CPluginModuleForm m_Module = new CPluginModuleForm();
+		private CDynamicProperties m_Properties = new CDynamicProperties();
+
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "module", "Модуль")]
+		public CPluginModuleForm Module { get { return m_Module; } set { m_Module = value; } }
+		[InspectorParams(EFillEditType.InspectorPropertyPage, "dynamicproperties", "Параметры")]
+		public CDynamicProperties Properties { get { return m_Properties; } set { m_Properties = value; } }
+	}
+
 	/// <summary>Any other kind: goes on to one next object.</summary>
 	[Serializable]
 	public class CObjectHSimple : CObjectHTransfer

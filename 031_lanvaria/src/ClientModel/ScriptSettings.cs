@@ -133,20 +133,27 @@ namespace lanvaria.Service.ScriptLogicSpace
 		}
 	}
 
-	/// <summary>The HTTP server an XML query of a script goes to.</summary>
+	/// <summary>The HTTP server an XML query of a script goes to: its address, the proxy on the way, the basic authorisation.</summary>
 	[Serializable]
 	public class CXMLConnection
 	{
-		public string Address { get; set; } = "";
+		public CArgument Address { get; set; } = new CArgument();
+		/// <summary>No proxy, the common one, or its own (ProxyAddress, ProxyPort…).</summary>
 		public EProxyType ProxyType { get; set; } = EProxyType.None;
-		public CProxySettings Proxy { get; set; } = new CProxySettings();
+		public string ProxyAddress { get; set; } = "";
+		public int ProxyPort { get; set; }
+		/// <summary>Whether the proxy asks for ProxyLogin and ProxyPassword.</summary>
 		public bool Authorization { get; set; }
-		public string BaseAuthLogin { get; set; } = "";
-		public string BaseAuthPassword { get; set; } = "";
+		public string ProxyLogin { get; set; } = "";
+		public string ProxyPassword { get; set; } = "";
+		/// <summary>Whether the server asks for basic HTTP authorisation (BaseAuthLogin, BaseAuthPass).</summary>
+		public bool UseBaseAuthority { get; set; }
+		public CArgument BaseAuthLogin { get; set; } = new CArgument();
+		public CArgument BaseAuthPass { get; set; } = new CArgument();
 
 		public override string ToString()
 		{
-			return Address;
+			return Address == null ? "" : Address.ToString();
 		}
 	}
 
@@ -211,6 +218,15 @@ namespace lanvaria.Service.ScriptLogicSpace
 		public int Direction { get; set; }
 		public string ExtraDefinition { get; set; } = "";
 		public object Value { get; set; }
+		/// <summary>Whether the parameter is handed in (an input the dialog checks).</summary>
+		public bool Applied { get; set; } = true;
+	}
+
+	/// <summary>Whether a parameter goes into a module or comes back from it (CPluginModuleParam.Direction).</summary>
+	public enum EPluginParamDirection
+	{
+		Input = 0,
+		Output = 1,
 	}
 
 	/// <summary>Parameters by their keys.</summary>
@@ -264,8 +280,8 @@ namespace lanvaria.Service.ScriptLogicSpace
 	[Serializable]
 	public class CDynamicProperties
 	{
-		public ArrayList Input { get; set; } = new ArrayList();
-		public ArrayList Output { get; set; } = new ArrayList();
+		public CPluginModuleParamCollection Input { get; set; } = new CPluginModuleParamCollection();
+		public CPluginModuleParamCollection Output { get; set; } = new CPluginModuleParamCollection();
 
 		public override string ToString()
 		{
@@ -343,7 +359,8 @@ namespace lanvaria.Service.ScriptLogicSpace
 
 		public override string ToString()
 		{
-			return FileNameType == EFileNameType.Const ? FileNameConst : FileNameArg.ToString();
+			if (FileNameType == EFileNameType.Const) return FileNameConst;
+			return FileNameArg == null ? "" : FileNameArg.ToString();
 		}
 	}
 }

@@ -80,6 +80,8 @@ namespace galriTra.Controls
         GridCheck = cgCommon,
         Base = cgCommon,
         Client = cgCommon,
+        General = cgCommon,
+        BlueGroup = cgCommon,
 
         // The names the client forms screen (043) gives its pages' colours.
         eBlue = cgCommon,

@@ -54,7 +54,7 @@ namespace galriTra.Management.ScriptRedactors
         /// </summary>
         /// <param name="dir">Direction - тип направления</param>
         /// <param name="var">Переменная запроса,которую можно изменить</param>
-        public ConnPar(int dir, string var, string help)
+        public ConnPar(ESQLDirection dir, string var, string help)
         {
             // Each constructor adds exactly its arguments, so a null argument is stored as a null
             // entry and still counts toward Count.
@@ -69,7 +69,7 @@ namespace galriTra.Management.ScriptRedactors
         /// <param name="dir">Direction - тип направления</param>
         /// <param name="var1">Первая переменная запроса, которую можно изменить</param>
         /// <param name="var2">Вторая переменная запроса, которую можно изменить</param>
-        public ConnPar(int dir, string var1, string var2, string help)
+        public ConnPar(ESQLDirection dir, string var1, string var2, string help)
         {
             m_SqlDir = (ESQLDirection)dir;
             m_Variants.Add(var1);
@@ -84,7 +84,7 @@ namespace galriTra.Management.ScriptRedactors
         /// <param name="var1">Первая переменная запроса, которую можно изменить</param>
         /// <param name="var2">Вторая переменная запроса, которую можно изменить</param>
         /// <param name="var3">Третья переменная запроса, которую можно изменить</param>
-        public ConnPar(int dir, string var1, string var2, string var3, string help)
+        public ConnPar(ESQLDirection dir, string var1, string var2, string var3, string help)
         {
             m_SqlDir = (ESQLDirection)dir;
             m_Variants.Add(var1);
@@ -101,7 +101,7 @@ namespace galriTra.Management.ScriptRedactors
         /// <param name="var2">Вторая переменная запроса, которую можно изменить</param>
         /// <param name="var3">Третья переменная запроса, которую можно изменить</param>
         /// <param name="var4">Четвертая переменная запроса, которую можно изменить</param>
-        public ConnPar(int dir, string var1, string var2, string var3, string var4, string help)
+        public ConnPar(ESQLDirection dir, string var1, string var2, string var3, string var4, string help)
         {
             m_SqlDir = (ESQLDirection)dir;
             m_Variants.Add(var1);
@@ -120,7 +120,7 @@ namespace galriTra.Management.ScriptRedactors
         /// <param name="var3">Третья переменная запроса, которую можно изменить</param>
         /// <param name="var4">Четвертая переменная запроса, которую можно изменить</param>
         /// <param name="var5">Пятая переменная запроса, которую можно изменить</param>
-        public ConnPar(int dir, string var1, string var2, string var3, string var4, string var5, string help)
+        public ConnPar(ESQLDirection dir, string var1, string var2, string var3, string var4, string var5, string help)
         {
             m_SqlDir = (ESQLDirection)dir;
             m_Variants.Add(var1);

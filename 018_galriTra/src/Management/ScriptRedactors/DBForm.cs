@@ -9,7 +9,8 @@ namespace galriTra.Management.ScriptRedactors
 {
 	/// <summary>
 	/// The dialog of a database query a script object hands to a plugin (the plugin parameter
-	/// page's table-query parameter): where it connects and the query's text.
+	/// page's table-query parameter): where it connects and the query's text. The button beside the
+	/// connection string opens the connection dialog (DBConnectionForm) of the connection's kind.
 	/// </summary>
 	public class DBForm : Form
 	{
@@ -37,8 +38,13 @@ namespace galriTra.Management.ScriptRedactors
 			Label lblConn = new Label();
 			lblConn.Text = Lang.Get(m_LangPref + "connectionstring", "Строка подключения:");
 			lblConn.SetBounds(8, 38, 120, 20);
-			txtConnection.SetBounds(130, 36, 370, 20);
+			txtConnection.SetBounds(130, 36, 340, 20);
 			txtConnection.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+			Button btnConnection = new Button();
+			btnConnection.Text = "…";
+			btnConnection.SetBounds(474, 35, 26, 22);
+			btnConnection.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+			btnConnection.Click += delegate { EditConnection(); };
 			txtSql.SetBounds(8, 66, 492, 230);
 			txtSql.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom;
 			Button ok = new Button();
@@ -51,7 +57,7 @@ namespace galriTra.Management.ScriptRedactors
 			cancel.SetBounds(424, 306, 76, 26);
 			cancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			cancel.Click += delegate { IsSelected = false; Hide(); };
-			Controls.AddRange(new Control[] { lblType, cbType, lblConn, txtConnection, txtSql, ok, cancel });
+			Controls.AddRange(new Control[] { lblType, cbType, lblConn, txtConnection, btnConnection, txtSql, ok, cancel });
 			AcceptButton = ok;
 			CancelButton = cancel;
 		}
@@ -77,6 +83,20 @@ namespace galriTra.Management.ScriptRedactors
 			cbType.SelectedItem = m_SelectedSql.ConnectionType;
 			txtConnection.Text = m_SelectedSql.ConnectionString;
 			txtSql.MultilineText = m_SelectedSql.SQLText;
+		}
+
+		/// <summary>Edits the connection string in the connection dialog of the kind chosen.</summary>
+		private void EditConnection()
+		{
+			DBConnectionForm cf = new DBConnectionForm(m_ColorGroup);
+			try
+			{
+				cf.SqlDir = cbType.SelectedItem is ESQLDirection ? (ESQLDirection)cbType.SelectedItem : ESQLDirection.ADO;
+				cf.ConnStr = txtConnection.Text;
+				cf.ShowDialog(this);
+				if (cf.IsSelected) txtConnection.Text = cf.ConnStr;
+			}
+			finally { cf.Dispose(); }
 		}
 
 		private void GetValues()

@@ -442,7 +442,7 @@ namespace galriTra.Management.ScriptRedactors
             colValueInput.Name="paramValueInput";
             colValueInput.Width=120;
 
-            gridInput.SelectedIndexChanged+=new OGrid2.FocusedRowChangedEventHandler(gridInput_SelectedIndexChanged);
+            gridInput.FocusedRowChanged+=new OGrid2.FocusedRowChangedEventHandler(gridInput_SelectedIndexChanged);
             gridInput.ShowingEditor+=new CancelEventHandler(gridInput_ShowingEditor);
             gridInput.HiddenEditor+=new EventHandler(gridInput_HiddenEditor);
             gridInput.CustomUnboundColumnData+=new OGrid2.CustomColumnDataEventHandler(gridInput_CustomUnboundColumnData);

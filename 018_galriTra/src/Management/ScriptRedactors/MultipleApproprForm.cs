@@ -99,10 +99,10 @@ namespace galriTra.Management.ScriptRedactors {
 			this.ArgEdit = new ORepositoryItemButtonEdit();
 			this.colVariable = new galriTra.Controls.OGrid2.CDataColumn("", "Var");
 			this.colVariable.ColumnEdit = this.VarEdit;
-			this.colVariable.Width = 100f;
+			this.colVariable.Width = 100;
 			this.colArgument = new galriTra.Controls.OGrid2.CDataColumn("", "Arg");
 			this.colArgument.ColumnEdit = this.ArgEdit;
-			this.colArgument.Width = 100f;
+			this.colArgument.Width = 100;
 			this.Grid.AllowSort = false;
 			this.Grid.Columns = new galriTra.Controls.OGrid2.CDataColumn[] { this.colVariable, this.colArgument };
 			this.Grid.ResetSort();

@@ -452,8 +452,7 @@ namespace galriTra.Management.ScriptRedactors
 				            // A copy from GetAnotherExample is edited, so changes in the dialog do
 				            // not touch the scenario's argument object until Selected is read.
 				            m_ArgValue =
-				                (rRouteItem.DataElement as lanvaria.Service.ScriptLogicSpace.CArgument).GetAnotherExample() as
-				                lanvaria.Service.ScriptLogicSpace.CArgument;
+				                lanvaria.Service.ScriptLogicSpace.CArgument.GetAnotherExample(rRouteItem.DataElement as lanvaria.Service.ScriptLogicSpace.CArgument);
 				            ArgEdit.EditValue = m_ArgValue;
 				        }
 				    }
@@ -534,7 +533,7 @@ namespace galriTra.Management.ScriptRedactors
             string enabledS = Lang.Get(m_LangPref + "enabledshortcut", "Вкл.");
             string disabledS = Lang.Get(m_LangPref + "disabledshortcut", "Выкл.");
             item.SubText += (cr.Enabled ? enabledS : disabledS);
-            item.SubText += ", " + TextRuler.GetLangNumber(cr.Lines.Count, false, ENumberText.LineNumber);
+            item.SubText += ", " + TextRuler.GetLangNumber(cr.Lines.Count, false, ENumberText.Lines);
 	        if (cr.CallCommand != string.Empty)
                 item.SubText += ", " + cr.CallCommand;
 	        return item;

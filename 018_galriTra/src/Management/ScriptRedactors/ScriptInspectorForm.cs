@@ -15,8 +15,10 @@ namespace galriTra.Management.ScriptRedactors
 	/// kind marks with InspectorParams (those the editor's program shows), by their captions, with
 	/// their values. Double-clicking a property opens its dialog: the argument dialog for an
 	/// argument (a constant, a variable, an expression…), the menu's choices, the settings dialogs (SMTP, mail
-	/// receiving, proxy, ICQ, Jabber, the file an IVR object plays); a
-	/// text asks for the new text. The objects a property goes on to are drawn as lines (no dialog).
+	/// receiving, proxy, ICQ, Jabber, the file an IVR object plays, records or saves, the addressees, the routes
+	/// and lines, the value groups, the assignments, the XML query's connection, the plugin module and the
+	/// dynamic parameters); a text asks for the new text. The objects a property goes on to are drawn as lines
+	/// (no dialog).
 	/// </summary>
 	public class ScriptInspectorForm : Form
 	{
@@ -61,6 +63,69 @@ namespace galriTra.Management.ScriptRedactors
 			s_Dialogs[typeof(CICQUserSettings)] = new object[] { typeof(ICQUserSettingsForm), "Selected" };
 			s_Dialogs[typeof(CJabberUserSettings)] = new object[] { typeof(JabberUserSettingsForm), "Selected" };
 			s_Dialogs[typeof(CAttachedFile)] = new object[] { typeof(galriTra.Management.ScriptRedactors.IVR.FileAttachForm2), "SelectedAttachedFile" };
+			s_Dialogs[typeof(CRecordedFile)] = new object[] { typeof(galriTra.Management.ScriptRedactors.IVR.FileRecForm), "SelectedRecFile" };
+			s_Dialogs[typeof(CMailBox)] = new object[] { typeof(AddressForm), "SelectedMB" };
+			s_Dialogs[typeof(CRoutesColl)] = new object[] { typeof(RoutesForm), "Selected" };
+			s_Dialogs[typeof(CValueGroupCollProp)] = new object[] { typeof(ValueGroupingForm), "Items" };
+			s_Dialogs[typeof(CApproprColl)] = new object[] { typeof(MultipleApproprForm), "Operations" };
+			s_Dialogs[typeof(CXMLConnection)] = new object[] { typeof(XMLQueryConnectionForm), "XMLConnection" };
+			s_Dialogs[typeof(CPluginModuleForm)] = new object[] { typeof(PluginModuleForm), "Selected" };
+			s_Dialogs[typeof(CDynamicProperties)] = new object[] { typeof(DynamicPropertiesForm), "Selected" };
+		}
+
+		/// <summary>The lists the address and routes dialogs choose from, from the server.</summary>
+		private static IList GetCachedList(string name)
+		{
+			ArrayList list = new ArrayList();
+			switch (name)
+			{
+				case "users": return ClientStatic.CP.Info_GetAllUsersGS();
+				case "departments": return ClientStatic.CP.Info_GetAllGroupsGS();
+				case "routes":
+					CCallRouteCollection routes = ClientStatic.CP.Admin_CallRoutes_GetAll();
+					if (routes != null)
+						foreach (CCallRoute r in routes) list.Add(new CGuidStringString(r.Id, r.Name, r.CallCommand));
+					break;
+				case "extlines":
+					ExtLineItemCollection lines = ClientStatic.CP.Admin_LinesExt_GetAll();
+					if (lines != null)
+						foreach (CExtLine l in lines) list.Add(new CGuidStringString(l.ID, l.LineCode == "" ? l.SystemNumStr : l.SystemNumStr + ": «" + l.LineCode + "»", l.Caption));
+					break;
+			}
+			return list;
+		}
+
+		/// <summary>The kind of plugin module an object runs (PluginModuleForm.ExpectedModuleType): a dialog's form, a module's window, a script component, a dynamic method.</summary>
+		private static int GetModuleType(CObjectH o)
+		{
+			if (o is CObjectHDlgPluginForm) return 0;
+			if (o is CObjectHVisualForm) return 1;
+			if (o is CObjectHPluginQuery) return 3;
+			return 2;
+		}
+
+		/// <summary>The parameters of the WebCRM method an object runs, as the dynamic parameters dialog lists them (none when the server is joined to no WebCRM).</summary>
+		private static IList GetDynamicRows(CObjectH o)
+		{
+			ArrayList rows = new ArrayList();
+			CObjectHPluginQuery q = o as CObjectHPluginQuery;
+			if (q == null || q.Module == null || q.Module.Form == null) return rows;
+			ArrayList items = ClientStatic.CP.Admin_WebCrmDynamicItems_GetAll();
+			if (items == null) return rows;
+			foreach (IWebCrmItemInfo item in items)
+			{
+				if (item.Key != q.Module.Form.Key) continue;
+				foreach (CWebCrmParamInfo p in item.InputParams)
+				{
+					Hashtable row = new Hashtable();
+					row["key"] = p.Key;
+					row["name"] = p.Name;
+					row["type"] = p.Type == "list" ? "fixedlist" : p.Type;
+					row["descr"] = p.Description;
+					rows.Add(row);
+				}
+			}
+			return rows;
 		}
 
 		/// <summary>Hands a dialog what it works with (its public field or property of that name), where it has one.</summary>
@@ -170,15 +235,22 @@ namespace galriTra.Management.ScriptRedactors
 			{
 				// A settings value: its dialog (a PropertyForm) edits a copy of it.
 				object[] d = (object[])s_Dialogs[value.GetType()];
-				PropertyForm pf = (PropertyForm)Activator.CreateInstance((Type)d[0], m_ColorGroup);
+				Type dt = m_Object is CObjectHSaveFile ? typeof(FileSaveForm) : (Type)d[0];
+				PropertyForm pf = (PropertyForm)Activator.CreateInstance(dt, m_ColorGroup);
 				ArgumentForm af = new ArgumentForm(m_ColorGroup);
 				try
 				{
 					af.ScriptH = script;
+					SetMember(pf, "GetCachedListInvoker", new Func<string, IList>(GetCachedList));
+					SetMember(pf, "ExpectedModuleType", GetModuleType(m_Object));
 					SetMember(pf, "ArgForm", af);
 					SetMember(pf, "ScriptH", script);
 					PropertyInfo sel = pf.GetType().GetProperty((string)d[1]);
 					sel.SetValue(pf, value.GetAnotherExample(), null);
+					if (pf is DynamicPropertiesForm) ((DynamicPropertiesForm)pf).SetView(2, GetDynamicRows(m_Object));
+					// The grid dialogs (value groups, assignments) fill their rows from the value set.
+					MethodInfo prepare = pf.GetType().GetMethod("PrepareShowing", Type.EmptyTypes);
+					if (prepare != null) prepare.Invoke(pf, null);
 					pf.ShowDialog(m_Holder.FindForm());
 					if (pf.IsSelected)
 					{

@@ -4,6 +4,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using lanvaria.Service;
+using lanvaria.Service.Recording;
+using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Objects;
 using lanvaria.UI;
 
@@ -250,7 +252,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 			this.FixNameEdit.Anchor = (AnchorStyles.Top | AnchorStyles.Left) | AnchorStyles.Right;
 			this.FixNameEdit.AutoSize = false;
 			this.FixNameEdit.BorderColor = Color.FromArgb(120, 133, 144);
-			this.FixNameEdit.ColorGroup = Controls.EColorGroup.Blue;
+			this.FixNameEdit.ColorGroup = galriTra.Controls.EColorGroup.Blue;
 			this.FixNameEdit.EditValue = "123";
 			this.FixNameEdit.ForeColor = Color.Black;
 			this.FixNameEdit.Location = new Point(224, 150);

@@ -152,7 +152,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 			grdList.SortColumn(colName, true);
 			grdList.DoubleClick += grdList_DoubleClick;
 			grdList.CustomDrawCell += grdList_CustomDrawCell;
-			grdList.SelectedIndexChanged += grdList_SelectedIndexChanged;
+			grdList.FocusedRowChanged += grdList_SelectedIndexChanged;
 
 			colFId = new CDataColumn("", "Id");
 			colFId.Visible = false;
@@ -170,7 +170,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 			grdForms.SortColumn(colFName, true);
 			grdForms.DoubleClick += grdForms_DoubleClick;
 			grdForms.CustomDrawCell += grdForms_CustomDrawCell;
-			grdForms.SelectedIndexChanged += grdForms_SelectedIndexChanged;
+			grdForms.FocusedRowChanged += grdForms_SelectedIndexChanged;
 		}
 
 		
@@ -564,7 +564,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 						if(loader == null)
 						{
 							string err = "";
-							int iRes = PluginWrapper.CheckAssemblyState(path, logMode, out err);
+							int iRes = PluginWrapper.CheckAssemblyState(path, logMode, ref err);
 							switch(iRes)
 							{
 								case PluginWrapper.CAC_NoError:
@@ -655,7 +655,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 				for(int i = 0; i < formsItems.Count; i++)
 				{
 					IWebCrmItemInfo info = formsItems[i] as IWebCrmItemInfo;
-					CShownFormItem item = new CShownFormItem(info.Id, info.Name, info.Description);
+					CShownFormItem item = new CShownFormItem(info.Key, info.Name, info.Description);
 					res.Add(item);
 				}
 				return res;
