@@ -62,7 +62,8 @@ namespace galriTra
 				new Place(ERoleRights.ViewCallCenterWorkplace, "cli.modules.cc.workplace.tab.header", "Рабочее место оператора", () => new galriTra.CallCenter.Workplace.CCWorkplaceControl()),
 				new Place(ERoleRights.ViewCallCenterControlEvents, "cli.modules.cc.cevents.tab.header", "Контрольные события", () => new galriTra.CallCenter.Events.ParentCallcenterEvents()),
 				new Place(ERoleRights.ViewCallCenterIndicators, "cli.modules.cc.indicators.tab.header", "Индикаторы", () => new galriTra.CallCenter.Indicators.ParentCallcenterIndicators()),
-				new Place(ERoleRights.ViewCallCenterStat, "cli.modules.cc.stat.tab.header", "Статистика", () => new galriTra.CallCenter.Statistics.CallCenterStatistics())
+				new Place(ERoleRights.ViewCallCenterStat, "cli.modules.cc.stat.tab.header", "Статистика", () => new galriTra.CallCenter.Statistics.CallCenterStatistics()),
+				new Place(ERoleRights.ViewCallCenterReports, "cli.modules.cc.reports.tab.header", "Отчеты сценариев", () => new galriTra.CallCenter.Reports.BaseReportControl())
 			),
 
 			new Place(ERoleRights.ViewPlugins, "cli.modules.plugins.caption", "Плагины", null

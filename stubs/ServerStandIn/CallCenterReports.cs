@@ -51,7 +51,7 @@ namespace lanvaria.ServerStandIn
 		}
 		private readonly List<CCEBase> m_ControlEvents = new List<CCEBase>();
 
-		/// <summary>ccproject|name; cctask|name|project; cccall|yyyy-MM-dd HH:mm:ss|operator login|task|number|in or out|wait s|talk s|answered or missed|record file;
+		/// <summary>ccproject|name; cctask|name|project|talk script; cccall|yyyy-MM-dd HH:mm:ss|operator login|task|number|in or out|wait s|talk s|answered or missed|record file;
 		/// cctalkresult|call's start yyyy-MM-dd HH:mm:ss|operator login|card id|option index|text</summary>
 		private void LoadCallCenter(string[] f)
 		{
@@ -61,7 +61,9 @@ namespace lanvaria.ServerStandIn
 					m_CCProjects.Add(new TaskProject() { Id = IdOf("project:" + f[1]), Name = f[1] });
 					break;
 				case "cctask":
-					m_CCTasks.Add(new Task() { Id = IdOf("task:" + f[1]), Name = f[1], IdProject = f[2].Length == 0 ? Guid.Empty : IdOf("project:" + f[2]) });
+					Task task = new Task() { Id = IdOf("task:" + f[1]), Name = f[1], IdProject = f[2].Length == 0 ? Guid.Empty : IdOf("project:" + f[2]) };
+					if (f.Length > 3) task.Parameters.TalkScript = f[3];
+					m_CCTasks.Add(task);
 					break;
 				case "cccall":
 					UserRecord op = FindUser(f[2]);
@@ -489,6 +491,53 @@ namespace lanvaria.ServerStandIn
 			ds.Tables.Add(t);
 			return ds;
 		}
+
+		/// <summary>The answers taken down on a card in the calls of a task and of the filter (its dates, hours, operator, number).</summary>
+		private List<TalkResult> TalkResults(Guid idtask, Guid idcard, CTaskStatData f)
+		{
+			List<TalkResult> res = new List<TalkResult>();
+			lock (m_Lock)
+				foreach (TalkResult r in m_TalkResults)
+				{
+					CallRecord c = r.Call;
+					if (c == null || c.TaskId != idtask || r.Card != idcard) continue;
+					if (c.Start < f.StartDate.Date || c.Start >= f.StopDate.Date.AddDays(1) || !InTime(c.Start, f.StartTime, f.StopTime)) continue;
+					if ((f.UserId != null && f.UserId.Id != Guid.Empty && c.OperatorId != f.UserId.Id)
+						|| (!String.IsNullOrEmpty(f.Number) && c.Number.IndexOf(f.Number, StringComparison.OrdinalIgnoreCase) < 0)) continue;
+					res.Add(r);
+				}
+			return res;
+		}
+
+		/// <summary>A question's answers: for a choice {option index, count} by index; for a text question {who took it down, the text}.</summary>
+		public ArrayList TalkCardResult(Guid idtask, Guid idcard, lanvaria.Service.ScriptLogicSpace.EObjectH type, CTaskStatData f)
+		{
+			ArrayList res = new ArrayList();
+			List<TalkResult> results = TalkResults(idtask, idcard, f);
+			if (type == lanvaria.Service.ScriptLogicSpace.EObjectH.OH_DlgText)
+			{
+				foreach (TalkResult r in results) res.Add(new object[] { r.Call.OperatorName, r.Value });
+				return res;
+			}
+			SortedDictionary<int, int> counts = new SortedDictionary<int, int>();
+			foreach (TalkResult r in results) counts[r.Index] = (counts.ContainsKey(r.Index) ? counts[r.Index] : 0) + 1;
+			foreach (KeyValuePair<int, int> kv in counts) res.Add(new object[] { kv.Key, kv.Value });
+			return res;
+		}
+
+		/// <summary>A form element's values {value, count}: a date box's date as a file time, any other element's option index or number.</summary>
+		public ArrayList TalkFormStat(Guid idtask, Guid idelement, bool isdate, CTaskStatData f)
+		{
+			SortedDictionary<long, int> counts = new SortedDictionary<long, int>();
+			foreach (TalkResult r in TalkResults(idtask, idelement, f))
+			{
+				long v = isdate ? DateTime.Parse(r.Value, CultureInfo.InvariantCulture).ToFileTime() : r.Index;
+				counts[v] = (counts.ContainsKey(v) ? counts[v] : 0) + 1;
+			}
+			ArrayList res = new ArrayList();
+			foreach (KeyValuePair<long, int> kv in counts) res.Add(new object[] { kv.Key, kv.Value });
+			return res;
+		}
 		#endregion
 
 		#region control events
@@ -786,10 +835,23 @@ namespace lanvaria.ServerStandIn
 			Server.RenameCounter(counter);
 		}
 
-		public CommonTask CallTask_Get(Guid id)
+		public Task CallTask_Get(Guid id)
 		{
 			RequireLogin();
-			return Server.CCTasks().GetById(id);
+			return Server.CCTasks().GetById(id) as Task;
+		}
+
+		public ArrayList CallCenter_GetTalkCardResult_Simple(Guid idtask, Guid idcard, lanvaria.Service.ScriptLogicSpace.EObjectH type, CTaskStatData filter)
+		{
+			RequireLogin();
+			return Server.TalkCardResult(idtask, idcard, type, filter);
+		}
+
+		/// <summary>An element's answers: the element's id is the card of the talk results (the form's id narrows no further).</summary>
+		public ArrayList CallCenter_GetTalkFormStat(Guid idtask, Guid idform, Guid idelement, int type, CTaskStatData filter)
+		{
+			RequireLogin();
+			return Server.TalkFormStat(idtask, idelement, type == (int)lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines.EFormObject.DateBox, filter);
 		}
 
 		public void CallCenter_TalkResultsFilterJournal(ref DataSet journal, Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime,

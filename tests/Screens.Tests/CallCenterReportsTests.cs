@@ -1,17 +1,24 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using galriTra;
 using galriTra.CallCenter.Events;
 using galriTra.CallCenter.Events.Controls;
 using galriTra.CallCenter.Indicators;
+using galriTra.CallCenter.Reports;
 using galriTra.CallCenter.Statistics;
 using galriTra.CallCenter.Statistics.ViewControls;
 using galriTra.Controls;
 using lanvaria.Objects;
 using lanvaria.Service.ControlEvents;
+using lanvaria.Service.ScriptLogicSpace;
+using lanvaria.Service.ScriptLogicSpace.Talk;
+using lanvaria.Service.ScriptLogicSpace.Talk.Form;
+using lanvaria.Service.TaskManagerSpace;
 using Xunit;
 
 namespace Screens.Tests
@@ -303,6 +310,49 @@ namespace Screens.Tests
 			DataTable calls = (DataTable)Field<OGrid2>(journal, "grdJournal").DataSource;
 			Assert.Equal(7, calls.Rows.Count);
 			Assert.Equal(5, calls.Select("IsRecorded = 1").Length);
+		}
+
+		/// <summary>Answers the client's input box with a text (OK).</summary>
+		private static void Answer(Action action, string text)
+		{
+			Timer t = NewTimer();
+			t.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f is galriTra.Activation.Components.MsgBox && f.Visible)
+					{
+						t.Stop();
+						galriTra.Activation.Components.MsgBox mb = (galriTra.Activation.Components.MsgBox)f;
+						Field<Control>(mb, "txtInput").Text = text;
+						mb.CanClose = true;
+						mb.DialogResult = DialogResult.OK;
+						return;
+					}
+			};
+			t.Start();
+			try { action(); }
+			finally { t.Stop(); t.Dispose(); }
+		}
+
+		[Fact]
+		public void Reports_Counters_AddResetDelete()
+		{
+			LogIn("admin", "admin");
+			BaseReportControl screen = (BaseReportControl)Open(ERoleRights.ViewCallCenterReports);
+			CCCounterList list = Field<CCCounterList>(Field<CountersControl>(screen, "counters"), "ccCounterList");
+			lanvariaGridUI grid = Field<lanvariaGridUI>(list, "grdCounters");
+			Guid[] before = ClientStatic.CP.CallCenter_Counters_GetAll().Select(c => c.Id).ToArray();
+
+			Invoke(list, "btnAdd_Click", null, EventArgs.Empty);
+			CCounter added = ClientStatic.CP.CallCenter_Counters_GetAll().Single(c => !before.Contains(c.Id));
+			Assert.Equal(added.Id, ((CCounter)grid.GetRow(grid.FocusedRowHandle)).Id);
+
+			Answer(() => Invoke(list, "btnReset_Click", null, EventArgs.Empty), "7");
+			Assert.Equal(7, ClientStatic.CP.CallCenter_Counters_GetAll().GetById(added.Id).Value);
+
+			Invoke(list, "btnDelete_Click", null, EventArgs.Empty);
+			Assert.Null(ClientStatic.CP.CallCenter_Counters_GetAll().GetById(added.Id));
+			Assert.Equal(before.Length, grid.RowCount);
 		}
 	}
 }

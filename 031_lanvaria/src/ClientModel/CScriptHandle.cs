@@ -173,7 +173,7 @@ namespace lanvaria.Service.ScriptLogicSpace
 				ho["width"] = o.Width;
 				ho["height"] = o.Height;
 				ho["layer"] = o.Layer;
-				ho["tableid"] = o.TableId;
+				ho["tableid"] = o.TableId.ToString();
 				Hashtable props = new Hashtable();
 				foreach (PropertyInfo pi in o.GetType().GetProperties())
 				{
@@ -242,7 +242,8 @@ namespace lanvaria.Service.ScriptLogicSpace
 					o.Width = Int(ho["width"]);
 					o.Height = Int(ho["height"]);
 					o.Layer = Int(ho["layer"]);
-					o.TableId = Int(ho["tableid"]);
+					Guid tableid;
+					o.TableId = Guid.TryParse(Str(ho["tableid"]), out tableid) ? tableid : Guid.Empty;
 					m_ObjectList.Add(o);
 					m_MaxId = Math.Max(m_MaxId, o.Id);
 					m_MaxLayer = Math.Max(m_MaxLayer, o.Layer);

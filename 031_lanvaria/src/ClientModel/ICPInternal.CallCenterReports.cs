@@ -52,9 +52,14 @@ namespace lanvaria.Service
 		void CallCenter_Counters_Delete(ArrayList ids);
 		void CallCenter_Counters_Reset(CCounter counter);
 		void CallCenter_Counters_ModifyText(CCounter counter);
-		CommonTask CallTask_Get(Guid id);
+		Task CallTask_Get(Guid id);
 		void CallCenter_TalkResultsFilterJournal(ref DataSet journal, Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime,
 			Guid iduser, string number, bool showefforts, Guid idcard, int index, int type);
+		/// <summary>The answers taken down on a card (a talk script's question, by its TableId) in a task's calls of the filter:
+		/// a one-of or several-of question's rows {option index, count}, a text question's rows {who, text}.</summary>
+		ArrayList CallCenter_GetTalkCardResult_Simple(Guid idtask, Guid idcard, lanvaria.Service.ScriptLogicSpace.EObjectH type, CTaskStatData filter);
+		/// <summary>The values an element of a talk form took in a task's calls of the filter: rows {value (long), count}.</summary>
+		ArrayList CallCenter_GetTalkFormStat(Guid idtask, Guid idform, Guid idelement, int type, CTaskStatData filter);
 		#endregion
 
 		#region the user's settings
@@ -232,9 +237,19 @@ namespace lanvaria.Service
 			Exec("CallCenter_Counters_ModifyText", new object[] { counter });
 		}
 
-		public CommonTask CallTask_Get(Guid id)
+		public Task CallTask_Get(Guid id)
 		{
-			return (CommonTask)Exec("CallTask_Get", new object[] { id });
+			return (Task)Exec("CallTask_Get", new object[] { id });
+		}
+
+		public ArrayList CallCenter_GetTalkCardResult_Simple(Guid idtask, Guid idcard, lanvaria.Service.ScriptLogicSpace.EObjectH type, CTaskStatData filter)
+		{
+			return (ArrayList)Exec("CallCenter_GetTalkCardResult_Simple", new object[] { idtask, idcard, type, filter });
+		}
+
+		public ArrayList CallCenter_GetTalkFormStat(Guid idtask, Guid idform, Guid idelement, int type, CTaskStatData filter)
+		{
+			return (ArrayList)Exec("CallCenter_GetTalkFormStat", new object[] { idtask, idform, idelement, type, filter });
 		}
 
 		public void CallCenter_TalkResultsFilterJournal(ref DataSet journal, Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime,

@@ -204,11 +204,11 @@ namespace lanvaria.Service.ScriptLogicSpace
 	[Serializable]
 	public class CObjectH : CObject
 	{
-		private int m_TableId;
+		private Guid m_TableId;
 
 		public EObjectH TypeH { get { return (EObjectH)Type2; } set { Type2 = (int)value; } }
-		/// <summary>The id of the object's row in the server's tables (0 for a new object).</summary>
-		public int TableId { get { return m_TableId; } set { m_TableId = value; } }
+		/// <summary>The id of the object's row in the server's tables, its card in the talk results (empty for a new object).</summary>
+		public Guid TableId { get { return m_TableId; } set { m_TableId = value; } }
 
 		private static readonly Hashtable s_Names = new Hashtable();
 

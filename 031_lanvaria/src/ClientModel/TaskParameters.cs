@@ -5,7 +5,7 @@ namespace lanvaria.Service.TaskManagerSpace
 {
 	/// <summary>The main settings of a task: direction, operators, queue and dialling.</summary>
 	[Serializable]
-	public class TaskParameters
+	public partial class TaskParameters
 	{
 		public bool IsOutputTask = false;
 		public ETaskType TaskType = ETaskType.Operator;

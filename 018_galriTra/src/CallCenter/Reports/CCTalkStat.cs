@@ -573,7 +573,7 @@ namespace galriTra.CallCenter.Reports
             // btnShowHide
             // 
             this.btnShowHide.ButtonColor = System.Drawing.Color.FromArgb(((int)(((byte)(191)))), ((int)(((byte)(186)))), ((int)(((byte)(111)))));
-            this.btnShowHide.ButtonType = galriTra.Controls.EUpDownButtonType.DOWN;
+            this.btnShowHide.ButtonType = galriTra.Controls.EUpDownButtonType.Down;
             this.btnShowHide.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             this.btnShowHide.Location = new System.Drawing.Point(588, 6);
             this.btnShowHide.Name = "btnShowHide";
@@ -757,7 +757,7 @@ namespace galriTra.CallCenter.Reports
 
         private void btnShowHide_Click(object sender, EventArgs e)
         {
-			if(btnShowHide.ButtonType == EUpDownButtonType.UP)
+			if(btnShowHide.ButtonType == EUpDownButtonType.Up)
 			{
 				pnlFilter.SuspendLayout();
                 try

@@ -255,7 +255,7 @@ namespace galriTra.CallCenter.Reports {
             this.cbxDate.Properties.AutoHeight = false;
             this.cbxDate.Properties.DropDownRows = 20;
             this.cbxDate.Properties.Mask.EditMask = "99.99.0000 - 99.99.0000";
-            this.cbxDate.Properties.Mask.MaskType = EMaskType.DateTimeAdvancingCaret;
+            this.cbxDate.Properties.Mask.MaskType = EMaskType.Simple;
             this.cbxDate.Properties.Mask.PlaceHolder = ' ';
             this.cbxDate.Properties.ShowPopupShadow = false;
             this.cbxDate.Size = new Size(160, 0x13);

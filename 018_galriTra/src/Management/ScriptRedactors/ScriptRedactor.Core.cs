@@ -165,6 +165,8 @@ namespace galriTra.Management.ScriptRedactors
 		public event DblClickedObject_handler DblClickedObject;
 		/// <summary>The selection changed to one object (or none).</summary>
 		public event ChangeSelection_handler ChangeSelectionEvent;
+		/// <summary>The name the reports' views subscribe to the selection's change under.</summary>
+		public event ChangeSelection_handler OnChangeSelection { add { ChangeSelectionEvent += value; } remove { ChangeSelectionEvent -= value; } }
 		/// <summary>The selection changed.</summary>
 		public event ChangeSelectionArray_handler ChangeSelectionEventArray;
 		/// <summary>The selection is to be shown again though it did not change (a transfer was drawn).</summary>
@@ -254,8 +256,16 @@ namespace galriTra.Management.ScriptRedactors
 
 		#region Properties
 
-		/// <summary>The script shown.</summary>
-		public CScriptHandle ScriptH { get { return m_ScriptH; } }
+		/// <summary>The script shown (the reports' read-only views start with none).</summary>
+		public CScriptHandle ScriptH { get { return m_ScriptH; } set { m_ScriptH = value; } }
+
+		/// <summary>Who edits the script (the reports' views name a default user).</summary>
+		public string ActiveUserName { get; set; } = "";
+
+		/// <summary>The scroll bars' unit in pixels, the step of a scroll at the edge, a small step.</summary>
+		public int ScrollPixel { get { return m_ScrollPixel; } set { m_ScrollPixel = value; } }
+		public int ScrollAdd { get { return m_ScrollAdd; } set { m_ScrollAdd = value; } }
+		public int ScrollSmall { get { return m_ScrollSmall; } set { m_ScrollSmall = value; } }
 
 		/// <summary>The kind of the script shown.</summary>
 		public EScriptType ScriptType { get { return m_ScriptType; } set { m_ScriptType = value; } }
@@ -265,7 +275,7 @@ namespace galriTra.Management.ScriptRedactors
 		/// <summary>Whether the script was changed since it was opened or saved.</summary>
 		public bool Modified { get { return m_Modified; } set { m_Modified = value; } }
 
-		private bool ModifiedFlag
+		public bool ModifiedFlag
 		{
 			get { return m_Modified; }
 			set { m_Modified = value; }
