@@ -354,5 +354,112 @@ namespace Screens.Tests
 			Assert.Null(ClientStatic.CP.CallCenter_Counters_GetAll().GetById(added.Id));
 			Assert.Equal(before.Length, grid.RowCount);
 		}
+
+		private static readonly Guid SatisfiedCard = new Guid("5c0f0a1e-7a3b-4c2d-9e1f-000000000001");
+		private static readonly Guid ContactElement = new Guid("5c0f0a1e-7a3b-4c2d-9e1f-000000000002");
+
+		/// <summary>Sends Sales' talk script "Survey" (the one the data file's Hotline follows) to the server: a question (object 1) and a form (object 2) whose cards the data file's talk results name.</summary>
+		private static void PutSurveyScript()
+		{
+			TaskProject sales = ClientStatic.CP.CallCenter_Project_GetAll().Single(p => p.Name == "Sales");
+			CTalkScript s = new CTalkScript();
+			s.Name = "Survey";
+			CObjectHDlgRadio question = (CObjectHDlgRadio)CScriptHandle.static_GetObjectByType((int)EObjectH.DlgRadio);
+			question.Id = 1; question.StaticMessage = "Satisfied?"; question.TableId = SatisfiedCard;
+			question.RadioPairs.Arr.Add(new CRadioPair("Yes", null));
+			question.RadioPairs.Arr.Add(new CRadioPair("No", null));
+			CObjectHDlgForm form = (CObjectHDlgForm)CScriptHandle.static_GetObjectByType((int)EObjectH.DlgForm);
+			form.Id = 2; form.Top = 100;
+			DataRadioGroup contact = new DataRadioGroup();
+			contact.Id = ContactElement;
+			foreach (string text in new[] { "By e-mail", "By phone" })
+			{
+				CArgument a = new CArgument(EArgumentType.Const);
+				a.Value = text;
+				contact.SubItems.Add(a);
+			}
+			form.Properties.ItemCollection.Add(contact);
+			s.ObjectList.Add(question);
+			s.ObjectList.Add(form);
+			byte[] data = Encoding.UTF8.GetBytes(ParserJSON.GetString(s.GetJson("admin"), true, false));
+			ClientStatic.CP.Files_UploadPart(Path.Combine(StaticFunctions.GetProjectPath(sales.Id), StaticFunctions.TalkDir, "Survey", "root.json"), true, 0, data);
+			ClientStatic.CP.Script_Save(EScriptType.Talk, sales.Id, "Survey", false);
+		}
+
+		private static string[] Pie(lanvariaCircleDiagramm pie)
+		{
+			return pie.Items.Cast<lanvariaCircleDiagrammItem>().Select(i => i.Caption.Name + "=" + i.Value).ToArray();
+		}
+
+		[Fact]
+		public void Reports_TaskStatistics_AQuestionsAnswersInTheDates()
+		{
+			LogIn("admin", "admin");
+			PutSurveyScript();
+			BaseReportControl screen = (BaseReportControl)Open(ERoleRights.ViewCallCenterReports);
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			CCTaskFilter filter = Field<CCTaskFilter>(screen, "taskFilter");
+			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(filter, "cbxDate");
+			dates.DateStart = new DateTime(2026, 12, 1);
+			dates.DateStop = new DateTime(2026, 12, 1);
+			Invoke(filter, "cbxTasks_QueryPopUp", null, new System.ComponentModel.CancelEventArgs());
+			Pick(Field<lanvariaComboBox2>(filter, "cbxTasks"), "Hotline");
+			CCTaskStat stat = Field<CCTaskStat>(filter, "taskStat");
+			galriTra.Management.ScriptRedactors.ScriptRedactor script = Field<galriTra.Management.ScriptRedactors.ScriptRedactor>(stat, "talkScript");
+
+			Invoke(stat, "talkScript_OnChangeSelection", script.ScriptH.GetObjectById(1));
+			lanvariaCircleDiagramm pie = Field<lanvariaCircleDiagramm>(stat, "circDiag");
+			Assert.Equal(new[] { "Yes=1", "No=1" }, Pie(pie));
+
+			dates.DateStop = new DateTime(2026, 12, 2);
+			Invoke(filter, "btnShow_Click", null, EventArgs.Empty);
+			Assert.Equal(new[] { "Yes=2", "No=1" }, Pie(pie));
+		}
+
+		[Fact]
+		public void Reports_TalkStatistics_AFormElementsValuesInTheDates()
+		{
+			LogIn("admin", "admin");
+			PutSurveyScript();
+			BaseReportControl screen = (BaseReportControl)Open(ERoleRights.ViewCallCenterReports);
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 2;
+			CCTalkStat stat = Field<CCTalkStat>(screen, "talkStat");
+			lanvariaComboBox2 tasks = Field<lanvariaComboBox2>(stat, "cbxTasks");
+			Invoke(stat, "cbxTasks_QueryPopUp", null, new System.ComponentModel.CancelEventArgs());
+			Pick(tasks, "Hotline");
+			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(stat, "cbxDate");
+			dates.DateStart = new DateTime(2026, 12, 1);
+			dates.DateStop = new DateTime(2026, 12, 2);
+			galriTra.Management.ScriptRedactors.ScriptRedactor script = Field<galriTra.Management.ScriptRedactors.ScriptRedactor>(stat, "talkScript");
+			CObjectH form = script.ScriptH.GetObjectById(2);
+			Invoke(stat, "talkScript_OnChangeSelection", form);
+			Invoke(stat, "talkScript_OnChangeSelection", form);
+			lanvariaComboBox2 elements = Field<lanvariaComboBox2>(stat, "cbxElement");
+			Assert.Equal(ContactElement, ((AbstractDataObject_Control)elements.Properties.Items[0]).Id);
+			elements.SelectedIndex = 0;
+
+			Invoke(stat, "btnShow_Click", null, EventArgs.Empty);
+			Assert.Equal(new[] { "By e-mail=1", "By phone=2" }, Pie(Field<lanvariaCircleDiagramm>(stat, "diagCircle")));
+			dates.DateStop = new DateTime(2026, 12, 1);
+			Invoke(stat, "btnShow_Click", null, EventArgs.Empty);
+			Assert.Equal(new[] { "By phone=2" }, Pie(Field<lanvariaCircleDiagramm>(stat, "diagCircle")));
+		}
+
+		[Fact]
+		public void Reports_AnEndDateTypedBeforeTheStart_TheFilterTakesThePeriodTheRightWayRound()
+		{
+			LogIn("admin", "admin");
+			BaseReportControl screen = (BaseReportControl)Open(ERoleRights.ViewCallCenterReports);
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			CCTaskFilter filter = Field<CCTaskFilter>(screen, "taskFilter");
+			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(filter, "cbxDate");
+			dates.Text = new DateTime(2026, 12, 2).ToShortDateString() + " - " + new DateTime(2026, 12, 1).ToShortDateString();
+			Invoke(dates, "TrySetManualPeriod");
+
+			Invoke(filter, "btnShow_Click", null, EventArgs.Empty);
+			CTaskStatData f = Field<CTaskStatData>(filter, "m_Filter");
+			Assert.Equal(new DateTime(2026, 12, 1), f.StartDate);
+			Assert.Equal(new DateTime(2026, 12, 2), f.StopDate.Date);
+		}
 	}
 }
