@@ -176,7 +176,7 @@ namespace lanvaria.Service.ScriptLogicSpace
 		}
 	}
 
-	/// <summary>The addressees of an e-mail or a message: addresses, users and groups.</summary>
+	/// <summary>The addressees of a message: addresses, users, departments and internal numbers (CUserIVR, CGroupIVR, CNumberIVR in Addresses).</summary>
 	[Serializable]
 	public class CMailBox
 	{
@@ -186,7 +186,9 @@ namespace lanvaria.Service.ScriptLogicSpace
 
 		public override string ToString()
 		{
-			return string.Join("; ", (string[])Addresses.ToArray(typeof(string)));
+			ArrayList names = new ArrayList();
+			foreach (object a in Addresses) names.Add(Convert.ToString(a));
+			return string.Join("; ", (string[])names.ToArray(typeof(string)));
 		}
 	}
 
