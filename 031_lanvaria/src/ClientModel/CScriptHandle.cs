@@ -97,6 +97,13 @@ namespace lanvaria.Service.ScriptLogicSpace
 			s_Kinds[(int)EObjectH.DlgMenu] = typeof(CObjectHMenu);
 			s_Kinds[(int)EObjectH.Plugin] = typeof(CObjectHPlugin);
 			s_Kinds[(int)EObjectH.MSPlugin] = typeof(CObjectHPlugin);
+			s_Kinds[(int)EObjectH.ValueGrouping] = typeof(CObjectHValueGrouping);
+			s_Kinds[(int)EObjectH.MultipleAssign] = typeof(CObjectHMultipleAssign);
+			s_Kinds[(int)EObjectH.Routes] = typeof(CObjectHRoutes);
+			s_Kinds[(int)EObjectH.XMLQuery] = typeof(CObjectHXMLQuery);
+			s_Kinds[(int)EObjectH.SaveFile] = typeof(CObjectHSaveFile);
+			s_Kinds[(int)EObjectH.Record] = typeof(CObjectHRecord);
+			s_Kinds[(int)EObjectH.PluginQuery] = typeof(CObjectHPluginQuery);
 		}
 
 		/// <summary>A new object of a kind (its Type2 set); null for no kind (0 and below).</summary>
@@ -166,7 +173,7 @@ namespace lanvaria.Service.ScriptLogicSpace
 				ho["width"] = o.Width;
 				ho["height"] = o.Height;
 				ho["layer"] = o.Layer;
-				ho["tableid"] = o.TableId;
+				ho["tableid"] = o.TableId.ToString();
 				Hashtable props = new Hashtable();
 				foreach (PropertyInfo pi in o.GetType().GetProperties())
 				{
@@ -235,7 +242,8 @@ namespace lanvaria.Service.ScriptLogicSpace
 					o.Width = Int(ho["width"]);
 					o.Height = Int(ho["height"]);
 					o.Layer = Int(ho["layer"]);
-					o.TableId = Int(ho["tableid"]);
+					Guid tableid;
+					o.TableId = Guid.TryParse(Str(ho["tableid"]), out tableid) ? tableid : Guid.Empty;
 					m_ObjectList.Add(o);
 					m_MaxId = Math.Max(m_MaxId, o.Id);
 					m_MaxLayer = Math.Max(m_MaxLayer, o.Layer);
