@@ -28,6 +28,7 @@ namespace Client.Tests
 
 		public void Dispose()
 		{
+			ClientStatic.Notify.Stop();
 			if (ClientStatic.Callback != null) ClientStatic.ExitCallback();
 			ClientStatic.SetClientProvider(null);
 			m_Server.Dispose();
@@ -44,7 +45,7 @@ namespace Client.Tests
 			m_Server.Server.RaiseEvent(EMessageFromServerToClient.Notify, new object[] { rec }, null);
 
 			CNotifyLogRecord shown = null;
-			for (int i = 0; i < 50 && shown == null; i++, Thread.Sleep(100))
+			for (int i = 0; i < 50 && shown == null; i++, Application.DoEvents(), Thread.Sleep(100))
 				shown = ClientStatic.Notify.Records.FirstOrDefault(r => r.Id == rec.Id);
 			Assert.NotNull(shown);
 			Assert.Equal("Queue 5 is full", shown.TextInfo);
@@ -53,7 +54,7 @@ namespace Client.Tests
 			Assert.Equal(11, NotifyTypeMapper.GetColorIndex(shown.LogType | ENotifyLogType.nltColor));
 
 			ClientStatic.Notify.Hide(rec.Id);
-			for (int i = 0; i < 50 && ClientStatic.Notify.Records.Length > 0; i++) Thread.Sleep(100);
+			for (int i = 0; i < 50 && ClientStatic.Notify.Records.Length > 0; i++) { Application.DoEvents(); Thread.Sleep(100); }
 			Assert.Empty(ClientStatic.Notify.Records);
 		}
 
