@@ -119,6 +119,18 @@ namespace galriTra.Browser
             Navigate("about:blank");
         }
 
+        /// <summary>Фокус элементу управления</summary>
+        public new void Focus()
+        {
+            if (aweBrowser == null) return;
+            aweBrowser.Focus();
+        }
+
+        /// <summary>Передача произвольного сообщения элементу управления браузера</summary>
+        public void Message(string msg)
+        {
+        }
+
         public delegate void NavigateInvoker(string sURL, int pause);
 
 

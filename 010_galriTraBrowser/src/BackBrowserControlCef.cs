@@ -2,6 +2,7 @@
 
 using CefSharp;
 using CefSharp.WinForms;
+using galriTra.WebFormDesignerCef;
 using lanvaria;
 using lanvaria.Classes;
 using lanvaria.Objects;
@@ -698,7 +699,7 @@ namespace galriTra.Browser
                 s.CheckExec =       false;
                 s.FilePath =        FailedUrl;
                 s.IsRelativePath =  false;
-                s.Mode =            CStartProcessInfo.EMode.Path;
+                s.Mode =            CStartProcessInfo.EMode.ShellExecute;
                 s.Verb =            "open"; 
                 s.WaitExec =        false;
                 CProcessWaitInfo w = new CProcessWaitInfo();

@@ -9,17 +9,37 @@ namespace galriTra.Browser
 	/// </summary>
 	public class BrowserPage : UserControl
 	{
-		/// <summary>
-		/// A new browser page of the configured engine. Only the .NET WebBrowser's page is built
-		/// so far (the other engines need their outside runtimes), so every type gets it.
-		/// </summary>
+		/// <summary>A new browser page of the configured engine.</summary>
 		public static IBrowserPage CreateControl()
 		{
 			switch (ClientStatic.GetBrowserType())
 			{
+				case 1:
+					return new BrowserPageAx();
+				case 3:
+					return new BrowserPageAwe();
+				case 4:
+					return new BrowserPageCef();
 				case 2:
 				default:
 					return new BrowserPageNET();
+			}
+		}
+
+		/// <summary>A new browser tab (a page with its caption bar) of the configured engine.</summary>
+		public static IBackBrowserControl CreateBackControl()
+		{
+			switch (ClientStatic.GetBrowserType())
+			{
+				case 1:
+					return new BackBrowserControlAx();
+				case 3:
+					return new BackBrowserControlAwe();
+				case 4:
+					return new BackBrowserControlCef();
+				case 2:
+				default:
+					return new BackBrowserControlNET();
 			}
 		}
 	}

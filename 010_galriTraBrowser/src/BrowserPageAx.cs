@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using AxSHDocVw;
 using lanvaria.Objects;
-using lanvaria.ClientComponents;
 using lanvaria.Service;
 
 namespace galriTra.Browser

@@ -7,8 +7,8 @@ using System.Threading;
 using System.Windows.Forms;
 using CefSharp;
 using CefSharp.WinForms;
+using galriTra.WebFormDesignerCef;
 using lanvaria.Classes;
-using lanvaria.ClientComponents;
 using lanvaria.Objects;
 using lanvaria.Service;
 
@@ -558,7 +558,7 @@ namespace galriTra.Browser
                 ESIn.CheckExec = false;
                 ESIn.FilePath = FailedUrl;
                 ESIn.IsRelativePath = false;
-                ESIn.Mode = CStartProcessInfo.EMode.eShellExecute;
+                ESIn.Mode = CStartProcessInfo.EMode.ShellExecute;
                 ESIn.Verb = "open";
                 ESIn.WaitExec = false;
 

@@ -13,7 +13,7 @@ namespace galriTra
 	/// rights for. The chosen screen fills the rest of the window and gets the window's keys and
 	/// mouse wheel; it is told when it is shown and hidden.
 	/// </summary>
-	public class ScreenPlaces : UserControl
+	public partial class ScreenPlaces : UserControl
 	{
 		/// <summary>A place: the right that opens it, its caption, and how its screen is made.</summary>
 		public class Place
@@ -112,6 +112,7 @@ namespace galriTra
 				{
 					if (MayView(s.Right)) y = AddButton(s, y, 20, false);
 				}
+				foreach (Place s in WebPlaces(g)) y = AddButton(s, y, 20, false);
 				y += 8;
 			}
 		}

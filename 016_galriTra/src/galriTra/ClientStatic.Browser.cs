@@ -16,6 +16,9 @@ namespace galriTra
 			return Utils.IsNullInt(AppConfiguration.AppSettings["BrowserType"], 2);
 		}
 
+		/// <summary>The number of CEF browser controls alive (each page counts itself in and out).</summary>
+		public static int BrowserCount { get; set; }
+
 		/// <summary>Opens the address in the user's default web browser.</summary>
 		public static void BrowseWeb(string url)
 		{
