@@ -73,10 +73,11 @@ namespace CefSharp.WinForms
 			if (IsBrowserInitialized) return;
 			ThreadPool.QueueUserWorkItem(delegate
 			{
+				// The address it was made with loads first; a Load on the event comes after it.
 				IsBrowserInitialized = true;
-				IsBrowserInitializedChanged?.Invoke(this, EventArgs.Empty);
 				LifeSpanHandler?.OnAfterCreated(this, m_Engine);
 				Go(Address, true);
+				IsBrowserInitializedChanged?.Invoke(this, EventArgs.Empty);
 			});
 		}
 
