@@ -47,7 +47,7 @@ namespace AxSHDocVw
 		}
 	}
 
-	public class AxWebBrowser : Control
+	public class AxWebBrowser : Control, System.ComponentModel.ISupportInitialize
 	{
 		private int m_Generation;
 
@@ -96,6 +96,10 @@ namespace AxSHDocVw
 				});
 			});
 		}
+
+		/// <summary>The designer's initialisation brackets (nothing to defer).</summary>
+		public void BeginInit() { }
+		public void EndInit() { }
 
 		public void Stop()
 		{
