@@ -6,7 +6,11 @@ using System.Windows.Forms;
 using galriTra;
 using galriTra.Admin.ClientForms;
 using galriTra.Controls;
+using galriTra.FormDesigner;
+using galriTra.FormDesigner.Controls;
 using lanvaria.Objects;
+using lanvaria.Service.ScriptLogicSpace.Talk.Form;
+using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 using Xunit;
 
 namespace Screens.Tests
@@ -17,6 +21,22 @@ namespace Screens.Tests
 		private static bool Notified(string text)
 		{
 			return ClientStatic.Notify.Records.Any(r => r.TextInfo.StartsWith(text));
+		}
+
+		private static readonly MouseEventArgs Click = new MouseEventArgs(MouseButtons.Left, 1, 40, 40, 0);
+
+		/// <summary>Picks a kind on the designer's palette (its button of that tag) and clicks a part of the form.</summary>
+		internal static void Place(Designer d, EFormObject type, AbstractFormHolder target)
+		{
+			PictureBox btn = Field<PictureBox>(d.Palette, "SelectBtn").Parent.Controls.OfType<PictureBox>().First(b => (string)b.Tag == ((int)type).ToString());
+			Invoke(d.Palette, "ObjectBtn_Click", btn, EventArgs.Empty);
+			target.UserPaintPanel_MouseDown(target.Panel, Click);
+		}
+
+		internal static EFormObject[][] Layout(DataForm f)
+		{
+			return f.ItemCollection.Cast<DataGroup>().SelectMany(g => g.ItemCollection.Cast<DataLine>())
+				.Select(l => l.ItemCollection.Cast<DataCell>().SelectMany(c => c.ItemCollection.Cast<AbstractDataObject>()).Select(o => o.m_Type).ToArray()).ToArray();
 		}
 
 		[Fact]
@@ -37,6 +57,21 @@ namespace Screens.Tests
 			Assert.Single(common.FormLists);
 			common.FormLists.Add(new CClientFormList("Реквизиты"));
 			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
+			Application.DoEvents();
+
+			// The designer: a group on the place under the groups, in it a text field on a line,
+			// a combo box beside it, a grid on a second line.
+			FormCtrl designer = Field<FormCtrl>(Field<ClientFormEditorForm>(scr, "m_EditorForm"), "m_FormDesigner");
+			Assert.True(designer.Designer.Palette.Visible);
+			FormGroupPlace place = Field<FormGroupPlace>(designer, "m_Place");
+			place.UserPaintPanel_MouseDown(place.Panel, Click);
+			FormGroup group = (FormGroup)Assert.Single(designer.Groups);
+			Place(designer.Designer, EFormObject.TextEdit, group);
+			Place(designer.Designer, EFormObject.Combobox, (FormRow)group.Rows[0]);
+			Place(designer.Designer, EFormObject.Grid, group);
+			Assert.Equal(EFormObject.Select, designer.Designer.CurrentTool);
+			EFormObject[][] layout = { new[] { EFormObject.TextEdit, EFormObject.Combobox }, new[] { EFormObject.Grid } };
+			Assert.Equal(layout, Layout(designer.SelectedObject));
 			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
 			Application.DoEvents();
 
@@ -61,11 +96,114 @@ namespace Screens.Tests
 			ArrayList rows = Field<ArrayList>(list, "alForms");
 			Assert.Single(rows);
 
+			// Opened again as saved: the designer shows the body read back, with its layout.
+			Invoke(list, "lanvariaButtonBar1_OnButtonPressed", 2);
+			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
+			Application.DoEvents();
+			Assert.Equal(layout, Layout(designer.SelectedObject));
+			FormRow first = (FormRow)((FormGroup)Assert.Single(designer.Groups)).Rows[0];
+			Assert.IsType<FormTextEdit>(((FormCell)first.Cells[0]).Controls[0]);
+			Assert.IsType<FormComboBox>(((FormCell)first.Cells[1]).Controls[0]);
+			Invoke(scr, "Editor_ExitClick");
+
 			// Deleting it (its maker keeps the right to edit it) removes the record and both files.
 			Invoke(list, "lanvariaButtonBar1_OnButtonPressed", 3);
 			Assert.Empty(Server.ClientForms);
 			Assert.False(File.Exists(serverFile));
 			Assert.False(File.Exists(ClientFormUtils.ClientFormFileLocalAbsPath(saved)));
+		}
+	}
+}
+
+namespace Screens.Tests
+{
+	using galriTra.Management.ScriptRedactors;
+	using lanvaria.Service.ScriptLogicSpace;
+
+	/// <summary>The talk form designer of the script editor's properties tab (026), with its preview.</summary>
+	public class TalkFormsTests : ScreenSession
+	{
+		/// <summary>Runs an action that shows a dialog of type T modally; acts in it once it is shown.</summary>
+		private static void InDialog<T>(Action action, Action<T> fill) where T : Form
+		{
+			Timer t = NewTimer();
+			t.Tick += delegate
+			{
+				T f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
+				if (f == null) return;
+				t.Stop();
+				fill(f);
+			};
+			t.Start();
+			try { action(); }
+			finally { t.Stop(); t.Dispose(); }
+		}
+
+		private static CArgument Const(string text)
+		{
+			return new CArgument(EArgumentType.Const) { Value = text };
+		}
+
+		[Fact]
+		public void FormObject_LaidOutAndPreviewed_RunnerFillsFromScriptDataAndReadsBack()
+		{
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.Talk, "Anketa" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptRedactor redactor = Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor;
+			CObjectHDlgForm obj = (CObjectHDlgForm)Invoke(redactor, "CreateNewObject", (int)EObjectH.DlgForm, 200, 150);
+			redactor.Locate(obj);
+			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 2;
+			Application.DoEvents();
+
+			ScriptObjectPropertiesControl props = Field<ScriptObjectPropertiesControl>(screen, "c_Properties");
+			FormCtrl designer = Field<FormCtrl>(props, "m_FormDesigner");
+			Assert.True(designer.Visible);
+			FormGroupPlace place = Field<FormGroupPlace>(designer, "m_Place");
+			place.UserPaintPanel_MouseDown(place.Panel, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+			FormGroup group = (FormGroup)designer.Groups[0];
+			ClientFormsTests.Place(designer.Designer, EFormObject.TextEdit, group);
+			ClientFormsTests.Place(designer.Designer, EFormObject.Combobox, (FormRow)group.Rows[0]);
+			ClientFormsTests.Place(designer.Designer, EFormObject._Button, group);
+
+			// The elements' data, as the object inspector sets it: the text field shows a script
+			// variable, the combo box offers two values; the button has no number.
+			DataForm form = designer.SelectedObject;
+			DataTextEdit name = form.GetAllItems().OfType<DataTextEdit>().Single();
+			name.ControlId = "name";
+			CVariable client = new CVariable("client", EVarType.String);
+			redactor.ScriptH.Variables.Add(client);
+			name.Text = new CArgument(EArgumentType.Variable) { Variable = client };
+			DataComboBox answer = form.GetAllItems().OfType<DataComboBox>().Single();
+			answer.ControlId = "answer";
+			answer.SubItems.Add(Const("да"));
+			answer.SubItems.Add(Const("нет"));
+
+			ArrayList values = null;
+			InDialog<FormPreview>(() => Invoke(props, "ButtonBar_OnButtonPressed", 2), p =>
+			{
+				p.Runner.Values.Add(new galriTra.FormDesigner.DataElements.FormValue("client", "Иванов"));
+				p.Runner.Execute();
+				AbstractFormUICompositControl[] shown = p.Runner.GetControls().Cast<AbstractFormUICompositControl>().ToArray();
+				Assert.Equal("Иванов", shown[0].ControlText);
+				galriTra.Controls.lanvariaComboBox2 box = (galriTra.Controls.lanvariaComboBox2)shown[1].InnerControl;
+				Assert.Equal(2, box.Properties.Items.Count);
+
+				// A button with no number to call: the code's own warning.
+				Invoke(shown[2], "Button_Click", shown[2].InnerControl, EventArgs.Empty);
+				Assert.Contains(ClientStatic.Notify.Records, r => r.TextInfo.StartsWith("Номер для переключения не задан"));
+
+				shown[0].ControlText = "Петров";
+				box.SelectedIndex = 1;
+				values = p.Runner.Values;
+				Field<Button>(p, "m_BtnOk").PerformClick();
+			});
+			Assert.Equal("Петров", values.Cast<galriTra.FormDesigner.DataElements.FormValue>().Single(v => v.Name == "name").Value);
+			Assert.Equal("нет", values.Cast<galriTra.FormDesigner.DataElements.FormValue>().Single(v => v.Name == "answer").Value);
+
+			// What was laid out is the form object's data, kept in the script.
+			Invoke(props, "ButtonBar_OnButtonPressed", 0);
+			Assert.Same(form, obj.Properties);
+			Assert.Equal(3, form.GetAllItems().OfType<AbstractDataObject_Control>().Count());
 		}
 	}
 }
