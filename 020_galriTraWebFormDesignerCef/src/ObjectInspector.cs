@@ -12,7 +12,6 @@ using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.Talk.Common;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
-using lanvaria.Service.ScriptLogicSpace.Talk.HTTPServerForm;
 using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
 using lanvaria.Service.ScriptLogicSpace.Talk.WebForm.Routines;
 

@@ -7,8 +7,6 @@ using System.IO;
 
 using System.IO.Compression;
 
-using lanvaria.ClientComponents.WebBrowser;
-using lanvaria.ClientComponents;
 
 using System.Xml.Serialization;
 

@@ -18,7 +18,6 @@ using lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines;
 
 using galriTra.WebFormDesignerCef.Common;
 using galriTra.WebFormDesignerCef.Classes;
-using galriTra.WebFormDesignerCef.UserDialogs;
 
 using galriTra.Controls;
 using galriTra.Controls.FormObjectInspector;
@@ -437,11 +436,11 @@ namespace galriTra.WebFormDesignerCef
                     // An inspector bound to the selected data objects is created for single
                     // objects and for groups. Any other selection type gets an inspector without
                     // objects.
-                    if (Context.m_LastSelectionInfo.CommonElementType == EElementType.ObjectGroup)
+                    if (Context.m_LastSelectionInfo.CommonElementType == EWebFormObject.Table)
                     {
                         Inspector = new ObjectInspector(this, Context.SelectedElementCollection);
                     }
-                    else if (Context.m_LastSelectionInfo.CommonElementType == EElementType.Object)
+                    else if (Context.m_LastSelectionInfo.CommonElementType == EWebFormObject.HTMLElement)
                     {
                         Inspector = new ObjectInspector(this, Context.SelectedElementCollection);
                     }
@@ -1018,7 +1017,7 @@ namespace galriTra.WebFormDesignerCef
                     // A linked image points into the page's companion ".files" folder. For
                     // example, a temp file named page.htm and a source file named C:\img\logo.png
                     // give "page.files/logo.png". Any other source type clears src.
-                    if (DataObject_HtmlImage.ImageSource.DataType == EImageDataType.Link)
+                    if (DataObject_HtmlImage.ImageSource.DataType == EImageDataType.ImageFile)
                     {
                         if (DataObject_HtmlImage.ImageSource.FileName != string.Empty)
                         {
@@ -1292,7 +1291,7 @@ namespace galriTra.WebFormDesignerCef
                 {
                     MyHtmlImage HtmlImage = Element as MyHtmlImage;
                     DataHtmlImage DataObject_HtmlImage = DataObject as DataHtmlImage;
-                    if (DataObject_HtmlImage.ImageSource.DataType == EImageDataType.Link)
+                    if (DataObject_HtmlImage.ImageSource.DataType == EImageDataType.ImageFile)
                     {
                         if (HtmlImage.Src != null && HtmlImage.Src != DataObject_HtmlImage.ImageSource.FileName)
                         {

@@ -16,6 +16,7 @@ namespace galriTra.WebFormDesignerCef
 	using lanvaria.Objects;
 	using galriTra.Controls;
 	using galriTra.WebFormDesignerCef.Common;
+	using EBrowserModes = galriTra.WebFormDesigner.EBrowserModes;
 	public class WebFormCtrl : UserControl, IForm, IClientControl, IClientKeyDown, IMyBrowser, IWebFormCtrl
 	{
 		public const int m_set_nTopField = 10;
@@ -1009,7 +1010,7 @@ namespace galriTra.WebFormDesignerCef
 					iInfo.CheckExec = false;
 					iInfo.FilePath = failedUrl;
 					iInfo.IsRelativePath = false;
-					iInfo.Mode = lanvaria.Objects.CStartProcessInfo.EMode.WinShellExec;
+					iInfo.Mode = lanvaria.Objects.CStartProcessInfo.EMode.ShellExecute;
 					iInfo.Verb = "open";
 					iInfo.WaitExec = false;
 					lanvaria.Objects.CProcessWaitInfo pInfo = new lanvaria.Objects.CProcessWaitInfo();

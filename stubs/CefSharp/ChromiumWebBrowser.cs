@@ -222,6 +222,7 @@ namespace CefSharp.WinForms
 			public bool CanGoForward { get { return m_Control.CanGoForward; } }
 			public IFrame MainFrame { get { return this; } }
 			public IFrame FocusedFrame { get { return this; } }
+			public bool HasDocument { get { return m_Control.PageText != null; } }
 			public void GoBack() { m_Control.Move(-1); }
 			public void GoForward() { m_Control.Move(1); }
 			public void Reload(bool ignoreCache) { string url = m_Control.Address; ThreadPool.QueueUserWorkItem(delegate { m_Control.Go(url, false); }); }

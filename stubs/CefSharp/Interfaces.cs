@@ -33,6 +33,8 @@ namespace CefSharp
 		bool CanGoForward { get; }
 		IFrame MainFrame { get; }
 		IFrame FocusedFrame { get; }
+		/// <summary>Whether a page (a document) is loaded.</summary>
+		bool HasDocument { get; }
 		void GoBack();
 		void GoForward();
 		void Reload(bool ignoreCache);

@@ -11,6 +11,13 @@ namespace lanvaria.ServerStandIn
 {
 	public partial class ClientHandler
 	{
+		/// <summary>A web form card's data: the stand-in runs no scripts and shows no operator cards, so it knows none.</summary>
+		public object Card_Client_GetFormMetadata(Guid id)
+		{
+			RequireLogin();
+			return null;
+		}
+
 		public void Admin_ClientForms_GetAll(out ArrayList forms)
 		{
 			RequireLogin();

@@ -18,5 +18,9 @@ namespace lanvaria.Objects
         Next = orNext,
         Prev = orPrevious,
         Stop = orStop,
+        // The web form card's (020) names of its buttons: next, back, stop.
+        Dial = orNext,
+        ApplyAnswerButton = orPrevious,
+        StopButton = orStop,
     }
 }

@@ -86,6 +86,8 @@ namespace galriTra.Controls
 		Horizonal = LineBottom,
 		/// <summary>The name the script editor's files (018) give a line at the bottom.</summary>
 		lanvariaBevelBottom = LineBottom,
+		/// <summary>The web form card's (020) name for the line under its buttons.</summary>
+		Down = LineBottom,
 		// The names the settings pages (013) give their separator lines.
 		TopLine = LineTop,
 		Raised = LineBottom,

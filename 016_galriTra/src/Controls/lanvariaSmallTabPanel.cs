@@ -11,7 +11,7 @@ namespace galriTra.Controls
 	/// right, a close cross (OnCrossClicked) with optional minimize and maximize buttons acting on
 	/// the parent form. Dragging the header moves the (borderless) parent form.
 	/// </summary>
-	public class lanvariaSmallTabPanel : UserControl
+	public partial class lanvariaSmallTabPanel : UserControl
 	{
 		private string m_Caption = "";
 		private readonly StringCollection m_Tabs = new StringCollection();
@@ -163,7 +163,7 @@ namespace galriTra.Controls
 			Form form = FindForm();
 			if (m_CrossRect.Contains(e.Location))
 			{
-				if (OnCrossClicked != null) OnCrossClicked(this, EventArgs.Empty);
+				if (ActiveClose && OnCrossClicked != null) OnCrossClicked(this, EventArgs.Empty);
 				return;
 			}
 			if (m_MaxRect.Contains(e.Location) && form != null)

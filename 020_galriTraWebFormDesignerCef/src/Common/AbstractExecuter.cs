@@ -5,7 +5,6 @@ using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
 using lanvaria.Service.ScriptLogicSpace.Talk.WebForm.Routines;
 using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace;
-using galriTra.WebFormDesignerCef.Atributes;
 using galriTra.WebFormDesignerCef.Classes;
 using galriTra.WebFormDesignerCef.Special;
 

@@ -14,6 +14,8 @@ namespace lanvaria.Service
 		long GetFileFromRelativePath(string path, out DateTime lastwrite, out byte[] data);
 		void PutFileToRelativePath(string path, DateTime lastwrite, byte[] data);
 		void FileRelativeDelete(string path);
+		/// <summary>A web form card's data (DataWebForm) by its id, or its page's MHT archive (last write, size, bytes) by the archive's id.</summary>
+		object Card_Client_GetFormMetadata(Guid id);
 	}
 
 	public partial class SCProvider_B
@@ -60,6 +62,11 @@ namespace lanvaria.Service
 		public void FileRelativeDelete(string path)
 		{
 			Exec("FileRelativeDelete", new object[] { path });
+		}
+	
+		public object Card_Client_GetFormMetadata(Guid id)
+		{
+			return Exec("Card_Client_GetFormMetadata", new object[] { id });
 		}
 	}
 }

@@ -37,13 +37,6 @@ namespace lanvaria.Service.ScriptLogicSpace
 		PROXY_ICQ = Separate,
 	}
 
-	/// <summary>Where a web form comes from.</summary>
-	public enum EWebFormSrcType
-	{
-		Local,
-		Link,
-	}
-
 	/// <summary>The SMTP server a script object sends e-mail through.</summary>
 	[Serializable]
 	public class CEMailSMTPSettings
@@ -154,25 +147,6 @@ namespace lanvaria.Service.ScriptLogicSpace
 		public override string ToString()
 		{
 			return Address == null ? "" : Address.ToString();
-		}
-	}
-
-	/// <summary>Where a web form of a talk script comes from.</summary>
-	[Serializable]
-	public class CWebFormSource
-	{
-		public EWebFormSrcType SourceType { get; set; } = EWebFormSrcType.Local;
-		public string Link { get; set; } = "";
-		public string FileName { get; set; } = "";
-		public bool UseProxy { get; set; }
-		public string ProxyServer { get; set; } = "";
-		public int ProxyPort { get; set; }
-		public string ProxyLogin { get; set; } = "";
-		public string ProxyPassword { get; set; } = "";
-
-		public override string ToString()
-		{
-			return SourceType == EWebFormSrcType.Local ? FileName : Link;
 		}
 	}
 

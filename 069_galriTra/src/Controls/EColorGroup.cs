@@ -26,6 +26,8 @@ namespace galriTra.Controls
         Standard = cgCommon,
         Standart = cgCommon,
         Main = cgCommon,
+        /// <summary>The web form card's (020) name: the operator's, the call centre's group.</summary>
+        Operator = cgCallcenter,
 
         // More names the administration screens (013, 034, 044) use: numbered groups by their
         // index, the others by the colour they name, the rest the common group.

@@ -73,23 +73,3 @@ namespace galriTra.WebFormDesigner
 		public WebFormPreview(DataWebForm data, CWebFormSource source, CScriptHandle script, ref string sDom) { }
 	}
 }
-
-namespace galriTra.WebFormDesignerCef
-{
-	public class WebDesigner
-	{
-		public void Init(WebFormCtrl ctrl) { }
-		/// <summary>Makes a web archive of a form: nothing without the designer.</summary>
-		public static void GenerateArchive(string htmlname, string scriptpath) { }
-	}
-
-	public class WebFormCtrl : galriTra.Management.ScriptRedactors.PendingWebFormCtrl
-	{
-		public WebFormCtrl(WebDesigner designer) { }
-	}
-
-	public class WebFormPreview : galriTra.Management.ScriptRedactors.PendingWebFormPreview
-	{
-		public WebFormPreview(DataWebForm data, CWebFormSource source, CScriptHandle script, ref string sDom) { }
-	}
-}

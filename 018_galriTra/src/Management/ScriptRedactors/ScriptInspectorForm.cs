@@ -71,6 +71,7 @@ namespace galriTra.Management.ScriptRedactors
 			s_Dialogs[typeof(CXMLConnection)] = new object[] { typeof(XMLQueryConnectionForm), "XMLConnection" };
 			s_Dialogs[typeof(CPluginModuleForm)] = new object[] { typeof(PluginModuleForm), "Selected" };
 			s_Dialogs[typeof(CDynamicProperties)] = new object[] { typeof(DynamicPropertiesForm), "Selected" };
+			s_Dialogs[typeof(CWebFormSource)] = new object[] { typeof(WebFormSrcForm), "Selected" };
 		}
 
 		/// <summary>The lists the address and routes dialogs choose from, from the server.</summary>
