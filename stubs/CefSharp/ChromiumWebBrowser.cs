@@ -2,8 +2,9 @@
 // registry here). A renderer: it keeps the address and the history, fetches the page text itself (http(s)://
 // with the request handlers' headers, file:// or a local path; about:blank is empty), and raises the events
 // the client waits for on a worker thread, as Chromium raises them on its own: initialized, loading state,
-// frame load start and end, address, title, load error. It draws nothing and runs no script: a script run
-// reports "no script engine". Objects bound for scripts are only kept.
+// frame load start and end, address, title, load error. It draws nothing and runs no script engine: the
+// plainest scripts a host runs in the page are answered from the page's elements (PageScript.cs), any other
+// answers undefined. Objects bound for scripts are only kept (a host may call them as the page would).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -25,6 +26,7 @@ namespace CefSharp.WinForms
 		private int m_HistoryIndex = -1;
 		private int m_Generation;
 		private readonly Engine m_Engine;
+		private PageDocument m_Page;
 
 		public ChromiumWebBrowser(string address)
 		{
@@ -150,6 +152,7 @@ namespace CefSharp.WinForms
 			else
 			{
 				PageText = text;
+				m_Page = new PageDocument(text);
 				Match m = Regex.Match(text, "<title[^>]*>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 				Title = m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value.Trim()) : url;
 				TitleChanged?.Invoke(this, new TitleChangedEventArgs(Title));
@@ -233,10 +236,21 @@ namespace CefSharp.WinForms
 			public bool IsMain { get { return true; } }
 			public string Url { get { return m_Control.Address; } }
 			public IBrowser Browser { get { return this; } }
-			public void ExecuteJavaScriptAsync(string code, string scriptUrl, int startLine) { }
+			public void ExecuteJavaScriptAsync(string code, string scriptUrl, int startLine) { EvaluateScriptAsync(code, scriptUrl, startLine, null); }
 			public Task<JavascriptResponse> EvaluateScriptAsync(string script, string scriptUrl, int startLine, TimeSpan? timeout)
 			{
-				return Task.FromResult(new JavascriptResponse { Success = false, Message = "no script engine" });
+				PageDocument page = m_Control.m_Page;
+				object result;
+				try
+				{
+					if (page == null || !page.Evaluate(script, out result))
+						return Task.FromResult(new JavascriptResponse { Success = true, Result = null });
+				}
+				catch (Exception ex)
+				{
+					return Task.FromResult(new JavascriptResponse { Success = false, Message = "Uncaught TypeError: " + ex.Message });
+				}
+				return Task.FromResult(new JavascriptResponse { Success = true, Result = result });
 			}
 			public void Copy() { }
 			public void SelectAll() { }

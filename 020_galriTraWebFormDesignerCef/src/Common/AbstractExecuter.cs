@@ -132,7 +132,7 @@ namespace galriTra.WebFormDesignerCef.Common
                                                     break;
                                                 }
                                         }
-                                        BrowserControl.Navigate(filename);
+                                        BrowserControl.Navigate(new Uri(filename).AbsoluteUri);
 									}
 									else
 									{
@@ -383,9 +383,9 @@ namespace galriTra.WebFormDesignerCef.Common
 			string path = Path.Combine(((CScript)WebForm.Script).LocalDirectory, "_StaticWeb");
 			if (Directory.Exists(path) )
 			{
-				// Ends in a backslash so callers can append a file name directly; null means the
+				// Ends in the path separator so callers can append a file name directly; null means the
 				// folder does not exist.
-				return path + "\\";
+				return path + Path.DirectorySeparatorChar;
 			}
 			else
 			{
@@ -400,9 +400,9 @@ namespace galriTra.WebFormDesignerCef.Common
 				// TempDirectory\WebFormSources\42\; null when there is no data.
 				string path = Path.Combine(LanvariaApp.TempDirectory, "WebFormSources");
 				path = Path.Combine(path, ((AbstractDataWebObject)Data).Id.ToString());
-				if (!path.EndsWith(@"\"))
+				if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
 				{
-					path = path = path + @"\";
+					path = path = path + Path.DirectorySeparatorChar;
 				}
 				return path;
 			}
