@@ -36,6 +36,11 @@ namespace Screens.Tests
 		private WebFormCtrl ShowWebForm(BaseControl screen, CWebFormSource source, out CObjectHDlgWebForm obj)
 		{
 			Invoke(screen, "c_List_OnCreateScript", EScriptType.Talk, "Web" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			return ShowWebFormOfScript(screen, source, out obj);
+		}
+
+		private WebFormCtrl ShowWebFormOfScript(BaseControl screen, CWebFormSource source, out CObjectHDlgWebForm obj)
+		{
 			ScriptRedactor redactor = Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor;
 			obj = (CObjectHDlgWebForm)Invoke(redactor, "CreateNewObject", (int)EObjectH.DlgWebForm, 200, 150);
 			obj.Source = source;
@@ -93,6 +98,60 @@ namespace Screens.Tests
 			again.ParseJson(ParserJSON.Parse(File.ReadAllText(local)));
 			DataWebForm read = again.ObjectList.OfType<CObjectHDlgWebForm>().Single().Properties;
 			Assert.Equal("client", ((DataHtmlInput)read.ItemCollection["client"]).Value.Variable.Name);
+		}
+
+		[Fact]
+		public void PageFileOfTheScript_ArchivedOnSavingToTheServer_TheArchiveOpensInTheDesigner()
+		{
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			// The page and its picture, as the source dialog copies them beside the script.
+			string name = "Web" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.Talk, name);
+			string web = Path.Combine(Field<ScriptEditorHolderControl>(screen, "c_Editor").ScriptH.LocalDirectory, "_StaticWeb");
+			Directory.CreateDirectory(Path.Combine(web, "anketa.files"));
+			File.WriteAllText(Path.Combine(web, "anketa.htm"), Anketa.Replace("</body>", "<img id=\"logo\" src=\"anketa.files/logo.png\"></body>"));
+			File.WriteAllBytes(Path.Combine(web, "anketa.files", "logo.png"), new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+			CObjectHDlgWebForm obj;
+			WebFormCtrl designer = ShowWebFormOfScript(screen, new CWebFormSource { SourceType = EWebFormSrcType.Local, FileName = "anketa.htm" }, out obj);
+			Assert.True(Loaded(Engine(designer), new Uri(Path.Combine(web, "anketa.htm")).AbsoluteUri));
+			ScriptRedactor redactor = Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor;
+
+			// "На сервер": the page is archived (MHT) beside itself, with its picture.
+			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 3;
+			Application.DoEvents();
+			ScriptParamsControl check = Field<ScriptParamsControl>(screen, "c_Params");
+			Field<Control>(check, "NameEdit").Text = name;
+			// The script's folder is there (the page is in it): the code asks to overwrite it; yes.
+			System.Windows.Forms.Timer yes = NewTimer();
+			yes.Tick += delegate { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray()) f.DialogResult = DialogResult.Yes; };
+			yes.Start();
+			try { Invoke(check, "ButtonBar_OnButtonPressed", 3); }
+			finally { yes.Dispose(); }
+			string mht = File.ReadAllText(Path.Combine(web, "anketa.mht"));
+			Assert.Contains("anketa.files/logo.png", mht);
+			Assert.Contains(Convert.ToBase64String(new byte[] { 0x89, 0x50, 0x4E, 0x47 }), mht);
+
+			// A web form of that archive: the designer unpacks it and shows its page.
+			obj.Source = new CWebFormSource { SourceType = EWebFormSrcType.Local, FileName = "anketa.mht" };
+			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 1;
+			Application.DoEvents();
+			redactor.Locate(obj);
+			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 2;
+			Application.DoEvents();
+			ChromiumWebBrowser engine = Engine(designer);
+			Assert.True(Pump(() => engine.Address.EndsWith("/anketa.htm") && !engine.Address.StartsWith(new Uri(web).AbsoluteUri) && !engine.IsLoading, 10000));
+			Assert.Equal("INPUT", Js(engine, "document.getElementById('client').tagName"));
+			Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(new Uri(engine.Address).LocalPath), "anketa.files", "logo.png")));
+		}
+
+		[Fact]
+		public void PageWithoutAnAddress_TheDesignerSaysItCannotShowIt()
+		{
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			CObjectHDlgWebForm obj;
+			WebFormCtrl designer = ShowWebForm(screen, new CWebFormSource { SourceType = EWebFormSrcType.Link }, out obj);
+			Assert.True(Pump(() => ClientStatic.Notify.Records.Any(r => r.TextInfo.StartsWith("Страница не может быть отражена")), 5000));
+			Assert.Equal("about:blank", Engine(designer).Address);
 		}
 	}
 }
