@@ -134,6 +134,8 @@ namespace galriTra.FormDesigner.Controls
 
 		void StartBrowser(DataBrowser Data)
 		{
+			// The page is made by the configured engine, so the cast below follows it too.
+			this.m_nBrowserType = ClientStatic.GetBrowserType();
 			this.m_browserPage = BrowserPage.CreateControl();
 
 			Control ctrl;

@@ -44,6 +44,7 @@ namespace galriTra.FormDesigner.Controls
 				case EFormObject.fSpin: return new FormSpin(cell, data);
 				case EFormObject.Grid: return new FormGrid(cell, data);
 				case EFormObject.FormImage: return new FormImage(cell, data);
+				case EFormObject.Browser: return new FormBrowser(cell, data);
 				case EFormObject._Button: return new FormButton(cell, data);
 				default: return null;
 			}
@@ -59,6 +60,7 @@ namespace galriTra.FormDesigner.Controls
 				case EFormObject.fSpin: return new FormSpin(cell);
 				case EFormObject.Grid: return new FormGrid(cell);
 				case EFormObject.FormImage: return new FormImage(cell);
+				case EFormObject.Browser: return new FormBrowser(cell);
 				case EFormObject._Button: return new FormButton(cell);
 				default: return null;
 			}
