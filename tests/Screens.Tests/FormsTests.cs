@@ -220,10 +220,15 @@ namespace Screens.Tests
 			Assert.Equal("Петров", values.Cast<galriTra.FormDesigner.DataElements.FormValue>().Single(v => v.Name == "name").Value);
 			Assert.Equal("нет", values.Cast<galriTra.FormDesigner.DataElements.FormValue>().Single(v => v.Name == "answer").Value);
 
-			// What was laid out is the form object's data, kept in the script.
+			// What was laid out is the form object's data, kept in the script's file.
 			Invoke(props, "ButtonBar_OnButtonPressed", 0);
 			Assert.Same(form, obj.Properties);
-			Assert.Equal(4, form.GetAllItems().OfType<AbstractDataObject_Control>().Count());
+			CScriptHandle again = (CScriptHandle)Activator.CreateInstance(redactor.ScriptH.GetType());
+			again.ParseJson(lanvaria.Objects.ParserJSON.Parse(lanvaria.Objects.ParserJSON.GetString(redactor.ScriptH.GetJson("admin"), true, false)));
+			DataForm read = ((CObjectHDlgForm)again.GetObjectById(obj.Id)).Properties;
+			Assert.Equal(ClientFormsTests.Layout(form), ClientFormsTests.Layout(read));
+			Assert.Equal("answer", read.GetAllItems().OfType<DataComboBox>().Single().ControlId.Name);
+			Assert.Equal(new[] { "да", "нет" }, read.GetAllItems().OfType<DataComboBox>().Single().SubItems.Cast<CArgument>().Select(a => a.ToString()));
 		}
 	}
 }
