@@ -81,6 +81,16 @@ namespace galriTra.FormDesigner
 		private void UpdateInspector()
 		{
 			if (m_Inspector == null || m_Inspector.IsDisposed) return;
+			// The save and source dialogs list the identifiers of the group their element stands in.
+			foreach (AbstractFormUICompositControl c in m_Context.m_SelectedControls)
+			{
+				AbstractDataObject_Control d = c.Data as AbstractDataObject_Control;
+				DataGroup g = c.ParentGroup == null ? null : c.ParentGroup.Data;
+				d.DataSave.SetOwner(g, d, d.HasCheck);
+				if (d is DataGridControl) ((DataGridControl)d).Source.SetOwner(g, d, false);
+			}
+			foreach (FormGroup g in m_Context.m_SelectedGroups)
+				g.Data.GroupSource.SetOwner(g.Data, null, false);
 			if (m_Context.m_SelectedControls.Count > 0) m_Inspector.ShowObjectParams(m_Context.m_SelectedControls);
 			else m_Inspector.ShowObjectParams(m_Context.m_SelectedGroups);
 		}

@@ -177,6 +177,17 @@ namespace Screens.Tests
 			SetInInspector(inspector, "ControlId", "name");
 			ClientFormsTests.Place(designer.Designer, EFormObject.Combobox, (FormRow)group.Rows[0]);
 			SetInInspector(inspector, "ControlId", "answer");
+
+			// The element's save dialog offers the identifiers of its group to its query.
+			InspectorGrid.CEditorRow save = Field<InspectorGrid>(inspector, "gridInspector").Rows.GetByKey("DataSave");
+			Field<InspectorGrid>(inspector, "gridInspector").FocusedRow = save;
+			string offered = null;
+			InDialog<galriTra.Controls.FormObjectInspector.PropForms.FormDataSave>(() => Invoke(inspector, "Editor_ButtonPressed_DataSave", save.ColumnEdit, null), f =>
+			{
+				offered = Field<lanvariaLabel>(Field<galriTra.Controls.FormObjectInspector.PropForms.PropFormSQL>(f, "m_CtrlSQL"), "m_lblIdentificators").Text;
+				f.Close();
+			});
+			Assert.EndsWith("[name], [answer]", offered);
 			ClientFormsTests.Place(designer.Designer, EFormObject._Button, group);
 
 			// A number field's step of 0: the element refuses it with its own message, the inspector puts the old one back.

@@ -193,36 +193,23 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form.Routines
 		public bool IfChecked_SQL { get; set; }
 		public string SQL { get; set; } = "";
 
-		/// <summary>The group / element (or web form / web element) the data belongs to, for the query page.</summary>
-		[NonSerialized] private DataGroup m_DGroup;
-		[NonSerialized] private AbstractDataObject m_DControl;
-		[NonSerialized] private object m_DWebForm;
-		[NonSerialized] private object m_DWebControl;
+		/// <summary>The group / element (or web form / web element) the data belongs to, for the query page (a copy keeps them).</summary>
+		private DataGroup m_DGroup;
+		private AbstractDataObject m_DControl;
+		private object m_DWebForm;
+		private object m_DWebControl;
 		public DataGroup DGroup { get { return m_DGroup; } }
 		public AbstractDataObject DControl { get { return m_DControl; } }
 		public object DWebForm { get { return m_DWebForm; } }
 		public object DWebControl { get { return m_DWebControl; } }
 
-		/// <summary>Binds the data to the group and the element it saves (a form's group queries: neither).</summary>
-		public void SetOwner(DataGroup group, AbstractDataObject control)
+		/// <summary>Binds the data to the group and the element it saves (composite: the element has a check box).</summary>
+		public void SetOwner(DataGroup group, AbstractDataObject control, bool composite)
 		{
+			Mode = EDataSaveMode.WindowsForm;
 			m_DGroup = group;
 			m_DControl = control;
-		}
-
-		/// <summary>Binds the data to a web form and its element.</summary>
-		public void SetWebOwner(object webform, object webcontrol)
-		{
-			Mode = EDataSaveMode.Webform;
-			m_DWebForm = webform;
-			m_DWebControl = webcontrol;
-		}
-
-		public override string ToString()
-		{
-			if (SaveToVar && VarValue != null) return VarValue.Name;
-			if (RunQuery) return SQL;
-			return LoadQuery.Length > 0 ? LoadQuery : SaveQuery;
+			IsCompositeControl = composite;
 		}
 
 		/// <summary>Whether a name is used by the queries.</summary>

@@ -1680,7 +1680,8 @@ namespace galriTra.Controls.FormObjectInspector
 
         private void gridInspector_FocusedRowChanged(object sender, InspectorGrid.FocusedRowChangedEventArgs e)
         {
-            m_FocusedRowHandle = e.RowValue.Index;
+            // The grid reports focus on no row as index -1 with no row.
+            m_FocusedRowHandle = e.Index;
         }
 
         private void Header_Paint(object sender, PaintEventArgs e)
