@@ -215,6 +215,41 @@ namespace galriTra.FormDesigner
 			UpdateInspector();
 		}
 
+		private AbstractDataObject_Control m_Clipboard;
+
+		/// <summary>Whether an element was cut or copied.</summary>
+		public bool CanPaste { get { return m_Clipboard != null; } }
+
+		/// <summary>Cuts or copies an element, or pastes the one cut or copied beside it (in its cell).</summary>
+		public void ClipboardAction(EClipboardAction action, AbstractFormUICompositControl ctrl)
+		{
+			FormCell cell = (FormCell)ctrl.Parent;
+			switch (action)
+			{
+				case EClipboardAction.caCopy:
+				case EClipboardAction.caCut:
+					m_Clipboard = (AbstractDataObject_Control)((AbstractDataObject_Control)ctrl.Data).GetAnotherExample();
+					if (action == EClipboardAction.caCut)
+					{
+						m_Context.RemoveSelection(ctrl);
+						cell.RemoveControl(ctrl);
+						SetModifierFlag();
+						UpdateInspector();
+					}
+					break;
+				case EClipboardAction.caPaste:
+					if (m_Clipboard == null) return;
+					AbstractDataObject_Control data = (AbstractDataObject_Control)m_Clipboard.GetAnotherExample();
+					cell.Data.ItemCollection.Insert(cell.Data.ItemCollection.IndexOf(ctrl.Data) + 1, data);
+					IFormUIControl pasted = FormCell.CreateControl(cell, data);
+					cell.Controls.Insert(cell.Controls.IndexOf(ctrl) + 1, pasted);
+					cell.UpdateSize(pasted);
+					SetModifierFlag();
+					SelectControl(pasted, false);
+					break;
+			}
+		}
+
 		/// <summary>Removes the selected elements and groups.</summary>
 		public void DeleteSelection()
 		{

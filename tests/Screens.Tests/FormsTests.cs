@@ -189,6 +189,13 @@ namespace Screens.Tests
 			});
 			Assert.EndsWith("[name], [answer]", offered);
 			ClientFormsTests.Place(designer.Designer, EFormObject._Button, group);
+			// An element's menu: a copy pasted beside it, then cut again.
+			FormCell cell = (FormCell)((FormRow)group.Rows[1]).Cells[0];
+			((AbstractFormUICompositControl)cell.Controls[0]).MenuItemCopy.PerformClick();
+			((AbstractFormUICompositControl)cell.Controls[0]).MenuItemPaste.PerformClick();
+			Assert.Equal(2, cell.Data.ItemCollection.OfType<DataButton>().Count());
+			((AbstractFormUICompositControl)cell.Controls[1]).MenuItemCut.PerformClick();
+			Assert.Single(cell.Controls);
 
 			// A number field's step of 0: the element refuses it with its own message, the inspector puts the old one back.
 			ClientFormsTests.Place(designer.Designer, EFormObject.fSpin, (FormRow)group.Rows[1]);

@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using galriTra.Controls;
 using galriTra.Controls.FormObjectInspector;
+using galriTra.FormDesigner.Classes;
+using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.ScriptLogicSpace.Talk.Common;
 using lanvaria.Service.ScriptLogicSpace.Talk.Form;
@@ -49,6 +51,25 @@ namespace galriTra.FormDesigner.Controls
 			m_LabelSubscription.AutoSize = false;
 			m_LabelSubscription.Height = 14;
 			m_LabelSubscription.Parent = m_Panel;
+			if (Executer is Designer) InitContextMenu();
+		}
+
+		/// <summary>The designer's menu of an element: delete, cut, copy, paste (beside it, in its cell).</summary>
+		private void InitContextMenu()
+		{
+			MenuItemDelete = new MenuItem(Lang.Get("cli.buttons.delete", "Удалить"), new EventHandler(ContextMenu_OnDelete));
+			MenuItemCut = new MenuItem(Lang.Get("cli.buttons.cut", "Вырезать"), delegate { Designer.ClipboardAction(EClipboardAction.caCut, this); });
+			MenuItemCopy = new MenuItem(Lang.Get("cli.buttons.copy", "Копировать"), delegate { Designer.ClipboardAction(EClipboardAction.caCopy, this); });
+			MenuItemPaste = new MenuItem(Lang.Get("cli.buttons.paste", "Вставить"), delegate { Designer.ClipboardAction(EClipboardAction.caPaste, this); });
+			m_ContextMenu.MenuItems.AddRange(new MenuItem[] { MenuItemDelete, MenuItemCut, MenuItemCopy, MenuItemPaste });
+			m_ContextMenu.Popup += delegate { MenuItemPaste.Enabled = Designer.CanPaste; };
+			m_Panel.ContextMenu = m_ContextMenu;
+		}
+
+		protected override void ContextMenu_OnDelete(object sender, EventArgs e)
+		{
+			Designer.SelectControl(this, false);
+			Designer.DeleteSelection();
 		}
 
 		/// <summary>The caption a new element gets.</summary>
