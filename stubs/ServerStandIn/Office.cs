@@ -575,7 +575,7 @@ namespace lanvaria.ServerStandIn
 				UserName = u == null ? f[2] : u.User.NonEmptyName,
 				OutNumber = f[3],
 				Length = int.Parse(f[4]) / 86400.0,
-				IsRecorded = f[5] == "1" ? 1 : 0,
+				IsRecorded = f[5] == "1",
 				ALineNum = u == null ? "" : u.Number,
 				BLineNum = f[3],
 			});

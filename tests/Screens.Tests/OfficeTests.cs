@@ -365,7 +365,10 @@ namespace Screens.Tests
 			Field<DateTimePicker>(body, "dtStartDate").Value = new DateTime(2026, 12, 1);
 			Field<DateTimePicker>(body, "dtFinishDate").Value = new DateTime(2026, 12, 3);
 			body.ShowTab(0);
-			Assert.Equal(3, Field<MobileJournalRecordCollection>(Field<JounalControl>(body, "m_Journal"), "RC").Count);
+			JounalControl journal = Field<JounalControl>(body, "m_Journal");
+			Assert.Equal(3, Field<MobileJournalRecordCollection>(journal, "RC").Count);
+			// one call of the three is recorded: the record mark the grid draws and plays by
+			Assert.Equal(new object[] { false, false, true }, Enumerable.Range(0, 3).Select(h => Field<OGrid2>(journal, "TalkTableGridControl").GetRowCellValue(h, Field<OGrid2.CDataColumn>(journal, "RecGridColumn"))).OrderBy(v => v));
 			body.ShowTab(2);
 			Assert.Equal(new[] { "Anna Petrova:5", "Ivan Ivanov:4" }, Field<ArrayList>(Field<SummaryControl>(body, "m_Summary"), "m_Sum").Cast<SumInfo>()
 				.Select(x => x.UserName + ":" + Math.Round(x.Length)).OrderBy(x => x));

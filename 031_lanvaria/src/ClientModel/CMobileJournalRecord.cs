@@ -13,7 +13,7 @@ namespace lanvaria.Objects
 		public string OutNumber { get; set; } = "";
 		/// <summary>The length as a fraction of a day (0.0625 is 90 minutes).</summary>
 		public double Length { get; set; }
-		public int IsRecorded { get; set; }
+		public bool IsRecorded { get; set; }
 		public string ALineNum { get; set; } = "";
 		public string BLineNum { get; set; } = "";
 		public int IdRecDir { get; set; }
