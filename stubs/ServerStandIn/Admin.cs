@@ -651,13 +651,15 @@ namespace lanvaria.ServerStandIn
 			return new ArrayList() { new Hashtable(Server.DefaultSettings) };
 		}
 
-		/// <summary>Takes the values of the tables in the list over the kept ones.</summary>
+		/// <summary>Takes the values of the tables in the list over the kept ones, each in its column's type (a
+		/// yes/no the client sends as a bool is kept as the 0/1 its column holds).</summary>
 		public void Admin_SettingsCommonSet(IList settings)
 		{
 			RequireLogin();
 			lock (Server.AdminLock)
 				foreach (Hashtable ht in settings)
-					foreach (DictionaryEntry e in ht) Server.Settings[e.Key] = e.Value;
+					foreach (DictionaryEntry e in ht)
+						Server.Settings[e.Key] = e.Value is bool && Server.Settings[e.Key] is int ? ((bool)e.Value ? 1 : 0) : e.Value;
 		}
 		#endregion
 

@@ -376,6 +376,7 @@ namespace Screens.Tests
 		{
 			Server.Settings["s_SMTPAddress"] = "mail.local";
 			Server.Settings["s_SMTPFrom"] = "pbx@local";
+			Server.Settings["s_ServiceDebugStr"] = "trace";
 			SettingsPageControl page;
 			SystemSettingsControl sys = OpenSettings(out page);
 			Items(sys).First(i => "mail.local".Equals(i.Value)).Value = "mail2.local";
@@ -389,6 +390,7 @@ namespace Screens.Tests
 			sys = OpenSettings(out page);
 			Assert.Contains(Items(sys), i => "mail2.local".Equals(i.Value));
 			Assert.Contains(Items(sys), i => "pbx2@local".Equals(i.Value));
+			Assert.Contains(Items(sys), i => "trace".Equals(i.Value)); // a row the list loads after the admin lock's
 			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Defaults);
 			Assert.DoesNotContain(Items(sys), i => "mail2.local".Equals(i.Value) || "pbx2@local".Equals(i.Value));
 		}
