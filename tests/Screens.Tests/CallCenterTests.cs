@@ -136,6 +136,9 @@ namespace Screens.Tests
 
 				Set(list, "m_ImportFilenames", new[] { file });
 				Invoke(list, "ImportThreadFunc");
+				// the list (refreshed from the window's queue, as the import thread asks) shows the project focused
+				Assert.True(Pump(() => Field<Guid>(list, "m_JustImported") == Guid.Empty, 2000));
+				Assert.Equal(autumn.Id, IdOf(Field<lanvariaGridUI>(list, "grdProjects").GetRow(Field<lanvariaGridUI>(list, "grdProjects").FocusedRowHandle)));
 				TaskProject back = Server.CC_Projects().Single(p => p.Id == autumn.Id);
 				Assert.Equal("Autumn sale", back.Name);
 				Assert.Equal(TaskProject.EUserResultMode.ProjectOnly, back.UserResultMode);
@@ -145,6 +148,7 @@ namespace Screens.Tests
 				Set(list, "m_ImportFilenames", new[] { file });
 				Invoke(list, "ImportThreadFunc");
 				Assert.True(Shown("При импорте проекта"));
+				Pump(() => false, 100); // its refresh of the list, while the session lasts
 			}
 			finally
 			{

@@ -336,7 +336,12 @@ namespace galriTra.Controls
 				m_DataSource = value;
 				if (value is IListSource) m_List = ((IListSource)value).GetList();
 				else m_List = value as IList ?? new ArrayList();
+				// A new list is shown at once, inside a data update too: the rows a caller then finds
+				// and focuses (LocateByValue, FocusedRowHandle) are the new list's.
+				int updates = m_UpdateCount;
+				m_UpdateCount = 0;
 				RefreshDataSource();
+				m_UpdateCount = updates;
 			}
 		}
 
