@@ -580,7 +580,6 @@ namespace galriTra.Controls
 			m_SortAscending = ascending;
 			RefreshDataSource();
 			if (ScrollToFocusedRowAfterSort) MakeRowVisible(m_Focused);
-			if (EndSorting != null) EndSorting(this, EventArgs.Empty);
 		}
 
 		public void SortColumn(int index, bool ascending)
@@ -982,7 +981,11 @@ namespace galriTra.Controls
 			if (hi.InHeader && hi.Column != null)
 			{
 				if (AllowSort && hi.Column.AllowSort)
+				{
+					// EndSorting tells of a user's sort (a screen sorts its rows before its own fields are set)
 					SortColumn(hi.Column, m_SortColumn == hi.Column ? !m_SortAscending : true);
+					if (EndSorting != null) EndSorting(this, EventArgs.Empty);
+				}
 				return;
 			}
 			if (!hi.InRow) return;
