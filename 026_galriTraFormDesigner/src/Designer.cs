@@ -81,6 +81,16 @@ namespace galriTra.FormDesigner
 		private void UpdateInspector()
 		{
 			if (m_Inspector == null || m_Inspector.IsDisposed) return;
+			// The save and source dialogs list the identifiers of the group their element stands in.
+			foreach (AbstractFormUICompositControl c in m_Context.m_SelectedControls)
+			{
+				AbstractDataObject_Control d = c.Data as AbstractDataObject_Control;
+				DataGroup g = c.ParentGroup == null ? null : c.ParentGroup.Data;
+				d.DataSave.SetOwner(g, d, d.HasCheck);
+				if (d is DataGridControl) ((DataGridControl)d).Source.SetOwner(g, d, false);
+			}
+			foreach (FormGroup g in m_Context.m_SelectedGroups)
+				g.Data.GroupSource.SetOwner(g.Data, null, false);
 			if (m_Context.m_SelectedControls.Count > 0) m_Inspector.ShowObjectParams(m_Context.m_SelectedControls);
 			else m_Inspector.ShowObjectParams(m_Context.m_SelectedGroups);
 		}
@@ -203,6 +213,41 @@ namespace galriTra.FormDesigner
 			if (multiple) m_Context.SetMultipleSelection(ctrl.Type, EDesignArea.Designer, ctrl);
 			else m_Context.SetSelection(ctrl.Type, EDesignArea.Designer, ctrl);
 			UpdateInspector();
+		}
+
+		private AbstractDataObject_Control m_Clipboard;
+
+		/// <summary>Whether an element was cut or copied.</summary>
+		public bool CanPaste { get { return m_Clipboard != null; } }
+
+		/// <summary>Cuts or copies an element, or pastes the one cut or copied beside it (in its cell).</summary>
+		public void ClipboardAction(EClipboardAction action, AbstractFormUICompositControl ctrl)
+		{
+			FormCell cell = (FormCell)ctrl.Parent;
+			switch (action)
+			{
+				case EClipboardAction.caCopy:
+				case EClipboardAction.caCut:
+					m_Clipboard = (AbstractDataObject_Control)((AbstractDataObject_Control)ctrl.Data).GetAnotherExample();
+					if (action == EClipboardAction.caCut)
+					{
+						m_Context.RemoveSelection(ctrl);
+						cell.RemoveControl(ctrl);
+						SetModifierFlag();
+						UpdateInspector();
+					}
+					break;
+				case EClipboardAction.caPaste:
+					if (m_Clipboard == null) return;
+					AbstractDataObject_Control data = (AbstractDataObject_Control)m_Clipboard.GetAnotherExample();
+					cell.Data.ItemCollection.Insert(cell.Data.ItemCollection.IndexOf(ctrl.Data) + 1, data);
+					IFormUIControl pasted = FormCell.CreateControl(cell, data);
+					cell.Controls.Insert(cell.Controls.IndexOf(ctrl) + 1, pasted);
+					cell.UpdateSize(pasted);
+					SetModifierFlag();
+					SelectControl(pasted, false);
+					break;
+			}
 		}
 
 		/// <summary>Removes the selected elements and groups.</summary>

@@ -177,7 +177,25 @@ namespace Screens.Tests
 			SetInInspector(inspector, "ControlId", "name");
 			ClientFormsTests.Place(designer.Designer, EFormObject.Combobox, (FormRow)group.Rows[0]);
 			SetInInspector(inspector, "ControlId", "answer");
+
+			// The element's save dialog offers the identifiers of its group to its query.
+			InspectorGrid.CEditorRow save = Field<InspectorGrid>(inspector, "gridInspector").Rows.GetByKey("DataSave");
+			Field<InspectorGrid>(inspector, "gridInspector").FocusedRow = save;
+			string offered = null;
+			InDialog<galriTra.Controls.FormObjectInspector.PropForms.FormDataSave>(() => Invoke(inspector, "Editor_ButtonPressed_DataSave", save.ColumnEdit, null), f =>
+			{
+				offered = Field<lanvariaLabel>(Field<galriTra.Controls.FormObjectInspector.PropForms.PropFormSQL>(f, "m_CtrlSQL"), "m_lblIdentificators").Text;
+				f.Close();
+			});
+			Assert.EndsWith("[name], [answer]", offered);
 			ClientFormsTests.Place(designer.Designer, EFormObject._Button, group);
+			// An element's menu: a copy pasted beside it, then cut again.
+			FormCell cell = (FormCell)((FormRow)group.Rows[1]).Cells[0];
+			((AbstractFormUICompositControl)cell.Controls[0]).MenuItemCopy.PerformClick();
+			((AbstractFormUICompositControl)cell.Controls[0]).MenuItemPaste.PerformClick();
+			Assert.Equal(2, cell.Data.ItemCollection.OfType<DataButton>().Count());
+			((AbstractFormUICompositControl)cell.Controls[1]).MenuItemCut.PerformClick();
+			Assert.Single(cell.Controls);
 
 			// A number field's step of 0: the element refuses it with its own message, the inspector puts the old one back.
 			ClientFormsTests.Place(designer.Designer, EFormObject.fSpin, (FormRow)group.Rows[1]);
@@ -220,10 +238,15 @@ namespace Screens.Tests
 			Assert.Equal("Петров", values.Cast<galriTra.FormDesigner.DataElements.FormValue>().Single(v => v.Name == "name").Value);
 			Assert.Equal("нет", values.Cast<galriTra.FormDesigner.DataElements.FormValue>().Single(v => v.Name == "answer").Value);
 
-			// What was laid out is the form object's data, kept in the script.
+			// What was laid out is the form object's data, kept in the script's file.
 			Invoke(props, "ButtonBar_OnButtonPressed", 0);
 			Assert.Same(form, obj.Properties);
-			Assert.Equal(4, form.GetAllItems().OfType<AbstractDataObject_Control>().Count());
+			CScriptHandle again = (CScriptHandle)Activator.CreateInstance(redactor.ScriptH.GetType());
+			again.ParseJson(lanvaria.Objects.ParserJSON.Parse(lanvaria.Objects.ParserJSON.GetString(redactor.ScriptH.GetJson("admin"), true, false)));
+			DataForm read = ((CObjectHDlgForm)again.GetObjectById(obj.Id)).Properties;
+			Assert.Equal(ClientFormsTests.Layout(form), ClientFormsTests.Layout(read));
+			Assert.Equal("answer", read.GetAllItems().OfType<DataComboBox>().Single().ControlId.Name);
+			Assert.Equal(new[] { "да", "нет" }, read.GetAllItems().OfType<DataComboBox>().Single().SubItems.Cast<CArgument>().Select(a => a.ToString()));
 		}
 	}
 }

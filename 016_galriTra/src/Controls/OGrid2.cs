@@ -336,7 +336,12 @@ namespace galriTra.Controls
 				m_DataSource = value;
 				if (value is IListSource) m_List = ((IListSource)value).GetList();
 				else m_List = value as IList ?? new ArrayList();
+				// A new list is shown at once, inside a data update too: the rows a caller then finds
+				// and focuses (LocateByValue, FocusedRowHandle) are the new list's.
+				int updates = m_UpdateCount;
+				m_UpdateCount = 0;
 				RefreshDataSource();
+				m_UpdateCount = updates;
 			}
 		}
 
@@ -575,7 +580,6 @@ namespace galriTra.Controls
 			m_SortAscending = ascending;
 			RefreshDataSource();
 			if (ScrollToFocusedRowAfterSort) MakeRowVisible(m_Focused);
-			if (EndSorting != null) EndSorting(this, EventArgs.Empty);
 		}
 
 		public void SortColumn(int index, bool ascending)
@@ -977,7 +981,11 @@ namespace galriTra.Controls
 			if (hi.InHeader && hi.Column != null)
 			{
 				if (AllowSort && hi.Column.AllowSort)
+				{
+					// EndSorting tells of a user's sort (a screen sorts its rows before its own fields are set)
 					SortColumn(hi.Column, m_SortColumn == hi.Column ? !m_SortAscending : true);
+					if (EndSorting != null) EndSorting(this, EventArgs.Empty);
+				}
 				return;
 			}
 			if (!hi.InRow) return;
