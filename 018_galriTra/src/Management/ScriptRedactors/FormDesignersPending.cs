@@ -1,7 +1,8 @@
-// Stands in, until the form designers issue builds them (030 and 020 web form designers; see
-// README), for the web designer controls the script editor's properties tab creates.
-// They hold what they are given and show nothing: a web form object's properties page is empty.
-// Remove this file when 020/030 join lanvaria.Client.
+// Stands in for 030's web designer controls (the IE designer, a fragment without its WebDesigner,
+// WebFormCtrl and WebFormPreview; see README), which the script editor's properties tab creates for
+// browser types 1 and 2. They hold what they are given and show nothing: with those types a web
+// form object's properties page is empty (020's CEF designer serves every other type).
+// Remove this file when 030 joins lanvaria.Client.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -13,7 +14,7 @@ using lanvaria.Service.ScriptLogicSpace.Talk.WebForm;
 
 namespace galriTra.Management.ScriptRedactors
 {
-	/// <summary>The web form designer control both engines' placeholders share.</summary>
+	/// <summary>The web form designer control of 030's placeholders.</summary>
 	public class PendingWebFormCtrl : UserControl, IWebFormCtrl
 	{
 		public CScriptHandle Script { get; set; }
@@ -29,7 +30,7 @@ namespace galriTra.Management.ScriptRedactors
 		public void GetCurrentDom(ref string sDOM) { }
 	}
 
-	/// <summary>The web form preview both engines' placeholders share: a card that answers nothing.</summary>
+	/// <summary>The web form preview of 030's placeholders: a card that answers nothing.</summary>
 	public class PendingWebFormPreview : Form, IWebFormPreview
 	{
 		public new bool Disposing { get; set; }
