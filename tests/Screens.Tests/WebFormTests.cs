@@ -84,6 +84,9 @@ namespace Screens.Tests
 			ClickInPage(engine, "client");
 			Assert.True(Pump(() => designer.SelectedObject.ItemCollection.Contains("client"), 5000));
 			DataHtmlInput input = (DataHtmlInput)designer.SelectedObject.ItemCollection["client"];
+			InspectorGrid grid = Field<InspectorGrid>(designer.WebDesigner.Inspector, "gridInspector");
+			Assert.NotNull(grid.Rows.GetByKey("Value"));
+			// The value's argument dialog gives a variable of the script; the designer shows it by name.
 			CVariable client = new CVariable("client", EVarType.String);
 			ScriptRedactor redactor = Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor;
 			redactor.ScriptH.Variables.Add(client);
