@@ -84,12 +84,11 @@ namespace Screens.Tests
 			ClickInPage(engine, "client");
 			Assert.True(Pump(() => designer.SelectedObject.ItemCollection.Contains("client"), 5000));
 			DataHtmlInput input = (DataHtmlInput)designer.SelectedObject.ItemCollection["client"];
+			CVariable client = new CVariable("client", EVarType.String);
+			Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor.ScriptH.Variables.Add(client);
+			// Its value row in the inspector; its argument dialog gives the script's variable (set as its result).
 			InspectorGrid grid = Field<InspectorGrid>(designer.WebDesigner.Inspector, "gridInspector");
 			Assert.NotNull(grid.Rows.GetByKey("Value"));
-			// The value's argument dialog gives a variable of the script; the designer shows it by name.
-			CVariable client = new CVariable("client", EVarType.String);
-			ScriptRedactor redactor = Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor;
-			redactor.ScriptH.Variables.Add(client);
 			input.Value = new CArgument(EArgumentType.Variable) { Variable = client };
 			designer.WebDesigner.DataSync();
 			Assert.Equal("[client]", Js(engine, "document.getElementById('client').value"));
