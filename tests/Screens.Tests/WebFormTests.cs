@@ -71,10 +71,28 @@ namespace Screens.Tests
 		public void Designer_PageOfALink_InputBoundToAVariable_KeptInTheScript()
 		{
 			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
-			CWebFormSource source = new CWebFormSource { SourceType = EWebFormSrcType.Link };
-			source.Link.Value = WebRoot + "anketa.htm";
-			CObjectHDlgWebForm obj;
-			WebFormCtrl designer = ShowWebForm(screen, source, out obj);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.Talk, "Web" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
+			CObjectHDlgWebForm obj = (CObjectHDlgWebForm)Invoke(editor.Redactor, "CreateNewObject", (int)EObjectH.DlgWebForm, 200, 150);
+			editor.Redactor.Locate(obj);
+			// Its source in the inspector's dialog: a link.
+			System.Windows.Forms.Timer t = NewTimer();
+			t.Tick += delegate
+			{
+				galriTra.Management.ScriptRedactors.Common.WebFormSrcForm f = Application.OpenForms.OfType<galriTra.Management.ScriptRedactors.Common.WebFormSrcForm>().FirstOrDefault(x => x.Visible);
+				if (f == null) return;
+				t.Stop();
+				Field<lanvariaComboBox2>(f, "cbSourceType").SelectedIndex = 1;
+				Field<lanvariaButtonEdit2>(f, "btLink").Text = WebRoot + "anketa.htm";
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			};
+			t.Start();
+			try { editor.Inspector.EditProperty("Source"); }
+			finally { t.Dispose(); }
+			Assert.Equal(EWebFormSrcType.Link, obj.Source.SourceType);
+			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 2;
+			Application.DoEvents();
+			WebFormCtrl designer = (WebFormCtrl)Field<IWebFormCtrl>(Field<ScriptObjectPropertiesControl>(screen, "c_Properties"), "m_WebDesignerCtrl");
 			ChromiumWebBrowser engine = Engine(designer);
 			Assert.True(Loaded(engine, WebRoot + "anketa.htm"));
 			Assert.True(Pump(() => designer.IsDocumentReady, 5000));
@@ -85,7 +103,7 @@ namespace Screens.Tests
 			Assert.True(Pump(() => designer.SelectedObject.ItemCollection.Contains("client"), 5000));
 			DataHtmlInput input = (DataHtmlInput)designer.SelectedObject.ItemCollection["client"];
 			CVariable client = new CVariable("client", EVarType.String);
-			Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor.ScriptH.Variables.Add(client);
+			editor.Redactor.ScriptH.Variables.Add(client);
 			// Its value row in the inspector; its argument dialog gives the script's variable (set as its result).
 			InspectorGrid grid = Field<InspectorGrid>(designer.WebDesigner.Inspector, "gridInspector");
 			Assert.NotNull(grid.Rows.GetByKey("Value"));
