@@ -70,9 +70,7 @@ namespace CefSharp.WinForms
 		public bool Evaluate(string script, out object result)
 		{
 			result = null;
-			List<string> statements = new List<string>();
-			foreach (string line in Regex.Split(script ?? "", "[\\r\\n]+|;(?=(?:[^']*'[^']*')*[^']*$)"))
-				if (line.Trim() != "") statements.Add(line.Trim());
+			List<string> statements = Statements(script ?? "");
 			List<Match> matches = new List<Match>();
 			foreach (string s in statements)
 			{
@@ -83,6 +81,32 @@ namespace CefSharp.WinForms
 			lock (m_Elements)
 				foreach (Match m in matches) result = Run(m);
 			return true;
+		}
+
+		/// <summary>The script's statements: split at line ends and at ';' outside quoted strings.</summary>
+		private static List<string> Statements(string script)
+		{
+			List<string> list = new List<string>();
+			int start = 0;
+			char quote = '\0';
+			for (int i = 0; i <= script.Length; i++)
+			{
+				char c = i < script.Length ? script[i] : '\n';
+				if (quote != '\0')
+				{
+					if (c == '\\') i++;
+					else if (c == quote) quote = '\0';
+					continue;
+				}
+				if (c == '\'' || c == '"') quote = c;
+				else if (c == ';' || c == '\r' || c == '\n')
+				{
+					string st = script.Substring(start, i - start).Trim();
+					if (st != "") list.Add(st);
+					start = i + 1;
+				}
+			}
+			return list;
 		}
 
 		private object Run(Match m)
