@@ -158,6 +158,15 @@ namespace Screens.Tests
 			});
 			Assert.Equal(EProxyType.Separate, mail.Settings.SMTPType);
 			Assert.Equal("smtp.example.org", mail.Settings.SMTPAddress);
+
+			// An argument as an expression, on the argument dialog's third page (constant, variable, expression).
+			InDialog<galriTra.Controls.ArgumentForm>(() => editor.Inspector.EditProperty("Subject"), f =>
+			{
+				Field<galriTra.Controls.lanvariaSmallTabPanel>(f, "Tab").ActiveTabIndex = 2;
+				Field<galriTra.Controls.CtrlExpression>(f, "ctrlExpr").Expression = "1 + 2";
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			});
+			Assert.Equal(new object[] { EArgumentType.Expression, "1 + 2" }, new object[] { mail.Subject.ArgType, mail.Subject.Expression });
 		}
 
 		[Fact]

@@ -109,7 +109,7 @@ namespace lanvaria.Service.ScriptLogicSpace
 
 	/// <summary>A function of the script engine, as the argument editor lists it.</summary>
 	[Serializable]
-	public class CFunction
+	public class CFunction : IComparable
 	{
 		private EFunctionType m_Type;
 
@@ -124,6 +124,12 @@ namespace lanvaria.Service.ScriptLogicSpace
 		public static bool ContainsInScriptType(EFunctionType type, EScriptType script)
 		{
 			return type != EFunctionType.None;
+		}
+
+		/// <summary>By caption, as the argument editor's sorted list shows them.</summary>
+		public int CompareTo(object obj)
+		{
+			return String.Compare(ToString(), obj == null ? null : obj.ToString(), StringComparison.CurrentCulture);
 		}
 
 		public override string ToString()
