@@ -402,7 +402,9 @@ namespace DevExpress.XtraGrid.Views.Base
         public int GetVisibleIndex(int rowHandle) { return IsValidRowHandle(rowHandle) ? rowHandle : -1; }
         public int GetVisibleRowHandle(int visibleIndex) { return IsValidRowHandle(visibleIndex) ? visibleIndex : GridControl.InvalidRowHandle; }
 
-        public object GetRow(int rowHandle) { return IsValidRowHandle(rowHandle) ? m_List[m_Order[rowHandle]] : null; }
+        // The row is read from the list as it is now: a row the list no longer holds (a plain list the
+        // caller emptied since the last refresh) is none, as the grid's data controller answers.
+        public object GetRow(int rowHandle) { return IsValidRowHandle(rowHandle) && m_Order[rowHandle] < m_List.Count ? m_List[m_Order[rowHandle]] : null; }
         public object GetFocusedRow() { return GetRow(m_FocusedRowHandle); }
         public DataRow GetDataRow(int rowHandle) { DataRowView v = GetRow(rowHandle) as DataRowView; return v == null ? null : v.Row; }
 
