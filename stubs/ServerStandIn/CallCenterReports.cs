@@ -712,7 +712,8 @@ namespace lanvaria.ServerStandIn
 			RequireLogin();
 			result = null;
 			error = null;
-			try { result = Server.RunCallsSql(sql, null); }
+			// An empty query (a new event's data page checks it on showing) runs nothing: no result, no error.
+			try { if (sql.Trim() != "") result = Server.RunCallsSql(sql, null); }
 			catch (Exception ex) { error = new Exception(ex.Message); }
 		}
 		#endregion

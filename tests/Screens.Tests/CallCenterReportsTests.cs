@@ -94,7 +94,9 @@ namespace Screens.Tests
 			Field<lanvariaTextEdit2>(common, "txtCaption").Text = "Long waits";
 			Pick(Field<lanvariaComboBox2>(common, "cbxType"), "SQL-запрос");
 			Field<lanvariaCheckBox>(common, "chkSupervisorNotify").Checked = true;
+			int notices = ClientStatic.Notify.Records.Length;
 			tab.ActiveTabIndex = 1;
+			Assert.Equal(notices, ClientStatic.Notify.Records.Length);
 			PropsData data = Field<PropsData>(screen, "m_PropsData");
 			Field<lanvariaSqlTextEditor>(data, "mmeSQL").MultilineText = "SELECT TaskName, WaitSec FROM calls WHERE WaitSec > 40";
 			Invoke(data, "btnRunSQL_Click", null, EventArgs.Empty);
