@@ -235,6 +235,7 @@ namespace Screens.Tests
 
 			string name = "Talk" + Guid.NewGuid().ToString("N").Substring(0, 6);
 			CreateAndSave(screen, EScriptType.Talk, name);
+			Assert.Contains(ClientStatic.Notify.Records, r => r.TextInfo == "Произведено сохранение на сервер");
 			CScriptInfo si = ClientStatic.CP.GetServerScriptInfo(EScriptType.Talk, project.Id, name);
 			Assert.NotNull(si);
 			Assert.Equal(Path.Combine(StaticFunctions.GetProjectPath(project.Id), "Talk", name, "root.json"), si.ServerPath.Replace('\\', Path.DirectorySeparatorChar));
