@@ -149,6 +149,9 @@ namespace Screens.Tests
 			Assert.Same(mail, ((CMenuPair)menu.Pairs.Arr[1]).Object);
 			Assert.Equal(2, redactor.ScriptH.LineList.Cast<CTransferLine>().Count(l => l.object1 == menu && l.Sense == ETransferLineSense.MenuPair));
 
+			// The play-file object's file dialog opens; cancelled, nothing changes.
+			redactor.Locate(play);
+			InDialog<galriTra.Management.ScriptRedactors.IVR.FileAttachForm2>(() => Assert.False(editor.Inspector.EditProperty("PlayedFile")), f => f.Close());
 			redactor.Locate(mail);
 			InDialog<galriTra.Management.ScriptRedactors.Common.EmailSmtpSettingsForm>(() => editor.Inspector.EditProperty("Settings"), f =>
 			{
