@@ -376,7 +376,7 @@ namespace lanvaria.ServerStandIn
 			t.Columns.Add("AbonentNumber", typeof(string));
 			t.Columns.Add("Task", typeof(string));
 			t.Columns.Add("Operator", typeof(string));
-			t.Columns.Add("LenTime", typeof(string));
+			t.Columns.Add("LenTime", typeof(int));
 			t.Columns.Add("IsRecorded", typeof(int));
 			t.Columns.Add("IdRecDir", typeof(int));
 			t.Columns.Add("IdChain", typeof(Guid));
@@ -396,7 +396,7 @@ namespace lanvaria.ServerStandIn
 				Task task = CCTasks().GetById(c.TaskId);
 				if (task != null) project = CCProjects().Find(p => p.Id == task.IdProject);
 				t.Rows.Add(c.Id, c.Incoming ? "in" : "out", c.Start, c.Number, (project == null ? "" : project.Name + ". ") + c.TaskName,
-					c.OperatorName, TimeSpan.FromSeconds(c.TalkSec).ToString(), c.RecordFile.Length > 0 ? 1 : 0, 0, c.Id,
+					c.OperatorName, c.TalkSec, c.RecordFile.Length > 0 ? 1 : 0, 0, c.Id,
 					c.RecordFile, "", comment == null ? 0 : 1);
 			}
 			return t;

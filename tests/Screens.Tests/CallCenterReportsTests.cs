@@ -312,6 +312,8 @@ namespace Screens.Tests
 			DataTable calls = (DataTable)Field<OGrid2>(journal, "grdJournal").DataSource;
 			Assert.Equal(7, calls.Rows.Count);
 			Assert.Equal(5, calls.Select("IsRecorded = 1").Length);
+			// Each call's talk in whole seconds, as the journal draws it (mm:ss and the seconds).
+			Assert.Equal(1545, calls.Rows.Cast<DataRow>().Sum(r => Convert.ToInt32(r["LenTime"])));
 		}
 
 		/// <summary>Answers the client's input box with a text (OK).</summary>
