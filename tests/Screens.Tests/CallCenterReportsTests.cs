@@ -299,6 +299,10 @@ namespace Screens.Tests
 			lanvariaCircleDiagramm dia = Field<lanvariaCircleDiagramm>(pie, "Dia");
 			Assert.Equal(1, dia.Items.Count);
 			Assert.Equal(4, dia.Items[0].Value);
+			// As a plane: ivanov's row.
+			DefineReport(screen, true, "Operators", 4, sql);
+			CtrlPlane plane = (CtrlPlane)ShowReport(screen, (CCubeReport)Server.Reports(ClientStatic.User)[0]);
+			Assert.Equal("Ivan Ivanov", ((DataTable)Field<OVerticalGrid>(plane, "gridTable").DataSource).Rows[0][0]);
 
 			// The call journal of 1-2 December: seven calls, two of them missed without a record.
 			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 0;

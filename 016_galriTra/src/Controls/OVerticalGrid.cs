@@ -62,7 +62,9 @@ namespace galriTra.Controls
 			Columns = new CDataColumn[0];
 		}
 
-		public CDataColumn[] Columns { get; set; }
+		private CDataColumn[] m_Columns;
+		/// <summary>The fields, a row each; set to null, none (a view empties its grid so before it fills it again).</summary>
+		public CDataColumn[] Columns { get { return m_Columns; } set { m_Columns = value ?? new CDataColumn[0]; } }
 		/// <summary>The field whose values head the records' columns.</summary>
 		public CDataColumn HeaderColumn { get; set; }
 		public string Caption { get; set; } = "";
