@@ -2,8 +2,8 @@
 // from shdocvw.dll; COM that Mono lacks and no package registry serves). A renderer: the control keeps the
 // address, raises BeforeNavigate2 (which may cancel), fetches the page text itself (http(s)://, file:// or a
 // local path; about:blank is empty) on a worker thread and raises NavigateComplete2 and DocumentComplete on
-// the control's thread, as IE raises them. It draws nothing; its Document is the page's text, not an IE
-// document (so a sink for IE's document events finds no connection point).
+// the control's thread, as IE raises them. It draws nothing; its Document is the page's elements (the
+// MSHTML stand-in's document, which has no connection points for a COM sink of its events).
 using System;
 using System.IO;
 using System.Net;
@@ -57,7 +57,7 @@ namespace AxSHDocVw
 		public bool Offline { get; set; }
 		public string LocationURL { get; private set; } = "about:blank";
 		public bool Busy { get; private set; }
-		/// <summary>The page's text (this engine builds no document object).</summary>
+		/// <summary>The page's document: its elements as its text gives them.</summary>
 		public object Document { get; private set; }
 
 		public event DWebBrowserEvents2_BeforeNavigate2EventHandler BeforeNavigate2;
@@ -89,7 +89,10 @@ namespace AxSHDocVw
 				{
 					if (gen != m_Generation) return;
 					LocationURL = url;
-					Document = text;
+					mshtml.HTMLDocumentClass doc = new mshtml.HTMLDocumentClass();
+					doc.write(text);
+					doc.close();
+					Document = doc;
 					Busy = false;
 					if (NavigateComplete2 != null) NavigateComplete2(this, new DWebBrowserEvents2_NavigateComplete2Event(this, url));
 					if (DocumentComplete != null) DocumentComplete(this, new DWebBrowserEvents2_DocumentCompleteEvent(this, url));

@@ -175,3 +175,57 @@ namespace Screens.Tests
 		}
 	}
 }
+
+namespace Screens.Tests
+{
+	/// <summary>
+	/// The IE web form designer (030), which the properties tab of a talk script's web form object
+	/// takes for browser type 1; the IE engine's stand-in fetches the page file and gives its elements.
+	/// </summary>
+	public class IEWebFormTests : ScreenSession
+	{
+		public IEWebFormTests()
+		{
+			string config = Field<string>(this, "m_Config");
+			File.WriteAllText(config, File.ReadAllText(config).Replace("</appSettings>", "<add key=\"BrowserType\" value=\"1\" /></appSettings>"));
+			lanvaria.Classes.AppConfiguration.Init(config);
+		}
+
+		[Fact]
+		public void Designer_PageFile_InputBoundToAVariable_KeptInTheScript()
+		{
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.Talk, "IE" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
+			string web = Path.Combine(editor.ScriptH.LocalDirectory, "_StaticWeb");
+			Directory.CreateDirectory(web);
+			File.WriteAllText(Path.Combine(web, "anketa.htm"), "<html><body><p>Анкета</p><input id=\"client\" type=\"text\"></body></html>");
+			CObjectHDlgWebForm obj = (CObjectHDlgWebForm)Invoke(editor.Redactor, "CreateNewObject", (int)EObjectH.DlgWebForm, 200, 150);
+			obj.Source = new CWebFormSource { SourceType = EWebFormSrcType.Local, FileName = "anketa.htm" };
+			editor.Redactor.Locate(obj);
+			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 2;
+			Application.DoEvents();
+			galriTra.WebFormDesigner.WebFormCtrl designer = (galriTra.WebFormDesigner.WebFormCtrl)Field<IWebFormCtrl>(Field<ScriptObjectPropertiesControl>(screen, "c_Properties"), "m_WebDesignerCtrl");
+			Assert.True(Pump(() => designer.WebDesigner.IsSourceLoaded, 5000));
+			mshtml.IHTMLDocument3 page = (mshtml.IHTMLDocument3)designer.BrowserControl.Document;
+
+			// The input clicked in the page gets its data, under its id, shown in the inspector; bound to a
+			// script variable, the designer shows the variable's name in it.
+			page.getElementById("client").click();
+			DataHtmlInput input = (DataHtmlInput)designer.SelectedObject.ItemCollection["client"];
+			Assert.NotNull(Field<InspectorGrid>(designer.WebDesigner.Inspector, "gridInspector").Rows.GetByKey("Value"));
+			CVariable client = new CVariable("client", EVarType.String);
+			editor.Redactor.ScriptH.Variables.Add(client);
+			input.Value = new CArgument(EArgumentType.Variable) { Variable = client };
+			designer.WebDesigner.DataSync();
+			Assert.Equal("[client]", ((mshtml.IHTMLInputElement)page.getElementById("client")).value);
+
+			// Saved: the form's data is the object's, in the script file.
+			Invoke(Field<ScriptObjectPropertiesControl>(screen, "c_Properties"), "ButtonBar_OnButtonPressed", 0);
+			string local = (string)Invoke(screen, "c_Params_OnSaveLocal");
+			lanvaria.Service.ScriptLogicSpace.Talk.CTalkScript again = new lanvaria.Service.ScriptLogicSpace.Talk.CTalkScript();
+			again.ParseJson(ParserJSON.Parse(File.ReadAllText(local)));
+			Assert.Equal("client", ((DataHtmlInput)again.ObjectList.OfType<CObjectHDlgWebForm>().Single().Properties.ItemCollection["client"]).Value.Variable.Name);
+		}
+	}
+}

@@ -14,10 +14,12 @@ namespace lanvaria.Service.ScriptLogicSpace
 		wfsrcFile = Local,
 		wfsTemp = Local,
 		fsFileMHT = Local,
+		wfstFile = Local,
 		Iteraction = Link,
 		WEB_FORM_NET = Link,
 		wfsrcLink = Link,
 		wfsHttp = Link,
+		wfstURL = Link,
 	}
 }
 
@@ -50,6 +52,13 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.WebForm.Routines
 		HTMLElement,
 		HTMLObj_Body,
 		Script,
+		/// <summary>The IE designer's selection groups (030 CSelectionInfo) and the kinds it folds into them.</summary>
+		InputOutput,
+		Panel2,
+		ListBox,
+		MultiList,
+		WordsControl,
+		PatternsControl,
 
 		WEB_WEB_FORM = wfo_WebPage,
 		WEB_LABEL = wfo_Text,
@@ -72,5 +81,8 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.WebForm.Routines
 		ComboBox = wfo_Dropdown,
 		Table = wfo_Table,
 		HTMLTableRow = wfo_TableElement,
+		Label = wfo_Text,
+		/// <summary>No selection (030's name).</summary>
+		Common = Null,
 	}
 }
