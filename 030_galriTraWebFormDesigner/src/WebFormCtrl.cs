@@ -92,6 +92,10 @@ namespace galriTra.WebFormDesigner
 			IsModified = false;
 			if (WebDesigner != null)
 			{
+				if (m_Data == null)
+				{
+					m_Data = new DataWebForm();
+				}
 				WebDesigner.ClearSelection();
 				WebDesigner.PrepareBrowserBySource();
 				WebDesigner.ShowInspector();
