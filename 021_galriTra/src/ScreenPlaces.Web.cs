@@ -54,6 +54,8 @@ namespace galriTra
 			{
 				IBackBrowserControl page = BrowserPage.CreateBackControl();
 				page.TabCaption = caption;
+				// The engines navigate a page whose window exists (IE and Awesomium drop the address before).
+				((Control)page).CreateControl();
 				page.Navigate(FillUserValues(address));
 				return (Control)page;
 			});

@@ -159,5 +159,24 @@ namespace Screens.Tests
 			MainForm = new lanvariaMainForm();
 			Assert.DoesNotContain(MainForm.ScreenPlaces.ShownPlaces, x => x.Text == "Intranet");
 		}
+
+		[Fact]
+		public void MenuWebPageOpensInTheIEEngineToo()
+		{
+			string config = Field<string>(this, "m_Config");
+			File.WriteAllText(config, File.ReadAllText(config).Replace("\"BrowserType\" value=\"4\"", "\"BrowserType\" value=\"1\""));
+			AppConfiguration.Init(config);
+			LogIn("admin", "admin");
+			ClientStatic.CP.Admin_PluginMenuModules_Save(new CPluginMenuModuleInfo
+			{
+				Id = Guid.NewGuid(), Type = CPluginMenuModuleInfo.EMenuPluginType.Web, MenuItemText = "Portal",
+				AddressString = WebRoot + "portal?user=[user_login]", Enabled = true, VisibleAllDefault = true,
+			}, new ArrayList());
+			OpenMainWindow();
+			MainForm.ScreenPlaces.ShowPlace(MainForm.ScreenPlaces.ShownPlaces.Single(x => x.Text == "Portal"));
+			BackBrowserControlAx page = Assert.IsType<BackBrowserControlAx>(MainForm.ScreenPlaces.CurrentScreen);
+			Assert.True(Pump(() => Requests.Contains("/portal?user=admin"), 5000));
+			Assert.Equal(WebRoot + "portal?user=admin", page.LastUrlNavigated);
+		}
 	}
 }
