@@ -35,13 +35,21 @@ namespace ClientLink.Tests
 		public void Start()
 		{
 			string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lanvaria.ServerStandIn.data.txt");
+			// A stopped server's socket closes in the background: the new one binds after it has gone.
+			WaitListening(false);
 			Server = new StandInServer(data, 300);
 			Server.Start(IPAddress.Loopback, Port);
-			// The listener opens its socket in the background; it is waited for without connecting,
-			// so no extra connection comes and goes before the client's.
-			for (int i = 0; !Array.Exists(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners(), ep => ep.Port == Port); i++)
+			// The listener opens its socket in the background (a refused bind is tried again after 5 s);
+			// it is waited for without connecting, so no extra connection comes and goes before the client's.
+			WaitListening(true);
+		}
+
+		private void WaitListening(bool listening)
+		{
+			// Mono lists every connection of the port among the listeners: the Listen state tells the listener.
+			for (int i = 0; Array.Exists(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.LocalEndPoint.Port == Port && c.State == TcpState.Listen) != listening; i++)
 			{
-				if (i >= 50) throw new TimeoutException("The stand-in does not listen");
+				if (i >= 150) throw new TimeoutException("The stand-in's listener does not " + (listening ? "open" : "close"));
 				Thread.Sleep(100);
 			}
 		}
