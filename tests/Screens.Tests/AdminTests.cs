@@ -323,7 +323,8 @@ namespace Screens.Tests
 			lanvariaComboBox2 load = Field<lanvariaComboBox2>(ed, "cbLoadType");
 			load.SelectedItem = load.Properties.Items.Cast<object>().First(i => ((CIntString)i).Id == (int)CPluginInfo.ELoadType.Far);
 			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
-			Assert.True(Pump(() => Server.Plugins.Count == 1 && Server.PluginFiles.ContainsKey(Server.Plugins[0].Id), 10000));
+			// Read under the stand-in's own lock: it saves on its connection's thread.
+			Assert.True(Pump(() => { lock (Server.AdminLock) return Server.Plugins.Count == 1 && Server.PluginFiles.ContainsKey(Server.Plugins[0].Id); }, 10000));
 			CPluginInfo saved = Server.Plugins[0];
 			Assert.Equal(new Guid("C71615EA-8088-440B-AF71-ED5EBFF395D8"), saved.Id);
 			Assert.Equal(CPluginInfo.ELoadType.Far, saved.LoadType);

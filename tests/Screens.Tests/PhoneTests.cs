@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -326,6 +327,8 @@ namespace Screens.Tests
 			TcpSocketProtocol service = new TcpSocketProtocol() { QueryHandlerObject = QueryServer.Manager, ListenerPort = port };
 			QueryServer.Manager.SetTcpManager(service);
 			service.StartListener();
+			// The listener binds in the background: the client connects once it listens.
+			Assert.True(Pump(() => Array.Exists(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.LocalEndPoint.Port == port && c.State == TcpState.Listen), 10000));
 			Server.VideoConfServer = new IPEndPoint(IPAddress.Parse("127.0.0.1"), port);
 
 			VideoConferenceControl screen = OpenConference();
