@@ -48,17 +48,19 @@ namespace galriTra
 		/// <summary>The tab shown: the play tab or the comment tab.</summary>
 		public static CRecordsPlayer.ETabType Tab { get; private set; }
 
-		/// <summary>Shows the player for the control with the tab of its set-up.</summary>
+		/// <summary>Shows the player for the control with the tab of its set-up (the comment's when it shows the comment and not the lines first).</summary>
 		public static void Show(Control parent)
 		{
 			m_Parent = parent;
-			Tab = m_Setup != null && m_Setup.AbonentsVisible && m_Setup.ItemIndex == 0 ? CRecordsPlayer.ETabType.Play : CRecordsPlayer.ETabType.Comment;
-			Visible = true;
+			Tab = m_Setup != null && m_Setup.CommentVisible && !(m_Setup.AbonentsVisible && m_Setup.ItemIndex == 0) ? CRecordsPlayer.ETabType.Comment : CRecordsPlayer.ETabType.Play;
+			PlayerOn(parent).Comment.Text = m_Setup == null ? "" : m_Setup.Comment;
+			m_Records.Show(Tab);
 		}
 
 		public static void OpenTab(CRecordsPlayer.ETabType tab)
 		{
 			Tab = tab;
+			m_Records.Show(tab);
 		}
 
 		/// <summary>Drops the record taken.</summary>

@@ -11,7 +11,8 @@ namespace galriTra
 			Playing = false;
 			m_Parent = parent;
 			Record = new CRecord() { ALineFile = filename ?? "", BLineFile = "", InnerNumber = "", OuterNumber = "" };
-			Visible = true;
+			PlayerOn(parent).Player.PlayFile(Record.ALineFile, "");
+			Show(parent);
 			return true;
 		}
 	}

@@ -1,14 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using galriTra.Controls;
+using lanvaria.Objects;
 
 namespace galriTra
 {
 	/// <summary>
 	/// The client's player of call records, shared by the journals: a journal sets it up, hands
-	/// it the record of a connection (its id, start, record folder and the two lines' files) and
-	/// starts it; it belongs to that journal until hidden. The sound goes out through the HAL
-	/// client's sound device.
+	/// it the record of a connection (its id, start, record folder and its two lines) and starts it;
+	/// it belongs to that journal until hidden. The lines' record files are fetched from the server
+	/// into the client's temp folder and played by the player (CRecordsPlayer) shown on the journal.
 	/// </summary>
 	public static partial class ClientPlayer
 	{
@@ -52,9 +55,10 @@ namespace galriTra
 
 		private static CPlayerSetup m_Setup;
 		private static Control m_Parent;
+		private static CRecordsPlayer m_Records;
 
 		/// <summary>Whether the player is shown.</summary>
-		public static bool Visible { get; private set; }
+		public static bool Visible { get { return m_Records != null && m_Records.Visible; } }
 		/// <summary>Whether it plays now.</summary>
 		public static bool Playing { get; private set; }
 		public static CPlayerSetup CurrentSetup { get { return m_Setup; } }
@@ -71,7 +75,11 @@ namespace galriTra
 			return Visible && m_Parent == parent;
 		}
 
-		/// <summary>Takes the record of a connection (both lines' files together) and shows the player for the control.</summary>
+		/// <summary>
+		/// Takes the record of a connection (both lines' files together: the server's
+		/// RecordedFiles\record folder\connection_line.wav, fetched into the temp folder) and shows
+		/// the player for the control; false when no line's file is had.
+		/// </summary>
 		public static bool PlayFilesCombined(Control parent, Guid idconn, DateTime start, int idrecdir,
 			string alinefile, string blinefile, string inner, string outer)
 		{
@@ -82,23 +90,50 @@ namespace galriTra
 				IdConnection = idconn, Start = start, IdRecDir = idrecdir, ALineFile = alinefile ?? "",
 				BLineFile = blinefile ?? "", InnerNumber = inner ?? "", OuterNumber = outer ?? "",
 			};
-			Visible = true;
+			List<LineDescription> lines = new List<LineDescription>();
+			foreach (string line in new string[] { Record.ALineFile, Record.BLineFile })
+			{
+				DateTime lastwrite;
+				byte[] data;
+				string file = String.Format("RecordedFiles\\{0}\\{1}_{2}.wav", idrecdir, idconn, line);
+				if (line.Length == 0 || ClientStatic.CP.GetFileFromRelativePath(file, out lastwrite, out data) <= 0) continue;
+				Directory.CreateDirectory(LanvariaApp.TempDirectory);
+				string local = Path.Combine(LanvariaApp.TempDirectory, idconn + "_" + line + ".wav");
+				File.WriteAllBytes(local, data);
+				lines.Add(new LineDescription(local, line));
+			}
+			if (lines.Count == 0)
+			{
+				Record = null;
+				return false;
+			}
+			PlayerOn(parent).Player.PlayFiles(lines.ToArray());
+			Show(parent);
 			return true;
 		}
 
-		/// <summary>Plays the record taken, on the HAL client's ring sound device.</summary>
+		/// <summary>The player's parts on the control (those of another control are taken off it).</summary>
+		private static CRecordsPlayer PlayerOn(Control parent)
+		{
+			if (m_Records != null && m_Records.Parent != parent)
+				m_Records.Dispose();
+			if (m_Records == null || m_Records.Parent != parent)
+				m_Records = new CRecordsPlayer(parent);
+			return m_Records;
+		}
+
+		/// <summary>Plays the record taken from its start, in the player shown.</summary>
 		public static void StartPlay()
 		{
 			if (Record == null) return;
 			Playing = true;
-			object device = ClientStatic.HALClientMethodA("GetRingWaveOut");
-			ClientStatic.HALClientMethodA("RingTestStart", device as string ?? "", Record.ALineFile);
+			m_Records.Player.StartPlay();
 		}
 
 		public static void HidePlayer()
 		{
 			Playing = false;
-			Visible = false;
+			if (m_Records != null) m_Records.Hide();
 			m_Parent = null;
 		}
 	}

@@ -397,7 +397,7 @@ namespace lanvaria.ServerStandIn
 				if (task != null) project = CCProjects().Find(p => p.Id == task.IdProject);
 				t.Rows.Add(c.Id, c.Incoming ? "in" : "out", c.Start, c.Number, (project == null ? "" : project.Name + ". ") + c.TaskName,
 					c.OperatorName, c.TalkSec, c.RecordFile.Length > 0 ? 1 : 0, 0, c.Id,
-					c.RecordFile, "", comment == null ? 0 : 1);
+					c.Number, "", comment == null ? 0 : 1);
 			}
 			return t;
 		}
@@ -485,7 +485,7 @@ namespace lanvaria.ServerStandIn
 				if (c == null || c.TaskId != idtask || r.Card != idcard || (index >= 0 && r.Index != index)) continue;
 				if (c.Start < startdate.Date || c.Start >= stopdate.Date.AddDays(1) || !InTime(c.Start, starttime, stoptime)) continue;
 				if ((iduser != Guid.Empty && c.OperatorId != iduser) || (!String.IsNullOrEmpty(number) && c.Number.IndexOf(number, StringComparison.OrdinalIgnoreCase) < 0)) continue;
-				t.Rows.Add(c.Number, c.OperatorName, c.Start, new DateTime(1, 1, 1).AddSeconds(c.TalkSec), r.Value, c.RecordFile.Length > 0 ? 1 : 0, c.RecordFile, "", c.Id, 0);
+				t.Rows.Add(c.Number, c.OperatorName, c.Start, new DateTime(1, 1, 1).AddSeconds(c.TalkSec), r.Value, c.RecordFile.Length > 0 ? 1 : 0, c.Number, "", c.Id, 0);
 			}
 			DataSet ds = new DataSet();
 			ds.Tables.Add(t);

@@ -35,6 +35,7 @@ namespace lanvaria.ServerStandIn
 			PollWaitMs = pollwaitms;
 			LiveUpdateDirectory = Path.Combine(LanvariaApp.StartupDirectory, "ServerLiveUpdate");
 			Load(datafile);
+			WriteRecords();
 			m_Tcp.FilterTargetInvocationException = true;
 			m_Tcp.QueryHandlerObject = this;
 		}

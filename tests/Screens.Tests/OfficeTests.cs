@@ -145,6 +145,22 @@ namespace Screens.Tests
 			Invoke(journal, "RefreshData");
 			DataTable calls = (DataTable)Field<OGrid2>(journal, "grdJournal").DataSource;
 			Assert.Equal(new[] { 1, 0 }, calls.Rows.Cast<DataRow>().Select(r => (int)r["Direction"]));
+			// its recorded call: a double-click on its record cell shows the player on the journal, with the call's two
+			// lines' files fetched from the server (125 s of sound), playing; the player's play button pauses it
+			OGrid2 grdJournal = Field<OGrid2>(journal, "grdJournal");
+			OGrid2.CDataColumn recorded = Field<OGrid2.CDataColumn>(journal, "gridColumnIsRecorded");
+			System.Drawing.Rectangle cell = grdJournal.GetCellBounds(grdJournal.LocateByValue(0, recorded, 1), recorded);
+			Cursor.Position = grdJournal.PointToScreen(cell.Location + new System.Drawing.Size(4, 4));
+			MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 2, cell.X + 4, cell.Y + 4, 0);
+			foreach (string e in new[] { "OnMouseDown", "OnMouseUp", "OnDoubleClick" }) Invoke(grdJournal, e, click);
+			lanvariaMediaPlayer player = Assert.Single(journal.Controls.OfType<lanvariaMediaPlayer>(), p => p.Visible);
+			Assert.Equal(new[] { "5551001", "101" }, Field<LineDescription[]>(player, "m_Lines").Select(l => l.Number));
+			Assert.Equal(125000u, Field<uint>(player, "m_Duration"));
+			Assert.True(Pump(() => Field<uint>(player, "m_Position") > 0, 5000));
+			System.Drawing.Rectangle play = Field<System.Drawing.Rectangle>(player, "m_PlayButton");
+			MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, play.X + 4, play.Y + 4, 0);
+			foreach (string e in new[] { "OnMouseDown", "OnMouseUp" }) Invoke(player, e, press);
+			Assert.True(Field<bool>(player, "m_Paused"));
 			tab.ActiveTabIndex = 2;
 			ClientsHistoryControl notes = Field<ClientsHistoryControl>(card, "clientHistory");
 			Invoke(notes, "btnAddHistory_Click", null, EventArgs.Empty);

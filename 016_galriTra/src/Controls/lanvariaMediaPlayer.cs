@@ -116,7 +116,7 @@ namespace galriTra.Controls
 			// Инициализация обработчика сообщений
 			m_ToolTip = new ToolTip();
 			m_ProgressHandler = new Player_ProgressHandler(PlayProgress);
-			m_FileDoneHandler = new Player_OnFilesDoneHandler(Player_PlayDone);
+			m_FileDoneHandler = new Player_OnFilesDoneHandler(Player_OnFilesDoneHandler);
 			// These cached delegates are what the player callbacks pass to BeginInvoke. They must
 			// exist before any playback starts.
 			_m_progressHandler = new EmptyEventHandler(_playProgress);
