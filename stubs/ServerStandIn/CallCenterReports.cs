@@ -467,6 +467,7 @@ namespace lanvaria.ServerStandIn
 		public DataSet TalkResultsJournal(Guid idtask, DateTime startdate, DateTime stopdate, DateTime starttime, DateTime stoptime, Guid iduser, string number, Guid idcard, int index)
 		{
 			DataTable t = new DataTable("journal");
+			t.Columns.Add("IdChain", typeof(Guid));
 			t.Columns.Add("Number", typeof(string));
 			t.Columns.Add("FullName", typeof(string));
 			t.Columns.Add("CallTime", typeof(DateTime));
@@ -475,8 +476,8 @@ namespace lanvaria.ServerStandIn
 			t.Columns.Add("IsRecorded", typeof(int));
 			t.Columns.Add("ALineNum", typeof(string));
 			t.Columns.Add("BLineNum", typeof(string));
-			t.Columns.Add("IdChain", typeof(Guid));
 			t.Columns.Add("IdRecDir", typeof(int));
+			t.Columns.Add("Id", typeof(Guid));
 			List<TalkResult> results;
 			lock (m_Lock) results = new List<TalkResult>(m_TalkResults);
 			foreach (TalkResult r in results)
@@ -485,7 +486,7 @@ namespace lanvaria.ServerStandIn
 				if (c == null || c.TaskId != idtask || r.Card != idcard || (index >= 0 && r.Index != index)) continue;
 				if (c.Start < startdate.Date || c.Start >= stopdate.Date.AddDays(1) || !InTime(c.Start, starttime, stoptime)) continue;
 				if ((iduser != Guid.Empty && c.OperatorId != iduser) || (!String.IsNullOrEmpty(number) && c.Number.IndexOf(number, StringComparison.OrdinalIgnoreCase) < 0)) continue;
-				t.Rows.Add(c.Number, c.OperatorName, c.Start, new DateTime(1, 1, 1).AddSeconds(c.TalkSec), r.Value, c.RecordFile.Length > 0 ? 1 : 0, c.Number, "", c.Id, 0);
+				t.Rows.Add(c.Id, c.Number, c.OperatorName, c.Start, new DateTime(1, 1, 1).AddSeconds(c.TalkSec), r.Value, c.RecordFile.Length > 0 ? 1 : 0, c.Number, "", 0, c.Id);
 			}
 			DataSet ds = new DataSet();
 			ds.Tables.Add(t);

@@ -156,7 +156,8 @@ namespace galriTra.CallCenter.Reports
                     gridColumnComment,
                     gridColumnIsRecorded,
                     gridColumnALineNum,
-                    gridColumnBLineNum
+                    gridColumnBLineNum,
+                    colIdRecDir
                 };
             this.grdJournal.SortColumn(gridColumnDateTime, false);
             this.grdJournal.CustomRowBackColor += new galriTra.Controls.OGrid2.CustomRowBackColorEventHandler(this.grdJournal_CustomRowBackColor);
