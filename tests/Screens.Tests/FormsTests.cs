@@ -148,6 +148,27 @@ namespace Screens.Tests
 			Invoke(inspector, "gridInspector_CellValueChanged", grid, new InspectorGrid.CellValueChangedEventArgs(row, value));
 		}
 
+		/// <summary>
+		/// Binds a property of the selection to a script variable as a user does: a double click on its row in the
+		/// inspector opens the row's editor, its «…» the argument dialog; the variable picked on its page, OK.
+		/// </summary>
+		internal static void BindInInspector(galriTra.Controls.FormObjectInspector.AbstractObjectInspector inspector, string property, CVariable variable)
+		{
+			InspectorGrid grid = Field<InspectorGrid>(inspector, "gridInspector");
+			InspectorGrid.CEditorRow row = grid.Rows.GetByKey(property);
+			grid.FocusedRow = row;
+			OGrid2 table = Field<OGrid2>(grid, "gridTable");
+			System.Drawing.Rectangle cell = table.GetCellBounds(table.FocusedRowHandle, Field<OGrid2.CDataColumn>(grid, "colValue"));
+			for (int i = 0; i < 2; i++) Invoke(table, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0));
+			InDialog<ArgumentForm>(() => ((ORepositoryItemButtonEdit)row.ColumnEdit).PerformButtonPress(), f =>
+			{
+				Field<lanvariaSmallTabPanel>(f, "Tab").ActiveTabIndex = 1;
+				OGrid2 vars = Field<OGrid2>(Field<CtrlVariable>(f, "ctrlVar"), "Grid");
+				vars.FocusedRowHandle = Enumerable.Range(0, vars.RowCount).First(h => vars.GetRow(h) == variable);
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			});
+		}
+
 		private static CArgument Const(string text)
 		{
 			return new CArgument(EArgumentType.Const) { Value = text };
@@ -175,6 +196,10 @@ namespace Screens.Tests
 			Assert.True(inspector.Visible);
 			ClientFormsTests.Place(designer.Designer, EFormObject.TextEdit, group);
 			SetInInspector(inspector, "ControlId", "name");
+			// The text field shows a script variable, bound in the inspector's dialog.
+			CVariable client = new CVariable("client", EVarType.String);
+			redactor.ScriptH.Variables.Add(client);
+			BindInInspector(inspector, "Text", client);
 			ClientFormsTests.Place(designer.Designer, EFormObject.Combobox, (FormRow)group.Rows[0]);
 			SetInInspector(inspector, "ControlId", "answer");
 
@@ -187,7 +212,7 @@ namespace Screens.Tests
 				offered = Field<lanvariaLabel>(Field<galriTra.Controls.FormObjectInspector.PropForms.PropFormSQL>(f, "m_CtrlSQL"), "m_lblIdentificators").Text;
 				f.Close();
 			});
-			Assert.EndsWith("[name], [answer]", offered);
+			Assert.Contains("[name], [answer]", offered);
 			ClientFormsTests.Place(designer.Designer, EFormObject._Button, group);
 			// An element's menu: a copy pasted beside it, then cut again.
 			FormCell cell = (FormCell)((FormRow)group.Rows[1]).Cells[0];
@@ -203,14 +228,11 @@ namespace Screens.Tests
 			Assert.Contains(ClientStatic.Notify.Records, r => r.TextInfo.StartsWith("Недопустимое значение инкремента"));
 			Assert.Equal(1, designer.SelectedObject.GetAllItems().OfType<DataSpin>().Single().Increment);
 
-			// The text field shows a script variable, the combo box offers two values (their
-			// dialogs' results); the button has no number.
+			// The combo box offers two values (its dialog's result); the button has no number.
 			DataForm form = designer.SelectedObject;
 			DataTextEdit name = form.GetAllItems().OfType<DataTextEdit>().Single();
 			Assert.Equal("name", name.ControlId.Name);
-			CVariable client = new CVariable("client", EVarType.String);
-			redactor.ScriptH.Variables.Add(client);
-			name.Text = new CArgument(EArgumentType.Variable) { Variable = client };
+			Assert.Equal("client", name.Text.Variable.Name);
 			DataComboBox answer = form.GetAllItems().OfType<DataComboBox>().Single();
 			Assert.Equal("answer", answer.ControlId.Name);
 			answer.SubItems.Add(Const("да"));

@@ -101,14 +101,11 @@ namespace Screens.Tests
 			// the designer shows the variable's name in it.
 			ClickInPage(engine, "client");
 			Assert.True(Pump(() => designer.SelectedObject.ItemCollection.Contains("client"), 5000));
-			DataHtmlInput input = (DataHtmlInput)designer.SelectedObject.ItemCollection["client"];
+			Assert.IsType<DataHtmlInput>(designer.SelectedObject.ItemCollection["client"]);
 			CVariable client = new CVariable("client", EVarType.String);
 			editor.Redactor.ScriptH.Variables.Add(client);
-			// Its value row in the inspector; its argument dialog gives the script's variable (set as its result).
-			InspectorGrid grid = Field<InspectorGrid>(designer.WebDesigner.Inspector, "gridInspector");
-			Assert.NotNull(grid.Rows.GetByKey("Value"));
-			input.Value = new CArgument(EArgumentType.Variable) { Variable = client };
-			designer.WebDesigner.DataSync();
+			// Its value row in the inspector; its argument dialog gives the script's variable.
+			TalkFormsTests.BindInInspector(designer.WebDesigner.Inspector, "Value", client);
 			Assert.Equal("[client]", Js(engine, "document.getElementById('client').value"));
 
 			// Saved: the form's data is the object's, in the script file.
@@ -212,12 +209,10 @@ namespace Screens.Tests
 			// The input clicked in the page gets its data, under its id, shown in the inspector; bound to a
 			// script variable, the designer shows the variable's name in it.
 			page.getElementById("client").click();
-			DataHtmlInput input = (DataHtmlInput)designer.SelectedObject.ItemCollection["client"];
-			Assert.NotNull(Field<InspectorGrid>(designer.WebDesigner.Inspector, "gridInspector").Rows.GetByKey("Value"));
+			Assert.IsType<DataHtmlInput>(designer.SelectedObject.ItemCollection["client"]);
 			CVariable client = new CVariable("client", EVarType.String);
 			editor.Redactor.ScriptH.Variables.Add(client);
-			input.Value = new CArgument(EArgumentType.Variable) { Variable = client };
-			designer.WebDesigner.DataSync();
+			TalkFormsTests.BindInInspector(designer.WebDesigner.Inspector, "Value", client);
 			Assert.Equal("[client]", ((mshtml.IHTMLInputElement)page.getElementById("client")).value);
 
 			// Saved: the form's data is the object's, in the script file.

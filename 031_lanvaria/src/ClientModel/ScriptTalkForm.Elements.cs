@@ -118,10 +118,10 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 		[PropertyParams("#Идентификатор", EFieldType.TextEdit, EFieldFillType.Naming, true, false)]
 		public CIdentificator ControlId { get; set; }
 
-		[PropertyParams("#Заголовок", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, true)]
+		[PropertyParams("#Заголовок", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, true)]
 		public CArgument Caption { get; set; }
 
-		[PropertyParams("#Подпись", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, true)]
+		[PropertyParams("#Подпись", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, true)]
 		public CArgument Subscription { get; set; } = Const("");
 
 		[PropertyParams("#Доступен", EFieldType.ComboEdit, EFieldFillType.BoolCombo, true, true)]
@@ -181,7 +181,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 		public DataTextEdit() : this(null, GetDefaultHint(EFormObject.TextEdit).TrimStart('#')) { }
 		public DataTextEdit(IDataObject parent, string text) : base(EFormObject.TextEdit, text) { }
 
-		[PropertyParams("#Значение", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Значение", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CArgument Text { get; set; } = Const("");
 
 		[PropertyParams("#Редактирование", EFieldType.ComboEdit, EFieldFillType.BoolCombo, true, true)]
@@ -199,7 +199,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 			Text = Const(text);
 		}
 
-		[PropertyParams("#Текст", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Текст", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CArgument Text { get; set; }
 
 		[PropertyParams("#Отмечен", EFieldType.ComboEdit, EFieldFillType.BoolCombo, true, true)]
@@ -244,7 +244,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 		public DataComboBox() : this(null, GetDefaultHint(EFormObject.Combobox).TrimStart('#')) { }
 		public DataComboBox(IDataObject parent, string text) : base(EFormObject.Combobox, text) { }
 
-		[PropertyParams("#Значение", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Значение", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CArgument Text { get; set; } = Const("");
 
 		[PropertyParams("#Редактирование", EFieldType.ComboEdit, EFieldFillType.BoolCombo, true, true)]
@@ -261,13 +261,13 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 		public DataSpin() : this(null, GetDefaultHint(EFormObject.fSpin).TrimStart('#')) { }
 		public DataSpin(IDataObject parent, string text) : base(EFormObject.fSpin, text) { }
 
-		[PropertyParams("#Значение", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Значение", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CArgument Text { get; set; } = Const("0");
 
-		[PropertyParams("#Минимум", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, true)]
+		[PropertyParams("#Минимум", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, true)]
 		public CArgument MinValue { get; set; } = Const("0");
 
-		[PropertyParams("#Максимум", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, true)]
+		[PropertyParams("#Максимум", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, true)]
 		public CArgument MaxValue { get; set; } = Const("100");
 
 		[PropertyParams("#Шаг", EFieldType.TextEdit, EFieldFillType.None, true, true)]
@@ -304,7 +304,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 		public DataDateTimeBox() : this(null, GetDefaultHint(EFormObject.DateBox).TrimStart('#')) { }
 		public DataDateTimeBox(IDataObject parent, string text) : base(EFormObject.DateBox, text) { }
 
-		[PropertyParams("#Значение", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Значение", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CDataArgument Value { get; set; } = new CDataArgument();
 
 		protected override EIdentificatorType IdentificatorType { get { return EIdentificatorType.textedit; } }
@@ -320,10 +320,10 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 			ButtonText = Const(text);
 		}
 
-		[PropertyParams("#Текст кнопки", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Текст кнопки", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CArgument ButtonText { get; set; }
 
-		[PropertyParams("#Номер", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Номер", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CArgument Number { get; set; } = Const("");
 	}
 
@@ -362,7 +362,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.Form
 		public DataBrowser() : this(null, GetDefaultHint(EFormObject.Browser).TrimStart('#')) { }
 		public DataBrowser(IDataObject parent, string text) : base(EFormObject.Browser, text, 300, 150) { }
 
-		[PropertyParams("#Адрес", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Адрес", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CArgument Url { get; set; } = Const("");
 	}
 

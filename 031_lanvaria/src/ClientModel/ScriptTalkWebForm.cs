@@ -94,7 +94,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.WebForm
 		{
 		}
 
-		[PropertyParams("#Значение", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Значение", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CArgument Value { get; set; } = Const("");
 
 		/// <summary>The data the designer gives an element of the kind it told by its tag; null for one it binds nothing to.</summary>
@@ -134,7 +134,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.WebForm
 	{
 		public DataHtmlInput() : base(EWebFormObject.wfo_InputText, EIdentificatorType.textedit) { }
 
-		[PropertyParams("#Доступно", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, true)]
+		[PropertyParams("#Доступно", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, true)]
 		public CArgument Enabled { get; set; } = Const(1);
 	}
 
@@ -144,10 +144,10 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.WebForm
 	{
 		public DataHtmlHref() : base(EWebFormObject.wfo_Link, EIdentificatorType.selectableradio) { }
 
-		[PropertyParams("#Подсказка", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Подсказка", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CArgument TitleText { get; set; } = Const("");
 
-		[PropertyParams("#Адрес", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, false)]
+		[PropertyParams("#Адрес", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, false)]
 		public CArgument HrefValue { get; set; } = Const("");
 	}
 
@@ -158,10 +158,10 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.WebForm
 		public DataHtmlSelectBox() : this(EWebFormObject.wfo_CheckBox) { }
 		public DataHtmlSelectBox(EWebFormObject type) : base(type, type == EWebFormObject.wfo_RadioButton ? EIdentificatorType.radio : EIdentificatorType.check) { }
 
-		[PropertyParams("#Отмечен", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, true)]
+		[PropertyParams("#Отмечен", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, true)]
 		public CArgument Checked { get; set; } = Const(0);
 
-		[PropertyParams("#Доступно", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, true)]
+		[PropertyParams("#Доступно", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, true)]
 		public CArgument Enabled { get; set; } = Const(1);
 	}
 
@@ -174,7 +174,7 @@ namespace lanvaria.Service.ScriptLogicSpace.Talk.WebForm
 		[PropertyParams("#Элементы", EFieldType.ButtonEdit, EFieldFillType.FormElements, true, false)]
 		public FormComboBoxColection Values { get; set; } = new FormComboBoxColection();
 
-		[PropertyParams("#Доступно", EFieldType.ButtonEdit, EFieldFillType.FormArgument, true, true)]
+		[PropertyParams("#Доступно", EFieldType.ButtonEdit, EFieldFillType.FormSourceGroup, true, true)]
 		public CArgument Enabled { get; set; } = Const(1);
 	}
 
