@@ -18,7 +18,7 @@ namespace galriTra.FormDesigner
 	/// the form's groups one under another, in the designer with a place under them for a new
 	/// group; and the colours its parts are drawn in.
 	/// </summary>
-	public class FormCtrl : UserControl, IForm, IClientKeyDown
+	public class FormCtrl : UserControl, IForm, IClientKeyDown, IClientControl
 	{
 		private readonly AbstractExecuter m_Executer;
 		private DataForm m_Data;
@@ -158,6 +158,17 @@ namespace galriTra.FormDesigner
 		public void KeyDownFromMainForm(KeyEventArgs e)
 		{
 			if (Designer != null) Designer.KeyDown(e);
+		}
+
+		/// <summary>Its page shown: the designer's VisibleChanged shows the palette and the inspector.</summary>
+		public void ClientShow()
+		{
+		}
+
+		/// <summary>Its page or screen hidden (told before it is hidden): the designer's palette and inspector go with it.</summary>
+		public void ClientHide()
+		{
+			if (Designer != null) { Designer.Palette.Hide(); Designer.Inspector.Hide(); }
 		}
 
 		public void MouseWheelFromMainForm(MouseEventArgs e)

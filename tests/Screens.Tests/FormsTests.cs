@@ -74,6 +74,8 @@ namespace Screens.Tests
 			Assert.Equal(layout, Layout(designer.SelectedObject));
 			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
 			Application.DoEvents();
+			// The palette and the inspector go with the designer's page.
+			Assert.False(designer.Designer.Palette.Visible || designer.Designer.Inspector.Visible);
 
 			ClientFormEditorRights rights = Field<ClientFormEditorRights>(scr, "m_EditorRights");
 			TreeSimpleItemInfo operators = rights.TreeEditFormRigths[0].Children.Cast<TreeSimpleItemInfo>().First(i => i.Text == "Operators");
@@ -104,6 +106,14 @@ namespace Screens.Tests
 			FormRow first = (FormRow)((FormGroup)Assert.Single(designer.Groups)).Rows[0];
 			Assert.IsType<FormTextEdit>(((FormCell)first.Cells[0]).Controls[0]);
 			Assert.IsType<FormComboBox>(((FormCell)first.Cells[1]).Controls[0]);
+			// Another screen shown: the palette and the inspector go with this one, and come back with it.
+			ScreenPlaces.Place here = MainForm.ScreenPlaces.ShownPlaces.First(x => x.Caption == "Формы клиентов");
+			MainForm.ScreenPlaces.ShowPlace(MainForm.ScreenPlaces.ShownPlaces.First(x => x.Right == ERoleRights.ViewAdminLines));
+			Application.DoEvents();
+			Assert.False(designer.Designer.Palette.Visible || designer.Designer.Inspector.Visible);
+			MainForm.ScreenPlaces.ShowPlace(here);
+			Application.DoEvents();
+			Assert.True(designer.Designer.Palette.Visible && designer.Designer.Inspector.Visible);
 			Invoke(scr, "Editor_ExitClick");
 
 			// Deleting it (its maker keeps the right to edit it) removes the record and both files.
