@@ -3,7 +3,8 @@
 // address, raises BeforeNavigate2 (which may cancel), fetches the page text itself (http(s)://, file:// or a
 // local path; about:blank is empty) on a worker thread and raises NavigateComplete2 and DocumentComplete on
 // the control's thread, as IE raises them. It draws nothing; its Document is the page's elements (the
-// MSHTML stand-in's document, which has no connection points for a COM sink of its events).
+// MSHTML stand-in's document, whose connection point calls the sinks of its events). A right-click shows
+// IE's menu of the page (here only "Обновить") unless the document's oncontextmenu sinks refuse it.
 using System;
 using System.IO;
 using System.Net;
@@ -50,6 +51,7 @@ namespace AxSHDocVw
 	public class AxWebBrowser : Control, System.ComponentModel.ISupportInitialize
 	{
 		private int m_Generation;
+		private ContextMenuStrip m_Menu;
 
 		/// <summary>The ActiveX's saved state from the designer (kept, nothing reads it).</summary>
 		public AxHost.State OcxState { get; set; }
@@ -98,6 +100,26 @@ namespace AxSHDocVw
 					if (DocumentComplete != null) DocumentComplete(this, new DWebBrowserEvents2_DocumentCompleteEvent(this, url));
 				});
 			});
+		}
+
+		/// <summary>A right-click in the page: IE's menu, unless the page's document refuses it.</summary>
+		protected override void OnMouseUp(MouseEventArgs e)
+		{
+			base.OnMouseUp(e);
+			mshtml.HTMLDocumentClass doc = Document as mshtml.HTMLDocumentClass;
+			if (e.Button != MouseButtons.Right || (doc != null && !doc.ContextMenu())) return;
+			if (m_Menu == null)
+			{
+				m_Menu = new ContextMenuStrip();
+				m_Menu.Items.Add("Обновить", null, delegate { object o = null, url = LocationURL; Navigate2(ref url, ref o, ref o, ref o, ref o); });
+			}
+			m_Menu.Show(this, e.Location);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && m_Menu != null) m_Menu.Dispose();
+			base.Dispose(disposing);
 		}
 
 		/// <summary>The designer's initialisation brackets (nothing to defer).</summary>

@@ -1,22 +1,28 @@
 // Part of the MSHTML stand-in (see mshtml.cs): a document is the tree of the elements of the HTML written
 // into it (tags, their id, class, type, value, href, checked attributes, their text); what is set on an
-// element is kept on it and read back, the page's text is not rewritten.
+// element is kept on it and read back, the page's text is not rewritten. It is COM's connection point
+// container of its events (the UCOMI* interfaces the browser pages cast it to): the sinks advised on
+// HTMLDocumentEvents2 are called on a click and a right-click.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 
 namespace mshtml
 {
-	public class HTMLDocumentClass : IHTMLDocument2, IHTMLDocument3, HTMLDocumentEvents2_Event
+	public class HTMLDocumentClass : IHTMLDocument2, IHTMLDocument3, HTMLDocumentEvents2_Event, UCOMIConnectionPointContainer
 	{
 		private static readonly Regex s_Tag = new Regex("<(/?)([a-zA-Z][\\w-]*)((?:\"[^\"]*\"|'[^']*'|[^'\">])*)>|([^<]+)", RegexOptions.Singleline);
 		private static readonly Regex s_Attr = new Regex("([^\\s=/]+)(?:\\s*=\\s*(?:\"([^\"]*)\"|'([^']*)'|([^\\s>]+)))?", RegexOptions.Singleline);
 		private static readonly string[] s_Empty = { "area", "base", "br", "col", "embed", "hr", "img", "input", "link", "meta", "param", "source", "wbr" };
 		private readonly StringBuilder m_Text = new StringBuilder();
 		private readonly List<HTMLElement> m_All = new List<HTMLElement>();
+		private readonly EventsPoint m_Events;
+
+		public HTMLDocumentClass() { m_Events = new EventsPoint(this); }
 
 		public event HTMLDocumentEvents2_onclickEventHandler onclick;
 
@@ -64,7 +70,42 @@ namespace mshtml
 
 		internal void Click(HTMLElement el)
 		{
-			if (onclick != null) onclick(new EventObj { srcElement = el });
+			EventObj e = new EventObj { srcElement = el };
+			if (onclick != null) onclick(e);
+			foreach (HTMLDocumentEvents2 sink in new List<HTMLDocumentEvents2>(m_Events.Sinks.Values)) sink.onclick(e);
+		}
+
+		/// <summary>A right-click in the page (on its body: nothing is drawn): false when a sink's oncontextmenu refuses the menu.</summary>
+		public bool ContextMenu()
+		{
+			EventObj e = new EventObj { srcElement = m_All.Find(x => x.Tag == "body") };
+			bool show = true;
+			foreach (HTMLDocumentEvents2 sink in new List<HTMLDocumentEvents2>(m_Events.Sinks.Values)) show &= sink.oncontextmenu(e);
+			return show;
+		}
+
+		/// <summary>The document's one connection point, of HTMLDocumentEvents2 (another gives COM's CONNECT_E_NOCONNECTION).</summary>
+		public void FindConnectionPoint(ref Guid riid, out UCOMIConnectionPoint ppCP)
+		{
+			if (riid != typeof(HTMLDocumentEvents2).GUID) Marshal.ThrowExceptionForHR(unchecked((int)0x80040200));
+			ppCP = m_Events;
+		}
+
+		public void EnumConnectionPoints(out UCOMIEnumConnectionPoints ppEnum) { throw new NotImplementedException(); }
+
+		/// <summary>The sinks of the document's events, by the cookies Advise gives.</summary>
+		private class EventsPoint : UCOMIConnectionPoint
+		{
+			public readonly Dictionary<int, HTMLDocumentEvents2> Sinks = new Dictionary<int, HTMLDocumentEvents2>();
+			private readonly HTMLDocumentClass m_Doc;
+			private int m_Cookie;
+
+			public EventsPoint(HTMLDocumentClass doc) { m_Doc = doc; }
+			public void GetConnectionInterface(out Guid pIID) { pIID = typeof(HTMLDocumentEvents2).GUID; }
+			public void GetConnectionPointContainer(out UCOMIConnectionPointContainer ppCPC) { ppCPC = m_Doc; }
+			public void Advise(object pUnkSink, out int pdwCookie) { Sinks[pdwCookie = ++m_Cookie] = (HTMLDocumentEvents2)pUnkSink; }
+			public void Unadvise(int dwCookie) { Sinks.Remove(dwCookie); }
+			public void EnumConnections(out UCOMIEnumConnections ppEnum) { throw new NotImplementedException(); }
 		}
 
 		private class EventObj : IHTMLEventObj

@@ -3,7 +3,8 @@
 // browser code and the IE web form designer (030) name. The .NET browser page's document event sink
 // (010 BrowserPage.cs) implements the event interface. A document (HTMLDocumentClass) is the tree of a
 // page's elements as its written HTML gives them (HTMLDocument.cs): nothing is drawn, no script runs,
-// an element's click() raises the document's onclick for it and does nothing else.
+// an element's click() raises the document's onclick for it and does nothing else. Its COM connection
+// point of HTMLDocumentEvents2 calls the sinks advised on it on a click and on a right-click.
 namespace mshtml
 {
 	/// <summary>An event of an HTML document (IE's event object).</summary>
@@ -13,9 +14,11 @@ namespace mshtml
 		bool cancelBubble { get; set; }
 	}
 
-	/// <summary>The sink interface of an HTML document's events.</summary>
+	/// <summary>The sink interface of an HTML document's events (those the stand-in raises: a click, a right-click).</summary>
 	public interface HTMLDocumentEvents2
 	{
+		bool onclick(IHTMLEventObj pEvtObj);
+		bool oncontextmenu(IHTMLEventObj pEvtObj);
 	}
 
 	/// <summary>The document's events as .NET events (the interop's event interface).</summary>

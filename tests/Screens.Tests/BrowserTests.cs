@@ -177,6 +177,13 @@ namespace Screens.Tests
 			BackBrowserControlAx page = Assert.IsType<BackBrowserControlAx>(MainForm.ScreenPlaces.CurrentScreen);
 			Assert.True(Pump(() => Requests.Contains("/portal?user=admin"), 5000));
 			Assert.Equal(WebRoot + "portal?user=admin", page.LastUrlNavigated);
+
+			// The page's document events are hooked when it loads: a right-click in it opens no menu.
+			AxSHDocVw.AxWebBrowser engine = Field<AxSHDocVw.AxWebBrowser>(page, "Browser");
+			Assert.True(Pump(() => engine.Document != null, 5000));
+			Invoke(engine, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0));
+			ContextMenuStrip menu = Field<ContextMenuStrip>(engine, "m_Menu");
+			Assert.True(menu == null || !menu.Visible);
 		}
 	}
 }
