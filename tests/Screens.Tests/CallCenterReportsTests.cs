@@ -254,8 +254,8 @@ namespace Screens.Tests
 			CCFilterControl filter = Field<CCFilterControl>(diagrams, "m_ActiveFilter");
 			IList controls = Field<IList>(filter, "m_FilterControls");
 			lanvariaCalendarComboBox dates = (lanvariaCalendarComboBox)controls[0];
-			dates.DateStart = new DateTime(2026, 12, 1);
-			dates.DateStop = new DateTime(2026, 12, 2);
+			dates.SelectAll();
+			foreach (char c in new DateTime(2026, 12, 1).ToShortDateString() + " - " + new DateTime(2026, 12, 2).ToShortDateString() + "\r") Invoke(dates, "OnKeyPress", new KeyPressEventArgs(c));
 			foreach (TreeSimpleItemInfo op in ((lanvariaComboCheckSet)controls[1]).Items) op.Checked = op.Text == "Ivan Ivanov";
 			Invoke(filter, "btnShow_Click", null, EventArgs.Empty);
 			Assert.True(Pump(() => Field<System.Threading.Thread>(diagrams, "m_QueryThread") == null, 10000));

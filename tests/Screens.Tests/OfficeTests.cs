@@ -50,6 +50,13 @@ namespace Screens.Tests
 		}
 	
 
+		/// <summary>Types a text over a box's own (all of it selected) and presses Enter.</summary>
+		private static void Type(lanvaria.UI.OTextBox box, string text)
+		{
+			box.SelectAll();
+			foreach (char c in text + "\r") Invoke(box, "OnKeyPress", new KeyPressEventArgs(c));
+		}
+
 		/// <summary>A key as the main window hands it to the screen shown.</summary>
 		private void Key(Keys k)
 		{
@@ -383,26 +390,25 @@ namespace Screens.Tests
 		public void Statistics_JournalDiagramsAndTimeScale_ForADateRange()
 		{
 			lanvariaStatControl screen = Assert.IsType<lanvariaStatControl>(Open(ERoleRights.ViewOfficeStatistics));
-			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(screen, "cbxDate");
-			dates.DateStart = new DateTime(2026, 12, 1);
-			dates.DateStop = new DateTime(2026, 12, 3);
+			Type(Field<lanvariaCalendarComboBox>(screen, "cbxDate"), new DateTime(2026, 12, 1).ToShortDateString() + " - " + new DateTime(2026, 12, 3).ToShortDateString());
+			Type(Field<lanvariaTimeComboBox>(screen, "cbxTime"), new DateTime(1, 1, 1, 10, 0, 0).ToShortTimeString() + " - " + new DateTime(1, 1, 1, 20, 0, 0).ToShortTimeString());
 			Invoke(screen, "btnApply_Click", null, EventArgs.Empty);
-			// the journal: the calls of the three days that were talked (the least talk time is a second)
+			// the journal: the calls of the three days from 10:00 that were talked (the least talk time is a second)
 			DataTable journal = Field<StatJournalControl>(screen, "m_StatJournal").Journal;
-			Assert.Equal(4, journal.Rows.Count);
+			Assert.Equal(3, journal.Rows.Count);
 
 			// the diagram, calls by day, queried in the background
 			Field<lanvariaTabPanel>(screen, "atpTop").ActiveTabIndex = 1;
 			lanvariaHistogramm byday = Field<lanvariaHistogramm>(Field<StatDiagramsControl>(screen, "m_StatDiagrams"), "ahgInfo");
 			Assert.True(Pump(() => byday.Items.Count == 3, 5000));
-			Assert.Equal(new float[] { 2, 1, 1 }, Enumerable.Range(0, 3).Select(i => byday.Items[i].Value));
+			Assert.Equal(new float[] { 1, 1, 1 }, Enumerable.Range(0, 3).Select(i => byday.Items[i].Value));
 
-			// the time scale: a column a day, the calls by hour
+			// the time scale: a column a day, the calls by hour (the 9:15 call is before the hours)
 			Field<lanvariaTabPanel>(screen, "atpTop").ActiveTabIndex = 2;
 			OVerticalGrid scale = Field<OVerticalGrid>(Field<StatTimeScaleControl>(screen, "m_StatTimeScale"), "gridScale");
 			Assert.Equal(3, scale.RecordCount);
-			Assert.Equal(1, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col9"))));
-			Assert.Equal(0, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col10"))));
+			Assert.Equal(0, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col9"))));
+			Assert.Equal(1, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col11"))));
 		}
 	}
 }

@@ -356,7 +356,7 @@ namespace galriTra.CallCenter.Statistics
                                     break;
                                 case EFilterType.DateTimeStart:
                                     o = GetCalendarComboBox();
-                                    ((lanvariaCalendarComboBox)o).CalendarType = ECalendarType.ctDate;
+                                    ((lanvariaCalendarComboBox)o).CalendarType = ECalendarType.ctPeriod;
                                     ((lanvariaCalendarComboBox)o).MainColor = ClientColors.c_MainColor[(int)m_ColorGroup];
                                     if (fi.FilterElement is DateTime)
                                     {
@@ -398,7 +398,7 @@ namespace galriTra.CallCenter.Statistics
                                     break;
                                 case EFilterType.TimeStart:
                                     o = GetTimeComboBox();
-                                    ((lanvariaTimeComboBox)o).CalendarType = ECalendarType.ctDate;
+                                    ((lanvariaTimeComboBox)o).CalendarType = ECalendarType.ctPeriod;
                                     ((lanvariaTimeComboBox)o).MainColor = ClientColors.c_MainColor[(int)m_ColorGroup];
                                     if (fi.FilterElement is DateTime)
                                     {
