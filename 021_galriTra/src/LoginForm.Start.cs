@@ -255,6 +255,7 @@ namespace galriTra
 			m_LoginData = data ?? new LoginData();
 			ClientStatic.User = m_User;
 			ClientStatic.WorkPlace = m_WorkPlace;
+			ClientStatic.MergeSettings();
 			m_LoggedIn = true;
 			Log.Write("Logged in as " + login);
 			StartPingThread();

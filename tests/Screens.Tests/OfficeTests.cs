@@ -279,23 +279,28 @@ namespace Screens.Tests
 		[Fact]
 		public void Scheduler_AddEditCancelTask_OnTheCalendar()
 		{
+			lanvaria.Service.ServiceSettings.o_WorkTime = new CTimePeriods(); // as a client starts, before the server's settings
 			TaskSchedulerControl screen = Assert.IsType<TaskSchedulerControl>(Open(ERoleRights.ViewOfficeScheduler));
 			lanvariaScheduler calendar = Field<lanvariaScheduler>(screen, "Schedul");
+			// the week of the server's working time (the stand-in's: Monday to Friday)
+			Assert.Equal(lanvariaScheduler.DayOfWeekFlag.Saturday | lanvariaScheduler.DayOfWeekFlag.Sunday, calendar.WeekendDay);
 
 			// a new task on the "New task" page
 			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 1;
 			lanvariaCreateTaskControl create = Field<lanvariaCreateTaskControl>(screen, "TaskCreateControl");
 			Field<lanvariaTextEdit2>(create, "txeTitle").Text = "Call Romashka";
 			Field<DateTimePicker>(create, "dtStart").Value = DateTime.Now.AddHours(-1);
-			Field<DateTimePicker>(create, "dtStop").Value = DateTime.Now.AddDays(1);
+			Field<DateTimePicker>(create, "dtStop").Value = DateTime.Now.AddDays(7);
 			Invoke(create, "Create");
 			int index = calendar.TaskList.FindIndex(t => t.Title == "Call Romashka");
 			Assert.True(index >= 0);
 			Assert.Equal(calendar.ColorTaskPresent, calendar.ColorOf(calendar.TaskList[index]));
 
-			// a click on it opens the editor: a new title, saved
+			// a click on it opens the editor, with its length and what is left in working days; a new title, saved
 			Invoke(screen, "Schedul_TaskClick", index);
 			lanvariaTaskEditForm editor = Field<lanvariaTaskEditForm>(screen, "TaskEditForm");
+			Assert.Contains(" дн.", Field<lanvariaLabel>(editor, "LenghtLabel").Text);
+			Assert.Contains(" дн.", Field<lanvariaLabel>(editor, "RemainLabel").Text);
 			Invoke(editor, "TitleLabel_MouseDown", null, null);
 			Field<lanvariaTextEdit2>(editor, "TitleEdit").Text = "Call Romashka back";
 			Invoke(editor, "SaveButton_Click", null, EventArgs.Empty);

@@ -52,7 +52,7 @@ namespace lanvaria.Service
 
 		/// <summary>
 		/// Sets each static field that has a value of its name; the server keeps flags as 0/1,
-		/// which a bool field takes as false/true.
+		/// which a bool field takes as false/true, and the working time as its XML (CTimePeriods.ToXml).
 		/// </summary>
 		public void Apply()
 		{
@@ -62,6 +62,7 @@ namespace lanvaria.Service
 				if (f == null || e.Value == null) continue;
 				object v = e.Value;
 				if (f.FieldType == typeof(bool) && v is int) v = (int)v != 0;
+				if (f.FieldType == typeof(CTimePeriods) && v is string) { CTimePeriods p = new CTimePeriods(); p.FromXml((string)v); v = p; }
 				if (f.FieldType.IsInstanceOfType(v)) f.SetValue(null, v);
 			}
 		}
