@@ -371,7 +371,7 @@ namespace Screens.Tests
 			MaskButton(Field<MaskedNumbersCtrl>(masks, "maskedNumbersCtrl"), 1, "89161234567", "Director");
 			Assert.Equal("89161234567", Assert.Single(galriTra.ClientStatic.CP.MobileControl_MaskFree_GetAll()).Mask);
 
-			// the journal of December's first three days, and the per-user summary
+			// the journal of December's first three days, and the per-user summary with its cost (the server's price of a minute: 2)
 			MobileNumbersControl stat = Assert.IsType<MobileNumbersControl>(Open(ERoleRights.ViewAdminMobileStatistics));
 			MobileStatControl body = Field<MobileStatControl>(stat, "mobileStatControl");
 			Field<DateTimePicker>(body, "dtStartDate").Value = new DateTime(2026, 12, 1);
@@ -382,8 +382,8 @@ namespace Screens.Tests
 			// one call of the three is recorded: the record mark the grid draws and plays by
 			Assert.Equal(new object[] { false, false, true }, Enumerable.Range(0, 3).Select(h => Field<OGrid2>(journal, "TalkTableGridControl").GetRowCellValue(h, Field<OGrid2.CDataColumn>(journal, "RecGridColumn"))).OrderBy(v => v));
 			body.ShowTab(2);
-			Assert.Equal(new[] { "Anna Petrova:5", "Ivan Ivanov:4" }, Field<ArrayList>(Field<SummaryControl>(body, "m_Summary"), "m_Sum").Cast<SumInfo>()
-				.Select(x => x.UserName + ":" + Math.Round(x.Length)).OrderBy(x => x));
+			Assert.Equal(new[] { "Anna Petrova:5:10", "Ivan Ivanov:4:8" }, Field<ArrayList>(Field<SummaryControl>(body, "m_Summary"), "m_Sum").Cast<SumInfo>()
+				.Select(x => x.UserName + ":" + Math.Round(x.Length) + ":" + Math.Round(x.Sum)).OrderBy(x => x));
 			body.ShowTab(1);
 			lanvariaHistogrammItemCollection byhours = Field<lanvariaHistogramm>(Field<StatsControl>(body, "m_Stats"), "HourHistogramm").Items;
 			Assert.Equal(24, byhours.Count);
