@@ -143,7 +143,7 @@ namespace lanvaria.ServerStandIn
 		{
 			RequireLogin();
 			CRedirectRule r = Server.RedirectRules.Get(idrule);
-			if (r != null) r.Enabled = enabled;
+			if (r != null) { r.Enabled = enabled; r.CurrentState = enabled ? ERedirectState.Enabled : ERedirectState.Disabled; }
 		}
 
 		public void Redirect_DeleteRules(ArrayList ids)

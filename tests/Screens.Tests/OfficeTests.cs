@@ -218,6 +218,7 @@ namespace Screens.Tests
 			// the second rule: off (Ctrl+A), and only for Petrova's calls (the Callers tab)
 			rules.FocusedRowHandle = rules.LocateByValue(0, Field<OGrid2.CDataColumn>(view, "ogridColumnName"), "To Ivanov");
 			Key(Keys.Control | Keys.A);
+			Assert.Equal(ERedirectState.Disabled, rules.GetRowCellValue(rules.FocusedRowHandle, Field<OGrid2.CDataColumn>(view, "ogridColumnStatus")));
 			Key(Keys.Control | Keys.E);
 			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
 			RedirectionAbonents callers = Field<RedirectionAbonents>(screen, "redirectAbonents");
