@@ -275,7 +275,7 @@ namespace lanvaria.ServerStandIn
 			return res;
 		}
 
-		/// <summary>A user's number a board object, in its user's group; online while the user has a session.</summary>
+		/// <summary>A user's number a board object, in its user's group; Ready while the user has a session, else Disconnected.</summary>
 		public ObjectPersonalItemCollection PersonalObjects()
 		{
 			ObjectPersonalItemCollection res = new ObjectPersonalItemCollection();
@@ -287,7 +287,7 @@ namespace lanvaria.ServerStandIn
 					o.Number = new CGuidString(r.User.ID, r.Number);
 					o.Description = r.User.NonEmptyName;
 					if (r.User.ParentGroup != null) o.Department = new CGuidString(r.User.ParentGroup.ID, r.User.ParentGroup.Name);
-					o.UserState = m_Sessions.Exists(s => s.User.ID == r.User.ID) ? EUserState.Online : EUserState.Offline;
+					o.UserState = m_Sessions.Exists(s => s.User.ID == r.User.ID) ? EUserState.Ready : EUserState.Disconnected;
 					res.Add(o);
 				}
 			}

@@ -167,7 +167,7 @@ namespace lanvaria.ServerStandIn
 				s.Handler = handler;
 			}
 			if (!wasonline)
-				RaiseEvent(EMessageFromServerToClient.UserStatusChanged, new object[] { r.User.ID, EUserState.Online }, s);
+				RaiseEvent(EMessageFromServerToClient.UserStatusChanged, new object[] { r.User.ID, EUserState.Ready }, s);
 			return s;
 		}
 
@@ -202,7 +202,7 @@ namespace lanvaria.ServerStandIn
 			}
 			s.Close();
 			if (removed && !stillonline)
-				RaiseEvent(EMessageFromServerToClient.UserStatusChanged, new object[] { s.User.ID, EUserState.Offline }, s);
+				RaiseEvent(EMessageFromServerToClient.UserStatusChanged, new object[] { s.User.ID, EUserState.Disconnected }, s);
 		}
 
 		/// <summary>

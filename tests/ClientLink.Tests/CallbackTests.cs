@@ -43,7 +43,7 @@ namespace ClientLink.Tests
 			cb.Start();
 			SecondClientLogsIn();
 			Assert.True(m_Got.WaitOne(5000));
-			Assert.Equal(EUserState.Online, m_Args[1]);
+			Assert.Equal(EUserState.Ready, m_Args[1]);
 			cb.Exit();
 		}
 
@@ -57,7 +57,7 @@ namespace ClientLink.Tests
 			cb.HandleEvent(EMessageFromServerToClient.UserStatusChanged, OnStatus);
 			SecondClientLogsIn();
 			Assert.True(m_Got.WaitOne(5000));
-			Assert.Equal(EUserState.Online, m_Args[1]);
+			Assert.Equal(EUserState.Ready, m_Args[1]);
 			cb.Exit();
 		}
 	}

@@ -113,7 +113,7 @@ namespace ClientLink.Tests
 			// The others were told that the dropped user went offline.
 			bool offline = false;
 			for (object[] ev; (EMessageFromServerToClient)(ev = (object[])watcher.Callback_GetMessage())[0] != EMessageFromServerToClient.Ping; )
-				offline |= ((object[])ev[2])[0].Equals(ivanov) && ((object[])ev[2])[1].Equals(EUserState.Offline);
+				offline |= ((object[])ev[2])[0].Equals(ivanov) && ((object[])ev[2])[1].Equals(EUserState.Disconnected);
 			Assert.True(offline);
 			watcher.Disconnect();
 		}

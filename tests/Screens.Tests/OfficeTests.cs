@@ -33,9 +33,8 @@ namespace Screens.Tests
 		{
 			PersonalControl screen = Assert.IsType<PersonalControl>(OpenWithEvents(ERoleRights.ViewOfficePersonels));
 			PersonalViewControl icons = Assert.IsType<PersonalViewControl>(screen.CurrentView);
-			Assert.Equal(new[] { "100", "101", "102", "103" }, icons.Objects.Select(o => o.Number.Name).OrderBy(x => x));
-			CObjectPersonal admin = icons.Objects.First(o => o.Number.Name == "100");
-			Assert.Equal(EUserState.Online, admin.UserState);
+			// with the presence the icons draw: admin is logged in, the others are not
+			Assert.Equal(new[] { "100:Ready", "101:Disconnected", "102:Disconnected", "103:Disconnected" }, icons.Objects.Select(o => o.Number.Name + ":" + o.UserState).OrderBy(x => x));
 
 			ComboBox views = Field<ComboBox>(screen, "cbxView");
 			views.SelectedIndex = 3;
@@ -44,9 +43,10 @@ namespace Screens.Tests
 			galriTra.Controls.OGrid2 table = Field<galriTra.Controls.OGrid2>(Field<PersonalTable>(deps, "m_PersonalTable"), "Grid");
 			Assert.Equal(4, table.RowCount);
 
+			// ivanov logs in elsewhere
 			CObjectPersonal ivanov = icons.Objects.First(o => o.Number.Name == "101");
-			Server.RaiseEvent(EMessageFromServerToClient.UserStatusChanged, new object[] { ivanov.NumberId, EUserState.Busy }, null);
-			Assert.True(Pump(() => ivanov.UserState == EUserState.Busy, 5000));
+			Server.OpenSession(Server.FindUser("ivanov"), "elsewhere", null);
+			Assert.True(Pump(() => ivanov.UserState == EUserState.Ready, 5000));
 		}
 	
 
