@@ -254,8 +254,12 @@ namespace Screens.Tests
 			CCFilterControl filter = Field<CCFilterControl>(diagrams, "m_ActiveFilter");
 			IList controls = Field<IList>(filter, "m_FilterControls");
 			lanvariaCalendarComboBox dates = (lanvariaCalendarComboBox)controls[0];
-			dates.SelectAll();
-			foreach (char c in new DateTime(2026, 12, 1).ToShortDateString() + " - " + new DateTime(2026, 12, 2).ToShortDateString() + "\r") Invoke(dates, "OnKeyPress", new KeyPressEventArgs(c));
+			// the period typed over the box's (from Home), the later date first: the box puts them in order
+			dates.Focus();
+			Invoke(dates, "ProcessCmdKey", new Message(), Keys.Home);
+			foreach (char c in new DateTime(2026, 12, 2).ToShortDateString() + new DateTime(2026, 12, 1).ToShortDateString())
+				if (char.IsDigit(c)) Invoke(dates, "ProcessCmdKey", new Message(), Keys.D0 + (c - '0'));
+			((Control)controls[1]).Focus();
 			foreach (TreeSimpleItemInfo op in ((lanvariaComboCheckSet)controls[1]).Items) op.Checked = op.Text == "Ivan Ivanov";
 			Invoke(filter, "btnShow_Click", null, EventArgs.Empty);
 			Assert.True(Pump(() => Field<System.Threading.Thread>(diagrams, "m_QueryThread") == null, 10000));

@@ -57,6 +57,16 @@ namespace Screens.Tests
 			foreach (char c in text + "\r") Invoke(box, "OnKeyPress", new KeyPressEventArgs(c));
 		}
 
+		/// <summary>Types a date period's digits into a date box's mask from its start (Home), and goes on to the next box.</summary>
+		private static void TypeDates(lanvariaCalendarComboBox box, DateTime from, DateTime to, Control next)
+		{
+			box.Focus();
+			Invoke(box, "ProcessCmdKey", new Message(), Keys.Home);
+			foreach (char c in from.ToShortDateString() + to.ToShortDateString())
+				if (char.IsDigit(c)) Invoke(box, "ProcessCmdKey", new Message(), Keys.D0 + (c - '0'));
+			next.Focus();
+		}
+
 		/// <summary>A key as the main window hands it to the screen shown.</summary>
 		private void Key(Keys k)
 		{
@@ -396,7 +406,7 @@ namespace Screens.Tests
 		public void Statistics_JournalDiagramsAndTimeScale_ForADateRange()
 		{
 			lanvariaStatControl screen = Assert.IsType<lanvariaStatControl>(Open(ERoleRights.ViewOfficeStatistics));
-			Type(Field<lanvariaCalendarComboBox>(screen, "cbxDate"), new DateTime(2026, 12, 1).ToShortDateString() + " - " + new DateTime(2026, 12, 3).ToShortDateString());
+			TypeDates(Field<lanvariaCalendarComboBox>(screen, "cbxDate"), new DateTime(2026, 12, 1), new DateTime(2026, 12, 3), Field<lanvariaTimeComboBox>(screen, "cbxTime"));
 			Type(Field<lanvariaTimeComboBox>(screen, "cbxTime"), new DateTime(1, 1, 1, 10, 0, 0).ToShortTimeString() + " - " + new DateTime(1, 1, 1, 20, 0, 0).ToShortTimeString());
 			Invoke(screen, "btnApply_Click", null, EventArgs.Empty);
 			// the journal: the calls of the three days from 10:00 that were talked (the least talk time is a second)
