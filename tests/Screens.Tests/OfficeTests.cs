@@ -33,9 +33,8 @@ namespace Screens.Tests
 		{
 			PersonalControl screen = Assert.IsType<PersonalControl>(OpenWithEvents(ERoleRights.ViewOfficePersonels));
 			PersonalViewControl icons = Assert.IsType<PersonalViewControl>(screen.CurrentView);
-			Assert.Equal(new[] { "100", "101", "102", "103" }, icons.Objects.Select(o => o.Number.Name).OrderBy(x => x));
-			CObjectPersonal admin = icons.Objects.First(o => o.Number.Name == "100");
-			Assert.Equal(EUserState.Online, admin.UserState);
+			// with the presence the icons draw: admin is logged in, the others are not
+			Assert.Equal(new[] { "100:Ready", "101:Disconnected", "102:Disconnected", "103:Disconnected" }, icons.Objects.Select(o => o.Number.Name + ":" + o.UserState).OrderBy(x => x));
 
 			ComboBox views = Field<ComboBox>(screen, "cbxView");
 			views.SelectedIndex = 3;
@@ -44,11 +43,29 @@ namespace Screens.Tests
 			galriTra.Controls.OGrid2 table = Field<galriTra.Controls.OGrid2>(Field<PersonalTable>(deps, "m_PersonalTable"), "Grid");
 			Assert.Equal(4, table.RowCount);
 
+			// ivanov logs in elsewhere
 			CObjectPersonal ivanov = icons.Objects.First(o => o.Number.Name == "101");
-			Server.RaiseEvent(EMessageFromServerToClient.UserStatusChanged, new object[] { ivanov.NumberId, EUserState.Busy }, null);
-			Assert.True(Pump(() => ivanov.UserState == EUserState.Busy, 5000));
+			Server.OpenSession(Server.FindUser("ivanov"), "elsewhere", null);
+			Assert.True(Pump(() => ivanov.UserState == EUserState.Ready, 5000));
 		}
 	
+
+		/// <summary>Types a text over a box's own (all of it selected) and presses Enter.</summary>
+		private static void Type(lanvaria.UI.OTextBox box, string text)
+		{
+			box.SelectAll();
+			foreach (char c in text + "\r") Invoke(box, "OnKeyPress", new KeyPressEventArgs(c));
+		}
+
+		/// <summary>Types a date period's digits into a date box's mask from its start (Home), and goes on to the next box.</summary>
+		private static void TypeDates(lanvariaCalendarComboBox box, DateTime from, DateTime to, Control next)
+		{
+			box.Focus();
+			Invoke(box, "ProcessCmdKey", new Message(), Keys.Home);
+			foreach (char c in from.ToShortDateString() + to.ToShortDateString())
+				if (char.IsDigit(c)) Invoke(box, "ProcessCmdKey", new Message(), Keys.D0 + (c - '0'));
+			next.Focus();
+		}
 
 		/// <summary>A key as the main window hands it to the screen shown.</summary>
 		private void Key(Keys k)
@@ -227,6 +244,7 @@ namespace Screens.Tests
 			// the second rule: off (Ctrl+A), and only for Petrova's calls (the Callers tab)
 			rules.FocusedRowHandle = rules.LocateByValue(0, Field<OGrid2.CDataColumn>(view, "ogridColumnName"), "To Ivanov");
 			Key(Keys.Control | Keys.A);
+			Assert.Equal(ERedirectState.Disabled, rules.GetRowCellValue(rules.FocusedRowHandle, Field<OGrid2.CDataColumn>(view, "ogridColumnStatus")));
 			Key(Keys.Control | Keys.E);
 			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
 			RedirectionAbonents callers = Field<RedirectionAbonents>(screen, "redirectAbonents");
@@ -288,23 +306,28 @@ namespace Screens.Tests
 		[Fact]
 		public void Scheduler_AddEditCancelTask_OnTheCalendar()
 		{
+			lanvaria.Service.ServiceSettings.o_WorkTime = new CTimePeriods(); // as a client starts, before the server's settings
 			TaskSchedulerControl screen = Assert.IsType<TaskSchedulerControl>(Open(ERoleRights.ViewOfficeScheduler));
 			lanvariaScheduler calendar = Field<lanvariaScheduler>(screen, "Schedul");
+			// the week of the server's working time (the stand-in's: Monday to Friday)
+			Assert.Equal(lanvariaScheduler.DayOfWeekFlag.Saturday | lanvariaScheduler.DayOfWeekFlag.Sunday, calendar.WeekendDay);
 
 			// a new task on the "New task" page
 			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 1;
 			lanvariaCreateTaskControl create = Field<lanvariaCreateTaskControl>(screen, "TaskCreateControl");
 			Field<lanvariaTextEdit2>(create, "txeTitle").Text = "Call Romashka";
 			Field<DateTimePicker>(create, "dtStart").Value = DateTime.Now.AddHours(-1);
-			Field<DateTimePicker>(create, "dtStop").Value = DateTime.Now.AddDays(1);
+			Field<DateTimePicker>(create, "dtStop").Value = DateTime.Now.AddDays(7);
 			Invoke(create, "Create");
 			int index = calendar.TaskList.FindIndex(t => t.Title == "Call Romashka");
 			Assert.True(index >= 0);
 			Assert.Equal(calendar.ColorTaskPresent, calendar.ColorOf(calendar.TaskList[index]));
 
-			// a click on it opens the editor: a new title, saved
+			// a click on it opens the editor, with its length and what is left in working days; a new title, saved
 			Invoke(screen, "Schedul_TaskClick", index);
 			lanvariaTaskEditForm editor = Field<lanvariaTaskEditForm>(screen, "TaskEditForm");
+			Assert.Contains(" дн.", Field<lanvariaLabel>(editor, "LenghtLabel").Text);
+			Assert.Contains(" дн.", Field<lanvariaLabel>(editor, "RemainLabel").Text);
 			Invoke(editor, "TitleLabel_MouseDown", null, null);
 			Field<lanvariaTextEdit2>(editor, "TitleEdit").Text = "Call Romashka back";
 			Invoke(editor, "SaveButton_Click", null, EventArgs.Empty);
@@ -375,7 +398,7 @@ namespace Screens.Tests
 			MaskButton(Field<MaskedNumbersCtrl>(masks, "maskedNumbersCtrl"), 1, "89161234567", "Director");
 			Assert.Equal("89161234567", Assert.Single(galriTra.ClientStatic.CP.MobileControl_MaskFree_GetAll()).Mask);
 
-			// the journal of December's first three days, and the per-user summary
+			// the journal of December's first three days, and the per-user summary with its cost (the server's price of a minute: 2)
 			MobileNumbersControl stat = Assert.IsType<MobileNumbersControl>(Open(ERoleRights.ViewAdminMobileStatistics));
 			MobileStatControl body = Field<MobileStatControl>(stat, "mobileStatControl");
 			Field<DateTimePicker>(body, "dtStartDate").Value = new DateTime(2026, 12, 1);
@@ -386,8 +409,8 @@ namespace Screens.Tests
 			// one call of the three is recorded: the record mark the grid draws and plays by
 			Assert.Equal(new object[] { false, false, true }, Enumerable.Range(0, 3).Select(h => Field<OGrid2>(journal, "TalkTableGridControl").GetRowCellValue(h, Field<OGrid2.CDataColumn>(journal, "RecGridColumn"))).OrderBy(v => v));
 			body.ShowTab(2);
-			Assert.Equal(new[] { "Anna Petrova:5", "Ivan Ivanov:4" }, Field<ArrayList>(Field<SummaryControl>(body, "m_Summary"), "m_Sum").Cast<SumInfo>()
-				.Select(x => x.UserName + ":" + Math.Round(x.Length)).OrderBy(x => x));
+			Assert.Equal(new[] { "Anna Petrova:5:10", "Ivan Ivanov:4:8" }, Field<ArrayList>(Field<SummaryControl>(body, "m_Summary"), "m_Sum").Cast<SumInfo>()
+				.Select(x => x.UserName + ":" + Math.Round(x.Length) + ":" + Math.Round(x.Sum)).OrderBy(x => x));
 			body.ShowTab(1);
 			lanvariaHistogrammItemCollection byhours = Field<lanvariaHistogramm>(Field<StatsControl>(body, "m_Stats"), "HourHistogramm").Items;
 			Assert.Equal(24, byhours.Count);
@@ -399,26 +422,25 @@ namespace Screens.Tests
 		public void Statistics_JournalDiagramsAndTimeScale_ForADateRange()
 		{
 			lanvariaStatControl screen = Assert.IsType<lanvariaStatControl>(Open(ERoleRights.ViewOfficeStatistics));
-			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(screen, "cbxDate");
-			dates.DateStart = new DateTime(2026, 12, 1);
-			dates.DateStop = new DateTime(2026, 12, 3);
+			TypeDates(Field<lanvariaCalendarComboBox>(screen, "cbxDate"), new DateTime(2026, 12, 1), new DateTime(2026, 12, 3), Field<lanvariaTimeComboBox>(screen, "cbxTime"));
+			Type(Field<lanvariaTimeComboBox>(screen, "cbxTime"), new DateTime(1, 1, 1, 10, 0, 0).ToShortTimeString() + " - " + new DateTime(1, 1, 1, 20, 0, 0).ToShortTimeString());
 			Invoke(screen, "btnApply_Click", null, EventArgs.Empty);
-			// the journal: the calls of the three days that were talked (the least talk time is a second)
+			// the journal: the calls of the three days from 10:00 that were talked (the least talk time is a second)
 			DataTable journal = Field<StatJournalControl>(screen, "m_StatJournal").Journal;
-			Assert.Equal(4, journal.Rows.Count);
+			Assert.Equal(3, journal.Rows.Count);
 
 			// the diagram, calls by day, queried in the background
 			Field<lanvariaTabPanel>(screen, "atpTop").ActiveTabIndex = 1;
 			lanvariaHistogramm byday = Field<lanvariaHistogramm>(Field<StatDiagramsControl>(screen, "m_StatDiagrams"), "ahgInfo");
 			Assert.True(Pump(() => byday.Items.Count == 3, 5000));
-			Assert.Equal(new float[] { 2, 1, 1 }, Enumerable.Range(0, 3).Select(i => byday.Items[i].Value));
+			Assert.Equal(new float[] { 1, 1, 1 }, Enumerable.Range(0, 3).Select(i => byday.Items[i].Value));
 
-			// the time scale: a column a day, the calls by hour
+			// the time scale: a column a day, the calls by hour (the 9:15 call is before the hours)
 			Field<lanvariaTabPanel>(screen, "atpTop").ActiveTabIndex = 2;
 			OVerticalGrid scale = Field<OVerticalGrid>(Field<StatTimeScaleControl>(screen, "m_StatTimeScale"), "gridScale");
 			Assert.Equal(3, scale.RecordCount);
-			Assert.Equal(1, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col9"))));
-			Assert.Equal(0, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col10"))));
+			Assert.Equal(0, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col9"))));
+			Assert.Equal(1, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col11"))));
 		}
 	}
 }
