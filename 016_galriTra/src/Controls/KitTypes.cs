@@ -21,7 +21,11 @@ namespace galriTra.Controls
 
 		// The names the log page of the settings (013) gives them.
 		ShowDate = ctDate,
-		ShowTime = ctMoment
+		ShowTime = ctMoment,
+
+		// The older names of the statistics' filters (005, 018): a period, a moment.
+		Date = ctPeriod,
+		DateTime = ctMoment
 	}
 
 	/// <summary>What a calendar combo shows: a date, dates of a period, a time or times of a period.</summary>

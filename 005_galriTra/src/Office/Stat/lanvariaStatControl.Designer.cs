@@ -523,7 +523,7 @@ namespace galriTra.Office.Stat
 			controlButton2.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton2.ButtonUp")));
 			controlButton2.Width = 16;
 			this.cbxTime.ButtonRight = controlButton2;
-			this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
+			this.cbxTime.CalendarType = galriTra.Controls.ECalendarType.Date;
 			this.cbxTime.DisabledBackColor = System.Drawing.Color.Empty;
 			this.cbxTime.DisabledBorderColor = System.Drawing.Color.Empty;
 			this.cbxTime.DisabledForeColor = System.Drawing.Color.Empty;
@@ -557,7 +557,7 @@ namespace galriTra.Office.Stat
 			controlButton3.ButtonUp = ((System.Drawing.Bitmap)(resources.GetObject("controlButton3.ButtonUp")));
 			controlButton3.Width = 16;
 			this.cbxDate.ButtonRight = controlButton3;
-			this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.ctPeriod;
+			this.cbxDate.CalendarType = galriTra.Controls.ECalendarType.Date;
 			this.cbxDate.DateStart = new System.DateTime(2008, 12, 23, 0, 0, 0, 0);
 			this.cbxDate.DateStop = new System.DateTime(2008, 12, 23, 23, 59, 59, 964);
 			this.cbxDate.DisabledBackColor = System.Drawing.Color.Empty;

@@ -346,7 +346,7 @@ namespace galriTra.CallCenter.Statistics
                             {
                                 case EFilterType.DateStart:
                                     o = GetCalendarComboBox();
-                                    ((lanvariaCalendarComboBox)o).CalendarType = ECalendarType.ctMoment;
+                                    ((lanvariaCalendarComboBox)o).CalendarType = ECalendarType.DateTime;
                                     ((lanvariaCalendarComboBox)o).MainColor = ClientColors.c_MainColor[(int)m_ColorGroup];
                                     if (fi.FilterElement is DateTime)
                                     {
@@ -356,7 +356,7 @@ namespace galriTra.CallCenter.Statistics
                                     break;
                                 case EFilterType.DateTimeStart:
                                     o = GetCalendarComboBox();
-                                    ((lanvariaCalendarComboBox)o).CalendarType = ECalendarType.ctPeriod;
+                                    ((lanvariaCalendarComboBox)o).CalendarType = ECalendarType.Date;
                                     ((lanvariaCalendarComboBox)o).MainColor = ClientColors.c_MainColor[(int)m_ColorGroup];
                                     if (fi.FilterElement is DateTime)
                                     {
@@ -388,7 +388,7 @@ namespace galriTra.CallCenter.Statistics
                                     continue;
                                 case EFilterType.Time:
                                     o = GetTimeComboBox();
-                                    ((lanvariaTimeComboBox)o).CalendarType = ECalendarType.ctMoment;
+                                    ((lanvariaTimeComboBox)o).CalendarType = ECalendarType.DateTime;
                                     ((lanvariaTimeComboBox)o).MainColor = ClientColors.c_MainColor[(int)m_ColorGroup];
                                     if (fi.FilterElement is DateTime)
                                     {
@@ -398,7 +398,7 @@ namespace galriTra.CallCenter.Statistics
                                     break;
                                 case EFilterType.TimeStart:
                                     o = GetTimeComboBox();
-                                    ((lanvariaTimeComboBox)o).CalendarType = ECalendarType.ctPeriod;
+                                    ((lanvariaTimeComboBox)o).CalendarType = ECalendarType.Date;
                                     ((lanvariaTimeComboBox)o).MainColor = ClientColors.c_MainColor[(int)m_ColorGroup];
                                     if (fi.FilterElement is DateTime)
                                     {
