@@ -11,9 +11,10 @@ namespace galriTra.Management.ScriptRedactors
 	/// <summary>
 	/// The editor tab of the scripts screen: the scheme (a ScriptRedactor) of the script being
 	/// edited, with the palette of objects of its kind beside it (ObjectPanelFormTalk for IVR and
-	/// talk scripts, ObjectPanelFormSVC for service scripts). It is the redactor's parent: it tells
-	/// it the palette's choice and keeps the copy buffers; it hands the redactor's selection on to
-	/// the screen and is the screen's way to the script (open, new, save).
+	/// talk scripts, an IVR script's kinds in its empty places; ObjectPanelFormSVC for service
+	/// scripts). It is the redactor's parent: it tells it the palette's choice and keeps the copy
+	/// buffers; it hands the redactor's selection on to the screen and is the screen's way to the
+	/// script (open, new, save).
 	/// </summary>
 	public class ScriptEditorHolderControl : UserControl, IRedactorChangeParent, IClientControl, IClientKeyDown, IgalriTraKeyUp
 	{
@@ -149,6 +150,14 @@ namespace galriTra.Management.ScriptRedactors
 			{
 				if (m_PanelTalk == null) m_PanelTalk = new ObjectPanelFormTalk(this);
 				if (m_PanelSVC != null) m_PanelSVC.Hide();
+				// 018 has no IVR palette: an IVR script's kinds (201–207) take the talk palette's empty places.
+				string[] free = { "ba23", "ba24", "ba25", "bb15", "bb25", "bc34", "bd25" };
+				for (int i = 0; i < free.Length; i++)
+				{
+					Control b = m_PanelTalk.Controls.Find(free[i], true)[0];
+					b.Tag = m_ScriptType == EScriptType.IVR ? ((int)EObjectH.HangUp + i).ToString() : "0";
+					b.Visible = m_ScriptType == EScriptType.IVR;
+				}
 			}
 			Form f = CurrentPanel;
 			if (!f.Visible)
