@@ -37,8 +37,8 @@ namespace lanvaria.Service.ScriptLogicSpace
 		public ArrayList LineList { get { return m_LineList; } }
 		public int MaxId { get { return m_MaxId; } set { m_MaxId = value; } }
 		public int MaxLayer { get { return m_MaxLayer; } set { m_MaxLayer = value; } }
-		/// <summary>The script's file here.</summary>
-		public string LocalAddress { get { return m_LocalAddress; } set { m_LocalAddress = value ?? ""; } }
+		/// <summary>The script's file here; its folder is the script's name.</summary>
+		public string LocalAddress { get { return m_LocalAddress; } set { m_LocalAddress = value ?? ""; if (m_LocalAddress != "") m_Name = System.IO.Path.GetFileName(LocalDirectory); } }
 		/// <summary>The folder of the script's file (the script's folder).</summary>
 		public string LocalDirectory { get { return m_LocalAddress == "" ? "" : System.IO.Path.GetDirectoryName(m_LocalAddress); } }
 		public string Name { get { return m_Name; } set { m_Name = value ?? ""; } }
