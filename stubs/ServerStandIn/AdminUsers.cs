@@ -109,6 +109,7 @@ namespace lanvaria.ServerStandIn
 		{
 			RequireLogin();
 			string p = FilesPath(path, isrelative);
+			Directory.CreateDirectory(Path.GetDirectoryName(p));
 			using (FileStream fs = new FileStream(p, offset == 0 ? FileMode.Create : FileMode.OpenOrCreate, FileAccess.Write))
 			{
 				fs.Seek(offset, SeekOrigin.Begin);

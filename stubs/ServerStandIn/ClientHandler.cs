@@ -234,7 +234,7 @@ namespace lanvaria.ServerStandIn
 
 		public string HDD_GetApplicationWorkDirectory()
 		{
-			return LanvariaApp.WorkDirectory;
+			return Server.WorkDirectory;
 		}
 
 		public string HDD_GetServerHostName()
@@ -242,9 +242,9 @@ namespace lanvaria.ServerStandIn
 			return Dns.GetHostName();
 		}
 
-		private static string FilesPath(string path, bool isrelative)
+		private string FilesPath(string path, bool isrelative)
 		{
-			return isrelative ? Path.Combine(LanvariaApp.WorkDirectory, path.Replace('\\', Path.DirectorySeparatorChar)) : path;
+			return isrelative ? Path.Combine(Server.WorkDirectory, path.Replace('\\', Path.DirectorySeparatorChar)) : path;
 		}
 
 		public bool Files_Delete(string path, bool isrelative)

@@ -42,6 +42,8 @@ namespace lanvaria.ServerStandIn
 		public int PollWaitMs { get; private set; }
 		/// <summary>The folder whose files the clients are updated with.</summary>
 		public string LiveUpdateDirectory { get; set; }
+		/// <summary>The server's work folder, where the files clients send are kept (its own, as installed).</summary>
+		public string WorkDirectory { get; set; } = LanvariaApp.WorkDirectory;
 		public TcpSocketProtocol Protocol { get { return m_Tcp; } }
 
 		public void Start(IPAddress address, ushort port)

@@ -87,7 +87,7 @@ namespace Screens.Tests
 			Assert.Equal(new[] { "Основной", "Реквизиты" }, saved.Lists.Cast<CClientFormList>().Select(l => l.Name));
 			Assert.Contains(saved.RigthEditForm.Cast<CClientFormRigth>(), r => r.IsGroup && r.SubjectId == (Guid)operators.Tag);
 			Assert.Equal("Administrator", saved.OwnerName);
-			string serverFile = Path.Combine(LanvariaApp.WorkDirectory, ClientFormUtils.ClientFormFileRelativePath(saved).TrimStart('/', '\\').Replace('\\', Path.DirectorySeparatorChar));
+			string serverFile = Path.Combine(Server.WorkDirectory, ClientFormUtils.ClientFormFileRelativePath(saved).TrimStart('/', '\\').Replace('\\', Path.DirectorySeparatorChar));
 			Assert.True(File.Exists(serverFile));
 
 			// The list shows the server's form again, its body read from the file.

@@ -169,7 +169,7 @@ namespace Screens.Tests
 				Assert.Equal("plugin report", File.ReadAllText(back));
 				r = PluginQuery("deletefilefromserver", "serverpath", name, "isrelative", "1");
 				Assert.Equal("1", r.Cast<CMapperXmlItem>().First(x => x.Key == "deleteresult").Value);
-				Assert.False(File.Exists(Path.Combine(LanvariaApp.WorkDirectory, name)));
+				Assert.False(File.Exists(Path.Combine(Server.WorkDirectory, name)));
 				r = PluginQuery("nosuchcommand");
 				Assert.Equal(((int)lanvaria.Plugins.Connection.EQueryResult.UnknownCommand).ToString(), r.Cast<CMapperXmlItem>().First(x => x.Key == "resultcode").Value);
 			}

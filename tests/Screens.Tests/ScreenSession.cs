@@ -78,6 +78,7 @@ namespace Screens.Tests
 			ClientStatic.SetClientProvider(null);
 			Registry.CurrentUser.DeleteSubKeyTree(@"Software\lanvaria\" + ClientStatic.TerminalAddress, false);
 			Server.Stop();
+			Directory.Delete(Server.WorkDirectory, true);
 			AppConfiguration.Init();
 			File.Delete(m_Config);
 		}
@@ -85,6 +86,8 @@ namespace Screens.Tests
 		private StandInServer StartServer()
 		{
 			StandInServer s = new StandInServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lanvaria.ServerStandIn.data.txt"), 300);
+			// The client works in its own folder (the tests' bin, as installed), the stand-in in another.
+			s.WorkDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "screens-server-" + Guid.NewGuid().ToString("N"))).FullName;
 			s.Start(IPAddress.Loopback, m_Port);
 			Pump(delegate
 			{
