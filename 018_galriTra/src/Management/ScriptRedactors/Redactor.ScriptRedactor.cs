@@ -73,12 +73,12 @@ namespace galriTra.Management.ScriptRedactors
             // поставить ширину и высоту для всех объектов, которые не CObjectHMenu
             for (int i = 0; i < m_ScriptH.ObjectList.Count; i++)
             {
-                // Only MSPlugin objects keep their loaded size; every other object is reset to the
-                // redactor's uniform m_ObjectSizeX by m_ObjectSizeY, so sizes stored in the file
-                // are ignored for them. This runs even after a failed open, on whatever objects
+                // Only MSPlugin objects and comment frames keep their loaded size; every other
+                // object is reset to the redactor's uniform m_ObjectSizeX by m_ObjectSizeY, so
+                // sizes stored in the file are ignored for them. This runs even after a failed open, on whatever objects
                 // were read before the exception.
                 CObjectH obj = m_ScriptH.ObjectList[i] as CObjectH;
-                if (obj.TypeH != EObjectH.MSPlugin)
+                if (obj.TypeH != EObjectH.MSPlugin && obj.TypeH != EObjectH.Comment)
                 {
                     obj.Width = m_ObjectSizeX;
                     obj.Height = m_ObjectSizeY;

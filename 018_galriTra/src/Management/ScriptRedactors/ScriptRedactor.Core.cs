@@ -617,6 +617,8 @@ namespace galriTra.Management.ScriptRedactors
 		/// <summary>Joins obj1 to obj2 by a transfer line of a sense standing for the property propname of obj1.</summary>
 		public CTransferLine BuildTransferLine(CObject obj1, CObject obj2, ETransferLineSense sense, string title, string propname)
 		{
+			// A line of no sense is its property's, as the opening of the file finds it (else it is drawn twice).
+			if (sense == ETransferLineSense.Unknown) sense = Redactor.GetTransferSenseByName(propname);
 			CTransferLine line = new CTransferLine(obj1, obj2, sense, title, propname);
 			line.Type = m_DefaultLineType;
 			if (Parent is IRedactorChangeParent)
