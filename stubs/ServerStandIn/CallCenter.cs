@@ -163,7 +163,7 @@ namespace lanvaria.ServerStandIn
 		public List<TaskProject> CallCenter_Project_GetAllViewed()
 		{
 			RequireLogin();
-			return Server.CC_Projects();
+			return WithScripts(Server.CC_Projects());
 		}
 
 		/// <summary>The current user's privileges by project: the server gives every project's editor all of them.</summary>

@@ -5,9 +5,11 @@
 // script is "started" when its file is there (no script engine runs it).
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using lanvaria.Objects;
 using lanvaria.Service.ScriptLogicSpace;
+using lanvaria.Service.TaskManagerSpace;
 
 namespace lanvaria.ServerStandIn
 {
@@ -44,6 +46,22 @@ namespace lanvaria.ServerStandIn
 			si.ServerModified = File.GetLastWriteTime(abs);
 			si.IsMain = type == EScriptType.IVR && projectid == Guid.Empty && string.Equals(Server.MainIVRScript, name, StringComparison.OrdinalIgnoreCase);
 			return si;
+		}
+
+		/// <summary>A project's scripts are the folders under Projects/<id>/<kind>/ (as the projects list counts them).</summary>
+		private List<TaskProject> WithScripts(List<TaskProject> projects)
+		{
+			foreach (TaskProject p in projects)
+			{
+				List<string>[] names = { p.IvrScripts = new List<string>(), p.DialogScripts = new List<string>(), p.ServiceScripts = new List<string>() };
+				EScriptType[] types = { EScriptType.IVR, EScriptType.Talk, EScriptType.SVC };
+				for (int i = 0; i < types.Length; i++)
+				{
+					string dir = FilesPath(Path.Combine("Projects", p.Id.ToString(), ScriptKindDir(types[i])), true);
+					if (Directory.Exists(dir)) foreach (string d in Directory.GetDirectories(dir)) names[i].Add(Path.GetFileName(d));
+				}
+			}
+			return projects;
 		}
 
 		public ArrayList GetServerScriptInfoObjectsAll()

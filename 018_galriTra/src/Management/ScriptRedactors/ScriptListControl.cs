@@ -568,7 +568,7 @@ namespace galriTra.Management.ScriptRedactors
             m_JustImported = "";
         }
 
-        protected void ScriptsAddLocal(ref ArrayList ScriptList)
+        protected virtual void ScriptsAddLocal(ref ArrayList ScriptList)
         {
             // The three local roots are WorkDirectory\ScriptDir\IvrDir, TalkDir and SvcDir, one
             // per script type.

@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using galriTra.Controls;
 using lanvaria.Objects;
+using lanvaria.Service.ScriptLogicSpace;
 using lanvaria.Service.TaskManagerSpace;
 
 namespace galriTra.Management.ScriptRedactors
@@ -68,6 +71,25 @@ namespace galriTra.Management.ScriptRedactors
 			m_CurrentProject = p;
 			ClientStatic.Registry_Set("FocusedProject", p.Id.ToString());
 			if (OnChangeBaseDir != null) OnChangeBaseDir(StaticFunctions.GetProjectPath(p.Id));
+			LoadScripts();
+		}
+
+		/// <summary>The list is the chosen project's scripts: the server's (those the project names) and the local ones in its folder.</summary>
+		protected override void ScriptsAddLocal(ref ArrayList ScriptList)
+		{
+			ScriptList = new ArrayList();
+			if (m_CurrentProject == null) return;
+			if (ClientStatic.CP != null)
+				foreach (TaskProject p in ClientStatic.CP.CallCenter_Project_GetAllViewed().FindAll(x => x.Id == m_CurrentProject.Id))
+					foreach (object[] k in new[] { new object[] { EScriptType.IVR, p.IvrScripts }, new object[] { EScriptType.Talk, p.DialogScripts }, new object[] { EScriptType.SVC, p.ServiceScripts } })
+						foreach (string name in (List<string>)k[1])
+						{
+							CScriptInfo si = ClientStatic.CP.GetServerScriptInfo((EScriptType)k[0], p.Id, name);
+							if (si != null) ScriptList.Add(si);
+						}
+			string dir = Path.Combine(LanvariaApp.WorkDirectory, StaticFunctions.GetProjectPath(m_CurrentProject.Id));
+			foreach (EScriptType t in new[] { EScriptType.IVR, EScriptType.Talk, EScriptType.SVC })
+				ScriptsAddLocal(ref ScriptList, dir, StaticFunctions.GetDir(t), t);
 		}
 	}
 }
