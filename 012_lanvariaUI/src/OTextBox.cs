@@ -88,7 +88,7 @@ namespace lanvaria.UI
 
 			if ( mes == null )
 			{
-				System.Drawing.Graphics graph = System.Drawing.Graphics.FromHwnd(this.Handle);
+				System.Drawing.Graphics graph = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
 
 				// The DpiX property value now corresponds to the resolution of the graphics object
 				// you're currently drawing into.
@@ -1656,7 +1656,7 @@ namespace lanvaria.UI
 		
 		protected override void OnFontChanged(EventArgs e)
 		{
-			System.Drawing.Graphics graph = System.Drawing.Graphics.FromHwnd(Handle);
+			System.Drawing.Graphics graph = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
 
 			// The DpiX property value now corresponds to the resolution of the graphics object
 			// you're currently drawing into.
