@@ -20,19 +20,36 @@ namespace Screens.Tests
 			LogIn("admin", "admin");
 			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
 			string name = "Greeting" + Guid.NewGuid().ToString("N").Substring(0, 6);
-			Invoke(screen, "c_List_OnCreateScript", EScriptType.IVR, name);
+			ScriptListControl list = Field<ScriptListControl>(screen, "c_List");
+			InDialog<CreationForm>(() => Invoke(list, "ButtonBar_OnButtonPressed", 1), f =>
+			{
+				Field<galriTra.Controls.lanvariaTextEdit2>(f, "NameEdit").Text = name;
+				Field<galriTra.Controls.lanvariaRadioBox>(f, "rIVR").Checked = true;
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			});
 			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
 			ScriptRedactor redactor = editor.Redactor;
 			Assert.Equal(2, redactor.ScriptH.ObjectList.Count);
 			Assert.Single(redactor.ScriptH.LineList);
 
+			// A play file and a comment frame placed with the palette and the mouse.
+			ObjectPanelFormTalk palette = Field<ObjectPanelFormTalk>(editor, "m_PanelTalk");
+			System.Windows.Forms.Control pbox = Field<System.Windows.Forms.PictureBox>(redactor, "pBox");
+			Click(palette.Controls.Find("bb25", true)[0], "205");
+			Xdo(pbox, new System.Drawing.Point(300, 60), "click 1");
+			Assert.Single(redactor.ScriptH.ObjectList.OfType<CObjectHPlayFile>());
+			Click(palette.Controls.Find("pbComment", true)[0], "10");
+			Xdo(pbox, new System.Drawing.Point(40, 200), "mousedown 1");
+			Xdo(pbox, new System.Drawing.Point(240, 300), "mouseup 1");
+			Assert.Equal(new System.Drawing.Size(200, 100), Size(redactor.ScriptH.ObjectList.OfType<CObjectH_Comment>().Single()));
+
 			CObjectHMenu menu = (CObjectHMenu)Invoke(redactor, "CreateNewObject", (int)EObjectH.IVRMenu, 200, 150);
 			redactor.Locate(menu);
 			Invoke(redactor, "OperationCopyObject");
 			Invoke(redactor, "OperationPasteObject");
-			Assert.Equal(4, redactor.ScriptH.ObjectList.Count);
+			Assert.Equal(6, redactor.ScriptH.ObjectList.Count);
 			Invoke(redactor, "OperationUndo");
-			Assert.Equal(3, redactor.ScriptH.ObjectList.Count);
+			Assert.Equal(5, redactor.ScriptH.ObjectList.Count);
 
 			// A transfer drawn with the right button from a condition to the menu: its "no" way.
 			CObjectH cond = (CObjectH)Invoke(redactor, "CreateNewObject", (int)EObjectH.Condition, 200, 300);
@@ -56,25 +73,52 @@ namespace Screens.Tests
 			redactor.SaveToBitmap(png, false, 1f);
 			using (System.Drawing.Image img = System.Drawing.Image.FromFile(png)) Assert.True(img.Width > 300);
 
-			string local = (string)Invoke(screen, "c_Params_OnSaveLocal");
-			Assert.True(File.Exists(local));
-			Invoke(screen, "c_Params_OnSaveServer", local);
+			// The save tab shows the script's name; "На сервер" saves here and to the server's own folder.
+			Invoke(screen, "ShowParams");
+			ScriptParamsControl save = Field<ScriptParamsControl>(screen, "c_Params");
+			Assert.Equal(name, Field<galriTra.Controls.lanvariaTextEdit2>(save, "NameEdit").Text);
+			Assert.Null(Modal(() => Invoke(save, "ButtonBar_OnButtonPressed", 3)));
+			Assert.Contains(ClientStatic.Notify.Records, r => r.TextInfo == "Произведено сохранение на сервер");
 			CScriptInfo si = ClientStatic.CP.GetServerScriptInfoObjectsAll().Cast<CScriptInfo>().Single(x => x.Name == name);
 			Assert.Equal(EScriptType.IVR, si.Type);
+			Assert.True(File.Exists(Path.Combine(Server.WorkDirectory, si.ServerPath)));
 
-			ScriptListControl list = Field<ScriptListControl>(screen, "c_List");
+			// Opened again from the list: the same scheme (the frame's size, one line from the start).
 			list.LoadScripts();
-			CScriptInfo row = ((ArrayList)Field<galriTra.Controls.lanvariaGridUI>(list, "Grid").DataSource).Cast<CScriptInfo>().Single(x => x.Name == name);
-			Assert.Equal(EScriptPlaceType.Both, row.PlaceType);
-
-			CIVRScript again = new CIVRScript();
-			again.ParseJson(ParserJSON.Parse(File.ReadAllText(Path.Combine(LanvariaApp.WorkDirectory, si.ServerPath))));
-			Assert.Equal(4, again.ObjectList.Count);
+			Assert.Equal(EScriptPlaceType.Both, FocusScript(list, name).PlaceType);
+			Invoke(list, "ButtonBar_OnButtonPressed", 3);
+			CScriptHandle again = editor.ScriptH;
+			Assert.Equal(6, again.ObjectList.Count);
+			Assert.Equal(new System.Drawing.Size(200, 100), Size(again.ObjectList.OfType<CObjectH_Comment>().Single()));
 			Assert.Contains(again.ObjectList.Cast<CObject>(), o => o.Type2 == (int)EObjectH.IVRMenu && o.Name == menu.Name);
 			Assert.Equal(2, again.LineList.Count);
+			Assert.Single(again.LineList.Cast<CTransferLine>(), l => l.object1.Type2 == (int)EObjectH.Start);
 			CTransferLine back = again.LineList.Cast<CTransferLine>().Single(l => l.object1.Id == cond.Id);
 			Assert.Equal(ETransferLineSense.TransferFalse, back.Sense);
 			Assert.Same(back.object2, ((CObjectHCondition)again.GetObjectById(cond.Id)).TransferFalse);
+
+			// Saved under a name typed in the box, the box keeps it.
+			Invoke(screen, "ShowParams");
+			Field<galriTra.Controls.lanvariaTextEdit2>(save, "NameEdit").Text = name + "b";
+			Invoke(save, "ButtonBar_OnButtonPressed", 0);
+			Assert.Equal(name + "b", Field<galriTra.Controls.lanvariaTextEdit2>(save, "NameEdit").Text);
+		}
+
+		/// <summary>Runs xdotool (the X server's mouse and keys, as a user's) at a point of a control, and lets the windows take it.</summary>
+		private static void Xdo(System.Windows.Forms.Control c, System.Drawing.Point at, string what)
+		{
+			System.Drawing.Point p = c.PointToScreen(at);
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "mousemove " + p.X + " " + p.Y + " " + what) { UseShellExecute = false }).WaitForExit();
+			Pump(() => false, 300);
+		}
+
+		private static System.Drawing.Size Size(CObject o) { return new System.Drawing.Size(o.Width, o.Height); }
+
+		/// <summary>Clicks a palette's button of an object kind.</summary>
+		private static void Click(System.Windows.Forms.Control button, string kind)
+		{
+			Assert.True(button.Visible && (string)button.Tag == kind);
+			Xdo(button, new System.Drawing.Point(button.Width / 2, button.Height / 2), "click 1");
 		}
 
 		/// <summary>Runs an action that shows the client's message box; gives the box's text and closes it.</summary>
@@ -156,7 +200,7 @@ namespace Screens.Tests
 			InDialog<galriTra.Management.ScriptRedactors.Common.EmailSmtpSettingsForm>(() => editor.Inspector.EditProperty("Settings"), f =>
 			{
 				Field<galriTra.Controls.lanvariaComboBox2>(f, "cbProxyType").SelectedIndex = 2;
-				Field<galriTra.Controls.lanvariaTextEdit2>(f, "txtAddress").Text = "smtp.example.org";
+				Xdo(Field<galriTra.Controls.lanvariaTextEdit2>(f, "txtAddress"), new System.Drawing.Point(20, 8), "click 1 type smtp.example.org");
 				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
 			});
 			Assert.Equal(EProxyType.Separate, mail.Settings.SMTPType);
@@ -242,6 +286,16 @@ namespace Screens.Tests
 			CScriptInfo si = ClientStatic.CP.GetServerScriptInfo(EScriptType.Talk, project.Id, name);
 			Assert.NotNull(si);
 			Assert.Equal(Path.Combine(StaticFunctions.GetProjectPath(project.Id), "Talk", name, "root.json"), si.ServerPath.Replace('\\', Path.DirectorySeparatorChar));
+
+			// The project's list shows it; it opens and is deleted from there.
+			list.LoadScripts();
+			Assert.Equal(EScriptPlaceType.Both, FocusScript(list, name).PlaceType);
+			Invoke(list, "ButtonBar_OnButtonPressed", 3);
+			Assert.Equal(Path.Combine(LanvariaApp.WorkDirectory, si.ServerPath), Field<ScriptEditorHolderControl>(screen, "c_Editor").ScriptAddress);
+			Invoke(screen, "ShowList", true);
+			FocusScript(list, name);
+			Modal(() => Invoke(list, "ButtonBar_OnButtonPressed", 2), System.Windows.Forms.DialogResult.Yes);
+			Assert.Null(ClientStatic.CP.GetServerScriptInfo(EScriptType.Talk, project.Id, name));
 		}
 
 		[Fact]
