@@ -75,8 +75,8 @@ namespace galriTra.Management.ScriptRedactors
             {
                 // Only MSPlugin objects and comment frames keep their loaded size; every other
                 // object is reset to the redactor's uniform m_ObjectSizeX by m_ObjectSizeY, so
-                // sizes stored in the file are ignored for them. This runs even after a failed open, on whatever objects
-                // were read before the exception.
+                // sizes stored in the file are ignored for them. This runs even after a failed
+                // open, on whatever objects were read before the exception.
                 CObjectH obj = m_ScriptH.ObjectList[i] as CObjectH;
                 if (obj.TypeH != EObjectH.MSPlugin && obj.TypeH != EObjectH.Comment)
                 {
