@@ -12,7 +12,7 @@ namespace lanvaria.ServerStandIn
 {
 	public partial class StandInServer
 	{
-		/// <summary>Writes the record files of the recorded calls (those not yet written).</summary>
+		/// <summary>Writes the record files of the recorded calls (those not yet written) into the work folder, as it starts.</summary>
 		private void WriteRecords()
 		{
 			foreach (OfficeCall c in m_OfficeCalls)
@@ -27,11 +27,11 @@ namespace lanvaria.ServerStandIn
 		}
 
 		/// <summary>A line's file: 8 kHz 8-bit mono PCM silence of the call's seconds.</summary>
-		private static void WriteRecord(int recdir, Guid id, string[] lines, int seconds)
+		private void WriteRecord(int recdir, Guid id, string[] lines, int seconds)
 		{
 			foreach (string line in lines)
 			{
-				string file = Path.Combine(LanvariaApp.WorkDirectory, "RecordedFiles", recdir.ToString(), id + "_" + line + ".wav");
+				string file = Path.Combine(WorkDirectory, "RecordedFiles", recdir.ToString(), id + "_" + line + ".wav");
 				int size = seconds * 8000;
 				if (File.Exists(file) && new FileInfo(file).Length == 44 + size) continue;
 				Directory.CreateDirectory(Path.GetDirectoryName(file));

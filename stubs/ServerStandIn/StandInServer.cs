@@ -35,7 +35,6 @@ namespace lanvaria.ServerStandIn
 			PollWaitMs = pollwaitms;
 			LiveUpdateDirectory = Path.Combine(LanvariaApp.StartupDirectory, "ServerLiveUpdate");
 			Load(datafile);
-			WriteRecords();
 			m_Tcp.FilterTargetInvocationException = true;
 			m_Tcp.QueryHandlerObject = this;
 		}
@@ -49,6 +48,7 @@ namespace lanvaria.ServerStandIn
 
 		public void Start(IPAddress address, ushort port)
 		{
+			WriteRecords();
 			m_Tcp.IpInterface = address;
 			m_Tcp.ListenerPort = port;
 			m_Tcp.StartListener();
