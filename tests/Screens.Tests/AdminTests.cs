@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using galriTra;
@@ -447,8 +448,22 @@ namespace Screens.Tests
 			tab.ActiveTabIndex = 1;
 			RecordPageControl rec = Field<RecordPageControl>(scr, "m_Record");
 			Invoke(rec, "bAdd_Click", null, EventArgs.Empty);
+			// Its first abonent picked in the tree of the column's editor: a user, two levels down.
+			lanvariaGridUI rules = Field<lanvariaGridUI>(rec, "gridTable");
+			Rectangle cell = rules.GetCellBounds(1, Field<CDataColumn>(rec, "colAbonent1"));
+			for (int i = 0; i < 2; i++)
+				foreach (string m in new[] { "OnMouseDown", "OnMouseUp" }) Invoke(rules, m, new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0));
+			ORepositoryItemContainerEdit abonent = Field<ORepositoryItemContainerEdit>(rec, "cbxAbonent");
+			Action button = () => { foreach (string m in new[] { "OnMouseDown", "OnMouseUp" }) Invoke(abonent, m, new MouseEventArgs(MouseButtons.Left, 1, abonent.Width - 8, abonent.Height / 2, 0)); };
+			button();
+			lanvariaTreeSimple abonents = Field<lanvariaTreeSimple>(rec, "Tree");
+			ClickTreeRow(abonents, "Все пользователи", true);
+			ClickTreeRow(abonents, "Operators", true);
+			ClickTreeRow(abonents, "Ivan Ivanov", false);
+			button();
 			Invoke(rec, "buttonBar_OnButtonPressed", 0);
 			Assert.Equal(new[] { 1, 2 }, Server.RecordRules.Cast<RecordRuleInfo>().Select(r => r.Number).ToArray());
+			Assert.Equal(Server.FindUser("ivanov").User.ID, ((RecordRuleTreeInfo)Assert.Single(((RecordRuleInfo)Server.RecordRules[1]).Abonent1)).ID);
 
 			// A service task added.
 			tab.ActiveTabIndex = 2;
@@ -460,6 +475,15 @@ namespace Screens.Tests
 			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
 			SvcTask task = Assert.Single(Server.SvcTasks);
 			Assert.Equal(new object[] { "Nightly report", "Report" }, new object[] { task.Name, task.ScriptName });
+		}
+
+		/// <summary>Clicks the check box of the tree's shown row of this text, or (open) its +.</summary>
+		private static void ClickTreeRow(lanvariaTreeSimple tree, string text, bool open)
+		{
+			galriTra.Controls.Tree.lanvariaTreeCheckBox row = null;
+			Assert.True(Pump(() => (row = Field<Panel>(tree, "panel").Controls.OfType<galriTra.Controls.Tree.lanvariaTreeCheckBox>().FirstOrDefault(r => r.Visible && r.Text == text)) != null, 3000));
+			int x = row.LeftMargin + row.Step * row.StepSize + row.RectSize / 2 - (open ? row.StepSize : 0);
+			Invoke(row, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, row.TopMargin + row.Height / 2, 0));
 		}
 
 		[Fact]

@@ -23,7 +23,12 @@ namespace galriTra.Controls
 		public bool Opened = false;
 		public TreeSimpleItemInfo Parent = null;
 		public lanvariaTreeSimple ParentTree = null;
-		public TreeSimpleItemCollection Children = new TreeSimpleItemCollection();
+		public TreeSimpleItemCollection Children;
+
+		public TreeSimpleItemInfo()
+		{
+			Children = new TreeSimpleItemCollection(this);
+		}
 
 		public override string ToString()
 		{
@@ -32,10 +37,37 @@ namespace galriTra.Controls
 	}
 
 	/// <summary>
-	/// A list of tree items; the tree's Items holds the roots (items whose Parent is null).
+	/// A list of tree items. The tree's Items is the flat list of all its items (roots have a null
+	/// Parent); an item's Children are its own: one added there gets the item as Parent and is listed
+	/// in its ParentTree's Items too, one removed leaves them.
 	/// </summary>
 	public class TreeSimpleItemCollection : CollectionBase
 	{
+		private readonly TreeSimpleItemInfo m_Owner;
+
+		public TreeSimpleItemCollection() { }
+
+		public TreeSimpleItemCollection(TreeSimpleItemInfo owner) { m_Owner = owner; }
+
+		protected override void OnInsertComplete(int index, object value)
+		{
+			if (m_Owner == null) return;
+			TreeSimpleItemInfo item = (TreeSimpleItemInfo)value;
+			item.Parent = m_Owner;
+			if (item.ParentTree != null) item.ParentTree.Items.Add(item);
+		}
+
+		protected override void OnRemoveComplete(int index, object value)
+		{
+			TreeSimpleItemInfo item = (TreeSimpleItemInfo)value;
+			if (m_Owner != null && item.ParentTree != null) item.ParentTree.Items.Remove(item);
+		}
+
+		protected override void OnClear()
+		{
+			for (int i = Count - 1; i >= 0; i--) OnRemoveComplete(i, InnerList[i]);
+		}
+
 		public TreeSimpleItemInfo this[int index]
 		{
 			get { return (TreeSimpleItemInfo)List[index]; }

@@ -241,7 +241,7 @@ namespace galriTra.Controls
 		}
 		
 		/// <summary>
-		/// Only top-level entries of Items are counted. For example, 3 ticked entries give the
+		/// Every entry of Items, children included, is counted. For example, 3 ticked entries give the
 		/// language-specific phrase for 3 objects, and 0 gives the "not selected" text.
 		/// </summary>
 		public virtual void UpdateText()

@@ -970,18 +970,6 @@ namespace galriTra.Office.Redirection
 		/// scratch: phone numbers first, then client nodes, then personnel nodes. Phone sources get
 		/// no Id.
 		/// </summary>
-		/// <summary>The items with their children, all levels (the trees hold the roots; groups and their members hang below).</summary>
-		private static ArrayList AllItems(TreeSimpleItemCollection items)
-		{
-			ArrayList all = new ArrayList();
-			foreach (TreeSimpleItemInfo item in items)
-			{
-				all.Add(item);
-				all.AddRange(AllItems(item.Children));
-			}
-			return all;
-		}
-
 		public void ApplyChanges()
 		{
 			m_RedirectRule.Sources.Clear();
@@ -1001,7 +989,7 @@ namespace galriTra.Office.Redirection
 					}
 				}
 
-				foreach(TreeSimpleItemInfo Item in AllItems(treeClients.Items))
+				foreach(TreeSimpleItemInfo Item in treeClients.Items)
 				{
 					if (Item.Checked == true)
 					{
@@ -1033,7 +1021,7 @@ namespace galriTra.Office.Redirection
 					}
 				}
 
-				foreach(TreeSimpleItemInfo Item in AllItems(treePersonel.Items))
+				foreach(TreeSimpleItemInfo Item in treePersonel.Items)
 				{
 					if (Item.Checked == true)
 					{
