@@ -190,6 +190,24 @@ namespace Screens.Tests
 			return page;
 		}
 
+		/// <summary>The middle of the arrow a box draws pointing up: of its two arrows (pixels of its arrow colour), the one whose lowest row is its widest.</summary>
+		private static Point UpArrow(lanvariaCheckBox box)
+		{
+			Assert.True(box.Enabled);
+			using (Bitmap bmp = new Bitmap(box.Width, box.Height))
+			{
+				box.DrawToBitmap(bmp, new Rectangle(Point.Empty, box.Size));
+				int arrow = Field<Color>(box, "m_ArrowsColor").ToArgb();
+				var px = (from x in Enumerable.Range(box.Width - 40, 40) from y in Enumerable.Range(0, box.Height) where bmp.GetPixel(x, y).ToArgb() == arrow select new Point(x, y)).ToList();
+				foreach (var a in px.GroupBy(p => p.X < px.Min(q => q.X) + 10))
+				{
+					int top = a.Min(p => p.Y), bottom = a.Max(p => p.Y);
+					if (a.Count(p => p.Y == bottom) > a.Count(p => p.Y == top)) return new Point((int)a.Average(p => p.X), (top + bottom) / 2);
+				}
+				throw new Xunit.Sdk.XunitException("no arrow drawn up");
+			}
+		}
+
 		private static string[] Checked(Control page)
 		{
 			return Field<lanvariaCheckBoxList>(page, "List2").Items.Cast<ItemInfo>().Where(i => i.Checked && i.Enabled).Select(i => i.Text).ToArray();
@@ -202,7 +220,13 @@ namespace Screens.Tests
 			StandInServer.UserRecord admin = Server.FindUser("admin"), ivanov = Server.FindUser("ivanov"), petrova = Server.FindUser("petrova");
 			Tick(scr, 0, admin.User.ID, "Ivan Ivanov", "Anna Petrova");
 			Tick(scr, 1, admin.User.ID, "101", "102");
-			Tick(scr, 2, admin.User.ID, "E2", "E1");
+			Control ext = Tick(scr, 2, admin.User.ID, "E1", "E2");
+			// The ▲ drawn on E2's row (shown again, E1 and E2 ticked) moves it above E1.
+			((IAdminRightsSelectedUser)ext).SelectedUser = admin.User.ID;
+			lanvariaCheckBox e2 = Field<Panel>(Field<lanvariaCheckBoxList>(ext, "List2"), "m_Panel").Controls.OfType<lanvariaCheckBox>().Single(b => b.Text.StartsWith("E2"));
+			Point up = UpArrow(e2);
+			Invoke(e2, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, up.X, up.Y, 0));
+			Invoke(ext, "ButtonBar_OnButtonPressed", 1);
 			Assert.Equal(new[] { ivanov.User.ID, petrova.User.ID }.OrderBy(g => g), admin.User.ControlledByMeGuids.Cast<Guid>().OrderBy(g => g));
 			Assert.Contains(admin.User.ID, ivanov.User.ControlsMeGuids.Cast<Guid>());
 			Assert.Equal(2, Server.LineControls[admin.User.ID].Count);

@@ -120,28 +120,28 @@ namespace galriTra.Controls
 
 		private static readonly Hashtable m_Triangles = Hashtable.Synchronized(new Hashtable());
 
-		/// <summary>A 16x16 picture of a small triangle of the given colour, pointing down or up.</summary>
-		public static Image GetTriangePicture(bool down, Color color)
+		/// <summary>A 16x16 picture of a small triangle of the given colour, pointing up or down.</summary>
+		public static Image GetTriangePicture(bool up, Color color)
 		{
-			string key = (down ? "d" : "u") + color.ToArgb();
+			string key = (up ? "u" : "d") + color.ToArgb();
 			Bitmap bmp = m_Triangles[key] as Bitmap;
 			if (bmp != null) return bmp;
 			bmp = new Bitmap(16, 16);
 			using (Graphics g = Graphics.FromImage(bmp))
 			using (SolidBrush b = new SolidBrush(color))
 			{
-				Point[] pts = down
-					? new Point[] { new Point(4, 6), new Point(12, 6), new Point(8, 10) }
-					: new Point[] { new Point(4, 10), new Point(12, 10), new Point(8, 6) };
+				Point[] pts = up
+					? new Point[] { new Point(4, 10), new Point(12, 10), new Point(8, 6) }
+					: new Point[] { new Point(4, 6), new Point(12, 6), new Point(8, 10) };
 				g.FillPolygon(b, pts);
 			}
 			m_Triangles[key] = bmp;
 			return bmp;
 		}
 
-		public static Image GetTriangePicture(bool down, EColorGroup group)
+		public static Image GetTriangePicture(bool up, EColorGroup group)
 		{
-			return GetTriangePicture(down, ClientColors.c_MainColor[(int)group]);
+			return GetTriangePicture(up, ClientColors.c_MainColor[(int)group]);
 		}
 
 		public static Bitmap CloneBitmap(Bitmap bmp)

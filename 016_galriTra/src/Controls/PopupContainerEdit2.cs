@@ -27,7 +27,7 @@ namespace galriTra.Controls
 		{
 			Properties = new CProperties(this);
 			ButtonRight = new ControlButton();
-			ButtonRight.ButtonUp = (Bitmap)CGraphic.GetTriangePicture(true, ClientColors.c_MainColor[(int)m_ColorGroup]);
+			ButtonRight.ButtonUp = (Bitmap)CGraphic.GetTriangePicture(false, ClientColors.c_MainColor[(int)m_ColorGroup]);
 			ButtonRight.Width = 16;
 			ButtonRightClick += delegate { if (IsPopupOpen) ClosePopup(); else ShowPopup(); };
 		}

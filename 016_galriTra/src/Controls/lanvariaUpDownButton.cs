@@ -23,7 +23,7 @@ namespace galriTra.Controls
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			Image img = CGraphic.GetTriangePicture(m_ButtonType == EUpDownButtonType.Down, Enabled ? m_ButtonColor : Color.LightGray);
+			Image img = CGraphic.GetTriangePicture(m_ButtonType == EUpDownButtonType.Up, Enabled ? m_ButtonColor : Color.LightGray);
 			e.Graphics.DrawImage(img, (Width - img.Width) / 2, (Height - img.Height) / 2);
 			base.OnPaint(e);
 		}
