@@ -96,7 +96,8 @@ namespace galriTra
 		public ScreenPlaces(bool admin, EColorGroup colors)
 		{
 			m_Nav.Dock = DockStyle.Left;
-			m_Nav.Width = 180;
+			m_Nav.Width = 180 + SystemInformation.VerticalScrollBarWidth;
+			m_Nav.AutoScroll = true;
 			m_Nav.BackColor = ClientColors.c_MainColor[(int)colors];
 			m_Area.Dock = DockStyle.Fill;
 			m_Area.BackColor = Color.White;
@@ -125,6 +126,7 @@ namespace galriTra
 			b.Tag = p;
 			b.Location = new Point(x, y);
 			b.Size = new Size(m_Nav.Width - x - 8, group ? 26 : 22);
+			b.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			b.Enabled = p.Create != null || group;
 			b.Click += delegate { ShowPlace(p); };
 			m_Nav.Controls.Add(b);

@@ -213,6 +213,17 @@ namespace ClientStart.Tests
 			mf.Show();
 			Assert.Equal(new[] { ERoleRights.ViewOffice, ERoleRights.ViewCallCenter, ERoleRights.ViewPlugins, ERoleRights.ViewAdmin },
 				mf.ScreenPlaces.ShownPlaces.Where(p => ScreenPlaces.Groups.Contains(p)).Select(p => p.Right).ToArray());
+			// The lowest place's button, below the window as it opens, is reached with the navigation's scroll bar (a click low on it, as often as needed).
+			Panel nav = (Panel)typeof(ScreenPlaces).GetField("m_Nav", Any).GetValue(mf.ScreenPlaces);
+			Button last = (Button)nav.Controls[nav.Controls.Count - 1];
+			Assert.True(last.Bottom > nav.ClientSize.Height);
+			ScrollBar bar = (ScrollBar)typeof(ScrollableControl).GetField("vscrollbar", Any).GetValue(nav);
+			for (int i = 0; i < 20 && last.Bottom > nav.ClientSize.Height; i++)
+				foreach (string m in new[] { "OnMouseDown", "OnMouseUp" })
+					typeof(ScrollBar).GetMethod(m, Any).Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, bar.Width / 2, bar.Height - 20, 0) });
+			Assert.InRange(last.Bottom, 0, nav.ClientSize.Height);
+			last.PerformClick();
+			Assert.IsType<galriTra.Admin.ClientForms.ClientFormsControl>(mf.ScreenPlaces.CurrentScreen);
 			IStateMainForm st = mf;
 			// Minimize and Maximize are the window manager's to carry out; under Xvfb there is none.
 			Assert.True(st.MakeLarge());
