@@ -45,13 +45,17 @@ namespace Screens.Tests
 			Assert.Equal(ETransferLineSense.TransferFalse, no.Sense);
 			Assert.Equal("нет", no.Title);
 
-			// The overview window shows the whole scheme within its largest size; a bitmap of the scheme.
+			// The overview window shows the whole scheme within its largest size; a bitmap of the scheme. The mouse
+			// moved past the scheme and let go, the window ends, the view within the field, the main window usable.
 			System.Windows.Forms.PictureBox box = Field<System.Windows.Forms.PictureBox>(redactor, "SchemeBox");
 			InDialog<SchemeForm>(() => Invoke(redactor, "SchemeBox_MouseDown", box, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 2, 2, 0)), f =>
 			{
 				Assert.True(f.SchemeBitmap.Width <= redactor.SchemaMaxWidth && f.SchemeBitmap.Height <= redactor.SchemaMaxHeight);
-				f.Hide();
+				System.Windows.Forms.PictureBox scheme = Field<System.Windows.Forms.PictureBox>(f, "Scheme");
+				Invoke(scheme, "OnMouseMove", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 0, -50, -50, 0));
+				Invoke(scheme, "OnMouseUp", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, -50, -50, 0));
 			});
+			Assert.True(MainForm.Enabled && !MainForm.TopMost);
 			string png = Path.Combine(Path.GetTempPath(), name + ".png");
 			redactor.SaveToBitmap(png, false, 1f);
 			using (System.Drawing.Image img = System.Drawing.Image.FromFile(png)) Assert.True(img.Width > 300);
@@ -167,9 +171,10 @@ namespace Screens.Tests
 			{
 				Field<galriTra.Controls.lanvariaSmallTabPanel>(f, "Tab").ActiveTabIndex = 2;
 				Field<galriTra.Controls.CtrlExpression>(f, "ctrlExpr").Expression = "1 + 2";
-				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+				Field<galriTra.Controls.lanvariaButton>(f, "BtnOk").PerformClick();
 			});
 			Assert.Equal(new object[] { EArgumentType.Expression, "1 + 2" }, new object[] { mail.Subject.ArgType, mail.Subject.Expression });
+			Assert.True(MainForm.Enabled);
 		}
 
 		[Fact]

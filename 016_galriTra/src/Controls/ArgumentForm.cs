@@ -583,11 +583,12 @@ namespace galriTra.Controls
 
         /// <summary>
         /// Closing only hides the form so it can be shown again. The form really closes only while
-        /// the session is ending.
+        /// the session is ending, or as a modal dialog (its close ends the dialog; under Mono only a
+        /// close, not a hide, enables its owner windows again).
         /// </summary>
         private void ArgumentForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (ClientStatic.SessionEnding)
+            if (ClientStatic.SessionEnding || Modal)
                 return;
 
             e.Cancel = true;

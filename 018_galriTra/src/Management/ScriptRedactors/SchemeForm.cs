@@ -24,6 +24,8 @@ namespace galriTra.Management.ScriptRedactors
 		public int VisHeight;
 		public int OffsetX;
 		public int OffsetY;
+		// The cursor's clip (client coordinates), set in Load.
+		private Rectangle m_Clip;
 		
 		private PictureBoxMovingForm HeaderBox;
 		private System.ComponentModel.Container components = null;
@@ -115,10 +117,11 @@ namespace galriTra.Management.ScriptRedactors
         #endregion
 		private void Scheme_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			// Ends the session by dropping both bitmaps.
+			// Ends the session by dropping both bitmaps and closing the dialog (under Mono only a close,
+			// not a hide, enables the owner windows again).
 			SchemeBitmap = null;
 			TempBitmap.Dispose();
-			this.Hide();
+			this.Close();
 		}
 		private void SchemeForm_Load(object sender, System.EventArgs e)
 		{
@@ -131,6 +134,7 @@ namespace galriTra.Management.ScriptRedactors
 			if (clip.Height < 1)
 				clip.Height = 1;
 
+			m_Clip = clip;
 			Cursor.Clip = Scheme.RectangleToScreen(clip);
 			// Starts the cursor at the current frame's centre, so the first move does not jump.
 			Cursor.Position = Scheme.PointToScreen(new Point(OffsetX + VisWidth / 2, OffsetY + VisHeight / 2));
@@ -149,9 +153,10 @@ namespace galriTra.Management.ScriptRedactors
 
 		private void Scheme_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			// Offsets give the frame's top-left corner, centred on the cursor.
-			OffsetX = e.X - VisWidth / 2;
-			OffsetY = e.Y - VisHeight / 2;
+			// Offsets give the frame's top-left corner, centred on the cursor. The cursor is kept within
+			// its clip as Windows keeps it (Mono's Cursor.Clip does nothing).
+			OffsetX = Math.Max(m_Clip.Left, Math.Min(e.X, m_Clip.Right - 1)) - VisWidth / 2;
+			OffsetY = Math.Max(m_Clip.Top, Math.Min(e.Y, m_Clip.Bottom - 1)) - VisHeight / 2;
 			Graphics g = Graphics.FromImage(TempBitmap);
 			g.DrawImageUnscaled(SchemeBitmap, 0, 0, SchemeBitmap.Width, SchemeBitmap.Height);
 			g.DrawRectangle(RectPen, OffsetX, OffsetY, VisWidth, VisHeight);
