@@ -556,7 +556,9 @@ namespace lanvaria.ServerStandIn
 			{
 				CCOperatorRecord r = CCRecord(iduser, false);
 				if (r == null || r.States.Count == 0) return EUserState.Disconnected;
-				return r.States[r.States.Count - 1].state;
+				// The journal keeps Ready2/Off2; the current state is answered as the card reads it (Ready/Off).
+				EUserState st = r.States[r.States.Count - 1].state;
+				return st == EUserState.Ready2 ? EUserState.Ready : st == EUserState.Off2 ? EUserState.Off : st;
 			}
 		}
 

@@ -62,6 +62,7 @@ namespace Screens.Tests
 			// The card: a work and a lunch timetable, skill tags put in their canonical form.
 			CCOperatorCard card = Field<CCOperatorCard>(screen, "operatorCard");
 			Assert.Equal("english, sales", Field<lanvariaTextEdit2>(card, "txtSkillTags").Text);
+			Assert.Equal("Свободен", Field<lanvariaLabel>(card, "lblState").Text);
 			PreciseTimetableControl table = Field<PreciseTimetableControl>(card, "Timetable");
 			table.SetPeriods1(Periods(DayOfWeek.Tuesday, 8, 12));
 			table.SetPeriods2(Periods(DayOfWeek.Tuesday, 10, 11));
@@ -254,7 +255,7 @@ namespace Screens.Tests
 			ResourceSquareList squares = Field<ResourceSquareList>(tasks, "OperatorSquareList");
 			Set(squares, "m_SelectedIndex", Field<ArrayList>(squares, "m_Items").Cast<CTaskResourceInfo>().ToList().FindIndex(r => r.Id == petrova));
 			Invoke(squares, "miTakeOffCC_Click", null, EventArgs.Empty);
-			Assert.Equal("Off2", Server.CC_State(petrova).ToString());
+			Assert.Equal("Off", Server.CC_State(petrova).ToString());
 			Invoke(screen, "RefreshDataSync", true);
 			Set(squares, "m_SelectedIndex", Field<ArrayList>(squares, "m_Items").Cast<CTaskResourceInfo>().ToList().FindIndex(r => r.Id == ivanov));
 			Invoke(squares, "miPutOnCCManualMode_Click", null, EventArgs.Empty);
