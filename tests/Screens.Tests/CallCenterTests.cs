@@ -182,6 +182,11 @@ namespace Screens.Tests
 			Field<lanvariaTextEdit2>(par, "txtTable").Text = "winter_abonents";
 			tab.ActiveTabIndex = 1;
 			CCListDataExtended data = Field<CCListDataExtended>(screen, "listData");
+			// Its data grid paints with no notice: with the hidden Id column only, and with the rows.
+			int notices = ClientStatic.Notify.Records.Length;
+			Control grid = Field<Control>(Field<StandardGrid>(data, "gridData"), "grid");
+			grid.Refresh();
+			Assert.Equal(notices, ClientStatic.Notify.Records.Length);
 			string csv = Path.Combine(Path.GetTempPath(), "cc-" + Guid.NewGuid().ToString("N") + ".csv");
 			File.WriteAllText(csv, "Name,Phone\r\nOlga Smirnova,+74951234567\r\nIgor Petrov,+74957654321\r\n");
 			try
@@ -199,6 +204,9 @@ namespace Screens.Tests
 			{
 				File.Delete(csv);
 			}
+			grid.Refresh();
+			Assert.True(grid.Visible);
+			Assert.Equal(notices, ClientStatic.Notify.Records.Length);
 			foreach (object c in Field<ArrayList>(data, "m_Columns"))
 			{
 				bool phone = (string)c.GetType().GetProperty("Name").GetValue(c, null) == "Phone";

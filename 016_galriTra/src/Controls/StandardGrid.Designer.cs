@@ -222,6 +222,10 @@ namespace galriTra.Controls
 				tableStyle.GridColumnStyles.Add(GridColumn);
 				m_ColumnsHash[dataColumn.ColumnName] = GridColumn;
 			}
+			// Bound again with the styles built, and shown only with some: bound with none, Mono's
+			// DataGrid makes its own, and its paint threw once they were swapped (a red cross).
+			grid.Visible = tableStyle.GridColumnStyles.Count > 0;
+			grid.DataSource = source;
 		}
 		public void PopulateColumns()
 		{
