@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -270,9 +271,14 @@ namespace Screens.Tests
 			Invoke(screen, "RefreshDataSync", true);
 			Assert.Equal(19, Field<ResourceSquareList>(tasks, "OperatorSquareList").Items.Cast<CTaskResourceInfo>().Single(r => r.Id == ivanov).Tag);
 
-			// Two operators dragged onto the task.
-			Assert.True((bool)Invoke(tasks, "TaskList_OnDragIntoTask", task.Id, ivanov, (int)ETaskResourceType.Operator));
-			Assert.True((bool)Invoke(tasks, "TaskList_OnDragIntoTask", task.Id, petrova, (int)ETaskResourceType.Operator));
+			// Two operators dragged from their squares onto the task's row, dropped as the grid takes a drop.
+			TaskGrid taskList = Field<TaskGrid>(tasks, "TaskList");
+			Control pBox = Field<Control>(taskList, "pBox");
+			Assert.True(Pump(() => Field<ArrayList>(taskList, "m_TaskRectangles").Count > 0, 2000));
+			Rectangle row = (Rectangle)Field<ArrayList>(taskList, "m_TaskRectangles").Cast<object[]>().First(a => (Guid)a[1] == task.Id)[0];
+			Point at = pBox.PointToScreen(new Point(row.X + row.Width / 2, row.Y + row.Height / 2 - (Field<bool>(taskList, "m_LargeBitmap") ? Field<int>(taskList, "m_TopOffset") : 0)));
+			foreach (Guid op in new[] { ivanov, petrova })
+				Invoke(taskList, "pBox_DragDrop", pBox, new DragEventArgs(new DataObject(new CDragResourceHelper(op, Guid.Empty)), 0, at.X, at.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy));
 			Assert.Equal(new[] { ivanov, petrova }.OrderBy(x => x), Server.CC_CallTasks(project.Id).Single().Parameters.Operators.OrderBy(x => x));
 			Field<lanvariaTabPanel>(screen, "Tab").ActiveTabIndex = 1;
 			Invoke(screen, "RefreshDataSync", true);

@@ -6,10 +6,11 @@ namespace lanvaria.Service.TaskManagerSpace
 	public enum ETaskResourceType
 	{
 		Unknown,
-		Task,
-		TextTask,
+		// The board's drag handlers pass 1 for an operator and 2 for a line.
 		Operator,
 		Line,
+		Task,
+		TextTask,
 		Virtual,
 		/// <summary>The operators' squares name the operator kind so.</summary>
 		CTaskResourceType_User = Operator,
