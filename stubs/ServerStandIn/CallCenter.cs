@@ -436,7 +436,8 @@ namespace lanvaria.ServerStandIn
 		/// The call centre's records of the data file:
 		/// ccoperator|login|skill tags|work periods|lunch periods (periods: "day hh:mm-hh:mm" joined by ',', day 0 Sunday … 6);
 		/// ccstate|login|yyyy-MM-dd HH:mm|EUserState|1 when the operator changed it himself|note;
-		/// ccindex|login|successful calls|seconds in the call centre|seconds online|incoming talks|seconds of lunch;
+		/// ccindex|login|successful calls|seconds in the call centre|seconds online|incoming talks|seconds of lunch
+		/// (kept in the workplace pages' order: successful calls, incoming talks, call centre, online, lunch);
 		/// ccindexcustom|login|name|value; ccqueue|login|calls waiting|seconds the first waits;
 		/// cctalk|login|abonent|number|task name|talk limit in seconds;
 		/// ccabonentstate|id|caption|1 outgoing|1 ended|1 asks a reason; ccabonents|task name|operator login or -|state id|count.
@@ -466,7 +467,7 @@ namespace lanvaria.ServerStandIn
 				case "ccindex":
 					{
 						ArrayList a = new ArrayList();
-						for (int i = 2; i < 7; i++) a.Add(double.Parse(f[i], CultureInfo.InvariantCulture));
+						foreach (int i in new[] { 2, 5, 3, 4, 6 }) a.Add(double.Parse(f[i], CultureInfo.InvariantCulture));
 						CCRecord(FindUser(f[1]).User.ID, true).Indexes = a;
 					}
 					break;

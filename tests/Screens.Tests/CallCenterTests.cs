@@ -419,6 +419,12 @@ namespace Screens.Tests
 			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
 			StatePage state = (StatePage)Field<UserControl[]>(screen, "m_Pages")[1];
 			Assert.Equal(ivanov, state.Operator.Id);
+
+			// The timetable page: today's time in the call centre and at work.
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 2;
+			TimetablePage timetable = (TimetablePage)Field<UserControl[]>(screen, "m_Pages")[2];
+			Assert.StartsWith("7 ", Field<OptionItemLabel>(timetable, "o_TotalCC").Value);
+			Assert.StartsWith("6 ", Field<OptionItemLabel>(timetable, "o_TotalCCOnline").Value);
 		}
 
 		/// <summary>The Id of a grid row (a screen's own row class).</summary>
