@@ -356,6 +356,9 @@ namespace Screens.Tests
 			Field<NumericUpDown>(main, "numQueueCount").Value = 20;
 			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 3;
 			Assert.NotNull(Field<CCTaskEditOther>(screen, "taskEditOther").TaskInfo);
+			// The abonents' page leaves deleting an abonent after a successful call as «Дополнительно» keeps it.
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 2;
+			Assert.DoesNotContain(Field<Control>(Field<CCTaskEditAbonents>(screen, "taskEditAbonents"), "pnlFields").Controls.Cast<Control>(), c => c.Text.StartsWith("Удалять абонента"));
 			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
 			CCTaskEditResources res = Field<CCTaskEditResources>(screen, "taskEditResources");
 			lanvariaCheckBoxList opers = Field<lanvariaCheckBoxList>(res, "listOpers");

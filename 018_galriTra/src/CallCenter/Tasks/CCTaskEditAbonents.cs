@@ -8,19 +8,19 @@ using lanvaria.Service.TaskManagerSpace;
 namespace galriTra.CallCenter.Tasks
 {
 	/// <summary>
-	/// The Abonents tab of a call task: the abonent list of the project it works on, and what
-	/// becomes of an abonent's record after a successful call or a repeated incoming one.
+	/// The Abonents tab of a call task: the abonent list of the project it works on, and whether
+	/// an abonent's record is updated on a repeated incoming call (deleting it after a successful
+	/// call is left as CCTaskEditOther keeps it).
 	/// </summary>
 	public class CCTaskEditAbonents : CCTaskEditPage
 	{
 		private Task m_Task;
 		private lanvariaComboBox2 cbxList;
-		private lanvariaCheckBox chkDelete, chkUpdate;
+		private lanvariaCheckBox chkUpdate;
 
 		public CCTaskEditAbonents()
 		{
 			cbxList = AddField("abonents.list", "Таблица абонентов:", new lanvariaComboBox2(), 20);
-			chkDelete = AddCheck("abonents.deleteaftersuccess", "Удалять абонента после успешного звонка");
 			chkUpdate = AddCheck("abonents.incomingupdate", "Обновлять запись абонента при входящем");
 		}
 
@@ -32,7 +32,6 @@ namespace galriTra.CallCenter.Tasks
 				{
 					CTaskListInfo li = cbxList.SelectedItem as CTaskListInfo;
 					m_Task.Parameters.IdList = li == null ? Guid.Empty : li.Id;
-					m_Task.Parameters.DeleteAfterSuccess = chkDelete.Checked;
 					m_Task.Parameters.IncomingUpdateExisting = chkUpdate.Checked;
 				}
 				return m_Task;
@@ -50,7 +49,6 @@ namespace galriTra.CallCenter.Tasks
 					if (li.Id == m_Task.Parameters.IdList) sel = cbxList.Properties.Items.Count - 1;
 				}
 				cbxList.SelectedIndex = sel;
-				chkDelete.Checked = m_Task.Parameters.DeleteAfterSuccess;
 				chkUpdate.Checked = m_Task.Parameters.IncomingUpdateExisting;
 			}
 		}
