@@ -790,7 +790,11 @@ namespace lanvaria.ServerStandIn
 				m_CCLists.RemoveAll(l => l.Info.Id == list.Id);
 				list.IsJustCreated = false;
 				list.JoinedTableOld = list.JoinedTable;
-				m_CCLists.Add(new CCListRecord() { Info = list, Project = idproject, Data = data != null ? data.Copy() : old != null ? old.Data : null });
+				DataTable kept = data != null ? data.Copy() : old != null ? old.Data : null;
+				// The server makes the table of the list's column types: its string columns keep their sizes.
+				for (int i = 0; data != null && i < kept.Columns.Count && i < list.ColumnsSqlTypeSize.Count; i++)
+					if (list.ColumnsSqlType[i] == "NVarchar" && kept.Columns[i].DataType == typeof(string)) kept.Columns[i].MaxLength = int.Parse(list.ColumnsSqlTypeSize[i]);
+				m_CCLists.Add(new CCListRecord() { Info = list, Project = idproject, Data = kept });
 			}
 		}
 

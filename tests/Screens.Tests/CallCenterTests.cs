@@ -7,6 +7,7 @@ using System.Linq;
 using System.Windows.Forms;
 using galriTra;
 using galriTra.CallCenter.Lists;
+using galriTra.CallCenter.Lists.Forms;
 using galriTra.CallCenter.Operators;
 using galriTra.CallCenter.Projects;
 using galriTra.CallCenter.Projects.Controls;
@@ -213,6 +214,20 @@ namespace Screens.Tests
 				bool phone = (string)c.GetType().GetProperty("Name").GetValue(c, null) == "Phone";
 				c.GetType().GetProperty("ColumnType").SetValue(c, phone ? EColumnType.Phone : EColumnType.Name, null);
 			}
+			// A column of its own size, through the column dialog.
+			Timer t = NewTimer();
+			t.Tick += delegate
+			{
+				EditColumnForm f = Application.OpenForms.OfType<EditColumnForm>().FirstOrDefault();
+				if (f == null) return;
+				t.Stop();
+				f.CtrlEdit.ColName = "City";
+				f.CtrlEdit.ColumnDataType = EColumnDataType.NVarchar;
+				f.CtrlEdit.ColDataSize = 30;
+				f.DialogResult = DialogResult.OK;
+			};
+			t.Start();
+			Invoke(data, "btnAddColumn_Click", null, EventArgs.Empty);
 			DataTable rows = Field<DataTable>(data, "table");
 			DataRow added = rows.NewRow();
 			added["Name"] = "Anna Orlova";
@@ -238,6 +253,13 @@ namespace Screens.Tests
 			rows.Select("Name = 'Igor Petrov'")[0]["Phone"] = "+74951112233";
 			Invoke(data, "buttonBar_OnButtonPressed", 1);
 			Assert.Equal("+74951112233", Server.CC_ListData(list).Select("Name = 'Igor Petrov'")[0]["Phone"]);
+
+			// A new list on the kept table: its columns come back with their sizes.
+			Invoke(view, "buttonBar_OnButtonPressed", 2);
+			Field<lanvariaTextEdit2>(par, "txtName").Text = "Winter 2";
+			Field<lanvariaTextEdit2>(par, "txtTable").Text = "winter_abonents";
+			tab.ActiveTabIndex = 1;
+			Assert.Contains(Field<ArrayList>(data, "m_Columns").Cast<object>(), c => c.GetType().GetProperty("DataType").GetValue(c, null).ToString() == "NVarchar (30)");
 		}
 
 		[Fact]
