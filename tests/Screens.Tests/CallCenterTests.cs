@@ -207,8 +207,10 @@ namespace Screens.Tests
 				File.Delete(csv);
 			}
 			grid.Refresh();
-			Assert.True(grid.Visible);
 			Assert.Equal(notices, ClientStatic.Notify.Records.Length);
+			Bitmap shown = new Bitmap(grid.Width, grid.Height);
+			grid.DrawToBitmap(shown, new Rectangle(Point.Empty, grid.Size));
+			Assert.True(grid.Visible && Enumerable.Range(0, 8000).Any(i => shown.GetPixel(i % 200, i / 200).R < 128)); // its captions are drawn
 			foreach (object c in Field<ArrayList>(data, "m_Columns"))
 			{
 				bool phone = (string)c.GetType().GetProperty("Name").GetValue(c, null) == "Phone";

@@ -222,9 +222,11 @@ namespace galriTra.Controls
 				tableStyle.GridColumnStyles.Add(GridColumn);
 				m_ColumnsHash[dataColumn.ColumnName] = GridColumn;
 			}
-			// Bound again with the styles built, and shown only with some: bound with none, Mono's
-			// DataGrid makes its own, and its paint threw once they were swapped (a red cross).
+			// Bound again (through null: Mono's DataGrid binds the same table again only so) with the
+			// styles built, and shown only with some: bound with none, Mono's DataGrid makes its own,
+			// and its paint threw once they were swapped (a red cross).
 			grid.Visible = tableStyle.GridColumnStyles.Count > 0;
+			grid.DataSource = null;
 			grid.DataSource = source;
 		}
 		public void PopulateColumns()
