@@ -436,7 +436,8 @@ namespace lanvaria.ServerStandIn
 		/// The call centre's records of the data file:
 		/// ccoperator|login|skill tags|work periods|lunch periods (periods: "day hh:mm-hh:mm" joined by ',', day 0 Sunday … 6);
 		/// ccstate|login|yyyy-MM-dd HH:mm|EUserState|1 when the operator changed it himself|note;
-		/// ccindex|login|successful calls|seconds in the call centre|seconds online|incoming talks|seconds of lunch;
+		/// ccindex|login|successful calls|seconds in the call centre|seconds online|incoming talks|seconds of lunch
+		/// (kept in the workplace pages' order: successful calls, incoming talks, call centre, online, lunch);
 		/// ccindexcustom|login|name|value; ccqueue|login|calls waiting|seconds the first waits;
 		/// cctalk|login|abonent|number|task name|talk limit in seconds;
 		/// ccabonentstate|id|caption|1 outgoing|1 ended|1 asks a reason; ccabonents|task name|operator login or -|state id|count.
@@ -466,7 +467,7 @@ namespace lanvaria.ServerStandIn
 				case "ccindex":
 					{
 						ArrayList a = new ArrayList();
-						for (int i = 2; i < 7; i++) a.Add(double.Parse(f[i], CultureInfo.InvariantCulture));
+						foreach (int i in new[] { 2, 5, 3, 4, 6 }) a.Add(double.Parse(f[i], CultureInfo.InvariantCulture));
 						CCRecord(FindUser(f[1]).User.ID, true).Indexes = a;
 					}
 					break;
@@ -556,7 +557,9 @@ namespace lanvaria.ServerStandIn
 			{
 				CCOperatorRecord r = CCRecord(iduser, false);
 				if (r == null || r.States.Count == 0) return EUserState.Disconnected;
-				return r.States[r.States.Count - 1].state;
+				// The journal keeps Ready2/Off2; the current state is answered as the card reads it (Ready/Off).
+				EUserState st = r.States[r.States.Count - 1].state;
+				return st == EUserState.Ready2 ? EUserState.Ready : st == EUserState.Off2 ? EUserState.Off : st;
 			}
 		}
 
@@ -787,7 +790,11 @@ namespace lanvaria.ServerStandIn
 				m_CCLists.RemoveAll(l => l.Info.Id == list.Id);
 				list.IsJustCreated = false;
 				list.JoinedTableOld = list.JoinedTable;
-				m_CCLists.Add(new CCListRecord() { Info = list, Project = idproject, Data = data != null ? data.Copy() : old != null ? old.Data : null });
+				DataTable kept = data != null ? data.Copy() : old != null ? old.Data : null;
+				// The server makes the table of the list's column types: its string columns keep their sizes.
+				for (int i = 0; data != null && i < kept.Columns.Count && i < list.ColumnsSqlTypeSize.Count; i++)
+					if (list.ColumnsSqlType[i] == "NVarchar" && kept.Columns[i].DataType == typeof(string)) kept.Columns[i].MaxLength = int.Parse(list.ColumnsSqlTypeSize[i]);
+				m_CCLists.Add(new CCListRecord() { Info = list, Project = idproject, Data = kept });
 			}
 		}
 

@@ -1,11 +1,13 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using galriTra;
 using galriTra.CallCenter.Lists;
+using galriTra.CallCenter.Lists.Forms;
 using galriTra.CallCenter.Operators;
 using galriTra.CallCenter.Projects;
 using galriTra.CallCenter.Projects.Controls;
@@ -62,6 +64,7 @@ namespace Screens.Tests
 			// The card: a work and a lunch timetable, skill tags put in their canonical form.
 			CCOperatorCard card = Field<CCOperatorCard>(screen, "operatorCard");
 			Assert.Equal("english, sales", Field<lanvariaTextEdit2>(card, "txtSkillTags").Text);
+			Assert.Equal("Свободен", Field<lanvariaLabel>(card, "lblState").Text);
 			PreciseTimetableControl table = Field<PreciseTimetableControl>(card, "Timetable");
 			table.SetPeriods1(Periods(DayOfWeek.Tuesday, 8, 12));
 			table.SetPeriods2(Periods(DayOfWeek.Tuesday, 10, 11));
@@ -181,6 +184,11 @@ namespace Screens.Tests
 			Field<lanvariaTextEdit2>(par, "txtTable").Text = "winter_abonents";
 			tab.ActiveTabIndex = 1;
 			CCListDataExtended data = Field<CCListDataExtended>(screen, "listData");
+			// Its data grid paints with no notice: with the hidden Id column only, and with the rows.
+			int notices = ClientStatic.Notify.Records.Length;
+			Control grid = Field<Control>(Field<StandardGrid>(data, "gridData"), "grid");
+			grid.Refresh();
+			Assert.Equal(notices, ClientStatic.Notify.Records.Length);
 			string csv = Path.Combine(Path.GetTempPath(), "cc-" + Guid.NewGuid().ToString("N") + ".csv");
 			File.WriteAllText(csv, "Name,Phone\r\nOlga Smirnova,+74951234567\r\nIgor Petrov,+74957654321\r\n");
 			try
@@ -198,11 +206,30 @@ namespace Screens.Tests
 			{
 				File.Delete(csv);
 			}
+			grid.Refresh();
+			Assert.Equal(notices, ClientStatic.Notify.Records.Length);
+			Bitmap shown = new Bitmap(grid.Width, grid.Height);
+			grid.DrawToBitmap(shown, new Rectangle(Point.Empty, grid.Size));
+			Assert.True(grid.Visible && Enumerable.Range(0, 8000).Any(i => shown.GetPixel(i % 200, i / 200).R < 128)); // its captions are drawn
 			foreach (object c in Field<ArrayList>(data, "m_Columns"))
 			{
 				bool phone = (string)c.GetType().GetProperty("Name").GetValue(c, null) == "Phone";
 				c.GetType().GetProperty("ColumnType").SetValue(c, phone ? EColumnType.Phone : EColumnType.Name, null);
 			}
+			// A column of its own size, through the column dialog.
+			Timer t = NewTimer();
+			t.Tick += delegate
+			{
+				EditColumnForm f = Application.OpenForms.OfType<EditColumnForm>().FirstOrDefault();
+				if (f == null) return;
+				t.Stop();
+				f.CtrlEdit.ColName = "City";
+				f.CtrlEdit.ColumnDataType = EColumnDataType.NVarchar;
+				f.CtrlEdit.ColDataSize = 30;
+				f.DialogResult = DialogResult.OK;
+			};
+			t.Start();
+			Invoke(data, "btnAddColumn_Click", null, EventArgs.Empty);
 			DataTable rows = Field<DataTable>(data, "table");
 			DataRow added = rows.NewRow();
 			added["Name"] = "Anna Orlova";
@@ -228,6 +255,13 @@ namespace Screens.Tests
 			rows.Select("Name = 'Igor Petrov'")[0]["Phone"] = "+74951112233";
 			Invoke(data, "buttonBar_OnButtonPressed", 1);
 			Assert.Equal("+74951112233", Server.CC_ListData(list).Select("Name = 'Igor Petrov'")[0]["Phone"]);
+
+			// A new list on the kept table: its columns come back with their sizes.
+			Invoke(view, "buttonBar_OnButtonPressed", 2);
+			Field<lanvariaTextEdit2>(par, "txtName").Text = "Winter 2";
+			Field<lanvariaTextEdit2>(par, "txtTable").Text = "winter_abonents";
+			tab.ActiveTabIndex = 1;
+			Assert.Contains(Field<ArrayList>(data, "m_Columns").Cast<object>(), c => c.GetType().GetProperty("DataType").GetValue(c, null).ToString() == "NVarchar (30)");
 		}
 
 		[Fact]
@@ -254,16 +288,21 @@ namespace Screens.Tests
 			ResourceSquareList squares = Field<ResourceSquareList>(tasks, "OperatorSquareList");
 			Set(squares, "m_SelectedIndex", Field<ArrayList>(squares, "m_Items").Cast<CTaskResourceInfo>().ToList().FindIndex(r => r.Id == petrova));
 			Invoke(squares, "miTakeOffCC_Click", null, EventArgs.Empty);
-			Assert.Equal("Off2", Server.CC_State(petrova).ToString());
+			Assert.Equal("Off", Server.CC_State(petrova).ToString());
 			Invoke(screen, "RefreshDataSync", true);
 			Set(squares, "m_SelectedIndex", Field<ArrayList>(squares, "m_Items").Cast<CTaskResourceInfo>().ToList().FindIndex(r => r.Id == ivanov));
 			Invoke(squares, "miPutOnCCManualMode_Click", null, EventArgs.Empty);
 			Invoke(screen, "RefreshDataSync", true);
 			Assert.Equal(19, Field<ResourceSquareList>(tasks, "OperatorSquareList").Items.Cast<CTaskResourceInfo>().Single(r => r.Id == ivanov).Tag);
 
-			// Two operators dragged onto the task.
-			Assert.True((bool)Invoke(tasks, "TaskList_OnDragIntoTask", task.Id, ivanov, (int)ETaskResourceType.Operator));
-			Assert.True((bool)Invoke(tasks, "TaskList_OnDragIntoTask", task.Id, petrova, (int)ETaskResourceType.Operator));
+			// Two operators dragged from their squares onto the task's row, dropped as the grid takes a drop.
+			TaskGrid taskList = Field<TaskGrid>(tasks, "TaskList");
+			Control pBox = Field<Control>(taskList, "pBox");
+			Assert.True(Pump(() => Field<ArrayList>(taskList, "m_TaskRectangles").Count > 0, 2000));
+			Rectangle row = (Rectangle)Field<ArrayList>(taskList, "m_TaskRectangles").Cast<object[]>().First(a => (Guid)a[1] == task.Id)[0];
+			Point at = pBox.PointToScreen(new Point(row.X + row.Width / 2, row.Y + row.Height / 2 - (Field<bool>(taskList, "m_LargeBitmap") ? Field<int>(taskList, "m_TopOffset") : 0)));
+			foreach (Guid op in new[] { ivanov, petrova })
+				Invoke(taskList, "pBox_DragDrop", pBox, new DragEventArgs(new DataObject(new CDragResourceHelper(op, Guid.Empty)), 0, at.X, at.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy));
 			Assert.Equal(new[] { ivanov, petrova }.OrderBy(x => x), Server.CC_CallTasks(project.Id).Single().Parameters.Operators.OrderBy(x => x));
 			Field<lanvariaTabPanel>(screen, "Tab").ActiveTabIndex = 1;
 			Invoke(screen, "RefreshDataSync", true);
@@ -341,6 +380,9 @@ namespace Screens.Tests
 			Field<NumericUpDown>(main, "numQueueCount").Value = 20;
 			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 3;
 			Assert.NotNull(Field<CCTaskEditOther>(screen, "taskEditOther").TaskInfo);
+			// The abonents' page leaves deleting an abonent after a successful call as «Дополнительно» keeps it.
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 2;
+			Assert.DoesNotContain(Field<Control>(Field<CCTaskEditAbonents>(screen, "taskEditAbonents"), "pnlFields").Controls.Cast<Control>(), c => c.Text.StartsWith("Удалять абонента"));
 			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
 			CCTaskEditResources res = Field<CCTaskEditResources>(screen, "taskEditResources");
 			lanvariaCheckBoxList opers = Field<lanvariaCheckBoxList>(res, "listOpers");
@@ -404,6 +446,12 @@ namespace Screens.Tests
 			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
 			StatePage state = (StatePage)Field<UserControl[]>(screen, "m_Pages")[1];
 			Assert.Equal(ivanov, state.Operator.Id);
+
+			// The timetable page: today's time in the call centre and at work.
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 2;
+			TimetablePage timetable = (TimetablePage)Field<UserControl[]>(screen, "m_Pages")[2];
+			Assert.StartsWith("7 ", Field<OptionItemLabel>(timetable, "o_TotalCC").Value);
+			Assert.StartsWith("6 ", Field<OptionItemLabel>(timetable, "o_TotalCCOnline").Value);
 		}
 
 		/// <summary>The Id of a grid row (a screen's own row class).</summary>
