@@ -76,6 +76,22 @@ namespace Screens.Tests
 			t.Start();
 		}
 
+		/// <summary>Clicks the middle of a grid's cell, through the grid's own mouse handlers.</summary>
+		internal static void ClickCell(OGrid2 grid, int row, CDataColumn column)
+		{
+			System.Drawing.Rectangle r = grid.GetCellBounds(row, column);
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0);
+			Invoke(grid, "OnMouseDown", e);
+			Invoke(grid, "OnMouseUp", e);
+		}
+
+		/// <summary>Types the text into an editor key by key and presses Enter.</summary>
+		internal static void Type(Control editor, string text)
+		{
+			foreach (char c in text) Invoke(editor, "OnKeyPress", new KeyPressEventArgs(c));
+			Invoke(editor, "ProcessCmdKey", new Message(), Keys.Return);
+		}
+
 		/// <summary>Writes a cell as the grid's editor does (the row's value, then RowUpdated).</summary>
 		protected static void Edit(OGrid2 grid, string column, object owner, Func<object, bool> row, object value)
 		{

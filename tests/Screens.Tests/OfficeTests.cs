@@ -348,8 +348,10 @@ namespace Screens.Tests
 			MaskButton(denied, 2);
 			OGrid2 grid = Field<OGrid2>(denied, "NumbersGridControl");
 			Assert.Equal(3, grid.RowCount);
-			grid.FocusedRowHandle = grid.LocateByValue(0, Field<OGrid2.CDataColumn>(denied, "DescrGridColumn"), "MTS");
-			grid.SetRowCellValue(grid.FocusedRowHandle, Field<OGrid2.CDataColumn>(denied, "DescrGridColumn"), "MTS Moscow");
+			// A note edited in its cell: the screen opens the grid's text editor on the same cell's second request.
+			OGrid2.CDataColumn descr = Field<OGrid2.CDataColumn>(denied, "DescrGridColumn");
+			for (int i = 0; i < 3; i++) AdminSession.ClickCell(grid, grid.LocateByValue(0, descr, "MTS"), descr);
+			AdminSession.Type(Assert.IsAssignableFrom<Control>(grid.ActiveEditor), "MTS Moscow");
 			grid.FocusedRowHandle = grid.LocateByValue(0, Field<OGrid2.CDataColumn>(denied, "DescrGridColumn"), "Beeline");
 			MaskButton(denied, 3);
 			Assert.Equal(new[] { "8916*:MTS Moscow", "8926*:Megafon" },

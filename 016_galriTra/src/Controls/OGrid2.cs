@@ -16,8 +16,8 @@ namespace galriTra.Controls
 	/// through IListSource); each column shows the property, field or data column named by its
 	/// FieldName, or an unbound value given by CustomUnboundColumnData. A row handle is the row's
 	/// place in the shown (sorted) order. A click on a header sorts by that column, a click on a row
-	/// focuses it, and a click on the focused cell of a column with a ColumnEdit opens that editor
-	/// in the cell; the value it leaves is written back to the row and raised as CellValueChanged.
+	/// focuses it, and a click on the focused cell opens its column's ColumnEdit (or the grid's plain
+	/// text editor) in the cell; the value it leaves is written back to the row and raised as CellValueChanged.
 	/// </summary>
 	public partial class OGrid2 : UserControl
 	{
@@ -39,7 +39,7 @@ namespace galriTra.Controls
 			public bool HideEditor = false;
 			/// <summary>The column's cells have the grid's HighLightColor as background.</summary>
 			public bool HighLighted = false;
-			/// <summary>The in-place editor of the column's cells; null makes them read-only.</summary>
+			/// <summary>The in-place editor of the column's cells; null edits them in the grid's plain text editor.</summary>
 			public IRepositoryItem ColumnEdit = null;
 			/// <summary>A format for String.Format ("{0:dd.MM.yyyy}", or "dd.MM.yyyy") applied to the cell value.</summary>
 			public FormatInfo DisplayFormat = new FormatInfo();
@@ -222,6 +222,7 @@ namespace galriTra.Controls
 		private readonly VScrollBar m_VScroll = new VScrollBar();
 		private readonly HScrollBar m_HScroll = new HScrollBar();
 		private IRepositoryItem m_Editor;
+		private ORepositoryItemTextBox m_TextEditor;
 		private CDataColumn m_EditColumn;
 		private int m_EditRow = InvalidRowHandle;
 		private CDataColumn m_ResizeColumn;
@@ -1094,13 +1095,13 @@ namespace galriTra.Controls
 				ShowingEditor(this, ce);
 				if (ce.Cancel) return;
 			}
-			// ShowingEditor may swap the column's editor.
-			IRepositoryItem editor = column.ColumnEdit;
-			if (editor == null) return;
+			// ShowingEditor may swap the column's editor; a column without one is edited as text.
+			IRepositoryItem editor = column.ColumnEdit ?? (m_TextEditor ?? (m_TextEditor = new ORepositoryItemTextBox()));
 			m_Editor = editor;
 			m_EditColumn = column;
 			m_EditRow = m_Focused;
-			editor.Value = GetRowCellValue(m_Focused, column);
+			object value = GetRowCellValue(m_Focused, column);
+			editor.Value = editor == m_TextEditor ? Convert.ToString(value) : value;
 			editor.Parent = this;
 			Rectangle r = GetCellBounds(m_Focused, column);
 			editor.Bounds = r;
@@ -1154,6 +1155,7 @@ namespace galriTra.Controls
 			if (save && IsValidRowHandle(m_EditRow))
 			{
 				object old = GetRowCellValue(m_EditRow, m_EditColumn);
+				if (editor == m_TextEditor) old = Convert.ToString(old);
 				object value = editor.Value;
 				if (ValidateEditor(ref value) && !(old == null ? value == null : old.Equals(value))) SetRowCellValue(m_EditRow, m_EditColumn, value);
 			}
