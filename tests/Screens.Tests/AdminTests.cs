@@ -419,17 +419,36 @@ namespace Screens.Tests
 			SystemSettingsControl sys = Field<SystemSettingsControl>(Field<SettingsPageControl>(scr, "m_Settings"), "SysSet");
 			lanvariaTabPanel tab = Field<lanvariaTabPanel>(scr, "Tab");
 
-			// Holidays of a year: one added, saved with the settings.
+			// Holidays of a year: days added, each picked in its cell's calendar (the screen keeps the year shown and
+			// warns of a day it has), saved with the settings.
 			HolidaysControl hol = Field<HolidaysControl>(Items(sys).OfType<WeekWorkTimeControl>().Single(), "HControl");
 			int year = int.Parse(Field<lanvariaComboBox2>(hol, "ComboYears").Text);
-			Invoke(hol, "ButtonAdd_Click", null, EventArgs.Empty);
 			OGrid2 hgrid = Field<OGrid2>(hol, "grdHoliday");
-			int h = Enumerable.Range(0, hgrid.RowCount).First(i => ((CHolidaysField)hgrid.GetRow(i)).IsNew);
-			hgrid.SetRowCellValue(h, Field<CDataColumn>(hol, "pDate"), new DateTime(year, 1, 7));
+			ORepositoryItemDateEdit calendar = Field<ORepositoryItemDateEdit>(hol, "cbxDate");
+			Func<int> add = () =>
+			{
+				Invoke(hol, "ButtonAdd_Click", null, EventArgs.Empty);
+				return Enumerable.Range(0, hgrid.RowCount).First(i => ((CHolidaysField)hgrid.GetRow(i)).IsNew);
+			};
+			Action<int, DateTime> pick = (row, day) =>
+			{
+				ClickCell(hgrid, row, Field<CDataColumn>(hol, "pDate"));
+				ClickCell(hgrid, row, Field<CDataColumn>(hol, "pDate"));
+				Invoke(calendar, "calendar_OnSelectedFirstDate", null, day);
+				Invoke(calendar, "ProcessCmdKey", new Message(), Keys.Enter);
+			};
+			Func<bool> warned = () => galriTra.ClientStatic.Notify.Records.Any(r => r.LogType == ENotifyLogType.nltApplicationWarn);
+			int h = add();
+			pick(h, new DateTime(year + 1, 1, 7));
 			hgrid.SetRowCellValue(h, Field<CDataColumn>(hol, "pDescription"), "Christmas");
+			Assert.False(warned());
+			h = add();
+			pick(h, new DateTime(year, 1, 7));
+			Assert.True(warned());
+			pick(h, new DateTime(year, 1, 8));
 			Invoke(Field<SettingsPageControl>(scr, "m_Settings"), "ButtonBar_OnButtonPressed", ButtonTag.Save);
-			CHolidaysField saved = ((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().Single();
-			Assert.Equal(new object[] { new DateTime(year, 1, 7), "Christmas", true }, new object[] { saved.Date, saved.Description, saved.Type });
+			Assert.Equal(new[] { new DateTime(year, 1, 7) + " Christmas True", new DateTime(year, 1, 8) + "  True" },
+				((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().OrderBy(x => x.Date).Select(x => x.Date + " " + x.Description + " " + x.Type));
 
 			// The server's log tree for today, packed into an archive.
 			LogObtainerCtrl log = Items(sys).OfType<LogObtainerCtrl>().Single();
@@ -459,12 +478,19 @@ namespace Screens.Tests
 			Assert.True(Pump(() => File.Exists(archive) && new FileInfo(archive).Length > 0, 10000));
 			File.Delete(archive);
 
-			// A recording rule added and saved.
+			// A recording rule added, its direction picked from its cell's list, and saved.
 			tab.ActiveTabIndex = 1;
 			RecordPageControl rec = Field<RecordPageControl>(scr, "m_Record");
 			Invoke(rec, "bAdd_Click", null, EventArgs.Empty);
+			OGrid2 rgrid = Field<OGrid2>(rec, "gridTable");
+			ClickCell(rgrid, 1, Field<CDataColumn>(rec, "colDirection"));
+			ClickCell(rgrid, 1, Field<CDataColumn>(rec, "colDirection"));
+			ORepositoryItemComboBox direction = Field<ORepositoryItemComboBox>(rec, "cbxDirection");
+			Invoke(direction, "lanvariaComboBox2_ButtonRightClick", null, EventArgs.Empty);
+			lanvariaListBox items = Field<lanvariaListBox>(direction, "listBox");
+			Invoke(items, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, items.ItemHeight + 5, 0));
 			Invoke(rec, "buttonBar_OnButtonPressed", 0);
-			Assert.Equal(new[] { 1, 2 }, Server.RecordRules.Cast<RecordRuleInfo>().Select(r => r.Number).ToArray());
+			Assert.Equal(new[] { "1 AllCalls", "2 Incoming" }, Server.RecordRules.Cast<RecordRuleInfo>().Select(r => r.Number + " " + r.Direction).ToArray());
 
 			// A service task added.
 			tab.ActiveTabIndex = 2;

@@ -446,6 +446,16 @@ namespace galriTra.Controls
 		{
 			object row = GetRow(handle);
 			if (row == null || column == null) return;
+			bool found;
+			ReadMember(row, column.FieldName, out found);
+			if (found && CustomUnboundColumnData != null && column.ColumnEdit != null)
+			{
+				// The owner may map its editor's item to the value the row stores, as GetRowCellValue asks it back.
+				CustomColumnDataEventArgs e = new CustomColumnDataEventArgs();
+				e.RowHandle = handle; e.Column = column; e.IsSetData = true; e.Value = value;
+				CustomUnboundColumnData(this, e);
+				value = e.Value;
+			}
 			if (!WriteMember(row, column.FieldName, value) && CustomUnboundColumnData != null)
 			{
 				CustomColumnDataEventArgs e = new CustomColumnDataEventArgs();
