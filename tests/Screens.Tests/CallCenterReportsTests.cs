@@ -351,6 +351,10 @@ namespace Screens.Tests
 			lanvariaGridUI grid = Field<lanvariaGridUI>(list, "grdCounters");
 			Guid[] before = ClientStatic.CP.CallCenter_Counters_GetAll().Select(c => c.Id).ToArray();
 
+			// The list's widths (10/20/7/7/9) are parts of the grid's width: a third of the way in is the description's header.
+			Invoke(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, grid.Width / 3, 5, 0));
+			Assert.Same(Field<OGrid2.CDataColumn>(list, "gridColumnDescr"), grid.SortedColumn);
+
 			Invoke(list, "btnAdd_Click", null, EventArgs.Empty);
 			CCounter added = ClientStatic.CP.CallCenter_Counters_GetAll().Single(c => !before.Contains(c.Id));
 			Assert.Equal(added.Id, ((CCounter)grid.GetRow(grid.FocusedRowHandle)).Id);

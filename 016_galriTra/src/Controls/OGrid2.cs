@@ -30,7 +30,7 @@ namespace galriTra.Controls
 			public string Caption = "";
 			public string FieldName = "";
 			public string Name = "";
-			public int Width = 100;
+			public float Width = 100;
 			public bool Visible = true;
 			public int VisibleIndex = -1;
 			public StringAlignment Alignment = StringAlignment.Near;
@@ -226,7 +226,8 @@ namespace galriTra.Controls
 		private CDataColumn m_EditColumn;
 		private int m_EditRow = InvalidRowHandle;
 		private CDataColumn m_ResizeColumn;
-		private int m_ResizeStartX, m_ResizeStartWidth;
+		private int m_ResizeStartX;
+		private float m_ResizeStartWidth, m_ResizeScale;
 		private readonly GraphicsCache m_Cache = new GraphicsCache();
 		private readonly ToolTip m_ToolTip = new ToolTip();
 		private string m_ToolTipText = "";
@@ -726,7 +727,19 @@ namespace galriTra.Controls
 
 		private int TotalColumnsWidth
 		{
-			get { int w = 0; foreach (CDataColumn c in VisibleColumns) w += c.Width; return w; }
+			get { float w = 0; foreach (CDataColumn c in VisibleColumns) w += c.Width; return (int)w; }
+		}
+
+		/// <summary>
+		/// The factor the columns' widths are drawn at: callers give relative widths (10/20/7, or
+		/// pixels that need not fill the grid), so they are stretched to fill its width; FixedWidth
+		/// columns keep their pixels.
+		/// </summary>
+		private float WidthScale(CDataColumn[] cols)
+		{
+			float fixedWidth = 0, width = 0;
+			foreach (CDataColumn c in cols) if (c.FixedWidth) fixedWidth += c.Width; else width += c.Width;
+			return width > 0 ? Math.Max(1f, (DataArea.Width - fixedWidth) / width) : 1f;
 		}
 
 		private void UpdateScroll()
@@ -770,14 +783,16 @@ namespace galriTra.Controls
 		protected Rectangle ColumnBounds(CDataColumn column)
 		{
 			Rectangle d = DataArea;
-			int x = d.Left - m_LeftPixel;
+			float x = d.Left - m_LeftPixel;
 			CDataColumn[] cols = VisibleColumns;
+			float scale = WidthScale(cols);
 			for (int i = 0; i < cols.Length; i++)
 			{
-				int w = cols[i].Width;
+				float w = cols[i].FixedWidth ? cols[i].Width : cols[i].Width * scale;
+				int left = (int)Math.Round(x), right = (int)Math.Round(x + w);
 				// The last column fills what is left of the width.
-				if (i == cols.Length - 1) w = Math.Max(w, d.Right - x);
-				if (cols[i] == column) return new Rectangle(x, d.Top, w, d.Height);
+				if (i == cols.Length - 1) right = Math.Max(right, d.Right);
+				if (cols[i] == column) return new Rectangle(left, d.Top, right - left, d.Height);
 				x += w;
 			}
 			return Rectangle.Empty;
@@ -970,7 +985,7 @@ namespace galriTra.Controls
 			foreach (CDataColumn c in VisibleColumns)
 			{
 				Rectangle b = ColumnBounds(c);
-				if (!c.FixedWidth && Math.Abs(pt.X - (b.Left + c.Width)) <= 3) return c;
+				if (!c.FixedWidth && Math.Abs(pt.X - b.Right) <= 3) return c;
 			}
 			return null;
 		}
@@ -986,6 +1001,7 @@ namespace galriTra.Controls
 				m_ResizeColumn = split;
 				m_ResizeStartX = e.X;
 				m_ResizeStartWidth = split.Width;
+				m_ResizeScale = WidthScale(VisibleColumns);
 				return;
 			}
 			GridHitInfo hi = CalcHitInfo(e.Location);
@@ -1024,7 +1040,7 @@ namespace galriTra.Controls
 			base.OnMouseMove(e);
 			if (m_ResizeColumn != null)
 			{
-				m_ResizeColumn.Width = Math.Max(10, m_ResizeStartWidth + e.X - m_ResizeStartX);
+				m_ResizeColumn.Width = Math.Max(10, m_ResizeStartWidth * m_ResizeScale + e.X - m_ResizeStartX) / m_ResizeScale;
 				UpdateScroll();
 				Invalidate();
 				return;
@@ -1181,14 +1197,16 @@ namespace galriTra.Controls
 		{
 			if (!LoadColumnWidthFromRegistry || string.IsNullOrEmpty(Name)) return;
 			foreach (CDataColumn c in m_Columns)
-				c.Width = ClientStatic.Registry_GetInt("Grid_" + Name + "_" + c.Name, c.Width);
+				c.Width = Convert.ToSingle(ClientStatic.Registry_Get("Grid_" + Name + "_" + c.Name, c.Width));
 		}
 
 		private void SaveWidths()
 		{
 			if (!LoadColumnWidthFromRegistry || string.IsNullOrEmpty(Name)) return;
+			// The widths as drawn, in pixels: a relative width would lose its fraction.
+			float scale = WidthScale(VisibleColumns);
 			foreach (CDataColumn c in m_Columns)
-				ClientStatic.Registry_Set("Grid_" + Name + "_" + c.Name, c.Width);
+				ClientStatic.Registry_Set("Grid_" + Name + "_" + c.Name, (int)Math.Round(c.FixedWidth ? c.Width : c.Width * scale));
 		}
 
 		/// <summary>Writes the shown rows and columns as text separated by semicolons.</summary>

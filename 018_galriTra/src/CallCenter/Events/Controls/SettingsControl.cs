@@ -106,18 +106,18 @@ namespace galriTra.CallCenter.Events.Controls
             chkSelected = new ORepositoryItemCheckEdit();
             colChecked = new OGrid2.CDataColumn("", "Active");
             colChecked.ColumnEdit = chkSelected;
-            colChecked.Width = (int)(1.73f * 12);
+            colChecked.Width = 1.73f;
 
             colName = new OGrid2.CDataColumn("", "Name");
-            colName.Width = (int)(21.19f * 12);
+            colName.Width = 21.19f;
             colConsistence = new OGrid2.CDataColumn("", "#Состав");
-            colConsistence.Width = (int)(9.025f * 12);
+            colConsistence.Width = 9.025f;
 
             colInterval = new OGrid2.CDataColumn("", "#Интервал");
-            colInterval.Width = (int)(9.025f * 12);
+            colInterval.Width = 9.025f;
 
             colLevel = new OGrid2.CDataColumn("", "#Граница");
-            colLevel.Width = (int)(9.025f * 12);
+            colLevel.Width = 9.025f;
 
             grdList.CellValueChanged += new OGrid2.CellValueChangedEventHandler(grdList_CellValueChanged);
             grdList.DoubleClick += new EventHandler(grdList_DoubleClick);
