@@ -77,6 +77,22 @@ namespace Screens.Tests
 			t.Start();
 		}
 
+		/// <summary>Clicks the middle of a grid's cell, through the grid's own mouse handlers.</summary>
+		internal static void ClickCell(OGrid2 grid, int row, CDataColumn column)
+		{
+			System.Drawing.Rectangle r = grid.GetCellBounds(row, column);
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0);
+			Invoke(grid, "OnMouseDown", e);
+			Invoke(grid, "OnMouseUp", e);
+		}
+
+		/// <summary>Types the text into an editor key by key and presses Enter.</summary>
+		internal static void Type(Control editor, string text)
+		{
+			foreach (char c in text) Invoke(editor, "OnKeyPress", new KeyPressEventArgs(c));
+			Invoke(editor, "ProcessCmdKey", new Message(), Keys.Return);
+		}
+
 		/// <summary>Writes a cell as the grid's editor does (the row's value, then RowUpdated).</summary>
 		protected static void Edit(OGrid2 grid, string column, object owner, Func<object, bool> row, object value)
 		{
@@ -404,17 +420,36 @@ namespace Screens.Tests
 			SystemSettingsControl sys = Field<SystemSettingsControl>(Field<SettingsPageControl>(scr, "m_Settings"), "SysSet");
 			lanvariaTabPanel tab = Field<lanvariaTabPanel>(scr, "Tab");
 
-			// Holidays of a year: one added, saved with the settings.
+			// Holidays of a year: days added, each picked in its cell's calendar (the screen keeps the year shown and
+			// warns of a day it has), saved with the settings.
 			HolidaysControl hol = Field<HolidaysControl>(Items(sys).OfType<WeekWorkTimeControl>().Single(), "HControl");
 			int year = int.Parse(Field<lanvariaComboBox2>(hol, "ComboYears").Text);
-			Invoke(hol, "ButtonAdd_Click", null, EventArgs.Empty);
 			OGrid2 hgrid = Field<OGrid2>(hol, "grdHoliday");
-			int h = Enumerable.Range(0, hgrid.RowCount).First(i => ((CHolidaysField)hgrid.GetRow(i)).IsNew);
-			hgrid.SetRowCellValue(h, Field<CDataColumn>(hol, "pDate"), new DateTime(year, 1, 7));
+			ORepositoryItemDateEdit calendar = Field<ORepositoryItemDateEdit>(hol, "cbxDate");
+			Func<int> add = () =>
+			{
+				Invoke(hol, "ButtonAdd_Click", null, EventArgs.Empty);
+				return Enumerable.Range(0, hgrid.RowCount).First(i => ((CHolidaysField)hgrid.GetRow(i)).IsNew);
+			};
+			Action<int, DateTime> pick = (row, day) =>
+			{
+				ClickCell(hgrid, row, Field<CDataColumn>(hol, "pDate"));
+				ClickCell(hgrid, row, Field<CDataColumn>(hol, "pDate"));
+				Invoke(calendar, "calendar_OnSelectedFirstDate", null, day);
+				Invoke(calendar, "ProcessCmdKey", new Message(), Keys.Enter);
+			};
+			Func<bool> warned = () => galriTra.ClientStatic.Notify.Records.Any(r => r.LogType == ENotifyLogType.nltApplicationWarn);
+			int h = add();
+			pick(h, new DateTime(year + 1, 1, 7));
 			hgrid.SetRowCellValue(h, Field<CDataColumn>(hol, "pDescription"), "Christmas");
+			Assert.False(warned());
+			h = add();
+			pick(h, new DateTime(year, 1, 7));
+			Assert.True(warned());
+			pick(h, new DateTime(year, 1, 8));
 			Invoke(Field<SettingsPageControl>(scr, "m_Settings"), "ButtonBar_OnButtonPressed", ButtonTag.Save);
-			CHolidaysField saved = ((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().Single();
-			Assert.Equal(new object[] { new DateTime(year, 1, 7), "Christmas", true }, new object[] { saved.Date, saved.Description, saved.Type });
+			Assert.Equal(new[] { new DateTime(year, 1, 7) + " Christmas True", new DateTime(year, 1, 8) + "  True" },
+				((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().OrderBy(x => x.Date).Select(x => x.Date + " " + x.Description + " " + x.Type));
 
 			// The server's log tree for today, packed into an archive.
 			LogObtainerCtrl log = Items(sys).OfType<LogObtainerCtrl>().Single();
@@ -444,15 +479,20 @@ namespace Screens.Tests
 			Assert.True(Pump(() => File.Exists(archive) && new FileInfo(archive).Length > 0, 10000));
 			File.Delete(archive);
 
-			// A recording rule added and saved.
+			// A recording rule added, its direction picked from its cell's list, its abonent from its tree, and saved.
 			tab.ActiveTabIndex = 1;
 			RecordPageControl rec = Field<RecordPageControl>(scr, "m_Record");
 			Invoke(rec, "bAdd_Click", null, EventArgs.Empty);
+			OGrid2 rgrid = Field<OGrid2>(rec, "gridTable");
+			ClickCell(rgrid, 1, Field<CDataColumn>(rec, "colDirection"));
+			ClickCell(rgrid, 1, Field<CDataColumn>(rec, "colDirection"));
+			ORepositoryItemComboBox direction = Field<ORepositoryItemComboBox>(rec, "cbxDirection");
+			Invoke(direction, "lanvariaComboBox2_ButtonRightClick", null, EventArgs.Empty);
+			lanvariaListBox items = Field<lanvariaListBox>(direction, "listBox");
+			Invoke(items, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, items.ItemHeight + 5, 0));
 			// Its first abonent picked in the tree of the column's editor: a user, two levels down.
-			lanvariaGridUI rules = Field<lanvariaGridUI>(rec, "gridTable");
-			Rectangle cell = rules.GetCellBounds(1, Field<CDataColumn>(rec, "colAbonent1"));
-			for (int i = 0; i < 2; i++)
-				foreach (string m in new[] { "OnMouseDown", "OnMouseUp" }) Invoke(rules, m, new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0));
+			ClickCell(rgrid, 1, Field<CDataColumn>(rec, "colAbonent1"));
+			ClickCell(rgrid, 1, Field<CDataColumn>(rec, "colAbonent1"));
 			ORepositoryItemContainerEdit abonent = Field<ORepositoryItemContainerEdit>(rec, "cbxAbonent");
 			Action button = () => { foreach (string m in new[] { "OnMouseDown", "OnMouseUp" }) Invoke(abonent, m, new MouseEventArgs(MouseButtons.Left, 1, abonent.Width - 8, abonent.Height / 2, 0)); };
 			button();
@@ -462,7 +502,7 @@ namespace Screens.Tests
 			ClickTreeRow(abonents, "Ivan Ivanov", false);
 			button();
 			Invoke(rec, "buttonBar_OnButtonPressed", 0);
-			Assert.Equal(new[] { 1, 2 }, Server.RecordRules.Cast<RecordRuleInfo>().Select(r => r.Number).ToArray());
+			Assert.Equal(new[] { "1 AllCalls", "2 Incoming" }, Server.RecordRules.Cast<RecordRuleInfo>().Select(r => r.Number + " " + r.Direction).ToArray());
 			Assert.Equal(Server.FindUser("ivanov").User.ID, ((RecordRuleTreeInfo)Assert.Single(((RecordRuleInfo)Server.RecordRules[1]).Abonent1)).ID);
 
 			// A service task added.

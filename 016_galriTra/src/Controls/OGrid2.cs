@@ -16,8 +16,8 @@ namespace galriTra.Controls
 	/// through IListSource); each column shows the property, field or data column named by its
 	/// FieldName, or an unbound value given by CustomUnboundColumnData. A row handle is the row's
 	/// place in the shown (sorted) order. A click on a header sorts by that column, a click on a row
-	/// focuses it, and a click on the focused cell of a column with a ColumnEdit opens that editor
-	/// in the cell; the value it leaves is written back to the row and raised as CellValueChanged.
+	/// focuses it, and a click on the focused cell opens its column's ColumnEdit (or the grid's plain
+	/// text editor) in the cell; the value it leaves is written back to the row and raised as CellValueChanged.
 	/// </summary>
 	public partial class OGrid2 : UserControl
 	{
@@ -30,7 +30,7 @@ namespace galriTra.Controls
 			public string Caption = "";
 			public string FieldName = "";
 			public string Name = "";
-			public int Width = 100;
+			public float Width = 100;
 			public bool Visible = true;
 			public int VisibleIndex = -1;
 			public StringAlignment Alignment = StringAlignment.Near;
@@ -39,7 +39,7 @@ namespace galriTra.Controls
 			public bool HideEditor = false;
 			/// <summary>The column's cells have the grid's HighLightColor as background.</summary>
 			public bool HighLighted = false;
-			/// <summary>The in-place editor of the column's cells; null makes them read-only.</summary>
+			/// <summary>The in-place editor of the column's cells; null edits them in the grid's plain text editor.</summary>
 			public IRepositoryItem ColumnEdit = null;
 			/// <summary>A format for String.Format ("{0:dd.MM.yyyy}", or "dd.MM.yyyy") applied to the cell value.</summary>
 			public FormatInfo DisplayFormat = new FormatInfo();
@@ -222,10 +222,12 @@ namespace galriTra.Controls
 		private readonly VScrollBar m_VScroll = new VScrollBar();
 		private readonly HScrollBar m_HScroll = new HScrollBar();
 		private IRepositoryItem m_Editor;
+		private ORepositoryItemTextBox m_TextEditor;
 		private CDataColumn m_EditColumn;
 		private int m_EditRow = InvalidRowHandle;
 		private CDataColumn m_ResizeColumn;
-		private int m_ResizeStartX, m_ResizeStartWidth;
+		private int m_ResizeStartX;
+		private float m_ResizeStartWidth, m_ResizeScale;
 		private readonly GraphicsCache m_Cache = new GraphicsCache();
 		private readonly ToolTip m_ToolTip = new ToolTip();
 		private string m_ToolTipText = "";
@@ -445,6 +447,16 @@ namespace galriTra.Controls
 		{
 			object row = GetRow(handle);
 			if (row == null || column == null) return;
+			bool found;
+			ReadMember(row, column.FieldName, out found);
+			if (found && CustomUnboundColumnData != null && column.ColumnEdit != null)
+			{
+				// The owner may map its editor's item to the value the row stores, as GetRowCellValue asks it back.
+				CustomColumnDataEventArgs e = new CustomColumnDataEventArgs();
+				e.RowHandle = handle; e.Column = column; e.IsSetData = true; e.Value = value;
+				CustomUnboundColumnData(this, e);
+				value = e.Value;
+			}
 			if (!WriteMember(row, column.FieldName, value) && CustomUnboundColumnData != null)
 			{
 				CustomColumnDataEventArgs e = new CustomColumnDataEventArgs();
@@ -715,7 +727,19 @@ namespace galriTra.Controls
 
 		private int TotalColumnsWidth
 		{
-			get { int w = 0; foreach (CDataColumn c in VisibleColumns) w += c.Width; return w; }
+			get { float w = 0; foreach (CDataColumn c in VisibleColumns) w += c.Width; return (int)w; }
+		}
+
+		/// <summary>
+		/// The factor the columns' widths are drawn at: callers give relative widths (10/20/7, or
+		/// pixels that need not fill the grid), so they are stretched to fill its width; FixedWidth
+		/// columns keep their pixels.
+		/// </summary>
+		private float WidthScale(CDataColumn[] cols)
+		{
+			float fixedWidth = 0, width = 0;
+			foreach (CDataColumn c in cols) if (c.FixedWidth) fixedWidth += c.Width; else width += c.Width;
+			return width > 0 ? Math.Max(1f, (DataArea.Width - fixedWidth) / width) : 1f;
 		}
 
 		private void UpdateScroll()
@@ -759,14 +783,16 @@ namespace galriTra.Controls
 		protected Rectangle ColumnBounds(CDataColumn column)
 		{
 			Rectangle d = DataArea;
-			int x = d.Left - m_LeftPixel;
+			float x = d.Left - m_LeftPixel;
 			CDataColumn[] cols = VisibleColumns;
+			float scale = WidthScale(cols);
 			for (int i = 0; i < cols.Length; i++)
 			{
-				int w = cols[i].Width;
+				float w = cols[i].FixedWidth ? cols[i].Width : cols[i].Width * scale;
+				int left = (int)Math.Round(x), right = (int)Math.Round(x + w);
 				// The last column fills what is left of the width.
-				if (i == cols.Length - 1) w = Math.Max(w, d.Right - x);
-				if (cols[i] == column) return new Rectangle(x, d.Top, w, d.Height);
+				if (i == cols.Length - 1) right = Math.Max(right, d.Right);
+				if (cols[i] == column) return new Rectangle(left, d.Top, right - left, d.Height);
 				x += w;
 			}
 			return Rectangle.Empty;
@@ -959,7 +985,7 @@ namespace galriTra.Controls
 			foreach (CDataColumn c in VisibleColumns)
 			{
 				Rectangle b = ColumnBounds(c);
-				if (!c.FixedWidth && Math.Abs(pt.X - (b.Left + c.Width)) <= 3) return c;
+				if (!c.FixedWidth && Math.Abs(pt.X - b.Right) <= 3) return c;
 			}
 			return null;
 		}
@@ -975,6 +1001,7 @@ namespace galriTra.Controls
 				m_ResizeColumn = split;
 				m_ResizeStartX = e.X;
 				m_ResizeStartWidth = split.Width;
+				m_ResizeScale = WidthScale(VisibleColumns);
 				return;
 			}
 			GridHitInfo hi = CalcHitInfo(e.Location);
@@ -1013,7 +1040,7 @@ namespace galriTra.Controls
 			base.OnMouseMove(e);
 			if (m_ResizeColumn != null)
 			{
-				m_ResizeColumn.Width = Math.Max(10, m_ResizeStartWidth + e.X - m_ResizeStartX);
+				m_ResizeColumn.Width = Math.Max(10, m_ResizeStartWidth * m_ResizeScale + e.X - m_ResizeStartX) / m_ResizeScale;
 				UpdateScroll();
 				Invalidate();
 				return;
@@ -1094,13 +1121,13 @@ namespace galriTra.Controls
 				ShowingEditor(this, ce);
 				if (ce.Cancel) return;
 			}
-			// ShowingEditor may swap the column's editor.
-			IRepositoryItem editor = column.ColumnEdit;
-			if (editor == null) return;
+			// ShowingEditor may swap the column's editor; a column without one is edited as text.
+			IRepositoryItem editor = column.ColumnEdit ?? (m_TextEditor ?? (m_TextEditor = new ORepositoryItemTextBox()));
 			m_Editor = editor;
 			m_EditColumn = column;
 			m_EditRow = m_Focused;
-			editor.Value = GetRowCellValue(m_Focused, column);
+			object value = GetRowCellValue(m_Focused, column);
+			editor.Value = editor == m_TextEditor ? Convert.ToString(value) : value;
 			editor.Parent = this;
 			Rectangle r = GetCellBounds(m_Focused, column);
 			editor.Bounds = r;
@@ -1154,6 +1181,7 @@ namespace galriTra.Controls
 			if (save && IsValidRowHandle(m_EditRow))
 			{
 				object old = GetRowCellValue(m_EditRow, m_EditColumn);
+				if (editor == m_TextEditor) old = Convert.ToString(old);
 				object value = editor.Value;
 				if (ValidateEditor(ref value) && !(old == null ? value == null : old.Equals(value))) SetRowCellValue(m_EditRow, m_EditColumn, value);
 			}
@@ -1169,14 +1197,16 @@ namespace galriTra.Controls
 		{
 			if (!LoadColumnWidthFromRegistry || string.IsNullOrEmpty(Name)) return;
 			foreach (CDataColumn c in m_Columns)
-				c.Width = ClientStatic.Registry_GetInt("Grid_" + Name + "_" + c.Name, c.Width);
+				c.Width = Convert.ToSingle(ClientStatic.Registry_Get("Grid_" + Name + "_" + c.Name, c.Width));
 		}
 
 		private void SaveWidths()
 		{
 			if (!LoadColumnWidthFromRegistry || string.IsNullOrEmpty(Name)) return;
+			// The widths as drawn, in pixels: a relative width would lose its fraction.
+			float scale = WidthScale(VisibleColumns);
 			foreach (CDataColumn c in m_Columns)
-				ClientStatic.Registry_Set("Grid_" + Name + "_" + c.Name, c.Width);
+				ClientStatic.Registry_Set("Grid_" + Name + "_" + c.Name, (int)Math.Round(c.FixedWidth ? c.Width : c.Width * scale));
 		}
 
 		/// <summary>Writes the shown rows and columns as text separated by semicolons.</summary>
