@@ -948,7 +948,7 @@ namespace galriTra.Controls
 			de.IsComboBox = c.ColumnEdit is lanvariaComboBox2;
 			if (CustomDefineEditor != null) CustomDefineEditor(this, de);
 			if (de.IsComboBox)
-				g.DrawImage(CGraphic.GetTriangePicture(true, BorderColor), r.Right - 16, r.Y + (r.Height - 16) / 2);
+				g.DrawImage(CGraphic.GetTriangePicture(false, BorderColor), r.Right - 16, r.Y + (r.Height - 16) / 2);
 			else if (de.IsButtonEdit)
 				g.DrawString("...", Font, m_Cache.GetSolidBrush(ForeColor), r.Right - 16, r.Y + 2);
 		}
@@ -970,7 +970,7 @@ namespace galriTra.Controls
 				if (c == m_SortColumn) tr.Width -= 16;
 				g.DrawString(c.Caption, Font, m_Cache.GetSolidBrush(ForeColor), tr, sf);
 				if (c == m_SortColumn)
-					g.DrawImage(CGraphic.GetTriangePicture(!m_SortAscending, BorderColor), r.Right - 17, r.Y + (r.Height - 16) / 2);
+					g.DrawImage(CGraphic.GetTriangePicture(m_SortAscending, BorderColor), r.Right - 17, r.Y + (r.Height - 16) / 2);
 				Color split = m_ResizeColumn == c ? SplitterDownColor : (SplitterColor.A == 0 ? LineColor : SplitterColor);
 				g.DrawLine(m_Cache.GetPen(split), r.Right - 1, r.Top + 3, r.Right - 1, r.Bottom - 3);
 			}
