@@ -83,10 +83,10 @@ namespace CefSharp.WinForms
 			});
 		}
 
+		/// <summary>Before the browser is made, the address it starts with; after, a load (the address changes as it starts).</summary>
 		public void Load(string url)
 		{
-			Address = url;
-			if (!IsBrowserInitialized) return;
+			if (!IsBrowserInitialized) { Address = url; return; }
 			ThreadPool.QueueUserWorkItem(delegate { Go(url, true); });
 		}
 
@@ -112,8 +112,8 @@ namespace CefSharp.WinForms
 					m_HistoryIndex = m_History.Count - 1;
 				}
 			}
-			Address = url;
 			IsLoading = true;
+			Address = url;
 			LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(m_Engine, CanGoBack, CanGoForward, true));
 			AddressChanged?.Invoke(this, new AddressChangedEventArgs(m_Engine, url));
 			FrameLoadStart?.Invoke(this, new FrameLoadStartEventArgs(m_Engine, m_Engine));
