@@ -173,21 +173,30 @@ namespace Screens.Tests
 
 	public class AdminRightsTests : AdminSession
 	{
-		/// <summary>Shows the tab, chooses the user on the left and ticks the items of these texts on the right, then Apply.</summary>
+		/// <summary>Shows the tab, chooses the user on the left and clicks the boxes of the items of these texts on the right (one clicked twice is unticked), then Apply.</summary>
 		private static Control Tick(AdminRightsControl scr, int tab, Guid user, params string[] items)
 		{
 			Field<lanvariaTabPanel>(scr, "TabPanel").ActiveTabIndex = tab;
 			Control page = Field<Control>(scr, "m_CurrentControl");
 			((IAdminRightsSelectedUser)page).SelectedUser = user;
-			lanvariaCheckBoxList right = Field<lanvariaCheckBoxList>(page, "List2");
-			foreach (string text in items)
-			{
-				ItemInfo item = right.Items.Cast<ItemInfo>().First(i => i.Text.StartsWith(text));
-				item.Checked = true;
-				Invoke(page, "List2_ItemChecked", item, true);
-			}
+			foreach (string text in items) Click(page, "List2", text, true);
 			Invoke(page, "ButtonBar_OnButtonPressed", 1);
 			return page;
+		}
+
+		/// <summary>Clicks the row of the page's list whose text starts so: on its box, or on its text.</summary>
+		private static void Click(Control page, string list, string text, bool box)
+		{
+			lanvariaCheckBox b = Field<Panel>(Field<lanvariaCheckBoxList>(page, list), "m_Panel").Controls.OfType<lanvariaCheckBox>().First(c => c.Text.StartsWith(text));
+			Xdo(b, box ? new Point(b.LeftMargin + b.RectSize / 2, b.TopMargin + b.RectSize / 2) : new Point(b.RectSize + 30, b.Height / 2));
+		}
+
+		/// <summary>A click of the X server's mouse (xdotool, as a user's) at a point of a control; the windows take it.</summary>
+		private static void Xdo(Control c, Point at)
+		{
+			Point p = c.PointToScreen(at);
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "mousemove " + p.X + " " + p.Y + " click 1") { UseShellExecute = false }).WaitForExit();
+			Pump(() => false, 300);
 		}
 
 		/// <summary>The middle of the arrow a box draws pointing up: of its two arrows (pixels of its arrow colour), the one whose lowest row is its widest.</summary>
@@ -220,17 +229,16 @@ namespace Screens.Tests
 			StandInServer.UserRecord admin = Server.FindUser("admin"), ivanov = Server.FindUser("ivanov"), petrova = Server.FindUser("petrova");
 			Tick(scr, 0, admin.User.ID, "Ivan Ivanov", "Anna Petrova");
 			Tick(scr, 1, admin.User.ID, "101", "102");
-			Control ext = Tick(scr, 2, admin.User.ID, "E1", "E2");
-			// The ▲ drawn on E2's row (shown again, E1 and E2 ticked) moves it above E1.
+			Control ext = Tick(scr, 2, admin.User.ID, "E1", "E2", "E3", "E3");
+			// The ▲ drawn on E2's row (shown again, E1 and E2 ticked) moves it above E1, still ticked.
 			((IAdminRightsSelectedUser)ext).SelectedUser = admin.User.ID;
 			lanvariaCheckBox e2 = Field<Panel>(Field<lanvariaCheckBoxList>(ext, "List2"), "m_Panel").Controls.OfType<lanvariaCheckBox>().Single(b => b.Text.StartsWith("E2"));
-			Point up = UpArrow(e2);
-			Invoke(e2, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, up.X, up.Y, 0));
+			Xdo(e2, UpArrow(e2));
 			Invoke(ext, "ButtonBar_OnButtonPressed", 1);
 			Assert.Equal(new[] { ivanov.User.ID, petrova.User.ID }.OrderBy(g => g), admin.User.ControlledByMeGuids.Cast<Guid>().OrderBy(g => g));
 			Assert.Contains(admin.User.ID, ivanov.User.ControlsMeGuids.Cast<Guid>());
 			Assert.Equal(2, Server.LineControls[admin.User.ID].Count);
-			Assert.Equal(new[] { Server.ExtLines.Find(l => l.SystemNumStr == "E2").ID, Server.ExtLines.Find(l => l.SystemNumStr == "E1").ID }, Server.ExtLineOrder[admin.User.ID]);
+			Assert.Equal(new[] { "E2", "E1" }.Select(n => Server.ExtLines.Find(l => l.SystemNumStr == n).ID), Server.ExtLineOrder[admin.User.ID]);
 
 			// A new login gets whom it controls; the screen shown again has it all.
 			CUser user = null; CWorkPlace wp = null; LoginData data = null;

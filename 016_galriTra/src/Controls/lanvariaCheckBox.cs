@@ -474,6 +474,8 @@ namespace galriTra.Controls
         }
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            // The press is not passed to the base, so no click follows on release (Mono's base clicks while it holds the capture).
+            this.Capture = false;
             // Readonly blocks all mouse handling, including CustomMouseDown and the arrows;
             // OnCheckedChanged also suppresses OnCheck while it is set.
             if (Readonly) return;
