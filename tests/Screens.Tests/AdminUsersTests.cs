@@ -230,15 +230,19 @@ namespace Screens.Tests
 			Tick(scr, 0, admin.User.ID, "Ivan Ivanov", "Anna Petrova");
 			Tick(scr, 1, admin.User.ID, "101", "102");
 			Control ext = Tick(scr, 2, admin.User.ID, "E1", "E2", "E3", "E3");
-			// The ▲ drawn on E2's row (shown again, E1 and E2 ticked) moves it above E1, still ticked.
-			((IAdminRightsSelectedUser)ext).SelectedUser = admin.User.ID;
+			// A line chosen by a click on its text, then the user by a click on his (his boxes only choose): E3's box ticks
+			// it last, and the ▲ drawn on E2's row moves it above E1, still ticked.
+			Click(ext, "List2", "E1", false);
+			Click(ext, "List1", "Administrator", false);
+			Assert.Equal(admin.User.ID, ((IAdminRightsSelectedUser)ext).SelectedUser);
+			Click(ext, "List2", "E3", true);
 			lanvariaCheckBox e2 = Field<Panel>(Field<lanvariaCheckBoxList>(ext, "List2"), "m_Panel").Controls.OfType<lanvariaCheckBox>().Single(b => b.Text.StartsWith("E2"));
 			Xdo(e2, UpArrow(e2));
 			Invoke(ext, "ButtonBar_OnButtonPressed", 1);
 			Assert.Equal(new[] { ivanov.User.ID, petrova.User.ID }.OrderBy(g => g), admin.User.ControlledByMeGuids.Cast<Guid>().OrderBy(g => g));
 			Assert.Contains(admin.User.ID, ivanov.User.ControlsMeGuids.Cast<Guid>());
 			Assert.Equal(2, Server.LineControls[admin.User.ID].Count);
-			Assert.Equal(new[] { "E2", "E1" }.Select(n => Server.ExtLines.Find(l => l.SystemNumStr == n).ID), Server.ExtLineOrder[admin.User.ID]);
+			Assert.Equal(new[] { "E2", "E1", "E3" }.Select(n => Server.ExtLines.Find(l => l.SystemNumStr == n).ID), Server.ExtLineOrder[admin.User.ID]);
 
 			// A new login gets whom it controls; the screen shown again has it all.
 			CUser user = null; CWorkPlace wp = null; LoginData data = null;
@@ -256,7 +260,7 @@ namespace Screens.Tests
 			}
 			Assert.Equal(new[] { "Anna Petrova", "Ivan Ivanov" }, shown[0].OrderBy(t => t));
 			Assert.Equal(2, shown[1].Count(t => t.StartsWith("101") || t.StartsWith("102")));
-			Assert.Equal(new[] { "E2", "E1" }, shown[2].Select(t => t.Substring(0, 2)));
+			Assert.Equal(new[] { "E2", "E1", "E3" }, shown[2].Select(t => t.Substring(0, 2)));
 		}
 	}
 

@@ -121,10 +121,14 @@ namespace galriTra.Controls
 		public Color ColorScrollArrow = Color.Gray;
 		public Color ColorScrollBar = Color.Gray;
 		public Color ColorScrollEmpty = Color.White;
-		public bool BlockCheckBoxes = false;
-		public bool ShowUpDown = false;
+		private bool m_BlockCheckBoxes = false;
+		private bool m_ShowUpDown = false;
 
 		public event DoOnItemChecked ItemChecked;
+
+		/// <summary>A click on a box only chooses its item (the box reports it through OnClick); the boxes shown take it (and ShowUpDown) at once.</summary>
+		public bool BlockCheckBoxes { get { return m_BlockCheckBoxes; } set { m_BlockCheckBoxes = value; foreach (Control c in m_Panel.Controls) ((lanvariaCheckBox)c).BlockCheckBoxes = value; } }
+		public bool ShowUpDown { get { return m_ShowUpDown; } set { m_ShowUpDown = value; foreach (Control c in m_Panel.Controls) ((lanvariaCheckBox)c).ShowUpDown = value; } }
 
 		public lanvariaCheckBoxList()
 		{
@@ -176,7 +180,8 @@ namespace galriTra.Controls
 				box.Text = item.Text;
 				box.GrayText = item.SubText;
 				box.Checked = item.Checked;
-				box.Enabled = item.Enabled && !BlockCheckBoxes;
+				box.Enabled = item.Enabled;
+				box.BlockCheckBoxes = BlockCheckBoxes;
 				box.Selected = item.Selected;
 				box.ShowUpDown = ShowUpDown;
 				box.MarkColor = MarkColor; box.RectColor = RectColor; box.SelColor = SelColor;
