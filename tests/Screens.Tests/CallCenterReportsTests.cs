@@ -53,12 +53,13 @@ namespace Screens.Tests
 			return text;
 		}
 
-		/// <summary>Picks the item of a combo whose text is given.</summary>
+		/// <summary>Opens a combo's list and clicks the item whose text is given, as the mouse does.</summary>
 		private static void Pick(lanvariaComboBox2 combo, string text)
 		{
-			for (int i = 0; i < combo.Properties.Items.Count; i++)
-				if (combo.Properties.Items[i].ToString() == text) { combo.SelectedIndex = i; return; }
-			throw new ArgumentException(text);
+			combo.MakePopup();
+			lanvariaListBox list = Field<lanvariaListBox>(combo, "listBox");
+			int i = Enumerable.Range(0, list.Items.Count).First(k => list.Items[k].ToString() == text);
+			Invoke(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, i * list.ItemHeight - list.PageTop + 1, 0));
 		}
 
 		[Fact]

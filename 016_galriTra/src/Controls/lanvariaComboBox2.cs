@@ -264,7 +264,11 @@ namespace galriTra.Controls
 
 			int si = listBox.SelectedItem;
 			object o = listBox.Items[listBox.SelectedItem];
+			// The picked item's text is set as EditValue sets it, not looked up as typed text: an
+			// editable box whose items are not strings finds none and clears the selection.
+			change = true;
 			Text = (o==null)? "": o.ToString();
+			change = false;
 			m_SelectedIndex = listBox.SelectedItem;
 			m_SelectedItem = m_EditValue = listBox.Items[si];
 
