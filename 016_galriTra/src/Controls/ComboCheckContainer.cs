@@ -40,6 +40,8 @@ namespace galriTra.Controls
             m_TreeCheck.Visible = true;
             // The tree is parented to this container so it fills the popup and resizes with it.
             m_TreeCheck.Parent = this;
+            // The popup takes the height the list sets (a text box's own height is fixed otherwise).
+            this.AutoSize = false;
             this.Height = 150;
             this.Width = 150;
         }
