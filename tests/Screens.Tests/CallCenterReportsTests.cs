@@ -62,6 +62,17 @@ namespace Screens.Tests
 			Invoke(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, i * list.ItemHeight - list.PageTop + 1, 0));
 		}
 
+		/// <summary>Opens a check list's popup and clicks the check box of the row shown with this text, as the mouse does; closes it.</summary>
+		private static void ClickBox(lanvariaComboCheckSet combo, string text)
+		{
+			Control rows = Field<Control>(combo.BoxTree, "panel");
+			combo.ShowPopup();
+			galriTra.Controls.Tree.lanvariaTreeCheckBox row = null;
+			Assert.True(Pump(() => (row = rows.Controls.OfType<galriTra.Controls.Tree.lanvariaTreeCheckBox>().FirstOrDefault(r => r.Visible && r.Text == text)) != null, 5000));
+			Invoke(row, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 3 + row.Step * row.StepSize + 6, row.Height / 2, 0));
+			combo.ClosePopup();
+		}
+
 		[Fact]
 		public void ControlEvents_CreatePredefinedAndSql_NotifyActivateEditDelete_JournalFromCallRecords()
 		{
@@ -78,8 +89,9 @@ namespace Screens.Tests
 			Assert.True(Shown("Не выбран тип контрольного события"));
 			Assert.Empty(Server.ControlEvents());
 
-			// A predefined event: a missed call, notifying ivanov.
+			// A predefined event: a missed call in the task Hotline (under its project Sales), notifying ivanov.
 			Pick(Field<lanvariaComboBox2>(common, "cbxType"), "Пропуск оператором входящего вызова");
+			ClickBox(Field<CEParamPanel>(common, "pnl").Controls.OfType<lanvariaComboCheckSet>().Last(), "Hotline");
 			Field<lanvariaCheckBox>(common, "chkUserNotify").Checked = true;
 			lanvariaTreeSimple users = Field<lanvariaTreeSimple>(common, "treeUsers");
 			foreach (TreeSimpleItemInfo u in users.Items) u.Checked = u.Text == "Ivan Ivanov";
@@ -89,6 +101,7 @@ namespace Screens.Tests
 			Assert.Equal((int)ECEPredefined.CCEPredefined_CallMissed, missed.Type2);
 			Assert.Equal(EControlEventActionType.UserNotify, missed.ActionType);
 			Assert.Equal(Server.FindUser("ivanov").User.ID, (Guid)missed.NotifiedObjects[0]);
+			Assert.Equal(new object[] { Server.CCTasks().Cast<Task>().Single(t => t.Name == "Hotline").Id }, ((CCEOperatorAction)missed).Tasks.ToArray());
 
 			// An SQL event: its query is checked on the call records, its value column mapped.
 			Invoke(settings, "ButtonBar_OnButtonPressed", 1);

@@ -148,10 +148,12 @@ namespace galriTra.CallCenter.Events.Controls
                                             item.Checked = true;
                                             break;
                                         }
+                                // Items is the tree's flat list of all nodes (SaveParams, the text
+                                // and the popup's height read it), so a task under its project is
+                                // in it too.
                                 if (project != null)
                                     project.Children.Add(item);
-                                else
-                                    comboCheck.Items.Add(item);
+                                comboCheck.Items.Add(item);
                             }
                         }
 
@@ -401,7 +403,7 @@ namespace galriTra.CallCenter.Events.Controls
                 {
                     case ECEEditorType.CheckCombo:
                         // The property value is replaced by a new list of the Tags of checked
-                        // top-level items.
+                        // items (the flat Items: the tasks under their projects too).
                         ArrayList procs = new ArrayList();
                         lanvariaComboCheckSet comboCheck = item.InfoControl as lanvariaComboCheckSet;
                         foreach (TreeSimpleItemInfo tItem in comboCheck.Items)
