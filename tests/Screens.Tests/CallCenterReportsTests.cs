@@ -429,7 +429,10 @@ namespace Screens.Tests
 			CCTaskStat stat = Field<CCTaskStat>(filter, "taskStat");
 			galriTra.Management.ScriptRedactors.ScriptRedactor script = Field<galriTra.Management.ScriptRedactors.ScriptRedactor>(stat, "talkScript");
 
-			Invoke(stat, "talkScript_OnChangeSelection", script.ScriptH.GetObjectById(1));
+			// Two clicks on the question on the scheme: the first shows its text, the second its answers.
+			CObject question = script.ScriptH.GetObjectById(1);
+			for (int i = 0; i < 2; i++)
+				Invoke(Field<Control>(script, "pBox"), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, question.Left + 5 - Field<int>(script, "offsX"), question.Top + 5 - Field<int>(script, "offsY"), 0));
 			lanvariaCircleDiagramm pie = Field<lanvariaCircleDiagramm>(stat, "circDiag");
 			Assert.Equal(new[] { "Yes=1", "No=1" }, Pie(pie));
 

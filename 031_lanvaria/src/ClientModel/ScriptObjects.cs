@@ -509,7 +509,7 @@ namespace lanvaria.Service.ScriptLogicSpace
 		public CColorInScript ForeColor { get { return m_ForeColor; } set { m_ForeColor = value; } }
 	}
 
-	/// <summary>A question of a talk dialogue with a text answer.</summary>
+	/// <summary>A message of a talk dialogue: a text the operator reads, with no answer.</summary>
 	[Serializable]
 	public class CObjectHDlgSimple : CObjectHTransfer
 	{
@@ -521,32 +521,41 @@ namespace lanvaria.Service.ScriptLogicSpace
 
 	/// <summary>A question with a text answer kept in a variable.</summary>
 	[Serializable]
-	public class CObjectHDlgText : CObjectHDlgSimple
+	public class CObjectHDlgText : CObjectHTransfer
 	{
 		private CArgument m_Variable = new CArgument(EArgumentType.Variable);
+		private string m_StaticMessage = "";
 
 		[InspectorParams(EFillEditType.InspectorVariable, "variable", "Переменная")]
 		public CArgument Variable { get { return m_Variable; } set { m_Variable = value; } }
+		[InspectorParams(EFillEditType.InspectorTextBox, "message", "Текст")]
+		public string StaticMessage { get { return m_StaticMessage; } set { m_StaticMessage = value ?? ""; } }
 	}
 
 	/// <summary>A question with one answer of several, each going on to its object.</summary>
 	[Serializable]
-	public class CObjectHDlgRadio : CObjectHDlgSimple
+	public class CObjectHDlgRadio : CObjectHTransfer
 	{
 		private Talk.CRadioPairArray m_RadioPairs = new Talk.CRadioPairArray();
+		private string m_StaticMessage = "";
 
 		[InspectorParams(EFillEditType.InspectorPropertyPage, "radiopairs", "Варианты")]
 		public Talk.CRadioPairArray RadioPairs { get { return m_RadioPairs; } set { m_RadioPairs = value; } }
+		[InspectorParams(EFillEditType.InspectorTextBox, "message", "Текст")]
+		public string StaticMessage { get { return m_StaticMessage; } set { m_StaticMessage = value ?? ""; } }
 	}
 
 	/// <summary>A question with several answers of several.</summary>
 	[Serializable]
-	public class CObjectHDlgCheck : CObjectHDlgSimple
+	public class CObjectHDlgCheck : CObjectHTransfer
 	{
 		private Talk.CCheckArray m_CheckVariants = new Talk.CCheckArray();
+		private string m_StaticMessage = "";
 
 		[InspectorParams(EFillEditType.InspectorPropertyPage, "checkvariants", "Варианты")]
 		public Talk.CCheckArray CheckVariants { get { return m_CheckVariants; } set { m_CheckVariants = value; } }
+		[InspectorParams(EFillEditType.InspectorTextBox, "message", "Текст")]
+		public string StaticMessage { get { return m_StaticMessage; } set { m_StaticMessage = value ?? ""; } }
 	}
 
 	/// <summary>A form the operator fills in.</summary>
