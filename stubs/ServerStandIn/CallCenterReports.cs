@@ -152,6 +152,12 @@ namespace lanvaria.ServerStandIn
 		/// <summary>As RunCallsSql, with "objects" and a table (Id) for each set of values given by its name.</summary>
 		public DataTable RunCallsSql(string sql, IDictionary<string, object> parameters, ICollection objects, IDictionary<string, ICollection> sets)
 		{
+			return RunCallsSql(sql, parameters, objects, sets, null);
+		}
+
+		/// <summary>As RunCallsSql, the table "calls" holding the given records only (null: all).</summary>
+		public DataTable RunCallsSql(string sql, IDictionary<string, object> parameters, ICollection objects, IDictionary<string, ICollection> sets, List<CallRecord> records)
+		{
 			Type conntype = Type.GetType("Mono.Data.Sqlite.SqliteConnection, Mono.Data.Sqlite, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true);
 			using (IDbConnection conn = (IDbConnection)Activator.CreateInstance(conntype, "Data Source=:memory:"))
 			{
@@ -169,7 +175,7 @@ namespace lanvaria.ServerStandIn
 					}
 				Execute(conn, "CREATE TABLE calls (CallDate TEXT, OperatorId TEXT, OperatorName TEXT, TaskId TEXT, TaskName TEXT, Number TEXT, Incoming INTEGER, WaitSec INTEGER, TalkSec INTEGER, Answered INTEGER, RecordFile TEXT)", null);
 				List<CallRecord> calls;
-				lock (m_Lock) calls = new List<CallRecord>(m_Calls);
+				lock (m_Lock) calls = records ?? new List<CallRecord>(m_Calls);
 				using (IDbTransaction t = conn.BeginTransaction())
 				{
 					foreach (CallRecord c in calls)
@@ -566,7 +572,8 @@ namespace lanvaria.ServerStandIn
 		/// <summary>
 		/// The journal of the events fired on the call records of the filter: a predefined event fires on
 		/// each call of its operators and tasks that breaks its rule (a missed call, a talk over the time
-		/// limit, a wait compared with the value); an SQL event fires on each row its query gives.
+		/// limit, a wait compared with the value); an SQL event fires on each row its query gives on
+		/// each of those calls (as the server checks it on each call it takes down), at the call's time.
 		/// </summary>
 		public DataTable ControlEventJournal(CCEJournalFilter f)
 		{
@@ -584,8 +591,9 @@ namespace lanvaria.ServerStandIn
 				if (e is CCESQL)
 				{
 					CCESQL q = (CCESQL)e;
-					foreach (DataRow row in RunCallsSql(q.SQLText, null).Rows)
-						res.Rows.Add(DateTime.Now, e.Name, Column(row, q.ValueColumnIndex), Column(row, q.TaskColumnIndex), Column(row, q.OperatorColumnIndex));
+					foreach (CallRecord c in calls)
+						foreach (DataRow row in RunCallsSql(q.SQLText, null, null, null, new List<CallRecord>() { c }).Rows)
+							res.Rows.Add(c.Start, e.Name, Column(row, q.ValueColumnIndex), Column(row, q.TaskColumnIndex), Column(row, q.OperatorColumnIndex));
 					continue;
 				}
 				foreach (CallRecord c in calls)

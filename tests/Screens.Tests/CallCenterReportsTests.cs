@@ -129,18 +129,18 @@ namespace Screens.Tests
 			for (int i = 0; i < ((IList)list.DataSource).Count; i++) list.SetRowCellValue(list.GetRowHandle(i), active, true);
 			Assert.True(Server.ControlEvents().Cast<CCEBase>().All(e => e.Active));
 
-			// The journal: the missed calls of 1-2 December and the two long waits.
+			// The journal of 2 December: its missed call and its long wait, at the call's time.
 			tab.ActiveTabIndex = 0;
 			NotifiesControl journal = Field<NotifiesControl>(screen, "m_NotifiesCtrl");
 			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(journal, "cbxDate");
-			dates.DateStart = new DateTime(2026, 12, 1);
+			dates.DateStart = new DateTime(2026, 12, 2);
 			dates.DateStop = new DateTime(2026, 12, 2);
 			Field<lanvariaTimeComboBox>(journal, "cbxTime").TimeStart = DateTime.Today;
 			Field<lanvariaTimeComboBox>(journal, "cbxTime").TimeStop = DateTime.Today;
 			Invoke(journal, "RefreshData");
 			DataTable fired = (DataTable)Field<OGrid2>(journal, "grdJournal").DataSource;
-			Assert.Equal(new[] { "+74950000002", "+74950000006" }, fired.Select("EventName = 'Missed'").Select(r => (string)r["ValStr"]).OrderBy(x => x));
-			Assert.Equal(new[] { "45", "90" }, fired.Select("EventName = 'Long waits'").Select(r => (string)r["ValStr"]).OrderBy(x => x));
+			Assert.Equal(new[] { "+74950000006" }, fired.Select("EventName = 'Missed'").Select(r => (string)r["ValStr"]));
+			Assert.Equal(new[] { "90 " + new DateTime(2026, 12, 2, 10, 20, 0) }, fired.Select("EventName = 'Long waits'").Select(r => r["ValStr"] + " " + r["EventDateTime"]));
 
 			// Edit the first one's name, then delete it.
 			tab.ActiveTabIndex = 1;
