@@ -125,6 +125,19 @@ namespace Screens.Tests
 			Assert.True(Field<AdminUserSettings>(scr, "m_UserEdit").Visible);
 		}
 
+		/// <summary>Presses the button of this text as the mouse does: the control on top at the button's centre is the button itself.</summary>
+		internal static void Press(Control page, string text)
+		{
+			Func<Control, System.Collections.Generic.IEnumerable<Control>> all = null;
+			all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
+			ButtonBase b = all(page).OfType<ButtonBase>().First(x => x.Visible && x.Text == text);
+			Point at = b.PointToScreen(new Point(b.Width / 2, b.Height / 2));
+			Control hit = page;
+			for (Control c = page; c != null; c = c.GetChildAtPoint(c.PointToClient(at), GetChildAtPointSkip.Invisible)) hit = c;
+			Assert.Same(b, hit);
+			Invoke(b, "OnClick", EventArgs.Empty);
+		}
+
 		[Fact]
 		public void RolesCreatedWithUsersEditedDeleted()
 		{
@@ -136,7 +149,7 @@ namespace Screens.Tests
 			Field<lanvariaTextEdit2>(ed, "NameEdit").Text = "Supervisors";
 			TreeSimpleItemInfo right = Field<lanvariaTreeSimple>(ed, "RightsTree").Items.Cast<TreeSimpleItemInfo>().First(i => i.Text == "VoiceMonitor");
 			Invoke(ed, "RightsTree_NodeCanChecked", right, true);
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Press(ed, "Сохранить");
 			CRole2 saved = Server.BuildRoles().Values.Single(r => r.Name == "Supervisors");
 			Assert.Equal(1, saved.Rights["VoiceMonitor"]);
 

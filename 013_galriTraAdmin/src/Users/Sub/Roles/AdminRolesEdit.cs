@@ -62,8 +62,9 @@ namespace galriTra.Admin.Users.Sub.Roles
 			ButtonBar.OnButtonPressed += new ButtonPressed_handler(ButtonBar_OnButtonPressed);
 			BaseCombo.SelectedIndexChanged += new EventHandler(BaseCombo_SelectedIndexChanged);
 			BackColor = Color.White;
-			Controls.AddRange(new Control[] { lblName, NameEdit, lblBase, BaseCombo, lblRights, RightsTree, ButtonBar });
+			// Sized before its anchored tree is added, so the tree keeps its margins to the button bar.
 			Size = new Size(600, 480);
+			Controls.AddRange(new Control[] { lblName, NameEdit, lblBase, BaseCombo, lblRights, RightsTree, ButtonBar });
 		}
 
 		#region knots of the rights
