@@ -341,6 +341,7 @@ namespace lanvaria.ServerStandIn
 				CRole2 parent;
 				if (r.ParentId == Guid.Empty || !res.TryGetValue(r.ParentId, out parent)) continue;
 				res[r.Id].ParentRole = parent;
+				if (parent.Childrens == null) parent.Childrens = new ArrayList();
 				parent.Childrens.Add(res[r.Id]);
 			}
 			return res;

@@ -171,11 +171,14 @@ namespace Screens.Tests
 			Assert.Equal(0, Server.BuildRoles().Values.Single(r => r.Name == "Seniors").UserCount);
 			Assert.False(Server.FindUser("ivanov").User.RightIsSet("VoiceMonitor"));
 
-			// Deleted; the administrators' role cannot be.
+			// Deleted when the question is answered yes; the administrators' role cannot be.
 			OGrid2 grid = Field<OGrid2>(roles, "RolesGridControl");
 			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(i => ((CRole2)grid.GetRow(i)).Name == "Seniors");
+			Answer(DialogResult.No);
+			Press(roles, "Удалить");
+			Assert.Contains(Server.BuildRoles().Values, r => r.Name == "Seniors");
 			Answer(DialogResult.Yes);
-			Invoke(roles, "ButtonBar_OnButtonPressed", (int)BtnClicked.Delete);
+			Press(roles, "Удалить");
 			Assert.DoesNotContain(Server.BuildRoles().Values, r => r.Name == "Seniors");
 			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(i => ((CRole2)grid.GetRow(i)).Name == "Administrators");
 			Answer(DialogResult.OK);

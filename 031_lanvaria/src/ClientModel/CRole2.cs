@@ -17,7 +17,7 @@ namespace lanvaria.Objects
 		private bool m_IsBasic;
 		private bool m_IsAdmin;
 		private CRole2 m_ParentRole;
-		private ArrayList m_Childrens = new ArrayList();
+		private ArrayList m_Childrens;
 		private int m_UserCount;
 		private CRoleRightValues m_Rights = new CRoleRightValues();
 
@@ -77,7 +77,7 @@ namespace lanvaria.Objects
 			set { m_ParentRole = value; }
 		}
 
-		/// <summary>The roles built on this one.</summary>
+		/// <summary>The roles built on this one; null when there are none.</summary>
 		public ArrayList Childrens
 		{
 			get { return m_Childrens; }
