@@ -276,7 +276,16 @@ namespace Screens.Tests
 			CObjectWPIpPhone ph2 = (CObjectWPIpPhone)Add(ed, "miAddSip_Click", 300, 200);
 			Invoke(ed, "CreateNewObject", EObjectWPType.wptypeRoom, 250, 50, 200, 250, true);
 			Invoke(ed, "BuildRelationLine", srv, ph1, ERelationType.rtypeTCP, "");
-			Invoke(ed, "BuildRelationLine", srv, ph2, ERelationType.rtypeTCP, "");
+			// The second link drawn with the tool window's link: from the server to the phone, a click on each.
+			AdminUsersTests.Press(Field<ObjectPanelForm>(ed, "ObjectForm"), "Связь");
+			Control map = Field<Control>(ed, "pBox");
+			foreach (CObjectWP o in new[] { srv, ph2 })
+			{
+				Point at = new Point(o.Left + o.Width / 2 - Field<int>(ed, "offsX"), o.Top + o.Height / 2 - Field<int>(ed, "offsY"));
+				Invoke(map, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0));
+				Invoke(map, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+				Invoke(map, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+			}
 			Assert.Equal(2, ed.Script.LineList.Count);
 
 			// The first phone's properties.

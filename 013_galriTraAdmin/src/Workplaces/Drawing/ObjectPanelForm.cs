@@ -36,7 +36,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 			Add(EObjectWPPanelType.ptIpPhone, "ipphone", "IP-телефон");
 			Add(EObjectWPPanelType.ptVirtualPhone, "virtualphone", "Виртуальный телефон");
 			Add(EObjectWPPanelType.ptGeneralLine, "generalline", "Связь");
-			ClientSize = new Size(100, m_Buttons.Controls.Count * 26 + 4);
+			ClientSize = new Size(100, m_Buttons.Controls.Count * 30 + 4); // a button is 24 px high with its margins of 3 above and below
 		}
 
 		private void Add(EObjectWPPanelType type, string key, string caption)
