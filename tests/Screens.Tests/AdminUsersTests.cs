@@ -299,7 +299,7 @@ namespace Screens.Tests
 
 			// Saved from the saving page, and loaded again as saved.
 			Field<lanvariaTabPanel>(scr, "Tab").ActiveTabIndex = 2;
-			Invoke(Field<TestSave>(scr, "tsCtrl"), "ButtonBar_OnButtonPressed", 1);
+			AdminUsersTests.Press(Field<TestSave>(scr, "tsCtrl"), "Сохранить");
 			Assert.NotNull(Server.Map);
 			ed.ReloadDB();
 			CObjectWPIpPhone back = ed.Script.ObjectList.OfType<CObjectWPIpPhone>().Single(o => o.Name == "Reception");

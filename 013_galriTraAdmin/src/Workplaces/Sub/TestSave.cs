@@ -36,6 +36,9 @@ namespace galriTra.Admin.Workplaces.Sub
 			lstFound.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			lstFound.Font = f;
 			lstFound.DoubleClick += delegate { Locate(); };
+			// The list ends above the button bar whatever size the page had before (its host makes
+			// it 10 px high before docking it, which the anchors alone cannot undo).
+			Layout += delegate { lstFound.Height = ButtonBar.Top - 9 - lstFound.Top; };
 			ButtonBar.Dock = DockStyle.Bottom;
 			ButtonBar.Size = new Size(600, 59);
 			ButtonBar.ButtonHeight = 24;
