@@ -125,6 +125,19 @@ namespace Screens.Tests
 			Assert.True(Field<AdminUserSettings>(scr, "m_UserEdit").Visible);
 		}
 
+		/// <summary>Presses the button of this text as the mouse does: the control on top at the button's centre is the button itself.</summary>
+		internal static void Press(Control page, string text)
+		{
+			Func<Control, System.Collections.Generic.IEnumerable<Control>> all = null;
+			all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
+			ButtonBase b = all(page).OfType<ButtonBase>().First(x => x.Visible && x.Text == text);
+			Point at = b.PointToScreen(new Point(b.Width / 2, b.Height / 2));
+			Control hit = page;
+			for (Control c = page; c != null; c = c.GetChildAtPoint(c.PointToClient(at), GetChildAtPointSkip.Invisible)) hit = c;
+			Assert.Same(b, hit);
+			Invoke(b, "OnClick", EventArgs.Empty);
+		}
+
 		[Fact]
 		public void RolesCreatedWithUsersEditedDeleted()
 		{
@@ -136,7 +149,7 @@ namespace Screens.Tests
 			Field<lanvariaTextEdit2>(ed, "NameEdit").Text = "Supervisors";
 			TreeSimpleItemInfo right = Field<lanvariaTreeSimple>(ed, "RightsTree").Items.Cast<TreeSimpleItemInfo>().First(i => i.Text == "VoiceMonitor");
 			Invoke(ed, "RightsTree_NodeCanChecked", right, true);
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Press(ed, "Сохранить");
 			CRole2 saved = Server.BuildRoles().Values.Single(r => r.Name == "Supervisors");
 			Assert.Equal(1, saved.Rights["VoiceMonitor"]);
 
@@ -158,11 +171,14 @@ namespace Screens.Tests
 			Assert.Equal(0, Server.BuildRoles().Values.Single(r => r.Name == "Seniors").UserCount);
 			Assert.False(Server.FindUser("ivanov").User.RightIsSet("VoiceMonitor"));
 
-			// Deleted; the administrators' role cannot be.
+			// Deleted when the question is answered yes; the administrators' role cannot be.
 			OGrid2 grid = Field<OGrid2>(roles, "RolesGridControl");
 			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(i => ((CRole2)grid.GetRow(i)).Name == "Seniors");
+			Answer(DialogResult.No);
+			Press(roles, "Удалить");
+			Assert.Contains(Server.BuildRoles().Values, r => r.Name == "Seniors");
 			Answer(DialogResult.Yes);
-			Invoke(roles, "ButtonBar_OnButtonPressed", (int)BtnClicked.Delete);
+			Press(roles, "Удалить");
 			Assert.DoesNotContain(Server.BuildRoles().Values, r => r.Name == "Seniors");
 			grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).First(i => ((CRole2)grid.GetRow(i)).Name == "Administrators");
 			Answer(DialogResult.OK);
@@ -296,7 +312,16 @@ namespace Screens.Tests
 			CObjectWPIpPhone ph2 = (CObjectWPIpPhone)Add(ed, "miAddSip_Click", 300, 200);
 			Invoke(ed, "CreateNewObject", EObjectWPType.wptypeRoom, 250, 50, 200, 250, true);
 			Invoke(ed, "BuildRelationLine", srv, ph1, ERelationType.rtypeTCP, "");
-			Invoke(ed, "BuildRelationLine", srv, ph2, ERelationType.rtypeTCP, "");
+			// The second link drawn with the tool window's link: from the server to the phone, a click on each.
+			AdminUsersTests.Press(Field<ObjectPanelForm>(ed, "ObjectForm"), "Связь");
+			Control map = Field<Control>(ed, "pBox");
+			foreach (CObjectWP o in new[] { srv, ph2 })
+			{
+				Point at = new Point(o.Left + o.Width / 2 - Field<int>(ed, "offsX"), o.Top + o.Height / 2 - Field<int>(ed, "offsY"));
+				Invoke(map, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0));
+				Invoke(map, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+				Invoke(map, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+			}
 			Assert.Equal(2, ed.Script.LineList.Count);
 
 			// The first phone's properties.
@@ -310,7 +335,7 @@ namespace Screens.Tests
 
 			// Saved from the saving page, and loaded again as saved.
 			Field<lanvariaTabPanel>(scr, "Tab").ActiveTabIndex = 2;
-			Invoke(Field<TestSave>(scr, "tsCtrl"), "ButtonBar_OnButtonPressed", 1);
+			AdminUsersTests.Press(Field<TestSave>(scr, "tsCtrl"), "Сохранить");
 			Assert.NotNull(Server.Map);
 			ed.ReloadDB();
 			CObjectWPIpPhone back = ed.Script.ObjectList.OfType<CObjectWPIpPhone>().Single(o => o.Name == "Reception");

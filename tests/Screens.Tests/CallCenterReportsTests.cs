@@ -53,12 +53,24 @@ namespace Screens.Tests
 			return text;
 		}
 
-		/// <summary>Picks the item of a combo whose text is given.</summary>
+		/// <summary>Opens a combo's list and clicks the item whose text is given, as the mouse does.</summary>
 		private static void Pick(lanvariaComboBox2 combo, string text)
 		{
-			for (int i = 0; i < combo.Properties.Items.Count; i++)
-				if (combo.Properties.Items[i].ToString() == text) { combo.SelectedIndex = i; return; }
-			throw new ArgumentException(text);
+			combo.MakePopup();
+			lanvariaListBox list = Field<lanvariaListBox>(combo, "listBox");
+			int i = Enumerable.Range(0, list.Items.Count).First(k => list.Items[k].ToString() == text);
+			Invoke(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, i * list.ItemHeight - list.PageTop + 1, 0));
+		}
+
+		/// <summary>Opens a check list's popup and clicks the check box of the row shown with this text, as the mouse does; closes it.</summary>
+		private static void ClickBox(lanvariaComboCheckSet combo, string text)
+		{
+			Control rows = Field<Control>(combo.BoxTree, "panel");
+			combo.ShowPopup();
+			galriTra.Controls.Tree.lanvariaTreeCheckBox row = null;
+			Assert.True(Pump(() => (row = rows.Controls.OfType<galriTra.Controls.Tree.lanvariaTreeCheckBox>().FirstOrDefault(r => r.Visible && r.Text == text)) != null, 5000));
+			Invoke(row, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 3 + row.Step * row.StepSize + 6, row.Height / 2, 0));
+			combo.ClosePopup();
 		}
 
 		[Fact]
@@ -77,8 +89,9 @@ namespace Screens.Tests
 			Assert.True(Shown("Не выбран тип контрольного события"));
 			Assert.Empty(Server.ControlEvents());
 
-			// A predefined event: a missed call, notifying ivanov.
+			// A predefined event: a missed call in the task Hotline (under its project Sales), notifying ivanov.
 			Pick(Field<lanvariaComboBox2>(common, "cbxType"), "Пропуск оператором входящего вызова");
+			ClickBox(Field<CEParamPanel>(common, "pnl").Controls.OfType<lanvariaComboCheckSet>().Last(), "Hotline");
 			Field<lanvariaCheckBox>(common, "chkUserNotify").Checked = true;
 			lanvariaTreeSimple users = Field<lanvariaTreeSimple>(common, "treeUsers");
 			foreach (TreeSimpleItemInfo u in users.Items) u.Checked = u.Text == "Ivan Ivanov";
@@ -88,6 +101,7 @@ namespace Screens.Tests
 			Assert.Equal((int)ECEPredefined.CCEPredefined_CallMissed, missed.Type2);
 			Assert.Equal(EControlEventActionType.UserNotify, missed.ActionType);
 			Assert.Equal(Server.FindUser("ivanov").User.ID, (Guid)missed.NotifiedObjects[0]);
+			Assert.Equal(new object[] { Server.CCTasks().Cast<Task>().Single(t => t.Name == "Hotline").Id }, ((CCEOperatorAction)missed).Tasks.ToArray());
 
 			// An SQL event: its query is checked on the call records, its value column mapped.
 			Invoke(settings, "ButtonBar_OnButtonPressed", 1);
@@ -115,18 +129,18 @@ namespace Screens.Tests
 			for (int i = 0; i < ((IList)list.DataSource).Count; i++) list.SetRowCellValue(list.GetRowHandle(i), active, true);
 			Assert.True(Server.ControlEvents().Cast<CCEBase>().All(e => e.Active));
 
-			// The journal: the missed calls of 1-2 December and the two long waits.
+			// The journal of 2 December: its missed call and its long wait, at the call's time.
 			tab.ActiveTabIndex = 0;
 			NotifiesControl journal = Field<NotifiesControl>(screen, "m_NotifiesCtrl");
 			lanvariaCalendarComboBox dates = Field<lanvariaCalendarComboBox>(journal, "cbxDate");
-			dates.DateStart = new DateTime(2026, 12, 1);
+			dates.DateStart = new DateTime(2026, 12, 2);
 			dates.DateStop = new DateTime(2026, 12, 2);
 			Field<lanvariaTimeComboBox>(journal, "cbxTime").TimeStart = DateTime.Today;
 			Field<lanvariaTimeComboBox>(journal, "cbxTime").TimeStop = DateTime.Today;
 			Invoke(journal, "RefreshData");
 			DataTable fired = (DataTable)Field<OGrid2>(journal, "grdJournal").DataSource;
-			Assert.Equal(new[] { "+74950000002", "+74950000006" }, fired.Select("EventName = 'Missed'").Select(r => (string)r["ValStr"]).OrderBy(x => x));
-			Assert.Equal(new[] { "45", "90" }, fired.Select("EventName = 'Long waits'").Select(r => (string)r["ValStr"]).OrderBy(x => x));
+			Assert.Equal(new[] { "+74950000006" }, fired.Select("EventName = 'Missed'").Select(r => (string)r["ValStr"]));
+			Assert.Equal(new[] { "90 " + new DateTime(2026, 12, 2, 10, 20, 0) }, fired.Select("EventName = 'Long waits'").Select(r => r["ValStr"] + " " + r["EventDateTime"]));
 
 			// Edit the first one's name, then delete it.
 			tab.ActiveTabIndex = 1;
@@ -423,7 +437,10 @@ namespace Screens.Tests
 			CCTaskStat stat = Field<CCTaskStat>(filter, "taskStat");
 			galriTra.Management.ScriptRedactors.ScriptRedactor script = Field<galriTra.Management.ScriptRedactors.ScriptRedactor>(stat, "talkScript");
 
-			Invoke(stat, "talkScript_OnChangeSelection", script.ScriptH.GetObjectById(1));
+			// Two clicks on the question on the scheme: the first shows its text, the second its answers.
+			CObject question = script.ScriptH.GetObjectById(1);
+			for (int i = 0; i < 2; i++)
+				Invoke(Field<Control>(script, "pBox"), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, question.Left + 5 - Field<int>(script, "offsX"), question.Top + 5 - Field<int>(script, "offsY"), 0));
 			lanvariaCircleDiagramm pie = Field<lanvariaCircleDiagramm>(stat, "circDiag");
 			Assert.Equal(new[] { "Yes=1", "No=1" }, Pie(pie));
 
