@@ -148,12 +148,10 @@ namespace galriTra.CallCenter.Events.Controls
                                             item.Checked = true;
                                             break;
                                         }
-                                // Items is the tree's flat list of all nodes (SaveParams, the text
-                                // and the popup's height read it), so a task under its project is
-                                // in it too.
                                 if (project != null)
                                     project.Children.Add(item);
-                                comboCheck.Items.Add(item);
+                                else
+                                    comboCheck.Items.Add(item);
                             }
                         }
 
@@ -403,7 +401,7 @@ namespace galriTra.CallCenter.Events.Controls
                 {
                     case ECEEditorType.CheckCombo:
                         // The property value is replaced by a new list of the Tags of checked
-                        // items (the flat Items: the tasks under their projects too).
+                        // top-level items.
                         ArrayList procs = new ArrayList();
                         lanvariaComboCheckSet comboCheck = item.InfoControl as lanvariaComboCheckSet;
                         foreach (TreeSimpleItemInfo tItem in comboCheck.Items)
