@@ -71,19 +71,14 @@ namespace galriTra
 		}
 
 		/// <summary>
-		/// Copies the record files of a connection (its A and B lines) into the folder: the number of
-		/// files copied (0 when neither is found).
+		/// Fetches the record files of a connection (its A and B lines) from the server into the folder
+		/// (the journal ends it with Windows' '\\'): the number of files saved (0 when neither is had).
 		/// </summary>
 		public static int DownloadFiles(CDownloadConnectionRecordInfo info)
 		{
 			int copied = 0;
-			foreach (string file in new string[] { info.lineA, info.lineB })
-			{
-				if (String.IsNullOrEmpty(file) || !File.Exists(file)) continue;
-				string name = Path.GetFileNameWithoutExtension(file) + (info.filenameformat ?? "") + Path.GetExtension(file);
-				File.Copy(file, Path.Combine(info.absolutepath, name), true);
-				copied++;
-			}
+			foreach (string line in new string[] { info.lineA, info.lineB })
+				if (FetchLine(info.idrecdir, info.idconn, line, info.absolutepath.Replace('\\', Path.DirectorySeparatorChar), info.filenameformat ?? "") != null) copied++;
 			return copied;
 		}
 	}

@@ -93,14 +93,8 @@ namespace galriTra
 			List<LineDescription> lines = new List<LineDescription>();
 			foreach (string line in new string[] { Record.ALineFile, Record.BLineFile })
 			{
-				DateTime lastwrite;
-				byte[] data;
-				string file = String.Format("RecordedFiles\\{0}\\{1}_{2}.wav", idrecdir, idconn, line);
-				if (line.Length == 0 || ClientStatic.CP.GetFileFromRelativePath(file, out lastwrite, out data) <= 0) continue;
-				Directory.CreateDirectory(LanvariaApp.TempDirectory);
-				string local = Path.Combine(LanvariaApp.TempDirectory, idconn + "_" + line + ".wav");
-				File.WriteAllBytes(local, data);
-				lines.Add(new LineDescription(local, line));
+				string local = FetchLine(idrecdir, idconn, line, LanvariaApp.TempDirectory, "");
+				if (local != null) lines.Add(new LineDescription(local, line));
 			}
 			if (lines.Count == 0)
 			{
@@ -110,6 +104,19 @@ namespace galriTra
 			PlayerOn(parent).Player.PlayFiles(lines.ToArray());
 			Show(parent);
 			return true;
+		}
+
+		/// <summary>Fetches a line's record file (the server's RecordedFiles\record folder\connection_line.wav) into the folder, with the suffix added to its name: its path, or null when not had.</summary>
+		private static string FetchLine(int idrecdir, Guid idconn, string line, string folder, string suffix)
+		{
+			DateTime lastwrite;
+			byte[] data;
+			string file = String.Format("RecordedFiles\\{0}\\{1}_{2}.wav", idrecdir, idconn, line);
+			if (String.IsNullOrEmpty(line) || ClientStatic.CP.GetFileFromRelativePath(file, out lastwrite, out data) <= 0) return null;
+			Directory.CreateDirectory(folder);
+			string local = Path.Combine(folder, idconn + "_" + line + suffix + ".wav");
+			File.WriteAllBytes(local, data);
+			return local;
 		}
 
 		/// <summary>The player's parts on the control (those of another control are taken off it).</summary>

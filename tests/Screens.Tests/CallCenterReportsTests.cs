@@ -336,6 +336,35 @@ namespace Screens.Tests
 			Assert.Equal(5, calls.Select("IsRecorded = 1").Length);
 			// Each call's talk in whole seconds, as the journal draws it (mm:ss and the seconds).
 			Assert.Equal(1545, calls.Rows.Cast<DataRow>().Sum(r => Convert.ToInt32(r["LenTime"])));
+
+			// «Выгрузить звук» → all records of the filter, into the folder chosen in the dialog: the recorded calls' line files.
+			string folder = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Guid.NewGuid().ToString())).FullName;
+			string summary = Modal(() => ChooseFolder(() => Field<MenuItem>(journal, "BtnUploadClient").PerformClick(), folder));
+			Assert.EndsWith("Файлов выгружено: 5", summary);
+			Assert.Equal(calls.Select("IsRecorded = 1").Select(r => r["Id"] + "_" + r["ALineNum"] + ".wav").OrderBy(n => n),
+				Directory.GetFiles(folder).Where(f => new FileInfo(f).Length > 44).Select(Path.GetFileName).OrderBy(n => n));
+			Directory.Delete(folder, true);
+		}
+
+		/// <summary>Runs an action that shows the folder dialog; chooses the folder in its tree and presses OK.</summary>
+		private static void ChooseFolder(Action action, string folder)
+		{
+			Timer t = NewTimer();
+			t.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+				{
+					TreeView tree = f.Controls.OfType<TreeView>().FirstOrDefault();
+					if (tree == null || !f.Visible) continue;
+					t.Stop();
+					tree.GetType().GetProperty("SelectedPath").SetValue(tree, folder);
+					f.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+					return;
+				}
+			};
+			t.Start();
+			try { action(); }
+			finally { t.Stop(); t.Dispose(); }
 		}
 
 		/// <summary>Answers the client's input box with a text (OK).</summary>
