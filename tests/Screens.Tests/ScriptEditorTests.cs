@@ -205,6 +205,11 @@ namespace Screens.Tests
 			{
 				Field<galriTra.Controls.lanvariaComboBox2>(f, "cbProxyType").SelectedIndex = 2;
 				Xdo(Field<galriTra.Controls.lanvariaTextEdit2>(f, "txtAddress"), new System.Drawing.Point(20, 8), "click 1 type smtp.example.org");
+				// The password's label is drawn (a line of its middle is not all background).
+				System.Windows.Forms.Control pass = Field<System.Windows.Forms.Control>(f, "lblPassword");
+				System.Drawing.Bitmap shot = new System.Drawing.Bitmap(pass.Width, pass.Height);
+				pass.DrawToBitmap(shot, pass.ClientRectangle);
+				Assert.Contains(Enumerable.Range(0, shot.Width), x => shot.GetPixel(x, pass.Height / 2) != shot.GetPixel(0, 0));
 				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
 			});
 			Assert.Equal(EProxyType.Separate, mail.Settings.SMTPType);
