@@ -363,6 +363,8 @@ namespace Screens.Tests
 			Assert.Equal(new object[] { "Portal", CPluginMenuModuleInfo.EMenuPluginType.Web, "http://127.0.0.1/portal?user=[user_login]" },
 				new object[] { entry.MenuItemText, entry.Type, entry.AddressString });
 			Assert.Equal(new object[] { ivanov }, Server.MenuNegativeUsers[entry.Id].ToArray());
+			MenuListControl list = Field<MenuListControl>(scr, "m_MenuListControl");
+			Assert.Equal("Веб-страница", Field<OGrid2>(list, "grdList").GetRowCellValue(0, Field<OGrid2.CDataColumn>(list, "colType")));
 
 			// Both deleted.
 			Invoke(scr, "m_MenuListControl_DeleteMenuLink", entry);

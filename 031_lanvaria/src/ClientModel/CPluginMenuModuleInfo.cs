@@ -51,6 +51,12 @@ namespace lanvaria.Objects
 			VisibleAllDefault = other.VisibleAllDefault;
 		}
 
+		/// <summary>The kind as the menu list shows it.</summary>
+		public string TypeString
+		{
+			get { return Type == EMenuPluginType.Web ? Lang.Get("cli.menutype.web", "Веб-страница") : Type == EMenuPluginType.Module ? Lang.Get("cli.menutype.plugin", "Plugin-модуль") : ""; }
+		}
+
 		public override string ToString()
 		{
 			return MenuItemText;
