@@ -592,6 +592,9 @@ namespace Lanvaria.SipStack.UA.Registration
 				return false;
 			}
 
+			// The session is the transaction's user before the send, so an answer that comes at
+			// once reaches it (and waits for the dialog lock held here) instead of the default user.
+			transaction.TransactionUser = this;
 			m_Log.Write("RegisterSessionClient.SendRequest -- sending:\n{0}", register);
 			if (!transaction.SendMessage(register))
 			{
@@ -600,7 +603,6 @@ namespace Lanvaria.SipStack.UA.Registration
 			}
 
 			m_CurrentTransaction = transaction;
-			m_CurrentTransaction.TransactionUser = this;
 
 			m_LastRequest = new SipMessage();
 			m_LastRequest.CopyFrom(register);
