@@ -4,7 +4,8 @@
  * Windows Forms, so the window is shown or hidden through it: Control.FromHandle(hWnd).Visible,
  * called with Mono's embedding API (its functions are those of the running mono process), in the
  * calling thread's application domain.
- * Returns whether the window was visible before, as ShowWindow does.
+ * Returns whether the window was visible before, as ShowWindow does. SW_SHOWNOACTIVATE leaves the
+ * keyboard focus where it was (Mono's Form focuses a form it shows), through Mono's XplatUI.
  * Built by build/lanvaria.Client into bin/libclient-user32.so, mapped by lanvaria.Client.dll.config.
  */
 #include <stdint.h>
@@ -20,6 +21,7 @@ extern Mono *mono_runtime_invoke(Mono *method, void *obj, void **params, Mono **
 extern void *mono_object_unbox(Mono *obj);
 
 #define SW_HIDE 0
+#define SW_SHOWNOACTIVATE 4
 
 int ShowWindow(void *hwnd, int cmdshow)
 {
@@ -37,8 +39,15 @@ int ShowWindow(void *hwnd, int cmdshow)
 	Mono *was = mono_runtime_invoke(mono_class_get_method_from_name(control, "get_Visible", 0), ctl, NULL, &exc);
 	int visible = (was && !exc) ? *(uint8_t *)mono_object_unbox(was) : 0;
 	uint8_t show = cmdshow != SW_HIDE;
+	Mono *xplat = mono_class_from_name(mono_assembly_get_image(assembly), "System.Windows.Forms", "XplatUI");
+	Mono *focus = cmdshow == SW_SHOWNOACTIVATE ? mono_runtime_invoke(mono_class_get_method_from_name(xplat, "GetFocus", 0), NULL, NULL, &exc) : NULL;
 	args[0] = &show;
 	mono_runtime_invoke(mono_class_get_method_from_name(control, "set_Visible", 1), ctl, args, &exc);
+	if (focus && !exc)
+	{
+		args[0] = mono_object_unbox(focus);
+		mono_runtime_invoke(mono_class_get_method_from_name(xplat, "SetFocus", 1), NULL, args, &exc);
+	}
 	return visible;
 }
 

@@ -268,17 +268,24 @@ namespace Screens.Tests
 			CCFilterControl filter = Field<CCFilterControl>(diagrams, "m_ActiveFilter");
 			IList controls = Field<IList>(filter, "m_FilterControls");
 			lanvariaCalendarComboBox dates = (lanvariaCalendarComboBox)controls[0];
-			// the period typed over the box's (from Home), the later date first: the box puts them in order
-			dates.Focus();
-			Invoke(dates, "ProcessCmdKey", new Message(), Keys.Home);
-			foreach (char c in new DateTime(2026, 12, 2).ToShortDateString() + new DateTime(2026, 12, 1).ToShortDateString())
-				if (char.IsDigit(c)) Invoke(dates, "ProcessCmdKey", new Message(), Keys.D0 + (c - '0'));
-			((Control)controls[1]).Focus();
+			// the period typed over the box's text (a double click selects it) through the X server, the later date
+			// first: the box puts them in order (a notice shown before, as the first run's, leaves the keyboard here)
+			System.Drawing.Point at = dates.PointToScreen(new System.Drawing.Point(dates.Width / 3, dates.Height / 2));
+			Xdo("mousemove " + at.X + " " + at.Y + " click --repeat 2 1");
+			Xdo("type \"" + new DateTime(2026, 12, 2).ToShortDateString() + " - " + new DateTime(2026, 12, 1).ToShortDateString() + "\"");
+			Xdo("key Return");
 			foreach (TreeSimpleItemInfo op in ((lanvariaComboCheckSet)controls[1]).Items) op.Checked = op.Text == "Ivan Ivanov";
 			Invoke(filter, "btnShow_Click", null, EventArgs.Empty);
 			Assert.True(Pump(() => Field<System.Threading.Thread>(diagrams, "m_QueryThread") == null, 10000));
 			Pump(() => false, 200);
 			return (ILanvariaCallCenterViewCtrl)Field<UserControl>(diagrams, "m_ActiveControl");
+		}
+
+		/// <summary>Runs xdotool (the X server's mouse and keys, as a user's) and lets the windows take it.</summary>
+		private static void Xdo(string args)
+		{
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", args) { UseShellExecute = false }).WaitForExit();
+			Pump(() => false, 300);
 		}
 
 		[Fact]
