@@ -269,13 +269,15 @@ namespace Screens.Tests
 			IList controls = Field<IList>(filter, "m_FilterControls");
 			lanvariaCalendarComboBox dates = (lanvariaCalendarComboBox)controls[0];
 			// the period typed over the box's text (a double click selects it) through the X server, the later date
-			// first: the box puts them in order (a notice shown before, as the first run's, leaves the keyboard here)
+			// first: the box puts them in order as it loses the focus to Show (a notice shown before, as the first
+			// run's, leaves the keyboard here)
 			System.Drawing.Point at = dates.PointToScreen(new System.Drawing.Point(dates.Width / 3, dates.Height / 2));
 			Xdo("mousemove " + at.X + " " + at.Y + " click --repeat 2 1");
 			Xdo("type \"" + new DateTime(2026, 12, 2).ToShortDateString() + " - " + new DateTime(2026, 12, 1).ToShortDateString() + "\"");
-			Xdo("key Return");
 			foreach (TreeSimpleItemInfo op in ((lanvariaComboCheckSet)controls[1]).Items) op.Checked = op.Text == "Ivan Ivanov";
-			Invoke(filter, "btnShow_Click", null, EventArgs.Empty);
+			Control show = Field<Control>(filter, "btnShow");
+			at = show.PointToScreen(new System.Drawing.Point(show.Width / 2, show.Height / 2));
+			Xdo("mousemove " + at.X + " " + at.Y + " click 1");
 			Assert.True(Pump(() => Field<System.Threading.Thread>(diagrams, "m_QueryThread") == null, 10000));
 			Pump(() => false, 200);
 			return (ILanvariaCallCenterViewCtrl)Field<UserControl>(diagrams, "m_ActiveControl");
