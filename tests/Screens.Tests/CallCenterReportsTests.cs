@@ -123,10 +123,10 @@ namespace Screens.Tests
 			Assert.Equal(1, sql.ValueColumnIndex);
 			Assert.Equal(EControlEventActionType.SupervisorWindow, sql.ActionType);
 
-			// Activate both in the list.
+			// Activate both in the list, by a click on each one's box.
 			OGrid2 list = Field<OGrid2>(settings, "grdList");
 			OGrid2.CDataColumn active = Field<OGrid2.CDataColumn>(settings, "colChecked");
-			for (int i = 0; i < ((IList)list.DataSource).Count; i++) list.SetRowCellValue(list.GetRowHandle(i), active, true);
+			for (int h = 0; h < list.RowCount; h++) { System.Drawing.Rectangle r = list.GetCellBounds(h, active); ScriptEditorTests.Xdo(list, new System.Drawing.Point(r.X + r.Width / 2, r.Y + r.Height / 2), "click 1"); }
 			Assert.True(Server.ControlEvents().Cast<CCEBase>().All(e => e.Active));
 
 			// The journal of 2 December: its missed call and its long wait, at the call's time.

@@ -109,7 +109,7 @@ namespace Screens.Tests
 		}
 
 		/// <summary>Runs xdotool (the X server's mouse and keys, as a user's) at a point of a control, and lets the windows take it.</summary>
-		private static void Xdo(System.Windows.Forms.Control c, System.Drawing.Point at, string what)
+		internal static void Xdo(System.Windows.Forms.Control c, System.Drawing.Point at, string what)
 		{
 			System.Drawing.Point p = c.PointToScreen(at);
 			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "mousemove " + p.X + " " + p.Y + " " + what) { UseShellExecute = false }).WaitForExit();

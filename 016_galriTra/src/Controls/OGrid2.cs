@@ -1020,6 +1020,9 @@ namespace galriTra.Controls
 			SelectAt(e.Location, (ModifierKeys & Keys.Control) != 0);
 			FocusedColumn = hi.Column;
 			if (wasFocusedCell || (hi.Column != null && hi.Column.ColumnEdit is ORepositoryItemCheckEdit)) ShowEditor();
+			// The press fell on the grid, not on the box shown after it: it ticks a check cell at once.
+			ORepositoryItemCheckEdit check = m_Editor as ORepositoryItemCheckEdit;
+			if (check != null && !check.Readonly) { check.Checked = !check.Checked; CloseEditor(); Focus(); }
 		}
 
 		private void SelectAt(Point pt, bool toggle)
