@@ -2041,6 +2041,9 @@ namespace lanvaria.UI
 		/// </summary>
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
+			// Windows focuses a Selectable UserMouse control on a left press; Mono only makes it the
+			// active control, which leaves it unfocused (typed keys lost) while its window is not active.
+			if (e.Button == MouseButtons.Left) this.Focus();
 			if (e.Button == MouseButtons.Left && this.RectScreen.Contains(e.X, e.Y) && !m_FindRectangle.Contains(e.X, e.Y))
 			{
 				this.m_Down = true;

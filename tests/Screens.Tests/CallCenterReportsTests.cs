@@ -112,7 +112,11 @@ namespace Screens.Tests
 			tab.ActiveTabIndex = 1;
 			Assert.Equal(notices, ClientStatic.Notify.Records.Length);
 			PropsData data = Field<PropsData>(screen, "m_PropsData");
-			Field<lanvariaSqlTextEditor>(data, "mmeSQL").MultilineText = "SELECT TaskName, WaitSec FROM calls WHERE WaitSec > 40";
+			// The query typed into the page's editor after a click on it.
+			lanvariaSqlTextEditor query = Field<lanvariaSqlTextEditor>(data, "mmeSQL");
+			ScriptEditorTests.Xdo(query, new System.Drawing.Point(50, 20), "click 1");
+			ScriptEditorTests.Xdo(query, new System.Drawing.Point(50, 20), "type \"SELECT TaskName, WaitSec FROM calls WHERE WaitSec > 40\"");
+			Assert.True(Pump(() => query.MultilineText == "SELECT TaskName, WaitSec FROM calls WHERE WaitSec > 40", 3000));
 			Invoke(data, "btnRunSQL_Click", null, EventArgs.Empty);
 			IList rows = (IList)Field<OGrid2>(data, "grdMapping").DataSource;
 			Assert.Equal(2, rows.Count);
