@@ -501,6 +501,12 @@ namespace Screens.Tests
 			ClickTreeRow(abonents, "Operators", true);
 			ClickTreeRow(abonents, "Ivan Ivanov", false);
 			button();
+			// Opened again, the editor shows the cell's abonent in the rule's colour, not its list's type name.
+			ClickCell(rgrid, 1, Field<CDataColumn>(rec, "colAbonent1"));
+			System.Drawing.Bitmap shown = new System.Drawing.Bitmap(abonent.Width, abonent.Height);
+			abonent.DrawToBitmap(shown, new System.Drawing.Rectangle(0, 0, abonent.Width, abonent.Height));
+			Assert.True(rgrid.IsEditing && abonent.Text == "");
+			Assert.True(Enumerable.Range(0, abonent.Width / 2).Count(x => Enumerable.Range(0, abonent.Height).Any(y => shown.GetPixel(x, y).G > 150 && shown.GetPixel(x, y).R < 140)) > 10);
 			Invoke(rec, "buttonBar_OnButtonPressed", 0);
 			Assert.Equal(new[] { "1 AllCalls", "2 Incoming" }, Server.RecordRules.Cast<RecordRuleInfo>().Select(r => r.Number + " " + r.Direction).ToArray());
 			Assert.Equal(Server.FindUser("ivanov").User.ID, ((RecordRuleTreeInfo)Assert.Single(((RecordRuleInfo)Server.RecordRules[1]).Abonent1)).ID);

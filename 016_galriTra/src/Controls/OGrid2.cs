@@ -1139,9 +1139,21 @@ namespace galriTra.Controls
 			editor.KeyDown += Editor_KeyDown;
 			editor.ValueChanged += Editor_ValueChanged;
 			((Control)editor).Leave += Editor_Leave;
+			((Control)editor).Paint += Editor_Paint;
 			editor.Focus();
 			editor.SelectAll();
 			if (ShownEditor != null) ShownEditor(this, new ShownEditorEventArgs(editor));
+		}
+
+		/// <summary>A box whose value is a list has no text of its own: it shows its cell as the owner draws it.</summary>
+		private void Editor_Paint(object sender, PaintEventArgs e)
+		{
+			if (!(sender is PopupContainerEdit2) || !(((PopupContainerEdit2)sender).EditValue is ICollection) || CustomDrawCell == null) return;
+			CustomDrawEventArgs ce = new CustomDrawEventArgs();
+			ce.Graphics = e.Graphics; ce.Bounds = ((Control)sender).ClientRectangle; ce.Column = m_EditColumn; ce.RowHandle = m_EditRow; ce.RowState = RowState.RowFocused; ce.Cache = m_Cache;
+			ce.CellValue = GetRowCellValue(m_EditRow, m_EditColumn);
+			ce.Appearance.ForeColor = ForeColor; ce.Appearance.Font = Font;
+			CustomDrawCell(this, ce);
 		}
 
 		private void Editor_KeyDown(object sender, KeyEventArgs e)
@@ -1181,6 +1193,7 @@ namespace galriTra.Controls
 			editor.KeyDown -= Editor_KeyDown;
 			editor.ValueChanged -= Editor_ValueChanged;
 			((Control)editor).Leave -= Editor_Leave;
+			((Control)editor).Paint -= Editor_Paint;
 			if (save && IsValidRowHandle(m_EditRow))
 			{
 				object old = GetRowCellValue(m_EditRow, m_EditColumn);

@@ -39,7 +39,7 @@ namespace galriTra.Controls
 			{
 				if (Equals(m_EditValue, value)) return;
 				m_EditValue = value;
-				Text = value == null ? "" : value.ToString();
+				Text = value == null || value is System.Collections.ICollection ? "" : value.ToString();
 				if (EditValueChanged != null) EditValueChanged(this, EventArgs.Empty);
 			}
 		}
