@@ -112,7 +112,11 @@ namespace Screens.Tests
 			tab.ActiveTabIndex = 1;
 			Assert.Equal(notices, ClientStatic.Notify.Records.Length);
 			PropsData data = Field<PropsData>(screen, "m_PropsData");
-			Field<lanvariaSqlTextEditor>(data, "mmeSQL").MultilineText = "SELECT TaskName, WaitSec FROM calls WHERE WaitSec > 40";
+			// The query typed into the page's editor after a click on it.
+			lanvariaSqlTextEditor query = Field<lanvariaSqlTextEditor>(data, "mmeSQL");
+			ScriptEditorTests.Xdo(query, new System.Drawing.Point(50, 20), "click 1");
+			ScriptEditorTests.Xdo(query, new System.Drawing.Point(50, 20), "type \"SELECT TaskName, WaitSec FROM calls WHERE WaitSec > 40\"");
+			Assert.True(Pump(() => query.MultilineText == "SELECT TaskName, WaitSec FROM calls WHERE WaitSec > 40", 3000));
 			Invoke(data, "btnRunSQL_Click", null, EventArgs.Empty);
 			IList rows = (IList)Field<OGrid2>(data, "grdMapping").DataSource;
 			Assert.Equal(2, rows.Count);
@@ -123,10 +127,10 @@ namespace Screens.Tests
 			Assert.Equal(1, sql.ValueColumnIndex);
 			Assert.Equal(EControlEventActionType.SupervisorWindow, sql.ActionType);
 
-			// Activate both in the list.
+			// Activate both in the list, by a click on each one's box.
 			OGrid2 list = Field<OGrid2>(settings, "grdList");
 			OGrid2.CDataColumn active = Field<OGrid2.CDataColumn>(settings, "colChecked");
-			for (int i = 0; i < ((IList)list.DataSource).Count; i++) list.SetRowCellValue(list.GetRowHandle(i), active, true);
+			for (int h = 0; h < list.RowCount; h++) { System.Drawing.Rectangle r = list.GetCellBounds(h, active); ScriptEditorTests.Xdo(list, new System.Drawing.Point(r.X + r.Width / 2, r.Y + r.Height / 2), "click 1"); }
 			Assert.True(Server.ControlEvents().Cast<CCEBase>().All(e => e.Active));
 
 			// The journal of 2 December: its missed call and its long wait, at the call's time.
