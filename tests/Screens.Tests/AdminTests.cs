@@ -449,6 +449,13 @@ namespace Screens.Tests
 			pick(h, new DateTime(year, 1, 7));
 			Assert.True(warned());
 			pick(h, new DateTime(year, 1, 8));
+			// A third day, and the day on the first row deleted with the button.
+			pick(add(), new DateTime(year, 1, 9));
+			ClickCell(hgrid, 0, Field<CDataColumn>(hol, "pDescription"));
+			DateTime first = ((CHolidaysField)hgrid.GetRow(0)).Date;
+			Invoke(hol, "ButtonDel_Click", null, EventArgs.Empty);
+			Assert.Equal(2, hgrid.RowCount);
+			if (first.Day != 9) pick(Enumerable.Range(0, 2).First(i => ((CHolidaysField)hgrid.GetRow(i)).Date.Day == 9), first);
 			Invoke(Field<SettingsPageControl>(scr, "m_Settings"), "ButtonBar_OnButtonPressed", ButtonTag.Save);
 			Assert.Equal(new[] { new DateTime(year, 1, 7) + " Christmas True", new DateTime(year, 1, 8) + "  True" },
 				((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().OrderBy(x => x.Date).Select(x => x.Date + " " + x.Description + " " + x.Type));

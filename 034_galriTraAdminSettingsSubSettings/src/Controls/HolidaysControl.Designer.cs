@@ -537,7 +537,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
         private void ButtonDel_Click(object sender, EventArgs e)
         {
             int rhdl = grdHoliday.FocusedRowHandle;
-            if (rhdl <= 0)
+            if (rhdl < 0)
                 return;
             grdHoliday.DeleteRow(rhdl);
             UpdateEnabled();
