@@ -16,6 +16,9 @@ namespace galriTra.Controls
 		private string m_LangPref = "cli.modules.phone.videoconf.";
 		private OVideoConf videoconf;
 		private lanvariaTabPanel atpTop;
+		private System.Windows.Forms.Panel pnlButtons;
+		private lanvariaButton btnEnter;
+		private lanvariaButton btnExit;
 		private string title = "Конференция";
 
 		private CVideoConf.FrameReceivedHandler m_FrameReceivedHandler;
@@ -68,6 +71,10 @@ namespace galriTra.Controls
 		{
 			this.atpTop = new lanvariaTabPanel();
 			this.videoconf = new OVideoConf();
+			this.pnlButtons = new System.Windows.Forms.Panel();
+			this.btnEnter = new lanvariaButton();
+			this.btnExit = new lanvariaButton();
+			this.pnlButtons.SuspendLayout();
 			this.SuspendLayout();
 			// 
 			// atpTop
@@ -82,12 +89,50 @@ namespace galriTra.Controls
 			this.atpTop.Size = new System.Drawing.Size(696, 84);
 			this.atpTop.TabIndex = 1;
 			// 
+			// pnlButtons
+			// 
+			this.pnlButtons.BackColor = System.Drawing.Color.White;
+			this.pnlButtons.Controls.Add(this.btnExit);
+			this.pnlButtons.Controls.Add(this.btnEnter);
+			this.pnlButtons.Dock = System.Windows.Forms.DockStyle.Top;
+			this.pnlButtons.Location = new System.Drawing.Point(0, 84);
+			this.pnlButtons.Name = "pnlButtons";
+			this.pnlButtons.Size = new System.Drawing.Size(696, 40);
+			this.pnlButtons.TabIndex = 3;
+			// 
+			// btnEnter
+			// 
+			this.btnEnter.BackColor2 = System.Drawing.Color.FromArgb(((System.Byte)(250)), ((System.Byte)(240)), ((System.Byte)(220)));
+			this.btnEnter.BackColor3 = System.Drawing.Color.FromArgb(((System.Byte)(230)), ((System.Byte)(220)), ((System.Byte)(200)));
+			this.btnEnter.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
+			this.btnEnter.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
+			this.btnEnter.Location = new System.Drawing.Point(16, 8);
+			this.btnEnter.Name = "btnEnter";
+			this.btnEnter.Size = new System.Drawing.Size(150, 24);
+			this.btnEnter.TabIndex = 4;
+			this.btnEnter.Text = "#Войти в конференцию";
+			this.btnEnter.Click += new System.EventHandler(this.btnEnter_Click);
+			// 
+			// btnExit
+			// 
+			this.btnExit.BackColor2 = System.Drawing.Color.FromArgb(((System.Byte)(250)), ((System.Byte)(240)), ((System.Byte)(220)));
+			this.btnExit.BackColor3 = System.Drawing.Color.FromArgb(((System.Byte)(230)), ((System.Byte)(220)), ((System.Byte)(200)));
+			this.btnExit.BorderColor = System.Drawing.Color.FromArgb(((System.Byte)(152)), ((System.Byte)(192)), ((System.Byte)(109)));
+			this.btnExit.Enabled = false;
+			this.btnExit.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
+			this.btnExit.Location = new System.Drawing.Point(176, 8);
+			this.btnExit.Name = "btnExit";
+			this.btnExit.Size = new System.Drawing.Size(150, 24);
+			this.btnExit.TabIndex = 5;
+			this.btnExit.Text = "#Выйти из конференции";
+			this.btnExit.Click += new System.EventHandler(this.btnExit_Click);
+			// 
 			// videoconf
 			// 
 			this.videoconf.BackColor = System.Drawing.Color.White;
-			this.videoconf.Location = new System.Drawing.Point(0, 84);
+			this.videoconf.Location = new System.Drawing.Point(0, 124);
 			this.videoconf.Name = "videoconf";
-			this.videoconf.Size = new System.Drawing.Size(696, 420);
+			this.videoconf.Size = new System.Drawing.Size(696, 380);
 			this.videoconf.TabIndex = 2;
 			this.videoconf.TabStop = false;
 			this.videoconf.UserID = new System.Guid("00000000-0000-0000-0000-000000000000");
@@ -95,9 +140,11 @@ namespace galriTra.Controls
 			// VideoConferenceControl
 			// 
 			this.Controls.Add(this.videoconf);
+			this.Controls.Add(this.pnlButtons);
 			this.Controls.Add(this.atpTop);
 			this.Name = "VideoConferenceControl";
 			this.Size = new System.Drawing.Size(696, 504);
+			this.pnlButtons.ResumeLayout(false);
 			this.ResumeLayout(false);
 
 		}
@@ -107,6 +154,8 @@ namespace galriTra.Controls
 			// Key becomes "cli.modules.phone.videoconf.title". The Russian text is the fallback.
 			title = lanvaria.Objects.Lang.Get(m_LangPref + "title", "Конференция");
 			atpTop.Caption = title;
+			btnEnter.Text = lanvaria.Objects.Lang.Get(m_LangPref + "btnenter", "Войти в конференцию");
+			btnExit.Text = lanvaria.Objects.Lang.Get(m_LangPref + "btnexit", "Выйти из конференции");
 		}
 
 		public static bool IsSelector
@@ -191,9 +240,9 @@ namespace galriTra.Controls
 		protected override void OnResize(EventArgs e)
 		{
 			base.OnResize (e);
-			// The video area fills everything below the header, e.g. 504 - 84 = 420 px high for
-			// the designer size.
-			videoconf.SetNewBounds(new Rectangle(0, atpTop.Bottom, this.ClientRectangle.Width, this.ClientRectangle.Height - atpTop.Bottom)); 
+			// The video area fills everything below the header and its buttons, e.g. 504 - 124 = 380 px
+			// high for the designer size.
+			videoconf.SetNewBounds(new Rectangle(0, pnlButtons.Bottom, this.ClientRectangle.Width, this.ClientRectangle.Height - pnlButtons.Bottom)); 
 		}
 
 		private void btnEnter_Click(object sender, EventArgs e)
@@ -263,10 +312,22 @@ namespace galriTra.Controls
 		{
 			// The local user is added to the view once entry is confirmed.
 			videoconf.UserAdded(UserID);
+			SetEnter(true);
 		}
 		private void CVideoConf_ExitConferenceOk(System.Guid conferenceId, string error)
 		{
 			videoconf.Clear();
+			SetEnter(false);
+		}
+		/// <summary>
+		/// In the conference only leaving can be asked, out of it only entering (on the screen's thread).
+		/// </summary>
+		private void SetEnter(bool enter)
+		{
+			if (InvokeRequired) { BeginInvoke(new MethodInvoker(delegate { SetEnter(enter); })); return; }
+			IsEnter = enter;
+			btnEnter.Enabled = !IsEnter;
+			btnExit.Enabled = IsEnter;
 		}
 		private void CVideoConf_FrameReceived(System.Guid userId, System.Drawing.Bitmap bmp)
 		{

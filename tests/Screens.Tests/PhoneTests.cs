@@ -230,6 +230,30 @@ namespace Screens.Tests
 			typeof(CVideoConf).GetField("m_InExit", S).SetValue(null, false);
 		}
 
+		/// <summary>A click of the X server's mouse on a button of the conference screen.</summary>
+		private static void Click(VideoConferenceControl screen, string button)
+		{
+			Control b = Field<Control>(screen, button);
+			ScriptEditorTests.Xdo(b, new Point(b.Width / 2, b.Height / 2), "click 1");
+		}
+
+		/// <summary>The video conference service (lanvaria.VideoConfService) in this process on the port.</summary>
+		private static TcpSocketProtocol StartService(ushort port)
+		{
+			TcpSocketProtocol service = new TcpSocketProtocol() { QueryHandlerObject = QueryServer.Manager, ListenerPort = port };
+			QueryServer.Manager.SetTcpManager(service);
+			service.StartListener();
+			// The listener binds in the background: the client connects once it listens.
+			Assert.True(Pump(() => Array.Exists(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.LocalEndPoint.Port == port && c.State == TcpState.Listen), 10000));
+			return service;
+		}
+
+		private static void StopService(TcpSocketProtocol service)
+		{
+			service.StopListener();
+			foreach (COkTcpConnection c in service.GetConnections().ToArray()) service.StopConnection(c);
+		}
+
 		private static ushort FreePort()
 		{
 			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
@@ -253,7 +277,7 @@ namespace Screens.Tests
 				VideoConfClient client = (VideoConfClient)typeof(CVideoConf).GetField("m_VideoClient", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 				string error = null;
 				client.EnterConferenceFailed += (conf, err) => error = err;
-				screen.EnterConf();
+				Click(screen, "btnEnter");
 				Assert.True(Pump(() => error != null, 10000));
 				Assert.Equal("Error connecting to videoserver", error);
 			}
@@ -322,13 +346,9 @@ namespace Screens.Tests
 		[Fact]
 		public void Conference_TwoClientsMeetThroughTheVideoService_MuteHideExitReachTheOther()
 		{
-			// The video conference service (lanvaria.VideoConfService) in this process, handed out by the stand-in.
+			// The video conference service in this process, handed out by the stand-in.
 			ushort port = FreePort();
-			TcpSocketProtocol service = new TcpSocketProtocol() { QueryHandlerObject = QueryServer.Manager, ListenerPort = port };
-			QueryServer.Manager.SetTcpManager(service);
-			service.StartListener();
-			// The listener binds in the background: the client connects once it listens.
-			Assert.True(Pump(() => Array.Exists(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.LocalEndPoint.Port == port && c.State == TcpState.Listen), 10000));
+			TcpSocketProtocol service = StartService(port);
 			Server.VideoConfServer = new IPEndPoint(IPAddress.Parse("127.0.0.1"), port);
 
 			VideoConferenceControl screen = OpenConference();
@@ -339,7 +359,7 @@ namespace Screens.Tests
 			ConferencePeer other = new ConferencePeer(Server, "ivanov", "1234");
 			try
 			{
-				Invoke(screen, "btnEnter_Click", null, EventArgs.Empty);
+				Click(screen, "btnEnter");
 				Assert.True(Pump(() => view.Users.Contains(me), 10000));
 				other.Impl.EnterConference(conf.ToString(), IPAddress.Loopback);
 				Assert.True(Pump(() => other.Has("ok") && other.Has("added " + me) && view.Users.Contains(other.User), 10000));
@@ -348,6 +368,8 @@ namespace Screens.Tests
 				OVideoMain tiles = Field<OVideoMain>(view, "m_Main");
 				int tile = Array.IndexOf(view.Users, other.User);
 				Assert.True(Pump(() => { other.Output.SendFrame(new Bitmap(32, 24).GetHbitmap()); return tiles.GetBitmap(tile) != null; }, 10000));
+				Invoke(view, "Main_ItemDoubleClick", tile, EventArgs.Empty);
+				Assert.True(CVideoConf.IsVisible(other.User));
 				Invoke(view, "Main_ItemMinimizeClick", tile, EventArgs.Empty);
 				Assert.False(CVideoConf.IsVisible(other.User));
 				Pump(() => false, 300);
@@ -361,15 +383,14 @@ namespace Screens.Tests
 				other.Impl.Mute();
 				Assert.True(Pump(() => view.IsUserMuted(other.User), 10000));
 
-				Invoke(screen, "btnExit_Click", null, EventArgs.Empty);
-				Assert.True(Pump(() => other.Has("removed " + me) && view.Users.Length == 0, 10000));
+				Click(screen, "btnExit");
+				Assert.True(Pump(() => other.Has("removed " + me) && view.Users.Length == 0 && Field<Control>(screen, "btnEnter").Enabled, 10000));
 			}
 			finally
 			{
 				other.Dispose();
 				DropConference();
-				service.StopListener();
-				foreach (COkTcpConnection c in service.GetConnections().ToArray()) service.StopConnection(c);
+				StopService(service);
 			}
 		}
 
