@@ -767,6 +767,9 @@ namespace galriTra.Controls
 
         private static void VideoClient_EnterConferenceFailed(string conferenceId, string error)
         {
+            // Не вошли: состояние как до входа, можно войти снова
+            m_Entered = false;
+            m_InExit = false;
         }
 
         private static void VideoClient_Error(string error)

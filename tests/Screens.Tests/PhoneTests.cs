@@ -264,9 +264,11 @@ namespace Screens.Tests
 		}
 
 		[Fact]
-		public void Conference_FromItsPlace_WithTheVideoServerNotRunning_FailsWithTheCodesMessage()
+		public void Conference_FromItsPlace_WithTheVideoServerNotRunning_FailsWithTheCodesMessage_EntersOnceItRuns()
 		{
-			Server.VideoConfServer = new IPEndPoint(IPAddress.Parse("127.0.0.1"), FreePort());
+			ushort port = FreePort();
+			TcpSocketProtocol service = null;
+			Server.VideoConfServer = new IPEndPoint(IPAddress.Parse("127.0.0.1"), port);
 			VideoConferenceControl screen = OpenConference();
 			PhoneActionBase.IsConnectedToConference = true;
 			PhoneActionBase.IdConference = Guid.NewGuid();
@@ -280,10 +282,16 @@ namespace Screens.Tests
 				Click(screen, "btnEnter");
 				Assert.True(Pump(() => error != null, 10000));
 				Assert.Equal("Error connecting to videoserver", error);
+
+				// Once the service runs, the same button enters.
+				service = StartService(port);
+				Click(screen, "btnEnter");
+				Assert.True(Pump(() => Field<OVideoConf>(screen, "videoconf").Users.Contains(ClientStatic.User.ID) && Field<Control>(screen, "btnExit").Enabled, 10000));
 			}
 			finally
 			{
 				DropConference();
+				if (service != null) StopService(service);
 			}
 		}
 
