@@ -19,9 +19,9 @@ namespace galriTra.Controls
 		ctSingle,
 		ctPeriod,
 
-		// The names the log page of the settings (013) gives them.
+		// The names the log page of the settings (013) gives them: a day, a span of time ("8:00 - 20:00").
 		ShowDate = ctDate,
-		ShowTime = ctMoment,
+		ShowTime = ctPeriod,
 
 		// The older names of the statistics' filters (005, 018): a period, a moment.
 		Date = ctPeriod,
