@@ -415,21 +415,31 @@ namespace galriTra
 			ClientStatic.Log(String.Format("Component center event: plugins updated {0}, {1} archive(s)", ok, ids.Count));
 		}
 
-		/// <summary>Reads the log file whole.</summary>
+		/// <summary>Reads the log file: its lines of the day date between the times tstart and tstop when they are set (cut as SrvLib's LogObtainer does), else whole.</summary>
 		public long Log_Obtain(string filepath, DateTime date, DateTime tstart, DateTime tstop, out String filename, out DateTime lastwritetime, out byte[] byteArray)
 		{
 			filename = Path.GetFileName(filepath);
 			lastwritetime = File.GetLastWriteTime(filepath);
-			using (FileStream fs = new FileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			string part = tstart == DateTime.MinValue || tstop == DateTime.MinValue ? filepath : Path.GetTempFileName();
+			try
 			{
-				byteArray = new byte[fs.Length];
-				int n = 0;
-				while (n < byteArray.Length)
+				if (part != filepath && !LogObtainer.Obtain(filepath, part, date.Date + tstart.TimeOfDay, date.Date + tstop.TimeOfDay))
+					throw new FileNotFoundException("No log file " + filepath, filepath);
+				using (FileStream fs = new FileStream(part, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 				{
-					int r = fs.Read(byteArray, n, byteArray.Length - n);
-					if (r <= 0) break;
-					n += r;
+					byteArray = new byte[fs.Length];
+					int n = 0;
+					while (n < byteArray.Length)
+					{
+						int r = fs.Read(byteArray, n, byteArray.Length - n);
+						if (r <= 0) break;
+						n += r;
+					}
 				}
+			}
+			finally
+			{
+				if (part != filepath) File.Delete(part);
 			}
 			return byteArray.Length;
 		}

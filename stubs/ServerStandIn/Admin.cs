@@ -464,18 +464,18 @@ namespace lanvaria.ServerStandIn
 			return new ArrayList();
 		}
 
-		/// <summary>The stand-in's own log folder for the day: its subfolders and the files of that date.</summary>
+		/// <summary>The stand-in's own log folder for the day (its subfolders and the files of that date) and the logged-in clients' logs.</summary>
 		public LogTreeItem Log_GetTree(DateTime date)
 		{
 			RequireLogin();
 			return Server.LogTree(date);
 		}
 
-		/// <summary>The files picked of the tree, those holding the text (any with none), packed into a zip.</summary>
+		/// <summary>The files picked of the tree (a client's: its lines from..to, asked of it), those holding the text (any with none), packed into a zip.</summary>
 		public CFileData Log_GetPack(DateTime date, DateTime from, DateTime to, LogTreeItem tree, string text)
 		{
 			RequireLogin();
-			return Server.LogPack(date, tree, text);
+			return Server.LogPack(date, from, to, tree, text);
 		}
 
 		public void System_BackupDB_All()
@@ -752,14 +752,13 @@ namespace lanvaria.ServerStandIn
 		/// <summary>The maintenance jobs asked for (the stand-in has no database to run them on).</summary>
 		public readonly List<string> SystemJobs = new List<string>();
 
-		/// <summary>The stand-in's log folder as a tree for the day: a folder a kind of log, its files of the date.</summary>
+		/// <summary>The stand-in's log folder as a tree for the day: a folder a kind of log, its files of the date; then the clients' items.</summary>
 		public LogTreeItem LogTree(DateTime date)
 		{
 			string root = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
 			LogTreeItem top = new LogTreeItem() { Name = "Log", Path = "", Date = date };
-			if (!System.IO.Directory.Exists(root)) return top;
 			string day = date.ToString("yyyy-MM-dd");
-			foreach (string dir in System.IO.Directory.GetDirectories(root))
+			if (System.IO.Directory.Exists(root)) foreach (string dir in System.IO.Directory.GetDirectories(root))
 			{
 				LogTreeItem folder = new LogTreeItem() { Name = System.IO.Path.GetFileName(dir), LogDir = System.IO.Path.GetFileName(dir), Path = System.IO.Path.GetFileName(dir), Date = date };
 				foreach (string file in System.IO.Directory.GetFiles(dir))
@@ -767,11 +766,12 @@ namespace lanvaria.ServerStandIn
 						folder.Items.Add(new LogTreeItem() { Name = System.IO.Path.GetFileName(file), IsFile = true, LogDir = folder.LogDir, Path = System.IO.Path.Combine(folder.Path, System.IO.Path.GetFileName(file)), Date = date });
 				if (folder.Items.Count > 0) top.Items.Add(folder);
 			}
+			top.Items.AddRange(ClientLogItems(date));
 			return top;
 		}
 
-		/// <summary>A zip of the tree's files (those holding the text, when one is given).</summary>
-		public CFileData LogPack(DateTime date, LogTreeItem tree, string text)
+		/// <summary>A zip of the tree's files (those holding the text, when one is given); a client's file is its part from..to.</summary>
+		public CFileData LogPack(DateTime date, DateTime from, DateTime to, LogTreeItem tree, string text)
 		{
 			string root = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
 			string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "logpack-" + Guid.NewGuid().ToString("N"));
@@ -779,7 +779,7 @@ namespace lanvaria.ServerStandIn
 			System.IO.Directory.CreateDirectory(dir);
 			try
 			{
-				CopyToPack(root, dir, tree, text);
+				CopyToPack(root, dir, tree, text, from, to);
 				ZipLib.Zip(zip, dir);
 			}
 			finally
@@ -790,22 +790,25 @@ namespace lanvaria.ServerStandIn
 			return new CFileData() { Name = "logs_" + date.ToString("yyyyMMdd") + ".zip", Location = zip, Size = new System.IO.FileInfo(zip).Length, LastWrite = DateTime.Now };
 		}
 
-		private static void CopyToPack(string root, string to, LogTreeItem item, string text)
+		private void CopyToPack(string root, string to, LogTreeItem item, string text, DateTime tstart, DateTime tstop)
 		{
 			if (item == null) return;
 			if (item.IsFile)
 			{
 				string full = System.IO.Path.Combine(root, item.Path);
-				if (!System.IO.File.Exists(full)) return;
-				string content;
-				using (System.IO.FileStream fs = new System.IO.FileStream(full, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
-				using (System.IO.StreamReader r = new System.IO.StreamReader(fs)) content = r.ReadToEnd();
+				// A client's file is asked of the client (its part of the span); none when it gives none.
+				string content = item.IsClient ? ClientLogPart(item, tstart, tstop) : null;
+				if (item.IsClient ? content == null : !System.IO.File.Exists(full)) return;
+				if (!item.IsClient)
+					using (System.IO.FileStream fs = new System.IO.FileStream(full, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
+					using (System.IO.StreamReader r = new System.IO.StreamReader(fs)) content = r.ReadToEnd();
 				if (!String.IsNullOrEmpty(text) && content.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) < 0) return;
 				string target = System.IO.Path.Combine(to, item.Path);
 				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
 				System.IO.File.WriteAllText(target, content);
 			}
-			foreach (LogTreeItem child in item.Items) CopyToPack(root, to, child, text);
+			// A client's files go under its folder (its Path) of the pack.
+			foreach (LogTreeItem child in item.Items) CopyToPack(root, item.IsClient && !item.IsFile ? System.IO.Path.Combine(to, item.Path) : to, child, text, tstart, tstop);
 		}
 
 		/// <summary>The administration's records of the data file (see its comments).</summary>

@@ -49,6 +49,38 @@ namespace lanvaria.ServerStandIn
 			}
 		}
 
+		/// <summary>
+		/// The log tree's items of the logged-in clients, one a user: its day's file of the client's
+		/// log (what the client's ClientStatic.Log writes, Log\Exception\exc_yyyy-MM-dd.log under its
+		/// work folder), asked of the user's client when packed.
+		/// </summary>
+		public List<LogTreeItem> ClientLogItems(DateTime date)
+		{
+			List<LogTreeItem> items = new List<LogTreeItem>();
+			foreach (Session s in SessionsNow())
+			{
+				if (items.Exists(i => (Guid)i.Tag == s.User.ID)) continue;
+				string file = "exc_" + date.ToString("yyyy-MM-dd") + ".log";
+				LogTreeItem client = new LogTreeItem() { Name = s.User.Login, Description = s.User.NonEmptyName, IsClient = true, Tag = s.User.ID, Path = s.User.Login, Date = date };
+				client.Items.Add(new LogTreeItem() { Name = file, IsFile = true, IsClient = true, Tag = s.User.ID, LogDir = "Exception", Path = Path.Combine(Path.Combine("Log", "Exception"), file), Date = date });
+				items.Add(client);
+			}
+			return items;
+		}
+
+		/// <summary>A client's log file of the tree, its lines of the day between the times asked, as the client answers; null when it has none or gives none.</summary>
+		private string ClientLogPart(LogTreeItem item, DateTime tstart, DateTime tstop)
+		{
+			try
+			{
+				using (StreamReader r = new StreamReader(new MemoryStream(ObtainClientLog((Guid)item.Tag, item.Path, item.Date, tstart, tstop, 30000).Bytes))) return r.ReadToEnd();
+			}
+			catch (Exception ex) when (ex is IOException || ex is TimeoutException)
+			{
+				return null;
+			}
+		}
+
 		public void LogObtained(Guid idrequest, CFileData file, string error)
 		{
 			LogRequest req;

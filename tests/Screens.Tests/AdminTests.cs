@@ -460,17 +460,28 @@ namespace Screens.Tests
 			Assert.Equal(new[] { new DateTime(year, 1, 7) + " Christmas True", new DateTime(year, 1, 8) + "  True" },
 				((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().OrderBy(x => x.Date).Select(x => x.Date + " " + x.Description + " " + x.Type));
 
-			// The server's log tree for today, packed into an archive.
+			// The log collection for yesterday: this client (answering the server's request as the start makes it) is listed,
+			// its item checked and packed for 12:00-13:00: the pack holds the client's lines of that span only.
+			typeof(LoginForm).GetField("LF", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new LoginForm());
+			ClientStatic.StartCallback();
+			ClientStatic.Callback.Reattach();
+			ClientStatic.Callback.HandleEvent(EMessageFromServerToClient.LogObtain, (CommonHandler)Delegate.CreateDelegate(typeof(CommonHandler), typeof(LoginForm).GetMethod("CP_LogObtain", BindingFlags.Static | BindingFlags.NonPublic)));
+			DateTime yesterday = DateTime.Today.AddDays(-1);
+			string day = "exc_" + yesterday.ToString("yyyy-MM-dd") + ".log", clientlog = Path.Combine(LanvariaApp.WorkDirectory, "Log", "Exception", day);
+			Directory.CreateDirectory(Path.GetDirectoryName(clientlog));
+			File.WriteAllLines(clientlog, new[] { "09:00:00:000        1   before", "12:30:00:000        1   inside", "15:00:00:000        1   after" });
 			LogObtainerCtrl log = Items(sys).OfType<LogObtainerCtrl>().Single();
 			SettingsList list = Field<SettingsList>(sys, "List");
 			for (int i = 0; i < list.Folders.Count; i++)
 				for (int j = 0; j < list.Folders[i].Items.Count; j++)
 					if (list.Folders[i].Items[j].Ctrl == log) Invoke(list.Folders[i], "Enlarge", true);
 			Pump(() => log.ParentForm != null, 2000);
-			Invoke(log, "internal_UpdateTree");
-			LogTreeItem tree = Field<LogTreeItem>(log, "MainItem");
-			Assert.NotEmpty(tree.Items);
-			Invoke(log, "SetChildren", Field<lanvariaTreeSimple>(log, "TreeLog").Items[0], true);
+			Invoke(Field<lanvariaCalendarComboBox>(log, "cbDate"), "calendar_OnSelectedFirstDate", null, yesterday);
+			Field<Button>(log, "btnObtain").PerformClick();
+			Invoke(Field<lanvariaTimeComboBox>(log, "cbTime"), "timeCalendar_OnSelectedPeriod", null, new DateTime(1900, 1, 1, 12, 0, 0), new DateTime(1900, 1, 1, 13, 0, 0));
+			lanvariaTreeSimple tree = Field<lanvariaTreeSimple>(log, "TreeLog");
+			Assert.True(Pump(() => Field<Panel>(tree, "panel").Controls.OfType<galriTra.Controls.Tree.lanvariaTreeCheckBox>().Any(r => r.Visible && r.Text == day), 3000));
+			ClickTreeRow(tree, "admin", false);
 			string dest = Path.Combine(Path.GetTempPath(), "logs-" + Guid.NewGuid().ToString("N"));
 			Timer t = NewTimer();
 			t.Tick += delegate
@@ -479,14 +490,17 @@ namespace Screens.Tests
 				if (f == null) return;
 				t.Stop();
 				f.DestinationPath = dest;
-				f.IsSelected = true;
-				f.Close();
+				Field<Button>(f, "BtnOk").PerformClick();
 			};
 			t.Start();
-			Invoke(log, "btnGet_Click", null, EventArgs.Empty);
-			string archive = dest + "\\logs_" + DateTime.Today.ToString("yyyyMMdd") + ".zip";
+			Field<Button>(log, "btnGet").PerformClick();
+			string archive = dest + "\\logs_" + yesterday.ToString("yyyyMMdd") + ".zip";
 			Assert.True(Pump(() => File.Exists(archive) && new FileInfo(archive).Length > 0, 10000));
+			ZipLib.UnZip(archive, dest);
+			Assert.Equal(new[] { "12:30:00:000        1   inside" }, File.ReadAllLines(Path.Combine(dest, "admin", "Log", "Exception", day)));
 			File.Delete(archive);
+			File.Delete(clientlog);
+			Directory.Delete(dest, true);
 
 			// A recording rule added, its direction picked from its cell's list, its abonent from its tree, and saved.
 			tab.ActiveTabIndex = 1;
