@@ -19,7 +19,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 
 		public LogQueryForm(EColorGroup cg)
 		{
-			Text = Lang.Get(m_LangPref + "querytitle", "Сборка логов");
+			Text = Tab.Caption = Lang.Get(m_LangPref + "querytitle", "Сборка логов");
 			Tab.AddTab(Text);
 			Tab.ActiveTabIndex = 0;
 			lanvariaLabel l1 = new lanvariaLabel() { Text = Lang.Get(m_LangPref + "querytext", "Искать текст (пусто — все записи):"), Bounds = new Rectangle(16, 16, 440, 16) };
