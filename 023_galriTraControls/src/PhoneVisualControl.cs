@@ -382,6 +382,7 @@ namespace galriTra.Controls
 			if (m_RingPopup == null)
 			{
 				m_RingPopup = new RingPopupForm(this);
+				m_RingPopup.StartPosition = FormStartPosition.Manual;
 				m_RingPopup.OnButtonClicked += new RingingButtonPressedInvoker(Ringing_OnButtonClicked);
 			}
 			CRingCallerInfo caller = m_Ringing.Caller;

@@ -4,8 +4,8 @@
  * Windows Forms, so the window is shown or hidden through it: Control.FromHandle(hWnd).Visible,
  * called with Mono's embedding API (its functions are those of the running mono process), in the
  * calling thread's application domain.
- * Returns whether the window was visible before, as ShowWindow does. SW_SHOWNOACTIVATE leaves the
- * keyboard focus where it was (Mono's Form focuses a form it shows), through Mono's XplatUI.
+ * Returns whether the window was visible before, as ShowWindow does. SW_SHOWNOACTIVATE and SW_SHOWNA
+ * leave the keyboard focus where it was (Mono's Form focuses a form it shows), through Mono's XplatUI.
  * Built by build/lanvaria.Client into bin/libclient-user32.so, mapped by lanvaria.Client.dll.config.
  */
 #include <stdint.h>
@@ -22,6 +22,7 @@ extern void *mono_object_unbox(Mono *obj);
 
 #define SW_HIDE 0
 #define SW_SHOWNOACTIVATE 4
+#define SW_SHOWNA 8
 
 int ShowWindow(void *hwnd, int cmdshow)
 {
@@ -40,7 +41,7 @@ int ShowWindow(void *hwnd, int cmdshow)
 	int visible = (was && !exc) ? *(uint8_t *)mono_object_unbox(was) : 0;
 	uint8_t show = cmdshow != SW_HIDE;
 	Mono *xplat = mono_class_from_name(mono_assembly_get_image(assembly), "System.Windows.Forms", "XplatUI");
-	Mono *focus = cmdshow == SW_SHOWNOACTIVATE ? mono_runtime_invoke(mono_class_get_method_from_name(xplat, "GetFocus", 0), NULL, NULL, &exc) : NULL;
+	Mono *focus = cmdshow == SW_SHOWNOACTIVATE || cmdshow == SW_SHOWNA ? mono_runtime_invoke(mono_class_get_method_from_name(xplat, "GetFocus", 0), NULL, NULL, &exc) : NULL;
 	args[0] = &show;
 	mono_runtime_invoke(mono_class_get_method_from_name(control, "set_Visible", 1), ctl, args, &exc);
 	if (focus && !exc)

@@ -185,8 +185,8 @@ namespace Screens.Tests
 		{
 			PhoneVisualControl panel = OpenPanel();
 			RegisterOther();
-			MainForm.Activate();
-			Application.DoEvents();
+			TextBox number = Field<TextBox>(panel, "m_Number");
+			ScriptEditorTests.Xdo(number, new Point(5, 5), "click 1");
 
 			SIP_Trunk call = m_Other.CreateCall();
 			call.CallDisconnected += x => m_OtherEnded = true;
@@ -194,9 +194,15 @@ namespace Screens.Tests
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ringing, 5000));
 			Assert.True(Pump(() => panel.RingPopup != null && panel.RingPopup.Visible, 5000));
 			Assert.Equal("104", panel.RingPopup.UserNumber);
-			Assert.NotSame(panel.RingPopup, Form.ActiveForm);
+			// The popup stands at the screen's corner and the typing goes on in the field.
+			Rectangle wa = Screen.PrimaryScreen.WorkingArea;
+			Size placed = Field<Size>(panel.RingPopup, "m_DefaultFormSize");
+			Assert.Equal(new Point(wa.Right - placed.Width - 8, wa.Bottom - placed.Height - 8), panel.RingPopup.PointToScreen(Point.Empty));
+			ScriptEditorTests.Xdo(number, new Point(5, 5), "type 5");
+			Assert.Equal("5", number.Text);
 
-			Invoke(panel.RingPopup, "btnDecline_Click", null, EventArgs.Empty);
+			Control decline = Field<Control>(panel.RingPopup, "btnDecline");
+			ScriptEditorTests.Xdo(decline, new Point(decline.Width / 2, decline.Height / 2), "click 1");
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready && m_OtherEnded, 5000));
 		}
 	
