@@ -92,10 +92,13 @@ namespace galriTra.Controls
 			return a == null ? Guid.Empty : a.idchain;
 		}
 
-		/// <summary>Deletes a file the other side sent into the call from the server's chain.</summary>
+		/// <summary>Deletes a file the other side sent into the call from the server's chain and from the call's files.</summary>
 		public static void IncomingFiles_Delete(Guid idchain, CIncomingStreamData data)
 		{
 			ClientStatic.CP.IncomingFiles_Delete(idchain, data.filename);
+			if (CallerConnected != null && CallerConnected.incomingfiles != null)
+				for (int i = CallerConnected.incomingfiles.Count - 1; i >= 0; i--)
+					if ((string)((object[])CallerConnected.incomingfiles[i])[0] == data.filename) CallerConnected.incomingfiles.RemoveAt(i);
 		}
 
 		/// <summary>Stops the server receiving a file the other side is still sending.</summary>

@@ -329,6 +329,7 @@ namespace galriTra.Controls
 						PhoneActionBase.CallerConnected = a;
 						m_Connected.Caller = a;
 						m_FileList.Caller = a;
+						m_FileList.Start();
 						break;
 				}
 				ShowState(state);

@@ -113,30 +113,46 @@ namespace Screens.Tests
 		{
 			PhoneVisualControl panel = OpenPanel();
 			RegisterOther();
-			m_Other.CreateCall().Callto("103", "", "");
-			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ringing, 5000));
-			Invoke(panel, "Ringing_OnButtonClicked", Ringing.ECmdButtons.Answer);
-			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Connected, 5000));
-			CAbonentInfo call = PhoneActionBase.CallerConnected;
+			Func<CAbonentInfo> answered = () =>
+			{
+				m_Other.CreateCall().Callto("103", "", "");
+				Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ringing, 5000));
+				Invoke(panel, "Ringing_OnButtonClicked", Ringing.ECmdButtons.Answer);
+				Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Connected, 5000));
+				return PhoneActionBase.CallerConnected;
+			};
+			CAbonentInfo call = answered();
 
-			// The other side sends a file into the call; the server tells this user's client.
+			// The other side sends two files into the call; the server tells this user's client.
 			byte[] bytes = System.Text.Encoding.UTF8.GetBytes("price list");
 			Server.ReceiveChainFile(ClientStatic.User.ID, call.idchain, "price.txt", bytes);
+			Server.ReceiveChainFile(ClientStatic.User.ID, call.idchain, "terms.txt", bytes);
 			FileList files = Field<FileList>(panel, "m_FileList");
 			System.Collections.ArrayList listed = Field<System.Collections.ArrayList>(files, "m_FileData");
-			Assert.True(Pump(() => listed.Count == 1, 5000));
-			CIncomingStreamData file = (CIncomingStreamData)listed[0];
+			Assert.True(Pump(() => listed.Count == 2, 5000));
+			CIncomingStreamData file = listed.Cast<CIncomingStreamData>().First(f => f.filename == "price.txt");
 
 			string path = Path.Combine(LanvariaApp.TempDirectory, call.idchain.ToString(), "price.txt");
-			Invoke(files, "ClickOnFile", file);
+			// A click on the file's name downloads it, on its cross deletes it.
+			Action<bool> click = name =>
+			{
+				Rectangle r = (Rectangle)Field<System.Collections.ArrayList>(files, "m_LinkRects").Cast<object[]>().First(l => l[2] == file && (bool)l[0] == name)[1];
+				ScriptEditorTests.Xdo(files, new Point(r.X + r.Width / 2, r.Y + r.Height / 2), "click 1");
+			};
+			click(true);
 			Assert.Equal(bytes, File.ReadAllBytes(path));
 			Assert.True(file.downloadedtoclient);
 
-			Invoke(files, "ClickOnCross", file);
+			click(false);
 			Assert.False(File.Exists(path));
 			Assert.Null(Server.ChainFile(call.idchain, "price.txt", ""));
+			Assert.True(Pump(() => listed.Count == 1 && ((CIncomingStreamData)listed[0]).filename == "terms.txt", 5000));
 			Invoke(Field<Connected>(panel, "m_Connected"), "btnHookdown_Click", null, EventArgs.Empty);
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready, 5000));
+			// The next call lists its own files: none.
+			answered();
+			Assert.Empty(listed);
+			Invoke(Field<Connected>(panel, "m_Connected"), "btnHookdown_Click", null, EventArgs.Empty);
 		}
 
 		/// <summary>A plugin's query of one command with its parameters, answered by the client's plugin query handler.</summary>

@@ -1023,6 +1023,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 					{
 						System.IO.File.Delete(path);
 					}
+					UpdateFileInfo();
 				}
 				else
 				{
