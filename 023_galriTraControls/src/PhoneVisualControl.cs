@@ -354,6 +354,7 @@ namespace galriTra.Controls
 				if (flashed != null)
 				{
 					m_Flashing.VisualMode = Flashing.EVisualMode.Commutated;
+					m_Flashing.Caller = flashed;
 					m_Flashing.StartTime(flashed);
 				}
 			}

@@ -2,7 +2,7 @@
  * registers on (a server that cannot be had here): accounts of this process register on a PBX
  * held in memory. A call to the user name of a registered account rings that account (an incoming
  * call on its side); answering connects both trunks, hanging up or rejecting ends both, and a call
- * to anyone else is rejected 404. Every step is reported through the engine's callbacks, as the
+ * to anyone else is rejected 404; a call referred with replaces joins the far ends of both calls. Every step is reported through the engine's callbacks, as the
  * user agent does. It carries no audio or video; one sound card and the G.711 and H.264 codecs are
  * listed. */
 #include <stdint.h>
@@ -198,7 +198,17 @@ void SIP_CallDisconnect(id tr)
 void SIP_CallGetHeader(id tr, const wchar16 *name, int index, wchar16 *buf, int size) { if (buf && size > 0) buf[0] = 0; }
 void SIP_CallHold(id tr) { }
 void SIP_CallUnhold(id tr) { }
-void SIP_ReferTo(id tr, const wchar16 *number, id replace) { }
+/* the attended transfer (refer with replaces): the far ends of both calls are joined, this side's two calls end */
+void SIP_ReferTo(id tr, const wchar16 *number, id replace)
+{
+    trunk *t = tr, *r = replace;
+    if (!r || !t->peer || !r->peer) return;
+    t->peer->peer = r->peer;
+    r->peer->peer = t->peer;
+    t->peer = r->peer = NULL;
+    t->connected = r->connected = 0;
+    if (cb.CallDisconnected) { cb.CallDisconnected(t, RECV_BYE); cb.CallDisconnected(r, RECV_BYE); }
+}
 void SIP_CallMute(id tr) { }
 void SIP_CallUnmute(id tr) { }
 void SIP_AudioMuteInput(int mute) { }

@@ -73,7 +73,7 @@ namespace Screens.Tests
 		}
 
 		[Fact]
-		public void Call_RingsTheOtherPhone_AnsweredHeldResumedDtmfHungUp_ThePanelFollowing()
+		public void Call_RingsTheOtherPhone_AnsweredHeldResumedDtmf_HeldWhileASecondTalks_JoinedByConnect()
 		{
 			PhoneVisualControl panel = OpenPanel();
 			RegisterOther();
@@ -103,9 +103,40 @@ namespace Screens.Tests
 
 			Assert.True(PhoneSIP.Command_SendDTMF('5'));
 
-			Invoke(talk, "btnHookdown_Click", null, EventArgs.Empty);
-			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready && m_OtherEnded, 5000));
-			Assert.Null(PhoneActionBase.CallerConnected);
+			// Held, the first call waits in the held part while a second one (105) talks; «Соединить» joins the two.
+			SIP_Account third = SIP.CreateAccount("105", PhoneSIP.CurrentSipAccount.Domain);
+			SIP_Trunk thirdCall = null;
+			bool thirdEnded = false;
+			third.IncomingCall += (a, t) => { t.CallDisconnected += x => thirdEnded = true; thirdCall = t; };
+			third.Register();
+			try
+			{
+				Invoke(talk, "btnHold_Click", null, EventArgs.Empty);
+				Pump(() => false, 5000); // the phone layer refuses a call within 5 s of the last (a loop's guard)
+				panel.Number = "105";
+				Invoke(pad, "btnCall_Click", null, EventArgs.Empty);
+				Assert.True(Pump(() => thirdCall != null, 5000));
+				thirdCall.Answer();
+				Flashing held = Field<Flashing>(panel, "m_Flashing");
+				Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Connected && held.Visible, 5000));
+				Assert.Equal("105", PhoneActionBase.CallerConnected.callerid);
+				// The held part shows its abonent and time: dark text left of its buttons.
+				Control join = Field<Control>(held, "btnConnect");
+				Bitmap shot = new Bitmap(held.Width, held.Height);
+				held.DrawToBitmap(shot, new Rectangle(Point.Empty, held.Size));
+				Assert.Contains(Enumerable.Range(0, join.Left * held.Height).Select(i => shot.GetPixel(i % join.Left, i / join.Left)), c => c.GetBrightness() < 0.5);
+
+				ScriptEditorTests.Xdo(join, new Point(join.Width / 2, join.Height / 2), "click 1");
+				Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready, 5000));
+				Assert.False(m_OtherEnded || thirdEnded);
+				m_OtherCall.Disconnect();
+				Assert.True(Pump(() => thirdEnded, 5000));
+			}
+			finally
+			{
+				third.Unregister();
+				SIP.RemoveAccount(third);
+			}
 		}
 
 		[Fact]
