@@ -13,7 +13,7 @@ namespace galriTra.Controls
 	/// <summary>
 	/// The phone panel of a SIP-phone workplace, shown in the main window when the phone layer
 	/// loads: the number field and keypad on top, under them the part of the current state of the
-	/// phone (no phone, ringing, waiting for the answer, busy, talking, the held call, the files
+	/// phone (no phone, ringing, waiting for the answer, busy, talking, the other side's video, the held call, the files
 	/// of the call). It starts the softphone (PhoneActionBase.StartPhone), follows the state of the
 	/// SIP account and its calls, and carries out the buttons of its parts through PhoneAUX. The
 	/// layout constants are the ones its parts read.
@@ -68,6 +68,7 @@ namespace galriTra.Controls
 		Waiting m_Waiting;
 		Busy m_Busy;
 		Connected m_Connected;
+		Video m_Video;
 		Flashing m_Flashing;
 		FileList m_FileList;
 		RingPopupForm m_RingPopup;
@@ -100,6 +101,7 @@ namespace galriTra.Controls
 			m_Busy.OnButtonClicked += new BusyButtonPressedInvoker(Busy_OnButtonClicked);
 			m_Connected = Part(new Connected());
 			m_Connected.OnButtonClicked += new ConnectedButtonPressedInvoker(Connected_OnButtonClicked);
+			m_Video = Part(new Video());
 			m_Flashing = Part(new Flashing());
 			m_Flashing.OnButtonClicked += new FlashingButtonPressedInvoker(Flashing_OnButtonClicked);
 			m_FileList = Part(new FileList());
@@ -107,6 +109,7 @@ namespace galriTra.Controls
 			// Docked Top in reverse: the number field first, the keypad under it, then the parts.
 			Controls.Add(m_FileList);
 			Controls.Add(m_Flashing);
+			Controls.Add(m_Video);
 			Controls.Add(m_Connected);
 			Controls.Add(m_Busy);
 			Controls.Add(m_Waiting);
@@ -248,6 +251,7 @@ namespace galriTra.Controls
 			m_Waiting.SecondTick();
 			m_Connected.SecondTick();
 			m_Flashing.SecondTick();
+			m_Video.SecondTick();
 		}
 
 		CAbonentInfo AbonentOf(SIP_Trunk trunk, bool incoming)
@@ -336,6 +340,10 @@ namespace galriTra.Controls
 			}
 			if (state == EState.Connected)
 				m_Connected.IsHoldState = trunk.IsCallHolded;
+			// The other side's video, while the talking call has a video session.
+			bool video = state == EState.Connected && trunk.IsVideoOn;
+			if (video && !m_Video.Visible) m_Video.Start();
+			m_Video.Visible = video;
 			UpdateFlashed(state == EState.Connected ? trunk : null);
 			m_Numpad.CanCall = state == EState.Ready || state == EState.Busy || (state == EState.Connected && trunk.IsCallHolded);
 		}

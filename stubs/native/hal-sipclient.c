@@ -2,7 +2,8 @@
  * registers on (a server that cannot be had here): accounts of this process register on a PBX
  * held in memory. A call to the user name of a registered account rings that account (an incoming
  * call on its side); answering connects both trunks, hanging up or rejecting ends both, and a call
- * to anyone else is rejected 404; a call referred with replaces joins the far ends of both calls. Every step is reported through the engine's callbacks, as the
+ * to anyone else is rejected 404; a call referred with replaces joins the far ends of both calls; a
+ * video session starts and stops on both sides of a call (without frames). Every step is reported through the engine's callbacks, as the
  * user agent does. It carries no audio or video; one sound card and the G.711 and H.264 codecs are
  * listed. */
 #include <stdint.h>
@@ -23,8 +24,10 @@ typedef struct {
     void (*CallRejected)(id trunk, uint16_t code, const wchar16 *reason);
     void (*CallConnected)(id trunk);
     void (*CallDisconnected)(id trunk, int reason);
-    void *CallReferNotify, *CallPlayStopped, *CallVideoSessionStarted, *CallVideoSessionStopped,
-         *CallVideoNextFrameReceived, *ReadConfigValue;
+    void *CallReferNotify, *CallPlayStopped;
+    void (*CallVideoSessionStarted)(id trunk, int from_remote);
+    void (*CallVideoSessionStopped)(id trunk, int from_remote);
+    void *CallVideoNextFrameReceived, *ReadConfigValue;
 } callbacks;
 
 enum { SEND_BYE, RECV_BYE, SEND_CANCEL, RECV_CANCEL, SEND_REJECT, RECV_REJECT };
@@ -213,8 +216,17 @@ void SIP_CallMute(id tr) { }
 void SIP_CallUnmute(id tr) { }
 void SIP_AudioMuteInput(int mute) { }
 void SIP_CallSentDtmf(id tr, wchar16 tone) { }
-void SIP_CallStartVideoSession(id tr, int w, int h) { }
-void SIP_CallStopVideoSession(id tr) { }
+/* a video session of a connected call starts (stops) on both sides; no frames are carried */
+void SIP_CallStartVideoSession(id tr, int w, int h)
+{
+    trunk *t = tr;
+    if (t->connected && t->peer && cb.CallVideoSessionStarted) { cb.CallVideoSessionStarted(t, 0); cb.CallVideoSessionStarted(t->peer, 1); }
+}
+void SIP_CallStopVideoSession(id tr)
+{
+    trunk *t = tr;
+    if (t->connected && t->peer && cb.CallVideoSessionStopped) { cb.CallVideoSessionStopped(t, 0); cb.CallVideoSessionStopped(t->peer, 1); }
+}
 void SIP_CallSendVideoFrame(id tr, void *bmp) { }
 void SIP_CallStartPlaying(id tr, const wchar16 *file, int cycle) { }
 void SIP_CallStopPlaying(id tr) { }

@@ -93,6 +93,13 @@ namespace Screens.Tests
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Connected, 5000));
 			Assert.Equal("104", PhoneActionBase.CallerConnected.callerid);
 
+			// The other side's video shows while it sends it.
+			Video video = Field<Video>(panel, "m_Video");
+			m_OtherCall.StartVideoSession(352, 288);
+			Assert.True(Pump(() => video.Visible, 5000));
+			m_OtherCall.StopVideoSession();
+			Assert.True(Pump(() => !video.Visible, 5000));
+
 			Connected talk = Field<Connected>(panel, "m_Connected");
 			Invoke(talk, "btnHold_Click", null, EventArgs.Empty);
 			Assert.True(PhoneSIP.IsCallHolded);
