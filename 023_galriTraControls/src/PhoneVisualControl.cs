@@ -393,6 +393,7 @@ namespace galriTra.Controls
 			{
 				m_RingPopup = new RingPopupForm(this);
 				m_RingPopup.StartPosition = FormStartPosition.Manual;
+				m_RingPopup.AutoScale = false;
 				m_RingPopup.OnButtonClicked += new RingingButtonPressedInvoker(Ringing_OnButtonClicked);
 			}
 			CRingCallerInfo caller = m_Ringing.Caller;
