@@ -73,7 +73,7 @@ namespace Screens.Tests
 		}
 
 		[Fact]
-		public void Call_RingsTheOtherPhone_AnsweredHeldResumedDtmfHungUp_ThePanelFollowing()
+		public void Call_RingsTheOtherPhone_AnsweredHeldResumedDtmf_HeldWhileASecondTalks_JoinedByConnect()
 		{
 			PhoneVisualControl panel = OpenPanel();
 			RegisterOther();
@@ -93,6 +93,13 @@ namespace Screens.Tests
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Connected, 5000));
 			Assert.Equal("104", PhoneActionBase.CallerConnected.callerid);
 
+			// The other side's video shows while it sends it.
+			Video video = Field<Video>(panel, "m_Video");
+			m_OtherCall.StartVideoSession(352, 288);
+			Assert.True(Pump(() => video.Visible, 5000));
+			m_OtherCall.StopVideoSession();
+			Assert.True(Pump(() => !video.Visible, 5000));
+
 			Connected talk = Field<Connected>(panel, "m_Connected");
 			Invoke(talk, "btnHold_Click", null, EventArgs.Empty);
 			Assert.True(PhoneSIP.IsCallHolded);
@@ -103,9 +110,40 @@ namespace Screens.Tests
 
 			Assert.True(PhoneSIP.Command_SendDTMF('5'));
 
-			Invoke(talk, "btnHookdown_Click", null, EventArgs.Empty);
-			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready && m_OtherEnded, 5000));
-			Assert.Null(PhoneActionBase.CallerConnected);
+			// Held, the first call waits in the held part while a second one (105) talks; «Соединить» joins the two.
+			SIP_Account third = SIP.CreateAccount("105", PhoneSIP.CurrentSipAccount.Domain);
+			SIP_Trunk thirdCall = null;
+			bool thirdEnded = false;
+			third.IncomingCall += (a, t) => { t.CallDisconnected += x => thirdEnded = true; thirdCall = t; };
+			third.Register();
+			try
+			{
+				Invoke(talk, "btnHold_Click", null, EventArgs.Empty);
+				Pump(() => false, 5000); // the phone layer refuses a call within 5 s of the last (a loop's guard)
+				panel.Number = "105";
+				Invoke(pad, "btnCall_Click", null, EventArgs.Empty);
+				Assert.True(Pump(() => thirdCall != null, 5000));
+				thirdCall.Answer();
+				Flashing held = Field<Flashing>(panel, "m_Flashing");
+				Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Connected && held.Visible, 5000));
+				Assert.Equal("105", PhoneActionBase.CallerConnected.callerid);
+				// The held part shows its abonent and time: dark text left of its buttons.
+				Control join = Field<Control>(held, "btnConnect");
+				Bitmap shot = new Bitmap(held.Width, held.Height);
+				held.DrawToBitmap(shot, new Rectangle(Point.Empty, held.Size));
+				Assert.Contains(Enumerable.Range(0, join.Left * held.Height).Select(i => shot.GetPixel(i % join.Left, i / join.Left)), c => c.GetBrightness() < 0.5);
+
+				ScriptEditorTests.Xdo(join, new Point(join.Width / 2, join.Height / 2), "click 1");
+				Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready, 5000));
+				Assert.False(m_OtherEnded || thirdEnded);
+				m_OtherCall.Disconnect();
+				Assert.True(Pump(() => thirdEnded, 5000));
+			}
+			finally
+			{
+				third.Unregister();
+				SIP.RemoveAccount(third);
+			}
 		}
 
 		[Fact]
@@ -113,30 +151,46 @@ namespace Screens.Tests
 		{
 			PhoneVisualControl panel = OpenPanel();
 			RegisterOther();
-			m_Other.CreateCall().Callto("103", "", "");
-			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ringing, 5000));
-			Invoke(panel, "Ringing_OnButtonClicked", Ringing.ECmdButtons.Answer);
-			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Connected, 5000));
-			CAbonentInfo call = PhoneActionBase.CallerConnected;
+			Func<CAbonentInfo> answered = () =>
+			{
+				m_Other.CreateCall().Callto("103", "", "");
+				Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ringing, 5000));
+				Invoke(panel, "Ringing_OnButtonClicked", Ringing.ECmdButtons.Answer);
+				Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Connected, 5000));
+				return PhoneActionBase.CallerConnected;
+			};
+			CAbonentInfo call = answered();
 
-			// The other side sends a file into the call; the server tells this user's client.
+			// The other side sends two files into the call; the server tells this user's client.
 			byte[] bytes = System.Text.Encoding.UTF8.GetBytes("price list");
 			Server.ReceiveChainFile(ClientStatic.User.ID, call.idchain, "price.txt", bytes);
+			Server.ReceiveChainFile(ClientStatic.User.ID, call.idchain, "terms.txt", bytes);
 			FileList files = Field<FileList>(panel, "m_FileList");
 			System.Collections.ArrayList listed = Field<System.Collections.ArrayList>(files, "m_FileData");
-			Assert.True(Pump(() => listed.Count == 1, 5000));
-			CIncomingStreamData file = (CIncomingStreamData)listed[0];
+			Assert.True(Pump(() => listed.Count == 2, 5000));
+			CIncomingStreamData file = listed.Cast<CIncomingStreamData>().First(f => f.filename == "price.txt");
 
 			string path = Path.Combine(LanvariaApp.TempDirectory, call.idchain.ToString(), "price.txt");
-			Invoke(files, "ClickOnFile", file);
+			// A click on the file's name downloads it, on its cross deletes it.
+			Action<bool> click = name =>
+			{
+				Rectangle r = (Rectangle)Field<System.Collections.ArrayList>(files, "m_LinkRects").Cast<object[]>().First(l => l[2] == file && (bool)l[0] == name)[1];
+				ScriptEditorTests.Xdo(files, new Point(r.X + r.Width / 2, r.Y + r.Height / 2), "click 1");
+			};
+			click(true);
 			Assert.Equal(bytes, File.ReadAllBytes(path));
 			Assert.True(file.downloadedtoclient);
 
-			Invoke(files, "ClickOnCross", file);
+			click(false);
 			Assert.False(File.Exists(path));
 			Assert.Null(Server.ChainFile(call.idchain, "price.txt", ""));
+			Assert.True(Pump(() => listed.Count == 1 && ((CIncomingStreamData)listed[0]).filename == "terms.txt", 5000));
 			Invoke(Field<Connected>(panel, "m_Connected"), "btnHookdown_Click", null, EventArgs.Empty);
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready, 5000));
+			// The next call lists its own files: none.
+			answered();
+			Assert.Empty(listed);
+			Invoke(Field<Connected>(panel, "m_Connected"), "btnHookdown_Click", null, EventArgs.Empty);
 		}
 
 		/// <summary>A plugin's query of one command with its parameters, answered by the client's plugin query handler.</summary>
@@ -185,8 +239,8 @@ namespace Screens.Tests
 		{
 			PhoneVisualControl panel = OpenPanel();
 			RegisterOther();
-			MainForm.Activate();
-			Application.DoEvents();
+			TextBox number = Field<TextBox>(panel, "m_Number");
+			ScriptEditorTests.Xdo(number, new Point(5, 5), "click 1");
 
 			SIP_Trunk call = m_Other.CreateCall();
 			call.CallDisconnected += x => m_OtherEnded = true;
@@ -194,9 +248,15 @@ namespace Screens.Tests
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ringing, 5000));
 			Assert.True(Pump(() => panel.RingPopup != null && panel.RingPopup.Visible, 5000));
 			Assert.Equal("104", panel.RingPopup.UserNumber);
-			Assert.NotSame(panel.RingPopup, Form.ActiveForm);
+			// The popup stands at the screen's corner and the typing goes on in the field.
+			Rectangle wa = Screen.PrimaryScreen.WorkingArea;
+			Size placed = Field<Size>(panel.RingPopup, "m_DefaultFormSize");
+			Assert.Equal(new Point(wa.Right - placed.Width - 8, wa.Bottom - placed.Height - 8), panel.RingPopup.PointToScreen(Point.Empty));
+			ScriptEditorTests.Xdo(number, new Point(5, 5), "type 5");
+			Assert.Equal("5", number.Text);
 
-			Invoke(panel.RingPopup, "btnDecline_Click", null, EventArgs.Empty);
+			Control decline = Field<Control>(panel.RingPopup, "btnDecline");
+			ScriptEditorTests.Xdo(decline, new Point(decline.Width / 2, decline.Height / 2), "click 1");
 			Assert.True(Pump(() => panel.State == PhoneVisualControl.EState.Ready && m_OtherEnded, 5000));
 		}
 	
