@@ -314,10 +314,11 @@ namespace lanvaria.ServerStandIn
 			}
 		}
 
-		/// <summary>The clients load the plugins as they are kept; nothing else is to be done here.</summary>
+		/// <summary>The clients take the plugins as they are kept: the server raises Plugins to them (Plugins.cs serves the archives).</summary>
 		public void Admin_Plugin_Apply()
 		{
 			RequireLogin();
+			Server.RaiseEvent(EMessageFromServerToClient.Plugins, new object[0], null);
 		}
 
 		/// <summary>The stand-in has no database: a plugin's update scripts are kept, not run.</summary>
