@@ -1,10 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using galriTra.Browser;
 using lanvaria.Classes;
 using lanvaria.Objects;
+using lanvaria.Plugins;
 
 namespace galriTra
 {
@@ -13,9 +15,10 @@ namespace galriTra
 		/// <summary>
 		/// The web pages of the main menu in a group: in the office, the additional item of the
 		/// general settings (b_ShowAdditionalMenu, s_MenuItemName, s_MenuItemWebAddress); in the
-		/// plugins, the menu entries that are web pages, enabled and seen by this user (everyone but
-		/// the users set apart, or only those), in their order. Each opens in a browser tab of the
-		/// configured engine at its address, the user's values filled in.
+		/// plugins, the menu entries that are web pages or plugin forms, enabled and seen by this user
+		/// (everyone but the users set apart, or only those), in their order. A web page opens in a
+		/// browser tab of the configured engine at its address, the user's values filled in; a form
+		/// in the page of a plugin module.
 		/// </summary>
 		private static List<Place> WebPlaces(Place group)
 		{
@@ -33,12 +36,12 @@ namespace galriTra
 					List<CPluginMenuModuleInfo> menus = new List<CPluginMenuModuleInfo>();
 					foreach (CPluginMenuModuleInfo m in ClientStatic.CP.Admin_PluginMenuModules_GetAll())
 					{
-						if (!m.Enabled || m.Type != CPluginMenuModuleInfo.EMenuPluginType.Web) continue;
+						if (!m.Enabled || m.Type == CPluginMenuModuleInfo.EMenuPluginType.StartMenuItem) continue;
 						bool setApart = ClientStatic.CP.Admin_PluginMenuModules_GetNegativeUsers(m.Id).Contains(ClientStatic.User.ID);
 						if (m.VisibleAllDefault != setApart) menus.Add(m);
 					}
 					menus.Sort((a, b) => a.OrderIndex.CompareTo(b.OrderIndex));
-					foreach (CPluginMenuModuleInfo m in menus) places.Add(WebPlace(group.Right, m.MenuItemText, m.AddressString));
+					foreach (CPluginMenuModuleInfo m in menus) places.Add(m.Type == CPluginMenuModuleInfo.EMenuPluginType.Web ? WebPlace(group.Right, m.MenuItemText, m.AddressString) : ModulePlace(group.Right, m));
 				}
 			}
 			catch (Exception ex)
@@ -58,6 +61,34 @@ namespace galriTra
 				((Control)page).CreateControl();
 				page.Navigate(FillUserValues(address));
 				return (Control)page;
+			});
+		}
+
+		/// <summary>
+		/// A plugin's form (IdPlugin, IdForm) in 029's page of a plugin module: the control the
+		/// plugin makes for an xml naming the plugin and the form (as the script editor asks a
+		/// plugin for a form's parameters), from its loader running in this client, or loaded from
+		/// the client's plugin folder (what the server's Plugins event placed there) as registered.
+		/// </summary>
+		private static Place ModulePlace(ERoleRights right, CPluginMenuModuleInfo m)
+		{
+			return new Place(right, "", m.MenuItemText, delegate
+			{
+				PluginLoader loader = PluginWrapper.GetPluginLoader(m.IdPlugin);
+				foreach (CPluginInfo p in ClientStatic.GetPluginInfos())
+					if (loader == null && p.Id == m.IdPlugin) loader = PluginWrapper.GetPluginLoader(Path.Combine(PluginWrapper.BasePath, p.Path), (int)p.LoadType, (int)p.LogMode);
+				if (loader == null)
+				{
+					ClientStatic.Notify.ShowWarning(Lang.Get("cli.modules.admin.plugins.notify.notfound", "Выбранный внешний модуль отсутствует на клиентском компьютере.\nНеобходимо произвести обновление."));
+					return null;
+				}
+				CMapperXmlItemSet set = new CMapperXmlItemSet();
+				set.Name = "showform";
+				set.Add(CMapperXmlItem.GetItem("idplugin", m.IdPlugin));
+				set.Add(CMapperXmlItem.GetItem("idform", m.IdForm));
+				CMapperXmlItemSetCollection xml = new CMapperXmlItemSetCollection();
+				xml.Add(set);
+				return new galriTra.PluginViewer.PluginViewerMainPage(loader, CMapperXmlItemSetCollection.ToXml("form", xml));
 			});
 		}
 

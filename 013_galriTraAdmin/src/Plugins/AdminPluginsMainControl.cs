@@ -504,9 +504,9 @@ namespace galriTra.Admin.Plugins
 					string path_plg_src = pi.Path;
 					string pluginDataFileName = Path.GetFileName(path_plg_src);
 					// The stored path becomes relative to the plugin id. For example, "C:\x\a.dll"
-					// with id G becomes "[G]\Files\a.dll". The file is read from the original path
-					// kept in path_plg_src.
-					pi.Path = Path.Combine("[" + pi.Id.ToString() + "]\\Files", pluginDataFileName);
+					// with id G becomes "[G]\Files\a.dll" (with the system's separator). The file is
+					// read from the original path kept in path_plg_src.
+					pi.Path = Path.Combine("[" + pi.Id.ToString() + "]", "Files", pluginDataFileName);
 
 					CFileData fd_plugin = FileOperator.GetFileFromPath(path_plg_src);
 					ArrayList files = new ArrayList();
