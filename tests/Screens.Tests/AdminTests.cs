@@ -372,6 +372,63 @@ namespace Screens.Tests
 			Invoke(scr, "m_PluginListControl_DeletePlugin", saved);
 			Assert.Empty(Server.Plugins);
 		}
+
+		[Fact]
+		public void AppliedPluginReachesTheClientAndItsMenuFormOpens()
+		{
+			lanvaria.Classes.AppConfiguration.UpdateValues(new System.Collections.Hashtable() { { "PlugRegLoadType", "0" } });
+			AdminPluginsMainControl scr = (AdminPluginsMainControl)Open(ERoleRights.ViewAdminPlugins);
+			// The client takes the server's Plugins event with the login window's handler, as its start does.
+			ClientStatic.StartCallback();
+			ClientStatic.Callback.Reattach();
+			ClientStatic.Callback.HandleEvent(EMessageFromServerToClient.Plugins, (CommonHandler)Delegate.CreateDelegate(typeof(CommonHandler), typeof(LoginForm).GetMethod("CP_Plugins", BindingFlags.Static | BindingFlags.NonPublic)));
+			Action<lanvariaComboBox2, string> pick = (combo, text) =>
+			{
+				combo.MakePopup();
+				lanvariaListBox items = Field<lanvariaListBox>(combo, "listBox");
+				int i = Enumerable.Range(0, items.Items.Count).First(k => items.Items[k].ToString() == text);
+				Invoke(items, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, i * items.ItemHeight - items.PageTop + 1, 0));
+			};
+
+			// Registered (checked in a domain of its own, as above; loaded in the client's, its default), saved, applied: the client fetches and unpacks it.
+			PluginListControl list = Field<PluginListControl>(scr, "m_PluginListControl");
+			AdminUsersTests.Press(list, "Добавить");
+			AnswerFile(PluginCopy());
+			AdminUsersTests.Press(Field<PluginEditControl>(scr, "m_PluginEditControl"), "Обзор");
+			AdminUsersTests.Press(Field<PluginEditControl>(scr, "m_PluginEditControl"), "Сохранить");
+			Assert.True(Pump(() => Field<OGrid2>(list, "grdList").RowCount == 1, 10000));
+			Guid id = Server.Plugins[0].Id;
+			string placed = Path.Combine(LanvariaApp.PluginDirectory, "[" + id + "]", "Files", "WebClientPlugin.dll");
+			AdminUsersTests.Press(list, "Применить");
+			Assert.True(Pump(() => File.Exists(placed), 10000));
+
+			// A menu entry of the plugin: the plugin is found on this client (no warning) and loaded.
+			Field<lanvariaTabPanel>(scr, "Tab").ActiveTabIndex = 1;
+			AdminUsersTests.Press(Field<MenuListControl>(scr, "m_MenuListControl"), "Добавить");
+			MenuEditControl menu = Field<MenuEditControl>(scr, "m_MenuEditPropsControl");
+			Field<lanvariaTextEdit2>(menu, "txtMenu").Text = "Service form";
+			pick(Field<lanvariaComboBox2>(menu, "cbxType"), "Plugin-модуль");
+			pick(Field<lanvariaComboBox2>(menu, "cbxPlugin"), "WebClient service plugin");
+			Assert.DoesNotContain(ClientStatic.Notify.Records, r => r.LogType == ENotifyLogType.nltApplicationWarn);
+			AdminUsersTests.Press(menu, "Сохранить");
+			Assert.Equal(id, Assert.Single(Server.MenuModules).IdPlugin);
+
+			// The main window anew: the entry in the plugins group opens the plugin's module page.
+			MainForm.Dispose();
+			scr = (AdminPluginsMainControl)Open(ERoleRights.ViewAdminPlugins);
+			Invoke(MainForm.ScreenPlaces.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<lanvariaButton>().First(b => b.Text == "Service form"), "OnClick", EventArgs.Empty);
+			Assert.IsType<galriTra.PluginViewer.PluginViewerMainPage>(MainForm.ScreenPlaces.CurrentScreen);
+
+			// Deleted and applied: the client removes it.
+			Open(ERoleRights.ViewAdminPlugins);
+			list = Field<PluginListControl>(scr, "m_PluginListControl");
+			ClickCell(Field<OGrid2>(list, "grdList"), 0, Field<CDataColumn>(list, "colName"));
+			Answer(DialogResult.Yes);
+			AdminUsersTests.Press(list, "Удалить");
+			Assert.Empty(Server.Plugins);
+			AdminUsersTests.Press(list, "Применить");
+			Assert.True(Pump(() => !File.Exists(placed), 10000));
+		}
 		}
 
 	public class SettingsTests : AdminSession
