@@ -397,6 +397,7 @@ namespace Screens.Tests
 			Server.Settings["s_SMTPAddress"] = "mail.local";
 			Server.Settings["s_SMTPFrom"] = "pbx@local";
 			Server.Settings["s_ServiceDebugStr"] = "trace";
+			Server.Settings["o_HolidaysSettings"] = new CHolidaysObject() { Holidays = { new CHolidaysField(DateTime.Today, true, 0, "Day off", false) } };
 			SettingsPageControl page;
 			SystemSettingsControl sys = OpenSettings(out page);
 			Items(sys).First(i => "mail.local".Equals(i.Value)).Value = "mail2.local";
@@ -411,8 +412,12 @@ namespace Screens.Tests
 			Assert.Contains(Items(sys), i => "mail2.local".Equals(i.Value));
 			Assert.Contains(Items(sys), i => "pbx2@local".Equals(i.Value));
 			Assert.Contains(Items(sys), i => "trace".Equals(i.Value)); // a row the list loads after the admin lock's
+			// The year's day clicked, then Defaults: the year shown has no day left, and the rows after it load too.
+			HolidaysControl hol = Field<HolidaysControl>(Items(sys).OfType<WeekWorkTimeControl>().Single(), "HControl");
+			ClickCell(Field<OGrid2>(hol, "grdHoliday"), 0, Field<CDataColumn>(hol, "pDescription"));
 			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Defaults);
-			Assert.DoesNotContain(Items(sys), i => "mail2.local".Equals(i.Value) || "pbx2@local".Equals(i.Value));
+			Assert.Equal(0, Field<OGrid2>(hol, "grdHoliday").RowCount);
+			Assert.DoesNotContain(Items(sys), i => "mail2.local".Equals(i.Value) || "pbx2@local".Equals(i.Value) || "trace".Equals(i.Value));
 		}
 
 		[Fact]

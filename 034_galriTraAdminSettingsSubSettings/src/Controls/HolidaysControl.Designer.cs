@@ -651,7 +651,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
         void UpdateEnabled()
         {
             CHolidaysField fld = (CHolidaysField)grdHoliday.GetRow(grdHoliday.FocusedRowHandle);
-            ButtonDel.Enabled = !fld.Default;
+            ButtonDel.Enabled = fld != null && !fld.Default;
         }
 
         private void grdHoliday_CellValueChanged(object sender, galriTra.Controls.OGrid2.CellValueChangedEventArgs e)
