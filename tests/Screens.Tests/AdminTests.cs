@@ -169,8 +169,27 @@ namespace Screens.Tests
 			InnerNumberEditor ed = Field<InnerNumberEditor>(scr, "numberEditor");
 			Assert.True(ed.Visible);
 			Field<lanvariaTextEdit2>(ed, "txeNumber").Text = number;
-			Field<lanvariaComboBox2>(ed, "cbxNumberType").SelectedIndex = type;
+			lanvariaComboBox2 types = Field<lanvariaComboBox2>(ed, "cbxNumberType");
+			Pick(types, types.Properties.Items[type].ToString());
 			return ed;
+		}
+
+		/// <summary>Opens a combo's list with a click on it and clicks the item of this text, through the X server.</summary>
+		private static void Pick(lanvariaComboBox2 combo, string text)
+		{
+			ScriptEditorTests.Xdo(combo, new Point(combo.Width - 8, combo.Height / 2), "click 1");
+			lanvariaListBox list = Field<lanvariaListBox>(combo, "listBox");
+			Assert.True(Pump(() => list.Visible, 3000));
+			int i = Enumerable.Range(0, list.Items.Count).First(k => list.Items[k].ToString() == text);
+			ScriptEditorTests.Xdo(list, new Point(5, i * list.ItemHeight - list.PageTop + list.ItemHeight / 2), "click 1");
+			Assert.Equal(text, combo.Text);
+		}
+
+		/// <summary>Clicks the editor's Save button, through the X server.</summary>
+		private static void Save(InnerNumberEditor ed)
+		{
+			Button save = Field<lanvariaButtonBar>(ed, "ButtonBar").Controls.OfType<Button>().Single(b => Equals(b.Tag, 1));
+			ScriptEditorTests.Xdo(save, new Point(save.Width / 2, save.Height / 2), "click 1");
 		}
 
 		[Fact]
@@ -186,7 +205,7 @@ namespace Screens.Tests
 			CGuidString ivanov = Server.GetUsers().Find(u => u.Name == "Ivan Ivanov");
 			Invoke(std, "OnItemSelectedTree", new object[] { new object[] { ivanov.Id, ivanov.Name, EInnerPhAddress.User } });
 			std.HuntMode = CRule.EMode.Circle;
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Save(ed);
 			CNumberPlan sales = Assert.Single(Server.Numbers);
 			CRule rule = (CRule)sales.Actions[0].ReactObject;
 			Assert.Equal(new object[] { "200", EIntNumberType.Standard, "Sales", CRule.EMode.Circle, ivanov.Id },
@@ -195,7 +214,7 @@ namespace Screens.Tests
 			// An IVR number.
 			ed = AddNumber(scr, "300", 1);
 			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "Main menu";
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Save(ed);
 			CNumberPlan ivr = Server.Numbers.Find(n => n.Prefix == "300");
 			Assert.Equal(EIntNumberType.Ivr, ivr.Actions[0].Type);
 			Assert.Equal("Main menu", ivr.Actions[0].Address);
@@ -209,7 +228,7 @@ namespace Screens.Tests
 			Invoke(list, "ButtonBar_OnButtonPressed", 2);
 			ed = Field<InnerNumberEditor>(scr, "numberEditor");
 			Field<lanvariaTextEdit2>(ed, "txeNumber").Text = "301";
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Save(ed);
 			Assert.Equal("301", Server.Numbers.Find(n => n.ID == ivr.ID).Prefix);
 
 			// Export, then delete.
@@ -232,7 +251,7 @@ namespace Screens.Tests
 			InnerNumbersControl scr = (InnerNumbersControl)Open(ERoleRights.ViewAdminInnerNumbers);
 			InnerNumberEditor ed = AddNumber(scr, "400", 1);
 			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "Main menu";
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Save(ed);
 			ed = AddNumber(scr, "400", 1);
 			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "After hours";
 			string shown = null;
@@ -247,7 +266,7 @@ namespace Screens.Tests
 				mb.Close();
 			};
 			t.Start();
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Save(ed);
 			Assert.Equal("Такой номер уже существует", shown);
 			Assert.Single(Server.Numbers);
 			Assert.True(ed.Visible);

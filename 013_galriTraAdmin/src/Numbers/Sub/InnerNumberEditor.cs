@@ -79,9 +79,9 @@ namespace galriTra.Admin.Numbers.Sub
             set
             {
                 m_CType = value;
-                // UserOnly shows the type selector and the Save/Cancel bar. Other modes hide both
-                // and shrink the top panel from 148 to 108 pixels.
-                if (m_CType == EInnerNumbersControlsType.UserOnly)
+                // AllNumbers shows the type selector and the Save/Cancel bar. UserOnly (edits applied
+                // at once) hides both and shrinks the top panel from 148 to 108 pixels.
+                if (m_CType == EInnerNumbersControlsType.AllNumbers)
                 {
                     FormatChangePanel.Top = 4;
                     ButtonBar.Visible = true;
