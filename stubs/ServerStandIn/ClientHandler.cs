@@ -308,10 +308,10 @@ namespace lanvaria.ServerStandIn
 		}
 		#endregion
 
-		#region scripts (none on this server; plugins: Plugins.cs)
+		#region scripts (the kept ones: Scripts.cs; plugins: Plugins.cs)
 		public ArrayList GetServerIVRNames()
 		{
-			return new ArrayList();
+			return ScriptNames(Service.ScriptLogicSpace.EScriptType.IVR);
 		}
 
 		public ArrayList GetServerTalkNames()
@@ -321,7 +321,7 @@ namespace lanvaria.ServerStandIn
 
 		public ArrayList GetServerSvcNames()
 		{
-			return new ArrayList();
+			return ScriptNames(Service.ScriptLogicSpace.EScriptType.SVC);
 		}
 		#endregion
 

@@ -81,6 +81,14 @@ namespace lanvaria.ServerStandIn
 			return l;
 		}
 
+		/// <summary>The names of the kept scripts of a kind (not a project's).</summary>
+		private ArrayList ScriptNames(EScriptType type)
+		{
+			ArrayList l = new ArrayList();
+			foreach (CScriptInfo si in GetServerScriptInfoObjectsAll()) if (si.Type == type) l.Add(si.Name);
+			return l;
+		}
+
 		public CScriptInfo GetServerScriptInfo(EScriptType type, Guid projectid, string name)
 		{
 			RequireLogin();

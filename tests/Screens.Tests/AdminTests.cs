@@ -211,9 +211,10 @@ namespace Screens.Tests
 			Assert.Equal(new object[] { "200", EIntNumberType.Standard, "Sales", CRule.EMode.Circle, ivanov.Id },
 				new object[] { sales.Prefix, sales.Actions[0].Type, rule.Name, rule.HuntMode, Assert.Single(rule.RuleRec).ReactID });
 
-			// An IVR number.
+			// An IVR number, its script picked from the kept ones.
+			ClientStatic.CP.Files_UploadPart(Path.Combine("Scripts", "IVR", "Main menu", "root.json"), true, 0, new byte[] { 123, 125 });
 			ed = AddNumber(scr, "300", 1);
-			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "Main menu";
+			Pick(Field<lanvariaComboBox2>(Field<CtrlIvr>(ed, "m_CtrlIvr"), "cbxIVR"), "Main menu");
 			Save(ed);
 			CNumberPlan ivr = Server.Numbers.Find(n => n.Prefix == "300");
 			Assert.Equal(EIntNumberType.Ivr, ivr.Actions[0].Type);
@@ -249,11 +250,12 @@ namespace Screens.Tests
 		public void DuplicateNumberIsRefused()
 		{
 			InnerNumbersControl scr = (InnerNumbersControl)Open(ERoleRights.ViewAdminInnerNumbers);
+			ClientStatic.CP.Files_UploadPart(Path.Combine("Scripts", "IVR", "Main menu", "root.json"), true, 0, new byte[] { 123, 125 });
 			InnerNumberEditor ed = AddNumber(scr, "400", 1);
-			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "Main menu";
+			Pick(Field<lanvariaComboBox2>(Field<CtrlIvr>(ed, "m_CtrlIvr"), "cbxIVR"), "Main menu");
 			Save(ed);
 			ed = AddNumber(scr, "400", 1);
-			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "After hours";
+			Pick(Field<lanvariaComboBox2>(Field<CtrlIvr>(ed, "m_CtrlIvr"), "cbxIVR"), "Main menu");
 			string shown = null;
 			Timer t = NewTimer();
 			t.Tick += delegate

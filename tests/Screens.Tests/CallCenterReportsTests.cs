@@ -103,11 +103,14 @@ namespace Screens.Tests
 			Assert.Equal(Server.FindUser("ivanov").User.ID, (Guid)missed.NotifiedObjects[0]);
 			Assert.Equal(new object[] { Server.CCTasks().Cast<Task>().Single(t => t.Name == "Hotline").Id }, ((CCEOperatorAction)missed).Tasks.ToArray());
 
-			// An SQL event: its query is checked on the call records, its value column mapped.
+			// An SQL event: its query is checked on the call records, its value column mapped; it starts a kept service script.
+			ClientStatic.CP.Files_UploadPart(Path.Combine("Scripts", "SVC", "Cleanup", "root.json"), true, 0, new byte[] { 123, 125 });
 			Invoke(settings, "ButtonBar_OnButtonPressed", 1);
 			Field<lanvariaTextEdit2>(common, "txtCaption").Text = "Long waits";
 			Pick(Field<lanvariaComboBox2>(common, "cbxType"), "SQL-запрос");
 			Field<lanvariaCheckBox>(common, "chkSupervisorNotify").Checked = true;
+			Field<lanvariaCheckBox>(common, "chkServiceScript").Checked = true;
+			Pick(Field<lanvariaComboBox2>(common, "cbxSvcScript"), "Cleanup");
 			int notices = ClientStatic.Notify.Records.Length;
 			tab.ActiveTabIndex = 1;
 			Assert.Equal(notices, ClientStatic.Notify.Records.Length);
@@ -125,7 +128,8 @@ namespace Screens.Tests
 			CCESQL sql = Server.ControlEvents().OfType<CCESQL>().Single();
 			Assert.Equal("Long waits", sql.Name);
 			Assert.Equal(1, sql.ValueColumnIndex);
-			Assert.Equal(EControlEventActionType.SupervisorWindow, sql.ActionType);
+			Assert.Equal(EControlEventActionType.SupervisorWindow | EControlEventActionType.ServiceScriptStart, sql.ActionType);
+			Assert.Equal("Cleanup", sql.ActionServiceScript);
 
 			// Activate both in the list, by a click on each one's box.
 			OGrid2 list = Field<OGrid2>(settings, "grdList");
