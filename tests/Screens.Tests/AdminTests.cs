@@ -169,8 +169,27 @@ namespace Screens.Tests
 			InnerNumberEditor ed = Field<InnerNumberEditor>(scr, "numberEditor");
 			Assert.True(ed.Visible);
 			Field<lanvariaTextEdit2>(ed, "txeNumber").Text = number;
-			Field<lanvariaComboBox2>(ed, "cbxNumberType").SelectedIndex = type;
+			lanvariaComboBox2 types = Field<lanvariaComboBox2>(ed, "cbxNumberType");
+			Pick(types, types.Properties.Items[type].ToString());
 			return ed;
+		}
+
+		/// <summary>Opens a combo's list with a click on it and clicks the item of this text, through the X server.</summary>
+		private static void Pick(lanvariaComboBox2 combo, string text)
+		{
+			ScriptEditorTests.Xdo(combo, new Point(combo.Width - 8, combo.Height / 2), "click 1");
+			lanvariaListBox list = Field<lanvariaListBox>(combo, "listBox");
+			Assert.True(Pump(() => list.Visible, 3000));
+			int i = Enumerable.Range(0, list.Items.Count).First(k => list.Items[k].ToString() == text);
+			ScriptEditorTests.Xdo(list, new Point(5, i * list.ItemHeight - list.PageTop + list.ItemHeight / 2), "click 1");
+			Assert.Equal(text, combo.Text);
+		}
+
+		/// <summary>Clicks the editor's Save button, through the X server.</summary>
+		private static void Save(InnerNumberEditor ed)
+		{
+			Button save = Field<lanvariaButtonBar>(ed, "ButtonBar").Controls.OfType<Button>().Single(b => Equals(b.Tag, 1));
+			ScriptEditorTests.Xdo(save, new Point(save.Width / 2, save.Height / 2), "click 1");
 		}
 
 		[Fact]
@@ -186,16 +205,17 @@ namespace Screens.Tests
 			CGuidString ivanov = Server.GetUsers().Find(u => u.Name == "Ivan Ivanov");
 			Invoke(std, "OnItemSelectedTree", new object[] { new object[] { ivanov.Id, ivanov.Name, EInnerPhAddress.User } });
 			std.HuntMode = CRule.EMode.Circle;
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Save(ed);
 			CNumberPlan sales = Assert.Single(Server.Numbers);
 			CRule rule = (CRule)sales.Actions[0].ReactObject;
 			Assert.Equal(new object[] { "200", EIntNumberType.Standard, "Sales", CRule.EMode.Circle, ivanov.Id },
 				new object[] { sales.Prefix, sales.Actions[0].Type, rule.Name, rule.HuntMode, Assert.Single(rule.RuleRec).ReactID });
 
-			// An IVR number.
+			// An IVR number, its script picked from the kept ones.
+			ClientStatic.CP.Files_UploadPart(Path.Combine("Scripts", "IVR", "Main menu", "root.json"), true, 0, new byte[] { 123, 125 });
 			ed = AddNumber(scr, "300", 1);
-			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "Main menu";
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Pick(Field<lanvariaComboBox2>(Field<CtrlIvr>(ed, "m_CtrlIvr"), "cbxIVR"), "Main menu");
+			Save(ed);
 			CNumberPlan ivr = Server.Numbers.Find(n => n.Prefix == "300");
 			Assert.Equal(EIntNumberType.Ivr, ivr.Actions[0].Type);
 			Assert.Equal("Main menu", ivr.Actions[0].Address);
@@ -209,7 +229,7 @@ namespace Screens.Tests
 			Invoke(list, "ButtonBar_OnButtonPressed", 2);
 			ed = Field<InnerNumberEditor>(scr, "numberEditor");
 			Field<lanvariaTextEdit2>(ed, "txeNumber").Text = "301";
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Save(ed);
 			Assert.Equal("301", Server.Numbers.Find(n => n.ID == ivr.ID).Prefix);
 
 			// Export, then delete.
@@ -230,11 +250,12 @@ namespace Screens.Tests
 		public void DuplicateNumberIsRefused()
 		{
 			InnerNumbersControl scr = (InnerNumbersControl)Open(ERoleRights.ViewAdminInnerNumbers);
+			ClientStatic.CP.Files_UploadPart(Path.Combine("Scripts", "IVR", "Main menu", "root.json"), true, 0, new byte[] { 123, 125 });
 			InnerNumberEditor ed = AddNumber(scr, "400", 1);
-			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "Main menu";
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Pick(Field<lanvariaComboBox2>(Field<CtrlIvr>(ed, "m_CtrlIvr"), "cbxIVR"), "Main menu");
+			Save(ed);
 			ed = AddNumber(scr, "400", 1);
-			Field<CtrlIvr>(ed, "m_CtrlIvr").SelectedScript = "After hours";
+			Pick(Field<lanvariaComboBox2>(Field<CtrlIvr>(ed, "m_CtrlIvr"), "cbxIVR"), "Main menu");
 			string shown = null;
 			Timer t = NewTimer();
 			t.Tick += delegate
@@ -247,7 +268,7 @@ namespace Screens.Tests
 				mb.Close();
 			};
 			t.Start();
-			Invoke(ed, "ButtonBar_OnButtonPressed", 1);
+			Save(ed);
 			Assert.Equal("Такой номер уже существует", shown);
 			Assert.Single(Server.Numbers);
 			Assert.True(ed.Visible);
@@ -454,6 +475,7 @@ namespace Screens.Tests
 			Server.Settings["s_SMTPAddress"] = "mail.local";
 			Server.Settings["s_SMTPFrom"] = "pbx@local";
 			Server.Settings["s_ServiceDebugStr"] = "trace";
+			Server.Settings["o_HolidaysSettings"] = new CHolidaysObject() { Holidays = { new CHolidaysField(DateTime.Today, true, 0, "Day off", false) } };
 			SettingsPageControl page;
 			SystemSettingsControl sys = OpenSettings(out page);
 			Items(sys).First(i => "mail.local".Equals(i.Value)).Value = "mail2.local";
@@ -468,8 +490,12 @@ namespace Screens.Tests
 			Assert.Contains(Items(sys), i => "mail2.local".Equals(i.Value));
 			Assert.Contains(Items(sys), i => "pbx2@local".Equals(i.Value));
 			Assert.Contains(Items(sys), i => "trace".Equals(i.Value)); // a row the list loads after the admin lock's
+			// The year's day clicked, then Defaults: the year shown has no day left, and the rows after it load too.
+			HolidaysControl hol = Field<HolidaysControl>(Items(sys).OfType<WeekWorkTimeControl>().Single(), "HControl");
+			ClickCell(Field<OGrid2>(hol, "grdHoliday"), 0, Field<CDataColumn>(hol, "pDescription"));
 			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Defaults);
-			Assert.DoesNotContain(Items(sys), i => "mail2.local".Equals(i.Value) || "pbx2@local".Equals(i.Value));
+			Assert.Equal(0, Field<OGrid2>(hol, "grdHoliday").RowCount);
+			Assert.DoesNotContain(Items(sys), i => "mail2.local".Equals(i.Value) || "pbx2@local".Equals(i.Value) || "trace".Equals(i.Value));
 		}
 
 		[Fact]
