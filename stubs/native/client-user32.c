@@ -5,7 +5,8 @@
  * called with Mono's embedding API (its functions are those of the running mono process), in the
  * calling thread's application domain.
  * Returns whether the window was visible before, as ShowWindow does. SW_SHOWNOACTIVATE and SW_SHOWNA
- * leave the keyboard focus where it was (Mono's Form focuses a form it shows), through Mono's XplatUI.
+ * leave the keyboard focus in the window that had it (Mono's Form focuses a form it shows), through
+ * Mono's XplatUI: on the control that had it, else on its form.
  * Built by build/lanvaria.Client into bin/libclient-user32.so, mapped by lanvaria.Client.dll.config.
  */
 #include <stdint.h>
@@ -42,12 +43,20 @@ int ShowWindow(void *hwnd, int cmdshow)
 	uint8_t show = cmdshow != SW_HIDE;
 	Mono *xplat = mono_class_from_name(mono_assembly_get_image(assembly), "System.Windows.Forms", "XplatUI");
 	Mono *focus = cmdshow == SW_SHOWNOACTIVATE || cmdshow == SW_SHOWNA ? mono_runtime_invoke(mono_class_get_method_from_name(xplat, "GetFocus", 0), NULL, NULL, &exc) : NULL;
+	/* GetFocus gives the focused control's client window; SetFocus takes a control's handle. */
+	args[0] = focus && !exc ? mono_object_unbox(focus) : NULL;
+	Mono *had = args[0] ? mono_runtime_invoke(mono_class_get_method_from_name(control, "FromChildHandle", 1), NULL, args, &exc) : NULL;
 	args[0] = &show;
 	mono_runtime_invoke(mono_class_get_method_from_name(control, "set_Visible", 1), ctl, args, &exc);
-	if (focus && !exc)
+	/* Its form first, as the control may be disabled (a pressed button) and refuse the focus. */
+	Mono *form = had && !exc ? mono_runtime_invoke(mono_class_get_method_from_name(control, "FindForm", 0), had, NULL, &exc) : NULL;
+	Mono *back[2] = { form, had };
+	for (int i = 0; i < 2; i++)
 	{
-		args[0] = mono_object_unbox(focus);
-		mono_runtime_invoke(mono_class_get_method_from_name(xplat, "SetFocus", 1), NULL, args, &exc);
+		Mono *handle = back[i] && !exc ? mono_runtime_invoke(mono_class_get_method_from_name(control, "get_Handle", 0), back[i], NULL, &exc) : NULL;
+		args[0] = handle && !exc ? mono_object_unbox(handle) : NULL;
+		if (args[0])
+			mono_runtime_invoke(mono_class_get_method_from_name(xplat, "SetFocus", 1), NULL, args, &exc);
 	}
 	return visible;
 }

@@ -480,9 +480,16 @@ namespace Screens.Tests
 			SystemSettingsControl sys = OpenSettings(out page);
 			Items(sys).First(i => "mail.local".Equals(i.Value)).Value = "mail2.local";
 			Items(sys).First(i => "pbx@local".Equals(i.Value)).Value = "pbx2@local";
-			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Save);
+			Button save = Field<lanvariaButtonBar>(page, "ButtonBar").Controls.OfType<Button>().Single(b => Equals(b.Tag, ButtonTag.Save));
+			ScriptEditorTests.Xdo(save, new Point(save.Width / 2, save.Height / 2), "click 1");
 			Assert.Equal("mail2.local", Server.Settings["s_SMTPAddress"]);
 			Assert.Equal("pbx2@local", Server.Settings["s_SMTPFrom"]);
+			// The notice of the save leaves the keyboard to the main window: the numbers' search takes typing.
+			Assert.True(Pump(() => galriTra.Controls.PopupMessaging.PopupManager.Shown.Count > 0, 3000));
+			lanvariaTextEdit2 find = Field<lanvariaTextEdit2>(Field<InnerNumbersList>(Open(ERoleRights.ViewAdminInnerNumbers), "numberList"), "FindEdit");
+			ScriptEditorTests.Xdo(find, new Point(find.Width / 2, find.Height / 2), "click 1");
+			ScriptEditorTests.Xdo(find, Point.Empty, "type 200");
+			Assert.Equal("200", find.Text);
 
 			// The main window anew: the screen loads what was saved; Defaults shows the server's defaults.
 			MainForm.Dispose();
