@@ -584,7 +584,7 @@ namespace Screens.Tests
 			};
 			t.Start();
 			Field<Button>(log, "btnGet").PerformClick();
-			string archive = dest + "\\logs_" + yesterday.ToString("yyyyMMdd") + ".zip";
+			string archive = Path.Combine(dest, "logs_" + yesterday.ToString("yyyyMMdd") + ".zip");
 			Assert.True(Pump(() => File.Exists(archive) && new FileInfo(archive).Length > 0, 10000));
 			ZipLib.UnZip(archive, dest);
 			Assert.Equal(new[] { "12:30:00:000        1   inside" }, File.ReadAllLines(Path.Combine(dest, "admin", "Log", "Exception", day)));

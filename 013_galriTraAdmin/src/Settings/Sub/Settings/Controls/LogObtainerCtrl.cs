@@ -731,7 +731,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 
                     // The archive is saved under the server-supplied name inside the chosen
                     // folder.
-                    string sFilePath = m_DestinationPath + "\\" + FileData.Name;
+                    string sFilePath = Path.Combine(m_DestinationPath, FileData.Name);
                     ClientStatic.PutFileToPath_PartialTemp_ClientFromServer(sFilePath, FileData);
                     bSuccess = true;
                 }
