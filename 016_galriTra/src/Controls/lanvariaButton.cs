@@ -127,10 +127,13 @@ namespace galriTra.Controls
 			return p;
 		}
 
+		/// <summary>Handlers drawing over the button, raised once it is drawn (the base button draws nothing of its own).</summary>
+		public new event PaintEventHandler Paint;
+
 		/// <summary>Raises the Paint event for handlers drawing over the button.</summary>
 		protected void GenerateOnPaint(PaintEventArgs pe)
 		{
-			base.OnPaint(pe);
+			if (Paint != null) Paint(this, pe);
 		}
 
 		protected override void OnPaintBackground(PaintEventArgs pevent)
