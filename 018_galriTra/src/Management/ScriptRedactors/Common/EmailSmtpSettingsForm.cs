@@ -364,7 +364,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 			this.lblPassword.ForeColor = System.Drawing.Color.Gray;
 			this.lblPassword.Location = new System.Drawing.Point(20, 152);
 			this.lblPassword.Name = "lblPassword";
-			this.lblPassword.Size = new System.Drawing.Size(156, 16);
+			this.lblPassword.Size = new System.Drawing.Size(156, 13);
 			this.lblPassword.TabIndex = 4;
 			this.lblPassword.Text = "#Пароль:";
 			// 
