@@ -190,8 +190,8 @@ namespace galriTra.Controls
 			base.OnMouseUp(e);
 			if (m_Drag == AnchorStyles.None) return;
 			if (ShowResizeFrame) ControlPaint.DrawReversibleFrame(m_Frame, Color.Gray, FrameStyle.Thick);
-			m_Drag = AnchorStyles.None;
 			Bounds = FrameFor(Cursor.Position);
+			m_Drag = AnchorStyles.None;
 		}
 
 		protected override void OnMouseLeave(EventArgs e)
