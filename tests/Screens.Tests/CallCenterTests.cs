@@ -87,6 +87,19 @@ namespace Screens.Tests
 			Invoke(status, "btnShow_Click", null, EventArgs.Empty);
 			ArrayList states = (ArrayList)Field<lanvariaGridUI>(status, "grdStatuses").DataSource;
 			Assert.Equal(new[] { "Ready2", "Lunch", "Ready2" }, states.Cast<CUserStateInfo>().Select(s => s.state.ToString()));
+
+			// The information tab takes the keys its bar shows, pressed in the window: Esc goes back to the list, F2 saves the card.
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 2;
+			Control bar = Field<Control>(Field<Control>(screen, "operatorInfo"), "ButtonBar");
+			ScriptEditorTests.Xdo(bar, new Point(5, 5), "click 1 key Escape");
+			Assert.True(view.Visible);
+			Focus<CCallCenterOperator>(Field<lanvariaGridUI>(view, "grdOperators"), o => o.Id == ivanov);
+			Invoke(view, "ButtonBar_OnButtonPressed", 1);
+			Field<lanvariaTextEdit2>(card, "txtSkillTags").Text = "vip";
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 2;
+			ScriptEditorTests.Xdo(bar, new Point(5, 5), "click 1 key F2");
+			Assert.True(view.Visible);
+			Assert.Equal("vip", Server.CCOperators().GetById(ivanov).SkillTags);
 		}
 
 		[Fact]

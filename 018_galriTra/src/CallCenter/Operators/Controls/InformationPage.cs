@@ -12,7 +12,7 @@ namespace galriTra.CallCenter.Operators.Controls
 	/// Hosts the information panel above a bar of Save and Cancel buttons, and raises events for
 	/// them.
 	/// </summary>
-	public class InformationPage : System.Windows.Forms.UserControl, IClientControl
+	public class InformationPage : System.Windows.Forms.UserControl, IClientControl, IClientKeyDown
 	{
 		#region Events
 
@@ -163,6 +163,11 @@ namespace galriTra.CallCenter.Operators.Controls
 		{
 			if ( this.m_InfoCtrl != null )
 				this.m_InfoCtrl.ClientHide();
+		}
+
+		public void KeyDownFromMainForm( KeyEventArgs e )
+		{
+			ButtonBar.KeyDownFromMainForm( e );
 		}
 	}
 }
