@@ -338,6 +338,23 @@ namespace Screens.Tests
 			DefineReport(screen, true, "Operators", 4, sql);
 			CtrlPlane plane = (CtrlPlane)ShowReport(screen, (CCubeReport)Server.Reports(ClientStatic.User)[0]);
 			Assert.Equal("Ivan Ivanov", ((DataTable)Field<OVerticalGrid>(plane, "gridTable").DataSource).Rows[0][0]);
+			// Another report's box given another period, the journal and back, this report chosen again in the list: its box
+			// shows the period it holds, and Show gives that period's figures.
+			DefineReport(screen, false, "Calls", 6, sql);
+			lanvariaTabPanel tabs = Field<lanvariaTabPanel>(screen, "tabPanel");
+			tabs.ActiveTabIndex = 1;
+			CCStatisticsDiagrams diagrams = Field<CCStatisticsDiagrams>(screen, "m_diagrams");
+			Pick(Field<lanvariaComboBox2>(diagrams, "cbxDiagram"), "Calls");
+			Invoke(Field<IList>(Field<CCFilterControl>(diagrams, "m_ActiveFilter"), "m_FilterControls")[0], "calendar_OnSelected", new DateTime(2026, 12, 5), new DateTime(2026, 12, 7));
+			tabs.ActiveTabIndex = 0;
+			tabs.ActiveTabIndex = 1;
+			Pick(Field<lanvariaComboBox2>(diagrams, "cbxDiagram"), "Operators");
+			CCFilterControl filter = Field<CCFilterControl>(diagrams, "m_ActiveFilter");
+			Assert.Equal(new DateTime(2026, 12, 1).ToShortDateString() + " - " + new DateTime(2026, 12, 2).ToShortDateString(), ((Control)Field<IList>(filter, "m_FilterControls")[0]).Text);
+			Control show = Field<Control>(filter, "btnShow");
+			ScriptEditorTests.Xdo(show, new System.Drawing.Point(show.Width / 2, show.Height / 2), "click 1");
+			Assert.True(Pump(() => Field<System.Threading.Thread>(diagrams, "m_QueryThread") == null, 10000));
+			Assert.Equal(4, Convert.ToInt32(plane.Table.Rows[0]["Calls"]));
 
 			// The call journal of 1-2 December: seven calls, two of them missed without a record.
 			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 0;

@@ -379,6 +379,7 @@ namespace galriTra.CallCenter.Statistics
                                         // is a DateTime.
                                         o = (lanvariaCalendarComboBox)calendarList.Pop();
                                         ((lanvariaCalendarComboBox)o).DateStop = dtEnd;
+                                        ((lanvariaCalendarComboBox)o).SetText();
                                     }
                                     // потому что эта итерация нам не считать нужно
                                     id--;
@@ -419,6 +420,7 @@ namespace galriTra.CallCenter.Statistics
                                         // only for a DateTime value.
                                         o = (lanvariaTimeComboBox)calendarList.Pop();
                                         ((lanvariaTimeComboBox)o).TimeStop = dtEnd;
+                                        ((lanvariaTimeComboBox)o).SetText();
                                     }
                                     // потому что эта итерация нам не считать нужно
                                     id--;
