@@ -538,6 +538,10 @@ namespace Screens.Tests
 			h = add();
 			pick(h, new DateTime(year, 1, 7));
 			Assert.True(warned());
+			// Refused, the row keeps its day: saved with the button, the server holds that day once.
+			Button save = Field<lanvariaButtonBar>(Field<SettingsPageControl>(scr, "m_Settings"), "ButtonBar").Controls.OfType<Button>().Single(b => Equals(b.Tag, ButtonTag.Save));
+			ScriptEditorTests.Xdo(save, new Point(save.Width / 2, save.Height / 2), "click 1");
+			Assert.Single(((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>(), x => x.Date == new DateTime(year, 1, 7));
 			pick(h, new DateTime(year, 1, 8));
 			// A third day, and the day on the first row deleted with the button.
 			pick(add(), new DateTime(year, 1, 9));

@@ -497,6 +497,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
                     s = Lang.Get(m_LangPref+"dateexists", s);
                     s = string.Format(s, strdate);
                     ClientStatic.Notify.ShowWarning(s);
+                    e.Value = field.Date;
                     return;
                 }
                 e.Value = le;
