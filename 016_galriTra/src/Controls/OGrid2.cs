@@ -968,7 +968,7 @@ namespace galriTra.Controls
 				sf.Alignment = c.Alignment;
 				Rectangle tr = Rectangle.Inflate(r, -3, 0);
 				if (c == m_SortColumn) tr.Width -= 16;
-				g.DrawString(c.Caption, Font, m_Cache.GetSolidBrush(ForeColor), tr, sf);
+				g.DrawString(TextFunctions.GetTextInWidth(g, c.Caption, Font, tr.Width), Font, m_Cache.GetSolidBrush(ForeColor), tr, sf);
 				if (c == m_SortColumn)
 					g.DrawImage(CGraphic.GetTriangePicture(m_SortAscending, BorderColor), r.Right - 17, r.Y + (r.Height - 16) / 2);
 				Color split = m_ResizeColumn == c ? SplitterDownColor : (SplitterColor.A == 0 ? LineColor : SplitterColor);
