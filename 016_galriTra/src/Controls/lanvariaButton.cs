@@ -163,7 +163,7 @@ namespace galriTra.Controls
 				if (Text != "") { rect.X += w + 4; rect.Width -= w + 4; }
 			}
 			using (SolidBrush sbru = new SolidBrush(Enabled ? ForeColor : Color.FromArgb(100, ForeColor)))
-				pe.Graphics.DrawString(Text, Font, sbru, rect, ClientStatic.SF_CenterCenter_dots);
+				pe.Graphics.DrawString(TextFunctions.GetTextInWidth(pe.Graphics, Text, Font, rect.Width), Font, sbru, rect, ClientStatic.SF_CenterCenter_dots);
 
 			if (m_ShowFocusRect && Focused)
 			{
