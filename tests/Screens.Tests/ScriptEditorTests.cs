@@ -177,6 +177,8 @@ namespace Screens.Tests
 		{
 			LogIn("admin", "admin");
 			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			// The main window over the working area, as maximized (the tests' X server has no window manager to maximize it).
+			MainForm.Bounds = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
 			Invoke(screen, "c_List_OnCreateScript", EScriptType.IVR, "Props" + Guid.NewGuid().ToString("N").Substring(0, 6));
 			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
 			ScriptRedactor redactor = editor.Redactor;
@@ -215,14 +217,24 @@ namespace Screens.Tests
 			Assert.Equal(EProxyType.Separate, mail.Settings.SMTPType);
 			Assert.Equal("smtp.example.org", mail.Settings.SMTPAddress);
 
-			// An argument as an expression, on the argument dialog's third page (constant, variable, expression).
-			InDialog<galriTra.Controls.ArgumentForm>(() => editor.Inspector.EditProperty("Subject"), f =>
+			// An argument as an expression, on the argument dialog's third page (constant, variable, expression): a double
+			// click on its row opens the dialog over the main window, whole on the screen.
+			System.Windows.Forms.ListView rows = (System.Windows.Forms.ListView)editor.Inspector.Controls[0];
+			System.Windows.Forms.ListViewItem subject = rows.Items.Cast<System.Windows.Forms.ListViewItem>().Single(r => r.Tag != null && ((System.Reflection.PropertyInfo)r.Tag).Name == "Subject");
+			subject.EnsureVisible();
+			System.Windows.Forms.Form owner = null;
+			System.Drawing.Rectangle shown = System.Drawing.Rectangle.Empty;
+			InDialog<galriTra.Controls.ArgumentForm>(() => Xdo(rows, new System.Drawing.Point(subject.Bounds.X + 20, subject.Bounds.Y + subject.Bounds.Height / 2), "click --repeat 2 1"), f =>
 			{
+				owner = f.Owner;
+				shown = f.Bounds;
 				Field<galriTra.Controls.lanvariaSmallTabPanel>(f, "Tab").ActiveTabIndex = 2;
 				Field<galriTra.Controls.CtrlExpression>(f, "ctrlExpr").Expression = "1 + 2";
 				Field<galriTra.Controls.lanvariaButton>(f, "BtnOk").PerformClick();
 			});
 			Assert.Equal(new object[] { EArgumentType.Expression, "1 + 2" }, new object[] { mail.Subject.ArgType, mail.Subject.Expression });
+			Assert.True(System.Windows.Forms.Screen.PrimaryScreen.Bounds.Contains(shown), shown.ToString());
+			Assert.Same(MainForm, owner);
 			Assert.True(MainForm.Enabled);
 		}
 

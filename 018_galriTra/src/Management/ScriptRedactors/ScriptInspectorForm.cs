@@ -41,7 +41,7 @@ namespace galriTra.Management.ScriptRedactors
 			m_List.HeaderStyle = ColumnHeaderStyle.Nonclickable;
 			m_List.Columns.Add(Lang.Get("cli.modules.admin.scripts.inspector.property", "Свойство"), 120);
 			m_List.Columns.Add(Lang.Get("cli.modules.admin.scripts.inspector.value", "Значение"), 160);
-			m_List.DoubleClick += delegate { if (m_List.SelectedItems.Count == 1) EditProperty((PropertyInfo)m_List.SelectedItems[0].Tag); };
+			m_List.ItemActivate += delegate { if (m_List.SelectedItems.Count == 1) EditProperty((PropertyInfo)m_List.SelectedItems[0].Tag); };
 			Controls.Add(m_List);
 		}
 
@@ -202,7 +202,7 @@ namespace galriTra.Management.ScriptRedactors
 					af.Caption = GetParams(pi).Caption;
 					af.SelectedArgument = value as CArgument;
 					af.PrepareShowing();
-					af.ShowDialog(FindForm() ?? m_Holder.FindForm());
+					af.ShowDialog(m_Holder.FindForm());
 					if (af.IsSelected)
 					{
 						newvalue = af.SelectedArgument;
