@@ -48,12 +48,14 @@ namespace galriTra.FormDesigner
 				{
 					p.Owner = owner;
 					p.StartPosition = FormStartPosition.Manual;
+					p.AutoScale = false;
 					p.Location = new Point(Math.Max(0, owner.Right - p.Width - 24), owner.Top + 120);
 				}
 				if (i.Owner == null)
 				{
 					i.Owner = owner;
 					i.StartPosition = FormStartPosition.Manual;
+					i.AutoScale = false;
 					i.Location = new Point(Math.Max(0, owner.Right - i.Width - 24), p.Bottom + 8);
 				}
 				if (!p.Visible) p.Show();

@@ -188,6 +188,8 @@ namespace Screens.Tests
 		public void FormObject_LaidOutAndPreviewed_RunnerFillsFromScriptDataAndReadsBack()
 		{
 			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			// The main window over the working area, as maximized (the tests' X server has no window manager to maximize it).
+			MainForm.Bounds = Screen.PrimaryScreen.WorkingArea;
 			Invoke(screen, "c_List_OnCreateScript", EScriptType.Talk, "Anketa" + Guid.NewGuid().ToString("N").Substring(0, 6));
 			ScriptRedactor redactor = Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor;
 			CObjectHDlgForm obj = (CObjectHDlgForm)Invoke(redactor, "CreateNewObject", (int)EObjectH.DlgForm, 200, 150);
@@ -203,7 +205,7 @@ namespace Screens.Tests
 			FormGroup group = (FormGroup)designer.Groups[0];
 			// Each element placed is selected and named in the object inspector.
 			ObjectInspector inspector = designer.Designer.Inspector;
-			Assert.True(inspector.Visible);
+			Assert.True(inspector.Visible && Screen.PrimaryScreen.Bounds.Contains(inspector.Bounds), inspector.Bounds.ToString());
 			ClientFormsTests.Place(designer.Designer, EFormObject.TextEdit, group);
 			SetInInspector(inspector, "ControlId", "name");
 			// The text field shows a script variable, bound in the inspector's dialog.
@@ -213,11 +215,16 @@ namespace Screens.Tests
 			ClientFormsTests.Place(designer.Designer, EFormObject.Combobox, (FormRow)group.Rows[0]);
 			SetInInspector(inspector, "ControlId", "answer");
 
-			// The element's save dialog offers the identifiers of its group to its query.
-			InspectorGrid.CEditorRow save = Field<InspectorGrid>(inspector, "gridInspector").Rows.GetByKey("DataSave");
-			Field<InspectorGrid>(inspector, "gridInspector").FocusedRow = save;
+			// The element's save dialog (a click on its row's value opens the cell's box, a click on its «…» the dialog) offers the identifiers of its group to its query.
+			InspectorGrid rows = Field<InspectorGrid>(inspector, "gridInspector");
+			InspectorGrid.CEditorRow save = rows.Rows.GetByKey("DataSave");
+			rows.FocusedRow = save;
+			OGrid2 table = Field<OGrid2>(rows, "gridTable");
+			System.Drawing.Rectangle valueCell = table.GetCellBounds(table.FocusedRowHandle, Field<OGrid2.CDataColumn>(rows, "colValue"));
+			ScriptEditorTests.Xdo(table, new System.Drawing.Point(valueCell.X + 5, valueCell.Y + valueCell.Height / 2), "click 1");
+			Control dots = (Control)save.ColumnEdit;
 			string offered = null;
-			InDialog<galriTra.Controls.FormObjectInspector.PropForms.FormDataSave>(() => Invoke(inspector, "Editor_ButtonPressed_DataSave", save.ColumnEdit, null), f =>
+			InDialog<galriTra.Controls.FormObjectInspector.PropForms.FormDataSave>(() => ScriptEditorTests.Xdo(dots, new System.Drawing.Point(dots.Width - 14, dots.Height / 2), "click 1"), f =>
 			{
 				offered = Field<lanvariaLabel>(Field<galriTra.Controls.FormObjectInspector.PropForms.PropFormSQL>(f, "m_CtrlSQL"), "m_lblIdentificators").Text;
 				f.Close();
