@@ -836,7 +836,7 @@ namespace ActivationLib.Objects
                 // When the remote file was created but the upload failed, it is deleted by hash so
                 // no truncated copy is left. If the create itself failed, param still holds only
                 // the path.
-                if (!success && param!=null)
+                if (!success && param!=null && param.Contains("hash"))
                 {
                     try
                     {
