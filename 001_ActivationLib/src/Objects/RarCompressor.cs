@@ -30,7 +30,7 @@ namespace lanvaria.Objects
 				// Returns false if the archiver is still running after 60 seconds; the process is
 				// left running.
 				if (pr.WaitForExit(60000))
-					return true;
+					return pr.ExitCode == 0;
 				else
 					return false;
 			}
