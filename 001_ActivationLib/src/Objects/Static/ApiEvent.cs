@@ -248,6 +248,16 @@ namespace ActivationLib.Objects.Static
         msgWaitMode = "-1";
       m_MsgWaitMode = int.Parse(msgWaitMode);
     }
+    private static int WaitAllNative(WaitHandle[] whs, int timeout)
+    {
+      IntPtr[] handles = new IntPtr[whs.Length];
+      for (int i = 0; i < whs.Length; i++)
+        handles[i] = Utils.GetWaitHandle(whs[i]);
+      uint ret = WaitForMultipleObjects((uint)handles.Length, handles, true, (uint)timeout);
+      if (ret < (uint)handles.Length)
+        return (int)WAIT_OBJECT_0;
+      return (int)ret;
+    }
     private static int WaitForEventsCtrl(WaitHandle[] whs, int timeout, bool allmode)
     {
       if (!Application.MessageLoop)
@@ -258,9 +268,7 @@ namespace ActivationLib.Objects.Static
         {
           if (allmode)
           {
-            if (!WaitHandle.WaitAll(whs))
-              return (int)WAIT_TIMEOUT;
-            return (int)WAIT_OBJECT_0;
+            return WaitAllNative(whs, timeout);
           }
           // The managed index equals WAIT_OBJECT_0 + index, and WaitTimeout 258 equals
           // WAIT_TIMEOUT 0x102, so results match the native codes.
@@ -270,9 +278,7 @@ namespace ActivationLib.Objects.Static
         {
           if (allmode)
           {
-            if (!WaitHandle.WaitAll(whs, timeout, false))
-              return (int)WAIT_TIMEOUT;
-            return (int)WAIT_OBJECT_0;
+            return WaitAllNative(whs, timeout);
           }
           return WaitHandle.WaitAny(whs, timeout, false);
         }
