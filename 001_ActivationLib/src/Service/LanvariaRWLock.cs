@@ -549,7 +549,7 @@ namespace ActivationLib.Service
       int readercount = GetReaderLockCountForThread(threadid);
       RWUpgradeCookie cookie = new RWUpgradeCookie();
       cookie.rlockcount = readercount;
-      if (readercount > 0)
+      for (int ic = 0; ic < readercount; ic++)
         ReleaseReaderLock();
       AcquireWriterLock(timeout);
       return cookie;
@@ -726,12 +726,19 @@ namespace ActivationLib.Service
       }
       // вызывается внутри лока
       //если следующий писатель, то можно будить его и уходить
-      RWPortion oPortion = m_Queue[0] as RWPortion;
+      int first = 0;
+      while (first < m_Queue.Count && ((RWPortion)m_Queue[first]).isActivated)
+        first++;
+      if (first == m_Queue.Count)
+      {
+        return;
+      }
+      RWPortion oPortion = m_Queue[first] as RWPortion;
       ActivatePortion(oPortion);
       if (oPortion.isWriter == false)
       {
         //если следующий в очереди читатель, будим всех остальных читателей в очереди
-        for (int ic = 1; ic < m_Queue.Count; ic++)
+        for (int ic = first + 1; ic < m_Queue.Count; ic++)
         {
           RWPortion oPortion2 = m_Queue[ic] as RWPortion;
           if (oPortion2.isWriter)
