@@ -819,14 +819,8 @@ namespace ActivationLib.Service
 								Finish(F++);
 								break;
 							case 2:
-								Finish(F++);
-								Finish(F++);
-								Finish(F++);
-								Finish(F++);
-								Finish(F++);
-								Finish(F++);
-								Finish(F++);
-								Finish(F++);
+								for (int k = 0; k < 8 && F < mres.Length; k++)
+									Finish(F++);
 								break;
 						}
 					Pause(10);
@@ -1157,6 +1151,7 @@ namespace ActivationLib.Service
 			}
 			catch (Exception ex)
 			{
+				if (ex is ThreadAbortException) Thread.ResetAbort();
 				switch (i)
 				{
 					case 0: i = 0; break;
