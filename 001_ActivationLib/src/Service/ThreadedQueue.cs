@@ -355,7 +355,8 @@ namespace ActivationLib.Service
 							// whole batch runs outside the lock while producers fill the now-empty
 							// queue. For example, 3 pending means one swap and then 3 invocations
 							// without the lock.
-							if(m_MessageQueue.Count > 1)
+							if(m_MessageQueue2.Count > 0) {}
+							else if(m_MessageQueue.Count > 1)
 							{
 								tmpQ = m_MessageQueue2;
 								m_MessageQueue2 = m_MessageQueue;
@@ -417,7 +418,8 @@ namespace ActivationLib.Service
 								m_tIsRunning = false;
 								return;
 							}
-							if(m_MessageQueue.Count > 1)
+							if(m_MessageQueue2.Count > 0) {}
+							else if(m_MessageQueue.Count > 1)
 							{
 								tmpQ = m_MessageQueue2;
 								m_MessageQueue2 = m_MessageQueue;
@@ -487,7 +489,8 @@ namespace ActivationLib.Service
 								m_tIsRunning = false;
 								return;
 							}
-							if(m_MessageQueue.Count > 1)
+							if(m_MessageQueue2.Count > 0) {}
+							else if(m_MessageQueue.Count > 1)
 							{
 								tmpQ = m_MessageQueue2;
 								m_MessageQueue2 = m_MessageQueue;
