@@ -435,7 +435,13 @@ namespace ActivationLib.Service
 				{
 					// The event is reset before the scan so that a Set arriving mid-scan is not
 					// lost.
-					m_Event.Reset();
+					ManualResetEvent evt = m_Event;
+					if (evt == null)
+					{
+						StartThreadTimered();
+						break;
+					}
+					evt.Reset();
 
 					ArrayList batchOfQueues = new ArrayList();
 
@@ -460,7 +466,7 @@ namespace ActivationLib.Service
 					{
 						// The 50 ms timeout also limits how long the loop takes to notice
 						// m_tAbort.
-						m_Event.WaitOne(50, false);
+						evt.WaitOne(50, false);
 						continue;
 					}
 
