@@ -246,9 +246,13 @@ namespace ActivationLib.Tcp
             var state = asyncResult.AsyncState as InternalAsyncState;
             if(state != null && state.ExtAsyncCallback != null)
             {
-                // waits until BeginSend has finished setting up the ext IAsyncResult
+                // waits until BeginSend has finished setting up the ext IAsyncResult; a write that
+                // completes synchronously runs here before that Setup, so the result is stored here too
                 lock(state.LockObject)
                 {
+                    var extResult = state.ExtAsyncResult as InternalAsyncResult;
+                    if(extResult != null)
+                        extResult.Setup(asyncResult);
                 }
                 state.ExtAsyncCallback(state.ExtAsyncResult);
             }
