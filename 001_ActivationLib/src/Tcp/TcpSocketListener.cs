@@ -330,7 +330,7 @@ namespace ActivationLib.Tcp
                 if (Certificate == null) { Log.Write("ERROR. TLS authentication failed. Certificate X509 was not found."); internal_CloseSocket(sock); return; }
                 NetworkStream nStream = new NetworkStream(sock);
                 SslStream ssl = new SslStream(nStream, false, IgnoreCertificateErrorsCallback);
-                IAsyncResult hres = ssl.BeginAuthenticateAsServer(Certificate, false, System.Security.Authentication.SslProtocols.Default, false, null, null);
+                IAsyncResult hres = ssl.BeginAuthenticateAsServer(Certificate, false, System.Security.Authentication.SslProtocols.Tls12, false, null, null);
 
                 if (!hres.AsyncWaitHandle.WaitOne(10000)) { internal_CloseSocket(sock); return; }
                 
