@@ -94,6 +94,17 @@ namespace FaxHelperXps.Tests
         }
 
         [Fact]
+        public void ImageWithUpperCaseExtensionIsFaxed()
+        {
+            string output = Path.Combine(m_dir, "fax.tif");
+            int rc = Run("-i", Image("scan.JPG", 400, 300, ImageFormat.Jpeg), "-o", output, "-workdir", Path.Combine(m_dir, "work"));
+
+            Assert.Equal(0, rc);
+            using (var tiff = System.Drawing.Image.FromFile(output))
+                Assert.Equal(1, tiff.GetFrameCount(FrameDimension.Page));
+        }
+
+        [Fact]
         public void LogFileIsWritten()
         {
             string logdir = Path.Combine(m_dir, "log");

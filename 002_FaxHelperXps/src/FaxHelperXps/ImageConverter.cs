@@ -24,9 +24,8 @@ namespace FaxHelperXps
 
                 BitmapDecoder decoder = null;
                 Uri uri = new Uri(inFile);
-                // The extension comparison is case-sensitive, so ".JPG" gets no decoder and yields
-                // an empty list.
-                string ext = Path.GetExtension(inFile);
+                // The extension comparison ignores case, so ".JPG" gets the same decoder as ".jpg".
+                string ext = Path.GetExtension(inFile).ToLowerInvariant();
                 if (ext == ".bmp")
                     decoder = new BmpBitmapDecoder(uri, BitmapCreateOptions.None, BitmapCacheOption.Default);
                 else if ((ext == ".jpg") || (ext == ".jpeg"))
