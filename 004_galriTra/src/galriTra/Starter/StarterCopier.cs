@@ -94,7 +94,7 @@ namespace galriTra.Starter
             {
                 // Waits up to 10 s. An abandoned-mutex exception lands in the catch and is
                 // ignored.
-                _StatusMutex.WaitOne(10000, true); 
+                statusResult = _StatusMutex.WaitOne(10000, true); 
             }
             catch
             {}
@@ -184,7 +184,14 @@ namespace galriTra.Starter
 
 				LogCopier.Write("Free Mutex...");
                 // ReleaseMutex throws if this thread does not own the mutex.
-                _StatusMutex.ReleaseMutex();
+                try
+                {
+                    _StatusMutex.ReleaseMutex();
+                }
+                catch (ApplicationException ex)
+                {
+                    LogCopier.Write("Mutex not owned. " + ex.Message);
+                }
                 _StatusMutex.Close();
 				LogCopier.Write("Success");
 			}
@@ -229,6 +236,8 @@ namespace galriTra.Starter
 						while(successmove<mustmove && temp_count>0)
 						{
 							Thread.Sleep(1000);
+							successmove = 0;
+							mustmove    = 2;
 
                             string newfilesdir = System.IO.Path.Combine(LanvariaApp.WorkDirectory, "LiveUpdate");
 							string oldfilesdir = LanvariaApp.StartupDirectory;
