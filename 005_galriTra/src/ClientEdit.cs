@@ -589,6 +589,7 @@ namespace galriTra
 					txeName.Text = "";
 					cbxClientCategory.SelectedIndex = -1;
 					gridPhones.DataSource = null;
+					gridGroups.DataSource = null;
 				}
 				else
 				{
@@ -921,8 +922,12 @@ namespace galriTra
 			{	
 				// Replaces the bound group object with the one picked in the combo. The cell value
 				// becomes its trimmed name.
-				m_ClientInfo.Groups[idx] = e.Value as CClientGroupInfo;
-				e.Value = (e.Value as CClientGroupInfo).Name.Trim();
+				CClientGroupInfo cgi = e.Value as CClientGroupInfo;
+				if(cgi != null)
+				{
+					m_ClientInfo.Groups[idx] = cgi;
+					e.Value = cgi.Name.Trim();
+				}
 				e.Valid = true;			
 			}
 		}

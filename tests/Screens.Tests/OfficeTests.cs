@@ -196,6 +196,20 @@ namespace Screens.Tests
 		}
 	
 
+		[Fact]
+		public void Clients_CardWithGroupCleared_GroupsGoneAndGroupEditDoesNotCrash()
+		{
+			lanvariaOfficeClients screen = Assert.IsType<lanvariaOfficeClients>(Open(ERoleRights.ViewOfficeClients));
+			Key(Keys.Control | Keys.N);
+			CClientGroupInfo vip = new CClientGroupInfo { Name = "VIP" };
+			FillCard(screen, "Romashka Ltd", null, vip);
+			ClientEdit edit = Field<ClientEdit>(Field<ClientEditControl>(screen, "clientEdit"), "clientEdit");
+
+			edit.ClientInfo = null;
+			Invoke(edit, "gridGroups_ValidatingEditor", null, new OGrid2.BaseContainerValidateEditorEventArgs(vip));
+			Assert.Null(Field<OGrid2>(edit, "gridGroups").DataSource);
+		}
+
 		/// <summary>A new forwarding rule (Ctrl+N) with its name and number, saved with F2.</summary>
 		private void AddRule(RedirectionControl screen, string caption, string number)
 		{
