@@ -448,6 +448,8 @@ namespace galriTra
 			catch(Exception ex)
 			{
 				ClientStatic.Log("ClientGroups",ex);
+				ClientStatic.Notify.ShowWarning(ex.Message);
+				RefreshData();
 			}
 		}
 		#endregion
