@@ -76,6 +76,10 @@ namespace galriTra
             m_TimeCalendar = new CalendarTimeForm();
             m_TimeCalendar.OnPeriodSelected += new EventHandler(m_TimeCalendar_OnPeriodSelected);
 
+            // opening calendars from the filter boxes
+            this.cbxDate.MouseDown += new System.Windows.Forms.MouseEventHandler(this.cbxDate_Properties_MouseDown);
+            this.cbxTime.MouseDown += new System.Windows.Forms.MouseEventHandler(this.cbxTime_Properties_MouseDown);
+
 
             // setting up filter fields
 			cbxDate.Text = this.m_StartDate.ToShortDateString() + " - " + 

@@ -210,6 +210,28 @@ namespace Screens.Tests
 			Assert.Null(Field<OGrid2>(edit, "gridGroups").DataSource);
 		}
 
+		[Fact]
+		public void Clients_JournalDateAndTimeBoxes_OpenTheirCalendarsOnAClick()
+		{
+			Assert.IsType<lanvariaOfficeClients>(Open(ERoleRights.ViewOfficeClients));
+			using (Form form = new Form { Size = new System.Drawing.Size(1000, 700) })
+			{
+				ClientJournalControl journal = new ClientJournalControl();
+				journal.Dock = DockStyle.Fill;
+				form.Controls.Add(journal);
+				form.Show();
+				Application.DoEvents();
+				// each box's calendar opens on a click on the box
+				foreach (string[] box in new[] { new[] { "cbxDate", "m_Calendar" }, new[] { "cbxTime", "m_TimeCalendar" } })
+				{
+					Control c = Field<Control>(journal, box[0]);
+					ScriptEditorTests.Xdo(c, new System.Drawing.Point(c.Width / 2, c.Height / 2), "click 1");
+					Assert.True(Field<Form>(journal, box[1]).Visible, box[1]);
+					Field<Form>(journal, box[1]).Hide();
+				}
+			}
+		}
+
 		/// <summary>A new forwarding rule (Ctrl+N) with its name and number, saved with F2.</summary>
 		private void AddRule(RedirectionControl screen, string caption, string number)
 		{
