@@ -267,11 +267,13 @@ namespace galriTra
 		/// <summary>
 		/// Diffs the grid against the ids loaded from the server. A row whose Id is not in
 		/// m_PrimaryId is sent as an addition; matched ids are removed, so whatever is left was
-		/// deleted in the grid and goes out in one Delete call. A failed Add is logged and skipped,
-		/// and the state is still reset afterwards.
+		/// deleted in the grid and goes out in one Delete call. A failed Add is logged; the other
+		/// changes are still sent, unsent notes are kept and the error is thrown to the caller.
 		/// </summary>
 		public void SaveChanges()
 		{
+			Exception addError = null;
+			ArrayList failedIds = new ArrayList();
 			foreach(CClientHistoryString s in history)
 			{
 				int index = m_PrimaryId.IndexOf(s.Id);
@@ -284,6 +286,8 @@ namespace galriTra
 					catch(Exception e)
 					{
 						ClientStatic.Log("ClientsHistory",e);
+						addError = e;
+						failedIds.Add(s.Id);
 					}
 				}
 				else
@@ -301,6 +305,17 @@ namespace galriTra
 			catch(Exception e)
 			{
 				ClientStatic.Log("ClientsHistory",e);
+			}
+
+			if(addError != null)
+			{
+				m_PrimaryId.Clear();
+				foreach(CClientHistoryString h in history)
+				{
+					if(!failedIds.Contains(h.Id))
+						m_PrimaryId.Add(h.Id);
+				}
+				throw addError;
 			}
 
 			ResetData();
