@@ -203,7 +203,7 @@ namespace galriTra.Office.Personal
 				treeDepartment.Items.Add(iiSrv);
                                 if (CurrentId == m_ParentId) FindItemToSelect = iiSrv;
 				// строим дерево - добавляем узел 
-				m_OtherId = System.Guid.NewGuid();
+				if (m_OtherId == System.Guid.Empty) m_OtherId = System.Guid.NewGuid();
 				sText = lanvaria.Objects.Lang.Get("cli.modules.office.personal.others", "Прочие");
 				TreeSimpleItemInfo iiLogin = new TreeSimpleItemInfo();
 				iiLogin.Text = sText;
