@@ -1127,8 +1127,10 @@ namespace galriTra.Office.Personal
 					{
 						// Cells fill column-major: track / nPiy is the column and track % nPiy is
 						// the row. Example: with nPiy = 5, track 7 lands in column 1, row 2. If
-						// the box is shorter than one cell plus both offsets, nPiy is 0 and this
-						// division throws.
+						// the box is shorter than one cell plus both offsets, nPiy is kept at 1,
+						// so each column holds one row.
+						if(nPiy < 1)
+							nPiy = 1;
 						Obj.Left = (track / nPiy) * StaticPView.m_ListCellX + StaticPView.m_ListOffsetX;
 						Obj.Top = (track % nPiy) * StaticPView.m_ListCellY - nOy;
 						psetting.X = Obj.Left;
@@ -1154,6 +1156,8 @@ namespace galriTra.Office.Personal
 			int nPiy = (pBox.Height - StaticPView.m_ListOffsetY * 2) / StaticPView.m_ListCellY;
 			int nOx = StaticPView.m_ListOffsetX;
 			int nOy = -StaticPView.m_ListOffsetY;
+			if(nPiy < 1)
+				nPiy = 1;
 			if(cellwidthchanged)
 			{
 				ArrayList SortedObjects = new ArrayList();
@@ -2537,6 +2541,7 @@ namespace galriTra.Office.Personal
                         if (blah.Selected)
                         {
                             blah.Selected = false;
+                            blah.PrevSelected = false;
                             SelectedObjects.Remove(blah);
                         }
                         else
@@ -3217,6 +3222,7 @@ namespace galriTra.Office.Personal
             }
             catch (Exception ex)
             {
+                Interlocked.Decrement(ref updatingnow);
                 ClientStatic.Log(ex);
             }
             finally
