@@ -2414,7 +2414,7 @@ namespace galriTra.Office.Personal
 			menuCall.Visible = select;
 			menuSwitch.Visible = select;
 			menuIntercept.Visible = select;
-			menuInConf.Visible = select;
+			menuInConf.Visible = select && PhoneActionBase.IsConnectedToConference;
 			menuMyList.Visible = select;
 			menuLine1.Visible = select;
 			menuLine3.Visible = select;
