@@ -191,9 +191,9 @@ namespace galriTra.Office.Redirection
             if (this.m_RedirectRule != null)
             {
                 // Both pages write into the same m_RedirectRule before it is sent. The Abonents
-                // page exists only if its tab was opened.
+                // page is applied only if its tab was opened in this edit session.
                 this.redirectRuleEditor.ApplyChanges();
-                if (this.redirectAbonents != null)
+                if (this.redirectAbonents != null && this.m_Loaded2)
                 {
                     this.redirectAbonents.ApplyChanges();
                 }
