@@ -111,10 +111,16 @@ namespace galriTra.Starter
 				// Pinging runs for the whole blocking call so the remote object is touched every
 				// 10 seconds while the client is running.
 				StartPingTimer();
-				object res = perform.Invoke(remoteLoader, null );
-				// If Perform throws, this line is skipped and the timer keeps firing on the thread
-				// pool.
-				StopPingTimer();
+				object res;
+				try
+				{
+					res = perform.Invoke(remoteLoader, null );
+				}
+				finally
+				{
+					// The timer is stopped whether Perform returns or throws.
+					StopPingTimer();
+				}
 				// A null result throws here and is caught, so it also ends as 0.
 				if (res.GetType() == typeof(int)) return (int)res;
 			}
