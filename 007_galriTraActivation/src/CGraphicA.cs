@@ -295,13 +295,13 @@ namespace galriTra.Activation
                     text = Regex.Replace(text, @"<br[^<]*>", "<n>", RegexOptions.IgnoreCase);
                     text = Regex.Replace(text, @"<(/?)center([^<]*)>", "<$1c$2>", RegexOptions.IgnoreCase);
                     text = Regex.Replace(text, @"<(/?)span([^<]*)>", "<$1f$2>", RegexOptions.IgnoreCase);
-                    // Drops every opening tag whose first letter is outside a, b, u, i, n, c, p,
-                    // s, f. This also removes the html wrapper itself. Tags that start with an
-                    // allowed letter survive here and are sorted out by the final match pattern.
-                    text = Regex.Replace(text, @"<[^abuincpsf/][^<]*>", "", RegexOptions.IgnoreCase);
+                    // Drops every opening tag whose name is not a single letter from a, b, u, i,
+                    // n, c, p, s, f. This also removes the html wrapper itself and longer names
+                    // such as body or strong.
+                    text = Regex.Replace(text, @"<(?!/)(?![abuincpsf][\s/>])[^<]*>", "", RegexOptions.IgnoreCase);
                     // Closing tags keep the same letter set without n, because br has no closing
                     // form.
-                    text = Regex.Replace(text, @"</[^abuicpsf][^<]*>", "", RegexOptions.IgnoreCase);
+                    text = Regex.Replace(text, @"</(?![abuicpsf][\s>])[^<]*>", "", RegexOptions.IgnoreCase);
                     // All runs of whitespace, including newlines, collapse to single spaces, as in
                     // HTML. Breaks therefore come only from br tags.
                     text = Regex.Replace(text, @"\s+", " ");
@@ -1189,8 +1189,8 @@ namespace galriTra.Activation
                         text = Regex.Replace(text, @"<br[^<]*>", "<n>", RegexOptions.IgnoreCase);
                         text = Regex.Replace(text, @"<(/?)center([^<]*)>", "<$1c$2>", RegexOptions.IgnoreCase);
                         text = Regex.Replace(text, @"<(/?)span([^<]*)>", "<$1f$2>", RegexOptions.IgnoreCase);
-                        text = Regex.Replace(text, @"<[^abuincpsf/][^<]*>", "", RegexOptions.IgnoreCase);
-                        text = Regex.Replace(text, @"</[^abuicpsf][^<]*>", "", RegexOptions.IgnoreCase);
+                        text = Regex.Replace(text, @"<(?!/)(?![abuincpsf][\s/>])[^<]*>", "", RegexOptions.IgnoreCase);
+                        text = Regex.Replace(text, @"</(?![abuicpsf][\s>])[^<]*>", "", RegexOptions.IgnoreCase);
                         text = Regex.Replace(text, @"\s+", " ");
                         text = text.Replace("&nbsp;", Convert.ToChar(160).ToString());
                         text = Regex.Replace(text, " (</?[abuincpsf][^<]*>) ", " $1", RegexOptions.IgnoreCase);
