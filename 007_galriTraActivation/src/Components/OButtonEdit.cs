@@ -398,7 +398,10 @@ namespace galriTra.Activation.Components
 			{
 				if (intersect)
 				{
-					PaintMethod(e.Graphics, inRect);
+					GraphicsState state = e.Graphics.Save();
+					e.Graphics.TranslateTransform(Left, Top);
+					PaintMethod(e.Graphics, ClientRectangle);
+					e.Graphics.Restore(state);
 				}
 			}
 		}
