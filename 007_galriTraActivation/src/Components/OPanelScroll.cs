@@ -60,6 +60,7 @@ namespace galriTra.Activation.Components
                 e.Control.SizeChanged -= h_SizeChanged;
 
                 BoundsHash.Remove(e.Control);
+                Control_VisibleChanged(this, EventArgs.Empty);
             }
 
             base.OnControlRemoved(e);
