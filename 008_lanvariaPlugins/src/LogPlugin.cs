@@ -62,6 +62,8 @@ namespace lanvaria.Plugins
                 }
 
                 m_Qindex = true;
+                try
+                {
 
                 if (m_Log == null)
                 {
@@ -93,8 +95,11 @@ namespace lanvaria.Plugins
                     m_Log.Write("{0} {1}   {2}", new object[] { thread, number, t });
                     m_Queue.RemoveAt(0);
                 }
-
+                }
+                finally
+                {
                 m_Qindex = false;
+                }
             }
         }
 
