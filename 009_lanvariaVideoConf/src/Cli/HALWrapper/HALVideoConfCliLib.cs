@@ -138,8 +138,11 @@ namespace lanvaria.VideoConf.Cli.HALWrapper
                     hChannel = create_channel(ip, ref port);
                 }
 
-                // A zero hChannel is not checked here, so a failed native create still returns a
-                // channel object whose calls all return false.
+                // A zero hChannel means the native create failed, so null is returned.
+                if (hChannel == IntPtr.Zero)
+                {
+                    return null;
+                }
                 VideoChannelImplemenation impl = new VideoChannelImplemenation();
                 impl.SetHandle(hChannel);
                 impl.SetLocalPort(port);
