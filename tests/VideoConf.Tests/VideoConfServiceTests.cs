@@ -114,5 +114,26 @@ namespace VideoConf.Tests
 				Assert.True(ServiceHost.WaitFor(() => a.Has("removed " + b.User)));
 			}
 		}
+
+		/// <summary>
+		/// A user leaves one conference and asks to join another before the leave is answered: the
+		/// late answer to the leave does not drop the pending join.
+		/// </summary>
+		[Fact]
+		public void EnteringAnotherConferenceWhileTheExitIsPendingJoinsIt()
+		{
+			using (var host = new ServiceHost("lanvaria.VideoConfService.exe"))
+			using (var a = new Peer(host.Port))
+			{
+				string first = Guid.NewGuid().ToString();
+				string second = Guid.NewGuid().ToString();
+				a.Impl.EnterConference(first, IPAddress.Loopback);
+				Assert.True(ServiceHost.WaitFor(() => a.Has("ok " + first)), string.Join("; ", a.Events));
+				a.Impl.ExitConference();
+				a.Impl.EnterConference(second, IPAddress.Loopback);
+				Assert.True(ServiceHost.WaitFor(() => a.Has("exit " + first)), string.Join("; ", a.Events));
+				Assert.True(ServiceHost.WaitFor(() => a.Has("ok " + second)), string.Join("; ", a.Events));
+			}
+		}
 	}
 }

@@ -442,7 +442,8 @@ namespace lanvaria.VideoConf.Cli
 		}
 
 		/// <summary>
-		/// Clears all three ids, so an entry still pending on the same conference is also dropped.
+		/// Clears the exiting id, and the current and entering ids only when they name the same
+		/// conference, so an entry still pending on the same conference is also dropped.
 		/// The ExitConferenceOk event reuses the failed-handler signature and is always passed an
 		/// empty error.
 		/// </summary>
@@ -453,8 +454,10 @@ namespace lanvaria.VideoConf.Cli
 				return;
 
 			m_exitingConference = "";
-			m_currentConference = "";
-			m_enteringConference = "";
+			if(m_currentConference == msg.ConferenceID)
+				m_currentConference = "";
+			if(m_enteringConference == msg.ConferenceID)
+				m_enteringConference = "";
 			raiseExitConferenceOk(msg.ConferenceID, "");
 		}
 
