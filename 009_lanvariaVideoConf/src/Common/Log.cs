@@ -42,10 +42,13 @@ namespace lanvaria.VideoConf.Common
 		/// </summary>
 		public static void CloseLog()
 		{
-			if (m_Log != null)
+			lock (m_LockObject)
 			{
-				m_Log.CloseLog();
-				m_Log = null;
+				if (m_Log != null)
+				{
+					m_Log.CloseLog();
+					m_Log = null;
+				}
 			}
 		}
 
