@@ -388,8 +388,11 @@ namespace lanvaria.VideoConf.Srv.HALWrapper
 					&& member1.Handle != IntPtr.Zero
 					&& member2.Handle != IntPtr.Zero)
 				{
-					// Unlike the other wrappers, this native call is made without m_lock.
-					set_visible(conference.Handle, member1.Handle, member2.Handle, visibe);
+					// Like the other wrappers, this native call is made under m_lock.
+					lock (m_lock)
+					{
+						set_visible(conference.Handle, member1.Handle, member2.Handle, visibe);
+					}
 				}
 			}
 			catch { }
