@@ -159,6 +159,7 @@ namespace galriTra.Browser
         public void Navigate(string sURL)
         {
             m_BasicUrl = sURL;
+            m_LastUrlNavigated = sURL;
             bool DoNotIgnoreNavigation = true;
             if (DoNotIgnoreNavigation == true)
             {
@@ -189,6 +190,7 @@ namespace galriTra.Browser
         public void Navigate(string sURL, ref object oHeaders)
         {
             m_BasicUrl = sURL;
+            m_LastUrlNavigated = sURL;
             bool DoNotIgnoreNavigation = true;
             if (DoNotIgnoreNavigation == true)
             {
