@@ -439,6 +439,7 @@ namespace galriTra.Browser
                     // icp is reassigned below, so only the last subscription's cookie is kept for
                     // Unadvise.
                     icp.Unadvise(cookie);
+                    cookie = -1;
                 }
 
                 // Browser.Document is the MSHTML document; the cast fails for a non-HTML document,
