@@ -613,19 +613,22 @@ namespace galriTra.Browser
                 // Ожидаем окончания загрузки страницы
                 if (cefBrowser.IsLoading)
                 {
-                    // Runs after the current load; this handler is never removed, so it fires
-                    // again on every later load end and repeats the script.
-                    cefBrowser.LoadingStateChanged += new EventHandler<LoadingStateChangedEventArgs>((object sender, LoadingStateChangedEventArgs e) =>
+                    // Runs after the current load; the handler removes itself once it has fired,
+                    // so the script runs only once.
+                    EventHandler<LoadingStateChangedEventArgs> onLoaded = null;
+                    onLoaded = (object sender, LoadingStateChangedEventArgs e) =>
                     {
                         if (!e.IsLoading)
                         {
+                            ((ChromiumWebBrowser)sender).LoadingStateChanged -= onLoaded;
                             cefBrowser.BeginInvoke(new System.Action(() =>
                             {
                                 IFrame browserMainFrame = cefBrowser.GetMainFrame();
                                 browserMainFrame.ExecuteJavaScriptAsync(script, "about:blank", 1);
                             }));
                         }
-                    });
+                    };
+                    cefBrowser.LoadingStateChanged += onLoaded;
                 }
                 else
                 {
