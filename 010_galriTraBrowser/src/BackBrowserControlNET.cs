@@ -174,7 +174,7 @@ namespace galriTra.Browser
         {
             get
             {
-                return webBrowser.Url.ToString();
+                return webBrowser.Url == null ? "" : webBrowser.Url.ToString();
             }
         }
 
