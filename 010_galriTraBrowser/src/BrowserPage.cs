@@ -728,12 +728,16 @@ namespace galriTra.Browser
             }
         }
         /// <summary>
-        /// Only marks the next Navigating event; the new-window request itself is not cancelled
-        /// here.
+        /// Cancels the new-window request and, when the active link has a target, marks the next
+        /// Navigating event and starts that navigation in this control.
         /// </summary>
         private void webBrowser_NewWindow(object sender, System.ComponentModel.CancelEventArgs e)
         {            
-            m_IsNewWindow = true;
+            e.Cancel = true;
+            HtmlElement link = webBrowser.Document == null ? null : webBrowser.Document.ActiveElement;
+            string url = link == null ? "" : Utils.IsNullString(link.GetAttribute("href"), "");
+            m_IsNewWindow = url != "";
+            if (m_IsNewWindow) webBrowser.Navigate(url);
         }
         private void webBrowser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
         {
