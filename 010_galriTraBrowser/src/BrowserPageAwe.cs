@@ -572,11 +572,11 @@ namespace galriTra.Browser
 		private void aweBrowser_LoadingFrame( object sender, LoadingFrameEventArgs e )
 		{
 			// блокировка навигации если включено для веба
-			if( m_NavigateToExtDefaultBrowser )
+			if( m_NavigateToExtDefaultBrowser && e.IsMainFrame )
 			{
 				// In external mode m_BasicUrl is a one-shot pass. A load started through Navigate
-				// goes ahead and its first non-blank frame clears the pass. Any later load, such
-				// as a clicked link, is sent to the system browser and stopped here.
+				// goes ahead and its first non-blank main frame clears the pass. Any later main frame
+				// load, such as a clicked link, is sent to the system browser and stopped here.
 				if( m_BasicUrl == "" )
 				{
 					string url = e.Url.ToString();
