@@ -575,7 +575,7 @@ namespace galriTra.Browser
         {
             // Frame load start is raised on a CEF thread. Only the URL is copied before the event
             // is marshalled.
-            if (!IsDisposed && InvokeRequired)
+            if (!IsDisposed && InvokeRequired && (e == null || e.Frame == null || e.Frame.IsMain))
             {
                 var Url = e == null ? String.Empty : e.Url;
                 BeginInvoke(new Action((() =>
