@@ -110,7 +110,11 @@ namespace galriTra.Browser
                 case copyLink:
                     // The unfiltered address is copied, so the clipboard gets the link as the page
                     // gave it.
-                    Clipboard.SetText(parameters.UnfilteredLinkUrl);
+                    string linkUrl = parameters.UnfilteredLinkUrl;
+                    var clipThread = new System.Threading.Thread(() => Clipboard.SetText(linkUrl));
+                    clipThread.SetApartmentState(System.Threading.ApartmentState.STA);
+                    clipThread.Start();
+                    clipThread.Join();
                     return true;
 
                 case back:
@@ -191,10 +195,10 @@ namespace galriTra.Browser
 
         private void SetZoom(IWebBrowser browserControl, int zoom)
         {
-            // Converts a percentage to a Chromium zoom level using integer steps of 25%. For
-            // example, 150 gives 2, 100 gives 0 and 25 gives -3. The percentage is saved first so
+            // Converts a percentage to a Chromium zoom level, where the scale is 1.2 raised to the
+            // level. For example, 100 gives 0. The percentage is saved first so
             // the next step command starts from it.
-            double cefZoom = (zoom - 100) / 25;
+            double cefZoom = System.Math.Log(zoom / 100.0) / System.Math.Log(1.2);
             ClientStatic.Registry_Set("browsercontrolzoom", zoom);
             browserControl.SetZoomLevel(cefZoom);
         }
