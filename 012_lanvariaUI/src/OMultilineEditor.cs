@@ -1581,7 +1581,7 @@ namespace lanvaria.UI
 				case Keys.Right:
 					#region Right
 					// A caret in front of "\r\n" jumps over both chars.
-					if (pSel < m_MultilineText.Length && m_MultilineText[pSel] == '\r' && m_MultilineText[pSel + 1] == '\n')
+					if (pSel < m_MultilineText.Length - 1 && m_MultilineText[pSel] == '\r' && m_MultilineText[pSel + 1] == '\n')
 						m_SelectionStart = Math.Min(m_MultilineText.Length, pSel + 2); else
 						m_SelectionStart = Math.Min(m_MultilineText.Length, pSel + 1);
 
@@ -2313,6 +2313,8 @@ namespace lanvaria.UI
 
 								y1 += m_LineHeight;
 							}
+							Gdi32.SelectObject(hDC, hPen);
+							Gdi32.SelectObject(hDC, hBgrBrush);
 							Gdi32.DeleteObject(hSelBrush);
 							Gdi32.DeleteObject(hSelPen);
 						}

@@ -109,6 +109,22 @@ namespace UI.Tests
             Assert.DoesNotContain(lights, l => l.Index == 0);
         }
 
+        [Fact]
+        public void MultilineEditorRightArrowPassesATrailingCarriageReturn()
+        {
+            var editor = new OMultilineEditor();
+            int caret = -1;
+            OnForm(editor, () =>
+            {
+                editor.MultilineText = "ab\r";
+                editor.SelectionStart = 2;
+                var msg = new Message();
+                Ui.Call(editor, "ProcessCmdKey", msg, Keys.Right);
+                caret = editor.SelectionStart;
+            });
+            Assert.Equal(3, caret);
+        }
+
         /// <summary>
         /// Routes the context menu's commands to the editor without showing the menu, whose
         /// tracking would hold the test's thread.
