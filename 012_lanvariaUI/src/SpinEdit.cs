@@ -63,8 +63,8 @@ namespace lanvaria.UI {
             if (!r.Contains( e.X, e.Y )) return;
             // The left half of the button area steps up and the right half steps down, matching
             // the arrows painted in OnPaint.
-            if (e.X < rect.Left + rect.Width / 2) { StartChange( 1 ); }
-            else { StartChange( -1 ); }
+            if (e.X < rect.Left + rect.Width / 2) { StartChange( Convert.ToInt32( m_Increment ) ); }
+            else { StartChange( -Convert.ToInt32( m_Increment ) ); }
 
         }
         protected override void OnDoubleClick(EventArgs e) {
@@ -351,7 +351,7 @@ namespace lanvaria.UI {
             object v = GetValue();
             // On leaving, the text is rewritten to the clamped value, so out-of-range entries are
             // corrected.
-            if (v.ToString() != Text)
+            if (v != null && v.ToString() != Text)
                 Text = v.ToString();
 
             base.OnLeave( e );
