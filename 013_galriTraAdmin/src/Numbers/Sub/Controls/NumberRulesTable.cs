@@ -820,7 +820,7 @@ namespace galriTra.Admin.Numbers.Sub.Controls
             }
             // This branch is a plain click without a drag. Clicks on Start or End change nothing.
             if (m_ClickOnBody && m_ActiveRow > -1 && !m_NewPeriod &&
-                m_LastActiveRow == m_ActiveRow)
+                m_LastActiveRow == m_ActiveRow && m_HitInfo.CalcTickIndex(e.X) > -1)
             {
                 CRuleObject ro = m_Objects[m_ActiveRow] as CRuleObject;
 
@@ -935,7 +935,7 @@ namespace galriTra.Admin.Numbers.Sub.Controls
                 {
                     delta = m.WParam.ToInt32() >> 16;
                 }
-                Point p = new Point(m.LParam.ToInt32());
+                Point p = new Point((int)m.LParam.ToInt64());
                 MouseEventArgs e = new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, delta);
                 MouseWheelDetected(this, e);
             }
