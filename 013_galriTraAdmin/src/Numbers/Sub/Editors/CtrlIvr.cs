@@ -204,6 +204,7 @@ namespace galriTra.Admin.Numbers.Sub.Editors
 
       if (departments == null)
       {
+        m_SkipDepartmentChange = false;
         return;
       }
 
