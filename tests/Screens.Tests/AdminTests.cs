@@ -247,6 +247,22 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void StandardNumberWithoutDescriptionIsNamedAfterWhomItRings()
+		{
+			InnerNumbersControl scr = (InnerNumbersControl)Open(ERoleRights.ViewAdminInnerNumbers);
+			InnerNumberEditor ed = AddNumber(scr, "500", 0);
+			CtrlStandard std = Field<CtrlStandard>(ed, "m_CtrlStandard");
+			CGuidString ivanov = Server.GetUsers().Find(u => u.Name == "Ivan Ivanov");
+			Invoke(std, "OnItemSelectedTree", new object[] { new object[] { ivanov.Id, ivanov.Name, EInnerPhAddress.User } });
+			std.HuntMode = CRule.EMode.Circle;
+			// A refusal for the missing description would be closed, so the check below tells it.
+			Answer(DialogResult.OK);
+			Save(ed);
+			CNumberPlan saved = Assert.Single(Server.Numbers);
+			Assert.Equal("Ivan Ivanov", ((CRule)saved.Actions[0].ReactObject).Name);
+		}
+
+		[Fact]
 		public void DuplicateNumberIsRefused()
 		{
 			InnerNumbersControl scr = (InnerNumbersControl)Open(ERoleRights.ViewAdminInnerNumbers);

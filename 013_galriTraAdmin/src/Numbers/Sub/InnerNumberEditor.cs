@@ -496,6 +496,7 @@ namespace galriTra.Admin.Numbers.Sub
                                 else
                                     st = st + "; " + Record.Caption;
                             }
+                            rule.Name = st;
                         }
                         na.ReactID = rule.ID;
                         na.ReactObject = rule;
@@ -571,6 +572,7 @@ namespace galriTra.Admin.Numbers.Sub
                                 else
                                     st = st + "; " + Record.Caption;
                             }
+                            rule.Name = st;
                         }
                         na.ReactID = rule.ID;
                         na.ReactObject = rule;
