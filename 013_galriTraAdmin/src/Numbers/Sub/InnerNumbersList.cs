@@ -640,7 +640,7 @@ namespace galriTra.Admin.Numbers.Sub
 											rule.ReactID == m_UserID)
 										{
 											m_UserNumberPlanCollection.Add(np);
-											// These IDs record what the user had at load time.
+											// These IDs record what the user had at load time or last save.
 											// SaveUserNumberList compares against them to find
 											// deletions.
 											m_UserNumberPlanIDs.Add(np.ID);
@@ -798,6 +798,9 @@ namespace galriTra.Admin.Numbers.Sub
 				Guid ID = (Guid)m_UserNumberPlanIDs[i];
 				ClientStatic.CP.Admin_Numbers_Delete(ID);
 			}
+			m_UserNumberPlanIDs.Clear();
+			for(int i=0; i<m_UserNumberPlanCollection.Count; i++)
+				m_UserNumberPlanIDs.Add(m_UserNumberPlanCollection[i].ID);
 			return true;
 		}
 
@@ -1107,7 +1110,17 @@ namespace galriTra.Admin.Numbers.Sub
 				if(np == null)
 					m_UserNumberPlanCollection.Add(numberPlan);
 				else
-					np = numberPlan;
+				{
+					for(int i=0; i<m_UserNumberPlanCollection.Count; i++)
+					{
+						if(m_UserNumberPlanCollection[i].ID == numberPlan.ID)
+						{
+							m_UserNumberPlanCollection.RemoveAt(i);
+							m_UserNumberPlanCollection.Add(numberPlan);
+							break;
+						}
+					}
+				}
 			}
 			RefreshData();
 			int pos = m_UserNumberPlanCollection.Count - 1;
