@@ -578,11 +578,11 @@ namespace galriTra.Admin.Plugins
 							string dbUpdates_str = plug_.GetDBUpdate();
 							if (dbUpdates_str != null && dbUpdates_str != "")
 							{
-								// Parsed as XML only when the declaration starts at index 1
-								// through 9. Any other position, including 0 or not found, sends
+								// Parsed as XML only when the declaration starts at index 0
+								// through 9. Any other position, or not found, sends
 								// the whole string as one SQL text.
 								int header_pos = dbUpdates_str.IndexOf("<?xml version=\"1.0\"");
-								if (header_pos > 0 && header_pos < 10)
+								if (header_pos >= 0 && header_pos < 10)
 								{
 									lanvaria.Classes.CMapperXmlItemSetCollection dbupdates_xml = lanvaria.Classes.CMapperXmlItemSetCollection.FromXml(dbUpdates_str);
 									if (dbupdates_xml != null)
@@ -655,8 +655,9 @@ namespace galriTra.Admin.Plugins
 				n_t = Lang.Get(m_LangPref + "notify.pluginsaved", n_t);
 				ClientStatic.Notify.ShowInfo(n_t);
 
-				// The server list is fetched again on a separate thread.
-				ResourceCounter.StartThread(new ThreadStart(RefreshData_Plugins));
+				// The server list is fetched again on the UI thread.
+				if (this.IsHandleCreated)
+					this.BeginInvoke(new MethodInvoker(RefreshData_Plugins));
 			}
 		}
 
