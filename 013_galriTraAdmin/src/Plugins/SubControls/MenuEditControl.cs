@@ -922,7 +922,7 @@ namespace galriTra.Admin.Plugins.SubControls
 				this.cbxForm.Properties.Items.Add( form );
 			}
 
-			if( loaderExisted )
+			if( !loaderExisted )
 				PluginWrapper.Unload( loader );
 		}
 
