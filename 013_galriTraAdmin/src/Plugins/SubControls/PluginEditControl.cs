@@ -1431,8 +1431,9 @@ namespace galriTra.Admin.Plugins.SubControls
                             }
 
                             list.Add(newfile);
+                            continue;
                         }
-                        // The file's Type then decides further entries. Updated becomes a Move.
+                        // For a file already in the start list, its Type decides further entries. Updated becomes a Move.
                         // LibrUpdated and ActiveLibrUpdated become an Update carrying fresh file
                         // contents.
                         switch (newfile.Type)
