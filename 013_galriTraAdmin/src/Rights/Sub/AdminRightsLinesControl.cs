@@ -42,6 +42,7 @@ namespace galriTra.Admin.Rights.Sub
 		private System.Collections.Hashtable m_U = new System.Collections.Hashtable();
 		private System.Collections.Hashtable m_L = new System.Collections.Hashtable();
 		private bool InvalidGray = false;
+		private System.Collections.Hashtable m_GrayVisited = new System.Collections.Hashtable();
 
 
 		private System.Guid m_SelectedUser = System.Guid.Empty;
@@ -611,12 +612,13 @@ namespace galriTra.Admin.Rights.Sub
 		private void GrayControlledByMe(Guid id)
 		{
 			List2.DegrayAll();
+			m_GrayVisited.Clear();
+			m_GrayVisited[id] = true;
 			DoGrayControlledByMe(id);
 		}
 		/// <summary>
-		/// Each id in m_Controls is greyed on the right, and the lines in its m_U list are greyed
-		/// too. Recursion continues only through ids that have a right-side item, and the Gray flag
-		/// stops cycles.
+		/// For each id in m_Controls, the lines in its m_U list are greyed on the right. Recursion
+		/// continues only through ids that have a left-side item, and m_GrayVisited stops cycles.
 		/// </summary>
 		private void DoGrayControlledByMe(Guid id)
 		{
@@ -626,10 +628,9 @@ namespace galriTra.Admin.Rights.Sub
 			for (int i = 0; i < c.Count; i++)
 			{
 				Guid gid = (Guid)c[i];
-				ItemInfo itm = RightItemInfoById[gid] as ItemInfo;
-				if (itm != null && !itm.Gray)
+				if (LeftItemInfoById.Contains(gid) && !m_GrayVisited.Contains(gid))
 				{
-					itm.Gray = true;
+					m_GrayVisited[gid] = true;
 					ColorLinesByUser(gid);
 					DoGrayControlledByMe(gid);
 				}
