@@ -264,6 +264,8 @@ namespace galriTra.Admin.Rights.Sub
         }
 
         private int m_FirstVisibleRow = 0;
+
+        private bool m_SaveFailed = false;
         
         /// <summary>
         /// Does nothing unless ClientStatic.BlockAdmin_Check() passes. The pressed button stays
@@ -288,6 +290,10 @@ namespace galriTra.Admin.Rights.Sub
                 {
                     case 0:
                         Save();
+                        if (m_SaveFailed)
+                        {
+                            break;
+                        }
                         if (this.OnButtonClicked != null)
                         {
                             this.OnButtonClicked(Tag);
@@ -296,6 +302,10 @@ namespace galriTra.Admin.Rights.Sub
 					
                     case 1:
                         Save();
+                        if (m_SaveFailed)
+                        {
+                            break;
+                        }
                         string ErrorString = "";
                         ClientStatic.Admin_ReloadServerFromDB(ESrvReloadDirection.srdRights, ref ErrorString);
                         break;
@@ -409,6 +419,7 @@ namespace galriTra.Admin.Rights.Sub
 
         public void Save()
         {
+            m_SaveFailed = false;
             try
             {
                 // формируем массив измененных контролеров
@@ -478,6 +489,7 @@ namespace galriTra.Admin.Rights.Sub
             catch (Exception exc)
             {
                 ClientStatic.Log(exc);
+                m_SaveFailed = true;
             }
         }
 
