@@ -1250,6 +1250,8 @@ namespace galriTra.Admin.Settings.Sub
 			if (gridTable.FocusedColumn == colAbonent2)
 				GetChekedToArray(m_EditedRecord.Abonent2);
 
+			Changed = true;
+
 			// Clearing the field makes the next PopupClosed a no-op until the popup is opened
 			// again.
 			m_EditedRecord = null;
