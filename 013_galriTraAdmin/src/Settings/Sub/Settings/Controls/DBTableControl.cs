@@ -320,6 +320,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 				gridTable.Columns = cols;
 
 				gridTable.DataSource = dt;
+				m_IsFilled = true;
 
 				gridTable.SortColumn(0, true);
 			}
