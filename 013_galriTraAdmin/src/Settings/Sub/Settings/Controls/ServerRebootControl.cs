@@ -807,7 +807,8 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
                                             dlg2.Title = title;
                                             dlg2.Multiselect = true;
                                             dlg2.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyComputer);
-                                            DialogResult res2 = dlg2.ShowDialog(this.FindForm());
+                                            DialogResult res2 = DialogResult.None;
+                                            this.Invoke((MethodInvoker)delegate { res2 = dlg2.ShowDialog(this.FindForm()); });
                                             if (res2 == DialogResult.OK)
                                             {
                                                 bool correct = false;
