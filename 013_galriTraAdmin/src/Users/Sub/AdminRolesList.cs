@@ -298,7 +298,7 @@ namespace galriTra.Admin.Users.Sub
 									lanvariaMB.ShowInfo(msg);
 								return;
 							}
-							if(role2remove.Childrens!=null)
+							if(role2remove.Childrens!=null && role2remove.Childrens.Count>0)
 							{
 								int count = role2remove.Childrens.Count;
 								if(count>0)
