@@ -395,11 +395,18 @@ namespace galriTra.Admin.Users.Sub.Roles
 			{
 				// In RefreshUsers only user nodes are given a Parent, so department nodes also
 				// come here. Their children are user nodes tagged with their CUser, and each one
-				// takes the new state in both the tree and RoleIsSet.
+				// takes the new state in both the tree and RoleIsSet. Under the top node the
+				// children are department nodes, so their user nodes take the new state too.
 				for (int i = 0; i < item.Children.Count; i++)
 				{
-					CUser cu = (CUser)item.Children[i].Tag;
-					RoleIsSet[cu] = item.Children[i].Checked = Value;
+					item.Children[i].Checked = Value;
+					if (item.Children[i].Tag is CUser)
+						RoleIsSet[(CUser)item.Children[i].Tag] = Value;
+					for (int j = 0; j < item.Children[i].Children.Count; j++)
+					{
+						CUser cu = (CUser)item.Children[i].Children[j].Tag;
+						RoleIsSet[cu] = item.Children[i].Children[j].Checked = Value;
+					}
 				}
 			}
 			else
