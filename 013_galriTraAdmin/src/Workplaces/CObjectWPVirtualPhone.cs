@@ -186,7 +186,7 @@ namespace galriTra.Admin.Workplaces
 			obj.ParentVirtual = null;
 			obj.DefaultUser = null;
 			obj.WebsockUser = null;
-			obj.StreamLines = null;
+			obj.StreamLines = new ArrayList();
 			obj.AccountNumber = m_AccountNumber;
 		}
 
