@@ -83,9 +83,10 @@ namespace galriTra.Admin.Workplaces.Drawing
                 }                
 
                 //готовим изображение
-                Bitmap map = new Bitmap(width, height, pf);
-                Graphics g = Graphics.FromImage(map);
-
+                using (Bitmap map = new Bitmap(width, height, pf))
+                {
+                using (Graphics g = Graphics.FromImage(map))
+                {
                 SetRenderingForGraphics(g);
 
                 // The transform lets RedrawFull keep drawing in field coordinates while the output
@@ -94,6 +95,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                     g.ScaleTransform(scale, scale);
                 RedrawFull(g);
                 g.Dispose();
+                }
 
                 // The image format follows the file extension, compared without the dot and
                 // case-insensitively. Any other extension goes to Save without an explicit format.
@@ -112,6 +114,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                     default:
                         map.Save(filepath);
                         break;
+                }
                 }
             }
             catch (Exception ex)
@@ -434,11 +437,13 @@ namespace galriTra.Admin.Workplaces.Drawing
                     }
                 }
 
-                // This runs even when SaveWorkPlaces reported an error, so after any save attempt
-                // that did not throw, the map counts as unmodified and the load/save time is
-                // refreshed.
-                ModifiedFlag = false;
-                m_LoadSaveTime = DateTime.Now;
+                // This runs when the data reached the database, so the map counts as unmodified
+                // and the load/save time is refreshed.
+                if (errors == null || (errors[0] == null && errors[2] == null))
+                {
+                    ModifiedFlag = false;
+                    m_LoadSaveTime = DateTime.Now;
+                }
             }
             catch (Exception ex)
             {
