@@ -120,7 +120,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                 }
 
                 // создание словаря по ListType -> ArrayList (для приоритетного создания объектов)
-                var olist = level["objects"] as ArrayList;
+                var olist = level["objects"] as ArrayList ?? new ArrayList();
                 {
                     // Group items by type and rebuild the list in a fixed order: areas and rooms
                     // first, then servers and gateways, then computers, then phones. Computers
