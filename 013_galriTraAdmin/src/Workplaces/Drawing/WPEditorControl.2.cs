@@ -314,11 +314,11 @@ namespace galriTra.Admin.Workplaces.Drawing
             ScrollH.Maximum = Math.Max(m_FieldRect.Right, offsX + R.Width + m_FieldRect.Left);
             // Page size is in scroll units of m_ScrollPixel pixels, with 10 pixels kept as
             // overlap. For example, a width of 410 with a step of 10 gives 40.
-            ScrollH.LargeChange = (R.Width - 10) / m_ScrollPixel;
+            ScrollH.LargeChange = Math.Max(0, (R.Width - 10) / m_ScrollPixel);
 
             ScrollV.Minimum = m_FieldRect.Top;
             ScrollV.Maximum = Math.Max(m_FieldRect.Bottom, offsY + R.Height + m_FieldRect.Top);
-            ScrollV.LargeChange = (R.Height - 10) / m_ScrollPixel;
+            ScrollV.LargeChange = Math.Max(0, (R.Height - 10) / m_ScrollPixel);
 
             m_WindowRect = new Rectangle(offsX, offsY, pBox.Width, pBox.Height);
 
