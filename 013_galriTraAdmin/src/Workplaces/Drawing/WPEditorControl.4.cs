@@ -43,8 +43,8 @@ namespace galriTra.Admin.Workplaces.Drawing
                         StartSelection.Y = ePoint.Y;
                         EndSelection.X = ePoint.X;
                         EndSelection.Y = ePoint.Y;
-                        // A point hit means the double click removes that point; a miss falls
-                        // through to the segment test, which inserts a point instead.
+                        // An inner point hit means the double click removes that point; a miss
+                        // falls through to the segment test, which inserts a point instead.
                         SelectedLinePoint = SelectedLine.InSelectionPoint(1, 1, ePoint.X, ePoint.Y);
                         if (SelectedLinePoint < 0) {
                             int index = SelectedLine.InSelectionInterval(1, 1, ePoint.X, ePoint.Y);
@@ -61,9 +61,9 @@ namespace galriTra.Admin.Workplaces.Drawing
                                 Cursor.Clip = pBox.RectangleToScreen(pBox.ClientRectangle);
                             }
                         }
-                        else {
-                            // This can remove any hit point, including an end point at index 0 or
-                            // Count - 1.
+                        else if (SelectedLinePoint > 0 && SelectedLinePoint < SelectedLine.Points.Count - 1) {
+                            // Only inner points are removed; end points at index 0 and Count - 1
+                            // stay attached to their objects.
                             SelectedLine.Points.RemoveAt(SelectedLinePoint);
                             RedrawWindowSelf();
                             SelectedLinePoint = -1;
