@@ -87,6 +87,8 @@ namespace galriTra.Admin.Workplaces.Drawing
           GetNextCoords(pos, ref x, ref y);
 
           // Bitmap coordinates exclude the scroll offset, while TempStartSelection includes it.
+          if (x < 0 || y < 0 || x >= m_BackBmp.Width || y >= m_BackBmp.Height)
+            continue;
           Color c = m_BackBmp.GetPixel(x, y);
           if (c.ToArgb() == c_SelectedObjectBorder.ToArgb())
             badClick = true;
@@ -181,10 +183,11 @@ namespace galriTra.Admin.Workplaces.Drawing
 
 			if( res != null) return res;
 
-			// With region_pos still -1 this loop does not run. This loop applies no level filter.
+			// With region_pos still -1 this loop does not run. The level filter matches the first loop.
 			for (int i = region_pos; i >= 0; i--)
 			{
 				CObjectWP obj = (CObjectWP)m_LevelObjectList[i];
+				if( obj.Level != m_CurrentLevel && obj.Type != EObjectWPType.wptypeServer ) continue;
 
 				if(obj.InSelection(1, 1, TempStartSelection.X, TempStartSelection.Y, TempEndSelection.X, TempEndSelection.Y))
 				{
