@@ -805,6 +805,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 					// The next gate or column starts past the widest child of this gate, plus the
 					// mwe margin.
 					left_f = maxLeftUnfixed;
+					top_f = beginTop;
 					if (nextmax != 0)
 					{
 						nextmax = 0;
