@@ -37,6 +37,8 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 
         private bool m_FormatShown = false;
 
+        private bool m_Saved = false;
+
 
         public PropertyRegion()
             : base()
@@ -99,7 +101,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
                 if (m_Objects.Count == 1)
                 {
                     SaveChanges();
-                    if (ci != null)
+                    if (ci != null && m_Saved)
                         ci(true);
                 }
             }
@@ -115,6 +117,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
         {
             if (m_Objects.Count == 1)
             {
+                m_Saved = false;
                 CObjectWPRegion cobj = m_Objects[0] as CObjectWPRegion;
 
                 int colorR = -1, colorG = -1, colorB = -1;
@@ -162,6 +165,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 
                 cobj.Name = this.NameEdit.Text;
                 cobj.Info = this.DescriptionEdit.Text;
+                m_Saved = true;
             }
         }
 
