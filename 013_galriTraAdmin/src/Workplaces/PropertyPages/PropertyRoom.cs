@@ -19,6 +19,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
         private Bitmap bmp = null;
         private bool m_NeedRedraw = false;
         private bool m_FormatShown = false;
+        private bool m_Saved = false;
         private EColorGroup m_ColorGroup = EColorGroup.Secondary;
         private Color m_CurrentColor = Color.White;
 
@@ -85,9 +86,10 @@ namespace galriTra.Admin.Workplaces.PropertyPages
             {
                 if (m_Objects.Count == 1)
                 {
+                    m_Saved = false;
                     this.SaveChanges();
                     // The owner is told to close only after the changes are written.
-                    if (cj != null) cj(true);
+                    if (cj != null && m_Saved) cj(true);
                 }
             }
             else if ((int)Tag == 1) // Cancel
@@ -150,6 +152,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
                 }
                 room.Name = NameEdit.Text;
                 room.Info = DescriptionEdit.Text;
+                m_Saved = true;
             }
         }
 
