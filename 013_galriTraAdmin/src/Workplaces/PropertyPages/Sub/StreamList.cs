@@ -341,10 +341,17 @@ namespace galriTra.Admin.Workplaces.PropertyPages.Sub
             try
             {
                 CSipChannelStream newStream = PropertyGate.StaticGetNewStream();
-                // The new stream takes its ParentGate from the first stream in the list, so the
-                // list must already hold at least one stream.
-                CSipChannelStream firstStream = m_Streams[0];
-                newStream.ParentGate = firstStream.ParentGate;
+                if(m_Streams == null)
+                {
+                    Streams = new CSipChannelStreamCollection();
+                }
+                // The new stream takes its ParentGate from the first stream in the list, when the
+                // list already holds one.
+                if(m_Streams.Count > 0)
+                {
+                    CSipChannelStream firstStream = m_Streams[0];
+                    newStream.ParentGate = firstStream.ParentGate;
+                }
 
                 m_Streams.Add(newStream);
 
