@@ -74,9 +74,10 @@ namespace galriTra.Office.Monitoring
             this.Tab.AddTab(tabCaption);
 
             // The saved value is the visible tab position, not the page number. Under a different
-            // tab set it can open a different page. A negative value falls back to 0.
+            // tab set it can open a different page. A negative value, or one past the last tab, falls
+            // back to 0.
             int iTabIndex = ClientStatic.Registry_GetInt("MonitoringPage", 0);
-            if (iTabIndex >= 0 && iTabIndex <= this.Tab.TabCount)
+            if (iTabIndex >= 0 && iTabIndex < this.Tab.TabCount)
             {
                 this.Tab.ActiveTabIndex = iTabIndex;
             }
