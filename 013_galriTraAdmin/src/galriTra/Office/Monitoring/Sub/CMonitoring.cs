@@ -110,12 +110,10 @@ namespace galriTra.Office.Monitoring.Sub
         {
             if (obj is CPreparedLink)
             {
-                // Only this instance's HasInside is checked, so such a link reports itself as
-                // greater than any other link.
-                if (!HasInside)
-                    return 1;
-
+                // A link without HasInside reports itself as greater than any link that has it.
                 CPreparedLink link = obj as CPreparedLink;
+                if (HasInside != link.HasInside)
+                    return HasInside ? -1 : 1;
                 int ret = Distance.CompareTo(link.Distance);
                 if (ret != 0)
                     return ret;
