@@ -411,6 +411,8 @@ namespace galriTra.Office.Monitoring.Sub
             var txt = this.GetSummary();
             // Clipboard.SetText does not accept an empty string. The popup only opens over a valid
             // row, so GetSummary normally has text here.
+            if (string.IsNullOrEmpty(txt))
+                return;
             Clipboard.SetText(txt);
         }
 
