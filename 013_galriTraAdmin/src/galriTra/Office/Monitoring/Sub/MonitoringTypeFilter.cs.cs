@@ -1070,7 +1070,7 @@ namespace galriTra.Office.Monitoring.Sub
 					}
 
 					//если на линии есть ID конференции
-					if (mr.confid != Guid.Empty && !HoTalk.Contains(mr.confid))
+					if (mr.confid != Guid.Empty && !HoTalk.Contains(mr.confid) && dicByConfID.Contains(mr.confid))
 					{
 						ArrayList lst = dicByConfID[mr.confid] as ArrayList;
 						
@@ -1245,6 +1245,19 @@ namespace galriTra.Office.Monitoring.Sub
                 // not once the UI has applied it.
                 this.BeginInvoke(h_refresh, new object[] { rows });
             }
+            catch (Exception exx)
+            {
+                if (exx is System.Runtime.Remoting.RemotingException ||
+                    exx is System.Net.Sockets.SocketException)
+                {
+                    ClientStatic.Log("Monitoring - remoting access failed, stop refreshing");
+                    this.BeginInvoke(new MethodInvoker(StopAutoRefresh));
+                }
+                else
+                {
+                    ClientStatic.Log(exx);
+                }
+            }
             finally 
             {
                 m_RefreshTick = (uint)Environment.TickCount;
@@ -1252,6 +1265,15 @@ namespace galriTra.Office.Monitoring.Sub
             }
         }
         private RefreshLinesInvoker h_refresh;
+
+        private void StopAutoRefresh()
+        {
+            menuAutoRefresh.Checked = false;
+            lock (MonitorTimer)
+            {
+                MonitorTimer.Stop();
+            }
+        }
 
         /// <summary>
         /// Runs the fetch and the apply on the calling thread. It skips the 500 ms throttle but
@@ -1713,6 +1735,7 @@ namespace galriTra.Office.Monitoring.Sub
                 if (ti != null)
                 {
                     menuOnlyActive.Checked = !ti.Checked;
+                    MonitoringType = menuOnlyActive.Checked ? EMonitoringType.EnabledOnly : EMonitoringType.All;
                 }
             }
             catch (Exception exx)
