@@ -109,11 +109,14 @@ namespace lanvaria.LogServer
 
 		public static void CloseLog()
 		{
-			// Runs without the lock, unlike OnWrite.
-			if(m_Log != null)
+			// Runs under the same lock as OnWrite.
+			lock(m_LockObject)
 			{
-				m_Log.CloseLog();
-				m_Log = null;
+				if(m_Log != null)
+				{
+					m_Log.CloseLog();
+					m_Log = null;
+				}
 			}
 		}
 
