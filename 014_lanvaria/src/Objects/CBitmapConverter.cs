@@ -285,9 +285,9 @@ namespace lanvaria.Objects
 											for (int x = 0; x < nw; ++x)
 											{
 												brt1 = visimg.GetPixel(x, y).GetBrightness();
-												brt2 = rnd.Next((int)deltabrt * 100);
+												brt2 = rnd.Next((int)(deltabrt * 100));
 												SetIndexedPixel(x, y, mapdst,
-													(brt1 * 100 > (brt2 + minbrt)));
+													(brt1 * 100 > (brt2 + minbrt * 100)));
 											}
 										}
 									}
