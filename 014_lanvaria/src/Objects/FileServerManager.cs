@@ -83,6 +83,7 @@ namespace lanvaria.Objects
 		{
 			if (m_LogFS == null) { return; }
 			m_LogFS.m_IsConfigureDone = true;
+			m_LogFS.m_MainSrv = mainsrv;
 
 			if (Volatile.Read(ref m_LogFS).IsStarted)
 			{ m_LogFS.Stop(); }
@@ -116,9 +117,12 @@ namespace lanvaria.Objects
 					{ break; }
 				}
 
-				if (!m_LogFS.IsInitialized)
+				lock (m_LogFS.m_InitLock)
 				{
-					m_LogFS.Init(mainsrv);
+					if (!m_LogFS.IsInitialized)
+					{
+						m_LogFS.Init(mainsrv);
+					}
 				}
 
 				string logpath = Path.Combine(LanvariaApp.WorkDirectory, "LOG");
@@ -191,6 +195,9 @@ namespace lanvaria.Objects
 		private volatile bool m_IsInitialized;
 
 		private volatile bool m_IsRestoredConnection;
+
+		private volatile bool m_MainSrv = true;
+		private object m_InitLock = new object();
 
 		private int m_CheckInterval = 5000;
 
@@ -518,9 +525,12 @@ namespace lanvaria.Objects
 					m_Conn.SocketClosed += c => Conn_SocketClosed();
 
 					LocalLog.Write("FS-Conn. Initializing");
-					if (!m_IsInitialized)
+					lock (m_InitLock)
 					{
-						Init();
+						if (!m_IsInitialized)
+						{
+							Init(m_MainSrv);
+						}
 					}
 
 					// The table is copied first because UpdateSpecialDirectories writes back into
@@ -1227,9 +1237,9 @@ namespace lanvaria.Objects
 			finally
 			{
 				if (fs != null) { fs.Close(); }
-				// On failure, h holds the path (before the create reply) or the handle hash (after
-				// it), so the delete targets whichever is known at that point.
-				if (!success) 
+				// On failure after the create reply, h holds the handle hash, so only the file
+				// created here is deleted.
+				if (!success && h != null && h.Contains("hash")) 
 				{ try { SendCommand(EOperation.FileDelete, h, null); } catch { } }
 			}
 
