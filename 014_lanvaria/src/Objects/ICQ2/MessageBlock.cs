@@ -60,6 +60,7 @@ namespace lanvaria.Objects.ICQ2
 		{
 			byte[] textData    = Tlv.Encoding.GetBytes(text);
 			byte[] textFragData = new byte[textData.Length + 4];
+			textFragData[1] = 1;
 			textData.CopyTo(textFragData, 4);
 			
 			fragments.Add(new MessageFragment((byte)MessageFragment.EFragment.Data, textFragData));
