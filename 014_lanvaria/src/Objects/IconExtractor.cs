@@ -365,14 +365,14 @@ namespace lanvaria.Objects
 							}
 							else
 							{
-								IntPtr sourceSmallHIcon = GetSourceSmallHIcon("%SystemRoot%\\system32\\SHELL32.dll", 74);
+								IntPtr sourceSmallHIcon = GetSourceSmallHIcon(Environment.ExpandEnvironmentVariables("%SystemRoot%\\system32\\SHELL32.dll"), 74);
 								managedIcon = GetManagedIcon(sourceSmallHIcon);
 								if (managedIcon != null)
 								{
 									Success = false;
 									return managedIcon;
 								}
-								sourceSmallHIcon = GetSourceLargeHIcon("%SystemRoot%\\system32\\SHELL32.dll", 74);
+								sourceSmallHIcon = GetSourceLargeHIcon(Environment.ExpandEnvironmentVariables("%SystemRoot%\\system32\\SHELL32.dll"), 74);
 								managedIcon = GetManagedIcon(sourceSmallHIcon);
 								if (managedIcon != null)
 								{
@@ -383,14 +383,14 @@ namespace lanvaria.Objects
 						}
 						else
 						{
-							IntPtr sourceSmallHIcon = GetSourceSmallHIcon("%SystemRoot%\\system32\\SHELL32.dll", 29);
+							IntPtr sourceSmallHIcon = GetSourceSmallHIcon(Environment.ExpandEnvironmentVariables("%SystemRoot%\\system32\\SHELL32.dll"), 29);
 							managedIcon = GetManagedIcon(sourceSmallHIcon);
 							if (managedIcon != null)
 							{
 								Success = false;
 								return managedIcon;
 							}
-							sourceSmallHIcon = GetSourceLargeHIcon("%SystemRoot%\\system32\\SHELL32.dll", 29);
+							sourceSmallHIcon = GetSourceLargeHIcon(Environment.ExpandEnvironmentVariables("%SystemRoot%\\system32\\SHELL32.dll"), 29);
 							managedIcon = GetManagedIcon(sourceSmallHIcon);
 							if (managedIcon != null)
 							{
@@ -401,14 +401,14 @@ namespace lanvaria.Objects
 					}
 					else
 					{
-						IntPtr sourceSmallHIcon = GetSourceSmallHIcon("%SystemRoot%\\system32\\SHELL32.dll", 2);
+						IntPtr sourceSmallHIcon = GetSourceSmallHIcon(Environment.ExpandEnvironmentVariables("%SystemRoot%\\system32\\SHELL32.dll"), 2);
 						managedIcon = GetManagedIcon(sourceSmallHIcon);
 						if (managedIcon != null)
 						{
 							Success = false;
 							return managedIcon;
 						}
-						sourceSmallHIcon = GetSourceLargeHIcon("%SystemRoot%\\system32\\SHELL32.dll", 2);
+						sourceSmallHIcon = GetSourceLargeHIcon(Environment.ExpandEnvironmentVariables("%SystemRoot%\\system32\\SHELL32.dll"), 2);
 						managedIcon = GetManagedIcon(sourceSmallHIcon);
 						if (managedIcon != null)
 						{
@@ -418,14 +418,14 @@ namespace lanvaria.Objects
 					}
 				}
 				// Last resort, used for any extension that got no icon above.
-				IntPtr sourceSmallHIcon2 = GetSourceSmallHIcon("%SystemRoot%\\system32\\SHELL32.dll", 0);
+				IntPtr sourceSmallHIcon2 = GetSourceSmallHIcon(Environment.ExpandEnvironmentVariables("%SystemRoot%\\system32\\SHELL32.dll"), 0);
 				Icon managedIcon2 = GetManagedIcon(sourceSmallHIcon2);
 				if (managedIcon2 != null)
 				{
 					Success = false;
 					return managedIcon2;
 				}
-				sourceSmallHIcon2 = GetSourceLargeHIcon("%SystemRoot%\\system32\\SHELL32.dll", 0);
+				sourceSmallHIcon2 = GetSourceLargeHIcon(Environment.ExpandEnvironmentVariables("%SystemRoot%\\system32\\SHELL32.dll"), 0);
 				managedIcon2 = GetManagedIcon(sourceSmallHIcon2);
 				if (managedIcon2 != null)
 				{
