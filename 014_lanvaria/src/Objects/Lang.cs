@@ -555,6 +555,12 @@ namespace lanvaria.Objects
 				}
 			}
 
+			if(textVal == null)
+			{
+				reader.Read();
+				return;
+			}
+
 			string hashkey = prefix + "." + key;
             // Escape markers become control characters. "#\r\n#" is replaced last, after the
             // separate \n and \r markers, which do not match inside it.
