@@ -107,11 +107,22 @@ namespace lanvaria.Objects
 			}
 			if(bDoUpdate==true)
 			{
-				lock(m_UpdateLock)
+				try
 				{
-					// If the invoker throws, the updating flag is never cleared. From then on,
-					// other callers return old data or wait, depending on ForceUpdateSpan.
-					m_CachedData=m_Invoker(param);
+					lock(m_UpdateLock)
+					{
+						// If the invoker throws, the updating flag is cleared and the exception
+						// passes on to the caller, so a later call can try the refresh again.
+						m_CachedData=m_Invoker(param);
+					}
+				}
+				catch
+				{
+					lock(m_UpdateCheckLock)
+					{
+						m_IsUpdatingNow=false;
+					}
+					throw;
 				}
 
 				lock(m_UpdateCheckLock)
