@@ -31,14 +31,14 @@ namespace lanvaria.Objects
                     // re-sorting an already ordered list.
                     if (m_Sorted != value)
                     {
-                        m_Sorted = value;
-                        if (m_Sorted == true)
+                        if (value == true)
                         {
                             // Uses the default ArrayList comparison, not internal_Compare, so both
                             // must order the stored items the same way or the binary searches
                             // below will miss items.
                             m_List.Sort();
                         }
+                        m_Sorted = value;
                     }
                 }
             }
@@ -242,7 +242,7 @@ namespace lanvaria.Objects
 
                 // Checked after the clamps, so a start past the end gives -1 before any element is
                 // read.
-                if (listcount <= startIndex)
+                if (listcount <= startIndex || count <= 0)
                 {
                     return -1;
                 }
