@@ -13,12 +13,13 @@ namespace lanvaria.Objects
 		public struct SYSTEM_INFO
 		{
 			public uint dwOemId;
-			public ushort wProcessorArchitecture;
-			public ushort wReserved;
+			public ushort wProcessorArchitecture { get { return (ushort)(dwOemId & 0xFFFF); } }
+			public ushort wReserved { get { return (ushort)(dwOemId >> 16); } }
 			public uint dwPageSize;
 			private IntPtr lpMinimumApplicationAddress;
 			private IntPtr lpMaximumApplicationAddress;
-			public uint dwActiveProcessorMask;
+			private UIntPtr activeProcessorMask;
+			public uint dwActiveProcessorMask { get { return (uint)activeProcessorMask.ToUInt64(); } }
 			public uint dwNumberOfProcessors;
 			public uint dwProcessorType;
 			public uint dwAllocationGranularity;
