@@ -134,7 +134,7 @@ namespace lanvaria.Objects
 
                         // Every path segment is tested, so a mask that matches a folder name
                         // selects every file beneath it.
-                        foreach (string fileNamePart in FileName.Split('\\', '/'))
+                        foreach (string fileNamePart in entry.Name.Split('\\', '/'))
                         {
                             for (int i = 0; i < rxs.Length; i++)
                             {
@@ -214,7 +214,7 @@ namespace lanvaria.Objects
             {
                 block = s.Read(buff, 0, BUF_SIZE);
                 if (block > 0) ms2.Write(buff, 0, block);
-            } while (block == BUF_SIZE);
+            } while (block > 0);
 
           
 
