@@ -201,8 +201,11 @@ namespace lanvaria.Objects
                 {
                     // Input is written once, as is, with no newline added.
                     if (waitinfo.ConsoleInput)
+                    {
                         if (info.ConsoleInput != null && info.ConsoleInput != "")
                             process.StandardInput.Write(info.ConsoleInput);
+                        process.StandardInput.Close();
+                    }
                     if (info.WaitExec)
                     {
                         // Filled in before the thread starts so WaitProcess sees a complete
