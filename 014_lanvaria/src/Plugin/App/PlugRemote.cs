@@ -345,8 +345,8 @@ namespace lanvaria.Plugin.App
         }
 
         /// <summary>
-        /// In modes 1 and 2, map is passed inside an object array. Only the direct call hands the
-        /// variable itself to the loader by ref.
+        /// In modes 1 and 2, map is passed inside an object array, and the loader's update is
+        /// copied back from it. Only the direct call hands the variable itself to the loader by ref.
         /// </summary>
         public int CheckAssemblyState(ref string map)
         {
@@ -361,6 +361,7 @@ namespace lanvaria.Plugin.App
                 ManualResetEvent local = inv.mre;
                 inv.mre = null;
                 ResourceCounter.DisposeEvent(ref local);
+                map = (string)inv.param[0];
                 return (int)inv.result;
             }
             else if (m_UseQueueThread == 2)
@@ -368,7 +369,9 @@ namespace lanvaria.Plugin.App
                 CInvoker inv = new CInvoker();
                 inv.d = new MethodInvokerRefStrRetInt(remoteLoader.CheckAssemblyState);
                 inv.param = new object[] { map };
-                return (int)m_Frm.Invoke(inv.d, inv.param);
+                int state = (int)m_Frm.Invoke(inv.d, inv.param);
+                map = (string)inv.param[0];
+                return state;
             }
             else
                 return remoteLoader.CheckAssemblyState(ref map);
