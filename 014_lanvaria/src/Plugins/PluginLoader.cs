@@ -255,7 +255,7 @@ namespace lanvaria.Plugins
                                 // UTF-8 "key=value;..." text, so paths holding spaces or
                                 // semicolons need no shell quoting; the starter must split it by
                                 // the same keys.
-                                string arg = string.Format("port={0};asm={1};app={2};appname={3};appsubdir={4};baseproc={5}", port, asmpath, System.Windows.Forms.Application.StartupPath, lanvaria.Objects.LanvariaApp.ApplicationName, lanvaria.Objects.LanvariaApp.ApplicationSubDir, System.Diagnostics.Process.GetCurrentProcess().Handle.ToInt32());
+                                string arg = string.Format("port={0};asm={1};app={2};appname={3};appsubdir={4};baseproc={5}", port, asmpath, System.Windows.Forms.Application.StartupPath, lanvaria.Objects.LanvariaApp.ApplicationName, lanvaria.Objects.LanvariaApp.ApplicationSubDir, System.Diagnostics.Process.GetCurrentProcess().Id);
                                 byte[] barg = System.Text.Encoding.UTF8.GetBytes(arg);
                                 string b64arg = Convert.ToBase64String(barg);
                                 string newarg = string.Format("b64={0}", b64arg);
@@ -277,12 +277,13 @@ namespace lanvaria.Plugins
                                     try
                                     {
                                         // SocketClosed is subscribed only when Connect returns
-                                        // true; a false return still leaves the loop without that
-                                        // subscription, so a lost socket then never unloads the
-                                        // plugin.
+                                        // true; a false return is retried like a failed attempt.
                                         if (tcp.Connect(port))
+                                        {
                                             tcp.SocketClosed += new ThreadStart(tcp_SocketClosed);
-                                        break;
+                                            break;
+                                        }
+                                        throw new Exception("Could not connect to plugin process");
                                     }
                                     catch (Exception exc)
                                     {
