@@ -214,13 +214,19 @@ namespace lanvaria.Service
 						{
 							m_CntWriter--;
 							if ( m_CntWriter == 0 )
+							{
+								m_Queue.Remove(portion);
 								PopNext();
+							}
 						}
 						else
 						{
 							m_CntReader--;
 							if ( m_CntReader == 0 )
+							{
+								m_Queue.Remove(portion);
 								PopNext();
+							}
 						}
 					}
 					else
@@ -928,7 +934,7 @@ namespace lanvaria.Service
 			// DowngradeFromWriterLock uses it to restore that count.
 			RWUpgradeCookie cookie = new RWUpgradeCookie();
 			cookie.rlockcount = prevc;
-			if ( prevc > 0 )
+			while ( GetReaderLockHeld(currid) )
 				ReleaseReaderLock();
 			AcquireWriterLock(timeout);
 			return cookie;
