@@ -195,9 +195,9 @@ namespace lanvaria.Service
 				{
 					m_WatcherHash.Remove(watcheridvar);
 				}
-			}
 
-			m_Timer.Start();
+				m_Timer.Start();
+			}
 		}
 
 		public static int CountThreads
@@ -918,7 +918,18 @@ namespace lanvaria.Service
 						return;
 					}
 
-					CThreadStartInfo peekeo = m_Orders.Peek() as CThreadStartInfo;
+					CThreadStartInfo peekeo = null;
+					lock(m_Orders.SyncRoot)
+					{
+						if (m_Orders.Count>0)
+						{
+							peekeo = m_Orders.Peek() as CThreadStartInfo;
+						}
+					}
+					if (peekeo == null)
+					{
+						return;
+					}
 					delta = (uint)Environment.TickCount - peekeo.OrderTick;
 					if (delta < 300)
 					{
@@ -1615,9 +1626,9 @@ namespace lanvaria.Service
 					// thread out of both queues.
 					ResourceCounter.DisposeThreadSimple(Thread.CurrentThread);
 					objectThread = null;
+					ResourceCounter.RemoveThread(this);
 					ResourceCounter.DisposeEvent(ref resetEvent);
 					resetEvent = null;
-					ResourceCounter.RemoveThread(this);
 
 					if (ResourceCounter.m_CachedThreadFreeMode == 0)
 					{
