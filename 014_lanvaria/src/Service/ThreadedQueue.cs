@@ -351,6 +351,8 @@ namespace lanvaria.Service
 							else if (m_MessageQueue.Count > 0)
 							{
 								m = m_MessageQueue.Dequeue();
+								if (m_MessageQueue2.Count > 0)
+									m_MessageQueue2.Enqueue(m);
 							}
 							else
 							{
@@ -423,6 +425,8 @@ namespace lanvaria.Service
 								if (m_MessageQueue.Count > 0)
 								{
 									m = m_MessageQueue.Dequeue();
+									if (m_MessageQueue2.Count > 0)
+										m_MessageQueue2.Enqueue(m);
 									wait = false;
 								}
 								else
@@ -505,6 +509,8 @@ namespace lanvaria.Service
 								if (m_MessageQueue.Count > 0)
 								{
 									m = m_MessageQueue.Dequeue();
+									if (m_MessageQueue2.Count > 0)
+										m_MessageQueue2.Enqueue(m);
 									wait_cnt = 0;
 									wait = false;
 								}
