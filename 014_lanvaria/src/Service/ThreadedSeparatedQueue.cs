@@ -380,6 +380,12 @@ namespace lanvaria.Service
 				try
 				{
 
+					if (m_ThreadModel == EThreadModel.Release)
+					{
+						StartThreadTimered();
+						break;
+					}
+
 					// The reset comes before the scan, so a Set from a message that arrives during
 					// the scan is not lost and the wait below returns at once.
 					m_Event.Reset();
