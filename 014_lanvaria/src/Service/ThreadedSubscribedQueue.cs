@@ -31,6 +31,9 @@ namespace lanvaria.Service
         private ThreadStart invokerThreadStart;
         private volatile bool m_UseBasicLockPriority;
         private ThreadPriority m_BasicLockPriority = ThreadPriority.Normal;
+        // Payload given to queued messages emptied by ClearQueue in single-subscriber mode, so
+        // their indexes are still consumed in order without invoking the subscriber.
+        private static readonly object m_ClearedMessage = new object();
 
         public ThreadedSubscribedQueue(int maxthreadcount, bool singlesubscriberthread)
         {
@@ -124,8 +127,16 @@ namespace lanvaria.Service
                     try
                     {
                         Monitor.Enter(objB = this.m_LockObj, ref flag2);
-                        this.m_MessageQueue.Clear();
-                        this.m_MessageQueue2.Clear();
+                        if (this.m_SingleSubscriberThread)
+                        {
+                            MarkCleared(this.m_MessageQueue);
+                            MarkCleared(this.m_MessageQueue2);
+                        }
+                        else
+                        {
+                            this.m_MessageQueue.Clear();
+                            this.m_MessageQueue2.Clear();
+                        }
                     }
                     finally
                     {
@@ -146,6 +157,18 @@ namespace lanvaria.Service
             finally
             {
                 this.RestoreThreadPriority(basicLockPriority);
+            }
+        }
+
+        private static void MarkCleared(Queue queue)
+        {
+            foreach (object item in queue)
+            {
+                COrientedMessage message = item as COrientedMessage;
+                if (message != null)
+                {
+                    message.Message = m_ClearedMessage;
+                }
             }
         }
 
@@ -805,7 +828,10 @@ namespace lanvaria.Service
                     // The handled index advances before the invoker runs, so a message whose
                     // handler throws still counts as done and does not block the ones behind it.
                     this.m_LastHandledMessageIndex = message.Index;
-                    this.m_Invoker.Invoke(message.Message);
+                    if (!object.ReferenceEquals(message.Message, ThreadedSubscribedQueue.m_ClearedMessage))
+                    {
+                        this.m_Invoker.Invoke(message.Message);
+                    }
                 }
                 catch (ThreadAbortException)
                 {
