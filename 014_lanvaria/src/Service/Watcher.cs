@@ -689,9 +689,10 @@ namespace lanvaria.Service
 			// passed since the last run. Timer callbacks can overlap or come late, so the check is
 			// repeated under m_FilterLock before the tick is claimed.
 			if(elapsedfirst < 800) return;
-			// If the unsigned difference is above Int32.MaxValue, the last tick is ahead of now,
-			// which comes from wraparound or a stale value. That run is skipped.
-			if(elapsedfirst > Int32.MaxValue) return;
+			// If the unsigned difference is above Int32.MaxValue and the last tick has been set,
+			// the last tick is ahead of now, which comes from wraparound or a stale value. That run
+			// is skipped. A zero last tick means no run has happened yet.
+			if(elapsedfirst > Int32.MaxValue && this.m_WatcherLastTick != 0) return;
 
 			try
 			{
@@ -702,7 +703,7 @@ namespace lanvaria.Service
 					tick = (uint) Environment.TickCount;
 					elapsed = tick - this.m_WatcherLastTick;
 					if(elapsed < 800) return;
-					if(elapsed > Int32.MaxValue) return;
+					if(elapsed > Int32.MaxValue && this.m_WatcherLastTick != 0) return;
 					// This also skips the run when a resource dump finished less than 800 ms ago.
 					// That keeps a slow dump followed by a queued callback from logging twice.
 					if(tick - this.m_LastTick < 800) return;
