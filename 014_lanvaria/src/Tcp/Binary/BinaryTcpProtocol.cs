@@ -64,6 +64,7 @@ namespace lanvaria.Tcp.Binary
 		/// </summary>
 		public BinaryTcpProtocol(string configs)
 		{
+			m_ConfigS = configs;
 			m_LogDebug = (lanvaria.Classes.AppConfiguration.AppSettings[
 				String.Format("{0}_LogDebug", m_ConfigS)] == "1");
 			m_LogTransport = (lanvaria.Classes.AppConfiguration.AppSettings[
@@ -873,7 +874,7 @@ namespace lanvaria.Tcp.Binary
 					datasXX.Remove(conn.handle);
 				}
 			}
-			if(sock != null && !sock.Connected)
+			if(sock != null)
 			{
 				tcp.SocketClosing(sock); // довольно жесткое "прощание"
 			}
