@@ -130,7 +130,7 @@ namespace lanvaria.Tcp.FileServer
 				Array.Copy(lenb, 0, pack, 2, lenb.Length);
 				Array.Copy(data, 0, pack, 20, data.Length);
 			}
-			return this.SendPacket(conn, data);
+			return this.SendPacket(conn, pack);
 		}
 
 		public bool SendRaw(CFileServerConnection conn, byte[] data)
