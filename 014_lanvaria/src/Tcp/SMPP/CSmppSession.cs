@@ -146,9 +146,14 @@ namespace lanvaria.Tcp.SMPP
 				case EPduType.query_sm_resp:
 				case EPduType.submit_sm_resp:
 				case EPduType.data_sm_resp:
+				case EPduType.enquire_link_resp:
 
 				case EPduType.generic_nack:
 					HandlePdu_Response(msgid, status, seqno, pdu);
+					break;
+
+				default:
+					HandlePdu_Request(msgid, status, seqno, pdu);
 					break;
 			}
 			#endregion
@@ -383,7 +388,7 @@ namespace lanvaria.Tcp.SMPP
 		#region SendPdu_GenericNack
 		private void SendPdu_GenericNack(uint seqno, EFailure status)
 		{
-			CSmppPdu pdu = PrepareResponsePdu(EPduType.bind_transceiver, seqno);
+			CSmppPdu pdu = PrepareResponsePdu(EPduType.generic_nack, seqno);
 			pdu.status = status;
 
 			SendPdu(pdu);
@@ -470,6 +475,7 @@ namespace lanvaria.Tcp.SMPP
 					break;
 
 				case ESmppSessionState.Unbound:
+				case ESmppSessionState.Closed:
 					GlobalTimer.StopTimer(m_EnquireObj);
 					break;
 			}
