@@ -342,8 +342,7 @@ namespace lanvaria.Tcp.SMPP
                 if (savePriority != ThreadPriority.Highest)
                     Thread.CurrentThread.Priority = ThreadPriority.Highest;
 
-                base.SendPacket(conn, packetbytes);
-                return true;
+                return base.SendPacket(conn, packetbytes);
             }
             catch
             {
