@@ -168,9 +168,9 @@ namespace lanvaria.Tcp.WSEngine {
         /// Пересоздает слушатель
         /// </summary>
         public void Start(IPAddress ipinterface, Int32 port)   {
-            // A new listener replaces the previous one before the running check. The IsRunning
-            // test below therefore only ever sees the fresh listener, and the old one is never
-            // stopped here.
+            // A listener that is already running is kept. Otherwise a new listener replaces the
+            // previous one.
+            if (m_TcpSocket != null && m_TcpSocket.IsRunning) return;
             CreateListener();
 
            
@@ -380,8 +380,8 @@ namespace lanvaria.Tcp.WSEngine {
 
 
             // Starts at 5 and drops by one on every pass, but each successfully sent response adds
-            // one back. So only passes that end without a response (the CONNECT reply, the 400 for
-            // a receive error) use up the budget: five such passes in a row end the loop and close
+            // one back. So only passes that end without a handler response (the CONNECT reply, the
+            // 400 and 405 replies) use up the budget: five such passes in a row end the loop and close
             // the connection.
             int IterCounter = 5;
             int ReadIterator = 0;
@@ -452,20 +452,21 @@ namespace lanvaria.Tcp.WSEngine {
                                         break;
 
                                     case "POST":
-                                        // After the 400 is sent, bomb stays false. The handlers
-                                        // still run on the same request, so a second response
-                                        // follows the 400 on the same socket.
+                                        // After the 400 is sent, bomb is set, so the handlers
+                                        // do not run for this request.
                                         if (incontent == null || incontent.ContentLen == 0) {
                                             TcpLog.Write("POST. Receive Error. Responsing 400 Bad Request");
                                             if (!conn.Sock_HttpSendResponse(sock, TcpConnection.http_400BadRequest)) return;
+                                            bomb = true;
                                         }
                                         break;
 
                                     default:
                                         TcpLog.Write("Unknown method query: " + headerinfo.Method + ". Responsing 405 Method Not Allowed");
-                                        // As with the POST error, the handlers still run after the
-                                        // 405 unless sending it failed.
+                                        // As with the POST error, the handlers do not run after
+                                        // the 405.
                                         if (!conn.Sock_HttpSendResponse(sock, TcpConnection.http_405NotAllowed)) return;
+                                        bomb = true;
                                         break;
                                 }
                             }
@@ -606,14 +607,14 @@ namespace lanvaria.Tcp.WSEngine {
                                 String contenttype = "";
                                 for (int i = 0; i < retheaders.Count; i++) {
                                     if (retheaders[i].ToLower().StartsWith("content-type:")) {
-                                        // 13 is the length of "content-type:". The comparison is
-                                        // exact, so a charset suffix such as "; charset=UTF-8"
-                                        // stops the body from being parsed as parameters.
+                                        // 13 is the length of "content-type:". Parameters after
+                                        // ';' such as "; charset=UTF-8" are ignored in the
+                                        // comparison below.
                                         contenttype = retheaders[i].Remove(0, 13).Trim();
                                         break;
                                     }
                                 }
-                                if (contenttype == "application/x-www-form-urlencoded")
+                                if (contenttype.Split(';')[0].Trim() == "application/x-www-form-urlencoded")
                                     pageparameters = UTF8Encoding.UTF8.GetString(wrp.incontentbytes);
                             }
 
