@@ -265,7 +265,13 @@ namespace lanvaria.Tcp
         {
             CWebSockConnection conn = param[0] as CWebSockConnection;
 
-            m_SendQueue.ClearQueue();
+            lock (m_Connections.SyncRoot)
+            {
+                if (m_Connections.Count == 0)
+                {
+                    m_SendQueue.ClearQueue();
+                }
+            }
             lock (conn.MultipartCollectors.SyncRoot)
             {
                 conn.MultipartCollectors.Clear();
@@ -356,7 +362,7 @@ namespace lanvaria.Tcp
                         else if (dqueue.Count > 0)
                         {
                             //found end of packet, get all partial data stored and compile them
-                            int messagelen = conn.internal_CurrentDataLen;
+                            int messagelen = conn.internal_CurrentDataLen + c2;
                             readmessage = new byte[messagelen];
                             int t = 0;
                             int count = dqueue.Count;
@@ -592,7 +598,7 @@ namespace lanvaria.Tcp
                         break;
                 }
 
-                if (realpayloadlen > int.MaxValue || realpayloadlen < 0)
+                if (realpayloadlen > int.MaxValue - minheaderlen || realpayloadlen < 0)
                 {
                     m_TCP.SendShutdown(conn.sock);
                     return EReadResult.None;
@@ -863,6 +869,8 @@ namespace lanvaria.Tcp
                 return true;
             }
 
+            lock (wsdata)
+            {
             wsdata.TickLastArrive = currentTick;
 
             switch (content_transfer_encoding)
@@ -904,6 +912,7 @@ namespace lanvaria.Tcp
                 }
 
                 PerformIncomingMessage(conn, totalbytes);
+            }
             }
 
             return true;
@@ -1302,6 +1311,10 @@ namespace lanvaria.Tcp
                     }
 
                     int tickElapsed = Environment.TickCount - (int)tick;
+                    if (tickElapsed > timeout)
+                    {
+                        break;
+                    }
                 }
 
                 if (totalwritten == towrite)
