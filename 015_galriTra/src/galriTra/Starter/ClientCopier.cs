@@ -484,7 +484,11 @@ namespace galriTra.Starter
         LogCopier.Write("Free Mutex...");
         // ReleaseMutex throws if this thread does not own the mutex, for example when both waits
         // timed out.
-        mutex.ReleaseMutex();
+        try
+        {
+          mutex.ReleaseMutex();
+        }
+        catch (ApplicationException) { }
         mutex.Close();
         LogCopier.Write("Success");
       }
