@@ -573,7 +573,7 @@ namespace galriTra.Controls
 
 		public void PrepareShowing(int initialtab)
 		{
-			Tab.ActiveTabIndex = 1;
+			Tab.ActiveTabIndex = initialtab;
 		}
 
 		private void ArgumentForm_Activated(object sender, System.EventArgs e)
