@@ -64,6 +64,23 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void VerticalChartDrawsRowsOfEqualValues()
+		{
+			var chart = new CVerticalChart { Size = new Size(500, 300), LoadColumnWidthFromRegistry = false };
+			var graphic = new CVerticalChart.Graphic();
+			graphic.Add(new CVerticalChart.GraphicItem(5));
+			graphic.Add(new CVerticalChart.GraphicItem(5));
+			chart.Graphics.Add(graphic);
+			chart.Legend.Add("Mon");
+			chart.Legend.Add("Tue");
+			var bar = ((SolidBrush)typeof(CVerticalChart).GetMethod("GetBrush", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+				.Invoke(null, new object[] { 0 })).Color.ToArgb();
+			var bmp = (Bitmap)chart.GetImage();
+			int barPixels = Enumerable.Range(0, bmp.Width * bmp.Height).Count(i => bmp.GetPixel(i % bmp.Width, i / bmp.Width).ToArgb() == bar);
+			Assert.True(barPixels > 1000, "bar pixels: " + barPixels);
+		}
+
+		[Fact]
 		public void ClientColorsLoadAndSaveTheColourFile()
 		{
 			string file = Path.GetTempFileName();

@@ -859,6 +859,8 @@ namespace galriTra.Controls
                         maxValue = value;
                 }
             }
+            if (maxValue <= minValue)
+                minValue = maxValue - Math.Max(1, Math.Abs(maxValue));
 
 
 
@@ -1045,9 +1047,9 @@ namespace galriTra.Controls
                             else
                             {
                                 lefts[j + 1] = curRight - right;
-                                if (j == 0)
-                                    lefts[j] = right;
                             }
+                            if (j == 0)
+                                lefts[j] = right;
                             // Label width is estimated from the character count, not measured, so
                             // choosing a layout needs no Graphics text calls.
                             lengths[j] = TextLen(text);
