@@ -597,7 +597,7 @@ namespace galriTra.Controls
 				idx_carret, "[" + item.Text + "]" );
 
 			txtExpr.Focus();
-			txtExpr.SelectionStart = idx_carret + item.Text.Length + 4;
+			txtExpr.SelectionStart = idx_carret + item.Text.Length + 2;
 			txtExpr.ScrollToView();
 		}
 
