@@ -677,8 +677,8 @@ namespace galriTra.Controls
 			}
 			// When nothing is focused, m_Var still holds the previous choice. Service variables
 			// can be neither edited nor deleted.
-			BtnRen.Enabled = m_Var.VarType != EVarType.ServiceVariables;
-			BtnDel.Enabled = (m_Var.VarType != EVarType.ServiceVariables);
+			BtnRen.Enabled = m_Var == null || m_Var.VarType != EVarType.ServiceVariables;
+			BtnDel.Enabled = (m_Var == null || m_Var.VarType != EVarType.ServiceVariables);
 		}
 	}
 }
