@@ -796,7 +796,7 @@ namespace galriTra.Controls
         {
             // Ctrl+Enter acts as Next; KeyPreview lets the form see the key before the focused
             // control does.
-            if (e.KeyCode == Keys.Return && e.Control)
+            if (e.KeyCode == Keys.Return && e.Control && btNext.Enabled)
             {
                 btNext_Click(sender, e);
                 e.Handled = true;
