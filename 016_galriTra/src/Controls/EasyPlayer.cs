@@ -183,11 +183,16 @@ namespace galriTra.Controls
 		}
 		protected override void Dispose( bool disposing )
 		{
+			lock (m_DrawTimer)
+			{
+				m_DrawTimer.Stop();
+				m_DrawTimer.Dispose();
+			}
 			base.Dispose (disposing);
 
 			sfcenter.Dispose(); sfright.Dispose(); brushTrack.Dispose(); brushButtonActive.Dispose(); brushButtonSelect.Dispose();
 			brushButtonDisabled.Dispose(); hintFont.Dispose(); brushBack.Dispose(); penBack.Dispose(); brushFore.Dispose();
-			penTrack.Dispose();
+			penTrack.Dispose(); tmpPen.Dispose();
 		}
 
 
