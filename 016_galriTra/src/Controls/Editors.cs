@@ -213,11 +213,11 @@ namespace galriTra.Controls
 		{
 			add
 			{
-				m_eventDrawItem += value;
+				base.DrawItem += value;
 			}
 			remove
 			{
-				m_eventDrawItem -= value;
+				base.DrawItem -= value;
 			}
 		}
 		/// <summary>
@@ -671,11 +671,11 @@ namespace galriTra.Controls
 			{
 				// WM_MOUSEWHEEL carries the signed wheel delta in the high word of WParam.
 				// Shifting right by 16 keeps the sign, so one notch down gives -120.
-				int wparam = m.WParam.ToInt32() >> 16;
+				int wparam = unchecked((int)m.WParam.ToInt64()) >> 16;
 				Point p;
 				// LParam packs screen X in the low word and Y in the high word. Point(int) splits
 				// it the same way, so these are screen coordinates, not client ones.
-				p = new Point(m.LParam.ToInt32());
+				p = new Point((int)m.LParam.ToInt64());
 
 				MouseEventArgs e = new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, wparam);
 
