@@ -33,6 +33,8 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
 		
 		private CScriptHandle		m_Script			= null;
 		private DataImageSource		m_Data				= null;
+		private EArgumentType		m_ArgType;
+		private EImageDataType		m_DataType;
 
 		private System.ComponentModel.Container components = null;
 
@@ -212,7 +214,7 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
 				m_CtrlSql.Parent   = MainPanel;
 
 				// Setting ActiveTabIndex here is expected to raise Tab_TabChange, so the matching
-				// page is shown and the argument type is written back into m_Data.
+				// page is shown and the argument type is recorded for m_Data.
 				GetPagesData();
 
 				IsSelected = false;
@@ -227,8 +229,8 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
 		#region Triggers
 
 		/// <summary>
-		/// Switching tabs alone changes m_Data.Argument.ArgType and DataType, even if the dialog is
-		/// later cancelled, because m_Data is the caller's object.
+		/// Switching tabs records the argument type and data type; they are written into m_Data
+		/// only when the dialog is confirmed, because m_Data is the caller's object.
 		/// </summary>
 		protected override void Tab_TabChange(object sender, EventArgs e)
 		{
@@ -237,23 +239,23 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
 			{
 				case 0:
 					ctrl = m_CtrlFile;
-					m_Data.Argument.ArgType = EArgumentType.ImageFileName;
-					m_Data.DataType = EImageDataType.ImageFile;
+					m_ArgType = EArgumentType.ImageFileName;
+					m_DataType = EImageDataType.ImageFile;
 					break;
 				case 1:
 					ctrl = m_CtrlVar;
-					m_Data.Argument.ArgType = EArgumentType.Variable;
-					m_Data.DataType = EImageDataType.Variable;
+					m_ArgType = EArgumentType.Variable;
+					m_DataType = EImageDataType.Variable;
 					break;
 				case 2:
 					ctrl = m_CtrlExpr;
-					m_Data.Argument.ArgType = EArgumentType.Expression;
-					m_Data.DataType = EImageDataType.Expression;
+					m_ArgType = EArgumentType.Expression;
+					m_DataType = EImageDataType.Expression;
 					break;
 				case 3:
 					ctrl = m_CtrlSql;
-					m_Data.Argument.ArgType = EArgumentType.SqlQuery;
-					m_Data.DataType = EImageDataType.SqlQuery;
+					m_ArgType = EArgumentType.SqlQuery;
+					m_DataType = EImageDataType.SqlQuery;
 					break;
 			}
 
@@ -273,6 +275,8 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
 		#region GetPagesData
 		private void GetPagesData()
 		{
+			m_ArgType = m_Data.Argument.ArgType;
+			m_DataType = m_Data.DataType;
 			switch(m_Data.DataType)
 			{
 				case EImageDataType.ImageFile:
@@ -326,6 +330,8 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
 			m_Data.Argument.Expression = m_CtrlExpr.Expression;
 			m_Data.Argument.QueryString = m_CtrlSql.QueryString;
 			m_Data.Argument.QueryField  = m_CtrlSql.QueryField;
+			m_Data.Argument.ArgType = m_ArgType;
+			m_Data.DataType = m_DataType;
 		}
 		#endregion
 
