@@ -182,16 +182,19 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
 				{
 					s = Lang.Get(m_LangPref+"tabvars", "Переменные сценария");
 					Tab.AddTab(s);
+				}
 
-					// Variabes Page
+				// Variabes Page
 
-					m_CtrlVariable.ScriptH = m_Script;
-					m_CtrlVariable.Dock     = DockStyle.Fill;
+				m_CtrlVariable.ScriptH = m_Script;
+				m_CtrlVariable.Dock     = DockStyle.Fill;
 
-					// The variables page is still created and filled for groups, just never shown,
-					// so GetPagesData and SetPagesData can always read its controls.
-					m_CtrlVariable.PrepareShowing(IsCompositControl);
+				// The variables page is still created and filled for groups, just never shown,
+				// so GetPagesData and SetPagesData can always read its controls.
+				m_CtrlVariable.PrepareShowing(IsCompositControl);
 
+				if(!m_bIsGroup)
+				{
 					m_CtrlVariable.Parent   = this.MainPanel;
 				}
 
