@@ -371,10 +371,10 @@ namespace galriTra.Controls.FormObjectInspector.PropForms
                 else {
                     this.PanelCheck.SendToBack();
                 }
-                // Only the "existing" radios are cleared, so each "new" radio keeps its state from
-                // the last showing. With neither ticked, both type getters report 2.
-                this.m_rbSaveValue_Existing.Checked = false;
-                this.m_rbSaveCheckValue_Existing.Checked = false;
+                // The "existing" radios are ticked as the default, which unticks each "new" radio,
+                // so both type getters report 2.
+                this.m_rbSaveValue_Existing.Checked = true;
+                this.m_rbSaveCheckValue_Existing.Checked = true;
                 this.m_tbNewVar.Text = string.Empty;
                 this.m_tbCheckNewVar.Text = string.Empty;
                 // ScriptH must be set before this runs. If m_Script is null, the exception is
