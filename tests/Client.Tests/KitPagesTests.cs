@@ -123,6 +123,61 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void PolicyPageSendsARevertAfterASave()
+		{
+			Guid obj = Guid.NewGuid(), anna = Guid.NewGuid();
+			var view = new CPolicyPrivilege { id = Guid.NewGuid(), name = "View", levelNesting = 1 };
+			var edit = new CPolicyPrivilege { id = Guid.NewGuid(), name = "Edit", levelNesting = 2 };
+			var saves = new List<List<CPolicyObjectPrivilegeSetting>>();
+			var server = new Server();
+			server.Methods["Admin_Policy_LoadSubjects"] = a => new List<CPolicySubjectGroup> {
+				new CPolicySubjectGroup { subjectType = 1, subjectId = anna, name = "Anna", priority = 2 } };
+			server.Methods["Admin_Policy_LoadPrivileges"] = a => new List<CPolicyPrivilege> { edit, view };
+			server.Methods["Admin_Policy_LoadObjectSettings"] = a => new List<CPolicyObjectPrivilegeSetting> {
+				new CPolicyObjectPrivilegeSetting { idObject = obj, subjectType = 1, idSubject = anna, idPrivilege = view.id, value = 1 },
+				new CPolicyObjectPrivilegeSetting { idObject = obj, subjectType = 1, idSubject = anna, idPrivilege = edit.id, value = 0 } };
+			server.Methods["Admin_Policy_SaveObjectSettings"] = a => { saves.Add((List<CPolicyObjectPrivilegeSetting>)a[1]); return true; };
+			ClientStatic.CP = (ICPInternal)server.GetTransparentProxy();
+
+			var page = new PolicyPage { Width = 500, Height = 400 };
+			var form = new Form();
+			form.Controls.Add(page);
+			form.Show();
+			page.SetupObject(obj, 7, false);
+			var grid = (OGrid2)Kit.Field(page, typeof(PolicyPage), "Grid");
+			var privilege = grid.Columns.First(c => c.FieldName == "Privilege");
+
+			// Anna gets editing and it is saved; then she is set back to viewing and saved again.
+			grid.SetRowCellValue(0, privilege, edit);
+			Assert.True(page.SaveSettings());
+			grid.SetRowCellValue(0, privilege, view);
+			Assert.True(page.SaveSettings());
+
+			Assert.Equal(2, saves.Count);
+			Assert.DoesNotContain(saves[1], s => s.idPrivilege == edit.id && s.value == 1);
+			form.Close();
+		}
+
+		[Fact]
+		public void AudioPageSavesTheCodecSetBackAfterASave()
+		{
+			var audio = new Audio();
+			var form = new Form();
+			form.Controls.Add(audio);
+			form.Show();
+			audio.LoadAudioData();
+			var codecs = (lanvariaComboBox2)Kit.Field(audio, typeof(Audio), "cbxCodec");
+			int first = ClientStatic.Registry_GetInt("LocalCodecIndex", 1);
+			int other = (first + 1) % codecs.Properties.Items.Count;
+			codecs.SelectedIndex = other;
+			audio.SaveAudioData();
+			codecs.SelectedIndex = first;
+			audio.SaveAudioData();
+			Assert.Equal(first, ClientStatic.Registry_GetInt("LocalCodecIndex", -1));
+			form.Close();
+		}
+
+		[Fact]
 		public void TimetableMarksTheDraggedHoursAsPeriods()
 		{
 			var table = new PreciseTimetableControl { Width = 510, Height = 160 };

@@ -610,6 +610,7 @@ namespace galriTra.Controls.HardwareSelectorSubcontrols
 
 				if(!__codec.Equals(m_CurrentCodec))
 				{
+					m_CurrentCodec = __codec;
 					galriTra.ClientStatic.Registry_Set("LocalCodecIndex", __codec);
 				}
 				galriTra.ClientStatic.Log("AudioDevice identity params saved successfully");
