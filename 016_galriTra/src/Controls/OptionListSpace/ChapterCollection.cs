@@ -55,14 +55,16 @@ namespace galriTra.Controls.OptionListSpace
                 throw new ArgumentNullException();
 
             list.Remove(value);
-            hash.Remove(value.Caption);
+            if (hash[value.Caption] == value)
+                hash.Remove(value.Caption);
         }
 
         public void RemoveAt(int index)
         {
             // Taken before removal to learn its caption; a bad index throws with hash untouched.
             ChapterItem o = (ChapterItem)list[index];
-            hash.Remove(o.Caption);
+            if (hash[o.Caption] == o)
+                hash.Remove(o.Caption);
 
             list.RemoveAt(index);
         }
@@ -98,9 +100,12 @@ namespace galriTra.Controls.OptionListSpace
                 if (value == null)
                     throw new ArgumentNullException();
 
+                ChapterItem old = (ChapterItem)list[index];
                 list[index] = value;
-                // Only the incoming caption is indexed; the replaced section stays reachable by
-                // its caption.
+                // The replaced section leaves the index when it is the one held for its caption;
+                // the incoming caption is then indexed.
+                if (hash[old.Caption] == old)
+                    hash.Remove(old.Caption);
                 hash[value.Caption] = value;
             }
         }
