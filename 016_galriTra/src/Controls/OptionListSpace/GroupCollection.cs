@@ -56,16 +56,27 @@ namespace galriTra.Controls.OptionListSpace
                 throw new ArgumentNullException();
 
             list.Remove(value);
-            hash.Remove(value.Caption);
+            Unindex(value);
         }
 
         public void RemoveAt(int index)
         {
             // Fetched first for its caption; an out-of-range index throws before hash changes.
             GroupItem o = (GroupItem)list[index];
-            hash.Remove(o.Caption);
 
             list.RemoveAt(index);
+            Unindex(o);
+        }
+
+        private void Unindex(GroupItem o)
+        {
+            if (hash[o.Caption] != (object)o) return;
+            hash.Remove(o.Caption);
+            for (int i = list.Count - 1; i >= 0; i--)
+            {
+                GroupItem g = (GroupItem)list[i];
+                if (object.Equals(g.Caption, o.Caption)) { hash[g.Caption] = g; break; }
+            }
         }
 
         public bool Contains(GroupItem value)
@@ -99,8 +110,10 @@ namespace galriTra.Controls.OptionListSpace
                 if (value == null)
                     throw new ArgumentNullException();
 
+                GroupItem old = (GroupItem)list[index];
                 list[index] = value;
-                // The old group's caption key is not removed, so it is still found by caption.
+                // The old group's caption key is dropped or moved to another group with that caption.
+                Unindex(old);
                 hash[value.Caption] = value;
             }
         }
