@@ -58,7 +58,7 @@ namespace galriTra.Controls
                 // Determining delta in a x64 and x32 compilable manner:
                 int iDelta = IntPtr.Size == 8 ? (int)m.WParam.ToInt64() >> 16 : m.WParam.ToInt32() >> 16;
                 // LParam packs screen coordinates, x in the low word and y in the high word.
-                Point pp = new Point((int)m.LParam.ToInt32());
+                Point pp = new Point((int)m.LParam.ToInt64());
 
                 MouseEventArgs mea = new MouseEventArgs(MouseButtons.None, 0, pp.X, pp.Y, iDelta);
                 // Handlers run before the base handler, which still receives the message
