@@ -37,6 +37,7 @@ namespace galriTra.Controls
             {
                 if (!m_CanDragForm)
                 {
+                    base.OnMouseMove(e);
                     return;
                 }
 
