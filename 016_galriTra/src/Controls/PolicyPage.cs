@@ -366,8 +366,8 @@ namespace galriTra.Controls
                 }
             }
 
-            // m_LoadedSettings is not refreshed after a successful save, so a later call still
-            // compares against what Prepare loaded.
+            // After a successful save, m_LoadedSettings becomes what was sent, so a later call
+            // compares against the saved state.
             if (IsModified)
             {
                 bool Done = galriTra.ClientStatic.CP.Admin_Policy_SaveObjectSettings(m_ObjectId, ResultSettings);
@@ -378,6 +378,7 @@ namespace galriTra.Controls
                     galriTra.ClientStatic.Notify.ShowWarning(txt);
                     return false;
                 }
+                m_LoadedSettings = ResultSettings;
             }
 
             return true;
