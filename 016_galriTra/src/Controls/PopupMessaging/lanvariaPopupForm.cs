@@ -617,8 +617,7 @@ namespace galriTra.Controls.PopupMessaging
 			{
 				uint tick = (uint)Environment.TickCount;
 				// Unsigned subtraction stays correct when TickCount wraps. Clicks within 300 ms of
-				// the previous one are dropped, because PaintBack subscribes this handler again on
-				// every paint and one click can arrive several times.
+				// the previous one are dropped.
 				uint diff = tick - m_LastClickTick;
 				m_LastClickTick = tick;
 
@@ -718,10 +717,12 @@ namespace galriTra.Controls.PopupMessaging
 					linktext.Draw();
 
 					Panel ctrl = sender as Panel;
-					// Handlers are added on every paint, so MouseMove and Click pile up;
-					// panel_Click debounces the duplicates.
+					// Handlers are removed before being added on every paint, so MouseMove and
+					// Click stay subscribed once.
 					ctrl.Tag = linktext;
+					ctrl.MouseMove -= new MouseEventHandler(panel_MouseMove);
 					ctrl.MouseMove += new MouseEventHandler(panel_MouseMove);
+					ctrl.Click -= new EventHandler(panel_Click);
 					ctrl.Click += new EventHandler(panel_Click);
 
 					string dt = "";
