@@ -178,6 +178,23 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void ScriptComboListsTheScriptsAfterAFailedLoad()
+		{
+			bool fail = true;
+			var server = new Server();
+			server.Methods["GetServerSvcNames"] = a => { if (fail) throw new InvalidOperationException("no server"); return new System.Collections.ArrayList { "Billing" }; };
+			ClientStatic.CP = (ICPInternal)server.GetTransparentProxy();
+			var setting = new ScriptComboSetting("Script", "", "", false, false, "", false, 0, 200, EScriptType.SVCModule, true);
+			var combo = (lanvariaComboBox2)Kit.Field(setting, typeof(ComboSetting), "Combo");
+
+			// The first opening meets a failed load; the next one, soon after, loads the list.
+			Assert.ThrowsAny<Exception>(() => Kit.Call(setting, "Combo_QueryPopUp", combo, new System.ComponentModel.CancelEventArgs()));
+			fail = false;
+			Kit.Call(setting, "Combo_QueryPopUp", combo, new System.ComponentModel.CancelEventArgs());
+			Assert.Contains("Billing", combo.Properties.Items.Cast<object>());
+		}
+
+		[Fact]
 		public void TimetableMarksTheDraggedHoursAsPeriods()
 		{
 			var table = new PreciseTimetableControl { Width = 510, Height = 160 };

@@ -18,8 +18,8 @@ namespace galriTra.Controls
 		private System.ComponentModel.Container components = null;
 
       /// <summary>
-      /// This picks which server list is loaded. A type outside the three switch cases gets no
-      /// list.
+      /// This picks which server list is loaded. A type outside the three switch cases gets an
+      /// empty list.
       /// </summary>
       private EScriptType m_ScriptType;
       /// <summary>
@@ -111,7 +111,7 @@ namespace galriTra.Controls
                DateTime lastdt = (DateTime)objs[0];
                alnames = objs[1] as ArrayList;
                TimeSpan ts = DateTime.Now - lastdt;
-               if ( ts.TotalSeconds > m_TimeoutSec )
+               if ( ts.TotalSeconds > m_TimeoutSec || alnames == null )
                {
                   loadnames = true;
                } // if
@@ -129,6 +129,9 @@ namespace galriTra.Controls
                      break;
                   case EScriptType.SVCModule:
                      alnames = galriTra.ClientStatic.CP.GetServerSvcNames();
+                     break;
+                  default:
+                     alnames = new ArrayList();
                      break;
                } // switch
                // The load time is stamped after the server call, so the 20 s window starts when
