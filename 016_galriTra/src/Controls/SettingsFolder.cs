@@ -495,8 +495,8 @@ namespace galriTra.Controls
 		}
 
 		/// <summary>
-		/// Only Add, including the IList Add route, subscribes this collection to the folder's
-		/// events.
+		/// Add, Insert and the indexer setter, including their IList routes, subscribe this
+		/// collection to the folder's events.
 		/// </summary>
 		public int Add(SettingsFolder value) 
 		{
@@ -513,6 +513,9 @@ namespace galriTra.Controls
 		{
 			if (value == null)
 				throw new ArgumentNullException();
+
+			value.OnCollapsed +=new galriTra.CollapsedHandler(value_OnCollapsed);
+			value.OnEnlarged +=new galriTra.EnlargedHandler(value_OnEnlarged);
 
 			list.Insert(index,value);
 		}
@@ -572,6 +575,13 @@ namespace galriTra.Controls
 			{
 				if (value == null)
 					throw new ArgumentNullException();
+
+				SettingsFolder old = (SettingsFolder)list[index];
+				old.OnCollapsed -=new galriTra.CollapsedHandler(value_OnCollapsed);
+				old.OnEnlarged -=new galriTra.EnlargedHandler(value_OnEnlarged);
+
+				value.OnCollapsed +=new galriTra.CollapsedHandler(value_OnCollapsed);
+				value.OnEnlarged +=new galriTra.EnlargedHandler(value_OnEnlarged);
 
 				list[index] = value;
 			}
@@ -707,7 +717,7 @@ namespace galriTra.Controls
 		private event galriTra.EnlargedHandler onenlarged;
 
 		/// <summary>
-		/// This relays OnCollapsed from any folder added through Add.
+		/// This relays OnCollapsed from any folder placed in the collection.
 		/// </summary>
 		public event galriTra.CollapsedHandler OnCollapsedItem
 		{
