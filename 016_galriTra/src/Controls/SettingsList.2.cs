@@ -462,7 +462,7 @@ namespace galriTra.Controls
                     wParam = m.WParam.ToInt32() >> 16;
                 // lParam packs the pointer position as X in the low word and Y in the high word.
                 // These are screen coordinates, not client coordinates.
-                Point lParam = new Point(m.LParam.ToInt32());
+                Point lParam = new Point((int)m.LParam.ToInt64());
                 // Generate a MouseWheel event
                 MouseEventArgs args = new MouseEventArgs(MouseButtons.None, 0, lParam.X, lParam.Y, wParam);
                 this.MouseWheelDetected(this, args);
