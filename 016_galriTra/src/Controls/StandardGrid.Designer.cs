@@ -353,6 +353,8 @@ namespace galriTra.Controls
 				return null;
 
 			CurrencyManager cmanager = this.BindingContext[grid.DataSource] as CurrencyManager;	
+			if (cmanager.Position < 0 || cmanager.Count == 0)
+				return null;
 
 			DataRow row = (cmanager.Current as System.Data.DataRowView).Row;
 			return row;
