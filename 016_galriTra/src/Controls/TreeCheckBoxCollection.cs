@@ -43,8 +43,7 @@ namespace galriTra.Controls
 			{
 				throw new ArgumentNullException();
 			}
-			// Only Add subscribes to the node's events. A node placed through Insert or the
-			// indexer setter is stored but never forwards its events.
+			// Add, Insert and the indexer setter subscribe to the node's events.
 			value.OnNodeClick += value_OnNodeClick;
 			value.OnNodeDblClick += value_OnNodeDblClick;
 			value.OnNodeCheck += value_OnNodeCheck;
@@ -201,7 +200,7 @@ namespace galriTra.Controls
 		}
 
 		/// <summary>
-		/// The node's events are not subscribed here, unlike in Add.
+		/// The node's events are subscribed here, as in Add.
 		/// </summary>
 		public void Insert(int index, lanvariaTreeCheckBox value)
 		{
@@ -210,6 +209,11 @@ namespace galriTra.Controls
 				throw new ArgumentNullException();
 			}
 			list.Insert(index, value);
+			value.OnNodeClick += value_OnNodeClick;
+			value.OnNodeDblClick += value_OnNodeDblClick;
+			value.OnNodeCheck += value_OnNodeCheck;
+			value.OnNodeExpand += value_OnNodeExpand;
+			value.OnNodeCanCheck += value_OnNodeCanCheck;
 		}
 
 		public void Remove(lanvariaTreeCheckBox value)
@@ -267,7 +271,18 @@ namespace galriTra.Controls
 				{
 					throw new ArgumentNullException();
 				}
-				// The replaced node keeps its subscriptions, and the new node gets none.
+				// The replaced node loses its subscriptions, and the new node gets them.
+				lanvariaTreeCheckBox oldValue = (lanvariaTreeCheckBox)list[index];
+				oldValue.OnNodeClick -= value_OnNodeClick;
+				oldValue.OnNodeDblClick -= value_OnNodeDblClick;
+				oldValue.OnNodeCheck -= value_OnNodeCheck;
+				oldValue.OnNodeExpand -= value_OnNodeExpand;
+				oldValue.OnNodeCanCheck -= value_OnNodeCanCheck;
+				value.OnNodeClick += value_OnNodeClick;
+				value.OnNodeDblClick += value_OnNodeDblClick;
+				value.OnNodeCheck += value_OnNodeCheck;
+				value.OnNodeExpand += value_OnNodeExpand;
+				value.OnNodeCanCheck += value_OnNodeCanCheck;
 				list[index] = value;
 			}
 		}
