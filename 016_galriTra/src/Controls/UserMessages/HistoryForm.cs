@@ -491,7 +491,13 @@ namespace galriTra.Controls.UserMessages
             // plain characters.
             MessageHistory.AddText(msgDate + "\\par", col);
             col = System.Drawing.Color.Black;
-            MessageHistory.AddText((msg.Text + "\\par\\par"), col);
+            MessageHistory.AddText((EscapeRtf(msg.Text) + "\\par\\par"), col);
+        }
+        private static string EscapeRtf(string s)
+        {
+            if (string.IsNullOrEmpty(s))
+                return s;
+            return s.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
         }
         private void HistoryForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
