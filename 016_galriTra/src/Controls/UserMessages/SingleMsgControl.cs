@@ -237,9 +237,9 @@ namespace galriTra.Controls.UserMessages
             Color mcol1 = Color.Black;
             if (msg.IsOld)
                 mcol1 = CGraphic.GetLighterColor(mcol1, 0.75);
-            // Backslashes are doubled so RTF does not read them as control words. The two "\par"
-            // leave a blank line between messages.
-            this.MessageHistory.AddText(msg.Text.Replace("\\", "\\\\") + "\\par\\par", mcol1);
+            // Backslashes are doubled and braces escaped so RTF does not read them as control words
+            // or groups. The two "\par" leave a blank line between messages.
+            this.MessageHistory.AddText(msg.Text.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}") + "\\par\\par", mcol1);
         }
         public void SetEditorVisible(bool visible)
         {
