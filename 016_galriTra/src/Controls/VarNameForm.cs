@@ -418,12 +418,12 @@ namespace galriTra.Controls
 		{
 			switch (e.KeyData)
 			{
-				// Return does not rely on the button's DialogResult. It copies the values and then
-				// closes, so DialogResult may stay None here and callers reading it would see a
-				// cancel.
+				// Return does not rely on the button's DialogResult. It copies the values, sets
+				// DialogResult to OK and then closes, so callers see a confirmation.
 				case Keys.Return:
 				{
 					this.OkBtn_Click(this.OkBtn, EventArgs.Empty);
+					this.DialogResult = DialogResult.OK;
 					this.Close();
 				}
 					break;
