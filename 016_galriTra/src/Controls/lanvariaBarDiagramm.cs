@@ -329,9 +329,9 @@ namespace galriTra.Controls
 					// Number of bar slots that fit, where one slot is ItemWidth + 2 * ItemMargin +
 					// 1. For example, width 648 with slot 11 gives round(58.9 + 0.5) + 1 = 60.
 					int n = (int)Math.Round((r.Width / (this._ItemWidth + (this._ItemMargin * 2) + 1) + 0.5)) + 1;
-					// Values are multiplied by d and read as a percentage of plot height. With Max
+					// Values less MinValue are multiplied by d and read as a percentage of plot height. With Max
 					// 100 and Min 0, d = 1.
-					float d = (this._MaxValue - this._MinValue) / 100;
+					float d = 100 / (this._MaxValue - this._MinValue);
 					// One percent of the plot height; the bottom 12 px are kept for the time axis.
 					// For example, height 72 gives 0.6 px.
 					float h = (r.Height - 12) / 100f;
@@ -348,13 +348,14 @@ namespace galriTra.Controls
 					Font mfont = CGraphic.GetFont(7);
 
 					// Alarm colours apply only once at least ReactionCount items exist. The loop
-					// reads the newest items from the end but never index 0.
+					// reads the newest items from the end but never index 0. The thresholds compare
+					// raw values, as in lanvariaBoxDiagramm, which gets the same thresholds.
 					if (this._ReactionCount <= items.Count)
 					{
 						float avg = 0;
 						for (int m = items.Count - 1; m > Math.Max((items.Count - 1) - this._ReactionCount, 0); m--)
 						{
-							avg += (float)(((BarItem)items[m] as BarItem).Value * d);
+							avg += (float)(((BarItem)items[m] as BarItem).Value);
 						}
 						avg /= this._ReactionCount;
 						if (avg <= this._LowAlarmValue)
@@ -376,14 +377,14 @@ namespace galriTra.Controls
 						BarItem bi = items[i] as BarItem;
 						// Opacity follows the scaled value, clamped to 0..255, so low bars fade.
 						// For example, value 40 with d = 1 gives alpha 80.
-						int a = (int)(bi.Value * d * 2);
+						int a = (int)((bi.Value - this._MinValue) * d * 2);
 						if (a < 0)
 							a = 0;
 						if (a > 255)
 							a = 255;
 						Color c = Color.FromArgb(a, thiscolor);
 						b = new SolidBrush(c);
-						float bh = (float)(bi.Value * d * h);
+						float bh = (float)((bi.Value - this._MinValue) * d * h);
 						// Left edge of the slot ind positions from the right. For example, width
 						// 648 and slot 11 give 637 for ind 1.
 						float x = r.Width - (ind * (this._ItemWidth + (this._ItemMargin * 2) + 1));
