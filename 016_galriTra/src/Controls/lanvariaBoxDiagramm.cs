@@ -265,7 +265,7 @@ namespace galriTra.Controls
 			g.FillRectangle(b, r);
 			b.Dispose();
 
-			float d = (this._MaxValue - this._MinValue) / 100;
+			float d = 100 / (this._MaxValue - this._MinValue);
 			// One percent of the height inside the 1 px border. For example, height 56 gives 0.54
 			// px.
 			float h = (r.Height - 2) / 100f;
@@ -285,14 +285,14 @@ namespace galriTra.Controls
 			}
 			// Opacity follows the scaled value, clamped to 0..255. For example, value 40 with d =
 			// 1 gives 80.
-			int alpha = (int)(this._Value * d * 2);
+			int alpha = (int)((this._Value - this._MinValue) * d * 2);
 			if (alpha < 0)
 				alpha = 0;
 			if (alpha > 255)
 				alpha = 255;
 			Color c = Color.FromArgb(alpha, thiscolor);
 			b = new SolidBrush(c);
-			float bh = (float)(this._Value * d * h);
+			float bh = (float)((this._Value - this._MinValue) * d * h);
 			// Filled upward from just above the bottom border.
 			g.FillRectangle(b, 0, r.Height - 1 - bh, r.Width, bh);
 
@@ -320,7 +320,7 @@ namespace galriTra.Controls
 					System.Drawing.RectangleF rf;
 					// Above half, the text goes inside the bar in the light colour; otherwise it
 					// goes in the empty part above in the dark colour.
-					if (this._Value * d > 50)
+					if ((this._Value - this._MinValue) * d > 50)
 					{
 						txtbrush = new SolidBrush(this._TextColorLight);
 						rf = new System.Drawing.RectangleF(0, r.Height - bh, r.Width, bh);
