@@ -358,6 +358,7 @@ namespace galriTra.Controls
 				btn.Top = this.ClientRectangle.Height - btn.Height - distbottom;
 				btn.Text = prop.Name;
 				btn.Tag = prop.Tag;
+				btn.Enabled = prop.Enable;
                 btn.Click += ClickHandler;
 				this.Controls.Add(btn);
 				LeftBtns.Add(btn);
@@ -414,6 +415,16 @@ namespace galriTra.Controls
 				{
 					btn.Parent = null;
 					btn.Dispose();
+					RightBtns.RemoveAt(i);
+					for(int k = m_RightButtons.Count - 1;k >= 0;k--)
+					{
+						if (m_RightButtons[k].Tag.Equals(tag))
+						{
+							m_RightButtons.RemoveAt(k);
+							break;
+						}
+					}
+					ResizeButtons();
 					return;
 				}
 			}
@@ -453,7 +464,7 @@ namespace galriTra.Controls
 			btn.Tag = prop.Tag;
 			btn.Enabled = prop.Enable;
             btn.Click += ClickHandler;
-			RightBtns.Add(btn);
+			RightBtns.Insert(0, btn);
 		}
 		
 		public void LeftAddBtn(ButtonProperty prop)
