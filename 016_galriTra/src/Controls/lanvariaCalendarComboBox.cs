@@ -39,8 +39,8 @@ namespace galriTra.Controls
         /// <summary>
         /// Hand-rolled digit editing driven by Mask, where every '0' marks a digit slot and every
         /// other character is a separator. Once Mask is set, this method returns true for every
-        /// key, including Tab, Backspace and letters. Keys that no branch below handles are
-        /// therefore swallowed and do nothing.
+        /// key except Enter and Tab, including Backspace and letters. Other keys that no branch
+        /// below handles are therefore swallowed and do nothing.
         /// </summary>
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
@@ -148,6 +148,10 @@ namespace galriTra.Controls
                     SelectionStart = firstMaskPosition;
                     SelectionLength = 1;
                 }
+            }
+            else if (keyData == Keys.Enter || keyData == Keys.Tab || keyData == (Keys.Tab | Keys.Shift))
+            {
+                return base.ProcessCmdKey(ref msg, keyData);
             }
             return true;
         }
@@ -549,6 +553,8 @@ namespace galriTra.Controls
 		protected void TrySetManualPeriod()
 		{
 			string s = this.Text;
+			DateTime oldStart = this.m_DateStart;
+			DateTime oldStop = this.m_DateStop;
 
 			// idx equal to 0, meaning the text begins with " - ", matches neither branch, and the
 			// text is simply rewritten.
@@ -603,6 +609,10 @@ namespace galriTra.Controls
 			}
 
 			SetText();
+			if ((this.m_DateStart != oldStart || this.m_DateStop != oldStop) && m_OnValueChanged != null)
+			{
+				m_OnValueChanged(this, new EventArgs());
+			}
 		}
 
 	    [ DefaultValue(true) ]
@@ -1044,9 +1054,10 @@ namespace galriTra.Controls
 
         protected override void OnMouseLeave(EventArgs e)
         {
-            if (PopupForm.Visible)
+            CalendarForm shown = FindShownForm();
+            if (shown != null)
             {
-                PopupForm.ComboBoxLeave = true;
+                shown.ComboBoxLeave = true;
             }
 
             base.OnMouseLeave(e);
@@ -1054,12 +1065,23 @@ namespace galriTra.Controls
 
         protected override void OnMouseEnter(EventArgs e)
         {
-            if (PopupForm.Visible)
+            CalendarForm shown = FindShownForm();
+            if (shown != null)
             {
-                PopupForm.ComboBoxLeave = false;
+                shown.ComboBoxLeave = false;
             }
 
             base.OnMouseEnter(e);
+        }
+
+        private CalendarForm FindShownForm()
+        {
+            CalendarForm f = htForms[Thread.CurrentThread] as CalendarForm;
+            if (f != null && !f.IsDisposed && f.Visible)
+            {
+                return f;
+            }
+            return null;
         }
 
 		private void f_OnSelected(DateTime DateStart, DateTime DateStop)
