@@ -659,6 +659,24 @@ namespace galriTra.Controls
 
         private void DisposeGDI()
         {
+            if (m_Bitmap != null) m_Bitmap.Dispose();
+            if (m_UnderBitmap != null) m_UnderBitmap.Dispose();
+            if (m_DayBitmap != null) m_DayBitmap.Dispose();
+            if (m_PenMainCircle != null) m_PenMainCircle.Dispose();
+            if (m_PenDayArcDivider != null) m_PenDayArcDivider.Dispose();
+            if (m_PenDayArc != null) m_PenDayArc.Dispose();
+            if (m_PenHover != null) m_PenHover.Dispose();
+            if (m_PenWhiteDivider != null) m_PenWhiteDivider.Dispose();
+            if (m_PenThickDefaultColor != null) m_PenThickDefaultColor.Dispose();
+            if (m_FontMonth != null) m_FontMonth.Dispose();
+            if (m_FontMiddle != null) m_FontMiddle.Dispose();
+            if (m_FontMiddle2 != null) m_FontMiddle2.Dispose();
+            if (m_FontThiner != null) m_FontThiner.Dispose();
+            if (m_BrushColorText != null) m_BrushColorText.Dispose();
+            if (m_BrushLighterText != null) m_BrushLighterText.Dispose();
+            if (m_BrushHover != null) m_BrushHover.Dispose();
+            if (m_sf != null) m_sf.Dispose();
+            if (m_sfLeft != null) m_sfLeft.Dispose();
         }
 
         /// <summary>
@@ -1084,9 +1102,8 @@ namespace galriTra.Controls
                     UnderBitmapGraphics.RotateTransform(90);
                     AddRotateDegree(90, ref AngleAccumulated);
 
-                    // Day arcs use m_ActiveMonth. It is set by hovering, and every path that sizes
-                    // a month sets the index from it, so it is the sized month.
-                    int days = DateTime.DaysInMonth(m_ActiveYear, m_ActiveMonth);
+                    // Day arcs use the sized month's own index, not the hovered month.
+                    int days = DateTime.DaysInMonth(m_ActiveYear, m_SizedMonthIndx + 1);
                     // Example: 150 degrees over 30 days gives 5 degrees per day.
                     m_LargeDayAngle = (float)m_LargeMonthAngle / days;
 
@@ -1096,7 +1113,7 @@ namespace galriTra.Controls
 
 
                     Pen PenDayCenter = (Pen)m_PenMainCircle.Clone();
-                    PenDayCenter.Brush = new SolidBrush((m_ActiveYear == DateTime.Now.Year && m_ActiveMonth == DateTime.Now.Month) ? m_ColorNowMonthArc : m_PenMainCircle.Color);
+                    PenDayCenter.Brush = new SolidBrush((m_ActiveYear == DateTime.Now.Year && m_SizedMonthIndx + 1 == DateTime.Now.Month) ? m_ColorNowMonthArc : m_PenMainCircle.Color);
 
                     Pen PenToday = (Pen)m_PenMainCircle.Clone();
                     PenToday.Brush = new SolidBrush(m_ColorTodayArc);
@@ -1112,7 +1129,7 @@ namespace galriTra.Controls
 
                     for (int i2 = 0; i2 < days; i2++)
                     {
-                        DateTime dt = new DateTime(m_ActiveYear, m_ActiveMonth, i2 + 1);
+                        DateTime dt = new DateTime(m_ActiveYear, m_SizedMonthIndx + 1, i2 + 1);
                         bool holyday = DateIsHoliday(dt);
                         bool today = DateTime.Now.Date.CompareTo(dt) == 0;
 
@@ -1758,7 +1775,13 @@ namespace galriTra.Controls
                         }
                         else if (m_Type == ECalendarType.ctPeriod)
                         {
-                            if (!m_Date2Selected)
+                            if (!m_Date1Selected)
+                            {
+                                m_Date1 = DateTime.Today;
+                                m_Date1Selected = true;
+                                m_Date2Selected = false;
+                            }
+                            else if (!m_Date2Selected)
                             {
                                 m_Date2 = DateTime.Today;
                                 m_Date2Selected = true;
