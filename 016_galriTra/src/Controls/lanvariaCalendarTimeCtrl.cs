@@ -406,7 +406,7 @@ namespace galriTra.Controls
 
         /// <summary>
         /// Derives every size from the picture box, so it must run again on resize. Errors are
-        /// logged rather than thrown, so a failure leaves the earlier objects in place.
+        /// logged rather than thrown.
         /// </summary>
         private void CreateGDI()
         {
@@ -517,7 +517,28 @@ namespace galriTra.Controls
 
         private void DisposeGDI()
         {
+            if (m_Bitmap != null) m_Bitmap.Dispose();
+            if (m_UnderBitmap != null) m_UnderBitmap.Dispose();
+            if (m_minuteBitmap != null) m_minuteBitmap.Dispose();
 
+            if (m_PenMainCircle != null) m_PenMainCircle.Dispose();
+            if (m_PenminuteArcDivider != null) m_PenminuteArcDivider.Dispose();
+            if (m_PenminuteArc != null) m_PenminuteArc.Dispose();
+            if (m_PenHover != null) m_PenHover.Dispose();
+            if (m_PenWhiteDivider != null) m_PenWhiteDivider.Dispose();
+            if (m_PenThickDefaultColor != null) m_PenThickDefaultColor.Dispose();
+
+            if (m_FontHour != null) m_FontHour.Dispose();
+            if (m_FontMiddle != null) m_FontMiddle.Dispose();
+            if (m_FontMiddle2 != null) m_FontMiddle2.Dispose();
+            if (m_FontThiner != null) m_FontThiner.Dispose();
+
+            if (m_BrushColorText != null) m_BrushColorText.Dispose();
+            if (m_BrushLighterText != null) m_BrushLighterText.Dispose();
+            if (m_BrushHover != null) m_BrushHover.Dispose();
+
+            if (m_sf != null) m_sf.Dispose();
+            if (m_sfLeft != null) m_sfLeft.Dispose();
         }
 
         private string GetMyDate(DateTime date)
