@@ -481,6 +481,7 @@ namespace galriTra.Controls
             if (Readonly) return;
             int gwidth = 0;
             int width = 0;
+            bool clickRaised = false;
             SizeF sz = new SizeF();
             Graphics gr = this.CreateGraphics();
             sz = gr.MeasureString(this.Text + " (" + GrayText + ")", this.Font);
@@ -498,15 +499,18 @@ namespace galriTra.Controls
                 if (!this.BlockCheckBoxes)
                     base.Checked = !base.Checked;
                 else if (this.OnClick != null)
+                {
+                    clickRaised = true;
                     this.OnClick(this);
+                }
             }
             // This zone starts where the box zone ends without CheckByRow, so a click on the label
             // can both toggle (with CheckByRow) and raise OnClick; with BlockCheckBoxes the same
-            // press can raise OnClick twice.
+            // press raises OnClick only once.
             if (e.Button == System.Windows.Forms.MouseButtons.Left & e.X > this.RectSize + 3 + this.LeftMargin & e.X < this.Width - (this.m_ShowUpDown ? this.ArrowWidth * 2 : 0) &
             e.Y > 0 & e.Y < this.Height)
             {
-                if (this.OnClick != null)
+                if (this.OnClick != null && !clickRaised)
                     this.OnClick(this);
             }
             // The up zone is the left ArrowWidth strip of the last two strips, the down zone the
