@@ -804,8 +804,8 @@ namespace galriTra.Controls
 					// The typed characters are kept as entered and only the rest of the item's
 					// text is appended, so the user's own casing survives.
 					Text = Text + foundText.Substring(selectionStart);
-					SelectionStart = foundText.Length;
-					SelectionLength = text.Length-foundText.Length;
+					SelectionStart = selectionStart;
+					SelectionLength = foundText.Length-selectionStart;
 				}
 			}
 
