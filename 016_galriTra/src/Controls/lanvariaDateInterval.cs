@@ -327,12 +327,13 @@ namespace galriTra.Controls
 					}
 
 					// Удаление курсора.
+					AllowRedraw = true;
 					if (AllowRedraw)
 					{
 						// Erases the old marker before pos changes. The 15×7 rectangle at x−7
-						// covers the 12×6 triangle that Marker draws. This is skipped when a
-						// Refresh is still waiting for its Paint, because the bitmap is redrawn
-						// then anyway.
+						// covers the 12×6 triangle that Marker draws. The flag is set first, so
+						// the following Refresh draws the new marker even when no Paint has
+						// happened since the last one.
 						brush.Color = this.BackColor;
 						g.SmoothingMode = SmoothingMode.None;
 						g.FillRectangle(brush, StartPos + (EndPos - StartPos) * pos - 7, 7, 15, 7);
