@@ -192,6 +192,8 @@ namespace galriTra.Controls
 								{
 										base.Font = value;
 								}
+								lt.Font = base.Font;
+								Invalidate ();
 						}
 				}
 
