@@ -56,7 +56,9 @@ namespace galriTra.Controls
 			{
 				if (m_family != null && value != null)
 				{
-					base.Font = new Font (m_family, m_sizecoef*value.Size, value.Style, value.Unit);
+					// A font derived from the current one already carries the scaled size.
+					bool scaled = value.FontFamily.Name == m_family.Name && value.Size == base.Font.Size && value.Unit == base.Font.Unit;
+					base.Font = new Font (m_family, scaled ? value.Size : m_sizecoef*value.Size, value.Style, value.Unit);
 				}
 				else
 				{
