@@ -694,9 +694,9 @@ namespace galriTra.Controls
 			if (ind > -1) 
 			{
 				m_Tabs.RemoveAt(ind);
-				// The index is corrected only when it falls past the end. Removing the last
-				// remaining tab leaves -1.
-				if (m_ActiveTabIndex >= m_Tabs.Count)
+				// The index is corrected when a tab before the active one is removed, or when it
+				// falls past the end. Removing the last remaining tab leaves -1.
+				if (ind < m_ActiveTabIndex || m_ActiveTabIndex >= m_Tabs.Count)
 					m_ActiveTabIndex--;
 
 				RectangleF		r	= (RectangleF)m_Rects[ind];
@@ -783,6 +783,7 @@ namespace galriTra.Controls
 
 			// Tab positions are recomputed for the new width before anything is drawn.
 			BuildTabsRect();
+			ctrlBox.Left = pb.Width - 2 - ctrlBox.Width;
 			pb.Image = m_Bmp;
 
 			DrawControl();
