@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
 using galriTra.Controls;
 using Xunit;
@@ -54,6 +56,25 @@ namespace Client.Tests
 			Kit.Raise(clock, typeof(lanvariaCalendarTimeCtrl), "OnSelectedPeriod", clock, DateTime.Today.AddHours(9), DateTime.Today.AddHours(18));
 			Assert.Equal(DateTime.Today.AddHours(9), time.TimeStart);
 			Assert.Equal(DateTime.Today.AddHours(18), time.TimeStop);
+		}
+
+		[Fact]
+		public void TimePickerTakesATypedAmPmPeriod()
+		{
+			CultureInfo old = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+			try
+			{
+				var time = new lanvariaTimeComboBox();
+				time.Text = "9:30 AM - 5:15 PM";
+				Kit.Call(time, "OnKeyPress", new KeyPressEventArgs('\r'));   // Enter commits the typed period
+				Assert.Equal(new TimeSpan(9, 30, 0), time.TimeStart.TimeOfDay);
+				Assert.Equal(new TimeSpan(17, 15, 0), time.TimeStop.TimeOfDay);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = old;
+			}
 		}
 	}
 }

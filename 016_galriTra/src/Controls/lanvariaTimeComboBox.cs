@@ -478,18 +478,18 @@ namespace galriTra.Controls
         }
 
         /// <summary>
-        /// Parses typed text split on whitespace: one token for a single time, three for "start -
-        /// stop" where the middle token is skipped. Any other count, or a parse failure, leaves the
+        /// Parses typed text split on the dash: one token for a single time, two for "start -
+        /// stop". Any other count, or a parse failure, leaves the
         /// stored times as they were, and SetText then rewrites the text from those times.
         /// </summary>
         protected void TrySetManualPeriod()
         {
             string txt = Text;
-            Regex regSpace = new Regex(@"([\S]+)");
+            Regex regSpace = new Regex(@"([^-]+)");
             MatchCollection matches = regSpace.Matches(txt);
             if(matches.Count == 1 && CalendarType == ECalendarType.ctDate)
             {
-                string start = matches[0].Groups[1].ToString();
+                string start = matches[0].Groups[1].ToString().Trim();
                 try
                 {
                     DateTime dtStart = DateTime.Parse(start);
@@ -501,10 +501,10 @@ namespace galriTra.Controls
                     ClientStatic.Log(ex);
                 }
             }
-            else if (matches.Count == 3 && CalendarType == ECalendarType.ctPeriod) 
+            else if (matches.Count == 2 && CalendarType == ECalendarType.ctPeriod) 
             {
-                string start = matches[0].Groups[1].ToString();
-                string stop  = matches[2].Groups[1].ToString();
+                string start = matches[0].Groups[1].ToString().Trim();
+                string stop  = matches[1].Groups[1].ToString().Trim();
                 try
                 {
                     DateTime dtStart = DateTime.Parse(start);
