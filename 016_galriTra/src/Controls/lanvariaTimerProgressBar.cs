@@ -45,7 +45,7 @@ namespace galriTra.Controls
 			get{ return m_Milliseconds; }
 			set
 			{
-				if( m_Milliseconds < 1 )
+				if( value < m_Timer.Interval )
 					throw new ArgumentException();
 
 				m_Milliseconds = value;
