@@ -431,6 +431,8 @@ namespace galriTra.Controls
 			}
 			else
 			{
+				FirstVisible = 0;
+				Scroll.Value = 0;
 				Scroll.Visible = false;
 				panel.Width = this.Width - 2;
 			}
@@ -512,7 +514,7 @@ namespace galriTra.Controls
 
 			}
 			// прячем лишние ячейки
-			for( i = k; i < cbc.Count + FirstVisible; i++ )
+			for( i = j; i < cbc.Count; i++ )
 			{
 				// Covers the remaining cells so none shows stale data after a collapse or a scroll
 				// to the end.
@@ -610,10 +612,10 @@ namespace galriTra.Controls
 				int AA = (int)(e.Delta / Math.Abs((decimal)e.Delta));
 				AA = AA * Scroll.SmallChange * 5;
 				
-				// Clamp to [Minimum, Maximum - LargeChange] so the last page stays full; e.g.
-				// Maximum 30 and LargeChange 21 give at most 9. Minimum is applied last and wins
-				// if that range is empty.
-				int tmp = Math.Max( Math.Min(Scroll.Value - AA,Scroll.Maximum-Scroll.LargeChange), Scroll.Minimum );
+				// Clamp to [Minimum, Maximum - LargeChange + 1], since LargeChange also counts the
+				// partly shown cell, so the last page stays full; e.g. Maximum 30 and LargeChange 21
+				// give at most 10. Minimum is applied last and wins if that range is empty.
+				int tmp = Math.Max( Math.Min(Scroll.Value - AA,Scroll.Maximum-Scroll.LargeChange+1), Scroll.Minimum );
 				
 				Scroll.Value = tmp; 
 
