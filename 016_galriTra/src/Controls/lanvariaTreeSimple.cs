@@ -349,6 +349,8 @@ namespace galriTra.Controls
 			EnableAll();
 			SelectedItem = null;
 			Items.Clear();
+			m_SelectedItems.Clear();
+			m_FocItem = null;
 		}
 
 		public event DoOnNodeSelectedTreeSimple NodeSelected
@@ -634,7 +636,7 @@ namespace galriTra.Controls
 					stage = 3;
 				else if (item == start || item == stop )
 				{
-					if (stage == 0)
+					if (stage == 0 && start != stop)
 						stage = 1;
 					else
 						stage = 2;
@@ -704,7 +706,11 @@ namespace galriTra.Controls
 
 					//проставляем все пункты между FocItem и нажатым item - и вышле
 					// но с условием меньше курсора и меньше item
-					if (m_FocItem == null)
+					bool focfound = false;
+					for (int k = 0; k < item.ParentTree.Items.Count; k++)
+						if (item.ParentTree.Items[k] == m_FocItem)
+							focfound = true;
+					if (focfound == false)
 						m_FocItem = item.ParentTree.Items[0];
 					int stage = 0;
 					bool modified = ShiftSelected(item.ParentTree.Items, m_FocItem, item, ref stage, 0);
@@ -1104,7 +1110,7 @@ namespace galriTra.Controls
 				// The wheel delta is the signed high word of WParam. On 64-bit, WParam is narrowed
 				// to int before the shift so the sign is kept.
 				int delta = unchecked(IntPtr.Size == 8 ? (int)m.WParam.ToInt64() >> 16 : m.WParam.ToInt32() >> 16);
-				Point p = new Point(m.LParam.ToInt32());
+				Point p = new Point(unchecked((int)m.LParam.ToInt64()));
 				System.Windows.Forms.MouseEventArgs e = new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, p.X, p.Y, delta);
 				MouseWheelDetected(this, e);
 			}
