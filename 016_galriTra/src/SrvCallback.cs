@@ -35,6 +35,7 @@ namespace galriTra
 				return;
 			}
 			// Background thread, so it never keeps the process alive if Exit is not called.
+			bExitCallback=false;
 			m_CallbackThread=new Thread(new ThreadStart(CallbackThreadFunc));
 			m_CallbackThread.IsBackground=true;
 			m_CallbackThread.Name="CallbackThread";
@@ -287,6 +288,7 @@ namespace galriTra
                     // message added right after the queue empties starts a new thread.
                     lock(m_SequenceQueue.SyncRoot) {
                         if (m_SequenceThreadAbort) {
+                            m_SequenceThreadRunning=false;
                             break;
                         }
                         #region Get current message
@@ -385,11 +387,13 @@ namespace galriTra
 		/// для этого срезаем номер первого сообщения в отсортированном массиве
 		uint SortSequenceQueue()
 		{
-			// Callers hold no lock here while OnServerEvent may add to the queue, and the queue
+			// The queue lock is taken here because OnServerEvent may add to the queue, and the queue
 			// must not be empty or [0] throws.
-			m_SequenceQueue.Sort(new CSequenceComparer());
-			object[] o=m_SequenceQueue[0] as object[];
-			return (uint)o[1];
+			lock(m_SequenceQueue.SyncRoot) {
+				m_SequenceQueue.Sort(new CSequenceComparer());
+				object[] o=m_SequenceQueue[0] as object[];
+				return (uint)o[1];
+			}
 		}
 
 

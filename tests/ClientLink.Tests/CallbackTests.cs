@@ -60,5 +60,38 @@ namespace ClientLink.Tests
 			Assert.Equal(EUserState.Ready, m_Args[1]);
 			cb.Exit();
 		}
+
+		[Fact]
+		public void ServerEvent_ReachesHandler_ByPolling_AfterExitAndStart()
+		{
+			ClientStatic.SetClientProvider(m_Server.LoggedIn("admin", "admin", false));
+			SrvCallback cb = new SrvCallback();
+			cb.HandleEvent(EMessageFromServerToClient.UserStatusChanged, OnStatus);
+			cb.Start();
+			Thread.Sleep(500);
+			cb.Exit();
+			cb.Start();
+			SecondClientLogsIn();
+			Assert.True(m_Got.WaitOne(5000));
+			cb.Exit();
+		}
+
+		[Fact]
+		public void ServerEvent_ReachesHandler_ByDirectEventing_AfterExitAndStart()
+		{
+			ClientStatic.SetClientProvider(m_Server.LoggedIn("admin", "admin", true));
+			SrvCallback cb = new SrvCallback();
+			cb.Reattach();
+			cb.Start();
+			cb.HandleEvent(EMessageFromServerToClient.UserStatusChanged, OnStatus);
+			cb.Exit();
+			SecondClientLogsIn();          // arrives while stopped: kept for the next start
+			Thread.Sleep(1000);
+			Assert.False(m_Got.WaitOne(0));
+			cb.Start();
+			m_Server.LoggedIn("ivanov", "1234", false).Disconnect();
+			Assert.True(m_Got.WaitOne(5000));
+			cb.Exit();
+		}
 	}
 }
