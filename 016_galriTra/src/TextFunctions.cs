@@ -76,10 +76,10 @@ namespace galriTra
 			int stepper = 0;
 			while(ll > LineCnt)
 			{
-				// Large overflows jump by an estimate of the characters per line; one extra line
+				// Large overflows jump by an estimate of the characters in the excess lines; one extra line
 				// trims one character at a time.
 				if(ll > LineCnt+1)
-					stepper += LineCnt * CurrentText.Length / (ll-1);
+					stepper += (ll - LineCnt - 1) * CurrentText.Length / ll;
 				else
 					stepper ++;
 
