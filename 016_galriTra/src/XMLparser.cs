@@ -92,6 +92,7 @@ namespace galriTra
                                             // rows 1 and 2, then ss:Index="5", so the next plain
                                             // row becomes 6. Skipped rows stay null.
                                             eRow++;
+                                            bool emptyRow = xmlR.IsEmptyElement;
 
                                             #region Чтение атрибутов
                                             if (xmlR.AttributeCount > 0)
@@ -111,7 +112,7 @@ namespace galriTra
                                             // rule. Example: cells 1 and 2, then ss:Index="7", so
                                             // the next plain cell becomes 8.
                                             int eCell = 0;
-                                            while (xmlRT != XmlNodeType.EndElement || xmlR.Name != "Row")
+                                            while (!emptyRow && (xmlRT != XmlNodeType.EndElement || xmlR.Name != "Row"))
                                             {
                                                 xmlR.Read();
                                                 xmlRT = xmlR.NodeType;
@@ -121,6 +122,7 @@ namespace galriTra
                                                     if (xmlR.Name == "Cell")
                                                     {
                                                         eCell++;
+                                                        bool emptyCell = xmlR.IsEmptyElement;
 
                                                         #region Чтение атрибутов
                                                         if (xmlR.AttributeCount > 0)
@@ -135,6 +137,9 @@ namespace galriTra
                                                             }
                                                         }
                                                         #endregion
+
+                                                        if (emptyCell)
+                                                            continue;
 
                                                         // A single Read must land on the Data element. This
                                                         // relies on Data directly following Cell with no
