@@ -649,9 +649,13 @@ namespace lanvaria.HAL.Video
                 startinfo_IsIpCam = m_IsIpCam;
                 startinfo_IpCamModel = m_IpCamModel;
 
-                // Reset followed by WaitOne parks the thread until a Thread*Video method calls
-                // Set.
-                mre.Reset();
+                // Reset, skipped when a command is already pending, followed by WaitOne parks the
+                // thread until a Thread*Video method calls Set.
+                lock (m_Params)
+                {
+                    if (m_Params.Command == null)
+                        mre.Reset();
+                }
                 mre.WaitOne();
             }
         }
@@ -1175,7 +1179,11 @@ namespace lanvaria.HAL.Video
             {
                 if (!m_JitterStarted)
                 {
-                    m_JitterMRE.Reset();
+                    lock (m_Jitter.SyncRoot)
+                    {
+                        if (!m_JitterStarted)
+                            m_JitterMRE.Reset();
+                    }
                     m_JitterMRE.WaitOne();
                 }
 
