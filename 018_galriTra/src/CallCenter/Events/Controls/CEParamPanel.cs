@@ -401,11 +401,12 @@ namespace galriTra.CallCenter.Events.Controls
                 {
                     case ECEEditorType.CheckCombo:
                         // The property value is replaced by a new list of the Tags of checked
-                        // top-level items.
+                        // items. Items is the flat list, nested tasks included; project nodes are
+                        // not saved.
                         ArrayList procs = new ArrayList();
                         lanvariaComboCheckSet comboCheck = item.InfoControl as lanvariaComboCheckSet;
                         foreach (TreeSimpleItemInfo tItem in comboCheck.Items)
-                            if (tItem.Checked)
+                            if (tItem.Checked && !(tItem.Tag is lanvaria.Service.TaskManagerSpace.TaskProject))
                                 procs.Add(tItem.Tag);
                         item.Info.SetValue(cevent, procs, null);
                         break;
