@@ -865,7 +865,7 @@ namespace galriTra.CallCenter.Events.Controls
             // Reloads the list from the server at most once per minute. The gap must be strictly
             // more than one minute, so opening it twice within a minute shows the cached items.
             TimeSpan ts = System.DateTime.Now.Subtract(m_EventLastPopup);
-            if (ts.TotalMinutes > 1)
+            if (ts.TotalMinutes > 1 && ClientStatic.CP != null)
             {
                 m_EventLastPopup = System.DateTime.Now;
                 LoadEvents();
@@ -876,7 +876,7 @@ namespace galriTra.CallCenter.Events.Controls
         private void cbxTask_QueryPopUp(object sender, CancelEventArgs e)
         {
             TimeSpan ts = System.DateTime.Now.Subtract(m_TaskLastPopup);
-            if (ts.TotalMinutes > 1)
+            if (ts.TotalMinutes > 1 && ClientStatic.CP != null)
             {
                 m_TaskLastPopup = System.DateTime.Now;
                 LoadTasks();
@@ -887,7 +887,7 @@ namespace galriTra.CallCenter.Events.Controls
         private void cbxOperator_QueryPopUp(object sender, CancelEventArgs e)
         {
             TimeSpan ts = System.DateTime.Now.Subtract(m_OperatorLastPopup);
-            if (ts.TotalMinutes > 1)
+            if (ts.TotalMinutes > 1 && ClientStatic.CP != null)
             {
                 m_OperatorLastPopup = System.DateTime.Now;
                 LoadOperators();
