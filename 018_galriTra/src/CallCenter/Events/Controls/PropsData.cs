@@ -64,6 +64,10 @@ namespace galriTra.CallCenter.Events.Controls
 
 			// The row position matches the result column position, because the rows were added in
 			// column order.
+			sqlEvent.TaskColumnIndex = -1;
+			sqlEvent.OperatorColumnIndex = -1;
+			sqlEvent.ValueColumnIndex = -1;
+			sqlEvent.DescriptionColumnIndex = -1;
 			int ind = 0;
 			foreach (CMappingRow row in (grdMapping.DataSource as IList))
 			{
