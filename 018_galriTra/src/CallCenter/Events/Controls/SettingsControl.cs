@@ -453,6 +453,8 @@ namespace galriTra.CallCenter.Events.Controls
             if (hitinfo.Column == colChecked)
                 return;
 
+            if (!ClientStatic.User.RightIsSet("CCEvents_Redactor"))
+                return;
             object o = grdList.GetRow(handle);
             CCtrlEventRow f = o as CCtrlEventRow;
             object rule = f.CtrlEvent;
