@@ -49,8 +49,8 @@ namespace lanvaria.LogServer
             int ThreadId = (int)param[2];
             DateTime dt = (DateTime)param[3];
 
-            // The lock serialises lazy creation and writing against other writers of this area;
-            // CloseLog does not take it.
+            // The lock serialises lazy creation and writing against other writers of this area
+            // and against CloseLog.
             lock (m_LockObject)
             {
                 if (m_Log == null)
@@ -80,10 +80,13 @@ namespace lanvaria.LogServer
 
         public static void CloseLog()
         {
-            if (m_Log != null)
+            lock (m_LockObject)
             {
-                m_Log.CloseLog();
-                m_Log = null;
+                if (m_Log != null)
+                {
+                    m_Log.CloseLog();
+                    m_Log = null;
+                }
             }
         }
 
