@@ -100,10 +100,13 @@ namespace lanvaria.LogServer
 		public static void CloseLog()
 		{
 			// The next write or setter reopens the log through Init.
-			if(m_Log != null)
+			lock(m_LockObject)
 			{
-				m_Log.CloseLog();
-				m_Log = null;
+				if(m_Log != null)
+				{
+					m_Log.CloseLog();
+					m_Log = null;
+				}
 			}
 		}
 
