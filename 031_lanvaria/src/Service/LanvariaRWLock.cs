@@ -281,7 +281,7 @@ namespace lanvaria.Service {
 					try {
 						// A thread that holds only a reader lock does not take this shortcut. It
 						// queues behind its own read entry and can only be let in through
-						// UpgradeToWriterLock, which releases the read entry first.
+						// UpgradeToWriterLock, which releases the read entries first.
 						if (GetWriterLockHeld(threadid)) {
 							m_CntWriter = m_CntWriter + 1;
 							IncrementWriter(threadid, true);
@@ -462,8 +462,8 @@ namespace lanvaria.Service {
 			while(IsReaderLockHeld) ReleaseReaderLock();
 		}
 		/// <summary>
-		/// Releases only one reader entry, not all of them. If this thread held 2 entries, 1 stays
-		/// and the writer request queues behind it. The cookie records the full count so
+		/// Releases every reader entry of this thread before the writer request, so it does not
+		/// queue behind its own read entry. The cookie records the full count so
 		/// DowngradeFromWriterLock can restore it.
 		/// </summary>
 		public object UpgradeToWriterLock(int timeout) {
@@ -471,7 +471,7 @@ namespace lanvaria.Service {
 			int rlockcount = GetReaderLockCountForThread(threadid);
 			RWUpgradeCookie cookie = new RWUpgradeCookie();
 			cookie.rlockcount = rlockcount;
-			if(rlockcount>0) ReleaseReaderLock();
+			for(int i = 0; i<rlockcount; i++) ReleaseReaderLock();
 			AcquireWriterLock(timeout);
 			return cookie;
 		}
@@ -596,16 +596,22 @@ namespace lanvaria.Service {
 		}
 		//--- завершение действия текущих блокировок и активация следующих
 		private void PopNext() {
-			if (m_Queue.Count == 0) {
+			// Portions already activated may still stand at the head until their threads leave;
+			// the next one to wake is the first not yet activated.
+			int first = 0;
+			while (first<m_Queue.Count && (m_Queue[first] as RWPortion).isActivated) {
+				first++;
+			}
+			if (first == m_Queue.Count) {
 				return;
 			}
-			RWPortion top = m_Queue[0] as RWPortion;
+			RWPortion top = m_Queue[first] as RWPortion;
 			ActivatePortion(top);
 			if (top.isWriter) {
 				return;
 			}
 			// активация нескольких подряд идущих reader
-			for (int index = 1; index<m_Queue.Count; index++) {
+			for (int index = first+1; index<m_Queue.Count; index++) {
 				RWPortion portion = m_Queue[index] as RWPortion;
 				if (portion.isWriter) {
 					return;
