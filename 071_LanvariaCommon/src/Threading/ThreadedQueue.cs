@@ -411,6 +411,8 @@ namespace Lanvaria.Common.Threading
                             else if (m_MessageQueue.Count > 0)
                             {
                                 message = m_MessageQueue.Dequeue();
+                                if (m_MessageQueue2.Count > 0)
+                                    m_MessageQueue2.Enqueue(message);
                             }
                             else
                             {
@@ -496,6 +498,8 @@ namespace Lanvaria.Common.Threading
                             else if (m_MessageQueue.Count > 0)
                             {
                                 message = m_MessageQueue.Dequeue();
+                                if (m_MessageQueue2.Count > 0)
+                                    m_MessageQueue2.Enqueue(message);
                                 doWait = false;
                             }
                             else
@@ -588,6 +592,8 @@ namespace Lanvaria.Common.Threading
                             else if (m_MessageQueue.Count > 0)
                             {
                                 message = m_MessageQueue.Dequeue();
+                                if (m_MessageQueue2.Count > 0)
+                                    m_MessageQueue2.Enqueue(message);
                                 waits = 0;
                                 doWait = false;
                             }
