@@ -379,6 +379,10 @@ namespace lanvaria.Service
                     return;
                 }
                 try {
+                    if (m_ThreadModel == EThreadModel.Release) {
+                        StartThreadTimered();
+                        break;
+                    }
                     // The event is reset before scanning. A Set during the scan then ends the 50
                     // ms wait below early instead of being lost.
                     m_Event.Reset();
