@@ -962,14 +962,9 @@ namespace lanvaria.Service {
 							Finish(k++);
 							break;
 						case 2:
-							Finish(k++);
-							Finish(k++);
-							Finish(k++);
-							Finish(k++);
-							Finish(k++);
-							Finish(k++);
-							Finish(k++);
-							Finish(k++);
+							for (int n = 0; n < 8 && k < mres.Length; n++) {
+								Finish(k++);
+							}
 							break;
 						}
 					}
@@ -1383,6 +1378,9 @@ namespace lanvaria.Service {
 				}
 				Print(string.Format("<-{0}{1}, ", isWriter ? "w" : "r", i));
 			} catch (Exception ex) {
+				if (ex is ThreadAbortException) {
+					Thread.ResetAbort();
+				}
 				switch (i) {
 				case 0:
 					i = 0;
