@@ -144,8 +144,8 @@ namespace Lanvaria.Common.ResourceManagement {
                 if (m_WatchForThreads) {
                     m_WatcherHash.Remove(currentThreadId);
                 }
+                m_Timer.Start();
             }
-            m_Timer.Start();
         }
 
         #region Count properties
@@ -1159,7 +1159,15 @@ namespace Lanvaria.Common.ResourceManagement {
                         return;
                     }
 
-                    CThreadStartInfo headinfo = m_Orders.Peek() as CThreadStartInfo;
+                    CThreadStartInfo headinfo = null;
+                    lock (m_Orders.SyncRoot) {
+                        if (m_Orders.Count > 0) {
+                            headinfo = m_Orders.Peek() as CThreadStartInfo;
+                        }
+                    }
+                    if (headinfo == null) {
+                        return;
+                    }
                     // OrderTick is taken when the start info is constructed, so this age counts
                     // from then, not from the time of queueing.
                     uint currticks = (uint)Environment.TickCount - headinfo.OrderTick;
