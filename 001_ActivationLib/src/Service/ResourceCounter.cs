@@ -770,9 +770,9 @@ namespace ActivationLib.Service
 				{
 					m_WatcherHash.Remove(curthreadid);
 				}
-			}
 
-			m_Timer.Start();
+				m_Timer.Start();
+			}
 		}
 
 		public static int CountThreads
@@ -1486,7 +1486,14 @@ namespace ActivationLib.Service
 						return ; 
 
 					//check top order
-					CThreadStartInfo orderstart = m_Orders.Peek() as CThreadStartInfo;
+					CThreadStartInfo orderstart = null;
+					lock (m_Orders.SyncRoot)
+					{
+						if (m_Orders.Count > 0)
+							orderstart = m_Orders.Peek() as CThreadStartInfo;
+					}
+					if (orderstart == null)
+						return ;
 					
 					deltick = (uint)Environment.TickCount - orderstart.OrderTick;
 					// The high limit is only used for an order that has waited at least 300 ms, so
