@@ -145,7 +145,10 @@ namespace lanvaria.Service
                 try
                 {
                     Interlocked.Exchange(ref m_LastHandledMessageIndex, message.Index);
-                    m_Invoker.Invoke(message.Message);
+                    if (!object.ReferenceEquals(message.Message, m_ClearedMessage))
+                    {
+                        m_Invoker.Invoke(message.Message);
+                    }
                 }
                 catch (ThreadAbortException)
                 {
@@ -343,6 +346,9 @@ namespace lanvaria.Service
 
         private volatile bool m_UseBasicLockPriority;
         private ThreadPriority m_BasicLockPriority = ThreadPriority.Normal;
+        // Payload given to queued messages emptied by ClearQueue in single-subscriber mode, so
+        // their indexes are still consumed in order without invoking the subscriber.
+        private static readonly object m_ClearedMessage = new object();
         public ThreadedSubscribedQueue(int maxthreadcount, bool singlesubscriberthread)
         {
             m_CurrentMaxThreadCount = maxthreadcount;
@@ -456,7 +462,17 @@ namespace lanvaria.Service
                 {
                     COrientedMessage cm = null;
 
-                    while(m_MessageQueue1a.TryDequeue(out cm)) { }
+                    if (m_SingleSubscriberThread)
+                    {
+                        foreach (COrientedMessage queued in m_MessageQueue1a)
+                        {
+                            queued.Message = m_ClearedMessage;
+                        }
+                    }
+                    else
+                    {
+                        while(m_MessageQueue1a.TryDequeue(out cm)) { }
+                    }
                 }
             }
             finally
