@@ -29,6 +29,9 @@ namespace ActivationLib.Service
 		private volatile bool			m_tAbort = false;
 		private volatile bool			m_UseBasicLockPriority = false;
 		private ThreadPriority			m_BasicLockPriority = ThreadPriority.Normal;
+		// Payload given to queued messages emptied by ClearQueue in single-subscriber mode, so
+		// their indexes are still consumed in order without invoking the subscriber.
+		private static readonly Object	m_ClearedMessage = new Object();
 
 		#endregion
 
@@ -139,14 +142,25 @@ namespace ActivationLib.Service
 			try
 			{
 				// Taking m_LockInsideObj first waits for any worker that is busy swapping or
-				// dequeuing, so both buffers are empty once this returns. Messages parked in
-				// subscriber delayed lists are not touched.
+				// dequeuing, so both buffers are emptied (in single-subscriber mode, their payloads
+				// dropped) once this returns. Messages parked in subscriber delayed lists are not
+				// touched.
 				lock (m_LockInsideObj)
 				{
 					lock (m_LockObj)
 					{
-						m_MessageQueue.Clear();
-						m_MessageQueue2.Clear();
+						if (m_SingleSubscriberThread)
+						{
+							foreach (COrientedMessage queued in m_MessageQueue)
+								queued.Message = m_ClearedMessage;
+							foreach (COrientedMessage queued in m_MessageQueue2)
+								queued.Message = m_ClearedMessage;
+						}
+						else
+						{
+							m_MessageQueue.Clear();
+							m_MessageQueue2.Clear();
+						}
 					}
 				}
 			}
@@ -613,7 +627,8 @@ namespace ActivationLib.Service
 					// The handled index is advanced before the call, so a receiver that throws
 					// does not block later messages; the failure is only logged.
 					m_LastHandledMessageIndex = message.Index;
-					m_Invoker.Invoke(message.Message);
+					if (!Object.ReferenceEquals(message.Message, m_ClearedMessage))
+						m_Invoker.Invoke(message.Message);
 				}
 				catch (ThreadAbortException)
 				{
