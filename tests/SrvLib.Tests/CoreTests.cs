@@ -165,5 +165,40 @@ namespace SrvLib.Tests
 			Thread.Sleep(300);
 			Assert.Equal(after, Volatile.Read(ref ticks));
 		}
+
+		[Fact]
+		public void LangSkipsItemWithoutValue()
+		{
+			string dir = NewTempDir();
+			string path = Path.Combine(dir, "LangEng.xml");
+			File.WriteAllText(path,
+				"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+				"<languagefile version=\"1\" lang=\"2\" language=\"English\">\n" +
+				"<node name=\"test\"><item key=\"note\" /><item key=\"hello\" value=\"Hello\" /></node>\n" +
+				"</languagefile>\n");
+			try
+			{
+				Hashtable all = Lang.LoadFiltered("eng", path, null);
+				Assert.NotNull(all);
+				Assert.Equal("Hello", all["test.hello"]);
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void UnGZipBytesKeepsAllData()
+		{
+			byte[] first = ZipLib.GZipBytes(System.Text.Encoding.ASCII.GetBytes("first part;"));
+			byte[] second = ZipLib.GZipBytes(System.Text.Encoding.ASCII.GetBytes("second part"));
+			byte[] both = new byte[first.Length + second.Length];
+			first.CopyTo(both, 0);
+			second.CopyTo(both, first.Length);
+
+			byte[] res = ZipLib.UnGZipBytes(both);
+			Assert.Equal("first part;second part", System.Text.Encoding.ASCII.GetString(res));
+		}
 	}
 }

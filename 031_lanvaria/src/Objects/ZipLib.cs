@@ -194,8 +194,8 @@ namespace lanvaria.Objects
         }
 
         /// <summary>
-        /// Extracts only files where any path segment, including ExtractDir's own segments, matches
-        /// one of the wildcard masks. Existing files are overwritten.
+        /// Extracts only files where any path segment of the entry name matches one of the
+        /// wildcard masks. Existing files are overwritten.
         /// </summary>
         public static void UnZipFilesByMask(string ZipFile, string ExtractDir, string[] Masks)
         {
@@ -231,9 +231,9 @@ namespace lanvaria.Objects
                         string fdir = Path.Combine(ExtractDir, zipEntry.Name);
                         bool matched = false;
                         string filename = Path.GetFileName(fdir);
-                        // Segments come from the full target path, so a mask matching a folder
-                        // name in ExtractDir selects every entry.
-                        string[] arr_fpath = fdir.Split(new char[]{'\\','/'});
+                        // Segments come from the entry name only, so a mask matching a folder
+                        // name in the archive selects every entry beneath it.
+                        string[] arr_fpath = zipEntry.Name.Split(new char[]{'\\','/'});
                         for (int i = 0; i < arr_fpath.Length; i++)
                         {
                             for (int p = 0; p < patterns.Length; p++)
@@ -296,7 +296,7 @@ namespace lanvaria.Objects
                     nms.Write(bytes2, 0, len);
                 }
             }
-            while (len == 100000);
+            while (len > 0);
 
             byte[] ret = nms.ToArray();
 
