@@ -200,5 +200,27 @@ namespace SrvLib.Tests
 			byte[] res = ZipLib.UnGZipBytes(both);
 			Assert.Equal("first part;second part", System.Text.Encoding.ASCII.GetString(res));
 		}
+
+		[Fact]
+		public void ConsoleProcessClosesInputOfChild()
+		{
+			CStartProcessInfo start = new CStartProcessInfo();
+			start.FilePath = "/bin/cat";
+			start.IsRelativePath = false;
+			start.Mode = CStartProcessInfo.EMode.HideWindow;
+			start.ConsoleIO = CStartProcessInfo.EConsoleIO.InputOutput;
+			start.ConsoleInput = "hello";
+			CProcessWaitInfo info = new CProcessWaitInfo();
+			Assert.True(ConsoleProcess.ExecProcess(start, info));
+			try
+			{
+				Assert.True(info.WaitProcess.WaitForExit(10000));
+			}
+			finally
+			{
+				info.StopFlag = true;
+				if (!info.WaitProcess.HasExited) { info.WaitProcess.Kill(); }
+			}
+		}
 	}
 }

@@ -193,6 +193,10 @@ namespace lanvaria.Objects
 					{
 						p.StandardInput.Write(info.ConsoleInput);
 					}
+					if (waitinfo.ConsoleInput)
+					{
+						p.StandardInput.Close();
+					}
 					if (info.WaitExec)
 					{
 						waitinfo.WaitProcess = p;
