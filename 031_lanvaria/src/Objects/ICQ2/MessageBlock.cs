@@ -92,14 +92,15 @@ namespace lanvaria.Objects.ICQ2
 		}
 
 		/// <summary>
-		/// The text goes after a 4-byte prefix left all zero; GetText reads the charset from the
-		/// first two of these bytes, so 0 is read as ASCII.
+		/// The text goes after a 4-byte prefix whose first two bytes hold charset 1, the TLV
+		/// encoding used for the text; GetText reads the charset from them.
 		/// </summary>
 		private void AddText(string text)
 		{
 			// A null text is handed straight to the encoder.
 			byte[] textBytes = Tlv.Encoding.GetBytes(text);
 			byte[] data = new byte[4 + textBytes.Length];
+			data[1] = 1;
 			textBytes.CopyTo(data, 4);
 			fragments.Add(new MessageFragment(1, data));
 		}
