@@ -14,8 +14,8 @@ namespace lanvaria.Objects
 		public struct SYSTEM_INFO
 		{
 			public uint dwOemId;
-			public ushort wProcessorArchitecture;
-			public ushort wReserved;
+			public ushort wProcessorArchitecture { get { return (ushort)(dwOemId & 0xFFFF); } }
+			public ushort wReserved { get { return (ushort)(dwOemId >> 16); } }
 			public uint dwPageSize;
 			/// <summary>
 			/// These two pointer fields are private, yet they keep their place so the fields after
@@ -23,7 +23,8 @@ namespace lanvaria.Objects
 			/// </summary>
 			IntPtr lpMinimumApplicationAddress;
 			IntPtr lpMaximumApplicationAddress;
-			public uint dwActiveProcessorMask;
+			UIntPtr activeProcessorMask;
+			public uint dwActiveProcessorMask { get { return (uint)activeProcessorMask.ToUInt64(); } }
 			public uint dwNumberOfProcessors;
 			public uint dwProcessorType;
 			public uint dwAllocationGranularity;
