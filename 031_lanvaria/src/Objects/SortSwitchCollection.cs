@@ -23,10 +23,10 @@ namespace lanvaria.Objects
 				lock(m_List.SyncRoot)
 				{
 					if(m_Sorted == value) return;
-					m_Sorted = value;
 					// Turning sorting on re-sorts the existing items once; turning it off keeps
 					// the current order.
-					if(m_Sorted) m_List.Sort();
+					if(value) m_List.Sort();
+					m_Sorted = value;
 				}
 			}
 		}
