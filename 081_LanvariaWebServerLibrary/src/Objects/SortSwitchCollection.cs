@@ -25,10 +25,10 @@ namespace Lanvaria.WebServerLibrary.Objects
 					if(m_Sorted == value)
 						return;
 
-					m_Sorted = value;
-
-					if(m_Sorted)
+					if(value)
 						m_List.Sort();
+
+					m_Sorted = value;
 				}
 			}
 		}
