@@ -341,10 +341,9 @@ namespace lanvaria.Plugins
 
 							// Arguments are packed as key=value pairs and sent base64-encoded in
 							// UTF-8, so paths containing spaces, quotes or semicolons pass through
-							// the command line unchanged. baseproc carries this process's handle
-							// value.
+							// the command line unchanged. baseproc carries this process's id.
 							string sss = "port={0};asm={1};appfolder={2};appname={3};appsubdir={4};baseproc={5}";
-							string args = string.Format(sss, tcpport, asmpath, Application.StartupPath, LanvariaApp.ApplicationName, LanvariaApp.ApplicationSubDir, Process.GetCurrentProcess().Handle.ToInt32());
+							string args = string.Format(sss, tcpport, asmpath, Application.StartupPath, LanvariaApp.ApplicationName, LanvariaApp.ApplicationSubDir, Process.GetCurrentProcess().Id);
 							byte[] barr = System.Text.Encoding.UTF8.GetBytes(args);
 							string bas64 = Convert.ToBase64String(barr);
 							string b64a = string.Format("b64={0}", bas64);
@@ -367,9 +366,8 @@ namespace lanvaria.Plugins
 							try
 							{
 								// Each failed Connect waits 50 ms and retries. After the 101st
-								// failure the child process is closed and the error rethrown. If
-								// Connect returns false without throwing, the loop ends with no
-								// SocketClosed subscription.
+								// failure the child process is closed and the error rethrown. A
+								// false return from Connect is retried like a failure.
 								while (true)
 								{
 									try
@@ -379,9 +377,9 @@ namespace lanvaria.Plugins
 											// When the helper's socket drops, tcp_SocketClosed
 											// asks the wrapper to unload this plugin.
 											tcp.SocketClosed += new ThreadStart(tcp_SocketClosed);
+											break;
 										}
-
-										break;
+										throw new Exception("Could not connect to plugin process");
 									}
 									catch (Exception ex)
 									{
