@@ -217,11 +217,14 @@ namespace lanvaria.Tcp
             InternalAsyncState iasync = asyncResult.AsyncState as InternalAsyncState;
             if (iasync != null && iasync.ExtAsyncCallback != null)
             {
-                // The empty lock waits until BeginSend has released LockObject, so Setup has run
-                // and the result handed to the caller's callback already carries the stream's own
-                // result, even when the write completes synchronously.
+                // The lock waits until BeginSend has released LockObject. A write that completes
+                // synchronously runs here on BeginSend's own thread, before Setup, so the stream's
+                // result is stored here too.
                 lock (iasync.LockObject)
                 {
+                    InternalAsyncResult iares = iasync.ExtAsyncResult as InternalAsyncResult;
+                    if (iares != null)
+                        iares.Setup(asyncResult);
                 }
                 iasync.ExtAsyncCallback(iasync.ExtAsyncResult);
             }
