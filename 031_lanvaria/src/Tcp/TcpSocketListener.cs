@@ -482,7 +482,7 @@ namespace lanvaria.Tcp
         var netStream = new NetworkStream(sock);
         var sslStream = new SslStream(netStream, false, IgnoreCertificateErrorsCallback);
         var result =
-          sslStream.BeginAuthenticateAsServer(this.Certificate, false, SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default, false, null, null);
+          sslStream.BeginAuthenticateAsServer(this.Certificate, false, SslProtocols.Tls11 | SslProtocols.Tls12, false, null, null);
         bool b = result.AsyncWaitHandle.WaitOne(10000);
 
           if (!b)

@@ -172,7 +172,7 @@ namespace Lanvaria.WebServerLibrary.Tcp
 
                             var sslStream = new SslStream(netStream, 
                                 false, new RemoteCertificateValidationCallback(IgnoreCertificateErrorsCallback));
-                            sslStream.AuthenticateAsServer(Certificate, false, SslProtocols.Default, false);
+                            sslStream.AuthenticateAsServer(Certificate, false, SslProtocols.Tls12, false);
                            
                             sock = new SSLStreamWrapper(handler, sslStream);
                         }
