@@ -1027,8 +1027,8 @@ namespace lanvaria.Tcp.Binary
 		}
 
 		/// <summary>
-		/// Removes one connection from its pooled thread and from the global lists. The socket is
-		/// closed here only when it is already disconnected.
+		/// Removes one connection from its pooled thread and from the global lists, and closes its
+		/// socket.
 		/// </summary>
 		protected virtual void SockFinal(ISocketLike isock, CBinaryTcpConnection conn, TcpConnection tcp, ArrayList socksXX, Hashtable connsXX, Hashtable datasXX)
 		{
@@ -1052,7 +1052,7 @@ namespace lanvaria.Tcp.Binary
 				}
 			}
 
-			if (isock != null && !isock.Connected)
+			if (isock != null)
 			{
 				tcp.SocketClosing(isock);
 			}

@@ -1146,9 +1146,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 
 			if (sock != null)
 				{
-				// Closes only sockets that are already disconnected; a still-connected socket is
-				// just removed from the list.
-				if (!sock.Connected) tcp.SocketClosing(sock);
+				tcp.SocketClosing(sock);
 				}
 			sock = null;
 
