@@ -77,6 +77,55 @@ namespace SrvLib.Tests
 			}
 		}
 
+		/// <summary>
+		/// A request the client does not handle, sent by the SMSC to a bound session, is answered
+		/// with a generic_nack carrying the request's sequence number.
+		/// </summary>
+		[Fact]
+		public void SmppSessionNacksUnhandledRequest()
+		{
+			TcpListener smsc = new TcpListener(IPAddress.Loopback, 0);
+			smsc.Start();
+			int port = ((IPEndPoint)smsc.LocalEndpoint).Port;
+			SMPProtocol smpp = new SMPProtocol();
+			smpp.UseAutoReconnect = false;
+			try
+			{
+				IAsyncResult accept = smsc.BeginAcceptTcpClient(null, null);
+				CSmppConnection conn = smpp.StartConnect(new CSmppConnectionInfo { Address = "127.0.0.1", Port = (ushort)port, Login = "esme", Password = "secret" });
+				Assert.NotNull(conn);
+				Assert.True(accept.AsyncWaitHandle.WaitOne(10000));
+				using (TcpClient peer = smsc.EndAcceptTcpClient(accept))
+				{
+					NetworkStream s = peer.GetStream();
+					s.ReadTimeout = 10000;
+					byte[] head = new byte[16];
+					Assert.Equal(16, ReadExactly(s, head, 16));
+					byte[] body = new byte[BitConverter.ToInt32(head, 0) - 16];
+					Assert.Equal(body.Length, ReadExactly(s, body, body.Length));
+					CSmppPdu resp = new CSmppPdu(EPduType.bind_transceiver_resp) { seqno = BitConverter.ToUInt32(head, 12) };
+					resp.standardparams.Add(new CSmppParam(ESmppParamType.pCString, "smsc"));
+					byte[] bytes = resp.GetPDUBytes();
+					s.Write(bytes, 0, bytes.Length);
+					for (int i = 0; i < 100 && conn.Session.SessionState != ESmppSessionState.Binded; i++)
+						Thread.Sleep(50);
+					Assert.Equal(ESmppSessionState.Binded, conn.Session.SessionState);
+
+					CSmppPdu cancel = new CSmppPdu(EPduType.cancel_sm) { seqno = 77 };
+					bytes = cancel.GetPDUBytes();
+					s.Write(bytes, 0, bytes.Length);
+					Assert.Equal(16, ReadExactly(s, head, 16));
+					Assert.Equal((uint)EPduType.generic_nack, BitConverter.ToUInt32(head, 4));
+					Assert.Equal(77u, BitConverter.ToUInt32(head, 12));
+				}
+			}
+			finally
+			{
+				smpp.StopConnection();
+				smsc.Stop();
+			}
+		}
+
 		[Fact]
 		public void StunMessageEncodesAndDecodes()
 		{

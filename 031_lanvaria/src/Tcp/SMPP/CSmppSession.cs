@@ -331,7 +331,7 @@ namespace lanvaria.Tcp.SMPP
 
 		void SendPdu_GenericNack( uint seqno, EFailure status )
 		{
-			CSmppPdu pdu = PrepareResponsePdu( EPduType.bind_transceiver, seqno );
+			CSmppPdu pdu = PrepareResponsePdu( EPduType.generic_nack, seqno );
 			pdu.status = status;
 
 			SendPdu( pdu );
@@ -399,11 +399,12 @@ namespace lanvaria.Tcp.SMPP
 				case ESmppSessionState.Binded:
 					Lanvaria.Common.Utils.MethodInvokerSimple mth = new Lanvaria.Common.Utils.MethodInvokerSimple( EnquireLink_Elapsed );
 					// Entering Binded starts the enquire_link timer and leaving through Unbound
-					// stops it.
+					// or Closed stops it.
 					lanvaria.Service.GlobalTimer.StartTimer( m_EnquireObj, (double)TimerInterval_EnquireLink, mth, false );
 					break;
 
 				case ESmppSessionState.Unbound:
+				case ESmppSessionState.Closed:
 					lanvaria.Service.GlobalTimer.StopTimer( m_EnquireObj );
 					break;
 
