@@ -168,6 +168,22 @@ namespace LanvariaLibs.Tests
             }
         }
 
+        [Fact]
+        public void WSDispatcher_StartedTwice_StopFreesThePort()
+        {
+            WSDispatcher.ListenerPort = FreePort();
+            WSDispatcher.Init(new List<Tuple<Regex, WebRequestHandler>>());
+            WSDispatcher.Start();
+            HttpStatusCode code;
+            Get(WSDispatcher.ListenerPort, "/any", out code);
+            WSDispatcher.Start();
+            WSDispatcher.Stop();
+            // After Stop the port is free again, so a later start can bind it.
+            TcpListener l = new TcpListener(IPAddress.Any, WSDispatcher.ListenerPort);
+            l.Start();
+            l.Stop();
+        }
+
         [Theory]
         [InlineData(EWebSocketProtoVersion.v75)]
         [InlineData(EWebSocketProtoVersion.v76)]

@@ -279,10 +279,14 @@ namespace lanvaria.Tcp.WSEngine
         TcpSocketListener m_TcpSocket = null;
 
 		/// <summary>
-		/// A new listener replaces m_TcpSocket before the IsRunning check.
+		/// A listener that is already running is kept; otherwise a new listener replaces m_TcpSocket.
 		/// </summary>
 		public void Start( IPAddress ipinterface, int port )
 		{
+			if( m_TcpSocket != null && m_TcpSocket.IsRunning )
+			{
+				return;
+			}
 			CreateListener();  //Создаем объект управления сокетами
 
 			if( m_TcpSocket == null )
