@@ -424,7 +424,13 @@ namespace Lanvaria.WebServerLibrary.Tcp
 		private void OnFinal(object[] param)
 		{
 			CWebSockConnection conn = param[0] as CWebSockConnection;
-			m_SendQueue.ClearQueue();
+			lock (((ICollection)m_Connections).SyncRoot)
+			{
+				if (m_Connections.Count == 0)
+				{
+					m_SendQueue.ClearQueue();
+				}
+			}
 
 			lock (conn.MultipartCollectors.SyncRoot)
 			{
@@ -520,7 +526,7 @@ namespace Lanvaria.WebServerLibrary.Tcp
 						}
 						else if (dqueue.Count > 0)
 						{
-							int len = conn.internal_CurrentDataLen;
+							int len = conn.internal_CurrentDataLen + stopid;
 							packetXX = new byte[len];
 							int pos = 0;
 							int count = dqueue.Count;
@@ -747,7 +753,7 @@ namespace Lanvaria.WebServerLibrary.Tcp
 
 
 
-				if ((payload_len > int.MaxValue) || (payload_len < 0))
+				if ((payload_len > int.MaxValue - data_offset) || (payload_len < 0))
 				{
 					m_TCP.SendShutdown(conn.sock);
 					return EReadResult.None;
@@ -986,6 +992,8 @@ namespace Lanvaria.WebServerLibrary.Tcp
 			{
 				return true;
 			}
+			lock (dc)
+			{
 			dc.TickLastArrive = curtick;
 			switch (encoding)
 			{
@@ -1024,6 +1032,7 @@ namespace Lanvaria.WebServerLibrary.Tcp
 				}
 
 				PerformIncomingMessage(conn, data1);
+			}
 			}
 			return true;
 		}
@@ -1377,6 +1386,7 @@ namespace Lanvaria.WebServerLibrary.Tcp
 		{
 			lock (conn.sock)
 			{
+				uint tick = (uint)Environment.TickCount;
 				int br = 0;
 				int tobe = bytes.Length;
 				while (br < tobe)
@@ -1389,6 +1399,10 @@ namespace Lanvaria.WebServerLibrary.Tcp
 						int chunk = conn.sock.Send(bytes, br, tobe - br, SocketFlags.None);
 						br += chunk;
 						if (m_LogDebug) tcpLog.TraceInformation("## write {0} bytes, totalwritten {1}, towrite {2}", chunk, br, tobe);
+					}
+					if (Environment.TickCount - (int)tick > timeout)
+					{
+						break;
 					}
 				}
 				if (br == tobe)
