@@ -1006,7 +1006,7 @@ namespace lanvaria.Tcp
                     break;
                 }
 
-                if (paysize > Int32.MaxValue || paysize < 0)
+                if (paysize > Int32.MaxValue - onlyHeadSize || paysize < 0)
                 {
                     CloseSocketOnError(conn);
                     return EReadResult.None;
