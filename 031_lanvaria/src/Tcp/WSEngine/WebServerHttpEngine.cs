@@ -343,14 +343,15 @@ namespace lanvaria.Tcp.WSEngine
                                                 }
                                             case "POST":
                                                 {
-                                                    // A POST with no body gets 400. _responsed stays
-                                                    // false, so the handler stage still runs for this
-                                                    // pass.
+                                                    // A POST with no body gets 400 and sets
+                                                    // _responsed, so the handler stage is skipped for
+                                                    // this pass.
                                                     if (_rcvcontent == null || _rcvcontent.ContentLen == 0)
                                                     {
                                                         TcpLog.Write("POST. Receive Error. Responsing 400 Bad Request");
                                                         if (tcp.Sock_HttpSendResponse(isock, TcpConnection.http_400BadRequest))
                                                         {
+                                                            _responsed = true;
                                                             break;
                                                         }
                                                         else
@@ -361,11 +362,11 @@ namespace lanvaria.Tcp.WSEngine
                                             default:
                                                 {
                                                     TcpLog.Write(string.Format("Unknown method query: {0}. Responsing 405 Method Not Allowed", _hinfo.Method));
-                                                    // The 405 also leaves _responsed false, so the
-                                                    // handler is still called after the refusal has been
-                                                    // sent.
+                                                    // The 405 also sets _responsed, so the handler is
+                                                    // not called after the refusal has been sent.
                                                     if (!tcp.Sock_HttpSendResponse(isock, TcpConnection.http_405NotAllowed))
                                                         return;
+                                                    _responsed = true;
                                                     break;
                                                 }
                                         }
