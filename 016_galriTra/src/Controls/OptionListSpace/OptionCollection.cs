@@ -69,7 +69,8 @@ namespace galriTra.Controls.OptionListSpace
                 throw new ArgumentNullException();
 
             list.Remove(value);
-            hash.Remove(value.Caption);
+            if (hash[value.Caption] == value)
+                hash.Remove(value.Caption);
         }
 
         public void RemoveAt(int index)
@@ -77,7 +78,8 @@ namespace galriTra.Controls.OptionListSpace
             // The item is read first to get its caption; a bad index throws before hash is
             // touched.
             IOptionItem o = (IOptionItem)list[index];
-            hash.Remove(o.Caption);
+            if (hash[o.Caption] == o)
+                hash.Remove(o.Caption);
 
             list.RemoveAt(index);
         }
@@ -114,9 +116,12 @@ namespace galriTra.Controls.OptionListSpace
                 if (value == null)
                     throw new ArgumentNullException();
 
+                IOptionItem old = (IOptionItem)list[index];
                 list[index] = value;
-                // Only the new caption is written; the replaced item keeps its caption entry in
-                // hash and is still found by it.
+                // The replaced item leaves the index when it is the one held for its caption;
+                // the new caption is then written.
+                if (hash[old.Caption] == old)
+                    hash.Remove(old.Caption);
                 hash[value.Caption] = value;
             }
         }
