@@ -426,7 +426,7 @@ namespace galriTra.Controls
                 // one notch down gives -120.
                 int iDelta = System.IntPtr.Size == 8 ? (int)m.WParam.ToInt64() >> 16 : m.WParam.ToInt32() >> 16;
                 //вытаскиваем дельта
-                Point mouse_coord = new Point(m.LParam.ToInt32());
+                Point mouse_coord = new Point((int)m.LParam.ToInt64());
                 //получаем координатну. В LParam младшие 16 бит координата X, а старшие 16 бит - координата Y.
                 MouseEventArgs e1 = new MouseEventArgs(MouseButtons.None, 0, mouse_coord.X, mouse_coord.Y, iDelta); // мы должны триггерить MouseEventArgs, так как формы у нас задизайнены с одним обработчиком
                 // Derived forms handle the wheel through MouseWheelDetected; this base class
