@@ -724,7 +724,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 					delta = (m.WParam.ToInt32() >> 16);
 
 				// LParam carries screen coordinates; only Delta is read downstream.
-				Point p = new Point(m.LParam.ToInt32());
+				Point p = new Point((int)m.LParam.ToInt64());
 				MouseEventArgs margs = new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, delta);
 
 				MouseWheelDetected(this, margs);
