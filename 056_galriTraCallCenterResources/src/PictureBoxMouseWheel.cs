@@ -39,9 +39,9 @@ namespace galriTra.CallCenter.Resources
 				{
 					// High word of WParam is the signed wheel delta (120 per notch); the
 					// arithmetic shift keeps the sign so downward scrolls stay negative.
-					int delta = m.WParam.ToInt32() >> 0x10;
+					int delta = (int)m.WParam.ToInt64() >> 0x10;
 					// Point from LParam is in screen coordinates, not client coordinates.
-					Point point = new Point(m.LParam.ToInt32());
+					Point point = new Point((int)m.LParam.ToInt64());
 					MouseEventArgs e = new MouseEventArgs(MouseButtons.None, 0, point.X, point.Y, delta);
 					if (_MouseWheelCustom != null)
 					{
