@@ -43,7 +43,10 @@ namespace galriTra.Activation.Components
             if ((e.Button & MouseButtons.Left) != 0)
             {
                 if(!m_CanDragForm)
+                {
+                    base.OnMouseMove(e);
                     return;
+                }
 
                 // Mouse capture has to be released before the window takes over the drag loop,
                 // otherwise the move message has no effect.
