@@ -1422,9 +1422,9 @@ namespace galriTra.WebFormDesignerCef
 
 		private void WebFormPreview_KeyDown(object sender, KeyEventArgs e)
 		{
-			// Ctrl+Enter works like the Next button, even when Next is disabled, because
-			// btNext_Click does not check b_Next.
-			if (e.KeyCode == Keys.Return && e.Control)
+			// Ctrl+Enter works like the Next button, and like PublicNext it is ignored while Next
+			// is disabled, unless the controls panel is hidden.
+			if (e.KeyCode == Keys.Return && e.Control && (this.b_Next || !this.b_ShowControls))
 			{
 				this.btNext_Click(sender, e);
 				e.Handled = true;
