@@ -85,6 +85,8 @@ namespace lanvaria.VideoConf.Cli.HALWrapper
 
                 lock ( m_lock )
                     handle = create_channel( ip_address, ref port );
+                if ( handle == IntPtr.Zero )
+                    return null;
 
                 // добавление в список
                 var video_channel = new VideoChannelImplemenation();
