@@ -104,6 +104,8 @@ namespace lanvaria.VideoConf.Cli.HALWrapper
                 // through ref.
                 lock (m_lock)
                     channel = create_channel(iface_addr, ref port);
+                if (channel == IntPtr.Zero)
+                    return null;
                 VideoChannelImplemenation videoChannel = new VideoChannelImplemenation();
                 videoChannel.SetHandle(channel);
                 videoChannel.SetLocalPort(port);
