@@ -277,7 +277,7 @@ namespace lanvaria.VideoConf.Srv.HALWrapper
 
 		/// <summary>
 		/// All native calls go through this one lock, so the library is entered by one thread at a
-		/// time. set_visible is the one call made outside the lock.
+		/// time.
 		/// </summary>
 		private static object m_lock = new Object();
 		/// <summary>
@@ -539,7 +539,10 @@ namespace lanvaria.VideoConf.Srv.HALWrapper
 					&& (member2.Handle != IntPtr.Zero)
 				   )
 				{
-					set_visible(conference.Handle, member1.Handle, member2.Handle, visibe);
+					lock(m_lock)
+					{
+						set_visible(conference.Handle, member1.Handle, member2.Handle, visibe);
+					}
 				}
 			}
 			catch
