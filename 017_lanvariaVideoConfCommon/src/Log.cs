@@ -9,7 +9,7 @@ namespace lanvaria.VideoConf.Common
 	public class Log
 	{
 		/// <summary>
-		/// Guards creation and writing in Write only; CloseLog, Silent and BaseRoot touch m_Log
+		/// Guards creation and writing in Write, and CloseLog; Silent and BaseRoot touch m_Log
 		/// without this lock.
 		/// </summary>
 		private static object m_LockObject = new Object();
@@ -61,10 +61,13 @@ namespace lanvaria.VideoConf.Common
 		/// </summary>
 		public static void	CloseLog()
 		{
-			if ( null != m_Log )
+			lock ( m_LockObject )
 			{
-				m_Log.CloseLog();
-				m_Log = null;
+				if ( null != m_Log )
+				{
+					m_Log.CloseLog();
+					m_Log = null;
+				}
 			}
 		}
 
