@@ -442,6 +442,7 @@ namespace galriTra.Browser
                 if (cookie != -1)
                 {
                     icp.Unadvise(cookie);
+                    cookie = -1;
                 }
                 
                 // The DocumentComplete event also fires for frames. Any failure here, such as a
