@@ -179,7 +179,7 @@ namespace galriTra.Browser
         }
 
         /// <summary>
-        /// Starts at the blank page. Nothing in this class assigns it afterwards.
+        /// Starts at the blank page; Navigate stores each address asked for.
         /// </summary>
         private string m_LastUrlNavigated = "about:blank";
         private bool m_NavigateBlankOnClientHide;
@@ -237,6 +237,7 @@ namespace galriTra.Browser
             // Recorded before the navigation attempt, so it holds the requested address even if
             // navigation fails.
             m_BasicUrl = sURL;
+            m_LastUrlNavigated = sURL;
             bool Navigate = true;
             if (Navigate)
             {
@@ -265,6 +266,7 @@ namespace galriTra.Browser
         public void Navigate(string sURL, ref object oHeaders)
         {
             m_BasicUrl = sURL;
+            m_LastUrlNavigated = sURL;
             bool Navigate = true;
             if (Navigate)
             {
