@@ -525,6 +525,7 @@ namespace galriTra.Browser
         public void Navigate(string sURL)
         {
             m_BasicUrl = sURL;
+            m_LastUrlNavigated = sURL;
 
             bool pass = true;
 
@@ -564,6 +565,7 @@ namespace galriTra.Browser
         public void Navigate(string sURL, ref object oHeaders)
         {
             m_BasicUrl = sURL;            
+            m_LastUrlNavigated = sURL;
             bool pass = true;
             
             if (pass)
