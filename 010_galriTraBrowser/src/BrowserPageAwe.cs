@@ -441,6 +441,7 @@ namespace galriTra.Browser
 		public void Navigate( string sURL )
 		{
 			m_BasicUrl = sURL;
+			m_LastUrlNavigated = sURL;
 			bool success = true;
 			if( success )
 			{
@@ -468,6 +469,7 @@ namespace galriTra.Browser
 		public void Navigate( string sURL, ref object oHeaders )
 		{
 			m_BasicUrl = sURL;
+			m_LastUrlNavigated = sURL;
 			bool success = true;
 			if( success )
 			{
