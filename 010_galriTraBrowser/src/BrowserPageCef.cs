@@ -437,6 +437,7 @@ namespace galriTra.Browser
         public void Navigate(string sURL)
         {
             m_BasicUrl = sURL;
+            m_LastUrlNavigated = sURL;
             var urlx = sURL;
             int index = urlx.IndexOf(":");
             int index2 = urlx.IndexOf("?");
