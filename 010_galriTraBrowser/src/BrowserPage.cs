@@ -411,9 +411,8 @@ namespace galriTra.Browser
         /// </summary>
         public string LocationURL 
         {
-            // Url is null before the first navigation, and this getter then throws
-            // NullReferenceException.
-            get { return webBrowser.Url.ToString(); }
+            // Url is null before the first navigation, and this getter then returns "".
+            get { return webBrowser.Url == null ? "" : webBrowser.Url.ToString(); }
         }
         /// <summary>
         /// показывает или скрывает контекстное меню по правой кнопке
