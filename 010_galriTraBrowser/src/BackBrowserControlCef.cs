@@ -460,8 +460,8 @@ namespace galriTra.Browser
             // The zoom is stored as a percentage, 100 by default, and is reapplied each time the
             // tab is shown.
             int currentControlZoom = ClientStatic.Registry_GetInt("browsercontrolzoom", 100);
-            //Уровень масштаба CEF: 25 процентов на единицу уровня
-            double nCefZooming = (currentControlZoom - 100) / 25.0;
+            //Уровень масштаба CEF: масштаб равен 1.2 в степени уровня
+            double nCefZooming = System.Math.Log(currentControlZoom / 100.0) / System.Math.Log(1.2);
             // The zoom is skipped while a page is loading or before the browser exists, so the
             // saved zoom stays unapplied until a later ClientShow.
             if (cefBrowser != null 
@@ -469,7 +469,7 @@ namespace galriTra.Browser
                 && !cefBrowser.IsLoading
                 )
             {
-                // Example: 150 percent gives (150-100)/25 = 2.0, and 75 percent gives -1.0.
+                // Example: 100 percent gives 0, and 144 percent gives 2.0.
                 cefBrowser.SetZoomLevel(nCefZooming);
             }
         }//End ClientShow()
