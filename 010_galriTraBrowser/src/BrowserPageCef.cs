@@ -334,11 +334,11 @@ namespace galriTra.Browser
 
         public void ClientShow()
         {
-            // Each 25 points from the 100 percent baseline is one zoom level. For example, 150
-            // gives (150-100)/25 = 2. The division is integer division, so 130 gives 1.
+            // The zoom level is the power of 1.2 that gives the percentage. For example, 100
+            // gives 0.
             var zoom = ClientStatic.Registry_GetInt("browsercontrolzoom", 100);
             
-            double d = (zoom - 100)/25;
+            double d = System.Math.Log(zoom / 100.0) / System.Math.Log(1.2);
             // The zoom is applied only once the browser is initialized and idle. Otherwise this
             // show is skipped.
             if (cefBrowser != null && cefBrowser.IsBrowserInitialized && !cefBrowser.IsLoading)
