@@ -308,7 +308,11 @@ namespace galriTra.WebFormDesignerCef
                 case copyLink:
                     // UnfilteredLinkUrl is copied, so the clipboard gets the link as written on
                     // the page, not CEF's filtered form.
-                    Clipboard.SetText(parameters.UnfilteredLinkUrl);
+                    string linkUrl = parameters.UnfilteredLinkUrl;
+                    var clipThread = new System.Threading.Thread(() => Clipboard.SetText(linkUrl));
+                    clipThread.SetApartmentState(System.Threading.ApartmentState.STA);
+                    clipThread.Start();
+                    clipThread.Join();
                     return true;
                 case back:
                     // CanGoBack is checked again because history may have changed after the menu
@@ -406,14 +410,12 @@ namespace galriTra.WebFormDesignerCef
         #endregion
 
         /// <summary>
-        /// Stores the percentage, then maps it to a CEF zoom level, one level per 25%.
+        /// Stores the percentage, then maps it to a CEF zoom level, the power of 1.2 that gives it.
         /// </summary>
         private void SetZoom(IWebBrowser browserControl, int zoom)
         {
-            // The division is done on integers before the cast to double, for example 150 gives 2,
-            // 75 gives -1 and 100 gives 0, so any value that is not a multiple of 25 is truncated
-            // toward zero.
-            double res = (zoom - 100) / 25;
+            // For example, 100 gives 0.
+            double res = System.Math.Log(zoom / 100.0) / System.Math.Log(1.2);
             // The value is saved before it is applied, so the next zoom in or out steps from it.
             ClientStatic.Registry_Set("webformzoom", zoom);
             WebBrowserExtensions.SetZoomLevel(browserControl, res);
