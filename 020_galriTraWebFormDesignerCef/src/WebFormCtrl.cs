@@ -1642,7 +1642,7 @@ namespace galriTra.WebFormDesignerCef
 				return;
 			}
 
-			double deltaPercent = (zoom - 100) / 25;
+			double deltaPercent = System.Math.Log(zoom / 100.0) / System.Math.Log(1.2);
 			cefBrowser.SetZoomLevel(deltaPercent);
 			ClientStatic.Registry_Set("webformzoom", zoom);
 		}
