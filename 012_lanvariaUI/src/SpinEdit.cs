@@ -162,14 +162,14 @@ namespace lanvaria.UI {
                 int wparam;
                 int lparam;
 
-                // On 64-bit the WParam may not fit ToInt32, which throws on overflow, so it is
-                // narrowed from the long instead.
+                // On 64-bit the WParam and LParam may not fit ToInt32, which throws on overflow, so
+                // they are narrowed from the long instead.
                 if (IntPtr.Size == 8)
                     wparam = (int)m.WParam.ToInt64();
                 else
                     wparam = m.WParam.ToInt32();
 
-                lparam = m.LParam.ToInt32();
+                lparam = (int)m.LParam.ToInt64();
 
                 // WM_MOUSEWHEEL carries the delta in the high word of wParam and screen
                 // coordinates in lParam; only the delta's sign is used later.

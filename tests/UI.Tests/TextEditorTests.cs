@@ -125,6 +125,22 @@ namespace UI.Tests
             Assert.Equal(3, caret);
         }
 
+        [Fact]
+        public void SpinEditWithNoLowerBoundLeavesWithOnlyAMinusTyped()
+        {
+            var spin = new OSpinEdit { MinValue = null };
+            string text = null;
+            OnForm(spin, () =>
+            {
+                spin.SelectionStart = 0;
+                spin.SelectionLength = spin.Text.Length;
+                Ui.Type(spin, "-");
+                Ui.Call(spin, "OnLeave", EventArgs.Empty);
+                text = spin.Text;
+            });
+            Assert.Equal("-", text);
+        }
+
         /// <summary>
         /// Routes the context menu's commands to the editor without showing the menu, whose
         /// tracking would hold the test's thread.
