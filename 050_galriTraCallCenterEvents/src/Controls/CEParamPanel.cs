@@ -412,12 +412,11 @@ namespace galriTra.CallCenter.Events.Controls
 					case ECEEditorType.ComboCheckSet:
 						ArrayList items = new ArrayList();
 						lanvariaComboCheckSet cbc = param.InfoControl as lanvariaComboCheckSet;
-						// Only the top-level items are read. Task nodes sit in their project's
-						// Children, so on the Project fill type a checked task is not collected,
-						// and project tags, which are TaskProject objects, can be.
+						// Items is the flat list, so checked tasks in their project's Children are
+						// read too; project tags, which are TaskProject objects, are not saved.
 						foreach( TreeSimpleItemInfo tsi in cbc.Items )
 						{
-							if ( tsi.Checked )
+							if ( tsi.Checked && !( tsi.Tag is TaskProject ) )
 								items.Add( tsi.Tag );
 						}
 						param.Info.SetValue( cevent, items, null );
