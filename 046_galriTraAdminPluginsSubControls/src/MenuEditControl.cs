@@ -960,9 +960,6 @@ namespace galriTra.Admin.Plugins.SubControls
 				string ModulePath = System.IO.Path.Combine(PluginWrapper.BasePath, t_cPluginInfo.Path);
 
 				t_PluginLoader = PluginWrapper.GetPluginLoader(ModulePath, RegLoadType, (int)t_cPluginInfo.LogMode);
-			}
-			else
-			{
 				t_UnselectAfter = true;
 			}
 
