@@ -932,7 +932,9 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 												ofd.Title = caption;
 												ofd.Multiselect = true;
 												ofd.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyComputer);
-												if(ofd.ShowDialog(FindForm()) == DialogResult.OK)
+												DialogResult ofdResult = DialogResult.None;
+												this.Invoke((MethodInvoker)delegate { ofdResult = ofd.ShowDialog(FindForm()); });
+												if(ofdResult == DialogResult.OK)
 												{
 													// Проверяем, корректны ли файлы
 													bool testSuccess = false;
