@@ -190,9 +190,8 @@ namespace galriTra.Admin.Workplaces
             obj.ParentVirtual = null;
             obj.DefaultUser = null;
             obj.WebsockUser = null;
-            // The copy gets no channel list at all, so its StreamLines is null until set; only the
-            // account number carries over.
-            obj.StreamLines = null;
+            // The copy starts with an empty channel list; only the account number carries over.
+            obj.StreamLines = new ArrayList();
             obj.AccountNumber = m_AccountNumber;
         }
 
