@@ -322,11 +322,15 @@ namespace galriTra.Admin.Workplaces.PropertyPages.Sub
 				// Создаем новый
 				CSipChannelStream newStream = PropertyGate.StaticGetNewStream();
 
-				// The new stream takes its ParentGate from the first existing stream, so this step
-				// needs at least one stream in the collection; on an empty collection the indexer
-				// fails and the exception is logged instead of adding.
-				CSipChannelStream st = this.m_Streams[0];
-				newStream.ParentGate = st.ParentGate;
+				if (this.m_Streams == null)
+					this.Streams = new CSipChannelStreamCollection();
+				// The new stream takes its ParentGate from the first existing stream, when the
+				// collection already holds one.
+				if (this.m_Streams.Count > 0)
+				{
+					CSipChannelStream st = this.m_Streams[0];
+					newStream.ParentGate = st.ParentGate;
+				}
 
 				// The stream is added to the collection before the host is asked to edit it, so
 				// the host receives an object that is already in the list, flagged as new.
