@@ -768,13 +768,13 @@ namespace galriTra.Admin.Workplaces.Drawing
             ScrollV.Maximum = R.Height / m_ScrollPixel;
             ScrollV.Minimum = 0;
             ScrollV.SmallChange = m_ScrollSmall;
-            ScrollV.LargeChange = (R.Height - 10) / m_ScrollPixel;
+            ScrollV.LargeChange = Math.Max(0, (R.Height - 10) / m_ScrollPixel);
             ScrollV.Value = 0;
 
             ScrollH.Maximum = R.Width / m_ScrollPixel;
             ScrollH.Minimum = 0;
             ScrollH.SmallChange = m_ScrollSmall;
-            ScrollH.LargeChange = (R.Width - 10) / m_ScrollPixel;
+            ScrollH.LargeChange = Math.Max(0, (R.Width - 10) / m_ScrollPixel);
             ScrollH.Value = 0;
         }
 
@@ -791,13 +791,13 @@ namespace galriTra.Admin.Workplaces.Drawing
             ScrollV.SmallChange = m_ScrollSmall;
             // 10 pixels are taken off the page size, so a large step leaves a small overlap with
             // the previous view.
-            ScrollV.LargeChange = (R.Height - 10) / m_ScrollPixel;
+            ScrollV.LargeChange = Math.Max(0, (R.Height - 10) / m_ScrollPixel);
             ScrollV.Value = offsY / m_ScrollPixel;
 
             ScrollH.Maximum = Math.Max(this.m_FieldRect.Right, (R.Width + this.m_FieldRect.Left)) / m_ScrollPixel;
             ScrollH.Minimum = this.m_FieldRect.Left / m_ScrollPixel;
             ScrollH.SmallChange = m_ScrollSmall;
-            ScrollH.LargeChange = (R.Width - 10) / m_ScrollPixel;
+            ScrollH.LargeChange = Math.Max(0, (R.Width - 10) / m_ScrollPixel);
             ScrollH.Value = offsX / m_ScrollPixel;
         }
 
