@@ -610,13 +610,13 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
     ScrollV.Maximum = Math.Max(m_FieldRect.Bottom, R.Height + m_FieldRect.Top) / m_ScrollPixel;
     ScrollV.Minimum = m_FieldRect.Top / m_ScrollPixel;
     ScrollV.SmallChange = m_ScrollSmall;
-    ScrollV.LargeChange = (R.Height - 10) / m_ScrollPixel;
+    ScrollV.LargeChange = Math.Max(0, (R.Height - 10) / m_ScrollPixel);
     ScrollV.Value = offsY / m_ScrollPixel;
 
     ScrollH.Maximum = Math.Max(m_FieldRect.Right, R.Width + m_FieldRect.Left) / m_ScrollPixel;
     ScrollH.Minimum = m_FieldRect.Left / m_ScrollPixel;
     ScrollH.SmallChange = m_ScrollSmall;
-    ScrollH.LargeChange = (R.Width - 10) / m_ScrollPixel;
+    ScrollH.LargeChange = Math.Max(0, (R.Width - 10) / m_ScrollPixel);
     ScrollH.Value = offsX / m_ScrollPixel;
   }
 
