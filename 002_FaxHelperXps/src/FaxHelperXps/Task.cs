@@ -460,7 +460,7 @@ namespace FaxHelperXps
                 string ext;
                 foreach (string file in m_input)
                 {
-                    ext = Path.GetExtension(file);
+                    ext = Path.GetExtension(file).ToLowerInvariant();
                     if (ext == ".bmp")
                         image_list.Add(file);
                     else if (ext == ".jpg" || ext == ".jpeg")
