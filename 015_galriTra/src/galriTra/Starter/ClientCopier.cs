@@ -523,6 +523,8 @@ namespace galriTra.Starter
           while (nReadyCount < nNeedCount && maxwaitCounter > 0)
           {
             System.Threading.Thread.Sleep(1000);
+            nReadyCount = 0;
+            nNeedCount = 2;
             string sLiveUpdatePath = System.IO.Path.Combine(lanvaria.Objects.LanvariaApp.WorkDirectory, "LiveUpdate");
             string sClientPath = lanvaria.Objects.LanvariaApp.StartupDirectory;
             try
@@ -540,8 +542,8 @@ namespace galriTra.Starter
               }
               else
               {
-                // nNeedCount is lowered on every pass where the file is absent, including after it
-                // was moved on an earlier pass, so a partly successful first pass ends the loop.
+                // Both counts start again on every pass, so a file moved on an earlier pass is
+                // no longer needed and a file that failed to move is tried again.
                 nNeedCount--;
                 LogCopier.Write("File not found.");
               }
