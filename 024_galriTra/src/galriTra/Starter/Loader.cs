@@ -76,9 +76,16 @@ namespace galriTra.Starter
                     return 0;
                 }
                 this.StartPingTimer();
-				object value=methodInfo.Invoke(remoteLoader,null);
-                // This is skipped if Invoke throws, which leaves that timer running.
-                this.StopPingTimer();
+				object value;
+				try
+				{
+					value=methodInfo.Invoke(remoteLoader,null);
+				}
+				finally
+				{
+					// The timer is stopped whether Invoke returns or throws.
+					this.StopPingTimer();
+				}
 				if (value.GetType()==typeof(int))
 					return (int)value;
 			}
