@@ -95,6 +95,8 @@ namespace lanvaria.Plugins
 					return;
 				}
                 m_Qindex = true;
+				try
+				{
 
 				if(m_Log==null)
 				{
@@ -131,7 +133,11 @@ namespace lanvaria.Plugins
 						stime,sid,otext);
 					m_Queue.RemoveAt(0);
 				}
+				}
+				finally
+				{
 				m_Qindex = false;
+				}
 			}
 		}
 		/// <summary>
