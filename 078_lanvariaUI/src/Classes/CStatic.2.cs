@@ -107,8 +107,8 @@ namespace lanvaria.UI.Classes
 			private static readonly Regex regexBR = new Regex("<br[^<]*>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			private static readonly Regex regexCenter = new Regex("<(/?)center([^<]*)>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			private static readonly Regex regexSpan = new Regex("<(/?)span([^<]*)>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-			private static readonly Regex regexUnknown1 = new Regex("<[^abuincpsf/][^<]*>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-			private static readonly Regex regexUnknown2 = new Regex("</[^abuicpsf][^<]*>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+			private static readonly Regex regexUnknown1 = new Regex("<(?!/)(?![abuincpsf][\\s/>])[^<]*>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+			private static readonly Regex regexUnknown2 = new Regex("</(?![abuicpsf][\\s>])[^<]*>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			private static readonly Regex regexABUINCPSFSpace = new Regex(" (</?[abuincpsf][^<]*>) ", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			private static readonly Regex regexABUINCPSF = new Regex("<(/?[abuincpsf])([^<]*)>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
@@ -149,8 +149,8 @@ namespace lanvaria.UI.Classes
 						text = Regex.Replace(text, "<br[^<]*>", "<n>", RegexOptions.IgnoreCase);
 						text = Regex.Replace(text, "<(/?)center([^<]*)>", "<$1c$2>", RegexOptions.IgnoreCase);
 						text = Regex.Replace(text, "<(/?)span([^<]*)>", "<$1f$2>", RegexOptions.IgnoreCase);
-						text = Regex.Replace(text, "<[^abuincpsf/][^<]*>", "", RegexOptions.IgnoreCase);
-						text = Regex.Replace(text, "</[^abuicpsf][^<]*>", "", RegexOptions.IgnoreCase);
+						text = Regex.Replace(text, "<(?!/)(?![abuincpsf][\\s/>])[^<]*>", "", RegexOptions.IgnoreCase);
+						text = Regex.Replace(text, "</(?![abuicpsf][\\s>])[^<]*>", "", RegexOptions.IgnoreCase);
 						text = Regex.Replace(text, "\\s+", " ");
 						// This runs after the whitespace collapse because .NET's \s also matches
 						// U+00A0, which would turn the non-breaking space into an ordinary one.
