@@ -79,10 +79,10 @@ namespace galriTra
 			{
 				if(lines > LineCnt+1)
 				{
-					// Jumps ahead in proportion when more than one line over: e.g. LineCnt 2, 5
-					// lines, 100 chars adds 2*100/4 = 50 chars; within one line over it trims one
+					// Jumps ahead by the chars of the excess lines but one: e.g. LineCnt 2, 5
+					// lines, 100 chars adds 2*100/5 = 40 chars; within one line over it trims one
 					// char at a time.
-					cnt += (LineCnt * retText.Length) / (lines - 1);
+					cnt += ((lines - LineCnt - 1) * retText.Length) / lines;
 				}
 				else
 				{
