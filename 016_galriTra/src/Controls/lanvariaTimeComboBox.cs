@@ -485,6 +485,8 @@ namespace galriTra.Controls
         protected void TrySetManualPeriod()
         {
             string txt = Text;
+            DateTime oldStart = m_TimeStart;
+            DateTime oldStop = m_TimeStop;
             Regex regSpace = new Regex(@"([^-]+)");
             MatchCollection matches = regSpace.Matches(txt);
             if(matches.Count == 1 && CalendarType == ECalendarType.ctDate)
@@ -531,6 +533,7 @@ namespace galriTra.Controls
                 }
             }
             SetText();
+            if ((m_TimeStart != oldStart || m_TimeStop != oldStop) && OnValueChanged != null) OnValueChanged(this, new EventArgs());
         }
 
         /// <summary>
