@@ -611,10 +611,10 @@ namespace galriTra.CallCenter.Indicators
         {
             int WidthItem = 26, heightShift = 26;
             // Columns per row. With the defaults (itemHeight 48, margin 8), each cell is 64 px
-            // wide; the division is done in decimal and heightShift (26) is added to the quotient,
-            // not to the divisor. A 648 px control gives floor(648/64 + 26) = 36 columns.
-            int n = (int)Math.Floor((decimal)this.Width / (itemHeight + margin * 2) + heightShift);
-            // Row count is rounded up, so 37 boxes at 36 per row need 2 rows. With no boxes this
+            // wide; the division is done in decimal on the width left after the 26 px left
+            // offset, and at least one. A 648 px control gives floor((648 - 26)/64) = 9 columns.
+            int n = Math.Max(1, (int)Math.Floor((decimal)(this.Width - heightShift) / (itemHeight + margin * 2)));
+            // Row count is rounded up, so 10 boxes at 9 per row need 2 rows. With no boxes this
             // is 0 and the control's height becomes 36 - margin.
             int HeightRow = (int)Math.Ceiling((float)graphs.Count / n);
             int i = 0, j = 0;
