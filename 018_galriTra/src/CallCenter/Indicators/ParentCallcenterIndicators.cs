@@ -498,7 +498,7 @@ namespace galriTra.CallCenter.Indicators
 		{
 			// The data page may hold an older indicator if it was built earlier, since its
 			// reference is reassigned only when tab 1 is shown.
-			if(m_IndicatorsSettingsEdit != null)
+			if(m_IndicatorsSettingsEdit != null && m_IndicatorsSettingsEdit.CubeIndicator == m_CubeIndicator)
 			{
 				m_IndicatorsSettingsEdit.ApplyChanges();
 				m_CubeIndicator = m_IndicatorsSettingsEdit.CubeIndicator;
