@@ -358,9 +358,9 @@ namespace galriTra.CallCenter.Indicators
 
 				if (graphsFill || (oldIndicator == null))
 				{
-					// Graphs are built only while the set holds none, so an existing set keeps its
-					// graphs.
-					if (itemGraph.Graphs.Count == 0)
+					// Graphs are rebuilt when the filter changed or the set holds none; otherwise an
+					// existing set keeps its graphs.
+					if (graphsFill || (itemGraph.Graphs.Count == 0))
 					{
 						itemGraph.Graphs.Clear();
 						foreach (CDateTimeGuidStringIntFloat item in filter)
