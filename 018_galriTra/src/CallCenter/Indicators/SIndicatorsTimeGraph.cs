@@ -205,7 +205,7 @@ namespace galriTra.CallCenter.Indicators
 
                     foreach (SettingsFolder folder in SL.Folders)
                     {
-                        if (folder.Caption == indicator.Name)
+                        if (folder.Caption == oldIndicator.Name)
                         {
                             settingsFolder = folder;
                             addFolder = false;
@@ -328,11 +328,11 @@ namespace galriTra.CallCenter.Indicators
                         break;
                 }
 
-                // Graphs are built only for a new indicator or after a filter change, and only
-                // when the shared entry has no graphs yet.
+                // Graphs are built for a new indicator when the shared entry has no graphs yet,
+                // and rebuilt after a filter change.
                 if (filterChanged == true || oldIndicator == null)
                 {
-                    if(vgi.Graphs.Count == 0)
+                    if(vgi.Graphs.Count == 0 || filterChanged == true)
                     {
                         vgi.Graphs.Clear();
 
