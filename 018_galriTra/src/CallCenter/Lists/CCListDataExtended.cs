@@ -1098,8 +1098,9 @@ namespace galriTra.CallCenter.Lists
                 string dValue = FormEdit.CtrlEdit.ColDefaultValue;
                     
                 
-                m_Columns.Add(new CColumnProperty(columnName, colDataType, dataType, size, dValue, string.Empty));
-                m_ColumnsSyncronized.Add(columnName.ToLower(), new CColumnProperty(columnName, colDataType, dataType, size, dValue, string.Empty));
+                CColumnProperty newProperty = new CColumnProperty(columnName, colDataType, dataType, size, dValue, string.Empty);
+                m_Columns.Add(newProperty);
+                m_ColumnsSyncronized.Add(columnName.ToLower(), newProperty);
                 this.gridColumns.DataSource = m_Columns;
                 this.gridColumns.FocusedRowHandle = m_Columns.Count - 1;
                 
