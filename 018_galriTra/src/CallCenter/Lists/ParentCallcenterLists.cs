@@ -412,6 +412,7 @@ namespace galriTra.CallCenter.Lists
                             errm = string.Format(errm, m.Message);
 
                             ClientStatic.Notify.ShowWarning(errm);
+                            e.Cancel = true;
                             return;
                         }
 
