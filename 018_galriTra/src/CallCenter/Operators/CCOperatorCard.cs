@@ -419,7 +419,7 @@ namespace galriTra.CallCenter.Operators
 		}
 
 		/// <summary>
-		/// Requires m_Operator to be set. The timer tick calls this without checking for null.
+		/// Requires m_Operator to be set. The timer tick checks for null before calling this.
 		/// </summary>
 		private void UpdateStateLabel()
 		{
@@ -489,7 +489,10 @@ namespace galriTra.CallCenter.Operators
 
 		private void m_StateRefreshTimer_Tick(object sender, EventArgs e)
 		{
-			UpdateStateLabel();
+			if (m_Operator != null)
+			{
+				UpdateStateLabel();
+			}
 		}
 	}
 }
