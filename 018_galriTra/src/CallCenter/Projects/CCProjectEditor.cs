@@ -1294,9 +1294,9 @@ namespace galriTra.CallCenter.Projects
 		{
 			int handle = grdProjects.FocusedRowHandle;
 			bool visiblemenu = (handle >= 0);
-			// This replaces the rights-based visibility of miDelete set in the constructor. Export
-			// and Delete are hidden only when no row has focus.
-			miDelete.Visible = visiblemenu;
+			// Delete keeps the rights-based visibility set in the constructor. Export
+			// and Delete are hidden when no row has focus.
+			miDelete.Visible = visiblemenu && ClientStatic.User.RightIsSet("CCProjects_Delete");
 			miExport.Visible = visiblemenu;
 		}
 
