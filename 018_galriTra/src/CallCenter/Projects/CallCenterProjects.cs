@@ -296,8 +296,10 @@ namespace galriTra.CallCenter.Projects
                 }
                 catch (Exception ex)
                 {
-                    // Errors are only logged. The screen returns to the list in every case.
+                    // Errors are logged and shown. The editor stays open so the edits are not lost.
                     ClientStatic.Log(ex);
+                    ClientStatic.Notify.ShowError(ex.Message);
+                    return;
                 }
             }
 
