@@ -387,7 +387,15 @@ namespace galriTra.CallCenter.Reports
 			c.Name = lanvaria.Objects.Lang.Get(m_LangPref+"counterdefaultname", "<Новый счетчик>");
 			c.Description = "";
 			c.ResetValue = 0;
-			ClientStatic.CP.CallCenter_Counters_Create(c);
+			try
+			{
+				ClientStatic.CP.CallCenter_Counters_Create(c);
+			}
+			catch (Exception ex)
+			{
+				ClientStatic.Log("Counters", ex);
+				return;
+			}
 
             RefreshData( true );
             int iRow = this.grdCounters.LocateByValue( 0, this.gridColumnId, c.Id );
