@@ -179,9 +179,11 @@ namespace galriTra.CallCenter.Resources
 					}
 				}
 
-				// Passing false keeps the selection index and drag id and raises no selection
-				// event.
+				// Passing false keeps the drag id and raises no selection event; the selection
+				// index is found again by id in the refilled list.
+				m_SelectedIndex = -1;
 				RefreshArrayByFlags(false);
+				SelectItem(m_SelectedTaskId, m_SelectedItem);
 			}
 		}
 
@@ -1187,6 +1189,7 @@ namespace galriTra.CallCenter.Resources
 				{
 					m_SelectedItem = System.Guid.Empty;
 					idx = -1;
+					m_SelectedIndex = -1;
 				}
 
 				// A click selection has no task, which selects the short callout mode in
