@@ -605,7 +605,7 @@ namespace galriTra.CallCenter.Resources
 
           if (colcount > 2)
           {
-            clientheight += (colcount - 2) * (m_SquareSize + m_SquareDistance) + 100;
+            clientheight += (colcount - 2) * (m_SquareSize + m_SquareDistance);
           }
 
           heightcount += clientheight;
@@ -1042,7 +1042,7 @@ namespace galriTra.CallCenter.Resources
               // the left of the square with the arrow pointing right, clipped to start at x = 1.
               Rectangle rec = new Rectangle(x - xoffset, y, (int)(namesize.Width + workingtime.Width + 4 * 2), (int)(workingtime.Height + 3));
               if (rec.Right > pBoxWidth - 3)
-                rec.Offset(pBoxWidth - 3 - rec.Right, y + m_SquareSize);
+                rec.Offset(pBoxWidth - 3 - rec.Right, 0);
               bool isup = true;
 
               rec.Offset(0, -rec.Height - arrowsize);
@@ -1638,7 +1638,7 @@ namespace galriTra.CallCenter.Resources
                     {
                       if (OnDragTaskVirtual != null)
                       {
-                        bool accept = OnDragTaskVirtual(res.SourceId, previousvalue);
+                        bool accept = OnDragTaskVirtual(res.SourceId, newvalue);
                         if (accept)
                         {
                           oarrsrc[3] = newvalue;
@@ -1772,7 +1772,7 @@ namespace galriTra.CallCenter.Resources
             if (oarrdest[3].GetType() == typeof(int))
             {
               int incomingcalllines = (int)oarrdest[3];
-              if (incomingcalllines < m_LinesHash.Count)
+              if (incomingcalllines >= 0 && incomingcalllines < m_LinesHash.Count)
               {
                 // Увеличение кол-ва линий для перетаскиваемого таска
                 incomingcalllines++;
