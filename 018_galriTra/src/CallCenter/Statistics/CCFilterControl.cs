@@ -496,16 +496,18 @@ namespace galriTra.CallCenter.Statistics
                                     lb.Properties.Items.Add(empty);
 
                                     int ind = 0;
+                                    object sel1 = empty;
                                     foreach (CDateTimeGuidStringIntFloat obj in operators)
                                     {
                                         int ii = lb.Properties.Items.Add(obj);
                                         if (obj.GuidParam == g1)
                                         {
                                             ind = ii;
+                                            sel1 = obj;
                                         }
                                     }
                                     lb.Properties.Sorted = true;
-                                    lb.SelectedIndex = ind;
+                                    lb.SelectedItem = sel1;
                                     lb.Properties.Items.EndUpdate();
                                     break;
                                 case EFilterType.OperatorSet:
@@ -560,16 +562,18 @@ namespace galriTra.CallCenter.Statistics
                                     lb2.QueryPopUp += new CancelEventHandler(this.TaskCombo_QueryPopUp);
 
                                     int ind2 = 0;
+                                    object sel2 = empty2;
                                     foreach (CDateTimeGuidStringIntFloat obj in tasks)
                                     {
                                         int ii = lb2.Properties.Items.Add(obj);
                                         if (g2 == obj.GuidParam)
                                         {
                                             ind2 = ii;
+                                            sel2 = obj;
                                         }
                                     }
                                     lb2.Properties.Sorted = true;
-                                    lb2.SelectedIndex = ind2;
+                                    lb2.SelectedItem = sel2;
                                     lb2.Properties.Items.EndUpdate();
                                     break;
                                 case EFilterType.TaskSet:
@@ -621,16 +625,18 @@ namespace galriTra.CallCenter.Statistics
 
                                     lb3.Properties.Items.Add(empty3);
                                     int ind3 = 0;
+                                    object sel3 = empty3;
                                     foreach (CDateTimeGuidStringIntFloat obj in projects)
                                     {
                                         int ii = lb3.Properties.Items.Add(obj);
                                         if (g3 == obj.GuidParam)
                                         {
                                             ind3 = ii;
+                                            sel3 = obj;
                                         }
                                     }
                                     lb3.Properties.Sorted = true;
-                                    lb3.SelectedIndex = ind3;
+                                    lb3.SelectedItem = sel3;
                                     lb3.Properties.Items.EndUpdate();
                                     break;
                                 case EFilterType.ProjectSet:
