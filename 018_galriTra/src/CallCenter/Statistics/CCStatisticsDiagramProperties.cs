@@ -562,9 +562,9 @@ namespace galriTra.CallCenter.Statistics
             // <Выбор типа формирования>
             this.cbxFormingType.EditValue = lanvaria.Objects.Lang.Get(m_LangPref + "formtypes.sql", "SQL-запрос");
             this.cbxFormingType.Properties.Items.Clear();
-            // The same rule applies to the source type list. Index 0 is SQL and 1 is stored
-            // procedure.
-            this.cbxFormingType.Properties.Items.AddRange(new object[] { lanvaria.Objects.Lang.Get(m_LangPref + "formtypes.sql", "SQL-запрос"), lanvaria.Objects.Lang.Get(m_LangPref + "formtypes.storedprocedure", "Хранимая процедура") });
+            // The same rule applies to the source type list. Index 0 is SQL, 1 is stored
+            // procedure and 2 the server's statistics.
+            this.cbxFormingType.Properties.Items.AddRange(new object[] { lanvaria.Objects.Lang.Get(m_LangPref + "formtypes.sql", "SQL-запрос"), lanvaria.Objects.Lang.Get(m_LangPref + "formtypes.storedprocedure", "Хранимая процедура"), lanvaria.Objects.Lang.Get(m_LangPref + "formtypes.custom", "Пользовательский") });
             // Тип формирования:
             this.lblFormType.Text = lanvaria.Objects.Lang.Get(m_LangPref + "label.formtype", "Тип формирования:");
             // Единый масштаб значений
@@ -779,7 +779,7 @@ namespace galriTra.CallCenter.Statistics
                 // null check.
                 case 0: _CubeReport.Type = lanvaria.Objects.ECubeReportType.SQL; break;
                 case 1: _CubeReport.Type = lanvaria.Objects.ECubeReportType.StoredProcedure; break;
-                case 2: _CubeReport.Type = lanvaria.Objects.ECubeReportType.Proc; break;
+                case 2: _CubeReport.Type = lanvaria.Objects.ECubeReportType.Statistic; break;
             }
 
             // Составление списка групп
