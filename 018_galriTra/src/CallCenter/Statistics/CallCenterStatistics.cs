@@ -438,7 +438,7 @@ namespace galriTra.CallCenter.Statistics
             // later switches see false.
             m_FromGrid = true;
             // перемещаемся на вкладку с м_diagrams, перечитывая все таблицы
-            tabPanel.ActiveTabIndex = 1;
+            tabPanel.ActiveTabIndex = ClientStatic.User.RightIsSet("CCStat_Journal") ? 1 : 0;
             // теперь отображаем наобходимый отчет в м_diagrams
             m_diagrams.SetCubeReport(m_settings.CubeReport);
             m_FromGrid = false;
@@ -460,8 +460,8 @@ namespace galriTra.CallCenter.Statistics
 
         /// <summary>
         /// Open edits are applied before CallCenter_Report_Save so the saved report holds them.
-        /// Access is saved only after the report save succeeds. Any exception is logged and the
-        /// panel still returns to view mode.
+        /// Access is saved only after the report save succeeds. Any exception is logged and shown,
+        /// and the panel stays in edit mode.
         /// </summary>
         private void Properties_SaveClick(object sender, System.EventArgs e)
         {
@@ -496,6 +496,8 @@ namespace galriTra.CallCenter.Statistics
             catch (Exception x)
             {
                 ClientStatic.Log(x);
+                ClientStatic.Notify.ShowError(x.Message);
+                return;
             }
 
             // переходим в просмотр
