@@ -175,7 +175,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
 									// A pattern such as "{0:F1} min" formats the number. Without a
 									// placeholder the text is appended as a suffix, so 12.5 and "
 									// %" give "12.5 %".
-									if(FieldNumberString.IndexOf("{0}") >= 0)
+									if(FieldNumberString.IndexOf("{0") >= 0)
 									{
 										StrNumber = String.Format(FieldNumberString,Number);
 									}
