@@ -28,7 +28,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
 
 		/// <summary>
 		/// These are the bounds of the first value field as read by RefreshView, and CustomDrawCell
-		/// scales shading between them. RefreshView only widens them.
+		/// scales shading between them. RefreshView resets them to 0 and then only widens them.
 		/// </summary>
 		private float min_value;
 
@@ -155,6 +155,8 @@ namespace galriTra.CallCenter.Statistics.ViewControls
 			{
 				gridTable.Columns=null;
 				gridTable.DataSource=null;
+				min_value=0;
+				max_value=0;
 				if(m_Report!=null)
 				{
 					switch(m_Report.Type)
