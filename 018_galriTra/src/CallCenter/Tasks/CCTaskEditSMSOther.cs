@@ -441,7 +441,7 @@ namespace galriTra.CallCenter.Tasks
 				m_Task.ExtraParameters.UseScriptResult = RetChk(Folder, LangText);
 				// The stored value is the selected combo entry converted to text. The empty first
 				// entry stands for no script.
-				m_Task.ExtraParameters.ScriptResult = RetVal(Folder, LangText).ToString();
+				m_Task.ExtraParameters.ScriptResult = Convert.ToString(RetVal(Folder, LangText));
 
 				Folder++;
 			}
