@@ -555,6 +555,7 @@ namespace galriTra.CallCenter.Tasks
             m_EditMode = true;
             m_NewTask = true;
             m_Task = taskInfo;
+            SetupAccess();
             HeaderChange(false);
         }
 
@@ -728,7 +729,7 @@ namespace galriTra.CallCenter.Tasks
                 {
                     ClientStatic.CP.CCTask_Save(m_Task);
                 }
-                SaveAccess();
+                if (SaveAccess() == false) return false;
                 // Tells the list which task to select once the view tabs come back.
                 tasksView.LocateItemId = m_Task.Id;
                 // The lock is released only after Create or Save returns. If either throws, the
