@@ -344,6 +344,7 @@ namespace galriTra.CallCenter.Workplace.Controls
                         TimeSpan second_part = tp.StartTime.TimeOfDay - now.TimeOfDay;
                         tillend = TextFunctions.GetTimeString_HMtext(second_part, "");
                         in_the_day = true;
+                        break;
                     }
                     else if (tp.FinishTime.TimeOfDay < now.TimeOfDay && !in_the_day)
                     {
