@@ -455,16 +455,15 @@ namespace galriTra.Management.ScriptRedactors.Common
 				// picked in the dialog or typed in, for example "C:\Rec\" becomes "C:\Rec".
 				if (s.EndsWith("\\")) s = s.Substring(0, s.Length - 1);
 				AbsolutePathEdit.Text = s;
-				// The selected folder is written to the file straight away; this assumes a file
-				// was set, because m_RecFile is used without a null check.
-				m_RecFile.FilePath = s;
+				// The selected folder is written to the file straight away when a file is set.
+				if (m_RecFile != null) m_RecFile.FilePath = s;
 			}
 		}
 		private void AbsolutePathEdit_EditValueChanged(object sender, EventArgs e)
 		{
 			// Edits only count while the absolute path editor is shown, so clearing the hidden box
 			// during loading or a type switch does not overwrite the stored path.
-			if (AbsolutePathEdit.Visible == true)
+			if (AbsolutePathEdit.Visible == true && m_RecFile != null)
 			{
 				string s=AbsolutePathEdit.Text;
 				if (s.EndsWith("\\")) s = s.Substring(0, s.Length - 1);
@@ -477,7 +476,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 		private void VarFileNameEdit_Properties_ButtonPressed(object sender, Controls.ButtonPressedEventArgs e)
 		{
 			// Формируем аргумент для работы
-			lanvaria.Service.ScriptLogicSpace.CArgument A = lanvaria.Service.ScriptLogicSpace.CArgument.GetAnotherExample(m_RecFile.FileNameArg);
+			lanvaria.Service.ScriptLogicSpace.CArgument A = lanvaria.Service.ScriptLogicSpace.CArgument.GetAnotherExample(m_RecFile == null ? null : m_RecFile.FileNameArg);
 			// Отображаем форму
 			ArgForm.Caption = Lang.Get(m_LangPref + "variablechoice","Выбор переменной");
 			ArgForm.allowarg = lanvaria.Service.ScriptLogicSpace.EArgumentType.Var;
@@ -495,7 +494,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 					// The argument picked in the dialog replaces the file's variable; the copy
 					// made above is what the dialog edits, so cancelling leaves the stored
 					// variable as it was.
-					m_RecFile.FileNameArg = A;
+					if (m_RecFile != null) m_RecFile.FileNameArg = A;
 					VarFileNameEdit.Text = A.ToString();
 				}
 				catch (Exception exc)
@@ -510,7 +509,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 		private void FixNameEdit_EditValueChanged(object sender, EventArgs e)
 		{
 			// As with the path box, the constant name is written only while its editor is visible.
-			if (FixNameEdit.Visible == true)
+			if (FixNameEdit.Visible == true && m_RecFile != null)
 			{
 				m_RecFile.FileNameConst = FixNameEdit.Text;
 			}
