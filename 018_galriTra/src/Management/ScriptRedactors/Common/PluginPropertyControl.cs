@@ -956,9 +956,9 @@ namespace galriTra.Management.ScriptRedactors.Common
 					pmp.Value = newArg;
 					m_SelectedObject.Input.Add(pmp);
 
-					// Here the flag is set from whether the new argument differs from the old one.
+					// Here the flag is raised only when the new argument differs from the old one.
 					// The SQL and combo paths set it unconditionally.
-					m_IsModified = !newArg.Equals(arg);
+					m_IsModified |= !newArg.Equals(arg);
 				} 
 				catch(Exception e) 
 				{ 
@@ -1218,7 +1218,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 
 						// Here a change is judged by reference identity, so selecting the same
 						// variable instance leaves IsModified unchanged.
-						m_IsModified = !object.ReferenceEquals(oldVar, newArg.Variable);
+						m_IsModified |= !object.ReferenceEquals(oldVar, newArg.Variable);
 					}
 				}
 				catch(Exception ex)
