@@ -71,7 +71,7 @@ namespace galriTra.Management.ScriptRedactors.Common {
         // The link text is written back as a plain user-string value only when it differs from the
         // argument's own text. A variable or argument picked through ArgForm therefore survives
         // unchanged unless the user has edited the text by hand.
-        if( m_Selected.ToString() != btLink.Text ) {
+        if( m_Selected.Link.ToString() != btLink.Text ) {
           m_Selected.Link.Value = btLink.Text;
           m_Selected.Link.ArgType = EArgumentType.value;
           m_Selected.Link.VarType = EVarType.userstring;
