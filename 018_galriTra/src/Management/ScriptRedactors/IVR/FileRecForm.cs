@@ -595,7 +595,8 @@ namespace galriTra.Management.ScriptRedactors.IVR
 				if (sFolder.EndsWith("\\"))
 					sFolder = sFolder.Substring(0, sFolder.Length-1);
 				AbsolutePathEdit.Text = sFolder;
-				m_RecFile.FilePath = sFolder;
+				if (m_RecFile != null)
+					m_RecFile.FilePath = sFolder;
 			}
 		}		
 
@@ -603,7 +604,7 @@ namespace galriTra.Management.ScriptRedactors.IVR
 		{
 			// Only the visible editor may write FilePath; hidden editors are cleared when the type
 			// changes and would otherwise overwrite the path of the active type.
-			if (LocalCatEdit.Visible)
+			if (LocalCatEdit.Visible && m_RecFile != null)
 			{
 				string folder = LocalCatEdit.Text;
 				if (folder.EndsWith("\\"))
@@ -625,7 +626,7 @@ namespace galriTra.Management.ScriptRedactors.IVR
 
 		private void AbsolutePathEdit_EditValueChanged(object sender, System.EventArgs e)
 		{
-			if (AbsolutePathEdit.Visible)
+			if (AbsolutePathEdit.Visible && m_RecFile != null)
 			{
 				string folder = AbsolutePathEdit.Text;
 				if (folder.EndsWith("\\"))
@@ -638,7 +639,7 @@ namespace galriTra.Management.ScriptRedactors.IVR
 		private void VarFileNameEdit_Properties_ButtonPressed(object sender, galriTra.Controls.ButtonPressedEventArgs e)	
 		{
 			//Если открываем существующее значение
-			CArgument arg = CArgument.GetAnotherExample(m_RecFile.FileNameArg);
+			CArgument arg = CArgument.GetAnotherExample(m_RecFile != null ? m_RecFile.FileNameArg : null);
 
 			ArgForm.Caption = Lang.Get(m_LangPref + "filenamechoice","Выбор имени файла");
 			// The name may be a constant or a string variable only.
@@ -659,7 +660,8 @@ namespace galriTra.Management.ScriptRedactors.IVR
 				try
 				{
 					arg = ArgForm.SelectedArgument;
-					this.m_RecFile.FileNameArg = arg;
+					if (this.m_RecFile != null)
+						this.m_RecFile.FileNameArg = arg;
 					// If assigning or formatting the chosen argument throws, the error is only
 					// logged and the dialog stays open with the previous text.
 					VarFileNameEdit.Text = arg.ToString();
@@ -675,7 +677,7 @@ namespace galriTra.Management.ScriptRedactors.IVR
 		{
 			// Only the visible editor writes, so clearing the hidden FixNameEdit on a type change
 			// does not reset FileNameConst of another mode.
-			if (FixNameEdit.Visible)
+			if (FixNameEdit.Visible && this.m_RecFile != null)
 				this.m_RecFile.FileNameConst = FixNameEdit.Text;
 		}
 
