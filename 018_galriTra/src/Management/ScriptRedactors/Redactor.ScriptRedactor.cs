@@ -223,7 +223,7 @@ namespace galriTra.Management.ScriptRedactors
                                 // lines are recognised as existing.
                                 string title = "(" + (j + 1) + "): ";
                                 title += pair.RadioLabel;
-                                if (title.Length > 30) title = title + title.Substring(0, 30) + "...";
+                                if (title.Length > 30) title = title.Substring(0, 30) + "...";
 
                                 ETransferLineSense sence = ETransferLineSense.MenuPair; //Она самая общая
                                 bool exist = false;
