@@ -180,6 +180,8 @@ namespace galriTra.Management.ScriptRedactors
 			string sTab = "";
 			sTab = Lang.Get(m_LangPref + "tabobjects", "Список объектов");
 			Tab.AddTab(sTab);
+			sTab = Lang.Get(m_LangPref + "tabargument", "Аргумент");
+			Tab.AddTab(sTab);
 			Tab.ActiveTabIndex = 0;
 			//
 			// Цветовая схема
