@@ -796,6 +796,7 @@ namespace galriTra.Management.ScriptRedactors
             // The focused row handle is mapped to the data-source index, because sorting reorders
             // the displayed rows.
             int index = Grid.GetDataSourceRowIndex(Grid.FocusedRowHandle);
+            if(index < 0 || index >= (Grid.DataSource as ArrayList).Count) return;
             script = (Grid.DataSource as ArrayList)[index] as CScriptInfo;
 
             m_SelectedSI = script;
