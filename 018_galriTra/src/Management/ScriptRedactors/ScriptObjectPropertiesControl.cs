@@ -206,13 +206,13 @@ namespace galriTra.Management.ScriptRedactors
 		{
 			get
 			{
-				// Checked in priority order: the form designer's flag wins once it exists, then
-				// the web designer's, then the plugin editor's.
-				if (this.m_FormDesigner != null)
+				// The flag of the editor that is the current control is returned; the plugin
+				// editor's flag is used when neither designer is current.
+				if (this.m_FormDesigner != null && this.m_CurrentCtrl == this.m_FormDesigner)
 				{
 					return this.m_FormDesigner.IsModified;
 				}
-				if (this.m_WebDesignerCtrl != null)
+				if (this.m_WebDesignerCtrl != null && this.m_CurrentCtrl == (this.m_WebDesignerCtrl as Control))
 				{
 					return this.m_WebDesignerCtrl.IsModified;
 				}
