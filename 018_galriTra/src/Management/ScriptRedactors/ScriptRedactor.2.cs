@@ -534,7 +534,7 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
       // The thread stays suspended until another thread resumes it, and each resume triggers
       // exactly one repaint request.
       Thread.CurrentThread.Suspend();
-      SmartInvalidate();
+      pBox.BeginInvoke(new MethodInvoker(SmartInvalidate));
     }
   }
 
@@ -848,7 +848,7 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
       selfdraw = true;
       // During transfer linking, the selection is left unchanged and only the drop target is
       // reported.
-      if (m_IsTransferLeft || m_IsTransferRight || m_TransferIdx > 0) {
+      if (m_IsTransferLeft || m_IsTransferRight || m_TransferIdx >= 0) {
         clickedOnButLeft = OverObject(ref ClickIfInSelection, ref ClickedOnObject2);
         return clickedOnButLeft;
       }
