@@ -708,31 +708,33 @@ namespace galriTra.Management.ScriptRedactors
                     }
                 }
 
-                Bitmap bmp = new Bitmap(newW, newH, pf);
-                Graphics graph = Graphics.FromImage(bmp);
-                SetRenderingForGraphics(graph);
-                graph.ScaleTransform(zoom, zoom);
-                RedrawFull(graph);
-                graph.Dispose();
-
-                // The format is chosen from the extension. Any other extension falls back to
-                // Bitmap.Save's default format.
-                string extension = System.IO.Path.GetExtension(filepath).Trim('.').ToLower();
-                switch (extension)
+                using (Bitmap bmp = new Bitmap(newW, newH, pf))
                 {
-                    case "bmp":
-                        bmp.Save(filepath, System.Drawing.Imaging.ImageFormat.Bmp);
-                        break;
-                    case "jpg":
-                    case "jpeg":
-                        bmp.Save(filepath, System.Drawing.Imaging.ImageFormat.Jpeg);
-                        break;
-                    case "png":
-                        bmp.Save(filepath, System.Drawing.Imaging.ImageFormat.Png);
-                        break;
-                    default:
-                        bmp.Save(filepath);
-                        break;
+                    Graphics graph = Graphics.FromImage(bmp);
+                    SetRenderingForGraphics(graph);
+                    graph.ScaleTransform(zoom, zoom);
+                    RedrawFull(graph);
+                    graph.Dispose();
+
+                    // The format is chosen from the extension. Any other extension falls back to
+                    // Bitmap.Save's default format.
+                    string extension = System.IO.Path.GetExtension(filepath).Trim('.').ToLower();
+                    switch (extension)
+                    {
+                        case "bmp":
+                            bmp.Save(filepath, System.Drawing.Imaging.ImageFormat.Bmp);
+                            break;
+                        case "jpg":
+                        case "jpeg":
+                            bmp.Save(filepath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                            break;
+                        case "png":
+                            bmp.Save(filepath, System.Drawing.Imaging.ImageFormat.Png);
+                            break;
+                        default:
+                            bmp.Save(filepath);
+                            break;
+                    }
                 }
             }
             catch (Exception exc)
