@@ -274,11 +274,11 @@ namespace galriTra.Management.ScriptRedactors
 			ScrollH.Maximum = FieldMaxX;
 			// LargeChange is in scroll units of m_ScrollPixel pixels, with 10 px left as overlap
 			// between pages.
-			ScrollH.LargeChange = (rect.Width - 10)/m_ScrollPixel;
+			ScrollH.LargeChange = Math.Max(0, (rect.Width - 10)/m_ScrollPixel);
 
 			ScrollV.Minimum = m_FieldRect.Top;
 			ScrollV.Maximum = FieldMaxY;
-			ScrollV.LargeChange = (rect.Height - 10)/m_ScrollPixel;
+			ScrollV.LargeChange = Math.Max(0, (rect.Height - 10)/m_ScrollPixel);
 
 			// толщина меняется только меняется в большую сторону
 			m_FieldRect = new Rectangle(m_FieldRect.Left, m_FieldRect.Top, FieldMaxX - m_FieldRect.Left, FieldMaxY - m_FieldRect.Top);
