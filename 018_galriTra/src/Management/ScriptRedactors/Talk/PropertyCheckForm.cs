@@ -59,6 +59,8 @@ namespace galriTra.Management.ScriptRedactors.Talk
 
         private string m_LangPref = "cli.modules.admin.scripts.forms.dlg.";
         private string m_Empty = "";
+        private ArrayList m_SavedVariants;
+        private string[] m_SavedLabels;
 
 		public PropertyCheckForm(EColorGroup cg)
 		{
@@ -381,6 +383,7 @@ namespace galriTra.Management.ScriptRedactors.Talk
 		private void PropertyCheckForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
             if (ClientStatic.SessionEnding) return;
+            if (!this.IsSelected) this.RestoreVariants();
             // The transfer list is rebuilt by CreateView on every open, so it must be emptied here
             // or the next open would list each step twice.
             this.TransferEdit.Properties.Items.Clear();
@@ -435,6 +438,12 @@ namespace galriTra.Management.ScriptRedactors.Talk
 			{
 				this.m_CheckObject.CheckVariants = new lanvaria.Service.ScriptLogicSpace.Talk.CCheckArray();
 			}
+			this.m_SavedVariants = new ArrayList(this.m_CheckObject.CheckVariants.Arr);
+			this.m_SavedLabels = new string[this.m_SavedVariants.Count];
+			for(int i = 0; i < this.m_SavedVariants.Count; i++)
+			{
+				this.m_SavedLabels[i] = ((CCheckString)this.m_SavedVariants[i]).CheckLabel;
+			}
 			// An empty choice list gets one blank entry so the grid always has a row to type into;
 			// it is removed again on OK if left blank.
 			if(this.m_CheckObject.CheckVariants.Arr.Count == 0)
@@ -480,6 +489,20 @@ namespace galriTra.Management.ScriptRedactors.Talk
 			}
 			this.gridVals.DataSource = this.m_CheckObject.CheckVariants.Arr;
 			this.gridVals.Refresh();
+		}
+
+		private void RestoreVariants()
+		{
+			if (this.m_SavedVariants == null) return;
+			this.gridVals.CloseEditor();
+			this.m_CheckObject.CheckVariants.Arr.Clear();
+			for(int i = 0; i < this.m_SavedVariants.Count; i++)
+			{
+				CCheckString chs = (CCheckString)this.m_SavedVariants[i];
+				chs.CheckLabel = this.m_SavedLabels[i];
+				this.m_CheckObject.CheckVariants.Arr.Add(chs);
+			}
+			this.m_SavedVariants = null;
 		}
 
 		private void PropertyCheckForm_Closed(object sender, System.EventArgs e)
