@@ -118,14 +118,8 @@ namespace galriTra.WebFormDesignerCef.Classes
             this.borderColor = JSQuery.CheckValueIsNullUndefinedOrEmpty(borderColor) ? "" : borderColor;
             this.backgroundColor = JSQuery.CheckValueIsNullUndefinedOrEmpty(backColor) ? "" : backColor;
 
-            // These assignments overwrite the normalised values above with the raw arguments, so a
-            // null or undefined style string is what RevertStyles will write back.
             try
             {
-                this.borderStyle = borderStyle;
-                this.borderWidth = borderWidth;
-                this.borderColor = borderColor;
-                this.backgroundColor = backColor;
                 // Highlight is applied only after the old styles are stored; reversing the order
                 // would save the highlight as the style to restore.
                 SetCheckedStyles();
