@@ -247,7 +247,7 @@ namespace galriTra.WebFormDesignerCef
 
         static public string ElementById_GetHRef(string id)
         {
-            return GetElementById(id) + ".hRef";
+            return GetElementById(id) + ".href";
         }
 
         static public string ElementById_GetSrc(string id)
@@ -306,7 +306,7 @@ namespace galriTra.WebFormDesignerCef
         /// </summary>
         static public string ElementById_SetHRef(string id, string val)
         {
-            return string.Format("{0}.hRef = {1}", GetElementById(id), val);
+            return string.Format("{0}.href = {1}", GetElementById(id), val);
         }
 
         /// <summary>
