@@ -187,9 +187,9 @@ namespace galriTra.WebFormDesignerCef
         public IMyHtmlElement GetParentElement()
         {
             // The script returns an id for the parent, possibly generated, and the result is
-            // lower-cased before lookup.
+            // used for lookup as returned.
             string cmd = JSQuery.ElementById_GetGenerateParentId(m_Id);
-            var res = m_BrowserControl.ExecuteJavascript(cmd).ToLower();
+            var res = m_BrowserControl.ExecuteJavascript(cmd);
             if (JSQuery.CheckValueIsNullUndefinedOrEmpty(res))
             {
                 return null;
@@ -252,13 +252,13 @@ namespace galriTra.WebFormDesignerCef
             }
             string needclsname = classname.ToLower();
             StringBuilder sb = new StringBuilder();
-            var list = cls.ToLower().Split(' ');
+            var list = cls.Split(' ');
             foreach (var s in list)
             {
-                if (!s.Equals(needclsname))
+                if (!s.ToLower().Equals(needclsname))
                 {
-                   // The remaining classes are written back lower-cased, so "Foo Bar" minus "bar"
-                   // becomes "foo".
+                   // The remaining classes are written back with their case kept, so "Foo Bar" minus "bar"
+                   // becomes "Foo".
                    sb.Append(s + " "); //сохранить остальные классы
                 }
             }//удалить из cls needclsname
