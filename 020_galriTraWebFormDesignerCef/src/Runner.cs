@@ -461,7 +461,7 @@ namespace galriTra.WebFormDesignerCef
                                             int iRowCount = objTextBox.GetRowCount();
                                             for (int j = iLocklHeaderRowIndex; j < iRowCount; j++)
                                             {
-                                                if (objTable.Rows.Count <= j)
+                                                if (objTable.Rows.Count <= j - iLocklHeaderRowIndex)
                                                 {
                                                     break;
                                                 }
@@ -520,7 +520,10 @@ namespace galriTra.WebFormDesignerCef
                                                         {
                                                             objTextBox.CopyAttributesFromCellToCell(iMatchRow, z, j, z);
                                                         }
-                                                        objTextBox.SetCellInnerText(j, z, Convert.ToString(objTable.Rows[j - iLocklHeaderRowIndex][z]));
+                                                        if (z < iColCount)
+                                                        {
+                                                            objTextBox.SetCellInnerText(j, z, Convert.ToString(objTable.Rows[j - iLocklHeaderRowIndex][z]));
+                                                        }
                                                     }
                                                 }
                                             }
