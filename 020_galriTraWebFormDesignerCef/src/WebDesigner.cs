@@ -146,7 +146,7 @@ namespace galriTra.WebFormDesignerCef
 
         /// <summary>
         /// Moves the selection with a key code. With a key code the first type check is skipped and
-        /// a repeat of the same element is ignored.
+        /// a repeat of the same element is processed.
         /// </summary>
         public void MoveToParent()
         {
@@ -562,15 +562,8 @@ namespace galriTra.WebFormDesignerCef
                     PreviousUserSelectedElement = null;
                     return false;
                 }
-                // Picking the same element again is ignored only when a key code is given. A plain
-                // user pick of the same element is always processed again.
-                if (PreviousUserSelectedElement != null &&
-                    PreviousUserSelectedElement.UniqueId == Element.UniqueId
-                    && eKeyCode != 0)
-                {
-
-                    return false;
-                }
+                // Picking the same element again is processed: a user pick (after the click has
+                // cleared the selection) and a key-code move from it alike.
                 PreviousUserSelectedElement = Element;
 
                 EWebFormObject eType = EWebFormObject.None_ObjectType;
