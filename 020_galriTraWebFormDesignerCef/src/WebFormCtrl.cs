@@ -6,6 +6,7 @@ namespace galriTra.WebFormDesignerCef
 	using System.ComponentModel;
 	using System.Drawing;
 	using System.IO;
+	using System.Text;
 	using System.Threading.Tasks;
 	using System.Windows.Forms;
 	using lanvaria.Classes;
@@ -155,8 +156,7 @@ namespace galriTra.WebFormDesignerCef
 					return;
 				}
 
-				cefBrowser.GetFocusedFrame().Copy();
-				string bufSdom = Clipboard.GetText();
+				string bufSdom = cefBrowser.GetFocusedFrame().GetSourceAsync().Result;
 				if (this.sDom != null && this.sDom.Length == bufSdom.Length)
 				{
 					sDom = this.sDom;
@@ -455,7 +455,15 @@ namespace galriTra.WebFormDesignerCef
 					string v = sss.Trim();
 					if (!string.IsNullOrEmpty(v))
 					{
-						ret.Add(v, "1");
+						int eq = v.IndexOf('=');
+						if (eq > 0)
+						{
+							ret[v.Substring(0, eq).Trim()] = v.Substring(eq + 1).Trim();
+						}
+						else
+						{
+							ret[v] = "1";
+						}
 					}
 
 				}
@@ -650,7 +658,7 @@ namespace galriTra.WebFormDesignerCef
 			}
 
 			m_FirstLoad = true;
-			cefBrowser.Load(html);
+			cefBrowser.Load("data:text/html;charset=utf-8;base64," + Convert.ToBase64String(Encoding.UTF8.GetBytes(html)));
 		}
 
 		public string GetHTML()
@@ -660,10 +668,7 @@ namespace galriTra.WebFormDesignerCef
 				return string.Empty;
 			}
 
-			Clipboard.Clear();
-			cefBrowser.SelectAll();
-			cefBrowser.Copy();
-			string res = Clipboard.GetText();
+			string res = cefBrowser.GetMainFrame().GetSourceAsync().Result;
 			return res;
 		}
 
@@ -1526,7 +1531,10 @@ namespace galriTra.WebFormDesignerCef
 							WebDesigner.InitStartCondition();
 						}
 
-						m_Data.ClientExecuter = WebDesigner;
+						if (m_Data != null)
+						{
+							m_Data.ClientExecuter = WebDesigner;
+						}
 						WebDesigner.ShowInspector();
 					}
 					else if (IsRunner)

@@ -1,6 +1,6 @@
 // Stand-in for CefSharp.WinForms (the Chromium browser control the client embeds; not served by the package
 // registry here). A renderer: it keeps the address and the history, fetches the page text itself (http(s)://
-// with the request handlers' headers, file:// or a local path; about:blank is empty), and raises the events
+// with the request handlers' headers, file:// or a local path, a data: URL's own text; about:blank is empty), and raises the events
 // the client waits for on a worker thread, as Chromium raises them on its own: initialized, loading state,
 // frame load start and end, address, title, load error. It draws nothing and runs no script engine: the
 // plainest scripts a host runs in the page are answered from the page's elements (PageScript.cs), any other
@@ -167,6 +167,13 @@ namespace CefSharp.WinForms
 		{
 			string url = request.Url ?? "";
 			if (url == "" || url.StartsWith("about:", StringComparison.OrdinalIgnoreCase)) return "";
+			if (url.StartsWith("data:", StringComparison.OrdinalIgnoreCase))
+			{
+				// The page is the URL's own text after the comma, base64 or %-escaped (read as UTF-8).
+				int comma = url.IndexOf(',');
+				string body = url.Substring(comma + 1);
+				return url.Substring(0, comma).EndsWith(";base64", StringComparison.OrdinalIgnoreCase) ? Encoding.UTF8.GetString(Convert.FromBase64String(body)) : Uri.UnescapeDataString(body);
+			}
 			if (url.StartsWith("file:", StringComparison.OrdinalIgnoreCase)) return File.ReadAllText(new Uri(url).LocalPath);
 			if (Path.IsPathRooted(url) && File.Exists(url)) return File.ReadAllText(url);
 			if (!url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)) return null;
@@ -252,8 +259,7 @@ namespace CefSharp.WinForms
 				}
 				return Task.FromResult(new JavascriptResponse { Success = true, Result = result });
 			}
-			public void Copy() { }
-			public void SelectAll() { }
+			public Task<string> GetSourceAsync() { return Task.FromResult(m_Control.PageText ?? string.Empty); }
 		}
 	}
 }

@@ -55,8 +55,7 @@ namespace CefSharp
 		IBrowser Browser { get; }
 		void ExecuteJavaScriptAsync(string code, string scriptUrl, int startLine);
 		Task<JavascriptResponse> EvaluateScriptAsync(string script, string scriptUrl, int startLine, TimeSpan? timeout);
-		void Copy();
-		void SelectAll();
+		Task<string> GetSourceAsync();
 	}
 
 	/// <summary>What a script run in a page gave back.</summary>
@@ -347,8 +346,6 @@ namespace CefSharp
 		public static void Reload(this IWebBrowser browser) { browser.GetBrowser().Reload(false); }
 		public static void Reload(this IWebBrowser browser, bool ignoreCache) { browser.GetBrowser().Reload(ignoreCache); }
 		public static void SetZoomLevel(this IWebBrowser browser, double zoomLevel) { browser.GetBrowser().GetHost().SetZoomLevel(zoomLevel); }
-		public static void Copy(this IWebBrowser browser) { browser.GetFocusedFrame().Copy(); }
-		public static void SelectAll(this IWebBrowser browser) { browser.GetFocusedFrame().SelectAll(); }
 		public static void ExecuteScriptAsync(this IWebBrowser browser, string script) { browser.GetMainFrame().ExecuteJavaScriptAsync(script, "about:blank", 1); }
 		public static Task<JavascriptResponse> EvaluateScriptAsync(this IWebBrowser browser, string script, TimeSpan? timeout = null)
 		{
