@@ -1188,6 +1188,10 @@ namespace galriTra.WebFormDesignerCef
 		{
 			ClientStatic.Log("WebForm. CROSS CLICK");
 			// The tab's close cross means Next when Next is allowed, and Stop otherwise.
+			if (m_RetDialogResult != DialogResult.None || mi_AfterLoad != null)
+			{
+				return;
+			}
 			if (b_Next)
 			{
 				this.NextAction();
