@@ -652,17 +652,18 @@ namespace galriTra
 							}
 							Application.ApplicationExit+=new EventHandler(Application_ApplicationExit);
 							Mutex mut1=null;
+							bool created=false;
 							try
 							{
-								bool created=false;
+								created=false;
 								// The mutex is named per terminal address in the Global namespace.
 								mut1=new Mutex(true, "Global\\galriTraForm_"+ClientStatic.TerminalAddress,out created);
 								Application.Run(MainForm);
 							}
 							finally
 							{
-								mut1.ReleaseMutex();
-								mut1.Close();
+								if(mut1!=null && created) {mut1.ReleaseMutex();}
+								if(mut1!=null) {mut1.Close();}
 								// CefSharp is shut down after the message loop ends, including
 								// when Run throws.
 								CefSharp.Cef.Shutdown();
