@@ -186,9 +186,9 @@ namespace galriTra
 			
             UpdateFormHeight();
 
-            // The stored selection is restored only in Manual mode with at least two connections,
-            // and only if the position exists in the combo.
-            if (m_ConnectionIndexes.Count >= 2 && m_SrvSelectMode == ESrvSelectMode.Manual && ConnectionEdit.Properties.Items.Count > selIndex)
+            // The stored selection is restored only in Manual or List mode with at least two
+            // connections, and only if the position exists in the combo.
+            if (m_ConnectionIndexes.Count >= 2 && (m_SrvSelectMode == ESrvSelectMode.Manual || m_SrvSelectMode == ESrvSelectMode.List) && ConnectionEdit.Properties.Items.Count > selIndex)
             {
                 ConnectionEdit.SelectedIndex = selIndex;        
             }
