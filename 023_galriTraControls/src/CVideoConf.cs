@@ -667,7 +667,7 @@ namespace galriTra.Controls
                 return;
             }
 
-            CameraRestart();
+            ThreadPool.QueueUserWorkItem(delegate { CameraRestart(); });
         }
 
         /// <summary>
@@ -735,8 +735,8 @@ namespace galriTra.Controls
         /// <summary>
         /// Retries camera start with growing delay: attempt n (n ≥ 1) first sleeps 1000 * 10^n ms,
         /// i.e. 10 s, 100 s, 1000 s, 10000 s. On the fifth failure CameraIsStarted is cleared,
-        /// which stops further restarts and makes TryStartCamera do nothing. The sleep blocks
-        /// whichever thread raised the start error.
+        /// which stops further restarts and makes TryStartCamera do nothing. After a start error
+        /// this runs on a pool thread, so the sleep does not block the thread that raised it.
         /// </summary>
         private static void CameraRestart()
         {
