@@ -98,6 +98,8 @@ namespace galriTra.Controls
         // Камера находится ли в процессе запуска/остановки
         private static volatile bool m_CameraProcessing = false;
 
+        private static object m_CameraProcessingLock = new object();
+
         // Отображен ли видеопоток с камеры
         public static bool CameraOn
         {
@@ -217,7 +219,16 @@ namespace galriTra.Controls
         {
             // A second request is refused while a start or stop is still running, because the IP
             // and web camera state below is not meant to be changed concurrently.
-            if (m_CameraProcessing)
+            bool busy;
+
+            lock (m_CameraProcessingLock)
+            {
+                busy = m_CameraProcessing;
+
+                m_CameraProcessing = true;
+            }
+
+            if (busy)
             {
                 string msg = "Камера находится в процессе запуска/остановки. Подождите.";
 
@@ -231,16 +242,25 @@ namespace galriTra.Controls
             // IP camera activation runs on a thread-pool thread. The other paths are marshalled to
             // the owner control's UI thread, which requires SetOwnerControl to have been called
             // first.
-            if(m_EnableCameraAsync && ClientStatic.HALUseIpCamera)
+            try
             {
-                
-                MethodInvokerBool asyncInvoker = new MethodInvokerBool(LocalCameraActivateSync);
+                if(m_EnableCameraAsync && ClientStatic.HALUseIpCamera)
+                {
+                    
+                    MethodInvokerBool asyncInvoker = new MethodInvokerBool(LocalCameraActivateSync);
 
-                asyncInvoker.BeginInvoke(enable, null, null);
+                    asyncInvoker.BeginInvoke(enable, null, null);
+                }
+                else
+                {
+                    m_Owner.BeginInvoke(cameraactivateinvoker, new object[] { enable });
+                }
             }
-            else
+            catch
             {
-                m_Owner.BeginInvoke(cameraactivateinvoker, new object[] { enable });
+                m_CameraProcessing = false;
+
+                throw;
             }
         }
 
@@ -881,32 +901,34 @@ namespace galriTra.Controls
         {
             Bitmap old = m_LastCameraFrame;
 
-            m_LastCameraFrame = newframe;
-
-            if (m_LastCameraFrame != null)
+            if (newframe != null)
             {
                 Size size = CameraShell.GetSizeByQuality(ClientStatic.HALVideoQuality);
 
                 // This is crop-to-fill scaling. For a 1280x720 frame and a 640x480 target the
                 // factor is min(2, 1.5) = 1.5, so a centred 960x720 area starting at x=160, y=0 is
                 // drawn into the target.
-                float absesct = Math.Min(m_LastCameraFrame.Width / (float)size.Width, m_LastCameraFrame.Height / (float)size.Height);
+                float absesct = Math.Min(newframe.Width / (float)size.Width, newframe.Height / (float)size.Height);
 
-                RectangleF abses = new RectangleF((m_LastCameraFrame.Width - absesct * size.Width) / 2, (m_LastCameraFrame.Height - absesct * size.Height) / 2, absesct * size.Width, absesct * size.Height);
+                RectangleF abses = new RectangleF((newframe.Width - absesct * size.Width) / 2, (newframe.Height - absesct * size.Height) / 2, absesct * size.Width, absesct * size.Height);
 
                 Bitmap scaled = new Bitmap(size.Width, size.Height);
 
                 Graphics g = Graphics.FromImage(scaled);
 
-                g.DrawImage(m_LastCameraFrame, new Rectangle(0, 0, size.Width, size.Height), abses, GraphicsUnit.Pixel);
+                g.DrawImage(newframe, new Rectangle(0, 0, size.Width, size.Height), abses, GraphicsUnit.Pixel);
 
                 g.Dispose();
 
                 // The incoming bitmap is disposed here, and LastCameraFrame always holds the
                 // scaled copy at the current quality size.
-                m_LastCameraFrame.Dispose();
+                newframe.Dispose();
 
                 m_LastCameraFrame = scaled;
+            }
+            else
+            {
+                m_LastCameraFrame = null;
             }
             
 
