@@ -113,10 +113,10 @@ namespace galriTra.Controls
 				{
 					m_Myself = value;
 					// Falls back to repainting the whole control when the index has no laid-out
-					// tile. That branch assumes m_Control is set.
+					// tile. Without a control nothing is repainted.
 					if (m_Myself >= 0 && m_Myself < Bitmaps.Length && m_Control != null && VideoBorders != null && VideoBorders.Length > m_Myself)
 						m_Control.Invalidate(VideoBorders[m_Myself]);
-					else
+					else if (m_Control != null)
 						m_Control.Invalidate();
 				}
 			}
@@ -129,7 +129,7 @@ namespace galriTra.Controls
 				if (m_MyselfStarted != value)
 				{
 					m_MyselfStarted = value;
-					if (m_Myself >= 0 && m_Myself < Bitmaps.Length && m_Control != null)
+					if (m_Myself >= 0 && m_Myself < Bitmaps.Length && m_Control != null && VideoBorders != null && VideoBorders.Length > m_Myself)
 						m_Control.Invalidate(VideoBorders[m_Myself]);
 				}
 			}
@@ -191,7 +191,8 @@ namespace galriTra.Controls
 				}
 			}
 			CalcInvalidate();
-			m_Control.Invalidate(m_Bounds);
+			if (m_Control != null)
+				m_Control.Invalidate(m_Bounds);
 		}
 		public int GetBitmapCount()
 		{ return Bitmaps.Length; }
@@ -203,7 +204,7 @@ namespace galriTra.Controls
 			{
 				Bitmap prev = Bitmaps[index];
 				Bitmaps[index] = bmp;
-				if (VideoBorders != null && VideoBorders.Length > index)
+				if (m_Control != null && VideoBorders != null && VideoBorders.Length > index)
 				{
 					// In a reversed two-party call, picture 0 is drawn in slot 1 and picture 1 in
 					// slot 0, so the other rectangle is repainted.
@@ -290,7 +291,8 @@ namespace galriTra.Controls
 				{
 					m_CallMode = value;
 					m_InvalidSize = true;
-					m_Control.Invalidate(m_Bounds);
+					if (m_Control != null)
+						m_Control.Invalidate(m_Bounds);
 				}
 			}
 		}
@@ -757,6 +759,10 @@ namespace galriTra.Controls
 				Rectangle mrect = borders[1];
 
 				e.Graphics.DrawRectangle(Pens.DarkGray, mrect.Left - 1, mrect.Top - 1, mrect.Width + 1, mrect.Height + 1);
+				blackBrush = blackBrush ?? new SolidBrush(Color.FromArgb(80, Color.Black));
+				whiteBrush = whiteBrush ?? new SolidBrush(Color.FromArgb(120, Color.White));
+				blackBrushBold = blackBrushBold ?? new SolidBrush(Color.FromArgb(155, Color.Black));
+				whiteBrushBold = whiteBrushBold ?? new SolidBrush(Color.FromArgb(180, Color.White));
 				// The pause overlay on the big slot follows whichever party is shown there. When
 				// reversed, slot 0 holds picture 1, so the self-started flag applies.
 				if ((Reverse && !m_MyselfStarted) || (!Reverse && PausedItems[0]))
@@ -841,8 +847,7 @@ namespace galriTra.Controls
 				#region константы
 				// Pens, brushes, fonts and the pill path are created once, on the first grid-mode
 				// paint, and reused afterwards. Call mode draws the pause overlay with blackBrush,
-				// whiteBrush and the bold brushes, and those are only created here. So it depends
-				// on at least one grid paint having run first.
+				// whiteBrush and the bold brushes, and creates any of them still missing itself.
 				if (gPath == null)
 				{
 					gPath = new GraphicsPath();
