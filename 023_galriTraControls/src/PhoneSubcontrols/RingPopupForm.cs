@@ -225,7 +225,8 @@ namespace galriTra.Controls.PhoneSubcontrols
 					System.IO.MemoryStream ms = new System.IO.MemoryStream(m_StreamBytes);
 					try
 					{
-						m_Bitmap = new Bitmap(ms);
+						using (Bitmap loaded = new Bitmap(ms))
+							m_Bitmap = new Bitmap(loaded);
 					}
 					catch
 					{ }
