@@ -516,7 +516,9 @@ namespace galriTra.Controls.PhoneSubcontrols
 						{
 							byte[] Buff = PhoneActionBase.CallerConnected.calleruserphoto.Data;
 							MemoryStream ms = new MemoryStream(Buff);
-							m_PhotoFrame = new Bitmap(ms);
+							Bitmap tmp = new Bitmap(ms);
+							m_PhotoFrame = new Bitmap(tmp);
+							tmp.Dispose();
 							ms.Close();
 						}
 						int srcWidth = m_PhotoFrame.Width;
@@ -602,7 +604,9 @@ namespace galriTra.Controls.PhoneSubcontrols
 						{
 							byte[] Buff = PhoneActionBase.CallerConnected.calleruserphoto.Data;
 							MemoryStream ms = new MemoryStream(Buff);
-							m_PhotoFrame = new Bitmap(ms);
+							Bitmap tmp = new Bitmap(ms);
+							m_PhotoFrame = new Bitmap(tmp);
+							tmp.Dispose();
 							ms.Close();
 						}
 						int srcWidth = m_PhotoFrame.Width;
