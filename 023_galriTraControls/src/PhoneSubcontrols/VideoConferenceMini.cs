@@ -55,6 +55,14 @@ namespace galriTra.Controls.PhoneSubcontrols
 				{
 					components.Dispose();
 				}
+				CVideoConf.EnterConferenceOk -= new CVideoConf.EnterConferenceOkHandler(CVideoConf_EnterConferenceOk);
+				CVideoConf.ExitConferenceOk -= new CVideoConf.EnterConferenceFailedHandler(CVideoConf_ExitConferenceOk);
+				CVideoConf.UserAdded -= new CVideoConf.UserChangeHandler(CVideoConf_UserAdded);
+				CVideoConf.UserRemoved -= new CVideoConf.UserChangeHandler(CVideoConf_UserRemoved);
+				CVideoConf.UserVisibleChanged -= new CVideoConf.UserVisibleChangedEventHandler(CVideoConf_UserVisibleChanged);
+				CVideoConf.UserMuted -= new CVideoConf.UserChangeHandler(CVideoConf_UserMuted);
+				CVideoConf.UserUnmuted -= new CVideoConf.UserChangeHandler(CVideoConf_UserUnmuted);
+				CVideoConf.FrameReceived -= FrameReceivedHandler;
 			}
 			base.Dispose(disposing);
 		}
@@ -336,6 +344,13 @@ namespace galriTra.Controls.PhoneSubcontrols
 				vMain.SetTitle(i, GetUserByID(members[i]));
 			}
 			vMain.SetBitmapCount(members.Length);
+			if (members.Length > 0 && members[members.Length - 1] == UserID)
+			{
+				vMain.Myself = members.Length - 1;
+				vMain.MyselfStarted = !CVideoConf.Muted;
+			}
+			else
+				vMain.Myself = -1;
 			vMain.CallMode = (members.Length == 2 && members[1] == UserID);
 			UpdateMutedStates();
 		}
