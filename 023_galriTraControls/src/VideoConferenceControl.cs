@@ -56,8 +56,14 @@ namespace galriTra.Controls
 				if(components != null)
 				{
 					components.Dispose();
-					ExitConf();
 				}
+				ExitConf();
+				CVideoConf.EnterConferenceOk -= new CVideoConf.EnterConferenceOkHandler(CVideoConf_EnterConferenceOk);
+				CVideoConf.ExitConferenceOk -= new CVideoConf.EnterConferenceFailedHandler(CVideoConf_ExitConferenceOk);
+				CVideoConf.UserAdded -= new CVideoConf.UserChangeHandler(CVideoConf_UserAdded);
+				CVideoConf.UserRemoved -= new CVideoConf.UserChangeHandler(CVideoConf_UserRemoved);
+				CVideoConf.UserMuted -= new CVideoConf.UserChangeHandler(CVideoConf_UserMuted);
+				CVideoConf.UserUnmuted -= new CVideoConf.UserChangeHandler(CVideoConf_UserUnmuted);
 			}
 			base.Dispose( disposing );
 		}
@@ -286,7 +292,7 @@ namespace galriTra.Controls
 		public void EnterConf()
 		{
 			// Handlers go on the static CVideoConf events only on the first entry, so re-entering
-			// never attaches them twice. They are never detached here.
+			// never attaches them twice. They are detached when the control is disposed.
 			if (first)
 			{
 				first = false;
