@@ -980,12 +980,12 @@ namespace galriTra.Controls
 
     private void menuEnterUser_Click(object sender, EventArgs e)
     {
-      this.OnPermit(this.menuMember.UserID, this.menuMember.IDCompetitor, true);
+      this.OnPermit(this.menuMember.UserID == Guid.Empty ? this.menuMember.LineID : this.menuMember.UserID, this.menuMember.IDCompetitor, true);
     }
 
     private void menuBanUser_Click(object sender, EventArgs e)
     {
-      this.OnPermit(this.menuMember.UserID, this.menuMember.IDCompetitor, false);
+      this.OnPermit(this.menuMember.UserID == Guid.Empty ? this.menuMember.LineID : this.menuMember.UserID, this.menuMember.IDCompetitor, false);
     }
 
     private void menuEnableMicToAll_Click(object sender, EventArgs e)
