@@ -632,8 +632,10 @@ namespace galriTra.Controls
 		{
 			LogServer.CommonLog.Write("SIP", "<- Command_CloseCurrentCall");
 
-			m_SkipGenDisconnectTrunks.Add(m_CurrentSipTrunk.Id);
-			m_CurrentSipTrunk.Disconnect();
+			SIP_Trunk trunk = m_CurrentSipTrunk;
+			if (trunk == null) return;
+			m_SkipGenDisconnectTrunks.Add(trunk.Id);
+			trunk.Disconnect();
 		}
 
 		public static void Command_CloseAllCalls()
