@@ -945,7 +945,7 @@ namespace galriTra.Controls
                         // The step is half the largest power of two not above the volume, so the
                         // change is about 25-50 %. For example, 1000 gives log2 = 9, a step of 2^8
                         // = 256, and a result of 1256. The result is capped at 65535.
-                        vol = Math.Min(65535, vol + (int)Math.Pow(2, Math.Max(0, (int)Math.Log(vol, 2) - 1)));
+                        vol = Math.Min(65535, vol + (int)Math.Pow(2, Math.Max(0, (int)Math.Log(Math.Max(1, vol), 2) - 1)));
                         Media.SpeakerVolume = vol;
                     }
                     break;
