@@ -467,9 +467,9 @@ static public class Media
         try
         {
             LogServer.CommonLog.Write("AUXengine", string.Format("<- SetAudioDevices. ring={0}, speak={1}, mic={2}, dx={3}", ringer, speaker, microphone, direct_sound));
-            // Unlike the single-device setters, "default" is not mapped to null here; the names go
+            // As in the single-device setters, "default" is passed on as null; other names go
             // to the native library unchanged.
-            Media.MM_AudioSetDevices(ringer, speaker, microphone, direct_sound);
+            Media.MM_AudioSetDevices(ringer == "default" ? null : ringer, speaker == "default" ? null : speaker, microphone == "default" ? null : microphone, direct_sound);
         }
         finally
         {
