@@ -191,21 +191,26 @@ namespace lanvaria.HAL.SipClient
 
         static void Event_AccountNamedEvent(IntPtr account_id, IntPtr event_name, IntPtr event_text)
         {
+            IntPtr nameCopy = Marshal.StringToHGlobalUni(Marshal.PtrToStringUni(event_name));
+            IntPtr textCopy = Marshal.StringToHGlobalUni(Marshal.PtrToStringUni(event_text));
             m_EventQueue.RegisterMessage(new Action(() =>
             {
-                Q_Event_AccountNamedEvent(account_id, event_name, event_text);
+                try { Q_Event_AccountNamedEvent(account_id, nameCopy, textCopy); }
+                finally { Marshal.FreeHGlobal(nameCopy); Marshal.FreeHGlobal(textCopy); }
             }));
         }
 
         /// <summary>
-        /// The reason pointer is queued as is and turned into a string only once the trunk is found
-        /// on the worker thread.
+        /// The reason text is copied into memory owned here before queuing, and turned into a string
+        /// only once the trunk is found on the worker thread.
         /// </summary>
         static void Event_CallRinging(IntPtr trunk_id, ushort code, IntPtr reasonPtr, bool with_media)
         {
+            IntPtr reasonCopy = Marshal.StringToHGlobalUni(Marshal.PtrToStringUni(reasonPtr));
             m_EventQueue.RegisterMessage(new Action(() =>
             {
-                Q_Event_CallRinging(trunk_id, code, reasonPtr, with_media);
+                try { Q_Event_CallRinging(trunk_id, code, reasonCopy, with_media); }
+                finally { Marshal.FreeHGlobal(reasonCopy); }
             }));
 
         }
@@ -221,9 +226,11 @@ namespace lanvaria.HAL.SipClient
 
         static void Event_CallRejected(IntPtr trunk_id, ushort code, IntPtr reasonPtr)
         {
+            IntPtr reasonCopy = Marshal.StringToHGlobalUni(Marshal.PtrToStringUni(reasonPtr));
             m_EventQueue.RegisterMessage(new Action(() =>
             {
-                Q_Event_CallRejected(trunk_id, code, reasonPtr);
+                try { Q_Event_CallRejected(trunk_id, code, reasonCopy); }
+                finally { Marshal.FreeHGlobal(reasonCopy); }
             }));
         }
 
@@ -245,9 +252,11 @@ namespace lanvaria.HAL.SipClient
 
         static void Event_CallReferNotify(IntPtr trunk_id, IntPtr sipfragPtr)
         {
+            IntPtr sipfragCopy = Marshal.StringToHGlobalUni(Marshal.PtrToStringUni(sipfragPtr));
             m_EventQueue.RegisterMessage(new Action(() =>
             {
-                Q_Event_CallReferNotify(trunk_id, sipfragPtr);
+                try { Q_Event_CallReferNotify(trunk_id, sipfragCopy); }
+                finally { Marshal.FreeHGlobal(sipfragCopy); }
             }));
         }
 
@@ -595,9 +604,9 @@ namespace lanvaria.HAL.SipClient
                 return false;
             char[] ret_val = strRet.ToCharArray();
 
-            // At most buffer_size characters are copied, so a longer value reaches the engine cut
-            // short.
-            int len = buffer_size < ret_val.Length ? buffer_size : ret_val.Length;
+            // At most buffer_size - 1 characters are copied, leaving room for the terminator, so a
+            // longer value reaches the engine cut short.
+            int len = buffer_size - 1 < ret_val.Length ? buffer_size - 1 : ret_val.Length;
 
             Marshal.Copy(ret_val, 0, value_bufferPtr, len);
             // The offset is in bytes and each UTF-16 character takes two, so "abc" gives len 3 and
