@@ -346,9 +346,10 @@ public class SIP_Account
                 lanvaria.LogServer.CommonLog.Write("SIPengine", $"<- RemoveAccount and Destroy");
                 // The account is removed from the SIP list before the native handle is destroyed,
                 // so no engine event should route to it after the handle is gone. m_account_id is
-                // not cleared afterward, so later calls still pass the non-zero checks.
+                // cleared afterward, so later calls fail the non-zero checks and do nothing.
                 lanvaria.HAL.SipClient.SIP.RemoveAccount(this);
                 lanvaria.HAL.SipClient.SIP.SIP_AccountDestroy(m_account_id);
+                m_account_id = IntPtr.Zero;
             }
             finally
             {
