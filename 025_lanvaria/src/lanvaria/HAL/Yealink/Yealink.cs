@@ -705,7 +705,10 @@ namespace lanvaria.HAL.Yealink
         public static void SetP8DLED(bool light)
         {
             DebugLog.Write(string.Format("-> Yealink.SetP8DLED, {0}", _initialized));
-            m_AppForm.Invoke(new Action(() => { YL_DeviceIoControl(YL_SETP8DLED, light ? 1 : 0); }));
+            if (_initialized)
+            {
+                m_AppForm.Invoke(new Action(() => { YL_DeviceIoControl(YL_SETP8DLED, light ? 1 : 0); }));
+            }
         }
 
         /// <summary>
@@ -715,13 +718,19 @@ namespace lanvaria.HAL.Yealink
         public static void SetB2KLED(bool light)
         {
             DebugLog.Write(string.Format("-> Yealink.SetB2KLED, {0}", _initialized));
-            m_AppForm.Invoke(new Action(() => { YL_DeviceIoControl(YL_SETB2KLED, light ? 3 : 2); }));
+            if (_initialized)
+            {
+                m_AppForm.Invoke(new Action(() => { YL_DeviceIoControl(YL_SETB2KLED, light ? 3 : 2); }));
+            }
         }
 
         public static void SetB3GLED(bool light)
         {
             DebugLog.Write(string.Format("-> Yealink.SetB3GLED, {0}", _initialized));
-            m_AppForm.Invoke(new Action(() => { YL_DeviceIoControl(YL_SETB3GLED, light ? 3 : 2); }));
+            if (_initialized)
+            {
+                m_AppForm.Invoke(new Action(() => { YL_DeviceIoControl(YL_SETB3GLED, light ? 3 : 2); }));
+            }
         }
 
         #endregion YL_Interface
