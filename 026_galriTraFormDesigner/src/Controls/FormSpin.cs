@@ -376,7 +376,7 @@ namespace galriTra.FormDesigner.Controls
                 {
                     // An empty constant value becomes 0. It is set after the bounds and after
                     // CanEdit, so the editor works with the new range in place.
-                    Value = Utils.IsNullInt(spin.Text, 0);
+                    Value = Utils.IsNullInt(spin.Text.Value, 0);
                 }
             }
             catch
