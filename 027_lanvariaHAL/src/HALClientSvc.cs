@@ -373,14 +373,14 @@ namespace lanvaria.HAL
             {
                 char[] charArray = valueLData.ToCharArray();
                 // Clamps the copy to the size the native caller reported, so a long setting is cut
-                // short and never overruns the buffer by more than the terminator.
-                int length = count < charArray.Length ? (int)count : charArray.Length;
+                // short and the copy plus the terminator fit within the buffer.
+                int length = count <= charArray.Length ? (int)count - 1 : charArray.Length;
 
                 // count is a character count and Marshal.Copy writes UTF-16 chars, so length is at
-                // most count. The terminator then goes at byte offset length*2. If the value has
-                // count or more characters, the zero is written at char index count, so the native
-                // buffer must hold count+1 chars. For example, count 4 and "abcdef" copy "abcd"
-                // and write the zero at byte 8.
+                // most count-1. The terminator then goes at byte offset length*2. If the value has
+                // count or more characters, the zero is written at char index count-1, the last char
+                // of the native buffer. For example, count 4 and "abcdef" copy "abc"
+                // and write the zero at byte 6.
                 Marshal.Copy(charArray, 0, buffer, length);
                 Marshal.WriteInt16(buffer, length * 2, 0);
                 result = true;
@@ -416,9 +416,9 @@ namespace lanvaria.HAL
             {
                 char[] charArray = str.ToCharArray();
 
-                // Same clamping rule as OnReadProfile: the copy is at most count chars, plus a
+                // Same clamping rule as OnReadProfile: the copy is at most count-1 chars, plus a
                 // zero written at char index length.
-                int length = count < charArray.Length ? count : charArray.Length;
+                int length = count <= charArray.Length ? count - 1 : charArray.Length;
 
                 Marshal.Copy(charArray, 0, buffer, length);
                 Marshal.WriteInt16(buffer, length * 2, 0);
