@@ -923,7 +923,7 @@ namespace lanvaria.HAL
         /// Maps the hash returned by ConnectChannels to its HALCommutationInfo. ReconnectChannels
         /// looks entries up here and removes them.
         /// </summary>
-        private static Hashtable m_Connections = new Hashtable();
+        private static Hashtable m_Connections = Hashtable.Synchronized(new Hashtable());
         /// <summary>
         /// Holds srvMagic * 1000000 once StartService runs with a positive srvMagic, and zero
         /// otherwise. It is added to every connection hash so that hashes from different servers
@@ -1360,7 +1360,7 @@ namespace lanvaria.HAL
 
         [DllImport("lanvaria.HALServerSvc.dll", CharSet = CharSet.Unicode)]
         private extern static Result HAL_IP_DisconnectCallEx(ref HALChannelId pAddress, UInt16 code, string reason,
-            [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)]
+            [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 4)]
             string[] headers, 
             uint hdrCount);
 
@@ -1369,7 +1369,7 @@ namespace lanvaria.HAL
 
         [DllImport("lanvaria.HALServerSvc.dll", CharSet = CharSet.Unicode)]
         private extern static Result HAL_IP_RedirectCallEx(ref HALChannelId pAddress, UInt16 code3xx, string contact_uri, Int32 expires,
-            [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)]
+            [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 5)]
             string[] headers, 
             uint hdrCount);
 		
@@ -4100,10 +4100,10 @@ namespace lanvaria.HAL
                     }
                     else
                     {
-                        // Without a fax subscriber the same value is instead read as a string. A
-                        // null parameter is passed as "0".
-                        var info = wzParam == IntPtr.Zero ? "0" : Marshal.PtrToStringUni(wzParam);
-                        m_ActionParam(pAddress, halEvent, info);
+                        // Without a fax subscriber the same code is passed as its decimal text,
+                        // so a zero code is passed as "0".
+                        var info = wzParam.ToInt32().ToString();
+                        if (m_ActionParam != null) m_ActionParam(pAddress, halEvent, info);
                     }
                 }
                 else if (m_Action != null && wzParam == IntPtr.Zero)
