@@ -140,7 +140,7 @@ namespace lanvaria.HAL
 
         public byte[] Content {
             get { return _content; }
-            set { _content = value; }
+            set { _content = value; _contentLength = (value != null ? value.Length : 0); }
         }
 
         public int ResponseCode {
@@ -316,11 +316,11 @@ namespace lanvaria.HAL
                 offset += 4;
 
 
-                WriteInt(memoryToWrite, offset, _contentLength);
+                WriteInt(memoryToWrite, offset, _contentLength <= bufSize ? _contentLength : 0);
                 offset += 4;
 
-                // Bytes are copied only when they fit; an oversized body is skipped while its
-                // length is still written above.
+                // Bytes are copied only when they fit; an oversized body is skipped and its
+                // length is written as 0 above.
                 if (_contentLength > 0 && _contentLength <= bufSize && bufPtr != IntPtr.Zero) {
                     Marshal.Copy(_content, 0, bufPtr, _contentLength);
                 }
