@@ -2470,7 +2470,7 @@ BEGIN
 		@password2	nvarchar ( 50 ),	
 		@type		int
     
-    IF @password = ''''
+    IF @password IS NULL OR @password = ''''
         SELECT @info = Info, @password2 = [Password], @type = [Type]
             FROM A_Users
             Where Id = @user_id
