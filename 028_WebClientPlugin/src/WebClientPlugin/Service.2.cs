@@ -519,7 +519,7 @@ namespace WebClientPlugin
                     {
                         act.moduleid = manifest_id;
                     }
-                    if ((!String.IsNullOrEmpty(act.moduleid)) && (!IsValidModuleFolderName(act.moduleid)))
+                    if (!IsValidModuleFolderName(act.moduleid))
                     {
                         ans["result"] = 0;
                         ans["error"] = 1031;
@@ -663,6 +663,13 @@ namespace WebClientPlugin
                             return ans;
                         }
                         string wwwdir = Path.Combine(pathData, manifest_www);
+                        if (!IsPathInsideFolder(pathData, wwwdir + Path.DirectorySeparatorChar))
+                        {
+                            ans["result"] = 0;
+                            ans["error"] = 1031;
+                            ans["errormsg"] = @"wwwdir not found";
+                            return ans;
+                        }
 
                         save_path = Path.Combine(wwwroot, String.Format(@"Modules\{0}", act.moduleid));
                         try
@@ -698,7 +705,7 @@ namespace WebClientPlugin
                         #region scripts
                         if (!String.IsNullOrWhiteSpace(manifest_sql))
                         {
-                            if (!Directory.Exists(sqldir))
+                            if ((!IsPathInsideFolder(pathData, sqldir + Path.DirectorySeparatorChar)) || (!Directory.Exists(sqldir)))
                             {
                                 ans["result"] = 0;
                                 ans["error"] = 1032;
@@ -991,10 +998,10 @@ exec dbo.WO_InstalledModules_Add
                         foreach (string ObjtypeKey in manifest_objectPrivileges.Keys)
                         {
                             string ObjtypeFullCode = String.Format(@"wo.{0}.{1}", optionsContext.manifest.moduleid, ObjtypeKey);
-                            Hashtable objtypePrivileges = manifest_objectPrivileges[ObjtypeKey] as Hashtable;
+                            Hashtable objtypePrivileges = (manifest_objectPrivileges[ObjtypeKey] as Hashtable) ?? new Hashtable();
                             bool objtypeUseProject = Utils.IsNullBool(objtypePrivileges["inProject"], false);
-                            IList objtypes_privileges = objtypePrivileges["privileges"] as IList;
-                            IList objtypes_privileges_def = objtypePrivileges["defaultPrivileges"] as IList;
+                            IList objtypes_privileges = (objtypePrivileges["privileges"] as IList) ?? new ArrayList();
+                            IList objtypes_privileges_def = (objtypePrivileges["defaultPrivileges"] as IList) ?? new ArrayList();
 
                             sqlquery = String.Format(@"
 exec WO_InstalledModules_ObjectTypes_AddUpdate 
