@@ -985,8 +985,8 @@ exec dbo.WO_InstalledModules_Update
                         var fullobjType = string.Format("wo.{0}.{1}", context.moduleid, objType);
                         var dataObjType = ope.Value as Hashtable;
                         var useProject = Utils.IsNullBool(dataObjType["inProject"], false);
-                        var wholeprivileges = dataObjType["privileges"] as IList;
-                        var wholedefaults = dataObjType["defaultPrivileges"] as IList;
+                        var wholeprivileges = (dataObjType["privileges"] as IList) ?? new ArrayList();
+                        var wholedefaults = (dataObjType["defaultPrivileges"] as IList) ?? new ArrayList();
 
                         output = string.Format(@"
 exec WO_InstalledModules_ObjectTypes_AddUpdate 
