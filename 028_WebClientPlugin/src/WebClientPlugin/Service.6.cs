@@ -570,7 +570,7 @@ exec dbo.A_Policy_SubjectGroupCache_SetUpdate
                 var resultCodesCount = new Hashtable();
                 for (int i = 0; i < dt.Tables.Count; i++)
                 {
-                    var resCode = dt.Tables[0].Rows[0][0];
+                    var resCode = dt.Tables[i].Rows[0][0];
                     if (resCode is System.DBNull)
                         resCode = null;
                     var resCodeInt = lanvaria.Objects.Utils.IsNullInt(resCode, -1);
