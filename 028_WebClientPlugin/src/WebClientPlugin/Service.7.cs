@@ -586,7 +586,7 @@ exec dbo.A_Policy_Objects_PublicAccess_Get
                         else if (val is bool)
                             sbvalues.Append(string.Format("{0}={1}", k, (bool)val ? "1" : "0"));
                         else if (val is int || val is long || val is uint || val is ulong || val is short || val is ushort || val is byte || val is decimal || val is double || val is float || val is int)
-                            sbvalues.Append(string.Format("{0}={1}", k, Convert.ToString(val)));
+                            sbvalues.Append(string.Format("{0}={1}", k, Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture)));
                         else
                             sbvalues.Append(string.Format("{0}='{1}'", k, GetDbStr(val.ToString())));
                     }
