@@ -655,7 +655,7 @@ exec WO_InstalledModules_Get
 					}
 
 					// Получаем имя файла из ссылки
-					string[]		linkparams	= link.Split('/');
+					string[]		linkparams	= link.Split('?')[0].Split('/');
 					var				linkfile	= linkparams[linkparams.Length - 1];
 					pathzip						= Path.Combine(pathmodule, linkfile);
 
