@@ -122,16 +122,15 @@ namespace lanvaria.Classes
             int iReturn = 0;
             int iSessionCount = 0;
             int iSessionInfoSize = 0;
-            int iIntPtr = 0;
+            long iIntPtr = 0;
 
             // Version 1 is the only value WTSEnumerateSessions accepts; a nonzero return means
             // success and that pInt holds an array of iSessionCount entries.
             iReturn = WTSEnumerateSessions(iServer, 0, 1, ref pInt, ref iSessionCount);
 
             iSessionInfoSize = Marshal.SizeOf(typeof(WTS_SESSION_INFO));
-            // The pointer is cast to int for stepping through the array, so this walk assumes
-            // addresses fit in 32 bits.
-            iIntPtr = (int)(pInt);
+            // The pointer is widened to a 64-bit value for stepping through the array.
+            iIntPtr = pInt.ToInt64();
 
             if (iReturn != 0)
             {
@@ -144,8 +143,8 @@ namespace lanvaria.Classes
 
                     uint bytes = 0;
                     IntPtr oValue = IntPtr.Zero;
-                    // The buffers returned by these queries are not passed to WTSFreeMemory here;
-                    // only the session array is released.
+                    // Each buffer returned by these queries is passed to WTSFreeMemory once its
+                    // value has been copied out.
                     if (WTSQuerySessionInformation(iServer, oSessionInfo.iSessionID, WTS_INFO_CLASS.WTSClientAddress, out oValue, out bytes))
                     {
                         oAddress = (WTS_CLIENT_ADDRESS)Marshal.PtrToStructure(oValue, oAddrType);
@@ -153,21 +152,32 @@ namespace lanvaria.Classes
                         // address family; for example bytes 192, 168, 1, 10 give 192.168.1.10.
                         sIpAddr = oAddress.bAddress[2] + "." + oAddress.bAddress[3]
                             + "." + oAddress.bAddress[4] + "." + oAddress.bAddress[5];
+                        WTSFreeMemory(oValue);
                     }
 
                     if (WTSQuerySessionInformation(iServer, oSessionInfo.iSessionID, WTS_INFO_CLASS.WTSUserName, out oValue, out bytes))
+                    {
                         sUser = Marshal.PtrToStringAnsi(oValue);
+                        WTSFreeMemory(oValue);
+                    }
                     if (WTSQuerySessionInformation(iServer, oSessionInfo.iSessionID, WTS_INFO_CLASS.WTSDomainName, out oValue, out bytes))
+                    {
                         sDomain = Marshal.PtrToStringAnsi(oValue);
+                        WTSFreeMemory(oValue);
+                    }
 
                     if (WTSQuerySessionInformation(iServer, oSessionInfo.iSessionID, WTS_INFO_CLASS.WTSClientDisplay,
                         out oValue, out bytes))
                     {
                         oResolution = (WTS_CLIENT_DISPLAY)Marshal.PtrToStructure(oValue, oResType);
+                        WTSFreeMemory(oValue);
                     }
 
                     if (WTSQuerySessionInformation(iServer, oSessionInfo.iSessionID, WTS_INFO_CLASS.WTSClientDirectory, out oValue, out bytes))
+                    {
                         sDir = Marshal.PtrToStringAnsi(oValue);
+                        WTSFreeMemory(oValue);
+                    }
 
                     oOutput.AppendLine("Session ID : " + oSessionInfo.iSessionID);
                     oOutput.AppendLine("Session State : " + oSessionInfo.oState);
@@ -270,6 +280,13 @@ namespace lanvaria.Classes
                 WTSCloseServer(ServerHandle);
             }
 
+            static void FreeBuffer(ref IntPtr buffer)
+            {
+                if (buffer != IntPtr.Zero)
+                    WTSFreeMemory(buffer);
+                buffer = IntPtr.Zero;
+            }
+
             [StructLayout(LayoutKind.Sequential)]
             struct WTS_SESSION_INFO
             {
@@ -298,9 +315,8 @@ namespace lanvaria.Classes
                     Int32 Count = 0;
                     Int32 retval = WTSEnumerateSessions(server, 0, 1, ref ppSessionInfo, ref Count);
                     Int32 dataSize = Marshal.SizeOf(typeof(WTS_SESSION_INFO));
-                    // The pointer is cut to int before being widened to Int64, so addresses above
-                    // 32 bits are truncated here.
-                    Int64 current = (int)(ppSessionInfo);
+                    // The pointer is widened to Int64 in full before the walk.
+                    Int64 current = ppSessionInfo.ToInt64();
 
                     // When enumeration fails the list is returned empty rather than raising an
                     // error.
@@ -395,7 +411,7 @@ namespace lanvaria.Classes
 
             /// <summary>
             /// Queries each field in turn, returning the partly filled object as soon as one of the
-            /// first six queries fails.
+            /// queries fails.
             /// </summary>
             public static TerminalSessionInfo GetSessionInfo(string ServerName, int SessionId)
             {
@@ -408,12 +424,13 @@ namespace lanvaria.Classes
 
                 try
                 {
-                    // The six checked queries run in this order, so a failure at ClientAddress
+                    // The queries run in this order, so a failure at ClientAddress
                     // leaves every later field unset.
                     bool flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.ApplicationName, out dataptr, out bytesreturned);
                     if (!flag) return ret;
                     string ApplicationName = Marshal.PtrToStringAnsi(dataptr);
                     ret.ApplicationName = ApplicationName;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.ClientAddress, out dataptr, out bytesreturned);
                     if (!flag) return ret;
@@ -426,81 +443,106 @@ namespace lanvaria.Classes
                         ClientAddress.Address[4],
                         ClientAddress.Address[5]
                     );
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.ClientBuildNumber, out dataptr, out bytesreturned);
                     if (!flag) return ret;
                     int ClientBuildNumber = Marshal.ReadInt32(dataptr);
                     ret.ClientBuildNumber = ClientBuildNumber;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.ClientDirectory, out dataptr, out bytesreturned);
                     if (!flag) return ret;
                     string ClientDirectory = Marshal.PtrToStringAnsi(dataptr);
                     ret.ClientDirectory = ClientDirectory;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.ClientDisplay, out dataptr, out bytesreturned);
                     if (!flag) return ret;
                     WTS_CLIENT_DISPLAY ClientDisplay = (WTS_CLIENT_DISPLAY)Marshal.PtrToStructure(dataptr, typeof(WTS_CLIENT_DISPLAY));
                     ret.ClientDisplay = ClientDisplay;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.ClientHardwareId, out dataptr, out bytesreturned);
                     if (!flag) return ret;
                     int ClientHardwareId = Marshal.ReadInt32(dataptr);
                     ret.ClientHardwareId = ClientHardwareId;
+                    FreeBuffer(ref dataptr);
 
-                    // From here onward the flag is assigned but never checked, so each read uses
-                    // whatever dataptr holds after the call.
+                    // From here onward the flag is checked the same way before each read.
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.ClientName, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     string ClientName = Marshal.PtrToStringAnsi(dataptr);
                     ret.ClientName = ClientName;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.ClientProductId, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     // The product id is read as 16 bits and then widened to int.
                     Int16 ClientProductId = Marshal.ReadInt16(dataptr);
                     ret.ClientProductId = ClientProductId;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.ClientProtocolType, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     // The protocol type is read as 16 bits into the reused ClientProductId local.
                     ClientProductId = Marshal.ReadInt16(dataptr);
                     ret.ClientProtocolType = ClientProductId;
+                    FreeBuffer(ref dataptr);
                     
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.ConnectState, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     ClientBuildNumber = Marshal.ReadInt32(dataptr);
                     // The raw integer becomes the enum even when it matches no named member.
                     ret.ConnectState = (TermServicesManager.WTS_CONNECTSTATE_CLASS)Enum.ToObject(typeof(TermServicesManager.WTS_CONNECTSTATE_CLASS), ClientBuildNumber);
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.DomainName, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     ClientName = Marshal.PtrToStringAnsi(dataptr);
                     ret.DomainName = ClientName;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.InitialProgram, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     ClientName = Marshal.PtrToStringAnsi(dataptr);
                     ret.InitialProgram = ClientName;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.OEMId, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     ClientName = Marshal.PtrToStringAnsi(dataptr);
                     ret.OEMId = ClientName;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.SessionId, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     ClientBuildNumber = Marshal.ReadInt32(dataptr);
                     ret.SessionId = ClientBuildNumber;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.UserName, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     ClientName = Marshal.PtrToStringAnsi(dataptr);
                     ret.UserName = ClientName;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.WinStationName, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     ClientName = Marshal.PtrToStringAnsi(dataptr);
                     ret.WinStationName = ClientName;
+                    FreeBuffer(ref dataptr);
 
                     flag = WTSQuerySessionInformation(hserver, SessionId, WTS_INFO_CLASS.WorkingDirectory, out dataptr, out bytesreturned);
+                    if (!flag) return ret;
                     ClientName = Marshal.PtrToStringAnsi(dataptr);
                     ret.WorkingDirectory = ClientName;
+                    FreeBuffer(ref dataptr);
                 }
                 finally
                 {
-                    // Only the buffer from the last query is freed; every earlier query overwrote
-                    // dataptr first.
-                    WTSFreeMemory(dataptr);
+                    // Any buffer still held when a read throws is freed here.
+                    FreeBuffer(ref dataptr);
                     dataptr = IntPtr.Zero;
                     CloseServer(hserver);
                 }
