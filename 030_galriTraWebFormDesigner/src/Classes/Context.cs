@@ -134,7 +134,7 @@ namespace galriTra.WebFormDesigner.Classes
                 if(DataControl != null)
 				    m_SelectedElementCollection.Add(DataControl);
 
-                m_LastSelectionInfo.InitSelection(eControlType, eSelectedLocation, ESelectType.Single);
+                m_LastSelectionInfo.InitSelection(eControlType, eSelectedLocation, ESelectType.Multiple);
 			}
 			catch(Exception ex)
 			{
