@@ -42,6 +42,7 @@ namespace galriTra.WebFormDesigner.Classes
             // Being a struct, field values that SetCheckedStyles captures stay in the instance it
             // runs on. Copies made earlier do not see them.
             this.Element = Element;
+            this.borderStyle = null; this.borderWidth = null; backgroundColor = null; borderColor = null;
             try
             {
                 // A select is marked through its background, so the passed color is kept as the
@@ -77,7 +78,6 @@ namespace galriTra.WebFormDesigner.Classes
             {
                 ClientStatic.Log("_WebDesigner, SHtmlRestoreStyleElement, Constructor", ex);
             }
-            finally { this.borderStyle = null; this.borderWidth = null; backgroundColor = null; borderColor = null; }
         }
 
         /// <summary>
