@@ -128,11 +128,13 @@ namespace lanvaria
       }
 
       /// <summary>
-      /// The finalizer calls the same Dispose, so a body that was never disposed still gets its
-      /// temp file deleted.
+      /// The finalizer calls the same Dispose without touching the appended stream, which may
+      /// already be finalized, so a body that was never disposed still gets its temp file deleted
+      /// when possible.
       /// </summary>
       ~CHttpContent()
       {
+        m_AppendedFileStream = null;
         Dispose();
       }
 
@@ -374,9 +376,12 @@ namespace lanvaria
         }
         else
           result.Proto = defaultproto;
-        // The first '@' separates credentials, and the first ':' inside them separates the
-        // password.
+        // The first '@' before any '/' or '?' separates credentials, and the first ':' inside
+        // them separates the password.
         pos = parsenow.IndexOf("@");
+        int hostend = parsenow.IndexOfAny(new char[] { '/', '?' });
+        if (hostend >= 0 && pos > hostend)
+          pos = -1;
         if (pos >= 0) //есть параметры аутентификации
         {
           result.Login = parsenow.Substring(0, pos).Trim();
