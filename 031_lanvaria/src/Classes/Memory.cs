@@ -223,6 +223,8 @@ namespace lanvaria.Classes
 			System.Type[] types = asm.GetTypes();
 			foreach(System.Type type in types)
 			{
+				if(type.ContainsGenericParameters)
+					continue;
 				System.Reflection.FieldInfo[] fields = type.GetFields( 
 					BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 
@@ -265,6 +267,8 @@ namespace lanvaria.Classes
 				Type[] types = assm.GetTypes();
 				foreach(Type type in types)
 				{
+					if(type.ContainsGenericParameters)
+						continue;
 					System.Reflection.FieldInfo[] fields = type.GetFields( 
 						BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 					if(fields.Length>0)
