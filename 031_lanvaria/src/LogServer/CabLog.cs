@@ -84,12 +84,20 @@ namespace lanvaria.LogServer
 
 		public static void CloseLog()
 		{
-			// This runs without the lock, unlike Log.CloseLog, so it can race with OnWrite on
+			// This takes the lock, like Log.CloseLog, so it does not race with OnWrite on
 			// another thread.
-			if( m_Log != null )
+			Monitor.Enter( m_LockObject );
+			try
 			{
-				m_Log.CloseLog();
-				m_Log = null;
+				if( m_Log != null )
+				{
+					m_Log.CloseLog();
+					m_Log = null;
+				}
+			}
+			finally
+			{
+				Monitor.Exit( m_LockObject );
 			}
 		}
 
@@ -240,10 +248,18 @@ namespace lanvaria.LogServer
 
         public static void CloseLog()
         {
-            if (m_Log != null)
+            Monitor.Enter(m_LockObject);
+            try
             {
-                m_Log.CloseLog();
-                m_Log = null;
+                if (m_Log != null)
+                {
+                    m_Log.CloseLog();
+                    m_Log = null;
+                }
+            }
+            finally
+            {
+                Monitor.Exit(m_LockObject);
             }
         }
 
@@ -367,10 +383,18 @@ namespace lanvaria.LogServer
 
 		public static void CloseLog()
 		{
-			if( m_Log != null )
+			Monitor.Enter( m_LockObject );
+			try
 			{
-				m_Log.CloseLog();
-				m_Log = null;
+				if( m_Log != null )
+				{
+					m_Log.CloseLog();
+					m_Log = null;
+				}
+			}
+			finally
+			{
+				Monitor.Exit( m_LockObject );
 			}
 		}
 
