@@ -92,10 +92,13 @@ namespace lanvaria.LogServer
 
         public static void CloseLog()
         {
-            if (m_Log != null)
+            lock (m_LockObject)
             {
-                m_Log.CloseLog();
-                m_Log = null;
+                if (m_Log != null)
+                {
+                    m_Log.CloseLog();
+                    m_Log = null;
+                }
             }
         }
 
