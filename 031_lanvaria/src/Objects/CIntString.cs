@@ -139,7 +139,7 @@ namespace lanvaria.Objects
 		/// <returns>Hash код объекта</returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return m_Id.GetHashCode();
 		}
 		#endregion
 
@@ -480,7 +480,7 @@ namespace lanvaria.Objects
 									{
 										colval = bmsrc2.GetPixel(x, y).GetBrightness();
 										rndval = r.Next((int)(diffbright * 100));
-										SetIndexedPixel(x, y, bitmapout, (colval * 100f) > (rndval + minbright));
+										SetIndexedPixel(x, y, bitmapout, (colval * 100f) > (rndval + minbright * 100f));
 									}
 								}
 								break;
