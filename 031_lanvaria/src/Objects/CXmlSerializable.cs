@@ -144,7 +144,7 @@ namespace lanvaria.Objects
 			writer.WriteEndElement();
 			writer.WriteEndDocument();
 			writer.Flush(); writer.Close();
-			return result;
+			return new System.IO.MemoryStream(result.ToArray());
 		}
 
 		/// <summary>
