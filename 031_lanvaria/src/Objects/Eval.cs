@@ -70,6 +70,7 @@ namespace lanvaria.Objects
                     }
                     else
                     {
+                        bool IsUnary = false;
                         if (CurrentOper.Key.Equals("!"))
                         {
                             // '!' gets false as its left operand, so '!x' is stacked as 'false !
@@ -79,16 +80,17 @@ namespace lanvaria.Objects
                         }
                         else
                             // try is op -   -3
-                            if (((CurrentOper.Key.Equals("+") || CurrentOper.Key.Equals("-"))) && (LastExpression == null || LastExpression.IsOperation))
+                            if (((CurrentOper.Key.Equals("+") || CurrentOper.Key.Equals("-"))) && (LastExpression == null || (LastExpression.IsOperation && !((Expression.Operation)LastExpression).Key.Equals(")"))))
                             {
                                 Operands.Push(new Expression.Operand.Num(0));
+                                IsUnary = true;
 
                             }// else - is operation
 
                         // Pending operations that bind at least as tightly are reduced first, so
                         // '8-3-2' gives (8-3)-2 = 3, while in '1+2*3' the '+' waits and the result
                         // is 7.
-                        while (canPop(CurrentOper, Functions))
+                        while (!IsUnary && canPop(CurrentOper, Functions))
                             popFunction(Operands, Functions, context);
 
                         Functions.Push(CurrentOper);
@@ -239,14 +241,16 @@ namespace lanvaria.Objects
             StringBuilder sb = new StringBuilder();
 
             // Special characters are joined until they form a finished operator, so '<=' is one
-            // token; '<', '>', '!' and '=' alone wait, and a non-special character ends the token
-            // as read, as with '<' in '<5'.
+            // token; '<', '>', '!' and '=' alone wait, and a non-special character, or a special
+            // one that cannot extend the token, ends the token as read, as with '<' in '<5'.
             while (pos < s.Length)
             {
                 char c = s[pos];
                 // Это специальный символ?
                 if (operSpecSymbolHash.Contains(c))
                 {
+                    if (sb.Length > 0 && c != '=' && c != sb[sb.Length - 1])
+                        return new Expression.Operation.Binary(null, null, sb.ToString());
                     // Добавляем посимвольно в строку
                     sb.Append(c);
                     pos++;
@@ -261,8 +265,7 @@ namespace lanvaria.Objects
                     return new Expression.Operation.Binary(null, null, value);
             }
 
-            // Reached when the string ends mid-operator; as input always ends with ')', 'a<' fails
-            // here as '<)'.
+            // Reached when the string ends mid-operator.
             throw new Exception("Unknown operation: " + sb.ToString());
         }
 
