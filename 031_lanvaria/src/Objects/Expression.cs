@@ -492,9 +492,8 @@ namespace lanvaria.Objects
 
 				private object GetNullArg(EOperandType type) {
 					switch(type) {
-						// The bool case gives int.MinValue, not false, so true && null goes to
-						// otDiffer and the && operator throws.
-						case EOperandType.otBool:   return int.MinValue;
+						// The bool case gives false, so true && null evaluates as true && false.
+						case EOperandType.otBool:   return false;
 						case EOperandType.otInt:    return int.MinValue;
 						case EOperandType.otDecimal: return decimal.MinValue;
 						case EOperandType.otString: return "";
