@@ -406,6 +406,8 @@ namespace lanvaria.Objects
 					Marshal.StructureToPtr(query, ptrQuery, true);
 					IntPtr ptrResult = Marshal.AllocHGlobal(1024);
 					int iBytesReturned;
+					// Zeroed first, so a failed query reads zero offsets and leaves every property empty.
+					Marshal.Copy(new byte[1024], 0, ptrResult, 1024);
 					API.DeviceIoControl(ptrDrive, API.IOCTL_STORAGE_QUERY_PROPERTY, ptrQuery, querySize, ptrResult, 1024, out iBytesReturned, IntPtr.Zero);
 					API.STORAGE_DEVICE_DESCRIPTOR driveDescriptor = (API.STORAGE_DEVICE_DESCRIPTOR)Marshal.PtrToStructure(ptrResult, typeof(API.STORAGE_DEVICE_DESCRIPTOR));
 					// Each field is reset before its offset check, so a zero offset in the
