@@ -80,10 +80,10 @@ namespace lanvaria.Objects.ICQ2
     
     public override int GetByteLength()
     {
-      // TLV 1 is dropped so the base length does not count a stale block; GetDataLength supplies
-      // its size instead.
+      // TLV 1 is dropped so the base length does not count a stale block; its four-byte type and
+      // length header plus GetDataLength supply its size instead.
       Chain.Remove(1);
-      return base.GetByteLength() + GetDataLength();
+      return base.GetByteLength() + 4 + GetDataLength();
     }
 
     private int GetDataLength()
