@@ -98,10 +98,6 @@ namespace lanvaria.Objects.ICQ2
 			};
 
 			Send(new ClientReadySnac(familyToolVersions));
-
-			// Called a second time after initialization; it sets Active again and raises the state
-			// change once more.
-			base.FinishedNegotiation();
 		}
 	}
 }
