@@ -260,7 +260,10 @@ namespace lanvaria.Objects.Mail
 						switch (prefixEncoding.ToUpper())
 						{
 							case "Q":
-								//текст уже заменен на этой стадии. Невозможно отделить "=20" от просто "_"
+								// Пробелы между соседними закодированными словами не переносятся, прочий текст переносится.
+								if (prefix.Trim().Length > 0) res.Append(prefix);
+								//"_" заменяется на пробел до разбора кодов, поэтому "=5F" остается подчеркиванием
+								prefixString = prefixString.Replace('_', ' ');
 
 								// коды по-любому надо брать из той же кодировки что и канва строки, а не из дефолтной системной,
 								// иначе все будет сбито
@@ -534,8 +537,8 @@ namespace lanvaria.Objects.Mail
 			{
 				string prefix = match.Value;
 				int newIndex = oldIndex + oldLength;
-				// Text before the first match is not copied.
-				if (newIndex != 0)
+				// Text before the first match is copied as well.
+				if (match.Index > newIndex)
 				{
 					string str1 = sStringToDecode.Substring(newIndex, match.Index - newIndex);
 					// Text between matches is kept only if it has a word character.
