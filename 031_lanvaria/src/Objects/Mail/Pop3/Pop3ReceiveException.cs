@@ -26,10 +26,10 @@ namespace lanvaria.Objects.Mail.Pop3
 		/// с указанным описанием ошибки.
 		/// </summary>
 		/// <param name="exceptionString">Строка с описанием ошибки.</param>
-		public Pop3ReceiveException(string exceptionString) 
+		public Pop3ReceiveException(string exceptionString) : base(exceptionString)
 		{
-			// The text is stored only in this field, not passed to the base class, so Message
-			// keeps its default text and only ToString returns this one.
+			// The text is stored in this field and also passed to the base class, so both
+			// Message and ToString return it.
 			m_exceptionString = exceptionString;
 		}
 
@@ -54,9 +54,9 @@ namespace lanvaria.Objects.Mail.Pop3
 		/// <returns>Сообщение об исключении.</returns>
 		public override string ToString()
 		{
-			// Null unless the one-argument constructor was used; the two-argument constructor
-			// fills Message and InnerException but not this field.
-			return m_exceptionString;
+			// Only the one-argument constructor sets this field; otherwise the base text,
+			// including Message and InnerException, is returned.
+			return m_exceptionString ?? base.ToString();
 		}
 
 		#endregion
