@@ -26,10 +26,10 @@ namespace lanvaria.Objects.Mail.Pop3
 		/// с указанным описанием ошибки.
 		/// </summary>
 		/// <param name="exceptionString">Строка с описанием ошибки.</param>
-		public Pop3SendException(string exceptionString) 
+		public Pop3SendException(string exceptionString) : base(exceptionString)
 		{
-			// The text goes only into this field and not to the base class, so Message stays at
-			// its default and ToString alone returns it.
+			// The text goes into this field and to the base class, so Message and ToString
+			// both return it.
 			m_exceptionString = exceptionString;
 		}
 
@@ -54,9 +54,9 @@ namespace lanvaria.Objects.Mail.Pop3
 		/// <returns>Сообщение об исключении.</returns>
 		public override string ToString()
 		{
-			// Returns null after the parameterless or two-argument constructor, since only the
-			// one-argument constructor sets this field.
-			return m_exceptionString;
+			// Falls back to the base text after the parameterless or two-argument constructor,
+			// since only the one-argument constructor sets this field.
+			return m_exceptionString ?? base.ToString();
 		}
 
 		#endregion		
