@@ -315,7 +315,7 @@ namespace lanvaria.Objects
 					{
 						// This StartsWith is case-sensitive while the comparison above is not.
 						// prevprefix starts empty, so the first path always takes this branch.
-						if (prefix.StartsWith(prevprefix))
+						if (prevprefix == "" || prefix.StartsWith(prevprefix + "."))
 						{
 							string morenodes = prefix.Remove(0,prevprefix.Length).TrimStart('.');
 							string[] newsubnodes = morenodes.Split('.');
@@ -327,7 +327,7 @@ namespace lanvaria.Objects
 							}
 							prevprefix = prefix;
 						}
-						else if (prevprefix.StartsWith(prefix))
+						else if (prefix == "" || prevprefix.StartsWith(prefix + "."))
 						{
 							string appendnodes = prevprefix.Remove(0,prefix.Length).TrimStart('.');
 							if (prevprefix!="")
@@ -383,9 +383,8 @@ namespace lanvaria.Objects
 
 			string sres = System.Text.Encoding.UTF8.GetString(result);
 			// The XML is padded with '@' to exactly 20000 characters so every file has the same
-			// size. Output longer than 20000 characters makes the count negative and the string
-			// constructor throws.
-			sres = sres + new string('@', 20000-sres.Length);
+			// size. Output longer than 20000 characters is left unpadded.
+			sres = sres + new string('@', Math.Max(0, 20000-sres.Length));
 
 			// Формируем пароль
 			ArrayList strings = HddSerial.GetListOfHDDProperties();
