@@ -54,11 +54,11 @@ namespace lanvaria.Objects
                 }
                 if (c.StartsWith(rn))
                 {
-                    // hit is not cleared after a row break. A row that starts with rn right after
-                    // a quoted or plain value gets that value added again.
+                    // hit is reset after a row break, so the next row starts as the first one did.
                     row.Add(hit);
                     R.Add(row);
                     row = new List<string>();
+                    hit = null;
                     n += rn.Length;
                 }
                 else if (c.StartsWith(separator))
@@ -93,8 +93,7 @@ namespace lanvaria.Objects
                 {
                     int nextsep = csv.IndexOf(separator, n);
                     int nextrn = csv.IndexOf(rn, n);
-                    // When neither marker follows, next stays int.MaxValue, so Substring gets an
-                    // oversized length. The final field must therefore end with rn or a separator.
+                    // When neither marker follows, the field runs to the end of the text.
                     int next = int.MaxValue;
                     if (nextsep >= 0)
                     {
@@ -103,6 +102,10 @@ namespace lanvaria.Objects
                     if (nextrn >= 0 && nextrn < next)
                     {
                         next = nextrn;
+                    }
+                    if (next == int.MaxValue)
+                    {
+                        next = len;
                     }
                     hit = csv.Substring(n, next - n);
                     n = next;
