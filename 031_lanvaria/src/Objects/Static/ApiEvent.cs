@@ -47,6 +47,9 @@ namespace lanvaria.Objects.Static
             public volatile bool allmode;
             public volatile int timeout;
             public volatile int res = -1;
+            public ManualResetEvent done = new ManualResetEvent(false);
+            public Thread thread;
+            public int state;
         }
 
         private ApiEvent()
@@ -262,16 +265,21 @@ namespace lanvaria.Objects.Static
             checker.allmode = allmode;
             checker.timeout = timeout; 
 
-            // Bit 1 of MsgWaitMode adds a helper thread doing a plain managed wait; it reports
-            // through checker, which the loop polls on every pass.
-            if ((m_MsgWaitMode & 1) > 0)
+            // Bit 1 of MsgWaitMode, or all-mode, adds a helper thread doing a plain managed wait; it
+            // reports through checker, which the loop polls on every pass, and the loop then waits
+            // only for its done event.
+            WaitHandle[] mwhs = whs;
+            if ((m_MsgWaitMode & 1) > 0 || allmode)
             {
                 ResourceCounter.CThreadStartInfo info = new ResourceCounter.CThreadStartInfo();
                 info.InvokerAlternative = WaitEventAsync;
                 info.InvokerParam = new object[] { checker };
                 ResourceCounter.StartThread(info);
+                mwhs = new WaitHandle[] { checker.done };
             }
 
+            try
+            {
             while (true)
             {
                 // Checked before each wait so AbandonMessageThread or AbandonAll ends the wait on
@@ -296,13 +304,13 @@ namespace lanvaria.Objects.Static
                     utimeout = (uint)Math.Max(0, (int)tickf + timeout - Environment.TickCount);
                 }
 
-                if (allmode)
+                if (allmode && mwhs == whs)
                 {
                     res = MsgWaitForMultipleObjectsEx_All(whs, utimeout);
                 }
                 else
                 {
-                    res = MsgWaitForMultipleObjectsEx_Any(whs, utimeout);
+                    res = MsgWaitForMultipleObjectsEx_Any(mwhs, utimeout);
                 }
                 switch (res)
                 {
@@ -325,9 +333,13 @@ namespace lanvaria.Objects.Static
                     default:
                         // A result equal to the handle count means input arrived in the queue
                         // rather than a handle being signalled; any other value is returned as the
-                        // handle index.
-                        if (res != whs.Length)
+                        // handle index, or with the helper thread read back from checker.
+                        if (res != mwhs.Length)
                         {
+                            if (mwhs != whs)
+                            {
+                                continue;
+                            }
                             return (int)res;
                         }
                         try
@@ -360,6 +372,20 @@ namespace lanvaria.Objects.Static
                         break;
                 }
             }
+            }
+            finally
+            {
+                StopChecker(checker);
+            }
+        }
+
+        private static void StopChecker(CEventChecker checker)
+        {
+            // A helper thread still waiting is interrupted so it does not outlive this wait.
+            if (Interlocked.Exchange(ref checker.state, 3) == 1)
+            {
+                checker.thread.Interrupt();
+            }
         }
 
         /// <summary>
@@ -369,7 +395,14 @@ namespace lanvaria.Objects.Static
         private static void WaitEventAsync(object[] param)
         {
             CEventChecker checker = param[0] as CEventChecker;
-
+            checker.thread = Thread.CurrentThread;
+            if (Interlocked.CompareExchange(ref checker.state, 1, 0) != 0)
+            {
+                return;
+            }
+            bool interrupted = false;
+            try
+            {
             if (checker.timeout != -1)
             {
                 if (checker.allmode)
@@ -413,6 +446,28 @@ namespace lanvaria.Objects.Static
                         checker.res = xres;
                         checker.isset = true;
                     }
+                }
+            }
+            }
+            catch (ThreadInterruptedException)
+            {
+                interrupted = true;
+            }
+            finally
+            {
+                if (!interrupted && Interlocked.CompareExchange(ref checker.state, 2, 1) != 1)
+                {
+                    try
+                    {
+                        Thread.Sleep(Timeout.Infinite);
+                    }
+                    catch (ThreadInterruptedException)
+                    {
+                    }
+                }
+                else if (checker.isset)
+                {
+                    checker.done.Set();
                 }
             }
         }
