@@ -91,11 +91,10 @@ namespace lanvaria.Objects
 								if(reader.AttributeCount>0)
 									if(reader.MoveToAttribute("Name"))
 										name_ob = reader.Value;
-								// Stops reading the whole file at the first Bitmap or Cursor whose
-								// name lacks the prefix, so later entries that do match are never
-								// loaded; an empty or null prefix accepts every name.
+								// Skips each Bitmap or Cursor whose name lacks the prefix and goes
+								// on with later entries; an empty or null prefix accepts every name.
 								if ((!String.IsNullOrEmpty(prefix)) && (!name_ob.StartsWith(prefix)))
-									return;
+									continue;
 												
 								// Steps from the element onto its child (the Src element that
 								// SaveHash writes) so that ReadString returns the text-encoded
@@ -160,7 +159,7 @@ namespace lanvaria.Objects
 					MemoryStream ms=new MemoryStream();
 					
 					// Only bitmaps are written as PNG; a cursor leaves the type empty and the
-					// stream empty, so it is not saved as a cursor.
+					// stream empty, so it is skipped and not saved.
 					if(ob is Bitmap)
 					{
 						type="Bitmap";
@@ -168,6 +167,7 @@ namespace lanvaria.Objects
 						bmp.Save(ms,System.Drawing.Imaging.ImageFormat.Png);
 					}
 					
+					if (type.Length == 0) continue;
 					writer.WriteStartElement(type);
 					writer.WriteAttributeString("Name", (string)kvp.Key);
 					Convert.ToBase64String(ms.ToArray(), 0, (int)ms.Length);
