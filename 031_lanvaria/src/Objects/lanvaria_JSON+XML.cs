@@ -223,6 +223,7 @@ namespace lanvaria.Objects
             try
             {
                 tr = new XmlTextReader(xmlstream);
+                tr.DtdProcessing = DtdProcessing.Prohibit;
                 // Don't skip any whitespace (save the document as-is)
                 tr.WhitespaceHandling = WhitespaceHandling.All;
 
@@ -345,21 +346,24 @@ namespace lanvaria.Objects
                                     // Values inside a list carry no key, so key is null there.
                                     key = tr.GetAttribute("key");
                                     value = tr.GetAttribute("type");
-                                    // An empty value element is only valid with type "null". Any
-                                    // other type would give no text to parse.
+                                    listEmpty = false;
+                                    // An empty value element is only valid with type "null" or
+                                    // "string" (an empty string). Any other type would give no
+                                    // text to parse.
                                     if (tr.IsEmptyElement)
                                     {
-                                        if (value == "null")
+                                        if (value == "null" || value == "string")
                                         {
+                                            object emptyVal = value == "string" ? "" : null;
                                             if (currentlist != null)
                                             {
-                                                currentlist.Add(null);
+                                                currentlist.Add(emptyVal);
                                             }
                                             else if (currenthash != null)
                                             {
                                                 if (key != null)
                                                 {
-                                                    currenthash[key] = null;
+                                                    currenthash[key] = emptyVal;
                                                 }
                                                 else
                                                 {
@@ -373,7 +377,7 @@ namespace lanvaria.Objects
                                             {
                                                 if (retobj == null)
                                                 {
-                                                    retobj = null;
+                                                    retobj = emptyVal;
                                                 }
                                             }
                                         }
