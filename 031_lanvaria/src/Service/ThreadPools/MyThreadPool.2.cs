@@ -188,15 +188,21 @@ namespace lanvaria.Service.ThreadPools
 		private void ThreadFinal(CachedThread cthread)
 		{
 			// Checked without the lock because Dispose may already have cleared m_Lock.
-			if (m_IsDisposed)
+			object sync = m_Lock;
+			if (m_IsDisposed || sync == null)
 			{
 				cthread.Dispose();
 				return;
 			}
 
 			ThreadPoolStartInfo start = null;
-			lock (m_Lock)
+			lock (sync)
 			{
+				if (m_IsDisposed)
+				{
+					cthread.Dispose();
+					return;
+				}
 				// A finishing worker is retired only while the pool holds more than the cap, so
 				// lowering the cap shrinks the pool as running items complete rather than
 				// interrupting them.
