@@ -499,8 +499,9 @@ namespace lanvaria.Service
                     Thread.ResetAbort();
                     break;
                 }
-                catch
+                catch (Exception e)
                 {
+                    lanvaria.LogServer.Log.Write(e.ToString());
                 }
             }
         }
@@ -582,7 +583,8 @@ namespace lanvaria.Service
                 } catch (ThreadAbortException) {
                     Thread.ResetAbort();
                     break;
-                } catch {
+                } catch (Exception e) {
+                    lanvaria.LogServer.Log.Write(e.ToString());
                 }
             }
         }
