@@ -385,7 +385,12 @@ namespace lanvaria.Service
                     }
                     // The event is reset before scanning. A Set during the scan then ends the 50
                     // ms wait below early instead of being lost.
-                    m_Event.Reset();
+                    var evt = m_Event;
+                    if (evt == null) {
+                        StartThreadTimered();
+                        break;
+                    }
+                    evt.Reset();
                     List<Queue> mylist = new List<Queue>();
                     if (m_TotalMsgRegCount - m_TotalMsgWriCount > 0) {
 
@@ -407,7 +412,7 @@ namespace lanvaria.Service
                         }
                     }
                     if (mylist.Count == 0) {
-                        m_Event.WaitOne(50,false);
+                        evt.WaitOne(50,false);
                     } else {
                         PerformList(mylist);
                     }
@@ -493,7 +498,12 @@ namespace lanvaria.Service
                     return;
                 }
                 try {
-                    m_Event.Reset();
+                    var evt = m_Event;
+                    if (evt == null) {
+                        StartThreadTimered();
+                        break;
+                    }
+                    evt.Reset();
                     var mylist = new List<Queue>();
                     if (m_TotalMsgRegCount - m_TotalMsgWriCount > 0) {
 
@@ -522,7 +532,7 @@ namespace lanvaria.Service
                         // a run that finds nothing exits immediately, because the counter is then
                         // 1.
                         if ((countInpermit < 20) && (countInpermit > 1)) {
-                            m_Event.WaitOne(50,false);
+                            evt.WaitOne(50,false);
                         } else {
                             StartThreadTimered();
                             break;
