@@ -70,9 +70,11 @@ namespace lanvaria.Tcp {
             string s = ((int)ProxyMode).ToString();
             if (ProxyMode != EProxyMode.None) {
                 s += "###" + ProxyDomain + "###" + ProxyPort;
-                // Only these two modes append login and password, so for other modes differing
+                // Only the base auth modes append login and password, so for other modes differing
                 // credentials do not change the key.
                 if (ProxyMode == EProxyMode.UseHttpBaseAuth ||
+                    ProxyMode == EProxyMode.UseHttpConnectBaseAuth ||
+                    ProxyMode == EProxyMode.UseHttpTunnelBaseAuth ||
                     ProxyMode == EProxyMode.UseSocks5BaseAuth)
                     s += "%%%" + ProxyLogin + "###" + ProxyPass;
             }
