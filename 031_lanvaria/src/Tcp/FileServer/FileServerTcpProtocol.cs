@@ -118,7 +118,7 @@ namespace lanvaria.Tcp.FileServer
 		{
 			byte[] datas = new byte[m_PacketHeaderSize + data.Length];
 
-			if (data.Length > 65535)
+			if (datas.Length > 65535)
 			{
 				datas[0] = 0xff;
 				datas[1] = 0xfe;
