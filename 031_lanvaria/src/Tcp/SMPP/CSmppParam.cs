@@ -54,7 +54,7 @@ namespace lanvaria.Tcp.SMPP
 		public CSmppParam(ESmppParamType type, object val)
 		{
 			m_Type  = type;
-			m_Val   = val;
+			Val     = val;
 		}
 
 		public uint GetSize()
