@@ -310,8 +310,7 @@ namespace lanvaria.Tcp.SMPP
 				if( tprior != System.Threading.ThreadPriority.Highest )
 					System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.Highest;
 
-				base.SendPacket( conn, packetbytes );
-				return true;
+				return base.SendPacket( conn, packetbytes );
 			}
 			catch
 			{
