@@ -95,9 +95,9 @@ namespace lanvaria.Tcp
         }
 
         /// <summary>
-        /// When the first read fills size, reading goes on in 32 KB chunks until Read returns 0,
-        /// and buffer is then replaced by a new array; the return value counts bytes from all
-        /// reads.
+        /// When the first read fills size, reading goes on in 32 KB chunks while the socket has
+        /// bytes available and Read returns more than 0, and buffer is then replaced by a new
+        /// array; the return value counts bytes from all reads.
         /// </summary>
         public int Receive(ref byte[] buffer, int offset, int size, SocketFlags socketFlags)
         {
@@ -112,13 +112,13 @@ namespace lanvaria.Tcp
                 list.Add(new object[] { buffer, offset, cur });
                 total += cur;
                 byte[] b = new byte[32 * 1024];
-                cur = m_sslStream.Read(b, 0, b.Length);
+                cur = m_socket.Available > 0 ? m_sslStream.Read(b, 0, b.Length) : 0;
                 while (cur > 0)
                 {
                     list.Add(new object[] { b, 0, cur });
                     total += cur;
                     b = new byte[32 * 1024];
-                    cur = m_sslStream.Read(b, 0, b.Length);
+                    cur = m_socket.Available > 0 ? m_sslStream.Read(b, 0, b.Length) : 0;
                 }
 
                 buffer = new byte[offset + total];
