@@ -40,7 +40,11 @@ namespace lanvaria.Tcp
 		}
 		private void m_TcpManager_ConnectionClosed(TcpSocketProtocol arg1, COkTcpConnection arg2)
 		{
-			m_StopProcess.Set();
+			ManualResetEvent stop = m_StopProcess;
+			if (stop!=null)
+			{
+				stop.Set();
+			}
 		}
 
 		public object SendMessage(string methodname, ref object[] methodparam)
