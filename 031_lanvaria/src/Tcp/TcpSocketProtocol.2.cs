@@ -608,7 +608,9 @@ namespace lanvaria.Tcp
 				Monitor.Enter(m_PingQueue.SyncRoot, ref gotlock);
 
 				m_PingQueue.Enqueue(asyncparam);
-				m_PingQueueEvent.Set();
+				var ev = m_PingQueueEvent;
+				if (ev != null)
+					ev.Set();
 			}
 			finally
 			{
@@ -664,8 +666,11 @@ namespace lanvaria.Tcp
 			}
 			finally
 			{
-				ResourceCounter.DisposeEvent(ref m_PingQueueEvent);
-				m_PingQueue.Clear();
+				lock (m_PingQueue.SyncRoot)
+				{
+					ResourceCounter.DisposeEvent(ref m_PingQueueEvent);
+					m_PingQueue.Clear();
+				}
 			}
 		}
 
@@ -678,7 +683,9 @@ namespace lanvaria.Tcp
 				Monitor.Enter(m_AnswerQueue.SyncRoot, ref gotlock);
 
 				m_AnswerQueue.Enqueue(asyncparam);
-				m_AnswerQueueEvent.Set();
+				var ev = m_AnswerQueueEvent;
+				if (ev != null)
+					ev.Set();
 			}
 			finally
 			{
@@ -732,8 +739,11 @@ namespace lanvaria.Tcp
 			}
 			finally
 			{
-				ResourceCounter.DisposeEvent(ref m_AnswerQueueEvent);
-				m_AnswerQueue.Clear();
+				lock (m_AnswerQueue.SyncRoot)
+				{
+					ResourceCounter.DisposeEvent(ref m_AnswerQueueEvent);
+					m_AnswerQueue.Clear();
+				}
 			}
 		}
 		#endregion
