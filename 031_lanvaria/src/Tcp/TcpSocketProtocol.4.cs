@@ -679,6 +679,11 @@ public partial class TcpSocketProtocol {
             lock (conn.SyncWaiters.SyncRoot) {
                 conn.SyncWaiters.Remove(querynum);
             }
+            if (responsewaiter != null) {
+                lock (conn.ResponseWaiters.SyncRoot) {
+                    conn.ResponseWaiters.Remove(querynum);
+                }
+            }
             if (waiter != null) waiter.Dispose();
             if (responsewaiter != null) responsewaiter.Dispose();            
         }
