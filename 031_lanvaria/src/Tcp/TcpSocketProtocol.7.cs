@@ -127,7 +127,7 @@ namespace lanvaria.Tcp
                         continue;
                     }
                 }
-                System.Collections.DictionaryEntry[] entries = new System.Collections.DictionaryEntry[80];
+                System.Collections.DictionaryEntry[] entries = new System.Collections.DictionaryEntry[connsXX.Count];
                 connsXX.CopyTo(entries, 0);
                 for (int j = 0; j < entries.Length; j++) {
                     lanvaria.Tcp.COkTcpConnection connection = entries[j].Value as lanvaria.Tcp.COkTcpConnection;
