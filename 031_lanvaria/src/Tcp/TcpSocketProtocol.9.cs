@@ -643,6 +643,13 @@ namespace lanvaria.Tcp
                             }
                         }
 
+                    }
+                    catch (Exception ex)
+                    {
+                        lanvaria.LogServer.Log.Write(ex.ToString());
+                    }
+                    finally
+                    {
                         // releasing connections for sending
                         for (int i = 0; i < pushedConnections.Count; i++)
                         {
@@ -650,10 +657,6 @@ namespace lanvaria.Tcp
                             // in one pass.
                             pushedConnections[i].IsAsyncSendActive = false;
                         }
-                    }
-                    catch (Exception ex)
-                    {
-                        lanvaria.LogServer.Log.Write(ex.ToString());
                     }
                 }
             }
