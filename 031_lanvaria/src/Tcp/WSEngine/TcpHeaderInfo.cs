@@ -205,9 +205,9 @@ namespace lanvaria.Tcp.WSEngine
 									//декодируем Base64
 									string decoded = Crypt.FromB64( basicparts[ 1 ] );
 
-									// Split on every colon, so the password holds only the text
-									// between the first and second colon.
-									string[] logpwd = decoded.Split( ':' );
+									// Split at the first colon only, so the password keeps any
+									// colons it contains.
+									string[] logpwd = decoded.Split( new char[] { ':' }, 2 );
 									if( logpwd.Length >= 2 )
 									{
 										headerinfo.HostBaseAuth = true;
@@ -228,7 +228,7 @@ namespace lanvaria.Tcp.WSEngine
 								{
 									//декодируем Base64
 									string decoded = Crypt.FromB64( basicparts[ 1 ] );
-									string[] logpwd = decoded.Split( ':' );
+									string[] logpwd = decoded.Split( new char[] { ':' }, 2 );
 									if( logpwd.Length >= 2 )
 									{
 										headerinfo.ProxyBaseAuth = true;
