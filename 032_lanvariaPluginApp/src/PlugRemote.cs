@@ -856,8 +856,14 @@ namespace lanvaria.Plugin.App
                             CInvoker inv = obj as CInvoker;
                             // Runs on this single thread, so plugin calls are handled one at a
                             // time in arrival order.
-                            inv.result = inv.d.DynamicInvoke(inv.param);
-                            inv.mre.Set();
+                            try
+                            {
+                                inv.result = inv.d.DynamicInvoke(inv.param);
+                            }
+                            finally
+                            {
+                                inv.mre.Set();
+                            }
                         }
                         else
                         {
