@@ -217,6 +217,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
         }
 
         ManualResetEvent m_SaveEvent = null;
+        private string m_SavePass = "";
         public bool SaveData()
         {
             // "#" is set by RefreshView and means nothing was browsed since, so there is nothing
@@ -230,6 +231,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
             // Reset before starting the worker, so a Set left over from an earlier save cannot
             // release the wait at once.
             m_SaveEvent.Reset();
+            m_SavePass = txtPass.Text;
             lanvaria.Service.ResourceCounter.StartThread(new ThreadStart(internal_SaveFile));
 
             Guid wcid = ClientStatic.CursorSet(System.Windows.Forms.Cursors.WaitCursor);
@@ -261,7 +263,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
                 {
                     // The constructor throws CryptographicException for a wrong password or an
                     // unreadable PKCS#12 file; the certificate object itself is not used.
-                    X509Certificate2 xc = new X509Certificate2(m_SelectedFilePath, txtPass.Text);
+                    X509Certificate2 xc = new X509Certificate2(m_SelectedFilePath, m_SavePass);
                     ok = true;
                 }
                 catch (System.Security.Cryptography.CryptographicException cex)
@@ -293,8 +295,11 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
                 m_SelectedFilePath = "";
                 m_CertFile = "";
 
-                lblCertificate.Text = m_TextError;
-                lblCertificate.ForeColor = Color.Red;
+                BeginInvoke(new MethodInvoker(delegate
+                {
+                    lblCertificate.Text = m_TextError;
+                    lblCertificate.ForeColor = Color.Red;
+                }));
             }
             else
             {
