@@ -1245,6 +1245,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 				// CheckVersion shows its dialogs from this thread.
 				m_UpdateThread = new Thread(new ThreadStart(UpdateThreadFunc));
 				m_UpdateThread.IsBackground = true;
+				m_UpdateThread.SetApartmentState(ApartmentState.STA);
 				m_UpdateThread.Name = "SrvUpdateThread";
 				m_UpdateThread.Start();
 			}
@@ -1305,6 +1306,13 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 					text = Lang.Get(m_LangPref + "errorprepare", text);
 					ClientStatic.Notify.ShowError(text);
 				}
+			}
+			catch(Exception ex)
+			{
+				ClientStatic.Log(ex);
+				text = "Во время подготовительных работ возникла ошибка";
+				text = Lang.Get(m_LangPref + "errorprepare", text);
+				ClientStatic.Notify.ShowError(text);
 			}
 			finally
 			{
