@@ -116,7 +116,10 @@ namespace lanvaria.VideoConf.Cli.HALWrapper
                     m_channels.Remove( vidChannel.Handle );
 
                 lock ( m_lock )
+                {
                     destroy_channel( vidChannel.Handle );
+                    ( ( VideoChannelImplemenation ) vidChannel ).SetHandle( IntPtr.Zero );
+                }
 
                 // Производим изменения объекта только после удачного взова destroy_channel 
                 // в противном случае, весмозжен пороч, когда приемный поток пытается привести 
@@ -216,6 +219,7 @@ namespace lanvaria.VideoConf.Cli.HALWrapper
         {
             try
             {
+                lock ( m_lock )
                 if ( channel.Handle != IntPtr.Zero )
                 {
                     return channel_send_frame( channel.Handle, hbitmap );
