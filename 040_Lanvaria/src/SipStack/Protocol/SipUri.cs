@@ -383,7 +383,7 @@ namespace Lanvaria.SipStack.Protocol
       if(hostPort.Length == 0)
         return false;
 
-      int index = hostPort.IndexOf(':');
+      int index = hostPort.IndexOf(':', hostPort[0] == '[' ? Math.Max(hostPort.IndexOf(']'), 0) : 0);
       if(index == -1)
       {
         // there's no port
