@@ -390,9 +390,9 @@ namespace Lanvaria.WssSipProxy.Core
 				return;
 			}
 
-			// The entry is removed on the first response that matches. A later response with the
+			// The entry is removed on the first final response that matches. A later response with the
 			// same branch finds no transaction and keeps its transport.
-			m_OutgoingToIncomingTransactions.Remove(transaction.ID);
+			if (!response.Is1xxResponse) { m_OutgoingToIncomingTransactions.Remove(transaction.ID); }
 			// Restores the value seen on the original request. Example: a request arrives with WSS
 			// and is sent on as WS. The reply carries WS and is returned with WSS.
 			response.Via.TransportProtocol = transaction.OriginalRequest.Via.TransportProtocol;
@@ -413,7 +413,7 @@ namespace Lanvaria.WssSipProxy.Core
 				return;
 			}
 
-			m_IncomingToOutgoingTransactions.Remove(transaction.ID);
+			if (!response.Is1xxResponse) { m_IncomingToOutgoingTransactions.Remove(transaction.ID); }
 			response.Via.TransportProtocol = transaction.OriginalRequest.Via.TransportProtocol;
 		}
 
