@@ -361,9 +361,9 @@ namespace Lanvaria.WssSipProxy.Core
             var sb = new StringBuilder();
 
             sb.AppendFormat("CertificatePath: '{0}'\n", m_Settings.CertificatePath);
-            // Only the password length is logged; this throws if CertificatePassword is null, and
-            // Actor_Start then logs the error and returns false.
-            sb.AppendFormat("CertificatePassword: {0} (length)\n", m_Settings.CertificatePassword.Length);
+            // Only the password length is logged; a null CertificatePassword is logged as
+            // length 0.
+            sb.AppendFormat("CertificatePassword: {0} (length)\n", (m_Settings.CertificatePassword ?? String.Empty).Length);
             sb.AppendFormat("LocalPort: {0}\n", m_Settings.LocalPort);
             sb.AppendFormat("LogDirectory: '{0}'\n", m_Settings.LogDirectory);
             sb.AppendFormat("RemoteUrl: '{0}'\n", m_Settings.RemoteUrl);
