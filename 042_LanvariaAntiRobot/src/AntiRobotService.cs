@@ -118,6 +118,11 @@ namespace Lanvaria.AntiRobot
 
                         DestroyUserAgent();
 
+                        if (GlobalStorage.MediaEngine != null)
+                        {
+                            DestroyMediaEngine();
+                        }
+
                         DestroyActivationManager();
 
                         DestroyEtalonManager();
@@ -436,6 +441,13 @@ namespace Lanvaria.AntiRobot
                 }
             }
             catch { }
+            finally
+            {
+                if (GlobalStorage.SipStorage.LocalPorts.Count == 0)
+                {
+                    GlobalStorage.SipStorage.LocalPorts.Add(5060);
+                }
+            }
         }
 
         private void CreateDirectories()
