@@ -216,7 +216,7 @@ namespace Lanvaria.AntiRobot.Core
 		#region AddEtalon/RemoveEtalon/ChangeEtalon
 
 		/// <summary>
-		/// Returns false on null, an empty file path or a failed database save. The etalon is
+		/// Returns false on null, an empty file path, an ID already ready or a failed database save. The etalon is
 		/// assigned an ID when it has none.
 		/// </summary>
 		public bool AddEtalon(Etalon etalon)
@@ -239,6 +239,11 @@ namespace Lanvaria.AntiRobot.Core
 			try
 			{
 				m_RWLock.EnterWriteLock();
+
+				if (m_ReadyEtalons.ContainsKey(etalon.ID))
+				{
+					return false;
+				}
 
 				if (!GlobalStorage.DBStorage.DBProvider.SaveEtalon(etalon))
 				{
@@ -702,7 +707,10 @@ namespace Lanvaria.AntiRobot.Core
 						// entry is still cleared.
 						if (m_ReadyEtalons.TryGetValue(etalon.ID, out oldEtalon))
 						{
-							etalonToRemove.Add(oldEtalon);
+							if (!string.Equals(oldEtalon.FilePath, etalon.FilePath, StringComparison.OrdinalIgnoreCase))
+							{
+								etalonToRemove.Add(oldEtalon);
+							}
 
 							m_ReadyEtalons[etalon.ID] = etalon;
 						}
@@ -719,8 +727,8 @@ namespace Lanvaria.AntiRobot.Core
 
 				foreach (Etalon oldEtalon in etalonToRemove)
 				{
-					// The old file is deleted after the swap. If the change kept the same path,
-					// this deletes the file the new etalon uses.
+					// The old file is deleted after the swap. A change that kept the same path
+					// is not listed here, so the file the new etalon uses stays.
 					FileSystem.File_Delete(oldEtalon.FilePath);
 				}
 
