@@ -335,8 +335,8 @@ namespace Lanvaria.AntiRobot.SIP
         }
 
         /// <summary>
-        /// The 500 is built from the other side's initial request but is sent on the transaction
-        /// the response arrived on.
+        /// The 500 is built from the other side's initial request and is sent on that other
+        /// transaction.
         /// </summary>
         protected void OnResponseHandlingError(ITransaction transaction, SipMessage response)
         {
@@ -354,7 +354,7 @@ namespace Lanvaria.AntiRobot.SIP
 
             SipMessage srvResponse = CreateResponse(otherTransaction.InitialRequest, EStatusCode.CODE_500_SERVER_INTERNAL_ERROR, SipTypes.StatusCodeToText(EStatusCode.CODE_500_SERVER_INTERNAL_ERROR));
 
-            if (!transaction.SendMessage(srvResponse))
+            if (!otherTransaction.SendMessage(srvResponse))
                 LogError("ProxyBaseSession.OnResponseHandlingError -- Transaction.SendMessage() failed");
 
             pair.ClientTransaction.TransactionUser = null;
