@@ -715,7 +715,7 @@ namespace Lanvaria.AntiRobot.SIP
                     {
                         string rmt = request.RemotePoint.ToString();
                         string rgt = String.Format("{0}:{1}", gateway.PbxAddress, gateway.PbxPort == 0 ? 5060 : gateway.PbxPort);
-                        if (!rgt.Equals(rmt)) continue;
+                        if (!rgt.Equals(rmt) && !IsPbxEndPoint(gateway, request.RemotePoint)) continue;
 
                         GlobalStorage.Log.Write("ProxyUserAgent.FindGatewayForRequest -- found by noreg gate.");
                         return gateway;
@@ -736,7 +736,7 @@ namespace Lanvaria.AntiRobot.SIP
                     {
                         string rmt = request.RemotePoint.ToString();
                         string rgt = String.Format("{0}:{1}", gateway.PbxAddress, gateway.PbxPort == 0 ? 5060 : gateway.PbxPort);
-                        if (!rgt.Equals(rmt)) continue;
+                        if (!rgt.Equals(rmt) && !IsPbxEndPoint(gateway, request.RemotePoint)) continue;
 
                         GlobalStorage.Log.Write("ProxyUserAgent.FindGatewayForRequest -- found by noreg gate.");
                         return gateway;
@@ -953,6 +953,22 @@ namespace Lanvaria.AntiRobot.SIP
             }
         }
 
+        private bool IsPbxEndPoint(Gateway gateway, IPEndPoint remote)
+        {
+            int pbxport = gateway.PbxPort == 0 ? 5060 : gateway.PbxPort;
+            if (remote.Port != pbxport)
+                return false;
+            var rh = GlobalStorage.ResolveCache.Resolve(gateway.PbxAddress);
+            if (rh == null)
+                return false;
+            foreach (ResolvedHost.ReachInfo ri in rh.ReachInfos)
+            {
+                if (remote.Address.Equals(ri.Destination))
+                    return true;
+            }
+            return false;
+        }
+
         private bool IsClientMessage(Gateway gateway, SipMessage request)
         {
             if (gateway.UseRegistration)
@@ -1112,7 +1128,8 @@ namespace Lanvaria.AntiRobot.SIP
                     gateway.ID, route.Account, cliLocal, cliRemote, srvLocal, srvRemote);
             foreach (ProxyInviteSession sess in route.InviteSessions.Values)
             {
-                m_InviteSessions.Remove(sess.CallID);
+                if (m_InviteSessions.Remove(sess.CallID))
+                    GlobalStorage.ActivationStorage.ActivationManager.DecrementCallCount();
                 sess.Terminate();
             }
 
