@@ -246,10 +246,11 @@ namespace galriTra.Admin.ClientForms
 					int countGroupsEditData = 0;
 					foreach (lanvaria.Objects.CClientFormRigth Rigth in ClientForm.RigthEditForm)
 					{
-						// A right whose SubjectId is not in the table gives a null item, and the
-						// next line then throws. The catch below logs it and m_bNeedRefresh stays
-						// true, so the next RefreshData rebuilds both trees.
+						// A right whose SubjectId is not in the table gives a null item, and that
+						// right is skipped.
 						galriTra.Controls.TreeSimpleItemInfo item = m_htSubjectsEditForm[Rigth.SubjectId] as galriTra.Controls.TreeSimpleItemInfo;
+						if (item == null)
+							continue;
 						item.Checked = true;
 						// Called directly because setting Checked in code is not shown to raise
 						// NodeChecked. It pushes a checked group down to its users and relocks the
@@ -268,6 +269,8 @@ namespace galriTra.Admin.ClientForms
 					foreach (lanvaria.Objects.CClientFormRigth Rigth in ClientForm.RigthEditFormData)
 					{
 						galriTra.Controls.TreeSimpleItemInfo item = m_htSubjectsEditFormData[Rigth.SubjectId] as galriTra.Controls.TreeSimpleItemInfo;
+						if (item == null)
+							continue;
 						item.Checked = true;
 						treeEditFormDataRigths_NodeChecked(item, true);
 					}
@@ -391,7 +394,7 @@ namespace galriTra.Admin.ClientForms
 		protected override void OnVisibleChanged(EventArgs e)
 		{
 			// Also reached when the control is hidden, so only a change to visible refreshes.
-			// base.OnVisibleChanged is not called, so VisibleChanged subscribers are not raised.
+			base.OnVisibleChanged(e);
 			if (Visible)
 				RefreshData();
 		}
