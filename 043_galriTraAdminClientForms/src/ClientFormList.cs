@@ -318,7 +318,10 @@ namespace galriTra.Admin.ClientForms
 				alForms.Clear();
 				ClientStatic.CP.Admin_ClientForms_GetAll(out al);
 				if(al == null)
+				{
 					ClientStatic.Log("ClientForms: Ошибка при получении данных из БД");
+					al = new ArrayList();
+				}
 
 				foreach(CClientForm cf in al)
 				{
