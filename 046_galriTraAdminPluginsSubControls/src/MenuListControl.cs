@@ -350,7 +350,11 @@ namespace galriTra.Admin.Plugins.SubControls
                             for (int i = 0; i < m_ViewedList.Count; i++)
                             {
                                 CPluginMenuModuleInfo pmui = m_ViewedList[i] as CPluginMenuModuleInfo;
-                                if (pmui.OrderIndex == idx) pmui.OrderIndex = pmmi.OrderIndex;
+                                if (pmui.OrderIndex == idx)
+                                {
+                                    pmui.OrderIndex = pmmi.OrderIndex;
+                                    ClientStatic.CP.Admin_PluginMenuModules_SaveSimple(pmui);
+                                }
                             }
                             pmmi.OrderIndex = idx;
                             RefreshGridData();
@@ -369,7 +373,7 @@ namespace galriTra.Admin.Plugins.SubControls
                                 }
                             }
 
-                            // Only the clicked entry is passed to the save call.
+                            // The neighbour was saved in the loop above; the clicked entry is saved here.
                             ClientStatic.CP.Admin_PluginMenuModules_SaveSimple(pmmi);
                         }
                     }
@@ -382,7 +386,11 @@ namespace galriTra.Admin.Plugins.SubControls
                         for (int i = 0; i < m_ViewedList.Count; i++)
                         {
                             CPluginMenuModuleInfo pmui = m_ViewedList[i] as CPluginMenuModuleInfo;
-                            if (pmui.OrderIndex == idx) pmui.OrderIndex = pmmi.OrderIndex;
+                            if (pmui.OrderIndex == idx)
+                            {
+                                pmui.OrderIndex = pmmi.OrderIndex;
+                                ClientStatic.CP.Admin_PluginMenuModules_SaveSimple(pmui);
+                            }
                         }
                         pmmi.OrderIndex = idx;
                         RefreshGridData();
@@ -447,7 +455,7 @@ namespace galriTra.Admin.Plugins.SubControls
 
         /// <summary>
         /// The control keeps the caller's list itself and later changes Enabled and OrderIndex on
-        /// its items directly. The previous list is cleared before it is replaced.
+        /// its items directly. A previous, different list is cleared before it is replaced.
         /// </summary>
         public void RefreshData(ArrayList plugins)
         {
@@ -465,7 +473,7 @@ namespace galriTra.Admin.Plugins.SubControls
             try
             {
                 // set data source
-                if (m_ViewedList != null) m_ViewedList.Clear();
+                if (m_ViewedList != null && m_ViewedList != plugins) m_ViewedList.Clear();
                 m_ViewedList = plugins;
                 grdList.DataSource = m_ViewedList;
             }
