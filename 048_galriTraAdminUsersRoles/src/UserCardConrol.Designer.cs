@@ -453,6 +453,7 @@ namespace galriTra.Admin.UsersRoles
       switch ((int)Tag)
       {
         case 1: //Save
+          ApplyData();
           if (SaveClick!=null)
             SaveClick(null, null);
           break;
