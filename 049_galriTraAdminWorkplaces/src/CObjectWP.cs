@@ -508,6 +508,8 @@ namespace galriTra.Admin.Workplaces
 						break;
 					l_cmpstr = l_str.Substring(0, i);
 				}
+				while (l_cmpstr.Length > 0 && char.IsDigit(l_cmpstr[l_cmpstr.Length - 1]))
+					l_cmpstr = l_cmpstr.Substring(0, l_cmpstr.Length - 1);
 
 				if (l_strobj.Length > l_cmpstr.Length && l_str.Length > l_cmpstr.Length)
 				{
