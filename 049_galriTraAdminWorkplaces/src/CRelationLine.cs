@@ -182,6 +182,7 @@ namespace galriTra.Admin.Workplaces
 
 			//читаем точки
 			reader.Read(); //переходим на Points
+			bool pointsEmpty = reader.IsEmptyElement;
 			reader.MoveToNextAttribute();
 			// The point count comes from the Quantity attribute, so the loop reads exactly that
 			// many Point elements; a wrong count desynchronises the rest of the file.
@@ -198,7 +199,8 @@ namespace galriTra.Admin.Workplaces
 				// constructor gives.
 				RL.Points.Add(pt);
 			}
-			reader.Read(); //на endelement Points
+			if (!pointsEmpty)
+				reader.Read(); //на endelement Points
 			reader.Read(); //на endelement relation
 		}
 
