@@ -393,12 +393,19 @@ namespace galriTra.Admin.Workplaces
 								CObj = new CObjectWPVirtualPhone();
 								break;
 						}
-						// Unknown type codes are skipped, but that counts against quant without
-						// consuming the object's child nodes.
+						// Unknown type codes are skipped together with the object's child nodes,
+						// leaving the reader on the object's end element.
 						if (CObj != null)//объект распознан
 						{
 							CObj.ReadFromXml(reader, version, this);
 							this.ObjectList.Add(CObj);
+						}
+						else if (!reader.IsEmptyElement)
+						{
+							int depth = reader.Depth;
+							while (reader.Read() && !(reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth))
+							{
+							}
 						}
 					}
 				}
