@@ -613,8 +613,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 			while (true)
 			{
 				System.Threading.Thread.CurrentThread.Suspend();
-				pBox.Invalidate();
-				pBox.Update();
+				this.Invoke(new MethodInvoker(ShowBitmapSelf));
 			}
 		}
 
