@@ -173,7 +173,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 			{
 				// add line with tcp connection
 				case ERelationType.rtypeTCP:
-					if (idx == 11 || idx == 12 || idx == 13)
+					if (idx == 11 || idx == 12 || idx == 13 || idx == 34)
 					{
 						IWPParentLAN o1tcp = o1 as IWPParentLAN;
 						IWPLAN o2tcp = o2 as IWPLAN;
@@ -539,7 +539,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 			// link. An unknown idx gives rtypeGeneral.
 			if (forward)
 			{
-				if (idx == 11 || idx == 12 || idx == 13)
+				if (idx == 11 || idx == 12 || idx == 13 || idx == 34)
 				{
 					return ERelationType.rtypeTCP;
 				}
