@@ -773,10 +773,10 @@ namespace galriTra.Admin.Workplaces.Drawing
                         case EObjectWPType.wptypeAnalogPhone:
                             CObjectWPAnalogPhone anPhone = objPh as CObjectWPAnalogPhone;
 
-                            if (anPhone.ParentLogic != null)
+                            if (anPhone.ParentLogic != null && anPhone.ParentLogic.LogicColl.Count > 0 && anPhone.ParentLogic.LogicColl[0] == objPh)
                             {
-                                // A phone with a ParentLogic is placed together with its computer,
-                                // so it is skipped here. "continue" inside the switch moves on to
+                                // The first logic object of a ParentLogic is placed together with
+                                // its computer, so it is skipped here. "continue" inside the switch moves on to
                                 // the next loop item and skips the column advance below.
                                 continue;
                             }
@@ -788,7 +788,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                         case EObjectWPType.wptypeUSBPhone:
                             CObjectWPUSBPhone usbPhone = objPh as CObjectWPUSBPhone;
 
-                            if (usbPhone.ParentLogic != null)
+                            if (usbPhone.ParentLogic != null && usbPhone.ParentLogic.LogicColl.Count > 0 && usbPhone.ParentLogic.LogicColl[0] == objPh)
                             {
                                 continue;
                             }
@@ -800,7 +800,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                         case EObjectWPType.wptypeIpPhone:
                             CObjectWPIpPhone ipPhone = objPh as CObjectWPIpPhone;
 
-                            if (ipPhone.ParentLogic != null)
+                            if (ipPhone.ParentLogic != null && ipPhone.ParentLogic.LogicColl.Count > 0 && ipPhone.ParentLogic.LogicColl[0] == objPh)
                             {
                                 continue;
                             }
@@ -813,7 +813,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                         case EObjectWPType.wptypeVirtualPhone:
                             CObjectWPVirtualPhone vPhone = objPh as CObjectWPVirtualPhone;
 
-                            if (vPhone.ParentLogic != null)
+                            if (vPhone.ParentLogic != null && vPhone.ParentLogic.LogicColl.Count > 0 && vPhone.ParentLogic.LogicColl[0] == objPh)
                             {
                                 continue;
                             }
@@ -1061,7 +1061,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                         case EObjectWPType.wptypeAnalogPhone:
                             CObjectWPAnalogPhone anPhone = objPh as CObjectWPAnalogPhone;
 
-                            if (anPhone.ParentLogic != null)
+                            if (anPhone.ParentLogic != null && anPhone.ParentLogic.LogicColl.Count > 0 && anPhone.ParentLogic.LogicColl[0] == objPh)
                             {
                                 continue;
                             }
@@ -1073,7 +1073,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                         case EObjectWPType.wptypeUSBPhone:
                             CObjectWPUSBPhone usbPhone = objPh as CObjectWPUSBPhone;
 
-                            if (usbPhone.ParentLogic != null)
+                            if (usbPhone.ParentLogic != null && usbPhone.ParentLogic.LogicColl.Count > 0 && usbPhone.ParentLogic.LogicColl[0] == objPh)
                             {
                                 continue;
                             }
@@ -1085,7 +1085,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                         case EObjectWPType.wptypeIpPhone:
                             CObjectWPIpPhone ipPhone = objPh as CObjectWPIpPhone;
 
-                            if (ipPhone.ParentLogic != null)
+                            if (ipPhone.ParentLogic != null && ipPhone.ParentLogic.LogicColl.Count > 0 && ipPhone.ParentLogic.LogicColl[0] == objPh)
                             {
                                 continue;
                             }
@@ -1098,7 +1098,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                         case EObjectWPType.wptypeVirtualPhone:
                             CObjectWPVirtualPhone vPhone = objPh as CObjectWPVirtualPhone;
 
-                            if (vPhone.ParentLogic != null)
+                            if (vPhone.ParentLogic != null && vPhone.ParentLogic.LogicColl.Count > 0 && vPhone.ParentLogic.LogicColl[0] == objPh)
                             {
                                 continue;
                             }
