@@ -35,7 +35,7 @@ namespace galriTra.Admin.Workplaces.Drawing {
 			Form MyForm = this.ParentForm;
 			// Event coordinates are relative to this control; converting through screen space lets
 			// the hit test run in the horizontal scrollbar's own client coordinates.
-			mp = MyForm.PointToScreen(mp);
+			mp = this.PointToScreen(mp);
 
 			mp = ScrollH.PointToClient(mp);
 			bool horz_scroll = ((ModifierKeys& System.Windows.Forms.Keys.Shift) == System.Windows.Forms.Keys.Shift);
