@@ -685,7 +685,7 @@ namespace galriTra.Admin.Workplaces
 			for (int i = 0; i < list.Count; i++)
 			{
 				CObjectWP item = (CObjectWP)list[i];
-				// This overload compares WorkPlaceId, while GetById compares Id.
+				// This overload compares WorkPlaceId, as GetById does.
 				if (item.WorkPlaceId.CompareTo(id) == 0)
 					return true;
 			}
@@ -775,7 +775,7 @@ namespace galriTra.Admin.Workplaces
 			for (int i = 0; i < list.Count; i++)
 			{
 				CObjectWP item = (CObjectWP)list[i];
-				if (item.Id.CompareTo(Id) == 0)
+				if (item.WorkPlaceId.CompareTo(Id) == 0)
 					return item;
 			}
 			return null;
