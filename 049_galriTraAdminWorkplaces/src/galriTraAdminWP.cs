@@ -128,16 +128,15 @@ namespace galriTra.Admin.Workplaces
 			{
 				ClientStatic.Callback.HandleEvent( lanvaria.Objects.EMessageFromServerToClient.AdminTestLineAction , h_AdminTestLineAction );
 
-				// The first show loads the map from the database and returns early, skipping the
+				// The first show loads the map from the database and skips the
 				// stale check. It still reaches the map show and the lock request below, because
 				// those lie outside this try block.
-				if(FirstLoad())
-					return;
+				bool firstLoaded = FirstLoad();
 
 				// The map is reloaded only when the editor says it is no longer current. Unsaved
 				// edits are discarded only after the user confirms; with no edits it reloads
 				// silently.
-				if( !WPEditor.IsActual )
+				if( !firstLoaded && !WPEditor.IsActual )
 				{
 					bool resultCode = false;
 					string note = "Перезагрузить карту из БД?\nВсе изменения будут отменены.";
@@ -213,11 +212,12 @@ namespace galriTra.Admin.Workplaces
 					ClientStatic.Notify.ShowWarning( mess );
 				}
 				
-				// With no unsaved edits the lock is released. Monopoly is not reset here, so the
-				// next show does not ask for it again.
+				// With no unsaved edits the lock is released. Monopoly is reset here, so the
+				// next show asks for it again.
 				if( !WPEditor.ModifiedFlag && Monopoly )
 				{
 					ClientStatic.CP.Admin_ClearMonopoly( "WP" );
+					Monopoly = false;
 				}
 			}
 			catch( Exception exp )
