@@ -379,8 +379,7 @@ namespace galriTra.CallCenter.Operators
 
 		void UpdateStateLabel()
 		{
-			// Requires Operator to be non-null; the timer tick calls this without the null check
-			// RefreshData has.
+			// Requires Operator to be non-null; the timer tick checks for null before calling this.
 			lblState.Text = UserStateToString(ClientStatic.CP.CallCenter_GetUserState(m_Operator.Id));
 		}
 
@@ -459,7 +458,8 @@ namespace galriTra.CallCenter.Operators
 		#region Events handlers
 		private void m_StateRefreshTimer_Tick(object sender, System.EventArgs e)
 		{
-			UpdateStateLabel();
+			if (m_Operator != null)
+				UpdateStateLabel();
 		}
 		#endregion Events handlers
 	}
