@@ -447,8 +447,7 @@ namespace galriTra.CallCenter.Statistics
        /// <param name="e">Параметры вызова</param>
         private void data_SaveClick( object sender, EventArgs e )
         {
-            // Save errors are only logged; the page returns to the settings tab whether or not the
-            // save succeeded.
+            // Save errors are logged and shown; the page stays in edit mode so the edits are kept.
             try
             {
                 if( m_CubeReport != null )
@@ -460,6 +459,8 @@ namespace galriTra.CallCenter.Statistics
             catch( Exception ex )
             {
                 ClientStatic.Log( ex );
+                ClientStatic.Notify.ShowError( ex.Message );
+                return;
             }
 
             this.HeadersChange( true, 2 );//переходим в настройку ССД
@@ -482,6 +483,8 @@ namespace galriTra.CallCenter.Statistics
             catch( Exception ex )
             {
                 ClientStatic.Log( ex );
+                ClientStatic.Notify.ShowError( ex.Message );
+                return;
             }
 
             this.HeadersChange( true, 2 );//переходим в настройку ССД
@@ -494,10 +497,9 @@ namespace galriTra.CallCenter.Statistics
         private void settings_GridDoubleClick(object sender, EventArgs e)
         {
             // m_FromGrid must be true while the tab switch runs, because TabChange copies it to
-            // diagrams. This assumes the user has the rights that make index 1 the diagrams tab,
-            // so diagrams exists when SetCubeReport is called.
+            // diagrams. Without the journal right the diagrams tab is shown at index 0.
             m_FromGrid = true;
-            tabPanel.ActiveTabIndex = 1;
+            tabPanel.ActiveTabIndex = ClientStatic.User.RightIsSet( "CCStat_Journal" ) ? 1 : 0;
             diagrams.SetCubeReport(settings.CubeReport);
             m_FromGrid = false;
         }
