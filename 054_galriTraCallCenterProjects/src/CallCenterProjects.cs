@@ -300,8 +300,10 @@ namespace galriTra.CallCenter.Projects
                 }
                 catch (Exception ex)
                 {
-                    // A failed save is only logged, and the list is shown again as usual.
+                    // A failed save is logged and shown; the editor stays open so the edits are kept.
                     ClientStatic.Log(ex);
+                    ClientStatic.Notify.ShowError(ex.Message);
+                    return;
                 }
             }
 
