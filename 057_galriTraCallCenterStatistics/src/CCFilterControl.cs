@@ -389,19 +389,18 @@ namespace galriTra.CallCenter.Statistics
 								emptyItem.StringParam = Lang.Get(this.m_LangPref + "operatornotselected1", "<не выбран>");
 								comboBox.Properties.Items.Add(emptyItem);
 								int selected = 0;
+								object selectedItem = emptyItem;
 								foreach (CDateTimeGuidStringIntFloat entry in this.operators)
 								{
 									int index = comboBox.Properties.Items.Add(entry);
 									if (entry.GuidParam == guid)
 									{
 										selected = index;
+										selectedItem = entry;
 									}
 								}
-								// Sorted is set after the items are added, so the index captured
-								// during Add may no longer point at the same entry once sorting
-								// applies.
 								comboBox.Properties.Sorted = true;
-								comboBox.SelectedIndex = selected;
+								comboBox.SelectedItem = selectedItem;
 								comboBox.Properties.Items.EndUpdate();
 								break;
 							}
@@ -456,16 +455,18 @@ namespace galriTra.CallCenter.Statistics
 								comboBox.Properties.Items.Add(emptyItem);
 								comboBox.QueryPopUp += new CancelEventHandler(this.TaskCombo_QueryPopUp);
 								int selected = 0;
+								object selectedItem = emptyItem;
 								foreach (CDateTimeGuidStringIntFloat entry in this.tasks)
 								{
 									int index = comboBox.Properties.Items.Add(entry);
 									if (guid == entry.GuidParam)
 									{
 										selected = index;
+										selectedItem = entry;
 									}
 								}
 								comboBox.Properties.Sorted = true;
-								comboBox.SelectedIndex = selected;
+								comboBox.SelectedItem = selectedItem;
 								comboBox.Properties.Items.EndUpdate();
 								break;
 							}
@@ -520,16 +521,18 @@ namespace galriTra.CallCenter.Statistics
 								emptyItem.StringParam = Lang.Get(this.m_LangPref + "projectnotselected1", "<не выбран>");
 								comboBox.Properties.Items.Add(emptyItem);
 								int selected = 0;
+								object selectedItem = emptyItem;
 								foreach (CDateTimeGuidStringIntFloat entry in this.projects)
 								{
 									int index = comboBox.Properties.Items.Add(entry);
 									if (guid == entry.GuidParam)
 									{
 										selected = index;
+										selectedItem = entry;
 									}
 								}
 								comboBox.Properties.Sorted = true;
-								comboBox.SelectedIndex = selected;
+								comboBox.SelectedItem = selectedItem;
 								comboBox.Properties.Items.EndUpdate();
 								break;
 							}
