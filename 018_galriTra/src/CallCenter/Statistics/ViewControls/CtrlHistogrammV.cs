@@ -181,7 +181,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
 								}
 								else
 								{
-									if(FieldNumberString.IndexOf("{0}") >= 0)
+									if(FieldNumberString.IndexOf("{0") >= 0)
 									{
 										StrNumber = String.Format(FieldNumberString,Number);
 									}
