@@ -279,7 +279,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
 					text=drow[templ].ToString();
 				}else
 				{
-					if(templ.IndexOf("{0}")>=0)
+					if(templ.IndexOf("{0")>=0)
 					{
 						text=string.Format(templ,oVal);
 					}else
