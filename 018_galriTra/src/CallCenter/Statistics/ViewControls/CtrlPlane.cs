@@ -260,7 +260,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
 									{
 										if(val!=null)
 										{
-											if(tpl.IndexOf("{0}")>=0)
+											if(tpl.IndexOf("{0")>=0)
 											{
 												text=string.Format(tpl,val);
 											}else
