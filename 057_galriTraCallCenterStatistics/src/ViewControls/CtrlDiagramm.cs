@@ -151,7 +151,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
                                 tag = par.ValueStrings[0];
                                 if(m_DataTable.Columns.Contains(tag))
                                     viewCaption = r[tag].ToString();
-                                else if (tag.IndexOf("{0}") >= 0)
+                                else if (tag.IndexOf("{0") >= 0)
                                     viewCaption = String.Format(tag, value);
                                 else
                                     viewCaption = String.Format("{0}{1}", value, tag);
