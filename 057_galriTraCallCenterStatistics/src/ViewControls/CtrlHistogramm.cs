@@ -209,7 +209,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
                                 // pattern, or a plain suffix.
                                 if(m_DataTable.Columns.Contains(tag))
                                     viewCaption = r[tag].ToString();
-                                else if (tag.IndexOf("{0}") >= 0)
+                                else if (tag.IndexOf("{0") >= 0)
                                     viewCaption = String.Format(tag, value);
                                 else
                                     viewCaption = String.Format("{0}{1}", value, tag);
