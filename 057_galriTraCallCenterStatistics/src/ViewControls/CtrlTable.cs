@@ -278,7 +278,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
                     DataRow dr = Grid.GetDataRow(e.RowHandle);
                     sRes = dr[sColumn].ToString();
                 }
-                else if (sColumn.IndexOf("{0}") >= 0)
+                else if (sColumn.IndexOf("{0") >= 0)
                 {
                     sRes = string.Format(sColumn, v);
                 }
