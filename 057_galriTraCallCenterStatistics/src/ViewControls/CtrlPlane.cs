@@ -235,7 +235,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
                             string tag = par.ValueStrings[0];
                             if (m_DataTable.Columns.Contains(tag))
                                 viewCaption = r[tag].ToString();
-                            else if (tag.IndexOf("{0}") >= 0)
+                            else if (tag.IndexOf("{0") >= 0)
                                 viewCaption = String.Format(tag, value);
                             else
                                 viewCaption = String.Format("{0}{1}", value, tag);
