@@ -127,6 +127,8 @@ namespace galriTra.CallCenter.Statistics.ViewControls
                 // return path.
                 gridTable.Columns = null;
                 gridTable.DataSource = null;
+                min_value = 0.0f;
+                max_value = 0.0f;
                 if (m_Report != null &&
                     (m_Report.Type == ECubeReportType.table || m_Report.Type == ECubeReportType.sql))
                 {
