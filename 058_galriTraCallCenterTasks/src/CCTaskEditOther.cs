@@ -841,9 +841,7 @@ namespace galriTra.CallCenter.Tasks
 
 			langString = Lang.Get(langPref + "effortresultscript", "Служебный сценарий обработки результата звонка/попытки:");
 			m_Task.ExtraParameters.UseScriptResult = RetChk(folder, langString);
-			// RetVal returns null if the row is missing, and ToString then throws. The general
-			// folder always builds this row.
-			m_Task.ExtraParameters.ScriptResult = RetVal(folder, langString).ToString();
+			m_Task.ExtraParameters.ScriptResult = Convert.ToString(RetVal(folder, langString));
 
 			langString = Lang.Get(langPref + "dlgscriptonlyoperators", "Переводить диалоговый сценарий только на операторов задачи");
 			m_Task.ExtraParameters.ProceedTALKOnlyOperators = RetChk(folder, langString);
