@@ -238,11 +238,13 @@ namespace galriTra.CallCenter.Indicators
 
 					foreach (SettingsFolder sFolder in SL.Folders)
 					{
-						// Folders are matched by caption, so indicator names must be unique. If no
-						// folder has the name, iU stays true and a new folder is inserted.
-						if (sFolder.Caption == ind.Name)
+						// Folders are matched by the previous caption, so indicator names must be unique;
+						// a renamed indicator's folder takes the new name. If no folder has the name, iU
+						// stays true and a new folder is inserted.
+						if (sFolder.Caption == oldIndicator.Name)
 						{
 							folder = sFolder;
+							folder.Caption = ind.Name;
 							iU = false;
 							break;
 						}
