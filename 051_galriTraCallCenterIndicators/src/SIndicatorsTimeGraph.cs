@@ -209,7 +209,7 @@ namespace galriTra.CallCenter.Indicators
 
                     // поиск папки в настройках
                     foreach (SettingsFolder f in SL.Folders)
-                        if (f.Caption == indicator.Name)
+                        if (f.Caption == oldImd.Name)
                         {
                             folder = f;
                             add = false;
@@ -345,9 +345,9 @@ namespace galriTra.CallCenter.Indicators
                 // делаем выборку объектов, к-рые не должны быть включены на отображение
                 if (typeHasBeenChanged || oldImd == null)
                 {
-                    // Graphs are built only for a new indicator or a changed filter, and only when
-                    // the set is still empty; an existing set is never rebuilt here.
-                    if (vgi.Graphs.Count == 0)
+                    // Graphs are built for a new indicator when the set is still empty, and
+                    // rebuilt after a filter change.
+                    if (vgi.Graphs.Count == 0 || typeHasBeenChanged)
                     {
                         vgi.Graphs.Clear();
 
