@@ -380,6 +380,30 @@ namespace Screens.Tests
 			Directory.Delete(folder, true);
 		}
 
+		[Fact]
+		public void Statistics_WithoutTheJournalRight_AReportDoubleClickedInTheSettings_ShowsOnTheDiagramsTab()
+		{
+			CallCenterStatistics screen = (CallCenterStatistics)Open(ERoleRights.ViewCallCenterStat);
+			DefineReport(screen, false, "Operators", 6, "SELECT OperatorName, COUNT(*) AS Calls FROM calls GROUP BY OperatorName");
+			// A user with the reports' right but not the journal's: the tabs are the diagrams (0) and the settings (1).
+			ClientStatic.User.Rights.Remove("CCStat_Journal");
+			typeof(CallCenterStatistics).GetMethod("HeadersChange", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(bool), typeof(int) }, null).Invoke(screen, new object[] { true, 1 });
+			lanvariaTabPanel tabs = Field<lanvariaTabPanel>(screen, "tabPanel");
+			Assert.Equal(2, tabs.TabCount);
+			CCStatisticsSettings settings = Field<CCStatisticsSettings>(screen, "m_settings");
+			Assert.Same(settings, Field<UserControl>(screen, "m_ActiveControl"));
+			Assert.Null(Field<CCStatisticsDiagrams>(screen, "m_diagrams"));
+
+			OGrid2 grid = Field<OGrid2>(settings, "grdList");
+			System.Drawing.Rectangle cell = grid.GetCellBounds(0, Field<OGrid2.CDataColumn>(settings, "colName"));
+			ScriptEditorTests.Xdo(grid, new System.Drawing.Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2), "click --repeat 2 1");
+
+			Assert.Equal(0, tabs.ActiveTabIndex);
+			CCStatisticsDiagrams diagrams = Field<CCStatisticsDiagrams>(screen, "m_diagrams");
+			Assert.NotNull(diagrams);
+			Assert.Same(diagrams, Field<UserControl>(screen, "m_ActiveControl"));
+		}
+
 		/// <summary>Runs an action that shows the folder dialog; chooses the folder in its tree and presses OK.</summary>
 		private static void ChooseFolder(Action action, string folder)
 		{
