@@ -237,6 +237,27 @@ namespace Screens.Tests
 			MainForm.ScreenPlaces.HideCurrent();
 		}
 
+		[Fact]
+		public void Indicators_OneEditedAfterAnothersDataPage_SavedFromTheAccessTab_KeepsItsEdit()
+		{
+			ParentCallcenterIndicators screen = (ParentCallcenterIndicators)Open(ERoleRights.ViewCallCenterIndicators);
+			const string day = "CAST(julianday(substr((SELECT MAX(CallDate) FROM calls), 1, 10)) - julianday(substr(CallDate, 1, 10)) AS INTEGER) AS Interval, MAX(CallDate) AS Time";
+			DefineIndicator(screen, "Missed", "0", "5", "SELECT " + day + ", SUM(CASE WHEN Answered = 0 THEN 1 ELSE 0 END) AS Missed FROM calls GROUP BY 1");
+			DefineIndicator(screen, "Talk", "100", "500", "SELECT " + day + ", SUM(TalkSec) AS Talk FROM calls GROUP BY 1");
+
+			// The first one edited: renamed on its first tab, then its access tab and Save, its data tab not opened.
+			SIndicatorsSettings settings = Field<SIndicatorsSettings>(screen, "m_IndicatorsSettings");
+			OGrid2 list = Field<OGrid2>(settings, "grdList");
+			list.FocusedRowHandle = Enumerable.Range(0, list.RowCount).Select(i => list.GetRowHandle(i))
+				.First(h => ((SIndicatorsSettings.CIndicatorRow)list.GetRow(h)).Indicator.Name == "Missed");
+			Invoke(settings, "ButtonBar_OnButtonPressed", 2);
+			Field<lanvariaTextEdit2>(Field<IndicatorSettingsMain>(screen, "m_IndicatorSettingsMain"), "txeName").Text = "Missed calls";
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 2;
+			Invoke(Field<UserControl>(screen, "m_Access"), "buttonBar_OnButtonPressed", 1);
+
+			Assert.Equal(new[] { "Missed calls", "Talk" }, Server.Indicators(ClientStatic.User).Cast<CCubeIndicator>().Select(i => i.Name).OrderBy(n => n));
+		}
+
 		/// <summary>Defines or edits a report on the settings tab: its name and view, its query, filter and columns' roles; saved.</summary>
 		private void DefineReport(CallCenterStatistics screen, bool edit, string name, int view, string sql)
 		{
