@@ -353,6 +353,39 @@ namespace Screens.Tests
 			Assert.Equal(3, grid.GetCount(to, callback));
 		}
 
+		[Fact]
+		public void Resources_ALineDroppedOnAnIncomingTaskOfUnlimitedLines_LeavesItUnlimited()
+		{
+			LogIn("admin", "admin");
+			TaskProject project = new TaskProject() { Name = "Hotline" };
+			Server.CC_SaveProject(project);
+			Task task = new Task() { Name = "Hotline calls", IdProject = project.Id };
+			task.Parameters.IsOutputTask = false;
+			Server.CC_SaveTask(task);
+			// A negative count of parallel incoming calls: as many as there are lines.
+			Server.CC_SetIncoming(task.Id, -1);
+
+			BaseResourceControl screen = (BaseResourceControl)Open(ERoleRights.ViewCallCenterResources);
+			Invoke(screen, "RefreshDataSync", true);
+			ResourceTasksControl tasks = Field<ResourceTasksControl>(screen, "m_TaskPage");
+			TaskGrid taskList = Field<TaskGrid>(tasks, "TaskList");
+			Control pBox = Field<Control>(taskList, "pBox");
+			Assert.True(Pump(() => Field<ArrayList>(taskList, "m_TaskRectangles").Count > 0, 2000));
+			Rectangle row = (Rectangle)Field<ArrayList>(taskList, "m_TaskRectangles").Cast<object[]>().First(a => (Guid)a[1] == task.Id)[0];
+			Point at = pBox.PointToScreen(new Point(row.X + row.Width / 2, row.Y + row.Height / 2 - (Field<bool>(taskList, "m_LargeBitmap") ? Field<int>(taskList, "m_TopOffset") : 0)));
+			Guid line = Field<ResourceSquareList>(tasks, "LineSquareList").Items.Cast<CTaskResourceInfo>().First(r => r.Name == "City line 1").Id;
+
+			// The service lets the board change the counts; a line dropped on the task's row.
+			bool canDrag = lanvaria.Service.ServiceSettings.b_ClientResourcesCanDragVirtualLines;
+			lanvaria.Service.ServiceSettings.b_ClientResourcesCanDragVirtualLines = true;
+			try
+			{
+				Invoke(taskList, "pBox_DragDrop", pBox, new DragEventArgs(new DataObject(new CDragResourceHelper(line, Guid.Empty)), 0, at.X, at.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy));
+			}
+			finally { lanvaria.Service.ServiceSettings.b_ClientResourcesCanDragVirtualLines = canDrag; }
+			Assert.Equal(-1, (int)((object[])Server.CC_Resources().Cast<CTaskResourceInfo>().Single(r => r.Id == task.Id).Val)[3]);
+		}
+
 		/// <summary>Creates a task through TaskCreationForm (the dialog answered with the kind and name).</summary>
 		private static void CreateTask(CCTasksView view, int type, string name)
 		{
