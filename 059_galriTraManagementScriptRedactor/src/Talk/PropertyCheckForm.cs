@@ -65,6 +65,8 @@ namespace galriTra.Management.ScriptRedactors.Talk
 		/// </summary>
 		string m_LangPref = "cli.modules.admin.scripts.forms.dlg.";
 		string m_Empty = "";
+		ArrayList m_SavedVariants;
+		string[] m_SavedLabels;
 
 		#region Constructors
 
@@ -445,6 +447,8 @@ namespace galriTra.Management.ScriptRedactors.Talk
 			// the form only hides, so one instance can be shown again with CreateView.
 			if(ClientStatic.SessionEnding)
 				return;
+			if(!IsSelected)
+				RestoreVariants();
 
 			// The transfer list is emptied on hide because CreateView appends items without
 			// clearing; skipping this would duplicate every target on the next open.
@@ -506,14 +510,18 @@ namespace galriTra.Management.ScriptRedactors.Talk
 
 			if(m_CheckObject.CheckVariants == null)
 				m_CheckObject.CheckVariants = new CCheckArray();
+			m_SavedVariants = new ArrayList(m_CheckObject.CheckVariants.Arr);
+			m_SavedLabels = new string[m_SavedVariants.Count];
+			for(int i = 0;i < m_SavedVariants.Count;i++)
+				m_SavedLabels[i] = ((CCheckString)m_SavedVariants[i]).CheckLabel;
 
 			// An empty list gets one blank row so the grid always has a row to type into; it is
 			// dropped again on OK if left blank.
 			if(m_CheckObject.CheckVariants.Arr.Count == 0)
 				m_CheckObject.CheckVariants.Arr.Add(new CCheckString(""));
 				
-			// Always true after the step above, so the grid is always bound to the live Arr and
-			// edits change the component directly, even when Cancel is pressed.
+			// Always true after the step above, so the grid is always bound to the live Arr; a
+			// cancelled dialog puts back the list saved above.
 			if(m_CheckObject.CheckVariants.Arr.Count > 0)
 			{
 				this.gridVals.DataSource						= m_CheckObject.CheckVariants.Arr;
@@ -553,6 +561,21 @@ namespace galriTra.Management.ScriptRedactors.Talk
 			// Arr.
 			this.gridVals.DataSource							= m_CheckObject.CheckVariants.Arr;
 			this.gridVals.Refresh();
+		}
+
+		private void RestoreVariants()
+		{
+			if(m_SavedVariants == null)
+				return;
+			gridVals.CloseEditor();
+			m_CheckObject.CheckVariants.Arr.Clear();
+			for(int i = 0;i < m_SavedVariants.Count;i++)
+			{
+				CCheckString check = (CCheckString)m_SavedVariants[i];
+				check.CheckLabel = m_SavedLabels[i];
+				m_CheckObject.CheckVariants.Arr.Add(check);
+			}
+			m_SavedVariants = null;
 		}
 
 		/// <summary>
