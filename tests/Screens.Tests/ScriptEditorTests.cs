@@ -266,6 +266,50 @@ namespace Screens.Tests
 			Assert.Equal(ERouteItemType.Object, read.Routes.Items.Single().Type);
 		}
 
+		[Fact]
+		public void Inspector_RoutesDialogsArgumentTab_IsClickedAndGivesAnArgumentRoute()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.IVR, "RoutesArg" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
+			CObjectHRoutes routes = (CObjectHRoutes)Invoke(editor.Redactor, "CreateNewObject", (int)EObjectH.Routes, 200, 150);
+
+			editor.Redactor.Locate(routes);
+			bool argShown = false;
+			InDialog<RoutesForm>(() => editor.Inspector.EditProperty("Routes"), f =>
+			{
+				galriTra.Controls.lanvariaSmallTabPanel tab = Field<galriTra.Controls.lanvariaSmallTabPanel>(f, "Tab");
+				tab.Refresh();
+				ArrayList rects = Field<ArrayList>(tab, "m_Rects");
+				if (rects.Count > 1)
+				{
+					System.Drawing.Rectangle r = (System.Drawing.Rectangle)rects[1];
+					Xdo(tab, new System.Drawing.Point(r.X + r.Width / 2, r.Y + r.Height / 2), "click 1");
+				}
+				argShown = Field<galriTra.Controls.lanvariaButtonEdit2>(f, "ArgEdit").Visible;
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			});
+			Assert.True(argShown);
+			Assert.Equal(ERouteItemType.Argument, routes.Routes.Items.Single().Type);
+		}
+
+		[Fact]
+		public void List_MakeMainWithNoRowFocused_LeavesTheListAsItWas()
+		{
+			LogIn("admin", "admin");
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			string ivr = "NoRow" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			CreateAndSave(screen, EScriptType.IVR, ivr);
+			ScriptListControl list = Field<ScriptListControl>(screen, "c_List");
+			list.LoadScripts();
+			FocusScript(list, ivr);
+			Field<galriTra.Controls.lanvariaGridUI>(list, "Grid").FocusedRowHandle = -1;
+
+			Invoke(list, "ButtonBar_OnButtonPressed", 0);
+			Assert.False(ClientStatic.CP.GetServerScriptInfo(EScriptType.IVR, Guid.Empty, ivr).IsMain);
+		}
+
 		/// <summary>Creates a script of a kind in the screen's editor and saves it to the server.</summary>
 		private static void CreateAndSave(BaseControl screen, EScriptType type, string name)
 		{
