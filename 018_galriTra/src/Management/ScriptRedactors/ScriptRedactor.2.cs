@@ -630,7 +630,7 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
           if (ScrollH.Value >= (ScrollH.Maximum - ScrollH.LargeChange - 1)) {
             Rectangle R = pBox.ClientRectangle;
             ScrollH.Maximum += m_ScrollAdd;
-            ScrollH.LargeChange = (R.Width - 10) / m_ScrollPixel;
+            ScrollH.LargeChange = Math.Max(0, (R.Width - 10) / m_ScrollPixel);
           }
         } else if (e.Type == ScrollEventType.SmallDecrement || e.Type == ScrollEventType.First || e.NewValue < offsX) {
           Rectangle R = pBox.ClientRectangle;
@@ -641,7 +641,7 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
             while (offsX + R.Width > (RealMaxX + 10) && m_FieldRect.Right - N >= (offsX + R.Width + m_ScrollAdd)) {
               N += m_ScrollAdd;
               ScrollH.Maximum -= m_ScrollAdd;
-              ScrollH.LargeChange = (R.Width - 10) / m_ScrollPixel;
+              ScrollH.LargeChange = Math.Max(0, (R.Width - 10) / m_ScrollPixel);
             }
             m_FieldRect = new Rectangle(
               m_FieldRect.Left,
@@ -667,7 +667,7 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
           if (ScrollV.Value >= (ScrollV.Maximum - ScrollV.LargeChange - 1)) {
             Rectangle R = pBox.ClientRectangle;
             ScrollV.Maximum += m_ScrollAdd;
-            ScrollV.LargeChange = (R.Height - 10) / m_ScrollPixel;
+            ScrollV.LargeChange = Math.Max(0, (R.Height - 10) / m_ScrollPixel);
           }
         } else if (e.Type == ScrollEventType.SmallDecrement || e.Type == ScrollEventType.First || e.NewValue < offsY) {
           Rectangle R = pBox.ClientRectangle;
@@ -676,7 +676,7 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
             while (offsY + R.Height > (RealMaxY + 10) && m_FieldRect.Bottom - N >= (offsY + R.Height + m_ScrollAdd)) {
               N += m_ScrollAdd;
               ScrollV.Maximum -= m_ScrollAdd;
-              ScrollV.LargeChange = (R.Height - 10) / m_ScrollPixel;
+              ScrollV.LargeChange = Math.Max(0, (R.Height - 10) / m_ScrollPixel);
             }
             m_FieldRect = new Rectangle(
               m_FieldRect.Left,
