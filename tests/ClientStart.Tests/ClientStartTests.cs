@@ -285,6 +285,27 @@ namespace ClientStart.Tests
 		}
 
 		[Fact]
+		public void LoginWindow_InListMode_ShowsAndUsesTheConnectionChosenLastTime()
+		{
+			File.WriteAllText(m_Config, "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>"
+				+ "<add key=\"ServerSelectMode\" value=\"0\" />"
+				+ "<add key=\"NetConnectionName\" value=\"base\" />"
+				+ "<add key=\"NetConnectionName_1\" value=\"reserve\" />"
+				+ "<add key=\"LogicServerAddress\" value=\"127.0.0.1\" />"
+				+ "<add key=\"LogicServerPort\" value=\"" + m_Port + "\" />"
+				+ "<add key=\"LogicServerAddress_1\" value=\"127.0.0.1\" />"
+				+ "<add key=\"LogicServerPort_1\" value=\"" + m_Port + "\" />"
+				+ "</appSettings></configuration>");
+			AppConfiguration.Init(m_Config);
+			ClientStatic.Registry_Set("ConnectionIndex", 1);
+			using (LoginForm lf = new LoginForm())
+			{
+				Assert.Equal("reserve", Ctl<lanvariaComboBox2>(lf, "ConnectionEdit").Text);
+				Assert.Equal(1, Get("ConnectionIdx"));
+			}
+		}
+
+		[Fact]
 		public void LoginWindow_ConnectsAgainFromItsMessageLoop_AfterTheConnectionWasLost()
 		{
 			using (LoginForm lf = new LoginForm())
