@@ -68,6 +68,34 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void SourceDialog_OkOnALocalFile_KeepsTheLinksVariable()
+		{
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.Talk, "Web" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptEditorHolderControl editor = Field<ScriptEditorHolderControl>(screen, "c_Editor");
+			CObjectHDlgWebForm obj = (CObjectHDlgWebForm)Invoke(editor.Redactor, "CreateNewObject", (int)EObjectH.DlgWebForm, 200, 150);
+			CVariable page = new CVariable("page", EVarType.String);
+			editor.Redactor.ScriptH.Variables.Add(page);
+			CArgument link = new CArgument(EArgumentType.Variable);
+			link.Variable = page;
+			obj.Source = new CWebFormSource { SourceType = EWebFormSrcType.Local, FileName = "anketa.htm", Link = link };
+			editor.Redactor.Locate(obj);
+			System.Windows.Forms.Timer t = NewTimer();
+			t.Tick += delegate
+			{
+				galriTra.Management.ScriptRedactors.Common.WebFormSrcForm f = Application.OpenForms.OfType<galriTra.Management.ScriptRedactors.Common.WebFormSrcForm>().FirstOrDefault(x => x.Visible);
+				if (f == null) return;
+				t.Stop();
+				Invoke(f, "BtnOk_Click", null, EventArgs.Empty);
+			};
+			t.Start();
+			try { editor.Inspector.EditProperty("Source"); }
+			finally { t.Dispose(); }
+			Assert.Equal(EArgumentType.Variable, obj.Source.Link.ArgType);
+			Assert.Equal("page", obj.Source.Link.Variable.Name);
+		}
+
+		[Fact]
 		public void Designer_PageOfALink_InputBoundToAVariable_KeptInTheScript()
 		{
 			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
