@@ -190,6 +190,39 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void Designer_ElementClickedAgain_StaysSelected()
+		{
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			CObjectHDlgWebForm obj;
+			WebFormCtrl designer = ShowWebForm(screen, new CWebFormSource { SourceType = EWebFormSrcType.Link, Link = new CArgument(EArgumentType.Const) { Value = WebRoot + "anketa.htm" } }, out obj);
+			ChromiumWebBrowser engine = Engine(designer);
+			Assert.True(Loaded(engine, WebRoot + "anketa.htm"));
+			Assert.True(Pump(() => designer.IsDocumentReady, 5000));
+			galriTra.WebFormDesignerCef.Classes.Context context = Field<galriTra.WebFormDesignerCef.Classes.Context>(designer.WebDesigner, "m_Context");
+			ClickInPage(engine, "client");
+			Assert.True(Pump(() => context.SelectedHTMLElementCollection.Count == 1, 5000));
+			// The same input clicked again: the click clears the selection and picks it anew.
+			ClickInPage(engine, "client");
+			Pump(() => false, 1000);
+			Assert.Equal("client", Assert.Single(context.SelectedHTMLElementCollection).Id);
+		}
+
+		[Fact]
+		public void Designer_LoadHTML_ShowsTheMarkup_GetHTMLGivesItBack()
+		{
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			CObjectHDlgWebForm obj;
+			WebFormCtrl designer = ShowWebForm(screen, new CWebFormSource { SourceType = EWebFormSrcType.Link, Link = new CArgument(EArgumentType.Const) { Value = WebRoot + "anketa.htm" } }, out obj);
+			ChromiumWebBrowser engine = Engine(designer);
+			Assert.True(Loaded(engine, WebRoot + "anketa.htm"));
+			string html = "<html><body><p>Опрос</p><input id=\"phone\" type=\"text\"></body></html>";
+			designer.LoadHTML(html);
+			Assert.True(Pump(() => engine.Address != WebRoot + "anketa.htm" && !engine.IsLoading, 10000));
+			Assert.Equal("INPUT", Js(engine, "document.getElementById('phone').tagName"));
+			Assert.Equal(html, designer.GetHTML());
+		}
+
+		[Fact]
 		public void PageWithoutAnAddress_TheDesignerSaysItCannotShowIt()
 		{
 			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
