@@ -82,9 +82,7 @@ namespace galriTra.WebFormDesignerCef.Classes
                 if (eSelectedLocation != EDesignArea.Designer) { return; }
 
                 if (DataControl != null) SelectedElementCollection.Add(DataControl);
-                // Records the select type as Single even though items are being added to a
-                // multiple selection.
-                m_LastSelectionInfo.InitSelection(eControlType, eSelectedLocation, ESelectType.Single);
+                m_LastSelectionInfo.InitSelection(eControlType, eSelectedLocation, ESelectType.Multiple);
             }
             catch (Exception ex) { ClientStatic.Log("_WebDesigner, Context, SetMultipleSelection", ex); }
         }
