@@ -1776,9 +1776,12 @@ namespace galriTra.WebFormDesignerAwe
                      this.WebDesigner.InitStartCondition();
                   }
 
-                  // This requires m_Data to be non-null. It links the data object to the designer
-                  // before the inspector is shown.
-                  m_Data.ClientExecuter = this.WebDesigner;
+                  // It links the data object, when there is one, to the designer before the
+                  // inspector is shown.
+                  if (m_Data != null)
+                  {
+                     m_Data.ClientExecuter = this.WebDesigner;
+                  }
                   this.WebDesigner.ShowInspector();
                }
                else if (IsRunner)
