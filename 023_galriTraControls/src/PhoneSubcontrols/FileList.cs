@@ -785,14 +785,16 @@ namespace galriTra.Controls.PhoneSubcontrols
 
 		private void miOpenDir_Click(object sender, System.EventArgs e) // открыть папку
 		{
-			Guid id = m_MenuFile.idchain;
+			Guid id = PhoneActionBase.CallerConnected.idchain;
 			string tempdir = lanvaria.Objects.LanvariaApp.TempDirectory;
 			tempdir = System.IO.Path.Combine(tempdir, id.ToString());
-			// Every listed file missing on disk is fetched before the folder opens, so the folder
-			// shows them all.
+			// Every finished listed file missing on disk is fetched before the folder opens, so
+			// the folder shows them all.
 			for (int i=0; i<m_FileData.Count; i++)
 			{
 				lanvaria.Objects.CIncomingStreamData data = m_FileData[i] as lanvaria.Objects.CIncomingStreamData;
+				if (!data.isfinished)
+					continue;
 				string path = GetFilePath(tempdir, data.filename);
 				if (path == null)
 					continue;
@@ -803,7 +805,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 
 		private void miCopy_Click(object sender, System.EventArgs e) // копировать
 		{
-			Guid id = m_MenuFile.idchain;
+			Guid id = PhoneActionBase.CallerConnected.idchain;
 			string tempdir = lanvaria.Objects.LanvariaApp.TempDirectory;
 			tempdir = System.IO.Path.Combine(tempdir, id.ToString());
 			string path = GetFilePath(tempdir, m_MenuFile.filename);
