@@ -185,6 +185,29 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void FormObject_NumberFieldOfAConstantValue_ShowsTheNumber()
+		{
+			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
+			MainForm.Bounds = Screen.PrimaryScreen.WorkingArea;
+			Invoke(screen, "c_List_OnCreateScript", EScriptType.Talk, "Spin" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			ScriptRedactor redactor = Field<ScriptEditorHolderControl>(screen, "c_Editor").Redactor;
+			CObjectHDlgForm obj = (CObjectHDlgForm)Invoke(redactor, "CreateNewObject", (int)EObjectH.DlgForm, 200, 150);
+			redactor.Locate(obj);
+			Field<lanvariaTabPanel>(screen, "TabPanel").ActiveTabIndex = 2;
+			Application.DoEvents();
+			FormCtrl designer = Field<FormCtrl>(Field<ScriptObjectPropertiesControl>(screen, "c_Properties"), "m_FormDesigner");
+			FormGroupPlace place = Field<FormGroupPlace>(designer, "m_Place");
+			place.UserPaintPanel_MouseDown(place.Panel, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+			FormGroup group = (FormGroup)designer.Groups[0];
+			ClientFormsTests.Place(designer.Designer, EFormObject.fSpin, group);
+			// The number field's value, a constant 7, synced into the field.
+			designer.SelectedObject.GetAllItems().OfType<DataSpin>().Single().Text = Const("7");
+			FormSpin field = (FormSpin)((FormCell)((FormRow)group.Rows[0]).Cells[0]).Controls[0];
+			field.DataSync();
+			Assert.Equal(7m, field.Value);
+		}
+
+		[Fact]
 		public void FormObject_LaidOutAndPreviewed_RunnerFillsFromScriptDataAndReadsBack()
 		{
 			BaseControl screen = (BaseControl)Open(ERoleRights.ViewAdminScripts);
