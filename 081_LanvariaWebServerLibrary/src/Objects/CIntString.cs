@@ -56,7 +56,7 @@ namespace Lanvaria.WebServerLibrary.Objects {
 		}
 
 		public override int GetHashCode(){
-			return base.GetHashCode();
+			return m_Id.GetHashCode();
 		}
 	}
 
