@@ -139,7 +139,7 @@ namespace Lanvaria.WebServerLibrary.Objects
 
             w.Close();
 
-            return stream;
+            return new MemoryStream(stream.ToArray());
         }
 
 
