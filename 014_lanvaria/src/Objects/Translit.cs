@@ -189,7 +189,7 @@ namespace lanvaria.Objects
 			xmlWriter.Flush();
 			xmlWriter.Close();
 
-			return ms;
+			return new System.IO.MemoryStream(ms.ToArray());
 		}
 
 		public virtual void FromXml(System.IO.Stream xmlstream) {
