@@ -9,7 +9,7 @@ namespace lanvaria.Objects.Mail.Pop3
 			m_exceptionString = null;
 		}
 		
-		public Pop3ReceiveException(string exceptionString) {
+		public Pop3ReceiveException(string exceptionString) : base(exceptionString) {
 			m_exceptionString = exceptionString;
 		}
 		
@@ -18,10 +18,10 @@ namespace lanvaria.Objects.Mail.Pop3
 		}
 		
 		/// <summary>
-		/// Returns the text given to the one-argument constructor, and null after the other two.
+		/// Returns the text given to the one-argument constructor, and the base text after the other two.
 		/// </summary>
 		public override string ToString() {
-			return m_exceptionString;
+			return m_exceptionString ?? base.ToString();
 		}
 	}		
 }
