@@ -14,7 +14,7 @@ namespace lanvaria.Objects.Mail.Pop3
 	    }
 
 	    //constructor, custom string passed
-	    public Pop3SendException(string exceptionString)
+	    public Pop3SendException(string exceptionString) : base(exceptionString)
 	    {
 		    //save string passed in member variable
 		    m_exceptionString = exceptionString;
@@ -26,9 +26,9 @@ namespace lanvaria.Objects.Mail.Pop3
 	    //our overridden ToString function
 	    public override string ToString()
 	    {
-		    // Returns only the string given to the one-argument constructor. After the other
-		    // constructors this is null, and Message and InnerException are never included.
-		    return m_exceptionString;
+		    // Returns the string given to the one-argument constructor; after the other
+		    // constructors the base text, with Message and InnerException.
+		    return m_exceptionString ?? base.ToString();
 	    }
     }
 }
