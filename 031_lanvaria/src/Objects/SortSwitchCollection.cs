@@ -25,7 +25,7 @@ namespace lanvaria.Objects
 					if(m_Sorted == value) return;
 					// Turning sorting on re-sorts the existing items once; turning it off keeps
 					// the current order.
-					if(value) m_List.Sort();
+					if(value) m_List.Sort(new InternalComparer(this));
 					m_Sorted = value;
 				}
 			}
@@ -310,6 +310,13 @@ namespace lanvaria.Objects
 			{
 				return a.ToString().CompareTo(b.ToString());
 			}
+		}
+
+		private class InternalComparer : IComparer
+		{
+			private SortSwitchCollection m_Owner;
+			public InternalComparer(SortSwitchCollection owner){ m_Owner = owner; }
+			public int Compare(object a, object b){ return m_Owner.internal_Compare(a, b); }
 		}
 
 		private int internal_Add_Sorted(int pos, object val)
