@@ -26,7 +26,7 @@ namespace Lanvaria.WebServerLibrary.Objects
 						return;
 
 					if(value)
-						m_List.Sort();
+						m_List.Sort(new InternalComparer(this));
 
 					m_Sorted = value;
 				}
@@ -295,6 +295,13 @@ namespace Lanvaria.WebServerLibrary.Objects
 			}
 
 			return (a.ToString().CompareTo(b.ToString()));
+		}
+
+		private class InternalComparer : IComparer
+		{
+			private SortSwitchCollection m_Owner;
+			public InternalComparer(SortSwitchCollection owner){ m_Owner = owner; }
+			public int Compare(object a, object b){ return m_Owner.internal_Compare(a, b); }
 		}
 
 		private int internal_Add_Sorted(int pos, object val)
