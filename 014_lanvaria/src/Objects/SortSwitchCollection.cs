@@ -33,10 +33,8 @@ namespace lanvaria.Objects
                     {
                         if (value == true)
                         {
-                            // Uses the default ArrayList comparison, not internal_Compare, so both
-                            // must order the stored items the same way or the binary searches
-                            // below will miss items.
-                            m_List.Sort();
+                            // Uses internal_Compare, the order the binary searches below expect.
+                            m_List.Sort(new InternalComparer(this));
                         }
                         m_Sorted = value;
                     }
@@ -317,6 +315,13 @@ namespace lanvaria.Objects
 
             // Items without IComparable are ordered by their ToString text.
             return a.ToString().CompareTo(b.ToString());
+        }
+
+        private class InternalComparer : IComparer
+        {
+            private SortSwitchCollection m_Owner;
+            public InternalComparer(SortSwitchCollection owner) { m_Owner = owner; }
+            public int Compare(object a, object b) { return m_Owner.internal_Compare(a, b); }
         }
         private int internal_Add_Sorted(int pos, object val)
         {
