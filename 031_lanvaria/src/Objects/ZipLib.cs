@@ -13,8 +13,8 @@ namespace lanvaria.Objects
     {
         public static void Zip(string ZipFile, string SourceDir)
         {
-            // Any failure is swallowed without logging, so a missing or partial archive is not
-            // reported to the caller.
+            // Any failure is logged but not rethrown, so a missing or partial archive is not
+            // reported to the caller as an exception.
             try
             {
                 int oemcp = Utils.IsNullInt(lanvaria.Classes.AppConfiguration.AppSettings["ZipOemCodepage"], -1);
@@ -35,6 +35,7 @@ namespace lanvaria.Objects
             }
             catch (Exception ex)
             {
+                Log.Write(ex.ToString());
             }
         }
 
@@ -72,7 +73,7 @@ namespace lanvaria.Objects
             string[] arrayPaths = csbFilename.ToString().Split(System.IO.Path.PathSeparator);
 
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            chars = System.IO.Path.GetInvalidFileNameChars();
+            chars = new string(System.IO.Path.GetInvalidFileNameChars()).Replace(System.IO.Path.DirectorySeparatorChar.ToString(), "").Replace(System.IO.Path.AltDirectorySeparatorChar.ToString(), "").ToCharArray();
 
             for(int i=0;i<arrayPaths.Length;i++)
             {
