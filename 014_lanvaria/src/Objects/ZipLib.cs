@@ -12,7 +12,7 @@ namespace lanvaria.Objects
     public class ZipLib
     {
         /// <summary>
-        /// The true argument recurses into subdirectories. Any failure is caught here and not
+        /// The true argument recurses into subdirectories. Any failure is logged here and not
         /// passed on to the caller.
         /// </summary>
         static public void Zip(string ZipFile, string SourceDir)
@@ -22,7 +22,7 @@ namespace lanvaria.Objects
                 ICSharpCode.SharpZipLib.Zip.FastZip z = new FastZip();
                 z.CreateZip(ZipFile, SourceDir, true, "");
             }
-            catch { }
+            catch (Exception ex) { LogServer.Log.Write(ex.ToString()); }
         }
 
         static public void UnZip(string ZipFile, string ExtractDir)
