@@ -185,7 +185,9 @@ namespace ActivationLib.Objects.Static
       public volatile bool allmode;
       public volatile int timeout;
       public volatile int res = -1;
-
+      public ManualResetEvent done = new ManualResetEvent(false);
+      public Thread thread;
+      public int state;
     }
 
     public static bool WaitForEventCtrl(WaitHandle re, int timeout)
@@ -301,17 +303,22 @@ namespace ActivationLib.Objects.Static
       ev.allmode = allmode;
       ev.timeout = timeout;
 
-      if ((m_MsgWaitMode & 1) > 0)
+      // With bit 1, or in all-mode, the other thread does the managed wait and the loop waits
+      // only for its done event.
+      WaitHandle[] mwhs = whs;
+      if ((m_MsgWaitMode & 1) > 0 || allmode)
       {
         // We need to run event checking loop on another thread
         ActivationLib.Service.ResourceCounter.CThreadStartInfo ti = new ActivationLib.Service.ResourceCounter.CThreadStartInfo();
-        // This thread is not stopped when the caller returns. Its own wait ends on the same
-        // timeout or, with -1, only when the handles are signalled.
+        // The thread is interrupted when the caller returns (StopChecker).
         ti.InvokerAlternative = WaitEventAsync;
         ti.InvokerParam = new object[] { ev };
         ActivationLib.Service.ResourceCounter.StartThread(ti);
+        mwhs = new WaitHandle[] { ev.done };
       }
 
+      try
+      {
       // Main message loop while waiting for an event
       while (true)
       {
@@ -335,14 +342,14 @@ namespace ActivationLib.Objects.Static
           uwait = (uint)Math.Max(0, (int)starttime + timeout - Environment.TickCount);
         }
         rwait = WAIT_FAILED;
-        if (allmode)
+        if (allmode && mwhs == whs)
         {
           rwait = MsgWaitForMultipleObjectsEx_All(whs,
             uwait);
         }
         else
         {
-          rwait = MsgWaitForMultipleObjectsEx_Any(whs, uwait);
+          rwait = MsgWaitForMultipleObjectsEx_Any(mwhs, uwait);
         }
         switch (rwait)
         {
@@ -362,7 +369,7 @@ namespace ActivationLib.Objects.Static
         }
         // MsgWaitForMultipleObjectsEx returns WAIT_OBJECT_0 + nCount when queued input woke it.
         // With 2 handles, 2 means a message, not a handle.
-        if ((int)rwait == whs.Length)
+        if ((int)rwait == mwhs.Length)
         {
           // Yield wake situation - input is waiting in the message queue
           try
@@ -390,16 +397,36 @@ namespace ActivationLib.Objects.Static
         }
         else
         {
+          // The done event: the result is read from ev on the next pass
+          if (mwhs != whs)
+            continue;
           // Equal to one of wait/abandoned/io object
           return (int)rwait;
 
         }
       } // spin while waiting
+      }
+      finally
+      {
+        StopChecker(ev);
+      }
 
+    }
+    private static void StopChecker(CEventChecker ev)
+    {
+      // A waiting thread is interrupted so it does not outlive this wait.
+      if (Interlocked.Exchange(ref ev.state, 3) == 1)
+        ev.thread.Interrupt();
     }
     private static void WaitEventAsync(object[] param)
     {
       CEventChecker ev = param[0] as CEventChecker;
+      ev.thread = Thread.CurrentThread;
+      if (Interlocked.CompareExchange(ref ev.state, 1, 0) != 0)
+        return;
+      bool interrupted = false;
+      try
+      {
       if (ev.timeout != -1)
       {
         if (ev.allmode)
@@ -441,6 +468,27 @@ namespace ActivationLib.Objects.Static
             ev.isset = true; // Stop MsgWaitMode loop
           }
         }
+      }
+      }
+      catch (ThreadInterruptedException)
+      {
+        interrupted = true;
+      }
+      finally
+      {
+        // Stopped after the wait ended: the pending interrupt is taken here.
+        if (!interrupted && Interlocked.CompareExchange(ref ev.state, 2, 1) != 1)
+        {
+          try
+          {
+            Thread.Sleep(Timeout.Infinite);
+          }
+          catch (ThreadInterruptedException)
+          {
+          }
+        }
+        else if (ev.isset)
+          ev.done.Set();
       }
     }
   }
