@@ -222,5 +222,147 @@ namespace SrvLib.Tests
 				if (!info.WaitProcess.HasExited) { info.WaitProcess.Kill(); }
 			}
 		}
+
+		private class EvalValues : ExpressionContext
+		{
+			public Hashtable Values = new Hashtable();
+			public override object Get(string key) { return Values[key]; }
+		}
+
+		[Fact]
+		public void EvalComputesSignsAfterOperatorsAndParentheses()
+		{
+			EvalValues ctx = new EvalValues();
+			Assert.Equal(-6, Eval.Calculate("2*-3", ctx));
+			Assert.Equal(3, Eval.Calculate("(5)-2", ctx));
+			Assert.Equal(true, Eval.Calculate("2>-1", ctx));
+			Assert.Equal(false, Eval.Calculate("!(1==1)", ctx));
+		}
+
+		[Fact]
+		public void EvalTakesNullBesideBoolAsFalse()
+		{
+			EvalValues ctx = new EvalValues();
+			ctx.Values["x"] = null;
+			Assert.Equal(false, Eval.Calculate("true && [x]", ctx));
+			Assert.Equal(true, Eval.Calculate("true || [x]", ctx));
+		}
+
+		[Fact]
+		public void ParserXmlKeepsEmptyStringsAndItemsAfterNestedList()
+		{
+			ArrayList inner = new ArrayList { 1, 2 };
+			ArrayList list = new ArrayList { inner, 3, "" };
+			Hashtable hash = new Hashtable { { "empty", "" }, { "list", list } };
+			Hashtable back = Assert.IsType<Hashtable>(ParserXML.Parse(ParserXML.GetString(hash, 1)));
+			Assert.Equal("", back["empty"]);
+			ArrayList backlist = Assert.IsType<ArrayList>(back["list"]);
+			Assert.Equal(3, backlist.Count);
+			Assert.Equal(2, Assert.IsType<ArrayList>(backlist[0]).Count);
+			Assert.Equal(3, backlist[1]);
+			Assert.Equal("", backlist[2]);
+		}
+
+		[Fact]
+		public void ParserCsvStartsEachRowAfreshAndReadsLastField()
+		{
+			var rows = ParserCSV.Parse("a,b\r\n\r\nc,d\r\n", ",", "\r\n");
+			Assert.Equal(3, rows.Count);
+			Assert.Equal(new string[] { null }, rows[1].ToArray());
+			Assert.Equal(new[] { "c", "d" }, rows[2].ToArray());
+			var last = ParserCSV.Parse("a,b\r\nc", ",", "\r\n");
+			Assert.Single(last);
+		}
+
+		private class NotComparable
+		{
+			private string m_Text;
+			public NotComparable(string text) { m_Text = text; }
+			public override string ToString() { return m_Text; }
+		}
+
+		[Fact]
+		public void SortSwitchCollectionSortsItemsWithoutComparer()
+		{
+			SortSwitchCollection c = new SortSwitchCollection();
+			c.Add(new NotComparable("b"));
+			c.Add(new NotComparable("a"));
+			c.Sorted = true;
+			Assert.True(c.Sorted);
+			Assert.Equal("a", c[0].ToString());
+			Assert.Equal("b", c[1].ToString());
+		}
+
+		[Fact]
+		public void CIntStringsWithSameIdFindEachOther()
+		{
+			Hashtable h = new Hashtable();
+			h[new CIntString(5, "five")] = "x";
+			Assert.True(h.ContainsKey(new CIntString(5, "")));
+		}
+
+		private class XmlHolder : CXmlSerializable
+		{
+			private string m_Text = "";
+			public string Text { get { return m_Text; } set { m_Text = value; } }
+		}
+
+		[Fact]
+		public void CXmlSerializableStreamReadsBack()
+		{
+			XmlHolder a = new XmlHolder { Text = "hello" };
+			XmlHolder b = new XmlHolder();
+			b.FromXml(a.ToXml());
+			Assert.Equal("hello", b.Text);
+		}
+
+		[Fact]
+		public void MailHeaderKeepsTextAroundEncodedWords()
+		{
+			Assert.Equal("Re: a b", lanvaria.Objects.Mail.MailStatic.DecodePrefixString("Re: =?ISO-8859-1?Q?a_b?="));
+			Assert.Equal("a and b", lanvaria.Objects.Mail.MailStatic.DecodePrefixString("=?ISO-8859-1?Q?a?= and =?ISO-8859-1?Q?b?="));
+		}
+
+		[Fact]
+		public void ZipLibUnzipsIntoRelativeFolder()
+		{
+			string src = NewTempDir();
+			Directory.CreateDirectory(Path.Combine(src, "sub"));
+			File.WriteAllText(Path.Combine(src, "sub", "f.txt"), "data");
+			string zip = Path.Combine(NewTempDir(), "a.zip");
+			string rel = "srvlib-unzip-" + Guid.NewGuid().ToString("N");
+			try
+			{
+				ZipLib.Zip(zip, src);
+				ZipLib.UnZip(zip, rel);
+				Assert.Equal("data", File.ReadAllText(Path.Combine(rel, "sub", "f.txt")));
+			}
+			finally
+			{
+				if (Directory.Exists(rel)) Directory.Delete(rel, true);
+			}
+		}
+
+		private class GenericStatics<T>
+		{
+			public static int Count = 1;
+		}
+
+		[Fact]
+		public void MemorySizesAssemblyWithGenericStatics()
+		{
+			Assert.Equal(1, GenericStatics<int>.Count);
+			Assert.True(Memory.GetAssemblyStaticSize(typeof(CoreTests).Assembly) >= 0);
+		}
+
+		[Fact]
+		public void IcqMetaInfoLengthMatchesWrittenBytes()
+		{
+			lanvaria.Objects.ICQ2.IcqMetaInfoRequestSnac snac = new lanvaria.Objects.ICQ2.IcqMetaInfoRequestSnac(123456, lanvaria.Objects.ICQ2.IcqMetaInfoType.OfflineMessageRequest, new byte[] { 1, 2, 3 });
+			int length = snac.GetByteLength();
+			MemoryStream ms = new MemoryStream();
+			snac.WriteBytes(ms);
+			Assert.Equal(ms.Length, length);
+		}
 	}
 }
