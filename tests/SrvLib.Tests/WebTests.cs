@@ -94,5 +94,19 @@ namespace SrvLib.Tests
 				server.StopListener();
 			}
 		}
+
+		[Fact]
+		public void ParseUrlTakesAtSignInQueryAsParameter()
+		{
+			CUrlData url = CUrlData.ParseUrl("http://example.org:8080/send?mail=a@b.c");
+			Assert.Equal("example.org", url.Domain);
+			Assert.Equal("8080", url.Port);
+			Assert.Equal("send", url.Page);
+			Assert.Equal("mail=a@b.c", url.Parameters);
+			CUrlData auth = CUrlData.ParseUrl("http://user:pw@example.org/x");
+			Assert.Equal("user", auth.Login);
+			Assert.Equal("pw", auth.Password);
+			Assert.Equal("example.org", auth.Domain);
+		}
 	}
 }
