@@ -204,6 +204,11 @@ namespace lanvaria.Service {
 		public void ReleaseReaderLock() {
 			int threadid = Utils.GetCurrentThreadId();
 			if (!GetReaderLockHeld(threadid)) {
+				// A reader request under a held writer lock took a nested writer entry.
+				if (GetWriterLockHeld(threadid)) {
+					ReleaseWriterLock();
+					return;
+				}
 				throw new ApplicationException("Thread does not have reader lock"); //нечего освобождать
 			}
 			int cntreaderContainer = GetReaderLockCountForThread(threadid);
