@@ -1229,8 +1229,8 @@ namespace lanvaria.Service {
 			ManualResetEvent finished = (ManualResetEvent)param[6];
 			// Nothing touches the lock until the test calls Start(i). This is what lets a test fix
 			// the exact order in which requests reach the lock.
-			start.WaitOne();
 			try {
+				start.WaitOne();
 				switch (i) {
 				case 0:
 					i = 0;
@@ -1405,10 +1405,11 @@ namespace lanvaria.Service {
 				// The exception text is logged after it.
 				Print(string.Format("<x{0}{1}, ", isWriter ? "w" : "r", i));
 				LogControl(ex.ToString());
+			} finally {
+				// The tests poll this event, through CheckIsFinished and WaitFinish, to prove that a
+				// timed-out thread really gave up.
+				finished.Set();
 			}
-			// The tests poll this event, through CheckIsFinished and WaitFinish, to prove that a
-			// timed-out thread really gave up.
-			finished.Set();
 		}
 
 
