@@ -70,9 +70,7 @@ namespace lanvaria.Tcp.SMPP
 		public CSmppParam(ESmppParamType type, object val)
 		{
 			m_Type = type;
-			// This constructor does not fill m_ValBytes or the length, so a string or byte[]
-			// passed here writes as empty; use the Val setter instead.
-			m_Val = val;
+			Val = val;
 		}
 
 		public uint GetSize()
