@@ -313,6 +313,7 @@ namespace lanvaria.Tcp
         }
         if (m_Running)
         {
+          m_Stage = EListenerStage.None;
           GlobalTimer.StartTimer(m_TimerObj, 5000, new MethodInvokerSimple(internal_Process));
         }
       }
