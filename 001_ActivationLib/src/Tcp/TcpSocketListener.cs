@@ -202,6 +202,7 @@ namespace ActivationLib.Tcp
 
                 if (m_Running)
                 {
+                    m_Stage = EListenerStage.None;
                     GlobalTimer.StartTimer(m_TimerObj, 5000, new MethodInvokerSimple(internal_Process));
                 }
             }
