@@ -487,7 +487,8 @@ namespace lanvaria.Tcp
 				m_PingQueue.Enqueue(asyncparam);
 				// Set is done while the lock is held, matching the Reset under the same lock in
 				// the consumer thread.
-				m_PingQueueEvent.Set();
+				ManualResetEvent ev = m_PingQueueEvent;
+				if ( ev != null ) ev.Set();
 			}
 			finally
 			{
@@ -542,8 +543,11 @@ namespace lanvaria.Tcp
           	finally
           	{
           		// On exit the event is disposed and pending items are dropped unsent.
-          		ResourceCounter.DisposeEvent(ref m_PingQueueEvent);
-          		m_PingQueue.Clear();
+          		lock (m_PingQueue.SyncRoot)
+          		{
+          			ResourceCounter.DisposeEvent(ref m_PingQueueEvent);
+          			m_PingQueue.Clear();
+          		}
           	}
         }
 
@@ -559,7 +563,8 @@ namespace lanvaria.Tcp
 			{
 				System.Threading.Monitor.Enter(m_AnswerQueue.SyncRoot, ref gotlock);
 				m_AnswerQueue.Enqueue(asyncparam);
-				m_AnswerQueueEvent.Set();
+				ManualResetEvent ev = m_AnswerQueueEvent;
+				if ( ev != null ) ev.Set();
 			}
 			finally
 			{
@@ -611,8 +616,11 @@ namespace lanvaria.Tcp
           	}
           	finally
           	{
-          		ResourceCounter.DisposeEvent(ref m_AnswerQueueEvent);
-          		m_AnswerQueue.Clear();
+          		lock (m_AnswerQueue.SyncRoot)
+          		{
+          			ResourceCounter.DisposeEvent(ref m_AnswerQueueEvent);
+          			m_AnswerQueue.Clear();
+          		}
           	}
         }
 
