@@ -652,6 +652,13 @@ namespace lanvaria.Tcp
                 {
                     conn.SyncWaiters.Remove(querynum);
                 }
+                if (answerwaiter != null)
+                {
+                    lock (conn.ResponseWaiters.SyncRoot)
+                    {
+                        conn.ResponseWaiters.Remove(querynum);
+                    }
+                }
                 if (syncwaiter != null) syncwaiter.Dispose();
                 if (answerwaiter != null) answerwaiter.Dispose();
             }
