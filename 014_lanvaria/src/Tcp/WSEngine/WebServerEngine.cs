@@ -296,9 +296,9 @@ namespace lanvaria.Tcp.WSEngine {
                             if (arrBaseAtuh.Length >= 2) {
                                 if (arrBaseAtuh[0].ToLower() == "basic") {
                                     String sss = Crypt.FromB64(arrBaseAtuh[1]);
-                                    // The decoded text is split at every ':'. A password
-                                    // containing ':' is kept only up to its first colon.
-                                    String[] arrss = sss.Split(':');
+                                    // The decoded text is split at the first ':' only, so a
+                                    // password keeps any colons it contains.
+                                    String[] arrss = sss.Split(new char[] { ':' }, 2);
                                     if (arrss.Length >= 2) {
                                         retheader.HostBaseAuth = true;
                                         retheader.HostLogin = arrss[0];
@@ -314,7 +314,7 @@ namespace lanvaria.Tcp.WSEngine {
                             if (arrBaseAtuh.Length >= 2) {
                                 if (arrBaseAtuh[0].ToLower() == "basic") {
                                     String sss = Crypt.FromB64(arrBaseAtuh[1]);
-                                    String[] arrss = sss.Split(':');
+                                    String[] arrss = sss.Split(new char[] { ':' }, 2);
                                     if (arrss.Length >= 2) {
                                         retheader.ProxyBaseAuth = true;
                                         retheader.ProxyLogin = arrss[0];
