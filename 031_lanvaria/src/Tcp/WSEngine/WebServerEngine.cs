@@ -87,11 +87,11 @@ namespace lanvaria.Tcp.WSEngine
 		/// <param name="ipinterface">локальный интерфейс</param>
 		public static void Init80( IPAddress ipinterface )
 		{
-			if ( m_WS == null )
+			if ( m_WS80 == null )
 			{
                 int port = Utils.IsNullInt( AppConfiguration.AppSettings[ "WebServer80Port" ], 80);
-				m_WS = new WebServerEngine( ipinterface, port );
-				m_WS.m_IsHttp80 = true;
+				m_WS80 = new WebServerEngine( ipinterface, port );
+				m_WS80.m_IsHttp80 = true;
 			}
 		}
 
