@@ -814,6 +814,18 @@ namespace lanvaria.Service
                         {
                             int v = Interlocked.Decrement(ref m_tRunningCount);
 
+                            // A message queued after the failed dequeue, while the count was still at the
+                            // limit, started no thread: this one takes it.
+                            if (!m_MessageQueue1a.IsEmpty)
+                            {
+                                if (Interlocked.Increment(ref m_tRunningCount) <= Interlocked.Add(ref m_CurrentMaxThreadCount, 0))
+                                {
+                                    continue;
+                                }
+
+                                Interlocked.Decrement(ref m_tRunningCount);
+                            }
+
                             return;
                         }
 
