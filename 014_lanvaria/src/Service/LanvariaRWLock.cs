@@ -295,8 +295,8 @@ namespace lanvaria.Service
 		{
 			RWPortion rp = null;
 			int currid = Objects.Utils.GetCurrentThreadId();
-			// A thread holding the writer lock gets one more write hold instead of a read hold. It
-			// must undo it with ReleaseWriterLock, because nothing is recorded in m_Readers.
+			// A thread holding the writer lock gets one more write hold instead of a read hold.
+			// ReleaseReaderLock undoes it through ReleaseWriterLock, as nothing is recorded in m_Readers.
 			if ( GetWriterLockHeld(currid) )
 			{
 				AcquireWriterLock(timeout);
@@ -510,7 +510,15 @@ namespace lanvaria.Service
 		{
 			int currid = Objects.Utils.GetCurrentThreadId();
 			if ( !GetReaderLockHeld(currid) )
+			{
+				// A reader request under a held writer lock took a nested writer entry.
+				if ( GetWriterLockHeld(currid) )
+				{
+					ReleaseWriterLock();
+					return;
+				}
 				throw(new ApplicationException("Thread does not have reader lock"));
+			}
 
 			int preverx = GetReaderLockCountForThread(currid);
 			bool ready = false;
