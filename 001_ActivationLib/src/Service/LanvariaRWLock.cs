@@ -229,6 +229,12 @@ namespace ActivationLib.Service
       int threadid = Utils.GetCurrentThreadId();
       if (!GetReaderLockHeld(threadid))
       {
+        // A reader request under a held writer lock took a nested writer entry.
+        if (GetWriterLockHeld(threadid))
+        {
+          ReleaseWriterLock();
+          return;
+        }
         throw new ApplicationException("Thread does not have reader lock");
       }
       int readercount = GetReaderLockCountForThread(threadid);
