@@ -1052,9 +1052,9 @@ namespace ActivationLib.Service
 
 			// Blocks until the test thread calls Start(i). The timeout of the acquire only counts
 			// from here.
-			start.WaitOne();
 			try
 			{
+				start.WaitOne();
 				switch (i)
 				{
 					case 0: i = 0; break;
@@ -1165,7 +1165,10 @@ namespace ActivationLib.Service
 				Print(String.Format("<x{0}{1}, ", writer ? "w" : "r", i));
 				LogControl(ex.ToString());
 			}
-			finish.Set();
+			finally
+			{
+				finish.Set();
+			}
 		}
 
 		/// <summary>
