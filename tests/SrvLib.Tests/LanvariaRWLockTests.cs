@@ -21,5 +21,33 @@ namespace SrvLib.Tests
 			rw.ReleaseLock();
 			Assert.False(rw.IsReaderLockHeld);
 		}
+
+		[Fact]
+		public void ReaderLockUnderWriterLockIsReleased()
+		{
+			// A thread holding the writer lock takes and releases the reader lock; after it
+			// releases the writer lock, another thread gets the writer lock.
+			LanvariaRWLock rw = new LanvariaRWLock();
+			rw.AcquireWriterLock(-1);
+			rw.AcquireReaderLock(-1);
+			rw.ReleaseReaderLock();
+			rw.ReleaseWriterLock();
+			Assert.False(rw.IsWriterLockHeld);
+
+			bool got = false;
+			System.Threading.Thread t = new System.Threading.Thread(() =>
+			{
+				try
+				{
+					rw.AcquireWriterLock(2000);
+					got = rw.IsWriterLockHeld;
+					rw.ReleaseWriterLock();
+				}
+				catch { }
+			});
+			t.Start();
+			Assert.True(t.Join(5000));
+			Assert.True(got);
+		}
 	}
 }

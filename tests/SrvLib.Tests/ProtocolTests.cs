@@ -244,5 +244,18 @@ namespace SrvLib.Tests
 				}
 			}
 		}
+
+		/// <summary>
+		/// A C-string parameter given its value in the constructor is written with that value.
+		/// </summary>
+		[Fact]
+		public void SmppParamFromConstructorWritesItsString()
+		{
+			CSmppParam p = new CSmppParam(ESmppParamType.pCString, "smsc");
+			Assert.Equal(5u, p.GetSize());
+			byte[] bytes = new byte[5];
+			Assert.Equal(5, p.ToBytes(bytes, 0));
+			Assert.Equal("smsc\0", Encoding.ASCII.GetString(bytes));
+		}
 	}
 }

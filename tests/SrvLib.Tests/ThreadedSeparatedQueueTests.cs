@@ -29,5 +29,29 @@ namespace SrvLib.Tests
 			Assert.True(second.WaitOne(5000));
 			q.Dispose();
 		}
+
+		[Fact]
+		public void SwitchFromHoldTmpToReleaseKeepsDelivering()
+		{
+			// The thread model goes from HoldTmp to Release while the HoldTmp worker waits for more
+			// messages; later messages still reach the handler.
+			ManualResetEvent first = new ManualResetEvent(false);
+			ManualResetEvent second = new ManualResetEvent(false);
+			ThreadedSeparatedQueue q = new ThreadedSeparatedQueue(o =>
+			{
+				if ("first".Equals(o)) first.Set();
+				if ("second".Equals(o)) second.Set();
+			});
+			q.ThreadModel = ThreadedSeparatedQueue.EThreadModel.HoldTmp;
+			q.RegisterMessage("first");
+			Assert.True(first.WaitOne(5000));
+			// After a message the HoldTmp worker keeps waiting for about 900 ms.
+			Thread.Sleep(200);
+
+			q.ThreadModel = ThreadedSeparatedQueue.EThreadModel.Release;
+			q.RegisterMessage("second");
+			Assert.True(second.WaitOne(5000));
+			q.Dispose();
+		}
 	}
 }

@@ -108,5 +108,31 @@ namespace SrvLib.Tests
 			Assert.Equal("pw", auth.Password);
 			Assert.Equal("example.org", auth.Domain);
 		}
+
+		[Fact]
+		public void BasicAuthPasswordKeepsItsColons()
+		{
+			// Basic credentials are split at the first colon only, for the host and the proxy.
+			System.Collections.Specialized.StringCollection headers = new System.Collections.Specialized.StringCollection();
+			headers.Add("GET / HTTP/1.1");
+			headers.Add("Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:pa:ss")));
+			headers.Add("Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("px:a:b")));
+			TcpHeaderInfo info = TcpHeaderInfo.ParseHeaders(headers);
+			Assert.Equal("user", info.HostLogin);
+			Assert.Equal("pa:ss", info.HostPassword);
+			Assert.Equal("px", info.ProxyLogin);
+			Assert.Equal("a:b", info.ProxyPassword);
+		}
+
+		[Fact]
+		public void ProxyKeyTellsConnectProxyUsersApart()
+		{
+			// Two users of the same CONNECT proxy with basic auth get different pool keys.
+			CHttpConnectionInfo a = new CHttpConnectionInfo { ProxyMode = CHttpConnectionInfo.EProxyMode.UseHttpConnectBaseAuth, ProxyDomain = "px", ProxyPort = 8080, ProxyLogin = "ann", ProxyPass = "1" };
+			CHttpConnectionInfo b = a.GetClone();
+			b.ProxyLogin = "bob";
+			b.ProxyPass = "2";
+			Assert.NotEqual(a.GetProxyHashKey(), b.GetProxyHashKey());
+		}
 	}
 }
