@@ -454,7 +454,13 @@ namespace lanvaria.Service
 				try
 				{
 
-					m_Event.Reset();
+					ManualResetEvent evt = m_Event;
+					if (evt == null)
+					{
+						StartThreadTimered();
+						break;
+					}
+					evt.Reset();
 
 
 					ArrayList list = new ArrayList();
@@ -487,7 +493,7 @@ namespace lanvaria.Service
 							StartThreadTimered();
 							break;
 						}
-						m_Event.WaitOne(50, false);
+						evt.WaitOne(50, false);
 					}
 					else
 					{
