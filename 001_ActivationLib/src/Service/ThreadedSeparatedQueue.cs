@@ -518,7 +518,13 @@ namespace ActivationLib.Service
 				{
 					// The event is reset before the scan, not after it. A Set from RegisterMessage
 					// during the scan then survives and makes the next wait return at once.
-					m_Event.Reset();
+					ManualResetEvent evt = m_Event;
+					if (evt == null)
+					{
+						StartThreadTimered();
+						break;
+					}
+					evt.Reset();
 
 					ArrayList batchOfQueues = new ArrayList();
 
@@ -552,7 +558,7 @@ namespace ActivationLib.Service
 							break;
 						}
 
-						m_Event.WaitOne(50, false);
+						evt.WaitOne(50, false);
 						continue;
 					}
 
