@@ -114,7 +114,7 @@ namespace lanvaria.Tcp.FileServer
 		public bool Send(CFileServerConnection conn, byte[] data)
 		{
 			byte[] pack = new byte[this.m_PacketHeaderSize + data.Length];
-			if (data.Length > 0xFFFF)
+			if (pack.Length > 0xFFFF)
 			{
 				pack[0] = 0xFF;
 				pack[1] = 0xFE;
