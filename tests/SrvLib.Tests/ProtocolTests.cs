@@ -246,6 +246,42 @@ namespace SrvLib.Tests
 		}
 
 		/// <summary>
+		/// A reply of 65520 bytes, whose packet with the header passes 65535 bytes, goes out with
+		/// the long header and its full length.
+		/// </summary>
+		[Fact]
+		public void FileServerSendsLongHeaderForPacketOver65535()
+		{
+			ushort port = Loopback.FreePort();
+			FileServerTCPClient service = new FileServerTCPClient();
+			service.ListenerPort = port;
+			service.OnIncomingMessage += param => service.Send((CFileServerConnection)param[0], new byte[65520]);
+			service.StartListener();
+			try
+			{
+				using (TcpClient peer = Loopback.Retry(() => new TcpClient("127.0.0.1", port)))
+				{
+					NetworkStream s = peer.GetStream();
+					s.ReadTimeout = 10000;
+					byte[] query = new byte[24];
+					query[0] = 0xff;
+					query[1] = 0xff;
+					BitConverter.GetBytes((ushort)query.Length).CopyTo(query, 2);
+					s.Write(query, 0, query.Length);
+
+					byte[] head = new byte[20];
+					Assert.Equal(20, ReadExactly(s, head, 20));
+					Assert.Equal(0xfe, head[1]);
+					Assert.Equal(65540, BitConverter.ToInt32(head, 2));
+				}
+			}
+			finally
+			{
+				service.StopListener();
+			}
+		}
+
+		/// <summary>
 		/// A C-string parameter given its value in the constructor is written with that value.
 		/// </summary>
 		[Fact]
