@@ -594,8 +594,14 @@ namespace lanvaria.Plugin.App
                         if (ocall != null)
                         {
                             CInvoker c = ocall as CInvoker;
-                            c.result = c.d.DynamicInvoke(c.param);
-                            c.mre.Set();
+                            try
+                            {
+                                c.result = c.d.DynamicInvoke(c.param);
+                            }
+                            finally
+                            {
+                                c.mre.Set();
+                            }
                         }
                         else
                             m_Event.WaitOne();
