@@ -409,7 +409,7 @@ namespace Lanvaria.SipStack.Protocol
 			}
 
 			// Host
-			int pos = hostPort.IndexOf(':');
+			int pos = hostPort.IndexOf(':',hostPort[0] == '[' ? Math.Max(hostPort.IndexOf(']'),0) : 0);
 			if(pos == -1){
 				m_host = hostPort;
 			}
