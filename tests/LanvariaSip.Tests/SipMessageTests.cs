@@ -1,3 +1,4 @@
+extern alias proxy;
 using Lanvaria.SipStack.Protocol;
 using Lanvaria.SipStack.SDP;
 using Xunit;
@@ -70,6 +71,20 @@ namespace LanvariaSip.Tests
             Assert.False(msg.Parse(""));
             // SDP with fewer than four lines.
             Assert.False(new SdpSessionDescription().Parse("v=0\r\ns=-\r\n"));
+        }
+
+        [Fact]
+        public void ParsesUriWithBracketedIpv6Host()
+        {
+            var uri = new SipUri();
+            Assert.True(uri.Parse("sip:alice@[2001:db8::1]:5070"));
+            Assert.Equal("[2001:db8::1]", uri.Host);
+            Assert.Equal(5070, uri.Port);
+
+            var proxyUri = new proxy::Lanvaria.SipStack.Protocol.SipUri();
+            Assert.True(proxyUri.Parse("sip:alice@[2001:db8::1]:5070"));
+            Assert.Equal("[2001:db8::1]", proxyUri.Host);
+            Assert.Equal(5070, proxyUri.Port);
         }
     }
 }

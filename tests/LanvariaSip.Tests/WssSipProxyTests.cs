@@ -34,6 +34,21 @@ namespace LanvariaSip.Tests
             }
         }
 
+        /// <summary>A PBX that answers an INVITE first with 180 Ringing, then with 200 OK, over the same Via.</summary>
+        class RingingPbx : WebSocketBehavior
+        {
+            protected override void OnMessage(MessageEventArgs e)
+            {
+                var request = new SipMessage();
+                Assert.True(request.Parse(e.Data));
+                string via = Array.Find(e.Data.Split(new[] { "\r\n" }, StringSplitOptions.None), line => line.StartsWith("Via:"));
+                foreach (string status in new[] { "180 Ringing", "200 OK" })
+                    Send("SIP/2.0 " + status + "\r\n" + via +
+                         "\r\nFrom: <sip:alice@127.0.0.1>;tag=1\r\nTo: <sip:bob@127.0.0.1>;tag=2\r\nCall-ID: " + request.CallID.HeaderValue +
+                         "\r\nCSeq: 1 INVITE\r\nContent-Length: 0\r\n\r\n");
+            }
+        }
+
         static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -108,6 +123,73 @@ namespace LanvariaSip.Tests
                 service.StopAsync().Wait();
                 pbx.Stop();
                 Directory.Delete(Path.GetDirectoryName(certificate), true);
+            }
+        }
+
+        [Fact]
+        public void FinalResponseAfterRingingKeepsClientTransport()
+        {
+            int pbxPort = FreePort(), proxyPort = FreePort();
+            var pbx = new WebSocketServer(IPAddress.Loopback, pbxPort, false);
+            pbx.AddWebSocketService<RingingPbx>("/", () => new RingingPbx { Protocol = "sip" });
+            pbx.Start();
+            var service = new WssSipProxyService();
+            string certificate = MakeTestCertificate();
+            try
+            {
+                var settings = new WssSipProxySettings
+                {
+                    LocalPort = proxyPort, RemoteUrl = "ws://127.0.0.1:" + pbxPort + "/",
+                    CertificatePath = certificate, CertificatePassword = "test"
+                };
+                Assert.True(service.StartAsync(settings).Result);
+
+                var answers = new BlockingCollection<string>();
+                using (var client = new WebSocket("wss://127.0.0.1:" + proxyPort + "/", "sip"))
+                {
+                    client.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
+                    client.SslConfiguration.ServerCertificateValidationCallback = (sender, cert, chain, errors) => true;
+                    client.OnMessage += (s, e) => answers.Add(e.Data);
+                    client.Connect();
+                    client.Send("INVITE sip:bob@127.0.0.1 SIP/2.0\r\nVia: SIP/2.0/WSS df7jal23ls0d.invalid;branch=z9hG4bK" + Guid.NewGuid().ToString("N") +
+                                "\r\nFrom: <sip:alice@127.0.0.1>;tag=1\r\nTo: <sip:bob@127.0.0.1>\r\nCall-ID: " + Guid.NewGuid().ToString("N") +
+                                "\r\nCSeq: 1 INVITE\r\nContent-Length: 0\r\n\r\n");
+
+                    foreach (EStatusCode expected in new[] { EStatusCode.CODE_180_RINGING, EStatusCode.CODE_200_OK })
+                    {
+                        string text;
+                        Assert.True(answers.TryTake(out text, TimeSpan.FromSeconds(10)));
+                        var answer = new SipMessage();
+                        Assert.True(answer.Parse(text));
+                        Assert.Equal(expected, answer.StartLine.StatusCode);
+                        Assert.Equal("WSS", answer.Via.TransportProtocol);
+                    }
+                }
+            }
+            finally
+            {
+                service.StopAsync().Wait();
+                pbx.Stop();
+                Directory.Delete(Path.GetDirectoryName(certificate), true);
+            }
+        }
+
+        [Fact]
+        public void StartsPlainListenerWithoutCertificatePassword()
+        {
+            var service = new WssSipProxyService();
+            try
+            {
+                var settings = new WssSipProxySettings
+                {
+                    LocalPort = FreePort(), RemoteUrl = "ws://127.0.0.1:" + FreePort() + "/",
+                    CertificatePath = "", CertificatePassword = null
+                };
+                Assert.True(service.StartAsync(settings).Result);
+            }
+            finally
+            {
+                service.StopAsync().Wait();
             }
         }
     }
