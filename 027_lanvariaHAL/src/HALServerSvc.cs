@@ -4165,12 +4165,12 @@ namespace lanvaria.HAL
             if (val != null && val.Length > 0)
             {
                 var chars = val.ToCharArray();
-                // The value is cut to dwSize characters.
-                var count = dwSize < chars.Length ? (int)dwSize : chars.Length;
+                // The value is cut to dwSize - 1 characters, leaving room for the terminator.
+                var count = dwSize <= chars.Length ? (int)dwSize - 1 : chars.Length;
                 Marshal.Copy(chars, 0, szValue, count);
                 // The terminator is written at byte offset count * 2, just after the copied
                 // characters. For example, "abc" copies 6 bytes and writes the null at offset 6.
-                // The buffer must therefore have room for dwSize + 1 characters.
+                // The copy and the terminator fit in a buffer of dwSize characters.
                 Marshal.WriteInt16(szValue, count * sizeof(short), 0);
                 result = true;
             }
@@ -4199,7 +4199,7 @@ namespace lanvaria.HAL
             if (val != null && val.Length > 0)
             {
                 var chars = val.ToCharArray();
-                var count = dwSize < chars.Length ? dwSize : chars.Length;
+                var count = dwSize <= chars.Length ? dwSize - 1 : chars.Length;
                 Marshal.Copy(chars, 0, szValue, count);
                 Marshal.WriteInt16(szValue, count * sizeof(short), 0);
                 result = true;
