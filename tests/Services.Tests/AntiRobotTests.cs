@@ -161,6 +161,31 @@ namespace Services.Tests
 			Assert.Contains("not activated.", f.Post("/api/activation/get_status", "{\"session_id\":\"" + f.SessionId + "\"}"));
 		}
 
+		/// <summary>
+		/// A gateway (no registration) whose PBX is given by host name: the PBX's INVITE from that
+		/// host finds the gateway and goes on to the licence check (402), not 403 Forbidden.
+		/// </summary>
+		[Fact]
+		public void Invite_FromPbxGivenByHostName_FindsItsGateway()
+		{
+			using (UdpClient pbx = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+			using (UdpClient gatewaySip = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+			{
+				string added = f.Post("/api/gateway/add", "{\"session_id\":\"" + f.SessionId + "\",\"gateway\":{\"name\":\"gw-named\",\"type\":0,\"domain\":\"127.0.0.1:"
+					+ AntiRobotFixture.Port(gatewaySip) + "\",\"pbx_address\":\"localhost:" + AntiRobotFixture.Port(pbx) + "\"}}");
+				Assert.Contains("\"result\":true", added);
+
+				string invite = "INVITE sip:100@127.0.0.1:" + AntiRobotFixture.Port(gatewaySip) + " SIP/2.0\r\n"
+					+ "Via: SIP/2.0/UDP 127.0.0.1:" + AntiRobotFixture.Port(pbx) + ";branch=z9hG4bK-named-1\r\n"
+					+ "Max-Forwards: 70\r\nFrom: <sip:pbx@127.0.0.1>;tag=pbx1\r\nTo: <sip:100@127.0.0.1>\r\n"
+					+ "Call-ID: named-1@test\r\nCSeq: 1 INVITE\r\nContact: <sip:pbx@127.0.0.1:" + AntiRobotFixture.Port(pbx) + ">\r\nContent-Length: 0\r\n\r\n";
+				f.Send(pbx, invite, new IPEndPoint(IPAddress.Loopback, f.SipPort));
+				IPEndPoint from;
+				f.Receive(pbx, "SIP/2.0 100", out from);
+				Assert.StartsWith("SIP/2.0 402", f.Receive(pbx, "SIP/2.0 4", out from));
+			}
+		}
+
 		// 425 Hz busy tone, on 350 ms, off 350 ms
 		private static short BusyTone(int n)
 		{
