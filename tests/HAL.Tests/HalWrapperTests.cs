@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using lanvaria.HAL;
 using Xunit;
@@ -88,6 +90,36 @@ namespace HAL.Tests
 				HALClientSvc.StopService();
 				HALClientSvc.RegSuccess -= reg;
 				HALClientSvc.PhoneEvent -= phone;
+			}
+		}
+
+		/// <summary>
+		/// A subscribe handler that puts a body into the info: the write-back to the native layout
+		/// carries the body and its length.
+		/// </summary>
+		[Fact]
+		public void SubscribeInfo_WritesBackTheContentAHandlerSets()
+		{
+			int bodyAt = 520 + 14 * 512, size = bodyAt + IntPtr.Size + 12 + 512;
+			IntPtr mem = Marshal.AllocHGlobal(size);
+			IntPtr body = Marshal.AllocHGlobal(64);
+			try
+			{
+				for (int i = 0; i < size; i++) Marshal.WriteByte(mem, i, 0);
+				Marshal.WriteIntPtr(mem, bodyAt, body);
+				Marshal.WriteInt32(mem, bodyAt + IntPtr.Size, 64);
+
+				var info = new SubscribeInfo(mem);
+				info.Content = Encoding.ASCII.GetBytes("<presence/>");
+				info.Write(mem);
+
+				Assert.Equal(11, Marshal.ReadInt32(mem, bodyAt + IntPtr.Size + 4));
+				Assert.Equal("<presence/>", Encoding.ASCII.GetString(new SubscribeInfo(mem).Content));
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(body);
+				Marshal.FreeHGlobal(mem);
 			}
 		}
 	}
