@@ -1178,6 +1178,12 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 				}
 
 			}
+			catch(System.Exception ex)
+			{
+				ClientStatic.Log(ex);
+				str = Lang.Get(m_LangPref+"errorprepare", "Во время подготовительных работ возникла ошибка");
+				ClientStatic.Notify.ShowError(str);
+			}
 			finally
 			{
 				try
