@@ -365,6 +365,7 @@ namespace galriTra.Admin.Plugins.SubControls
                                 if (tmpPM.OrderIndex == tmp)
                                 {
                                     tmpPM.OrderIndex = pmmi.OrderIndex;
+                                    ClientStatic.CP.Admin_PluginMenuModules_SaveSimple(tmpPM);
                                 }
                             }
 
@@ -415,6 +416,7 @@ namespace galriTra.Admin.Plugins.SubControls
                                 if (tmpPM.OrderIndex == tmp)
                                 {
                                     tmpPM.OrderIndex = pmmi.OrderIndex;
+                                    ClientStatic.CP.Admin_PluginMenuModules_SaveSimple(tmpPM);
                                 }
                             }
 
@@ -498,9 +500,8 @@ namespace galriTra.Admin.Plugins.SubControls
             grdList.BeginDataUpdate();
             try
             {
-                // The previous list is emptied before replacement. The list passed in must not be
-                // the same instance already shown, or it ends up empty.
-                if (m_ViewedList != null)
+                // A previous, different list is emptied before replacement.
+                if (m_ViewedList != null && m_ViewedList != plugins)
                 {
                     m_ViewedList.Clear();
                 }
