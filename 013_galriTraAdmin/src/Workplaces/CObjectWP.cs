@@ -520,8 +520,8 @@ namespace galriTra.Admin.Workplaces
         #region IComparable Members
 
         /// <summary>
-        /// Sorts by name word by word. Two names that differ where both parse as whole numbers
-        /// compare by value, so "Room 10" follows "Room 9" only when the whole string parses. A
+        /// Sorts by name word by word. Two names whose differing words both parse as numbers
+        /// compare by value, so "Room 10" follows "Room 9". A
         /// name that is a prefix of another in words sorts first. Names of one character or less
         /// compare ordinally. obj must not be null.
         /// </summary>
@@ -541,10 +541,10 @@ namespace galriTra.Admin.Workplaces
                     {
                         double buffer1;
                         double buffer2;
-                        // Parses the whole trimmed names, not the differing words. Parsing with
+                        // Parses the differing words. Parsing with
                         // NumberStyles.Any and a null provider follows the current culture.
-                        if (Double.TryParse(thisObj, System.Globalization.NumberStyles.Any, null, out buffer1) &&
-                            Double.TryParse(otherObj, System.Globalization.NumberStyles.Any, null, out buffer2))
+                        if (Double.TryParse(s1[i], System.Globalization.NumberStyles.Any, null, out buffer1) &&
+                            Double.TryParse(s2[i], System.Globalization.NumberStyles.Any, null, out buffer2))
                             return buffer1.CompareTo(buffer2);
                         else
                             return s1[i].CompareTo(s2[i]);
