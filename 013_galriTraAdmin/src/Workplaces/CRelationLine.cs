@@ -201,6 +201,7 @@ namespace galriTra.Admin.Workplaces
 			RL.GraphicType = (EGraphicType)int.Parse(reader.Value);
 			reader.Read();
 			reader.Read();
+			bool pointsEmpty = reader.IsEmptyElement;
 			reader.MoveToNextAttribute();
 			int num = int.Parse(reader.Value);
 			// Each point is an empty element with X and Y attributes, so one Read per point moves
@@ -216,7 +217,8 @@ namespace galriTra.Admin.Workplaces
 				// Points are appended, so the list must be empty before reading.
 				RL.Points.Add(item);
 			}
-			reader.Read();
+			if (!pointsEmpty)
+				reader.Read();
 			reader.Read();
 		}
 
