@@ -25,7 +25,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 			{
 				case ERelationType.rtypeTCP:
 					//TCP-отношение
-					if (idx == 11 || idx == 12 || idx == 13) //о-ШСЛС или Сервер-ШСЛС или ШСЛС-ШСЛС
+					if (idx == 11 || idx == 12 || idx == 13 || idx == 34) //о-ШСЛС или Сервер-ШСЛС или ШСЛС-ШСЛС
 					{
 						IWPParentLAN o1_tcp = o1 as IWPParentLAN;
 						IWPLAN o2_tcp = o2 as IWPLAN;
@@ -451,7 +451,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 			// ever returns for 22, 24 and 26. Anything unlisted falls through to rtypeGeneral.
 			if (forward)
 			{
-				if (idx == 11 || idx == 12 || idx == 13) //о-ШСЛС или Сервер-ШСЛС или ШСЛС-ШСЛС
+				if (idx == 11 || idx == 12 || idx == 13 || idx == 34) //о-ШСЛС или Сервер-ШСЛС или ШСЛС-ШСЛС
 				{
 					return ERelationType.rtypeTCP;
 				}
