@@ -579,7 +579,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 
             Point pp = new Point(e.X, e.Y);
             Form form = ParentForm;
-            pp = form.PointToScreen(pp);
+            pp = this.PointToScreen(pp);
             pp = ScrollH.PointToClient(pp);
             // Wheel input scrolls horizontally when Ctrl is held or the pointer is over the
             // horizontal bar. Otherwise it scrolls vertically.
