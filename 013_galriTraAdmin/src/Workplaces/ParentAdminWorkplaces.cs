@@ -253,6 +253,7 @@ namespace galriTra.Admin.Workplaces
                 if (!this.WPEditor.ModifiedFlag && this.Monopoly)
                 {
                     ClientStatic.CP.Admin_ClearMonopoly("WP");
+                    this.Monopoly = false;
                 }
             }
 
