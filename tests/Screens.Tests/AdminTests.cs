@@ -411,6 +411,27 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void MenuEntryMovedUpSavesBothEntriesOrder()
+		{
+			CPluginMenuModuleInfo first = new CPluginMenuModuleInfo() { Id = Guid.NewGuid(), MenuItemText = "First", Type = CPluginMenuModuleInfo.EMenuPluginType.Web, OrderIndex = 1 };
+			CPluginMenuModuleInfo second = new CPluginMenuModuleInfo() { Id = Guid.NewGuid(), MenuItemText = "Second", Type = CPluginMenuModuleInfo.EMenuPluginType.Web, OrderIndex = 2 };
+			lock (Server.AdminLock) { Server.MenuModules.Add(first); Server.MenuModules.Add(second); }
+			AdminPluginsMainControl scr = (AdminPluginsMainControl)Open(ERoleRights.ViewAdminPlugins);
+			Field<lanvariaTabPanel>(scr, "Tab").ActiveTabIndex = 1;
+			scr.RefreshData_Menus();
+			MenuListControl list = Field<MenuListControl>(scr, "m_MenuListControl");
+			OGrid2 grid = Field<OGrid2>(list, "grdList");
+			Assert.True(Pump(() => grid.RowCount == 2 && Field<int>(list, "m_btUpStopX") > 0, 5000));
+
+			// The second entry's up arrow, clicked with the pointer.
+			int row = Enumerable.Range(0, grid.RowCount).First(h => ((CPluginMenuModuleInfo)grid.GetRow(h)).Id == second.Id);
+			Rectangle r = grid.GetCellBounds(row, Field<CDataColumn>(list, "colOrder"));
+			ScriptEditorTests.Xdo(grid, new Point((Field<int>(list, "m_btUpStartX") + Field<int>(list, "m_btUpStopX")) / 2, r.Y + r.Height / 2), "click 1");
+			Assert.True(Pump(() => { lock (Server.AdminLock) return Server.MenuModules.Find(m => m.Id == second.Id).OrderIndex == 1; }, 5000));
+			lock (Server.AdminLock) Assert.Equal(2, Server.MenuModules.Find(m => m.Id == first.Id).OrderIndex);
+		}
+
+		[Fact]
 		public void AppliedPluginReachesTheClientAndItsMenuFormOpens()
 		{
 			lanvaria.Classes.AppConfiguration.UpdateValues(new System.Collections.Hashtable() { { "PlugRegLoadType", "0" } });

@@ -353,5 +353,22 @@ namespace Screens.Tests
 			File.Delete(csv);
 			File.Delete(png);
 		}
+
+		[Fact]
+		public void MapLockIsTakenAgainWhenTheMapIsShownAgain()
+		{
+			LogIn("admin", "admin");
+			ClientStatic.StartCallback();
+			Open(ERoleRights.ViewAdminOfficeMap);
+			CUser other = null; CWorkPlace wp = null; LoginData data = null;
+			ClientHandler second = new ClientHandler(Server);
+			Assert.Equal(0, second.Login(ELoginMode.Lanvaria, "admin", "admin", "", "t4", ref other, ref wp, ref data));
+			Assert.False(second.Admin_SetMonopoly("WP"));
+
+			// Hidden with no edits (the lock is let go), then shown again: the lock is this session's again.
+			Open(ERoleRights.ViewAdminLines);
+			Open(ERoleRights.ViewAdminOfficeMap);
+			Assert.False(second.Admin_SetMonopoly("WP"));
+		}
 	}
 }
