@@ -122,6 +122,45 @@ namespace Screens.Tests
 			Assert.False(File.Exists(serverFile));
 			Assert.False(File.Exists(ClientFormUtils.ClientFormFileLocalAbsPath(saved)));
 		}
+
+		[Fact]
+		public void FormWithARightOfAGoneUserShowsItsOtherRights()
+		{
+			ClientFormsControl scr = (ClientFormsControl)OpenAdmin("Формы клиентов");
+			ClientFormList list = Field<ClientFormList>(scr, "m_ClientFormList");
+			Invoke(list, "lanvariaButtonBar1_OnButtonPressed", 1);
+			Application.DoEvents();
+			Field<lanvariaTextEdit>(Field<ClientFormEditorCommon>(scr, "m_EditorCommon"), "txtFormName").Text = "Карточка";
+			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
+			Application.DoEvents();
+			FormCtrl designer = Field<FormCtrl>(Field<ClientFormEditorForm>(scr, "m_EditorForm"), "m_FormDesigner");
+			FormGroupPlace place = Field<FormGroupPlace>(designer, "m_Place");
+			place.UserPaintPanel_MouseDown(place.Panel, Click);
+			Place(designer.Designer, EFormObject.TextEdit, (FormGroup)Assert.Single(designer.Groups));
+			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
+			Application.DoEvents();
+			ClientFormEditorRights rights = Field<ClientFormEditorRights>(scr, "m_EditorRights");
+			TreeSimpleItemInfo operators = rights.TreeEditFormRigths[0].Children.Cast<TreeSimpleItemInfo>().First(i => i.Text == "Operators");
+			operators.Checked = true;
+			Invoke(rights, "treeEditFormRigths_NodeChecked", operators, true);
+			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
+			Invoke(scr, "Editor_SaveServerClick");
+			Invoke(scr, "Editor_ExitClick");
+
+			// A user since deleted holds the form's first right; opened again, the group's right is shown.
+			CClientForm saved = Assert.Single(Server.ClientForms);
+			lock (Server.ClientForms) saved.RigthEditForm.Insert(0, new CClientFormRigth(Guid.NewGuid(), false));
+			list.RefreshData();
+			Invoke(list, "lanvariaButtonBar1_OnButtonPressed", 2);
+			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
+			Application.DoEvents();
+			Invoke(scr, "Editor_NextClick", null, EventArgs.Empty);
+			Application.DoEvents();
+			operators = rights.TreeEditFormRigths[0].Children.Cast<TreeSimpleItemInfo>().First(i => i.Text == "Operators");
+			Assert.True(operators.Checked);
+			Invoke(scr, "Editor_ExitClick");
+			Invoke(list, "lanvariaButtonBar1_OnButtonPressed", 3);
+		}
 	}
 }
 
