@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using galriTra.Admin.Workplaces;
 using Xunit;
@@ -50,6 +51,17 @@ namespace Client.Tests
 			CRelationLine read = (CRelationLine)back.LineList[1];
 			Assert.Equal("Corridor", read.Title);
 			Assert.Equal(new Point(15, 150), Assert.Single(read.Points));
+		}
+
+		[Fact]
+		public void NamesWithNumbersSortByTheNumber()
+		{
+			System.Collections.ArrayList rooms = new System.Collections.ArrayList()
+			{
+				new CObjectWPRoom(1, "Room 100", 10, 10, 0), new CObjectWPRoom(2, "Room 19", 10, 10, 0), new CObjectWPRoom(3, "Room 2", 10, 10, 0)
+			};
+			rooms.Sort();
+			Assert.Equal(new[] { "Room 2", "Room 19", "Room 100" }, rooms.Cast<CObjectWP>().Select(r => r.Name));
 		}
 
 		[Fact]

@@ -355,6 +355,32 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void SipGateWithAnIncomingStreamIsLinkedToAnIpPhone()
+		{
+			LogIn("admin", "admin");
+			ClientStatic.StartCallback();
+			ParentAdminWorkplaces scr = (ParentAdminWorkplaces)Open(ERoleRights.ViewAdminOfficeMap);
+			WPEditorControl ed = Field<WPEditorControl>(scr, "WPEditor");
+			CObjectWPSipGate gate = (CObjectWPSipGate)Add(ed, "miAddGate_Click", 100, 100);
+			CObjectWPIpPhone phone = (CObjectWPIpPhone)Add(ed, "miAddSip_Click", 300, 100);
+			gate.SipStreams.Add(new CSipChannelStream() { Id = Guid.NewGuid(), Name = "Trunk", LineType = ESipStreamLineType.Incoming });
+
+			// A link drawn with the tool window's link: from the gate to the phone, a click on each.
+			AdminUsersTests.Press(Field<ObjectPanelForm>(ed, "ObjectForm"), "Связь");
+			Control map = Field<Control>(ed, "pBox");
+			foreach (CObjectWP o in new CObjectWP[] { gate, phone })
+			{
+				Point at = new Point(o.Left + o.Width / 2 - Field<int>(ed, "offsX"), o.Top + o.Height / 2 - Field<int>(ed, "offsY"));
+				Invoke(map, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0));
+				Invoke(map, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+				Invoke(map, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+			}
+			CRelationLine line = Assert.Single(ed.Script.LineList.Cast<CRelationLine>());
+			Assert.Equal(ERelationType.rtypeTCP, line.Type);
+			Assert.Same(gate, phone.ParentLAN);
+		}
+
+		[Fact]
 		public void MapLockIsTakenAgainWhenTheMapIsShownAgain()
 		{
 			LogIn("admin", "admin");
