@@ -81,13 +81,13 @@ namespace galriTra.CallCenter.Indicators
 				int PastTicks = VGI.Ticks;
 				bool TooShort = false;
 
-				// An interval of 1 minute makes PassedInterval / 5 zero in integer division, so
-				// the tick test below could never pass; such graphs are redrawn on every tick.
+				// Graphs with an interval of 1 minute are redrawn on every tick; others after
+				// five ticks per minute of interval.
 				if (PassedInterval == 1)
 				{
 					TooShort = true;
 				}
-				else if (PastTicks * (PassedInterval / 5) >= PassedInterval)
+				else if (PastTicks >= PassedInterval * 5)
 				{
 					TooShort = true;
 				}
