@@ -30,6 +30,7 @@ namespace galriTra.CallCenter.Indicators
 		private System.Windows.Forms.UserControl m_ActiveControl = null;
 		// Список выбранных индикаторов
 		private System.Collections.ArrayList m_SelectedIndicators = new System.Collections.ArrayList();
+		private bool m_Cancelling = false;
 
 
 		public SIndicatorsControl()
@@ -178,6 +179,10 @@ namespace galriTra.CallCenter.Indicators
 				currSettings.ViewMode = EIndicatorPage.Values;
 			}
 
+			if (m_ActiveControl is SIndicatorsSettings)
+			{
+				m_SelectedIndicators = IndicatorsSettings.GetSelectedIndicators();
+			}
 			// Список индийкаторов выбранных
 			foreach (lanvaria.Objects.CCubeIndicator indicator in m_SelectedIndicators)
 			{
@@ -436,8 +441,8 @@ namespace galriTra.CallCenter.Indicators
 		/// </summary>
 		private void tabPanel_ValidateTabChanging(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			// Leaving a page commits its edits before the switch. The event is never cancelled.
-			if (m_ActiveControl is IndicatorSettingsMain)
+			// Leaving a page commits its edits before the switch, unless leaving by Cancel. The event is never cancelled.
+			if (m_ActiveControl is IndicatorSettingsMain && !m_Cancelling)
 			{
 				this.IndicatorSettingsMain.ApplyUpdates();
 
@@ -468,7 +473,15 @@ namespace galriTra.CallCenter.Indicators
 		private void IndicatorsSettingsEdit_CancelClick(object sender, System.EventArgs e)
 		{
 			// Cancel returns to the view tabs on the settings tab without saving the indicator.
-			HeaderChange(true, 2);
+			m_Cancelling = true;
+			try
+			{
+				HeaderChange(true, 2);
+			}
+			finally
+			{
+				m_Cancelling = false;
+			}
 		}
 
 		private void IndicatorsSettingsEdit_SaveClick(object sender, System.EventArgs e)
