@@ -685,6 +685,7 @@ namespace galriTra.CallCenter.Lists
     private void OkButton_Click(object sender, System.EventArgs e)
     {
       //Проходимся по таблице и заполняем записи
+      ArrayList addedRows = new ArrayList();
       try
       {
         // One new row is added for every pasted row, even when all of its mapped cells are null.
@@ -702,15 +703,22 @@ namespace galriTra.CallCenter.Lists
             tr[De.Value as string] = value;
           }
           // Rows are added one at a time. If an exception occurs partway, the rows already added
-          // stay in m_Table, and the form still closes.
+          // are removed from m_Table again, and the form stays open.
           m_Table.Rows.Add(tr);
+          addedRows.Add(tr);
         }
       }
       catch (System.Exception ex)
       {
+        foreach (System.Data.DataRow addedRow in addedRows)
+        {
+          m_Table.Rows.Remove(addedRow);
+        }
         ClientStatic.Log(ex);
+        MessageBox.Show(this, ex.Message, Tab.Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        return;
       }
-      // The form closes whether or not the fill succeeded. Errors are only logged.
+      // The form closes only when the fill succeeded.
       this.Close();
     }
 
