@@ -1672,23 +1672,28 @@ namespace galriTra.CallCenter.Statistics {
                 this.grdJournal.BeginUpdate();
                 // While this flag is set, CustomColumnDisplayText writes IsRecorded as "1" or "0"
                 // so exported files get a value instead of an empty drawn cell. It is cleared
-                // after the export; an exception from the export would leave it set and the grid
-                // in BeginUpdate.
+                // after the export, and the grid leaves BeginUpdate, even if the export fails.
                 this.m_NeedToFormat = true;
-                switch (type)
+                try
                 {
-                    case EExportType.Excel:
-                        this.grdJournal.ExportToExcel(s);
-                        break;
-                    case EExportType.HTML:
-                        this.grdJournal.ExportToHtml(s);
-                        break;
-                    case EExportType.Text:
-                        this.grdJournal.ExportToText(s);
-                        break;
+                    switch (type)
+                    {
+                        case EExportType.Excel:
+                            this.grdJournal.ExportToExcel(s);
+                            break;
+                        case EExportType.HTML:
+                            this.grdJournal.ExportToHtml(s);
+                            break;
+                        case EExportType.Text:
+                            this.grdJournal.ExportToText(s);
+                            break;
+                    }
                 }
-                this.m_NeedToFormat = false;
-                this.grdJournal.EndUpdate();
+                finally
+                {
+                    this.m_NeedToFormat = false;
+                    this.grdJournal.EndUpdate();
+                }
             }
         }
         #endregion
@@ -1907,9 +1912,12 @@ namespace galriTra.CallCenter.Statistics {
 
         private void grdJournal_CustomColumnDisplayText(object sender, galriTra.Controls.OGrid2.CustomColumnDisplayTextEventArgs e) {
             if ((e.Column == colIsRecorded) && this.m_NeedToFormat) {
-                // A non-bool value, including the int the draw code reads, is written as "0" here.
+                // A bool or the int the draw code reads is written as "1" or "0"; any other value as "0".
                 if ((e.Value != null) && (e.Value is bool)) {
                     e.DisplayText = ((bool)e.Value ? "1" : "0");
+                }
+                else if ((e.Value != null) && (e.Value is int)) {
+                    e.DisplayText = ((int)e.Value == 1 ? "1" : "0");
                 }
                 else {
                     e.DisplayText = "0";
