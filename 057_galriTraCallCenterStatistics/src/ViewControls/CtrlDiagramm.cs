@@ -139,6 +139,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
                                 name += (j == 0 ? "" : "/") + o.ToString();
                             }
 
+                            if (Convert.IsDBNull(r[par.ValueFields[0]])) continue;
                             float value = (float)Convert.ToDouble(r[par.ValueFields[0]]);
                             string viewCaption = "";
                             string tag;
