@@ -109,10 +109,10 @@ namespace galriTra.CallCenter.Statistics.ViewControls
                         name += (j == 0 ? "" : "/") + o.ToString();
                     }
 
-                    double value = Convert.ToDouble(r[par.ValueFields[0]]);
+                    double value = r[par.ValueFields[0]] is DBNull ? 0 : Convert.ToDouble(r[par.ValueFields[0]]);
                     for (int v = 1; v < par.ValueFields.Count; v++)
                     {
-                        double vd = Convert.ToDouble(r[par.ValueFields[v]]);
+                        double vd = r[par.ValueFields[v]] is DBNull ? 0 : Convert.ToDouble(r[par.ValueFields[v]]);
                     }
                 }
             }
