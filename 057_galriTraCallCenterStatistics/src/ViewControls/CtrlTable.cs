@@ -136,6 +136,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
             Grid.BeginUpdate();
             try
             {
+                m_ModifiedColumns.Clear();
                 if (m_Report != null)
                 {
                     if (m_Report.Type == ECubeReportType.cart_Dynamic
