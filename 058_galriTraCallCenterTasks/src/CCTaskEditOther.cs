@@ -979,7 +979,7 @@ namespace galriTra.CallCenter.Tasks
 				SetVal(folder, langString, iIvrSwitch[iIvrSwitch.IndexOf(new ItemInfo(m_Task.ExtraParameters.IvrStopsTask))]);
 
 				langString = Lang.Get(langPref + "queueoutputmode", "Режим вывода абонентов из очереди при освобождении операторов:");
-				SetVal(folder, langString, iQueueOutput[iQueueOutput.IndexOf(new ItemInfo(m_Task.ExtraParameters.QueueOutputMode))]);
+				SetVal(folder, langString, GetItem(iQueueOutput, m_Task.ExtraParameters.QueueOutputMode));
 
 				folder++;
 			}
