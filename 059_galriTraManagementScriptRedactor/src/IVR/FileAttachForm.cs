@@ -743,7 +743,9 @@ namespace galriTra.Management.ScriptRedactors.IVR
                 {
                     // The combo and category lists are rebuilt before the saved values are
                     // selected, because IndexOf below returns -1 for names not yet in the list.
+                    string savedSelfOwnedName = m_AttachedFile.SelfOwnedFileName;
                     FillCategoryAndFileComboboxes();
+                    m_AttachedFile.SelfOwnedFileName = savedSelfOwnedName;
 
                     switch (m_AttachedFile.AddressType)
                     {
