@@ -467,6 +467,7 @@ namespace galriTra.Mobile
 
 			try {
 				pnlLeft.Width = panelWidth;
+				pnlRight.Left = pnlLeft.Right;
 				pnlRight.Width = panelWidth;
 			} finally {
 				pnlFilter.ResumeLayout();
