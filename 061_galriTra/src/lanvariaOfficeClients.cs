@@ -299,9 +299,11 @@ namespace galriTra
                 }
                 catch (Exception ee)
                 {
-                    // A failed save is only logged. The code below still returns to browse mode,
-                    // so the edits are not retried.
+                    // A failed save is logged and reported; the control stays in edit mode so the
+                    // edits are kept.
                     ClientStatic.Log("OfficeClients", ee);
+                    ClientStatic.Notify.ShowWarning(ee.Message);
+                    return;
                 }
             }
 
