@@ -654,10 +654,9 @@ namespace galriTra.Office.Contragents
                 TreeSimpleItemInfo item = new TreeSimpleItemInfo();
                 item.ParentTree = cbxKeyWords.BoxTree;
                 item.Parent = null;
-                // Keyword rows are {id, name}. The tag is stored as Int32, while m_htKeyWords is
-                // keyed by the raw oKeyWord[0] and keywords typed by the user get a Guid key, so
-                // the key type of m_htKeyWords is not uniform.
-                item.Tag = Convert.ToInt32(oKeyWord[0]);
+                // Keyword rows are {id, name}. The tag holds the raw oKeyWord[0], the same value
+                // that keys m_htKeyWords; keywords typed by the user get a Guid key and tag.
+                item.Tag = oKeyWord[0];
                 item.Text = Convert.ToString(oKeyWord[1]);
                 cbxKeyWords.Items.Add(item);
                 // Hashtable.Add throws ArgumentException on a duplicate id or a duplicate name,
