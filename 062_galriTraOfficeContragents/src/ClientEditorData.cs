@@ -37,6 +37,8 @@ namespace galriTra.Office.Contragents
         private EColorGroup         m_eColorGroup;
         private ArrayList           m_alClientForms;
         private bool                m_bNeedRefresh;
+        private CClientFormItem     m_ShownFormItem         = null;
+        private CClientFormList     m_ShownFormList         = null;
 
         private lanvariaLabel lanvariaLabel1;
         private System.Windows.Forms.Panel pnlLists;
@@ -516,6 +518,8 @@ namespace galriTra.Office.Contragents
         }        
         private void CreateListStep3( CClientFormItem Form, CClientFormList FormList)
         {
+            m_ShownFormItem = Form;
+            m_ShownFormList = FormList;
             List.Folders.Clear();
 
             List.Hide();
@@ -547,10 +551,10 @@ namespace galriTra.Office.Contragents
 
                 ArrayList values = FormCtrl.Runner.Values;
 
-                // The form and sheet are taken from the combos, so they must still point at the
-                // sheet being shown when this runs.
-                CClientFormItem FormItem = cbxForms.SelectedItem as CClientFormItem;
-				CClientFormList FormList = cbxLists.SelectedItem as CClientFormList;
+                // The form and sheet are those last opened in FormCtrl, or taken from the combos
+                // when no sheet has been opened yet.
+                CClientFormItem FormItem = m_ShownFormItem != null ? m_ShownFormItem : cbxForms.SelectedItem as CClientFormItem;
+				CClientFormList FormList = m_ShownFormList != null ? m_ShownFormList : cbxLists.SelectedItem as CClientFormList;
 
                 ClientStatic.CP.OfficeContragents_SaveFormValues(FormItem.ClientForm.Id, FormItem.ClientForm.Name, FormList.Id, values);
             }
@@ -589,7 +593,7 @@ namespace galriTra.Office.Contragents
 						// shift keeps its sign, so 0xFF880000 gives -120 (one notch toward the
 						// user). The cursor is packed as x in the low word and y in the high word
 						// of LParam.
-						int delta = ((int)m.WParam) >> 16;
+						int delta = ((int)m.WParam.ToInt64()) >> 16;
 						Point cursor = new Point( (int)m.LParam );
 						MouseEventArgs args = new MouseEventArgs( MouseButtons.None, 0, cursor.X, cursor.Y, delta );
 						// The wheel is forwarded to FormCtrl before base processing, so the sheet
@@ -637,7 +641,10 @@ namespace galriTra.Office.Contragents
                     }
                     CClientFormItem SelectedFormItem = cbxForms.SelectedItem as CClientFormItem;
 
-                    CreateListStep2(SelectedFormItem);
+                    if (SelectedFormItem != null)
+                    {
+                        CreateListStep2(SelectedFormItem);
+                    }
 
                     break;
             }
@@ -652,7 +659,7 @@ namespace galriTra.Office.Contragents
             {
                 // cbxLists still holds the sheet of the previously shown form here, because
                 // CreateListStep2 refills it only after this prompt.
-                if (lanvariaMB.ShowQuestion(string.Format("Сохранить лист {0} формы {1}", SelectedListItem.Name, SelectedFormItem.ClientForm.Name), StyleType.YN) == DialogResult.Yes)
+                if (lanvariaMB.ShowQuestion(string.Format("Сохранить лист {0} формы {1}", SelectedListItem.Name, m_ShownFormItem.ClientForm.Name), StyleType.YN) == DialogResult.Yes)
                 {
                     // With no contragent bound, saving is left to whoever subscribed to SaveClick.
                     // Otherwise this panel saves the values itself.
@@ -684,7 +691,16 @@ namespace galriTra.Office.Contragents
 
         private void LinkLabelForm_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
         {
-            CClientFormItem FormItem = e.Link.LinkData as CClientFormItem;
+            CClientForm Form = e.Link.LinkData as CClientForm;
+            CClientFormItem FormItem = null;
+            foreach (CClientFormItem item in m_alClientForms)
+            {
+                if (Form != null && item.ClientForm.Id.Equals(Form.Id))
+                {
+                    FormItem = item;
+                    break;
+                }
+            }
 
             // Setting SelectedIndex raises cbxForms_SelectedIndexChanged, which moves on to the
             // sheet list. The combo is the only path that advances.
