@@ -95,11 +95,11 @@ namespace galriTra.Office.Contragents
                     {
                         titem = m_htTreeItems[Group.Id] as galriTra.Controls.TreeSimpleItemInfo;
                         titem.Checked = true;
-                        // Every table item has a parent, the root included, so Parent is never
-                        // null here.
-                        Pparent = (Guid)titem.Parent.Tag;
+                        // A group whose parent was missing at load has no Parent and does not
+                        // count toward the root.
+                        Pparent = titem.Parent != null ? (Guid)titem.Parent.Tag : Guid.Empty;
 
-                        if (Pparent == Guid.Empty)
+                        if (titem.Parent != null && Pparent == Guid.Empty)
                             iRootChecked++;
                     }
                     else
