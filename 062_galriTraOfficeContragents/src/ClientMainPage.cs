@@ -903,10 +903,10 @@ namespace galriTra.Office.Contragents
                     if (OnEdit != null)
                     {
                         int i = this.grvClients.FocusedRowHandle;
-                        // -1 means no focused row. The focused handle is mapped to a data source
+                        // A negative handle means no focused row. The focused handle is mapped to a data source
                         // index because sorting can make the view order differ from
                         // m_alContragents.
-                        if (i != -1)
+                        if (i >= 0)
                         {
                             OnEdit.Invoke((m_alContragents[this.grvClients.GetDataSourceRowIndex(i)] as CContragentRow).Contragent);
                         }
