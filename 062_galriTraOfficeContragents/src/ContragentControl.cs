@@ -209,6 +209,7 @@ namespace galriTra.Office.Contragents
 			if (m_Contragent == null)
 			{
 				m_Contragent = new CContragent();
+				m_EditorData.Contragent = m_Contragent;
 			}
 
 			m_Contragent.Code = m_EditorCommon.Code;
