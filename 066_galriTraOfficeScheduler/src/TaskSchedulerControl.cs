@@ -1044,11 +1044,10 @@ namespace galriTra.Office.Scheduler
 						// catch then logs it and stops the pass, leaving later tasks with their
 						// previous visibility.
 						if (res) res = PriorityBox.Items[Schedul.TaskList[i].Priority - 1].Checked;
-						// DirHash and ExeHash are keyed by user Id. The unboxing cast throws if a
-						// task names a user that Reload did not put in the hash, which the catch
-						// below turns into a logged, partial filter pass.
-						if (res) res = (bool)DirHash[Schedul.TaskList[i].Director.Id];
-						if (res) res = (bool)ExeHash[Schedul.TaskList[i].Executor.Id];
+						// DirHash and ExeHash are keyed by user Id. A task naming a user that
+						// Reload did not put in the hash is treated as unchecked and hidden.
+						if (res) res = true.Equals(DirHash[Schedul.TaskList[i].Director.Id]);
+						if (res) res = true.Equals(ExeHash[Schedul.TaskList[i].Executor.Id]);
 						Schedul.TaskList[i].Visible = res;
 					}
 
