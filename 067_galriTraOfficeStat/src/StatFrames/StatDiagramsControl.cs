@@ -853,7 +853,7 @@ namespace galriTra.Office.Stat.StatFrames
                 bool_filter.StartDate = DateTime.ParseExact(hi.Caption.Name, "dd.MM.yy", null);
                 // 23.59999 hours ends just before midnight, about 23:59:59.96, so the range covers
                 // one whole day.
-                bool_filter.StopDate = bool_filter.StartDate.AddHours(23.59999);
+                bool_filter.StopDate = bool_filter.StartDate.AddHours(23.99999);
                 _searched = true;
             }
             else
