@@ -733,7 +733,7 @@ namespace galriTra.Office.Stat.StatFrames
                     // The "before start" row covers midnight up to the filter's own start time.
                     filter.StopTime = m_Filter.StartTime;
                 }
-                else if (colIndex < 25)
+                else if (colIndex < 26)
                 {
                     // The grid's columns are its rows: index 0 is the date, 1 is "before start",
                     // 2..25 are hours 0..23, and 26 is "after stop". For example, index 5 gives
