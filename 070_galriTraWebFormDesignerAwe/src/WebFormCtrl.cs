@@ -1046,7 +1046,7 @@ namespace galriTra.WebFormDesignerAwe
          {
             // A main document that fails to load is still prepared. This closes the load bar and
             // re-arms page-exit handling, just as a successful load would.
-            if (e.Url.ToString().Equals(m_LoadedUrl))
+            if (e.IsMainFrame)
             {
                PrepareArea(e.Url.ToString());
                m_CanHandlePageExit = true;
