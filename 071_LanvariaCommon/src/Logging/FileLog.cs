@@ -32,6 +32,7 @@ namespace Lanvaria.Common.Logging
 					m_Prefix = prefix;
 
 					m_WriterThread = new Thread(ThreadProc);
+					m_WriterThread.IsBackground = true;
 					m_WriterThread.Start();
 				}
 			}
