@@ -73,9 +73,16 @@ namespace Lanvaria.Common.Logging
             sb.Append("('");
             sb.Append(m_Prefix);
             sb.Append("')   ");
-            // Unlike LogFormatter, this always runs AppDomain-style formatting, so a literal brace
-            // in a message without args throws FormatException.
-            sb.AppendFormat(message, args);
+            // A message without args is appended verbatim, so a literal brace in it is kept
+            // as written.
+            if (args == null || args.Length == 0)
+            {
+                sb.Append(message);
+            }
+            else
+            {
+                sb.AppendFormat(message, args);
+            }
             return sb.ToString();
         }
     }
