@@ -75,6 +75,7 @@ namespace Lanvaria.Common.Timers
 
         private void TimerCallback(object state)
         {
+            Timer firedTimer = m_Timer;
             try
             {
                 if (m_Callback != null)
@@ -92,7 +93,7 @@ namespace Lanvaria.Common.Timers
             {
                 // Clears a one-shot timer even when the callback throws, so Start works again
                 // afterwards.
-                if (!m_Periodical)
+                if (!m_Periodical && m_Timer == firedTimer)
                 {                    
                     Stop();
                 }
