@@ -299,6 +299,14 @@ namespace lanvaria.FileService
                 {
                     LogServer.TcpLog.Write(string.Format("<-X- ({0}) {1}. Exception", query.qid, query.operation));
                 }
+                try
+                {
+                    SendError(query, "Error processing query. " + E.Message);
+                }
+                catch (Exception E2)
+                {
+                    LogServer.Log.Write(E2.ToString());
+                }
             }
         }
 
@@ -459,7 +467,7 @@ namespace lanvaria.FileService
             while (en.MoveNext())
             {
                 string dirroot = (string)en.Key;
-                if (relpath.StartsWith(dirroot))
+                if (relpath == dirroot || relpath.StartsWith(dirroot + "\\"))
                 {
                     cat = en.Value as SubPathCategory;
                     cat.LastAccessTick = query.rcvTick;
@@ -734,6 +742,11 @@ namespace lanvaria.FileService
             FileAccess access = FileAccess.Write;            
             CloseHandle(hash);
             FileHandle hnd = CreateHandle(query, path, hash, mode, access);
+            if (hnd == null)
+            {
+                SendError(query, "File could not be created");
+                return;
+            }
             if (cat != null)
             {
                 hnd.inactiveTimeout = cat.CloseTimeout;
@@ -993,7 +1006,7 @@ namespace lanvaria.FileService
             {
                 dpath = Path.GetDirectoryName(path2);
                 Directory.CreateDirectory(dpath);
-                if (File.Exists(path2))
+                if (File.Exists(path1) && File.Exists(path2))
                 {
                     File.Delete(path2);
                 }
@@ -1037,7 +1050,7 @@ namespace lanvaria.FileService
             {
                 dpath = Path.GetDirectoryName(path2);
                 Directory.CreateDirectory(dpath);
-                if (File.Exists(path2))
+                if (File.Exists(path1) && File.Exists(path2))
                 {
                     File.Delete(path2);
                 }
