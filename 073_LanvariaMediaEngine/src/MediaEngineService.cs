@@ -139,7 +139,8 @@ namespace Lanvaria.MediaEngine
         }
 
         /// <summary>
-        /// Tries pairs in round-robin order until the native bind succeeds. Each failed pair is
+        /// Tries pairs in round-robin order until the native bind succeeds, at most as many times
+        /// as the interface has pairs. Each failed pair is
         /// marked FREE again before the next is taken, so a pair that failed once can be tried
         /// again later.
         /// </summary>
@@ -147,9 +148,28 @@ namespace Lanvaria.MediaEngine
         {
             m_Log.Write( "MediaEngineService.BindRtpStream -- stream '{0}', iface: {1}", rtpStream.Name, iface );
 
+            // A pooled stream still holds its previous pair; it is returned once the new bind succeeds.
+            IPAddress oldIface = rtpStream.LocalInterface;
+            int oldPort = rtpStream.LocalPort;
+
             PortPair pair = null;
+            int attemptsLeft = GetRtpPortPairCount( iface );
             do
             {
+                if( attemptsLeft <= 0 )
+                {
+                    if( pair != null )
+                    {
+                        lock( m_Lock )
+                        {
+                            pair.Status = PortPair.EStatus.FREE;
+                        }
+                    }
+                    m_Log.Error( "MediaEngineService.BindRtpStream -- no port pair could be bound" );
+                    return false;
+                }
+                attemptsLeft -= 1;
+
                 // Passing the previous pair frees it inside the same lock that picks the next one.
                 pair = GetNextRtpPorts( iface, pair );
                 if( pair == null )
@@ -159,6 +179,14 @@ namespace Lanvaria.MediaEngine
                 }
             }
             while( rtpStream.BindSockets( iface, pair.FirstPort, pair.SecondPort ) == false );
+
+            if( oldIface != null && oldPort != 0 )
+            {
+                lock( m_Lock )
+                {
+                    ReleaseRtpPorts( oldIface, oldPort );
+                }
+            }
 
             m_Log.Write( "MediaEngineService.BindRtpStream -- ok, binded to ports {0} & {1}", pair.FirstPort, pair.SecondPort );
             return true;
@@ -192,14 +220,26 @@ namespace Lanvaria.MediaEngine
                     // return ports
                     ReleaseRtpPorts( iface, port );
 
+                    // An unbound stream reports IPAddress.Any, not the interface it was created
+                    // for, so its list is found by the stream itself.
+                    IPAddress key = null;
+                    foreach( KeyValuePair<IPAddress, List<RtpMediaStream>> entry in m_RtpStreams )
+                    {
+                        if( entry.Value.Contains( rtpStream ) )
+                        {
+                            key = entry.Key;
+                            break;
+                        }
+                    }
+
                     // move from allocated list
                     List<RtpMediaStream> list = null;
-                    if( m_RtpStreams.TryGetValue( iface, out list ) == true )
+                    if( key != null && m_RtpStreams.TryGetValue( key, out list ) == true )
                     {
                         found = list.Remove( rtpStream );
                         if( list.Count == 0 )
                         {
-                            m_RtpStreams.Remove( iface );
+                            m_RtpStreams.Remove( key );
                         }
                     }
                 }
@@ -383,6 +423,20 @@ namespace Lanvaria.MediaEngine
         }
 
 
+        private int GetRtpPortPairCount( IPAddress iface )
+        {
+            lock( m_Lock )
+            {
+                InterfacePortList list = null;
+                if( m_PortTable.TryGetValue( iface, out list ) == false )
+                {
+                    return 0;
+                }
+                return list.Ports.Count;
+            }
+        }
+
+
         private PortPair ReleaseAndGetNextRtpPorts( PortPair portPair, IPAddress iface )
         {
             lock( m_Lock )
@@ -503,6 +557,11 @@ namespace Lanvaria.MediaEngine
             // clear alive streams
             foreach( RtpMediaStream stream in mainList )
             {
+                List<RtpMediaStream> pooled = null;
+                if( m_RtpStreamPool.TryGetValue( iface, out pooled ) == true && pooled.Contains( stream ) )
+                {
+                    continue;
+                }
                 StopAndUnbindStream( stream );
                 if( MediaEngineLib.DestroyRtpStream( stream ) == false )
                 {
