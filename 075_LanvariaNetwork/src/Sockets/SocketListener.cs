@@ -190,6 +190,10 @@ namespace Lanvaria.Network.Sockets
                 catch (SocketException)
                 {
                 }
+                catch (ObjectDisposedException)
+                {
+                    selectList.Clear();
+                }
 
                 // After a SocketException the list is untouched, so every socket is treated as
                 // ready for this pass.
