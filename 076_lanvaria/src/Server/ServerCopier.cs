@@ -738,7 +738,7 @@ namespace lanvaria.Server
             foreach (string cfgFile in cfgFiles)
             {
                 string oldfile = cfgFile.Replace(NewPath, LanvariaApp.StartupDirectory);
-                if (oldfile.ToLower().IndexOf("websock") != 0)
+                if (Path.GetFileName(oldfile).ToLower().IndexOf("websock") != 0)
                     UpdateConfigurationFile(cfgFile, oldfile);
             }
 
