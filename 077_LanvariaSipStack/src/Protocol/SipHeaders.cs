@@ -255,9 +255,9 @@ namespace Lanvaria.SipStack.Protocol
 				return false;
 			}
 
-			// The first ':' splits host from port, so IPv6 literals in brackets would split at the
-			// wrong place.
-			pos = m_host.IndexOf(':');
+			// The first ':' after any bracketed IPv6 literal splits host from port; the brackets
+			// stay part of the host.
+			pos = m_host.IndexOf(':',m_host[0] == '[' ? Math.Max(m_host.IndexOf(']'),0) : 0);
 			if (pos != -1) {
 				if (pos + 1 >= m_host.Length) {
 					return false;
