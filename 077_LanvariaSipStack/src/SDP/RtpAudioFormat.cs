@@ -293,8 +293,8 @@ namespace Lanvaria.SipStack.SDP
         /// </summary>
         private static RtpAudioFormat extractRtpFormat(SdpMediaDescription sdpMedia, string fmt)
         {
-            // A negative or large number still parses. The table lookup later guards only the
-            // upper bound.
+            // A negative or large number still parses. The table lookup later guards both
+            // bounds.
             int payload = 0;
             // The given payload, must be integer.
             if (!Int32.TryParse(fmt, out payload))
@@ -347,13 +347,13 @@ namespace Lanvaria.SipStack.SDP
                 }
                 else if (attr.Name == "fmtp")
                 {
-                    string[] val = attr.Value.Split(new char[] { ' ' },
+                    string[] val = attr.Value.Split(new char[] { ' ' }, 2,
                                                     StringSplitOptions.RemoveEmptyEntries);
-                    // Only the first space-separated token after the payload is kept. Parameters
-                    // containing spaces are cut at the first space.
+                    // Everything after the payload is kept as the parameter string, including
+                    // any spaces inside it.
                     if (val.Length >= 2 && val[0] == fmt)
                     {
-                        format.SpecificParameters = val[1];
+                        format.SpecificParameters = val[1].Trim();
                     }
                 }
             }
@@ -361,8 +361,8 @@ namespace Lanvaria.SipStack.SDP
             // If no rtpmap attribute found in SDP, create default format by payload.
             if (format.Payload == -1)
             {
-                // A negative payload passes this check and would index out of range.
-                if (payload < m_knownRegisteredFormats.Length)
+                // Payloads outside the table range are treated as unknown.
+                if (payload >= 0 && payload < m_knownRegisteredFormats.Length)
                 {
                     RtpAudioFormat defFormat = m_knownRegisteredFormats[payload];
                     // The Payload comparison also rejects empty slots of the table, such as 1 or
