@@ -240,7 +240,9 @@ namespace Lanvaria.SipStack.Transport
 
             // находим нужный сокет для отправки
             Socket sock = null;
-            // m_Transports is read here without taking m_LockTransports.
+            // m_Transports is read here under m_LockTransports.
+            lock (m_LockTransports)
+            {
             foreach (TransportInfo info in m_Transports)
             {
                 if (info.LocalEndPoint.Address.Equals(localEndpoint.Address) &&
@@ -249,6 +251,7 @@ namespace Lanvaria.SipStack.Transport
                     sock = info.Socket;
                     break;
                 }
+            }
             }
             if (sock == null)
             {
@@ -281,6 +284,10 @@ namespace Lanvaria.SipStack.Transport
             {
                 m_Log.Error("TransportManager.SendMessage -- {0}", err);
             }
+            catch (ObjectDisposedException err)
+            {
+                m_Log.Error("TransportManager.SendMessage -- {0}", err);
+            }
 
             return res;
         }
@@ -298,8 +305,9 @@ namespace Lanvaria.SipStack.Transport
 
             try
             {
-                // One 2048-byte buffer is reused for every datagram in this call; each message is
-                // decoded into its own string before the next read overwrites the buffer.
+                // One buffer, at least 2048 bytes and grown to the queued size when needed, is reused
+                // for every datagram in this call; each message is decoded into its own string
+                // before the next read overwrites the buffer.
                 byte[] buff = new byte[2048];
                 // ReceiveFrom replaces this endpoint with the sender's address, and it is reused
                 // for each datagram.
@@ -313,6 +321,7 @@ namespace Lanvaria.SipStack.Transport
                     // Available of zero means nothing is queued, which ends the loop without a
                     // blocking read.
                     if (lenAvail <= 0) break;
+                    if (buff.Length < lenAvail) buff = new byte[lenAvail];
                     PerformanceTester timer = new PerformanceTester();
                     timer.Start();
                     int lenRead = sock.ReceiveFrom(buff, ref remoteEndpoint);
