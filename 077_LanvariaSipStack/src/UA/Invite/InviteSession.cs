@@ -1237,6 +1237,7 @@ namespace Lanvaria.SipStack.UA.Invite
 			if (acceptCancel && transaction != null)
 			{
 				SipMessage response = new SipMessage();
+				response.StartLine.StatusCode = EStatusCode.CODE_481_CALL_TRANSACTION_DOES_NOT_EXIST;
 
 				CreateGeneralResponse(cancel, response);
 
@@ -1248,6 +1249,7 @@ namespace Lanvaria.SipStack.UA.Invite
 					Terminate();
 					return;
 				}		
+				return;
 			}
 
 
@@ -1314,6 +1316,7 @@ namespace Lanvaria.SipStack.UA.Invite
 			if (acceptCancel && transaction != null)
 			{
 				SipMessage response = new SipMessage();
+				response.StartLine.StatusCode = EStatusCode.CODE_481_CALL_TRANSACTION_DOES_NOT_EXIST;
 
 				CreateGeneralResponse(cancel, response);
 
@@ -1325,7 +1328,7 @@ namespace Lanvaria.SipStack.UA.Invite
 					Terminate();
 					return;
 				}
-	
+				return;
 			}
 
 
@@ -1665,8 +1668,9 @@ namespace Lanvaria.SipStack.UA.Invite
 					if (m_Disconnecting) 
 					{
 						// In the early dialog a 2xx received during a disconnect is answered with
-						// BYE, but Terminate is not called here.
+						// BYE, and the session is terminated.
 						SendBye();
+						Terminate();
 
 						notifyUser = false;
 						return;
