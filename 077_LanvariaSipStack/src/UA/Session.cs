@@ -504,7 +504,11 @@ namespace Lanvaria.SipStack.UA
 			response.To.CopyFrom(request.To);
 			//если не сущ тег То в запросе и ответ не 100 Trying, то создать его и послать в ответе.
 			if(!response.To.HeaderParams.Contains("tag") && response.StartLine.StatusCode != Protocol.EStatusCode.CODE_100_TRYING)
-				response.To.HeaderParams["tag"] = this.GenerateTag();
+			{
+				if(m_Dialog.LocalTag == null || m_Dialog.LocalTag == "")
+					m_Dialog.LocalTag = this.GenerateTag();
+				response.To.HeaderParams["tag"] = m_Dialog.LocalTag;
+			}
 			//если локальная точка ответа не задана, то берем ее из диалога
 			if(response.LocalPoint.Address.Equals(IPAddress.Any) && response.LocalPoint.Port == 0)
 			{
