@@ -95,13 +95,15 @@ namespace lanvaria.UI.Classes
 
             /// <summary>
             /// Orders by descending Rating, so Array.Sort puts the highest rating first. Equal
-            /// ratings never return 0, so their relative order after sorting is not fixed.
+            /// ratings return 0, so their relative order after sorting is not fixed.
             /// </summary>
             public int CompareTo(object obj)
             {
                 if (Rating < (obj as CLanguage).Rating)
                     return 1;
-                return -1;
+                if (Rating > (obj as CLanguage).Rating)
+                    return -1;
+                return 0;
             }
 
             public override string ToString()
@@ -169,8 +171,9 @@ namespace lanvaria.UI.Classes
                 string language = attr_lang == null ? "" : attr_lang.Value;
                 int rating = attr_rat == null ? 0 : CStatic.IntParse(attr_rat.Value, 0);
                 m_CurrentLanguage = new CLanguage(langfile, language, rating);
-                // The table is not cleared before rebuilding, so keys from the previously loaded
-                // language that the new file lacks keep their old values.
+                // The table is cleared before rebuilding, so keys from the previously loaded
+                // language that the new file lacks do not keep their old values.
+                m_Hash.Clear();
                 HashRebuild(m_Xml, "");
             }
             else
@@ -196,6 +199,7 @@ namespace lanvaria.UI.Classes
             m_CurrentLanguage = language;
             if (m_Xml != null)
             {
+                m_Hash.Clear();
                 HashRebuild(m_Xml, "");
             }
             else
