@@ -447,6 +447,9 @@ namespace lanvaria.UI.Components
 			rect.Offset(-0.5f, -0.5f);
 			float roundX, roundY;
 			float roundDiameter = radius * 2;
+			// A radius of zero or less gives square corners.
+			if (radius <= 0)
+				ButtonRound = 0;
 			var path = new GraphicsPath();
 			// north-west
 			roundX = rect.Left;
