@@ -67,6 +67,13 @@ namespace lanvaria.UI.Components
       e.Cancel = true;
     }
 
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing)
+        Application.Idle -= new EventHandler(Application_Idle);
+      base.Dispose(disposing);
+    }
+
     protected override void OnActivated(EventArgs e)
     {
       // 0x86 is WM_NCACTIVATE with wParam 1, which keeps the owner form's caption drawn as active
