@@ -208,6 +208,7 @@ namespace lanvaria.UI.Components
             p.Hover = hover;
 			p.Down = down;
 			p.Checked = m_Checked;
+			p.BoxColor = m_BoxColor;
             DrawRadioButton(e.Graphics, p);
 
             // Text starts 5 pixels right of the box and spans the remaining width; top -1 nudges
