@@ -33,17 +33,8 @@ namespace lanvaria.UI.Components {
         public float AverageRepaintTime { get { return m_AverageRepaintTime; } }
 
         protected override void OnPaint(PaintEventArgs e) {
+            tick = Environment.TickCount;
             base.OnPaint(e);
-            // The first measurement runs from control creation, since tick is set by its field
-            // initialiser; afterwards tick is never updated, so this value keeps growing from
-            // creation time.
-            m_LastRepaintTime = Environment.TickCount - tick;
-            m_RepaintCount++;
-            // Running mean: with avg 10 over 3 paints and a new value 14, the result is
-            // (10*3+14)/4 = 11.
-            m_AverageRepaintTime =
-                ((m_AverageRepaintTime * (m_RepaintCount - 1)) + m_LastRepaintTime) /
-                m_RepaintCount;
 
             e.Graphics.DrawString(
                 "count\t= "+m_RepaintCount+
@@ -53,6 +44,16 @@ namespace lanvaria.UI.Components {
                 Brushes.Black,
                 new Rectangle(10,10,500,100)
                 );
+
+            // The measurement runs from the start of this paint, since tick is reset
+            // at the top of OnPaint, to the end of drawing.
+            m_LastRepaintTime = Environment.TickCount - tick;
+            m_RepaintCount++;
+            // Running mean: with avg 10 over 3 paints and a new value 14, the result is
+            // (10*3+14)/4 = 11.
+            m_AverageRepaintTime =
+                ((m_AverageRepaintTime * (m_RepaintCount - 1)) + m_LastRepaintTime) /
+                m_RepaintCount;
         }
 
         /// <summary>
