@@ -17,7 +17,10 @@ namespace Lanvaria.WebServerLibrary.Objects
 
 		public static int Next(int max)
 		{
-			return strnd.Next(max);
+			lock (strnd)
+			{
+				return strnd.Next(max);
+			}
 		}
 
 		public static void NextBytes(byte[] buf)
