@@ -22,6 +22,46 @@ namespace Lanvaria.WebServerLibrary.Objects
         {
         }
 
+        // ограничивает десериализацию типами, ожидаемыми для поля
+        private sealed class FieldBinder : SerializationBinder
+        {
+            private readonly Type m_expected;
+            private readonly Assembly m_owner;
+            private readonly SNDeserializationBinder m_inner = new SNDeserializationBinder();
+
+            public FieldBinder(Type expected, Type owner)
+            {
+                m_expected = expected;
+                m_owner = owner.Assembly;
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type t = m_inner.BindToType(assemblyName, typeName);
+                if (t != null && IsAllowed(t))
+                    return t;
+                throw new SerializationException("Type '" + typeName + "' is not expected here");
+            }
+
+            private bool IsAllowed(Type t)
+            {
+                if (t.IsPrimitive || t.IsEnum || t == typeof(object) || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(Guid) || t == typeof(TimeSpan) || t == m_expected)
+                    return true;
+                if (t.IsArray)
+                    return IsAllowed(t.GetElementType());
+                if (t.Assembly == m_owner || (t.Assembly == m_expected.Assembly && t.Assembly != typeof(object).Assembly))
+                    return true;
+                if (t.IsGenericType && (t.Assembly == typeof(object).Assembly || t.Assembly == m_expected.Assembly))
+                {
+                    foreach (Type a in t.GetGenericArguments())
+                        if (!IsAllowed(a))
+                            return false;
+                    return true;
+                }
+                return false;
+            }
+        }
+
         protected virtual float XmlVersion
         {
             get
@@ -217,7 +257,7 @@ namespace Lanvaria.WebServerLibrary.Objects
                                         case "datetime":
                                             IFormatter fms = new BinaryFormatter();
                                             (fms as BinaryFormatter).AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
-                                            (fms as BinaryFormatter).Binder = new SNDeserializationBinder();
+                                            (fms as BinaryFormatter).Binder = new FieldBinder(typeof(long), type);
 
                                             object k = fms.Deserialize(mem);
                                             mem.Close();
@@ -236,7 +276,7 @@ namespace Lanvaria.WebServerLibrary.Objects
                                         // обычная сериализация
                                         IFormatter fm = new BinaryFormatter();
                                         (fm as BinaryFormatter).AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
-                                        (fm as BinaryFormatter).Binder = new SNDeserializationBinder();
+                                        (fm as BinaryFormatter).Binder = new FieldBinder(inf.FieldType, type);
 
                                         object k = fm.Deserialize(mem);
                                         mem.Close();
@@ -270,7 +310,7 @@ namespace Lanvaria.WebServerLibrary.Objects
                                     // обычная сериализация
                                     IFormatter fm = new BinaryFormatter();
                                     (fm as BinaryFormatter).AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
-                                    (fm as BinaryFormatter).Binder = new SNDeserializationBinder();
+                                    (fm as BinaryFormatter).Binder = new FieldBinder(pr.PropertyType, type);
 
                                     object k = fm.Deserialize(mem);
                                     mem.Close();
