@@ -182,6 +182,7 @@ namespace Lanvaria.WebServerLibrary.Tcp
         public void Close()
         {
             m_sslStream.Close();
+            m_socket.Close();
         }
         public void Shutdown(SocketShutdown how)
         {
