@@ -65,11 +65,10 @@ namespace galriTra.CallCenter.Indicators
                 int interval = VGI.Interval;
                 int ticks = VGI.Ticks;
                 bool mustbe_refreshed = false;
-                // Interval 1 is handled separately because 1 / 5 is 0 in integer division and the
-                // product could never reach 1. For interval 10: 10 / 5 = 2, so a refresh happens
-                // once ticks reaches 5, i.e. every 60 s.
+                // Interval 1 is refreshed on every tick; others after five ticks (one minute)
+                // per minute of interval, so interval 10 is refreshed every 10 minutes.
                 if (interval == 1) mustbe_refreshed = true;
-                else if (ticks * (interval / 5) >= interval)
+                else if (ticks >= interval * 5)
                     mustbe_refreshed = true;
 
                 // Parsed as (due && visible) || forceRefresh. A forced refresh ignores visibility
