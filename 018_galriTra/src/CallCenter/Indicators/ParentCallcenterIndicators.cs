@@ -38,6 +38,7 @@ namespace galriTra.CallCenter.Indicators
 		private bool m_ViewMode = true;
 		//Список выбранных индикаторов
 		private ArrayList m_SelectedIndicators = new ArrayList();
+		private bool m_Cancelling = false;
 		/// <summary>
 		/// Static, so the settings loaded in the constructor are kept per process and shared by
 		/// every instance; it is filled in the same order as m_SelectedIndicators.
@@ -177,6 +178,8 @@ namespace galriTra.CallCenter.Indicators
 			else
 				settings.ViewMode = EIndicatorPage.Values;
 
+			if(m_ActiveControl is SIndicatorsSettings)
+				m_SelectedIndicators = m_IndicatorsSettings.GetSelectedIndicators();
 			foreach(lanvaria.Objects.CCubeIndicator cc in m_SelectedIndicators)
 			{
 				// Defaults used when the indicator has no graph info or no open graph control: 10
@@ -470,7 +473,7 @@ namespace galriTra.CallCenter.Indicators
 		/// </summary>
 		private void tabPanel_ValidateTabChanging(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			if(m_ActiveControl is IndicatorSettingsMain)
+			if(m_ActiveControl is IndicatorSettingsMain && !m_Cancelling)
 			{
 				m_IndicatorSettingsMain.ApplyUpdates();
 			}
@@ -491,7 +494,15 @@ namespace galriTra.CallCenter.Indicators
 
 		private void Properties_CancelClick(object sender, EventArgs e)
 		{
-			HeaderChange(true, 2);
+			m_Cancelling = true;
+			try
+			{
+				HeaderChange(true, 2);
+			}
+			finally
+			{
+				m_Cancelling = false;
+			}
 		}
 
 		private void Properties_SaveClick(object sender, EventArgs e)
