@@ -612,11 +612,12 @@ namespace galriTra.CallCenter.Lists
 		/// <summary>
 		/// Appends one new row to m_Table per pasted row, filling only the mapped columns. A null
 		/// cell becomes an empty string, and unmapped columns keep the table's defaults. On an
-		/// exception the error is logged, rows already added stay in the table, and the dialog
-		/// closes anyway.
+		/// exception the error is logged and shown, rows already added are removed from the table
+		/// again, and the dialog stays open.
 		/// </summary>
 		private void OkButton_Click(object sender, EventArgs e)
 		{
+			ArrayList addedRows = new ArrayList();
 			try
 			{
 				for (int i = 0; i < this.m_RowsCount; i++)
@@ -631,11 +632,18 @@ namespace galriTra.CallCenter.Lists
 						dataRow[dictionaryEntry.Value as string] = text;
 					}
 					this.m_Table.Rows.Add(dataRow);
+					addedRows.Add(dataRow);
 				}
 			}
 			catch (Exception exception)
 			{
+				foreach (DataRow addedRow in addedRows)
+				{
+					this.m_Table.Rows.Remove(addedRow);
+				}
 				ClientStatic.Log(exception);
+				lanvariaMB.ShowError(exception.Message);
+				return;
 			}
 			base.Close();
 		}
