@@ -678,6 +678,11 @@ namespace galriTra.CallCenter.Statistics
 								comboBox.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
 								comboBox.MainColor = ClientColors.c_MainColor[(int)this.m_ColorGroup];
 								object filterElement = item.FilterElement;
+								object[] pair = filterElement as object[];
+								if (pair != null && pair.Length == 2 && (pair[0] == null || pair[0] is Type))
+								{
+									filterElement = pair[1];
+								}
 								int selectedIndex = -1;
 								ArrayList filterData = ClientStatic.CP.CallCenter_ReportSQL_GetUserFilterData(item.SqlQueryObtain);
 								ArrayList options = new ArrayList();
@@ -726,6 +731,10 @@ namespace galriTra.CallCenter.Statistics
 								if (item.FilterElement is object[])
 								{
 									object[] ids = (object[])item.FilterElement;
+									if (ids.Length == 2 && (ids[0] == null || ids[0] is Type) && (ids[1] == null || ids[1] is object[]))
+									{
+										ids = (ids[1] as object[]) ?? new object[0];
+									}
 									for (int k = 0; k < ids.Length; k++)
 									{
 										object value = ids[k];
