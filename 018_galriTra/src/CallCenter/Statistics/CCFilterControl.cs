@@ -773,6 +773,9 @@ namespace galriTra.CallCenter.Statistics
                                     lb6.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
                                     lb6.MainColor = ClientColors.c_MainColor[(int)m_ColorGroup];
                                     object userItemValue = fi.FilterElement;
+                                    Object[] pair = userItemValue as Object[];
+                                    if (pair != null && pair.Length == 2 && (pair[0] == null || pair[0] is Type))
+                                        userItemValue = pair[1];
                                     int userItemIndex = -1;
                                     // The user query runs again every time the filter is built.
                                     var sqlDataQueryObtain = ClientStatic.CP.CallCenter_ReportSQL_GetUserFilterData(fi.SqlQueryObtain);
@@ -819,6 +822,8 @@ namespace galriTra.CallCenter.Statistics
                                     if (fi.FilterElement is Object[])
                                     {
                                         Object[] arr = (Object[])fi.FilterElement;
+                                        if (arr.Length == 2 && (arr[0] == null || arr[0] is Type) && (arr[1] == null || arr[1] is Object[]))
+                                            arr = (arr[1] as Object[]) ?? new Object[0];
                                         for (int j = 0; j < arr.Length; j++)
                                         {
                                             arrayList.Add(arr[j]);
