@@ -156,6 +156,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
 								object V = DR[RepSQL.GroupFields1[f]];
 								Legend = Legend + (f==0?"":"/") + V.ToString();
 							}
+							if(Convert.IsDBNull(DR[RepSQL.ValueFields[0]]))continue;
 							// Casting to float keeps about seven digits, so 123456789 becomes
 							// 123456792.
 							float Number = (float)Convert.ToDouble(DR[RepSQL.ValueFields[0]]);
