@@ -92,8 +92,8 @@ namespace galriTra.CallCenter.Statistics.ViewControls
 
 		#region Обновление
 		/// <summary>
-		/// Nothing is displayed or kept. Each row's values are only converted, so a cell that
-		/// cannot be converted, such as DBNull, still throws here.
+		/// Nothing is displayed or kept. Each row's values are only converted; a DBNull cell
+		/// counts as 0.
 		/// </summary>
 		public void RefreshView()
 		{
@@ -118,12 +118,12 @@ namespace galriTra.CallCenter.Statistics.ViewControls
 								object V = DR[RepSQL.GroupFields1[f]];
 								Legend = Legend + (f==0?"":"/") + V.ToString();
 							}
-							float Number = (float)Convert.ToDouble(DR[RepSQL.ValueFields[0]]);
+							float Number = DR[RepSQL.ValueFields[0]] is DBNull ? 0 : (float)Convert.ToDouble(DR[RepSQL.ValueFields[0]]);
 							// Each assignment replaces the last, so Number ends as the row's final
 							// value field.
 							for(int r=1;r < RepSQL.ValueFields.Count;r++)
 							{
-								Number = (float)Convert.ToDouble(DR[RepSQL.ValueFields[r]]);
+								Number = DR[RepSQL.ValueFields[r]] is DBNull ? 0 : (float)Convert.ToDouble(DR[RepSQL.ValueFields[r]]);
 							}
 						}
 						break;
