@@ -140,6 +140,7 @@ namespace galriTra.CallCenter.Statistics.ViewControls
 			Grid.BeginUpdate();
 			try
 			{
+				m_ModifiedColumns.Clear();
 				if(m_Report!=null)
 				{
 					switch(m_Report.Type)
