@@ -49,7 +49,7 @@ namespace galriTra.CallCenter.Resources
 					}
 				}
 			}
-			catch (Exception) { }
+			catch (Exception ex) { Application.OnThreadException(ex); }
 
 			// Always forwarded so normal wheel handling still runs after subscribers.
 			base.WndProc(ref m);
