@@ -402,6 +402,43 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void Statistics_JournalExportedAsText_TheRecordedCallsMarked()
+		{
+			CallCenterStatistics screen = (CallCenterStatistics)Open(ERoleRights.ViewCallCenterStat);
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 0;
+			CCStatisticsJournal journal = Field<CCStatisticsJournal>(screen, "m_journal");
+			lanvariaCalendarComboBox jdates = Field<lanvariaCalendarComboBox>(journal, "cbxDate");
+			jdates.DateStart = new DateTime(2026, 12, 1);
+			jdates.DateStop = new DateTime(2026, 12, 2);
+			Field<lanvariaTimeComboBox>(journal, "cbxTime").TimeStart = DateTime.Today;
+			Field<lanvariaTimeComboBox>(journal, "cbxTime").TimeStop = DateTime.Today;
+			Invoke(journal, "RefreshData");
+
+			// Экспорт → text, the save dialog answered with a new file (Mono's dialog: its name box, then Save).
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+			const System.Reflection.BindingFlags A = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+			Timer t = NewTimer();
+			t.Tick += delegate
+			{
+				Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "DialogForm");
+				if (f == null) return;
+				t.Stop();
+				object dlg = f.GetType().GetFields(A).Where(x => typeof(CommonDialog).IsAssignableFrom(x.FieldType)).Select(x => x.GetValue(f)).First();
+				((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", A).GetValue(dlg)).Text = file;
+				((Button)typeof(FileDialog).GetField("openSaveButton", A).GetValue(dlg)).PerformClick();
+			};
+			t.Start();
+			try { Field<MenuItem>(journal, "BtnExportText").PerformClick(); }
+			finally { t.Stop(); t.Dispose(); }
+
+			// The five recorded calls of 1-2 December are written as 1 in the record column.
+			OGrid2 grid = Field<OGrid2>(journal, "grdJournal");
+			int col = Array.IndexOf((OGrid2.CDataColumn[])typeof(OGrid2).GetProperty("VisibleColumns", A).GetValue(grid), Field<OGrid2.CDataColumn>(journal, "colIsRecorded"));
+			Assert.Equal(5, File.ReadAllLines(file).Skip(1).Count(l => l.Split('\t')[col] == "1"));
+			File.Delete(file);
+		}
+
+		[Fact]
 		public void Statistics_WithoutTheJournalRight_AReportDoubleClickedInTheSettings_ShowsOnTheDiagramsTab()
 		{
 			CallCenterStatistics screen = (CallCenterStatistics)Open(ERoleRights.ViewCallCenterStat);
