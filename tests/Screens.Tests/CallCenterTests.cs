@@ -386,6 +386,34 @@ namespace Screens.Tests
 			Assert.Equal(-1, (int)((object[])Server.CC_Resources().Cast<CTaskResourceInfo>().Single(r => r.Id == task.Id).Val)[3]);
 		}
 
+		[Fact]
+		public void Tasks_AnIncomingIvrTaskWithAQueueOutputModeNotListed_OpensOnItsOtherTab()
+		{
+			LogIn("admin", "admin");
+			TaskProject project = new TaskProject() { Name = "Spring" };
+			Server.CC_SaveProject(project);
+			CCTasksControl screen = (CCTasksControl)Open(ERoleRights.ViewCallCenterTasks);
+			CCTasksView view = Field<CCTasksView>(screen, "tasksView");
+			lanvariaComboBox2 projects = Field<lanvariaComboBox2>(view, "cbxProject");
+			for (int i = 0; i < projects.Properties.Items.Count; i++)
+				if (projects.Properties.Items[i].ToString() == "Spring") projects.SelectedIndex = i;
+			CreateTask(view, 0, "Spring IVR");
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			Invoke(Field<CCTaskEditResources>(screen, "taskEditResources"), "buttonBar_OnButtonPressed", (int)ButtonTag.Save);
+			// An incoming IVR task whose stored queue output mode is 1, a code the page's list does not have.
+			Task ivr = Server.CC_CallTasks(project.Id).Single();
+			ivr.Parameters.TaskType = ETaskType.Ivr;
+			ivr.Parameters.IsOutputTask = false;
+			ivr.ExtraParameters.QueueOutputMode = 1;
+			Server.CC_SaveTask(ivr);
+
+			Invoke(view, "RefreshTasks");
+			Focus<object>(Field<lanvariaGridUI>(view, "grdTasks"), r => IdOf(r) == ivr.Id);
+			Invoke(view, "buttonBar_OnButtonPressed", 1);
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 3;
+			Assert.Equal(ivr.Id, Field<CCTaskEditOther>(screen, "taskEditOther").TaskInfo.Id);
+		}
+
 		/// <summary>Creates a task through TaskCreationForm (the dialog answered with the kind and name).</summary>
 		private static void CreateTask(CCTasksView view, int type, string name)
 		{
