@@ -340,7 +340,11 @@ namespace galriTra.Office.Monitoring.Sub
                 if (id != Guid.Empty)
                 {
                     // Puts focus back on the same workstation if it is still listed.
-                    Grid.LocateByValue(0, colId, id);
+                    int iFoc = Grid.LocateByValue(0, colId, id);
+                    if (iFoc >= 0)
+                    {
+                        Grid.FocusedRowHandle = iFoc;
+                    }
                     if (selRowsIds != null)
                     {
                         for (int i = 0; i < selRowsIds.Length; i++)
