@@ -232,12 +232,13 @@ namespace galriTra.Office.Contragents
 
 			m_Contragent.Groups.Clear();
 			// Only checked group items are kept; each is stored with its own Tag and its parent's
-			// Tag as Guids, so every item here must have a parent whose Tag holds a Guid.
+			// Tag as Guids. A group whose parent was missing at load has no Parent and is stored
+			// with Guid.Empty as its parent.
 			foreach (Guid TreeID in m_EditorGroup.TreeItems.Keys)
 			{
 				galriTra.Controls.TreeSimpleItemInfo Item = m_EditorGroup.TreeItems[TreeID] as galriTra.Controls.TreeSimpleItemInfo;
 				Guid ItemID = (Guid)Item.Tag;
-				Guid ParentID = (Guid)Item.Parent.Tag;
+				Guid ParentID = Item.Parent != null ? (Guid)Item.Parent.Tag : Guid.Empty;
 				if (Item.Checked)
 				{
 					m_Contragent.Groups.Add(new CContragentGroup(ItemID, Item.Text, ParentID));
