@@ -329,6 +329,33 @@ namespace Screens.Tests
 			Assert.Equal(wp.Id, Assert.Single(Server.ClosedWorkplaces));
 			Assert.DoesNotContain(Server.SessionsNow(), x => x.User.Login == "ivanov");
 		}
+
+		[Fact]
+		public void ConnectedClientsRefreshKeepsFocusOnTheSameWorkplace()
+		{
+			CUser u = null; CWorkPlace wp = null; LoginData data = null;
+			ClientHandler ivanov = new ClientHandler(Server);
+			Assert.Equal(0, ivanov.Login(ELoginMode.Lanvaria, "ivanov", "1234", "", "ivanov-pc", ref u, ref wp, ref data));
+			Assert.Equal(0, new ClientHandler(Server).Login(ELoginMode.Lanvaria, "petrova", "4321", "", "petrova-pc", ref u, ref wp, ref data));
+			MonitoringControl scr = (MonitoringControl)Open(ERoleRights.ViewAdminMonitoring);
+			Field<lanvariaTabPanel>(scr, "Tab").ActiveTabIndex = 2;
+			CtrlUsers users = Field<CtrlUsers>(scr, "m_Clients");
+			Invoke(users, "MonitorTimer_Tick", null, EventArgs.Empty);
+			OGrid2 ugrid = Field<OGrid2>(users, "Grid");
+			// petrova's row is clicked with the X server's mouse (xdotool, as a user's).
+			int row = Enumerable.Range(0, ugrid.RowCount).First(h => ((CUserConnection)ugrid.GetRow(h)).UserName == "Anna Petrova");
+			Rectangle cell = ugrid.GetCellBounds(row, Field<CDataColumn>(users, "colUserName"));
+			Point p = ugrid.PointToScreen(new Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2));
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "mousemove " + p.X + " " + p.Y + " click 1") { UseShellExecute = false }).WaitForExit();
+			Assert.True(Pump(() => ugrid.FocusedRowHandle == row, 3000));
+
+			// Between two ticks ivanov leaves and sidorov connects; the focus stays on petrova's row.
+			ivanov.Logoff();
+			Assert.Equal(0, new ClientHandler(Server).Login(ELoginMode.Lanvaria, "sidorov", "5678", "", "sidorov-pc", ref u, ref wp, ref data));
+			Invoke(users, "MonitorTimer_Tick", null, EventArgs.Empty);
+			Assert.Equal(3, ugrid.RowCount);
+			Assert.Equal("Anna Petrova", ((CUserConnection)ugrid.GetRow(ugrid.FocusedRowHandle)).UserName);
+		}
 		}
 
 	public class HardwareTests : AdminSession
