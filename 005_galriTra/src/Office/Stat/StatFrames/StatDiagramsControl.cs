@@ -1014,7 +1014,7 @@ namespace galriTra.Office.Stat.StatFrames
                     // Parses the bar label written as "dd.MM.yy" in RefreshData. StopDate lies on
                     // the same day.
                     pNewFilter.StartDate = DateTime.ParseExact(hi.Caption.Name, "dd.MM.yy", null);
-                    pNewFilter.StopDate = pNewFilter.StartDate.AddHours(23.59999);
+                    pNewFilter.StopDate = pNewFilter.StartDate.AddHours(23.99999);
                     needShow = true;
                     break;
                 case EStatisticsViewMode.ByHours:
