@@ -480,5 +480,40 @@ namespace Screens.Tests
 			Assert.Equal(0, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col9"))));
 			Assert.Equal(1, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col11"))));
 		}
+
+		// office (issue 46)
+
+		[Fact]
+		public void Mobile_StatsFilterPanels_DoNotOverlap()
+		{
+			MobileNumbersControl stat = Assert.IsType<MobileNumbersControl>(Open(ERoleRights.ViewAdminMobileStatistics));
+			MobileStatControl body = Field<MobileStatControl>(stat, "mobileStatControl");
+			body.ShowTab(1);
+			Application.DoEvents();
+			StatsControl stats = Field<StatsControl>(body, "m_Stats");
+			Panel left = Field<Panel>(stats, "pnlLeft"), right = Field<Panel>(stats, "pnlRight");
+			Assert.True(right.Left >= left.Right, left.Right + " > " + right.Left);
+			Assert.True(right.Right <= Field<Control>(stats, "btnShow").Left);
+		}
+
+		[Fact]
+		public void Statistics_TimeScale_ClickOnTheLastHour_JournalOfThatHour()
+		{
+			Field<System.Collections.Generic.List<lanvaria.ServerStandIn.StandInServer.OfficeCall>>(Server, "m_OfficeCalls")
+				.Add(new lanvaria.ServerStandIn.StandInServer.OfficeCall { Id = Guid.NewGuid(), Start = new DateTime(2026, 12, 2, 23, 20, 0), Length = 30, A = "5551001", B = "101" });
+			lanvariaStatControl screen = Assert.IsType<lanvariaStatControl>(Open(ERoleRights.ViewOfficeStatistics));
+			TypeDates(Field<lanvariaCalendarComboBox>(screen, "cbxDate"), new DateTime(2026, 12, 1), new DateTime(2026, 12, 3), Field<lanvariaTimeComboBox>(screen, "cbxTime"));
+			Type(Field<lanvariaTimeComboBox>(screen, "cbxTime"), new DateTime(1, 1, 1, 0, 0, 0).ToShortTimeString() + " - " + new DateTime(1, 1, 1, 23, 59, 0).ToShortTimeString());
+			Invoke(screen, "btnApply_Click", null, EventArgs.Empty);
+			Field<lanvariaTabPanel>(screen, "atpTop").ActiveTabIndex = 2;
+			OVerticalGrid scale = Field<OVerticalGrid>(Field<StatTimeScaleControl>(screen, "m_StatTimeScale"), "gridScale");
+			Application.DoEvents();
+			// the 23:00 row of 2 December (the second record)
+			int hour23 = Array.IndexOf(scale.Columns, scale.GetColumn("col23"));
+			Assert.Equal(1, scale.GetCellValue(1, hour23));
+			int y = scale.HeaderRowHeight + scale.Columns.Take(hour23).Where(c => c != scale.HeaderColumn && c.Visible).Sum(c => c.RowHeight);
+			ScriptEditorTests.Xdo(scale, new System.Drawing.Point(scale.HeaderColumnWidth + scale.ColumnWidth * 3 / 2, y + scale.Columns[hour23].RowHeight / 2), "click 1");
+			Assert.True(Pump(() => Field<StatJournalControl>(screen, "m_StatJournal").Journal.Rows.Count == 1, 5000));
+		}
 	}
 }
