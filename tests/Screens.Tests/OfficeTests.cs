@@ -515,5 +515,19 @@ namespace Screens.Tests
 			ScriptEditorTests.Xdo(scale, new System.Drawing.Point(scale.HeaderColumnWidth + scale.ColumnWidth * 3 / 2, y + scale.Columns[hour23].RowHeight / 2), "click 1");
 			Assert.True(Pump(() => Field<StatJournalControl>(screen, "m_StatJournal").Journal.Rows.Count == 1, 5000));
 		}
+
+		[Fact]
+		public void Clients_SaveFailsOnTheServer_CardStaysInEditWithNotice()
+		{
+			lanvariaOfficeClients screen = Assert.IsType<lanvariaOfficeClients>(Open(ERoleRights.ViewOfficeClients));
+			Key(Keys.Control | Keys.N);
+			FillCard(screen, "Romashka Ltd", "5551001", null);
+			int notices = galriTra.ClientStatic.Notify.Records.Length;
+			Server.Stop();
+			Key(Keys.F2);
+			Assert.Equal(3, Field<lanvariaTabPanel>(screen, "Tab").TabCount);
+			Assert.True(galriTra.ClientStatic.Notify.Records.Length > notices);
+			Assert.Equal("Romashka Ltd", Field<lanvariaTextEdit2>(Field<ClientEdit>(Field<ClientEditControl>(screen, "clientEdit"), "clientEdit"), "txeName").Text);
+		}
 	}
 }
