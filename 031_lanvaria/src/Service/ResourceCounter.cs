@@ -1233,7 +1233,15 @@ namespace lanvaria.Service
                     {
                         return;
                     }
-                    CThreadStartInfo order = m_Orders.Peek() as CThreadStartInfo;
+                    CThreadStartInfo order = null;
+                    lock (m_Orders.SyncRoot)
+                    {
+                        if (m_Orders.Count > 0) order = m_Orders.Peek() as CThreadStartInfo;
+                    }
+                    if (order == null)
+                    {
+                        return;
+                    }
                     uint k2 = now - order.OrderTick;
                     if (k2 < 300)
                     {
