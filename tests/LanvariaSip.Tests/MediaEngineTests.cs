@@ -50,5 +50,26 @@ namespace LanvariaSip.Tests
                 }
             }
         }
+
+        [Fact]
+        public void PooledStreamReboundManyTimesGivesItsOldPortsBack()
+        {
+            // Three port pairs (below the ephemeral range, so no other socket holds them); one stream pooled and bound again more often than that.
+            var service = new MediaEngineService(new DummyLog()) { MinPort = 23000, MaxPort = 23005 };
+            Assert.True(service.Create(Path.GetTempPath(), new[] { MediaEngineService.ELogFlags.Enabled }));
+            try
+            {
+                for (int i = 0; i < 6; i++)
+                {
+                    RtpMediaStream s = service.CreateRtpStream(IPAddress.Loopback);
+                    Assert.True(service.BindRtpStream(s, IPAddress.Loopback), "bind " + i);
+                    service.DestroyOrPoolRtpStream(s);
+                }
+            }
+            finally
+            {
+                service.Destroy();
+            }
+        }
     }
 }
