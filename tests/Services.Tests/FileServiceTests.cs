@@ -78,5 +78,55 @@ namespace Services.Tests
 				File.Delete(local);
 			}
 		}
+
+		/// <summary>
+		/// A rename or copy from a file that does not exist leaves an existing destination file in place.
+		/// </summary>
+		[Fact]
+		public void FileService_RenameOrCopyFromMissingFile_KeepsDestination()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			ushort port = (ushort)((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+
+			string settings = Path.Combine(Path.GetTempPath(), "fs-" + Guid.NewGuid().ToString("N") + ".config");
+			File.WriteAllText(settings, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration><appSettings>"
+				+ "<add key=\"HandlerThreadCount\" value=\"2\" /><add key=\"FileServer_fstest\" value=\"127.0.0.1:" + port + "\" />"
+				+ "</appSettings></configuration>\n");
+			AppConfiguration.Init(settings);
+
+			FileServerTCP manager = new FileServerTCP();
+			manager.AsyncPerformance = false;
+			manager.ListenerPort = port;
+			FileServer.SetTcpManager(manager);
+			manager.StartListener();
+
+			FileServerManager fs = new FileServerManager("fstest");
+			string local = Path.GetTempFileName();
+			File.WriteAllText(local, "recorded call");
+			try
+			{
+				fs.Start();
+				for (int i = 0; i < 100 && !fs.IsConnected; i++)
+					Thread.Sleep(100);
+				Assert.True(fs.IsConnected);
+
+				Assert.True(fs.FileUpload("rec\\keep.wav", local));
+				fs.FileRename("rec\\missing.wav", "rec\\keep.wav");
+				fs.FileCopy("rec\\missing.wav", "rec\\keep.wav");
+				Assert.True(fs.FileCheckExists("rec\\keep.wav"));
+				Assert.Equal("recorded call", Encoding.UTF8.GetString(fs.FileGetData("rec\\keep.wav", 0, 100)));
+				fs.FileDelete("rec\\keep.wav");
+			}
+			finally
+			{
+				fs.Stop();
+				manager.Stop();
+				AppConfiguration.Init();
+				File.Delete(settings);
+				File.Delete(local);
+			}
+		}
 	}
 }
