@@ -53,6 +53,26 @@ namespace LanvariaLibs.Tests
         }
 
         [Fact]
+        public void LogWithPrefix_WritesMessageWithBracesVerbatim()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "lvlog_" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                FileLog log = new FileLog();
+                log.Create(dir, "test");
+                new LogWithPrefix(log, "sip").Write("body {\"a\":1}");
+                log.Close();
+
+                string file = Path.Combine(dir, "test_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+                Assert.Contains("('sip')   body {\"a\":1}", File.ReadAllText(file));
+            }
+            finally
+            {
+                try { Directory.Delete(dir, true); } catch { }
+            }
+        }
+
+        [Fact]
         public void ThreadedQueue_HandsEveryItemToTheInvokerInOrder()
         {
             List<object> got = new List<object>();
