@@ -142,7 +142,7 @@ namespace Lanvaria.SipStack.Protocol
         return false;
 
       // find the port
-      begin = m_host.IndexOf(':');
+      begin = m_host.IndexOf(':', m_host[0] == '[' ? Math.Max(m_host.IndexOf(']'), 0) : 0);
       if(begin != -1)
       {
         // the HOST has ':' separator which means that it also has PORT
