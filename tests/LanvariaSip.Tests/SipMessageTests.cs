@@ -86,5 +86,35 @@ namespace LanvariaSip.Tests
             Assert.Equal("[2001:db8::1]", proxyUri.Host);
             Assert.Equal(5070, proxyUri.Port);
         }
+
+        [Fact]
+        public void ParsesViaWithBracketedIpv6SentBy()
+        {
+            var via = new Via();
+            Assert.True(via.ParseHeaderValue("SIP/2.0/UDP [2001:db8::1]:5070;branch=z9hG4bK1"));
+            Assert.Equal("[2001:db8::1]", via.Host);
+            Assert.Equal(5070, via.Port);
+            Assert.True(via.ParseHeaderValue("SIP/2.0/UDP [2001:db8::1]"));
+            Assert.Equal("[2001:db8::1]", via.Host);
+
+            var proxyVia = new proxy::Lanvaria.SipStack.Protocol.Via();
+            Assert.True(proxyVia.ParseHeaderValue("SIP/2.0/WSS [2001:db8::1]:5070;branch=z9hG4bK1"));
+            Assert.Equal("[2001:db8::1]", proxyVia.Host);
+            Assert.Equal(5070, proxyVia.Port);
+        }
+
+        [Fact]
+        public void KeepsWholeFmtpAndSkipsNegativePayload()
+        {
+            var sdp = new SdpSessionDescription();
+            Assert.True(sdp.Parse(
+                "v=0\r\no=a 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\n" +
+                "m=audio 49170 RTP/AVP 96 -1\r\n" +
+                "a=rtpmap:96 opus/48000/2\r\n" +
+                "a=fmtp:96 minptime=10; useinbandfec=1\r\n"));
+            RtpAudioFormat[] formats = RtpAudioFormat.FromSdpMedia(sdp.MediaList[0]);
+            Assert.Single(formats);
+            Assert.Equal("minptime=10; useinbandfec=1", formats[0].SpecificParameters);
+        }
     }
 }

@@ -113,15 +113,37 @@ namespace LanvariaSip.Tests
             }
         }
 
+        [Fact]
+        public void ReceivesRequestLargerThan2048Bytes()
+        {
+            using (var b = new SipNode())
+            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                string body = new string('x', 3000);
+                byte[] datagram = System.Text.Encoding.ASCII.GetBytes(
+                    "MESSAGE sip:bob@127.0.0.1 SIP/2.0\r\n" +
+                    "Via: SIP/2.0/UDP 127.0.0.1:" + ((IPEndPoint)udp.Client.LocalEndPoint).Port + ";branch=z9hG4bK" + Guid.NewGuid().ToString("N") + "\r\n" +
+                    "From: <sip:alice@127.0.0.1>;tag=a1\r\nTo: <sip:bob@127.0.0.1>\r\n" +
+                    "Call-ID: " + Guid.NewGuid().ToString("N") + "\r\nCSeq: 1 MESSAGE\r\n" +
+                    "Content-Type: text/plain\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+                udp.Send(datagram, datagram.Length, b.EndPoint);
+
+                SipMessage request;
+                Assert.True(b.Unrouted.TryTake(out request, Wait));
+                Assert.Equal(body, request.MessageBody);
+            }
+        }
+
         class InviteUser : IInviteSessionUser
         {
             public readonly BlockingCollection<string> Events = new BlockingCollection<string>();
+            public EStatusCode Answer = EStatusCode.CODE_200_OK;
 
             public void InviteSession_ReceivedInvite(InviteSession session, SipMessage invite)
             {
                 Events.Add("invite");
                 var ok = new SipMessage();
-                ok.StartLine.StatusCode = EStatusCode.CODE_200_OK;
+                ok.StartLine.StatusCode = Answer;
                 ok.CSeq = new CSeq(invite.CSeq);
                 session.SendResponse(ok);
             }
@@ -172,6 +194,47 @@ namespace LanvariaSip.Tests
                 Assert.Equal("terminated", Next(callee));
                 Assert.Equal(Dialog.EDialogState.TERMINATED, session.Dialog.State);
                 Assert.Equal(Dialog.EDialogState.TERMINATED, b.Sessions[invite.CallID.HeaderValue].Dialog.State);
+            }
+        }
+
+        [Fact]
+        public void CancelWithOtherCSeqIsAnswered481AndLeavesCallRinging()
+        {
+            using (var b = new SipNode())
+            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var callee = new InviteUser { Answer = EStatusCode.CODE_180_RINGING };
+                b.NewSession = (t, m) => m.StartLine.Method == "INVITE"
+                    ? new InviteSession(b.Log, b.Transactions, b.Transport, new Dialog(), callee) : null;
+                udp.Client.ReceiveTimeout = (int)Wait.TotalMilliseconds;
+                int port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+                string branch = "z9hG4bK" + Guid.NewGuid().ToString("N"), callId = Guid.NewGuid().ToString("N");
+                Func<string, string> request = (method) => method + " sip:bob@127.0.0.1 SIP/2.0\r\n" +
+                    "Via: SIP/2.0/UDP 127.0.0.1:" + port + ";branch=" + branch + "\r\n" +
+                    "From: <sip:alice@127.0.0.1>;tag=a1\r\nTo: <sip:bob@127.0.0.1>\r\nCall-ID: " + callId + "\r\n" +
+                    "CSeq: " + (method == "INVITE" ? "1" : "2") + " " + method + "\r\n" +
+                    "Contact: <sip:alice@127.0.0.1:" + port + ">\r\nContent-Length: 0\r\n\r\n";
+                Func<string, SipMessage> answerTo = (method) =>
+                {
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    while (true)
+                    {
+                        var msg = new SipMessage();
+                        Assert.True(msg.Parse(System.Text.Encoding.ASCII.GetString(udp.Receive(ref from))));
+                        if (msg.CSeq.Method == method && msg.StartLine.StatusCode != EStatusCode.CODE_100_TRYING) return msg;
+                    }
+                };
+
+                byte[] invite = System.Text.Encoding.ASCII.GetBytes(request("INVITE"));
+                udp.Send(invite, invite.Length, b.EndPoint);
+                Assert.Equal(EStatusCode.CODE_180_RINGING, answerTo("INVITE").StartLine.StatusCode);
+
+                // A CANCEL whose CSeq number is not the INVITE's matches no pending INVITE.
+                byte[] cancel = System.Text.Encoding.ASCII.GetBytes(request("CANCEL"));
+                udp.Send(cancel, cancel.Length, b.EndPoint);
+                Assert.Equal(EStatusCode.CODE_481_CALL_TRANSACTION_DOES_NOT_EXIST, answerTo("CANCEL").StartLine.StatusCode);
+                Assert.Equal("invite", Next(callee));
+                lock (b.Sessions[callId].Dialog) Assert.Equal(Dialog.EDialogState.EARLY, b.Sessions[callId].Dialog.State);
             }
         }
 
