@@ -236,6 +236,70 @@ namespace UI.Tests
         }
 
         [Fact]
+        public void LangSwitchedToAFileWithoutAKeyGivesItsDefault()
+        {
+            string first = Path.GetTempFileName(), second = Path.GetTempFileName();
+            File.WriteAllText(first, "<languagefile language='One'><item key='Title'>Hello</item><item key='Quit'>Exit</item></languagefile>");
+            File.WriteAllText(second, "<languagefile language='Two'><item key='Title'>Hallo</item></languagefile>");
+            try
+            {
+                Assert.True(Lang.InitFrom(first));
+                Assert.True(Lang.InitFrom(second));
+                Assert.Equal("!Hallo", Lang.GetValue("title", "x"));
+                Assert.Equal("?x", Lang.GetValue("quit", "x"));
+                Assert.True(Lang.InitFrom(first));
+                Assert.True(Lang.InitFrom(Lang.GetLanguage(second)));
+                Assert.Equal("?x", Lang.GetValue("quit", "x"));
+            }
+            finally { File.Delete(first); File.Delete(second); }
+        }
+
+        [Fact]
+        public void ButtonWithRadiusZeroDraws()
+        {
+            var button = new OButton { Text = "OK", Radius = 0, GradientMinColor = Color.White, GradientMaxColor = Color.White };
+            Bitmap drawn = null;
+            OnForm(button, () =>
+            {
+                drawn = new Bitmap(button.Width, button.Height);
+                using (var g = Graphics.FromImage(drawn))
+                    Ui.Call(button, "OnPaint", new PaintEventArgs(g, button.ClientRectangle));
+            });
+            Assert.Equal(255, drawn.GetPixel(150, 75).A);
+        }
+
+        [Fact]
+        public void RadioButtonDrawsItsBoxColor()
+        {
+            var radio = new ORadioButton { Text = "One", BoxColor = Color.Red };
+            Bitmap drawn = null;
+            OnForm(radio, () =>
+            {
+                Ui.Click(radio);
+                drawn = new Bitmap(radio.Width, radio.Height);
+                using (var g = Graphics.FromImage(drawn))
+                    Ui.Call(radio, "OnPaint", new PaintEventArgs(g, radio.ClientRectangle));
+            });
+            // The centre of the checked dot.
+            var dot = drawn.GetPixel(7, radio.Height / 2);
+            Assert.True(dot.R > dot.G + 100, dot.ToString());
+        }
+
+        [Fact]
+        public void LanguagesOfEqualRatingAreAllListed()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "langs-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                for (int i = 0; i < 20; i++)
+                    File.WriteAllText(Path.Combine(dir, i + ".xml"), "<languagefile language='L" + i + "' rating='1'/>");
+                Assert.Equal(20, Lang.GetLanguages(dir).Length);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
+        [Fact]
         public void ButtonsDrawAndClick()
         {
             var button = new OButton { Text = "OK", GradientMinColor = Color.White, GradientMaxColor = Color.Navy };
