@@ -3,8 +3,8 @@ using System;
 namespace lanvaria.Objects
 {
     /// <summary>
-    /// One Random shared by all callers. System.Random is not thread-safe, so concurrent calls can
-    /// corrupt its state.
+    /// One Random shared by all callers. System.Random is not thread-safe, so every call takes a
+    /// lock on it.
     /// </summary>
     public class CVarInt
     {
@@ -12,22 +12,22 @@ namespace lanvaria.Objects
 
         public static int Next(int max)
         {
-            return strnd.Next(max);
+            lock (strnd) return strnd.Next(max);
         }
 
         public static void NextBytes(byte[] buf)
         {
-            strnd.NextBytes(buf);
+            lock (strnd) strnd.NextBytes(buf);
         }
         public static double NextDouble()
         {
-            return strnd.NextDouble();
+            lock (strnd) return strnd.NextDouble();
         }
 
         public static double NextDouble(double max)
         {
             // Result is in the range from 0 up to but not including max.
-            return strnd.NextDouble() * max;
+            lock (strnd) return strnd.NextDouble() * max;
         }
     }
 }
