@@ -332,6 +332,7 @@ namespace lanvaria.Tcp
         public void Close()
         {
             m_sslStream.Close();
+            m_socket.Close();
         }
 
         public void Shutdown(SocketShutdown how)
