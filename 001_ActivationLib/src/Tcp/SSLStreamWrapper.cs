@@ -309,6 +309,7 @@ namespace ActivationLib.Tcp
         public void Close()
         {
             m_sslStream.Close();
+            m_socket.Close();
         }
 
         public void Shutdown(SocketShutdown how)
