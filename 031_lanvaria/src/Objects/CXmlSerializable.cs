@@ -29,6 +29,48 @@ namespace lanvaria.Objects
 		{
 		}
 
+		/// <summary>
+		/// Binds only the types expected for the field being read: plain values, the field's own
+		/// type and types of the object's or the field type's assembly, collections and arrays of these.
+		/// </summary>
+		private sealed class FieldBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			private readonly Type m_expected;
+			private readonly System.Reflection.Assembly m_owner;
+
+			public FieldBinder(Type expected, Type owner)
+			{
+				m_expected = expected;
+				m_owner = owner.Assembly;
+			}
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type t = new SNDeserializationBinder().BindToType(assemblyName, typeName);
+				if (t != null && IsAllowed(t))
+					return t;
+				throw new System.Runtime.Serialization.SerializationException("Type '" + typeName + "' is not expected here");
+			}
+
+			private bool IsAllowed(Type t)
+			{
+				if (t.IsPrimitive || t.IsEnum || t == typeof(object) || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(Guid) || t == typeof(TimeSpan) || t == m_expected)
+					return true;
+				if (t.IsArray)
+					return IsAllowed(t.GetElementType());
+				if (t.Assembly == m_owner || (t.Assembly == m_expected.Assembly && t.Assembly != typeof(object).Assembly))
+					return true;
+				if (t.IsGenericType && (t.Assembly == typeof(object).Assembly || t.Assembly == m_expected.Assembly))
+				{
+					foreach (Type a in t.GetGenericArguments())
+						if (!IsAllowed(a))
+							return false;
+					return true;
+				}
+				return false;
+			}
+		}
+
 		#endregion
 
 		#region Properties
@@ -205,7 +247,7 @@ namespace lanvaria.Objects
 												(formater as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).AssemblyFormat
 													= System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
 												(formater as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder
-													= new lanvaria.Objects.SNDeserializationBinder();
+													= new FieldBinder(typeof(long), objtype);
 
 												object obj = formater.Deserialize(stmbuf);
 												stmbuf.Close();
@@ -223,7 +265,7 @@ namespace lanvaria.Objects
 									{
 										System.Runtime.Serialization.IFormatter formater = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 										(formater as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
-										(formater as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder = new lanvaria.Objects.SNDeserializationBinder();
+										(formater as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder = new FieldBinder(fi.FieldType, objtype);
 										object obj = formater.Deserialize(stmbuf);
 										stmbuf.Close();
 										fi.SetValue(this, obj);
@@ -252,7 +294,7 @@ namespace lanvaria.Objects
 										{
 											System.Runtime.Serialization.IFormatter formater = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 											(formater as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
-											(formater as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder = new lanvaria.Objects.SNDeserializationBinder();
+											(formater as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder = new FieldBinder(pi.PropertyType, objtype);
 											object obj = formater.Deserialize(stmbuf);
 											stmbuf.Close();
 											pi.SetValue(this, obj, null);
