@@ -167,14 +167,13 @@ namespace Lanvaria.WebServerLibrary.Tcp
                         ISocketLike sock = null;
                         if (UseTls)
                         {
-                            // create ssl stream wrapper
-                            var netStream = new NetworkStream(handler);
-
-                            var sslStream = new SslStream(netStream, 
-                                false, new RemoteCertificateValidationCallback(IgnoreCertificateErrorsCallback));
-                            sslStream.AuthenticateAsServer(Certificate, false, SslProtocols.Tls12, false);
-                           
-                            sock = new SSLStreamWrapper(handler, sslStream);
+                            // the handshake runs on the client's own thread, so a slow client does not hold up accepting
+                            if (m_HandleAsync)
+                            {
+                                HandleTlsClientAsync(handler);
+                                continue;
+                            }
+                            sock = AuthenticateTls(handler);
                         }
                         else
                         {
@@ -190,6 +189,12 @@ namespace Lanvaria.WebServerLibrary.Tcp
                     {
                         tcpLog.TraceInformation("TCP {0}. IOException on {1}:{2}. {3}",
                             m_Name, m_IpInterface, m_LocalPort, ex.ToString());
+                    }
+                    catch (AuthenticationException ex)
+                    {
+                        tcpLog.TraceInformation("TCP {0}. AuthenticationException on {1}:{2}. {3}",
+                            m_Name, m_IpInterface, m_LocalPort, ex.ToString());
+                        handler.Close();
                     }
                 }
             }
@@ -220,6 +225,41 @@ namespace Lanvaria.WebServerLibrary.Tcp
             parseThread.Name = "TcpServerThread_" + m_LocalPort;
             parseThread.IsBackground = true;
             parseThread.Start(sockclient);
+        }
+
+        private ISocketLike AuthenticateTls(Socket handler)
+        {
+            // create ssl stream wrapper
+            var netStream = new NetworkStream(handler);
+
+            var sslStream = new SslStream(netStream, 
+                false, new RemoteCertificateValidationCallback(IgnoreCertificateErrorsCallback));
+            sslStream.AuthenticateAsServer(Certificate, false, SslProtocols.Tls12, false);
+
+            return new SSLStreamWrapper(handler, sslStream);
+        }
+
+        private void HandleTlsClientAsync(Socket handler)
+        {
+            Thread tlsThread = new Thread(delegate(object o)
+            {
+                ISocketLike sock;
+                try
+                {
+                    sock = AuthenticateTls(handler);
+                }
+                catch (Exception ex)
+                {
+                    tcpLog.TraceInformation("TCP {0}. TLS handshake failed on {1}:{2}. {3}",
+                        m_Name, m_IpInterface, m_LocalPort, ex.ToString());
+                    handler.Close();
+                    return;
+                }
+                HandleClientConnectionSync(sock);
+            });
+            tlsThread.Name = "TcpServerThread_" + m_LocalPort;
+            tlsThread.IsBackground = true;
+            tlsThread.Start(handler);
         }
 
         private void HandleClientConnectionSync(ISocketLike sockclient)
