@@ -293,5 +293,97 @@ namespace LanvariaLibs.Tests
                 server.StopListener();
             }
         }
+
+        // A throw-away certificate in the PKCS#12 form Mono reads, and a TLS listener on a free port.
+        private static TcpSocketListener StartTlsListener(HandleClientTcpConnectionInvoker handler, out int port)
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tls-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            foreach (string args in new[] {
+                "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 1 -subj /CN=127.0.0.1",
+                "pkcs12 -export -out test.pfx -inkey key.pem -in cert.pem -passout pass:test -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1" })
+            {
+                var psi = new System.Diagnostics.ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
+                using (var p = System.Diagnostics.Process.Start(psi)) { p.StandardError.ReadToEnd(); p.WaitForExit(); }
+            }
+            TcpSocketListener listener = new TcpSocketListener();
+            listener.LocalPort = port = FreePort();
+            listener.IpInterface = IPAddress.Loopback;
+            listener.UseTls = true;
+            listener.Certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(System.IO.Path.Combine(dir, "test.pfx"), "test");
+            System.IO.Directory.Delete(dir, true);
+            listener.HandleClientConnInvoker = handler;
+            listener.Start();
+            return listener;
+        }
+
+        private static System.Net.Security.SslStream TlsConnect(TcpClient client)
+        {
+            var ssl = new System.Net.Security.SslStream(client.GetStream(), false, (a, b, c, d) => true);
+            ssl.AuthenticateAsClient("127.0.0.1", null, System.Security.Authentication.SslProtocols.Tls12, false);
+            return ssl;
+        }
+
+        [Fact]
+        public void TcpSocketListener_Tls_ASilentClientDoesNotHoldUpTheNext()
+        {
+            int port;
+            ManualResetEvent served = new ManualResetEvent(false);
+            TcpSocketListener listener = StartTlsListener(s => served.Set(), out port);
+            try
+            {
+                // A client that connects and has not started its handshake yet.
+                TcpClient silent = new TcpClient();
+                DateTime until = DateTime.Now.AddSeconds(10);
+                while (!silent.Connected)
+                {
+                    try { silent.Connect(IPAddress.Loopback, port); }
+                    catch (SocketException) when (DateTime.Now < until) { Thread.Sleep(100); }
+                }
+                using (silent)
+                using (TcpClient client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, port);
+                    var ssl = new System.Net.Security.SslStream(client.GetStream(), false, (a, b, c, d) => true);
+                    IAsyncResult auth = ssl.BeginAuthenticateAsClient("127.0.0.1", null, System.Security.Authentication.SslProtocols.Tls12, false, null, null);
+                    Assert.True(served.WaitOne(10000));
+                    Assert.True(auth.AsyncWaitHandle.WaitOne(10000));
+                    ssl.EndAuthenticateAsClient(auth);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void TcpSocketListener_Tls_ClosingTheConnectionClosesTheSocket()
+        {
+            int port;
+            TcpSocketListener listener = StartTlsListener(s => s.Close(), out port);
+            try
+            {
+                using (TcpClient client = new TcpClient())
+                {
+                    DateTime until = DateTime.Now.AddSeconds(10);
+                    while (!client.Connected)
+                    {
+                        try { client.Connect(IPAddress.Loopback, port); }
+                        catch (SocketException) when (DateTime.Now < until) { Thread.Sleep(100); }
+                    }
+                    var ssl = TlsConnect(client);
+                    client.Client.ReceiveTimeout = 10000;
+                    int n;
+                    try { n = ssl.Read(new byte[16], 0, 16); }
+                    catch (System.IO.IOException ex) when (!(ex.InnerException is SocketException se && se.SocketErrorCode == SocketError.TimedOut)) { n = 0; }
+                    Assert.Equal(0, n); // the server's close reaches the client, no wait for a timeout
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
