@@ -192,6 +192,43 @@ namespace lanvaria.Objects
 			return new System.IO.MemoryStream(ms.ToArray());
 		}
 
+		/// <summary>
+		/// Binds only the types expected for the field being read: plain values, the field's own
+		/// type and types of the object's or the field type's assembly, collections and arrays of these.
+		/// </summary>
+		private sealed class FieldBinder : System.Runtime.Serialization.SerializationBinder {
+			private readonly Type m_expected;
+			private readonly Assembly m_owner;
+
+			public FieldBinder(Type expected, Type owner) {
+				m_expected = expected;
+				m_owner = owner.Assembly;
+			}
+
+			public override Type BindToType(string assemblyName, string typeName) {
+				Type t = new SNDeserializationBinder().BindToType(assemblyName, typeName);
+				if(t != null && IsAllowed(t))
+					return t;
+				throw new System.Runtime.Serialization.SerializationException("Type '" + typeName + "' is not expected here");
+			}
+
+			private bool IsAllowed(Type t) {
+				if(t.IsPrimitive || t.IsEnum || t == typeof(object) || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(Guid) || t == typeof(TimeSpan) || t == m_expected)
+					return true;
+				if(t.IsArray)
+					return IsAllowed(t.GetElementType());
+				if(t.Assembly == m_owner || (t.Assembly == m_expected.Assembly && t.Assembly != typeof(object).Assembly))
+					return true;
+				if(t.IsGenericType && (t.Assembly == typeof(object).Assembly || t.Assembly == m_expected.Assembly)) {
+					foreach(Type a in t.GetGenericArguments())
+						if(!IsAllowed(a))
+							return false;
+					return true;
+				}
+				return false;
+			}
+		}
+
 		public virtual void FromXml(System.IO.Stream xmlstream) {
 			if(xmlstream == null) return;
 			XmlTextReader xmlr = new XmlTextReader(xmlstream);
@@ -235,7 +272,7 @@ namespace lanvaria.Objects
 										case "datetime":
 											System.Runtime.Serialization.IFormatter f = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 											(f as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
-											(f as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder = new SNDeserializationBinder();
+											(f as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder = new FieldBinder(typeof(long), myType);
 											object objbb = (object)f.Deserialize(mse);
 											mse.Close();
 											System.DateTime dt = new System.DateTime(2000,1,1);
@@ -247,7 +284,7 @@ namespace lanvaria.Objects
 								default:
 									System.Runtime.Serialization.IFormatter ff = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 									(ff as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
-									(ff as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder = new SNDeserializationBinder();
+									(ff as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder = new FieldBinder(myInfo.FieldType, myType);
 									object obj = (object)ff.Deserialize(mse);
 									mse.Close();
 									myInfo.SetValue(this, obj);
@@ -269,7 +306,7 @@ namespace lanvaria.Objects
 								else {
 										System.Runtime.Serialization.IFormatter ff = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 										(ff as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
-										(ff as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder = new SNDeserializationBinder();
+										(ff as System.Runtime.Serialization.Formatters.Binary.BinaryFormatter).Binder = new FieldBinder(propInfo.PropertyType, myType);
 										object obj = (object)ff.Deserialize(mse);
 										mse.Close();
 										propInfo.SetValue(this, obj, null);
