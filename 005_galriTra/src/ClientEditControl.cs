@@ -26,6 +26,7 @@ namespace galriTra
 		private System.Windows.Forms.UserControl m_ActiveControl = null;
 		private lanvaria.Objects.CClientInfo m_ClientInfo;
 		private bool m_FirstLoad = false;
+		private bool m_CardChanged = false;
 
 		public galriTra.Controls.lanvariaTabPanel tabPanel;
 		#endregion // Переменные класса
@@ -126,6 +127,8 @@ namespace galriTra
 			// m_FirstLoad ends up false only when both the old and new values are non-null and
 			// have the same Id. Assigning null, assigning over null, or switching customer sets it
 			// true, so the history view is reset on the next data view.
+			// Another card object (or any card after a save or cancel) is loaded into the data view
+			// on its next show; the same card handed again on a tab change keeps the typed values.
 			set 
 			{
 				m_FirstLoad = true;
@@ -133,6 +136,8 @@ namespace galriTra
 				if (value != null && m_ClientInfo != null)
 					m_FirstLoad = (m_ClientInfo.Id != value.Id);
 				
+				if (value != m_ClientInfo)
+					m_CardChanged = true;
 				m_ClientInfo = value;
 			}
 		}
@@ -172,9 +177,11 @@ namespace galriTra
 					{
 						clientHistory.SaveChanges();
 					}
-					// Cleared after a save so the next assigned client always counts as a first
-					// load.
-					m_ClientInfo = null;
+					// Cleared once the owner has left the edit (it hides this control after a
+					// successful save), so the next assigned client always counts as a first load.
+					// After a failed save the edit goes on and keeps its typed values.
+					if(!Visible)
+						m_ClientInfo = null;
 				}
 				else
 				{
@@ -231,7 +238,11 @@ namespace galriTra
 						clientEdit.Parent = pnlContainer;
 					}
 					m_ActiveControl = clientEdit;
-					clientEdit.ClientInfo = m_ClientInfo;
+					if (m_CardChanged)
+					{
+						clientEdit.ClientInfo = m_ClientInfo;
+						m_CardChanged = false;
+					}
 					// The reset happens only if the history view already exists. Otherwise the
 					// flag stays set until one does.
 					if (clientHistory != null && m_FirstLoad)
