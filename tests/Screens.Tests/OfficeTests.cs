@@ -529,5 +529,42 @@ namespace Screens.Tests
 			Assert.True(galriTra.ClientStatic.Notify.Records.Length > notices);
 			Assert.Equal("Romashka Ltd", Field<lanvariaTextEdit2>(Field<ClientEdit>(Field<ClientEditControl>(screen, "clientEdit"), "clientEdit"), "txeName").Text);
 		}
+
+		[Fact]
+		public void Clients_NameTypedThenJournalTabAndBack_NameKeptAndSaved()
+		{
+			lanvariaOfficeClients screen = Assert.IsType<lanvariaOfficeClients>(Open(ERoleRights.ViewOfficeClients));
+			lanvariaTabPanel tab = Field<lanvariaTabPanel>(screen, "Tab");
+			// a card saved without a name first: the notice of the refusal leaves the keyboard to the main window
+			Key(Keys.Control | Keys.N);
+			Key(Keys.F2);
+			Assert.True(Pump(() => galriTra.Controls.PopupMessaging.PopupManager.Shown.Count > 0, 3000));
+			FillCard(screen, "Romashka", "5551001", null);
+			Key(Keys.F2);
+			ClientView view = Field<ClientView>(screen, "clientView");
+			Invoke(view, "RefreshData");
+			Key(Keys.Enter);
+			// the name typed as a user types it, then the journal tab's header clicked and the data tab's again
+			ClientEdit edit = Field<ClientEdit>(Field<ClientEditControl>(screen, "clientEdit"), "clientEdit");
+			lanvariaTextEdit2 name = Field<lanvariaTextEdit2>(edit, "txeName");
+			Assert.Equal("Romashka", name.Text);
+			ScriptEditorTests.Xdo(name, new System.Drawing.Point(name.Width / 2, name.Height / 2), "click 1");
+			// (the click alone leaves mono's focus elsewhere under Xvfb)
+			name.Focus();
+			ScriptEditorTests.Xdo(name, System.Drawing.Point.Empty, "key End type \" Ltd\"");
+			Assert.Equal("Romashka Ltd", name.Text);
+			Control strip = Field<Control>(tab, "pb");
+			foreach (int i in new[] { 1, 0 })
+			{
+				System.Drawing.RectangleF r = (System.Drawing.RectangleF)Field<ArrayList>(tab, "m_Rects")[i];
+				ScriptEditorTests.Xdo(strip, new System.Drawing.Point((int)(r.X + r.Width / 2), (int)(r.Y + r.Height / 2)), "click 1");
+				Assert.Equal(i, tab.ActiveTabIndex);
+			}
+			Assert.Equal("Romashka Ltd", name.Text);
+			Key(Keys.F2);
+			ClientCollection clients = null; ClientGroupCollection gs = null; ClientContactTypeCollection types = null;
+			galriTra.ClientStatic.CP.OfficeClients_Clients_GetAllForUser(ref clients, ref gs, ref types);
+			Assert.Equal(new[] { "Romashka Ltd" }, clients.Select(c => c.Name));
+		}
 	}
 }
