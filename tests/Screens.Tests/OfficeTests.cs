@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Screens.Tests
 {
-	/// <summary>The Office screens (issue 15), each from its place in the main window, on the stand-in.</summary>
+	/// <summary>The Office screens, each from its place in the main window, on the stand-in.</summary>
 	public class OfficeTests : ScreenSession
 	{
 		/// <summary>Logs in and starts the session's server events, as the start does after the login.</summary>
@@ -481,7 +481,7 @@ namespace Screens.Tests
 			Assert.Equal(1, scale.GetCellValue(0, Array.IndexOf(scale.Columns, scale.GetColumn("col11"))));
 		}
 
-		// office (issue 46)
+		// office
 
 		[Fact]
 		public void Mobile_StatsFilterPanels_DoNotOverlap()

@@ -29,7 +29,7 @@ using Xunit;
 namespace Screens.Tests
 {
 	/// <summary>
-	/// The phone panel (issue 22) of a SIP-phone workplace: the user sidorov (SuperAdmin, number 103,
+	/// The phone panel of a SIP-phone workplace: the user sidorov (SuperAdmin, number 103,
 	/// a SIP phone in the stand-in's data) logs in; behind the licence steps the start loads the
 	/// phone layer for him (LoginForm.ApplicationFunc), the main window shows the panel, which
 	/// registers through the SIP stand-in. The other side is a second account registered in the

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Screens.Tests
 {
-	/// <summary>The script editor (issue 20): the scripts screen (018 BaseControl), the script model it saves and opens, the argument dialog's check of expressions.</summary>
+	/// <summary>The script editor: the scripts screen (018 BaseControl), the script model it saves and opens, the argument dialog's check of expressions.</summary>
 	public class ScriptEditorTests : ScreenSession
 	{
 		[Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Screens.Tests
 {
-	/// <summary>Windows moved and resized by their own frames (issue 39): a header dragged with the mouse (016 PictureBoxMovingForm), a resizable dialog's corner (016 lanvariaResizableFormByFrame).</summary>
+	/// <summary>Windows moved and resized by their own frames: a header dragged with the mouse (016 PictureBoxMovingForm), a resizable dialog's corner (016 lanvariaResizableFormByFrame).</summary>
 	public class WindowFrameTests : ScreenSession
 	{
 		/// <summary>Presses the left button at a point of a control, moves by each step and releases, with xdotool (the X server's mouse) run alongside the windows' messages: a header's drag runs its own loop until the button is released.</summary>
