@@ -103,7 +103,7 @@ namespace galriTra.Controls
 		private static uint Position()
 		{
 			if (s_PlayedFrom == -1) return s_Position;
-			return (uint)Math.Min((long)s_Duration, s_Position + (long)unchecked(Environment.TickCount - s_PlayedFrom));
+			return (uint)Math.Min(s_Duration, s_Position + unchecked(Environment.TickCount - s_PlayedFrom));
 		}
 
 		private static void Tick(object state)

@@ -850,11 +850,11 @@ namespace lanvaria.ServerStandIn
 					HalSettings[f[1]] = f[2];
 					break;
 				case "setting":
-					object v = f[2] == "int" ? (object)int.Parse(f[3]) : f[2] == "bool" ? (object)(f[3] == "1")
-						: f[2] == "double" ? (object)double.Parse(f[3], System.Globalization.CultureInfo.InvariantCulture)
-						: f[2] == "datetime" ? (object)DateTime.Today.Add(TimeSpan.Parse(f[3]))
-						: f[2] == "list" ? (object)new ArrayList(f[3].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-						: f[2] == "holidays" ? (object)new CHolidaysObject() : f[3];
+					object v = f[2] == "int" ? int.Parse(f[3]) : f[2] == "bool" ? f[3] == "1"
+						: f[2] == "double" ? double.Parse(f[3], System.Globalization.CultureInfo.InvariantCulture)
+						: f[2] == "datetime" ? DateTime.Today.Add(TimeSpan.Parse(f[3]))
+						: f[2] == "list" ? new ArrayList(f[3].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+						: f[2] == "holidays" ? new CHolidaysObject() : f[3];
 					DefaultSettings[f[1]] = v;
 					Settings[f[1]] = v;
 					break;

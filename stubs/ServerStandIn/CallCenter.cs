@@ -890,7 +890,7 @@ namespace lanvaria.ServerStandIn
 					TaskProject p = m_CCProjects.Find(x => x.Id == t.IdProject);
 					int incoming;
 					m_CCIncoming.TryGetValue(t.Id, out incoming);
-					object lines = t.Parameters.IsOutputTask ? (object)new ArrayList(t.Parameters.AvailableExtLines) : incoming;
+					object lines = t.Parameters.IsOutputTask ? new ArrayList(t.Parameters.AvailableExtLines) : incoming;
 					res.Add(new CTaskResourceInfo()
 					{
 						Id = t.Id, Name = t.Name, Type = ETaskResourceType.Task, ExtId = t.IdProject, ExtName = p == null ? "" : p.Name,

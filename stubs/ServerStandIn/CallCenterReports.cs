@@ -848,7 +848,7 @@ namespace lanvaria.ServerStandIn
 		public Task CallTask_Get(Guid id)
 		{
 			RequireLogin();
-			return Server.CCTasks().GetById(id) as Task;
+			return Server.CCTasks().GetById(id);
 		}
 
 		public ArrayList CallCenter_GetTalkCardResult_Simple(Guid idtask, Guid idcard, lanvaria.Service.ScriptLogicSpace.EObjectH type, CTaskStatData filter)
