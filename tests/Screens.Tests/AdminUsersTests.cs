@@ -105,7 +105,7 @@ namespace Screens.Tests
 			Assert.NotNull(Server.FindUser("smirnova"));
 			Refresh(list);
 			Invoke(list, "GridSearch", "Smirn");
-			Assert.True(((IList)Field<ArrayList>(list, "m_UserInfo")).Cast<AdminViewUserControl.CUserInfo>().Single(u => u.SearchTop).Login == "smirnova");
+			Assert.True(Field<ArrayList>(list, "m_UserInfo").Cast<AdminViewUserControl.CUserInfo>().Single(u => u.SearchTop).Login == "smirnova");
 			Focus(list, "smirnova");
 			Invoke(list, "EditUser");
 			Field<lanvariaTextEdit2>(Field<AdminUserCardControl>(ed, "adminUserCardControl"), "FullNameTextEdit").Text = "Olga Smirnova-Petrova";

@@ -72,7 +72,7 @@ namespace Screens.Tests
 			Invoke(card, "buttonBar_OnButtonPressed", 1);
 			CCallCenterOperator saved = Server.CCOperators().GetById(ivanov);
 			Assert.Equal("sales, vip", saved.SkillTags);
-			TimePeriod work = (TimePeriod)saved.TimeTablePeriods.PeriodArray.Cast<TimePeriod>().Single();
+			TimePeriod work = saved.TimeTablePeriods.PeriodArray.Cast<TimePeriod>().Single();
 			Assert.Equal(DayOfWeek.Tuesday, work.WeekDay);
 			Assert.Equal(new TimeSpan(8, 0, 0), work.StartTime.TimeOfDay);
 			Assert.Equal(new TimeSpan(10, 0, 0), saved.TimeTablePeriodsLunch.PeriodArray.Cast<TimePeriod>().Single().StartTime.TimeOfDay);
@@ -249,7 +249,7 @@ namespace Screens.Tests
 			added["Phone"] = "+74950000000";
 			rows.Rows.Add(added);
 			Invoke(data, "buttonBar_OnButtonPressed", 1);
-			CTaskListInfo list = (CTaskListInfo)Server.CC_Lists(project.Id).Cast<CTaskListInfo>().Single();
+			CTaskListInfo list = Server.CC_Lists(project.Id).Cast<CTaskListInfo>().Single();
 			Assert.Equal("Winter abonents", list.Name);
 			Assert.Equal(new[] { "Phone" }, list.ColumnsPhone);
 			Assert.Equal("Name", list.ColumnName);
