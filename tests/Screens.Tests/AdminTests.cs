@@ -63,16 +63,16 @@ namespace Screens.Tests
 		/// <summary>Answers the next file dialog with the file (Mono's dialog: its name box, then Open).</summary>
 		protected static void AnswerFile(string path)
 		{
-			const BindingFlags A = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+			const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "DialogForm");
 				if (f == null) return;
 				t.Stop();
-				object dlg = f.GetType().GetFields(A).Where(x => typeof(CommonDialog).IsAssignableFrom(x.FieldType)).Select(x => x.GetValue(f)).First();
-				((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", A).GetValue(dlg)).Text = path;
-				((Button)typeof(FileDialog).GetField("openSaveButton", A).GetValue(dlg)).PerformClick();
+				object dlg = f.GetType().GetFields(AnyInstance).Where(x => typeof(CommonDialog).IsAssignableFrom(x.FieldType)).Select(x => x.GetValue(f)).First();
+				((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", AnyInstance).GetValue(dlg)).Text = path;
+				((Button)typeof(FileDialog).GetField("openSaveButton", AnyInstance).GetValue(dlg)).PerformClick();
 			};
 			t.Start();
 		}

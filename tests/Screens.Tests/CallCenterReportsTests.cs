@@ -416,16 +416,16 @@ namespace Screens.Tests
 
 			// Экспорт → text, the save dialog answered with a new file (Mono's dialog: its name box, then Save).
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
-			const System.Reflection.BindingFlags A = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+			const System.Reflection.BindingFlags AnyInstance = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
 			Timer t = NewTimer();
 			t.Tick += delegate
 			{
 				Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "DialogForm");
 				if (f == null) return;
 				t.Stop();
-				object dlg = f.GetType().GetFields(A).Where(x => typeof(CommonDialog).IsAssignableFrom(x.FieldType)).Select(x => x.GetValue(f)).First();
-				((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", A).GetValue(dlg)).Text = file;
-				((Button)typeof(FileDialog).GetField("openSaveButton", A).GetValue(dlg)).PerformClick();
+				object dlg = f.GetType().GetFields(AnyInstance).Where(x => typeof(CommonDialog).IsAssignableFrom(x.FieldType)).Select(x => x.GetValue(f)).First();
+				((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", AnyInstance).GetValue(dlg)).Text = file;
+				((Button)typeof(FileDialog).GetField("openSaveButton", AnyInstance).GetValue(dlg)).PerformClick();
 			};
 			t.Start();
 			try { Field<MenuItem>(journal, "BtnExportText").PerformClick(); }
@@ -433,7 +433,7 @@ namespace Screens.Tests
 
 			// The five recorded calls of 1-2 December are written as 1 in the record column.
 			OGrid2 grid = Field<OGrid2>(journal, "grdJournal");
-			int col = Array.IndexOf((OGrid2.CDataColumn[])typeof(OGrid2).GetProperty("VisibleColumns", A).GetValue(grid), Field<OGrid2.CDataColumn>(journal, "colIsRecorded"));
+			int col = Array.IndexOf((OGrid2.CDataColumn[])typeof(OGrid2).GetProperty("VisibleColumns", AnyInstance).GetValue(grid), Field<OGrid2.CDataColumn>(journal, "colIsRecorded"));
 			Assert.Equal(5, File.ReadAllLines(file).Skip(1).Count(l => l.Split('\t')[col] == "1"));
 			File.Delete(file);
 		}

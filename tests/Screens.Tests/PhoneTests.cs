@@ -280,14 +280,14 @@ namespace Screens.Tests
 		private static void DropConference()
 		{
 			PhoneActionBase.IsConnectedToConference = false;
-			const BindingFlags S = BindingFlags.NonPublic | BindingFlags.Static;
-			VideoConfClient client = (VideoConfClient)typeof(CVideoConf).GetField("m_VideoClient", S).GetValue(null);
+			const BindingFlags NonPublicStatic = BindingFlags.NonPublic | BindingFlags.Static;
+			VideoConfClient client = (VideoConfClient)typeof(CVideoConf).GetField("m_VideoClient", NonPublicStatic).GetValue(null);
 			if (client != null) client.Stop();
-			foreach (FieldInfo f in typeof(CVideoConf).GetFields(S))
+			foreach (FieldInfo f in typeof(CVideoConf).GetFields(NonPublicStatic))
 				if (f.FieldType.DeclaringType == typeof(CVideoConf) || f.FieldType == typeof(VideoConfClient)) f.SetValue(null, null);
-			typeof(CVideoConf).GetField("m_UserID", S).SetValue(null, Guid.Empty);
-			typeof(CVideoConf).GetField("m_Entered", S).SetValue(null, false);
-			typeof(CVideoConf).GetField("m_InExit", S).SetValue(null, false);
+			typeof(CVideoConf).GetField("m_UserID", NonPublicStatic).SetValue(null, Guid.Empty);
+			typeof(CVideoConf).GetField("m_Entered", NonPublicStatic).SetValue(null, false);
+			typeof(CVideoConf).GetField("m_InExit", NonPublicStatic).SetValue(null, false);
 		}
 
 		/// <summary>A click of the X server's mouse on a button of the conference screen.</summary>
