@@ -122,11 +122,11 @@ namespace Services.Tests
 
 	public class AntiRobotTests : IClassFixture<AntiRobotFixture>
 	{
-		private readonly AntiRobotFixture f;
+		private readonly AntiRobotFixture m_Fixture;
 
 		public AntiRobotTests(AntiRobotFixture fixture)
 		{
-			f = fixture;
+			m_Fixture = fixture;
 		}
 
 		/// <summary>
@@ -136,13 +136,13 @@ namespace Services.Tests
 		[Fact]
 		public void Invite_IsRefusedByLicence()
 		{
-			IPEndPoint proxy = new IPEndPoint(IPAddress.Loopback, f.SipPort);
-			f.Send(f.Pbx, f.Invite("lic-1@test", "100"), proxy);
+			IPEndPoint proxy = new IPEndPoint(IPAddress.Loopback, m_Fixture.SipPort);
+			m_Fixture.Send(m_Fixture.Pbx, m_Fixture.Invite("lic-1@test", "100"), proxy);
 			IPEndPoint from;
-			f.Receive(f.Pbx, "SIP/2.0 100", out from);
-			Assert.Contains("Call-ID: lic-1@test", f.Receive(f.Pbx, "SIP/2.0 402", out from));
-			f.GatewaySip.Client.ReceiveTimeout = 500;
-			Assert.Throws<SocketException>(() => f.GatewaySip.Receive(ref from));
+			m_Fixture.Receive(m_Fixture.Pbx, "SIP/2.0 100", out from);
+			Assert.Contains("Call-ID: lic-1@test", m_Fixture.Receive(m_Fixture.Pbx, "SIP/2.0 402", out from));
+			m_Fixture.GatewaySip.Client.ReceiveTimeout = 500;
+			Assert.Throws<SocketException>(() => m_Fixture.GatewaySip.Receive(ref from));
 		}
 
 		/// <summary>
@@ -152,13 +152,13 @@ namespace Services.Tests
 		[Fact]
 		public void WebActivation_ReportsNotActivated_AndRefuses()
 		{
-			string status = f.Post("/api/activation/get_status", "{\"session_id\":\"" + f.SessionId + "\"}");
+			string status = m_Fixture.Post("/api/activation/get_status", "{\"session_id\":\"" + m_Fixture.SessionId + "\"}");
 			Assert.Contains("\"result\":false", status);
 			Assert.Contains("not activated.", status);
 
-			string set = f.Post("/api/activation/set", "{\"session_id\":\"" + f.SessionId + "\",\"reg_number\":\"1234567\",\"password\":\"ABCDEF012345\"}");
+			string set = m_Fixture.Post("/api/activation/set", "{\"session_id\":\"" + m_Fixture.SessionId + "\",\"reg_number\":\"1234567\",\"password\":\"ABCDEF012345\"}");
 			Assert.Contains("\"result\":false", set);
-			Assert.Contains("not activated.", f.Post("/api/activation/get_status", "{\"session_id\":\"" + f.SessionId + "\"}"));
+			Assert.Contains("not activated.", m_Fixture.Post("/api/activation/get_status", "{\"session_id\":\"" + m_Fixture.SessionId + "\"}"));
 		}
 
 		/// <summary>
@@ -171,7 +171,7 @@ namespace Services.Tests
 			using (UdpClient pbx = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
 			using (UdpClient gatewaySip = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
 			{
-				string added = f.Post("/api/gateway/add", "{\"session_id\":\"" + f.SessionId + "\",\"gateway\":{\"name\":\"gw-named\",\"type\":0,\"domain\":\"127.0.0.1:"
+				string added = m_Fixture.Post("/api/gateway/add", "{\"session_id\":\"" + m_Fixture.SessionId + "\",\"gateway\":{\"name\":\"gw-named\",\"type\":0,\"domain\":\"127.0.0.1:"
 					+ AntiRobotFixture.Port(gatewaySip) + "\",\"pbx_address\":\"localhost:" + AntiRobotFixture.Port(pbx) + "\"}}");
 				Assert.Contains("\"result\":true", added);
 
@@ -179,10 +179,10 @@ namespace Services.Tests
 					+ "Via: SIP/2.0/UDP 127.0.0.1:" + AntiRobotFixture.Port(pbx) + ";branch=z9hG4bK-named-1\r\n"
 					+ "Max-Forwards: 70\r\nFrom: <sip:pbx@127.0.0.1>;tag=pbx1\r\nTo: <sip:100@127.0.0.1>\r\n"
 					+ "Call-ID: named-1@test\r\nCSeq: 1 INVITE\r\nContact: <sip:pbx@127.0.0.1:" + AntiRobotFixture.Port(pbx) + ">\r\nContent-Length: 0\r\n\r\n";
-				f.Send(pbx, invite, new IPEndPoint(IPAddress.Loopback, f.SipPort));
+				m_Fixture.Send(pbx, invite, new IPEndPoint(IPAddress.Loopback, m_Fixture.SipPort));
 				IPEndPoint from;
-				f.Receive(pbx, "SIP/2.0 100", out from);
-				Assert.StartsWith("SIP/2.0 402", f.Receive(pbx, "SIP/2.0 4", out from));
+				m_Fixture.Receive(pbx, "SIP/2.0 100", out from);
+				Assert.StartsWith("SIP/2.0 402", m_Fixture.Receive(pbx, "SIP/2.0 4", out from));
 			}
 		}
 
@@ -238,28 +238,28 @@ namespace Services.Tests
 		private ProxyInviteSession CallWithEarlyMedia(string callId, Func<int, short> audio, out string gatewayHeaders, out IPEndPoint proxyToGateway)
 		{
 			EnsureBusyEtalon();
-			IPEndPoint proxy = new IPEndPoint(IPAddress.Loopback, f.SipPort), from;
-			IPEndPoint pbx = new IPEndPoint(IPAddress.Loopback, AntiRobotFixture.Port(f.Pbx));
+			IPEndPoint proxy = new IPEndPoint(IPAddress.Loopback, m_Fixture.SipPort), from;
+			IPEndPoint pbx = new IPEndPoint(IPAddress.Loopback, AntiRobotFixture.Port(m_Fixture.Pbx));
 			Gateway gateway = GlobalStorage.ProxyUserAgent.WS_GetGateways().Single(g => g.Name == "gw");
 			GatewayRoute route = new GatewayRoute(gateway, "200");
 			route.SetClientLocalPoint(proxy);
 			route.SetClientRemotePoint(pbx);
 			route.SetServerLocalPoint(proxy);
-			route.SetServerRemotePoint(new IPEndPoint(IPAddress.Loopback, AntiRobotFixture.Port(f.GatewaySip)));
-			route.SetContactForServer(new SipUri("sip", "200", "127.0.0.1", f.SipPort));
-			route.SetContactForClient(new SipUri("sip", "200", "127.0.0.1", f.SipPort));
+			route.SetServerRemotePoint(new IPEndPoint(IPAddress.Loopback, AntiRobotFixture.Port(m_Fixture.GatewaySip)));
+			route.SetContactForServer(new SipUri("sip", "200", "127.0.0.1", m_Fixture.SipPort));
+			route.SetContactForClient(new SipUri("sip", "200", "127.0.0.1", m_Fixture.SipPort));
 			route.SetClientContact(new SipUri("sip", "pbx", "127.0.0.1", pbx.Port));
 
 			ProxyInviteSession session = new ProxyInviteSession(route, callId);
 			GlobalStorage.SipStorage.TransactionManager.DefaultTransactionUser = session;
 			try
 			{
-				f.Send(f.Pbx, f.Invite(callId, "200"), proxy);
-				string sent = f.Receive(f.GatewaySip, "INVITE ", out proxyToGateway);
-				Assert.Contains("Contact: <sip:200@127.0.0.1:" + f.SipPort, sent);
+				m_Fixture.Send(m_Fixture.Pbx, m_Fixture.Invite(callId, "200"), proxy);
+				string sent = m_Fixture.Receive(m_Fixture.GatewaySip, "INVITE ", out proxyToGateway);
+				Assert.Contains("Contact: <sip:200@127.0.0.1:" + m_Fixture.SipPort, sent);
 				gatewayHeaders = string.Join("\r\n", sent.Split(new[] { "\r\n" }, StringSplitOptions.None)
 					.Where(l => l.StartsWith("Via:") || l.StartsWith("From:") || l.StartsWith("Call-ID:") || l.StartsWith("CSeq:")))
-					+ "\r\nTo: <sip:200@127.0.0.1>;tag=gw1\r\nContact: <sip:200@127.0.0.1:" + AntiRobotFixture.Port(f.GatewaySip) + ">\r\n";
+					+ "\r\nTo: <sip:200@127.0.0.1>;tag=gw1\r\nContact: <sip:200@127.0.0.1:" + AntiRobotFixture.Port(m_Fixture.GatewaySip) + ">\r\n";
 			}
 			finally
 			{
@@ -269,8 +269,8 @@ namespace Services.Tests
 			using (UdpClient rtp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
 			{
 				string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio " + AntiRobotFixture.Port(rtp) + " RTP/AVP 0\r\n";
-				f.Send(f.GatewaySip, "SIP/2.0 183 Session Progress\r\n" + gatewayHeaders + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp, proxyToGateway);
-				f.Receive(f.Pbx, "SIP/2.0 183", out from);
+				m_Fixture.Send(m_Fixture.GatewaySip, "SIP/2.0 183 Session Progress\r\n" + gatewayHeaders + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp, proxyToGateway);
+				m_Fixture.Receive(m_Fixture.Pbx, "SIP/2.0 183", out from);
 
 				rtp.Client.ReceiveTimeout = 5000;
 				IPEndPoint stream = null;
@@ -299,8 +299,8 @@ namespace Services.Tests
 			IPEndPoint proxyToGateway, from;
 			ProxyInviteSession session = CallWithEarlyMedia("ar-busy@test", BusyTone, out gatewayHeaders, out proxyToGateway);
 
-			Assert.Contains("Call-ID: ar-busy@test", f.Receive(f.Pbx, "SIP/2.0 486", out from));
-			string cancel = f.Receive(f.GatewaySip, "CANCEL ", out from);
+			Assert.Contains("Call-ID: ar-busy@test", m_Fixture.Receive(m_Fixture.Pbx, "SIP/2.0 486", out from));
+			string cancel = m_Fixture.Receive(m_Fixture.GatewaySip, "CANCEL ", out from);
 			Assert.Contains("CSeq: 1 CANCEL", cancel);
 			Assert.Contains(gatewayHeaders.Split(new[] { "\r\n" }, StringSplitOptions.None)[0], cancel);
 			Assert.Equal(GatewayCall.ECallState.Terminated, session.GetCallState().State);
@@ -321,9 +321,9 @@ namespace Services.Tests
 				Thread.Sleep(100);
 			Assert.Equal(GatewayCall.ECallState.Talking, session.GetCallState().State);
 
-			f.Send(f.GatewaySip, "SIP/2.0 200 OK\r\n" + gatewayHeaders + "Content-Length: 0\r\n\r\n", proxyToGateway);
-			string ok = f.Receive(f.Pbx, "SIP/2.0 200", out from);
-			Assert.Contains("Contact: <sip:200@127.0.0.1:" + f.SipPort, ok);
+			m_Fixture.Send(m_Fixture.GatewaySip, "SIP/2.0 200 OK\r\n" + gatewayHeaders + "Content-Length: 0\r\n\r\n", proxyToGateway);
+			string ok = m_Fixture.Receive(m_Fixture.Pbx, "SIP/2.0 200", out from);
+			Assert.Contains("Contact: <sip:200@127.0.0.1:" + m_Fixture.SipPort, ok);
 			Assert.Equal("200", session.GetCallState().Target);
 			session.Terminate();
 		}
