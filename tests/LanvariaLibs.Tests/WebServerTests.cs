@@ -256,9 +256,9 @@ namespace LanvariaLibs.Tests
                 bodysize = (headerbytes[0] << 24) | (headerbytes[1] << 16) | (headerbytes[2] << 8) | headerbytes[3];
                 return true;
             }
-            protected override void SockSingleReaderGotPacket(CBinaryTcpConnection conn, object threadinfo, byte[] header, byte[] body) { Got1(body); }
-            protected override void SockMultiReaderGotPacket(CBinaryTcpConnection conn, object threadinfo, byte[] header, byte[] body) { Got1(body); }
-            private void Got1(byte[] body) { lock (Received) Received.Add(Encoding.UTF8.GetString(body)); Got.Set(); }
+            protected override void SockSingleReaderGotPacket(CBinaryTcpConnection conn, object threadinfo, byte[] header, byte[] body) { Keep(body); }
+            protected override void SockMultiReaderGotPacket(CBinaryTcpConnection conn, object threadinfo, byte[] header, byte[] body) { Keep(body); }
+            private void Keep(byte[] body) { lock (Received) Received.Add(Encoding.UTF8.GetString(body)); Got.Set(); }
         }
 
         [Fact]
