@@ -334,7 +334,7 @@ namespace Screens.Tests
 			ShowReport(screen, report);
 			Assert.True(Shown("При расчете возникло исключение"));
 
-			// Mended, as a table: ivanov's calls of 1-2 December, summed; exported to CSV.
+			// Corrected, as a table: ivanov's calls of 1-2 December, summed; exported to CSV.
 			DefineReport(screen, true, "Operators", 6, sql);
 			report = (CCubeReport)Server.Reports(ClientStatic.User)[0];
 			Assert.Equal(new[] { "Calls", "Talk" }, ((CCubeReportSQL)report.Parameters).ValueFields);
