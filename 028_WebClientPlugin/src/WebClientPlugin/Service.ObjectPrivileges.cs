@@ -247,7 +247,7 @@ exec dbo.A_Policy_SubjectPrivileges_GetByObject
                     setting_2["subject"] = subject;
                     subject["type"] = subjectType;
                     subject["id"] = idSubject;
-                    subject["eid"] = (idSubjectExtra == Guid.Empty) ? null : (object)idSubjectExtra;
+                    subject["eid"] = (idSubjectExtra == Guid.Empty) ? null : idSubjectExtra;
                     subject["name"] = subjectGroupName;
                     if (privilegeSelected != null)
                     {

@@ -22,7 +22,7 @@ namespace WebClientPlugin
         public static Hashtable UpdateModule(Hashtable data)
         {
             var result = new Hashtable();
-            result["result"] = (int)1;
+            result["result"] = 1;
             result["error"] = (uint)0;
             result["errormsg"] = "";
             
@@ -32,7 +32,7 @@ namespace WebClientPlugin
             context.moduleid = Utils.IsNullString(data["moduleid"], "");
             if ((string.IsNullOrWhiteSpace(context.moduleid)) && (string.IsNullOrEmpty(currentPath)))
             {
-                result["result"] = (int)0;
+                result["result"] = 0;
                 result["error"] = (uint)1001;
                 result["errormsg"] = "invalid parameters";
                 return result;
@@ -47,7 +47,7 @@ namespace WebClientPlugin
             }
             if (string.IsNullOrEmpty(m_LanvariaVersion))
             {
-                result["result"] = (int)0;
+                result["result"] = 0;
                 result["error"] = (uint)1002;
                 result["errormsg"] = "version error";
                 return result;
@@ -56,7 +56,7 @@ namespace WebClientPlugin
             FileOperator.GetFileVersion(Assembly.GetExecutingAssembly().Location);
             if ((string.IsNullOrWhiteSpace(appVersion)) && (string.IsNullOrEmpty(currentPath)))
             {
-                result["result"] = (int)0;
+                result["result"] = 0;
                 result["error"] = (uint)1003;
                 result["errormsg"] = "version error";
                 return result;
@@ -68,7 +68,7 @@ namespace WebClientPlugin
             }
             if (string.IsNullOrEmpty(m_LanvariaRegSerial))
             {
-                result["result"] = (int)0;
+                result["result"] = 0;
                 result["error"] = 1039;
                 result["errormsg"] = "registration error";
                 return result;
@@ -88,14 +88,14 @@ namespace WebClientPlugin
                 var checkResult = CheckRolePrivilege(checkData);
                 if (!Utils.IsNullBool(checkResult["result"], false))
                 {
-                    result["result"] = (int)0;
+                    result["result"] = 0;
                     result["error"] = 1106;
                     result["errormsg"] = "check privilege error";
                     return result;
                 }
                 if (!Utils.IsNullBool(checkResult["privilegeprovided"], false))
                 {
-                    result["result"] = (int)0;
+                    result["result"] = 0;
                     result["error"] = 1014;
                     result["errormsg"] = "updateModule privilege not provided";
                     return result;
@@ -114,7 +114,7 @@ namespace WebClientPlugin
                         bool moduleIsLocked = Utils.IsNullBool(m_ModuleBusyFlags[context.moduleid], false);
                         if (moduleIsLocked)
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = 1037;
                             result["errormsg"] = "module is currently under operation";
                             return result;
@@ -128,7 +128,7 @@ namespace WebClientPlugin
                 {
                     if (m_UpdateAppCounter > 0)
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = 1038;
                         result["errormsg"] = "application is currently under update operation";
                         return result;
@@ -141,7 +141,7 @@ namespace WebClientPlugin
                 var path = QueryToServer.GetPath();
                 if (path == null || path.Count == 0)
                 {
-                    result["result"] = (int)0;
+                    result["result"] = 0;
                     result["error"] = (uint)1010;
                     result["errormsg"] = "plugin query error";
                     return result;
@@ -153,7 +153,7 @@ namespace WebClientPlugin
 
                 if ((string.IsNullOrWhiteSpace(tempDir)) || (string.IsNullOrWhiteSpace(wwwRoot)))
                 {
-                    result["result"] = (int)0;
+                    result["result"] = 0;
                     result["error"] = (uint)1010;
                     result["errormsg"] = "plugin query error";
                     return result;
@@ -199,7 +199,7 @@ namespace WebClientPlugin
 
                         if (string.IsNullOrEmpty(archiveFile))
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1011;
                             result["errormsg"] = "archive not found";
                             return result;
@@ -214,14 +214,14 @@ namespace WebClientPlugin
                             var checkResult = CheckRolePrivilege(checkData);
                             if (!Utils.IsNullBool(checkResult["result"], false))
                             {
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = 1106;
                                 result["errormsg"] = "check privilege error";
                                 return result;
                             }
                             if (!Utils.IsNullBool(checkResult["privilegeprovided"], false))
                             {
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = 1014;
                                 result["errormsg"] = "installFromFile privilege not provided";
                                 return result;
@@ -234,14 +234,14 @@ namespace WebClientPlugin
                         var ecdmr = internal_GetModuleDB(context.moduleid, out cModule);
                         if (ecdmr == EDbModuleExistsResult.ErrorQuery)
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1118;
                             result["errormsg"] = "db error";
                             return result;
                         }
                         if (ecdmr == EDbModuleExistsResult.NotExists)
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1004;
                             result["errormsg"] = "module is not installed";
                             return result;
@@ -259,22 +259,22 @@ namespace WebClientPlugin
                         switch (wrr)
                         {
                             case EWebResult.TimeoutEvent:
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = (uint)1022;
                                 result["errormsg"] = "http timeout wait response";
                                 return result;
                             case EWebResult.HttpUndefined:
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = (uint)1023;
                                 result["errormsg"] = "http request error detecting module";
                                 return result;
                             case EWebResult.HttpTimeout:
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = (uint)1024;
                                 result["errormsg"] = "http timeout detecting module";
                                 return result;
                             case EWebResult.HttpError:
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = (uint)1023;
                                 result["errormsg"] = string.Format("http response error detecting module: {0}", waitObject.ResponseErrorCode);
                                 return result;
@@ -283,14 +283,14 @@ namespace WebClientPlugin
                         }
                         if (waitObject == null)
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1022;
                             result["errormsg"] = "web request function error";
                             return result;
                         }
                         if (string.IsNullOrWhiteSpace(waitObject.ResponseContent))
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1025;
                             result["errormsg"] = "appropriate module not found";
                             return result;
@@ -303,14 +303,14 @@ namespace WebClientPlugin
                         }
                         catch (Exception)
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1026;
                             result["errormsg"] = "invalid response content";
                             return result;
                         }
                         if (contentObject == null)
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1027;
                             result["errormsg"] = "invalid response content";
                             return result;
@@ -321,7 +321,7 @@ namespace WebClientPlugin
                         var contentHash = Utils.IsNullString(contentObject["md5"], "");
                         if ((string.IsNullOrWhiteSpace(link)) || (string.IsNullOrWhiteSpace(version)))
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1028;
                             result["errormsg"] = "invalid module metadata";
                             return result;
@@ -331,7 +331,7 @@ namespace WebClientPlugin
 
                         if (cModule.version == version)
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1008;
                             result["errormsg"] = "version already installed";
                             return result;
@@ -345,12 +345,12 @@ namespace WebClientPlugin
                             switch (sverr)
                             {
                                 case 0:
-                                    result["result"] = (int)0;
+                                    result["result"] = 0;
                                     result["error"] = (uint)1008;
                                     result["errormsg"] = "version already installed";
                                     return result;
                                 case 1:
-                                    result["result"] = (int)0;
+                                    result["result"] = 0;
                                     result["error"] = (uint)1009;
                                     result["errormsg"] = "installed version is higher than official";
                                     return result;
@@ -358,7 +358,7 @@ namespace WebClientPlugin
                         }
                         catch
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1036;
                             result["errormsg"] = "invalid version";
                             return result;
@@ -371,7 +371,7 @@ namespace WebClientPlugin
                         }
                         catch (Exception excp)
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1012;
                             result["errormsg"] = string.Format("file access error: {0}", excp.Message);
                             return result;
@@ -391,22 +391,22 @@ namespace WebClientPlugin
                         switch (wrr)
                         {
                             case EWebResult.TimeoutEvent:
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = (uint)1022;
                                 result["errormsg"] = "http timeout wait response";
                                 return result;
                             case EWebResult.HttpUndefined:
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = (uint)1023;
                                 result["errormsg"] = "http request error downloading module";
                                 return result;
                             case EWebResult.HttpTimeout:
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = (uint)1024;
                                 result["errormsg"] = "http timeout downloading module";
                                 return result;
                             case EWebResult.HttpError:
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = (uint)1023;
                                 result["errormsg"] = string.Format("http response error downloading module: {0}", waitObject.ResponseErrorCode);
                                 return result;
@@ -415,14 +415,14 @@ namespace WebClientPlugin
                         }
                         if (waitObject == null)
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1022;
                             result["errormsg"] = "web request function error";
                             return result;
                         }
                         if (string.IsNullOrWhiteSpace(waitObject.ResponseContent))
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1025;
                             result["errormsg"] = "download response error";
                             return result;
@@ -434,7 +434,7 @@ namespace WebClientPlugin
                             var tempMD5 = Crypt.GetMD5(tempData);
                             if (!contentHash.ToUpper().Equals(tempMD5.ToUpper()))
                             {
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = 1033;
                                 result["errormsg"] = "invalid content hashcode";
                                 return result;
@@ -447,7 +447,7 @@ namespace WebClientPlugin
                         }
                         catch (Exception excp)
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1012;
                             result["errormsg"] = string.Format("file access error: {0}", excp.Message);
                             return result;
@@ -461,7 +461,7 @@ namespace WebClientPlugin
                     }
                     catch
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = (uint)1013;
                         result["errormsg"] = "invalid zip format";
                         return result;
@@ -470,7 +470,7 @@ namespace WebClientPlugin
                     var manifestFile = Path.Combine(unpackedPath, "manifest.json");
                     if (!File.Exists(manifestFile))
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = 1029;
                         result["errormsg"] = "manifest not found";
                         return result;
@@ -485,14 +485,14 @@ namespace WebClientPlugin
                     }
                     catch
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = (uint)1031;
                         result["errormsg"] = "invalid manifest content";
                         return result;
                     }
                     if (manifestData == null)
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = (uint)1031;
                         result["errormsg"] = "invalid manifest content";
                         return result;
@@ -576,7 +576,7 @@ namespace WebClientPlugin
                             bool moduleIsLocked = Utils.IsNullBool(m_ModuleBusyFlags[context.moduleid], false);
                             if (moduleIsLocked)
                             {
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = 1037;
                                 result["errormsg"] = "module is currently under operation";
                                 return result;
@@ -590,14 +590,14 @@ namespace WebClientPlugin
                     var emdr = internal_GetModuleDB(context.moduleid, out cModule);
                     if (emdr == EDbModuleExistsResult.ErrorQuery)
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = (uint)1118;
                         result["errormsg"] = "db error";
                         return result;
                     }
                     if (emdr == EDbModuleExistsResult.NotExists)
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = (uint)1004;
                         result["errormsg"] = "module is not installed";
                         return result;
@@ -605,7 +605,7 @@ namespace WebClientPlugin
 
                     if (cModule.version == moduleVersion)
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = (uint)1008;
                         result["errormsg"] = "version already installed";
                         return result;
@@ -620,12 +620,12 @@ namespace WebClientPlugin
                         switch (sverr)
                         {
                             case 0:
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = (uint)1008;
                                 result["errormsg"] = "version already installed";
                                 return result;
                             case 1:
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = (uint)1009;
                                 result["errormsg"] = "installed version is higher than official";
                                 return result;
@@ -633,14 +633,14 @@ namespace WebClientPlugin
                     }
                     catch
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = (uint)1036;
                         result["errormsg"] = "invalid version";
                         return result;
                     }
                     if (string.IsNullOrWhiteSpace(wwwRootDir))
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = (uint)1031;
                         result["errormsg"] = "wwwdir not found";
                         return result;
@@ -660,7 +660,7 @@ namespace WebClientPlugin
                     }
                     catch (Exception excp)
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = (uint)1012;
                         result["errormsg"] = string.Format("file access error: {0}", excp.Message);
                         return result;
@@ -697,7 +697,7 @@ namespace WebClientPlugin
                     {
                         if (!Directory.Exists(sqlDirInner))
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = (uint)1032;
                             result["errormsg"] = "sqldir not found";
                             return result;
@@ -771,7 +771,7 @@ namespace WebClientPlugin
                                     var dmr = internal_DropModuleDB(context.moduleid, dbUserLogin, dbUserPassword, dbName, dbNameData, dbNameCC, dbNameSettings, false);
                                     if (!dmr)
                                     {
-                                        result["result"] = (int)0;
+                                        result["result"] = 0;
                                         result["error"] = (uint)1101;
                                         result["errormsg"] = "db remove error";
                                         return result;
@@ -795,7 +795,7 @@ exec dbo.WO_Database_ModuleCreate
 
                                     if (!QueryToServer.ExecDbProcSelf(output, out queryResult))
                                     {
-                                        result["result"] = (int)0;
+                                        result["result"] = 0;
                                         result["error"] = 1102;
                                         result["errormsg"] = "db create error";
                                         return result;
@@ -916,7 +916,7 @@ exec dbo.WO_Database_ModuleCreate
 
                                         if (!QueryToServer.ExecDbProcOther(dbConnectionString, sqlCommand, out queryResult))
                                         {
-                                            result["result"] = (int)0;
+                                            result["result"] = 0;
                                             result["error"] = (uint)1103;
                                             result["errormsg"] = string.Format("db update error: '{0}'", dbLastChangedFile);
 
@@ -971,7 +971,7 @@ exec dbo.WO_InstalledModules_Update
                     }
                     if (!QueryToServer.ExecDbProcSelf(output, out queryResult))
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = (uint)1107;
                         result["errormsg"] = "db save module error";
                         return result;
@@ -1000,7 +1000,7 @@ exec WO_InstalledModules_ObjectTypes_AddUpdate
                         if ((queryResult == null) || (queryResult.Tables.Count == 0) || (queryResult.Tables[0].Columns.Count == 0) || (queryResult.Tables[0].Columns[0].Caption.ToLower() != "id") || 
                             (queryResult.Tables[0].Rows.Count == 0) || (queryResult.Tables[0].Rows[0].IsNull(0)) || (!(queryResult.Tables[0].Rows[0].ItemArray[0] is Int32)))
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = 1108;
                             result["errormsg"] = "db save policyobjecttype error";
                             return result;
@@ -1026,7 +1026,7 @@ exec dbo.A_Policy_ObjectPrivileges_GetAll
                             QueryToServer.ExecDbProcSelf(output, out queryResult);
                             if ((queryResult == null) || (queryResult.Tables.Count == 0) || (queryResult.Tables[0].Columns.Count == 0) || (queryResult.Tables[0].Columns[0].Caption.ToLower() != "id"))
                             {
-                                result["result"] = (int)0;
+                                result["result"] = 0;
                                 result["error"] = 1110;
                                 result["errormsg"] = string.Format("db error: privileges not found for objecttype {0}", objTypeId);
                                 return result;
@@ -1126,7 +1126,7 @@ Select cast(1 as bit) as result ");
                         if ((queryResult == null) || (queryResult.Tables.Count == 0) || (queryResult.Tables[0].Columns[0].Caption.ToLower() != "result") ||
                             (queryResult.Tables[0].Rows.Count == 0) || (queryResult.Tables[0].Rows[0].IsNull(0)) || (!Utils.IsNullBool(queryResult.Tables[0].Rows[0].ItemArray[0], false)))
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = 1109;
                             result["errormsg"] = "db save objtype privileges error";
                             return result;
@@ -1171,7 +1171,7 @@ eid == Guid.Empty ? "NULL" : string.Format("'{0}'", eid)));
                         if ((queryResult == null) || (queryResult.Tables.Count == 0) || (queryResult.Tables[0].Columns[0].Caption.ToLower() != "result") ||
                             (queryResult.Tables[0].Rows.Count == 0) || (queryResult.Tables[0].Rows[0].IsNull(0)) || (!Utils.IsNullBool(queryResult.Tables[0].Rows[0].ItemArray[0], false)))
                         {
-                            result["result"] = (int)0;
+                            result["result"] = 0;
                             result["error"] = 1111;
                             result["errormsg"] = "db save objtype default privileges error";
                             return result;
@@ -1187,7 +1187,7 @@ exec dbo.WO_UserRoles_GetModuleKnotLevel
                     if ((queryResult == null) || (queryResult.Tables.Count == 0) || (queryResult.Tables[0].Columns[0].Caption.ToLower() != "knot") ||
                         (queryResult.Tables[0].Rows.Count == 0) || (queryResult.Tables[0].Rows[0].IsNull(0)))
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = 1113;
                         result["errormsg"] = "db get module role privilege knot error";
                         return result;
@@ -1218,7 +1218,7 @@ exec WO_UserRoles_GetModuleSubRights
                     if ((queryResult == null) || (queryResult.Tables.Count == 0) || (queryResult.Tables[0].Columns.Count < 3) ||
                         (queryResult.Tables[0].Columns[0].Caption.ToLower() != "id") || (queryResult.Tables[0].Columns[2].Caption.ToLower() != "code"))
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = 1115;
                         result["errormsg"] = "db get module role privilege knot error";
                         return result;
@@ -1257,7 +1257,7 @@ exec WO_UserRoles_ClearModuleSubRights
                     if ((queryResult == null) || (queryResult.Tables.Count == 0) || (queryResult.Tables[0].Columns.Count == 0) ||
                         (queryResult.Tables[0].Columns[0].Caption.ToLower() != "result"))
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = 1116;
                         result["errormsg"] = "db get module role privilege knot error";
                         return result;
@@ -1321,7 +1321,7 @@ exec dbo.WO_UserRoles_AddRight
                     if ((queryResult == null) || (queryResult.Tables.Count == 0) || (queryResult.Tables[0].Columns[0].Caption.ToLower() != "result") ||
                         (queryResult.Tables[0].Rows.Count == 0) || (queryResult.Tables[0].Rows[0].IsNull(0)) || (!Utils.IsNullBool(queryResult.Tables[0].Rows[0].ItemArray[0], false)))
                     {
-                        result["result"] = (int)0;
+                        result["result"] = 0;
                         result["error"] = 1114;
                         result["errormsg"] = "db save role privileges error";
                         return result;
