@@ -56,6 +56,6 @@ namespace lanvaria.HAL
         /// TestFlag is the high bit and is kept apart from the ordinary event codes; unchecked is
         /// needed because 0x80000000 is written as a signed literal.
         /// </summary>
-        TestFlag   = unchecked((uint) 0x80000000) //uint
+        TestFlag   = unchecked(0x80000000) //uint
     };
 }

@@ -93,8 +93,8 @@ namespace lanvaria.HAL
 			// UIntPtr is widened to UInt64 so the stored value does not depend on 32- or 64-bit
 			// process width.
 			info.AddValue("m_Host", ((System.UIntPtr)this.m_Host).ToUInt64());
-			info.AddValue("m_ChannelIndex", (uint)this.m_ChannelIndex);
-			info.AddValue("m_HWCode", (uint)this.m_HWCode);
+			info.AddValue("m_ChannelIndex", this.m_ChannelIndex);
+			info.AddValue("m_HWCode", this.m_HWCode);
 		}
 		#endregion
 	}

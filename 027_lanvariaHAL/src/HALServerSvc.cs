@@ -2485,7 +2485,7 @@ namespace lanvaria.HAL
                     // Connected only when the connection, its socket and the socket's Connected
                     // flag are all present. A closed helper reads as not connected rather than
                     // throwing.
-                    return m_Conn != null && ((CBinaryTcpConnection)m_Conn).UnderlyingSocket != null && ((CBinaryTcpConnection)m_Conn).UnderlyingSocket.Connected;
+                    return m_Conn != null && m_Conn.UnderlyingSocket != null && m_Conn.UnderlyingSocket.Connected;
                 }
             }
 
@@ -4176,7 +4176,7 @@ namespace lanvaria.HAL
             }
             else
             {
-                Marshal.WriteInt16(szValue, (short)0);
+                Marshal.WriteInt16(szValue, 0);
             }
 
             return result;
@@ -4206,7 +4206,7 @@ namespace lanvaria.HAL
             }
             else
             {
-                Marshal.WriteInt16(szValue, (short)0);
+                Marshal.WriteInt16(szValue, 0);
             }
 
             return result;
