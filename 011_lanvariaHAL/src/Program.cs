@@ -196,7 +196,7 @@ namespace lanvaria.HAL
 
 		private static void WaitExitAsync()
 		{
-			lanvaria.Service.ResourceCounter.StartThread((Action<bool>)WaitExitSync, new object[] { true });
+			lanvaria.Service.ResourceCounter.StartThread(WaitExitSync, new object[] { true });
 		}
 
 		private static void ExitService()
