@@ -101,7 +101,7 @@ namespace lanvaria.FileService.Net
 			StopListener();
 			for (int i = 0; i < m_Connections.Count; i++)
 			{
-				StopConnection((CBinaryTcpConnection)(m_Connections[i] as CFileServerConnection));
+				StopConnection(m_Connections[i] as CFileServerConnection);
 			}
 		}
 		#endregion
