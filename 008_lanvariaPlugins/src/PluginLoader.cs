@@ -437,8 +437,8 @@ namespace lanvaria.Plugins
 					case 1:
 					case 2:
 						{
-							string tops = string.Format("[{0}]:  ---[] Loading Assembly {1}", this.GetHashCode(), assemblyname);
-							LogPlugin.Write(tops);
+							string logLine = string.Format("[{0}]:  ---[] Loading Assembly {1}", this.GetHashCode(), assemblyname);
+							LogPlugin.Write(logLine);
 							break;
 						}
 				}
@@ -451,18 +451,18 @@ namespace lanvaria.Plugins
 				object res = LoadAssemblyInfo.Invoke(remoteLoader, param);
 				if (res is Boolean)
 				{
-					bool b = (bool)res;
-					if (b)
+					bool loaded = (bool)res;
+					if (loaded)
 					{
 						m_AssemblyPath = assemblyname;
 						m_AssemblyName = Path.GetFileName(assemblyname);
 					}
-					return b;
+					return loaded;
 				}
 			}
-			catch (ThreadAbortException ex1)
+			catch (ThreadAbortException ex)
 			{
-				throw ex1;
+				throw ex;
 			}
 			catch (Exception ex)
 			{

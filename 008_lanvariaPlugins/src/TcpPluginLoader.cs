@@ -42,13 +42,13 @@ namespace lanvaria.Plugins
         {
             // Configured PLUGTCPPort overrides the port argument; a value that is not a valid
             // ushort makes Parse throw.
-            string p = lanvaria.Classes.AppConfiguration.AppSettings["PLUGTCPPort"];
-            if (p == null || p == string.Empty) p = port.ToString();
+            string portText = lanvaria.Classes.AppConfiguration.AppSettings["PLUGTCPPort"];
+            if (portText == null || portText == string.Empty) portText = port.ToString();
 
-            string h = lanvaria.Classes.AppConfiguration.AppSettings["PLUGTCPAddress"];
-            if (h == null || h == string.Empty) h = "localhost";
+            string host = lanvaria.Classes.AppConfiguration.AppSettings["PLUGTCPAddress"];
+            if (host == null || host == string.Empty) host = "localhost";
 
-            LogPlugin.Write("Создается подключение PLUG-TCP (tcp://" + h + ":" + p + ")...");
+            LogPlugin.Write("Создается подключение PLUG-TCP (tcp://" + host + ":" + portText + ")...");
 
             m_TcpManager = new lanvaria.Tcp.TcpSocketProtocol();
             m_TcpManager.QueryHandlerObject = this;
@@ -68,7 +68,7 @@ namespace lanvaria.Plugins
                 {
                     try
                     {
-                        m_Conn = m_TcpManager.ConnectToServer(h, ushort.Parse(p), this);
+                        m_Conn = m_TcpManager.ConnectToServer(host, ushort.Parse(portText), this);
                         break;
                     }
                     catch(Exception ex)
