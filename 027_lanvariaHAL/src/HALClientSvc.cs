@@ -236,73 +236,73 @@ namespace lanvaria.HAL
 			// below.
 			if (PhoneLost!=null)
 			{
-				Delegate[] l1 = PhoneLost.GetInvocationList();
-				for (int i1=l1.Length-1;i1>=0;i1--)
+				Delegate[] handlers = PhoneLost.GetInvocationList();
+				for (int i=handlers.Length-1;i>=0;i--)
 				{
-					PhoneLost-=(PhoneLostHandler)l1[i1];
+					PhoneLost-=(PhoneLostHandler)handlers[i];
 				}
 			}
 
             if (PhoneConnect != null)
             {
-                Delegate[] l1 = PhoneConnect.GetInvocationList();
-                for (int i1 = l1.Length - 1; i1 >= 0; i1--)
+                Delegate[] handlers = PhoneConnect.GetInvocationList();
+                for (int i = handlers.Length - 1; i >= 0; i--)
                 {
-                    PhoneConnect -= (PhoneConnectHandler)l1[i1];
+                    PhoneConnect -= (PhoneConnectHandler)handlers[i];
                 }
             }
 
             if (PhoneEvent != null)
 			{
-				Delegate[] l1 = PhoneEvent.GetInvocationList();
-				for (int i1=l1.Length-1;i1>=0;i1--)
+				Delegate[] handlers = PhoneEvent.GetInvocationList();
+				for (int i=handlers.Length-1;i>=0;i--)
 				{
-					PhoneEvent-=(PhoneEventHandler)l1[i1];
+					PhoneEvent-=(PhoneEventHandler)handlers[i];
 				}
 			}
 
 			if (PhoneBusy!=null)
 			{
-				Delegate[] l1 = PhoneBusy.GetInvocationList();
-				for (int i1=l1.Length-1;i1>=0;i1--)
+				Delegate[] handlers = PhoneBusy.GetInvocationList();
+				for (int i=handlers.Length-1;i>=0;i--)
 				{
-					PhoneBusy-=(PhoneBusyHandler)l1[i1];
+					PhoneBusy-=(PhoneBusyHandler)handlers[i];
 				}
 			}
 
 			if (RegFailed!=null)
 			{
-				Delegate[] l1 = RegFailed.GetInvocationList();
-				for (int i1=l1.Length-1;i1>=0;i1--)
+				Delegate[] handlers = RegFailed.GetInvocationList();
+				for (int i=handlers.Length-1;i>=0;i--)
 				{
-					RegFailed-=(RegFailedHandler)l1[i1];
+					RegFailed-=(RegFailedHandler)handlers[i];
 				}
 			}
 
 			if (RegSuccess!=null)
 			{
-				Delegate[] l1 = RegSuccess.GetInvocationList();
-				for (int i1=l1.Length-1;i1>=0;i1--)
+				Delegate[] handlers = RegSuccess.GetInvocationList();
+				for (int i=handlers.Length-1;i>=0;i--)
 				{
-					RegSuccess-=(RegSuccessHandler)l1[i1];
+					RegSuccess-=(RegSuccessHandler)handlers[i];
 				}
 			}
 
 			if (GetLocalString!=null)
 			{
-				Delegate[] l1 = GetLocalString.GetInvocationList();
-				for (int i1=l1.Length-1;i1>=0;i1--)
+				Delegate[] handlers = GetLocalString.GetInvocationList();
+				for (int i=handlers.Length-1;i>=0;i--)
 				{
-					GetLocalString-=(GetLocalStringHandler)l1[i1];
+					GetLocalString-=(GetLocalStringHandler)handlers[i];
 				}
 			}
 
 			if (ReadProfile!=null)
 			{
-				Delegate[] l1 = ReadProfile.GetInvocationList();
-				for (int i1=l1.Length-1;i1>=0;i1--)
+				Delegate[] handlers = ReadProfile.GetInvocationList();
+				for (int i=handlers.Length-1;i>=0;i--)
 				{
-					ReadProfile-=(ReadProfileHandler)l1[i1];
+					ReadProfile-=(ReadProfileHandler)handlers[i];
 				}
 			}
 
@@ -310,37 +310,37 @@ namespace lanvaria.HAL
             // since each frame is converted only when it has a subscriber.
             if (CamFrameReady != null)
             {
-                Delegate[] l1 = CamFrameReady.GetInvocationList();
-                for (int i1 = l1.Length - 1; i1 >= 0; i1--)
+                Delegate[] handlers = CamFrameReady.GetInvocationList();
+                for (int i = handlers.Length - 1; i >= 0; i--)
                 {
-                    CamFrameReady -= (VideoFrameReadyHandler)l1[i1];
+                    CamFrameReady -= (VideoFrameReadyHandler)handlers[i];
                 }
             }
 
             if (NetFrameReady != null)
             {
-                Delegate[] l1 = NetFrameReady.GetInvocationList();
-                for (int i1 = l1.Length - 1; i1 >= 0; i1--)
+                Delegate[] handlers = NetFrameReady.GetInvocationList();
+                for (int i = handlers.Length - 1; i >= 0; i--)
                 {
-                    NetFrameReady -= (VideoFrameReadyHandler)l1[i1];
+                    NetFrameReady -= (VideoFrameReadyHandler)handlers[i];
                 }
             }
 
             if (VideoStart != null)
             {
-                Delegate[] l1 = VideoStart.GetInvocationList();
-                for (int i1 = l1.Length - 1; i1 >= 0; i1--)
+                Delegate[] handlers = VideoStart.GetInvocationList();
+                for (int i = handlers.Length - 1; i >= 0; i--)
                 {
-                    VideoStart -= (VideoEventHandler)l1[i1];
+                    VideoStart -= (VideoEventHandler)handlers[i];
                 }
             }
 
             if (VideoStop != null)
             {
-                Delegate[] l1 = VideoStop.GetInvocationList();
-                for (int i1 = l1.Length - 1; i1 >= 0; i1--)
+                Delegate[] handlers = VideoStop.GetInvocationList();
+                for (int i = handlers.Length - 1; i >= 0; i--)
                 {
-                    VideoStop -= (VideoEventHandler)l1[i1];
+                    VideoStop -= (VideoEventHandler)handlers[i];
                 }
             }
         }

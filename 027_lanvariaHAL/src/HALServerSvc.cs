@@ -30,33 +30,33 @@ namespace lanvaria.HAL
         {
             add
             {
-                LoginHandler value2;
+                LoginHandler snapshot;
                 LoginHandler loginHandler = m_Login;
                 do
                 {
-                    value2 = loginHandler;
-                    LoginHandler value3 = (LoginHandler)Delegate.Combine(value2, value);
+                    snapshot = loginHandler;
+                    LoginHandler updated = (LoginHandler)Delegate.Combine(snapshot, value);
                     // CompareExchange returns the value the field held before the call. The loop
                     // ends only when that value equals the snapshot the combine was built from,
                     // which means the swap took effect.
-                    loginHandler = Interlocked.CompareExchange(ref m_Login, value3, value2);
+                    loginHandler = Interlocked.CompareExchange(ref m_Login, updated, snapshot);
                 }
-                while (loginHandler != value2);
+                while (loginHandler != snapshot);
             }
             remove
             {
-                LoginHandler value2;
+                LoginHandler snapshot;
                 LoginHandler loginHandler = m_Login;
                 do
                 {
-                    value2 = loginHandler;
-                    LoginHandler value3 = (LoginHandler)Delegate.Remove(value2, value);
+                    snapshot = loginHandler;
+                    LoginHandler updated = (LoginHandler)Delegate.Remove(snapshot, value);
                     // Delegate.Remove returns the list unchanged when the handler is not
                     // subscribed, so removing an unknown handler swaps in an equal list and the
                     // loop ends.
-                    loginHandler = Interlocked.CompareExchange(ref m_Login, value3, value2);
+                    loginHandler = Interlocked.CompareExchange(ref m_Login, updated, snapshot);
                 }
-                while (loginHandler != value2);
+                while (loginHandler != snapshot);
             }
         }
 
@@ -64,27 +64,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                LogoffHandler value2;
+                LogoffHandler snapshot;
                 LogoffHandler logoffHandler = m_Logoff;
                 do
                 {
-                    value2 = logoffHandler;
-                    LogoffHandler value3 = (LogoffHandler)Delegate.Combine(value2, value);
-                    logoffHandler = Interlocked.CompareExchange(ref m_Logoff, value3, value2);
+                    snapshot = logoffHandler;
+                    LogoffHandler updated = (LogoffHandler)Delegate.Combine(snapshot, value);
+                    logoffHandler = Interlocked.CompareExchange(ref m_Logoff, updated, snapshot);
                 }
-                while (logoffHandler != value2);
+                while (logoffHandler != snapshot);
             }
             remove
             {
-                LogoffHandler value2;
+                LogoffHandler snapshot;
                 LogoffHandler logoffHandler = m_Logoff;
                 do
                 {
-                    value2 = logoffHandler;
-                    LogoffHandler value3 = (LogoffHandler)Delegate.Remove(value2, value);
-                    logoffHandler = Interlocked.CompareExchange(ref m_Logoff, value3, value2);
+                    snapshot = logoffHandler;
+                    LogoffHandler updated = (LogoffHandler)Delegate.Remove(snapshot, value);
+                    logoffHandler = Interlocked.CompareExchange(ref m_Logoff, updated, snapshot);
                 }
-                while (logoffHandler != value2);
+                while (logoffHandler != snapshot);
             }
         }
 
@@ -92,27 +92,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                Logoff2Handler value2;
+                Logoff2Handler snapshot;
                 Logoff2Handler logoffHandler = m_Logoff2;
                 do
                 {
-                    value2 = logoffHandler;
-                    Logoff2Handler value3 = (Logoff2Handler)Delegate.Combine(value2, value);
-                    logoffHandler = Interlocked.CompareExchange(ref m_Logoff2, value3, value2);
+                    snapshot = logoffHandler;
+                    Logoff2Handler updated = (Logoff2Handler)Delegate.Combine(snapshot, value);
+                    logoffHandler = Interlocked.CompareExchange(ref m_Logoff2, updated, snapshot);
                 }
-                while (logoffHandler != value2);
+                while (logoffHandler != snapshot);
             }
             remove
             {
-                Logoff2Handler value2;
+                Logoff2Handler snapshot;
                 Logoff2Handler logoffHandler = m_Logoff2;
                 do
                 {
-                    value2 = logoffHandler;
-                    Logoff2Handler value3 = (Logoff2Handler)Delegate.Remove(value2, value);
-                    logoffHandler = Interlocked.CompareExchange(ref m_Logoff2, value3, value2);
+                    snapshot = logoffHandler;
+                    Logoff2Handler updated = (Logoff2Handler)Delegate.Remove(snapshot, value);
+                    logoffHandler = Interlocked.CompareExchange(ref m_Logoff2, updated, snapshot);
                 }
-                while (logoffHandler != value2);
+                while (logoffHandler != snapshot);
             }
         }
 
@@ -120,27 +120,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                ActionHandler value2;
+                ActionHandler snapshot;
                 ActionHandler actionHandler = m_Action;
                 do
                 {
-                    value2 = actionHandler;
-                    ActionHandler value3 = (ActionHandler)Delegate.Combine(value2, value);
-                    actionHandler = Interlocked.CompareExchange(ref m_Action, value3, value2);
+                    snapshot = actionHandler;
+                    ActionHandler updated = (ActionHandler)Delegate.Combine(snapshot, value);
+                    actionHandler = Interlocked.CompareExchange(ref m_Action, updated, snapshot);
                 }
-                while (actionHandler != value2);
+                while (actionHandler != snapshot);
             }
             remove
             {
-                ActionHandler value2;
+                ActionHandler snapshot;
                 ActionHandler actionHandler = m_Action;
                 do
                 {
-                    value2 = actionHandler;
-                    ActionHandler value3 = (ActionHandler)Delegate.Remove(value2, value);
-                    actionHandler = Interlocked.CompareExchange(ref m_Action, value3, value2);
+                    snapshot = actionHandler;
+                    ActionHandler updated = (ActionHandler)Delegate.Remove(snapshot, value);
+                    actionHandler = Interlocked.CompareExchange(ref m_Action, updated, snapshot);
                 }
-                while (actionHandler != value2);
+                while (actionHandler != snapshot);
             }
         }
 
@@ -148,27 +148,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                ActionParamHandler value2;
+                ActionParamHandler snapshot;
                 ActionParamHandler actionParamHandler = m_ActionParam;
                 do
                 {
-                    value2 = actionParamHandler;
-                    ActionParamHandler value3 = (ActionParamHandler)Delegate.Combine(value2, value);
-                    actionParamHandler = Interlocked.CompareExchange(ref m_ActionParam, value3, value2);
+                    snapshot = actionParamHandler;
+                    ActionParamHandler updated = (ActionParamHandler)Delegate.Combine(snapshot, value);
+                    actionParamHandler = Interlocked.CompareExchange(ref m_ActionParam, updated, snapshot);
                 }
-                while (actionParamHandler != value2);
+                while (actionParamHandler != snapshot);
             }
             remove
             {
-                ActionParamHandler value2;
+                ActionParamHandler snapshot;
                 ActionParamHandler actionParamHandler = m_ActionParam;
                 do
                 {
-                    value2 = actionParamHandler;
-                    ActionParamHandler value3 = (ActionParamHandler)Delegate.Remove(value2, value);
-                    actionParamHandler = Interlocked.CompareExchange(ref m_ActionParam, value3, value2);
+                    snapshot = actionParamHandler;
+                    ActionParamHandler updated = (ActionParamHandler)Delegate.Remove(snapshot, value);
+                    actionParamHandler = Interlocked.CompareExchange(ref m_ActionParam, updated, snapshot);
                 }
-                while (actionParamHandler != value2);
+                while (actionParamHandler != snapshot);
             }
         }
 
@@ -176,27 +176,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                ActionParamHandler value2;
+                ActionParamHandler snapshot;
                 ActionParamHandler actionParamHandler = m_TestAction;
                 do
                 {
-                    value2 = actionParamHandler;
-                    ActionParamHandler value3 = (ActionParamHandler)Delegate.Combine(value2, value);
-                    actionParamHandler = Interlocked.CompareExchange(ref m_TestAction, value3, value2);
+                    snapshot = actionParamHandler;
+                    ActionParamHandler updated = (ActionParamHandler)Delegate.Combine(snapshot, value);
+                    actionParamHandler = Interlocked.CompareExchange(ref m_TestAction, updated, snapshot);
                 }
-                while (actionParamHandler != value2);
+                while (actionParamHandler != snapshot);
             }
             remove
             {
-                ActionParamHandler value2;
+                ActionParamHandler snapshot;
                 ActionParamHandler actionParamHandler = m_TestAction;
                 do
                 {
-                    value2 = actionParamHandler;
-                    ActionParamHandler value3 = (ActionParamHandler)Delegate.Remove(value2, value);
-                    actionParamHandler = Interlocked.CompareExchange(ref m_TestAction, value3, value2);
+                    snapshot = actionParamHandler;
+                    ActionParamHandler updated = (ActionParamHandler)Delegate.Remove(snapshot, value);
+                    actionParamHandler = Interlocked.CompareExchange(ref m_TestAction, updated, snapshot);
                 }
-                while (actionParamHandler != value2);
+                while (actionParamHandler != snapshot);
             }
         }
 
@@ -204,27 +204,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                FaxActionHandler value2;
+                FaxActionHandler snapshot;
                 FaxActionHandler faxActionHandler = m_FaxAction;
                 do
                 {
-                    value2 = faxActionHandler;
-                    FaxActionHandler value3 = (FaxActionHandler)Delegate.Combine(value2, value);
-                    faxActionHandler = Interlocked.CompareExchange(ref m_FaxAction, value3, value2);
+                    snapshot = faxActionHandler;
+                    FaxActionHandler updated = (FaxActionHandler)Delegate.Combine(snapshot, value);
+                    faxActionHandler = Interlocked.CompareExchange(ref m_FaxAction, updated, snapshot);
                 }
-                while (faxActionHandler != value2);
+                while (faxActionHandler != snapshot);
             }
             remove
             {
-                FaxActionHandler value2;
+                FaxActionHandler snapshot;
                 FaxActionHandler faxActionHandler = m_FaxAction;
                 do
                 {
-                    value2 = faxActionHandler;
-                    FaxActionHandler value3 = (FaxActionHandler)Delegate.Remove(value2, value);
-                    faxActionHandler = Interlocked.CompareExchange(ref m_FaxAction, value3, value2);
+                    snapshot = faxActionHandler;
+                    FaxActionHandler updated = (FaxActionHandler)Delegate.Remove(snapshot, value);
+                    faxActionHandler = Interlocked.CompareExchange(ref m_FaxAction, updated, snapshot);
                 }
-                while (faxActionHandler != value2);
+                while (faxActionHandler != snapshot);
             }
         }
 
@@ -232,27 +232,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                ReadProfileHandler value2;
+                ReadProfileHandler snapshot;
                 ReadProfileHandler readProfileHandler = m_ReadProfile;
                 do
                 {
-                    value2 = readProfileHandler;
-                    ReadProfileHandler value3 = (ReadProfileHandler)Delegate.Combine(value2, value);
-                    readProfileHandler = Interlocked.CompareExchange(ref m_ReadProfile, value3, value2);
+                    snapshot = readProfileHandler;
+                    ReadProfileHandler updated = (ReadProfileHandler)Delegate.Combine(snapshot, value);
+                    readProfileHandler = Interlocked.CompareExchange(ref m_ReadProfile, updated, snapshot);
                 }
-                while (readProfileHandler != value2);
+                while (readProfileHandler != snapshot);
             }
             remove
             {
-                ReadProfileHandler value2;
+                ReadProfileHandler snapshot;
                 ReadProfileHandler readProfileHandler = m_ReadProfile;
                 do
                 {
-                    value2 = readProfileHandler;
-                    ReadProfileHandler value3 = (ReadProfileHandler)Delegate.Remove(value2, value);
-                    readProfileHandler = Interlocked.CompareExchange(ref m_ReadProfile, value3, value2);
+                    snapshot = readProfileHandler;
+                    ReadProfileHandler updated = (ReadProfileHandler)Delegate.Remove(snapshot, value);
+                    readProfileHandler = Interlocked.CompareExchange(ref m_ReadProfile, updated, snapshot);
                 }
-                while (readProfileHandler != value2);
+                while (readProfileHandler != snapshot);
             }
         }
 
@@ -260,27 +260,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                WriteProfileHandler value2;
+                WriteProfileHandler snapshot;
                 WriteProfileHandler writeProfileHandler = m_WriteProfile;
                 do
                 {
-                    value2 = writeProfileHandler;
-                    WriteProfileHandler value3 = (WriteProfileHandler)Delegate.Combine(value2, value);
-                    writeProfileHandler = Interlocked.CompareExchange(ref m_WriteProfile, value3, value2);
+                    snapshot = writeProfileHandler;
+                    WriteProfileHandler updated = (WriteProfileHandler)Delegate.Combine(snapshot, value);
+                    writeProfileHandler = Interlocked.CompareExchange(ref m_WriteProfile, updated, snapshot);
                 }
-                while (writeProfileHandler != value2);
+                while (writeProfileHandler != snapshot);
             }
             remove
             {
-                WriteProfileHandler value2;
+                WriteProfileHandler snapshot;
                 WriteProfileHandler writeProfileHandler = m_WriteProfile;
                 do
                 {
-                    value2 = writeProfileHandler;
-                    WriteProfileHandler value3 = (WriteProfileHandler)Delegate.Remove(value2, value);
-                    writeProfileHandler = Interlocked.CompareExchange(ref m_WriteProfile, value3, value2);
+                    snapshot = writeProfileHandler;
+                    WriteProfileHandler updated = (WriteProfileHandler)Delegate.Remove(snapshot, value);
+                    writeProfileHandler = Interlocked.CompareExchange(ref m_WriteProfile, updated, snapshot);
                 }
-                while (writeProfileHandler != value2);
+                while (writeProfileHandler != snapshot);
             }
         }
 
@@ -288,27 +288,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                GetLocalStringHandler value2;
+                GetLocalStringHandler snapshot;
                 GetLocalStringHandler getLocalStringHandler = m_GetLocalString;
                 do
                 {
-                    value2 = getLocalStringHandler;
-                    GetLocalStringHandler value3 = (GetLocalStringHandler)Delegate.Combine(value2, value);
-                    getLocalStringHandler = Interlocked.CompareExchange(ref m_GetLocalString, value3, value2);
+                    snapshot = getLocalStringHandler;
+                    GetLocalStringHandler updated = (GetLocalStringHandler)Delegate.Combine(snapshot, value);
+                    getLocalStringHandler = Interlocked.CompareExchange(ref m_GetLocalString, updated, snapshot);
                 }
-                while (getLocalStringHandler != value2);
+                while (getLocalStringHandler != snapshot);
             }
             remove
             {
-                GetLocalStringHandler value2;
+                GetLocalStringHandler snapshot;
                 GetLocalStringHandler getLocalStringHandler = m_GetLocalString;
                 do
                 {
-                    value2 = getLocalStringHandler;
-                    GetLocalStringHandler value3 = (GetLocalStringHandler)Delegate.Remove(value2, value);
-                    getLocalStringHandler = Interlocked.CompareExchange(ref m_GetLocalString, value3, value2);
+                    snapshot = getLocalStringHandler;
+                    GetLocalStringHandler updated = (GetLocalStringHandler)Delegate.Remove(snapshot, value);
+                    getLocalStringHandler = Interlocked.CompareExchange(ref m_GetLocalString, updated, snapshot);
                 }
-                while (getLocalStringHandler != value2);
+                while (getLocalStringHandler != snapshot);
             }
         }
 
@@ -316,27 +316,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                ExceptionCatchedHandler value2;
+                ExceptionCatchedHandler snapshot;
                 ExceptionCatchedHandler exceptionCatchedHandler = m_ExceptionCatched;
                 do
                 {
-                    value2 = exceptionCatchedHandler;
-                    ExceptionCatchedHandler value3 = (ExceptionCatchedHandler)Delegate.Combine(value2, value);
-                    exceptionCatchedHandler = Interlocked.CompareExchange(ref m_ExceptionCatched, value3, value2);
+                    snapshot = exceptionCatchedHandler;
+                    ExceptionCatchedHandler updated = (ExceptionCatchedHandler)Delegate.Combine(snapshot, value);
+                    exceptionCatchedHandler = Interlocked.CompareExchange(ref m_ExceptionCatched, updated, snapshot);
                 }
-                while (exceptionCatchedHandler != value2);
+                while (exceptionCatchedHandler != snapshot);
             }
             remove
             {
-                ExceptionCatchedHandler value2;
+                ExceptionCatchedHandler snapshot;
                 ExceptionCatchedHandler exceptionCatchedHandler = m_ExceptionCatched;
                 do
                 {
-                    value2 = exceptionCatchedHandler;
-                    ExceptionCatchedHandler value3 = (ExceptionCatchedHandler)Delegate.Remove(value2, value);
-                    exceptionCatchedHandler = Interlocked.CompareExchange(ref m_ExceptionCatched, value3, value2);
+                    snapshot = exceptionCatchedHandler;
+                    ExceptionCatchedHandler updated = (ExceptionCatchedHandler)Delegate.Remove(snapshot, value);
+                    exceptionCatchedHandler = Interlocked.CompareExchange(ref m_ExceptionCatched, updated, snapshot);
                 }
-                while (exceptionCatchedHandler != value2);
+                while (exceptionCatchedHandler != snapshot);
             }
         }
 
@@ -344,27 +344,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                SystemEventHandler value2;
+                SystemEventHandler snapshot;
                 SystemEventHandler systemEventHandler = m_SystemEvent;
                 do
                 {
-                    value2 = systemEventHandler;
-                    SystemEventHandler value3 = (SystemEventHandler)Delegate.Combine(value2, value);
-                    systemEventHandler = Interlocked.CompareExchange(ref m_SystemEvent, value3, value2);
+                    snapshot = systemEventHandler;
+                    SystemEventHandler updated = (SystemEventHandler)Delegate.Combine(snapshot, value);
+                    systemEventHandler = Interlocked.CompareExchange(ref m_SystemEvent, updated, snapshot);
                 }
-                while (systemEventHandler != value2);
+                while (systemEventHandler != snapshot);
             }
             remove
             {
-                SystemEventHandler value2;
+                SystemEventHandler snapshot;
                 SystemEventHandler systemEventHandler = m_SystemEvent;
                 do
                 {
-                    value2 = systemEventHandler;
-                    SystemEventHandler value3 = (SystemEventHandler)Delegate.Remove(value2, value);
-                    systemEventHandler = Interlocked.CompareExchange(ref m_SystemEvent, value3, value2);
+                    snapshot = systemEventHandler;
+                    SystemEventHandler updated = (SystemEventHandler)Delegate.Remove(snapshot, value);
+                    systemEventHandler = Interlocked.CompareExchange(ref m_SystemEvent, updated, snapshot);
                 }
-                while (systemEventHandler != value2);
+                while (systemEventHandler != snapshot);
             }
         }
 
@@ -372,27 +372,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                StreamDetectHandler value2;
+                StreamDetectHandler snapshot;
                 StreamDetectHandler streamDetectHandler = m_StreamDetect;
                 do
                 {
-                    value2 = streamDetectHandler;
-                    StreamDetectHandler value3 = (StreamDetectHandler)Delegate.Combine(value2, value);
-                    streamDetectHandler = Interlocked.CompareExchange(ref m_StreamDetect, value3, value2);
+                    snapshot = streamDetectHandler;
+                    StreamDetectHandler updated = (StreamDetectHandler)Delegate.Combine(snapshot, value);
+                    streamDetectHandler = Interlocked.CompareExchange(ref m_StreamDetect, updated, snapshot);
                 }
-                while (streamDetectHandler != value2);
+                while (streamDetectHandler != snapshot);
             }
             remove
             {
-                StreamDetectHandler value2;
+                StreamDetectHandler snapshot;
                 StreamDetectHandler streamDetectHandler = m_StreamDetect;
                 do
                 {
-                    value2 = streamDetectHandler;
-                    StreamDetectHandler value3 = (StreamDetectHandler)Delegate.Remove(value2, value);
-                    streamDetectHandler = Interlocked.CompareExchange(ref m_StreamDetect, value3, value2);
+                    snapshot = streamDetectHandler;
+                    StreamDetectHandler updated = (StreamDetectHandler)Delegate.Remove(snapshot, value);
+                    streamDetectHandler = Interlocked.CompareExchange(ref m_StreamDetect, updated, snapshot);
                 }
-                while (streamDetectHandler != value2);
+                while (streamDetectHandler != snapshot);
             }
         }
 
@@ -400,27 +400,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                StreamLostHandler value2;
+                StreamLostHandler snapshot;
                 StreamLostHandler streamLostHandler = m_StreamLost;
                 do
                 {
-                    value2 = streamLostHandler;
-                    StreamLostHandler value3 = (StreamLostHandler)Delegate.Combine(value2, value);
-                    streamLostHandler = Interlocked.CompareExchange(ref m_StreamLost, value3, value2);
+                    snapshot = streamLostHandler;
+                    StreamLostHandler updated = (StreamLostHandler)Delegate.Combine(snapshot, value);
+                    streamLostHandler = Interlocked.CompareExchange(ref m_StreamLost, updated, snapshot);
                 }
-                while (streamLostHandler != value2);
+                while (streamLostHandler != snapshot);
             }
             remove
             {
-                StreamLostHandler value2;
+                StreamLostHandler snapshot;
                 StreamLostHandler streamLostHandler = m_StreamLost;
                 do
                 {
-                    value2 = streamLostHandler;
-                    StreamLostHandler value3 = (StreamLostHandler)Delegate.Remove(value2, value);
-                    streamLostHandler = Interlocked.CompareExchange(ref m_StreamLost, value3, value2);
+                    snapshot = streamLostHandler;
+                    StreamLostHandler updated = (StreamLostHandler)Delegate.Remove(snapshot, value);
+                    streamLostHandler = Interlocked.CompareExchange(ref m_StreamLost, updated, snapshot);
                 }
-                while (streamLostHandler != value2);
+                while (streamLostHandler != snapshot);
             }
         }
 
@@ -428,27 +428,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                StreamIncomingCallHandler value2;
+                StreamIncomingCallHandler snapshot;
                 StreamIncomingCallHandler streamIncomingCallHandler = m_StreamIncomingCall;
                 do
                 {
-                    value2 = streamIncomingCallHandler;
-                    StreamIncomingCallHandler value3 = (StreamIncomingCallHandler)Delegate.Combine(value2, value);
-                    streamIncomingCallHandler = Interlocked.CompareExchange(ref m_StreamIncomingCall, value3, value2);
+                    snapshot = streamIncomingCallHandler;
+                    StreamIncomingCallHandler updated = (StreamIncomingCallHandler)Delegate.Combine(snapshot, value);
+                    streamIncomingCallHandler = Interlocked.CompareExchange(ref m_StreamIncomingCall, updated, snapshot);
                 }
-                while (streamIncomingCallHandler != value2);
+                while (streamIncomingCallHandler != snapshot);
             }
             remove
             {
-                StreamIncomingCallHandler value2;
+                StreamIncomingCallHandler snapshot;
                 StreamIncomingCallHandler streamIncomingCallHandler = m_StreamIncomingCall;
                 do
                 {
-                    value2 = streamIncomingCallHandler;
-                    StreamIncomingCallHandler value3 = (StreamIncomingCallHandler)Delegate.Remove(value2, value);
-                    streamIncomingCallHandler = Interlocked.CompareExchange(ref m_StreamIncomingCall, value3, value2);
+                    snapshot = streamIncomingCallHandler;
+                    StreamIncomingCallHandler updated = (StreamIncomingCallHandler)Delegate.Remove(snapshot, value);
+                    streamIncomingCallHandler = Interlocked.CompareExchange(ref m_StreamIncomingCall, updated, snapshot);
                 }
-                while (streamIncomingCallHandler != value2);
+                while (streamIncomingCallHandler != snapshot);
             }
         }
 
@@ -456,27 +456,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                StreamSubscribeEventHandler value2;
+                StreamSubscribeEventHandler snapshot;
                 StreamSubscribeEventHandler streamSubscribeEventHandler = m_StreamSubscribe;
                 do
                 {
-                    value2 = streamSubscribeEventHandler;
-                    StreamSubscribeEventHandler value3 = (StreamSubscribeEventHandler)Delegate.Combine(value2, value);
-                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamSubscribe, value3, value2);
+                    snapshot = streamSubscribeEventHandler;
+                    StreamSubscribeEventHandler updated = (StreamSubscribeEventHandler)Delegate.Combine(snapshot, value);
+                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamSubscribe, updated, snapshot);
                 }
-                while (streamSubscribeEventHandler != value2);
+                while (streamSubscribeEventHandler != snapshot);
             }
             remove
             {
-                StreamSubscribeEventHandler value2;
+                StreamSubscribeEventHandler snapshot;
                 StreamSubscribeEventHandler streamSubscribeEventHandler = m_StreamSubscribe;
                 do
                 {
-                    value2 = streamSubscribeEventHandler;
-                    StreamSubscribeEventHandler value3 = (StreamSubscribeEventHandler)Delegate.Remove(value2, value);
-                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamSubscribe, value3, value2);
+                    snapshot = streamSubscribeEventHandler;
+                    StreamSubscribeEventHandler updated = (StreamSubscribeEventHandler)Delegate.Remove(snapshot, value);
+                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamSubscribe, updated, snapshot);
                 }
-                while (streamSubscribeEventHandler != value2);
+                while (streamSubscribeEventHandler != snapshot);
             }
         }
 
@@ -484,27 +484,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                StreamSubscribeEventHandler value2;
+                StreamSubscribeEventHandler snapshot;
                 StreamSubscribeEventHandler streamSubscribeEventHandler = m_StreamSubscribeReply;
                 do
                 {
-                    value2 = streamSubscribeEventHandler;
-                    StreamSubscribeEventHandler value3 = (StreamSubscribeEventHandler)Delegate.Combine(value2, value);
-                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamSubscribeReply, value3, value2);
+                    snapshot = streamSubscribeEventHandler;
+                    StreamSubscribeEventHandler updated = (StreamSubscribeEventHandler)Delegate.Combine(snapshot, value);
+                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamSubscribeReply, updated, snapshot);
                 }
-                while (streamSubscribeEventHandler != value2);
+                while (streamSubscribeEventHandler != snapshot);
             }
             remove
             {
-                StreamSubscribeEventHandler value2;
+                StreamSubscribeEventHandler snapshot;
                 StreamSubscribeEventHandler streamSubscribeEventHandler = m_StreamSubscribeReply;
                 do
                 {
-                    value2 = streamSubscribeEventHandler;
-                    StreamSubscribeEventHandler value3 = (StreamSubscribeEventHandler)Delegate.Remove(value2, value);
-                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamSubscribeReply, value3, value2);
+                    snapshot = streamSubscribeEventHandler;
+                    StreamSubscribeEventHandler updated = (StreamSubscribeEventHandler)Delegate.Remove(snapshot, value);
+                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamSubscribeReply, updated, snapshot);
                 }
-                while (streamSubscribeEventHandler != value2);
+                while (streamSubscribeEventHandler != snapshot);
             }
         }
 
@@ -512,27 +512,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                StreamSubscribeEventHandler value2;
+                StreamSubscribeEventHandler snapshot;
                 StreamSubscribeEventHandler streamSubscribeEventHandler = m_StreamNotify;
                 do
                 {
-                    value2 = streamSubscribeEventHandler;
-                    StreamSubscribeEventHandler value3 = (StreamSubscribeEventHandler)Delegate.Combine(value2, value);
-                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamNotify, value3, value2);
+                    snapshot = streamSubscribeEventHandler;
+                    StreamSubscribeEventHandler updated = (StreamSubscribeEventHandler)Delegate.Combine(snapshot, value);
+                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamNotify, updated, snapshot);
                 }
-                while (streamSubscribeEventHandler != value2);
+                while (streamSubscribeEventHandler != snapshot);
             }
             remove
             {
-                StreamSubscribeEventHandler value2;
+                StreamSubscribeEventHandler snapshot;
                 StreamSubscribeEventHandler streamSubscribeEventHandler = m_StreamNotify;
                 do
                 {
-                    value2 = streamSubscribeEventHandler;
-                    StreamSubscribeEventHandler value3 = (StreamSubscribeEventHandler)Delegate.Remove(value2, value);
-                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamNotify, value3, value2);
+                    snapshot = streamSubscribeEventHandler;
+                    StreamSubscribeEventHandler updated = (StreamSubscribeEventHandler)Delegate.Remove(snapshot, value);
+                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamNotify, updated, snapshot);
                 }
-                while (streamSubscribeEventHandler != value2);
+                while (streamSubscribeEventHandler != snapshot);
             }
         }
 
@@ -540,27 +540,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                StreamSubscribeEventHandler value2;
+                StreamSubscribeEventHandler snapshot;
                 StreamSubscribeEventHandler streamSubscribeEventHandler = m_StreamNotifyReply;
                 do
                 {
-                    value2 = streamSubscribeEventHandler;
-                    StreamSubscribeEventHandler value3 = (StreamSubscribeEventHandler)Delegate.Combine(value2, value);
-                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamNotifyReply, value3, value2);
+                    snapshot = streamSubscribeEventHandler;
+                    StreamSubscribeEventHandler updated = (StreamSubscribeEventHandler)Delegate.Combine(snapshot, value);
+                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamNotifyReply, updated, snapshot);
                 }
-                while (streamSubscribeEventHandler != value2);
+                while (streamSubscribeEventHandler != snapshot);
             }
             remove
             {
-                StreamSubscribeEventHandler value2;
+                StreamSubscribeEventHandler snapshot;
                 StreamSubscribeEventHandler streamSubscribeEventHandler = m_StreamNotifyReply;
                 do
                 {
-                    value2 = streamSubscribeEventHandler;
-                    StreamSubscribeEventHandler value3 = (StreamSubscribeEventHandler)Delegate.Remove(value2, value);
-                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamNotifyReply, value3, value2);
+                    snapshot = streamSubscribeEventHandler;
+                    StreamSubscribeEventHandler updated = (StreamSubscribeEventHandler)Delegate.Remove(snapshot, value);
+                    streamSubscribeEventHandler = Interlocked.CompareExchange(ref m_StreamNotifyReply, updated, snapshot);
                 }
-                while (streamSubscribeEventHandler != value2);
+                while (streamSubscribeEventHandler != snapshot);
             }
         }
 
@@ -568,27 +568,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                ConferenceEventHandler value2;
+                ConferenceEventHandler snapshot;
                 ConferenceEventHandler conferenceEventHandler = m_ConferenceEvent;
                 do
                 {
-                    value2 = conferenceEventHandler;
-                    ConferenceEventHandler value3 = (ConferenceEventHandler)Delegate.Combine(value2, value);
-                    conferenceEventHandler = Interlocked.CompareExchange(ref m_ConferenceEvent, value3, value2);
+                    snapshot = conferenceEventHandler;
+                    ConferenceEventHandler updated = (ConferenceEventHandler)Delegate.Combine(snapshot, value);
+                    conferenceEventHandler = Interlocked.CompareExchange(ref m_ConferenceEvent, updated, snapshot);
                 }
-                while (conferenceEventHandler != value2);
+                while (conferenceEventHandler != snapshot);
             }
             remove
             {
-                ConferenceEventHandler value2;
+                ConferenceEventHandler snapshot;
                 ConferenceEventHandler conferenceEventHandler = m_ConferenceEvent;
                 do
                 {
-                    value2 = conferenceEventHandler;
-                    ConferenceEventHandler value3 = (ConferenceEventHandler)Delegate.Remove(value2, value);
-                    conferenceEventHandler = Interlocked.CompareExchange(ref m_ConferenceEvent, value3, value2);
+                    snapshot = conferenceEventHandler;
+                    ConferenceEventHandler updated = (ConferenceEventHandler)Delegate.Remove(snapshot, value);
+                    conferenceEventHandler = Interlocked.CompareExchange(ref m_ConferenceEvent, updated, snapshot);
                 }
-                while (conferenceEventHandler != value2);
+                while (conferenceEventHandler != snapshot);
             }
         }
 
@@ -596,27 +596,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                DataIncomeEventHandler value2;
+                DataIncomeEventHandler snapshot;
                 DataIncomeEventHandler dataIncomeEventHandler = m_DataIncome;
                 do
                 {
-                    value2 = dataIncomeEventHandler;
-                    DataIncomeEventHandler value3 = (DataIncomeEventHandler)Delegate.Combine(value2, value);
-                    dataIncomeEventHandler = Interlocked.CompareExchange(ref m_DataIncome, value3, value2);
+                    snapshot = dataIncomeEventHandler;
+                    DataIncomeEventHandler updated = (DataIncomeEventHandler)Delegate.Combine(snapshot, value);
+                    dataIncomeEventHandler = Interlocked.CompareExchange(ref m_DataIncome, updated, snapshot);
                 }
-                while (dataIncomeEventHandler != value2);
+                while (dataIncomeEventHandler != snapshot);
             }
             remove
             {
-                DataIncomeEventHandler value2;
+                DataIncomeEventHandler snapshot;
                 DataIncomeEventHandler dataIncomeEventHandler = m_DataIncome;
                 do
                 {
-                    value2 = dataIncomeEventHandler;
-                    DataIncomeEventHandler value3 = (DataIncomeEventHandler)Delegate.Remove(value2, value);
-                    dataIncomeEventHandler = Interlocked.CompareExchange(ref m_DataIncome, value3, value2);
+                    snapshot = dataIncomeEventHandler;
+                    DataIncomeEventHandler updated = (DataIncomeEventHandler)Delegate.Remove(snapshot, value);
+                    dataIncomeEventHandler = Interlocked.CompareExchange(ref m_DataIncome, updated, snapshot);
                 }
-                while (dataIncomeEventHandler != value2);
+                while (dataIncomeEventHandler != snapshot);
             }
         }
 
@@ -624,27 +624,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                DataNextEventHandler value2;
+                DataNextEventHandler snapshot;
                 DataNextEventHandler dataNextEventHandler = m_DataNext;
                 do
                 {
-                    value2 = dataNextEventHandler;
-                    DataNextEventHandler value3 = (DataNextEventHandler)Delegate.Combine(value2, value);
-                    dataNextEventHandler = Interlocked.CompareExchange(ref m_DataNext, value3, value2);
+                    snapshot = dataNextEventHandler;
+                    DataNextEventHandler updated = (DataNextEventHandler)Delegate.Combine(snapshot, value);
+                    dataNextEventHandler = Interlocked.CompareExchange(ref m_DataNext, updated, snapshot);
                 }
-                while (dataNextEventHandler != value2);
+                while (dataNextEventHandler != snapshot);
             }
             remove
             {
-                DataNextEventHandler value2;
+                DataNextEventHandler snapshot;
                 DataNextEventHandler dataNextEventHandler = m_DataNext;
                 do
                 {
-                    value2 = dataNextEventHandler;
-                    DataNextEventHandler value3 = (DataNextEventHandler)Delegate.Remove(value2, value);
-                    dataNextEventHandler = Interlocked.CompareExchange(ref m_DataNext, value3, value2);
+                    snapshot = dataNextEventHandler;
+                    DataNextEventHandler updated = (DataNextEventHandler)Delegate.Remove(snapshot, value);
+                    dataNextEventHandler = Interlocked.CompareExchange(ref m_DataNext, updated, snapshot);
                 }
-                while (dataNextEventHandler != value2);
+                while (dataNextEventHandler != snapshot);
             }
         }
 
@@ -652,27 +652,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                DataAbortedEventHandler value2;
+                DataAbortedEventHandler snapshot;
                 DataAbortedEventHandler dataAbortedEventHandler = m_DataAborted;
                 do
                 {
-                    value2 = dataAbortedEventHandler;
-                    DataAbortedEventHandler value3 = (DataAbortedEventHandler)Delegate.Combine(value2, value);
-                    dataAbortedEventHandler = Interlocked.CompareExchange(ref m_DataAborted, value3, value2);
+                    snapshot = dataAbortedEventHandler;
+                    DataAbortedEventHandler updated = (DataAbortedEventHandler)Delegate.Combine(snapshot, value);
+                    dataAbortedEventHandler = Interlocked.CompareExchange(ref m_DataAborted, updated, snapshot);
                 }
-                while (dataAbortedEventHandler != value2);
+                while (dataAbortedEventHandler != snapshot);
             }
             remove
             {
-                DataAbortedEventHandler value2;
+                DataAbortedEventHandler snapshot;
                 DataAbortedEventHandler dataAbortedEventHandler = m_DataAborted;
                 do
                 {
-                    value2 = dataAbortedEventHandler;
-                    DataAbortedEventHandler value3 = (DataAbortedEventHandler)Delegate.Remove(value2, value);
-                    dataAbortedEventHandler = Interlocked.CompareExchange(ref m_DataAborted, value3, value2);
+                    snapshot = dataAbortedEventHandler;
+                    DataAbortedEventHandler updated = (DataAbortedEventHandler)Delegate.Remove(snapshot, value);
+                    dataAbortedEventHandler = Interlocked.CompareExchange(ref m_DataAborted, updated, snapshot);
                 }
-                while (dataAbortedEventHandler != value2);
+                while (dataAbortedEventHandler != snapshot);
             }
         }
 
@@ -680,27 +680,27 @@ namespace lanvaria.HAL
         {
             add
             {
-                TransportErrorEventHandler value2;
+                TransportErrorEventHandler snapshot;
                 TransportErrorEventHandler transportErrorEventHandler = m_TransportError;
                 do
                 {
-                    value2 = transportErrorEventHandler;
-                    TransportErrorEventHandler value3 = (TransportErrorEventHandler)Delegate.Combine(value2, value);
-                    transportErrorEventHandler = Interlocked.CompareExchange(ref m_TransportError, value3, value2);
+                    snapshot = transportErrorEventHandler;
+                    TransportErrorEventHandler updated = (TransportErrorEventHandler)Delegate.Combine(snapshot, value);
+                    transportErrorEventHandler = Interlocked.CompareExchange(ref m_TransportError, updated, snapshot);
                 }
-                while (transportErrorEventHandler != value2);
+                while (transportErrorEventHandler != snapshot);
             }
             remove
             {
-                TransportErrorEventHandler value2;
+                TransportErrorEventHandler snapshot;
                 TransportErrorEventHandler transportErrorEventHandler = m_TransportError;
                 do
                 {
-                    value2 = transportErrorEventHandler;
-                    TransportErrorEventHandler value3 = (TransportErrorEventHandler)Delegate.Remove(value2, value);
-                    transportErrorEventHandler = Interlocked.CompareExchange(ref m_TransportError, value3, value2);
+                    snapshot = transportErrorEventHandler;
+                    TransportErrorEventHandler updated = (TransportErrorEventHandler)Delegate.Remove(snapshot, value);
+                    transportErrorEventHandler = Interlocked.CompareExchange(ref m_TransportError, updated, snapshot);
                 }
-                while (transportErrorEventHandler != value2);
+                while (transportErrorEventHandler != snapshot);
             }
         }
 
