@@ -1012,7 +1012,7 @@ exec WO_InstalledModules_ObjectTypes_AddUpdate
                             policyUpdated = Utils.IsNullBool(queryResult.Tables[0].Rows[0].ItemArray[1], false);
                         }
                         var dict1 = new Hashtable();
-                        var dict2 = new Hashtable();
+                        var previousPrivilegesByCode = new Hashtable();
                         var dict3 = new Hashtable();
 
                         if (policyUpdated)
@@ -1065,7 +1065,7 @@ exec dbo.A_Policy_ObjectPrivileges_GetAll
                                             continue;
                                     }
                                 }
-                                dict2[privData.code] = privData;
+                                previousPrivilegesByCode[privData.code] = privData;
                             }
                         }
                         
@@ -1082,7 +1082,7 @@ exec dbo.A_Policy_ObjectPrivileges_Clear
                             var pp = new CPolicyPrivilege();
                             var code = Utils.IsNullString(d["code"], "");
                             pp.code = string.Format("wo.{0}.o.{1}", context.moduleid, code);
-                            var pp_previous = dict2[pp.code] as CPolicyPrivilege;
+                            var pp_previous = previousPrivilegesByCode[pp.code] as CPolicyPrivilege;
                             if (pp_previous != null)
                             {
                                 pp.id = pp_previous.id;
@@ -1137,10 +1137,10 @@ Select cast(1 as bit) as result ");
                         {
                             var d = wholedefaults[i] as Hashtable;
                             var privilegecode = Utils.IsNullString(d["privilegeCode"], "");
-                            var code1 = "";
+                            var fullPrivilegeCode = "";
                             if (!string.IsNullOrEmpty(privilegecode))
                             {
-                                code1 = string.Format("wo.{0}.o.{1}", context.moduleid, privilegecode);
+                                fullPrivilegeCode = string.Format("wo.{0}.o.{1}", context.moduleid, privilegecode);
                             }
                             var subject = d["subject"] as Hashtable;
                             if (subject != null)
@@ -1159,7 +1159,7 @@ exec dbo.WO_Policy_ObjectPrivileges_DefaultSave
 	@subjeid = {5}	
 ",
 GetDbStr(context.moduleid), objTypeId,
-string.IsNullOrEmpty(code1) ? "NULL" : string.Format("'{0}'", GetDbStr(code1)), subjtype,
+string.IsNullOrEmpty(fullPrivilegeCode) ? "NULL" : string.Format("'{0}'", GetDbStr(fullPrivilegeCode)), subjtype,
 id == Guid.Empty ? "NULL" : string.Format("'{0}'", id),
 eid == Guid.Empty ? "NULL" : string.Format("'{0}'", eid)));
                             }
@@ -1224,7 +1224,7 @@ exec WO_UserRoles_GetModuleSubRights
                         return result;
                     }
 
-                    var dict6 = new Hashtable();
+                    var rightIdByCode = new Hashtable();
                     for (int i = 0; i < queryResult.Tables[0].Rows.Count; i++)
                     {
                         Guid rowid = Guid.Empty;
@@ -1246,7 +1246,7 @@ exec WO_UserRoles_GetModuleSubRights
                                     continue;
                             }
                         }
-                        dict6[rowcode] = rowid;
+                        rightIdByCode[rowcode] = rowid;
                     }
                     output = string.Format(@"
 exec WO_UserRoles_ClearModuleSubRights
@@ -1265,17 +1265,17 @@ exec WO_UserRoles_ClearModuleSubRights
 
                     service.sqlbuild = new StringBuilder();
 
-                    var dict4 = new Hashtable();
-                    dict4[""] = service.moduleknot;
-                    var dict5 = new Hashtable();
-                    dict5[service.moduleknot] = 0;
+                    var knotByCode = new Hashtable();
+                    knotByCode[""] = service.moduleknot;
+                    var childCountByKnot = new Hashtable();
+                    childCountByKnot[service.moduleknot] = 0;
                     
                     for (int i = 0; i < privileges.Count; i++)
                     {
                         var d = privileges[i] as Hashtable;
                         var code = Utils.IsNullString(d["code"], "");
                         var fullcode = string.Format("wo.{0}.r.{1}", context.moduleid, code);
-                        var subid = Utils.IsNullGuid(dict6[fullcode], Guid.Empty);
+                        var subid = Utils.IsNullGuid(rightIdByCode[fullcode], Guid.Empty);
                         if (subid == Guid.Empty)
                         {
                             subid = Guid.NewGuid();
@@ -1286,20 +1286,20 @@ exec WO_UserRoles_ClearModuleSubRights
                             displayname = GetLangValue(d["name"] as Hashtable);
                         }
 
-                        var temp1 = code.Split('.');
-                        var code1 = new StringBuilder();
-                        for (int j = 0; j < temp1.Length - 1; j++)
+                        var codeParts = code.Split('.');
+                        var parentCode = new StringBuilder();
+                        for (int j = 0; j < codeParts.Length - 1; j++)
                         {
-                            if (j > 0) { code1.Append('.'); };
-                            code1.Append(temp1[j]);
+                            if (j > 0) { parentCode.Append('.'); };
+                            parentCode.Append(codeParts[j]);
                         }
-                        var pknot1 = dict4[code1.ToString()] as string;
-                        var h1 = Utils.IsNullInt(dict5[pknot1], 0) + 1;
-                        dict5[pknot1] = h1;
-                        var cknot1 = string.Format("{0}.{1}", pknot1, h1);
+                        var parentKnot = knotByCode[parentCode.ToString()] as string;
+                        var childNumber = Utils.IsNullInt(childCountByKnot[parentKnot], 0) + 1;
+                        childCountByKnot[parentKnot] = childNumber;
+                        var childKnot = string.Format("{0}.{1}", parentKnot, childNumber);
 
-                        dict4[code] = cknot1;
-                        dict5[cknot1] = 0;
+                        knotByCode[code] = childKnot;
+                        childCountByKnot[childKnot] = 0;
 
                         service.sqlbuild.Append(string.Format(@"
 exec dbo.WO_UserRoles_AddRight
@@ -1309,7 +1309,7 @@ exec dbo.WO_UserRoles_AddRight
         @basiccode = '{3}',
         @fullcode = '{4}',
         @modulecode = '{5}'
-", subid, GetDbStr(cknot1), GetDbStr(displayname), GetDbStr(code), GetDbStr(fullcode), GetDbStr(context.moduleid)));
+", subid, GetDbStr(childKnot), GetDbStr(displayname), GetDbStr(code), GetDbStr(fullcode), GetDbStr(context.moduleid)));
                         var iter = d["roles"] as IList;
                         storeSubRights(subid, iter);                        
                     }
