@@ -116,25 +116,25 @@ namespace lanvaria.HAL.App
             if (s=="")
               continue;
 
-            String[] largs1 = s.Split('=');
-            if (largs1.Length == 2)
+            String[] keyAndValue = s.Split('=');
+            if (keyAndValue.Length == 2)
             {
-              String s1 = largs1[1].Trim();
+              String paramValue = keyAndValue[1].Trim();
               // Keys are matched case-insensitively and trimmed, so "ServiceMode = 1" and
               // "servicemode=1" are both accepted.
-              switch (largs1[0].Trim().ToLower())
+              switch (keyAndValue[0].Trim().ToLower())
               {
                 case "servicemode":
                   // If the value is not an integer, int.Parse throws and the empty catch below
                   // swallows it. The mode then keeps its previous value, which starts at 2 (TCP).
-                  iMode = int.Parse(s1);
+                  iMode = int.Parse(paramValue);
                   if (bLogAtStart)
                   {
                     HALRemoteLog.Write(String.Format("ServiceMode parameter: {0}", iMode));
                   }
                   break;
                 case "config":
-                  strConfigFile = s1;
+                  strConfigFile = paramValue;
                   if (bLogAtStart)
                   {
                     HALRemoteLog.Write(String.Format("Config parameter: {0}", strConfigFile));
