@@ -45,10 +45,10 @@ namespace lanvaria.FileService
             catch { }
 
             m_HandlerThreads = new Service.ThreadedQueue[m_HandlerThreadCount + 2];
-            MethodInvokerObject obj1 = new MethodInvokerObject(OnHandlerThreadFunc);
+            MethodInvokerObject handlerInvoker = new MethodInvokerObject(OnHandlerThreadFunc);
             for (int i = 0; i < m_HandlerThreadCount + 2; i++)
             {
-                m_HandlerThreads[i] = new Service.ThreadedQueue(obj1);
+                m_HandlerThreads[i] = new Service.ThreadedQueue(handlerInvoker);
                 m_HandlerThreads[i].SetLogInfo("FileServer", i.ToString(), false);
             }
                 
