@@ -54,11 +54,11 @@ namespace lanvaria.HAL
 
 				if (!string.IsNullOrWhiteSpace(configname))
 				{
-					var fn1 = Path.Combine(Objects.LanvariaApp.StartupDirectory, configname);
+					var configPath = Path.Combine(Objects.LanvariaApp.StartupDirectory, configname);
 					// If the file is missing, the host runs without loading any configuration.
-					if (File.Exists(fn1))
+					if (File.Exists(configPath))
 					{
-						Classes.AppConfiguration.Init(fn1);
+						Classes.AppConfiguration.Init(configPath);
 						Classes.AppConfiguration.ResetPaths();
 					}
 				}
