@@ -31,30 +31,30 @@ namespace WebClientPlugin
             // subscriptions are not lost.
             add
             {
-                PluginQueryInvoker loc1 = m_OnQuery;
-                PluginQueryInvoker loc2;
+                PluginQueryInvoker current = m_OnQuery;
+                PluginQueryInvoker snapshot;
                 do
                 {
-                    loc2 = loc1;
-                    PluginQueryInvoker loc3 = (PluginQueryInvoker)Delegate.Combine(loc2, value);
-                    loc1 = Interlocked.CompareExchange<PluginQueryInvoker>(ref m_OnQuery, loc3, loc2);
+                    snapshot = current;
+                    PluginQueryInvoker updated = (PluginQueryInvoker)Delegate.Combine(snapshot, value);
+                    current = Interlocked.CompareExchange<PluginQueryInvoker>(ref m_OnQuery, updated, snapshot);
                 }
-                while (loc1 != loc2);
+                while (current != snapshot);
             }
             // This is the same compare-and-retry loop as add, applied to removal. Removing a
             // handler that is not subscribed leaves the delegate unchanged and exits after one
             // pass.
             remove
             {
-                PluginQueryInvoker loc1 = m_OnQuery;
-                PluginQueryInvoker loc2;
+                PluginQueryInvoker current = m_OnQuery;
+                PluginQueryInvoker snapshot;
                 do
                 {
-                    loc2 = loc1;
-                    PluginQueryInvoker loc3 = (PluginQueryInvoker)Delegate.Remove(loc2, value);
-                    loc1 = Interlocked.CompareExchange<PluginQueryInvoker>(ref m_OnQuery, loc3, loc2);
+                    snapshot = current;
+                    PluginQueryInvoker updated = (PluginQueryInvoker)Delegate.Remove(snapshot, value);
+                    current = Interlocked.CompareExchange<PluginQueryInvoker>(ref m_OnQuery, updated, snapshot);
                 }
-                while (loc1 != loc2);
+                while (current != snapshot);
             }
         }
 

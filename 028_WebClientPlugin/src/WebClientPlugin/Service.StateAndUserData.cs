@@ -87,15 +87,15 @@ exec dbo.A_UserDataStorage_Get
             if(tblRes.Rows.Count > 0 && tblRes.Columns.Count >= 3)
             {
                 object val = null;
-                object data0 = tblRes.Rows[0]["ValText"];
+                object valText = tblRes.Rows[0]["ValText"];
                 // A NULL ValText is returned as a present "value" of null, without consulting
                 // IsAutoJson.
-                if(data0 == null || data0 == DBNull.Value)
+                if(valText == null || valText == DBNull.Value)
                 {
                     val = null;
                 }else
                 {
-                    string db_val = lanvaria.Objects.Utils.IsNullString(data0, "");
+                    string db_val = lanvaria.Objects.Utils.IsNullString(valText, "");
                     bool isAutoJson = lanvaria.Objects.Utils.IsNullBool(tblRes.Rows[0]["IsAutoJson"], false);
 
                     // When IsAutoJson is missing or null it counts as false, so the text is

@@ -181,16 +181,16 @@ namespace WebClientPlugin
 
                     if (!string.IsNullOrEmpty(currentPath))
                     {
-                        string path1 = Path.Combine(tempDir, currentPath);
-                        string path2 = Path.Combine(workDir, currentPath);
+                        string tempPath = Path.Combine(tempDir, currentPath);
+                        string workPath = Path.Combine(workDir, currentPath);
 
-                        if (IsPathInsideFolder(tempDir, path1) && File.Exists(path1))
+                        if (IsPathInsideFolder(tempDir, tempPath) && File.Exists(tempPath))
                         {
-                            archiveFile = path1;
+                            archiveFile = tempPath;
                         }
-                        if (IsPathInsideFolder(tempDir, path2) && File.Exists(path2))
+                        if (IsPathInsideFolder(tempDir, workPath) && File.Exists(workPath))
                         {
-                            archiveFile = path2;
+                            archiveFile = workPath;
                         }
                         if (IsPathInsideFolder(tempDir, currentPath) && File.Exists(currentPath))
                         {
@@ -718,9 +718,9 @@ namespace WebClientPlugin
                             bool resultIsOK = false;
                             StringBuilder sb = new StringBuilder();
                             var cs = dbConnectionString.Split(';');
-                            bool d1 = false;
-                            bool d2 = false;
-                            bool d3 = false;
+                            bool hasDB = false;
+                            bool hasUID = false;
+                            bool hasPWD = false;
                             for (int i = 0; i < cs.Length; i++)
                             {
                                 var temp = cs[i].Trim().Split('=');
@@ -728,13 +728,13 @@ namespace WebClientPlugin
                                 {
                                     case "database":
                                     case "initial catalog":
-                                        d1 = true;
+                                        hasDB = true;
                                         sb.Append(string.Format("{0}={1};", temp[0].Trim(), dbName));
                                         continue;
                                     case "uid":
                                     case "userid":
                                     case "user id":
-                                        d2 = true;
+                                        hasUID = true;
                                         sb.Append(string.Format("{0}={1};", temp[0].Trim(), dbUserLogin));
                                         continue;
                                     case "pwd":
@@ -742,22 +742,22 @@ namespace WebClientPlugin
                                     case "pass":
                                     case "userpassword":
                                     case "userpwd":
-                                        d3 = true;
+                                        hasPWD = true;
                                         sb.Append(string.Format("{0}={1};", temp[0].Trim(), dbUserPassword));
                                         continue;
                                 }
                                 sb.Append(cs[i]);
                                 sb.Append(";");
                             }
-                            if (!d1)
+                            if (!hasDB)
                             {
                                 sb.Append(string.Format("database={0};", dbName));
                             }
-                            if (!d2)
+                            if (!hasUID)
                             {
                                 sb.Append(string.Format("uid={0};", dbUserLogin));
                             }
-                            if (!d3)
+                            if (!hasPWD)
                             {
                                 sb.Append(string.Format("pwd={0};", dbUserPassword));
                             }
