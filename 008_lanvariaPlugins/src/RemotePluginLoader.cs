@@ -691,8 +691,7 @@ namespace lanvaria.Plugins
                 if (method == null)
                     return false;
 
-                object retobj = method.Invoke(m_PluginObject, parameters);
-                return retobj;
+                return method.Invoke(m_PluginObject, parameters);
             }
             catch (System.Threading.ThreadAbortException exp)
             {

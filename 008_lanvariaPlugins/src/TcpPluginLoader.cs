@@ -163,8 +163,7 @@ namespace lanvaria.Plugins
         public object InvokeMethod(string methodname, object[] parameters)
         {
             object[] args = new object[] { methodname, parameters };
-            object rslt = m_TcpManager.ExecRemoteMethod("InvokeMethod", args, m_Conn, true);
-            return rslt;
+            return m_TcpManager.ExecRemoteMethod("InvokeMethod", args, m_Conn, true);
         }
 
         public void Ping()
