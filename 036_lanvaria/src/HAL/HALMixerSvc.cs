@@ -101,26 +101,22 @@ namespace lanvaria.HAL
 
 		public static bool static_MixFiles(string target, string[] sources, int rtpmode, int codec, bool align)
 		{
-			bool ret = HALC_MixFiles2(target, sources, sources.Length, MIX_MODE_MIXTO, rtpmode, (MIX_CODEC)codec, align);
-			return ret;
+			return HALC_MixFiles2(target, sources, sources.Length, MIX_MODE_MIXTO, rtpmode, (MIX_CODEC)codec, align);
 		}
 
 		public static bool static_JoinFiles(string target, string[] sources, int rtpmode, int codec, bool align)
 		{
-			bool ret = HALC_MixFiles2(target, sources, sources.Length, MIX_MODE_JOINTO, rtpmode, (MIX_CODEC)codec, align);
-			return ret;
+			return HALC_MixFiles2(target, sources, sources.Length, MIX_MODE_JOINTO, rtpmode, (MIX_CODEC)codec, align);
 		}
 
 		public static bool static_ComputeVoices(string[] sources, out int avms, out int bvms)
 		{
-			bool ret = HALC_ComputeVoices(sources, sources.Length, out avms, out bvms);
-			return ret;
+			return HALC_ComputeVoices(sources, sources.Length, out avms, out bvms);
 		}
 
 		public static bool static_CreateVoiceMap(string[] sources, string[] targets)
 		{
-			bool ret = HALC_CreateVoiceMap(sources, sources.Length, targets);
-			return ret;
+			return HALC_CreateVoiceMap(sources, sources.Length, targets);
 		}
 
 		public static void Init()
