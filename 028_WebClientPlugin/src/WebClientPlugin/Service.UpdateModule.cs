@@ -1011,9 +1011,7 @@ exec WO_InstalledModules_ObjectTypes_AddUpdate
                         {
                             policyUpdated = Utils.IsNullBool(queryResult.Tables[0].Rows[0].ItemArray[1], false);
                         }
-                        var dict1 = new Hashtable();
                         var previousPrivilegesByCode = new Hashtable();
-                        var dict3 = new Hashtable();
 
                         if (policyUpdated)
                         {
@@ -1101,8 +1099,6 @@ exec dbo.A_Policy_ObjectPrivileges_Clear
                             {
                                 pp.name = GetLangValue(d["name"] as Hashtable);
                             }
-                            dict1[pp.id] = pp;
-                            dict3[pp.code] = pp;
 
                             service.sqlbuild.Append(string.Format(@"
 exec dbo.WO_Policy_ObjectPrivileges_Save
