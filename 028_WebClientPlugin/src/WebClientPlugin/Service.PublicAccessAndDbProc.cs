@@ -32,8 +32,6 @@ namespace WebClientPlugin
                 return retv;
             }
 
-            int objectid = lanvaria.Objects.Utils.IsNullInt(data["objecttype"], -1);
-            string objectidname = lanvaria.Objects.Utils.IsNullString(data["objecttype"],"");
             Guid objectid2 = lanvaria.Objects.Utils.IsNullGuid(data["objectid"], Guid.Empty);
 
             bool paccess = lanvaria.Objects.Utils.IsNullBool(data["publicAccess"], false);
