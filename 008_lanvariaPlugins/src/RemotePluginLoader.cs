@@ -539,10 +539,10 @@ namespace lanvaria.Plugins
                     }
 
 
-                    string p0 = Path.Combine(apath, name);
-                    if (File.Exists(p0))
+                    string candidatePath = Path.Combine(apath, name);
+                    if (File.Exists(candidatePath))
                     {
-                        pathtoload = p0;
+                        pathtoload = candidatePath;
                         break;
                     }
                 }
