@@ -3107,9 +3107,9 @@ namespace lanvaria.HAL
                         while (length > si)
                         {
                             // Takes eight characters at a time, fewer for the final block.
-                            int k2 = Math.Min(8, length - si);
-                            string blockstring = stream.Substring(si, k2);
-                            si += k2;
+                            int blockLength = Math.Min(8, length - si);
+                            string blockstring = stream.Substring(si, blockLength);
+                            si += blockLength;
                             if (blockstring.Length < 8)
                             {
                                 // A short final block is padded on the right with '0'. For
@@ -3146,8 +3146,8 @@ namespace lanvaria.HAL
                         var bytelen = BitConverter.GetBytes(len);
                         fs.Write(bytelen, 0, bytelen.Length);
 
-                        var bytelen2 = BitConverter.GetBytes(amapll[k2]);
-                        fs.Write(bytelen2, 0, bytelen2.Length);
+                        var bitlen = BitConverter.GetBytes(amapll[k2]);
+                        fs.Write(bitlen, 0, bitlen.Length);
                     
                         fs.Write(amap, 0, amap.Length);
                     }
@@ -3244,9 +3244,9 @@ namespace lanvaria.HAL
 
                         while (length > si)
                         {
-                            int k3 = Math.Min(8, length - si);
-                            string blockstring = stream.Substring(si, k3);
-                            si += k3;
+                            int blockLength = Math.Min(8, length - si);
+                            string blockstring = stream.Substring(si, blockLength);
+                            si += blockLength;
                             if (blockstring.Length < 8)
                             {
                                 blockstring = blockstring.Insert(blockstring.Length, new string('0', 8 - blockstring.Length));
