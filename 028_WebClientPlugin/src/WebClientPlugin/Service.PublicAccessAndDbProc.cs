@@ -32,7 +32,7 @@ namespace WebClientPlugin
                 return retv;
             }
 
-            Guid objectid2 = lanvaria.Objects.Utils.IsNullGuid(data["objectid"], Guid.Empty);
+            Guid objectid = lanvaria.Objects.Utils.IsNullGuid(data["objectid"], Guid.Empty);
 
             bool paccess = lanvaria.Objects.Utils.IsNullBool(data["publicAccess"], false);
             string ppass = lanvaria.Objects.Utils.IsNullString(data["publicPass"], "");
@@ -47,7 +47,7 @@ exec dbo.A_Policy_Objects_PublicAccess_Set
     @publicpass='{2}',
     @authorizedUserId='{3}'
 ",
-                                    objectid2,
+                                    objectid,
                                     paccess ? 1 : 0,
                                     GetDbStr(ppass),
                                     userid);
@@ -106,7 +106,7 @@ exec dbo.A_Policy_Objects_PublicAccess_Set
                         && !string.IsNullOrEmpty(ppass)))
                     {
                         //remove sessions
-                        int removecount = QueryToServer.RemoveHttpSessionByTag(objectid2.ToString());
+                        int removecount = QueryToServer.RemoveHttpSessionByTag(objectid.ToString());
                         retv["removedsessioncount"] = removecount;
 
                     }
@@ -500,14 +500,14 @@ exec dbo.A_Policy_Objects_PublicAccess_Get
             for (int i = 0; i < procedures.Count; i++)
             {
                 Hashtable procedure = procedures[i] as Hashtable;
-                string procedure2 = lanvaria.Objects.Utils.IsNullString(procedure["procedure"], "");
+                string procedureName = lanvaria.Objects.Utils.IsNullString(procedure["procedure"], "");
                 Hashtable inputparams = procedure["inputparams"] as Hashtable;
 
                 Hashtable procdata = new Hashtable();
                 procresults.Add(procdata);
 
 
-                if (string.IsNullOrEmpty(procedure2))
+                if (string.IsNullOrEmpty(procedureName))
                 {
                     retv["result"] = 0;
                     retv["error"] = 1001;
@@ -515,7 +515,7 @@ exec dbo.A_Policy_Objects_PublicAccess_Get
                     continue;
                 }
 
-                if (!Regex.IsMatch(procedure2, @"^[\w\.\[\]]+$"))
+                if (!Regex.IsMatch(procedureName, @"^[\w\.\[\]]+$"))
                 {
                     procdata["result"] = 0;
                     procdata["error"] = 1104;
@@ -599,7 +599,7 @@ exec dbo.A_Policy_Objects_PublicAccess_Get
                 }
 
 
-                string scommand = string.Format("exec {0} {1}", procedure2, sbvalues.ToString());
+                string scommand = string.Format("exec {0} {1}", procedureName, sbvalues.ToString());
 
                 DataSet procresult = null;
 

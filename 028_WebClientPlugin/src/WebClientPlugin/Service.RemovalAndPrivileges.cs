@@ -88,9 +88,9 @@ namespace WebClientPlugin {
 							Monitor.Exit( m_ModuleBusyFlags.SyncRoot );
 					}
 				}
-				bool writeLockTaken2 = false;
+				bool lockTaken = false;
 				try{
-					Monitor.Enter( m_Lock, ref writeLockTaken2 );
+					Monitor.Enter( m_Lock, ref lockTaken );
 					if( m_UpdateAppCounter > 0 ){
 						resData["result"] = 0;
 						resData["error"] = 1038;
@@ -100,7 +100,7 @@ namespace WebClientPlugin {
 					Interlocked.Increment( ref m_UpdateModuleCounter );
 					updateCounterSet = true;
 				} finally {
-					if( writeLockTaken2 )
+					if( lockTaken )
 						Monitor.Exit( m_Lock );
 				}
 				CModuleData moduleDbData = null;
@@ -175,12 +175,12 @@ exec dbo.WO_InstalledModules_Remove
 					}
 				}
 				if( updateCounterSet ){
-					bool writeLockTaken2 = false;
+					bool lockTaken = false;
 					try {
-						Monitor.Enter( m_Lock, ref writeLockTaken2 );
+						Monitor.Enter( m_Lock, ref lockTaken );
 						Interlocked.Decrement( ref m_UpdateModuleCounter );
 					} finally {
-						if( writeLockTaken2 )
+						if( lockTaken )
 							Monitor.Exit( m_Lock );
 					}
 				}

@@ -258,8 +258,8 @@ exec dbo.A_Policy_SubjectPrivileges_GetByObject
                     if (c is System.DBNull)
                         c = null;
 
-                    String key1;
-                    switch (key1 = dt.Tables[0].Columns[j].Caption.ToLower())
+                    String key;
+                    switch (key = dt.Tables[0].Columns[j].Caption.ToLower())
                     {
                         case "subjtype":
                             op.subjectType = lanvaria.Objects.Utils.IsNullInt(c, 0);
