@@ -278,8 +278,8 @@ namespace lanvaria.VideoConf.Srv
                             newparticipant.UserID = existentMember.UserID;
 							newparticipant.ConferenceID = conference.ConferenceID;
 							newparticipant.Request = EVConfMethod.USER_ADDED;
-                            HALMember halMember2 = existentMember.HALMember;
-							HALMemberChannel cOutput = halMember2.OutputChannels[ halMember2.OutputChannels.Length - 1 ];
+                            HALMember existentHalMember = existentMember.HALMember;
+							HALMemberChannel cOutput = existentHalMember.OutputChannels[ existentHalMember.OutputChannels.Length - 1 ];
 							newparticipant.Params.Add( new VConfHeader( "SRV_OUTPUT", cOutput.LocalAddress.ToString() + ":" + cOutput.LocalPort.ToString() ) );
 							newparticipant.Params.Add( new VConfHeader( "USER", request.UserID ) );
 							sendMessage( newparticipant );
