@@ -162,26 +162,26 @@ namespace lanvaria.Plugin.App
             {
                 // Mode 1 pattern: wrap the call in a CInvoker, queue it, and block on its own
                 // event until the queue thread has run it.
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerSimple(remoteLoader.CloseAllForms);
-                obj.param = null;
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerSimple(remoteLoader.CloseAllForms);
+                inv.param = null;
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
+                RegisterEventQueue(inv);
 
-                obj.mre.WaitOne();
+                inv.mre.WaitOne();
                 // The event is detached from the invoker before disposal, so the invoker never
                 // holds a disposed handle.
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerSimple(remoteLoader.CloseAllForms);
-                    obj.param = null;
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerSimple(remoteLoader.CloseAllForms);
+                    inv.param = null;
 
                     // Mode 2 pattern: wait up to about one second for the hidden form's handle. If
                     // it is still missing, the call runs on the caller's own thread instead of the
@@ -193,13 +193,13 @@ namespace lanvaria.Plugin.App
                         cnt++;
                         if (cnt > 100)
                         {
-                            obj.d.DynamicInvoke(obj.param);
+                            inv.d.DynamicInvoke(inv.param);
                             return;
                         }
                     }
                     // Control.Invoke blocks until the delegate has run on the form's thread, and
                     // exceptions thrown there come back to this caller.
-                    m_Frm.Invoke(obj.d, obj.param);
+                    m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     remoteLoader.CloseAllForms();
@@ -209,26 +209,26 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerPtrRect(remoteLoader.SetInnerFormBounds);
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerPtrRect(remoteLoader.SetInnerFormBounds);
                 // The arguments are boxed in the same order as the MethodInvokerPtrRect
                 // parameters, because DynamicInvoke matches them by position.
-                obj.param = new object[] { handle, l, t, w, h };
+                inv.param = new object[] { handle, l, t, w, h };
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
+                RegisterEventQueue(inv);
 
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerPtrRect(remoteLoader.SetInnerFormBounds);
-                    obj.param = new object[] { handle, l, t, w, h };
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerPtrRect(remoteLoader.SetInnerFormBounds);
+                    inv.param = new object[] { handle, l, t, w, h };
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -237,12 +237,12 @@ namespace lanvaria.Plugin.App
                         cnt++;
                         if (cnt > 100)
                         {
-                            obj.d.DynamicInvoke(obj.param);
+                            inv.d.DynamicInvoke(inv.param);
                             return;
                         }
                     }
 
-                    m_Frm.Invoke(obj.d, obj.param);
+                    m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     remoteLoader.SetInnerFormBounds(handle, l, t, w, h);
@@ -252,28 +252,28 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerStringRetBool(remoteLoader.LoadAssembly);
-                obj.param = new object[] { assemblyname };
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerStringRetBool(remoteLoader.LoadAssembly);
+                inv.param = new object[] { assemblyname };
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
+                RegisterEventQueue(inv);
 
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
 
                 // The result is unboxed after the wait. It is set only by the queue thread, just
                 // before it signals mre.
-                return (bool)obj.result;
+                return (bool)inv.result;
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerStringRetBool(remoteLoader.LoadAssembly);
-                    obj.param = new object[] { assemblyname };
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerStringRetBool(remoteLoader.LoadAssembly);
+                    inv.param = new object[] { assemblyname };
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -281,11 +281,11 @@ namespace lanvaria.Plugin.App
                         Thread.Sleep(10);
                         cnt++;
                         if (cnt > 100)
-                            return (bool)obj.d.DynamicInvoke(obj.param);
+                            return (bool)inv.d.DynamicInvoke(inv.param);
                     }
 
                     // Invoke returns object, so the bool result has to be unboxed.
-                    return (bool)m_Frm.Invoke(obj.d, obj.param);
+                    return (bool)m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     return remoteLoader.LoadAssembly(assemblyname);
@@ -294,25 +294,25 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerRetBool(remoteLoader.CheckAssembly);
-                obj.param = null;
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerRetBool(remoteLoader.CheckAssembly);
+                inv.param = null;
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
+                RegisterEventQueue(inv);
 
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
-                return (bool)obj.result;
+                return (bool)inv.result;
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerRetBool(remoteLoader.CheckAssembly);
-                    obj.param = null;
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerRetBool(remoteLoader.CheckAssembly);
+                    inv.param = null;
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -320,10 +320,10 @@ namespace lanvaria.Plugin.App
                         Thread.Sleep(10);
                         cnt++;
                         if (cnt > 100)
-                            return (bool)obj.d.DynamicInvoke(obj.param);
+                            return (bool)inv.d.DynamicInvoke(inv.param);
                     }
 
-                    return (bool)m_Frm.Invoke(obj.d, obj.param);
+                    return (bool)m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     return remoteLoader.CheckAssembly();
@@ -332,16 +332,16 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerSimple(remoteLoader.SetDomainFlag);
-                obj.param = null;
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerSimple(remoteLoader.SetDomainFlag);
+                inv.param = null;
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
+                RegisterEventQueue(inv);
 
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
 
                 ResourceCounter.DisposeEvent(ref mre);
 
@@ -349,9 +349,9 @@ namespace lanvaria.Plugin.App
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerSimple(remoteLoader.SetDomainFlag);
-                    obj.param = null;
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerSimple(remoteLoader.SetDomainFlag);
+                    inv.param = null;
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -360,12 +360,12 @@ namespace lanvaria.Plugin.App
                         cnt++;
                         if (cnt > 100)
                         {
-                            obj.d.DynamicInvoke(obj.param);
+                            inv.d.DynamicInvoke(inv.param);
                             return;
                         }
                     }
 
-                    m_Frm.Invoke(obj.d, obj.param);
+                    m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     remoteLoader.SetDomainFlag();
@@ -374,27 +374,27 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerStringRetPtr(remoteLoader.ShowFormWithControl);
-                obj.param = new object[] { xmlparam };
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerStringRetPtr(remoteLoader.ShowFormWithControl);
+                inv.param = new object[] { xmlparam };
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
+                RegisterEventQueue(inv);
 
-                obj.mre.WaitOne();
+                inv.mre.WaitOne();
 
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
 
-                return (IntPtr)obj.result;
+                return (IntPtr)inv.result;
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerStringRetPtr(remoteLoader.ShowFormWithControl);
-                    obj.param = new object[] { xmlparam };
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerStringRetPtr(remoteLoader.ShowFormWithControl);
+                    inv.param = new object[] { xmlparam };
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -402,9 +402,9 @@ namespace lanvaria.Plugin.App
                         Thread.Sleep(10);
                         cnt++;
                         if (cnt > 100)
-                            return (IntPtr)obj.d.DynamicInvoke(obj.param);
+                            return (IntPtr)inv.d.DynamicInvoke(inv.param);
                     }
-                    return (IntPtr)m_Frm.Invoke(obj.d, obj.param);
+                    return (IntPtr)m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     return remoteLoader.ShowFormWithControl(xmlparam);
@@ -414,25 +414,25 @@ namespace lanvaria.Plugin.App
             if (m_UseQueueThread == 1)
             {
 
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerBool(remoteLoader.HandleExceptions);
-                obj.param = new object[] { onlyresolve };
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerBool(remoteLoader.HandleExceptions);
+                inv.param = new object[] { onlyresolve };
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
+                RegisterEventQueue(inv);
 
-                obj.mre.WaitOne();
+                inv.mre.WaitOne();
 
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerBool(remoteLoader.HandleExceptions);
-                    obj.param = new object[] { onlyresolve };
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerBool(remoteLoader.HandleExceptions);
+                    inv.param = new object[] { onlyresolve };
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -441,12 +441,12 @@ namespace lanvaria.Plugin.App
                         cnt++;
                         if (cnt > 100)
                         {
-                            obj.d.DynamicInvoke(obj.param);
+                            inv.d.DynamicInvoke(inv.param);
                             return;
                         }
                     }
 
-                    m_Frm.Invoke(obj.d, obj.param);
+                    m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     remoteLoader.HandleExceptions(onlyresolve);
@@ -455,26 +455,26 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerPtrRetBool(remoteLoader.CheckWindowHandleRegistered);
-                obj.param = new object[] { handle };
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerPtrRetBool(remoteLoader.CheckWindowHandleRegistered);
+                inv.param = new object[] { handle };
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
+                RegisterEventQueue(inv);
 
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
 
-                return (bool)obj.result;
+                return (bool)inv.result;
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerPtrRetBool(remoteLoader.CheckWindowHandleRegistered);
-                    obj.param = new object[] { handle };
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerPtrRetBool(remoteLoader.CheckWindowHandleRegistered);
+                    inv.param = new object[] { handle };
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -482,9 +482,9 @@ namespace lanvaria.Plugin.App
                         Thread.Sleep(10);
                         cnt++;
                         if (cnt > 100)
-                            return (bool)obj.d.DynamicInvoke(obj.param);
+                            return (bool)inv.d.DynamicInvoke(inv.param);
                     }
-                    return (bool)m_Frm.Invoke(obj.d, obj.param);
+                    return (bool)m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     return remoteLoader.CheckWindowHandleRegistered(handle);
@@ -494,30 +494,30 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerRefStrRetInt(remoteLoader.CheckAssemblyState);
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerRefStrRetInt(remoteLoader.CheckAssemblyState);
                 // For a ref parameter, DynamicInvoke and Invoke write the changed value back into
                 // the argument array. That is why map is read back from param[0] after the call.
-                obj.param = new object[] { map };
+                inv.param = new object[] { map };
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
 
-                RegisterEventQueue(obj);
+                RegisterEventQueue(inv);
 
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
                 // Copies the updated ref value back to the caller's map.
-                map = (string)obj.param[0];
-                return (int)obj.result;
+                map = (string)inv.param[0];
+                return (int)inv.result;
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerRefStrRetInt(remoteLoader.CheckAssemblyState);
-                    obj.param = new object[] { map };
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerRefStrRetInt(remoteLoader.CheckAssemblyState);
+                    inv.param = new object[] { map };
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -526,15 +526,15 @@ namespace lanvaria.Plugin.App
                         cnt++;
                         if (cnt > 100)
                         {
-                            int direct = (int)obj.d.DynamicInvoke(obj.param);
+                            int direct = (int)inv.d.DynamicInvoke(inv.param);
                             // The direct fallback also writes the ref value into the array, so it
                             // is copied back here as well.
-                            map = (string)obj.param[0];
+                            map = (string)inv.param[0];
                             return direct;
                         }
                     }
-                    int res = (int)m_Frm.Invoke(obj.d, obj.param);
-                    map = (string)obj.param[0];
+                    int res = (int)m_Frm.Invoke(inv.d, inv.param);
+                    map = (string)inv.param[0];
                     return res;
                 }
                 else
@@ -555,24 +555,24 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerPtr(remoteLoader.CloseFormWithControl);
-                obj.param = new object[] { handle };
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerPtr(remoteLoader.CloseFormWithControl);
+                inv.param = new object[] { handle };
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
+                RegisterEventQueue(inv);
 
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerPtr(remoteLoader.CloseFormWithControl);
-                    obj.param = new object[] { handle };
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerPtr(remoteLoader.CloseFormWithControl);
+                    inv.param = new object[] { handle };
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -581,12 +581,12 @@ namespace lanvaria.Plugin.App
                         cnt++;
                         if (cnt > 100)
                         {
-                            obj.d.DynamicInvoke(obj.param);
+                            inv.d.DynamicInvoke(inv.param);
                             return;
                         }
                     }
 
-                    m_Frm.Invoke(obj.d, obj.param);
+                    m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     remoteLoader.CloseFormWithControl(handle);
@@ -606,26 +606,26 @@ namespace lanvaria.Plugin.App
 
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
+                CInvoker inv = new CInvoker();
                 // The parameter array is passed as one element, so DynamicInvoke does not spread
                 // it into separate arguments.
-                obj.d = new MethodInvokerStringParams(remoteLoader.InvokeMethod);
-                obj.param = new object[] { methodname, parameters };
+                inv.d = new MethodInvokerStringParams(remoteLoader.InvokeMethod);
+                inv.param = new object[] { methodname, parameters };
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                RegisterEventQueue(inv);
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
-                return obj.result;
+                return inv.result;
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerStringParams(remoteLoader.InvokeMethod);
-                    obj.param = new object[] { methodname, parameters };
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerStringParams(remoteLoader.InvokeMethod);
+                    inv.param = new object[] { methodname, parameters };
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -633,10 +633,10 @@ namespace lanvaria.Plugin.App
                         Thread.Sleep(10);
                         cnt++;
                         if (cnt > 100)
-                            return obj.d.DynamicInvoke(obj.param);
+                            return inv.d.DynamicInvoke(inv.param);
                     }
 
-                    return m_Frm.Invoke(obj.d, obj.param);
+                    return m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     return remoteLoader.InvokeMethod(methodname, parameters);
@@ -655,23 +655,23 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerSimple(remoteLoader.Unhandle);
-                obj.param = null;
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerSimple(remoteLoader.Unhandle);
+                inv.param = null;
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                RegisterEventQueue(inv);
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerSimple(remoteLoader.Unhandle);
-                    obj.param = null;
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerSimple(remoteLoader.Unhandle);
+                    inv.param = null;
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -680,12 +680,12 @@ namespace lanvaria.Plugin.App
                         cnt++;
                         if (cnt > 100)
                         {
-                            obj.d.DynamicInvoke(obj.param);
+                            inv.d.DynamicInvoke(inv.param);
                             return;
                         }
                     }
 
-                    m_Frm.Invoke(obj.d, obj.param);
+                    m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     remoteLoader.Unhandle();
@@ -695,24 +695,24 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerRetString(remoteLoader.GetDescription);
-                obj.param = null;
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerRetString(remoteLoader.GetDescription);
+                inv.param = null;
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                RegisterEventQueue(inv);
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
-                return (string)obj.result;
+                return (string)inv.result;
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerRetString(remoteLoader.GetDescription);
-                    obj.param = null;
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerRetString(remoteLoader.GetDescription);
+                    inv.param = null;
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -720,10 +720,10 @@ namespace lanvaria.Plugin.App
                         Thread.Sleep(10);
                         cnt++;
                         if (cnt > 100)
-                            return (string)obj.d.DynamicInvoke(obj.param);
+                            return (string)inv.d.DynamicInvoke(inv.param);
                     }
 
-                    return (string)m_Frm.Invoke(obj.d, obj.param);
+                    return (string)m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     return remoteLoader.GetDescription();
@@ -733,23 +733,23 @@ namespace lanvaria.Plugin.App
         {
             if (m_UseQueueThread == 1)
             {
-                CInvoker obj = new CInvoker();
-                obj.d = new MethodInvokerString(remoteLoader.SetAssemblyPath);
-                obj.param = new object[] { asmpath };
+                CInvoker inv = new CInvoker();
+                inv.d = new MethodInvokerString(remoteLoader.SetAssemblyPath);
+                inv.param = new object[] { asmpath };
 
-                obj.mre = ResourceCounter.CreateEvent(false);
+                inv.mre = ResourceCounter.CreateEvent(false);
 
-                RegisterEventQueue(obj);
-                obj.mre.WaitOne();
-                System.Threading.ManualResetEvent mre = obj.mre; obj.mre = null;
+                RegisterEventQueue(inv);
+                inv.mre.WaitOne();
+                System.Threading.ManualResetEvent mre = inv.mre; inv.mre = null;
                 ResourceCounter.DisposeEvent(ref mre);
             }
             else
                 if (m_UseQueueThread == 2)
                 {
-                    CInvoker obj = new CInvoker();
-                    obj.d = new MethodInvokerString(remoteLoader.SetAssemblyPath);
-                    obj.param = new object[] { asmpath };
+                    CInvoker inv = new CInvoker();
+                    inv.d = new MethodInvokerString(remoteLoader.SetAssemblyPath);
+                    inv.param = new object[] { asmpath };
 
                     int cnt = 0;
                     while (m_Frm == null || !m_Frm.IsHandleCreated)
@@ -758,12 +758,12 @@ namespace lanvaria.Plugin.App
                         cnt++;
                         if (cnt > 100)
                         {
-                            obj.d.DynamicInvoke(obj.param);
+                            inv.d.DynamicInvoke(inv.param);
                             return;
                         }
                     }
 
-                    m_Frm.Invoke(obj.d, obj.param);
+                    m_Frm.Invoke(inv.d, inv.param);
                 }
                 else
                     remoteLoader.SetAssemblyPath(asmpath);
