@@ -152,18 +152,18 @@ namespace lanvaria.HALRemoteMixer
 					if (s == "")
 						continue;
 
-					string[] v = s.Split('=');
-					if (v.Length == 2)
+					string[] keyAndValue = s.Split('=');
+					if (keyAndValue.Length == 2)
 					{
-						string k = v[1].Trim();
+						string paramValue = keyAndValue[1].Trim();
 
-						switch (v[0].Trim().ToLower())
+						switch (keyAndValue[0].Trim().ToLower())
 						{
 							case "config":
-								config = k;
+								config = paramValue;
 								break;
 							case "port":
-								szport = k;
+								szport = paramValue;
 								break;
 						}
 					}
@@ -279,7 +279,7 @@ namespace lanvaria.HALRemoteMixer
 						param[p[0]] = p[1];
 				}
 
-				object br = null;
+				object result = null;
 				switch (Utils.IsNullString(param["method"], ""))
 				{
 					case "MixFiles":
@@ -301,7 +301,7 @@ namespace lanvaria.HALRemoteMixer
 							static_mix_ret = HALMixerSvc.static_MixFiles_FullHal(s_target, s_sources, s_rtpmode, s_codec, s_align);
 						else
 							static_mix_ret = HALMixerSvc.static_MixFiles(s_target, s_sources, s_rtpmode, s_codec, s_align);
-						br = static_mix_ret;
+						result = static_mix_ret;
 						break;
 
 					case "JoinFiles":
@@ -323,7 +323,7 @@ namespace lanvaria.HALRemoteMixer
 							static_join_ret = HALMixerSvc.static_JoinFiles_FullHal(j_target, j_sources, j_rtpmode, j_codec, j_align);
 						else
 							static_join_ret = HALMixerSvc.static_JoinFiles(j_target, j_sources, j_rtpmode, j_codec, j_align);
-						br = static_join_ret;
+						result = static_join_ret;
 						break;
 
 					case "ComputeVoices":
@@ -343,7 +343,7 @@ namespace lanvaria.HALRemoteMixer
 							static_compute_ret = HALMixerSvc.static_ComputeVoices_FullHal(v_sources, out v_avms, out v_bvms);
 						else
 							static_compute_ret = HALMixerSvc.static_ComputeVoices(v_sources, out v_avms, out v_bvms);
-						br = new object[3] { static_compute_ret, v_avms, v_bvms };
+						result = new object[3] { static_compute_ret, v_avms, v_bvms };
 						break;
 
 					case "CreateVoiceMap":
@@ -370,11 +370,11 @@ namespace lanvaria.HALRemoteMixer
 							vm_create_ret = HALMixerSvc.static_CreateVoiceMap_FullHal(vm_sources, vm_targets);
 						else
 							vm_create_ret = HALMixerSvc.static_CreateVoiceMap(vm_sources, vm_targets);
-						br = vm_create_ret;
+						result = vm_create_ret;
 						break;
 				}
 
-				return br;
+				return result;
 			}
 
 			// -- info
