@@ -1011,7 +1011,7 @@ exec WO_InstalledModules_ObjectTypes_AddUpdate
                         {
                             policyUpdated = Utils.IsNullBool(queryResult.Tables[0].Rows[0].ItemArray[1], false);
                         }
-                        var previousPrivilegesByCode = new Hashtable();
+                        var dictCodeToPrivilege = new Hashtable();
 
                         if (policyUpdated)
                         {
@@ -1063,7 +1063,7 @@ exec dbo.A_Policy_ObjectPrivileges_GetAll
                                             continue;
                                     }
                                 }
-                                previousPrivilegesByCode[privData.code] = privData;
+                                dictCodeToPrivilege[privData.code] = privData;
                             }
                         }
                         
@@ -1080,7 +1080,7 @@ exec dbo.A_Policy_ObjectPrivileges_Clear
                             var pp = new CPolicyPrivilege();
                             var code = Utils.IsNullString(d["code"], "");
                             pp.code = string.Format("wo.{0}.o.{1}", context.moduleid, code);
-                            var pp_previous = previousPrivilegesByCode[pp.code] as CPolicyPrivilege;
+                            var pp_previous = dictCodeToPrivilege[pp.code] as CPolicyPrivilege;
                             if (pp_previous != null)
                             {
                                 pp.id = pp_previous.id;
@@ -1220,7 +1220,7 @@ exec WO_UserRoles_GetModuleSubRights
                         return result;
                     }
 
-                    var rightIdByCode = new Hashtable();
+                    var dictCodeToPrivilegeIdx = new Hashtable();
                     for (int i = 0; i < queryResult.Tables[0].Rows.Count; i++)
                     {
                         Guid rowid = Guid.Empty;
@@ -1242,7 +1242,7 @@ exec WO_UserRoles_GetModuleSubRights
                                     continue;
                             }
                         }
-                        rightIdByCode[rowcode] = rowid;
+                        dictCodeToPrivilegeIdx[rowcode] = rowid;
                     }
                     output = string.Format(@"
 exec WO_UserRoles_ClearModuleSubRights
@@ -1261,17 +1261,17 @@ exec WO_UserRoles_ClearModuleSubRights
 
                     service.sqlbuild = new StringBuilder();
 
-                    var knotByCode = new Hashtable();
-                    knotByCode[""] = service.moduleknot;
-                    var childCountByKnot = new Hashtable();
-                    childCountByKnot[service.moduleknot] = 0;
+                    var dictKnotLevel = new Hashtable();
+                    dictKnotLevel[""] = service.moduleknot;
+                    var dictKnotLevelUsed = new Hashtable();
+                    dictKnotLevelUsed[service.moduleknot] = 0;
                     
                     for (int i = 0; i < privileges.Count; i++)
                     {
                         var d = privileges[i] as Hashtable;
                         var code = Utils.IsNullString(d["code"], "");
                         var fullcode = string.Format("wo.{0}.r.{1}", context.moduleid, code);
-                        var subid = Utils.IsNullGuid(rightIdByCode[fullcode], Guid.Empty);
+                        var subid = Utils.IsNullGuid(dictCodeToPrivilegeIdx[fullcode], Guid.Empty);
                         if (subid == Guid.Empty)
                         {
                             subid = Guid.NewGuid();
@@ -1283,19 +1283,19 @@ exec WO_UserRoles_ClearModuleSubRights
                         }
 
                         var codeParts = code.Split('.');
-                        var parentCode = new StringBuilder();
+                        var parentBuild = new StringBuilder();
                         for (int j = 0; j < codeParts.Length - 1; j++)
                         {
-                            if (j > 0) { parentCode.Append('.'); };
-                            parentCode.Append(codeParts[j]);
+                            if (j > 0) { parentBuild.Append('.'); };
+                            parentBuild.Append(codeParts[j]);
                         }
-                        var parentKnot = knotByCode[parentCode.ToString()] as string;
-                        var childNumber = Utils.IsNullInt(childCountByKnot[parentKnot], 0) + 1;
-                        childCountByKnot[parentKnot] = childNumber;
-                        var childKnot = string.Format("{0}.{1}", parentKnot, childNumber);
+                        var parentKnot = dictKnotLevel[parentBuild.ToString()] as string;
+                        var curIdx = Utils.IsNullInt(dictKnotLevelUsed[parentKnot], 0) + 1;
+                        dictKnotLevelUsed[parentKnot] = curIdx;
+                        var pKnot = string.Format("{0}.{1}", parentKnot, curIdx);
 
-                        knotByCode[code] = childKnot;
-                        childCountByKnot[childKnot] = 0;
+                        dictKnotLevel[code] = pKnot;
+                        dictKnotLevelUsed[pKnot] = 0;
 
                         service.sqlbuild.Append(string.Format(@"
 exec dbo.WO_UserRoles_AddRight
@@ -1305,7 +1305,7 @@ exec dbo.WO_UserRoles_AddRight
         @basiccode = '{3}',
         @fullcode = '{4}',
         @modulecode = '{5}'
-", subid, GetDbStr(childKnot), GetDbStr(displayname), GetDbStr(code), GetDbStr(fullcode), GetDbStr(context.moduleid)));
+", subid, GetDbStr(pKnot), GetDbStr(displayname), GetDbStr(code), GetDbStr(fullcode), GetDbStr(context.moduleid)));
                         var iter = d["roles"] as IList;
                         storeSubRights(subid, iter);                        
                     }
