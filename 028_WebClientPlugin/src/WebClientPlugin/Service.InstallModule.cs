@@ -1030,8 +1030,6 @@ exec WO_InstalledModules_ObjectTypes_AddUpdate
                             int objtype = (int)result.Tables[0].Rows[0].ItemArray[0];
 
                             Hashtable dictCodeToPrivilege = new Hashtable();
-                            Hashtable dictIdToPrivilege = new Hashtable();
-                            Hashtable dictKnotToPrivilege = new Hashtable();
 
                             #region privileges for object
                             optionsContext.sqlbuild = new StringBuilder();
@@ -1066,8 +1064,6 @@ exec dbo.A_Policy_ObjectPrivileges_Clear
                                 {
                                     privilege.name = GetLangValue(pdata["name"] as Hashtable);
                                 }
-                                dictIdToPrivilege[privilege.id] = privilege;
-                                dictKnotToPrivilege[privilege.code] = privilege;
 
                                 optionsContext.sqlbuild.Append(String.Format(@"
 exec dbo.WO_Policy_ObjectPrivileges_Save
