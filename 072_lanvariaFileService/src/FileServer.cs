@@ -1444,7 +1444,7 @@ namespace lanvaria.FileService
             headerhash["hash"] = hash;
             ArrayList list = new ArrayList();
             headerhash["files"] = list;
-            int ml = 0;
+            int namesLength = 0;
             int partto = Math.Min(files.Length, partfrom + partcount);
             if (partto < 0) partto = files.Length;
             partcount = partto - partfrom;
@@ -1452,8 +1452,8 @@ namespace lanvaria.FileService
             {
                 string filename = Path.GetFileName(files[i]);
                 list.Add(filename);
-                ml += filename.Length;
-                if (ml > 32767)
+                namesLength += filename.Length;
+                if (namesLength > 32767)
                 {
                     partcount = i + 1 - partfrom;
                     partto = i;
@@ -1494,7 +1494,7 @@ namespace lanvaria.FileService
             headerhash["hash"] = hash;
             ArrayList list = new ArrayList();
             headerhash["directories"] = list;
-            int ml = 0;
+            int namesLength = 0;
             int partto = Math.Min(dirs.Length, partfrom + partcount);
             if (partto < 0) partto = dirs.Length;
             partcount = partto - partfrom;
@@ -1502,8 +1502,8 @@ namespace lanvaria.FileService
             {
                 string dirname = Path.GetFileName(dirs[i]);
                 list.Add(dirname);
-                ml += dirname.Length;
-                if (ml > 32767)                
+                namesLength += dirname.Length;
+                if (namesLength > 32767)                
                 {
                     partcount = i + 1 - partfrom;
                     partto = i;
