@@ -256,10 +256,10 @@ namespace galriTra.Admin.Workplaces
 				int y3 = point2.Y;
 				// A segment whose two ends are equal makes num zero and the division give NaN, so
 				// that segment never matches.
-				double num = (double)((x2 - x3) * (x2 - x3) + (y2 - y3) * (y2 - y3));
+				double num = (x2 - x3) * (x2 - x3) + (y2 - y3) * (y2 - y3);
 				double num2 = Math.Sqrt(num);
-				double num3 = (double)((y - y3) * (x2 - x3) - (x - x3) * (y2 - y3)) / num2;
-				double num4 = (double)((x - x3) * (x2 - x3) + (y - y3) * (y2 - y3)) / num;
+				double num3 = ((y - y3) * (x2 - x3) - (x - x3) * (y2 - y3)) / num2;
+				double num4 = ((x - x3) * (x2 - x3) + (y - y3) * (y2 - y3)) / num;
 				if (Math.Abs(num3) < 3.0 && Math.Abs(num4 - 0.5) < 0.5)
 				{
 					return i - 1;

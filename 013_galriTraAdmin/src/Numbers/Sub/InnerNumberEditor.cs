@@ -246,7 +246,7 @@ namespace galriTra.Admin.Numbers.Sub
         {
             if (m_NumberPlan != null && m_NumberPlan.Actions.Count > 0)
             {
-                CNumberAction na = (CNumberAction)m_NumberPlan.Actions[0];
+                CNumberAction na = m_NumberPlan.Actions[0];
 
                 CGuidString guid = new CGuidString(na.ReactID, "");
                 switch (na.Type)
@@ -545,7 +545,7 @@ namespace galriTra.Admin.Numbers.Sub
             {
                 m_NumberPlan.Prefix = txeNumber.Text;
                 m_NumberPlan.Visible = chShow.Checked;
-                na = m_NumberPlan.Actions[0] as CNumberAction;
+                na = m_NumberPlan.Actions[0];
                 switch (cbxNumberType.SelectedIndex)
                 {
                     case 0:

@@ -37,7 +37,7 @@ namespace galriTra.Admin.Plugins.SubControls
                 do
                 {
                     methodInvoker2 = methodInvoker1;
-                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Combine((Delegate)methodInvoker2, (Delegate)value);
+                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Combine(methodInvoker2, value);
                     methodInvoker1 = Interlocked.CompareExchange<MethodInvoker>(ref this.m_SaveChanges, methodInvoker3, methodInvoker2);
                 }
                 while (methodInvoker1 != methodInvoker2);
@@ -49,7 +49,7 @@ namespace galriTra.Admin.Plugins.SubControls
                 do
                 {
                     methodInvoker2 = methodInvoker1;
-                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Remove((Delegate)methodInvoker2, (Delegate)value);
+                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Remove(methodInvoker2, value);
                     methodInvoker1 = Interlocked.CompareExchange<MethodInvoker>(ref this.m_SaveChanges, methodInvoker3, methodInvoker2);
                 }
                 while (methodInvoker1 != methodInvoker2);
@@ -65,7 +65,7 @@ namespace galriTra.Admin.Plugins.SubControls
                 do
                 {
                     methodInvoker2 = methodInvoker1;
-                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Combine((Delegate)methodInvoker2, (Delegate)value);
+                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Combine(methodInvoker2, value);
                     methodInvoker1 = Interlocked.CompareExchange<MethodInvoker>(ref this.m_CancelChanges, methodInvoker3, methodInvoker2);
                 }
                 while (methodInvoker1 != methodInvoker2);
@@ -77,7 +77,7 @@ namespace galriTra.Admin.Plugins.SubControls
                 do
                 {
                     methodInvoker2 = methodInvoker1;
-                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Remove((Delegate)methodInvoker2, (Delegate)value);
+                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Remove(methodInvoker2, value);
                     methodInvoker1 = Interlocked.CompareExchange<MethodInvoker>(ref this.m_CancelChanges, methodInvoker3, methodInvoker2);
                 }
                 while (methodInvoker1 != methodInvoker2);
@@ -98,7 +98,7 @@ namespace galriTra.Admin.Plugins.SubControls
                 {
                     ItemInfo itemInfo = this.lstUsers.Items[index];
                     if (itemInfo.Checked)
-                        arrayList.Add((object)itemInfo.ID);
+                        arrayList.Add(itemInfo.ID);
                 }
                 return arrayList;
             }
@@ -110,12 +110,12 @@ namespace galriTra.Admin.Plugins.SubControls
                 for (int index = 0; index < value.Count; ++index)
                 {
                     Guid guid = (Guid)value[index];
-                    hashtable[(object)guid] = (object)true;
+                    hashtable[guid] = true;
                 }
                 // The list is rebuilt from all users, not from the given IDs, so IDs of unknown
                 // users are silently dropped.
                 GuidStringItemCollection guidStringItemCollection = ClientStatic.CP.Info_GetAllUsersGS();
-                ArrayList arrayList = new ArrayList((ICollection)guidStringItemCollection);
+                ArrayList arrayList = new ArrayList(guidStringItemCollection);
                 arrayList.Sort();
                 // Items are cleared only after the user fetch succeeds, so a failing fetch leaves
                 // the old list in place.
@@ -126,8 +126,8 @@ namespace galriTra.Admin.Plugins.SubControls
                     ItemInfo itemInfo = new ItemInfo();
                     itemInfo.ID = cguidString.Id;
                     itemInfo.Text = cguidString.Name;
-                    itemInfo.Object = (object)cguidString;
-                    itemInfo.Checked = hashtable.Contains((object)cguidString.Id);
+                    itemInfo.Object = cguidString;
+                    itemInfo.Checked = hashtable.Contains(cguidString.Id);
                     this.lstUsers.Items.Add(itemInfo);
                 }
                 this.lstUsers.Redraw();
@@ -160,9 +160,9 @@ namespace galriTra.Admin.Plugins.SubControls
             string text1 = lanvaria.Objects.Lang.Get("cli.buttons.save", "Сохранить");
             // The tags 1 and 2 are unboxed as int in ButtonBar_OnButtonPressed and must match its
             // cases.
-            this.ButtonBar.RightButtons.Add(new ButtonProperty(text1, "F2", Keys.F2, (object)1));
+            this.ButtonBar.RightButtons.Add(new ButtonProperty(text1, "F2", Keys.F2, 1));
             string text2 = lanvaria.Objects.Lang.Get("cli.buttons.cancel", "Отмена");
-            this.ButtonBar.RightButtons.Add(new ButtonProperty(text2, "Esc", Keys.Escape, (object)2));
+            this.ButtonBar.RightButtons.Add(new ButtonProperty(text2, "Esc", Keys.Escape, 2));
             // Applied after InitializeComponent so it overrides the designer's colour group of 0.
             this.ButtonBar.ColorGroup = this.m_ColorGroup;
             this.lstUsers.UseColorGroup = true;
@@ -304,8 +304,8 @@ namespace galriTra.Admin.Plugins.SubControls
             this.lblExceptDescr.Text = lanvaria.Objects.Lang.Get(MenuEditRightsControl.m_LangPref + "labels.maccessdenied", "(доступ закрыт)");
             // Clearing first keeps a repeated call from doubling the two modes.
             this.cbSharedMode.Properties.Items.Clear();
-            this.cbSharedMode.Properties.Items.Add((object)lanvaria.Objects.Lang.Get(MenuEditRightsControl.m_LangPref + "labels.mitmallexcept", "Виден всем пользователям, кроме отмеченных"));
-            this.cbSharedMode.Properties.Items.Add((object)lanvaria.Objects.Lang.Get(MenuEditRightsControl.m_LangPref + "labels.mitmset", "Виден только отмеченным пользователям"));
+            this.cbSharedMode.Properties.Items.Add(lanvaria.Objects.Lang.Get(MenuEditRightsControl.m_LangPref + "labels.mitmallexcept", "Виден всем пользователям, кроме отмеченных"));
+            this.cbSharedMode.Properties.Items.Add(lanvaria.Objects.Lang.Get(MenuEditRightsControl.m_LangPref + "labels.mitmset", "Виден только отмеченным пользователям"));
             // Default mode is "visible to all except checked", which matches the "access denied"
             // text set above.
             this.cbSharedMode.SelectedIndex = 0;

@@ -57,9 +57,9 @@ namespace galriTra.Admin.Rights.Sub
             string s = "";
             s = Lang.Get("cli.buttons.apply", "Применить");
             // The integer tags 1 and 0 are the values handled in ButtonBar_OnButtonPressed.
-            ButtonBar.LeftButtons.Add(new ButtonProperty(s, "", Keys.None, (int)1));
+            ButtonBar.LeftButtons.Add(new ButtonProperty(s, "", Keys.None, 1));
             s = Lang.Get("cli.buttons.save", "Сохранить");
-            ButtonBar.RightButtons.Add(new ButtonProperty(s, "F2", Keys.F2, (int)0));
+            ButtonBar.RightButtons.Add(new ButtonProperty(s, "F2", Keys.F2, 0));
             ButtonBar.OnButtonPressed += new ButtonPressed_handler(ButtonBar_OnButtonPressed);
             ButtonBar.ColorGroup = EColorGroup.Default;
             List1.UseColorGroup = true;

@@ -80,9 +80,9 @@ namespace galriTra.Admin.Settings.Sub
 			// Инициализация кнопок
 			string s = "";
 			s = Lang.Get("cli.buttons.save", "Сохранить");
-			buttonBar.RightButtons.Add(new ButtonProperty(s, "F2", Keys.F2, (int)0));
+			buttonBar.RightButtons.Add(new ButtonProperty(s, "F2", Keys.F2, 0));
 			s = Lang.Get("cli.buttons.cancel", "Отмена");
-			buttonBar.RightButtons.Add(new ButtonProperty(s, "Esc", Keys.Escape, (int)1));
+			buttonBar.RightButtons.Add(new ButtonProperty(s, "Esc", Keys.Escape, 1));
 			buttonBar.OnButtonPressed += new ButtonPressed_handler(this.buttonBar_OnButtonPressed);
 
 			// Инициализация перьев и цветов контролов
@@ -589,8 +589,8 @@ namespace galriTra.Admin.Settings.Sub
 			foreach (CGroup g in SearchParam.Groups)
 			{
 				item = new TreeSimpleItemInfo();
-				item.Text = ((CUserGroup)g).Name;
-				item.Tag = new RecordRuleTreeInfo(((CUserGroup)g).ID, RecordRuleTreeInfo.IDGroupType.Group);
+				item.Text = g.Name;
+				item.Tag = new RecordRuleTreeInfo(g.ID, RecordRuleTreeInfo.IDGroupType.Group);
 				item.Parent = itemRoot;
 				item.ParentTree = Tree;
 				item.Opened = false;
@@ -601,11 +601,11 @@ namespace galriTra.Admin.Settings.Sub
 				{
 					// Users are matched to groups by ParentGroupID, so every group scans the whole
 					// user list. Users whose group is not loaded appear nowhere in the tree.
-					if (u.ParentGroupID == ((CUserGroup)g).ID)
+					if (u.ParentGroupID == g.ID)
 					{
 						item = new TreeSimpleItemInfo();
-						item.Text = ((CUserGroup)u).Name;
-						item.Tag = new RecordRuleTreeInfo(((CUserGroup)u).ID, RecordRuleTreeInfo.IDGroupType.User);
+						item.Text = u.Name;
+						item.Tag = new RecordRuleTreeInfo(u.ID, RecordRuleTreeInfo.IDGroupType.User);
 						item.Parent = itemGr;
 						item.ParentTree = Tree;
 						item.Opened = false;
@@ -631,8 +631,8 @@ namespace galriTra.Admin.Settings.Sub
 				if (u.ParentGroupID == Guid.Empty)
 				{
 					item = new TreeSimpleItemInfo();
-					item.Text = ((CUserGroup)u).Name;
-					item.Tag = new RecordRuleTreeInfo(((CUserGroup)u).ID, RecordRuleTreeInfo.IDGroupType.User);
+					item.Text = u.Name;
+					item.Tag = new RecordRuleTreeInfo(u.ID, RecordRuleTreeInfo.IDGroupType.User);
 					item.Parent = itemUsrsNoDep;
 					item.ParentTree = Tree;
 					item.Opened = false;

@@ -339,11 +339,11 @@ namespace galriTra.Admin.Users.Sub
 			bool b;
 			for (int k = 0; k < npc.Count; k++)
 			{
-				np = (CNumberPlan)npc[k];
+				np = npc[k];
 				b = false;
 				for (int k2 = 0; k2 < np.Actions.Count; k2++)
 				{
-					CNumberAction act = (CNumberAction)np.Actions[k2];
+					CNumberAction act = np.Actions[k2];
 					if (act.Type == EIntNumberType.intRule)
 					{
 						CRule r = act.ReactObject as CRule;

@@ -371,7 +371,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                 xmlWriter.Formatting = Formatting.Indented;
                 xmlWriter.WriteStartDocument();
 
-                string user = ((CUserGroup)ClientStatic.User).Name;
+                string user = ClientStatic.User.Name;
                 m_Script.WriteToXml(xmlWriter, user);
 
                 xmlWriter.WriteEndDocument();

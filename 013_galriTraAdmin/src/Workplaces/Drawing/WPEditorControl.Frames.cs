@@ -28,7 +28,7 @@ namespace galriTra.Admin.Workplaces.Drawing
             if (P2.X != P1.X)
             {
                 // Уравнение прямой: y = a*x+b;
-                float a = (float)(P2.Y - P1.Y) / (float)(P2.X - P1.X);
+                float a = (float)(P2.Y - P1.Y) / (P2.X - P1.X);
                 // a and b are computed once from the original ends, so shifting P1 below does not
                 // change the line that P2 is clipped against.
                 float b = P1.Y - a * P1.X;
@@ -136,7 +136,7 @@ namespace galriTra.Admin.Workplaces.Drawing
         {
             // Equal X values give an infinite slope or NaN here. Both fail the < 1 test, so a
             // vertical segment gets the left and right copies.
-            float a = (float)(P2.Y - P1.Y) / (float)(P2.X - P1.X);
+            float a = (float)(P2.Y - P1.Y) / (P2.X - P1.X);
 
             if (Math.Abs(a) < 1)
             {
@@ -306,8 +306,8 @@ namespace galriTra.Admin.Workplaces.Drawing
                 p1.Offset(-offsX, -offsY);
 
                 Point p2 = new Point(0, 0);
-                p2.X = (int)EndSelection.X;
-                p2.Y = (int)EndSelection.Y;
+                p2.X = EndSelection.X;
+                p2.Y = EndSelection.Y;
                 p2.Offset(-offsX, -offsY);
 
                 g.DrawLine(p, p1, p2);
@@ -629,7 +629,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 
                 CObjectWP obj = TransferingObjects[i] as CObjectWP;
 
-                Point p2 = new Point(obj.Left + (int)obj.Width / 2, obj.Top + (int)obj.Height / 2);
+                Point p2 = new Point(obj.Left + obj.Width / 2, obj.Top + obj.Height / 2);
                 p2.Offset(-offsX, -offsY);
 
                 g.DrawLine(p, p1, p2);
@@ -921,7 +921,7 @@ namespace galriTra.Admin.Workplaces.Drawing
             // the point is returned unchanged.
             if (ptcur.X != ptprev.X)
             {
-                float a = (float)(ptcur.Y - ptprev.Y) / (float)(ptcur.X - ptprev.X);
+                float a = (float)(ptcur.Y - ptprev.Y) / (ptcur.X - ptprev.X);
                 if (Math.Abs(a) < Math.Tan(30 * Math.PI / 180))
                 {
                     P.Y = ptprev.Y;

@@ -102,7 +102,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                             }
                             m_Script.Levels[levelNumber] = levelTitle;
                             var lo = new CObjectString(levelNumber, levelTitle);
-                            ((galriTra.Controls.CProperties.SortSwitchCollection)cbLevel.Properties.Items).Add(lo);
+                            cbLevel.Properties.Items.Add(lo);
                         }
                     }
                 }
@@ -110,7 +110,7 @@ namespace galriTra.Admin.Workplaces.Drawing
                 // Switching the level before creating objects keeps new objects on the level being
                 // imported.
                 if (m_CurrentLevel != levelNumber) {
-                    var index = ((galriTra.Controls.CProperties.SortSwitchCollection)cbLevel.Properties.Items).IndexOf(new CObjectString(levelNumber, levelTitle));
+                    var index = cbLevel.Properties.Items.IndexOf(new CObjectString(levelNumber, levelTitle));
                     if (index >= 0) {
                         // Reset to -1 first so the selection change fires even when the index is
                         // the same as before.
@@ -776,7 +776,7 @@ namespace galriTra.Admin.Workplaces.Drawing
             if (m_CurrentLevel != fromLevel) {
                 // The lookup uses the level number and an empty title, so it depends on
                 // CObjectString equality not comparing titles.
-                var fromIndex = ((galriTra.Controls.CProperties.SortSwitchCollection)cbLevel.Properties.Items).IndexOf(new CObjectString(fromLevel, ""));
+                var fromIndex = cbLevel.Properties.Items.IndexOf(new CObjectString(fromLevel, ""));
                 if (fromIndex >= 0) {
                     cbLevel.SelectedIndex = -1;
                     cbLevel.SelectedIndex = fromIndex;

@@ -553,7 +553,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 
 				if (_obj.LogicColl.Count > 0)
 				{
-					CObjectWP obj100 = (CObjectWP)_obj.LogicColl[0];
+					CObjectWP obj100 = _obj.LogicColl[0];
 					obj100.Left = left + _obj.Width + 36;
 					obj100.Top = top + _obj.Height - 14;
 					oldParentPositions[obj100] = true;
@@ -597,7 +597,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 
 									if (_obj.LogicColl.Count > 0)
 									{
-										CObjectWP aPhone = (CObjectWP)_obj.LogicColl[0];
+										CObjectWP aPhone = _obj.LogicColl[0];
 										aPhone.Left = left + _obj.Width + 36;
 										aPhone.Top = top + _obj.Height - 14;
 										oldParentPositions[aPhone] = true;
@@ -699,7 +699,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 
 					for (int j = 0; j < _sipGate.TCPColl.Count; j++)
 					{
-						CObjectWP _wp = (CObjectWP)_sipGate.TCPColl[j];
+						CObjectWP _wp = _sipGate.TCPColl[j];
 
 						IWPPhone phone = (IWPPhone)_wp;
 						if (phone.ParentLogic != null)
@@ -851,7 +851,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 
 									if (_obj.LogicColl.Count > 0)
 									{
-										CObjectWP childWP = (CObjectWP)_obj.LogicColl[0];
+										CObjectWP childWP = _obj.LogicColl[0];
 										childWP.Left = left + _obj.Width + 36;
 										childWP.Top = top + _obj.Height - 14;
 										oldParentPositions[childWP] = true;

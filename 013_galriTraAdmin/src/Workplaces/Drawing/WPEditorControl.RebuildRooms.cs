@@ -832,7 +832,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 					realSchemeWidth = realSchemeHeight * m_FieldRect.Width / m_FieldRect.Height;
 				}
 
-				float realSchemeScale = (float)realSchemeWidth / (float)m_FieldRect.Width;
+				float realSchemeScale = (float)realSchemeWidth / m_FieldRect.Width;
 				Bitmap SchemeBmp = new Bitmap(realSchemeWidth, realSchemeHeight, pf);
 				Graphics gSchemeBmp = Graphics.FromImage(SchemeBmp);
 				this.SetRenderingForGraphics(gSchemeBmp);

@@ -339,8 +339,8 @@ namespace galriTra.Admin.Workplaces.Drawing
 							//2.2.3. Если предок уже существует - ищем и удаляем линию от старого предка к дочернему объекту (если она есть)
 							if (o2_usb.ParentLogic is IWPPC)
 							{
-								this.ClearPreviousRelation(o2_usb.ParentLogic, o2_usb.ParentLogic.LogicColl, o2_usb as CObjectWP, ERelationType.rtypeLogic);
-								this.ClearPreviousRelation(o2_usb.ParentLogic, o2_usb.ParentLogic.LogicColl, o2_usb as CObjectWP, ERelationType.rtypeUSB);
+								this.ClearPreviousRelation(o2_usb.ParentLogic, o2_usb.ParentLogic.LogicColl, o2_usb, ERelationType.rtypeLogic);
+								this.ClearPreviousRelation(o2_usb.ParentLogic, o2_usb.ParentLogic.LogicColl, o2_usb, ERelationType.rtypeUSB);
 							}
 
 							//2.2.4. Проставить отношения между объектами
@@ -403,7 +403,7 @@ namespace galriTra.Admin.Workplaces.Drawing
 							//2.2.3. Если предок уже существует - ищем и удаляем линию от старого предка к дочернему объекту (если она есть)
 							if (o2_tcp.ParentVirtual != null)
 							{
-								this.ClearPreviousRelation(o2_tcp.ParentVirtual, (o2_tcp.ParentVirtual as IWPParentLAN).TCPColl, o2_tcp as CObjectWP, type);
+								this.ClearPreviousRelation(o2_tcp.ParentVirtual, (o2_tcp.ParentVirtual as IWPParentLAN).TCPColl, o2_tcp, type);
 							}
 
 							//2.2.4. Проставить отношения между объектами

@@ -435,7 +435,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 				obj.IntLine.Caption = "";
 				if (IntLinesCtrl.IntLines.Count > 0)
 				{
-					obj.IntLine = (lanvaria.Objects.CIntLine)IntLinesCtrl.IntLines[0];
+					obj.IntLine = IntLinesCtrl.IntLines[0];
 				}
 				if (obj.IntLine != null)
 				obj.IntLine.Caption = obj.Name;

@@ -713,7 +713,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 				{
 					// Only the first line in the control is used; the phone has at most one
 					// internal line.
-					PHONE.IntLine = (IntLinesCtrl.IntLines[0] as CIntLine);
+					PHONE.IntLine = IntLinesCtrl.IntLines[0];
 				}
 				if (PHONE.IntLine != null) 
 				{
@@ -727,7 +727,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 				{
 					for ( int i=0; i<cblStream.Items.Count; i++)  
 					{
-						ItemInfo ITEM = cblStream.Items[i] as ItemInfo;
+						ItemInfo ITEM = cblStream.Items[i];
 						if (ITEM.Checked) 
 						{
 							// Object holds the stream or line Guid set by the Objects setter.
@@ -936,7 +936,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 							System.Collections.Hashtable HTstream = new Hashtable();
 							for (int i=0; i< LINE.ExtLines.Count; i++) 
 							{
-								CExtLine NP = (LINE.ExtLines[i] as CExtLine);
+								CExtLine NP = LINE.ExtLines[i];
 								HTstream[NP.ID] = NP;
 							}
 
@@ -960,7 +960,7 @@ namespace galriTra.Admin.Workplaces.PropertyPages
 
 							for (int i=0; i< LINE.ExtLines.Count; i++ ) 
 							{
-								CExtLine NP = (LINE.ExtLines[i] as CExtLine);
+								CExtLine NP = LINE.ExtLines[i];
 								if (HTstream.Contains(NP.ID)) 
 								{
 									ItemInfo Item = new ItemInfo();

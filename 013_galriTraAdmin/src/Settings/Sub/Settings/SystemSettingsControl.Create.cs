@@ -965,9 +965,9 @@ namespace galriTra.Admin.Settings.Sub.Settings
                 dbtcontrol_ur.ColumnEditors["success"] = ch3;
                 v = Lang.Get(baseKey + "cc.urresult_success", @"Успех");
                 v1 = Lang.Get(baseKey + "cc.urresult_nosuccess", @"Неудача");
-                ((CProperties.SortSwitchCollection)((lanvariaComboBox2)ch3).Properties.Items).Add(new CComboTextBool(false, v, v1));
-                ((CProperties.SortSwitchCollection)((lanvariaComboBox2)ch3).Properties.Items).Add(new CComboTextBool(true, v, v1));
-                ((lanvariaComboBox2)ch3).Properties.DropDownRows = ((CProperties.SortSwitchCollection)((lanvariaComboBox2)ch3).Properties.Items).Count;
+                ch3.Properties.Items.Add(new CComboTextBool(false, v, v1));
+                ch3.Properties.Items.Add(new CComboTextBool(true, v, v1));
+                ch3.Properties.DropDownRows = ch3.Properties.Items.Count;
 
                 ORepositoryItemComboBox ch4;
                 ch4 = new ORepositoryItemComboBox();
@@ -976,9 +976,9 @@ namespace galriTra.Admin.Settings.Sub.Settings
                 dbtcontrol_ur.ColumnEditors["isoutput"] = ch4;
                 v = Lang.Get(baseKey + "cc.urtasktype_out", @"Исходящая");
                 v1 = Lang.Get(baseKey + "cc.urtasktype_in", @"Входящая");
-                ((CProperties.SortSwitchCollection)((lanvariaComboBox2)ch4).Properties.Items).Add(new CComboTextBool(false, v, v1));
-                ((CProperties.SortSwitchCollection)((lanvariaComboBox2)ch4).Properties.Items).Add(new CComboTextBool(true, v, v1));
-                ((lanvariaComboBox2)ch4).Properties.DropDownRows = ((CProperties.SortSwitchCollection)((lanvariaComboBox2)ch4).Properties.Items).Count;
+                ch4.Properties.Items.Add(new CComboTextBool(false, v, v1));
+                ch4.Properties.Items.Add(new CComboTextBool(true, v, v1));
+                ch4.Properties.DropDownRows = ch4.Properties.Items.Count;
                 // The grids are configured before they are wrapped as items, so the settings above
                 // are in place when they first appear in the list.
                 items = new SettingsItem();

@@ -31,7 +31,7 @@ namespace galriTra.Admin.Settings.Sub.Settings
             try
             {
                 var type = (sender as lanvariaComboBox2).SelectedItem as CObjectString;
-                int index = (int)(object)type.ObjIndex;
+                int index = (int)type.ObjIndex;
                 zanzaraControl.SetView(index);
             }
             catch (Exception ex)
@@ -56,7 +56,7 @@ namespace galriTra.Admin.Settings.Sub.Settings
             if (this.m_IsSettingValues)
                 return;
             
-            var ewsm = (EWebServerMode)(object)selected.ObjIndex;
+            var ewsm = (EWebServerMode)selected.ObjIndex;
             if (ewsm == EWebServerMode.https)
             {
                 string msg = "ВНИМАНИЕ!\r\nВыбранный режим работы требует наличие сертификата X.509 TLS/SSL c private-ключом.";

@@ -229,7 +229,7 @@ namespace galriTra.Admin.Settings.Sub.Settings
                 folder = List.Folders[folder_index];
                 // This folder is read by fixed indices and ignores item_index. Items 5 and 6 each
                 // supply both a flag and a script name.
-                ht["i_AutoRingExtEffortCount"] = (int)Convert.ToInt32(folder.Items[0].Ctrl.Value);
+                ht["i_AutoRingExtEffortCount"] = Convert.ToInt32(folder.Items[0].Ctrl.Value);
                 ht["i_ACMTimeoutExtNotFound"] = Convert.ToInt32(folder.Items[1].Ctrl.Value) * 1000;
                 ht["i_ACMTimeoutExtBusy"] = Convert.ToInt32(folder.Items[2].Ctrl.Value) * 1000;
                 ht["i_ACMTimeoutExtNotRespond"] = Convert.ToInt32(folder.Items[3].Ctrl.Value) * 1000;

@@ -197,7 +197,7 @@ namespace galriTra.Admin.Users.Sub.Roles
 			ArrayList modusers = new ArrayList();
 			for (int i = 0; i < m_UserList.Count; i++)
 			{
-				CUser cu = (CUser)m_UserList[i];
+				CUser cu = m_UserList[i];
 				// The values are unboxed as bool, so every user in m_UserList needs an entry in
 				// both tables. RefreshUsers adds one for each user it loads.
 				if ((bool)RoleIsSet[cu] != (bool)m_RoleIsSet[cu])

@@ -816,7 +816,7 @@ namespace galriTra.Office.Monitoring.Sub
 
 				int X = LeftPanel.Width - 1;
 				int rh = this.gridItems.RowHeight;
-				int hdelta = (int)(this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight);
+				int hdelta = this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight;
 				int drh = this.gridItems.ColumnPanelRowHeight;
 				// Row s is drawn at y = z + s * hdelta - ry. ry is the part of a row scrolled off
 				// the top. For example, with TopPixel 45 and hdelta 20, ry is 5.
@@ -827,7 +827,7 @@ namespace galriTra.Office.Monitoring.Sub
 				// their bars at x = 49, 45, down to 5.
 				int max = X - 2;
 				int maxl = (max) / step;
-				int ry = gridItems.TopPixel % (int)hdelta;
+				int ry = gridItems.TopPixel % hdelta;
 
 				for(int i = 1; i < maxl; i++)
 				{
@@ -967,11 +967,11 @@ namespace galriTra.Office.Monitoring.Sub
 				Links.Clear();
 
 				int pixel = this.gridItems.TopPixel;
-				int wheight = pixel + (int)this.gridItems.Height - (int)this.gridItems.BorderWidth * 2 - (int)this.gridItems.ColumnPanelRowHeight;
+				int wheight = pixel + this.gridItems.Height - this.gridItems.BorderWidth * 2 - this.gridItems.ColumnPanelRowHeight;
 				// tr is the first row in view and tr1 the last, counting rows of RowHeight plus
 				// the separator. For example, TopPixel 45 with 20 px rows gives tr = 2.
-				int tr = (pixel) / (int)(this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight);
-				int tr1 = (wheight) / (int)(this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight);
+				int tr = (pixel) / (this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight);
+				int tr1 = (wheight) / (this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight);
 				
 				// These are static and are read by DrawLink to clip arrows, so they must be set
 				// before any link is drawn.
@@ -1394,7 +1394,7 @@ namespace galriTra.Office.Monitoring.Sub
                     CDataColumn Column = this.gridItems.FocusedColumn;
                     int CurRow = this.gridItems.FocusedRowHandle;
                     int topPixel = this.gridItems.TopPixel;
-                    int oldTopRow = (int)topPixel / (int)(this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight);
+                    int oldTopRow = topPixel / (this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight);
                     try
                     {
                         this.gridItems.DataSource = AllRows;
@@ -1402,7 +1402,7 @@ namespace galriTra.Office.Monitoring.Sub
                     finally
                     {
                         this.gridItems.TopPixel = topPixel;
-                        int k = (gridItems.GetRowsHeight() - gridItems.GetEmptyRowsHeight()) / (int)(this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight);
+                        int k = (gridItems.GetRowsHeight() - gridItems.GetEmptyRowsHeight()) / (this.gridItems.RowHeight + this.gridItems.RowSeparatorHeight);
                         this.gridItems.FocusedRowHandle = CurRow;
                     }
 
