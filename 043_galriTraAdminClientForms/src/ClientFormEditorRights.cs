@@ -309,31 +309,31 @@ namespace galriTra.Admin.ClientForms
 				foreach (lanvaria.Objects.CGroup Group in Groups)
 				{
 					galriTra.Controls.TreeSimpleItemInfo GroupItem = new galriTra.Controls.TreeSimpleItemInfo();
-					GroupItem.Tag       = ((lanvaria.Objects.CUserGroup)Group).ID;
-					GroupItem.Text = ((lanvaria.Objects.CUserGroup)Group).Name;
+					GroupItem.Tag       = Group.ID;
+					GroupItem.Text = Group.Name;
 					GroupItem.ParentTree = Tree;
 					GroupItem.Parent = RootItem;
 					GroupItem.Opened = true;
 					RootItem.Children.Add(GroupItem);
 					// Hashtable.Add throws on a duplicate ID, so a user listed under two groups
 					// aborts the rebuild. The error is then logged by RefreshData.
-					htSubjects.Add(((lanvaria.Objects.CUserGroup)Group).ID, GroupItem);
+					htSubjects.Add(Group.ID, GroupItem);
 
 					foreach (lanvaria.Objects.CUser User in Group.Users)
 					{
 						galriTra.Controls.TreeSimpleItemInfo UserItem = new galriTra.Controls.TreeSimpleItemInfo();
-						UserItem.Tag		 = ((lanvaria.Objects.CUserGroup)User).ID;
-						UserItem.Text = ((lanvaria.Objects.CUserGroup)User).Name;
+						UserItem.Tag		 = User.ID;
+						UserItem.Text = User.Name;
 						UserItem.ParentTree = Tree;
 						UserItem.Parent = GroupItem;
 						UserItem.Opened = false;
 						if (m_bIsNew && User.Login == ClientStatic.User.Login)
 						{
 							UserItem.Checked = true;
-							CheckAndDisableOwner(((lanvaria.Objects.CUserGroup)User).Name,Tree,UserItem);
+							CheckAndDisableOwner(User.Name,Tree,UserItem);
 						}
 						GroupItem.Children.Add(UserItem);
-						htSubjects.Add(((lanvaria.Objects.CUserGroup)User).ID, UserItem);
+						htSubjects.Add(User.ID, UserItem);
 					}
 				}
 			}
@@ -357,18 +357,18 @@ namespace galriTra.Admin.ClientForms
 					if (User.ParentGroup == null)
 					{
 						galriTra.Controls.TreeSimpleItemInfo parentRoot = new galriTra.Controls.TreeSimpleItemInfo();
-						parentRoot.Tag      = ((lanvaria.Objects.CUserGroup)User).ID;
-						parentRoot.Text = ((lanvaria.Objects.CUserGroup)User).Name;
+						parentRoot.Tag      = User.ID;
+						parentRoot.Text = User.Name;
 						parentRoot.ParentTree = Tree;
 						parentRoot.Parent = OtherItem;
 						parentRoot.Opened	 = false;
 						if (m_bIsNew && User.Login == ClientStatic.User.Login)
 						{
 							parentRoot.Checked = true;
-							CheckAndDisableOwner(((lanvaria.Objects.CUserGroup)User).Name,Tree,parentRoot);
+							CheckAndDisableOwner(User.Name,Tree,parentRoot);
 						}
 						OtherItem.Children.Add(parentRoot);
-						htSubjects.Add(((lanvaria.Objects.CUserGroup)User).ID, parentRoot);
+						htSubjects.Add(User.ID, parentRoot);
 					}
 				}
 				Tree.Redraw();
@@ -379,7 +379,7 @@ namespace galriTra.Admin.ClientForms
 		{
 			// The owner is matched by display name, not by ID, and it is locked only in the layout
 			// tree. In the data tree the same user stays checked but editable.
-			if (sTextToCheck == ((lanvaria.Objects.CUserGroup)ClientStatic.User).Name && Tree == treeEditFormRigths)
+			if (sTextToCheck == ClientStatic.User.Name && Tree == treeEditFormRigths)
 			{
 				Item.Enabled = false;
 				Item.Checked = true;
