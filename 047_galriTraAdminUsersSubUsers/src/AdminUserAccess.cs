@@ -428,9 +428,9 @@ namespace galriTra.Admin.Users.Sub.Users
 		private int GetValue(TreeSimpleItemInfo item)
 		{
 			// Gray wins over Checked: an inherited item reads as -1 whatever its checkbox shows.
-			if (item.Gray) return (int)(-1);
-			if (item.Checked) return (int)1;
-			return (int)0;
+			if (item.Gray) return -1;
+			if (item.Checked) return 1;
+			return 0;
 		}
 		private void SetValue(TreeSimpleItemInfo item, int Value)
 		{
@@ -477,7 +477,7 @@ namespace galriTra.Admin.Users.Sub.Users
 				return;
 			}
 			//если текущее состояние равно -1 переключаем в противоположное сост.
-			if(cur == (int)(-1))
+			if(cur == -1)
 			{
 				//0->1->0 ....
 				if (item.Checked)
@@ -503,7 +503,7 @@ namespace galriTra.Admin.Users.Sub.Users
 			if (found)
 			{
 				if (cur==1)
-					SetValue(item, (int)(-1));
+					SetValue(item, -1);
 				else
 					SetValue(item, 1);
 			}
@@ -511,7 +511,7 @@ namespace galriTra.Admin.Users.Sub.Users
 			{
 				// nofound all 0  ->-1 - >0
 				if (cur==0)
-					SetValue(item, (int)(-1));
+					SetValue(item, -1);
 				else 
 					SetValue(item, 0);
 			}
@@ -548,10 +548,10 @@ namespace galriTra.Admin.Users.Sub.Users
 						item = item.Parent;
 						if (GetValue(item) != 0)
 							break;
-						SetValue(item, (int)(-1));
+						SetValue(item, -1);
 						
 						CRoleRight2 right = ((CRoleRight2)item.Tag);
-						m_User.DominateRole.Rights[right.Code] = (int)(-1);
+						m_User.DominateRole.Rights[right.Code] = -1;
 						
 						bool found = false;
 						for (int i = 0; i < RightsList.Count; i++)
