@@ -261,14 +261,14 @@ namespace galriTra.Admin.Workplaces
 			{
 				reader.Read();
 				reader.Read();
-				string value2 = reader.Value;
-				if (value2 == "-1")
+				string websockUserId = reader.Value;
+				if (websockUserId == "-1")
 				{
 					m_WebsockUser = null;
 				}
 				else
 				{
-					m_WebsockUser = new CGuidString(new Guid(value2), "");
+					m_WebsockUser = new CGuidString(new Guid(websockUserId), "");
 				}
 				reader.Read();
 			}

@@ -246,25 +246,25 @@ namespace galriTra.Admin.Workplaces
 		/// </summary>
 		public int InSelectionInterval(int offsetx, int offsety, int x, int y)
 		{
-			Point point = (Point)m_Points[0];
+			Point segmentStart = (Point)m_Points[0];
 			for (int i = 1; i < m_Points.Count; i++)
 			{
-				Point point2 = (Point)m_Points[i];
-				int x2 = point.X;
-				int y2 = point.Y;
-				int x3 = point2.X;
-				int y3 = point2.Y;
-				// A segment whose two ends are equal makes num zero and the division give NaN, so
-				// that segment never matches.
-				double num = (x2 - x3) * (x2 - x3) + (y2 - y3) * (y2 - y3);
-				double num2 = Math.Sqrt(num);
-				double num3 = ((y - y3) * (x2 - x3) - (x - x3) * (y2 - y3)) / num2;
-				double num4 = ((x - x3) * (x2 - x3) + (y - y3) * (y2 - y3)) / num;
-				if (Math.Abs(num3) < 3.0 && Math.Abs(num4 - 0.5) < 0.5)
+				Point segmentEnd = (Point)m_Points[i];
+				int startX = segmentStart.X;
+				int startY = segmentStart.Y;
+				int endX = segmentEnd.X;
+				int endY = segmentEnd.Y;
+				// A segment whose two ends are equal makes lengthSquared zero and the division give
+				// NaN, so that segment never matches.
+				double lengthSquared = (startX - endX) * (startX - endX) + (startY - endY) * (startY - endY);
+				double length = Math.Sqrt(lengthSquared);
+				double distance = ((y - endY) * (startX - endX) - (x - endX) * (startY - endY)) / length;
+				double projection = ((x - endX) * (startX - endX) + (y - endY) * (startY - endY)) / lengthSquared;
+				if (Math.Abs(distance) < 3.0 && Math.Abs(projection - 0.5) < 0.5)
 				{
 					return i - 1;
 				}
-				point = point2;
+				segmentStart = segmentEnd;
 			}
 			return -1;
 		}

@@ -30,29 +30,29 @@ namespace galriTra.Admin.Plugins.SubControls
         {
             add
             {
-                MethodInvoker methodInvoker1 = this.m_SaveChanges;
-                MethodInvoker methodInvoker2;
+                MethodInvoker current = this.m_SaveChanges;
+                MethodInvoker expected;
                 // Lock-free subscribe: retry whenever another thread changed the field between the
                 // read and the exchange, so no handler is lost.
                 do
                 {
-                    methodInvoker2 = methodInvoker1;
-                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Combine(methodInvoker2, value);
-                    methodInvoker1 = Interlocked.CompareExchange<MethodInvoker>(ref this.m_SaveChanges, methodInvoker3, methodInvoker2);
+                    expected = current;
+                    MethodInvoker updated = (MethodInvoker) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<MethodInvoker>(ref this.m_SaveChanges, updated, expected);
                 }
-                while (methodInvoker1 != methodInvoker2);
+                while (current != expected);
             }
             remove
             {
-                MethodInvoker methodInvoker1 = this.m_SaveChanges;
-                MethodInvoker methodInvoker2;
+                MethodInvoker current = this.m_SaveChanges;
+                MethodInvoker expected;
                 do
                 {
-                    methodInvoker2 = methodInvoker1;
-                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Remove(methodInvoker2, value);
-                    methodInvoker1 = Interlocked.CompareExchange<MethodInvoker>(ref this.m_SaveChanges, methodInvoker3, methodInvoker2);
+                    expected = current;
+                    MethodInvoker updated = (MethodInvoker) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<MethodInvoker>(ref this.m_SaveChanges, updated, expected);
                 }
-                while (methodInvoker1 != methodInvoker2);
+                while (current != expected);
             }
         }
 
@@ -60,27 +60,27 @@ namespace galriTra.Admin.Plugins.SubControls
         {
             add
             {
-                MethodInvoker methodInvoker1 = this.m_CancelChanges;
-                MethodInvoker methodInvoker2;
+                MethodInvoker current = this.m_CancelChanges;
+                MethodInvoker expected;
                 do
                 {
-                    methodInvoker2 = methodInvoker1;
-                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Combine(methodInvoker2, value);
-                    methodInvoker1 = Interlocked.CompareExchange<MethodInvoker>(ref this.m_CancelChanges, methodInvoker3, methodInvoker2);
+                    expected = current;
+                    MethodInvoker updated = (MethodInvoker) Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<MethodInvoker>(ref this.m_CancelChanges, updated, expected);
                 }
-                while (methodInvoker1 != methodInvoker2);
+                while (current != expected);
             }
             remove
             {
-                MethodInvoker methodInvoker1 = this.m_CancelChanges;
-                MethodInvoker methodInvoker2;
+                MethodInvoker current = this.m_CancelChanges;
+                MethodInvoker expected;
                 do
                 {
-                    methodInvoker2 = methodInvoker1;
-                    MethodInvoker methodInvoker3 = (MethodInvoker) Delegate.Remove(methodInvoker2, value);
-                    methodInvoker1 = Interlocked.CompareExchange<MethodInvoker>(ref this.m_CancelChanges, methodInvoker3, methodInvoker2);
+                    expected = current;
+                    MethodInvoker updated = (MethodInvoker) Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<MethodInvoker>(ref this.m_CancelChanges, updated, expected);
                 }
-                while (methodInvoker1 != methodInvoker2);
+                while (current != expected);
             }
         }
 
@@ -93,41 +93,41 @@ namespace galriTra.Admin.Plugins.SubControls
         {
             get
             {
-                ArrayList arrayList = new ArrayList();
+                ArrayList ids = new ArrayList();
                 for (int index = 0; index < this.lstUsers.Items.Count; ++index)
                 {
                     ItemInfo itemInfo = this.lstUsers.Items[index];
                     if (itemInfo.Checked)
-                        arrayList.Add(itemInfo.ID);
+                        ids.Add(itemInfo.ID);
                 }
-                return arrayList;
+                return ids;
             }
             set
             {
                 // A set of the wanted IDs, so repeated Guids are harmless. Every element must be a
                 // boxed Guid or the cast throws.
-                Hashtable hashtable = new Hashtable();
+                Hashtable wantedIds = new Hashtable();
                 for (int index = 0; index < value.Count; ++index)
                 {
                     Guid guid = (Guid)value[index];
-                    hashtable[guid] = true;
+                    wantedIds[guid] = true;
                 }
                 // The list is rebuilt from all users, not from the given IDs, so IDs of unknown
                 // users are silently dropped.
-                GuidStringItemCollection guidStringItemCollection = ClientStatic.CP.Info_GetAllUsersGS();
-                ArrayList arrayList = new ArrayList(guidStringItemCollection);
-                arrayList.Sort();
+                GuidStringItemCollection allUsers = ClientStatic.CP.Info_GetAllUsersGS();
+                ArrayList users = new ArrayList(allUsers);
+                users.Sort();
                 // Items are cleared only after the user fetch succeeds, so a failing fetch leaves
                 // the old list in place.
                 this.lstUsers.Items.Clear();
-                for (int index = 0; index < arrayList.Count; ++index)
+                for (int index = 0; index < users.Count; ++index)
                 {
-                    CGuidString cguidString = arrayList[index] as CGuidString;
+                    CGuidString user = users[index] as CGuidString;
                     ItemInfo itemInfo = new ItemInfo();
-                    itemInfo.ID = cguidString.Id;
-                    itemInfo.Text = cguidString.Name;
-                    itemInfo.Object = cguidString;
-                    itemInfo.Checked = hashtable.Contains(cguidString.Id);
+                    itemInfo.ID = user.Id;
+                    itemInfo.Text = user.Name;
+                    itemInfo.Object = user;
+                    itemInfo.Checked = wantedIds.Contains(user.Id);
                     this.lstUsers.Items.Add(itemInfo);
                 }
                 this.lstUsers.Redraw();
@@ -157,12 +157,12 @@ namespace galriTra.Admin.Plugins.SubControls
             // Runs after InitializeComponent to replace its "#" placeholder texts with localised
             // ones.
             this.SetLanguage();
-            string text1 = lanvaria.Objects.Lang.Get("cli.buttons.save", "Сохранить");
+            string saveText = lanvaria.Objects.Lang.Get("cli.buttons.save", "Сохранить");
             // The tags 1 and 2 are unboxed as int in ButtonBar_OnButtonPressed and must match its
             // cases.
-            this.ButtonBar.RightButtons.Add(new ButtonProperty(text1, "F2", Keys.F2, 1));
-            string text2 = lanvaria.Objects.Lang.Get("cli.buttons.cancel", "Отмена");
-            this.ButtonBar.RightButtons.Add(new ButtonProperty(text2, "Esc", Keys.Escape, 2));
+            this.ButtonBar.RightButtons.Add(new ButtonProperty(saveText, "F2", Keys.F2, 1));
+            string cancelText = lanvaria.Objects.Lang.Get("cli.buttons.cancel", "Отмена");
+            this.ButtonBar.RightButtons.Add(new ButtonProperty(cancelText, "Esc", Keys.Escape, 2));
             // Applied after InitializeComponent so it overrides the designer's colour group of 0.
             this.ButtonBar.ColorGroup = this.m_ColorGroup;
             this.lstUsers.UseColorGroup = true;
@@ -330,16 +330,16 @@ namespace galriTra.Admin.Plugins.SubControls
 
         private void cbSharedMode_SelectedIndexChanged(object sender, EventArgs e)
         {
-            string text1 = lanvaria.Objects.Lang.Get(MenuEditRightsControl.m_LangPref + "labels.maccessdenied", "(доступ закрыт)");
-            string text2 = lanvaria.Objects.Lang.Get(MenuEditRightsControl.m_LangPref + "labels.maccessfree", "(доступ открыт)");
+            string deniedText = lanvaria.Objects.Lang.Get(MenuEditRightsControl.m_LangPref + "labels.maccessdenied", "(доступ закрыт)");
+            string freeText = lanvaria.Objects.Lang.Get(MenuEditRightsControl.m_LangPref + "labels.maccessfree", "(доступ открыт)");
             // Indices other than 0 and 1 leave the description unchanged.
             switch (this.cbSharedMode.SelectedIndex)
             {
                 case 0:
-                    this.lblExceptDescr.Text = text1;
+                    this.lblExceptDescr.Text = deniedText;
                     break;
                 case 1:
-                    this.lblExceptDescr.Text = text2;
+                    this.lblExceptDescr.Text = freeText;
                     break;
             }
         }
@@ -349,10 +349,10 @@ namespace galriTra.Admin.Plugins.SubControls
             // Keeps a 16 px right margin and caps the width at 304. At Width 608 and Left 216, 392
             // - 16 = 376 gives 304. At Width 400, 184 - 16 gives 168. At Width 250, only 18 px is
             // left, so the width is not changed.
-            int num = this.Width - this.cbSharedMode.Left;
-            if (num - 16 <= 30)
+            int room = this.Width - this.cbSharedMode.Left;
+            if (room - 16 <= 30)
                 return;
-            if (num - 16 < 304)
+            if (room - 16 < 304)
                 this.cbSharedMode.Width = this.Width - this.cbSharedMode.Left - 16;
             else
                 this.cbSharedMode.Width = 304;

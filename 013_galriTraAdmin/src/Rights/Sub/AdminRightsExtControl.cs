@@ -551,33 +551,33 @@ namespace galriTra.Admin.Rights.Sub
 		/// </summary>
 		private void UpdateChecked(System.Guid g1, System.Guid g2, bool Value)
 		{
-			ArrayList a = m_U[g1] as ArrayList;
-			if (a == null)
+			ArrayList userLines = m_U[g1] as ArrayList;
+			if (userLines == null)
 			{
-				a = new ArrayList();
-				m_U[g1] = a;
+				userLines = new ArrayList();
+				m_U[g1] = userLines;
 			}
 
 			m_ModifiedU[g1] = true;
 
-			ArrayList b = m_L[g2] as ArrayList;
-			if (b == null)
+			ArrayList lineUsers = m_L[g2] as ArrayList;
+			if (lineUsers == null)
 			{
-				b = new ArrayList();
-				m_L[g2] = b;
+				lineUsers = new ArrayList();
+				m_L[g2] = lineUsers;
 			}
 
 			if (Value)
 			{
 				// Contains guards against duplicates. A newly allowed line goes to the end of the
 				// user's list, so it gets the lowest priority.
-				if (!a.Contains(g2)) a.Add(g2);
-				if (!b.Contains(g1)) b.Add(g1);
+				if (!userLines.Contains(g2)) userLines.Add(g2);
+				if (!lineUsers.Contains(g1)) lineUsers.Add(g1);
 			}
 			else
 			{
-				a.Remove(g2);
-				b.Remove(g1);
+				userLines.Remove(g2);
+				lineUsers.Remove(g1);
 			}
 			Modified = true;
 		}

@@ -697,36 +697,36 @@ namespace galriTra.Admin.Rights.Sub
         /// </summary>
         private void UpdateChecked(Guid g1, Guid g2, bool Value)
         {
-            ArrayList list1 = m_Controls[g1] as ArrayList;
-            if (list1 == null)
+            ArrayList subordinates = m_Controls[g1] as ArrayList;
+            if (subordinates == null)
             {
-                list1 = new ArrayList();
-                m_Controls[g1] = list1;
+                subordinates = new ArrayList();
+                m_Controls[g1] = subordinates;
             }
             m_ModifiedControlers[g1] = true;
-            ArrayList list2 = m_Controlled[g2] as ArrayList;
-            if (list2 == null)
+            ArrayList controllers = m_Controlled[g2] as ArrayList;
+            if (controllers == null)
             {
-                list2 = new ArrayList();
-                m_Controlled[g2] = list2;
+                controllers = new ArrayList();
+                m_Controlled[g2] = controllers;
             }
             m_ModifiedSubordinates[g2] = true;
 
             if (Value == true)
             {
-                if (list1.Contains(g2) == false)
+                if (subordinates.Contains(g2) == false)
                 {
-                    list1.Add(g2);
+                    subordinates.Add(g2);
                 }
-                if (list2.Contains(g1) == false)
+                if (controllers.Contains(g1) == false)
                 {
-                    list2.Add(g1);
+                    controllers.Add(g1);
                 }
             }
             else
             {
-                list1.Remove(g2);
-                list2.Remove(g1);
+                subordinates.Remove(g2);
+                controllers.Remove(g1);
             }
             this.Modified = true;
         }

@@ -553,10 +553,10 @@ namespace galriTra.Admin.Workplaces.Drawing
 
 				if (_obj.LogicColl.Count > 0)
 				{
-					CObjectWP obj100 = _obj.LogicColl[0];
-					obj100.Left = left + _obj.Width + 36;
-					obj100.Top = top + _obj.Height - 14;
-					oldParentPositions[obj100] = true;
+					CObjectWP logicChild = _obj.LogicColl[0];
+					logicChild.Left = left + _obj.Width + 36;
+					logicChild.Top = top + _obj.Height - 14;
+					oldParentPositions[logicChild] = true;
 				}
 
 				oldParentPositions[_obj] = true;
