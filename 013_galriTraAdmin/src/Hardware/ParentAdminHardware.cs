@@ -45,7 +45,7 @@ namespace galriTra.Admin.Hardware
 			this.SetLanguage();
 
 			String tabText = "";
-			this.Tab.BackColor = ClientColors.c_MainColor[3];
+			this.Tab.BackColor = ClientColors.c_MainColor[(int)EColorGroup.cgAdmin];
 
 			if (ClientStatic.IsIxtanixHW)
 			{

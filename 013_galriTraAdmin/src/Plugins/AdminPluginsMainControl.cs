@@ -54,7 +54,7 @@ namespace galriTra.Admin.Plugins
 			// The one delegate instance is added in ClientShow and removed in ClientHide.
 			h_FlashUpdated = new MethodInvoker(RefreshOnUpdate);
 
-			this.Tab.BackColor = ClientColors.c_MainColor[3];
+			this.Tab.BackColor = ClientColors.c_MainColor[(int)EColorGroup.cgAdmin];
 			Tab.TabChange += new EventHandler(Tab_TabChange);
 			UpdateTabsAsStart();
 			// m_InternalMode still holds its default, ModulesView, so index 0 here means the

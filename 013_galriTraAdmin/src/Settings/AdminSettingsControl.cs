@@ -69,7 +69,7 @@ namespace galriTra.Admin.Settings
       {
         Tab.ActiveTabIndex = 0; 
       }
-      Tab.BackColor = ClientColors.c_MainColor[3];
+      Tab.BackColor = ClientColors.c_MainColor[(int)EColorGroup.cgAdmin];
     }
 
     /// <summary>

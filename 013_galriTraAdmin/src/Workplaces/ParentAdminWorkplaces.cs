@@ -55,7 +55,7 @@ namespace galriTra.Admin.Workplaces
 			InitializeComponent();
 
             SetLanguage();
-            Tab.BackColor = ClientColors.c_MainColor[3];
+            Tab.BackColor = ClientColors.c_MainColor[(int)EColorGroup.cgAdmin];
             
             WPEditor = new galriTra.Admin.Workplaces.Drawing.WPEditorControl();
             WPEditor.Dock = System.Windows.Forms.DockStyle.Fill;

@@ -24,7 +24,7 @@ namespace galriTra.Admin.Plugins.SubControls
         private lanvariaCheckBoxList lstUsers;
         private lanvariaButtonBar ButtonBar;
         private lanvariaComboBox2 cbSharedMode;
-        private EColorGroup m_ColorGroup = (EColorGroup)3;
+        private EColorGroup m_ColorGroup = EColorGroup.cgAdmin;
 
         public event MethodInvoker SaveChanges
         {

@@ -644,7 +644,7 @@ namespace galriTra.Admin.Workplaces.Drawing
         private void MakeLevelBordered()
         {
             m_LevelBordered = true;
-            cbLevel.Properties.Appearance.BorderColor = ClientColors.c_ButtonBackColor[3];
+            cbLevel.Properties.Appearance.BorderColor = ClientColors.c_ButtonBackColor[(int)EColorGroup.cgAdmin];
             cbLevel.Properties.Appearance.ForeColor = Color.Black;
 
             Font oldf = cbLevel.Font;

@@ -20,9 +20,9 @@ namespace galriTra.Admin.Workplaces.Sub
 			InitializeComponent();
 			SetLanguage();
 
-			// Colour group 3 sets the header, button and editor border colours together; change
-			// them as one.
-			EColorGroup HeaderColor = (EColorGroup) 3;
+			// The admin colour group sets the header, button and editor border colours together;
+			// change them as one.
+			EColorGroup HeaderColor = EColorGroup.cgAdmin;
 			this.Tab.BackColor = ClientColors.c_MainColor[(int) HeaderColor];
 			this.BtnOk.UseColorGroup = true;
 			this.BtnOk.ColorGroup = HeaderColor;
