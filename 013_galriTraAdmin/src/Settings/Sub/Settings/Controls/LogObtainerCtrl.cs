@@ -599,8 +599,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
         /// <returns>Copy of the tree</returns>
         private LogTreeItem CopyMainItem(bool onlyselected)
         {
-            LogTreeItem Cur = HelpCopy(MainItem, onlyselected);
-            return Cur;
+            return HelpCopy(MainItem, onlyselected);
         }
 
         /// <summary>
@@ -609,8 +608,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
         /// <returns></returns>
         private LogTreeItem PrepareTreeObject()
         {
-            LogTreeItem Cur = CopyMainItem(true);
-            return Cur;
+            return CopyMainItem(true);
         }
 
 
