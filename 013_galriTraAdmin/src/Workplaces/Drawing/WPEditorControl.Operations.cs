@@ -595,22 +595,17 @@ namespace galriTra.Admin.Workplaces.Drawing
 										objects.Add(ob);
 									else
 									{
-										bool exit = false;
 										for (int j = 0; j < gate.SipStreams.Count; j++)
 										{
 											CSipChannelStream ss = gate.SipStreams[j];
 											if (ss.Name.ToLower().IndexOf(str.ToLower()) >= 0)
 											{
 												objects.Add(ob);
-												exit = true;
 												break;
 											}
-											// The exit flag is set but never read; the break alone
-											// ends the stream loop after the first match.
 											if (ss.Login.IndexOf(str) >= 0)
 											{
 												objects.Add(ob);
-												exit = true;
 												break;
 											}
 										}
