@@ -302,14 +302,14 @@ namespace galriTra.Admin.Users.Sub.Roles
 			}
 
 			//Заполняем дерево
-			TreeSimpleItemInfo tsii1 = new TreeSimpleItemInfo();
-			tsii1.Text		= alldep;
-			tsii1.Checked	= false;
-			tsii1.ParentTree= UsersTree;
-			tsii1.Visible	= true;
-			tsii1.Color		= ClientColors.c_GridVertLineColor[(int)UsersTree.ColorGroup];
-			tsii1.Selected	= false;
-			UsersTree.Items.Add(tsii1);
+			TreeSimpleItemInfo allDepartmentsItem = new TreeSimpleItemInfo();
+			allDepartmentsItem.Text		= alldep;
+			allDepartmentsItem.Checked	= false;
+			allDepartmentsItem.ParentTree= UsersTree;
+			allDepartmentsItem.Visible	= true;
+			allDepartmentsItem.Color		= ClientColors.c_GridVertLineColor[(int)UsersTree.ColorGroup];
+			allDepartmentsItem.Selected	= false;
+			UsersTree.Items.Add(allDepartmentsItem);
 
 			//Цикл по отделам
 			for (int i = 0; i < aOtdels.Count; i++)
@@ -318,14 +318,14 @@ namespace galriTra.Admin.Users.Sub.Roles
 				COtdel cot = (COtdel)aOtdels[i];
 				
 				//Создаем узел дерева для отдела
-				TreeSimpleItemInfo tsii2 = new TreeSimpleItemInfo();
-				tsii2.Text		= cot.Name;
-				tsii2.Checked	= false;
-				tsii2.ParentTree= UsersTree;
-				tsii2.Visible	= true;
-				tsii2.Color		= ClientColors.c_GridVertLineColor[(int)UsersTree.ColorGroup];
-				tsii2.Selected	= false;
-				tsii1.Children.Add(tsii2);
+				TreeSimpleItemInfo departmentItem = new TreeSimpleItemInfo();
+				departmentItem.Text		= cot.Name;
+				departmentItem.Checked	= false;
+				departmentItem.ParentTree= UsersTree;
+				departmentItem.Visible	= true;
+				departmentItem.Color		= ClientColors.c_GridVertLineColor[(int)UsersTree.ColorGroup];
+				departmentItem.Selected	= false;
+				allDepartmentsItem.Children.Add(departmentItem);
 
 				//Цикл по пользователям
 				for (int j = 0; j < cot.Users.Count; j++)
@@ -333,18 +333,18 @@ namespace galriTra.Admin.Users.Sub.Roles
 					//Создаем узел дерева для пользователя
 					CUser cu = cot.Users[j];
 
-					TreeSimpleItemInfo tsii3 = new TreeSimpleItemInfo();
-					tsii3.Text = cu.Name;
+					TreeSimpleItemInfo userItem = new TreeSimpleItemInfo();
+					userItem.Text = cu.Name;
 					// Both tables and the checkbox start with the same value, so ModifedUsers
 					// returns nothing until a box is toggled. Only RoleIsSet changes after this.
-					RoleIsSet[cu] = m_RoleIsSet[cu] = tsii3.Checked = cu.RoleIsSet(m_CurrentRole.Id);
-					tsii3.ParentTree= UsersTree;
-					tsii3.Visible	= true;
-					tsii3.Color		= ClientColors.c_GridVertLineColor[(int)UsersTree.ColorGroup];
-					tsii3.Selected	= false;
-					tsii3.Parent = tsii2;
-					tsii3.Tag = cu;
-					tsii2.Children.Add(tsii3);
+					RoleIsSet[cu] = m_RoleIsSet[cu] = userItem.Checked = cu.RoleIsSet(m_CurrentRole.Id);
+					userItem.ParentTree= UsersTree;
+					userItem.Visible	= true;
+					userItem.Color		= ClientColors.c_GridVertLineColor[(int)UsersTree.ColorGroup];
+					userItem.Selected	= false;
+					userItem.Parent = departmentItem;
+					userItem.Tag = cu;
+					departmentItem.Children.Add(userItem);
 				}
 			}
 			UsersTree.Redraw(true);
