@@ -255,7 +255,7 @@ namespace galriTra.Activation
                     CGraphicA.LinkText.Link link = this.Links[i] as CGraphicA.LinkText.Link;
                     for (int j = 0; j < link.Rectangles.Count; j++)
                     {
-                        if (((RectangleF)link.Rectangles[j]).Contains((float)x, (float)y))
+                        if (((RectangleF)link.Rectangles[j]).Contains(x, y))
                         {
                             href = link.Href;
                             title = link.Title;
@@ -1061,7 +1061,7 @@ namespace galriTra.Activation
                             if (easyText10.LinkPos != -1)
                             {
                                 var link3 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
-                                link3.Rectangles.Add(new RectangleF(easyText10.Left, num28, (float)easyText10.Width, m_LineHeight));
+                                link3.Rectangles.Add(new RectangleF(easyText10.Left, num28, easyText10.Width, m_LineHeight));
                             }
                             break;
 
@@ -1070,7 +1070,7 @@ namespace galriTra.Activation
                             if (easyText10.LinkPos != -1)
                             {
                                 CGraphicA.LinkText.Link link4 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
-                                link4.Rectangles.Add(new RectangleF(num27 + easyText10.Left, num28, (float)easyText10.Width, m_LineHeight));
+                                link4.Rectangles.Add(new RectangleF(num27 + easyText10.Left, num28, easyText10.Width, m_LineHeight));
                             }
                             break;
 
@@ -1083,7 +1083,7 @@ namespace galriTra.Activation
                                 if (easyText10.LinkPos != -1)
                                 {
                                     var link5 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
-                                    link5.Rectangles.Add(new RectangleF(easyText10.Left, num28, (float)easyText10.Width, m_LineHeight));
+                                    link5.Rectangles.Add(new RectangleF(easyText10.Left, num28, easyText10.Width, m_LineHeight));
                                 }
                             }
                             else
@@ -1109,13 +1109,13 @@ namespace galriTra.Activation
                                             // ends after justification. The space is painted from
                                             // there to its own shifted position, so underline and
                                             // strike-through have no holes in the widened gap.
-                                            num30 = easyText11.Left + ((num27 * easyText11.SpaceCount) / ((float)num26)) + easyText11.Width;
+                                            num30 = easyText11.Left + ((num27 * easyText11.SpaceCount) / num26) + easyText11.Width;
                                         }
                                     }
                                     // A space moves right by slack*SpaceCount/spaces. For example,
                                     // with 30px of slack and 3 gaps, the run after the second
                                     // space moves 20px.
-                                    float num31 = easyText10.Left + ((num27 * easyText10.SpaceCount) / ((float)num26));
+                                    float num31 = easyText10.Left + ((num27 * easyText10.SpaceCount) / num26);
                                     var num32 = num30;
                                     while (num32 < num31)
                                     {
@@ -1135,13 +1135,13 @@ namespace galriTra.Activation
                                 }
                                 else
                                 {
-                                    measure.DrawString(hdc, easyText10.Text, easyText10.Color, easyText10.Left + ((num27 * easyText10.SpaceCount) / ((float)num26)), num28);
+                                    measure.DrawString(hdc, easyText10.Text, easyText10.Color, easyText10.Left + ((num27 * easyText10.SpaceCount) / num26), num28);
                                     if (easyText10.LinkPos != -1)
                                     {
                                         var link7 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
                                         
 
-                                        link7.Rectangles.Add(new RectangleF(easyText10.Left + ((num27 * easyText10.SpaceCount) / ((float)num26)), num28, (float)easyText10.Width, m_LineHeight));
+                                        link7.Rectangles.Add(new RectangleF(easyText10.Left + ((num27 * easyText10.SpaceCount) / num26), num28, easyText10.Width, m_LineHeight));
                                     }
                                 }
                             }
@@ -1155,7 +1155,7 @@ namespace galriTra.Activation
                                 var link8 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
                                 
 
-                                link8.Rectangles.Add(new RectangleF((num27 / 2f) + easyText10.Left, num28, (float)easyText10.Width, m_LineHeight));
+                                link8.Rectangles.Add(new RectangleF((num27 / 2f) + easyText10.Left, num28, easyText10.Width, m_LineHeight));
                             }
                             break;
                     }
@@ -2018,7 +2018,7 @@ namespace galriTra.Activation
             /// </summary>
             public float CharLen(char c)
             {
-                uint l = (uint)c;
+                uint l = c;
                 GetCharABCWidthsFloatW(hdc, l, l, ref lpABCF);
                 return lpABCF.abcfA + lpABCF.abcfB + lpABCF.abcfC;
             }
@@ -2040,7 +2040,7 @@ namespace galriTra.Activation
                 float f = 0;
                 for (int i = 0; i < s.Length; i++)
                 {
-                    uint l = (uint)s[i];
+                    uint l = s[i];
                     GetCharABCWidthsFloatW(hdc, l, l, ref lpABCF);
                     f += lpABCF.abcfA + lpABCF.abcfB + lpABCF.abcfC;
                 }

@@ -528,7 +528,7 @@ namespace galriTra.Activation.Components
             // 1 using integer division.
             float tb = client.Top + r.Top + (client.Height - r.Top - size - 1) / 2 - 1;
 
-            RectangleF rr = new RectangleF(client.Left + r.Left, tb, (float)(size - 1), (float)(size - 1));
+            RectangleF rr = new RectangleF(client.Left + r.Left, tb, size - 1, size - 1);
 
             g.SmoothingMode = SmoothingMode.AntiAlias;
             if (OverDown || !Enabled)

@@ -233,8 +233,8 @@ namespace galriTra.Activation.Components
 				// The thumb geometry here must match PaintMethod, or hit-testing and drawing drift
 				// apart.
 				int visibleHeight = Height - 20;
-				int visibleLength = (int)Math.Round((float)(m_PageHeightSmall * visibleHeight) / (float)m_PageHeightFull);
-				int visibleTop = (int)Math.Round((float)(-m_PageTop * (visibleHeight)) / (float)m_PageHeightFull);
+				int visibleLength = (int)Math.Round((float)(m_PageHeightSmall * visibleHeight) / m_PageHeightFull);
+				int visibleTop = (int)Math.Round((float)(-m_PageTop * (visibleHeight)) / m_PageHeightFull);
 
 				Rectangle visibleArea = new Rectangle(0, 10 + visibleTop, Width, visibleLength);
 
@@ -278,7 +278,7 @@ namespace galriTra.Activation.Components
 				int location = p.Y - downTop - 10;
 				// PageTop is never positive and never below ScreenHeight - PageHeight. At 100 and
 				// 10 its range is -90..0. Dragging 50 px on a 100 px track gives -50.
-				m_PageTop = Math.Max(m_PageHeightSmall - m_PageHeightFull, Math.Min(0, -(int)Math.Round((float)(location * (m_PageHeightFull)) / (float)visibleHeight)));
+				m_PageTop = Math.Max(m_PageHeightSmall - m_PageHeightFull, Math.Min(0, -(int)Math.Round((float)(location * (m_PageHeightFull)) / visibleHeight)));
 
 				Refresh();
 				CreateScrollEvent();
@@ -385,7 +385,7 @@ namespace galriTra.Activation.Components
 			{
 				// Steps are counted from the elapsed time, not from ticks. At 300 ms held with a 5
 				// ms interval, (300 - 200) / 5 = 20 steps, even if timer callbacks were delayed.
-				int elapsed = (int)(delta / scrollMS);
+				int elapsed = delta / scrollMS;
 				// timerCounter makes each elapsed step apply exactly once.
 				if (timerCounter < elapsed)
 				{
@@ -412,8 +412,8 @@ namespace galriTra.Activation.Components
 				}
 				// начнем рисование
 				int visibleHeight = Height - 20;
-				int visibleLength = (int)Math.Round((float)(m_PageHeightSmall * visibleHeight) / (float)m_PageHeightFull);
-				int visibleTop = (int)Math.Round((float)(-m_PageTop * (visibleHeight)) / (float)m_PageHeightFull);
+				int visibleLength = (int)Math.Round((float)(m_PageHeightSmall * visibleHeight) / m_PageHeightFull);
+				int visibleTop = (int)Math.Round((float)(-m_PageTop * (visibleHeight)) / m_PageHeightFull);
 
 				g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 				gPath.Reset();

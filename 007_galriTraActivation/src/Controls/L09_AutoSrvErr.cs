@@ -18,7 +18,7 @@ namespace galriTra.Activation.Controls {
 				galriTra.Activation.Components.LinkClickInvoker e;
 				do {
 					e = c;
-					galriTra.Activation.Components.LinkClickInvoker g = (galriTra.Activation.Components.LinkClickInvoker)(object)System.Delegate.Combine((System.Delegate)e, (System.Delegate)value);
+					galriTra.Activation.Components.LinkClickInvoker g = (galriTra.Activation.Components.LinkClickInvoker)(object)System.Delegate.Combine(e, value);
 					c = System.Threading.Interlocked.CompareExchange<galriTra.Activation.Components.LinkClickInvoker> (ref m_LinkClicked, g, e);
 				} while ((object)c != (object)e);
 			}
@@ -27,7 +27,7 @@ namespace galriTra.Activation.Controls {
 				galriTra.Activation.Components.LinkClickInvoker e;
 				do {
 					e = c;
-					galriTra.Activation.Components.LinkClickInvoker g = (galriTra.Activation.Components.LinkClickInvoker)(object)System.Delegate.Remove((System.Delegate)e, (System.Delegate)value);
+					galriTra.Activation.Components.LinkClickInvoker g = (galriTra.Activation.Components.LinkClickInvoker)(object)System.Delegate.Remove(e, value);
 					c = System.Threading.Interlocked.CompareExchange<galriTra.Activation.Components.LinkClickInvoker> (ref m_LinkClicked, g, e);
 				} while ((object)c != (object)e);
 			}
@@ -38,7 +38,7 @@ namespace galriTra.Activation.Controls {
 				System.Windows.Forms.MethodInvoker e;
 				do {
 					e = c;
-					System.Windows.Forms.MethodInvoker g = (System.Windows.Forms.MethodInvoker)(object)System.Delegate.Combine((System.Delegate)e, (System.Delegate)value);
+					System.Windows.Forms.MethodInvoker g = (System.Windows.Forms.MethodInvoker)(object)System.Delegate.Combine(e, value);
 					c = System.Threading.Interlocked.CompareExchange<System.Windows.Forms.MethodInvoker> (ref m_ManualMode, g, e);
 				} while ((object)c != (object)e);
 			}
@@ -47,7 +47,7 @@ namespace galriTra.Activation.Controls {
 				System.Windows.Forms.MethodInvoker e;
 				do {
 					e = c;
-					System.Windows.Forms.MethodInvoker g = (System.Windows.Forms.MethodInvoker)(object)System.Delegate.Remove((System.Delegate)e, (System.Delegate)value);
+					System.Windows.Forms.MethodInvoker g = (System.Windows.Forms.MethodInvoker)(object)System.Delegate.Remove(e, value);
 					c = System.Threading.Interlocked.CompareExchange<System.Windows.Forms.MethodInvoker> (ref m_ManualMode, g, e);
 				} while ((object)c != (object)e);
 			}
