@@ -392,7 +392,7 @@ namespace galriTra.Browser
 
                 if (m_NavigateToExtDefaultBrowser)
                 {
-                    object NavigateCmd = (object)sURL;
+                    object NavigateCmd = sURL;
 
                     Browser.Navigate2(ref NavigateCmd, ref oTargetFrameName, ref oPostData, ref js, ref oHeaders);
                 }

@@ -321,10 +321,10 @@ namespace galriTra.Browser
                 return;
             }
             // Focus is posted to the browser's thread instead of being called directly.
-            cefBrowser.BeginInvoke((Action) (() =>
+            cefBrowser.BeginInvoke(() =>
                                                  {
                                                      cefBrowser.Focus();
-                                                 }));
+                                                 });
         }
 
 
@@ -475,20 +475,20 @@ namespace galriTra.Browser
             {
                 cefBrowser.IsBrowserInitializedChanged += (sender, e) =>
                                                               {
-                                                                  cefBrowser.BeginInvoke((Action)(() =>
+                                                                  cefBrowser.BeginInvoke(() =>
                                                                   {
                                                                       cefBrowser.Load(urlx);
                                                                       cefBrowser.Focus();
-                                                                  }));
+                                                                  });
                                                               };
                 return;
             }
 
-            cefBrowser.BeginInvoke((Action)(() =>
+            cefBrowser.BeginInvoke(() =>
                                                 {
                                                     cefBrowser.Load(urlx);
                                                     cefBrowser.Focus();
-                                                }));
+                                                });
         }
 
         /// <summary>
