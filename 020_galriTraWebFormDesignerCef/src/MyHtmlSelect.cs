@@ -48,7 +48,7 @@ namespace galriTra.WebFormDesignerCef
             {
                 string cmd = JSQuery.ElementById_GetSelectedIndex(m_Id);
                 var res = m_BrowserControl.ExecuteJavascript(cmd);
-                return (int) Utils.IsNullInt(res, 0);
+                return Utils.IsNullInt(res, 0);
             }
             set
             {

@@ -140,14 +140,14 @@ namespace galriTra.WebFormDesignerCef
                             // instance, so the grid rows use that object's type.
                             pam.ObjectType = objectType;
                             pam.ParentPropertyInfo = property;
-                            attrs[0] = (Attribute)pam;
+                            attrs[0] = pam;
                         }
                         if (attrsItems.Length > 0)
                         {
                             Items items = (Items)attrsItems[0];
                             items.ObjectType = objectType;
                             items.ParentPropertyInfo = property;
-                            attrs[1] = (Attribute)items;
+                            attrs[1] = items;
                         }
 
                         // If any of the params attributes is meta and allows multiple selection then add to display list

@@ -260,14 +260,14 @@ namespace galriTra.WebFormDesignerCef
 				}
 
 				LF = new LoadingForm();
-				if ((bool)Utils.IsNullBool(AppConfiguration.AppSettings["UseWaitCursorProperty"], false))
+				if (Utils.IsNullBool(AppConfiguration.AppSettings["UseWaitCursorProperty"], false))
 				{
 					LF.UseWaitCursor = true;
 				}
 
 				LF.Visible = false;
-				int nLFWidth = ((int)(80));
-				int nLFHeight = ((int)(20));
+				int nLFWidth = 80;
+				int nLFHeight = 20;
 				Rectangle rcBounds = Screen.GetBounds(RectangleToScreen(ClientRectangle));
 				LF.Bounds = new Rectangle(rcBounds.Left + (rcBounds.Width - nLFWidth) / 2, rcBounds.Top + (rcBounds.Height - nLFHeight) / 2, nLFWidth, nLFHeight);
 				LF.Hide();

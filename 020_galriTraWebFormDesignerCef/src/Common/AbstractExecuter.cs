@@ -399,7 +399,7 @@ namespace galriTra.WebFormDesignerCef.Common
 				// Each form gets its own temp folder named after its data id, e.g.
 				// TempDirectory\WebFormSources\42\; null when there is no data.
 				string path = Path.Combine(LanvariaApp.TempDirectory, "WebFormSources");
-				path = Path.Combine(path, ((AbstractDataWebObject)Data).Id.ToString());
+				path = Path.Combine(path, Data.Id.ToString());
 				if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
 				{
 					path = path = path + Path.DirectorySeparatorChar;
