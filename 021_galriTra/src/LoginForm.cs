@@ -208,7 +208,7 @@ namespace galriTra
                         }
                         ConnectionEdit.SelectedIndex = idx;
 
-                        ConnectionIdx = (int)m_ConnectionIndexes[idx];
+                        ConnectionIdx = m_ConnectionIndexes[idx];
                     }
                     break;
                 case ESrvSelectMode.AutoDirect:
