@@ -699,7 +699,7 @@ namespace galriTra
                             object obfki = fk.GetValue("Install", 0);
                             fk.Close();
                             fk = null;
-                            if (obfki.Equals((int)1))
+                            if (obfki.Equals(1))
                             {
                                 found = true;
                                 break;
