@@ -489,7 +489,7 @@ namespace galriTra.Controls
                     for (int i = 1; i < m_FramePerSecCounter.Count; i++)
                     {
                         uint savedFrameTick = (uint)m_FramePerSecCounter[i];
-                        uint span = (uint)(firstFrameTick - savedFrameTick);
+                        uint span = firstFrameTick - savedFrameTick;
 
                         if (span > 1000)
                         {

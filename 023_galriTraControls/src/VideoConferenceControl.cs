@@ -193,7 +193,7 @@ namespace galriTra.Controls
 				// Guid.Empty means not yet read. The ID is fetched once and cached afterwards.
 				if (m_UserID == System.Guid.Empty)
 				{
-					m_UserID = ((CUserGroup)galriTra.ClientStatic.User).ID;
+					m_UserID = galriTra.ClientStatic.User.ID;
 				}
 				return m_UserID;
 			}

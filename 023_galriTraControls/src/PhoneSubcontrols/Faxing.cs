@@ -278,7 +278,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 				if(this.m_TextDirection!="")
 				{
 					int lsizeheadertext=PhoneVisualControl.SizeHeader;
-					Font lheadfont=CGraphic.GetFontInPixel((float)lsizeheadertext);
+					Font lheadfont=CGraphic.GetFontInPixel(lsizeheadertext);
 
 					Rectangle lrectname=new Rectangle(lleftpostext,ltoppostext,lwidthtext,lsizeheadertext+2);
 					e.Graphics.DrawString(this.m_TextDirection,lheadfont,Brushes.Gray,lrectname,ClientStatic.SF_NearNear_dots);
@@ -290,7 +290,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 				{
 					int lsizeabonenttext=PhoneVisualControl.SizeAbonent;
 					//Title Text
-					Font lTextFont=CGraphic.GetFontInPixel((float)lsizeabonenttext);
+					Font lTextFont=CGraphic.GetFontInPixel(lsizeabonenttext);
 					Brush lForeBrush=new SolidBrush (Color.FromArgb (140,175,99));
 					Rectangle lrectphone=new Rectangle(lleftpostext,ltoppostext,lwidthtext,lsizeabonenttext+2);
 					e.Graphics.DrawString (lcallingtime,lTextFont,lForeBrush,lrectphone,ClientStatic.SF_NearNear);

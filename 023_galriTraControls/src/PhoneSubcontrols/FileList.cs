@@ -531,7 +531,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 						int prgbrdy0 = ycur_cur + (rowheight - hbox)/2;
 						// The fill is proportional to the loaded share: a 100 px box with 250 of
 						// 1000 bytes loaded gives 25 px.
-						int prgsize = (int)((float)prgbrdx0 * ((float) data.loadedsize / (float) data.filesize));
+						int prgsize = (int)(prgbrdx0 * ((float) data.loadedsize / data.filesize));
 						r = new Rectangle(xcur, prgbrdy0, prgsize, hbox); 
 						e.Graphics.FillRectangle(Brushes.Silver, r);
 						r = new Rectangle(xcur, prgbrdy0, prgbrdx0, hbox); 

@@ -146,7 +146,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 
 		public System.Windows.Forms.Control GetVideoOutCtrl()
 		{
-			return (System.Windows.Forms.Control)VideoBox;
+			return VideoBox;
 		}
 
 		public void SetOwnCameraVisible(bool visible)
@@ -523,8 +523,8 @@ namespace galriTra.Controls.PhoneSubcontrols
 						}
 						int srcWidth = m_PhotoFrame.Width;
 						int srcHeight = m_PhotoFrame.Height;
-						int dstWidth = (int)VideoBox.Width;
-						int dstHeight = (int)VideoBox.Height;
+						int dstWidth = VideoBox.Width;
+						int dstHeight = VideoBox.Height;
 	
 						// The photo is fitted into the box without being enlarged past its own
 						// height. For example, a 400x100 photo in a 352x288 box keeps height 100
@@ -611,8 +611,8 @@ namespace galriTra.Controls.PhoneSubcontrols
 						}
 						int srcWidth = m_PhotoFrame.Width;
 						int srcHeight = m_PhotoFrame.Height;
-						int dstWidth = (int)MicroBox.Width;
-						int dstHeight = (int)MicroBox.Height;
+						int dstWidth = MicroBox.Width;
+						int dstHeight = MicroBox.Height;
 	
 						int newHeight = dstHeight < srcHeight?dstHeight:srcHeight;
 						int newWidth = (newHeight * srcWidth)/srcHeight;

@@ -106,7 +106,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 
 		private void CVideoConf_EnterConferenceOk(Guid conferenceId)
 		{
-			CVideoConf_UserAdded(conferenceId, ((CUserGroup)galriTra.ClientStatic.User).ID);
+			CVideoConf_UserAdded(conferenceId, galriTra.ClientStatic.User.ID);
 		}
 
 		private void CVideoConf_ExitConferenceOk(Guid conferenceId, string error)
@@ -174,7 +174,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 			{
 				if (m_UserID == Guid.Empty)
 				{
-					m_UserID = ((CUserGroup)galriTra.ClientStatic.User).ID;
+					m_UserID = galriTra.ClientStatic.User.ID;
 				}
 				return m_UserID;
 			}
@@ -240,7 +240,7 @@ namespace galriTra.Controls.PhoneSubcontrols
 
 		private void SelfUserAdded(Guid conferenceId, Guid userId)
 		{
-			Guid myId = ((CUserGroup)galriTra.ClientStatic.User).ID;
+			Guid myId = galriTra.ClientStatic.User.ID;
 			if (userId == myId)
 			{
 				membersHash.Clear();
