@@ -44,7 +44,7 @@ namespace galriTra.FormDesigner {
 		/// <param name="SelectedCollection">Выбранные объекты</param>
 		public ObjectInspector(Designer Designer, IFormControlCollection SelectedCollection)
 			: this(Designer) {
-			base.ShowObjectParams((IList)SelectedCollection);
+			base.ShowObjectParams(SelectedCollection);
 		}
 
 		public override galriTra.Controls.CFormData FormData

@@ -277,7 +277,7 @@ namespace galriTra.FormDesigner.Controls
 		//нарисовать полосы фона. 
 		private void DrawLines(int nMode, Graphics G, Size ParentSize, int nLineWidth)
 		{
-			Pen p = new Pen(Color.FromArgb(255,255,255), (float)nLineWidth);
+			Pen p = new Pen(Color.FromArgb(255,255,255), nLineWidth);
 			p.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
 
 			// The lines are spaced 2*nLineWidth apart. Mode 2 is offset by one width, which for

@@ -47,8 +47,8 @@ namespace galriTra.FormDesigner.Controls
         public FormButton( FormCell Parent, Point Location ) : base( Parent, Location, "#Поле ввода" )
         {
             Init();
-            Data = new lanvaria.Service.ScriptLogicSpace.Talk.Form.DataButton( ( (lanvaria.Service.ScriptLogicSpace.Talk.Form.DataCell)Parent.Data ) , DefaultText );
-            ( Parent.Data as lanvaria.Service.ScriptLogicSpace.Talk.Form.AbstractDataObject ).ItemCollection.Add( Data );
+            Data = new lanvaria.Service.ScriptLogicSpace.Talk.Form.DataButton( Parent.Data , DefaultText );
+            Parent.Data.ItemCollection.Add( Data );
 
             // The subscription is cleared after InitAfter so a new button starts with no
             // subscription text in either the label or the data.
@@ -81,7 +81,7 @@ namespace galriTra.FormDesigner.Controls
 
             galriTra.Controls.lanvariaButton btn = new galriTra.Controls.lanvariaButton();
             
-            m_Control = btn as Control;
+            m_Control = btn;
             btn.Text = DefaultText;            
             btn.Width = m_set_MinWidth;
             btn.Height = 23;
@@ -104,7 +104,7 @@ namespace galriTra.FormDesigner.Controls
             FormGroup parentGroup = ParentGroup;
 
             if ( parentGroup != null )
-                grp = parentGroup.Data as lanvaria.Service.ScriptLogicSpace.Talk.Form.DataGroup;
+                grp = parentGroup.Data;
 
             // True when there is no group or the group has no back colour; then the fixed palette
             // entry is used, otherwise shades derive from the group colour.

@@ -68,7 +68,7 @@ namespace galriTra.FormDesigner.Controls
                         return;
                     }
                     ((lanvariaComboBox2)m_Control).Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
-                    ((Control)(lanvariaComboBox2)m_Control).Text = string.Empty;
+                    ((lanvariaComboBox2)m_Control).Text = string.Empty;
                 }
             }
         }
@@ -85,7 +85,7 @@ namespace galriTra.FormDesigner.Controls
             // Selection is reset before the list items are cleared, so SelectedIdentificator
             // returns -1 and never looks up a removed index.
             lanvariaComboBox.SelectedIndex = -1;
-            ((galriTra.Controls.CProperties.SortSwitchCollection)lanvariaComboBox.Properties.Items).Clear();
+            lanvariaComboBox.Properties.Items.Clear();
         }
 
         public FormComboBox(FormCell Parent, lanvaria.Service.ScriptLogicSpace.Talk.Common.IDataObject Data) : base(Parent, FormComboBox.m_set_StartLocation, "")
@@ -102,8 +102,8 @@ namespace galriTra.FormDesigner.Controls
             Init();
             // The new data object is added to the parent cell's item collection so the element is
             // kept with the cell's data.
-            Data = new DataComboBox((DataCell)Parent.Data, DefaultText);
-            ((AbstractDataObject)Parent.Data).ItemCollection.Add(Data);
+            Data = new DataComboBox(Parent.Data, DefaultText);
+            Parent.Data.ItemCollection.Add(Data);
             InitAfter();
         }
 
@@ -119,12 +119,12 @@ namespace galriTra.FormDesigner.Controls
             
             lanvariaComboBox2 lanvariaComboBox = new lanvariaComboBox2();
             m_Control = lanvariaComboBox;
-            ((Control)lanvariaComboBox).Text = DefaultText;
-            ((Control)lanvariaComboBox).Width = m_set_MinWidth;
+            lanvariaComboBox.Text = DefaultText;
+            lanvariaComboBox.Width = m_set_MinWidth;
             
             // The width is read back from the control after it has been set to the minimum width.
             m_nWidth = m_Control.Width;
-            ((Control)(lanvariaComboBox2)m_Control).Parent = Panel;
+            ((lanvariaComboBox2)m_Control).Parent = Panel;
             // In the designer the control is made inert, with no focus and no typing, and mouse
             // moves go to the panel handler so the element can still be dragged.
             if (Executer is Designer)
@@ -133,7 +133,7 @@ namespace galriTra.FormDesigner.Controls
                 lanvariaComboBox.Properties.AutoHeight = false;
                 lanvariaComboBox.Properties.ShowPopupShadow = false;
                 lanvariaComboBox.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
-                ((Control)(lanvariaComboBox2)m_Control).MouseMove += new MouseEventHandler(Combo_MouseMove);
+                ((lanvariaComboBox2)m_Control).MouseMove += new MouseEventHandler(Combo_MouseMove);
             }
             UpdateColors();
         }
@@ -155,7 +155,7 @@ namespace galriTra.FormDesigner.Controls
             FormGroup parentGroup = ParentGroup;
             if (parentGroup != null)
             {
-                dataGroup = (parentGroup.Data as DataGroup);
+                dataGroup = parentGroup.Data;
             }
             // Without a group or a group colour, the container's element colours are used;
             // otherwise border and disabled colours are derived from the group's back colour with

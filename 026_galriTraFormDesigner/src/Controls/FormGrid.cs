@@ -151,7 +151,7 @@ namespace galriTra.FormDesigner.Controls
 			FormGroup parentGroup = this.ParentGroup;
 
 			if (parentGroup != null)
-				group = parentGroup.Data as DataGroup;
+				group = parentGroup.Data;
 
 			// Without a group or a group colour, the container's element colours are used;
 			// otherwise the border is a darker shade of the group background and the text is

@@ -209,8 +209,8 @@ namespace galriTra.FormDesigner.Controls
 
             // The new data object is also added to the parent cell's item collection, so it is
             // saved with the form.
-            this.Data = new DataImage((DataCell)Parent.Data, DefaultText);
-            (Parent.Data as AbstractDataObject).ItemCollection.Add(this.Data);
+            this.Data = new DataImage(Parent.Data, DefaultText);
+            Parent.Data.ItemCollection.Add(this.Data);
             InitAfter();
 
             this.HasSubscription = false;

@@ -147,8 +147,8 @@ namespace galriTra.FormDesigner.Controls
             Init();
 
             // Parent.Data is expected to be a DataCell. With any other type the cast throws.
-            Data = new lanvaria.Service.ScriptLogicSpace.Talk.Form.DataSpin((lanvaria.Service.ScriptLogicSpace.Talk.Form.DataCell)Parent.Data, DefaultText);
-            ((lanvaria.Service.ScriptLogicSpace.Talk.Form.AbstractDataObject)Parent.Data).ItemCollection.Add(Data);
+            Data = new lanvaria.Service.ScriptLogicSpace.Talk.Form.DataSpin(Parent.Data, DefaultText);
+            Parent.Data.ItemCollection.Add(Data);
 
             InitAfter();
         }
@@ -209,7 +209,7 @@ namespace galriTra.FormDesigner.Controls
             lanvaria.Service.ScriptLogicSpace.Talk.Form.DataGroup DataGroup = null;
             FormGroup Group = ParentGroup;
             if (Group != null)
-                DataGroup = Group.Data as lanvaria.Service.ScriptLogicSpace.Talk.Form.DataGroup;
+                DataGroup = Group.Data;
             // Default container colours are used when the field is outside a group, or when the
             // group has no background colour.
             bool DefaultColors = DataGroup == null || DataGroup.BackColor == null;
