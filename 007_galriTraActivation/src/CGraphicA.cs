@@ -485,11 +485,11 @@ namespace galriTra.Activation
                         match=Regex.Match(mc[j].Groups[2].ToString(), @"style\s*=\s*[""'](?:[^""']*\s+|[^""']*;\s*|\s*)text-decoration\s*:((?:\s*(?:underline|line-through|none))+)(?:\s+[^""']*|\s*;[^""']*|\s*)[""']", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                         if (match.Success)
                         {
-                            string value2 = match.Groups[1].ToString().ToLower();
+                            string decoration = match.Groups[1].ToString().ToLower();
                             // "none" clears underline and strike-through, except the one that the
                             // tag itself stands for. An explicit value listed alongside it then
                             // sets that decoration again.
-                            if (value2.IndexOf("none") != -1)
+                            if (decoration.IndexOf("none") != -1)
                             {
                                 if (tag.Tagname != CGraphicA.LinkText.HTMLTag.TagName.U)
                                 {
@@ -500,11 +500,11 @@ namespace galriTra.Activation
                                     tag.StrikeOut = CGraphicA.LinkText.HTMLTag.AttrValue.Unset;
                                 }
                             }
-                            if (value2.IndexOf("underline") != -1)
+                            if (decoration.IndexOf("underline") != -1)
                             {
                                 tag.Underline = CGraphicA.LinkText.HTMLTag.AttrValue.Set;
                             }
-                            if (value2.IndexOf("line-through") != -1)
+                            if (decoration.IndexOf("line-through") != -1)
                             {
                                 tag.StrikeOut = CGraphicA.LinkText.HTMLTag.AttrValue.Set;
                             }
@@ -512,15 +512,15 @@ namespace galriTra.Activation
                         match=Regex.Match(mc[j].Groups[2].ToString(), @"style\s*=\s*[""'](?:[^""']*\s+|[^""']*;\s*|\s*)font-style\s*:((?:\s*(?:italic|none))+)(?:\s+[^""']*|\s*;[^""']*|\s*)[""']", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                         if (match.Success)
                         {
-                            string value3 = match.Groups[1].ToString().ToLower();
-                            if (value3.IndexOf("none") != -1)
+                            string fontStyleValue = match.Groups[1].ToString().ToLower();
+                            if (fontStyleValue.IndexOf("none") != -1)
                             {
                                 if (tag.Tagname != CGraphicA.LinkText.HTMLTag.TagName.I)
                                 {
                                     tag.Italic = CGraphicA.LinkText.HTMLTag.AttrValue.Unset;
                                 }
                             }
-                            if (value3.IndexOf("italic") != -1)
+                            if (fontStyleValue.IndexOf("italic") != -1)
                             {
                                 tag.Italic = CGraphicA.LinkText.HTMLTag.AttrValue.Set;
                             }
@@ -528,15 +528,15 @@ namespace galriTra.Activation
                         match=Regex.Match(mc[j].Groups[2].ToString(), @"style\s*=\s*[""'](?:[^""']*\s+|[^""']*;\s*|\s*)font-weight\s*:((?:\s*(?:bold|normal))+)(?:\s+[^""']*|\s*;[^""']*|\s*)[""']", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                         if (match.Success)
                         {
-                            string value4 = match.Groups[1].ToString().ToLower();
-                            if (value4.IndexOf("normal") != -1)
+                            string fontWeight = match.Groups[1].ToString().ToLower();
+                            if (fontWeight.IndexOf("normal") != -1)
                             {
                                 if (tag.Tagname != CGraphicA.LinkText.HTMLTag.TagName.B)
                                 {
                                     tag.Bold = CGraphicA.LinkText.HTMLTag.AttrValue.Unset;
                                 }
                             }
-                            if (value4.IndexOf("bold") != -1)
+                            if (fontWeight.IndexOf("bold") != -1)
                             {
                                 tag.Bold = CGraphicA.LinkText.HTMLTag.AttrValue.Set;
                             }
@@ -548,8 +548,8 @@ namespace galriTra.Activation
                             match=Regex.Match(mc[j].Groups[2].ToString(), @"style\s*=\s*[""'](?:[^""']*\s+|[^""']*;\s*|\s*)text-align\s*:\s*(left|right|center|justify)(?:\s+[^""']*|\s*;[^""']*|\s*)[""']", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                             if (match.Success)
                             {
-                                string value5 = match.Groups[1].ToString().ToLower();
-                                switch (value5)
+                                string alignValue = match.Groups[1].ToString().ToLower();
+                                switch (alignValue)
                                 {
                                     case "left":
                                         tag.Align = CGraphicA.LinkText.HTMLTag.TextAlign.Left;
@@ -583,8 +583,8 @@ namespace galriTra.Activation
                 var textColor = ColorDefaultText;
                 // This holds one string per laid-out line. Its count is the line number given to
                 // the next run.
-                var text3 = new StringCollection();
-                text3.Add("");
+                var lines = new StringCollection();
+                lines.Add("");
                 var lastTagIndex = 0;
                 float currentX = Rectangle.Left;
                 var fontFamily = m_Font.FontFamily;
@@ -601,56 +601,56 @@ namespace galriTra.Activation
                 var mStackSize = 0;
                 var linkIndex = 0;
                 var linked = false;
-                CGraphicA.LinkText.HTMLTag tag2 = null;
+                CGraphicA.LinkText.HTMLTag currentTag = null;
                 var tagsTextCount = array.Length;
                 var easyTexts = new ArrayList();
-                // Per line, list2 holds the number of spaces and list3 holds the free width left
-                // on the right. Both are indexed by line number when drawing.
-                var list2 = new ArrayList();
-                var list3 = new ArrayList();
+                // Per line, lineSpaceCounts holds the number of spaces and lineSlacks holds the free
+                // width left on the right. Both are indexed by line number when drawing.
+                var lineSpaceCounts = new ArrayList();
+                var lineSlacks = new ArrayList();
                 var spaceCount = 0;
                 // The loop runs one step past the last tag. Each step lays out the text before tag
                 // k and then applies that tag; the extra step lays out the text after the last
                 // tag.
                 for (var k = 0; k <= tagsTextCount; k++)
                 {
-                    string text4;
+                    string segment;
                     if (k < tagsTextCount)
                     {
-                        tag2 = array[k];
-                        var index = tag2.Index;
-                        text4 = text.Substring(lastTagIndex, index - lastTagIndex);
+                        currentTag = array[k];
+                        var index = currentTag.Index;
+                        segment = text.Substring(lastTagIndex, index - lastTagIndex);
                         lastTagIndex = index;
                     }
                     else
                     {
-                        text4 = text.Substring(lastTagIndex);
+                        segment = text.Substring(lastTagIndex);
                     }
                     // Splitting on single spaces gives empty pieces at the edges of a segment.
                     // Those pieces mark where a space belongs, as the checks below show.
-                    var array3 = text4.Split(new[]
+                    var words = segment.Split(new[]
                     {
                         ' '
                     });
-                    for (var l = 0; l < array3.Length; l++)
+                    for (var l = 0; l < words.Length; l++)
                     {
-                        var str2 = array3[l];
-                        if (!(str2 == ""))
+                        var word = words[l];
+                        if (!(word == ""))
                         {
-                            var num13 = measure.StrLen(str2);
+                            var wordWidth = measure.StrLen(word);
                             // A word always goes on an empty line, even when it is wider than the
                             // rectangle. Otherwise it must end strictly before Rectangle.Right.
-                            if (text3[text3.Count - 1].Length == 0 || currentX + num13 < Rectangle.Right)
+                            if (lines[lines.Count - 1].Length == 0 || currentX + wordWidth < Rectangle.Right)
                             {
-                                var collection = text3;
-                                collection[collection.Count - 1] += str2;
+                                var collection = lines;
+                                collection[collection.Count - 1] += word;
                                 var easyText = new CGraphicA.LinkText.EasyText();
                                 easyText.Color = textColor;
-                                easyText.Text = str2;
+                                easyText.Text = word;
                                 easyText.Left = currentX;
-                                easyText.Line = text3.Count - 1;
+                                easyText.Line = lines.Count - 1;
                                 easyText.Top = m_LineHeight * easyText.Line + Rectangle.Top;
-                                easyText.Width = num13;
+                                easyText.Width = wordWidth;
                                 easyText.FontStyle = currentFontStyle;
                                 easyText.FontFamily = fontFamily;
                                 easyText.FontSize = fontSize;
@@ -664,122 +664,122 @@ namespace galriTra.Activation
                                     easyText.LinkPos = linkIndex - 1;
                                 }
                                 easyTexts.Add(easyText);
-                                currentX += num13;
+                                currentX += wordWidth;
                             }
                             else
                             {
                                 // Before wrapping, trailing spaces are removed from the finished
                                 // line so they neither take width nor count as justify gaps.
-                                text3.Add("");
+                                lines.Add("");
                                 for (var n = easyTexts.Count - 1; n >= 0; n--)
                                 {
-                                    var easyText2 = easyTexts[n] as CGraphicA.LinkText.EasyText;
-                                    if (easyText2.Text != " ")
+                                    var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                                    if (trailingRun.Text != " ")
                                     {
                                         n = -1;
                                         continue;
                                     }
                                     spaceCount--;
-                                    currentX -= easyText2.Width;
-                                    easyTexts.Remove(easyText2);
+                                    currentX -= trailingRun.Width;
+                                    easyTexts.Remove(trailingRun);
                                 }
                                 // The free width is measured after the trailing spaces are
                                 // removed. Right and center alignment shift by this amount and
                                 // justify spreads it across the gaps.
-                                list3.Add(Rectangle.Right - currentX);
-                                list2.Add(spaceCount);
+                                lineSlacks.Add(Rectangle.Right - currentX);
+                                lineSpaceCounts.Add(spaceCount);
                                 spaceCount = 0;
                                 currentX = Rectangle.Left;
-                                var collection2 = text3;
-                                collection2[collection2.Count - 1] += str2;
-                                var easyText3 = new CGraphicA.LinkText.EasyText();
-                                easyText3.Color = textColor;
-                                easyText3.Text = str2;
-                                easyText3.Left = currentX;
-                                easyText3.Line = text3.Count - 1;
-                                easyText3.Top = m_LineHeight * easyText3.Line + Rectangle.Top;
-                                easyText3.Width = num13;
-                                easyText3.FontStyle = currentFontStyle;
-                                easyText3.FontFamily = fontFamily;
-                                easyText3.FontSize = fontSize;
+                                var collection2 = lines;
+                                collection2[collection2.Count - 1] += word;
+                                var wrappedRun = new CGraphicA.LinkText.EasyText();
+                                wrappedRun.Color = textColor;
+                                wrappedRun.Text = word;
+                                wrappedRun.Left = currentX;
+                                wrappedRun.Line = lines.Count - 1;
+                                wrappedRun.Top = m_LineHeight * wrappedRun.Line + Rectangle.Top;
+                                wrappedRun.Width = wordWidth;
+                                wrappedRun.FontStyle = currentFontStyle;
+                                wrappedRun.FontFamily = fontFamily;
+                                wrappedRun.FontSize = fontSize;
                                 // The first word on a new line has no gaps before it, so
                                 // justification never moves it.
-                                easyText3.SpaceCount = 0;
-                                easyText3.Align = currentEasyTextAlign;
+                                wrappedRun.SpaceCount = 0;
+                                wrappedRun.Align = currentEasyTextAlign;
                                 if (linked)
                                 {
-                                    easyText3.LinkPos = linkIndex - 1;
+                                    wrappedRun.LinkPos = linkIndex - 1;
                                 }
-                                easyTexts.Add(easyText3);
-                                currentX += num13;
+                                easyTexts.Add(wrappedRun);
+                                currentX += wordWidth;
                             }
                         }
                         // A space is only added between split pieces, never after the last piece.
                         // This way a segment ending at a tag does not gain a space.
-                        if (l >= array3.Length - 1) continue;
+                        if (l >= words.Length - 1) continue;
                         // A leading space at the start of an empty line is skipped.
-                        if (str2 == "" && (l == 0) && (text3[text3.Count - 1].Length == 0)) continue;
+                        if (word == "" && (l == 0) && (lines[lines.Count - 1].Length == 0)) continue;
                         // Spaces from consecutive segments are never doubled on one line.
-                        if (text3[text3.Count - 1][text3[text3.Count - 1].Length - 1] != ' ')
+                        if (lines[lines.Count - 1][lines[lines.Count - 1].Length - 1] != ' ')
                         {
-                            var num14 = measure.CharLen(' ');
-                            var collection3 = text3;
+                            var spaceWidth = measure.CharLen(' ');
+                            var collection3 = lines;
                             collection3[collection3.Count - 1] += ' ';
                             spaceCount++;
-                            var easyText4 = new CGraphicA.LinkText.EasyText();
-                            easyText4.Color = textColor;
-                            easyText4.Text = " ";
-                            easyText4.Left = currentX;
-                            easyText4.Line = text3.Count - 1;
-                            easyText4.Top = m_LineHeight * easyText4.Line + Rectangle.Top;
-                            easyText4.Width = num14;
-                            easyText4.FontStyle = currentFontStyle;
-                            easyText4.FontFamily = fontFamily;
-                            easyText4.FontSize = fontSize;
+                            var spaceRun = new CGraphicA.LinkText.EasyText();
+                            spaceRun.Color = textColor;
+                            spaceRun.Text = " ";
+                            spaceRun.Left = currentX;
+                            spaceRun.Line = lines.Count - 1;
+                            spaceRun.Top = m_LineHeight * spaceRun.Line + Rectangle.Top;
+                            spaceRun.Width = spaceWidth;
+                            spaceRun.FontStyle = currentFontStyle;
+                            spaceRun.FontFamily = fontFamily;
+                            spaceRun.FontSize = fontSize;
                             // SpaceCount is the space's position in the line, counting from 1.
                             // Every later word on the line inherits it, and justification uses it
                             // to work out how far to push.
-                            easyText4.SpaceCount = spaceCount;
-                            easyText4.Align = currentEasyTextAlign;
+                            spaceRun.SpaceCount = spaceCount;
+                            spaceRun.Align = currentEasyTextAlign;
                             if (linked)
                             {
-                                easyText4.LinkPos = linkIndex - 1;
+                                spaceRun.LinkPos = linkIndex - 1;
                             }
-                            easyTexts.Add(easyText4);
-                            currentX += num14;
+                            easyTexts.Add(spaceRun);
+                            currentX += spaceWidth;
                         }
                     }
                     // The final step has no tag to apply.
                     if (k >= tagsTextCount) continue;
-                    if (tag2.OpenTag)
+                    if (currentTag.OpenTag)
                     {
-                        switch (tag2.Tagname)
+                        switch (currentTag.Tagname)
                         {
                             case CGraphicA.LinkText.HTMLTag.TagName.Br:
-                                text3.Add("");
-                                for (var num15 = easyTexts.Count - 1; num15 >= 0; num15--)
+                                lines.Add("");
+                                for (var n = easyTexts.Count - 1; n >= 0; n--)
                                 {
-                                    var easyText5 = easyTexts[num15] as CGraphicA.LinkText.EasyText;
-                                    if (easyText5.Text != " ")
+                                    var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                                    if (trailingRun.Text != " ")
                                     {
-                                        num15 = -1;
+                                        n = -1;
                                         continue;
                                     }
                                     spaceCount--;
-                                    currentX -= easyText5.Width;
-                                    easyTexts.Remove(easyText5);
+                                    currentX -= trailingRun.Width;
+                                    easyTexts.Remove(trailingRun);
                                 }
                                 // A line ended by an explicit break is not stretched under
                                 // justify, so zero slack is stored for it.
                                 if (currentEasyTextAlign == CGraphicA.LinkText.HTMLTag.TextAlign.Justify)
                                 {
-                                    list3.Add(0f);
+                                    lineSlacks.Add(0f);
                                 }
                                 else
                                 {
-                                    list3.Add(Rectangle.Right - currentX);
+                                    lineSlacks.Add(Rectangle.Right - currentX);
                                 }
-                                list2.Add(spaceCount);
+                                lineSpaceCounts.Add(spaceCount);
                                 spaceCount = 0;
                                 currentX = Rectangle.Left;
                                 break;
@@ -787,7 +787,7 @@ namespace galriTra.Activation
                             // Link openings are counted here in the same order the parser filled
                             // Links.
                             case CGraphicA.LinkText.HTMLTag.TagName.A:
-                                mTagsStack[mStackSize++] = tag2;
+                                mTagsStack[mStackSize++] = currentTag;
                                 linkIndex++;
                                 linked = true;
                                 break;
@@ -795,51 +795,51 @@ namespace galriTra.Activation
                             case CGraphicA.LinkText.HTMLTag.TagName.Center:
                                 // Opening a centre or paragraph block starts a new line, unless
                                 // the current line is still empty. This avoids a blank line.
-                                if (text3[text3.Count - 1].Trim() != "")
+                                if (lines[lines.Count - 1].Trim() != "")
                                 {
-                                    text3.Add("");
-                                    for (var num16 = easyTexts.Count - 1; num16 >= 0; num16--)
+                                    lines.Add("");
+                                    for (var n = easyTexts.Count - 1; n >= 0; n--)
                                     {
-                                        var easyText6 = easyTexts[num16] as CGraphicA.LinkText.EasyText;
-                                        if (easyText6.Text != " ")
+                                        var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                                        if (trailingRun.Text != " ")
                                         {
-                                            num16 = -1;
+                                            n = -1;
                                             continue;
                                         }
                                         spaceCount--;
-                                        currentX -= easyText6.Width;
-                                        easyTexts.Remove(easyText6);
+                                        currentX -= trailingRun.Width;
+                                        easyTexts.Remove(trailingRun);
                                     }
-                                    list3.Add(Rectangle.Right - currentX);
-                                    list2.Add(spaceCount);
+                                    lineSlacks.Add(Rectangle.Right - currentX);
+                                    lineSpaceCounts.Add(spaceCount);
                                 }
                                 spaceCount = 0;
                                 currentX = Rectangle.Left;
-                                mTagsStack[mStackSize++] = tag2;
+                                mTagsStack[mStackSize++] = currentTag;
                                 break;
 
                             case CGraphicA.LinkText.HTMLTag.TagName.P:
-                                if (text3[text3.Count - 1].Trim() != "")
+                                if (lines[lines.Count - 1].Trim() != "")
                                 {
-                                    text3.Add("");
-                                    for (var num17 = easyTexts.Count - 1; num17 >= 0; num17--)
+                                    lines.Add("");
+                                    for (var n = easyTexts.Count - 1; n >= 0; n--)
                                     {
-                                        var easyText7 = easyTexts[num17] as CGraphicA.LinkText.EasyText;
-                                        if (easyText7.Text != " ")
+                                        var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                                        if (trailingRun.Text != " ")
                                         {
-                                            num17 = -1;
+                                            n = -1;
                                             continue;
                                         }
                                         spaceCount--;
-                                        currentX -= easyText7.Width;
-                                        easyTexts.Remove(easyText7);
+                                        currentX -= trailingRun.Width;
+                                        easyTexts.Remove(trailingRun);
                                     }
-                                    list3.Add(Rectangle.Right - currentX);
-                                    list2.Add(spaceCount);
+                                    lineSlacks.Add(Rectangle.Right - currentX);
+                                    lineSpaceCounts.Add(spaceCount);
                                 }
                                 spaceCount = 0;
                                 currentX = Rectangle.Left;
-                                mTagsStack[mStackSize++] = tag2;
+                                mTagsStack[mStackSize++] = currentTag;
                                 break;
 
                             case CGraphicA.LinkText.HTMLTag.TagName.B:
@@ -847,7 +847,7 @@ namespace galriTra.Activation
                             case CGraphicA.LinkText.HTMLTag.TagName.S:
                             case CGraphicA.LinkText.HTMLTag.TagName.U:
                             case CGraphicA.LinkText.HTMLTag.TagName.Span:
-                                mTagsStack[mStackSize++] = tag2;
+                                mTagsStack[mStackSize++] = currentTag;
                                 break;
                         }
                     }
@@ -855,48 +855,48 @@ namespace galriTra.Activation
                     {
                         // Closing any link ends the linked state. Runs after it get no link, even
                         // inside an outer link.
-                        if (tag2.Tagname == CGraphicA.LinkText.HTMLTag.TagName.A)
+                        if (currentTag.Tagname == CGraphicA.LinkText.HTMLTag.TagName.A)
                         {
                             linked = false;
                         }
                         // Closing a block always ends the current line. Under justify the line's
                         // slack is 0, so it stays left-packed.
-                        if (tag2.Tagname == CGraphicA.LinkText.HTMLTag.TagName.Center || tag2.Tagname == CGraphicA.LinkText.HTMLTag.TagName.P)
+                        if (currentTag.Tagname == CGraphicA.LinkText.HTMLTag.TagName.Center || currentTag.Tagname == CGraphicA.LinkText.HTMLTag.TagName.P)
                         {
-                            text3.Add("");
-                            for (var num18 = easyTexts.Count - 1; num18 >= 0; num18--)
+                            lines.Add("");
+                            for (var n = easyTexts.Count - 1; n >= 0; n--)
                             {
-                                var easyText8 = easyTexts[num18] as CGraphicA.LinkText.EasyText;
-                                if (easyText8.Text != " ")
+                                var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                                if (trailingRun.Text != " ")
                                 {
-                                    num18 = -1;
+                                    n = -1;
                                     continue;
                                 }
                                 spaceCount--;
-                                currentX -= easyText8.Width;
-                                easyTexts.Remove(easyText8);
+                                currentX -= trailingRun.Width;
+                                easyTexts.Remove(trailingRun);
                             }
                             if (currentEasyTextAlign == CGraphicA.LinkText.HTMLTag.TextAlign.Justify)
                             {
-                                list3.Add(0f);
+                                lineSlacks.Add(0f);
                             }
                             else
                             {
-                                list3.Add(Rectangle.Right - currentX);
+                                lineSlacks.Add(Rectangle.Right - currentX);
                             }
-                            list2.Add(spaceCount);
+                            lineSpaceCounts.Add(spaceCount);
                             spaceCount = 0;
                             currentX = Rectangle.Left;
                         }
                         // The most recent open tag of the same kind is marked Noname instead of
                         // popped. Tags that were opened later stay in effect, which tolerates
                         // mis-nested markup.
-                        for (var num19 = mStackSize - 1; num19 >= 0; num19--)
+                        for (var stackIndex = mStackSize - 1; stackIndex >= 0; stackIndex--)
                         {
-                            if (mTagsStack[num19].Tagname != tag2.Tagname) continue;
+                            if (mTagsStack[stackIndex].Tagname != currentTag.Tagname) continue;
                             // The array and the stack hold the same objects. This mark therefore
                             // also hides the tag from the colour and alignment searches below.
-                            mTagsStack[num19].Tagname = CGraphicA.LinkText.HTMLTag.TagName.Noname;
+                            mTagsStack[stackIndex].Tagname = CGraphicA.LinkText.HTMLTag.TagName.Noname;
                             
                             break;
                         }
@@ -905,49 +905,49 @@ namespace galriTra.Activation
                     // are applied from outer to inner, so an inner Set or Unset overrides the
                     // outer one, and Inherit leaves it alone.
                     var fontStyle = defaultFontStyle;
-                    for (var num20 = 0; num20 < mStackSize; num20++)
+                    for (var stackIndex = 0; stackIndex < mStackSize; stackIndex++)
                     {
-                        if (mTagsStack[num20].Tagname == CGraphicA.LinkText.HTMLTag.TagName.Noname) continue;
-                        if (mTagsStack[num20].Bold == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
+                        if (mTagsStack[stackIndex].Tagname == CGraphicA.LinkText.HTMLTag.TagName.Noname) continue;
+                        if (mTagsStack[stackIndex].Bold == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
                         {
                             fontStyle |= FontStyle.Bold;
                         }
                         else
                         {
-                            if (mTagsStack[num20].Bold == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
+                            if (mTagsStack[stackIndex].Bold == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
                             {
                                 fontStyle &= FontStyle.Italic | FontStyle.Underline | FontStyle.Strikeout;
                             }
                         }
-                        if (mTagsStack[num20].Italic == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
+                        if (mTagsStack[stackIndex].Italic == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
                         {
                             fontStyle |= FontStyle.Italic;
                         }
                         else
                         {
-                            if (mTagsStack[num20].Italic == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
+                            if (mTagsStack[stackIndex].Italic == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
                             {
                                 fontStyle &= FontStyle.Bold | FontStyle.Underline | FontStyle.Strikeout;
                             }
                         }
-                        if (mTagsStack[num20].Underline == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
+                        if (mTagsStack[stackIndex].Underline == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
                         {
                             fontStyle |= FontStyle.Underline;
                         }
                         else
                         {
-                            if (mTagsStack[num20].Underline == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
+                            if (mTagsStack[stackIndex].Underline == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
                             {
                                 fontStyle &= FontStyle.Bold | FontStyle.Italic | FontStyle.Strikeout;
                             }
                         }
-                        if (mTagsStack[num20].StrikeOut == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
+                        if (mTagsStack[stackIndex].StrikeOut == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
                         {
                             fontStyle |= FontStyle.Strikeout;
                         }
                         else
                         {
-                            if (mTagsStack[num20].StrikeOut == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
+                            if (mTagsStack[stackIndex].StrikeOut == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
                             {
                                 fontStyle &= FontStyle.Bold | FontStyle.Italic | FontStyle.Underline;
                             }
@@ -962,11 +962,11 @@ namespace galriTra.Activation
                     }
                     // An opening link uses its own style colour, or ColorDefaultLink when it has
                     // none.
-                    if (tag2.Tagname == CGraphicA.LinkText.HTMLTag.TagName.A && tag2.OpenTag)
+                    if (currentTag.Tagname == CGraphicA.LinkText.HTMLTag.TagName.A && currentTag.OpenTag)
                     {
-                        if (tag2.ColorIsSet)
+                        if (currentTag.ColorIsSet)
                         {
-                            textColor = tag2.Color;
+                            textColor = currentTag.Color;
                         }
                         else
                         {
@@ -975,133 +975,133 @@ namespace galriTra.Activation
                     }
                     else
                     {
-                        int num22;
+                        int colorTagIndex;
                         // Otherwise the colour comes from the nearest earlier tag that set one and
                         // is still open. With no such tag, ColorDefaultText is used. Closing tags
                         // with their own style colour also count here.
-                        for (num22 = k; num22 >= 0; num22--)
+                        for (colorTagIndex = k; colorTagIndex >= 0; colorTagIndex--)
                         {
-                            if (array[num22].ColorIsSet && array[num22].Tagname != CGraphicA.LinkText.HTMLTag.TagName.Noname)
+                            if (array[colorTagIndex].ColorIsSet && array[colorTagIndex].Tagname != CGraphicA.LinkText.HTMLTag.TagName.Noname)
                             {
                                 break;
                             }
                         }
-                        if (num22 < 0)
+                        if (colorTagIndex < 0)
                         {
                             textColor = ColorDefaultText;
                         }
                         else
                         {
-                            textColor = array[num22].Color;
+                            textColor = array[colorTagIndex].Color;
                         }
                     }
-                    int num23;
+                    int alignTagIndex;
                     // Alignment is taken in the same way, from the nearest earlier open tag that
                     // gives one, falling back to left.
-                    for (num23 = k; num23 >= 0; num23--)
+                    for (alignTagIndex = k; alignTagIndex >= 0; alignTagIndex--)
                     {
-                        if (array[num23].Align != CGraphicA.LinkText.HTMLTag.TextAlign.Inherit && array[num23].Tagname != CGraphicA.LinkText.HTMLTag.TagName.Noname)
+                        if (array[alignTagIndex].Align != CGraphicA.LinkText.HTMLTag.TextAlign.Inherit && array[alignTagIndex].Tagname != CGraphicA.LinkText.HTMLTag.TagName.Noname)
                         {
                             break;
                         }
                     }
-                    if (num23 < 0)
+                    if (alignTagIndex < 0)
                     {
                         currentEasyTextAlign = defaultEasyTextAlign;
                     }
                     else
                     {
-                        currentEasyTextAlign = array[num23].Align;
+                        currentEasyTextAlign = array[alignTagIndex].Align;
                     }
                 }
                 // The last line gets the same trimming and slack recording as lines ended by a
                 // wrap or a break.
-                for (var num24 = easyTexts.Count - 1; num24 >= 0; num24--)
+                for (var n = easyTexts.Count - 1; n >= 0; n--)
                 {
-                    var easyText9 = easyTexts[num24] as CGraphicA.LinkText.EasyText;
-                    if (easyText9.Text != " ")
+                    var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                    if (trailingRun.Text != " ")
                     {
-                        num24 = -1;
+                        n = -1;
                         continue;
                     }
                     spaceCount--;
-                    currentX -= easyText9.Width;
-                    easyTexts.Remove(easyText9);
+                    currentX -= trailingRun.Width;
+                    easyTexts.Remove(trailingRun);
                 }
                 if (currentEasyTextAlign == CGraphicA.LinkText.HTMLTag.TextAlign.Justify)
                 {
-                    list3.Add(0f);
+                    lineSlacks.Add(0f);
                 }
                 else
                 {
-                    list3.Add(Rectangle.Right - currentX);
+                    lineSlacks.Add(Rectangle.Right - currentX);
                 }
-                list2.Add(spaceCount);
-                for (var num25 = 0; num25 < easyTexts.Count; num25++)
+                lineSpaceCounts.Add(spaceCount);
+                for (var runIndex = 0; runIndex < easyTexts.Count; runIndex++)
                 {
-                    var easyText10 = easyTexts[num25] as CGraphicA.LinkText.EasyText;
-                    var num26 = (int)list2[easyText10.Line];
-                    var num27 = (float)list3[easyText10.Line];
-                    measure.SetFont(easyText10.FontFamily, easyText10.FontSize, easyText10.FontStyle);
+                    var run = easyTexts[runIndex] as CGraphicA.LinkText.EasyText;
+                    var lineSpaceCount = (int)lineSpaceCounts[run.Line];
+                    var lineSlack = (float)lineSlacks[run.Line];
+                    measure.SetFont(run.FontFamily, run.FontSize, run.FontStyle);
                     // Text is drawn one tenth of a line height above the line top, which makes up
                     // for the taller line box.
-                    var num28 = easyText10.Top - m_TopMargin;
+                    var drawTop = run.Top - m_TopMargin;
                     // This keeps the bottom of the lowest line as the height result. For example,
                     // with the top at 20, a line height of 12.65 and a margin of 1.265, line 2
                     // gives (int)44.035 + 12 = 56.
-                    var num29 = (int)num28 + (int)m_LineHeight;
-                    if (num29 > totalheight)
+                    var lineBottom = (int)drawTop + (int)m_LineHeight;
+                    if (lineBottom > totalheight)
                     {
-                        totalheight = num29;
+                        totalheight = lineBottom;
                     }
-                    switch (easyText10.Align)
+                    switch (run.Align)
                     {
                         case CGraphicA.LinkText.HTMLTag.TextAlign.Left:
-                            measure.DrawString(hdc, easyText10.Text, easyText10.Color, easyText10.Left, num28);
-                            if (easyText10.LinkPos != -1)
+                            measure.DrawString(hdc, run.Text, run.Color, run.Left, drawTop);
+                            if (run.LinkPos != -1)
                             {
-                                var link3 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
-                                link3.Rectangles.Add(new RectangleF(easyText10.Left, num28, easyText10.Width, m_LineHeight));
+                                var link = Links[run.LinkPos] as CGraphicA.LinkText.Link;
+                                link.Rectangles.Add(new RectangleF(run.Left, drawTop, run.Width, m_LineHeight));
                             }
                             break;
 
                         case CGraphicA.LinkText.HTMLTag.TextAlign.Right:
-                            measure.DrawString(hdc, easyText10.Text, easyText10.Color, num27 + easyText10.Left, num28);
-                            if (easyText10.LinkPos != -1)
+                            measure.DrawString(hdc, run.Text, run.Color, lineSlack + run.Left, drawTop);
+                            if (run.LinkPos != -1)
                             {
-                                CGraphicA.LinkText.Link link4 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
-                                link4.Rectangles.Add(new RectangleF(num27 + easyText10.Left, num28, easyText10.Width, m_LineHeight));
+                                CGraphicA.LinkText.Link link = Links[run.LinkPos] as CGraphicA.LinkText.Link;
+                                link.Rectangles.Add(new RectangleF(lineSlack + run.Left, drawTop, run.Width, m_LineHeight));
                             }
                             break;
 
                         case CGraphicA.LinkText.HTMLTag.TextAlign.Justify:
                             // A justified line with no gaps, such as a single word, is drawn
                             // left-aligned.
-                            if (num26 == 0)
+                            if (lineSpaceCount == 0)
                             {
-                                measure.DrawString(hdc, easyText10.Text, easyText10.Color, easyText10.Left, num28);
-                                if (easyText10.LinkPos != -1)
+                                measure.DrawString(hdc, run.Text, run.Color, run.Left, drawTop);
+                                if (run.LinkPos != -1)
                                 {
-                                    var link5 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
-                                    link5.Rectangles.Add(new RectangleF(easyText10.Left, num28, easyText10.Width, m_LineHeight));
+                                    var link = Links[run.LinkPos] as CGraphicA.LinkText.Link;
+                                    link.Rectangles.Add(new RectangleF(run.Left, drawTop, run.Width, m_LineHeight));
                                 }
                             }
                             else
                             {
-                                if (easyText10.Text == " ")
+                                if (run.Text == " ")
                                 {
-                                    float num30;
-                                    if (num25 == 0)
+                                    float gapLeft;
+                                    if (runIndex == 0)
                                     {
-                                        num30 = 0f;
+                                        gapLeft = 0f;
                                     }
                                     else
                                     {
-                                        var easyText11 = easyTexts[num25 - 1] as CGraphicA.LinkText.EasyText;
+                                        var previousRun = easyTexts[runIndex - 1] as CGraphicA.LinkText.EasyText;
 
-                                        if (easyText11.Line != easyText10.Line)
+                                        if (previousRun.Line != run.Line)
                                         {
-                                            num30 = 0f;
+                                            gapLeft = 0f;
                                         }
                                         else
                                         {
@@ -1109,39 +1109,39 @@ namespace galriTra.Activation
                                             // ends after justification. The space is painted from
                                             // there to its own shifted position, so underline and
                                             // strike-through have no holes in the widened gap.
-                                            num30 = easyText11.Left + ((num27 * easyText11.SpaceCount) / num26) + easyText11.Width;
+                                            gapLeft = previousRun.Left + ((lineSlack * previousRun.SpaceCount) / lineSpaceCount) + previousRun.Width;
                                         }
                                     }
                                     // A space moves right by slack*SpaceCount/spaces. For example,
                                     // with 30px of slack and 3 gaps, the run after the second
                                     // space moves 20px.
-                                    float num31 = easyText10.Left + ((num27 * easyText10.SpaceCount) / num26);
-                                    var num32 = num30;
-                                    while (num32 < num31)
+                                    float shiftedLeft = run.Left + ((lineSlack * run.SpaceCount) / lineSpaceCount);
+                                    var spaceX = gapLeft;
+                                    while (spaceX < shiftedLeft)
                                     {
-                                        measure.DrawString(hdc, easyText10.Text, easyText10.Color, num32, num28);
-                                        num32 = num32 + easyText10.Width;
+                                        measure.DrawString(hdc, run.Text, run.Color, spaceX, drawTop);
+                                        spaceX = spaceX + run.Width;
                                     }
-                                    measure.DrawString(hdc, easyText10.Text, easyText10.Color, num31, num28);
+                                    measure.DrawString(hdc, run.Text, run.Color, shiftedLeft, drawTop);
                                     
-                                    if (easyText10.LinkPos != -1)
+                                    if (run.LinkPos != -1)
                                     {
-                                        var link6 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
+                                        var link = Links[run.LinkPos] as CGraphicA.LinkText.Link;
                                        
                                         // The link rectangle of a space covers the whole widened
                                         // gap, so the link stays clickable between its words.
-                                        link6.Rectangles.Add(new RectangleF(num30, num28, easyText10.Width + num31 - num30, m_LineHeight));
+                                        link.Rectangles.Add(new RectangleF(gapLeft, drawTop, run.Width + shiftedLeft - gapLeft, m_LineHeight));
                                     }
                                 }
                                 else
                                 {
-                                    measure.DrawString(hdc, easyText10.Text, easyText10.Color, easyText10.Left + ((num27 * easyText10.SpaceCount) / num26), num28);
-                                    if (easyText10.LinkPos != -1)
+                                    measure.DrawString(hdc, run.Text, run.Color, run.Left + ((lineSlack * run.SpaceCount) / lineSpaceCount), drawTop);
+                                    if (run.LinkPos != -1)
                                     {
-                                        var link7 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
+                                        var link = Links[run.LinkPos] as CGraphicA.LinkText.Link;
                                         
 
-                                        link7.Rectangles.Add(new RectangleF(easyText10.Left + ((num27 * easyText10.SpaceCount) / num26), num28, easyText10.Width, m_LineHeight));
+                                        link.Rectangles.Add(new RectangleF(run.Left + ((lineSlack * run.SpaceCount) / lineSpaceCount), drawTop, run.Width, m_LineHeight));
                                     }
                                 }
                             }
@@ -1149,13 +1149,13 @@ namespace galriTra.Activation
 
                         // Centred runs move by half the line's free width.
                         case CGraphicA.LinkText.HTMLTag.TextAlign.Center:
-                            measure.DrawString(hdc, easyText10.Text, easyText10.Color, easyText10.Left + (num27 / 2f), num28);
-                            if (easyText10.LinkPos != -1)
+                            measure.DrawString(hdc, run.Text, run.Color, run.Left + (lineSlack / 2f), drawTop);
+                            if (run.LinkPos != -1)
                             {
-                                var link8 = Links[easyText10.LinkPos] as CGraphicA.LinkText.Link;
+                                var link = Links[run.LinkPos] as CGraphicA.LinkText.Link;
                                 
 
-                                link8.Rectangles.Add(new RectangleF((num27 / 2f) + easyText10.Left, num28, easyText10.Width, m_LineHeight));
+                                link.Rectangles.Add(new RectangleF((lineSlack / 2f) + run.Left, drawTop, run.Width, m_LineHeight));
                             }
                             break;
                     }
@@ -1303,8 +1303,8 @@ namespace galriTra.Activation
                             var match = Regex.Match(mc[j].Groups[2].ToString(), @"style\s*=\s*[""'](?:[^""']*\s+|[^""']*;\s*|\s*)text-decoration\s*:((?:\s*(?:underline|line-through|none))+)(?:\s+[^""']*|\s*;[^""']*|\s*)[""']", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                             if (match.Success)
                             {
-                                var value2 = match.Groups[1].ToString().ToLower();
-                                if (value2.IndexOf("none") != -1)
+                                var decoration = match.Groups[1].ToString().ToLower();
+                                if (decoration.IndexOf("none") != -1)
                                 {
                                     if (tag.Tagname != CGraphicA.LinkText.HTMLTag.TagName.U)
                                     {
@@ -1315,11 +1315,11 @@ namespace galriTra.Activation
                                         tag.StrikeOut = CGraphicA.LinkText.HTMLTag.AttrValue.Unset;
                                     }
                                 }
-                                if (value2.IndexOf("underline") != -1)
+                                if (decoration.IndexOf("underline") != -1)
                                 {
                                     tag.Underline = CGraphicA.LinkText.HTMLTag.AttrValue.Set;
                                 }
-                                if (value2.IndexOf("line-through") != -1)
+                                if (decoration.IndexOf("line-through") != -1)
                                 {
                                     tag.StrikeOut = CGraphicA.LinkText.HTMLTag.AttrValue.Set;
                                 }
@@ -1327,15 +1327,15 @@ namespace galriTra.Activation
                             match = Regex.Match(mc[j].Groups[2].ToString(), @"style\s*=\s*[""'](?:[^""']*\s+|[^""']*;\s*|\s*)font-style\s*:((?:\s*(?:italic|none))+)(?:\s+[^""']*|\s*;[^""']*|\s*)[""']", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                             if (match.Success)
                             {
-                                var value3 = match.Groups[1].ToString().ToLower();
-                                if (value3.IndexOf("none") != -1)
+                                var fontStyleValue = match.Groups[1].ToString().ToLower();
+                                if (fontStyleValue.IndexOf("none") != -1)
                                 {
                                     if (tag.Tagname != CGraphicA.LinkText.HTMLTag.TagName.I)
                                     {
                                         tag.Italic = CGraphicA.LinkText.HTMLTag.AttrValue.Unset;
                                     }
                                 }
-                                if (value3.IndexOf("italic") != -1)
+                                if (fontStyleValue.IndexOf("italic") != -1)
                                 {
                                     tag.Italic = CGraphicA.LinkText.HTMLTag.AttrValue.Set;
                                 }
@@ -1343,15 +1343,15 @@ namespace galriTra.Activation
                             match = Regex.Match(mc[j].Groups[2].ToString(), @"style\s*=\s*[""'](?:[^""']*\s+|[^""']*;\s*|\s*)font-weight\s*:((?:\s*(?:bold|normal))+)(?:\s+[^""']*|\s*;[^""']*|\s*)[""']", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                             if (match.Success)
                             {
-                                string value4 = match.Groups[1].ToString().ToLower();
-                                if (value4.IndexOf("normal") != -1)
+                                string fontWeight = match.Groups[1].ToString().ToLower();
+                                if (fontWeight.IndexOf("normal") != -1)
                                 {
                                     if (tag.Tagname != CGraphicA.LinkText.HTMLTag.TagName.B)
                                     {
                                         tag.Bold = CGraphicA.LinkText.HTMLTag.AttrValue.Unset;
                                     }
                                 }
-                                if (value4.IndexOf("bold") != -1)
+                                if (fontWeight.IndexOf("bold") != -1)
                                 {
                                     tag.Bold = CGraphicA.LinkText.HTMLTag.AttrValue.Set;
                                 }
@@ -1361,8 +1361,8 @@ namespace galriTra.Activation
                                 match = Regex.Match(mc[j].Groups[2].ToString(), @"style\s*=\s*[""'](?:[^""']*\s+|[^""']*;\s*|\s*)text-align\s*:\s*(left|right|center|justify)(?:\s+[^""']*|\s*;[^""']*|\s*)[""']", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                                 if (match.Success)
                                 {
-                                    var value5 = match.Groups[1].ToString().ToLower();
-                                    switch (value5)
+                                    var alignValue = match.Groups[1].ToString().ToLower();
+                                    switch (alignValue)
                                     {
                                         case "left":
                                             tag.Align = CGraphicA.LinkText.HTMLTag.TextAlign.Left;
@@ -1388,8 +1388,8 @@ namespace galriTra.Activation
                     }
 
                     var textColor = ColorDefaultText;
-                    var text3 = new StringCollection();
-                    text3.Add("");
+                    var lines = new StringCollection();
+                    lines.Add("");
                     var lastTagIndex = 0;
                     float currentX = Rectangle.Left;
                     var fontFamily = m_Font.FontFamily;
@@ -1402,48 +1402,48 @@ namespace galriTra.Activation
                     var currentEasyTextAlign = defaultEasyTextAlign;
                     var mTagsStack = new CGraphicA.LinkText.HTMLTag[1024];
                     var mStackSize = 0;
-                    CGraphicA.LinkText.HTMLTag tag2 = null;
+                    CGraphicA.LinkText.HTMLTag currentTag = null;
                     var tagsTextCount = array.Length;
                     var easyTexts = new ArrayList();
-                    var list2 = new ArrayList();
-                    var list3 = new ArrayList();
+                    var lineSpaceCounts = new ArrayList();
+                    var lineSlacks = new ArrayList();
                     var spaceCount = 0;
                     for (var k = 0; k <= tagsTextCount; k++)
                     {
-                        string text4;
+                        string segment;
                         if (k < tagsTextCount)
                         {
-                            tag2 = array[k];
-                            var index = tag2.Index;
-                            text4 = text.Substring(lastTagIndex, index - lastTagIndex);
+                            currentTag = array[k];
+                            var index = currentTag.Index;
+                            segment = text.Substring(lastTagIndex, index - lastTagIndex);
                             lastTagIndex = index;
                         }
                         else
                         {
-                            text4 = text.Substring(lastTagIndex);
+                            segment = text.Substring(lastTagIndex);
                         }
-                        var array3 = text4.Split(new[]
+                        var words = segment.Split(new[]
                         {
                             ' '
                         });
-                        for (var l = 0; l < array3.Length; l++)
+                        for (var l = 0; l < words.Length; l++)
                         {
-                            var str2 = array3[l];
-                            if (!(str2 == ""))
+                            var word = words[l];
+                            if (!(word == ""))
                             {
-                                var num13 = measure.StrLen(str2);
-                                if (text3[text3.Count - 1].Length == 0 || currentX + num13 < Rectangle.Right)
+                                var wordWidth = measure.StrLen(word);
+                                if (lines[lines.Count - 1].Length == 0 || currentX + wordWidth < Rectangle.Right)
                                 {
-                                    var collection = text3;
-                                    collection[collection.Count - 1] += str2;
+                                    var collection = lines;
+                                    collection[collection.Count - 1] += word;
 
                                     var easyText = new CGraphicA.LinkText.EasyText();
                                     easyText.Color = textColor;
-                                    easyText.Text = str2;
+                                    easyText.Text = word;
                                     easyText.Left = currentX;
-                                    easyText.Line = text3.Count - 1;
+                                    easyText.Line = lines.Count - 1;
                                     easyText.Top = m_LineHeight * easyText.Line + Rectangle.Top;
-                                    easyText.Width = num13;
+                                    easyText.Width = wordWidth;
                                     easyText.FontStyle = currentFontStyle;
                                     easyText.FontFamily = fontFamily;
                                     easyText.FontSize = fontSize;
@@ -1451,158 +1451,158 @@ namespace galriTra.Activation
                                     easyText.Align = currentEasyTextAlign;
                                     
                                     easyTexts.Add(easyText);
-                                    currentX += num13;
+                                    currentX += wordWidth;
                                 }
                                 else
                                 {
-                                    text3.Add("");
+                                    lines.Add("");
                                     for (var n = easyTexts.Count - 1; n >= 0; n--)
                                     {
-                                        var easyText2 = easyTexts[n] as CGraphicA.LinkText.EasyText;
-                                        if (easyText2.Text != " ")
+                                        var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                                        if (trailingRun.Text != " ")
                                         {
                                             n = -1;
                                             continue;
                                         }
                                         
                                         spaceCount--;
-                                        currentX -= easyText2.Width;
-                                        easyTexts.Remove(easyText2);
+                                        currentX -= trailingRun.Width;
+                                        easyTexts.Remove(trailingRun);
                                     }
 
-                                    list3.Add(Rectangle.Right - currentX);
-                                    list2.Add(spaceCount);
+                                    lineSlacks.Add(Rectangle.Right - currentX);
+                                    lineSpaceCounts.Add(spaceCount);
                                     spaceCount = 0;
                                     currentX = Rectangle.Left;
-                                    var collection2 = text3;
-                                    collection2[collection2.Count - 1] += str2;
-                                    var easyText3 = new CGraphicA.LinkText.EasyText();
-                                    easyText3.Color = textColor;
-                                    easyText3.Text = str2;
-                                    easyText3.Left = currentX;
-                                    easyText3.Line = text3.Count - 1;
-                                    easyText3.Top = m_LineHeight * easyText3.Line + Rectangle.Top;
-                                    easyText3.Width = num13;
-                                    easyText3.FontStyle = currentFontStyle;
-                                    easyText3.FontFamily = fontFamily;
-                                    easyText3.FontSize = fontSize;
-                                    easyText3.SpaceCount = 0;
-                                    easyText3.Align = currentEasyTextAlign;
+                                    var collection2 = lines;
+                                    collection2[collection2.Count - 1] += word;
+                                    var wrappedRun = new CGraphicA.LinkText.EasyText();
+                                    wrappedRun.Color = textColor;
+                                    wrappedRun.Text = word;
+                                    wrappedRun.Left = currentX;
+                                    wrappedRun.Line = lines.Count - 1;
+                                    wrappedRun.Top = m_LineHeight * wrappedRun.Line + Rectangle.Top;
+                                    wrappedRun.Width = wordWidth;
+                                    wrappedRun.FontStyle = currentFontStyle;
+                                    wrappedRun.FontFamily = fontFamily;
+                                    wrappedRun.FontSize = fontSize;
+                                    wrappedRun.SpaceCount = 0;
+                                    wrappedRun.Align = currentEasyTextAlign;
                                     
-                                    easyTexts.Add(easyText3);
-                                    currentX += num13;
+                                    easyTexts.Add(wrappedRun);
+                                    currentX += wordWidth;
                                 }
                             }
-                            if (l >= array3.Length - 1) continue;
-                            if (str2 == "" && (l == 0) && (text3[text3.Count - 1].Length == 0)) continue;
-                            if (text3[text3.Count - 1][text3[text3.Count - 1].Length - 1] != ' ')
+                            if (l >= words.Length - 1) continue;
+                            if (word == "" && (l == 0) && (lines[lines.Count - 1].Length == 0)) continue;
+                            if (lines[lines.Count - 1][lines[lines.Count - 1].Length - 1] != ' ')
                             {
-                                var num14 = measure.CharLen(' ');
-                                var collection3 = text3;
+                                var spaceWidth = measure.CharLen(' ');
+                                var collection3 = lines;
                                 collection3[collection3.Count - 1] += ' ';
                                 spaceCount++;
-                                var easyText4 = new CGraphicA.LinkText.EasyText();
-                                easyText4.Color = textColor;
-                                easyText4.Text = " ";
-                                easyText4.Left = currentX;
-                                easyText4.Line = text3.Count - 1;
-                                easyText4.Top = m_LineHeight * easyText4.Line + Rectangle.Top;
-                                easyText4.Width = num14;
-                                easyText4.FontStyle = currentFontStyle;
-                                easyText4.FontFamily = fontFamily;
-                                easyText4.FontSize = fontSize;
-                                easyText4.SpaceCount = spaceCount;
-                                easyText4.Align = currentEasyTextAlign;
+                                var spaceRun = new CGraphicA.LinkText.EasyText();
+                                spaceRun.Color = textColor;
+                                spaceRun.Text = " ";
+                                spaceRun.Left = currentX;
+                                spaceRun.Line = lines.Count - 1;
+                                spaceRun.Top = m_LineHeight * spaceRun.Line + Rectangle.Top;
+                                spaceRun.Width = spaceWidth;
+                                spaceRun.FontStyle = currentFontStyle;
+                                spaceRun.FontFamily = fontFamily;
+                                spaceRun.FontSize = fontSize;
+                                spaceRun.SpaceCount = spaceCount;
+                                spaceRun.Align = currentEasyTextAlign;
                                 
-                                easyTexts.Add(easyText4);
-                                currentX += num14;
+                                easyTexts.Add(spaceRun);
+                                currentX += spaceWidth;
                             }
                         }
                         if (k < tagsTextCount)
                         {
-                            if (tag2.OpenTag)
+                            if (currentTag.OpenTag)
                             {
-                                switch (tag2.Tagname)
+                                switch (currentTag.Tagname)
                                 {
                                     case CGraphicA.LinkText.HTMLTag.TagName.Br:
-                                        text3.Add("");
-                                        for (var num15 = easyTexts.Count - 1; num15 >= 0; num15--)
+                                        lines.Add("");
+                                        for (var n = easyTexts.Count - 1; n >= 0; n--)
                                         {
-                                            var easyText5 = easyTexts[num15] as CGraphicA.LinkText.EasyText;
-                                            if (easyText5.Text != " ")
+                                            var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                                            if (trailingRun.Text != " ")
                                             {
-                                                num15 = -1;
+                                                n = -1;
                                                 continue;
                                             }
                                             spaceCount--;
-                                            currentX -= easyText5.Width;
-                                            easyTexts.Remove(easyText5);
+                                            currentX -= trailingRun.Width;
+                                            easyTexts.Remove(trailingRun);
                                         }
                                         if (currentEasyTextAlign == CGraphicA.LinkText.HTMLTag.TextAlign.Justify)
                                         {
-                                            list3.Add(0f);
+                                            lineSlacks.Add(0f);
                                         }
                                         else
                                         {
-                                            list3.Add(Rectangle.Right - currentX);
+                                            lineSlacks.Add(Rectangle.Right - currentX);
                                         }
-                                        list2.Add(spaceCount);
+                                        lineSpaceCounts.Add(spaceCount);
                                         spaceCount = 0;
                                         currentX = Rectangle.Left;
                                         break;
 
                                     case CGraphicA.LinkText.HTMLTag.TagName.A:
-                                        mTagsStack[mStackSize++] = tag2;
+                                        mTagsStack[mStackSize++] = currentTag;
                                         break;
 
                                     case CGraphicA.LinkText.HTMLTag.TagName.Center:
-                                        if (text3[text3.Count - 1].Trim() != "")
+                                        if (lines[lines.Count - 1].Trim() != "")
                                         {
-                                            text3.Add("");
-                                            for (var num16 = easyTexts.Count - 1; num16 >= 0; num16--)
+                                            lines.Add("");
+                                            for (var n = easyTexts.Count - 1; n >= 0; n--)
                                             {
-                                                var easyText6 = easyTexts[num16] as CGraphicA.LinkText.EasyText;
-                                                if (easyText6.Text != " ")
+                                                var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                                                if (trailingRun.Text != " ")
                                                 {
-                                                    num16 = -1;
+                                                    n = -1;
 
                                                     continue;
                                                 }
                                                 spaceCount--;
-                                                currentX -= easyText6.Width;
-                                                easyTexts.Remove(easyText6);
+                                                currentX -= trailingRun.Width;
+                                                easyTexts.Remove(trailingRun);
                                             }
-                                            list3.Add(Rectangle.Right - currentX);
-                                            list2.Add(spaceCount);
+                                            lineSlacks.Add(Rectangle.Right - currentX);
+                                            lineSpaceCounts.Add(spaceCount);
                                         }
                                         spaceCount = 0;
                                         currentX = Rectangle.Left;
-                                        mTagsStack[mStackSize++] = tag2;
+                                        mTagsStack[mStackSize++] = currentTag;
                                         break;
 
                                     case CGraphicA.LinkText.HTMLTag.TagName.P:
-                                        if (text3[text3.Count - 1].Trim() != "")
+                                        if (lines[lines.Count - 1].Trim() != "")
                                         {
-                                            text3.Add("");
-                                            for (var num17 = easyTexts.Count - 1; num17 >= 0; num17--)
+                                            lines.Add("");
+                                            for (var n = easyTexts.Count - 1; n >= 0; n--)
                                             {
-                                                var easyText7 = easyTexts[num17] as CGraphicA.LinkText.EasyText;
-                                                if (easyText7.Text != " ")
+                                                var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                                                if (trailingRun.Text != " ")
                                                 {
-                                                    num17 = -1;
+                                                    n = -1;
                                                     continue;
                                                 }
 
                                                 spaceCount--;
-                                                currentX -= easyText7.Width;
-                                                easyTexts.Remove(easyText7);
+                                                currentX -= trailingRun.Width;
+                                                easyTexts.Remove(trailingRun);
                                             }
-                                            list3.Add(Rectangle.Right - currentX);
-                                            list2.Add(spaceCount);
+                                            lineSlacks.Add(Rectangle.Right - currentX);
+                                            lineSpaceCounts.Add(spaceCount);
                                         }
                                         spaceCount = 0;
                                         currentX = Rectangle.Left;
-                                        mTagsStack[mStackSize++] = tag2;
+                                        mTagsStack[mStackSize++] = currentTag;
                                         break;
 
                                     case CGraphicA.LinkText.HTMLTag.TagName.B:
@@ -1610,92 +1610,92 @@ namespace galriTra.Activation
                                     case CGraphicA.LinkText.HTMLTag.TagName.S:
                                     case CGraphicA.LinkText.HTMLTag.TagName.U:
                                     case CGraphicA.LinkText.HTMLTag.TagName.Span:
-                                        mTagsStack[mStackSize++] = tag2;
+                                        mTagsStack[mStackSize++] = currentTag;
                                         break;
                                 }
                             }
                             else
                             {
                                
-                                if (tag2.Tagname == CGraphicA.LinkText.HTMLTag.TagName.Center || tag2.Tagname == CGraphicA.LinkText.HTMLTag.TagName.P)
+                                if (currentTag.Tagname == CGraphicA.LinkText.HTMLTag.TagName.Center || currentTag.Tagname == CGraphicA.LinkText.HTMLTag.TagName.P)
                                 {
-                                    text3.Add("");
-                                    for (var num18 = easyTexts.Count - 1; num18 >= 0; num18--)
+                                    lines.Add("");
+                                    for (var n = easyTexts.Count - 1; n >= 0; n--)
                                     {
-                                        var easyText8 = easyTexts[num18] as CGraphicA.LinkText.EasyText;
-                                        if (easyText8.Text != " ")
+                                        var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                                        if (trailingRun.Text != " ")
                                         {
-                                            num18 = -1;
+                                            n = -1;
                                             continue;
                                         }
                                         spaceCount--;
-                                        currentX -= easyText8.Width;
-                                        easyTexts.Remove(easyText8);
+                                        currentX -= trailingRun.Width;
+                                        easyTexts.Remove(trailingRun);
                                     }
                                     if (currentEasyTextAlign == CGraphicA.LinkText.HTMLTag.TextAlign.Justify)
                                     {
-                                        list3.Add(0f);
+                                        lineSlacks.Add(0f);
                                     }
                                     else
                                     {
-                                        list3.Add(Rectangle.Right - currentX);
+                                        lineSlacks.Add(Rectangle.Right - currentX);
                                     }
-                                    list2.Add(spaceCount);
+                                    lineSpaceCounts.Add(spaceCount);
                                     spaceCount = 0;
                                     currentX = Rectangle.Left;
                                 }
-                                for (var num19 = mStackSize - 1; num19 >= 0; num19--)
+                                for (var stackIndex = mStackSize - 1; stackIndex >= 0; stackIndex--)
                                 {
-                                    if (mTagsStack[num19].Tagname != tag2.Tagname) continue;
-                                    mTagsStack[num19].Tagname = CGraphicA.LinkText.HTMLTag.TagName.Noname;
+                                    if (mTagsStack[stackIndex].Tagname != currentTag.Tagname) continue;
+                                    mTagsStack[stackIndex].Tagname = CGraphicA.LinkText.HTMLTag.TagName.Noname;
                                     
                                     break;
                                 }
                             }
                             var fontStyle = defaultFontStyle;
-                            for (var num20 = 0; num20 < mStackSize; num20++)
+                            for (var stackIndex = 0; stackIndex < mStackSize; stackIndex++)
                             {
-                                if (mTagsStack[num20].Tagname == CGraphicA.LinkText.HTMLTag.TagName.Noname) continue;
-                                if (mTagsStack[num20].Bold == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
+                                if (mTagsStack[stackIndex].Tagname == CGraphicA.LinkText.HTMLTag.TagName.Noname) continue;
+                                if (mTagsStack[stackIndex].Bold == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
                                 {
                                     fontStyle |= FontStyle.Bold;
                                 }
                                 else
                                 {
-                                    if (mTagsStack[num20].Bold == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
+                                    if (mTagsStack[stackIndex].Bold == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
                                     {
                                         fontStyle &= FontStyle.Italic | FontStyle.Underline | FontStyle.Strikeout;
                                     }
                                 }
-                                if (mTagsStack[num20].Italic == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
+                                if (mTagsStack[stackIndex].Italic == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
                                 {
                                     fontStyle |= FontStyle.Italic;
                                 }
                                 else
                                 {
-                                    if (mTagsStack[num20].Italic == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
+                                    if (mTagsStack[stackIndex].Italic == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
                                     {
                                         fontStyle &= FontStyle.Bold | FontStyle.Underline | FontStyle.Strikeout;
                                     }
                                 }
-                                if (mTagsStack[num20].Underline == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
+                                if (mTagsStack[stackIndex].Underline == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
                                 {
                                     fontStyle |= FontStyle.Underline;
                                 }
                                 else
                                 {
-                                    if (mTagsStack[num20].Underline == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
+                                    if (mTagsStack[stackIndex].Underline == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
                                     {
                                         fontStyle &= FontStyle.Bold | FontStyle.Italic | FontStyle.Strikeout;
                                     }
                                 }
-                                if (mTagsStack[num20].StrikeOut == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
+                                if (mTagsStack[stackIndex].StrikeOut == CGraphicA.LinkText.HTMLTag.AttrValue.Set)
                                 {
                                     fontStyle |= FontStyle.Strikeout;
                                 }
                                 else
                                 {
-                                    if (mTagsStack[num20].StrikeOut == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
+                                    if (mTagsStack[stackIndex].StrikeOut == CGraphicA.LinkText.HTMLTag.AttrValue.Unset)
                                     {
                                         fontStyle &= FontStyle.Bold | FontStyle.Italic | FontStyle.Underline;
                                     }
@@ -1708,53 +1708,53 @@ namespace galriTra.Activation
                             }
 
 
-                            int num23;
-                            for (num23 = k; num23 >= 0; num23--)
+                            int alignTagIndex;
+                            for (alignTagIndex = k; alignTagIndex >= 0; alignTagIndex--)
                             {
-                                if (array[num23].Align != CGraphicA.LinkText.HTMLTag.TextAlign.Inherit && array[num23].Tagname != CGraphicA.LinkText.HTMLTag.TagName.Noname) break;
+                                if (array[alignTagIndex].Align != CGraphicA.LinkText.HTMLTag.TextAlign.Inherit && array[alignTagIndex].Tagname != CGraphicA.LinkText.HTMLTag.TagName.Noname) break;
                             }
-                            if (num23 < 0)
+                            if (alignTagIndex < 0)
                             {
                                 currentEasyTextAlign = defaultEasyTextAlign;
                             }
                             else
                             {
-                                currentEasyTextAlign = array[num23].Align;
+                                currentEasyTextAlign = array[alignTagIndex].Align;
                             }
                         }
                     }
-                    for (var num24 = easyTexts.Count - 1; num24 >= 0; num24--)
+                    for (var n = easyTexts.Count - 1; n >= 0; n--)
                     {
-                        var easyText9 = easyTexts[num24] as CGraphicA.LinkText.EasyText;
-                        if (easyText9.Text != " ")
+                        var trailingRun = easyTexts[n] as CGraphicA.LinkText.EasyText;
+                        if (trailingRun.Text != " ")
                         {
-                            num24 = -1;
+                            n = -1;
                             continue;
                         }
                         spaceCount--;
-                        currentX -= easyText9.Width;
-                        easyTexts.Remove(easyText9);
+                        currentX -= trailingRun.Width;
+                        easyTexts.Remove(trailingRun);
                     }
                     if (currentEasyTextAlign == CGraphicA.LinkText.HTMLTag.TextAlign.Justify)
                     {
-                        list3.Add(0f);
+                        lineSlacks.Add(0f);
                     }
                     else
                     {
-                        list3.Add(Rectangle.Right - currentX);
+                        lineSlacks.Add(Rectangle.Right - currentX);
                     }
-                    list2.Add(spaceCount);
+                    lineSpaceCounts.Add(spaceCount);
 
                     measure.Dispose();
 
                     // A trailing empty line that was opened by a closing block tag is not counted.
                     // One made by a final break is counted, because the author asked for it.
-                    if (text3[text3.Count - 1].Trim() == "" &&  (tagsTextCount>0) &&
+                    if (lines[lines.Count - 1].Trim() == "" &&  (tagsTextCount>0) &&
                         (array[tagsTextCount-1].Tagname!= CGraphicA.LinkText.HTMLTag.TagName.Br))
                     {
-                        return m_LineHeight * (text3.Count - 1);
+                        return m_LineHeight * (lines.Count - 1);
                     }
-                    return m_LineHeight * text3.Count;
+                    return m_LineHeight * lines.Count;
                 }
                 catch
                 {
@@ -2069,14 +2069,14 @@ namespace galriTra.Activation
             public bool DrawStringDots(IntPtr hdc, string s, System.Drawing.Color color, float x, float y, float width)
             {
                 if (width < 0) return false;
-                float f3 = StrLen("...");
-                if (width < f3) return false;
+                float ellipsisWidth = StrLen("...");
+                if (width < ellipsisWidth) return false;
 
-                float f1 = StrLen(s);
+                float textWidth = StrLen(s);
 
-                if (f1 + f3 > width)
+                if (textWidth + ellipsisWidth > width)
                 {
-                    do { s = s.Remove(s.Length - 1, 1); } while (StrLen(s) + f3 > width);
+                    do { s = s.Remove(s.Length - 1, 1); } while (StrLen(s) + ellipsisWidth > width);
                     DrawString(hdc, s.TrimEnd(new char[] { }) + "...", color, x, y);
                     return false;
                 }
