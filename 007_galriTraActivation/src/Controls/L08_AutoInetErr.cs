@@ -134,25 +134,25 @@ namespace galriTra.Activation.Controls {
 				str = "Отсутствует доступ к интернету.";
 				str = lanvaria.Objects.Lang.Get(m_LangPref + "reasoninetsimple", str);
 				lblReason.Text = str;
-				string str2 = lanvaria.Objects.Lang.Get(m_LangPref + "possiblereasons", "Возможные причины:");
-				str2 = str2 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iNoConnection", "Отсутствует соединение с интернетом.");
-				str2 = str2 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iFirewall", "Брандмауэр (firewall) закрывает доступ к интернету.");
+				string reasons = lanvaria.Objects.Lang.Get(m_LangPref + "possiblereasons", "Возможные причины:");
+				reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iNoConnection", "Отсутствует соединение с интернетом.");
+				reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iFirewall", "Брандмауэр (firewall) закрывает доступ к интернету.");
 				// Proxy-specific causes are listed only when a proxy is configured. Without one,
 				// the user is told a proxy may be missing.
 				if (info == null || info.ProxyMode == galriTra.Activation.Components.EInetProxyType.NoProxy) {
-					str2 = str2 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iNoProxy", "Не указан прокси-сервер в случае его использования.");
+					reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iNoProxy", "Не указан прокси-сервер в случае его использования.");
 				} else{
-					str2 = str2 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyAddress", "Неверно указан адрес прокси-сервера.");
-					str2 = str2 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyPort", "Неверно указан порт прокси-сервера.");
-					str2 = str2 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyAuth", "Неверно указаны авторизационные данные прокси-сервера.");
-					str2 = str2 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iProxyUnreach", "Прокси-сервер недоступен.");
+					reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyAddress", "Неверно указан адрес прокси-сервера.");
+					reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyPort", "Неверно указан порт прокси-сервера.");
+					reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyAuth", "Неверно указаны авторизационные данные прокси-сервера.");
+					reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iProxyUnreach", "Прокси-сервер недоступен.");
 				}
 				// lblInfo_LinkClick routes the href "manual" to OnManualMode. A translation of the
 				// "action" key must keep it, or the link reaches the host as a plain URL.
 				str = "<br><br><br>Пожалуйста, исправьте ошибки и повторите попытку. В случае невозможности устранения или идентификации проблемы воспользуйтесь <a href=\"manual\">ручным способом активации</a>.";
 				str = lanvaria.Objects.Lang.Get(m_LangPref + "action", str);
-				str2 += str;
-				lblInfo.Text = str2;
+				reasons += str;
+				lblInfo.Text = reasons;
 			} else{
 				if (result.resGoogle != Lanvaria.WebServerLibrary.Tcp.EHttpConnectionResult.Success) {
 					str = "Отсутствует доступ к интернету.\nПодробно: {0}.";
@@ -161,33 +161,33 @@ namespace galriTra.Activation.Controls {
 					// higher throws FormatException.
 					str = string.Format(str, result.resGoogleStr);
 					lblReason.Text = str;
-					string str3 = lanvaria.Objects.Lang.Get(m_LangPref + "possiblereasons", "Возможные причины:");
-					str3 = str3 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iNoConnection", "Отсутствует соединение с интернетом.");
-					str3 = str3 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iFirewall", "Брандмауэр (firewall) закрывает доступ к интернету.");
+					string reasons = lanvaria.Objects.Lang.Get(m_LangPref + "possiblereasons", "Возможные причины:");
+					reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iNoConnection", "Отсутствует соединение с интернетом.");
+					reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iFirewall", "Брандмауэр (firewall) закрывает доступ к интернету.");
 					if (info == null || info.ProxyMode == galriTra.Activation.Components.EInetProxyType.NoProxy) {
-						str3 = str3 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iNoProxy", "Не указан прокси-сервер в случае его использования.");
+						reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iNoProxy", "Не указан прокси-сервер в случае его использования.");
 					} else{
-						str3 = str3 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyAddress", "Неверно указан адрес прокси-сервера.");
-						str3 = str3 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyPort", "Неверно указан порт прокси-сервера.");
-						str3 = str3 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyAuth", "Неверно указаны авторизационные данные прокси-сервера.");
-						str3 = str3 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iProxyUnreach", "Прокси-сервер недоступен.");
+						reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyAddress", "Неверно указан адрес прокси-сервера.");
+						reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyPort", "Неверно указан порт прокси-сервера.");
+						reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iWrongProxyAuth", "Неверно указаны авторизационные данные прокси-сервера.");
+						reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "iProxyUnreach", "Прокси-сервер недоступен.");
 					}
 					str = "<br><br><br>Пожалуйста, исправьте ошибки и повторите попытку. В случае невозможности устранения или идентификации проблемы воспользуйтесь <a href=\"manual\">ручным способом активации</a>.";
 					str = lanvaria.Objects.Lang.Get(m_LangPref + "action", str);
-					str3 += str;
-					lblInfo.Text = str3;
+					reasons += str;
+					lblInfo.Text = reasons;
 				} else{
 					str = "Отсутствует доступ к серверу активаций.#\n#Подробно: {0}.";
 					str = lanvaria.Objects.Lang.Get(m_LangPref + "reasonsrv", str);
 					str = string.Format(str, result.resLanvariaStr);
 					lblReason.Text = str;
-					string str4 = lanvaria.Objects.Lang.Get(m_LangPref + "possiblereasons", "Возможные причины:");
-					str4 = str4 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "sFirewall", "Брандмауэр (firewall) блокирует доступ к серверу vendor.example.");
-					str4 = str4 + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "sSrvTempUnavailable", "Сервер активаций временно недоступен, повторите позже.");
+					string reasons = lanvaria.Objects.Lang.Get(m_LangPref + "possiblereasons", "Возможные причины:");
+					reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "sFirewall", "Брандмауэр (firewall) блокирует доступ к серверу vendor.example.");
+					reasons = reasons + "<br>— " + lanvaria.Objects.Lang.Get(m_LangPref + "sSrvTempUnavailable", "Сервер активаций временно недоступен, повторите позже.");
 					str = "<br><br><br>Пожалуйста, исправьте ошибки и повторите попытку. В случае невозможности устранения или идентификации проблемы воспользуйтесь <a href=\"manual\">ручным способом активации</a>.";
 					str = lanvaria.Objects.Lang.Get(m_LangPref + "action", str);
-					str4 += str;
-					lblInfo.Text = str4;
+					reasons += str;
+					lblInfo.Text = reasons;
 				}
 			}
 		}
