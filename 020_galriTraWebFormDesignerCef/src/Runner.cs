@@ -369,15 +369,15 @@ namespace galriTra.WebFormDesignerCef
                                         {
                                             objTextBox.ClearOptions();
                                             List<string[]> lst = new List<string[]>();
-                                            foreach (object[] str in arrValues)
+                                            foreach (object[] row in arrValues)
                                             {
                                                 // Each row supplies its first two columns as an
                                                 // option pair, in that order; further columns are
                                                 // ignored.
-                                                String s1 = str[0].ToString();
-                                                String s2 = str[1].ToString();
-                                                String[] str2 = new String[] { s1, s2 };
-                                                lst.Add(str2);
+                                                String optionValue = row[0].ToString();
+                                                String optionText = row[1].ToString();
+                                                String[] option = new String[] { optionValue, optionText };
+                                                lst.Add(option);
                                             }
 
                                             objTextBox.SetOptions(lst);
