@@ -39,18 +39,18 @@ namespace galriTra
 			{
 				// Проверить, есть ли доступ на запись
 				Log.Write("Checking rights on writing data into folder...");
-				bool b=true;
+				bool canWrite=true;
 				try
 				{
-					string s=LanvariaApp.TempDirectory;
+					string tempDir=LanvariaApp.TempDirectory;
 					// The temp directory is wiped and rebuilt on every start; a failure here
 					// counts as a write-access failure like the CheckFileWrite calls below.
-					if(System.IO.Directory.Exists(s)) {System.IO.Directory.Delete(s,true);}
-					System.IO.Directory.CreateDirectory(s);
-					System.IO.Directory.CreateDirectory(System.IO.Path.Combine(s,"temp2"));
-					string s2=System.IO.Path.GetDirectoryName(Log.CurrentLogFile);
-					CheckFileWrite(System.IO.Path.Combine(s2,"checkwrite.tmp"));
-					CheckFileWrite(System.IO.Path.Combine(s,"1.tmp"));
+					if(System.IO.Directory.Exists(tempDir)) {System.IO.Directory.Delete(tempDir,true);}
+					System.IO.Directory.CreateDirectory(tempDir);
+					System.IO.Directory.CreateDirectory(System.IO.Path.Combine(tempDir,"temp2"));
+					string logDir=System.IO.Path.GetDirectoryName(Log.CurrentLogFile);
+					CheckFileWrite(System.IO.Path.Combine(logDir,"checkwrite.tmp"));
+					CheckFileWrite(System.IO.Path.Combine(tempDir,"1.tmp"));
 					CheckFileWrite(System.IO.Path.Combine(LanvariaApp.WorkDirectory,"2.tmp"));
 					CheckFileWrite(System.IO.Path.Combine(System.IO.Path.Combine(LanvariaApp.WorkDirectory,"Log"),"3.tmp"));
 				}
@@ -59,11 +59,11 @@ namespace galriTra
 					string m="Ошибка при попытке доступа к каталогу для записи";
 					m=Lang.Get("log.errorwritedirectory",m);
 					ClientStatic.Log(m,ex);
-					b=false;
+					canWrite=false;
 				}
 				// Write failures are not fatal: on Yes, startup continues with limited rights; any
 				// other answer stops with return code 0.
-				if(!b)
+				if(!canWrite)
 				{
 					string m="";
 					m="Отсутствует доступ к собственному каталогу для записи\n«{0}»";
