@@ -179,10 +179,10 @@ namespace galriTra.WebFormDesigner
         {
             try
             {
-                string s = GetTempMHTFileName();
-                string s1 = Path.GetDirectoryName(s);
+                string mhtFile = GetTempMHTFileName();
+                string folder = Path.GetDirectoryName(mhtFile);
 
-                Directory.Delete(s1,true);
+                Directory.Delete(folder,true);
             }
             catch (Exception exc)
             {
