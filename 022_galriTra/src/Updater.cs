@@ -682,7 +682,7 @@ namespace galriTra
             ClientStatic.Log(string.Format("Checking FW v{0}.{1}", maj, min));
 
             RegistryKey ndpkey = null;
-            RegistryKey fk = null;
+            RegistryKey versionKey = null;
             try
             {
                 bool found = false;
@@ -690,16 +690,16 @@ namespace galriTra
                 ndpkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full");
                 if (ndpkey != null)
                 {
-                    string[] fversions = ndpkey.GetSubKeyNames();
-                    for (int i = 0; i < fversions.Length; i++)
+                    string[] versionNames = ndpkey.GetSubKeyNames();
+                    for (int i = 0; i < versionNames.Length; i++)
                     {
-                        fk = ndpkey.OpenSubKey(fversions[i]);
-                        if (fk != null)
+                        versionKey = ndpkey.OpenSubKey(versionNames[i]);
+                        if (versionKey != null)
                         {
-                            object obfki = fk.GetValue("Install", 0);
-                            fk.Close();
-                            fk = null;
-                            if (obfki.Equals(1))
+                            object installValue = versionKey.GetValue("Install", 0);
+                            versionKey.Close();
+                            versionKey = null;
+                            if (installValue.Equals(1))
                             {
                                 found = true;
                                 break;
@@ -721,7 +721,7 @@ namespace galriTra
             finally
             {
                 if (ndpkey != null) ndpkey.Close();
-                if (fk != null) fk.Close();
+                if (versionKey != null) versionKey.Close();
             }
         }
 
@@ -826,8 +826,8 @@ namespace galriTra
         static private bool DownloadPartial(lanvaria.Service.SCProvider_B cpsc, string srvpath, bool isrelativesrvpath, string destinationpath)
         {
             // need temppath
-            string tempfie = Path.Combine(LanvariaApp.TempDirectory, "Files");
-            tempfie = Path.Combine(tempfie, Guid.NewGuid().ToString().Substring(0, 8) + ".tmp");
+            string tempFile = Path.Combine(LanvariaApp.TempDirectory, "Files");
+            tempFile = Path.Combine(tempFile, Guid.NewGuid().ToString().Substring(0, 8) + ".tmp");
 
             long size = 0;
             int downloadedbytes = 0;
@@ -855,7 +855,7 @@ namespace galriTra
                             size += downloadedbytes;
                             pckindex += downloadedbytes;
 
-                            if (!FileOperator.WriteFileBlockToPath(tempfie, DateTime.Now, bufferbytes, nTempPckIndex))
+                            if (!FileOperator.WriteFileBlockToPath(tempFile, DateTime.Now, bufferbytes, nTempPckIndex))
                             {
                                 return false;
                             }
@@ -864,7 +864,7 @@ namespace galriTra
             }
             while (downloadedbytes > 0); 
 
-            if (File.Exists(tempfie))
+            if (File.Exists(tempFile))
             {
                 string dirpath = Path.GetDirectoryName(destinationpath);
                 if (!Directory.Exists(dirpath))
@@ -875,7 +875,7 @@ namespace galriTra
                 {
                     File.Delete(destinationpath);
                 }
-                File.Move(tempfie, destinationpath);
+                File.Move(tempFile, destinationpath);
                 return true;
             }
             return false;
