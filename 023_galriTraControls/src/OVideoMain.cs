@@ -734,26 +734,26 @@ namespace galriTra.Controls
 					}
 					else
 					{
-						Rectangle tmp = borders[0];
+						Rectangle slot = borders[0];
 						// Mirrors horizontally about the rectangle's centre: x' = -x + 2*Left +
 						// Width. The -0.5 aligns with pixel centres.
-						e.Graphics.Transform = new Matrix(-1, 0, 0, 1, tmp.Width + 2 * tmp.Left - 0.5f, 0);
-						TryDrawImage(e.Graphics, first, tmp);
+						e.Graphics.Transform = new Matrix(-1, 0, 0, 1, slot.Width + 2 * slot.Left - 0.5f, 0);
+						TryDrawImage(e.Graphics, first, slot);
 						e.Graphics.ResetTransform();
 					}
 				}
 				else
 				{
 					Bitmap usernoimg = VideoConfResources.UserWhite;
-					Rectangle tmp = borders[0];
+					Rectangle fitted = borders[0];
 					// Scales the placeholder to fit inside the slot while keeping its aspect
 					// ratio, by shrinking the wider dimension. Integer division may lose a pixel.
-					if (tmp.Width * usernoimg.Height > usernoimg.Width * tmp.Height)
-						tmp.Inflate((tmp.Height * usernoimg.Width / usernoimg.Height - tmp.Width) / 2, 0);
+					if (fitted.Width * usernoimg.Height > usernoimg.Width * fitted.Height)
+						fitted.Inflate((fitted.Height * usernoimg.Width / usernoimg.Height - fitted.Width) / 2, 0);
 					else
-						tmp.Inflate(0, (tmp.Width * usernoimg.Height / usernoimg.Width - tmp.Height) / 2);
+						fitted.Inflate(0, (fitted.Width * usernoimg.Height / usernoimg.Width - fitted.Height) / 2);
 					e.Graphics.FillRectangle(Brushes.White, borders[0]);
-					e.Graphics.DrawImage(usernoimg, tmp, 0, 0, usernoimg.Width, usernoimg.Height, GraphicsUnit.Pixel);
+					e.Graphics.DrawImage(usernoimg, fitted, 0, 0, usernoimg.Width, usernoimg.Height, GraphicsUnit.Pixel);
 				}
 
 				Rectangle mrect = borders[1];
@@ -798,22 +798,22 @@ namespace galriTra.Controls
 					}
 					else
 					{
-						Rectangle tmp = borders[1];
-						e.Graphics.Transform = new Matrix(-1, 0, 0, 1, tmp.Width + 2 * tmp.Left - 0.5f, 0);
-						TryDrawImage(e.Graphics, second, tmp);
+						Rectangle slot = borders[1];
+						e.Graphics.Transform = new Matrix(-1, 0, 0, 1, slot.Width + 2 * slot.Left - 0.5f, 0);
+						TryDrawImage(e.Graphics, second, slot);
 						e.Graphics.ResetTransform();
 					}
 				}
 				else
 				{
 					Bitmap usernoimg = VideoConfResources.UserWhite;
-					Rectangle tmp = borders[1];
-					if (tmp.Width * usernoimg.Height > usernoimg.Width * tmp.Height)
-						tmp.Inflate((tmp.Height * usernoimg.Width / usernoimg.Height - tmp.Width) / 2, 0);
+					Rectangle fitted = borders[1];
+					if (fitted.Width * usernoimg.Height > usernoimg.Width * fitted.Height)
+						fitted.Inflate((fitted.Height * usernoimg.Width / usernoimg.Height - fitted.Width) / 2, 0);
 					else
-						tmp.Inflate(0, (tmp.Width * usernoimg.Height / usernoimg.Width - tmp.Height) / 2);
+						fitted.Inflate(0, (fitted.Width * usernoimg.Height / usernoimg.Width - fitted.Height) / 2);
 					e.Graphics.FillRectangle(Brushes.White, borders[1]);
-					e.Graphics.DrawImage(usernoimg, tmp, 0, 0, usernoimg.Width, usernoimg.Height, GraphicsUnit.Pixel);
+					e.Graphics.DrawImage(usernoimg, fitted, 0, 0, usernoimg.Width, usernoimg.Height, GraphicsUnit.Pixel);
 				}
 				if ((!Reverse && !m_MyselfStarted) || (Reverse && PausedItems[0]))
 				{
@@ -908,12 +908,12 @@ namespace galriTra.Controls
 						else
 						{
 							Bitmap usernoimg = (m_Control.BackColor != Color.White) ? VideoConfResources.UserBlack : VideoConfResources.UserWhite;
-							Rectangle tmp = rect;
-							if (tmp.Width * usernoimg.Height > usernoimg.Width * tmp.Height)
-								tmp.Inflate((tmp.Height * usernoimg.Width / usernoimg.Height - tmp.Width) / 2, 0);
+							Rectangle fitted = rect;
+							if (fitted.Width * usernoimg.Height > usernoimg.Width * fitted.Height)
+								fitted.Inflate((fitted.Height * usernoimg.Width / usernoimg.Height - fitted.Width) / 2, 0);
 							else
-								tmp.Inflate(0, (tmp.Width * usernoimg.Height / usernoimg.Width - tmp.Height) / 2);
-							e.Graphics.DrawImage(usernoimg, tmp, 0, 0, usernoimg.Width, usernoimg.Height, GraphicsUnit.Pixel);
+								fitted.Inflate(0, (fitted.Width * usernoimg.Height / usernoimg.Width - fitted.Height) / 2);
+							e.Graphics.DrawImage(usernoimg, fitted, 0, 0, usernoimg.Width, usernoimg.Height, GraphicsUnit.Pixel);
 						}
 					}
 
