@@ -642,8 +642,7 @@ namespace galriTra.Activation
                             // rectangle. Otherwise it must end strictly before Rectangle.Right.
                             if (lines[lines.Count - 1].Length == 0 || currentX + wordWidth < Rectangle.Right)
                             {
-                                var collection = lines;
-                                collection[collection.Count - 1] += word;
+                                lines[lines.Count - 1] += word;
                                 var easyText = new CGraphicA.LinkText.EasyText();
                                 easyText.Color = textColor;
                                 easyText.Text = word;
@@ -690,8 +689,7 @@ namespace galriTra.Activation
                                 lineSpaceCounts.Add(spaceCount);
                                 spaceCount = 0;
                                 currentX = Rectangle.Left;
-                                var collection2 = lines;
-                                collection2[collection2.Count - 1] += word;
+                                lines[lines.Count - 1] += word;
                                 var wrappedRun = new CGraphicA.LinkText.EasyText();
                                 wrappedRun.Color = textColor;
                                 wrappedRun.Text = word;
@@ -723,8 +721,7 @@ namespace galriTra.Activation
                         if (lines[lines.Count - 1][lines[lines.Count - 1].Length - 1] != ' ')
                         {
                             var spaceWidth = measure.CharLen(' ');
-                            var collection3 = lines;
-                            collection3[collection3.Count - 1] += ' ';
+                            lines[lines.Count - 1] += ' ';
                             spaceCount++;
                             var spaceRun = new CGraphicA.LinkText.EasyText();
                             spaceRun.Color = textColor;
@@ -1434,8 +1431,7 @@ namespace galriTra.Activation
                                 var wordWidth = measure.StrLen(word);
                                 if (lines[lines.Count - 1].Length == 0 || currentX + wordWidth < Rectangle.Right)
                                 {
-                                    var collection = lines;
-                                    collection[collection.Count - 1] += word;
+                                    lines[lines.Count - 1] += word;
 
                                     var easyText = new CGraphicA.LinkText.EasyText();
                                     easyText.Color = textColor;
@@ -1474,8 +1470,7 @@ namespace galriTra.Activation
                                     lineSpaceCounts.Add(spaceCount);
                                     spaceCount = 0;
                                     currentX = Rectangle.Left;
-                                    var collection2 = lines;
-                                    collection2[collection2.Count - 1] += word;
+                                    lines[lines.Count - 1] += word;
                                     var wrappedRun = new CGraphicA.LinkText.EasyText();
                                     wrappedRun.Color = textColor;
                                     wrappedRun.Text = word;
@@ -1498,8 +1493,7 @@ namespace galriTra.Activation
                             if (lines[lines.Count - 1][lines[lines.Count - 1].Length - 1] != ' ')
                             {
                                 var spaceWidth = measure.CharLen(' ');
-                                var collection3 = lines;
-                                collection3[collection3.Count - 1] += ' ';
+                                lines[lines.Count - 1] += ' ';
                                 spaceCount++;
                                 var spaceRun = new CGraphicA.LinkText.EasyText();
                                 spaceRun.Color = textColor;
