@@ -16,7 +16,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetHRef(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
     }

@@ -122,7 +122,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetInnerText(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
         public string Value
@@ -136,7 +136,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetValue(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
         public string Name
@@ -150,7 +150,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetName(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
                 // A new name may change whether the name is unique in the document, so the cached
                 // answer is dropped.
                 UpdateUniqueAttrName();
@@ -168,7 +168,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetTitle(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
 
@@ -384,7 +384,7 @@ namespace galriTra.WebFormDesignerCef
         public void SetStyle(string borderStyle, string borderWidth, string borderColor, string backColor)
         {
             string cmd = JSQuery.ElementById_SetStyle(m_Id, borderStyle, borderWidth, borderColor, backColor);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
 
         protected MyHtmlStyle m_Style;

@@ -21,7 +21,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetDisabled(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
 
@@ -39,7 +39,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetChecked(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
 
@@ -54,7 +54,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetDefaultChecked(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
         #endregion

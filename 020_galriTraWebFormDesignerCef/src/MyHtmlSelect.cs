@@ -21,7 +21,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetDisabled(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
         #endregion
@@ -39,7 +39,7 @@ namespace galriTra.WebFormDesignerCef
                 // Sets the option count on the element, which can drop options beyond the new
                 // length.
                 string cmd = JSQuery.ElementById_SetOptionLength(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
         public int SelectedIndex
@@ -53,7 +53,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetSelectedIndex(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
         /// <summary>
@@ -74,12 +74,12 @@ namespace galriTra.WebFormDesignerCef
         public void RemoveOption(int idx)
         {
             string cmd = JSQuery.ElementById_RemoveOption(m_Id, idx);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
         public void ClearOptions()
         {
             string cmd = JSQuery.ElementById_ClearOptions(m_Id);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
         /// <summary>
         /// Each array holds the fields of one option; SetOptions replaces the list while AddOptions
@@ -88,17 +88,17 @@ namespace galriTra.WebFormDesignerCef
         public void SetOptions(List<string[]> options)
         {
             string cmd = JSQuery.ElementById_SetOptions(m_Id, options);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
         public void AddOptions(List<string[]> options)
         {
             string cmd = JSQuery.ElementById_AddOptions(m_Id, options);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
         public void SelectOptionByValue(string val)
         {
             string cmd = JSQuery.ElementById_SelectOptionByValue(m_Id, val);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
         public string GetSelectedOptionValue()
         {

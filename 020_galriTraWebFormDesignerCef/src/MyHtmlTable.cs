@@ -27,32 +27,32 @@ namespace galriTra.WebFormDesignerCef
         public void SetCellInnerText(int row, int col, string innerText)
         {
             string cmd = JSQuery.ElementById_SetCellInnerText(m_Id, row,col, innerText);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
         public void InsertRow(int pos)
         {
             string cmd = JSQuery.ElementById_InsertRow( m_Id, pos);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
         public void AddRow()
         {
             string cmd = JSQuery.ElementById_AddRow( m_Id);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
         public void InsertCell(int row, int cellpos)
         {
             string cmd = JSQuery.ElementById_InsertCell( m_Id, row, cellpos);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
         public void AddCell(int row)
         {
             string cmd = JSQuery.ElementById_AddCell( m_Id, row);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
         public void CopyAttributesFromCellToCell(int fromrow, int fromcell, int torow, int tocell)
         {
             string cmd = JSQuery.ElementById_CopyCellAttributes( m_Id, fromrow, fromcell, torow, tocell);
-            var res = m_BrowserControl.ExecuteJavascript(cmd);
+            m_BrowserControl.ExecuteJavascript(cmd);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace galriTra.WebFormDesignerCef
             set
             {
                 string cmd = JSQuery.ElementById_SetDisabled(m_Id, value);
-                var res = m_BrowserControl.ExecuteJavascript(cmd);
+                m_BrowserControl.ExecuteJavascript(cmd);
             }
         }
         #endregion
