@@ -16,7 +16,7 @@ namespace galriTra.WebFormDesigner.Special
                 object Flags = new object();
                 // Every argument is boxed into an object because the COM Navigate method takes
                 // each optional argument by ref as object.
-                Flags = 12;
+                Flags = (int)(SHDocVw.BrowserNavConstants.navNoReadFromCache | SHDocVw.BrowserNavConstants.navNoWriteToCache);
                 object TargetFrameName = new object();
                 object PostData = new object();
                 object Headers = new object();
