@@ -603,13 +603,13 @@ namespace galriTra.Browser
             try
             {
                 string sURL = param[0] as string;
-                string field2 = param[1] as string;
-                byte[] field3 = param[2] as byte[];
+                string targetFrame = param[1] as string;
+                byte[] postData = param[2] as byte[];
                 string sOptions = param[3] as string; ;
                 if(m_NavigateToExtDefaultBrowser)
-                    webBrowser.Navigate(sURL, field2, field3, sOptions);
+                    webBrowser.Navigate(sURL, targetFrame, postData, sOptions);
                 else
-                    webBrowser.Navigate(sURL, field2, field3, sOptions);
+                    webBrowser.Navigate(sURL, targetFrame, postData, sOptions);
             }
             catch
             {
