@@ -439,21 +439,21 @@ namespace galriTra.WebFormDesignerCef
 			try
 			{
 				#region Установка контактной информации в виде таблицы поле-значение
-				string sTemp = "";
-				string sTemp2 = "";
+				string fieldName = "";
+				string fieldValue = "";
 				ArrayList values = new ArrayList();
-				sTemp = Lang.Get("cli.modules.admin.scripts.formdesigner.contacth1", "Организация");
-				sTemp2 = Lang.Get("cli.modules.admin.scripts.formdesigner.contactv1", "ООО Образец");
-				values.Add(new object[] { sTemp, sTemp2 });
-				sTemp = Lang.Get("cli.modules.admin.scripts.formdesigner.contacth2", "Контактное лицо");
-				sTemp2 = Lang.Get("cli.modules.admin.scripts.formdesigner.contactv2", "Петров Пётр Петрович");
-				values.Add(new object[] { sTemp, sTemp2 });
-				sTemp = Lang.Get("cli.modules.admin.scripts.formdesigner.contacth3", "Последнее обращение");
-				sTemp2 = Lang.Get("cli.modules.admin.scripts.formdesigner.contactv3", "25.12.2006");
-				values.Add(new object[] { sTemp, sTemp2 });
-				sTemp = Lang.Get("cli.modules.admin.scripts.formdesigner.contacth4", "Сумма транзакций");
-				sTemp2 = Lang.Get("cli.modules.admin.scripts.formdesigner.contactv4", "2504");
-				values.Add(new object[] { sTemp, sTemp2 });
+				fieldName = Lang.Get("cli.modules.admin.scripts.formdesigner.contacth1", "Организация");
+				fieldValue = Lang.Get("cli.modules.admin.scripts.formdesigner.contactv1", "ООО Образец");
+				values.Add(new object[] { fieldName, fieldValue });
+				fieldName = Lang.Get("cli.modules.admin.scripts.formdesigner.contacth2", "Контактное лицо");
+				fieldValue = Lang.Get("cli.modules.admin.scripts.formdesigner.contactv2", "Петров Пётр Петрович");
+				values.Add(new object[] { fieldName, fieldValue });
+				fieldName = Lang.Get("cli.modules.admin.scripts.formdesigner.contacth3", "Последнее обращение");
+				fieldValue = Lang.Get("cli.modules.admin.scripts.formdesigner.contactv3", "25.12.2006");
+				values.Add(new object[] { fieldName, fieldValue });
+				fieldName = Lang.Get("cli.modules.admin.scripts.formdesigner.contacth4", "Сумма транзакций");
+				fieldValue = Lang.Get("cli.modules.admin.scripts.formdesigner.contactv4", "2504");
+				values.Add(new object[] { fieldName, fieldValue });
 				this.SetInfoField(values, "");
 				#endregion
 
