@@ -578,14 +578,14 @@ namespace galriTra
                 #region Копирование файлов
                 {
                     // начинаем копирование
-                    string cfc1 = Path.Combine(LanvariaApp.AssemblyDirectory, @"lanvaria.ClientStarter4.exe.config");
-                    string cfc2 = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
-                    string cfc3 = Application.ExecutablePath + ".config";
+                    string starterConfig = Path.Combine(LanvariaApp.AssemblyDirectory, @"lanvaria.ClientStarter4.exe.config");
+                    string domainConfig = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+                    string exeConfig = Application.ExecutablePath + ".config";
 
-                    string cfc = "";
-                    if (File.Exists(cfc1)) cfc = cfc1;
-                    else if (File.Exists(cfc2)) cfc = cfc2;
-                    else if (File.Exists(cfc3)) cfc = cfc3;
+                    string configFile = "";
+                    if (File.Exists(starterConfig)) configFile = starterConfig;
+                    else if (File.Exists(domainConfig)) configFile = domainConfig;
+                    else if (File.Exists(exeConfig)) configFile = exeConfig;
 
                     bool newcfgupdated = false;
                     // listing new files
@@ -611,7 +611,7 @@ namespace galriTra
                                 }
                                 File.Move(newfilepath, destpath);
                                 
-                                if (Path.GetFileName(destpath).ToLower() == Path.GetFileName(cfc).ToLower())
+                                if (Path.GetFileName(destpath).ToLower() == Path.GetFileName(configFile).ToLower())
                                 {
                                     newcfgupdated = true;
                                 }
@@ -626,7 +626,7 @@ namespace galriTra
                         }
                     }
 
-                    #region настройки обновления файла cfc
+                    #region настройки обновления файла configFile
                     try
                     {
                         string mdir = lanvaria.Objects.LanvariaApp.AssemblyDirectory;
@@ -640,9 +640,9 @@ namespace galriTra
                             for (int icfgupd = 0; icfgupd < updatescfgfiles.Length; icfgupd++)
                             {
                                 string updfilepath = updatescfgfiles[icfgupd];
-                                if (File.Exists(updfilepath) && cfc != "")
+                                if (File.Exists(updfilepath) && configFile != "")
                                 {
-                                    UpdateConfigByXml(cfc, updfilepath);
+                                    UpdateConfigByXml(configFile, updfilepath);
                                 }
                             }
                         }
@@ -651,7 +651,7 @@ namespace galriTra
                     {
                         ClientStatic.Log(ex.ToString());
                     }
-                    #endregion настройки обновления файла cfc
+                    #endregion настройки обновления файла configFile
 
                     string regcom = AppConfiguration.AppSettings["RegisterCOM"];
                     if (Utils.IsNullBool(regcom, false))
