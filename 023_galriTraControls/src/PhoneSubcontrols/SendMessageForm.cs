@@ -1136,30 +1136,30 @@ namespace galriTra.Controls.PhoneSubcontrols
         /// </summary>
         public string MakeTranslit(string word)
         {
-            string word1 = word;
+            string translit = word;
             for (int i = 0; i < m_TranslitRules.Count; i++)
             {
                 string[] r = m_TranslitRules[i] as string[];
                 string from = r[0];
                 string to = r[1];
-                word1 = word1.Replace(from.ToLower(), to.ToLower());
+                translit = translit.Replace(from.ToLower(), to.ToLower());
                 // This case check only matters when one source letter maps to more than one output
                 // letter. Single-letter targets look the same in either case.
-                if (to.Length > 1 && from.Length == 1 && word1.IndexOf(from) >= 0)
+                if (to.Length > 1 && from.Length == 1 && translit.IndexOf(from) >= 0)
                 {
                     string tol = to.Substring(0, 1).ToUpper() + to.Remove(0, 1).ToLower();
-                    int pos = word1.IndexOf(from);
+                    int pos = translit.IndexOf(from);
                     while (pos >= 0)
                     {
                         //Фиксация
-                        if (word1.Length <= pos + 1)
+                        if (translit.Length <= pos + 1)
                         {
                             pos++;
                         }
                         else
                         {
                             //проверка на регистр
-                            string l = word1.Substring(pos + 1, 1);
+                            string l = translit.Substring(pos + 1, 1);
                             // A character with no case, such as a digit, space or punctuation, or
                             // one that is already upper case, leaves the letter for the all-caps
                             // replacement at the end of the loop.
@@ -1171,17 +1171,17 @@ namespace galriTra.Controls.PhoneSubcontrols
                             {
                                 // Swaps the single source letter for the title-case form. Then it
                                 // skips past the inserted text so the search resumes after it.
-                                word1 = word1.Insert(pos, tol).Remove(pos + tol.Length, from.Length);
+                                translit = translit.Insert(pos, tol).Remove(pos + tol.Length, from.Length);
                                 pos += tol.Length;
                             }
                         }
                         //следующий
-                        pos = word1.IndexOf(from, pos);
+                        pos = translit.IndexOf(from, pos);
                     }
                 }
-                word1 = word1.Replace(from.ToUpper(), to.ToUpper());
+                translit = translit.Replace(from.ToUpper(), to.ToUpper());
             }
-            return word1;
+            return translit;
         }
 
         #endregion
