@@ -57,9 +57,9 @@ namespace galriTra.Connection
                             for (int k = 0; k < set.Count; k++)
                             {
                                 CMapperXmlItem item = set[k];
-                                string ksy = item.Key.ToLower();
+                                string key = item.Key.ToLower();
 
-                                switch (ksy)
+                                switch (key)
                                 {
                                     case "isrelative":
                                     case "serverpathisrelative":
@@ -135,9 +135,9 @@ namespace galriTra.Connection
                             for (int k = 0; k < set.Count; k++)
                             {
                                 CMapperXmlItem item = set[k];
-                                string ksy = item.Key.ToLower();
+                                string key = item.Key.ToLower();
 
-                                switch (ksy)
+                                switch (key)
                                 {
                                     case "isrelative":
                                     case "serverpathisrelative":
@@ -198,9 +198,9 @@ namespace galriTra.Connection
                             for (int k = 0; k < set.Count; k++)
                             {
                                 CMapperXmlItem item = set[k];
-                                string ksy = item.Key.ToLower();
+                                string key = item.Key.ToLower();
 
-                                switch (ksy)
+                                switch (key)
                                 {
                                     case "isrelative":
                                     case "serverpathisrelative":
@@ -251,9 +251,9 @@ namespace galriTra.Connection
                             for (int k = 0; k < set.Count; k++)
                             {
                                 CMapperXmlItem item = set[k];
-                                string ksy = item.Key.ToLower();
+                                string key = item.Key.ToLower();
 
-                                switch (ksy)
+                                switch (key)
                                 {
                                     case "isrelative":
                                     case "serverpathisrelative":
