@@ -2135,7 +2135,7 @@ namespace lanvaria.UI
 			// while any modifier key is held.
 			int old = scrollV.GetNewCorrectValue(this.m_LineHeight * Math.Sign(e.Delta));
 
-			if (scrollV.PageTop != old && (int)System.Windows.Forms.Control.ModifierKeys == 0)
+			if (scrollV.PageTop != old && System.Windows.Forms.Control.ModifierKeys == 0)
 			{
 				scrollV.PageTop = old;
 

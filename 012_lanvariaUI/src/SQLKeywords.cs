@@ -558,8 +558,8 @@ namespace lanvaria.UI
 				// Plain ordinal comparison with no case folding. The table and the lookup both
 				// depend on this same ordering, because the binary search in SelectKeywords
 				// assumes KWords is sorted by exactly this rule.
-				int ch1 = (int)str1[i];
-				int ch2 = (int)str2[i];
+				int ch1 = str1[i];
+				int ch2 = str2[i];
 				if (ch1 < ch2)
 					return -1; // if str1 < str2
 				else if (ch1 > ch2)
@@ -583,10 +583,10 @@ namespace lanvaria.UI
 				// Compares count characters of str1 starting at index against all of str2. Only
 				// ASCII A-Z (65 to 90) is lowered by adding 32. Other characters are compared as
 				// they are, which matches the lower-case table.
-				int ch1 = (int)str1[i + index];
+				int ch1 = str1[i + index];
 				if (ch1 >= 65 && ch1 <= 90)
 					ch1 = 32 + ch1;
-				int ch2 = (int)str2[i];
+				int ch2 = str2[i];
 				if (ch1 < ch2)
 					return -1; // if str1 < str2
 				else if (ch1 > ch2)
