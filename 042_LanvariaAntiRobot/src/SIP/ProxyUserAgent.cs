@@ -578,7 +578,7 @@ namespace Lanvaria.AntiRobot.SIP
         private Gateway FindGatewayForRegister(SipMessage register)
         {
             // По хосту регистрации
-            string reghost = ((UriBasedHeader)register.To).Uri.Host.ToLower();
+            string reghost = register.To.Uri.Host.ToLower();
             foreach (Gateway gateway in m_Gateways)
             {
                 if (gateway.ServerDomain.ToLower() == reghost)
@@ -595,7 +595,7 @@ namespace Lanvaria.AntiRobot.SIP
         }
         private GatewayRoute FindRouteForRegister(Gateway gateway, SipMessage register)
         {
-            string account = ((UriBasedHeader)register.To).Uri.User;
+            string account = register.To.Uri.User;
             
             GatewayRoute result = null;
 
@@ -671,9 +671,9 @@ namespace Lanvaria.AntiRobot.SIP
                 if (register.Contact != null)
                 {
                     newClientContact = new SipUri("sip",
-                        ((UriBasedHeader)register.Contact).Uri.User,
-                        ((UriBasedHeader)register.Contact).Uri.Host,
-                        ((UriBasedHeader)register.Contact).Uri.Port);
+                        register.Contact.Uri.User,
+                        register.Contact.Uri.Host,
+                        register.Contact.Uri.Port);
                 }
                 else
                 {
@@ -706,7 +706,7 @@ namespace Lanvaria.AntiRobot.SIP
         private Gateway FindGatewayForRequest(SipMessage request)
         {
             // По хосту To
-            string byhost = ((UriBasedHeader)request.To).Uri.Host.ToLower();
+            string byhost = request.To.Uri.Host.ToLower();
             foreach (Gateway gateway in m_Gateways)
             {
                 if (gateway.ServerDomain.ToLower() == byhost)
@@ -777,9 +777,9 @@ namespace Lanvaria.AntiRobot.SIP
             string serverdomain = gateway.ServerDomain.ToLower();
             string account = "";
 
-            if (serverdomain == ((UriBasedHeader)request.To).Uri.Host.ToLower())
+            if (serverdomain == request.To.Uri.Host.ToLower())
             {
-                account = ((UriBasedHeader)request.To).Uri.User;
+                account = request.To.Uri.User;
                 foreach (GatewayRoute route in gateway.Routes.Values)
                 {
                     if (route.Account == account)
@@ -803,9 +803,9 @@ namespace Lanvaria.AntiRobot.SIP
                 }
             }
 
-            if (serverdomain == ((UriBasedHeader)request.From).Uri.Host.ToLower())
+            if (serverdomain == request.From.Uri.Host.ToLower())
             {
-                account = ((UriBasedHeader)request.From).Uri.User;
+                account = request.From.Uri.User;
                 foreach (GatewayRoute route in gateway.Routes.Values)
                 {
                     if (route.Account == account)

@@ -570,7 +570,7 @@ namespace Lanvaria.AntiRobot.Web
 				return TcpConnection.http_400BadRequest;
 			invariant = invariant.Substring("boundary=".Length).Trim();
 
-			using (Stream stream = param.incontent.ContentBytes != null ? (Stream)(new MemoryStream(param.incontent.ContentBytes)) :
+			using (Stream stream = param.incontent.ContentBytes != null ? new MemoryStream(param.incontent.ContentBytes) :
 				 ((param.incontent.ContentFilePath != null) && (param.incontent.ContentFilePath != "") ? (Stream)(new FileStream(param.incontent.ContentFilePath, FileMode.Open)) : null))
 			{
 				if (stream == null)
@@ -1326,7 +1326,7 @@ namespace Lanvaria.AntiRobot.Web
 				if (json != null)
 				{
 					if (json.GetValue(JSON_HEADER_PASSWORD) == null && json.GetValue(JSON_HEADER_OLD_PASSWORD) == null && json.GetValue(JSON_HEADER_NEW_PASSWORD) == null)
-						GlobalStorage.WebLog.Write("WebServer.UnpackJsonRequest -- REQUEST:\r\n{0}", ((JsonValue)json).ToHumanReadableString(1));
+						GlobalStorage.WebLog.Write("WebServer.UnpackJsonRequest -- REQUEST:\r\n{0}", json.ToHumanReadableString(1));
 					else
 						GlobalStorage.WebLog.Write("WebServer.UnpackJsonRequest -- REQUEST: credentials hidden");
 				}
@@ -1348,8 +1348,8 @@ namespace Lanvaria.AntiRobot.Web
 		/// <param name="param">Web request param</param>
 		private static void PackJsonResponse(JsonObject response, WebRequestParam param)
 		{
-			GlobalStorage.WebLog.Write("WebServer.PackJsonResponse -- RESPONSE:\r\n{0}", ((JsonValue)response).ToHumanReadableString(1));
-			string tempJson = ((JsonValue)response).ToString();
+			GlobalStorage.WebLog.Write("WebServer.PackJsonResponse -- RESPONSE:\r\n{0}", response.ToHumanReadableString(1));
+			string tempJson = response.ToString();
 			byte[] tempBytes = System.Text.Encoding.UTF8.GetBytes(tempJson);
 			param.outcontentbytes = tempBytes;
 		}
@@ -1418,7 +1418,7 @@ namespace Lanvaria.AntiRobot.Web
 			if (gateway.ServerPort != 0 && gateway.ServerPort != 5060)
 				server += ":" + gateway.ServerPort.ToString();
 			json.Value.Add(new JsonString(JSON_HEADER_DOMAIN), new JsonString(server));
-			int registrationState = gateway.RegState == EGatewayRegState.IDLE ? (int)0 : (int)1;
+			int registrationState = gateway.RegState == EGatewayRegState.IDLE ? 0 : 1;
 			json.Value.Add(new JsonString(JSON_HEADER_STATUS_REGISTRATION), new JsonNumber(registrationState));			
 			int serverState = 0;
 			if (gateway.RegState == EGatewayRegState.IDLE)
