@@ -27,7 +27,7 @@ namespace Lanvaria.Common.Timers
 			{
 				// Raw ticks over Frequency gives seconds; at 10,000,000 ticks per second,
 				// 25,000,000 ticks is 2.5 s.
-				double result = (double) m_stopWatch.ElapsedTicks/(double) Stopwatch.Frequency;
+				double result = (double) m_stopWatch.ElapsedTicks/Stopwatch.Frequency;
 				return result;
 			}
 		}
@@ -36,7 +36,7 @@ namespace Lanvaria.Common.Timers
 		{
 			get
 			{
-				double result = 1000.0*(double) m_stopWatch.ElapsedTicks/(double) Stopwatch.Frequency;
+				double result = 1000.0*m_stopWatch.ElapsedTicks/Stopwatch.Frequency;
 				return result;
 			}
 		}
@@ -45,7 +45,7 @@ namespace Lanvaria.Common.Timers
 		{
 			get
 			{
-				double result = 1000000.0*(double) m_stopWatch.ElapsedTicks/(double) Stopwatch.Frequency;
+				double result = 1000000.0*m_stopWatch.ElapsedTicks/Stopwatch.Frequency;
 				return result;
 			}
 		}
