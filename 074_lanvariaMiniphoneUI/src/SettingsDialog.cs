@@ -36,7 +36,7 @@ namespace lanvaria.Miniphone.UI
             this.Controls.Add(lblTitle);
 
             txtLogin = AddField("Логин", new SFRoundTextBox(), 70, 463);
-            txtPassword = (SFRoundPassBox)AddField("Пароль", new SFRoundPassBox(), 124, 463);
+            txtPassword = AddField("Пароль", new SFRoundPassBox(), 124, 463);
             txtServer = AddField("Сервер", new SFRoundTextBox(), 178, 340);
             txtPort = AddField("Порт", new SFRoundTextBox(), 178, 110);
             txtPort.Left = 28 + 463 - 110;
