@@ -370,7 +370,7 @@ namespace lanvaria.UI.Classes
 								// The first word on a line is always placed, even when it is wider
 								// than the rectangle, so an overlong word takes a line of its own.
 								// The test is strict, so a word ending exactly at Right wraps.
-								if (lines[lines.Count - 1].Length == 0 || left + wordWidth < (float)Rectangle.Right)
+								if (lines[lines.Count - 1].Length == 0 || left + wordWidth < Rectangle.Right)
 								{
 									lines[lines.Count - 1] = lines[lines.Count - 1] + word;
 									EasyText easyText = new EasyText();
@@ -378,7 +378,7 @@ namespace lanvaria.UI.Classes
 									easyText.Text = word;
 									easyText.Left = left;
 									easyText.Line = lines.Count - 1;
-									easyText.Top = (float)easyText.Line * m_LineHeight + (float)Rectangle.Top;
+									easyText.Top = easyText.Line * m_LineHeight + Rectangle.Top;
 									easyText.Width = wordWidth;
 									easyText.FontStyle = currentStyle;
 									easyText.FontFamily = fontFamily;
@@ -405,7 +405,7 @@ namespace lanvaria.UI.Classes
 										}
 										break;
 									}
-									lineRests.Add((float)Rectangle.Right - left);
+									lineRests.Add(Rectangle.Right - left);
 									lineSpaces.Add(spaceCount);
 									spaceCount = 0;
 									left = Rectangle.Left;
@@ -415,7 +415,7 @@ namespace lanvaria.UI.Classes
 									easyText.Text = word;
 									easyText.Left = left;
 									easyText.Line = lines.Count - 1;
-									easyText.Top = (float)easyText.Line * m_LineHeight + (float)Rectangle.Top;
+									easyText.Top = easyText.Line * m_LineHeight + Rectangle.Top;
 									easyText.Width = wordWidth;
 									easyText.FontStyle = currentStyle;
 									easyText.FontFamily = fontFamily;
@@ -446,7 +446,7 @@ namespace lanvaria.UI.Classes
 									space.Text = " ";
 									space.Left = left;
 									space.Line = lines.Count - 1;
-									space.Top = (float)space.Line * m_LineHeight + (float)Rectangle.Top;
+									space.Top = space.Line * m_LineHeight + Rectangle.Top;
 									space.Width = spaceWidth;
 									space.FontStyle = currentStyle;
 									space.FontFamily = fontFamily;
@@ -486,7 +486,7 @@ namespace lanvaria.UI.Classes
 									}
 									else
 									{
-										lineRests.Add((float)Rectangle.Right - left);
+										lineRests.Add(Rectangle.Right - left);
 									}
 									lineSpaces.Add(spaceCount);
 									spaceCount = 0;
@@ -514,7 +514,7 @@ namespace lanvaria.UI.Classes
 											}
 											break;
 										}
-										lineRests.Add((float)Rectangle.Right - left);
+										lineRests.Add(Rectangle.Right - left);
 										lineSpaces.Add(spaceCount);
 									}
 									spaceCount = 0;
@@ -537,7 +537,7 @@ namespace lanvaria.UI.Classes
 											}
 											break;
 										}
-										lineRests.Add((float)Rectangle.Right - left);
+										lineRests.Add(Rectangle.Right - left);
 										lineSpaces.Add(spaceCount);
 									}
 									spaceCount = 0;
@@ -578,7 +578,7 @@ namespace lanvaria.UI.Classes
 									}
 									else
 									{
-										lineRests.Add((float)Rectangle.Right - left);
+										lineRests.Add(Rectangle.Right - left);
 									}
 									lineSpaces.Add(spaceCount);
 									spaceCount = 0;
@@ -679,7 +679,7 @@ namespace lanvaria.UI.Classes
 					}
 					else
 					{
-						lineRests.Add((float)Rectangle.Right - left);
+						lineRests.Add(Rectangle.Right - left);
 					}
 					lineSpaces.Add(spaceCount);
 					measure.Dispose();
@@ -689,9 +689,9 @@ namespace lanvaria.UI.Classes
 					// height.
 					if (lines[lines.Count - 1].Trim() == "" && tagCount > 0 && tags[tagCount - 1].Tagname != HTMLTag.TagName.Br)
 					{
-						return m_LineHeight * (float)(lines.Count - 1);
+						return m_LineHeight * (lines.Count - 1);
 					}
-					return m_LineHeight * (float)lines.Count;
+					return m_LineHeight * lines.Count;
 				}
 				catch
 				{

@@ -750,7 +750,7 @@ namespace lanvaria.UI.Components
 				if (enabled)
 				{
 					textRect.Offset(-1, -1);
-					var shadowColor = Color.FromArgb((int)shadowOpacity, Color.Black);
+					var shadowColor = Color.FromArgb(shadowOpacity, Color.Black);
 					graphics.DrawString(text, 
 						font, 
 						CStatic.GetBrush(shadowColor), 

@@ -271,9 +271,9 @@ namespace lanvaria.UI.Components
 
             //	Hover
             if (radio.Hover && radio.Down) {
-                graphics.FillPath(CStatic.GetBrush((byte)55, Color.Black), circle);
+                graphics.FillPath(CStatic.GetBrush(55, Color.Black), circle);
             } else if (radio.Hover) {
-                graphics.FillPath(CStatic.GetBrush((byte)25, Color.Black), circle);
+                graphics.FillPath(CStatic.GetBrush(25, Color.Black), circle);
             }
 
             //	Делаем блик сверху
