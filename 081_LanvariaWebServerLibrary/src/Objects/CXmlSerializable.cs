@@ -112,7 +112,7 @@ namespace Lanvaria.WebServerLibrary.Objects
                             w.WriteAttributeString("Type", InFields[i].FieldType.ToString());
                             w.WriteAttributeString("Inner", "1");
 
-                            MemoryStream sp = (fieldvalue as IXmlSerializable).ToXml() as MemoryStream;
+                            MemoryStream sp = (fieldvalue as IXmlSerializable).ToXml();
                             string s = Convert.ToBase64String(sp.ToArray());
                             sp.Close();
                             w.WriteCData(s);

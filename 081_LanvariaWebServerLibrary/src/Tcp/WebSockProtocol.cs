@@ -1222,8 +1222,8 @@ namespace Lanvaria.WebServerLibrary.Tcp
 			if ((bmessage.Length < m_MaxPackSize - 2) || !m_UseMultiframe)
 			{
 				byte[] bpayload = new byte[bmessage.Length + 2];
-				bpayload[0] = (byte)0x00;
-				bpayload[bpayload.Length - 1] = (byte)0xFF;
+				bpayload[0] = 0x00;
+				bpayload[bpayload.Length - 1] = 0xFF;
 
 				Array.Copy(bmessage, 0, bpayload, 1, bmessage.Length);
 

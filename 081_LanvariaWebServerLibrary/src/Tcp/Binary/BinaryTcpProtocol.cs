@@ -463,7 +463,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 
 				dt1 = (uint)Environment.TickCount - ticks;
 				// Remaining time left in the 10 s budget, never negative.
-				timeoutres = Math.Max(0, (int)timeout1 - (int)dt1);
+				timeoutres = Math.Max(0, timeout1 - (int)dt1);
 
 				wait_handles = new WaitHandle[] { ar.AsyncWaitHandle, m_TCP.StopEvent };
 				waitres = WaitHandle.WaitAny(wait_handles, timeoutres, false);
@@ -526,7 +526,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 			ar = sock.BeginConnect(remoteep, null, null);
 
 			dt1 = (uint)Environment.TickCount - ticks;
-			timeoutres = Math.Max(0, (int)timeout1 - (int)dt1);
+			timeoutres = Math.Max(0, timeout1 - (int)dt1);
 
 			wait_handles = new WaitHandle[] { ar.AsyncWaitHandle, m_TCP.StopEvent };
 			waitres = WaitHandle.WaitAny(wait_handles, timeoutres, false);
