@@ -1555,8 +1555,7 @@ namespace lanvaria.UI
 					m_SelectionStart = (tmp > 0 ? settings.CRLFs[tmp - 1] + 2 : 0);
 					if (m_SelectionLength != 0) { m_SelectionLength = 0; action = true; }
 
-					Size sz1 = this.ScrollToView();
-					if (sz1 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) SoftInvalidate();
 						Caret_SetCaret();
@@ -1570,8 +1569,7 @@ namespace lanvaria.UI
 					m_SelectionStart = (tmp < settings.CRLFs.Length - 1 ? settings.CRLFs[tmp] : m_MultilineText.Length);
 					if (m_SelectionLength != 0) { m_SelectionLength = 0; action = true; }
 
-					Size sz2 = this.ScrollToView();
-					if (sz2 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) SoftInvalidate();
 						Caret_SetCaret();
@@ -1587,8 +1585,7 @@ namespace lanvaria.UI
 
 					if (m_SelectionLength != 0) { m_SelectionLength = 0; action = true; }
 
-					Size sz3 = this.ScrollToView();
-					if (sz3 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) SoftInvalidate();
 						Caret_SetCaret();
@@ -1603,8 +1600,7 @@ namespace lanvaria.UI
 
 					if (m_SelectionLength != 0) { m_SelectionLength = 0; action = true; }
 
-					Size sz4 = this.ScrollToView();
-					if (sz4 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) this.SoftInvalidate();
 						Caret_SetCaret();
@@ -1618,8 +1614,7 @@ namespace lanvaria.UI
 					m_SelectionStart = CoorToCaret(pUp.X, pUp.Y - m_LineHeight);
 					if (m_SelectionLength != 0) { m_SelectionLength = 0; action = true; }
 
-					Size sz5 = this.ScrollToView();
-					if (sz5 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) SoftInvalidate();
 						Caret_SetCaret();
@@ -1633,8 +1628,7 @@ namespace lanvaria.UI
 					m_SelectionStart = CoorToCaret(pDown.X, pDown.Y + m_LineHeight);
 					if (m_SelectionLength != 0) { m_SelectionLength = 0; action = true; }
 
-					Size sz6 = this.ScrollToView();
-					if (sz6 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) SoftInvalidate();
 						Caret_SetCaret();
@@ -1648,8 +1642,7 @@ namespace lanvaria.UI
 						m_SelectionStart = 0; m_SelectionLength = 0; action = true;
 					}
 
-					Size sz7 = this.ScrollToView();
-					if (sz7 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) { this.SoftInvalidate(); Caret_SetCaret(); }
 					}
@@ -1662,8 +1655,7 @@ namespace lanvaria.UI
 						m_SelectionStart = this.m_MultilineText.Length; m_SelectionLength = 0; action = true;
 					}
 
-					Size sz123 = this.ScrollToView();
-					if (sz123 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) { this.SoftInvalidate(); Caret_SetCaret(); }
 					}
@@ -1692,8 +1684,7 @@ namespace lanvaria.UI
 
 					if (m_SelectionLength != tmp) { m_SelectionLength = tmp; action = true; }
 
-					Size sz22 = this.ScrollToView();
-					if (sz22 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) { this.SoftInvalidate(); Caret_SetCaret(); }
 					}
@@ -1708,8 +1699,7 @@ namespace lanvaria.UI
 
 					if (m_SelectionLength != tmp) { m_SelectionLength = tmp; action = true; }
 
-					Size sz222 = this.ScrollToView();
-					if (sz222 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) { this.SoftInvalidate(); Caret_SetCaret(); }
 					}
@@ -1725,8 +1715,7 @@ namespace lanvaria.UI
 
 					if (m_SelectionLength != tmp) { m_SelectionLength = tmp; action = true; }
 
-					Size sz234 = this.ScrollToView();
-					if (sz234 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) this.SoftInvalidate();
 						Caret_SetCaret();
@@ -1741,8 +1730,7 @@ namespace lanvaria.UI
 
 					if (m_SelectionLength != tmp) { m_SelectionLength = tmp; action = true; }
 
-					Size sz23 = this.ScrollToView();
-					if (sz23 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) this.SoftInvalidate();
 						Caret_SetCaret();
@@ -1758,8 +1746,7 @@ namespace lanvaria.UI
 
 					if (m_SelectionLength != tmp) { m_SelectionLength = tmp; action = true; }
 
-					Size sz1234 = this.ScrollToView();
-					if (sz1234 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) { this.SoftInvalidate(); Caret_SetCaret(); }
 					}
@@ -1772,8 +1759,7 @@ namespace lanvaria.UI
 					tmp = (tmp > 0 ? settings.CRLFs[tmp - 1] + 2 - m_SelectionStart : -m_SelectionStart);
 					if (m_SelectionLength != tmp) { m_SelectionLength = tmp; action = true; }
 
-					Size sz2354 = this.ScrollToView();
-					if (sz2354 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) { this.SoftInvalidate(); Caret_SetCaret(); }
 					}
@@ -1796,8 +1782,7 @@ namespace lanvaria.UI
 
 					if (scrollV.PageTop != tmp) { scrollV.PageTop = tmp; action = true; }
 
-					Size sz12 = this.ScrollToView();
-					if (sz12 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) this.SoftInvalidate();
 						Caret_SetCaret();
@@ -1820,8 +1805,7 @@ namespace lanvaria.UI
 
 					if (scrollV.PageTop != tmp) { scrollV.PageTop = tmp; action = true; }
 
-					Size sz24 = this.ScrollToView();
-					if (sz24 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) this.SoftInvalidate();
 						Caret_SetCaret();
@@ -1881,8 +1865,7 @@ namespace lanvaria.UI
 
 					if (m_SelectionLength != length) { m_SelectionLength = length; action = true; }
 
-					Size sz2542 = this.ScrollToView();
-					if (sz2542 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) { this.SoftInvalidate(); Caret_SetCaret(); }
 					}
@@ -1915,8 +1898,7 @@ namespace lanvaria.UI
 
 					if (m_SelectionLength != length) { m_SelectionLength = length; action = true; }
 
-					Size sz543 = this.ScrollToView();
-					if (sz543 == Size.Empty)
+					if (this.ScrollToView() == Size.Empty)
 					{
 						if (action) { this.SoftInvalidate(); Caret_SetCaret(); }
 					}
@@ -1933,7 +1915,7 @@ namespace lanvaria.UI
 
 					this.scrollV_OnScroll();
 
-					Size sz12345 = this.ScrollToView();
+					this.ScrollToView();
 					break;
 				#endregion
 				case Keys.PageDown | Keys.Shift:
@@ -1946,7 +1928,7 @@ namespace lanvaria.UI
 
 					this.scrollV_OnScroll();
 
-					Size sz234234 = this.ScrollToView();
+					this.ScrollToView();
 					break;
 				#endregion
 
