@@ -790,8 +790,8 @@ namespace lanvaria.UI
 				base.Text = str;
                 if (editValueChanged != null)
                 {
-                    EditValueChangedEventArgs e2 = new EditValueChangedEventArgs(str);
-                    editValueChanged(this, e2);
+                    EditValueChangedEventArgs args = new EditValueChangedEventArgs(str);
+                    editValueChanged(this, args);
                 }
 
                 // Внутреннее событие изменения текста
@@ -915,12 +915,12 @@ namespace lanvaria.UI
 				
 				float absLeftMarginMax = 0;
 
-				System.Drawing.Point p1 = new System.Drawing.Point(0, bw);
-				System.Drawing.Point p2 = new System.Drawing.Point(0, ClientRectangle.Height - bw);
+				System.Drawing.Point gradientTop = new System.Drawing.Point(0, bw);
+				System.Drawing.Point gradientBottom = new System.Drawing.Point(0, ClientRectangle.Height - bw);
 				
-				if ( p1 != p2)
+				if ( gradientTop != gradientBottom)
 				{
-					System.Drawing.Drawing2D.LinearGradientBrush grad = new System.Drawing.Drawing2D.LinearGradientBrush(p1, p2, Statics.ColorMix(Color.Black, back, absLeftMarginMax), back);
+					System.Drawing.Drawing2D.LinearGradientBrush grad = new System.Drawing.Drawing2D.LinearGradientBrush(gradientTop, gradientBottom, Statics.ColorMix(Color.Black, back, absLeftMarginMax), back);
 					e.Graphics.FillRectangle(grad, this.ClientRectangle);
 					grad.Dispose();
 				}
@@ -955,12 +955,12 @@ namespace lanvaria.UI
 					string post = text.Substring(m_SelectionStart + m_SelectionLength);
 
 					float sx = m_AbsLeftMargin + bw + marginLeft;
-					float sx2 = sx + mes.StrLen(pre);
+					float selX = sx + mes.StrLen(pre);
 					float selW = mes.StrLen(sel);
 					float sy = bw + caret_Y;
 					float sh = Height - 2 * (caret_Y) - 2 * bw;
 
-					strw = sx2 + selW + mes.StrLen(post);
+					strw = selX + selW + mes.StrLen(post);
 
 					System.Drawing.SolidBrush selBrush = new System.Drawing.SolidBrush(m_SelectColor);
 					try
@@ -968,8 +968,8 @@ namespace lanvaria.UI
 						// Clips the highlight rectangle to the text area so it does not paint over
 						// the border or the right button when the selection is scrolled out of
 						// view.
-						float sx_ = Math.Max(sx2, bw + marginLeft);
-						float selW_ = Math.Min(selW + sx2, ClientRectangle.Width - bw - marginLeft - rbw) - sx_;
+						float sx_ = Math.Max(selX, bw + marginLeft);
+						float selW_ = Math.Min(selW + selX, ClientRectangle.Width - bw - marginLeft - rbw) - sx_;
 
 						e.Graphics.FillRectangle(selBrush, sx_, sy, selW_, sh);
 					}
@@ -981,8 +981,8 @@ namespace lanvaria.UI
 					IntPtr dc = e.Graphics.GetHdc();
 					StrMeasure.SetBkMode(dc, 0); // Transparent
 					mes.DrawString(dc, pre, fore, sx, top, textRect);
-					mes.DrawString(dc, sel, m_SelectTextColor, sx2, top, textRect);
-					mes.DrawString(dc, post, fore, sx2 + selW, top, textRect);
+					mes.DrawString(dc, sel, m_SelectTextColor, selX, top, textRect);
+					mes.DrawString(dc, post, fore, selX + selW, top, textRect);
 					e.Graphics.ReleaseHdc(dc);
 				}
 				else
@@ -994,17 +994,17 @@ namespace lanvaria.UI
 					string post = text.Substring(m_SelectionStart);
 
 					float sx = m_AbsLeftMargin + bw + marginLeft;
-					float sx2 = sx + mes.StrLen(pre);
+					float selX = sx + mes.StrLen(pre);
 					float selW = mes.StrLen(sel);
 					float sy = bw + caret_Y;
 					float sh = Height - 2*(caret_Y) - 2*bw;
 
-					strw = sx2 + selW + mes.StrLen(post);
+					strw = selX + selW + mes.StrLen(post);
 					System.Drawing.SolidBrush selBrush = new System.Drawing.SolidBrush(m_SelectColor);
 					try
 					{
-						float sx_ = Math.Max(sx2, bw + marginLeft) + 1;
-						float selW_ = Math.Min(selW + sx2, ClientRectangle.Width - bw - marginLeft - rbw) - sx_;
+						float sx_ = Math.Max(selX, bw + marginLeft) + 1;
+						float selW_ = Math.Min(selW + selX, ClientRectangle.Width - bw - marginLeft - rbw) - sx_;
 						e.Graphics.FillRectangle(selBrush, sx_, sy, selW_, sh);
 					}
 					finally
@@ -1014,8 +1014,8 @@ namespace lanvaria.UI
 					IntPtr dc = e.Graphics.GetHdc();
 					StrMeasure.SetBkMode(dc, 0); // Transparent
 					mes.DrawString(dc, pre, fore, sx, top, textRect);
-					mes.DrawString(dc, sel, m_SelectTextColor, sx2, top, textRect);
-					mes.DrawString(dc, post, fore, sx2 + selW, top, textRect);
+					mes.DrawString(dc, sel, m_SelectTextColor, selX, top, textRect);
+					mes.DrawString(dc, post, fore, selX + selW, top, textRect);
 					e.Graphics.ReleaseHdc(dc);
 				}
 
@@ -1038,22 +1038,22 @@ namespace lanvaria.UI
 						// The source rectangle offset centres the ButtonUp image inside the
 						// rbw-wide strip at the right; the other state images are assumed to share
 						// ButtonUp's size.
-						int dx1 = this.Width - bw - (ButtonRight.ButtonUp.Width + rbw)/2;
-						int dy1 = (this.Height - ButtonRight.ButtonUp.Height)/2;
+						int imageLeft = this.Width - bw - (ButtonRight.ButtonUp.Width + rbw)/2;
+						int imageTop = (this.Height - ButtonRight.ButtonUp.Height)/2;
 
-						int w1 = ButtonRight.ButtonUp.Width;
-						int h1 = ButtonRight.ButtonUp.Height;
+						int imageWidth = ButtonRight.ButtonUp.Width;
+						int imageHeight = ButtonRight.ButtonUp.Height;
 
-						System.Drawing.Rectangle r = new System.Drawing.Rectangle(dx1, dy1, w1, h1);
-						System.Drawing.Rectangle r2 = new System.Drawing.Rectangle(this.Width - bw - rbw, bw, rbw, this.Height - 2*bw);
-						e.Graphics.DrawImage(bmp, r2.Left, r2.Top, new System.Drawing.Rectangle(r2.Left - r.Left, r2.Top - r.Top, r2.Width, r2.Height), System.Drawing.GraphicsUnit.Pixel);
+						System.Drawing.Rectangle imageRect = new System.Drawing.Rectangle(imageLeft, imageTop, imageWidth, imageHeight);
+						System.Drawing.Rectangle stripRect = new System.Drawing.Rectangle(this.Width - bw - rbw, bw, rbw, this.Height - 2*bw);
+						e.Graphics.DrawImage(bmp, stripRect.Left, stripRect.Top, new System.Drawing.Rectangle(stripRect.Left - imageRect.Left, stripRect.Top - imageRect.Top, stripRect.Width, stripRect.Height), System.Drawing.GraphicsUnit.Pixel);
 					}
 				}
 
 				int mrgX = 15;
 				// The edge fades are drawn only when the text area is at least 30px wide, so the
 				// two 15px fades never overlap.
-				if ( p1 != p2 && Width - 2 * bw - 2 * marginLeft - rbw >= 2 * mrgX)
+				if ( gradientTop != gradientBottom && Width - 2 * bw - 2 * marginLeft - rbw >= 2 * mrgX)
 				{
 					System.Drawing.Drawing2D.LinearGradientBrush[] gradm = new System.Drawing.Drawing2D.LinearGradientBrush[mrgX];
 					for ( int i = 0; i < mrgX; ++i )
@@ -1061,7 +1061,7 @@ namespace lanvaria.UI
 						// Alpha steps up evenly from 255*1/16 = 15 to 255*15/16 = 239 across the
 						// 15 one-pixel columns.
 						byte alph = (byte)(255 * (i + 1) / (mrgX + 1) );
-						gradm[i] = new System.Drawing.Drawing2D.LinearGradientBrush(p1, p2, System.Drawing.Color.FromArgb(alph, Statics.ColorMix(Color.Black, back, absLeftMarginMax)), System.Drawing.Color.FromArgb(alph, back));
+						gradm[i] = new System.Drawing.Drawing2D.LinearGradientBrush(gradientTop, gradientBottom, System.Drawing.Color.FromArgb(alph, Statics.ColorMix(Color.Black, back, absLeftMarginMax)), System.Drawing.Color.FromArgb(alph, back));
 					}
 
 					// A negative margin means text is hidden to the left, so the left fade goes
@@ -1070,8 +1070,8 @@ namespace lanvaria.UI
 					{
 						for ( int i = 0; i < mrgX; ++i )
 						{
-							System.Drawing.Rectangle r1 = new System.Drawing.Rectangle(bw + marginLeft + i, bw, 1, ClientRectangle.Height - 2 * bw);
-							e.Graphics.FillRectangle(gradm[mrgX - i - 1], r1);
+							System.Drawing.Rectangle column = new System.Drawing.Rectangle(bw + marginLeft + i, bw, 1, ClientRectangle.Height - 2 * bw);
+							e.Graphics.FillRectangle(gradm[mrgX - i - 1], column);
 						}
 					}
 
@@ -1081,8 +1081,8 @@ namespace lanvaria.UI
 					{
 						for ( int i = 0; i < mrgX; ++i )
 						{
-							System.Drawing.Rectangle r1 = new System.Drawing.Rectangle(Width - bw - marginLeft - rbw - mrgX + i, bw, 1, ClientRectangle.Height - 2 * bw);
-							e.Graphics.FillRectangle(gradm[i], r1);
+							System.Drawing.Rectangle column = new System.Drawing.Rectangle(Width - bw - marginLeft - rbw - mrgX + i, bw, 1, ClientRectangle.Height - 2 * bw);
+							e.Graphics.FillRectangle(gradm[i], column);
 						}
 					}
 

@@ -639,7 +639,7 @@ namespace lanvaria.UI
 			System.Collections.ArrayList lights = new System.Collections.ArrayList();
 			// A word is collected only while this is not -1. Every non-word character ends the
 			// current word and sets it back to -1 at the bottom of the loop.
-			int i1 = -1;		// if not in word = -1, else index of start of word
+			int wordStart = -1;		// if not in word = -1, else index of start of word
 			int count = text.Length;
 			for (int i = 0; i < count; i++)
 			{
@@ -647,14 +647,14 @@ namespace lanvaria.UI
 				// if char is letter, digit or '_' or '#'
 				if (((ch >= '@') && (ch <= 'Z') || (ch >= 'a') && (ch <= 'z') || (ch >= '0') && (ch <= '9') || ch == '_' || ch == '#'))
 				{
-					if (i1 == -1)
-						i1 = i;
+					if (wordStart == -1)
+						wordStart = i;
 				}
 				else
 				{
-					// The word ends at i, so its length is i - i1. It is checked before the
+					// The word ends at i, so its length is i - wordStart. It is checked before the
 					// current character is handled, because the branches below may move i forward.
-					if (i1 != -1)
+					if (wordStart != -1)
 					{
 						// binary search of word in arr of keywords
 						int j, r = -1, k = KWords.Length;
@@ -664,7 +664,7 @@ namespace lanvaria.UI
 							j = (k + r) / 2;
 							// Uses the case-folding overload, so "SELECT" and "Select" both match
 							// "select".
-							int compare = Compare(text, i1, i - i1, KWords[j]);
+							int compare = Compare(text, wordStart, i - wordStart, KWords[j]);
 							if (compare > 0)
 								r = j;
 							else if (compare < 0)
@@ -679,8 +679,8 @@ namespace lanvaria.UI
 						if (found)
 						{
 							StrMeasure.CLight ltSQLKey = new StrMeasure.CLight();
-							ltSQLKey.Index = i1;
-							ltSQLKey.Count = i - i1;
+							ltSQLKey.Index = wordStart;
+							ltSQLKey.Count = i - wordStart;
 							// Colors holds codes 1 to 5, and subtracting one turns the code into
 							// an index into ColorTable.
 							ltSQLKey.Color = ColorTable[Colors[j] - 1];
@@ -854,12 +854,12 @@ namespace lanvaria.UI
 							}
 						}
 					}
-					i1 = -1;
+					wordStart = -1;
 				}
 			}
 			// A word that runs to the very end of the text has no trailing character to end it, so
-			// it is looked up here with length count - i1.
-			if (i1 != -1)
+			// it is looked up here with length count - wordStart.
+			if (wordStart != -1)
 			{
 				// binary search
 				int i, r = -1, k = KWords.Length;
@@ -867,7 +867,7 @@ namespace lanvaria.UI
 				do
 				{
 					i = (k + r) / 2;
-					int compare = Compare(text, i1, count - i1, KWords[i]);
+					int compare = Compare(text, wordStart, count - wordStart, KWords[i]);
 					if (compare > 0)
 						r = i;
 					else if (compare < 0)
@@ -881,8 +881,8 @@ namespace lanvaria.UI
 				if (found)
 				{
 					StrMeasure.CLight ltSQLKey = new StrMeasure.CLight();
-					ltSQLKey.Index = i1;
-					ltSQLKey.Count = count - i1;
+					ltSQLKey.Index = wordStart;
+					ltSQLKey.Count = count - wordStart;
 					ltSQLKey.Color = ColorTable[Colors[i] - 1];
 					lights.Add(ltSQLKey);
 				}
