@@ -716,33 +716,33 @@ namespace Lanvaria.WebServerLibrary.Tcp
 				switch (b2PayloadLenth7)
 				{
 					case 126:
-						byte[] b126 = new byte[2];
-						Array.Copy(bytes, 2, b126, 0, 2);
+						byte[] length16 = new byte[2];
+						Array.Copy(bytes, 2, length16, 0, 2);
 						if (BitConverter.IsLittleEndian)
 						{
-							byte b = b126[0];
-							b126[0] = b126[1];
-							b126[1] = b;
+							byte b = length16[0];
+							length16[0] = length16[1];
+							length16[1] = b;
 						}
 
-						payload_len = BitConverter.ToUInt16(b126, 0);
+						payload_len = BitConverter.ToUInt16(length16, 0);
 						fbytes_size += (int)payload_len;
 						break;
 
 					case 127:
-						byte[] b127 = new byte[8];
-						Array.Copy(bytes, 2, b127, 0, 8);
+						byte[] length64 = new byte[8];
+						Array.Copy(bytes, 2, length64, 0, 8);
 						if (BitConverter.IsLittleEndian)
 						{
 							for (int bi = 0; bi < 4; bi++)
 							{
-								byte b = b127[bi];
-								b127[bi] = b127[7 - bi];
-								b127[7 - bi] = b;
+								byte b = length64[bi];
+								length64[bi] = length64[7 - bi];
+								length64[7 - bi] = b;
 							}
 						}
 
-						payload_len = BitConverter.ToInt64(b127, 0);
+						payload_len = BitConverter.ToInt64(length64, 0);
 						fbytes_size += (int)payload_len;
 						break;
 

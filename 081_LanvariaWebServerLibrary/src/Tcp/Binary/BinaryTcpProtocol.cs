@@ -442,8 +442,8 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 			{
 			string addrs = address;
 			int port1 = port;
-			int timeout1 = 10000;
-			uint dt1 = 0;
+			int timeout = 10000;
+			uint elapsed = 0;
 			int timeoutres = 0;
 			uint ticks = (uint)Environment.TickCount;
 			IPAddress ip = null;
@@ -461,9 +461,9 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				// конвертирование addrs в ip через dns
 				ar = Dns.BeginGetHostEntry(addrs, null, null);
 
-				dt1 = (uint)Environment.TickCount - ticks;
+				elapsed = (uint)Environment.TickCount - ticks;
 				// Remaining time left in the 10 s budget, never negative.
-				timeoutres = Math.Max(0, timeout1 - (int)dt1);
+				timeoutres = Math.Max(0, timeout - (int)elapsed);
 
 				wait_handles = new WaitHandle[] { ar.AsyncWaitHandle, m_TCP.StopEvent };
 				waitres = WaitHandle.WaitAny(wait_handles, timeoutres, false);
@@ -511,8 +511,8 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 		/// <returns>соединение</returns>
 		public CBinaryTcpConnection ConnectToServer(IPEndPoint remoteep, object queryhandler)
 			{
-			int timeout1 = 10000;
-			uint dt1 = 0;
+			int timeout = 10000;
+			uint elapsed = 0;
 			int timeoutres = 0;
 			uint ticks = (uint)Environment.TickCount;
 			IAsyncResult ar = null;
@@ -525,8 +525,8 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 			sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			ar = sock.BeginConnect(remoteep, null, null);
 
-			dt1 = (uint)Environment.TickCount - ticks;
-			timeoutres = Math.Max(0, timeout1 - (int)dt1);
+			elapsed = (uint)Environment.TickCount - ticks;
+			timeoutres = Math.Max(0, timeout - (int)elapsed);
 
 			wait_handles = new WaitHandle[] { ar.AsyncWaitHandle, m_TCP.StopEvent };
 			waitres = WaitHandle.WaitAny(wait_handles, timeoutres, false);
@@ -664,9 +664,9 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				lock (((ICollection)infos).SyncRoot)
 					{
 					bool found = false;
-					for (int i1 = 0; i1 < infos.Count; i1++)
+					for (int i = 0; i < infos.Count; i++)
 						{
-						MultiSockThreadInfo info = infos[i1];
+						MultiSockThreadInfo info = infos[i];
 						lock (((ICollection)info.socksXX).SyncRoot)
 							{
 							// возможна ситуация, когда на любое число elm-ов список socks у info обнулится
@@ -859,40 +859,40 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 
 			TcpConnection tcp = new TcpConnection();
 			sock = conn.sock.GetRealSocket();
-			uint dt1 = 0;
-			uint dt2 = 0;
-			uint lastlog_tick2 = 0;
+			uint lastClearTick = 0;
+			uint iterationTime = 0;
+			uint lastIterationTick = 0;
 			Queue dqueue = new Queue();
 			try
 				{
 				while (true)
 					{
-					uint ticks1 = (uint)Environment.TickCount;
+					uint now = (uint)Environment.TickCount;
 
 					if (m_LogListener)
 						{
-						dt2 = ticks1 - lastlog_tick2;
-						if (dt2 > 1000)
+						iterationTime = now - lastIterationTick;
+						if (iterationTime > 1000)
 							{
-							if(lastlog_tick2 != 0) TcpLogWrite(string.Format("WARNING! Sock listener thread iteration over {0} ms", dt2));
+							if(lastIterationTick != 0) TcpLogWrite(string.Format("WARNING! Sock listener thread iteration over {0} ms", iterationTime));
 							}
-						lastlog_tick2 = ticks1;
+						lastIterationTick = now;
 						}
 
-					// Runs the clear callback at most once per m_ClearTimeout; because dt1 starts
+					// Runs the clear callback at most once per m_ClearTimeout; because lastClearTick starts
 					// at 0, it also runs on the first pass.
-					if (ticks1 - dt1 > m_ClearTimeout)
+					if (now - lastClearTick > m_ClearTimeout)
 						{
-						dt1 = ticks1;
+						lastClearTick = now;
 						SockSingleReaderClearTick(conn, threadinfo);
 						}
-					ArrayList list1 = new ArrayList();
-					list1.Add(sock);
+					ArrayList readList = new ArrayList();
+					readList.Add(sock);
 					// A 500 ms Select timeout lets the loop reach the clear tick and the timing
 					// checks even when the socket is idle.
-					Socket.Select(list1, null, null, 500000);
+					Socket.Select(readList, null, null, 500000);
 
-					if (list1.Count > 0)
+					if (readList.Count > 0)
 						{
 						EReadResult res;
 						res = ReadSockFuncSingle(conn.sock, conn, threadinfo, dqueue);
@@ -983,7 +983,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 		/// <returns></returns>
 		protected EPacketReceiveMode CheckPacket(CBinaryTcpConnection conn, Queue dqueue, ref byte[] header, ref byte[] content)
 			{
-			byte[] data1 = null;
+			byte[] chunk = null;
 
 			int curlen = conn.internal_CurrentDataLen;
 
@@ -1000,13 +1000,13 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 			int dpos = 0;
 
 			// собираем пакет
-			data1 = (dqueue.Peek() as CPartialData).data;
+			chunk = (dqueue.Peek() as CPartialData).data;
 			// When the first chunk already holds the whole header, that chunk is passed to
 			// CheckHeader as is, so headerbytes may be longer than m_PacketHeaderSize and may
 			// carry body bytes after the header.
-			if (data1.Length >= m_PacketHeaderSize)
+			if (chunk.Length >= m_PacketHeaderSize)
 				{
-				headerbytes = data1;
+				headerbytes = chunk;
 				}
 			else
 				{
@@ -1015,15 +1015,15 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				// the queue ends in its original order while the first header bytes are copied
 				// out. Example: header 8, chunks of 3 and 10 bytes give 3 bytes from the first
 				// chunk and 5 from the second.
-				for (int i1 = 0, cc1 = dqueue.Count; i1 < cc1; i1++)
+				for (int i = 0, chunkCount = dqueue.Count; i < chunkCount; i++)
 					{
 					CPartialData curdata = dqueue.Dequeue() as CPartialData;
 					if (dpos < m_PacketHeaderSize)
 						{
-						data1 = curdata.data;
-						int needlen = Math.Min(m_PacketHeaderSize - dpos, data1.Length);
+						chunk = curdata.data;
+						int needlen = Math.Min(m_PacketHeaderSize - dpos, chunk.Length);
 
-						Array.Copy(data1, 0, headerbytes, dpos, needlen);
+						Array.Copy(chunk, 0, headerbytes, dpos, needlen);
 						dpos += needlen;
 						}
 					dqueue.Enqueue(curdata);
@@ -1057,8 +1057,8 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 			while (dpos < finalbodysize || bodypos > 0)
 				{
 				CPartialData curdata = dqueue.Peek() as CPartialData;
-				data1 = curdata.data;
-				int curdata_total = data1.Length;
+				chunk = curdata.data;
+				int curdata_total = chunk.Length;
 				// все пакеты суммарно на bodypos больше
 				int curfreedata = Math.Max(0, curdata_total - bodypos);
 				int neednow = Math.Min(bodypos, curdata_total);
@@ -1069,7 +1069,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				curfreedata = Math.Min(finalbodysize - dpos, curfreedata);
 				if (neednow < curdata_total && curfreedata > 0)
 					{
-					Array.Copy(data1, neednow, content, dpos, curfreedata);
+					Array.Copy(chunk, neednow, content, dpos, curfreedata);
 					dpos += curfreedata;
 					}
 				// Bytes left over after the header and body parts belong to the next packet; the
@@ -1079,9 +1079,9 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				if (left_data > 0)
 					{
 					// можно запрашивать body только пакетом
-					byte[] newdata1 = new byte[left_data];
-					Array.Copy(data1, curdata_total - left_data, newdata1, 0, left_data);
-					curdata.data = newdata1;
+					byte[] rest = new byte[left_data];
+					Array.Copy(chunk, curdata_total - left_data, rest, 0, left_data);
+					curdata.data = rest;
 					// Only the consumed bytes are subtracted, so internal_CurrentDataLen keeps
 					// matching the total size of the queued chunks.
 					conn.internal_CurrentDataLen -= (curdata_total - left_data);
@@ -1159,8 +1159,8 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				m_ConnectionsH.Remove(conn.handle);
 				}
 
-			System.Net.Sockets.SocketException se1 = new System.Net.Sockets.SocketException(10053);
-			ClearWaitersOnSocketFinish(conn, se1);
+			System.Net.Sockets.SocketException connectionAborted = new System.Net.Sockets.SocketException(10053);
+			ClearWaitersOnSocketFinish(conn, connectionAborted);
 			ClearPerformersOnSocketFinish(conn);
 
 			if (conn.LogTransport) TcpLogWrite(string.Format("Connection! Finished"));
@@ -1219,7 +1219,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 		protected void SockMultiReaderFunc(object[] param)
 			{
 			MultiSockThreadInfo info = param[0] as MultiSockThreadInfo;
-			IPEndPoint ep1 = null;
+			IPEndPoint ep = null;
 			if (m_LogListener) TcpLogWrite(string.Format("Started multisock listener thread on '{0}', ep {1}", m_Name, info.endpoint));
 
 			object threadinfo = SockMultiReaderThreadStarted(info);
@@ -1230,24 +1230,24 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				Dictionary<int, Queue> datasXX = info.datasXX;
 
 				int port1 = info.port;
-				ep1 = info.endpoint;
+				ep = info.endpoint;
 				TcpConnection tcp = new TcpConnection();
 
 				CReadStat stat = new CReadStat();
 
 				while (true)
 					{
-					uint ticks1 = (uint)Environment.TickCount;
+					uint cycleStart = (uint)Environment.TickCount;
 
 					if (m_LogListener)
 						{
-						uint statdx = ticks1 - stat.lasttick;
+						uint statdx = cycleStart - stat.lasttick;
 						if (statdx > 1000 && stat.lasttick != 0)
 							{
 							TcpLogWrite(string.Format("WARNING! MultiSock listener thread cycle iteration lasted {0} ms. ReadCnt {1}. Parts {2}. Packs {3}", statdx, stat.lastsockcnt, stat.lastparts, stat.lastpackets));
 							}
-						stat.lasttick = ticks1;
-						stat.logtick = ticks1;
+						stat.lasttick = cycleStart;
+						stat.logtick = cycleStart;
 						}
 
 					stat.lastsockcnt = 0;
@@ -1255,19 +1255,19 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 					stat.lastparts = 0;
 					stat.lastpackets = 0;
 
-					if (ticks1 - stat.lastcleartick > m_ClearTimeout)
+					if (cycleStart - stat.lastcleartick > m_ClearTimeout)
 						{
-						stat.lastcleartick = ticks1;
+						stat.lastcleartick = cycleStart;
 						SockMultiReaderClearTick(info, threadinfo);
 						if (m_LogListener)
 							{
-							uint t4 = (uint)Environment.TickCount;
-							uint statdx = t4 - stat.logtick;
+							uint now = (uint)Environment.TickCount;
+							uint statdx = now - stat.logtick;
 							if (statdx > 500)
 								{
 								TcpLogWrite(string.Format("WARNING! MultiSock listener thread clear operation lasted {0} ms", statdx));
 								}
-							stat.logtick = t4;
+							stat.logtick = now;
 							}
 						}
 
@@ -1276,22 +1276,22 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 
 					lock (((ICollection)socksXX).SyncRoot)
 						{
-						for (int i1 = 0; i1 < socksXX.Count; i1++)
+						for (int i = 0; i < socksXX.Count; i++)
 							{
-							ISocketLike csock = socksXX[i1];
+							ISocketLike csock = socksXX[i];
 							listXX.Add(csock.GetRealSocket());
 							}
 						}
 
 					if (m_LogListener)
 						{
-						uint t4 = (uint)Environment.TickCount;
-						uint statdx = t4 - stat.logtick;
+						uint now = (uint)Environment.TickCount;
+						uint statdx = now - stat.logtick;
 						if (statdx > 200)
 							{
 							TcpLogWrite(string.Format("WARNING! MultiSock listener thread createlist operation lasted {0} ms", statdx));
 							}
-						stat.logtick = t4;
+						stat.logtick = now;
 						}
 
 					// When every socket has gone, the thread ends; StartHandleConnection never
@@ -1304,9 +1304,9 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 
 					// A summary line is written every 5 minutes whether or not listener logging is
 					// on.
-					if (ticks1 - stat.lastlog > 5 * 60 * 1000)
+					if (cycleStart - stat.lastlog > 5 * 60 * 1000)
 						{
-						stat.lastlog = ticks1;
+						stat.lastlog = cycleStart;
 						TcpLogWrite(string.Format("MultiSock info. Socks: {0}, Bytes: {1}, Packs: {2}", listXX.Count, stat.readbytes, stat.readpackets));
 						}
 
@@ -1317,13 +1317,13 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 
 						if (m_LogListener)
 							{
-							uint t4 = (uint)Environment.TickCount;
-							uint statdx = t4 - stat.logtick;
+							uint now = (uint)Environment.TickCount;
+							uint statdx = now - stat.logtick;
 							if (statdx > 600)
 								{
 								TcpLogWrite(string.Format("WARNING! MultiSock listener thread select operation lasted {0} ms", statdx));
 								}
-							stat.logtick = t4;
+							stat.logtick = now;
 							}
 
 						stat.lastsockcnt = (uint)listXX.Count;
@@ -1404,7 +1404,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 					{
 					// The thread removes its own info so StartHandleConnection no longer offers it
 					// for new sockets.
-					infosX = m_MultiThreads[ep1];
+					infosX = m_MultiThreads[ep];
 					}
 				if (infosX != null) lock (((ICollection)infosX).SyncRoot) infosX.Remove(info);
 
@@ -1564,15 +1564,15 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				int toall = packetbytes.Length;
 				while (curpos < toall)
 					{
-					ArrayList list1 = new ArrayList();
-					list1.Add(conn.sock.GetRealSocket());
-					ArrayList list2 = new ArrayList();
-					list2.Add(conn.sock.GetRealSocket());
+					ArrayList writeList = new ArrayList();
+					writeList.Add(conn.sock.GetRealSocket());
+					ArrayList errorList = new ArrayList();
+					errorList.Add(conn.sock.GetRealSocket());
 					// Waits up to 100 ms for writability or an error; when neither happens the
 					// loop simply retries, so a stalled peer keeps this thread waiting inside the
 					// lock.
-					Socket.Select(null, list1, list2, 100000);
-					if (list1.Count == 1)
+					Socket.Select(null, writeList, errorList, 100000);
+					if (writeList.Count == 1)
 						{
 						// Send may accept only part of the buffer, so the position advances by the
 						// count actually sent.
@@ -1580,7 +1580,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 						curpos += recvcnt;
 						if (conn.LogDebug) TcpLogWrite(string.Format("            write cycle. sent:{0}, totalsent:{1}, tosend:{2}", recvcnt, curpos, toall));
 						}
-					else if (list2.Count == 1)
+					else if (errorList.Count == 1)
 						{
 						throw new BinaryTcpException("Sock error while sending");
 						}
