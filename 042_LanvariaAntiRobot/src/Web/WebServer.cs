@@ -1771,14 +1771,14 @@ namespace Lanvaria.AntiRobot.Web
 			foreach(string h in each)
 			{
 				SipHeader sh = new SipHeader();
-				int ptr1 = 0;
-				string shName = SipHeader.GetHeaderName(h, ref ptr1);
+				int headerPos = 0;
+				string shName = SipHeader.GetHeaderName(h, ref headerPos);
 				if(shName != "")
 				{
-					ptr1++;
-					if(ptr1 < h.Length)
+					headerPos++;
+					if(headerPos < h.Length)
 					{
-						string shValue = h.Substring(ptr1).Trim();
+						string shValue = h.Substring(headerPos).Trim();
 						if (sh.ParseHeaderValue(shValue))
 						{
 							sh.HeaderName = shName;
