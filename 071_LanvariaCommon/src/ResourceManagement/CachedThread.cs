@@ -130,10 +130,10 @@ namespace Lanvaria.Common.ResourceManagement
                 m_ObjectThread.Name = String.Format("poolThread #{0}({1})", cn, tid);
 
                 tid = Thread.CurrentThread.ManagedThreadId;
-                bool flag2 = false;
-                // flag2 is never set in this method, so the loop ends through an exception or
+                bool finished = false;
+                // finished is never set in this method, so the loop ends through an exception or
                 // abort, or once the runtime's shutdown has started (a job may reset its abort).
-                while (!flag2 && !Environment.HasShutdownStarted)
+                while (!finished && !Environment.HasShutdownStarted)
                 {
                     // A ManualResetEvent stays signalled until the Reset below, so one Set runs
                     // exactly one pass of the loop.
