@@ -27,8 +27,7 @@ namespace Lanvaria.Common.Timers
 			{
 				// Raw ticks over Frequency gives seconds; at 10,000,000 ticks per second,
 				// 25,000,000 ticks is 2.5 s.
-				double result = (double) m_stopWatch.ElapsedTicks/Stopwatch.Frequency;
-				return result;
+				return (double) m_stopWatch.ElapsedTicks/Stopwatch.Frequency;
 			}
 		}
 
@@ -36,8 +35,7 @@ namespace Lanvaria.Common.Timers
 		{
 			get
 			{
-				double result = 1000.0*m_stopWatch.ElapsedTicks/Stopwatch.Frequency;
-				return result;
+				return 1000.0*m_stopWatch.ElapsedTicks/Stopwatch.Frequency;
 			}
 		}
 
@@ -45,8 +43,7 @@ namespace Lanvaria.Common.Timers
 		{
 			get
 			{
-				double result = 1000000.0*m_stopWatch.ElapsedTicks/Stopwatch.Frequency;
-				return result;
+				return 1000000.0*m_stopWatch.ElapsedTicks/Stopwatch.Frequency;
 			}
 		}
 	}
