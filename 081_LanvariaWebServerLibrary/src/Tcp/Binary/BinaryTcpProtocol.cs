@@ -440,8 +440,6 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 		/// <returns>Объект соединения</returns>
 		public CBinaryTcpConnection ConnectToServer(string address, ushort port, object queryhandler)
 			{
-			string addrs = address;
-			int port1 = port;
 			int timeout = 10000;
 			uint elapsed = 0;
 			int timeoutres = 0;
@@ -458,8 +456,8 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				}
 			catch
 				{
-				// конвертирование addrs в ip через dns
-				ar = Dns.BeginGetHostEntry(addrs, null, null);
+				// конвертирование address в ip через dns
+				ar = Dns.BeginGetHostEntry(address, null, null);
 
 				elapsed = (uint)Environment.TickCount - ticks;
 				// Remaining time left in the 10 s budget, never negative.
@@ -499,7 +497,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 					}
 				}
 
-			ep = new IPEndPoint(ip, port1);
+			ep = new IPEndPoint(ip, port);
 			return ConnectToServer(ep, queryhandler);
 			}
 
@@ -1229,7 +1227,6 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 				Dictionary<int, CBinaryTcpConnection> connsXX = info.connsXX;
 				Dictionary<int, Queue> datasXX = info.datasXX;
 
-				int port1 = info.port;
 				ep = info.endpoint;
 				TcpConnection tcp = new TcpConnection();
 
@@ -1272,7 +1269,6 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 						}
 
 					ArrayList listXX = new ArrayList();
-					uint t1 = (uint)Environment.TickCount;
 
 					lock (((ICollection)socksXX).SyncRoot)
 						{
