@@ -488,9 +488,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 						{
 						throw new Exception("Aborted");
 						}
-					// 258 is the value WaitHandle.WaitAny returns on timeout
-					// (WaitHandle.WaitTimeout).
-					case 258:
+					case WaitHandle.WaitTimeout:
 						{
 						throw new Exception("Resolve Domain Timeout");
 						}
@@ -550,7 +548,7 @@ namespace Lanvaria.WebServerLibrary.Tcp.Binary
 					sock.Close();
 					throw new Exception("Aborted");
 					}
-				case 258:
+				case WaitHandle.WaitTimeout:
 					{
 					sock.Close();
 					throw new Exception("Sock Connect Timeout");
