@@ -213,8 +213,7 @@ namespace Lanvaria.Network.IPHelp
                     {
                         // dwAddr is already in network byte order, which is what this IPAddress
                         // constructor expects for its long argument.
-                        IPAddress result1 = new IPAddress(row.dwAddr);
-                        return result1;
+                        return new IPAddress(row.dwAddr);
                     }
                 }
             }
