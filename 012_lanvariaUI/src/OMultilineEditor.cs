@@ -723,14 +723,14 @@ namespace lanvaria.UI
 				// Break positions in newText, wrapped by the sentinels -2 and newText.Length. With
 				// -2, the first piece starts at -2 + 2 = 0. Example: "x\r\ny" gives {-2, 1, 4},
 				// which splits into "x" and "y".
-				ArrayList tmp = new ArrayList(); tmp.Add(-2); int index1 = 0, index2 = 0;
+				ArrayList tmp = new ArrayList(); tmp.Add(-2); int breakAt = 0, searchFrom = 0;
 
 				do
 				{
-					index1 = newText.IndexOf("\r\n", index2);
+					breakAt = newText.IndexOf("\r\n", searchFrom);
 
-					if (index1 != -1) { tmp.Add(index1); index2 = index1 + 2; }
-				} while (index1 != -1); tmp.Add(newText.Length);
+					if (breakAt != -1) { tmp.Add(breakAt); searchFrom = breakAt + 2; }
+				} while (breakAt != -1); tmp.Add(newText.Length);
 				#endregion
 
 				#region create new substintg
@@ -740,15 +740,15 @@ namespace lanvaria.UI
 				{
 					int l = (int)tmp[i] + 2, r = (int)tmp[i + 1] - l;
 
-					string tmp2 = newText.Substring(l, r);
+					string lineText = newText.Substring(l, r);
 
 					// The first new line gets the old head and the last new line gets the old
 					// tail. When newText has no break, both join into one line.
-					if (i == 0) tmp2 = line1 + tmp2;
-					if (i == tmp.Count - 2) tmp2 = tmp2 += line2;
+					if (i == 0) lineText = line1 + lineText;
+					if (i == tmp.Count - 2) lineText = lineText += line2;
 
-					newSubText_Ar[i] = tmp2;
-					newSubText_Wd[i] = mes.SubStrLenTabs(tmp2, 0, tmp2.Length, settings.TabWidth, 0F);
+					newSubText_Ar[i] = lineText;
+					newSubText_Wd[i] = mes.SubStrLenTabs(lineText, 0, lineText.Length, settings.TabWidth, 0F);
 				}
 				#endregion
 
@@ -770,15 +770,15 @@ namespace lanvaria.UI
 					crlfs[i] = settings.CRLFs[i]; widths[i] = settings.Widths[i];
 				}
 
-				int j2 = (b == 0 ? 0 : crlfs[b - 1] + 2);
+				int lineStart = (b == 0 ? 0 : crlfs[b - 1] + 2);
 
 				for (int i = 0; i < newSubText_Ar.Length; i++)
 				{
-					int j3 = j2 + newSubText_Ar[i].Length;
+					int lineEnd = lineStart + newSubText_Ar[i].Length;
 
 					// The break positions of the new lines are counted from the start of line b,
 					// each line length plus 2 for its "\r\n".
-					crlfs[b + i] = j3; j2 = j3 + 2; widths[b + i] = newSubText_Wd[i];
+					crlfs[b + i] = lineEnd; lineStart = lineEnd + 2; widths[b + i] = newSubText_Wd[i];
 				}
 
 				// offset is how far the later lines move in the arrays. offset_ is how far their
@@ -2043,20 +2043,20 @@ namespace lanvaria.UI
 					start = CoorToCaret(e.X, e.Y); length = 0;
 				}
 
-				// action1 is true when the caret end moved. action2 is true when the selected
+				// caretMoved is true when the caret end moved. selectionChanged is true when the selected
 				// range changed.
-				bool action1 = !(((m_SelectionStart) + m_SelectionLength) == (start + length));
+				bool caretMoved = !(((m_SelectionStart) + m_SelectionLength) == (start + length));
 
-				bool action2 = this.SelChanged(m_SelectionStart, m_SelectionLength, start, length);
+				bool selectionChanged = this.SelChanged(m_SelectionStart, m_SelectionLength, start, length);
 
 				m_SelectionStart = start; m_SelectionLength = length;
 
 				Size sz = this.ScrollToView();
 				if (sz == Size.Empty)
 				{
-					if (action2) this.SoftInvalidate();
+					if (selectionChanged) this.SoftInvalidate();
 				}
-				if (action1) Caret_SetCaret();
+				if (caretMoved) Caret_SetCaret();
 			}
 
 			if (e.Button == MouseButtons.Right && this.m_Focused) ShowMenu(new Point(e.X, e.Y));
@@ -2217,7 +2217,7 @@ namespace lanvaria.UI
 
 				int BW = (m_BorderWidth > 0 ? m_BorderWidth : 1);
 
-				Rectangle rect2 = new Rectangle(BW / 2, BW / 2, ClientRectangle.Width - BW + 1, ClientRectangle.Height - BW + 1);
+				Rectangle borderRect = new Rectangle(BW / 2, BW / 2, ClientRectangle.Width - BW + 1, ClientRectangle.Height - BW + 1);
 				Color tmpBGC = (Enabled || m_DisabledBackColor == Color.Empty ? BackColor : m_DisabledBackColor);
 
 				// GDI COLORREF layout is 0x00BBGGRR. Red is in the low byte.
@@ -2229,7 +2229,7 @@ namespace lanvaria.UI
 
 				// One GDI Rectangle call draws the border with the pen and fills the background
 				// with the brush.
-				Gdi32.Rectangle(hDC, rect2.Left, rect2.Top, rect2.Right, rect2.Bottom);
+				Gdi32.Rectangle(hDC, borderRect.Left, borderRect.Top, borderRect.Right, borderRect.Bottom);
 
 				// 0 selects transparent text background, so text drawn over the selection fill
 				// keeps that fill.
