@@ -668,14 +668,14 @@ namespace lanvaria.UI.Classes
 								active_color=aTags[k].Color;
 						}
 
-						int k1=i;
+						int alignTag=i;
 						// Alignment uses the same backward search: the nearest open tag with an
 						// explicit alignment, or else left.
-						for(; k1>=0 && (aTags[k1].Align==HTMLTag.TextAlign.Inherit || aTags[k1].Tagname==HTMLTag.TagName.Noname) ;k1--);
-						if(k1<0)
+						for(; alignTag>=0 && (aTags[alignTag].Align==HTMLTag.TextAlign.Inherit || aTags[alignTag].Tagname==HTMLTag.TagName.Noname) ;alignTag--);
+						if(alignTag<0)
 							active_align=base_align;
 						else
-							active_align=aTags[k1].Align;
+							active_align=aTags[alignTag].Align;
 					}
 				}
 

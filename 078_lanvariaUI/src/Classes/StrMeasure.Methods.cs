@@ -104,7 +104,7 @@ namespace lanvaria.UI.Classes
 				while (indexCR != -1)
 				{
 					indexCR = (crlfs == null)? str.IndexOf("\r\n", indexCRCR):crlfs[row];
-					int to2 = ((indexCR != -1)? indexCR:end);
+					int rowEnd = ((indexCR != -1)? indexCR:end);
 
 					// Rows outside the visible band only advance y and the offset; the loop stops
 					// at the first row below it.
@@ -112,9 +112,9 @@ namespace lanvaria.UI.Classes
 					{
 						if (row > maxrow) break;
 						y += lineHeight;
-						to = to2;
+						to = rowEnd;
 					}
-					else if (to2 == indexCRCR)
+					else if (rowEnd == indexCRCR)
 					{
 						if (widths != null)
 						{
@@ -126,7 +126,7 @@ namespace lanvaria.UI.Classes
 					{
 						// One logical row can produce several visual lines when it is wrapped at
 						// size_cx.
-						while (to < to2)
+						while (to < rowEnd)
 						{
 							int tLeft = to;
 							int lefti = 0;
@@ -157,7 +157,7 @@ namespace lanvaria.UI.Classes
 									left += m_Widths[chr];
 								}
 							}
-							while (left <= size_cx && to < to2);
+							while (left <= size_cx && to < rowEnd);
 
 							if (widths != null)
 							{
@@ -178,7 +178,7 @@ namespace lanvaria.UI.Classes
 
 							// When the row continues, the break moves back to just after the last
 							// separator so words are not split.
-							if (to < to2)
+							if (to < rowEnd)
 							{
 								int j = str.LastIndexOfAny(separators, to, to - tLeft);
 								if (j != -1)

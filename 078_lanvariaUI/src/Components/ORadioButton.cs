@@ -321,12 +321,12 @@ namespace lanvaria.UI.Components
                 // The gradient rectangle is one pixel larger on each side than the dot so the ends
                 // of the gradient fall outside the filled area.
                 r.Inflate(1, 1);
-                var a2 = radio.Hover ? (byte)(100 * BoxColor.A / 255f) : (byte)(80 * BoxColor.A / 255f);
-                var a1 = radio.Hover ? (byte)(240 * BoxColor.A / 255f) : (byte)(200 * BoxColor.A / 255f);
+                var topAlpha = radio.Hover ? (byte)(100 * BoxColor.A / 255f) : (byte)(80 * BoxColor.A / 255f);
+                var bottomAlpha = radio.Hover ? (byte)(240 * BoxColor.A / 255f) : (byte)(200 * BoxColor.A / 255f);
                 using (var brush = new System.Drawing.Drawing2D.LinearGradientBrush(
                     r,
-                    Color.FromArgb(a2, BoxColor),
-                    Color.FromArgb(a1, BoxColor),
+                    Color.FromArgb(topAlpha, BoxColor),
+                    Color.FromArgb(bottomAlpha, BoxColor),
                     System.Drawing.Drawing2D.LinearGradientMode.Vertical
                     )) {
                     graphics.FillPath(brush, circle);
