@@ -83,22 +83,22 @@ namespace Lanvaria.WebServerLibrary.Objects
 				return 0;
 			}
 
-			object c0 = m_List[0];
-			int comp0 = this.internal_Compare(c0, val);
+			object first = m_List[0];
+			int compareFirst = this.internal_Compare(first, val);
 
-			if(comp0 > 0)
+			if(compareFirst > 0)
 			{
 				m_List.Insert(0, val);
 				return 0;
 			}
-			else if(comp0 == 0)
+			else if(compareFirst == 0)
 			{
 				return this.internal_Add_Sorted(0, val);
 			}
 
-			object c1 = m_List[xl - 1];
+			object last = m_List[xl - 1];
 
-			if(this.internal_Compare(c1, val) < 0)
+			if(this.internal_Compare(last, val) < 0)
 			{
 				m_List.Add(val);
 				return xl;
@@ -145,22 +145,22 @@ namespace Lanvaria.WebServerLibrary.Objects
 			if(xl == 0)
 				return -1;
 
-			object c0 = m_List[0];
-			int comp0 = this.internal_Compare(c0, val);
+			object first = m_List[0];
+			int compareFirst = this.internal_Compare(first, val);
 
-			if(comp0 > 0)
+			if(compareFirst > 0)
 				return -1;
 
-			if(comp0 == 0)
+			if(compareFirst == 0)
 				return this.internal_RemoveEqual_Sorted(0, val);
 
-			object c1 = m_List[xl - 1];
-			int comp1 = this.internal_Compare(c1, val);
+			object last = m_List[xl - 1];
+			int compareLast = this.internal_Compare(last, val);
 
-			if(comp1 < 0)
+			if(compareLast < 0)
 				return -1;
 
-			if(comp1 == 0)
+			if(compareLast == 0)
 				return this.internal_RemoveEqual_Sorted(xl - 1, val);
 
 			x0 = 0;
@@ -227,22 +227,22 @@ namespace Lanvaria.WebServerLibrary.Objects
 
 			int xe = startIndex + count - 1;
 
-			object c0 = m_List[startIndex];
-			int comp0 = this.internal_Compare(c0, val);
+			object first = m_List[startIndex];
+			int compareFirst = this.internal_Compare(first, val);
 
-			if(comp0 > 0)
+			if(compareFirst > 0)
 				return -1;
 
-			if(comp0 == 0)
+			if(compareFirst == 0)
 				return this.internal_IndexOfEqual_Sorted(startIndex, val, startIndex, count);
 
-			object c1 = m_List[xe];
-			int comp1 = this.internal_Compare(c1, val);
+			object last = m_List[xe];
+			int compareLast = this.internal_Compare(last, val);
 
-			if(comp1 < 0)
+			if(compareLast < 0)
 				return -1;
 
-			if(comp1 == 0)
+			if(compareLast == 0)
 				return this.internal_IndexOfEqual_Sorted(xe, val, startIndex, count);
 
 			x0 = startIndex;
