@@ -243,8 +243,8 @@ namespace Lanvaria.SipStack.Transactions
 					SipMessage	req = nist.InitialRequest;
 					if( req.Via == null )
 						continue;
-					string branch0 = req.Via.HeaderParams[ "branch" ];
-					if( branch != branch0 )
+					string reqBranch = req.Via.HeaderParams[ "branch" ];
+					if( branch != reqBranch )
 						continue;
 
 					if( !ParserTools.StringsAreEqual( false, msg.Via.Host, req.Via.Host ) )
@@ -284,16 +284,16 @@ namespace Lanvaria.SipStack.Transactions
 						continue;
 					if( req.To == null )
 						continue;
-					string to1 = msg.To.HeaderParams[ "tag" ];
-					string to2 = req.To.HeaderParams[ "tag" ];
-					if( to1 != to2 )
+					string msgToTag = msg.To.HeaderParams[ "tag" ];
+					string reqToTag = req.To.HeaderParams[ "tag" ];
+					if( msgToTag != reqToTag )
 						continue;
 
 					if( req.From == null )
 						continue;
-					string from1 = msg.From.HeaderParams[ "tag" ];
-					string from2 = req.From.HeaderParams[ "tag" ];
-					if( from1 != from2 )
+					string msgFromTag = msg.From.HeaderParams[ "tag" ];
+					string reqFromTag = req.From.HeaderParams[ "tag" ];
+					if( msgFromTag != reqFromTag )
 						continue;
 
 					if( req.CallID == null )
@@ -327,8 +327,8 @@ namespace Lanvaria.SipStack.Transactions
 					SipMessage	req = ist.InitialRequest;
 					if( req.Via == null )
 						continue;
-					string branch0 = req.Via.HeaderParams[ "branch" ];
-					if( branch != branch0 )
+					string reqBranch = req.Via.HeaderParams[ "branch" ];
+					if( branch != reqBranch )
 						continue;
 
 					if( !ParserTools.StringsAreEqual( false, msg.Via.Host, req.Via.Host ) )
@@ -376,9 +376,9 @@ namespace Lanvaria.SipStack.Transactions
 						continue;
 					if( req.From == null )
 						continue;
-					string from1 = msg.From.HeaderParams[ "tag" ];
-					string from2 = req.From.HeaderParams[ "tag" ];
-					if( from1 != from2 )
+					string msgFromTag = msg.From.HeaderParams[ "tag" ];
+					string reqFromTag = req.From.HeaderParams[ "tag" ];
+					if( msgFromTag != reqFromTag )
 						continue;
 
 					if( req.CallID == null )
@@ -397,9 +397,9 @@ namespace Lanvaria.SipStack.Transactions
 							continue;
 						if( req.To == null )
 							continue;
-						string to1 = msg.To.HeaderParams[ "tag" ];
-						string to2 = req.To.HeaderParams[ "tag" ];
-						if( to1 != to2 )
+						string msgToTag = msg.To.HeaderParams[ "tag" ];
+						string reqToTag = req.To.HeaderParams[ "tag" ];
+						if( msgToTag != reqToTag )
 							continue;
 					}
 					else
@@ -431,8 +431,8 @@ namespace Lanvaria.SipStack.Transactions
 					SipMessage	req = nict.InitialRequest;
 					if( req.Via == null )
 						continue;
-					string branch0 = req.Via.HeaderParams[ "branch" ];
-					if( branch != branch0 )
+					string reqBranch = req.Via.HeaderParams[ "branch" ];
+					if( branch != reqBranch )
 						continue;
 
 					if( msg.CSeq.Method != req.StartLine.Method )
@@ -456,8 +456,8 @@ namespace Lanvaria.SipStack.Transactions
 					SipMessage	req = ict.InitialRequest;
 					if( req.Via == null )
 						continue;
-					string branch0 = req.Via.HeaderParams[ "branch" ];
-					if( branch != branch0 )
+					string reqBranch = req.Via.HeaderParams[ "branch" ];
+					if( branch != reqBranch )
 						continue;
 
 					if( msg.CSeq.Method != req.StartLine.Method )
