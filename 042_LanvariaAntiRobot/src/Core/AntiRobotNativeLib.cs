@@ -162,9 +162,9 @@ namespace Lanvaria.AntiRobot.Core
                 {
                     // Reads raw 64-bit words and reinterprets their bits as doubles, 8 bytes per
                     // feature in frame-major order.
-                    Int64 write = Marshal.ReadInt64(source);
-                    double write2 = BitConverter.Int64BitsToDouble(write);
-                    result[i, j] = write2;
+                    Int64 bits = Marshal.ReadInt64(source);
+                    double value = BitConverter.Int64BitsToDouble(bits);
+                    result[i, j] = value;
                     source += 8;
                 }
             }

@@ -567,20 +567,20 @@ namespace Lanvaria.AntiRobot.Core
                     double limit2 = MesToLim(limit, tryWidth, sourceheight, patternAvg);
                     double maxResult = Measure(pattern, source, patternAvg, sourceAvg * patternAvg0, 0, tryWidth, limit2, true);
                     int maxResultIndex = 0;
-                    int i1 = 1, i2 = 0, i3 = tryWidth;
-                    while (i1 < mcY)
+                    int offset = 1, leaving = 0, entering = tryWidth;
+                    while (offset < mcY)
                     {
                         // The sliding-window sum adds the frame that enters the window and
                         // subtracts the one that leaves, so each step costs O(1) instead of a new
                         // sum.
-                        sourceAvg += array[i3] - array[i2];
-                        double tmpResult = Measure(pattern, source, patternAvg, sourceAvg * patternAvg0, i1, tryWidth, limit2, true);
+                        sourceAvg += array[entering] - array[leaving];
+                        double tmpResult = Measure(pattern, source, patternAvg, sourceAvg * patternAvg0, offset, tryWidth, limit2, true);
                         if (maxResult < tmpResult)
                         {
                             maxResult = tmpResult;
-                            maxResultIndex = i1;
+                            maxResultIndex = offset;
                         }
-                        i1++; i2++; i3++;
+                        offset++; leaving++; entering++;
                     }
                     _tmpIndex = maxResultIndex;
                     return maxResult;
@@ -594,13 +594,13 @@ namespace Lanvaria.AntiRobot.Core
                     double avgLimit = MesToLim(limit * 0.8, tryWidth, sourceheight, patternAvg);
                     indexes[0] = 0;
                     measures[0] = Measure(pattern, source, patternAvg, sourceAvg * patternAvg0, 0, tryWidth, avgLimit, true);
-                    int i1 = 1, i2 = 0, i3 = tryWidth;
-                    while (i1 < mcY)
+                    int offset = 1, leaving = 0, entering = tryWidth;
+                    while (offset < mcY)
                     {
-                        sourceAvg += array[i3] - array[i2];
-                        indexes[i1] = i1;
-                        measures[i1] = Measure(pattern, source, patternAvg, sourceAvg * patternAvg0, i1, tryWidth, avgLimit, true);
-                        i1++; i2++; i3++;
+                        sourceAvg += array[entering] - array[leaving];
+                        indexes[offset] = offset;
+                        measures[offset] = Measure(pattern, source, patternAvg, sourceAvg * patternAvg0, offset, tryWidth, avgLimit, true);
+                        offset++; leaving++; entering++;
                     }
                     // Sorts in descending order so that the most promising offsets are refined
                     // first.

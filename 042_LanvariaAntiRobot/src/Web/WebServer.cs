@@ -1166,20 +1166,20 @@ namespace Lanvaria.AntiRobot.Web
 								for (int i = 0; i < rangeList.Count; i++)
 								{
 									int[] r = rangeList[i];
-									int ibegin1 = r[0];
-									int iend1 = r[1];
-									int length1 = iend1 - ibegin1 + 1;
+									int rangeBegin = r[0];
+									int rangeEnd = r[1];
+									int rangeLength = rangeEnd - rangeBegin + 1;
 									StringBuilder rangeResponse = new StringBuilder();
 									rangeResponse.Append(string.Format("Content-Type: {0}", contentType));
 									rangeResponse.Append("\r\n");
-									rangeResponse.Append(string.Format("Content-Range: bytes {0}-{1}/{2}", ibegin1, iend1, fileLength));
+									rangeResponse.Append(string.Format("Content-Range: bytes {0}-{1}/{2}", rangeBegin, rangeEnd, fileLength));
 									rangeResponse.Append("\r\n");
-									rangeResponse.Append(string.Format("Content-Length: {0}", length1));
+									rangeResponse.Append(string.Format("Content-Length: {0}", rangeLength));
 									rangeResponse.Append("\r\n");
 									rageResponses.Add(System.Text.Encoding.UTF8.GetBytes(string.Format("--{0}", Separator)));
 									rageResponses.Add(System.Text.Encoding.UTF8.GetBytes(rangeResponse.ToString()));
 									rageResponses.Add(System.Text.Encoding.UTF8.GetBytes("\r\n"));
-									rageResponses.Add(FileOperator.GetFileData(filepath, ibegin1, length1));
+									rageResponses.Add(FileOperator.GetFileData(filepath, rangeBegin, rangeLength));
 								}
 								rageResponses.Add(System.Text.Encoding.UTF8.GetBytes(string.Format("--{0}--", Separator)));
 								int fullLength = 0;
