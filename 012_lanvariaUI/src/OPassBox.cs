@@ -75,64 +75,64 @@ namespace lanvaria.UI
 			System.Drawing.Bitmap bmp;
 
 			bmp = bmpShow;
-			System.Drawing.Bitmap b1 = new Bitmap(20,20);
+			System.Drawing.Bitmap cell = new Bitmap(20,20);
 
-			g = System.Drawing.Graphics.FromImage(b1);
+			g = System.Drawing.Graphics.FromImage(cell);
 			// Centres the icon in a 20x20 cell; for example, a 12-pixel-wide icon gets x = (20 -
 			// 12) / 2 = 4.
-			g.DrawImage(bmp,(b1.Width-bmp.Width)/2, (b1.Height-bmp.Height)/2, bmp.Width, bmp.Height);
+			g.DrawImage(bmp,(cell.Width-bmp.Width)/2, (cell.Height-bmp.Height)/2, bmp.Width, bmp.Height);
 			g.Dispose();
-			this.ButtonShowPass.ButtonUp = b1;
+			this.ButtonShowPass.ButtonUp = cell;
 			//-------------------
 			bmp = bmpShow;
-			b1 = new Bitmap(20,20);
+			cell = new Bitmap(20,20);
 
-			g = System.Drawing.Graphics.FromImage(b1);
-			g.DrawImage(bmp,(b1.Width-bmp.Width)/2, (b1.Height-bmp.Height)/2, bmp.Width, bmp.Height);
+			g = System.Drawing.Graphics.FromImage(cell);
+			g.DrawImage(bmp,(cell.Width-bmp.Width)/2, (cell.Height-bmp.Height)/2, bmp.Width, bmp.Height);
 			// Drawing the same icon twice adds up its semi-transparent pixels, so the hover image
 			// looks stronger than the normal one.
-			g.DrawImage(bmp,(b1.Width-bmp.Width)/2, (b1.Height-bmp.Height)/2, bmp.Width, bmp.Height);
+			g.DrawImage(bmp,(cell.Width-bmp.Width)/2, (cell.Height-bmp.Height)/2, bmp.Width, bmp.Height);
 			g.Dispose();
-			this.ButtonShowPass.ButtonHover = b1;
+			this.ButtonShowPass.ButtonHover = cell;
 			//-------------------
 			bmp = bmpShow;
-			b1 = new Bitmap(20,20);
+			cell = new Bitmap(20,20);
 
-			g = System.Drawing.Graphics.FromImage(b1);
+			g = System.Drawing.Graphics.FromImage(cell);
 			// The extra pixel to the right and down makes the pressed image look pushed in, and
 			// the double draw keeps it as strong as the hover image.
-			g.DrawImage(bmp,(b1.Width-bmp.Width)/2+1, (b1.Height-bmp.Height)/2+1, bmp.Width, bmp.Height);
-			g.DrawImage(bmp,(b1.Width-bmp.Width)/2+1, (b1.Height-bmp.Height)/2+1, bmp.Width, bmp.Height);
+			g.DrawImage(bmp,(cell.Width-bmp.Width)/2+1, (cell.Height-bmp.Height)/2+1, bmp.Width, bmp.Height);
+			g.DrawImage(bmp,(cell.Width-bmp.Width)/2+1, (cell.Height-bmp.Height)/2+1, bmp.Width, bmp.Height);
 			g.Dispose();
-			this.ButtonShowPass.ButtonDown = b1;
+			this.ButtonShowPass.ButtonDown = cell;
 			//-------------------
 			//-------------------
 			bmp = bmpHide;
-			b1 = new Bitmap(20,20);
+			cell = new Bitmap(20,20);
 
-			g = System.Drawing.Graphics.FromImage(b1);
-			g.DrawImage(bmp,(b1.Width-bmp.Width)/2, (b1.Height-bmp.Height)/2, bmp.Width, bmp.Height);
+			g = System.Drawing.Graphics.FromImage(cell);
+			g.DrawImage(bmp,(cell.Width-bmp.Width)/2, (cell.Height-bmp.Height)/2, bmp.Width, bmp.Height);
 			g.Dispose();
-			this.ButtonHidePass.ButtonUp = b1;
+			this.ButtonHidePass.ButtonUp = cell;
 			//-------------------
 			bmp = bmpHide;
-			b1 = new Bitmap(20,20);
+			cell = new Bitmap(20,20);
 
-			g = System.Drawing.Graphics.FromImage(b1);
-			g.DrawImage(bmp,(b1.Width-bmp.Width)/2, (b1.Height-bmp.Height)/2, bmp.Width, bmp.Height);
-			g.DrawImage(bmp,(b1.Width-bmp.Width)/2, (b1.Height-bmp.Height)/2, bmp.Width, bmp.Height);
+			g = System.Drawing.Graphics.FromImage(cell);
+			g.DrawImage(bmp,(cell.Width-bmp.Width)/2, (cell.Height-bmp.Height)/2, bmp.Width, bmp.Height);
+			g.DrawImage(bmp,(cell.Width-bmp.Width)/2, (cell.Height-bmp.Height)/2, bmp.Width, bmp.Height);
 			g.Dispose();
-			this.ButtonHidePass.ButtonHover = b1;
+			this.ButtonHidePass.ButtonHover = cell;
 			//-------------------
 			bmp = bmpHide;
-			b1 = new Bitmap(20,20);
+			cell = new Bitmap(20,20);
 
-			g = System.Drawing.Graphics.FromImage(b1);
+			g = System.Drawing.Graphics.FromImage(cell);
 			// Same pressed look as the show button, with a 1-pixel shift and a double draw.
-			g.DrawImage(bmp,(b1.Width-bmp.Width)/2+1, (b1.Height-bmp.Height)/2+1, bmp.Width, bmp.Height);
-			g.DrawImage(bmp,(b1.Width-bmp.Width)/2+1, (b1.Height-bmp.Height)/2+1, bmp.Width, bmp.Height);
+			g.DrawImage(bmp,(cell.Width-bmp.Width)/2+1, (cell.Height-bmp.Height)/2+1, bmp.Width, bmp.Height);
+			g.DrawImage(bmp,(cell.Width-bmp.Width)/2+1, (cell.Height-bmp.Height)/2+1, bmp.Width, bmp.Height);
 			g.Dispose();
-			this.ButtonHidePass.ButtonDown = b1;
+			this.ButtonHidePass.ButtonDown = cell;
 			//-------------------
 
 

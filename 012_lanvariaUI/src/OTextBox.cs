@@ -1454,8 +1454,8 @@ namespace lanvaria.UI
 
 				// The text area excludes the border and the right button strip; clicks there set
 				// or extend the selection, other clicks only update the button's pressed state.
-				System.Drawing.Rectangle rect1 = new System.Drawing.Rectangle(bw, bw, Width - 2 * bw - rbw, Height - 2 * bw);
-				if ( rect1.Contains(e.X, e.Y))
+				System.Drawing.Rectangle textArea = new System.Drawing.Rectangle(bw, bw, Width - 2 * bw - rbw, Height - 2 * bw);
+				if ( textArea.Contains(e.X, e.Y))
 				{
 					if ( !m_ViewOnly )
 					{
@@ -1479,8 +1479,8 @@ namespace lanvaria.UI
 				{
 					bool showChanged = false;
 
-					System.Drawing.Rectangle rect3 = new System.Drawing.Rectangle(Width - bw - rbw, bw, rbw, Height - 2 * bw);
-					bool rd = rect3.Contains(e.X, e.Y);
+					System.Drawing.Rectangle buttonArea = new System.Drawing.Rectangle(Width - bw - rbw, bw, rbw, Height - 2 * bw);
+					bool rd = buttonArea.Contains(e.X, e.Y);
 					if ( m_RightDown != rd)
 					{
 						m_RightDown = rd;
@@ -1523,9 +1523,9 @@ namespace lanvaria.UI
 				}
 			}
 
-			System.Drawing.Rectangle rect3 = new System.Drawing.Rectangle(Width - bw - rbw, bw, rbw, Height - 2 * bw);
+			System.Drawing.Rectangle buttonArea = new System.Drawing.Rectangle(Width - bw - rbw, bw, rbw, Height - 2 * bw);
             // In ViewOnly mode the button is always drawn in its hover state.
-            bool rd = rect3.Contains(e.X, e.Y) || m_ViewOnly;
+            bool rd = buttonArea.Contains(e.X, e.Y) || m_ViewOnly;
 
 			if ( m_RightHover != rd)
 			{
@@ -1588,8 +1588,8 @@ namespace lanvaria.UI
 				// The click area for the right button is widened left by the border and text
 				// margin, so a press on the button followed by release slightly outside it still
 				// counts.
-				System.Drawing.Rectangle rect1 = new System.Drawing.Rectangle(Width - bw - marginLeft - rbw, 0, bw + marginLeft + rbw, Height);
-                if (rect1.Contains(e.X, e.Y)) OnButtonRightClick(e);
+				System.Drawing.Rectangle buttonClickArea = new System.Drawing.Rectangle(Width - bw - marginLeft - rbw, 0, bw + marginLeft + rbw, Height);
+                if (buttonClickArea.Contains(e.X, e.Y)) OnButtonRightClick(e);
 
 				m_RightDown = false;
 				isChanged = true;
