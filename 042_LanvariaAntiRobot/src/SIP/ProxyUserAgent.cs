@@ -131,7 +131,7 @@ namespace Lanvaria.AntiRobot.SIP
         {
             GlobalStorage.Log.Write("ProxyUserAgent.WS_GetGateways -->");
             List<Gateway> result = new List<Gateway>();
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 foreach (Gateway gateway in m_Gateways)
                 {
@@ -198,7 +198,7 @@ namespace Lanvaria.AntiRobot.SIP
             if (!GlobalStorage.DBStorage.DBProvider.SaveGateway(newgate))
                 return false;
 
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 m_Gateways.Add(newgate);
             }
@@ -210,7 +210,7 @@ namespace Lanvaria.AntiRobot.SIP
         {
             bool result = false;
 
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 foreach (Gateway g in m_Gateways)
                 {
@@ -293,7 +293,7 @@ namespace Lanvaria.AntiRobot.SIP
         public bool WS_RemoveGateway(string id)
         {
             bool result = false;
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 for (int i = 0; i < m_Gateways.Count; i++)
                 {
@@ -317,7 +317,7 @@ namespace Lanvaria.AntiRobot.SIP
         public List<GatewayCall> WS_GetCurrentCalls()
         {
             List<GatewayCall> result = new List<GatewayCall>();
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 foreach (ProxyInviteSession sess in m_InviteSessions.Values)
                 {
@@ -413,7 +413,7 @@ namespace Lanvaria.AntiRobot.SIP
         {
             ProxyRegisterSession session = null;
 
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 Gateway gateway = FindGatewayForRegister(register);
                 if (gateway == null)
@@ -455,7 +455,7 @@ namespace Lanvaria.AntiRobot.SIP
             // Поиск сессии
             ProxyBaseSession session = null;
 
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 string callid = GetCallIdForNonRegisterSession(request);
                 session = FindInviteSessionByCallID(callid);
@@ -558,7 +558,7 @@ namespace Lanvaria.AntiRobot.SIP
 
             ProxyInviteSession session = null;
             string callid = GetCallIdForNonRegisterSession(response);
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 session = FindInviteSessionByCallID(callid);
             }
@@ -817,18 +817,18 @@ namespace Lanvaria.AntiRobot.SIP
             }
 
             // --- Маршруты со сравнением по контакту -----------------------------
-            GatewayRoute result1 = FindRouteByContact(gateway, request);
-            if (result1 != null)
+            GatewayRoute routeByContact = FindRouteByContact(gateway, request);
+            if (routeByContact != null)
             {
                 GlobalStorage.Log.Write("ProxyUserAgent.FindRouteForRequest -- FindRouteByContact() succeed.");
-                return result1;
+                return routeByContact;
             }
             // --- Маршруты со сравнением по сорсам -------------------------------
-            GatewayRoute result2 = FindRouteByEndpoints(gateway, request);
-            if (result2 != null)
+            GatewayRoute routeByEndpoints = FindRouteByEndpoints(gateway, request);
+            if (routeByEndpoints != null)
             {
                 GlobalStorage.Log.Write("ProxyUserAgent.FindRouteForRequest -- FindRouteByEndpoints() succeed.");
-                return result2;
+                return routeByEndpoints;
             }
 
             if (!gateway.UseRegistration)
@@ -1078,7 +1078,7 @@ namespace Lanvaria.AntiRobot.SIP
             ProxyInviteSession session = (ProxyInviteSession)obj;
             GatewayRoute route = session.Route;
 
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 if (m_InviteSessions.Remove(session.CallID))
                 {
@@ -1100,7 +1100,7 @@ namespace Lanvaria.AntiRobot.SIP
             GatewayRoute route = session.Route;
             Gateway gateway = route.Gateway;
 
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 if (route.RegisterSession == session)
                 {
@@ -1146,7 +1146,7 @@ namespace Lanvaria.AntiRobot.SIP
         {
             try
             {
-                using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+                using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
                 {
                     if (m_Started)
                     {
@@ -1215,7 +1215,7 @@ namespace Lanvaria.AntiRobot.SIP
             }
 
             {
-                using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+                using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
                 {
                     foreach (Gateway gate in m_Gateways)
                     {
@@ -1293,7 +1293,7 @@ namespace Lanvaria.AntiRobot.SIP
             int gcount = 0;
             int scount = 0;
 
-            using (HighPriorityLock lock1 = new HighPriorityLock(m_Lock))
+            using (HighPriorityLock guard = new HighPriorityLock(m_Lock))
             {
                 gcount = m_Gateways.Count;
                 scount = m_InviteSessions.Count;
