@@ -91,7 +91,7 @@ namespace Lanvaria.Common.Objects
 			// Set null exception value
 			ex = null;
 			
-			Exception ex0 = null;
+			Exception cultureParseError = null;
 			Exception exp = null;
 
 			// parse against default formats
@@ -163,7 +163,7 @@ namespace Lanvaria.Common.Objects
 			}
 			catch (Exception e) 
 			{
-				ex0 = e;
+				cultureParseError = e;
 			}
 
 			if (log)
@@ -173,7 +173,7 @@ namespace Lanvaria.Common.Objects
 				logger.TraceInformation("Could not transform object into DateTime 1 ('{0}'), config def cnt = {1}. {2}", s, m_ConfigParseStringColl.Count.ToString(), exp.ToString());
 			}
 			// On failure only the exception from the culture parse is returned.
-			ex = ex0;
+			ex = cultureParseError;
 			return false;
 		}
 
