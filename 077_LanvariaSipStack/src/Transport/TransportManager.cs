@@ -330,7 +330,7 @@ namespace Lanvaria.SipStack.Transport
                     // parse time does not shift it.
                     DateTime dtRecv = DateTime.Now;
                     timer.Stop();
-                    double t1 = timer.ElapsedMilliseconds;
+                    double recvDuration = timer.ElapsedMilliseconds;
 
                     // парсим sip-сообщение
                     timer.Start();
@@ -340,7 +340,7 @@ namespace Lanvaria.SipStack.Transport
                     // queued wait for the next notification.
                     if (!msg.Parse(msgStr)) return;
                     timer.Stop();
-                    double t2 = timer.ElapsedMilliseconds;
+                    double parseDuration = timer.ElapsedMilliseconds;
 
                     // заполняем заголовки для детектления роботов
                     msg.LocalPoint = (IPEndPoint)sock.LocalEndPoint;
@@ -348,8 +348,8 @@ namespace Lanvaria.SipStack.Transport
                     // name sent by the peer are overwritten with local values.
                     msg.RemotePoint = (IPEndPoint)remoteEndpoint;
                     AddHeaderAntirobotRecvTimestamp(msg, ref dtRecv);
-                    AddHeaderAntirobotSocketRecvDuration(msg, t1);
-                    AddHeaderAntirobotParseDuration(msg, t2);
+                    AddHeaderAntirobotSocketRecvDuration(msg, recvDuration);
+                    AddHeaderAntirobotParseDuration(msg, parseDuration);
 
                     // обрабатываем sip-сообщение
                     ThreadPool.QueueUserWorkItem(delegate(object _)

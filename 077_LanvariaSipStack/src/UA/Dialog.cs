@@ -248,9 +248,9 @@ namespace Lanvaria.SipStack.UA
             {
                 this.m_RouteSet.Add(new SipUri(rr.Uri));
 
-                RecordRoute rr1 = new RecordRoute();
-                rr1.CopyFrom(rr);
-                this.m_RecordRouteSet.Add(rr1);
+                RecordRoute copy = new RecordRoute();
+                copy.CopyFrom(rr);
+                this.m_RecordRouteSet.Add(copy);
             }
 
             this.m_LocalSendPoint = new IPEndPoint(request.LocalPoint.Address, request.LocalPoint.Port);

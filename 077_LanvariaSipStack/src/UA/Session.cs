@@ -291,9 +291,9 @@ namespace Lanvaria.SipStack.UA
 						request.RouteList.Add(r);
 					}
 
-					Protocol.Route r1 = new Protocol.Route();
-					r1.Uri.CopyFrom(m_Dialog.RemoteContact);
-					request.RouteList.Add(r1);
+					Protocol.Route contactRoute = new Protocol.Route();
+					contactRoute.Uri.CopyFrom(m_Dialog.RemoteContact);
+					request.RouteList.Add(contactRoute);
 				}
 			}
 
