@@ -2378,8 +2378,8 @@ namespace lanvaria.UI
 
 					shadow.AddLine(x3 + wp + xp - 1, x1 - 1, x3 + wp + xp - 1, x1 - 2);
 
-					using (SolidBrush tmpBrush1 = new SolidBrush(Color.FromArgb(15, 0, 0, 0)))
-						e.Graphics.FillPath(tmpBrush1, shadow);
+					using (SolidBrush shadowBrush = new SolidBrush(Color.FromArgb(15, 0, 0, 0)))
+						e.Graphics.FillPath(shadowBrush, shadow);
 					shadow.Dispose();
 
 					using (SolidBrush tmpBrush = new SolidBrush(fc))
