@@ -618,12 +618,12 @@ namespace Lanvaria.AntiRobot.Core
                     double avgLimit2 = limit * 0.8;
                     int qw = 0;
                     double result;
-                    double result0;
+                    double coarseResult;
                     do
                     {
                         int curIndex = indexes[qw];
 
-                        result0 = measures[qw];
+                        coarseResult = measures[qw];
                         sourceAvg = 0;
                         // The window sum is computed fresh because the candidates are no longer in
                         // sequential offset order.
@@ -634,7 +634,7 @@ namespace Lanvaria.AntiRobot.Core
                         result = Measure(pattern, source, patternAvg, sourceAvg * patternAvg0, curIndex, tryWidth, avgLimit, true);
                         measures[qw] = result;
                         qw++;
-                    } while (result != 100 && qw < q && (qw < 5 || result0 > avgLimit2 || result > avgLimit2));
+                    } while (result != 100 && qw < q && (qw < 5 || coarseResult > avgLimit2 || result > avgLimit2));
                     // Only the refined entries are re-sorted. Coarse scores at index qw and beyond
                     // are left out of the result.
                     ArrayMethods.RSort(measures, indexes, 0, qw);
