@@ -618,7 +618,7 @@ namespace galriTra
 						DateCB.DateStop,
 						TimeCB.TimeStart,
 						TimeCB.TimeStop,
-						(ENotifyLogType)0,
+						0,
 						"",
 						SearchTextEdit.Text);
 

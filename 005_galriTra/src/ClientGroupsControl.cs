@@ -342,7 +342,7 @@ namespace galriTra
 			grd.DataSource=alRows;
 			// This assumes alRows and m_ClientGroups hold the same number of entries, so the last
 			// index is the row just added.
-			grd.FocusedRowHandle = grd.GetRowHandle((int)(m_ClientGroups.Count - 1));
+			grd.FocusedRowHandle = grd.GetRowHandle(m_ClientGroups.Count - 1);
 		}
 
 		private void DoDeleteClientGroup()

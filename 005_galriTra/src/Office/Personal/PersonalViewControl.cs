@@ -916,7 +916,7 @@ namespace galriTra.Office.Personal
 
 			// Number of whole cells that fit across the box. For a box narrower than one cell this
 			// is 0, and the division below needs it non-zero.
-			int delta_x = (int)(pBox.Width / StaticPView.m_CellX);
+			int delta_x = pBox.Width / StaticPView.m_CellX;
 			int x00;
 			// Horizontal offset between an object's Left and its cell origin. The same expression
 			// is used in ShiftToZero and GetPointArrangedCreating, so the three must stay equal.
@@ -1166,7 +1166,7 @@ namespace galriTra.Office.Personal
 			Rectangle R;
 			for (int i = 0; i < m_Objects.Count; i++)
 			{
-				o = m_Objects[i] as CObjectPersonal;
+				o = m_Objects[i];
 				if (DrawSelected == true || o.Selected == false)
 				{
 					// The area an object covers, including 50 px below the icon for titles.
@@ -1622,7 +1622,7 @@ namespace galriTra.Office.Personal
 				// Slope of the drag. Below tan 30° it snaps to horizontal, below tan 60° to an
 				// exact 45° diagonal, and otherwise to vertical. Equal X values skip snapping,
 				// because the slope would need a division by zero.
-				float range = (float)(ptcur.Y - ptprev.Y)/(float)(ptcur.X - ptprev.X);
+				float range = (float)(ptcur.Y - ptprev.Y)/(ptcur.X - ptprev.X);
 				if (Math.Abs(range) < Math.Tan(Math.PI/6)) //30 degree
 				{
 					newptcur.Y = ptprev.Y; //horizontal
@@ -2587,7 +2587,7 @@ namespace galriTra.Office.Personal
 					resH = m_SchemaMaxHeight;
 					resW = resH * m_FieldRect.Width / m_FieldRect.Height;
 				}
-				float ratio = (float)resW / (float)m_FieldRect.Width;
+				float ratio = (float)resW / m_FieldRect.Width;
 
 				Bitmap bmp = new Bitmap(resW, resH, pf);
 				Graphics graph = Graphics.FromImage(bmp);
@@ -2631,7 +2631,7 @@ namespace galriTra.Office.Personal
 				// parent, so a Form directly as the parent is not found.
 				while (c.Parent != null)
 				{
-					c = c.Parent as Control;
+					c = c.Parent;
 					if (c is Form)
 					{
 						form = c as Form;

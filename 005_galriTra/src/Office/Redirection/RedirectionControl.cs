@@ -232,7 +232,7 @@ namespace galriTra.Office.Redirection
             // while it is the visible page.
             if (this.m_ActiveControl is UserRedirectionView && this.m_ActiveControl.Visible)
             {
-                (this as Control).FindForm().BeginInvoke(new MethodInvoker((this.m_ActiveControl as UserRedirectionView).RefreshData));
+                this.FindForm().BeginInvoke(new MethodInvoker((this.m_ActiveControl as UserRedirectionView).RefreshData));
             }
         }
     }
