@@ -265,7 +265,7 @@ namespace galriTra
 		/// </summary>
 		public static int GetNumberType(int x)
 		{
-			return (int)TextRuler.GetNumberTypeRus(x);
+			return TextRuler.GetNumberTypeRus(x);
 		}
 
 		/// <summary>

@@ -35,7 +35,7 @@ namespace galriTra.Controls
 		/// <summary>Shows the tab, the other hidden.</summary>
 		public void Show(ETabType tab)
 		{
-			Control shown = tab == ETabType.Play ? (Control)Player : Comment;
+			Control shown = tab == ETabType.Play ? Player : Comment;
 			(tab == ETabType.Play ? (Control)Comment : Player).Hide();
 			shown.Top = Parent.ClientSize.Height - shown.Height;
 			shown.Show();

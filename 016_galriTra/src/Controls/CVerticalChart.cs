@@ -880,7 +880,7 @@ namespace galriTra.Controls
                     // Each row gets one point per series in the strip. Point i sits in the middle
                     // of the i-th equal slice of the strip's height, and the series' value is
                     // scaled across the strip width minus 4 px.
-                    float oneItemHeight = (float)(rectScroll.Height - this.Count - 1) / (float)this.Count;
+                    float oneItemHeight = (float)(rectScroll.Height - this.Count - 1) / this.Count;
                     List<PointF>[] points = new List<PointF>[Graphics.Count];
                     for (int g2 = 0; g2 < points.Length; g2++)
                         points[g2] = new List<PointF>();
@@ -1269,7 +1269,7 @@ namespace galriTra.Controls
                         // how far m_top is above its lowest value.
                         if (height2 - summ2 < m_top)
                         {
-                            var alpha = Math.Min(1, (m_top - height2 + summ2) / (float)(graphHeight * 2));
+                            var alpha = Math.Min(1, (m_top - height2 + summ2) / (graphHeight * 2));
                             Rectangle r2 = new Rectangle(0, rectMain.Bottom - 13, rectMain.Right, 13);
                             using (LinearGradientBrush brush = new LinearGradientBrush(r2, Color.FromArgb(0, this.BackColor), Color.FromArgb(Round(225 * alpha), this.BackColor),
                                 LinearGradientMode.Vertical))

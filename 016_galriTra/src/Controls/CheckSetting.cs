@@ -168,7 +168,7 @@ namespace galriTra.Controls
 			int linesfit;
 			// The height limit of 28 allows about two lines. More than one fitted line switches to
 			// the 26 pixel layout.
-			sz = g.MeasureString(caption1, Label.Font, new SizeF((float)mwidth,28), sf, out charsfit, out linesfit);
+			sz = g.MeasureString(caption1, Label.Font, new SizeF(mwidth,28), sf, out charsfit, out linesfit);
 			g.Dispose();
 
 			Label.Width = (int)sz.Width+1;

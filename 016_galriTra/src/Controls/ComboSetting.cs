@@ -51,7 +51,7 @@ namespace galriTra.Controls
 			{
 				int i = Combo.Properties.Items.IndexOf(Combo.Text);
 				if (Combo.SelectedIndex >= 0) return Combo.Properties.Items[Combo.SelectedIndex];
-				return i >= 0 ? Combo.Properties.Items[i] : (object)Combo.Text;
+				return i >= 0 ? Combo.Properties.Items[i] : Combo.Text;
 			}
 			set
 			{

@@ -349,7 +349,7 @@ namespace galriTra.Controls
 				it.Color = ClientColors.c_GridVertLineColor[(int)m_ColorGroup];
 				it.Selected = false;
 				it.ForeColor = Color.Black;
-				it.Tag = new object[] {(int)0, (int)1, (int)0, Guid.Empty };
+				it.Tag = new object[] {0, 1, 0, Guid.Empty };
 
 				switch( v.VarType )
 				{
@@ -395,7 +395,7 @@ namespace galriTra.Controls
 				it_chapter.Color = ClientColors.c_GridVertLineColor[(int)m_ColorGroup];
 				it_chapter.Selected = false;
 				it_chapter.ForeColor = Color.Black;
-				it_chapter.Tag = new object[] {(int)0, 1, (int)0, Guid.Empty };
+				it_chapter.Tag = new object[] {0, 1, 0, Guid.Empty };
 
 				TreeFunc.Items.Add( it_chapter );		
 		
@@ -419,7 +419,7 @@ namespace galriTra.Controls
 					it_group.Color = ClientColors.c_GridVertLineColor[(int)m_ColorGroup];
 					it_group.Selected = false;
 					it_group.ForeColor = Color.Black;
-					it_group.Tag = new object[] { 1, (int)0, (int)0, Guid.Empty };
+					it_group.Tag = new object[] { 1, 0, 0, Guid.Empty };
 
 					it_chapter.Children.Add( it_group );
 				
@@ -442,7 +442,7 @@ namespace galriTra.Controls
 						it_func.Color = ClientColors.c_GridVertLineColor[(int)m_ColorGroup];
 						it_func.Selected = false;
 						it_func.ForeColor = Color.Black;
-						it_func.Tag = new object[] { 1, (int)1, (int)0, Guid.Empty };
+						it_func.Tag = new object[] { 1, 1, 0, Guid.Empty };
 						
 						it_group.Children.Add( it_func );
 					}

@@ -641,7 +641,7 @@ namespace galriTra.Controls
                     this.m_Phone.Parent = null;
                     // When detached, the control is hidden and moved to LoopForm, or to MainForm
                     // when there is none. It then lives on outside this panel.
-                    this.m_Phone.Parent = (ClientStatic.LoopForm != null ? (Control)ClientStatic.LoopForm : ClientStatic.MainForm);
+                    this.m_Phone.Parent = (ClientStatic.LoopForm != null ? ClientStatic.LoopForm : ClientStatic.MainForm);
 
                     this.m_Phone = ctrl;
                 }

@@ -504,7 +504,7 @@ namespace galriTra.Controls
 				}
 				// Null fails the type test, so IList.Add rejects null with ArgumentException
 				// rather than ArgumentNullException.
-				return (int) Add((CEditorRow)value);
+				return Add((CEditorRow)value);
 			}
 
 			public bool IsFixedSize {

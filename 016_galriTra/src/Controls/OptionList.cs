@@ -589,7 +589,7 @@ namespace galriTra.Controls
 
 			try
 			{
-				iValue = (int)e.Delta;
+				iValue = e.Delta;
                         
 				// One wheel notch (delta 120) scrolls 60 px up, kept within Minimum and Maximum
 				// minus LargeChange. The scroll handler ignores its arguments, so calling it with

@@ -457,7 +457,7 @@ namespace galriTra.Controls
                     NewSetting.isHigherPrivilege = false;
                     NewSetting.subjectType = 1;
                     // The cast throws if the client user object is not a CUserGroup.
-                    NewSetting.idSubject = ((lanvaria.Objects.CUserGroup)galriTra.ClientStatic.User).ID;
+                    NewSetting.idSubject = galriTra.ClientStatic.User.ID;
                     NewSetting.subjectExtraId = Guid.Empty;
                     NewSetting.value = 1;
                     m_LoadedSettings.Add(NewSetting);

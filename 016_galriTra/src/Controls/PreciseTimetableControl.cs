@@ -179,7 +179,7 @@ namespace galriTra.Controls
                 bool adding = false;
                 // Row to DayOfWeek: 0 becomes Monday and 6 becomes Sunday, the inverse of the
                 // mapping in SetMinutes.
-                DayOfWeek Weekday = (DayOfWeek)(((int)w + 1) % 7);
+                DayOfWeek Weekday = (DayOfWeek)((w + 1) % 7);
                 for (int i = 0; i < 60 * 24; i++)
                 {
                     int a = w * 60 * 24 + i;
@@ -189,7 +189,7 @@ namespace galriTra.Controls
                         {
                             // stop is always the minute after the last marked one, so the period
                             // end is exclusive.
-                            stop = start0.AddMinutes((double)(i + 1));
+                            stop = start0.AddMinutes(i + 1);
                         }
                         else
                         {
@@ -204,8 +204,8 @@ namespace galriTra.Controls
                         if (minutes[a])
                         {
                             adding = true;
-                            start = start0.AddMinutes((double)i);
-                            stop = start0.AddMinutes((double)(i + 1));
+                            start = start0.AddMinutes(i);
+                            stop = start0.AddMinutes(i + 1);
                         }
                     }
                 }
@@ -499,7 +499,7 @@ namespace galriTra.Controls
                             bool selm2 = m_Minutes2[i];
                             if (selm1 || selm2)
                             {
-                                float deltax = (float)(i - mutemps) * (float)rect.Width / 60.0f;
+                                float deltax = (i - mutemps) * (float)rect.Width / 60.0f;
                                 float minwidth = (float)rect.Width / 60.0f;
                                 RectangleF rfminute = new RectangleF(rect.Left + deltax, rect.Top, minwidth, rect.Height);
                                 // Fill 2 is drawn over fill 1 when a minute carries both.
@@ -620,7 +620,7 @@ namespace galriTra.Controls
                         // sits on the spot's right edge.
                         int sec = i * 5;
                         string sstr = sec.ToString();
-                        int sax = (int)Math.Round(rSpot.Left + (float)rSpot.Width / 60f * sec, 0);
+                        int sax = (int)Math.Round(rSpot.Left + rSpot.Width / 60f * sec, 0);
                         Rectangle srect = new Rectangle(sax - 6, rSpot.Bottom + 2, 20, 16);
                         g.DrawString(sstr, font7, brushText, srect, sfLeft);
                     }
@@ -632,8 +632,8 @@ namespace galriTra.Controls
                         bool selm2 = m_Minutes2[i];
                         if (selm1 || selm2)
                         {
-                            float deltax = (float)(i - mutemps) * (float)rSpot.Width / 60.0f;
-                            float minwidth = (float)rSpot.Width / 60.0f;
+                            float deltax = (float)(i - mutemps) * rSpot.Width / 60.0f;
+                            float minwidth = rSpot.Width / 60.0f;
                             RectangleF rfminute = new RectangleF(rSpot.Left + deltax, rSpot.Top, minwidth, rSpot.Height);
                             if (selm2)
                             {

@@ -518,7 +518,7 @@ namespace galriTra.Controls
 		{
 			get 
 			{
-				return (Object)this[index];
+				return this[index];
 			}
 			set 
 			{

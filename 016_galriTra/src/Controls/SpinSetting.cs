@@ -521,14 +521,14 @@ namespace galriTra.Controls
       {
          if ( CheckBox.Checked )
          {
-            ( (Control)Spin ).Enabled = true;
+            Spin.Enabled = true;
          } // if 
          else
          {
-            ( (Control)Spin ).Enabled = false;
+            Spin.Enabled = false;
          } // if 
          // The slider is enabled exactly when the spin is.
-         Slider.Enable = ((Control)Spin).Enabled;
+         Slider.Enable = Spin.Enabled;
          this.m_Checked = CheckBox.Checked;
          ModifiedCheck( m_Checked );
       }

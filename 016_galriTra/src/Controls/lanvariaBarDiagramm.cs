@@ -355,7 +355,7 @@ namespace galriTra.Controls
 						float avg = 0;
 						for (int m = items.Count - 1; m > Math.Max((items.Count - 1) - this._ReactionCount, 0); m--)
 						{
-							avg += (float)(((BarItem)items[m] as BarItem).Value);
+							avg += (float)(((BarItem)items[m]).Value);
 						}
 						avg /= this._ReactionCount;
 						if (avg <= this._LowAlarmValue)

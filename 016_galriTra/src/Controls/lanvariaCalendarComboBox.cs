@@ -257,7 +257,7 @@ namespace galriTra.Controls
 
 		public lanvariaCalendarComboBox()
 		{
-			this.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Regular )), System.Drawing.GraphicsUnit.Pixel );
+			this.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel );
 
             this.SetLanguage();
 			h_OnSelected = new Selected_handler(f_OnSelected);
@@ -321,7 +321,7 @@ namespace galriTra.Controls
 
 			// Assigned a second time, after SetLanguage and the mask setup, through the overridden
 			// setter. If SetLongFont has already run, the scaled family is applied.
-			this.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Regular )), System.Drawing.GraphicsUnit.Pixel );
+			this.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel );
 
 			if(base.DesignMode)
 			{

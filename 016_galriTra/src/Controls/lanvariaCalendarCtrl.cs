@@ -624,8 +624,8 @@ namespace galriTra.Controls
 
 
                 m_FontMonth = new Font(this.Font.FontFamily,m_Size * m_FontSizeCoef, FontStyle.Regular, GraphicsUnit.Pixel);
-                m_FontMiddle = new Font(this.Font.FontFamily, m_Size * m_FontSizeCoef * (float)m_FontMiddleSizeDopCoef, FontStyle.Regular, GraphicsUnit.Pixel);
-                m_FontMiddle2 = new Font(this.Font.FontFamily, m_Size * m_FontSizeCoef * (float)m_FontMiddle2SizeDopCoef, FontStyle.Regular, GraphicsUnit.Pixel);
+                m_FontMiddle = new Font(this.Font.FontFamily, m_Size * m_FontSizeCoef * m_FontMiddleSizeDopCoef, FontStyle.Regular, GraphicsUnit.Pixel);
+                m_FontMiddle2 = new Font(this.Font.FontFamily, m_Size * m_FontSizeCoef * m_FontMiddle2SizeDopCoef, FontStyle.Regular, GraphicsUnit.Pixel);
                 m_FontThiner = new Font(this.Font.FontFamily, m_Size * m_FontSizeCoef * 0.7f, FontStyle.Regular, GraphicsUnit.Pixel);
 
                 m_BrushColorText = new SolidBrush(m_ColorDefault);
@@ -946,8 +946,8 @@ namespace galriTra.Controls
                         PenNowMonth.Brush = new SolidBrush(m_ColorTodayArc);
                         // Where today falls inside the month sector. Example: the 15th of a 30-day
                         // month starts 14/30 of the way in, with a width of 1/30 of the sector.
-                        float ratio = ((float)(Now.Day - 1) / (float)DateTime.DaysInMonth(Now.Year, Now.Month));
-                        UnderBitmapGraphics.DrawArc(PenNowMonth, -BigRadius, -BigRadius, BigRadius * 2, BigRadius * 2, 270f + (m_SmallMonthAngle * ratio), (float)m_SmallMonthAngle / DateTime.DaysInMonth(Now.Year, Now.Month));
+                        float ratio = ((float)(Now.Day - 1) / DateTime.DaysInMonth(Now.Year, Now.Month));
+                        UnderBitmapGraphics.DrawArc(PenNowMonth, -BigRadius, -BigRadius, BigRadius * 2, BigRadius * 2, 270f + (m_SmallMonthAngle * ratio), m_SmallMonthAngle / DateTime.DaysInMonth(Now.Year, Now.Month));
 
                         PenNowMonth.Dispose();
                     }
@@ -984,8 +984,8 @@ namespace galriTra.Controls
 
                         PenNowMonth.Brush.Dispose();
                         PenNowMonth.Brush = new SolidBrush(m_ColorTodayArc);
-                        float ratio = ((float)(Now.Day - 1) / (float)DateTime.DaysInMonth(Now.Year, Now.Month));
-                        UnderBitmapGraphics.DrawArc(PenNowMonth, -BigRadius, -BigRadius, BigRadius * 2, BigRadius * 2, 270f + (m_SmallMonthAngle * ratio), (float)m_SmallMonthAngle / DateTime.DaysInMonth(Now.Year, Now.Month));
+                        float ratio = ((float)(Now.Day - 1) / DateTime.DaysInMonth(Now.Year, Now.Month));
+                        UnderBitmapGraphics.DrawArc(PenNowMonth, -BigRadius, -BigRadius, BigRadius * 2, BigRadius * 2, 270f + (m_SmallMonthAngle * ratio), m_SmallMonthAngle / DateTime.DaysInMonth(Now.Year, Now.Month));
 
                         PenNowMonth.Dispose();
                     }
@@ -1012,7 +1012,7 @@ namespace galriTra.Controls
                     // by the second pass.
                     if (AngleAccumulated > 270 || AngleAccumulated < 90)
                     {
-                        UnderBitmapGraphics.DrawString(GetMonthName(i + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)(-m_Size2 * (float)m_RadiusMonthCoef) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
+                        UnderBitmapGraphics.DrawString(GetMonthName(i + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)(-m_Size2 * m_RadiusMonthCoef) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
                     }
                     UnderBitmapGraphics.RotateTransform(m_SmallMonthAngle);
                     AddRotateDegree(m_SmallMonthAngle, ref AngleAccumulated);
@@ -1028,7 +1028,7 @@ namespace galriTra.Controls
 
                     if (AngleAccumulated > 270 || AngleAccumulated < 90)
                     {
-                        UnderBitmapGraphics.DrawString(GetMonthName(m_SizedMonthIndx + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)(-m_Size2 * (float)m_RadiusMonthCoef) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
+                        UnderBitmapGraphics.DrawString(GetMonthName(m_SizedMonthIndx + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)(-m_Size2 * m_RadiusMonthCoef) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
                     }
 
                     UnderBitmapGraphics.RotateTransform((m_LargeMonthAngle + m_SmallMonthAngle) / 2f);
@@ -1039,7 +1039,7 @@ namespace galriTra.Controls
                 {
                     if (AngleAccumulated > 270 || AngleAccumulated < 90)
                     {
-                        UnderBitmapGraphics.DrawString(GetMonthName(i + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)(-m_Size2 * (float)m_RadiusMonthCoef) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
+                        UnderBitmapGraphics.DrawString(GetMonthName(i + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)(-m_Size2 * m_RadiusMonthCoef) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
                     }
                     UnderBitmapGraphics.RotateTransform(m_SmallMonthAngle);
                     AddRotateDegree(m_SmallMonthAngle, ref AngleAccumulated);
@@ -1058,7 +1058,7 @@ namespace galriTra.Controls
                 {
                     if (AngleAccumulated > 270 || AngleAccumulated < 90)
                     {
-                        UnderBitmapGraphics.DrawString(GetMonthName(i + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)((m_Size2 * (float)m_RadiusMonthCoef)) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
+                        UnderBitmapGraphics.DrawString(GetMonthName(i + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)((m_Size2 * m_RadiusMonthCoef)) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
                     }
                     UnderBitmapGraphics.RotateTransform(m_SmallMonthAngle);
                     AddRotateDegree(m_SmallMonthAngle, ref AngleAccumulated);
@@ -1071,7 +1071,7 @@ namespace galriTra.Controls
 
                     if (AngleAccumulated > 270 || AngleAccumulated < 90)
                     {
-                        UnderBitmapGraphics.DrawString(GetMonthName(m_SizedMonthIndx + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)((m_Size2 * (float)m_RadiusMonthCoef)) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
+                        UnderBitmapGraphics.DrawString(GetMonthName(m_SizedMonthIndx + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)((m_Size2 * m_RadiusMonthCoef)) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
                     }
 
                     UnderBitmapGraphics.RotateTransform((m_LargeMonthAngle + m_SmallMonthAngle) / 2f);
@@ -1082,7 +1082,7 @@ namespace galriTra.Controls
                 {
                     if (AngleAccumulated > 270 || AngleAccumulated < 90)
                     {
-                        UnderBitmapGraphics.DrawString(GetMonthName(i + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)((m_Size2 * (float)m_RadiusMonthCoef)) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
+                        UnderBitmapGraphics.DrawString(GetMonthName(i + 1), m_FontMonth, m_BrushColorText, new RectangleF(-m_Size2, (float)((m_Size2 * m_RadiusMonthCoef)) - (m_Size * m_FontRectHeightCoef) / 2, m_Size, m_Size * m_FontRectHeightCoef), m_sf);
                     }
                     UnderBitmapGraphics.RotateTransform(m_SmallMonthAngle);
                     AddRotateDegree(m_SmallMonthAngle, ref AngleAccumulated);
@@ -1105,7 +1105,7 @@ namespace galriTra.Controls
                     // Day arcs use the sized month's own index, not the hovered month.
                     int days = DateTime.DaysInMonth(m_ActiveYear, m_SizedMonthIndx + 1);
                     // Example: 150 degrees over 30 days gives 5 degrees per day.
-                    m_LargeDayAngle = (float)m_LargeMonthAngle / days;
+                    m_LargeDayAngle = m_LargeMonthAngle / days;
 
                     UnderBitmapGraphics.RotateTransform(m_SizedMonthIndx * m_SmallMonthAngle - m_SmallMonthAngle / 2f);
                     AddRotateDegree(m_SizedMonthIndx * m_SmallMonthAngle - m_SmallMonthAngle / 2f, ref AngleAccumulated);
@@ -1279,7 +1279,7 @@ namespace galriTra.Controls
                 // Float division, so X = 0 gives an infinity, and Atan of it is ±90 with no
                 // exception. The centre point itself (0/0) never gets here, because the ring check
                 // in CBox_MouseMove filters it out.
-                float radR = (float)Y / (float)X;
+                float radR = (float)Y / X;
                 float angleR = (float)(Math.Atan(radR) * 180 / Math.PI);
 
                 // Atan only covers -90..90. Adding 180 for the left half gives the full GDI angle,
@@ -1451,7 +1451,7 @@ namespace galriTra.Controls
                     // The highlight ring sits slightly outside the main circle: (0.65 + 0.03) *
                     // S2.
                     int BigRadius1 = (int)Math.Round(m_Size2 * (m_RadiusMainCircleCoef + m_HoverOffset), 0);
-                    g.DrawArc(m_PenHover, (float)-BigRadius1, (float)-BigRadius1, (float)(BigRadius1 * 2), (float)(BigRadius1 * 2), angleA, (m_SizedMonthIndx + 1 == m_ActiveMonth ? m_LargeMonthAngle : m_SmallMonthAngle));
+                    g.DrawArc(m_PenHover, -BigRadius1, -BigRadius1, BigRadius1 * 2, BigRadius1 * 2, angleA, (m_SizedMonthIndx + 1 == m_ActiveMonth ? m_LargeMonthAngle : m_SmallMonthAngle));
 
                     toCBox.DrawImageUnscaled(m_Bitmap, 0, 0, m_Bitmap.Width, m_Bitmap.Height);
 
@@ -1533,7 +1533,7 @@ namespace galriTra.Controls
                                 m_StartSelectionArcAngle = m_NewJanuaryStartAngle + (m_Date1.Month - 1 > m_SizedMonthIndx ? (m_Date1.Month - 2) * m_SmallMonthAngle + m_LargeMonthAngle : (m_Date1.Month - 1) * m_SmallMonthAngle);
                                 // Adds the day's share of its own month's sweep. Example: day 16
                                 // of a 30-day small month gives 15/30*19.09 ≈ 9.5 degrees.
-                                m_StartSelectionArcAngle += (m_Date1.Month - 1 != m_SizedMonthIndx ? ((float)(m_Date1.Day - 1) / (float)DateTime.DaysInMonth(m_Date1.Year, m_Date1.Month) * m_SmallMonthAngle) : ((float)(m_Date1.Day - 1) / (float)DateTime.DaysInMonth(m_Date1.Year, m_Date1.Month) * m_LargeMonthAngle));
+                                m_StartSelectionArcAngle += (m_Date1.Month - 1 != m_SizedMonthIndx ? ((float)(m_Date1.Day - 1) / DateTime.DaysInMonth(m_Date1.Year, m_Date1.Month) * m_SmallMonthAngle) : ((float)(m_Date1.Day - 1) / DateTime.DaysInMonth(m_Date1.Year, m_Date1.Month) * m_LargeMonthAngle));
                                 // Converts from the 12-o'clock reference used above to the GDI
                                 // reference, where 0 degrees points right and angles grow
                                 // clockwise.
@@ -1568,11 +1568,11 @@ namespace galriTra.Controls
                         else
                         {
                             m_StartSelectionArcAngle = m_NewJanuaryStartAngle + (m_Date1.Month - 1 > m_SizedMonthIndx ? (m_Date1.Month - 2) * m_SmallMonthAngle + m_LargeMonthAngle : (m_Date1.Month - 1) * m_SmallMonthAngle);
-                            m_StartSelectionArcAngle += (m_Date1.Month - 1 != m_SizedMonthIndx ? ((float)(m_Date1.Day - 1) / (float)DateTime.DaysInMonth(m_Date1.Year, m_Date1.Month) * m_SmallMonthAngle) : ((float)(m_Date1.Day - 1) / (float)DateTime.DaysInMonth(m_Date1.Year, m_Date1.Month) * m_LargeMonthAngle));
+                            m_StartSelectionArcAngle += (m_Date1.Month - 1 != m_SizedMonthIndx ? ((float)(m_Date1.Day - 1) / DateTime.DaysInMonth(m_Date1.Year, m_Date1.Month) * m_SmallMonthAngle) : ((float)(m_Date1.Day - 1) / DateTime.DaysInMonth(m_Date1.Year, m_Date1.Month) * m_LargeMonthAngle));
                             m_StartSelectionArcAngle -= 90;
 
                             m_StopSelectionArcAngle = m_NewJanuaryStartAngle + (m_Date2.Month - 1 > m_SizedMonthIndx ? (m_Date2.Month - 2) * m_SmallMonthAngle + m_LargeMonthAngle : (m_Date2.Month - 1) * m_SmallMonthAngle);
-                            m_StopSelectionArcAngle += (m_Date2.Month - 1 != m_SizedMonthIndx ? ((float)(m_Date2.Day - 1) / (float)DateTime.DaysInMonth(m_Date2.Year, m_Date2.Month) * m_SmallMonthAngle) : ((float)(m_Date2.Day - 1) / (float)DateTime.DaysInMonth(m_Date2.Year, m_Date2.Month) * m_LargeMonthAngle));
+                            m_StopSelectionArcAngle += (m_Date2.Month - 1 != m_SizedMonthIndx ? ((float)(m_Date2.Day - 1) / DateTime.DaysInMonth(m_Date2.Year, m_Date2.Month) * m_SmallMonthAngle) : ((float)(m_Date2.Day - 1) / DateTime.DaysInMonth(m_Date2.Year, m_Date2.Month) * m_LargeMonthAngle));
                             m_StopSelectionArcAngle -= 90;
 
                             if (m_ActiveYear < m_Date1.Year || m_ActiveYear > m_Date2.Year)
@@ -2207,7 +2207,7 @@ namespace galriTra.Controls
             {
                 // Half of the cross size, using integer division. Example: 9 gives 4, so each
                 // stroke spans 8 px around the centre.
-                int CloseCrossRadius = (int)m_CloseCrossSize / 2;
+                int CloseCrossRadius = m_CloseCrossSize / 2;
                 e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
                 if (!OverCross)
                 {

@@ -418,7 +418,7 @@ namespace galriTra.Controls
                 // with a status height of 24: 280 - 8 = 272, min 272, times 1.03 gives about
                 // 280.2. The dial is slightly larger than the box and its outer labels run to the
                 // edge.
-                m_Size = (float)Math.Min(m_Width, m_Height - m_StatusHeight/3) * 1.03f;
+                m_Size = Math.Min(m_Width, m_Height - m_StatusHeight/3) * 1.03f;
                 m_Size2 = m_Size / 2;
                 m_CenterX = m_Width / 2;
                 // The centre moves up by half of that third, so the dial sits above the status
@@ -913,7 +913,7 @@ namespace galriTra.Controls
 
                     g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
                     g.TranslateTransform(m_CenterX, m_CenterY);
-                    int MainCircleRadius = (int)Math.Round((float)m_Size2 * (m_RadiusMainCircleCoef + m_HoverOffset), 0);
+                    int MainCircleRadius = (int)Math.Round(m_Size2 * (m_RadiusMainCircleCoef + m_HoverOffset), 0);
                     g.DrawArc(m_PenHover, -MainCircleRadius, -MainCircleRadius, MainCircleRadius * 2, MainCircleRadius * 2, startAngle, m_SizedHourIndx == m_ActiveHour ? m_LargeHourAngle : m_SmallHourAngle);
 
                     g2.DrawImageUnscaled(m_Bitmap, 0, 0, m_Bitmap.Width, m_Bitmap.Height);

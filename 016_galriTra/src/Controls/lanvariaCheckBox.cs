@@ -445,7 +445,7 @@ namespace galriTra.Controls
                     this.Font, this.Width - this.RectSize - 3 - this.LeftMargin - (this.m_ShowUpDown ? this.ArrowWidth * 2 : 0));
                 SizeF sz = new SizeF();
                 sz = e.Graphics.MeasureString(strText, Font);
-                e.Graphics.DrawString(strText, this.Font, br, (float)(this.LeftMargin + 3 + this.RectSize), (float)top);
+                e.Graphics.DrawString(strText, this.Font, br, this.LeftMargin + 3 + this.RectSize, top);
                 // The grey hint is drawn only when the main text fitted untruncated, and it is
                 // trimmed to the width left after the measured text. Single & means both sides are
                 // evaluated.
@@ -459,7 +459,7 @@ namespace galriTra.Controls
 
                     strText = "(" + this.GrayText + ")";
                     strText = galriTra.TextFunctions.GetTextInWidth(e.Graphics, strText, this.Font, this.Width - this.RectSize - 3 - this.LeftMargin - sz.Width - (this.m_ShowUpDown ? this.ArrowWidth * 2 : 0));
-                    e.Graphics.DrawString(strText, this.Font, br, this.LeftMargin + 3 + this.RectSize + sz.Width, (float)top);
+                    e.Graphics.DrawString(strText, this.Font, br, this.LeftMargin + 3 + this.RectSize + sz.Width, top);
                 }
             }
             else

@@ -477,7 +477,7 @@ namespace galriTra.Controls
               m = 1;
             }
           }
-          int maxr = (int)Math.Round(((float)minc/(float)maxc)*255, 0);
+          int maxr = (int)Math.Round(((float)minc/maxc)*255, 0);
           int ming = 255 - maxc;
           cc = maxc - (int)Math.Round((255f * (maxc - cc)) / (255 - maxr), 0);
           cc = (int)Math.Round((255f * cc) / (255 - ming), 0);

@@ -252,7 +252,7 @@ namespace galriTra.Controls
 			{
 				// Every entry is expected to be a TreeSimpleItemInfo; any other type makes item
 				// null here.
-				TreeSimpleItemInfo item = CheckContainer.TreeCheck.Items[i] as TreeSimpleItemInfo;
+				TreeSimpleItemInfo item = CheckContainer.TreeCheck.Items[i];
 				if (item.Checked)
 					tsCount++;
 			}

@@ -804,7 +804,7 @@ namespace galriTra.Controls
 			g.DrawLine(pen, i + w / 2 - 4, j + h / 2, i + w / 2 + 4, j + h / 2);
 
 			/// Рисуем кнопку Плюс.
-			i = (float)bmp.Width - 18f;
+			i = bmp.Width - 18f;
 			j = 0;
 			k = 2;
 			path.Reset();

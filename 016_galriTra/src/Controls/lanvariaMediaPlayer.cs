@@ -1010,7 +1010,7 @@ namespace galriTra.Controls
 				// When m_Duration is 0 (nothing opened), this divides by zero in float and gives
 				// NaN or infinity, so the int cast yields an undefined value. The clamps below
 				// then keep the bar inside the indicator.
-				position = (int)((m_PlayIndicator.Width-4)*(float)m_Position/(float)m_Duration);
+				position = (int)((m_PlayIndicator.Width-4)*(float)m_Position/m_Duration);
 			}
 			if(position < 0)
 			{
@@ -1597,17 +1597,17 @@ namespace galriTra.Controls
 
 			// Регуляторы громкости
 			state = (ControlState)((m_Pressed == HitTestCtrl.Volume)? 2 : ((m_Highlighted == HitTestCtrl.Volume)? 1 : 0));
-			DrawVolume(-1, graph, (m_VolumeIdx == -1)? state : (ControlState)0, false);
+			DrawVolume(-1, graph, (m_VolumeIdx == -1)? state : ControlState.None, false);
 			// The master download control is drawn only when no recordings are loaded.
 			if(m_LineCount <= 0)
 			{
-				DrawDownload(-1, graph, (m_VolumeIdx == -1)? state : (ControlState)0, false);
+				DrawDownload(-1, graph, (m_VolumeIdx == -1)? state : ControlState.None, false);
 			}
 
 			for(int line = 0; line < m_LineCount; line++)
 			{
-				DrawVolume(line, graph, (m_VolumeIdx == line)? state : (ControlState)0, false);
-				DrawDownload(line, graph, (m_VolumeIdx == line)? state : (ControlState)0, false);
+				DrawVolume(line, graph, (m_VolumeIdx == line)? state : ControlState.None, false);
+				DrawDownload(line, graph, (m_VolumeIdx == line)? state : ControlState.None, false);
 			}
 
 			// Надписи к регуляторам громкости
@@ -1696,7 +1696,7 @@ namespace galriTra.Controls
 			}
 
 			ControlState state = (ControlState)((m_Pressed == HitTestCtrl.Indicator)? 2 : ((m_Highlighted == HitTestCtrl.Indicator)? 1 : 0));
-			DrawVolume(idx, null, (m_VolumeIdx == idx)? state : (ControlState)0, true);
+			DrawVolume(idx, null, (m_VolumeIdx == idx)? state : ControlState.None, true);
 		}
 
 

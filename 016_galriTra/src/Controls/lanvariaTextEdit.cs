@@ -35,10 +35,10 @@ namespace galriTra.Controls
 				// ColorGroup.
 				if(_IsUseColorGroup)
 				{
-					((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).AppearanceDisabled.Options.UseBackColor = true;
-					((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).AppearanceDisabled.BackColor = ClientColors.c_DisabledColor[(int)m_ColorGroup];
-					((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.Options.UseBorderColor = true;
-					((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.BorderColor = ClientColors.c_MainColor[(int)m_ColorGroup];
+					this.Properties.AppearanceDisabled.Options.UseBackColor = true;
+					this.Properties.AppearanceDisabled.BackColor = ClientColors.c_DisabledColor[(int)m_ColorGroup];
+					this.Properties.Appearance.Options.UseBorderColor = true;
+					this.Properties.Appearance.BorderColor = ClientColors.c_MainColor[(int)m_ColorGroup];
 				}
 			}
 		}
@@ -50,8 +50,8 @@ namespace galriTra.Controls
 			set 
 			{
 				m_MainColor = value;
-				((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.Options.UseBorderColor = true;
-				((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.BorderColor = ClientColors.c_MainColor[(int)m_ColorGroup];
+				this.Properties.Appearance.Options.UseBorderColor = true;
+				this.Properties.Appearance.BorderColor = ClientColors.c_MainColor[(int)m_ColorGroup];
 			}
 		}
 		#endregion
@@ -59,11 +59,11 @@ namespace galriTra.Controls
 		public lanvariaTextEdit():base()
 		{
 			this.BorderStyle = DevExpress.XtraEditors.Controls.BorderStyles.Simple;
-			((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).BeginUpdate();
-			((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.Options.UseBackColor = true;
-			((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.BackColor = Color.White;
-			((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).AutoHeight = false;
-			((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).EndUpdate();
+			this.Properties.BeginUpdate();
+			this.Properties.Appearance.Options.UseBackColor = true;
+			this.Properties.Appearance.BackColor = Color.White;
+			this.Properties.AutoHeight = false;
+			this.Properties.EndUpdate();
 			this.Font = CGraphic.UpdateFont(this.Font, CGraphic.DefaultFontSize);
 			if(this.DesignMode) 
 				this.Height = 19;
@@ -507,12 +507,12 @@ namespace galriTra.Controls
 				if(_IsUseColorGroup)
 				{
 					m_MainColor = ClientColors.c_MainColor[(int)m_ColorGroup];
-					((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.Options.UseBorderColor = true;
-					((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.BorderColor = ClientColors.c_MainColor[(int)m_ColorGroup];
-					((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.Options.UseBackColor = true;
-					((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.BackColor = Color.White;
-					((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).AppearanceDisabled.Options.UseBackColor = true;
-					((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).AppearanceDisabled.BackColor = ClientColors.c_DisabledColor[(int)m_ColorGroup];
+					this.Properties.Appearance.Options.UseBorderColor = true;
+					this.Properties.Appearance.BorderColor = ClientColors.c_MainColor[(int)m_ColorGroup];
+					this.Properties.Appearance.Options.UseBackColor = true;
+					this.Properties.Appearance.BackColor = Color.White;
+					this.Properties.AppearanceDisabled.Options.UseBackColor = true;
+					this.Properties.AppearanceDisabled.BackColor = ClientColors.c_DisabledColor[(int)m_ColorGroup];
 					ChangeColor();
 				}
 			}
@@ -534,7 +534,7 @@ namespace galriTra.Controls
 
 		private void ChangeColor()
 		{
-			((DevExpress.XtraEditors.Repository.RepositoryItem)this.Properties).Appearance.BorderColor = m_MainColor;
+			this.Properties.Appearance.BorderColor = m_MainColor;
 		}
 		#endregion
 

@@ -707,7 +707,7 @@ namespace galriTra.Controls.FormObjectInspector
             if (EFieldFillType.Hour == attrParams.m_eFieldFillType)
                 bCanEdit = false;
 
-            Editor = bCanEdit ? (IRepositoryItem)txtEdit_Editable : (IRepositoryItem)txtEdit_Readonly;
+            Editor = bCanEdit ? txtEdit_Editable : txtEdit_Readonly;
 
             if (attrParams.m_eFieldFillType == EFieldFillType.None ||
                 EFieldFillType.Hour == attrParams.m_eFieldFillType ||
@@ -1418,7 +1418,7 @@ namespace galriTra.Controls.FormObjectInspector
             m_FormElements.ScriptH = Script;
             // The cast to ObjectInspectorCollection throws if the row holds another type, and the
             // exception is not caught here.
-            FormComboBoxColection dsArg = ((ObjectInspectorCollection)arg).GetAnotherExample() as FormComboBoxColection;
+            FormComboBoxColection dsArg = arg.GetAnotherExample() as FormComboBoxColection;
             m_FormElements.ItemCollection = dsArg;
 
             m_FormElements.PrepareShowing();
@@ -1446,7 +1446,7 @@ namespace galriTra.Controls.FormObjectInspector
 
             m_FormColumns.Caption = Lang.Get(m_LangPref + "dlgformcaptions.columns", "Столбцы таблицы");
             m_FormColumns.ScriptH = Script;
-            GridColumnsColection dsArg = ((ObjectInspectorCollection)arg).GetAnotherExample() as GridColumnsColection;
+            GridColumnsColection dsArg = arg.GetAnotherExample() as GridColumnsColection;
             m_FormColumns.ItemCollection = dsArg;
 
             m_FormColumns.PrepareShowing();

@@ -70,7 +70,7 @@ namespace galriTra.Controls.OptionListSpace
 
         private void Unindex(GroupItem o)
         {
-            if (hash[o.Caption] != (object)o) return;
+            if (hash[o.Caption] != o) return;
             hash.Remove(o.Caption);
             for (int i = list.Count - 1; i >= 0; i--)
             {

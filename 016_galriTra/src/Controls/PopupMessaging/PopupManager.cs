@@ -109,7 +109,7 @@ namespace galriTra.Controls.PopupMessaging
 		/// <summary>Hides every popup.</summary>
 		public static void Hide()
 		{
-			Hide((CNotifyLogRecord)null);
+			Hide(null);
 		}
 
 		/// <summary>Hides the popup of the notice with this id.</summary>

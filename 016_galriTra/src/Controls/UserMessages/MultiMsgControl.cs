@@ -23,7 +23,7 @@ namespace galriTra.Controls.UserMessages
         private OMultilineEditor MessageEditor;
         private lanvariaCheckBoxList BoxUsers;
         private lanvariaLabel lblUsers;
-        private Container components = (Container)null;
+        private Container components = null;
         private string m_LangPref = "cli.controls.usermessages.";
         private DateTime m_LastLoaded = DateTime.MinValue;
         public MultiMsgControl()
@@ -221,7 +221,7 @@ namespace galriTra.Controls.UserMessages
                     // Only checked items count. IDs come back in list order, and the list is
                     // empty, never null, when nothing is checked.
                     if (itemInfo.Checked)
-                        arrayList.Add((object)itemInfo.ID);
+                        arrayList.Add(itemInfo.ID);
                 }
                 return arrayList;
             }

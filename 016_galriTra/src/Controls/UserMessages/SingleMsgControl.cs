@@ -24,7 +24,7 @@ namespace galriTra.Controls.UserMessages
         private lanvariaButton BtnSend;
         private OMultilineEditor MessageEditor;
         private lanvariaButton BtnCall;
-        private Container components = (Container)null;
+        private Container components = null;
         private string m_LangPref = "cli.controls.usermessages.";
         public SingleMsgControl()
         {

@@ -121,7 +121,7 @@ namespace galriTra.Controls
 
 		private IMessagePage Page
 		{
-			get { return m_Current != null && m_Current.IsMultiPage ? (IMessagePage)m_Multi : m_Single; }
+			get { return m_Current != null && m_Current.IsMultiPage ? m_Multi : m_Single; }
 		}
 
 		private void ShowPage(CMessagePage page)

@@ -359,7 +359,7 @@ namespace lanvaria.HAL.Video
 
 		private static double PriorityBPP(int curBpp, int etalon)
 		{
-			double c = (double)((double)curBpp / (double)etalon);
+			double c = (double)curBpp / etalon;
 			if (curBpp >= etalon)
 			{
 				// More than 24 bits costs very little, while fewer scales down linearly: 16 bpp
@@ -371,7 +371,7 @@ namespace lanvaria.HAL.Video
 
 		private static double PriorityFPS(int curFPS, int etalon)
 		{
-			double c = (double)((double)curFPS / (double)etalon);
+			double c = (double)curFPS / etalon;
 			// Exceeding the limit costs only a thousandth per multiple. Below the limit the score
 			// is linear, so 15 fps against 30 gives 0.5.
 			if (curFPS > etalon)
@@ -385,7 +385,7 @@ namespace lanvaria.HAL.Video
 		{
 			// coef is the largest scale of the target that fits inside the format. For a 640x480
 			// target and a 1280x720 format, coef = min(2, 1.5) = 1.5.
-			double coef = Math.Min((double)size.Width / (double)etalonSize.Width, (double)size.Height / (double)etalonSize.Height);
+			double coef = Math.Min((double)size.Width / etalonSize.Width, (double)size.Height / etalonSize.Height);
 
 			// This is the area left unused outside the scaled target. In that example,
 			// (1280-960)*720 + 0 = 230400, so c = 1 - 230400/921600 = 0.75.
@@ -396,7 +396,7 @@ namespace lanvaria.HAL.Video
 			// The weights sum to 3.5, so a perfect match scores about 1.
 			return (
 						0.5 * c +
-						1.0 * PriorityLineSize((double)etalonSize.Width * coef, etalonSize.Width) +
+						1.0 * PriorityLineSize(etalonSize.Width * coef, etalonSize.Width) +
 						1.0 * PriorityBPP(bpp, 24) +
 						1.0 * PriorityFPS(fps, frameratelimit)
 					) / 3.5;
