@@ -100,7 +100,7 @@ namespace galriTra.Mobile
 			Guid user = cbxUser.SelectedItem is CGuidString ? ((CGuidString)cbxUser.SelectedItem).Id : Guid.Empty;
 			string number = txeNumber.Text.Trim();
 			DateTime sd = dtStartDate.Value.Date, fd = dtFinishDate.Value.Date, st = dtStartTime.Value, ft = dtFinishTime.Value;
-			Control page = tab == 1 ? (Control)m_Stats : tab == 2 ? (Control)m_Summary : m_Journal;
+			Control page = tab == 1 ? m_Stats : tab == 2 ? m_Summary : m_Journal;
 			foreach (Control c in pnlPage.Controls) c.Visible = c == page;
 			switch (tab)
 			{
