@@ -243,14 +243,14 @@ namespace galriTra
                     m_ActiveControl.Show();
 
                     if (m_ActiveControl is IClientControl)
-                        ((m_ActiveControl as IClientControl) as IClientControl).ClientShow();
+                        (m_ActiveControl as IClientControl).ClientShow();
                 }
 
                 if (prev_active != null)
                 {
                     // прошлый активный контрол
                     if (prev_active is IClientControl)
-                        ((prev_active as IClientControl) as IClientControl).ClientHide();
+                        (prev_active as IClientControl).ClientHide();
 
                     prev_active.Hide();
                 }
