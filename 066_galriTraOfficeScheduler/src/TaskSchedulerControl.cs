@@ -118,7 +118,7 @@ namespace galriTra.Office.Scheduler
 			// gives 6.
 			Schedul.TimeStart = DateTime.Now.Date.AddDays(- (((int)DateTime.Now.DayOfWeek + 6) % 7));
 			// 24 * 7 hours puts one whole week across the timeline width.
-			Schedul.HourScale = (float)(24 * 7);
+			Schedul.HourScale = 24 * 7;
 			DateInterval.Width = 200;
 			DateInterval.Show();
 
@@ -780,7 +780,7 @@ namespace galriTra.Office.Scheduler
 				{
 					item = new TreeSimpleItemInfo();
 					item.Tag = usersgs[i];
-					DirHash[(Guid)usersgs[i].Id] = true;
+					DirHash[usersgs[i].Id] = true;
 					item.Checked = true;
 					item.Text = usersgs[i].Name;
 					DirectorBox.Items.Add(item);
@@ -913,7 +913,7 @@ namespace galriTra.Office.Scheduler
 				} while (Now.Hour < 9 || Now.Hour > 17);
 				do
 				{
-					Stop = Now.AddMinutes(10 * (int)(rnd.Next(480, 2880 * 1) / 10));
+					Stop = Now.AddMinutes(10 * (rnd.Next(480, 2880 * 1) / 10));
 				} while (Stop.Hour < 9 || Stop.Hour > 18);
 				// Start and MyStop are placed at random points between 0.5% and 49.5% of their
 				// intervals, so they always fall inside them.
@@ -1514,10 +1514,10 @@ namespace galriTra.Office.Scheduler
                 path.Reset();
                 // Four corner arcs of radius 1.5 build a 12 by 12 rounded square centred in the
                 // cell.
-                path.AddArc((float)x, (float)y, 2f * radius, 2f * radius, 180f, 90f);
-                path.AddArc(x - 2f * radius + size, (float)y, 2f * radius, 2f * radius, 270f, 90f);
+                path.AddArc(x, y, 2f * radius, 2f * radius, 180f, 90f);
+                path.AddArc(x - 2f * radius + size, y, 2f * radius, 2f * radius, 270f, 90f);
                 path.AddArc(x - 2f * radius + size, y - 2f * radius + size, 2f * radius, 2f * radius, 0f, 90f);
-                path.AddArc((float)x, y - 2f * radius + size, 2f * radius, 2f * radius, 90f, 90f);
+                path.AddArc(x, y - 2f * radius + size, 2f * radius, 2f * radius, 90f, 90f);
                 path.CloseFigure();
 
                 // Priorities 1..3, 4..6 and 7..9 give levels 0, 1 and 2, e.g. priority 5 gives (5
