@@ -41,8 +41,8 @@ namespace galriTra
             {
                 return;
             }
-            Type typeFromHandle = typeof(ClientColors);
-            string str = "";
+            Type colorsType = typeof(ClientColors);
+            string currentEntry = "";
             XmlTextReader xmlTextReader = null;
             try
             {
@@ -57,68 +57,68 @@ namespace galriTra
                     {
                         // Only element names are matched, ignoring case; the root element and any
                         // unknown element are passed over.
-                        string text = xmlTextReader.Name.ToLower();
-                        if (text != null)
+                        string elementName = xmlTextReader.Name.ToLower();
+                        if (elementName != null)
                         {
-                            if (text == "group")
+                            if (elementName == "group")
                             {
-                                string attribute = xmlTextReader.GetAttribute("name");
-                                string attribute2 = xmlTextReader.GetAttribute("groupindex");
-                                string attribute3 = xmlTextReader.GetAttribute("color");
+                                string fieldName = xmlTextReader.GetAttribute("name");
+                                string groupIndex = xmlTextReader.GetAttribute("groupindex");
+                                string colorHex = xmlTextReader.GetAttribute("color");
                                 // Keeps the current element's values so the log entry names the
                                 // entry that failed.
-                                str = string.Format("{0}, {1}, {2}", attribute, attribute2, attribute3);
+                                currentEntry = string.Format("{0}, {1}, {2}", fieldName, groupIndex, colorHex);
                                 // The name attribute picks a field by reflection, ignoring case; a
                                 // name with no matching field, or a field of another type, is
                                 // skipped.
-                                FieldInfo field = typeFromHandle.GetField(attribute, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
+                                FieldInfo field = colorsType.GetField(fieldName, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
                                 if (!(field == null) && !(field.FieldType != typeof(Color[])))
                                 {
                                     object value = field.GetValue(null);
-                                    Color[] array = value as Color[];
-                                    if (array != null)
+                                    Color[] colors = value as Color[];
+                                    if (colors != null)
                                     {
-                                        double num;
+                                        double parsedIndex;
                                         // The index is parsed as a number and cut to an int; an
                                         // index past the end of the array is skipped, so a file
                                         // cannot grow an array.
-                                        if (double.TryParse(attribute2, NumberStyles.Any, null, out num))
+                                        if (double.TryParse(groupIndex, NumberStyles.Any, null, out parsedIndex))
                                         {
-                                            int num2 = (int)num;
-                                            if (array.Length > num2)
+                                            int index = (int)parsedIndex;
+                                            if (colors.Length > index)
                                             {
                                                 // The colour is hex RGB; a value that does not parse
                                                 // throws, and the rest of the file is then not read.
-                                                uint num3 = uint.Parse(attribute3, NumberStyles.HexNumber);
+                                                uint argb = uint.Parse(colorHex, NumberStyles.HexNumber);
                                                 // Any alpha in the file is dropped and full opacity
                                                 // forced: e.g. "12FF8000" becomes FFFF8000.
-                                                num3 %= 16777216u;
-                                                num3 += 4278190080u;
-                                                Color color = Color.FromArgb((int)num3);
-                                                array[num2] = color;
+                                                argb %= 16777216u;
+                                                argb += 4278190080u;
+                                                Color color = Color.FromArgb((int)argb);
+                                                colors[index] = color;
                                                 // The array is changed in place, so writing it back
                                                 // to the field keeps the same array.
-                                                field.SetValue(null, array);
+                                                field.SetValue(null, colors);
                                             }
                                         }
                                     }
                                 }
                             }
-                            else if (text == "individual")
+                            else if (elementName == "individual")
                             {
-                                string attribute = xmlTextReader.GetAttribute("name");
-                                string attribute3 = xmlTextReader.GetAttribute("color");
-                                str = string.Format("{0}, {1}", attribute, attribute3);
-                                FieldInfo field = typeFromHandle.GetField(attribute, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
+                                string fieldName = xmlTextReader.GetAttribute("name");
+                                string colorHex = xmlTextReader.GetAttribute("color");
+                                currentEntry = string.Format("{0}, {1}", fieldName, colorHex);
+                                FieldInfo field = colorsType.GetField(fieldName, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
                                 if (!(field == null) && !(field.FieldType != typeof(Color)))
                                 {
                                     // Same parsing as for groups: a bad hex value ends loading,
                                     // and alpha is always set to opaque.
-                                    uint num3 = uint.Parse(attribute3, NumberStyles.HexNumber);
-                                    num3 %= 16777216u;
-                                    num3 += 4278190080u;
-                                    Color value2 = Color.FromArgb((int)num3);
-                                    field.SetValue(null, value2);
+                                    uint argb = uint.Parse(colorHex, NumberStyles.HexNumber);
+                                    argb %= 16777216u;
+                                    argb += 4278190080u;
+                                    Color color = Color.FromArgb((int)argb);
+                                    field.SetValue(null, color);
                                 }
                             }
                         }
@@ -129,7 +129,7 @@ namespace galriTra
             catch (Exception ex)
             {
                 // Any failure is logged, not thrown; entries applied before it stay applied.
-                lanvaria.LogServer.Log.Write("XmlColors - Load (" + str + ")", ex.ToString());
+                lanvaria.LogServer.Log.Write("XmlColors - Load (" + currentEntry + ")", ex.ToString());
             }
             finally
             {
@@ -157,7 +157,7 @@ namespace galriTra
         /// </summary>
         public static void Save(string filepath)
         {
-            Type typeFromHandle = typeof(ClientColors);
+            Type colorsType = typeof(ClientColors);
             XmlTextWriter xmlTextWriter = null;
             try
             {
@@ -166,32 +166,32 @@ namespace galriTra
                 xmlTextWriter.Formatting = Formatting.Indented;
                 xmlTextWriter.WriteStartDocument();
                 xmlTextWriter.WriteStartElement("colorvalues");
-                FieldInfo[] fields = typeFromHandle.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
+                FieldInfo[] fields = colorsType.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
                 foreach (FieldInfo fieldInfo in fields)
                 {
                     if (fieldInfo.FieldType == typeof(Color[]))
                     {
-                        Color[] array = (Color[])fieldInfo.GetValue(null);
-                        for (int j = 0; j < array.Length; j++)
+                        Color[] colors = (Color[])fieldInfo.GetValue(null);
+                        for (int j = 0; j < colors.Length; j++)
                         {
-                            Color color = array[j];
+                            Color color = colors[j];
                             // ToArgb as eight hex digits minus the first two gives six RGB digits,
                             // e.g. FF176CA7 becomes "176CA7"; alpha is not kept.
-                            string text = color.ToArgb().ToString("X8").Remove(0, 2);
+                            string hex = color.ToArgb().ToString("X8").Remove(0, 2);
                             xmlTextWriter.WriteStartElement("group");
                             xmlTextWriter.WriteAttributeString("name", fieldInfo.Name);
                             xmlTextWriter.WriteAttributeString("groupindex", j.ToString());
-                            xmlTextWriter.WriteAttributeString("color", text);
+                            xmlTextWriter.WriteAttributeString("color", hex);
                             xmlTextWriter.WriteEndElement();
                         }
                     }
                     else if (fieldInfo.FieldType == typeof(Color))
                     {
-                        Color color2 = (Color)fieldInfo.GetValue(null);
-                        string text2 = color2.ToArgb().ToString("X8").Remove(0, 2);
+                        Color color = (Color)fieldInfo.GetValue(null);
+                        string hex = color.ToArgb().ToString("X8").Remove(0, 2);
                         xmlTextWriter.WriteStartElement("individual");
                         xmlTextWriter.WriteAttributeString("name", fieldInfo.Name);
-                        xmlTextWriter.WriteAttributeString("color", text2);
+                        xmlTextWriter.WriteAttributeString("color", hex);
                         xmlTextWriter.WriteEndElement();
                     }
                 }

@@ -25,37 +25,37 @@ namespace galriTra
 			StringFormat StrF=new StringFormat();
 			StrF.Alignment=StringAlignment.Near;
 			// Measured with a 10000 px layout width, so the text is treated as one unwrapped line.
-			SizeF SFTmp=G.MeasureString(Text,Fnt,10000,StrF);
-			if(SFTmp.Width<Width)
+			SizeF measured=G.MeasureString(Text,Fnt,10000,StrF);
+			if(measured.Width<Width)
 				return Text;
 			//надо кусочками проверять
 			StringBuilder CompleteText=new StringBuilder();
-			int AClev=0;
-			int ADown=Text.Length;
+			int low=0;
+			int high=Text.Length;
 			// Binary search over the prefix length of the text cut with "..." appended.
-			int Med=(AClev+ADown)/2;
-			while(AClev<ADown-1)
+			int mid=(low+high)/2;
+			while(low<high-1)
 			{
 				CompleteText.Remove(0,CompleteText.Length);
-				string ToProc=Text.Substring(0,Med);
-				CompleteText.Append(ToProc);
+				string prefix=Text.Substring(0,mid);
+				CompleteText.Append(prefix);
 				CompleteText.Append("...");
-				SFTmp=G.MeasureString(CompleteText.ToString(),Fnt,10000,StrF);
+				measured=G.MeasureString(CompleteText.ToString(),Fnt,10000,StrF);
 				// Accepts a fit within 1 px of Width, or up to 10 px narrower, to stop early.
-				if(Math.Abs(SFTmp.Width-Width)<1.0f ||
-					SFTmp.Width<Width && SFTmp.Width+10>=Width)
+				if(Math.Abs(measured.Width-Width)<1.0f ||
+					measured.Width<Width && measured.Width+10>=Width)
 				{
 					return CompleteText.ToString();
 				}
-				if(SFTmp.Width>Width)
+				if(measured.Width>Width)
 				{//уменьщ
-					ADown=Med;
+					high=mid;
 				}
 				else
 				{
-					AClev=Med;
+					low=mid;
 				}
-				Med=(AClev+ADown)/2;
+				mid=(low+high)/2;
 			}
 			// If the search ends without a fit, the last measured candidate is returned, and it
 			// may still be wider than Width.
@@ -120,10 +120,10 @@ namespace galriTra
 		public static string GetValueDigitsAfterDot(float k, int dig)
 		{			
 			string dot="";
-			int kk=dig;
-			while(kk>0)
+			int remaining=dig;
+			while(remaining>0)
 			{
-				kk--;
+				remaining--;
 				dot+="#";
 			}
 			string res="";

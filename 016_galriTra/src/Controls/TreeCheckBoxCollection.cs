@@ -68,8 +68,8 @@ namespace galriTra.Controls
 				do
 				{
 					onNodeCheck = nodeCheck;
-					NodeCheck value2 = (NodeCheck)Delegate.Combine(onNodeCheck, value);
-					nodeCheck = System.Threading.Interlocked.CompareExchange(ref nodeCheckHandler, value2, onNodeCheck);
+					NodeCheck updated = (NodeCheck)Delegate.Combine(onNodeCheck, value);
+					nodeCheck = System.Threading.Interlocked.CompareExchange(ref nodeCheckHandler, updated, onNodeCheck);
 				}
 				while (nodeCheck != onNodeCheck);
 			}
@@ -80,8 +80,8 @@ namespace galriTra.Controls
 				do
 				{
 					onNodeCheck = nodeCheck;
-					NodeCheck value2 = (NodeCheck)Delegate.Remove(onNodeCheck, value);
-					nodeCheck = System.Threading.Interlocked.CompareExchange(ref nodeCheckHandler, value2, onNodeCheck);
+					NodeCheck updated = (NodeCheck)Delegate.Remove(onNodeCheck, value);
+					nodeCheck = System.Threading.Interlocked.CompareExchange(ref nodeCheckHandler, updated, onNodeCheck);
 				}
 				while (nodeCheck != onNodeCheck);
 			}
@@ -96,8 +96,8 @@ namespace galriTra.Controls
 				do
 				{
 					onNodeSelect = nodeSelect;
-					NodeSelect value2 = (NodeSelect)Delegate.Combine(onNodeSelect, value);
-					nodeSelect = System.Threading.Interlocked.CompareExchange(ref nodeSelectHandler, value2, onNodeSelect);
+					NodeSelect updated = (NodeSelect)Delegate.Combine(onNodeSelect, value);
+					nodeSelect = System.Threading.Interlocked.CompareExchange(ref nodeSelectHandler, updated, onNodeSelect);
 				}
 				while (nodeSelect != onNodeSelect);
 			}
@@ -108,8 +108,8 @@ namespace galriTra.Controls
 				do
 				{
 					onNodeSelect = nodeSelect;
-					NodeSelect value2 = (NodeSelect)Delegate.Remove(onNodeSelect, value);
-					nodeSelect = System.Threading.Interlocked.CompareExchange(ref nodeSelectHandler, value2, onNodeSelect);
+					NodeSelect updated = (NodeSelect)Delegate.Remove(onNodeSelect, value);
+					nodeSelect = System.Threading.Interlocked.CompareExchange(ref nodeSelectHandler, updated, onNodeSelect);
 				}
 				while (nodeSelect != onNodeSelect);
 			}
@@ -124,8 +124,8 @@ namespace galriTra.Controls
 				do
 				{
 					onNodeDblClick = nodeDblClick;
-					NodeDblClick value2 = (NodeDblClick)Delegate.Combine(onNodeDblClick, value);
-					nodeDblClick = System.Threading.Interlocked.CompareExchange(ref nodeDblClickHandler, value2, onNodeDblClick);
+					NodeDblClick updated = (NodeDblClick)Delegate.Combine(onNodeDblClick, value);
+					nodeDblClick = System.Threading.Interlocked.CompareExchange(ref nodeDblClickHandler, updated, onNodeDblClick);
 				}
 				while (nodeDblClick != onNodeDblClick);
 			}
@@ -136,8 +136,8 @@ namespace galriTra.Controls
 				do
 				{
 					onNodeDblClick = nodeDblClick;
-					NodeDblClick value2 = (NodeDblClick)Delegate.Remove(onNodeDblClick, value);
-					nodeDblClick = System.Threading.Interlocked.CompareExchange(ref nodeDblClickHandler, value2, onNodeDblClick);
+					NodeDblClick updated = (NodeDblClick)Delegate.Remove(onNodeDblClick, value);
+					nodeDblClick = System.Threading.Interlocked.CompareExchange(ref nodeDblClickHandler, updated, onNodeDblClick);
 				}
 				while (nodeDblClick != onNodeDblClick);
 			}
@@ -152,8 +152,8 @@ namespace galriTra.Controls
 				do
 				{
 					onNodeExpand = nodeExpand;
-					NodeExpand value2 = (NodeExpand)Delegate.Combine(onNodeExpand, value);
-					nodeExpand = System.Threading.Interlocked.CompareExchange(ref nodeExpandHandler, value2, onNodeExpand);
+					NodeExpand updated = (NodeExpand)Delegate.Combine(onNodeExpand, value);
+					nodeExpand = System.Threading.Interlocked.CompareExchange(ref nodeExpandHandler, updated, onNodeExpand);
 				}
 				while (nodeExpand != onNodeExpand);
 			}
@@ -164,8 +164,8 @@ namespace galriTra.Controls
 				do
 				{
 					onNodeExpand = nodeExpand;
-					NodeExpand value2 = (NodeExpand)Delegate.Remove(onNodeExpand, value);
-					nodeExpand = System.Threading.Interlocked.CompareExchange(ref nodeExpandHandler, value2, onNodeExpand);
+					NodeExpand updated = (NodeExpand)Delegate.Remove(onNodeExpand, value);
+					nodeExpand = System.Threading.Interlocked.CompareExchange(ref nodeExpandHandler, updated, onNodeExpand);
 				}
 				while (nodeExpand != onNodeExpand);
 			}
@@ -180,8 +180,8 @@ namespace galriTra.Controls
 				do
 				{
 					onNodeCanCheck = nodeCanCheck;
-					NodeCanCheck value2 = (NodeCanCheck)Delegate.Combine(onNodeCanCheck, value);
-					nodeCanCheck = System.Threading.Interlocked.CompareExchange(ref nodeCanCheckHandler, value2, onNodeCanCheck);
+					NodeCanCheck updated = (NodeCanCheck)Delegate.Combine(onNodeCanCheck, value);
+					nodeCanCheck = System.Threading.Interlocked.CompareExchange(ref nodeCanCheckHandler, updated, onNodeCanCheck);
 				}
 				while (nodeCanCheck != onNodeCanCheck);
 			}
@@ -192,8 +192,8 @@ namespace galriTra.Controls
 				do
 				{
 					onNodeCanCheck = nodeCanCheck;
-					NodeCanCheck value2 = (NodeCanCheck)Delegate.Remove(onNodeCanCheck, value);
-					nodeCanCheck = System.Threading.Interlocked.CompareExchange(ref nodeCanCheckHandler, value2, onNodeCanCheck);
+					NodeCanCheck updated = (NodeCanCheck)Delegate.Remove(onNodeCanCheck, value);
+					nodeCanCheck = System.Threading.Interlocked.CompareExchange(ref nodeCanCheckHandler, updated, onNodeCanCheck);
 				}
 				while (nodeCanCheck != onNodeCanCheck);
 			}

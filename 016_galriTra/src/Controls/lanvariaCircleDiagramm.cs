@@ -394,8 +394,8 @@ namespace galriTra.Controls
 			RectangleF rect = new RectangleF(-width/2, -width/2,  width, width);
 			g.DrawArc(m_PenGray, rect, 0, 360);
 
-			RectangleF rect2 = new RectangleF(-width/2, -width/2+heigth,  width, width);
-			g.DrawArc(m_PenGray, rect2, 0, 180);
+			RectangleF bottomRect = new RectangleF(-width/2, -width/2+heigth,  width, width);
+			g.DrawArc(m_PenGray, bottomRect, 0, 180);
 			g.DrawLine(m_PenGray, -width/2, 0, -width/2, heigth);
 			g.DrawLine(m_PenGray, width/2, 0, width/2, heigth);
 
@@ -810,12 +810,12 @@ namespace galriTra.Controls
 						// so each slice must be drawn in a colour no other slice or decoration
 						// uses; antialiased edges produce blended colours that match neither
 						// table.
-						Color c1 = (x >= 0 && y >= 0 && x < m_Bitmap.Width && y < m_Bitmap.Height)
+						Color pixelColor = (x >= 0 && y >= 0 && x < m_Bitmap.Width && y < m_Bitmap.Height)
 							? m_Bitmap.GetPixel(x,y) : Color.Empty;
-						if (coloritems1.Contains(c1))
-							z = (CZone)coloritems1[c1];
-						else if (coloritems2.Contains(c1))
-							z = (CZone)coloritems2[c1];
+						if (coloritems1.Contains(pixelColor))
+							z = (CZone)coloritems1[pixelColor];
+						else if (coloritems2.Contains(pixelColor))
+							z = (CZone)coloritems2[pixelColor];
                         else
                         {
                             x = e.X; y = e.Y; angle++;

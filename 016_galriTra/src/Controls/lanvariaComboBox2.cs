@@ -398,10 +398,10 @@ namespace galriTra.Controls
 			int itemWidth = 0;
 			for(int idx=0; idx<listBox.Items.Count ; idx++)
 			{
-				object obj = listBox.Items[idx];
-				if(obj!=null)
+				object item = listBox.Items[idx];
+				if(item!=null)
 				{
-					string s = obj.ToString();
+					string s = item.ToString();
 					int itemW = (int)(Math.Ceiling(graphics.MeasureString(s, listBox.Font, 0, lanvariaListBox.StringFormat).Width)+2);
 					if(itemWidth<itemW)
 						itemWidth = itemW;
@@ -456,11 +456,11 @@ namespace galriTra.Controls
 
 			for(int i=0; i<this.Properties.Items.Count; i++)
 			{
-				object obj = this.Properties.Items[i];
-				if(obj.ToString().Equals(text))
+				object item = this.Properties.Items[i];
+				if(item.ToString().Equals(text))
 				{
 					idx = i;
-					foundObj = obj;
+					foundObj = item;
 					break;
 				}
 			}
@@ -733,10 +733,10 @@ namespace galriTra.Controls
 			listBox.Items.Clear();
 			for(int i=0; i<this.Properties.Items.Count; i++)
 			{
-				object obj = this.Properties.Items[i];
-				listBox.Items.Add(obj);
+				object item = this.Properties.Items[i];
+				listBox.Items.Add(item);
 
-				if(EqualsObjects(obj, m_EditValue))
+				if(EqualsObjects(item, m_EditValue))
 					selectedIndex = i;
 			}
 			listBox.SelectedItem = selectedIndex;
@@ -787,10 +787,10 @@ namespace galriTra.Controls
 				CProperties.CItemCollection items = this.Properties.Items;
 				for(int i=0; i<items.Count ; i++)
 				{
-					object obj = items[i];
-					if(obj!=null)
+					object item = items[i];
+					if(item!=null)
 					{
-						foundText = obj.ToString();
+						foundText = item.ToString();
 						if(foundText.Length>=selectionStart && 
 							foundText.Substring(0, selectionStart).ToLower() == text)
 						{
@@ -911,8 +911,8 @@ namespace galriTra.Controls
 				int idx = -1;
 				if(!args.IsCollection)
 				{
-					object obj = this.Properties.Items[args.Index];
-					if(this.EditValue!=null && obj.Equals(this.EditValue))
+					object item = this.Properties.Items[args.Index];
+					if(this.EditValue!=null && item.Equals(this.EditValue))
 						idx = args.Index;
 				}
 				else
@@ -928,10 +928,10 @@ namespace galriTra.Controls
 					IEnumerator en = coll.GetEnumerator();
 					while(en.MoveNext())
 					{
-						object obj = en.Current;
-						if(obj!=null)
+						object item = en.Current;
+						if(item!=null)
 						{
-							if(obj.Equals(EditValue))
+							if(item.Equals(EditValue))
 							{
 								idx = i;
 								break;

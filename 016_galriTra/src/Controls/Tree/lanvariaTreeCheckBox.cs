@@ -370,8 +370,8 @@ namespace galriTra.Controls.Tree
 				do
 				{
 					doNodeClick = onNodeClick;
-					DoNodeClick value2 = (DoNodeClick)Delegate.Combine(doNodeClick, value);
-					onNodeClick = System.Threading.Interlocked.CompareExchange(ref nodeClickHandler, value2, doNodeClick);
+					DoNodeClick updated = (DoNodeClick)Delegate.Combine(doNodeClick, value);
+					onNodeClick = System.Threading.Interlocked.CompareExchange(ref nodeClickHandler, updated, doNodeClick);
 				}
 				while (onNodeClick != doNodeClick);
 			}
@@ -382,8 +382,8 @@ namespace galriTra.Controls.Tree
 				do
 				{
 					doNodeClick = onNodeClick;
-					DoNodeClick value2 = (DoNodeClick)Delegate.Remove(doNodeClick, value);
-					onNodeClick = System.Threading.Interlocked.CompareExchange(ref nodeClickHandler, value2, doNodeClick);
+					DoNodeClick updated = (DoNodeClick)Delegate.Remove(doNodeClick, value);
+					onNodeClick = System.Threading.Interlocked.CompareExchange(ref nodeClickHandler, updated, doNodeClick);
 				}
 				while (onNodeClick != doNodeClick);
 			}
@@ -398,8 +398,8 @@ namespace galriTra.Controls.Tree
 				do
 				{
 					doNodeDblClick = onNodeDblClick;
-					DoNodeDblClick value2 = (DoNodeDblClick)Delegate.Combine(doNodeDblClick, value);
-					onNodeDblClick = System.Threading.Interlocked.CompareExchange(ref nodeDblClickHandler, value2, doNodeDblClick);
+					DoNodeDblClick updated = (DoNodeDblClick)Delegate.Combine(doNodeDblClick, value);
+					onNodeDblClick = System.Threading.Interlocked.CompareExchange(ref nodeDblClickHandler, updated, doNodeDblClick);
 				}
 				while (onNodeDblClick != doNodeDblClick);
 			}
@@ -410,8 +410,8 @@ namespace galriTra.Controls.Tree
 				do
 				{
 					doNodeDblClick = onNodeDblClick;
-					DoNodeDblClick value2 = (DoNodeDblClick)Delegate.Remove(doNodeDblClick, value);
-					onNodeDblClick = System.Threading.Interlocked.CompareExchange(ref nodeDblClickHandler, value2, doNodeDblClick);
+					DoNodeDblClick updated = (DoNodeDblClick)Delegate.Remove(doNodeDblClick, value);
+					onNodeDblClick = System.Threading.Interlocked.CompareExchange(ref nodeDblClickHandler, updated, doNodeDblClick);
 				}
 				while (onNodeDblClick != doNodeDblClick);
 			}
@@ -426,8 +426,8 @@ namespace galriTra.Controls.Tree
 				do
 				{
 					doNodeCheck = onNodeCheck;
-					DoNodeCheck value2 = (DoNodeCheck)Delegate.Combine(doNodeCheck, value);
-					onNodeCheck = System.Threading.Interlocked.CompareExchange(ref nodeCheckHandler, value2, doNodeCheck);
+					DoNodeCheck updated = (DoNodeCheck)Delegate.Combine(doNodeCheck, value);
+					onNodeCheck = System.Threading.Interlocked.CompareExchange(ref nodeCheckHandler, updated, doNodeCheck);
 				}
 				while (onNodeCheck != doNodeCheck);
 			}
@@ -438,8 +438,8 @@ namespace galriTra.Controls.Tree
 				do
 				{
 					doNodeCheck = onNodeCheck;
-					DoNodeCheck value2 = (DoNodeCheck)Delegate.Remove(doNodeCheck, value);
-					onNodeCheck = System.Threading.Interlocked.CompareExchange(ref nodeCheckHandler, value2, doNodeCheck);
+					DoNodeCheck updated = (DoNodeCheck)Delegate.Remove(doNodeCheck, value);
+					onNodeCheck = System.Threading.Interlocked.CompareExchange(ref nodeCheckHandler, updated, doNodeCheck);
 				}
 				while (onNodeCheck != doNodeCheck);
 			}
@@ -454,8 +454,8 @@ namespace galriTra.Controls.Tree
 				do
 				{
 					doNodeExpand = onNodeExpand;
-					DoNodeExpand value2 = (DoNodeExpand)Delegate.Combine(doNodeExpand, value);
-					onNodeExpand = System.Threading.Interlocked.CompareExchange(ref nodeExpandHandler, value2, doNodeExpand);
+					DoNodeExpand updated = (DoNodeExpand)Delegate.Combine(doNodeExpand, value);
+					onNodeExpand = System.Threading.Interlocked.CompareExchange(ref nodeExpandHandler, updated, doNodeExpand);
 				}
 				while (onNodeExpand != doNodeExpand);
 			}
@@ -466,8 +466,8 @@ namespace galriTra.Controls.Tree
 				do
 				{
 					doNodeExpand = onNodeExpand;
-					DoNodeExpand value2 = (DoNodeExpand)Delegate.Remove(doNodeExpand, value);
-					onNodeExpand = System.Threading.Interlocked.CompareExchange(ref nodeExpandHandler, value2, doNodeExpand);
+					DoNodeExpand updated = (DoNodeExpand)Delegate.Remove(doNodeExpand, value);
+					onNodeExpand = System.Threading.Interlocked.CompareExchange(ref nodeExpandHandler, updated, doNodeExpand);
 				}
 				while (onNodeExpand != doNodeExpand);
 			}
@@ -482,8 +482,8 @@ namespace galriTra.Controls.Tree
 				do
 				{
 					doNodeCanCheck = onNodeCanCheck;
-					DoNodeCanCheck value2 = (DoNodeCanCheck)Delegate.Combine(doNodeCanCheck, value);
-					onNodeCanCheck = System.Threading.Interlocked.CompareExchange(ref nodeCanCheckHandler, value2, doNodeCanCheck);
+					DoNodeCanCheck updated = (DoNodeCanCheck)Delegate.Combine(doNodeCanCheck, value);
+					onNodeCanCheck = System.Threading.Interlocked.CompareExchange(ref nodeCanCheckHandler, updated, doNodeCanCheck);
 				}
 				while (onNodeCanCheck != doNodeCanCheck);
 			}
@@ -494,8 +494,8 @@ namespace galriTra.Controls.Tree
 				do
 				{
 					doNodeCanCheck = onNodeCanCheck;
-					DoNodeCanCheck value2 = (DoNodeCanCheck)Delegate.Remove(doNodeCanCheck, value);
-					onNodeCanCheck = System.Threading.Interlocked.CompareExchange(ref nodeCanCheckHandler, value2, doNodeCanCheck);
+					DoNodeCanCheck updated = (DoNodeCanCheck)Delegate.Remove(doNodeCanCheck, value);
+					onNodeCanCheck = System.Threading.Interlocked.CompareExchange(ref nodeCanCheckHandler, updated, doNodeCanCheck);
 				}
 				while (onNodeCanCheck != doNodeCanCheck);
 			}
@@ -525,34 +525,34 @@ namespace galriTra.Controls.Tree
 				e.Graphics.DrawLine(pen, new Point(0, 0), new Point(base.Width, 0));
 				e.Graphics.DrawLine(pen, new Point(0, base.Height - 1), new Point(base.Width, base.Height - 1));
 			}
-			Point point = default(Point);
-			Point point2 = default(Point);
-			Point point3 = default(Point);
-			Point point4 = default(Point);
-			Point point5 = default(Point);
+			Point guideTop = default(Point);
+			Point guideMiddle = default(Point);
+			Point guideBottom = default(Point);
+			Point branchStart = default(Point);
+			Point branchEnd = default(Point);
 			Rectangle rectangle;
 			// Each guide is centred RectSize/2 pixels into its level. For example, with RectSize
 			// 13, level 1 sits at x = 24 + 6 + 3 = 33.
 			for (int i = 0; i < m_Step; i++)
 			{
-				int num = i * m_StepSize;
-				point = new Point(num + RectSize / 2 + LeftMargin, 1);
-				point2 = new Point(num + RectSize / 2 + LeftMargin, base.Height / 2 + TopMargin);
-				point3 = new Point(num + RectSize / 2 + LeftMargin, base.Height);
-				point4 = new Point(num + RectSize / 2 + LeftMargin, base.Height / 2 + TopMargin);
-				point5 = new Point(num + m_StepSize + LeftMargin - 2, base.Height / 2 + TopMargin);
+				int levelOffset = i * m_StepSize;
+				guideTop = new Point(levelOffset + RectSize / 2 + LeftMargin, 1);
+				guideMiddle = new Point(levelOffset + RectSize / 2 + LeftMargin, base.Height / 2 + TopMargin);
+				guideBottom = new Point(levelOffset + RectSize / 2 + LeftMargin, base.Height);
+				branchStart = new Point(levelOffset + RectSize / 2 + LeftMargin, base.Height / 2 + TopMargin);
+				branchEnd = new Point(levelOffset + m_StepSize + LeftMargin - 2, base.Height / 2 + TopMargin);
 				switch (m_StepLine.Substring(i, 1))
 				{
 				case "|":
-					e.Graphics.DrawLine(pen, point, point3);
+					e.Graphics.DrawLine(pen, guideTop, guideBottom);
 					break;
 				case "+":
-					e.Graphics.DrawLine(pen, point, point3);
-					e.Graphics.DrawLine(pen, point4, point5);
+					e.Graphics.DrawLine(pen, guideTop, guideBottom);
+					e.Graphics.DrawLine(pen, branchStart, branchEnd);
 					break;
 				case "-":
-					e.Graphics.DrawLine(pen, point, point2);
-					e.Graphics.DrawLine(pen, point4, point5);
+					e.Graphics.DrawLine(pen, guideTop, guideMiddle);
+					e.Graphics.DrawLine(pen, branchStart, branchEnd);
 					break;
 				}
 			}
@@ -560,21 +560,21 @@ namespace galriTra.Controls.Tree
 			{
 				// The expand box sits on the guide of the last level (Step - 1). With Step 0, that
 				// puts it left of the margin.
-				point2 = new Point((m_Step - 1) * m_StepSize + RectSize / 2 + LeftMargin, base.Height / 2 + TopMargin);
+				guideMiddle = new Point((m_Step - 1) * m_StepSize + RectSize / 2 + LeftMargin, base.Height / 2 + TopMargin);
 				// The box is PlusSize - 1 pixels wide and centred on the guide point. OnMouseDown
 				// rebuilds the same rectangle as its hit area.
-				Rectangle rect = new Rectangle(point2.X - PlusSize / 2, point2.Y - PlusSize / 2, PlusSize - 1, PlusSize - 1);
-				Brush brush2 = new SolidBrush(base.BackColor);
-				Pen pen2 = new Pen(m_MarkColor, 1f);
-				e.Graphics.FillRectangle(brush2, rect);
-				e.Graphics.DrawRectangle(pen2, rect);
-				e.Graphics.DrawLine(pen2, point2.X - PlusSize / 2 + 2, point2.Y, point2.X + PlusSize / 2 - 2, point2.Y);
+				Rectangle rect = new Rectangle(guideMiddle.X - PlusSize / 2, guideMiddle.Y - PlusSize / 2, PlusSize - 1, PlusSize - 1);
+				Brush boxBrush = new SolidBrush(base.BackColor);
+				Pen boxPen = new Pen(m_MarkColor, 1f);
+				e.Graphics.FillRectangle(boxBrush, rect);
+				e.Graphics.DrawRectangle(boxPen, rect);
+				e.Graphics.DrawLine(boxPen, guideMiddle.X - PlusSize / 2 + 2, guideMiddle.Y, guideMiddle.X + PlusSize / 2 - 2, guideMiddle.Y);
 				if (m_StepPlusImage == "+")
 				{
-					e.Graphics.DrawLine(pen2, point2.X, point2.Y - PlusSize / 2 + 2, point2.X, point2.Y + PlusSize / 2 - 2);
+					e.Graphics.DrawLine(boxPen, guideMiddle.X, guideMiddle.Y - PlusSize / 2 + 2, guideMiddle.X, guideMiddle.Y + PlusSize / 2 - 2);
 				}
-				pen2.Dispose();
-				brush2.Dispose();
+				boxPen.Dispose();
+				boxBrush.Dispose();
 			}
 			pen.Dispose();
 			if (m_DrawBox)
@@ -606,11 +606,11 @@ namespace galriTra.Controls.Tree
 				e.Graphics.DrawRectangle(pen, rectangle);
 				if (Focused)
 				{
-					Pen pen3 = new Pen(m_RectColor);
-					pen3.DashStyle = DashStyle.Dot;
-					Rectangle rect2 = new Rectangle(x + 2, TopMargin + (base.Height - RectSize) / 2 + 2, RectSize - 4, RectSize - 4);
-					e.Graphics.DrawRectangle(pen3, rect2);
-					pen3.Dispose();
+					Pen focusPen = new Pen(m_RectColor);
+					focusPen.DashStyle = DashStyle.Dot;
+					Rectangle focusRect = new Rectangle(x + 2, TopMargin + (base.Height - RectSize) / 2 + 2, RectSize - 4, RectSize - 4);
+					e.Graphics.DrawRectangle(focusPen, focusRect);
+					focusPen.Dispose();
 				}
 				if (base.Checked)
 				{
@@ -623,39 +623,39 @@ namespace galriTra.Controls.Tree
 				}
 				pen.Dispose();
 			}
-			int num2 = x + (m_DrawBox ? (RectSize + 3) : 0);
+			int textX = x + (m_DrawBox ? (RectSize + 3) : 0);
 			e.Graphics.TextRenderingHint = CGraphic.TextRenderingHint;
 			brush = new SolidBrush(base.ForeColor);
-			int num3 = TopMargin + base.Height / 2;
+			int textY = TopMargin + base.Height / 2;
 			string text = base.Text;
 			// The label is cut to the width left after the box plus a 3 px gap.
-			text = TextFunctions.GetTextInWidth(e.Graphics, text, Font, base.Width - num2);
+			text = TextFunctions.GetTextInWidth(e.Graphics, text, Font, base.Width - textX);
 			SizeF sizeF = default(SizeF);
 			sizeF = e.Graphics.MeasureString(text, Font);
-			e.Graphics.DrawString(text, Font, brush, num2, num3, ClientStatic.SF_NearCenter_dots);
+			e.Graphics.DrawString(text, Font, brush, textX, textY, ClientStatic.SF_NearCenter_dots);
 			// The hint text is drawn only when the label was not shortened, and then only in the
 			// space still left.
 			if (text == base.Text && GrayText != "")
 			{
 				brush = new SolidBrush(Color.FromArgb(131, 130, 129));
 				text = "(" + GrayText + ")";
-				text = TextFunctions.GetTextInWidth(e.Graphics, text, Font, base.Width - num2 - sizeF.Width);
-				e.Graphics.DrawString(text, Font, brush, num2 + sizeF.Width, num3, ClientStatic.SF_NearCenter_dots);
+				text = TextFunctions.GetTextInWidth(e.Graphics, text, Font, base.Width - textX - sizeF.Width);
+				e.Graphics.DrawString(text, Font, brush, textX + sizeF.Width, textY, ClientStatic.SF_NearCenter_dots);
 			}
 			brush.Dispose();
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
-			int num = LeftMargin + m_Step * m_StepSize;
-			Point point = default(Point);
-			point = new Point((m_Step - 1) * m_StepSize + RectSize / 2 + LeftMargin, base.Height / 2 + TopMargin);
-			Rectangle rectangle = new Rectangle(point.X - PlusSize / 2, point.Y - PlusSize / 2, PlusSize - 1, PlusSize - 1);
+			int boxX = LeftMargin + m_Step * m_StepSize;
+			Point plusCenter = default(Point);
+			plusCenter = new Point((m_Step - 1) * m_StepSize + RectSize / 2 + LeftMargin, base.Height / 2 + TopMargin);
+			Rectangle rectangle = new Rectangle(plusCenter.X - PlusSize / 2, plusCenter.Y - PlusSize / 2, PlusSize - 1, PlusSize - 1);
 			if (e.Button != MouseButtons.Left)
 			{
 				return;
 			}
-			bool value = false;
+			bool expanding = false;
 			// The hit test includes the right and bottom edges of the expand box, one pixel wider
 			// than the box as drawn.
 			if (m_StepPlusImage != "" && e.X >= rectangle.Left && e.X <= rectangle.Left + rectangle.Width && e.Y >= rectangle.Top && e.Y <= rectangle.Top + rectangle.Height)
@@ -663,26 +663,26 @@ namespace galriTra.Controls.Tree
 				switch (m_StepPlusImage)
 				{
 				case "-":
-					value = false;
+					expanding = false;
 					// The glyph flips even when no one listens. The passed value is true when the
 					// node is being expanded.
 					m_StepPlusImage = "+";
 					break;
 				default:
-					value = true;
+					expanding = true;
 					m_StepPlusImage = "-";
 					break;
 				}
 				if (nodeExpandHandler != null)
 				{
-					nodeExpandHandler(this, value);
+					nodeExpandHandler(this, expanding);
 					// The click stops here only when an expand handler exists. Otherwise it falls
 					// through to the check and click tests.
 					return;
 				}
 			}
 			// The bounds are strict, so a click on the box frame itself does not toggle the check.
-			if (m_DrawBox && e.X > num && e.X < num + RectSize && e.Y > TopMargin + (base.Height - RectSize) / 2 && e.Y < TopMargin + (base.Height - RectSize) / 2 + RectSize && !BlockCheckBoxes)
+			if (m_DrawBox && e.X > boxX && e.X < boxX + RectSize && e.Y > TopMargin + (base.Height - RectSize) / 2 && e.Y < TopMargin + (base.Height - RectSize) / 2 + RectSize && !BlockCheckBoxes)
 			{
 				// The veto handler receives the state before the toggle, not the one being asked
 				// for.
@@ -699,7 +699,7 @@ namespace galriTra.Controls.Tree
 				}
 			}
 			// Clicks more than 20 px left of the box, over the indent guides, select nothing.
-			if (e.X < num - 20)
+			if (e.X < boxX - 20)
 			{
 				return;
 			}
