@@ -662,7 +662,7 @@ namespace galriTra.Controls
 
 
         g.ScaleTransform(1, h/w);
-				if (!found) // bug#171 32922   
+				if (!found)
 				{
 					added.Add(rect);
 					g.DrawLine(this.m_PenGray, xx, yy, x, y);
@@ -801,7 +801,6 @@ namespace galriTra.Controls
 					int x = e.X;
 					int y = e.Y;
 					int angle = 1;
-					// bug#171 32665
 					while( z == null && angle < 100)
                     {
 
