@@ -71,12 +71,12 @@ namespace galriTra.Controls
 		private System.Collections.ArrayList StepList = new System.Collections.ArrayList();
 		private bool m_MultiSelect = false;
 		private bool m_UseUniqueStepSize = false;
-		private DoOnNodeSelectedTreeSimple go;
-		private DoOnNodeDblClickedTreeSimple gp;
-		private DoOnNodeCheckedTreeSimple gq;
-		private DoOnNodeExpandedTreeSimple gt;
-		private DoOnNodeCanCheckedTreeSimple gu;
-		private DoOnNodeExpandedTreeSimple gv;
+		private DoOnNodeSelectedTreeSimple nodeSelectedHandler;
+		private DoOnNodeDblClickedTreeSimple nodeDblClickedHandler;
+		private DoOnNodeCheckedTreeSimple nodeCheckedHandler;
+		private DoOnNodeExpandedTreeSimple nodeExpandedHandler;
+		private DoOnNodeCanCheckedTreeSimple nodeCanCheckedHandler;
+		private DoOnNodeExpandedTreeSimple nodeCheckedFromPopupMenuHandler;
 		private int m_Pos = 0;
 		private TreeSimpleItemInfo m_FocItem = null;
 		int FirstVisible = 0;
@@ -360,27 +360,27 @@ namespace galriTra.Controls
 				// This is a lock-free add: if another thread replaced the field between the read
 				// and the swap, the loop retries with the new value. The other accessors follow
 				// the same pattern.
-				DoOnNodeSelectedTreeSimple d = this.go;
-				DoOnNodeSelectedTreeSimple j;
+				DoOnNodeSelectedTreeSimple current = this.nodeSelectedHandler;
+				DoOnNodeSelectedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeSelectedTreeSimple j1 = (DoOnNodeSelectedTreeSimple) System.Delegate.Combine(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeSelectedTreeSimple>(ref this.go, j1, j);
+					previous = current;
+					DoOnNodeSelectedTreeSimple updated = (DoOnNodeSelectedTreeSimple) System.Delegate.Combine(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeSelectedTreeSimple>(ref this.nodeSelectedHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 			remove
 			{
-				DoOnNodeSelectedTreeSimple d = this.go;
-				DoOnNodeSelectedTreeSimple j;
+				DoOnNodeSelectedTreeSimple current = this.nodeSelectedHandler;
+				DoOnNodeSelectedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeSelectedTreeSimple j1 = (DoOnNodeSelectedTreeSimple) System.Delegate.Remove(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeSelectedTreeSimple>(ref this.go, j1, j);
+					previous = current;
+					DoOnNodeSelectedTreeSimple updated = (DoOnNodeSelectedTreeSimple) System.Delegate.Remove(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeSelectedTreeSimple>(ref this.nodeSelectedHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 		}
 
@@ -388,27 +388,27 @@ namespace galriTra.Controls
 		{
 			add
 			{
-				DoOnNodeDblClickedTreeSimple d = this.gp;
-				DoOnNodeDblClickedTreeSimple j;
+				DoOnNodeDblClickedTreeSimple current = this.nodeDblClickedHandler;
+				DoOnNodeDblClickedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeDblClickedTreeSimple j1 = (DoOnNodeDblClickedTreeSimple) System.Delegate.Combine(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeDblClickedTreeSimple>(ref this.gp, j1, j);
+					previous = current;
+					DoOnNodeDblClickedTreeSimple updated = (DoOnNodeDblClickedTreeSimple) System.Delegate.Combine(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeDblClickedTreeSimple>(ref this.nodeDblClickedHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 			remove
 			{
-				DoOnNodeDblClickedTreeSimple d = this.gp;
-				DoOnNodeDblClickedTreeSimple j;
+				DoOnNodeDblClickedTreeSimple current = this.nodeDblClickedHandler;
+				DoOnNodeDblClickedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeDblClickedTreeSimple j1 = (DoOnNodeDblClickedTreeSimple) System.Delegate.Remove(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeDblClickedTreeSimple>(ref this.gp, j1, j);
+					previous = current;
+					DoOnNodeDblClickedTreeSimple updated = (DoOnNodeDblClickedTreeSimple) System.Delegate.Remove(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeDblClickedTreeSimple>(ref this.nodeDblClickedHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 		}
 
@@ -416,27 +416,27 @@ namespace galriTra.Controls
 		{
 			add
 			{
-				DoOnNodeCheckedTreeSimple d = this.gq;
-				DoOnNodeCheckedTreeSimple j;
+				DoOnNodeCheckedTreeSimple current = this.nodeCheckedHandler;
+				DoOnNodeCheckedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeCheckedTreeSimple j1 = (DoOnNodeCheckedTreeSimple) System.Delegate.Combine(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeCheckedTreeSimple>(ref this.gq, j1, j);
+					previous = current;
+					DoOnNodeCheckedTreeSimple updated = (DoOnNodeCheckedTreeSimple) System.Delegate.Combine(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeCheckedTreeSimple>(ref this.nodeCheckedHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 			remove
 			{
-				DoOnNodeCheckedTreeSimple d = this.gq;
-				DoOnNodeCheckedTreeSimple j;
+				DoOnNodeCheckedTreeSimple current = this.nodeCheckedHandler;
+				DoOnNodeCheckedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeCheckedTreeSimple j1 = (DoOnNodeCheckedTreeSimple) System.Delegate.Remove(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeCheckedTreeSimple>(ref this.gq, j1, j);
+					previous = current;
+					DoOnNodeCheckedTreeSimple updated = (DoOnNodeCheckedTreeSimple) System.Delegate.Remove(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeCheckedTreeSimple>(ref this.nodeCheckedHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 		}
 
@@ -444,27 +444,27 @@ namespace galriTra.Controls
 		{
 			add
 			{
-				DoOnNodeExpandedTreeSimple d = this.gt;
-				DoOnNodeExpandedTreeSimple j;
+				DoOnNodeExpandedTreeSimple current = this.nodeExpandedHandler;
+				DoOnNodeExpandedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeExpandedTreeSimple j1 = (DoOnNodeExpandedTreeSimple) System.Delegate.Combine(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeExpandedTreeSimple>(ref this.gt, j1, j);
+					previous = current;
+					DoOnNodeExpandedTreeSimple updated = (DoOnNodeExpandedTreeSimple) System.Delegate.Combine(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeExpandedTreeSimple>(ref this.nodeExpandedHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 			remove
 			{
-				DoOnNodeExpandedTreeSimple d = this.gt;
-				DoOnNodeExpandedTreeSimple j;
+				DoOnNodeExpandedTreeSimple current = this.nodeExpandedHandler;
+				DoOnNodeExpandedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeExpandedTreeSimple j1 = (DoOnNodeExpandedTreeSimple) System.Delegate.Remove(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeExpandedTreeSimple>(ref this.gt, j1, j);
+					previous = current;
+					DoOnNodeExpandedTreeSimple updated = (DoOnNodeExpandedTreeSimple) System.Delegate.Remove(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeExpandedTreeSimple>(ref this.nodeExpandedHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 		}
 
@@ -472,27 +472,27 @@ namespace galriTra.Controls
 		{
 			add
 			{
-				DoOnNodeCanCheckedTreeSimple d = this.gu;
-				DoOnNodeCanCheckedTreeSimple j;
+				DoOnNodeCanCheckedTreeSimple current = this.nodeCanCheckedHandler;
+				DoOnNodeCanCheckedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeCanCheckedTreeSimple j1 = (DoOnNodeCanCheckedTreeSimple) System.Delegate.Combine(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeCanCheckedTreeSimple>(ref this.gu, j1, j);
+					previous = current;
+					DoOnNodeCanCheckedTreeSimple updated = (DoOnNodeCanCheckedTreeSimple) System.Delegate.Combine(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeCanCheckedTreeSimple>(ref this.nodeCanCheckedHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 			remove
 			{
-				DoOnNodeCanCheckedTreeSimple d = this.gu;
-				DoOnNodeCanCheckedTreeSimple j;
+				DoOnNodeCanCheckedTreeSimple current = this.nodeCanCheckedHandler;
+				DoOnNodeCanCheckedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeCanCheckedTreeSimple j1 = (DoOnNodeCanCheckedTreeSimple) System.Delegate.Remove(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeCanCheckedTreeSimple>(ref this.gu, j1, j);
+					previous = current;
+					DoOnNodeCanCheckedTreeSimple updated = (DoOnNodeCanCheckedTreeSimple) System.Delegate.Remove(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeCanCheckedTreeSimple>(ref this.nodeCanCheckedHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 		}
 
@@ -500,27 +500,27 @@ namespace galriTra.Controls
 		{
 			add
 			{
-				DoOnNodeExpandedTreeSimple d = this.gv;
-				DoOnNodeExpandedTreeSimple j;
+				DoOnNodeExpandedTreeSimple current = this.nodeCheckedFromPopupMenuHandler;
+				DoOnNodeExpandedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeExpandedTreeSimple j1 = (DoOnNodeExpandedTreeSimple) System.Delegate.Combine(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeExpandedTreeSimple>(ref this.gv, j1, j);
+					previous = current;
+					DoOnNodeExpandedTreeSimple updated = (DoOnNodeExpandedTreeSimple) System.Delegate.Combine(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeExpandedTreeSimple>(ref this.nodeCheckedFromPopupMenuHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 			remove
 			{
-				DoOnNodeExpandedTreeSimple d = this.gv;
-				DoOnNodeExpandedTreeSimple j;
+				DoOnNodeExpandedTreeSimple current = this.nodeCheckedFromPopupMenuHandler;
+				DoOnNodeExpandedTreeSimple previous;
 				do
 				{
-					j = d;
-					DoOnNodeExpandedTreeSimple j1 = (DoOnNodeExpandedTreeSimple) System.Delegate.Remove(j, value);
-					d = System.Threading.Interlocked.CompareExchange<DoOnNodeExpandedTreeSimple>(ref this.gv, j1, j);
+					previous = current;
+					DoOnNodeExpandedTreeSimple updated = (DoOnNodeExpandedTreeSimple) System.Delegate.Remove(previous, value);
+					current = System.Threading.Interlocked.CompareExchange<DoOnNodeExpandedTreeSimple>(ref this.nodeCheckedFromPopupMenuHandler, updated, previous);
 				}
-				while (d != j);
+				while (current != previous);
 			}
 		}
 
@@ -568,8 +568,8 @@ namespace galriTra.Controls
 			// into VisibleList. This relies on VisibleList matching what is currently drawn.
 			TreeSimpleItemInfo item = ((TreeSimpleItemInfo)VisibleList[id + FirstVisible]);
 			item.Checked = Value;
-			if (this.gq != null)
-				this.gq.Invoke(item, Value);
+			if (this.nodeCheckedHandler != null)
+				this.nodeCheckedHandler.Invoke(item, Value);
 			// Если включаемый узел относится к выделенным и автовыделение вы включено, то все 
 			// выделеннные включаемые
 			if (item.Selected == true)
@@ -580,12 +580,12 @@ namespace galriTra.Controls
 					// selected item in the list.
 					for (int i = 0; i < this.Items.Count; i++)
 					{
-						TreeSimpleItemInfo item1 = Items[i];
-						if (item1.Selected == true)
+						TreeSimpleItemInfo selectedItem = Items[i];
+						if (selectedItem.Selected == true)
 						{
-							item1.Checked = Value;
+							selectedItem.Checked = Value;
 							if (m_AutoCheckParent==true)
-								CheckParents(item1);
+								CheckParents(selectedItem);
 						}
 					}
 				}
@@ -603,8 +603,8 @@ namespace galriTra.Controls
 			// Opening or closing a node changes the visible list, so the cache must be rebuilt.
 			SkipCalcVisible = false;
 			Redraw();
-			if (this.gt != null)
-				this.gt.Invoke(item, Value);
+			if (this.nodeExpandedHandler != null)
+				this.nodeExpandedHandler.Invoke(item, Value);
 		}
 
 		// стадия 2 значит, что сейчас прощелкиваем те пункты, которые надо выделять, остальные 
@@ -666,8 +666,8 @@ namespace galriTra.Controls
 						if (isopen == false)
 						{
 							item.Opened = true;
-							if (this.gt != null)
-								this.gt.Invoke(item, true);
+							if (this.nodeExpandedHandler != null)
+								this.nodeExpandedHandler.Invoke(item, true);
 							ret = true;
 						}
 						break;
@@ -714,8 +714,8 @@ namespace galriTra.Controls
 						m_FocItem = item.ParentTree.Items[0];
 					int stage = 0;
 					bool modified = ShiftSelected(item.ParentTree.Items, m_FocItem, item, ref stage, 0);
-					if (go != null)
-						go.Invoke(item);
+					if (nodeSelectedHandler != null)
+						nodeSelectedHandler.Invoke(item);
 					// Nodes were opened, so the visible list is recalculated and the view scrolls
 					// to the clicked item.
 					if (modified == true)
@@ -759,8 +759,8 @@ namespace galriTra.Controls
 				item.Selected = true;
 				SelectedItem = item;
 			}
-			if (go != null)
-				go.Invoke(item);
+			if (nodeSelectedHandler != null)
+				nodeSelectedHandler.Invoke(item);
 		}
 
 		private void cbc_OnNodeDblClick(int id)
@@ -770,17 +770,17 @@ namespace galriTra.Controls
 			// For the same reason, a double-click that toggles Opened forces a rebuild.
 			SkipCalcVisible = false;
 			Redraw();
-			if(this.gp != null)
-				this.gp.Invoke(item);
-			if (item.Opened == true &&  this.gt != null)
-				this.gt.Invoke(item, true);
+			if(this.nodeDblClickedHandler != null)
+				this.nodeDblClickedHandler.Invoke(item);
+			if (item.Opened == true &&  this.nodeExpandedHandler != null)
+				this.nodeExpandedHandler.Invoke(item, true);
 		}
 
 		private bool cbc_OnNodeCanCheck(int id, bool Value)
 		{
 			TreeSimpleItemInfo item = ((TreeSimpleItemInfo)VisibleList[id + FirstVisible]);
-			if (this.gu != null)
-				return this.gu.Invoke(item, Value);
+			if (this.nodeCanCheckedHandler != null)
+				return this.nodeCanCheckedHandler.Invoke(item, Value);
 			// With no NodeCanChecked handler, every check change is allowed.
 			return true;
 		}
@@ -1000,7 +1000,7 @@ namespace galriTra.Controls
 				}
 			}
 
-			int i2 = 0;
+			int boxIndex = 0;
 			// код рисования не всех пунктов Visible, а только тех, которые видны на экране- cbc.Count пунктов
 			int itemto = cbc.Count + FirstVisible;
 			if (itemto > ItemsVisible)
@@ -1010,46 +1010,46 @@ namespace galriTra.Controls
 				TreeSimpleItemInfo item = (TreeSimpleItemInfo)(VisibleList[i]);
 				if (item.Visible == true)
 				{
-					if (i2 >= cbc.Count)
+					if (boxIndex >= cbc.Count)
 						break;
-					cbc[i2].Width = panel.Width;
-					cbc[i2].Text = item.Text;
-					cbc[i2].GrayText = item.SubText;
-					cbc[i2].MainColor = m_MainColor;
-					cbc[i2].ForeColor = item.ForeColor;
-					cbc[i2].Selected = item.Selected;
+					cbc[boxIndex].Width = panel.Width;
+					cbc[boxIndex].Text = item.Text;
+					cbc[boxIndex].GrayText = item.SubText;
+					cbc[boxIndex].MainColor = m_MainColor;
+					cbc[boxIndex].ForeColor = item.ForeColor;
+					cbc[boxIndex].Selected = item.Selected;
 					if (item.Selected == true)
-						cbc[i2].BackColor = SelColor;
+						cbc[boxIndex].BackColor = SelColor;
 					else
-						cbc[i2].BackColor = BackColor;
-					cbc[i2].Gray = item.Gray;
-					cbc[i2].GrayColor = m_GrayColor;
-					cbc[i2].Step = (int)(StepList[i]);
-					cbc[i2].StepLine = CreateStepLine(i);
+						cbc[boxIndex].BackColor = BackColor;
+					cbc[boxIndex].Gray = item.Gray;
+					cbc[boxIndex].GrayColor = m_GrayColor;
+					cbc[boxIndex].Step = (int)(StepList[i]);
+					cbc[boxIndex].StepLine = CreateStepLine(i);
 					if (item.Children.Count != 0)
 					{
 						if (item.Opened == true)
-							cbc[i2].StepPlusImage = "-";
+							cbc[boxIndex].StepPlusImage = "-";
 						else
-							cbc[i2].StepPlusImage = "+";
+							cbc[boxIndex].StepPlusImage = "+";
 					}
 					else
-						cbc[i2].StepPlusImage = "";
-					cbc[i2].Checked = item.Checked;
-					cbc[i2].Enabled = item.Enabled;
-					cbc[i2].Visible = true;
-					cbc[i2].Invalidate();
-					cbc[i2].Refresh();
-					i2++;
+						cbc[boxIndex].StepPlusImage = "";
+					cbc[boxIndex].Checked = item.Checked;
+					cbc[boxIndex].Enabled = item.Enabled;
+					cbc[boxIndex].Visible = true;
+					cbc[boxIndex].Invalidate();
+					cbc[boxIndex].Refresh();
+					boxIndex++;
 				}
 			}
 			// прячем оставшиеся пункты
 			for (i = itemto; i < cbc.Count+FirstVisible; i++)
 			{
-				if (i2 >= cbc.Count)
+				if (boxIndex >= cbc.Count)
 					break;
-				cbc[i2].Visible = false;
-				i2++;
+				cbc[boxIndex].Visible = false;
+				boxIndex++;
 			}
 			// Centring may have changed FirstVisible, so the scroll bar is synced afterwards.
 			v_Scroll.Value = FirstVisible;
@@ -1155,8 +1155,8 @@ namespace galriTra.Controls
 			for (int i = 0; i < Items.Count; i++)
 			{
 				Items[i].Checked = true;
-				if (this.gv != null)
-					this.gv.Invoke(Items[i], true);
+				if (this.nodeCheckedFromPopupMenuHandler != null)
+					this.nodeCheckedFromPopupMenuHandler.Invoke(Items[i], true);
 			}
 			Redraw(true);
 		}
@@ -1166,8 +1166,8 @@ namespace galriTra.Controls
 			for (int i = 0; i < Items.Count; i++)
 			{
 				Items[i].Checked = false;
-				if (this.gv != null)
-					this.gv.Invoke(Items[i], false);
+				if (this.nodeCheckedFromPopupMenuHandler != null)
+					this.nodeCheckedFromPopupMenuHandler.Invoke(Items[i], false);
 			}
 			Redraw(true);
 		}
