@@ -230,10 +230,10 @@ namespace galriTra.Controls
 						if(!pi[i].PropertyType.IsArray)
 							UpgradeObject(o, context);
 
-						IEnumerable obj1 = o as IEnumerable;
-						if(obj1!=null)
+						IEnumerable items = o as IEnumerable;
+						if(items!=null)
 						{
-							IEnumerator en = obj1.GetEnumerator();
+							IEnumerator en = items.GetEnumerator();
 							while(en.MoveNext())
 							{
 								UpgradeObject( en.Current, context );

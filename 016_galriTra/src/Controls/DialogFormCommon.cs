@@ -428,11 +428,11 @@ namespace galriTra.Controls
                 //вытаскиваем дельта
                 Point mouse_coord = new Point((int)m.LParam.ToInt64());
                 //получаем координатну. В LParam младшие 16 бит координата X, а старшие 16 бит - координата Y.
-                MouseEventArgs e1 = new MouseEventArgs(MouseButtons.None, 0, mouse_coord.X, mouse_coord.Y, iDelta); // мы должны триггерить MouseEventArgs, так как формы у нас задизайнены с одним обработчиком
+                MouseEventArgs wheelArgs = new MouseEventArgs(MouseButtons.None, 0, mouse_coord.X, mouse_coord.Y, iDelta); // мы должны триггерить MouseEventArgs, так как формы у нас задизайнены с одним обработчиком
                 // Derived forms handle the wheel through MouseWheelDetected; this base class
                 // overrides it with an empty body, so the message is only forwarded, and
                 // base.WndProc still runs afterwards.
-                MouseWheelDetected(this, e1);
+                MouseWheelDetected(this, wheelArgs);
             }
             base.WndProc(ref m);
         }
@@ -659,10 +659,10 @@ namespace galriTra.Controls
                     rectLabel = new RectangleF(214, btPrev.Bottom - (sizeMess.Height + 1), sizeMess.Width, sizeMess.Height + 1);
                 }
 
-                Brush b1 = new System.Drawing.SolidBrush(PanelButtons.BackColor);
-                grPanel.FillRectangle(b1, rectLabel);
+                Brush labelBrush = new System.Drawing.SolidBrush(PanelButtons.BackColor);
+                grPanel.FillRectangle(labelBrush, rectLabel);
                 grPanel.DrawString(m, font, Brushes.DimGray, rectLabel, stringFormat);
-                b1.Dispose();
+                labelBrush.Dispose();
             }
             stringFormat.Dispose();
             font.Dispose();
@@ -671,17 +671,17 @@ namespace galriTra.Controls
 
         private void splitter1_Paint(object sender, PaintEventArgs e)
         {
-            Brush b1 = new System.Drawing.SolidBrush(ClientColors.c_HeaderBack);
+            Brush headerBrush = new System.Drawing.SolidBrush(ClientColors.c_HeaderBack);
             // The top strip, as tall as the header tab, takes the header colour so the splitter
             // looks like part of the header line; below it the splitter colour is kept.
-            RectangleF r1 = new RectangleF(0, 0, e.ClipRectangle.Width, this.Tab.Height);
-            e.Graphics.FillRectangle(b1, r1);
-            b1.Dispose();
+            RectangleF rect = new RectangleF(0, 0, e.ClipRectangle.Width, this.Tab.Height);
+            e.Graphics.FillRectangle(headerBrush, rect);
+            headerBrush.Dispose();
 
-            r1 = (RectangleF)(new Rectangle(0, this.Tab.Height, e.ClipRectangle.Width, e.ClipRectangle.Height - this.Tab.Height));
-            Brush b2 = new System.Drawing.SolidBrush(this.splitter1.BackColor);
-            e.Graphics.FillRectangle(b2, r1);
-            b2.Dispose();
+            rect = (RectangleF)(new Rectangle(0, this.Tab.Height, e.ClipRectangle.Width, e.ClipRectangle.Height - this.Tab.Height));
+            Brush splitterBrush = new System.Drawing.SolidBrush(this.splitter1.BackColor);
+            e.Graphics.FillRectangle(splitterBrush, rect);
+            splitterBrush.Dispose();
         }
 
         private void lanvariaBevel1_Paint(object sender, PaintEventArgs e)

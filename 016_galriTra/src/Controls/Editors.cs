@@ -535,7 +535,7 @@ namespace galriTra.Controls
 				e.Graphics.FillRectangle(brush, rtg);
 				brush.Dispose();
 
-				Brush brush1 = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
+				Brush textBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
 				string text = TextFunctions.GetTextInWidth(e.Graphics, this.Text, this.Font, rtg.Width);
 				// The helper marks a cut with a trailing "...". Only its length is reused here, so
 				// the end of the text stays visible and the ellipsis moves to the front.
@@ -551,8 +551,8 @@ namespace galriTra.Controls
 					text = "..." + text;
 				}
 
-				e.Graphics.DrawString(text, this.Font, brush1, rtg, ClientStatic.SF_NearCenter_dots);
-				brush1.Dispose();
+				e.Graphics.DrawString(text, this.Font, textBrush, rtg, ClientStatic.SF_NearCenter_dots);
+				textBrush.Dispose();
 
 			}
 		}

@@ -205,11 +205,11 @@ namespace galriTra.Controls
 
 				// This marks where the appended items start, so only they are added to the key
 				// lookup.
-				int i1 = list.Count;  //запоминаем число уже имеющихся записей
+				int firstAdded = list.Count;  //запоминаем число уже имеющихся записей
 
 				list.AddRange( c );  //type of item can be incorrect!
 				//но если нет - то разберемся здесь
-				for( int i = i1 ; i < list.Count ; i++ )
+				for( int i = firstAdded ; i < list.Count ; i++ )
 				{
 					CEditorRow a = list[i] as CEditorRow;
                     hash[a.Key] = a;

@@ -1127,9 +1127,9 @@ namespace galriTra.Controls
                     // sector. It shows as the gaps between day arcs.
                     UnderBitmapGraphics.DrawArc(PenSelected, -BigRadius, -BigRadius, BigRadius * 2, BigRadius * 2, 0, m_LargeMonthAngle);
 
-                    for (int i2 = 0; i2 < days; i2++)
+                    for (int dayIndex = 0; dayIndex < days; dayIndex++)
                     {
-                        DateTime dt = new DateTime(m_ActiveYear, m_SizedMonthIndx + 1, i2 + 1);
+                        DateTime dt = new DateTime(m_ActiveYear, m_SizedMonthIndx + 1, dayIndex + 1);
                         bool holyday = DateIsHoliday(dt);
                         bool today = DateTime.Now.Date.CompareTo(dt) == 0;
 

@@ -724,9 +724,9 @@ namespace galriTra.Controls
                     // before the ticks go on.
                     g.DrawArc(curPen2, -m_MainCircleRadius, -m_MainCircleRadius, m_MainCircleRadius * 2, m_MainCircleRadius * 2, 0, m_LargeHourAngle); 
 
-                    for (int i3 = 0; i3 < minutesInHour; i3++)
+                    for (int minute = 0; minute < minutesInHour; minute++)
                     {
-                        DateTime curMinuteText = new DateTime(1900, 1, 1, m_ActiveHour, i3, 0);
+                        DateTime curMinuteText = new DateTime(1900, 1, 1, m_ActiveHour, minute, 0);
                         Pen curCur = curPen;
 
                         g.DrawArc(curCur, -m_MainCircleRadius, -m_MainCircleRadius, m_MainCircleRadius * 2, m_MainCircleRadius * 2, 0.5f, m_LargeMinuteAngle - 1);

@@ -815,7 +815,7 @@ namespace galriTra.Controls
 		{
 			try
 			{
-				int size1 = 3;
+				int arrowRadius = 3;
 				Brush b = new SolidBrush(BackColor);
 				e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 				e.Graphics.FillRectangle(b, MMBox.ClientRectangle);
@@ -836,11 +836,11 @@ namespace galriTra.Controls
 			
 				// A radius-3 triangle at 0/120/240 degrees when full size, or rotated 180 degrees
 				// (180/300/60) when compact, so the arrow flips direction.
-				DrawReversible.GetCoordinatePointOfAngleAndRadiusLeft0((b_FullScreen) ? 0 : 180, size1, out x, out y);
+				DrawReversible.GetCoordinatePointOfAngleAndRadiusLeft0((b_FullScreen) ? 0 : 180, arrowRadius, out x, out y);
 				pionts[0] = new Point(x, y);
-				DrawReversible.GetCoordinatePointOfAngleAndRadiusLeft0((b_FullScreen) ? 120 : 300, size1, out x, out y);
+				DrawReversible.GetCoordinatePointOfAngleAndRadiusLeft0((b_FullScreen) ? 120 : 300, arrowRadius, out x, out y);
 				pionts[1] = new Point(x, y);
-				DrawReversible.GetCoordinatePointOfAngleAndRadiusLeft0((b_FullScreen) ? 240 : 60, size1, out x, out y);
+				DrawReversible.GetCoordinatePointOfAngleAndRadiusLeft0((b_FullScreen) ? 240 : 60, arrowRadius, out x, out y);
 				pionts[2] = new Point(x, y);
 			
 				e.Graphics.FillPolygon(Brushes.White, pionts);
