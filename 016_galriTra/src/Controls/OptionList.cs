@@ -176,12 +176,12 @@ namespace galriTra.Controls
 
 			// Corners are arcs in a 6 px box; the bottom ones are one pixel larger. The caller's
 			// path is reset, filled and returned.
-			int num = 3;
+			int radius = 3;
 			path.Reset();
-			path.AddArc(r.Left, r.Top, 2*num, 2*num, 180.0f, 90.0f); 
-			path.AddArc(r.Left + w - 2*num - 1, r.Top, 2*num, 2*num, 270.0f, 90.0f); 
-			path.AddArc(r.Left + w - 2*num - 2, r.Top + h - 2*num - 2, 2*num + 1, 2*num + 1, 0.0f, 90.0f); 
-			path.AddArc(r.Left, r.Top + h - 2*num - 2, 2*num + 1, 2*num + 1, 90.0f, 90.0f); 
+			path.AddArc(r.Left, r.Top, 2*radius, 2*radius, 180.0f, 90.0f); 
+			path.AddArc(r.Left + w - 2*radius - 1, r.Top, 2*radius, 2*radius, 270.0f, 90.0f); 
+			path.AddArc(r.Left + w - 2*radius - 2, r.Top + h - 2*radius - 2, 2*radius + 1, 2*radius + 1, 0.0f, 90.0f); 
+			path.AddArc(r.Left, r.Top + h - 2*radius - 2, 2*radius + 1, 2*radius + 1, 90.0f, 90.0f); 
 			path.CloseFigure();
 			return path;
 		}

@@ -214,16 +214,16 @@ namespace galriTra.Controls.UserMessages
         {
             get
             {
-                ArrayList arrayList = new ArrayList();
+                ArrayList ids = new ArrayList();
                 for (int index = 0; index < this.BoxUsers.Items.Count; ++index)
                 {
                     ItemInfo itemInfo = this.BoxUsers.Items[index];
                     // Only checked items count. IDs come back in list order, and the list is
                     // empty, never null, when nothing is checked.
                     if (itemInfo.Checked)
-                        arrayList.Add(itemInfo.ID);
+                        ids.Add(itemInfo.ID);
                 }
-                return arrayList;
+                return ids;
             }
             set
             {
