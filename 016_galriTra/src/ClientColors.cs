@@ -94,8 +94,7 @@ namespace galriTra
                                                 // forced: e.g. "12FF8000" becomes FFFF8000.
                                                 argb %= 16777216u;
                                                 argb += 4278190080u;
-                                                Color color = Color.FromArgb((int)argb);
-                                                colors[index] = color;
+                                                colors[index] = Color.FromArgb((int)argb);
                                                 // The array is changed in place, so writing it back
                                                 // to the field keeps the same array.
                                                 field.SetValue(null, colors);
@@ -117,8 +116,7 @@ namespace galriTra
                                     uint argb = uint.Parse(colorHex, NumberStyles.HexNumber);
                                     argb %= 16777216u;
                                     argb += 4278190080u;
-                                    Color color = Color.FromArgb((int)argb);
-                                    field.SetValue(null, color);
+                                    field.SetValue(null, Color.FromArgb((int)argb));
                                 }
                             }
                         }

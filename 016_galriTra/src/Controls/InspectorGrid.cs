@@ -1213,8 +1213,7 @@ namespace galriTra.Controls
 				int hrow = gridTable.FocusedRowHandle;
 				if (gridTable.IsValidRowHandle(hrow))
 				{					
-					CEditorRow info = gridTable.GetRow( hrow ) as CEditorRow;
-					return info;
+					return gridTable.GetRow( hrow ) as CEditorRow;
 				}
 				return null;
 			}

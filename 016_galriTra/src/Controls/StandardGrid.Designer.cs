@@ -356,8 +356,7 @@ namespace galriTra.Controls
 			if (cmanager.Position < 0 || cmanager.Count == 0)
 				return null;
 
-			DataRow row = (cmanager.Current as System.Data.DataRowView).Row;
-			return row;
+			return (cmanager.Current as System.Data.DataRowView).Row;
 		}
 		public void DeleteRow(int rowHandle)
 		{
