@@ -765,8 +765,7 @@ namespace galriTra.WebFormDesignerAwe
          Clipboard.Clear();
          aweBrowser.SelectAll();
          aweBrowser.CopyHTML();
-         string GetHTML = Clipboard.GetText();
-         return GetHTML;
+         return Clipboard.GetText();
       }
 
       public void ReloadPage(bool ignoreCache)
@@ -888,8 +887,7 @@ namespace galriTra.WebFormDesignerAwe
             return null;
          }
 
-         IMyHtmlElement myElement = GetElementById(sID);
-         return myElement;
+         return GetElementById(sID);
       }
 
       public IMyHtmlElement GetElementByUniqueAttrName(string attrname)
@@ -902,8 +900,7 @@ namespace galriTra.WebFormDesignerAwe
             return null;
          }
 
-         IMyHtmlElement myElement = GetElementById(sID);
-         return myElement;
+         return GetElementById(sID);
       }
 
       public void SumbitForms()
@@ -918,8 +915,7 @@ namespace galriTra.WebFormDesignerAwe
       {
          // The script result is converted to text whatever its type. Callers test that text for
          // null, undefined or empty.
-         string res = this.aweBrowser.ExecuteJavascriptWithResult(script).ToString();
-         return res;
+         return this.aweBrowser.ExecuteJavascriptWithResult(script).ToString();
       }
 
       #endregion
