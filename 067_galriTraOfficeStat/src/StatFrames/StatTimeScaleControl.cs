@@ -713,9 +713,9 @@ namespace galriTra.Office.Stat.StatFrames
             if (!gridScale.IsValidColumnIndex(colIndex))
                 return;
 
-            object obj = gridScale.GetCellValue(rowIndex, colIndex);
+            object cellValue = gridScale.GetCellValue(rowIndex, colIndex);
 
-            if (obj != null)
+            if (cellValue != null)
             {
                 StatFilter filter = m_Filter.Copy();
                 // The copy starts from the full day and is then narrowed to the clicked bucket, so
@@ -724,7 +724,7 @@ namespace galriTra.Office.Stat.StatFrames
                 filter.StopTime = new DateTime(1, 1, 1, 23, 59, 59);
 
                 // если значение == 0 - то выходим, не реагируя на двойной клик
-                if (colIndex != 0 && obj != null && (int)obj == 0)
+                if (colIndex != 0 && cellValue != null && (int)cellValue == 0)
                     return;
 
                 // на нижней строке
