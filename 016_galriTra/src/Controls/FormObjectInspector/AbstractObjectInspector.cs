@@ -479,10 +479,10 @@ namespace galriTra.Controls.FormObjectInspector
                     InspectorGrid.CEditorRow row = gridInspector.Rows[i];
                     PropertyInfo pi = row.TagPropertyInfo as PropertyInfo;
                     PropertyParams attrTempParam = null;
-                    Object[] objTempAttrs2 = pi.GetCustomAttributes(typeof(PropertyParams), true);
-                    if (objTempAttrs2.Length > 0)
+                    Object[] paramsAttrs = pi.GetCustomAttributes(typeof(PropertyParams), true);
+                    if (paramsAttrs.Length > 0)
                     {
-                        attrTempParam = (PropertyParams)objTempAttrs2[0];
+                        attrTempParam = (PropertyParams)paramsAttrs[0];
                     }
 
                     Object o = row.Value;
@@ -576,24 +576,24 @@ namespace galriTra.Controls.FormObjectInspector
             foreach (PropertyInfo py in pi)
             {
                 //атрибуты каждого свойства
-                object[] objTempAttrs1 = py.GetCustomAttributes(typeof(PropertyParams), false);
-                object[] objTempAttrs2 = py.GetCustomAttributes(typeof(Items), false);
+                object[] paramsAttrs = py.GetCustomAttributes(typeof(PropertyParams), false);
+                object[] itemsAttrs = py.GetCustomAttributes(typeof(Items), false);
                 // Slot 0 holds PropertyParams and slot 1 holds Items; slot 2 is never filled.
                 // SelectAttributeParams reads slot 0, and SetEditorCombo requires Items in slot 1.
                 System.Attribute[] Attributes = new System.Attribute[3];
-                if (objTempAttrs1.Length > 0)
+                if (paramsAttrs.Length > 0)
                 {
-                    PropertyParams attr1 = (PropertyParams)objTempAttrs1[0];
-                    attr1.ObjectType = ObjectType;
-                    attr1.ParentPropertyInfo = py;
-                    Attributes[0] = attr1;
+                    PropertyParams paramsAttr = (PropertyParams)paramsAttrs[0];
+                    paramsAttr.ObjectType = ObjectType;
+                    paramsAttr.ParentPropertyInfo = py;
+                    Attributes[0] = paramsAttr;
                 }
-                if (objTempAttrs2.Length > 0)
+                if (itemsAttrs.Length > 0)
                 {
-                    Items attr2 = (Items)objTempAttrs2[0];
-                    attr2.ObjectType = ObjectType;
-                    attr2.ParentPropertyInfo = py;
-                    Attributes[1] = attr2;
+                    Items itemsAttr = (Items)itemsAttrs[0];
+                    itemsAttr.ObjectType = ObjectType;
+                    itemsAttr.ParentPropertyInfo = py;
+                    Attributes[1] = itemsAttr;
                 }
 
                 // Hashtable.Add throws on a duplicate key, so property names must not already be

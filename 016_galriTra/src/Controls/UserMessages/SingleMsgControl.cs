@@ -219,27 +219,27 @@ namespace galriTra.Controls.UserMessages
         {
             // Own messages are dark blue and others' are red. Messages marked IsOld use a lighter
             // shade of the same colour.
-            Color mcol = msg.IsMyMessage ? Color.DarkBlue : Color.FromArgb(200, 30, 30);
+            Color nameColor = msg.IsMyMessage ? Color.DarkBlue : Color.FromArgb(200, 30, 30);
             if (msg.IsOld)
-                mcol = CGraphic.GetLighterColor(mcol, 0.75);
-            this.MessageHistory.AddText(msg.UserAName + " ", mcol, true);
-            string color1 = "(";
-            string str = msg.SentDate.ToString("HH:mm:ss");
-            DateTime dateTime = msg.SentDate.Date;
+                nameColor = CGraphic.GetLighterColor(nameColor, 0.75);
+            this.MessageHistory.AddText(msg.UserAName + " ", nameColor, true);
+            string openParen = "(";
+            string timeText = msg.SentDate.ToString("HH:mm:ss");
+            DateTime sentDay = msg.SentDate.Date;
             // The date appears only when SentDate falls on a day other than the local current
             // date: "HH:mm:ss" for today, "dd.MM.yy HH:mm:ss" otherwise.
-            string mtext1 = color1 + (dateTime.CompareTo(DateTime.Now.Date) == 0 ? str : msg.SentDate.ToString("dd.MM.yy HH:mm:ss")) + ")";
-            Color color2 = Color.Silver;
+            string header = openParen + (sentDay.CompareTo(DateTime.Now.Date) == 0 ? timeText : msg.SentDate.ToString("dd.MM.yy HH:mm:ss")) + ")";
+            Color headerColor = Color.Silver;
             if (msg.IsOld)
-                color2 = CGraphic.GetLighterColor(color2, 0.4f);
+                headerColor = CGraphic.GetLighterColor(headerColor, 0.4f);
             // Text goes into the history as RTF, so "\par" ends the header line.
-            this.MessageHistory.AddText(mtext1 + "\\par", color2);
-            Color mcol1 = Color.Black;
+            this.MessageHistory.AddText(header + "\\par", headerColor);
+            Color textColor = Color.Black;
             if (msg.IsOld)
-                mcol1 = CGraphic.GetLighterColor(mcol1, 0.75);
+                textColor = CGraphic.GetLighterColor(textColor, 0.75);
             // Backslashes are doubled and braces escaped so RTF does not read them as control words
             // or groups. The two "\par" leave a blank line between messages.
-            this.MessageHistory.AddText(msg.Text.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}") + "\\par\\par", mcol1);
+            this.MessageHistory.AddText(msg.Text.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}") + "\\par\\par", textColor);
         }
         public void SetEditorVisible(bool visible)
         {
