@@ -307,22 +307,22 @@ namespace galriTra.Office.Personal
                                 // плоский список отделов	
                                     for (int i = 0; i < liDeps.Count; i++)
                                     {
-                                        TreeSimpleItemInfo ii1 = new TreeSimpleItemInfo();
-                                        ii1.Text = liDeps[i].Name;
-                                        ii1.Tag = liDeps[i].Id;
-                                        ii1.Visible = true;
+                                        TreeSimpleItemInfo depItem = new TreeSimpleItemInfo();
+                                        depItem.Text = liDeps[i].Name;
+                                        depItem.Tag = liDeps[i].Id;
+                                        depItem.Visible = true;
                                         // The flat list hangs every department directly under the
                                         // root. Department nodes start collapsed here, while the
                                         // dotted tree starts with every node open.
-                                        ii1.Opened = false;
-                                        ii1.Color = ClientColors.c_GridVertLineColor[(int)m_ColorGroup];
-                                        ii1.Selected = false;
-                                        ii1.ForeColor = System.Drawing.Color.Black;
-                                        ii1.Parent = iiSrv;
-                                        ii1.ParentTree = treeDepartment;
+                                        depItem.Opened = false;
+                                        depItem.Color = ClientColors.c_GridVertLineColor[(int)m_ColorGroup];
+                                        depItem.Selected = false;
+                                        depItem.ForeColor = System.Drawing.Color.Black;
+                                        depItem.Parent = iiSrv;
+                                        depItem.ParentTree = treeDepartment;
                        
-                                        iiSrv.Children.Add(ii1);
-                                        if (liDeps[i].Id == CurrentId) FindItemToSelect = ii1;
+                                        iiSrv.Children.Add(depItem);
+                                        if (liDeps[i].Id == CurrentId) FindItemToSelect = depItem;
 
                                     }
                                 }
