@@ -990,24 +990,19 @@ namespace galriTra.Controls.FormObjectInspector
                                         // These collection and colour kinds were already replaced
                                         // on the row by their dialogs, so the row value is written
                                         // as it stands.
-                                        DataSave arg = oSelectedRow.Value as DataSave;
-                                        oTempValue = arg;
+                                        oTempValue = oSelectedRow.Value as DataSave;
                                         break;
                                     case EFieldFillType.FormImageSource:
-                                        DataImageSource arg2 = oSelectedRow.Value as DataImageSource;
-                                        oTempValue = arg2;
+                                        oTempValue = oSelectedRow.Value as DataImageSource;
                                         break;
                                     case EFieldFillType.FormElements:
-                                        FormComboBoxColection arg3 = oSelectedRow.Value as FormComboBoxColection;
-                                        oTempValue = arg3;
+                                        oTempValue = oSelectedRow.Value as FormComboBoxColection;
                                         break;
                                     case EFieldFillType.FormColumns:
-                                        GridColumnsColection arg4 = oSelectedRow.Value as GridColumnsColection;
-                                        oTempValue = arg4;
+                                        oTempValue = oSelectedRow.Value as GridColumnsColection;
                                         break;
                                     case EFieldFillType.Color:
-                                        lanvaria.Service.ScriptLogicSpace.CColorInScript arg5 = oSelectedRow.Value as lanvaria.Service.ScriptLogicSpace.CColorInScript;
-                                        oTempValue = arg5;
+                                        oTempValue = oSelectedRow.Value as lanvaria.Service.ScriptLogicSpace.CColorInScript;
                                         break;
                                 }
 

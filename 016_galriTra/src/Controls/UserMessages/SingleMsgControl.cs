@@ -223,12 +223,11 @@ namespace galriTra.Controls.UserMessages
             if (msg.IsOld)
                 nameColor = CGraphic.GetLighterColor(nameColor, 0.75);
             this.MessageHistory.AddText(msg.UserAName + " ", nameColor, true);
-            string openParen = "(";
             string timeText = msg.SentDate.ToString("HH:mm:ss");
             DateTime sentDay = msg.SentDate.Date;
             // The date appears only when SentDate falls on a day other than the local current
             // date: "HH:mm:ss" for today, "dd.MM.yy HH:mm:ss" otherwise.
-            string header = openParen + (sentDay.CompareTo(DateTime.Now.Date) == 0 ? timeText : msg.SentDate.ToString("dd.MM.yy HH:mm:ss")) + ")";
+            string header = "(" + (sentDay.CompareTo(DateTime.Now.Date) == 0 ? timeText : msg.SentDate.ToString("dd.MM.yy HH:mm:ss")) + ")";
             Color headerColor = Color.Silver;
             if (msg.IsOld)
                 headerColor = CGraphic.GetLighterColor(headerColor, 0.4f);
