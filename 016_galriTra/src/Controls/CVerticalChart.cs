@@ -1132,8 +1132,8 @@ namespace galriTra.Controls
                                 Rectangle textRect;
                                 if (i != Graphics.Count)
                                 {
-                                    int _i = sortBufferIndices[i];
-                                    var value = Graphics[_i][i_Tick];
+                                    int graphIndex = sortBufferIndices[i];
+                                    var value = Graphics[graphIndex][i_Tick];
                                     int nextLeft = Round((rectMain.Width - 2) * (value.Value - minValue) / (maxValue - minValue));
                                     realLen = nextLeft - graphLeft - 2;
                                     textRect = new Rectangle(rectMain.Left + graphLeft + 2, rectMain.Top + top, realLen, height2);
@@ -1155,9 +1155,9 @@ namespace galriTra.Controls
                                     // that bar's end cap.
                                     if (i != 0 && !outInside[i - 1])
                                     {
-                                        int _i2 = sortBufferIndices[i - 1];
+                                        int graphIndex = sortBufferIndices[i - 1];
 
-                                        var value = Graphics[_i2][i_Tick];
+                                        var value = Graphics[graphIndex][i_Tick];
                                         string text;
                                         if (value.Text == null)
                                             text = value.Value.ToString();
@@ -1168,14 +1168,14 @@ namespace galriTra.Controls
                                         // not drawn clipped over a neighbour.
                                         if (realLen < TextLen(text) - 4)
                                             continue;
-                                        var r2 = textRect;
-                                        r2.Offset(3, 0);
-                                        r2.Inflate(1, 0);
+                                        var labelRect = textRect;
+                                        labelRect.Offset(3, 0);
+                                        labelRect.Inflate(1, 0);
                                         g.DrawString(
                                         text,
                                         valueFont,
-                                        GetDarkBrush(_i2),
-                                        r2,
+                                        GetDarkBrush(graphIndex),
+                                        labelRect,
                                         sflc);
                                     }
 
@@ -1183,9 +1183,9 @@ namespace galriTra.Controls
                                     // the same bar.
                                     if (i != Graphics.Count && outInside[i])
                                     {
-                                        int _i2 = sortBufferIndices[i];
+                                        int graphIndex = sortBufferIndices[i];
 
-                                        var value = Graphics[_i2][i_Tick];
+                                        var value = Graphics[graphIndex][i_Tick];
                                         string text;
                                         if (value.Text == null)
                                             text = value.Value.ToString();
@@ -1193,14 +1193,14 @@ namespace galriTra.Controls
                                             text = value.Text;
                                         if (realLen < TextLen(text) - 4)
                                             continue;
-                                        var r2 = textRect;
-                                        r2.Offset(-3, 0);
-                                        r2.Inflate(1, 0);
+                                        var labelRect = textRect;
+                                        labelRect.Offset(-3, 0);
+                                        labelRect.Inflate(1, 0);
                                         g.DrawString(
                                         text,
                                         valueFont,
-                                        GetDarkBrush(_i2),
-                                        r2,
+                                        GetDarkBrush(graphIndex),
+                                        labelRect,
                                         sfrc);
                                     }
 
