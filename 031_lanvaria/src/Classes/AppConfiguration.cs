@@ -31,7 +31,7 @@ namespace lanvaria.Classes
 			{
 				return GetDebug(key);
 			}
-			return (string)ConfigurationManager.AppSettings[key];
+			return ConfigurationManager.AppSettings[key];
 		}
 
 		public string Get(string key, string defaultvalue)
@@ -52,7 +52,7 @@ namespace lanvaria.Classes
 
 		private string GetDebug(string key)
 		{
-			return (string)ConfigurationManager.AppSettings[key];
+			return ConfigurationManager.AppSettings[key];
 		}
 	}
 

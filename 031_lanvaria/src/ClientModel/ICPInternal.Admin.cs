@@ -426,7 +426,7 @@ namespace lanvaria.Service
 
 		public object Bpium_GetStatus()
 		{
-			return (object)Exec("Bpium_GetStatus", new object[] {  });
+			return Exec("Bpium_GetStatus", new object[] {  });
 		}
 
 		public void Bpium_ClearCookies()
@@ -441,7 +441,7 @@ namespace lanvaria.Service
 
 		public object GetScriptDynamicList(string name, EScriptType type, Guid idscript, string param)
 		{
-			return (object)Exec("GetScriptDynamicList", new object[] { name, type, idscript, param });
+			return Exec("GetScriptDynamicList", new object[] { name, type, idscript, param });
 		}
 
 		public LogTreeItem Log_GetTree(DateTime date)

@@ -178,7 +178,7 @@ namespace lanvaria.Service
 										// Advances from the previous target, not from now, so
 										// repeats do not drift. Example: signaltick 1000 with
 										// interval 250 gives 1250 even if it fired late.
-										info.signaltick = info.signaltick + (uint)info.interval;
+										info.signaltick = info.signaltick + info.interval;
 										PutInList(info);
 									}
 								}

@@ -19,7 +19,7 @@ namespace lanvaria.Tcp
 			m_TcpManager.ListenerPort           = (ushort)port;
 			m_TcpManager.QueryHandlerObject     = handlerObject;
 			m_TcpManager.DefaultTimeout         = 0;
-			m_TcpManager.TimeoutMaxQueryWaitSync= (int)(255 * 500);
+			m_TcpManager.TimeoutMaxQueryWaitSync= 255 * 500;
 
 			if (handlerObject is IRemoteProxy)
 			{
@@ -51,7 +51,7 @@ namespace lanvaria.Tcp
 		{
 			if (m_TcpManager != null)
 			{
-				COkTcpConnection conn = (COkTcpConnection)m_TcpManager.GetFirstConnection();
+				COkTcpConnection conn = m_TcpManager.GetFirstConnection();
 				if (conn==null) {return null;}
 
 				CRemoteExecParam p    = new CRemoteExecParam();

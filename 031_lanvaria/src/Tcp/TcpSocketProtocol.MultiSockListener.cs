@@ -94,7 +94,7 @@ namespace lanvaria.Tcp
 					nparCount = 0;
 					npacCount = 0;
 
-					if ((ulong)(curtick - ntickClear) > (ulong)m_ClearTimeout)
+					if ((curtick - ntickClear) > (ulong)m_ClearTimeout)
 					{
 						ntickClear = curtick;
 						if (m_LogDebug)
@@ -385,9 +385,9 @@ namespace lanvaria.Tcp
 												int qsize = BitConverter.ToInt32(bin, 14);
 												long queryNum = (long)BitConverter.ToUInt64(bin, 18);
 												EQueryType strType = (EQueryType)bin[26];
-												byte qpriority = (byte)(bin[27]);
-												int iteration = (int)(bin[28]);
-												byte archivator = (byte)(bin[29]);
+												byte qpriority = bin[27];
+												int iteration = bin[28];
+												byte archivator = bin[29];
 												ETcpMsgType msgtype = (ETcpMsgType)bin[30];
 												byte reserved3 = bin[31];
 												int qid1 = BitConverter.ToInt32(bin, 32);

@@ -300,7 +300,7 @@ namespace lanvaria.Tcp
 											{
 												if (pktread == PacketData.Length)
 												{
-													Array.Resize(ref PacketData, (int)Math.Min((long)toread, (long)PacketData.Length * 2));
+													Array.Resize(ref PacketData, (int)Math.Min(toread, (long)PacketData.Length * 2));
 												}
 												read = sock1.Receive(PacketData, pktread, PacketData.Length - pktread, SocketFlags.None);
 												if (read == 0)

@@ -21,7 +21,7 @@ namespace lanvaria.Tcp
             }
             System.Byte[] headerBytes = null;
             int copied = 0;
-            buffer = ((lanvaria.Tcp.CPartialData)((object)dqueue.Peek())).data;
+            buffer = ((lanvaria.Tcp.CPartialData)dqueue.Peek()).data;
             if (buffer.Length >= 40) {
                 headerBytes = buffer;
             } 

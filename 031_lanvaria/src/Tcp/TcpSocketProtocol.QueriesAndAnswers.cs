@@ -277,7 +277,7 @@ public partial class TcpSocketProtocol {
                 }
 
                 if (conn.LogDebug) {
-                    LogServer.TcpLog.Write(String.Format("    Now waiting for sync (new)... Sync[{0}], Answ[{1}], {2}", ((IntPtr)Utils.GetWaitHandle(twaits[0])).ToInt32(), twaits.Length > 1 ? ((IntPtr)Utils.GetWaitHandle(twaits[1])).ToInt32().ToString() : "X", waitsync));
+                    LogServer.TcpLog.Write(String.Format("    Now waiting for sync (new)... Sync[{0}], Answ[{1}], {2}", Utils.GetWaitHandle(twaits[0]).ToInt32(), twaits.Length > 1 ? Utils.GetWaitHandle(twaits[1]).ToInt32().ToString() : "X", waitsync));
                 }
 
                 int r = WaitHandle.WaitAny(twaits, waitsync, false);
@@ -333,7 +333,7 @@ public partial class TcpSocketProtocol {
                     case EQueryType.SyncQueryNormal:
 
                         if (conn.LogDebug) {
-                            LogServer.TcpLog.Write(String.Format("    Got Sync normal (query) [{0}], qn:{1}", ((IntPtr)Utils.GetWaitHandle(waiter.mresync)).ToInt32(), querynum));
+                            LogServer.TcpLog.Write(String.Format("    Got Sync normal (query) [{0}], qn:{1}", Utils.GetWaitHandle(waiter.mresync).ToInt32(), querynum));
                         }
                     
                         goto SyncFinished;
@@ -341,7 +341,7 @@ public partial class TcpSocketProtocol {
                     case EQueryType.SyncQueryMissed:
 
                         if (conn.LogDebug) {
-                            LogServer.TcpLog.Write(String.Format("    Got Sync missed (query) [{0}], qn:{1}", ((IntPtr)Utils.GetWaitHandle(waiter.mresync)).ToInt32(), querynum));
+                            LogServer.TcpLog.Write(String.Format("    Got Sync missed (query) [{0}], qn:{1}", Utils.GetWaitHandle(waiter.mresync).ToInt32(), querynum));
                         }
 
                         // нужно отправить недостающие пакеты
@@ -377,7 +377,7 @@ public partial class TcpSocketProtocol {
                     default :
                         
                         if (conn.LogDebug) {
-                            LogServer.TcpLog.Write(String.Format("    Got error sync (query) [{0}]: {1}, qn:{2}", ((IntPtr)Utils.GetWaitHandle(waiter.mresync)).ToInt32(), waiter.synctype, querynum));
+                            LogServer.TcpLog.Write(String.Format("    Got error sync (query) [{0}]: {1}, qn:{2}", Utils.GetWaitHandle(waiter.mresync).ToInt32(), waiter.synctype, querynum));
                         }
 
                         // An unexpected sync type causes a wait without resending, as a timeout
@@ -476,13 +476,13 @@ public partial class TcpSocketProtocol {
                                     rct_timesync = waitsync;
 
                                     if (conn.LogDebug) {
-                                        LogServer.TcpLog.Write(String.Format("    Now waiting for response (new)... Sync[{0}], Answ[{1}], {2}", ((IntPtr)Utils.GetWaitHandle(syncwaiting[0])).ToInt32(), ((IntPtr)Utils.GetWaitHandle(syncwaiting[1])).ToInt32(), rct_timesync));
+                                        LogServer.TcpLog.Write(String.Format("    Now waiting for response (new)... Sync[{0}], Answ[{1}], {2}", Utils.GetWaitHandle(syncwaiting[0]).ToInt32(), Utils.GetWaitHandle(syncwaiting[1]).ToInt32(), rct_timesync));
                                     }
 
                                 } else {
 
                                     if (conn.LogDebug) {
-                                        LogServer.TcpLog.Write(String.Format("    Continue waiting for response (new)... Sync[{0}], Answ[{1}], {2}", ((IntPtr)Utils.GetWaitHandle(syncwaiting[0])).ToInt32(), ((IntPtr)Utils.GetWaitHandle(syncwaiting[1])).ToInt32(), rct_timesync));
+                                        LogServer.TcpLog.Write(String.Format("    Continue waiting for response (new)... Sync[{0}], Answ[{1}], {2}", Utils.GetWaitHandle(syncwaiting[0]).ToInt32(), Utils.GetWaitHandle(syncwaiting[1]).ToInt32(), rct_timesync));
                                     }
 
                                 }
@@ -554,7 +554,7 @@ public partial class TcpSocketProtocol {
                                                 rct_spoken = false;
 
                                                 if (conn.LogDebug) {
-                                                    LogServer.TcpLog.Write(String.Format("    Got OK Sync (checkquery) [{0}], qn:{1}", ((IntPtr)Utils.GetWaitHandle(waiter.mresync)).ToInt32(), querynum));
+                                                    LogServer.TcpLog.Write(String.Format("    Got OK Sync (checkquery) [{0}], qn:{1}", Utils.GetWaitHandle(waiter.mresync).ToInt32(), querynum));
                                                 }
 
                                                 break;
@@ -563,7 +563,7 @@ public partial class TcpSocketProtocol {
                                                 // нас тут не ждут, клиент отвалился
 
                                                 if (conn.LogDebug) {
-                                                    LogServer.TcpLog.Write(String.Format("    Got ERR Sync (checkquery) [{0}]. Break waiting. qn:{1}", ((IntPtr)Utils.GetWaitHandle(waiter.mresync)).ToInt32(), querynum));
+                                                    LogServer.TcpLog.Write(String.Format("    Got ERR Sync (checkquery) [{0}]. Break waiting. qn:{1}", Utils.GetWaitHandle(waiter.mresync).ToInt32(), querynum));
                                                 }
 
                                                 result = false;
@@ -578,7 +578,7 @@ public partial class TcpSocketProtocol {
                                             default :
                                     
                                                 if (conn.LogDebug) {
-                                                    LogServer.TcpLog.Write(String.Format("    Got error sync (checkquery) [{0}]: {1}, qn:{2}", ((IntPtr)Utils.GetWaitHandle(waiter.mresync)).ToInt32(), waiter.synctype, querynum));
+                                                    LogServer.TcpLog.Write(String.Format("    Got error sync (checkquery) [{0}]: {1}, qn:{2}", Utils.GetWaitHandle(waiter.mresync).ToInt32(), waiter.synctype, querynum));
                                                 }
                                                 break;
 
@@ -913,7 +913,7 @@ public partial class TcpSocketProtocol {
                                 case EQueryType.SyncAnswerNormal:
 
                                     if (conn.LogDebug) {
-                                        LogServer.TcpLog.Write(String.Format("    Got Sync normal (answer) [{0}], qn:{1}", ((IntPtr)Utils.GetWaitHandle(syncwaiter.mresync)).ToInt32(), querynum));
+                                        LogServer.TcpLog.Write(String.Format("    Got Sync normal (answer) [{0}], qn:{1}", Utils.GetWaitHandle(syncwaiter.mresync).ToInt32(), querynum));
                                     }
 
                                     goto AnswerFinished;      // выходим из внешнего цикла
@@ -921,7 +921,7 @@ public partial class TcpSocketProtocol {
                                 case EQueryType.SyncAnswerMissed:
 
                                     if (conn.LogDebug) {
-                                        LogServer.TcpLog.Write(String.Format("    Got Sync missed (answer) [{0}], qn:{1}", ((IntPtr)Utils.GetWaitHandle(syncwaiter.mresync)).ToInt32(), querynum));
+                                        LogServer.TcpLog.Write(String.Format("    Got Sync missed (answer) [{0}], qn:{1}", Utils.GetWaitHandle(syncwaiter.mresync).ToInt32(), querynum));
                                     }
 
                                     // отправить запрашиваемые пакеты                                    
@@ -949,7 +949,7 @@ public partial class TcpSocketProtocol {
                                 default :
 
                                     if (conn.LogDebug) {
-                                        LogServer.TcpLog.Write(String.Format("    Got error sync (answer) [{0}]: {1}, qn:{2}", ((IntPtr)Utils.GetWaitHandle(syncwaiter.mresync)).ToInt32(), syncwaiter.synctype, querynum));
+                                        LogServer.TcpLog.Write(String.Format("    Got error sync (answer) [{0}]: {1}, qn:{2}", Utils.GetWaitHandle(syncwaiter.mresync).ToInt32(), syncwaiter.synctype, querynum));
                                     }
 
                                     wasincomplete = true;

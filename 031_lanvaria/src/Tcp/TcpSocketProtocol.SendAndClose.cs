@@ -568,7 +568,7 @@ namespace lanvaria.Tcp
                             COkTcpConnection conn = null;
                             try
                             {
-                                wsock = (Socket)writeList[i];
+                                wsock = writeList[i];
                                 int skey = wsock.Handle.ToInt32();
                                 conn = threadConnections[skey] as COkTcpConnection;
 
@@ -626,7 +626,7 @@ namespace lanvaria.Tcp
                             COkTcpConnection conn = null;
                             try
                             {
-                                wsock = (Socket)errorList[i];
+                                wsock = errorList[i];
                                 int skey = wsock.Handle.ToInt32();
                                 conn = threadConnections[skey] as COkTcpConnection;
 

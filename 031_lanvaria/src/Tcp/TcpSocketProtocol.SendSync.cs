@@ -89,7 +89,7 @@ namespace lanvaria.Tcp
 			pack[27] = th; // thread priority
 			// Iterations above 255 wrap, since only one byte is stored.
 			pack[28] = (byte) iteration; // iteration
-			pack[29] = (byte) 0; // session
+			pack[29] = 0; // session
 			pack[30] = (byte) msgtype;
 			long crc32 = 0;
 			// Only five bytes of the zero long are copied, filling bytes 31 to 35 so the

@@ -538,7 +538,7 @@ namespace lanvaria.Tcp
             if (fabrique != null)
             {
                 // The handle is narrowed to 32 bits for the factory call.
-                var handle = ((IntPtr)sock.Handle).ToInt32();
+                var handle = sock.Handle.ToInt32();
                 queryHandlerObject = fabrique.CreateObject(handle, sock.RemoteEndPoint as IPEndPoint);
             }
 
@@ -1149,7 +1149,7 @@ namespace lanvaria.Tcp
 				m_TimeoutMaxQueryWaitSyncHalf = value >> 1;
 				// Ratio of the largest to the first recheck interval; RecheckStart must stay above
 				// zero or the ratio becomes infinite and the log below meaningless.
-				double exp = (double)m_TimeoutIntervalRecheckStop / (double)m_TimeoutIntervalRecheckStart;
+				double exp = (double)m_TimeoutIntervalRecheckStop / m_TimeoutIntervalRecheckStart;
 				// Number of doublings needed to grow the interval from start to stop, rounded up
 				// so a ratio that is not a power of two still reaches the limit, e.g. ratio 6
 				// gives 3.

@@ -504,12 +504,12 @@ namespace lanvaria.Objects.ICQ2
 
     public void Start(int ownUin, IcqSaveBasicUserInformation information)
     {
-      Start(ownUin, (IByteConvertible)information, IcqMetaRequestSubType.SaveSelfBasicInfo, IcqMetaResponseSubType.SelfBasicInfoReply);
+      Start(ownUin, information, IcqMetaRequestSubType.SaveSelfBasicInfo, IcqMetaResponseSubType.SelfBasicInfoReply);
     }
 
     public void Start(int ownUin, IcqMoreUserInformation information)
     {
-      Start(ownUin, (IByteConvertible)information, IcqMetaRequestSubType.SaveSelfMoreInfo, IcqMetaResponseSubType.SelfMoreInfoReply);
+      Start(ownUin, information, IcqMetaRequestSubType.SaveSelfMoreInfo, IcqMetaResponseSubType.SelfMoreInfoReply);
     }
   }
 }

@@ -17,7 +17,7 @@ namespace lanvaria.Objects.ICQ2 {
         public UserInfo(byte[] data, int index, int count) {
 			int index2 = index;
 
-			screenname   = Tlv.Encoding.GetString(data, index2 + 1, (int) data[index2]);
+			screenname   = Tlv.Encoding.GetString(data, index2 + 1, data[index2]);
 			index2      += 1 + data[index2];
 			warningLevel = NetworkBitConverter.ToUInt16(data, index2);
 			index2      += 2;

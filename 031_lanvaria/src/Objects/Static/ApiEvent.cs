@@ -292,7 +292,7 @@ namespace lanvaria.Objects.Static
 
                 if (checker.isset)
                 {
-                    return (int)checker.res;
+                    return checker.res;
                 }
 
                 uint res = WAIT_FAILED;
@@ -421,7 +421,7 @@ namespace lanvaria.Objects.Static
                     // length, so nothing is reported.
                     if (xres < checker.whs.Length)
                     {
-                        checker.res = (int)xres;
+                        checker.res = xres;
                         checker.isset = true;
                         return;
                     }

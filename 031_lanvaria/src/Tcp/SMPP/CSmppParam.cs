@@ -74,7 +74,7 @@ namespace lanvaria.Tcp.SMPP
 					return (uint)(this.m_ValLength+1);
 
 				case ESmppParamType.pString:
-					return (uint)m_ValLength;
+					return m_ValLength;
 
 				case ESmppParamType.pTlv:
 					if (m_Val is CSmppTlv)
@@ -97,7 +97,7 @@ namespace lanvaria.Tcp.SMPP
 					}
 
 					byte v1a = Convert.ToByte(m_Val);
-					byte[] d1a = BitConverter.GetBytes((short)v1a);
+					byte[] d1a = BitConverter.GetBytes(v1a);
 					Array.Copy(d1a, 0, bytes, from, 1);
 					return 1;
 

@@ -400,7 +400,7 @@ namespace lanvaria.Tcp.SMPP
 					Lanvaria.Common.Utils.MethodInvokerSimple mth = new Lanvaria.Common.Utils.MethodInvokerSimple( EnquireLink_Elapsed );
 					// Entering Binded starts the enquire_link timer and leaving through Unbound
 					// or Closed stops it.
-					lanvaria.Service.GlobalTimer.StartTimer( m_EnquireObj, (double)TimerInterval_EnquireLink, mth, false );
+					lanvaria.Service.GlobalTimer.StartTimer( m_EnquireObj, TimerInterval_EnquireLink, mth, false );
 					break;
 
 				case ESmppSessionState.Unbound:
@@ -481,7 +481,7 @@ namespace lanvaria.Tcp.SMPP
 			if( timeout > 0 )
 			{
 				MethodInvokerSimple mth = new MethodInvokerSimple( Reconnect_Elapsed );
-				lanvaria.Service.GlobalTimer.StartTimer( m_ReconnectObj, (double)timeout, mth );
+				lanvaria.Service.GlobalTimer.StartTimer( m_ReconnectObj, timeout, mth );
 			}
 			else
 			{

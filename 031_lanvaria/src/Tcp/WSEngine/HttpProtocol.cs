@@ -273,7 +273,7 @@ namespace lanvaria.Tcp.WSEngine
 			conn.endpointr = isock.RemoteEndPoint as IPEndPoint;
 			conn.endpointl = isock.LocalEndPoint as IPEndPoint;
 			// Keeps the socket handle as a 32-bit value.
-			conn.handle = ((IntPtr)isock.Handle).ToInt32();
+			conn.handle = isock.Handle.ToInt32();
 			
 			conn.IsMyConnection = myconnection;
 			// Logging flags are read per connection from "<ConfigS>_..." settings, where "1" means
