@@ -97,7 +97,7 @@ namespace lanvaria.Classes
 			// Only the first parsed set is returned. An empty parse gives null, and callers must
 			// handle that.
 			if(coll.Count > 0)
-				return (coll[0] as CMapperXmlItemSet);
+				return coll[0];
 			return null;
 		}
 
@@ -122,7 +122,7 @@ namespace lanvaria.Classes
 
 			if(coll.Count > 0)
 			{
-				CMapperXmlItemSet iset =coll[0] as CMapperXmlItemSet;
+				CMapperXmlItemSet iset =coll[0];
 				m_IdName = iset.IdName;
 				m_Name = iset.Name;
 				// The child collection and the item list are taken over by reference from the

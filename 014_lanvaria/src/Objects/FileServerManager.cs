@@ -492,7 +492,7 @@ namespace lanvaria.Objects
 
 				CHttpConnectionInfo httpinfo = new CHttpConnectionInfo();
 				httpinfo.HostDomain = m_Address;
-				httpinfo.HostPort = (ushort)m_Port;
+				httpinfo.HostPort = m_Port;
 				httpinfo.Timeout = 10000;
 
 				TcpLog.Silent = true;
@@ -1216,7 +1216,7 @@ namespace lanvaria.Objects
 				// the header. A zero-length local file still sends one empty write.
 				do
 				{
-					byte[] chunk = new byte[Math.Min((long)Int16.MaxValue, size - bytessent)];
+					byte[] chunk = new byte[Math.Min(Int16.MaxValue, size - bytessent)];
 					int bytesread = fs.Read(chunk, 0, chunk.Length);
 					bytessent += bytesread;
 					SendCommand(EOperation.FileWrite, h, chunk);

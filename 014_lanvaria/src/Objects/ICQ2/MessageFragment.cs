@@ -37,7 +37,7 @@ public sealed class MessageFragment : IByteConvertible
 		identifier = data[dataPtr++];
 		version = data[dataPtr++];
 		// The length prefix sets the array size, so at most 65535 bytes are read.
-		this.data = new byte[(int) NetworkBitConverter.ToUInt16(data, dataPtr)];
+		this.data = new byte[NetworkBitConverter.ToUInt16(data, dataPtr)];
 		dataPtr += 2;
 		for (int i = 0; i < this.data.Length; i++)
 		{

@@ -98,14 +98,14 @@ namespace lanvaria.Tcp.SMPP
 				uint CurrentTick = (uint)Environment.TickCount;
 				// Unsigned subtraction keeps the elapsed time right across a TickCount wraparound;
 				// e.g. last 4294967200, now 100 gives 196.
-				uint NotifyDelay = (uint)(CurrentTick - m_LastNotifyTick);
+				uint NotifyDelay = CurrentTick - m_LastNotifyTick;
 
-				if ((long)NotifyDelay < m_Timeout)
+				if (NotifyDelay < m_Timeout)
 				{
 					m_TimerActive = true;
 					// The timer is set for the rest of the timeout plus 20 ms; e.g. Timeout 1000
 					// and 300 ms elapsed gives 720 ms.
-					GlobalTimer.StartTimer(m_TimerObj, m_Timeout - (long)NotifyDelay + 20, h_TimerInvoker, new object[] { m_TimerIndex++ }, true);
+					GlobalTimer.StartTimer(m_TimerObj, m_Timeout - NotifyDelay + 20, h_TimerInvoker, new object[] { m_TimerIndex++ }, true);
 					return;
 				}
 
