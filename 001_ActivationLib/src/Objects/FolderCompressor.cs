@@ -197,19 +197,19 @@ namespace lanvaria.Objects
 				b2 = (byte)inStream.ReadByte();
 				b3 = (byte)inStream.ReadByte();
 				// Rebuilds a big-endian int. For example, bytes 00 01 02 03 give 66051.
-				int filecode = ((int)b0 * 256 + (int)b1) * 256 * 256 + ((int)b2 * 256 + (int)b3);
+				int filecode = (b0 * 256 + b1) * 256 * 256 + (b2 * 256 + b3);
 				if(filecode != code) {throw new Exception("File is not recognized as a valid requested data");}
 
 				b0 = (byte)inStream.ReadByte();
 				b1 = (byte)inStream.ReadByte();
 				b2 = (byte)inStream.ReadByte();
 				b3 = (byte)inStream.ReadByte();
-				int extra = ((int)b0 * 256 + (int)b1) * 256 * 256 + ((int)b2 * 256 + (int)b3);
+				int extra = (b0 * 256 + b1) * 256 * 256 + (b2 * 256 + b3);
 				b0 = (byte)inStream.ReadByte();
 				b1 = (byte)inStream.ReadByte();
 				b2 = (byte)inStream.ReadByte();
 				b3 = (byte)inStream.ReadByte();
-				int n_files = ((int)b0 * 256 + (int)b1) * 256 * 256 + ((int)b2 * 256 + (int)b3);
+				int n_files = (b0 * 256 + b1) * 256 * 256 + (b2 * 256 + b3);
 
 				byte[] properties = new byte[5 /*properties*/];
 				byte[] tempbuffer = new byte[n_files];
@@ -227,7 +227,7 @@ namespace lanvaria.Objects
 				b1 = (byte)inStream.ReadByte();
 				b2 = (byte)inStream.ReadByte();
 				b3 = (byte)inStream.ReadByte();
-				tmpSize = ((int)b0 * 256 + (int)b1) * 256 * 256 + ((int)b2 * 256 + (int)b3);
+				tmpSize = (b0 * 256 + b1) * 256 * 256 + (b2 * 256 + b3);
 				//get name
 				byte[] tmp = new byte[tmpSize];
 				inStream.Read(tmp, 0, tmpSize);
@@ -237,12 +237,12 @@ namespace lanvaria.Objects
 				b1 = (byte)inStream.ReadByte();
 				b2 = (byte)inStream.ReadByte();
 				b3 = (byte)inStream.ReadByte();
-				tmpSize = ((int)b0 * 256 + (int)b1) * 256 * 256 + ((int)b2 * 256 + (int)b3);
+				tmpSize = (b0 * 256 + b1) * 256 * 256 + (b2 * 256 + b3);
 				b0 = (byte)inStream.ReadByte();
 				b1 = (byte)inStream.ReadByte();
 				b2 = (byte)inStream.ReadByte();
 				b3 = (byte)inStream.ReadByte();
-				int tmpSize2 = ((int)b0 * 256 + (int)b1) * 256 * 256 + ((int)b2 * 256 + (int)b3);
+				int tmpSize2 = (b0 * 256 + b1) * 256 * 256 + (b2 * 256 + b3);
 				// Reverses Encode's decimal packing, so 140709 gives 14, 7, 9. Values that form no
 				// valid date throw ArgumentOutOfRangeException.
 				DateTime dtCreateDate = new DateTime(tmpSize/10000, (tmpSize%10000)/100, tmpSize%100, tmpSize2/10000, (tmpSize2%10000)/100, tmpSize2%100);
@@ -251,7 +251,7 @@ namespace lanvaria.Objects
 				b1 = (byte)inStream.ReadByte();
 				b2 = (byte)inStream.ReadByte();
 				b3 = (byte)inStream.ReadByte();
-				tmpSize = ((int)b0 * 256 + (int)b1) * 256 * 256 + ((int)b2 * 256 + (int)b3);
+				tmpSize = (b0 * 256 + b1) * 256 * 256 + (b2 * 256 + b3);
 				//get unpacked size
 				b0 = (byte)inStream.ReadByte();
 				b1 = (byte)inStream.ReadByte();
@@ -259,7 +259,7 @@ namespace lanvaria.Objects
 				b3 = (byte)inStream.ReadByte();
 				// curPos holds the unpacked size here. The decoder is told to produce exactly that
 				// many bytes.
-				curPos = ((int)b0 * 256 + (int)b1) * 256 * 256 + ((int)b2 * 256 + (int)b3);
+				curPos = (b0 * 256 + b1) * 256 * 256 + (b2 * 256 + b3);
 				
 				//unpack to temp file
 				string destname = Path.Combine(destdir, nname);
