@@ -33,7 +33,7 @@ namespace FaxHelperXps
                 if (m_excel == null)
                 {
                     Log.Write("ExcelConverter.Init -- initializing...");
-                    m_excel = new Microsoft.Office.Interop.Excel.Application() as Microsoft.Office.Interop.Excel.Application;
+                    m_excel = new Microsoft.Office.Interop.Excel.Application();
                     // Keeps the automated Excel window off screen.
                     m_excel.Visible = false;
                     Log.Write("ExcelConverter.Init -- ok.");
@@ -101,9 +101,9 @@ namespace FaxHelperXps
                 // to xpsFile instead of showing a save dialog.
                 object inFile = true;
                 object outFile = Type.Missing;
-                ((_Workbook)book).PrintOut(from, to, copies, collate, printer, inFile, outFile, xpsFile);
+                book.PrintOut(from, to, copies, collate, printer, inFile, outFile, xpsFile);
 
-                ((_Workbook)book).Close(false, "", false);
+                book.Close(false, "", false);
                 Log.Write("ExcelConverter.ConvertToXps -- ok.");
                 return true;
             }
