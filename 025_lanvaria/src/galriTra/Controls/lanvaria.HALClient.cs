@@ -540,7 +540,7 @@ namespace galriTra.Controls
             // The unsigned subtraction gives the correct gap even when Environment.TickCount wraps
             // to a negative value. For example, a last tick of 4294967290 and a current tick of 10
             // give a gap of 16.
-            uint d = (uint)(lkt - m_LastKeyDownTick);
+            uint d = lkt - m_LastKeyDownTick;
             // The tick is stored before the check, so a fast burst keeps being dropped until a gap
             // of 60 ms or more occurs.
             m_LastKeyDownTick = lkt;

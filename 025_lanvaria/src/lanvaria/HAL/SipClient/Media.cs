@@ -224,7 +224,7 @@ static public class Media
         {
             StringBuilder buf = new StringBuilder(MAX_NAMESIZE);
             // The returned name is at most MAX_NAMESIZE characters.
-            MM_AudioGetRingDevice(buf, (int)MAX_NAMESIZE);
+            MM_AudioGetRingDevice(buf, MAX_NAMESIZE);
             return buf.ToString();
         }
         set
@@ -251,7 +251,7 @@ static public class Media
             // A ring file path longer than MAX_NAMESIZE characters is cut to the buffer size
             // given.
             StringBuilder buf = new StringBuilder(MAX_NAMESIZE);
-            MM_AudioGetRingFile(buf, (int)MAX_NAMESIZE);
+            MM_AudioGetRingFile(buf, MAX_NAMESIZE);
             return buf.ToString();
         }
         set
@@ -273,7 +273,7 @@ static public class Media
         get
         {
             StringBuilder buf = new StringBuilder(MAX_NAMESIZE);
-            MM_AudioGetSpeakerDevice(buf, (int)MAX_NAMESIZE);
+            MM_AudioGetSpeakerDevice(buf, MAX_NAMESIZE);
             return buf.ToString();
         }
         set
@@ -298,7 +298,7 @@ static public class Media
         get
         {
             StringBuilder buf = new StringBuilder(MAX_NAMESIZE);
-            MM_AudioGetMicrophoneDevice(buf, (int)MAX_NAMESIZE);
+            MM_AudioGetMicrophoneDevice(buf, MAX_NAMESIZE);
             return buf.ToString();
         }
         set

@@ -211,8 +211,8 @@ namespace lanvaria.HAL.Yealink
                     }
                     // The handle identifies this connection in conn_SocketClosed. A close event
                     // from an older connection is ignored because its handle no longer matches.
-                    m_TcpConnHandle = ((CBinaryTcpConnection)conn).handle;
-                    ((CBinaryTcpConnection)conn).SocketClosed += new Action<CBinaryTcpConnection>(conn_SocketClosed);
+                    m_TcpConnHandle = conn.handle;
+                    conn.SocketClosed += new Action<CBinaryTcpConnection>(conn_SocketClosed);
                     // Ping reschedules itself every 5 s on the same timer object that the restart
                     // logic uses, so starting a restart timer replaces the ping cycle.
                     GlobalTimer.StartTimer(m_TimerObj, 5000, new Action(Ping));
