@@ -1930,9 +1930,9 @@ namespace lanvaria.Service
             ArrayList seq = new ArrayList();
             for (int i = 0; i < list.Count; i++)
             {
-                CSnapshotObject obj0 = list[i];
-                debug_single_1(i, obj0, 0, types, seq, context);
-                debug_single_2(i, obj0, 0, typename, types, seq, 0, context);
+                CSnapshotObject snapshot = list[i];
+                debug_single_1(i, snapshot, 0, types, seq, context);
+                debug_single_2(i, snapshot, 0, typename, types, seq, 0, context);
             }
             StringBuilder sb = new StringBuilder();
             sb.AppendLine();
@@ -2378,23 +2378,23 @@ namespace lanvaria.Service
                     soid.subchildrencount = count;
                 }
             }
-            List<CTypeData> list2 = new List<CTypeData>();
+            List<CTypeData> typesByChildCount = new List<CTypeData>();
             foreach (DictionaryEntry de in typechilds)
             {
                 Type t = (Type)de.Key;
                 int count = (int)de.Value;
                 CTypeData d = context.typesHash[t] as CTypeData;
                 d.childcount = count;
-                list2.Add(d);
+                typesByChildCount.Add(d);
             }
-            list2.Sort(new Comparison<CTypeData>(CTypeData.CompareByChildCount));
+            typesByChildCount.Sort(new Comparison<CTypeData>(CTypeData.CompareByChildCount));
             {
                 StringBuilder sb = new StringBuilder(1000000);
                 sb.AppendLine();
                 int objcount2 = 0;
-                for (int i = 0; i < list2.Count; i++)
+                for (int i = 0; i < typesByChildCount.Count; i++)
                 {
-                    CTypeData td = list2[i];
+                    CTypeData td = typesByChildCount[i];
                     objcount2 += td.count;
                     sb.AppendLine(string.Format("   {0}: childcount={1} (objcount={2})", 
                         td.type.ToString(), td.childcount, td.count));
@@ -2619,11 +2619,11 @@ namespace lanvaria.Service
             }
             for (int i = 0; i < obj.children.Count; i++)
             {
-                CSnapshotObject obj2 = obj.children[i];
+                CSnapshotObject child = obj.children[i];
                 // Only children that are new or grown are printed. A * marks the new ones.
-                if (increasedhash.Contains(obj2.hashCode) || newhash.Contains(obj2.hashCode))
+                if (increasedhash.Contains(child.hashCode) || newhash.Contains(child.hashCode))
                 {
-                    internal_Print(sw, shiftlevel + 1, obj2, increasedhash, newhash, insidenew, codesbytypes);
+                    internal_Print(sw, shiftlevel + 1, child, increasedhash, newhash, insidenew, codesbytypes);
                 }
             }
         }

@@ -25,7 +25,7 @@ namespace lanvaria.Tcp
 		{
 
 			Socket sock = null;
-			ISocketLike sock1 = null;
+			ISocketLike isock = null;
 
 
 			COkTcpConnection conn = (COkTcpConnection)param[0];
@@ -56,9 +56,9 @@ namespace lanvaria.Tcp
 
 
 
-			TcpConnection conn1 = new TcpConnection();
-			sock1 = conn.UnderlyingSocket;
-			sock = sock1.GetRealSocket();
+			TcpConnection tcp = new TcpConnection();
+			isock = conn.UnderlyingSocket;
+			sock = isock.GetRealSocket();
 
 
 			uint tickchecked = 0;
@@ -202,7 +202,7 @@ namespace lanvaria.Tcp
 						totalread = 0;
 						while (totalread < 40)
 						{
-							read = sock1.Receive(header, totalread, 40 - totalread, SocketFlags.None);
+							read = isock.Receive(header, totalread, 40 - totalread, SocketFlags.None);
 							if (read == 0)
 							{
 								if (conn.LogDebug) TcpLog.Write("@<--- 0 received");
@@ -245,7 +245,7 @@ namespace lanvaria.Tcp
 							}
 
 							int toread = totalpacketsize - 40;
-							int avail = sock1.Available;
+							int avail = isock.Available;
 
 							if (conn.LogDebug)
 							{
@@ -262,7 +262,7 @@ namespace lanvaria.Tcp
 										}
 
 										header = new byte[avail];
-										sock1.Receive(header);
+										isock.Receive(header);
 										break;
 									}
 								case 8793:
@@ -276,7 +276,7 @@ namespace lanvaria.Tcp
 											}
 
 											header = new byte[avail];
-											sock1.Receive(header);
+											isock.Receive(header);
 										}
 										else if (toread < 0)
 										{
@@ -286,7 +286,7 @@ namespace lanvaria.Tcp
 											}
 
 											header = new byte[avail];
-											sock1.Receive(header);
+											isock.Receive(header);
 										}
 										else
 										{
@@ -302,7 +302,7 @@ namespace lanvaria.Tcp
 												{
 													Array.Resize(ref PacketData, (int)Math.Min(toread, (long)PacketData.Length * 2));
 												}
-												read = sock1.Receive(PacketData, pktread, PacketData.Length - pktread, SocketFlags.None);
+												read = isock.Receive(PacketData, pktread, PacketData.Length - pktread, SocketFlags.None);
 												if (read == 0)
 												{
 													return;
@@ -726,20 +726,20 @@ namespace lanvaria.Tcp
 					TcpLog.Write(string.Format("{0}. Sock listener exception: {1}", this.m_ConfigS, ex.ToString()));
 				}
 
-				if (sock1 != null)
+				if (isock != null)
 				{
-					conn1.SocketClosing(sock1);
-					sock1 = null;
+					tcp.SocketClosing(isock);
+					isock = null;
 				}
 
 				ClearWaitersOnSocketFinish(conn, ex);
 			}
 			finally
 			{
-				if (sock1 != null)
+				if (isock != null)
 				{
-					conn1.SocketClosing(sock1);
-					sock1 = null;
+					tcp.SocketClosing(isock);
+					isock = null;
 				}
 
 

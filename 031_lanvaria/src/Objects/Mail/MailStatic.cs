@@ -540,13 +540,13 @@ namespace lanvaria.Objects.Mail
 				// Text before the first match is copied as well.
 				if (match.Index > newIndex)
 				{
-					string str1 = sStringToDecode.Substring(newIndex, match.Index - newIndex);
+					string textBetween = sStringToDecode.Substring(newIndex, match.Index - newIndex);
 					// Text between matches is kept only if it has a word character.
 					// Whitespace-only gaps between encoded words are dropped, per testString3 and
 					// testString4.
-					if (Regex.IsMatch(str1, @"\w"))
+					if (Regex.IsMatch(textBetween, @"\w"))
 					{
-						res.Append(str1);
+						res.Append(textBetween);
 					}
 				}
 				oldIndex = match.Index;
