@@ -444,9 +444,7 @@ namespace lanvaria.Objects.Mail
 
 				byte[] buffer = DecodeFromBase64(str);
 
-				string str1 = encoding.GetString(buffer);
-
-				return str1;
+				return encoding.GetString(buffer);
 			}
 			catch (System.Threading.ThreadAbortException exThreadAbible)
 			{
