@@ -411,10 +411,10 @@ namespace lanvaria.Tcp
                                 if(conn.LogDebug)
                                     try
                                     {
-                                        int print2 = 0;
+                                        int waitHandleNum = 0;
                                         if(waiter.mre != null)
-                                            print2 = Utils.GetWaitHandle(waiter.mre).ToInt32();
-                                        TcpLog.Write(String.Format("    QWaiter.Set [{0}], qn:{1}", print2, querynum));
+                                            waitHandleNum = Utils.GetWaitHandle(waiter.mre).ToInt32();
+                                        TcpLog.Write(String.Format("    QWaiter.Set [{0}], qn:{1}", waitHandleNum, querynum));
                                     }
                                     catch
                                     {
@@ -486,10 +486,10 @@ namespace lanvaria.Tcp
                                     if(conn.LogDebug)
                                         try
                                         {
-                                            int print2 = 0;
+                                            int waitHandleNum = 0;
                                             if(waiter.mre != null)
-                                                print2 = Utils.GetWaitHandle(waiter.mre).ToInt32();
-                                            TcpLog.Write(String.Format("    QWaiter.Set [{0}], qn:{1} ex1", print2, querynum));
+                                                waitHandleNum = Utils.GetWaitHandle(waiter.mre).ToInt32();
+                                            TcpLog.Write(String.Format("    QWaiter.Set [{0}], qn:{1} ex1", waitHandleNum, querynum));
                                         }
                                         catch
                                         {

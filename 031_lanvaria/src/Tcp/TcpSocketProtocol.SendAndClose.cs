@@ -205,25 +205,25 @@ namespace lanvaria.Tcp
                 {
                     Socket rsock = conn.UnderlyingSocket.GetRealSocket();
 
-                    ArrayList smalllist = new ArrayList();
-                    smalllist.Add(rsock);
+                    ArrayList writeCheck = new ArrayList();
+                    writeCheck.Add(rsock);
 
-                    ArrayList smalllist2 = new ArrayList();
-                    smalllist2.Add(rsock);
+                    ArrayList errorCheck = new ArrayList();
+                    errorCheck.Add(rsock);
 
                     // Timeout is in microseconds (100000 = 100 ms). Select removes sockets that
                     // are not ready, so both lists are rebuilt every iteration.
-                    Socket.Select(null, smalllist, smalllist2, 100000);
+                    Socket.Select(null, writeCheck, errorCheck, 100000);
 
                     int sent = 0;
-                    if (smalllist.Count == 1)
+                    if (writeCheck.Count == 1)
                     {
                         sent = conn.UnderlyingSocket.Send(packetbytes, sentsumm, bytestosend - sentsumm, SocketFlags.None);
                         sentsumm += sent;
                         if (conn.LogDebug)
                             TcpLog.Write(string.Format("            write cycle. sent:{0}, totalsent:{1}, tosend:{2}", sent, sentsumm, bytestosend));
                     }
-                    else if (smalllist2.Count == 1)
+                    else if (errorCheck.Count == 1)
                     {
                         TcpLog.Write(string.Format("Error on oktcp socket {0} while sending", conn.endpointr));
                         throw new lanvaria.Tcp.Binary.BinaryTcpException("Sock error while sending");

@@ -402,19 +402,19 @@ namespace lanvaria.Tcp.WSEngine
                         // Only the first 1200 bytes are decoded, and at most 250 characters are
                         // logged. The full length is appended whenever the text was cut.
                         string _textcontent = UTF8Encoding.UTF8.GetString(_rcvcontent.GetFirstBytes(1200));
-                        string _textcontent1 = _textcontent.Substring(0, Math.Min(250, _textcontent.Length));
-                        if (_textcontent1.Length < _textcontent.Length) _textcontent1 += String.Format("... [{0}]", _rcvcontent.ContentLen);
-                        TcpLog.Write(String.Format("Read content: {0}{1}", "\n\t", _textcontent1));
+                        string _textcontentShown = _textcontent.Substring(0, Math.Min(250, _textcontent.Length));
+                        if (_textcontentShown.Length < _textcontent.Length) _textcontentShown += String.Format("... [{0}]", _rcvcontent.ContentLen);
+                        TcpLog.Write(String.Format("Read content: {0}{1}", "\n\t", _textcontentShown));
 
                         // Drains whatever is left in the socket after the parsed request and logs
                         // it, so leftover bytes are not read as the next request.
-                        byte[] _rrr = tcp.Sock_ReadToEnd(isock);
-                        if (_rrr != null)
+                        byte[] _leftoverBytes = tcp.Sock_ReadToEnd(isock);
+                        if (_leftoverBytes != null)
                         {
-                            string _ttt = UTF8Encoding.UTF8.GetString(_rrr);
-                            string _ttt1 = _ttt.Substring(0, Math.Min(250, _ttt.Length));
-                            if (_ttt1.Length < _ttt.Length) _ttt1 += String.Format("... [{0}]", _ttt.Length);
-                            TcpLog.Write(String.Format("Read after: {0}{1}", "\n\t", _ttt1));
+                            string _leftoverText = UTF8Encoding.UTF8.GetString(_leftoverBytes);
+                            string _leftoverShown = _leftoverText.Substring(0, Math.Min(250, _leftoverText.Length));
+                            if (_leftoverShown.Length < _leftoverText.Length) _leftoverShown += String.Format("... [{0}]", _leftoverText.Length);
+                            TcpLog.Write(String.Format("Read after: {0}{1}", "\n\t", _leftoverShown));
                         }
 
                         // Sets _keepalive to false when the request asks for keep-alive and to
