@@ -549,105 +549,105 @@ namespace galriTra.Controls
 
             try
             {
-                string d1 = "";
-                bool d1_light = true;
+                string dtmf = "";
+                bool isDtmf = true;
                 switch (keys)
                 {
                     case Keys.D1:
                     case Keys.NumPad1:
-                        d1 = "1";
+                        dtmf = "1";
                         break;
 
                     case Keys.D2:
                     case Keys.NumPad2:
-                        d1 = "2";
+                        dtmf = "2";
                         break;
 
                     case Keys.D3:
                     case Keys.NumPad3:
-                        d1 = "3";
+                        dtmf = "3";
                         break;
 
                     case Keys.D4:
                     case Keys.NumPad4:
-                        d1 = "4";
+                        dtmf = "4";
                         break;
 
                     case Keys.D5:
                     case Keys.NumPad5:
-                        d1 = "5";
+                        dtmf = "5";
                         break;
 
                     case Keys.D6:
                     case Keys.NumPad6:
-                        d1 = "6";
+                        dtmf = "6";
                         break;
 
                     case Keys.D7:
                     case Keys.NumPad7:
-                        d1 = "7";
+                        dtmf = "7";
                         break;
 
                     case Keys.D8:  
                     case Keys.NumPad8:
-                        d1 = "8";
+                        dtmf = "8";
                         break;
 
                     case Keys.D9:
                     case Keys.NumPad9:
-                        d1 = "9";
+                        dtmf = "9";
                         break;
 
                     case Keys.D0:
                     case Keys.NumPad0:
-                        d1 = "0";
+                        dtmf = "0";
                         break;
 
 
 
                     // The numpad '*' key sends '*', and the numpad '/' key stands in for '#'.
                     case Keys.Multiply: 
-                        d1 = "*";
+                        dtmf = "*";
                         break;
 
                     case Keys.Divide: 
-                        d1 = "#";
+                        dtmf = "#";
                         break;
 
                     case Keys.Subtract: 
-                        d1 = "-";
-                        d1_light = false;
+                        dtmf = "-";
+                        isDtmf = false;
                         break;
 
                     case Keys.Add: 
-                        d1 = "+";
-                        d1_light = false;
+                        dtmf = "+";
+                        isDtmf = false;
                         break;
 
                     default:
 
                         if (keys == Keys.D8)
                         {
-                            d1 = "*";
+                            dtmf = "*";
                         }
                         else if (keys == Keys.D3)
                         {
-                            d1 = "#";
+                            dtmf = "#";
                         }
 
                         break;
                 }
 
-                if (d1 == string.Empty)
+                if (dtmf == string.Empty)
                     return false;
 
-                if (d1_light)
+                if (isDtmf)
                 {
-                    return Digit(d1[0], true);
+                    return Digit(dtmf[0], true);
                 }
 
                 // ----------------------
-                if (d1[0] == '+')
+                if (dtmf[0] == '+')
                 {
                     if (PhoneSIP.CurrentSipTrunk == null)
                     {
@@ -699,7 +699,7 @@ namespace galriTra.Controls
                     return HookdownLine();
                 }
                 // ----------------------
-                if (d1[0] == '-')
+                if (dtmf[0] == '-')
                 {
                     // With no trunk, '-' does nothing. It declines an incoming call, and otherwise
                     // it performs a flash (hold, unhold or closing the current trunk).
