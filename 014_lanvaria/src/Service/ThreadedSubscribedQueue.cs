@@ -123,10 +123,10 @@ namespace lanvaria.Service
                 try
                 {
                     Monitor.Enter(lockInsideObj = this.m_LockInsideObj, ref lockTaken);
-                    bool flag2 = false;
+                    bool lockObjTaken = false;
                     try
                     {
-                        Monitor.Enter(objB = this.m_LockObj, ref flag2);
+                        Monitor.Enter(objB = this.m_LockObj, ref lockObjTaken);
                         if (this.m_SingleSubscriberThread)
                         {
                             MarkCleared(this.m_MessageQueue);
@@ -140,7 +140,7 @@ namespace lanvaria.Service
                     }
                     finally
                     {
-                        if (flag2)
+                        if (lockObjTaken)
                         {
                             Monitor.Exit(objB);
                         }
@@ -248,9 +248,9 @@ namespace lanvaria.Service
                     int num = this.m_CurrentMaxThreadCount;
                     // The run-time offset from Increment/Decrement calls is kept. For example,
                     // basic 2 and current 3 set to 5 give a current of 6.
-                    int num2 = this.m_CurrentMaxThreadCount - this.m_BasicMaxThreadCount;
+                    int runtimeOffset = this.m_CurrentMaxThreadCount - this.m_BasicMaxThreadCount;
                     this.m_BasicMaxThreadCount = x;
-                    this.m_CurrentMaxThreadCount = x + num2;
+                    this.m_CurrentMaxThreadCount = x + runtimeOffset;
                     if (num <= x)
                     {
                         // Only m_MessageQueue is counted for new threads, and none start when the
@@ -311,10 +311,10 @@ namespace lanvaria.Service
                             ThreadPriority basicLockPriority = this.UpdateThreadPriority();
                             try
                             {
-                                bool flag2 = false;
+                                bool lockObjTaken = false;
                                 try
                                 {
-                                    Monitor.Enter(objB = this.m_LockObj, ref flag2);
+                                    Monitor.Enter(objB = this.m_LockObj, ref lockObjTaken);
                                     // Each exit path decrements m_tRunningCount under m_LockObj,
                                     // matching the increment done by the code that started the
                                     // thread.
@@ -365,7 +365,7 @@ namespace lanvaria.Service
                                 }
                                 finally
                                 {
-                                    if (flag2)
+                                    if (lockObjTaken)
                                     {
                                         Monitor.Exit(objB);
                                     }
@@ -876,17 +876,17 @@ namespace lanvaria.Service
                     return count;
                 }
                 int index = 0;
-                int num3 = count - 1;
+                int upper = count - 1;
                 while (true)
                 {
-                    // Binary search between index and num3, where the message sorts after index
-                    // and before num3. For example, list indexes 2,5,9 and message 7 give mid 1
-                    // (5), then index 1 and num3 2 meet, so it is inserted at 2.
-                    int destinationIndex = (index + num3) / 2;
+                    // Binary search between index and upper, where the message sorts after index
+                    // and before upper. For example, list indexes 2,5,9 and message 7 give mid 1
+                    // (5), then index 1 and upper 2 meet, so it is inserted at 2.
+                    int destinationIndex = (index + upper) / 2;
                     if (destinationIndex == index)
                     {
-                        this.m_DelayedMessages.Insert(num3, message);
-                        return num3;
+                        this.m_DelayedMessages.Insert(upper, message);
+                        return upper;
                     }
                     to = this.m_DelayedMessages[destinationIndex] as ThreadedSubscribedQueue.COrientedMessage;
                     if (message.Index == to.Index)
@@ -900,7 +900,7 @@ namespace lanvaria.Service
                     }
                     else
                     {
-                        num3 = destinationIndex;
+                        upper = destinationIndex;
                     }
                 }
             }

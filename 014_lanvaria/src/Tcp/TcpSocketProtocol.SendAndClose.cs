@@ -120,17 +120,17 @@ namespace lanvaria.Tcp {
                 {
                     try
                     {
-                        object obj2;
+                        object nextEvent;
                         System.Threading.Monitor.Enter(queue.SyncRoot);
                         try
                         {
                             if (queue.Count > 0)
                             {
-                                obj2 = queue.Dequeue();
+                                nextEvent = queue.Dequeue();
                             }
                             else
                             {
-                                obj2 = null;
+                                nextEvent = null;
                                 // Reset runs under the same lock as the empty check, so a Set made
                                 // after a later enqueue still wakes the WaitOne below.
                                 event2.Reset();
@@ -140,9 +140,9 @@ namespace lanvaria.Tcp {
                         {
                             System.Threading.Monitor.Exit(queue.SyncRoot);
                         }
-                        if (obj2 != null)
+                        if (nextEvent != null)
                         {
-                            ResourceCounter.CThreadStartInfo info = obj2 as ResourceCounter.CThreadStartInfo;
+                            ResourceCounter.CThreadStartInfo info = nextEvent as ResourceCounter.CThreadStartInfo;
                             if (info != null)
                             {
                                 CommonHandler invokerAlternative = info.InvokerAlternative;
@@ -151,7 +151,7 @@ namespace lanvaria.Tcp {
                             }
                             else
                             {
-                                if (obj2 is int)
+                                if (nextEvent is int)
                                 {
                                     return;
                                 }
@@ -228,11 +228,11 @@ namespace lanvaria.Tcp {
                     Socket.Select(null, list, checkError, 0x186a0);
                     if (list.Count == 1)
                     {
-                        int num3 = conn.sock.Send(packetbytes, offset, length - offset, SocketFlags.None);
-                        offset += num3;
+                        int sent = conn.sock.Send(packetbytes, offset, length - offset, SocketFlags.None);
+                        offset += sent;
                         if (conn.LogDebug)
                         {
-                            TcpLog.Write($"            write cycle. sent:{num3}, totalsent:{offset}, tosend:{length}");
+                            TcpLog.Write($"            write cycle. sent:{sent}, totalsent:{offset}, tosend:{length}");
                         }
                     }
                     else
@@ -301,12 +301,12 @@ namespace lanvaria.Tcp {
             }
             for (int j = 0; j < entryArray.Length; j++)
             {
-                object obj3 = entryArray[j].Key;
+                object qnum = entryArray[j].Key;
                 CSyncWaiter waiter2 = entryArray[j].Value as CSyncWaiter;
                 System.Threading.Monitor.Enter(conn.SyncWaiters.SyncRoot);
                 try
                 {
-                    conn.SyncWaiters.Remove(obj3);
+                    conn.SyncWaiters.Remove(qnum);
                 }
                 finally
                 {
