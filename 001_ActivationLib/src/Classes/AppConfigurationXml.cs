@@ -99,7 +99,7 @@ namespace ActivationLib.Classes
                 case "ManualHostAddress": return string.Format("ManualHost{0:0000}", xval);
                 case "NETCLIENT_LOCAL_PORT": return string.Format("{0}", 20000 + xval);
                 case "NETCLIENT_VOICE_PORT": return string.Format("{0}", 30000 + xval);
-                case "WORK_ROOTDIR": string str1 = @"C:\TestClient"; string str2 = xval.ToString(); return string.Format(@"{0}\{1:00}", str1, str2);
+                case "WORK_ROOTDIR": return string.Format(@"{0}\{1:00}", @"C:\TestClient", xval.ToString());
                 case "WORK_ROOTDIR_TYPE": return "2";
                 default: return appsettings[key] as string;
             }

@@ -37,8 +37,7 @@ namespace ActivationLib.Service
 			public uint remain(uint now)
 			{
 				uint result = this.signaltick - now;
-				bool flag = result > 2147483647u;
-				if (flag)
+				if (result > 2147483647u)
 				{
 					result = 0u;
 				}
@@ -93,8 +92,7 @@ namespace ActivationLib.Service
 				// A limit of 0 or less disables the worker queue. A value that is not a number
 				// makes int.Parse throw.
 				GlobalTimer.m_ThreadLimitCount = int.Parse(AppConfiguration.AppSettings.Get("Timer_ThreadCountLimit", "50"));
-				bool flag = GlobalTimer.m_ThreadLimitCount > 0;
-				if (flag)
+				if (GlobalTimer.m_ThreadLimitCount > 0)
 				{
 					GlobalTimer.m_InvokerQueue = new ThreadedSubscribedQueue(GlobalTimer.m_ThreadLimitCount, false);
 					MethodInvokerObject invoker = new MethodInvokerObject(GlobalTimer.PerformMessage);
@@ -130,8 +128,7 @@ namespace ActivationLib.Service
 				try
 				{
 					Monitor.Enter(waitLock, ref gotLock);
-					bool flag = GlobalTimer.m_SignalTicks.Count > 0;
-					if (flag)
+					if (GlobalTimer.m_SignalTicks.Count > 0)
 					{
 						GlobalTimer.CTimerInfo rInfo = GlobalTimer.m_SignalTicks[0] as GlobalTimer.CTimerInfo;
 						ms = (int)rInfo.remain((uint)Environment.TickCount);
@@ -139,8 +136,7 @@ namespace ActivationLib.Service
 				}
 				finally
 				{
-					bool flag = gotLock;
-					if (flag)
+					if (gotLock)
 					{
 						Monitor.Exit(waitLock);
 					}
@@ -148,8 +144,7 @@ namespace ActivationLib.Service
 				// ms is never above int.MaxValue because remain caps it, and 0 skips the wait. A
 				// true result means the head changed, so the wait is recomputed. A timeout means
 				// the head is due.
-				bool flag2 = ms > 0 && GlobalTimer.m_TimerEvent.WaitOne(ms, false);
-				if (flag2)
+				if (ms > 0 && GlobalTimer.m_TimerEvent.WaitOne(ms, false))
 				{
 					object resetLock = GlobalTimer.m_Lock;
 					bool gotLock2 = false;
@@ -160,8 +155,7 @@ namespace ActivationLib.Service
 					}
 					finally
 					{
-						bool flag = gotLock2;
-						if (flag)
+						if (gotLock2)
 						{
 							Monitor.Exit(resetLock);
 						}
@@ -179,11 +173,9 @@ namespace ActivationLib.Service
 							try
 							{
 								GlobalTimer.CTimerInfo targetInfo = GlobalTimer.m_SignalTicks[0] as GlobalTimer.CTimerInfo;
-								bool flag3 = targetInfo.remain((uint)Environment.TickCount) == 0u;
-								if (flag3)
+								if (targetInfo.remain((uint)Environment.TickCount) == 0u)
 								{
-									bool flag4 = GlobalTimer.m_InvokerQueue != null;
-									if (flag4)
+									if (GlobalTimer.m_InvokerQueue != null)
 									{
 										GlobalTimer.m_InvokerQueue.RegisterMessageFor(Guid.Empty, targetInfo);
 									}
@@ -201,8 +193,7 @@ namespace ActivationLib.Service
 									// is re-added. PutInList puts it back in m_Senders.
 									GlobalTimer.m_Senders.Remove(targetInfo.sender);
 									GlobalTimer.m_SignalTicks.RemoveAt(0);
-									bool flag5 = !targetInfo.autostop;
-									if (flag5)
+									if (!targetInfo.autostop)
 									{
 										// The next due tick is the previous due tick plus
 										// interval, not now plus interval, so the period does not
@@ -225,8 +216,7 @@ namespace ActivationLib.Service
 					}
 					finally
 					{
-						bool flag = gotLock3;
-						if (flag)
+						if (gotLock3)
 						{
 							Monitor.Exit(signalLock);
 						}
@@ -280,8 +270,7 @@ namespace ActivationLib.Service
 			// The calling thread runs at Highest only while it touches the lists, and its own
 			// priority is restored afterwards.
 			ThreadPriority oldPriority = Thread.CurrentThread.Priority;
-			bool flag = oldPriority != ThreadPriority.Highest;
-			if (flag)
+			if (oldPriority != ThreadPriority.Highest)
 			{
 				Thread.CurrentThread.Priority = ThreadPriority.Highest;
 			}
@@ -301,32 +290,27 @@ namespace ActivationLib.Service
 				Monitor.Enter(listLock, ref gotLock);
 				// There is only one timer per sender: an existing one is stopped and replaced.
 				// StopTimer re-enters m_Lock, which Monitor allows on the same thread.
-				bool flag2 = GlobalTimer.StopTimer(sender);
-				if (flag2)
+				if (GlobalTimer.StopTimer(sender))
 				{
-					bool flag3 = logerror;
-					if (flag3)
+					if (logerror)
 					{
 						Log.Write(string.Format("gTimer ERROR! Has object on start {0}:{1}.", sender.GetHashCode(), sender.GetType().ToString()));
 					}
 				}
 				index = GlobalTimer.PutInList(ninfo);
-				bool flag4 = index == 0;
-				if (flag4)
+				if (index == 0)
 				{
 					GlobalTimer.m_TimerEvent.Set();
 				}
 			}
 			finally
 			{
-				bool flag6 = gotLock;
-				if (flag6)
+				if (gotLock)
 				{
 					Monitor.Exit(listLock);
 				}
 			}
-			bool flag5 = oldPriority != ThreadPriority.Highest;
-			if (flag5)
+			if (oldPriority != ThreadPriority.Highest)
 			{
 				Thread.CurrentThread.Priority = oldPriority;
 			}
@@ -335,8 +319,7 @@ namespace ActivationLib.Service
 		public static bool StopTimer(object sender)
 		{
 			ThreadPriority oldPriority = Thread.CurrentThread.Priority;
-			bool flag = oldPriority != ThreadPriority.Highest;
-			if (flag)
+			if (oldPriority != ThreadPriority.Highest)
 			{
 				Thread.CurrentThread.Priority = ThreadPriority.Highest;
 			}
@@ -349,20 +332,17 @@ namespace ActivationLib.Service
 				{
 					Monitor.Enter(listLock, ref gotLock);
 					GlobalTimer.CTimerInfo tInfo = GlobalTimer.m_Senders[sender] as GlobalTimer.CTimerInfo;
-					bool flag2 = tInfo == null;
-					if (flag2)
+					if (tInfo == null)
 					{
 						result = false;
 						return result;
 					}
 					GlobalTimer.m_Senders.Remove(sender);
 					int index = GlobalTimer.m_SignalTicks.IndexOf(tInfo);
-					bool flag3 = index >= 0;
-					if (flag3)
+					if (index >= 0)
 					{
 						GlobalTimer.m_SignalTicks.RemoveAt(index);
-						bool flag4 = index == 0;
-						if (flag4)
+						if (index == 0)
 						{
 							GlobalTimer.m_TimerEvent.Set();
 						}
@@ -372,8 +352,7 @@ namespace ActivationLib.Service
 				}
 				finally
 				{
-					bool flag6 = gotLock;
-					if (flag6)
+					if (gotLock)
 					{
 						Monitor.Exit(listLock);
 					}
@@ -381,8 +360,7 @@ namespace ActivationLib.Service
 			}
 			finally
 			{
-				bool flag5 = oldPriority != ThreadPriority.Highest;
-				if (flag5)
+				if (oldPriority != ThreadPriority.Highest)
 				{
 					Thread.CurrentThread.Priority = oldPriority;
 				}
@@ -398,9 +376,8 @@ namespace ActivationLib.Service
 		{
 			int count = GlobalTimer.m_SignalTicks.Count;
 			GlobalTimer.m_Senders[ninfo.sender] = ninfo;
-			bool flag = count == 0;
 			int result;
-			if (flag)
+			if (count == 0)
 			{
 				GlobalTimer.m_SignalTicks.Add(ninfo);
 				result = 0;
@@ -410,16 +387,14 @@ namespace ActivationLib.Service
 				uint now = (uint)Environment.TickCount;
 				uint nval = ninfo.remain(now);
 				GlobalTimer.CTimerInfo fInfo = GlobalTimer.m_SignalTicks[0] as GlobalTimer.CTimerInfo;
-				bool flag2 = nval < fInfo.remain(now);
-				if (flag2)
+				if (nval < fInfo.remain(now))
 				{
 					GlobalTimer.m_SignalTicks.Insert(0, ninfo);
 					result = 0;
 				}
 				else
 				{
-					bool flag3 = nval == fInfo.remain(now);
-					if (flag3)
+					if (nval == fInfo.remain(now))
 					{
 						// A tie with the head goes after it, so the entry already waiting fires
 						// first.
@@ -429,8 +404,7 @@ namespace ActivationLib.Service
 					else
 					{
 						GlobalTimer.CTimerInfo lInfo = GlobalTimer.m_SignalTicks[count - 1] as GlobalTimer.CTimerInfo;
-						bool flag4 = nval >= lInfo.remain(now);
-						if (flag4)
+						if (nval >= lInfo.remain(now))
 						{
 							GlobalTimer.m_SignalTicks.Add(ninfo);
 							result = count;
@@ -445,16 +419,14 @@ namespace ActivationLib.Service
 							while (true)
 							{
 								int mid = (left + right) / 2;
-								bool flag5 = mid == left;
-								if (flag5)
+								if (mid == left)
 								{
 									GlobalTimer.m_SignalTicks.Insert(right, ninfo);
 									break;
 								}
 								GlobalTimer.CTimerInfo mInfo = GlobalTimer.m_SignalTicks[mid] as GlobalTimer.CTimerInfo;
 								uint mval = mInfo.remain(now);
-								bool flag6 = nval == mval;
-								if (flag6)
+								if (nval == mval)
 								{
 									// On a tie found by the search, the new entry goes before the
 									// matching one.
@@ -462,8 +434,7 @@ namespace ActivationLib.Service
 									result = mid;
 									return result;
 								}
-								bool flag7 = nval > mval;
-								if (flag7)
+								if (nval > mval)
 								{
 									left = mid;
 								}
