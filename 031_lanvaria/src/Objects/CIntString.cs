@@ -118,13 +118,11 @@ namespace lanvaria.Objects
 			if (obj is CIntString)
 			{
 				CIntString cint = obj as CIntString;
-				bool result = this.m_Id.Equals(cint.Id);
-				return result;
+				return this.m_Id.Equals(cint.Id);
 			}
 			else if (obj is int)
 			{
-				bool result = this.m_Id.Equals((int)obj);
-				return result;
+				return this.m_Id.Equals((int)obj);
 			}
 			else if (obj is CIntString)
 				return m_Id.Equals((obj as CIntString).Id);

@@ -424,8 +424,7 @@ namespace lanvaria.Objects
 			return v;
 		}
 		public string Get(string key) {
-			string val = m_ParamHash[key.ToLower()] as string;
-			return val;
+			return m_ParamHash[key.ToLower()] as string;
 		}
 		// =========================================================================
 		//   Класс сравнения двух записей по ключу

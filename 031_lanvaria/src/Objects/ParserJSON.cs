@@ -209,8 +209,7 @@ namespace lanvaria.Objects
             // depth.
             if (obj is IJSON)
             {
-                string val = ((IJSON)obj).ToJSON(useindents, useuhex, m_IndentChar, level);
-                return val;
+                return ((IJSON)obj).ToJSON(useindents, useuhex, m_IndentChar, level);
             }
 
             // Anything not handled above becomes a quoted string built from its ToString().
@@ -816,8 +815,7 @@ namespace lanvaria.Objects
                 
                 try
                 {
-                    decimal R = decimal.Parse(ws);
-                    return R;
+                    return decimal.Parse(ws);
                 }
                 catch
                 {

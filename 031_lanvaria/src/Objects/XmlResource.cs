@@ -317,9 +317,7 @@ namespace lanvaria.Objects
 					
 						// Throws an InvalidCastException when the name holds a Cursor and not a
 						// Bitmap.
-						Bitmap bmpH = (Bitmap)Hash[key];
-					
-					return bmpH;
+						return (Bitmap)Hash[key];
 				}
 				else
 				{

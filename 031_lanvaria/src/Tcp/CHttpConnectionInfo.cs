@@ -41,7 +41,7 @@ namespace lanvaria.Tcp {
         public CHttpConnectionInfo GetClone() {
             // The clone carries settings only, so TickStart, iSockActive, epLocal and epRemote
             // stay at their defaults.
-            var chci = new CHttpConnectionInfo {
+            return new CHttpConnectionInfo {
                 Timeout = Timeout,
                 HostDomain = HostDomain,
                 HostPort = HostPort,
@@ -58,7 +58,6 @@ namespace lanvaria.Tcp {
                 ProxyPass = ProxyPass,
                 UseSsl = UseSsl
             };
-            return chci;
         }
 
 

@@ -65,8 +65,7 @@ namespace lanvaria.Tcp
 				p.msgtype             = ETcpMsgType.None;
 				p.seriaziled          = null;
 				
-				object o = m_TcpManager.ExecRemoteMethod(p);
-				return o;
+				return m_TcpManager.ExecRemoteMethod(p);
 			}
 
 			return null;

@@ -503,9 +503,7 @@ namespace lanvaria.LogServer.Object
                         // Opens in append mode, so a reused file or part keeps its earlier
                         // content.
                         StreamWriter sw = new StreamWriter(strFile, true, enc);
-                        LogWriterLocal retVal = new LogWriterLocal(sw);
-
-                        return retVal;
+                        return new LogWriterLocal(sw);
                     }
                     else
                     {
@@ -545,9 +543,7 @@ namespace lanvaria.LogServer.Object
                             }
                         }
 
-                        LogWriterRemote retVal = new LogWriterRemote(strFile, enc);
-
-                        return retVal;
+                        return new LogWriterRemote(strFile, enc);
                     }
                 }
             }

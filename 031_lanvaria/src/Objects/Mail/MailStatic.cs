@@ -469,8 +469,7 @@ namespace lanvaria.Objects.Mail
 			try
 			{
 				Encoding encoding = Encoding.GetEncoding(enc);
-				string buffer = DecodeFromQuotedPrintable(str, encoding);
-				return buffer;
+				return DecodeFromQuotedPrintable(str, encoding);
 			}
 			catch (System.Threading.ThreadAbortException exThreadAbible)
 			{

@@ -121,8 +121,7 @@ namespace lanvaria.Objects.Static
 			uint QueueMode = QS_ALLEVENTS;
 			uint WaitMode = MWMO_INPUTAVAILABLE | MWMO_ALERTABLE | MWMO_WAITANY;
 
-			uint res = API.MsgWaitForMultipleObjectsEx((uint)hhs.Length, hhs, timeout, QueueMode, WaitMode);
-			return res;
+			return API.MsgWaitForMultipleObjectsEx((uint)hhs.Length, hhs, timeout, QueueMode, WaitMode);
 		}
 		
 		public static uint MsgWaitForMultipleObjectsEx_All(WaitHandle[] events, uint timeout)
@@ -135,8 +134,7 @@ namespace lanvaria.Objects.Static
 			uint QueueMode = QS_ALLEVENTS;
 			uint WaitMode = MWMO_INPUTAVAILABLE | MWMO_ALERTABLE | MWMO_WAITALL;
 
-			uint res = API.MsgWaitForMultipleObjectsEx((uint)hhs.Length, hhs, timeout, QueueMode, WaitMode);
-			return res;
+			return API.MsgWaitForMultipleObjectsEx((uint)hhs.Length, hhs, timeout, QueueMode, WaitMode);
 		}
 		
 		public static bool WaitForEventCtrl(WaitHandle re, int timeout)

@@ -107,8 +107,7 @@ namespace lanvaria.Tcp.SMPP
 		protected override CBinaryTcpConnection StartHandleConnection( ISocketLike isock, bool myconnection, CHttpConnectionInfo hconn, object queryhandler, object stateobj )
 		{
 			CBinaryTcpConnection bconn = base.StartHandleConnection( isock, myconnection, hconn, queryhandler, stateobj );
-			CSmppConnection conn = bconn as CSmppConnection;
-			return conn;
+			return bconn as CSmppConnection;
 		}
 
 		protected override CBinaryTcpConnection CreateConnection( ISocketLike isock, bool myconnection, CHttpConnectionInfo hconn, object queryhandler, object stateobj )
