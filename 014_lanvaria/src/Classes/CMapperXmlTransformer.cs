@@ -256,8 +256,7 @@ namespace lanvaria.Classes
             _FinishXml(writer);
             // Decodes with the same encoding the writer used, so the text matches its XML
             // declaration.
-            string ret = GetCurrentEncoding().GetString(ms.ToArray());
-            return ret;
+            return GetCurrentEncoding().GetString(ms.ToArray());
         }
         public static string GetXmlString(string description, CMapperXmlItemSetCollection items)
         {
@@ -272,8 +271,7 @@ namespace lanvaria.Classes
             writer.WriteAttributeString("count", itemcount.ToString());
             _InsertXmlColl(writer, items);
             _FinishXml(writer);
-            string ret = GetCurrentEncoding().GetString(ms.ToArray());
-            return ret;
+            return GetCurrentEncoding().GetString(ms.ToArray());
         }
 
         public static void CreateXmlFile(string description, CMapperXmlItemSetCollection items, string path)

@@ -75,13 +75,11 @@ namespace lanvaria.Objects
 			if (obj is CIntString)
 			{
 				CIntString obji2 = (CIntString)obj;
-				bool r = m_Id.Equals(obji2.Id);
-				return r;
+				return m_Id.Equals(obji2.Id);
 			}
 			else if (obj is int)
 			{
-				bool f = m_Id.Equals((int)obj);
-				return f;
+				return m_Id.Equals((int)obj);
 			}
 			return false;
 		}

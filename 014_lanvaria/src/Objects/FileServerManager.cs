@@ -815,9 +815,7 @@ namespace lanvaria.Objects
 			if (!qu.isEvented) { return -1; }
 			if (qu.isError) { return -1; }
 
-			int count = (int)qu.paramhash["totalfound"];
-
-			return count;
+			return (int)qu.paramhash["totalfound"];
 		}
 
 		public int DirectoryGetDirCount(string path, string pattern)
@@ -831,8 +829,7 @@ namespace lanvaria.Objects
 			if (!qu.isEvented) { return -1; }
 			if (qu.isError) { return -1; }
 
-			int count = (int)qu.paramhash["totalfound"];
-			return count;
+			return (int)qu.paramhash["totalfound"];
 		}
 
 		public string[] DirectoryGetFiles(string path, string pattern)

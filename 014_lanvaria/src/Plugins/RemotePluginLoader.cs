@@ -627,8 +627,7 @@ namespace lanvaria.Plugins
                 Type type = m_PluginObject.GetType();
                 MethodInfo mi = type.GetMethod(methodname);
                 if (mi == null) return false;
-                object ret = mi.Invoke(m_PluginObject, parameters);
-                return ret;
+                return mi.Invoke(m_PluginObject, parameters);
             }
             catch (ThreadAbortException e)
             {

@@ -176,8 +176,7 @@ namespace lanvaria.Plugins
 
             // The method name and its arguments travel as one two-element array to the remote
             // InvokeMethod.
-            object res = m_TcpManager.ExecRemoteMethod("InvokeMethod", iparameters, m_Conn, true);
-            return res;
+            return m_TcpManager.ExecRemoteMethod("InvokeMethod", iparameters, m_Conn, true);
         }
 
         public void Ping()

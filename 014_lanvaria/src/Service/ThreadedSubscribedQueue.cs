@@ -218,8 +218,7 @@ namespace lanvaria.Service
                     Monitor.Enter(lockObj = this.m_LockObj, ref lockTaken);
                     // Returns the limit as it was before the decrement. Nothing is stopped here;
                     // workers above the limit leave when they next look for work.
-                    int num = this.m_CurrentMaxThreadCount--;
-                    return num;
+                    return this.m_CurrentMaxThreadCount--;
                 }
                 finally
                 {

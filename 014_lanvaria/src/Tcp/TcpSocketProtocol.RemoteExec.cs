@@ -722,9 +722,7 @@ namespace lanvaria.Tcp
 				LogServer.DebugLog.Write( string.Format( "Tcp.Recv {0} KB from {1}", bytes.Length/1024, conn.endpointr ) );
 			}
 				
-			object result = SerializeHelper.DeserializeBytes(bytes);
-
-			return result;
+			return SerializeHelper.DeserializeBytes(bytes);
 		}
 
 		/// <summary>
