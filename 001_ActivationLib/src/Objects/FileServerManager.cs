@@ -279,8 +279,7 @@ namespace ActivationLib.Objects
             if (query.isError)
                 return -1;
 
-            int fcount = (int)query.paramhash["totalfound"];
-            return fcount;
+            return (int)query.paramhash["totalfound"];
         }
 
 
@@ -299,8 +298,7 @@ namespace ActivationLib.Objects
             if (query.isError)
                 return -1;
 
-            int fcount = (int)query.paramhash["totalfound"];
-            return fcount;
+            return (int)query.paramhash["totalfound"];
         }
 
 

@@ -212,8 +212,7 @@ namespace ActivationLib.Service
 				lock (m_LockObj)
 				{
 					// Returns the limit before the decrease and stops nothing at once.
-					int ret = m_CurrentMaxThreadCount--;
-					return ret;
+					return m_CurrentMaxThreadCount--;
 				}
 			}
 			finally

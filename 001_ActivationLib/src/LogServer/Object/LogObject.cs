@@ -394,8 +394,7 @@ namespace ActivationLib.LogServer.Object
 							}
 						}
 						System.IO.StreamWriter sw = new System.IO.StreamWriter(path, true, enc);
-						ILogWriter lw = new LogWriterLocal(sw);
-						return lw;
+						return new LogWriterLocal(sw);
 					}
 					else // REMOTE
 					{
@@ -429,8 +428,7 @@ namespace ActivationLib.LogServer.Object
 								break;
 							}
 						}
-						ILogWriter lw = new LogWriterRemote(path, enc);
-						return lw;
+						return new LogWriterRemote(path, enc);
 					}
 				}
 			}
