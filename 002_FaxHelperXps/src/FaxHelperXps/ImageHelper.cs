@@ -169,8 +169,7 @@ namespace FaxHelperXps
             if (bmp.PixelWidth <= A4_P_WIDTH && bmp.PixelHeight <= A4_P_HEIGHT)
                 return bmp;
                                 
-            TransformedBitmap bmpRot = new TransformedBitmap(bmp, new RotateTransform(90.0));
-            return bmpRot;
+            return new TransformedBitmap(bmp, new RotateTransform(90.0));
         }
 
         /// <summary>
