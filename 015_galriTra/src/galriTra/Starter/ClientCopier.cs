@@ -218,8 +218,7 @@ namespace lanvaria.LogServer.Object
             // One file per day, named with the prefix and date, for example "cpr_2024-01-31.log";
             // appending keeps earlier runs of the same day.
             string filename = System.IO.Path.Combine(dir, pref + now.ToString("yyyy-MM-dd") + ".log");
-            System.IO.StreamWriter sw = new System.IO.StreamWriter(filename, true, System.Text.Encoding.Default);
-            return sw;
+            return new System.IO.StreamWriter(filename, true, System.Text.Encoding.Default);
           }
           return null;
         }

@@ -198,8 +198,7 @@ namespace lanvaria.LogServer.Object
 
 					// Opened in append mode, so restarts on the same day add to the same file.
 					// Text is written in the system default code page.
-					StreamWriter writer = new StreamWriter(full, true, Encoding.Default);
-					return writer;
+					return new StreamWriter(full, true, Encoding.Default);
 				}
 			}
 	        return null;

@@ -203,8 +203,7 @@ namespace lanvaria.LogServer.Object
                     {
                         System.IO.Directory.CreateDirectory(path);
                     }
-                    StreamWriter sw = new StreamWriter(file, true, System.Text.Encoding.Default);
-                    return sw;
+                    return new StreamWriter(file, true, System.Text.Encoding.Default);
                 }
             }
             return null;
