@@ -378,20 +378,20 @@ namespace lanvaria.Tcp
 
 												// ОБРАБОТКА ПАКЕТА ........................
 												byte[] bin = data;
-												short proto = BitConverter.ToInt16(bin, 0);
-												int pksize = BitConverter.ToInt32(bin, 2);
-												int pknum = BitConverter.ToInt32(bin, 6);
-												int pkcount = BitConverter.ToInt32(bin, 10);
-												int qsize = BitConverter.ToInt32(bin, 14);
-												long queryNum = (long)BitConverter.ToUInt64(bin, 18);
-												EQueryType strType = (EQueryType)bin[26];
-												byte qpriority = bin[27];
-												int iteration = bin[28];
-												byte archivator = bin[29];
-												ETcpMsgType msgtype = (ETcpMsgType)bin[30];
+												short proto = BitConverter.ToInt16(bin, (int)EBytePacketInfo.Proto);
+												int pksize = BitConverter.ToInt32(bin, (int)EBytePacketInfo.TotalPacketSize);
+												int pknum = BitConverter.ToInt32(bin, (int)EBytePacketInfo.PacketNum);
+												int pkcount = BitConverter.ToInt32(bin, (int)EBytePacketInfo.PacketCount);
+												int qsize = BitConverter.ToInt32(bin, (int)EBytePacketInfo.QuerySize);
+												long queryNum = (long)BitConverter.ToUInt64(bin, (int)EBytePacketInfo.QueryNum);
+												EQueryType strType = (EQueryType)bin[(int)EBytePacketInfo.QueryType];
+												byte qpriority = bin[(int)EBytePacketInfo.Priority];
+												int iteration = bin[(int)EBytePacketInfo.Iteration];
+												byte archivator = bin[(int)EBytePacketInfo.Archivator];
+												ETcpMsgType msgtype = (ETcpMsgType)bin[(int)EBytePacketInfo.MsgType];
 												byte reserved3 = bin[31];
 												int qid1 = BitConverter.ToInt32(bin, 32);
-												uint nCheckSum = BitConverter.ToUInt32(bin, 36);
+												uint nCheckSum = BitConverter.ToUInt32(bin, (int)EBytePacketInfo.CheckSum);
 												uint nCheckCode = 0;
 												switch (proto)
 												{
