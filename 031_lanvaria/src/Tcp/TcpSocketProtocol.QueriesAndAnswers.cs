@@ -170,20 +170,20 @@ public partial class TcpSocketProtocol {
                             byte[] pp = new byte[sizet];                        
 
                             Array.Copy(BitConverter.GetBytes(proto), 0, pp, 0, 2); 
-                            Array.Copy(BitConverter.GetBytes(sizet), 0, pp, 2, 4);
-                            Array.Copy(BitConverter.GetBytes(pack), 0, pp, 6, 4);
-                            Array.Copy(BitConverter.GetBytes(packs), 0, pp, 10, 4);
-                            Array.Copy(BitConverter.GetBytes(bytes.Length), 0, pp, 14, 4);
-                            Array.Copy(BitConverter.GetBytes(querynum), 0, pp, 18, 8);                    
+                            Array.Copy(BitConverter.GetBytes(sizet), 0, pp, (int)EBytePacketInfo.TotalPacketSize, 4);
+                            Array.Copy(BitConverter.GetBytes(pack), 0, pp, (int)EBytePacketInfo.PacketNum, 4);
+                            Array.Copy(BitConverter.GetBytes(packs), 0, pp, (int)EBytePacketInfo.PacketCount, 4);
+                            Array.Copy(BitConverter.GetBytes(bytes.Length), 0, pp, (int)EBytePacketInfo.QuerySize, 4);
+                            Array.Copy(BitConverter.GetBytes(querynum), 0, pp, (int)EBytePacketInfo.QueryNum, 8);                    
 
-                            pp[26] = (byte)querytype;
+                            pp[(int)EBytePacketInfo.QueryType] = (byte)querytype;
                             byte prbyte = (byte)prty;
-                            pp[27] = prbyte;
+                            pp[(int)EBytePacketInfo.Priority] = prbyte;
                             // The round number is written into a single byte and wraps after 255;
                             // the limit of 100 rounds keeps it in range.
-                            pp[28] = (byte)iteration;                    
-                            pp[29] = archived;
-                            pp[30] = (byte)msgtype;
+                            pp[(int)EBytePacketInfo.Iteration] = (byte)iteration;                    
+                            pp[(int)EBytePacketInfo.Archivator] = archived;
+                            pp[(int)EBytePacketInfo.MsgType] = (byte)msgtype;
 
                             long reserved = 0;
                             // Only 5 of the 8 bytes of the zero long are copied, which fills the
@@ -205,7 +205,7 @@ public partial class TcpSocketProtocol {
                                     break;
                             }
 
-                            Array.Copy(BitConverter.GetBytes(checksum), 0, pp, 36, 4);
+                            Array.Copy(BitConverter.GetBytes(checksum), 0, pp, (int)EBytePacketInfo.CheckSum, 4);
               
                             // данные
                             Array.Copy(bytes, pack * maxpacksizef, pp, 40, size);          
@@ -816,20 +816,20 @@ public partial class TcpSocketProtocol {
                             byte[] pp = new byte[sizet];                        
 
                             Array.Copy(BitConverter.GetBytes(proto), 0, pp, 0, 2); 
-                            Array.Copy(BitConverter.GetBytes(sizet), 0, pp, 2, 4);
-                            Array.Copy(BitConverter.GetBytes(pack), 0, pp, 6, 4);
-                            Array.Copy(BitConverter.GetBytes(packs), 0, pp, 10, 4);
-                            Array.Copy(BitConverter.GetBytes(bytes.Length), 0, pp, 14, 4);
-                            Array.Copy(BitConverter.GetBytes(querynum), 0, pp, 18, 8);                    
+                            Array.Copy(BitConverter.GetBytes(sizet), 0, pp, (int)EBytePacketInfo.TotalPacketSize, 4);
+                            Array.Copy(BitConverter.GetBytes(pack), 0, pp, (int)EBytePacketInfo.PacketNum, 4);
+                            Array.Copy(BitConverter.GetBytes(packs), 0, pp, (int)EBytePacketInfo.PacketCount, 4);
+                            Array.Copy(BitConverter.GetBytes(bytes.Length), 0, pp, (int)EBytePacketInfo.QuerySize, 4);
+                            Array.Copy(BitConverter.GetBytes(querynum), 0, pp, (int)EBytePacketInfo.QueryNum, 8);                    
 
                             // Answers reuse the query's number, so the peer can match them to its
                             // pending ResponseWaiter.
-                            pp[26] = (byte)EQueryType.Answer;
+                            pp[(int)EBytePacketInfo.QueryType] = (byte)EQueryType.Answer;
                             byte prbyte = (byte)prty;
-                            pp[27] = prbyte;
-                            pp[28] = (byte)iteration;
-                            pp[29] = archived;
-                            pp[30] = (byte)msgtype;
+                            pp[(int)EBytePacketInfo.Priority] = prbyte;
+                            pp[(int)EBytePacketInfo.Iteration] = (byte)iteration;
+                            pp[(int)EBytePacketInfo.Archivator] = archived;
+                            pp[(int)EBytePacketInfo.MsgType] = (byte)msgtype;
 
                             long reserved = 0;
                             Array.Copy(BitConverter.GetBytes(reserved), 0, pp, 31, 5);
@@ -848,7 +848,7 @@ public partial class TcpSocketProtocol {
                                     break;
                             }
                         
-                            Array.Copy(BitConverter.GetBytes(checksum), 0, pp, 36, 4);
+                            Array.Copy(BitConverter.GetBytes(checksum), 0, pp, (int)EBytePacketInfo.CheckSum, 4);
 
                             // данные
                             Array.Copy(bytes, pack * maxpacksizef, pp, 40, size);          

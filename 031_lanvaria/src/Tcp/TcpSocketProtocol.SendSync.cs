@@ -77,20 +77,20 @@ namespace lanvaria.Tcp
 			int l = serialized.Length+40;
 			byte[] pack = new byte[l];
 			Array.Copy(BitConverter.GetBytes(proto), 0, pack, 0, 2); // protocol
-			Array.Copy(BitConverter.GetBytes(l), 0, pack, 2, 4); // data size
+			Array.Copy(BitConverter.GetBytes(l), 0, pack, (int)EBytePacketInfo.TotalPacketSize, 4); // data size
 			// Sync messages always fit in one packet: packet 0 of 1.
-			Array.Copy(BitConverter.GetBytes(0), 0, pack, 6, 4); // pack num
-			Array.Copy(BitConverter.GetBytes(System.Convert.ToInt32(1)), 0, pack, 10, 4); // all packs
-			Array.Copy(BitConverter.GetBytes(serialized.Length), 0, pack, 14, 4); // query size
-			Array.Copy(BitConverter.GetBytes(querynum), 0, pack, 18, 8); // querynum
-			pack[26] = (byte) querytype;
+			Array.Copy(BitConverter.GetBytes(0), 0, pack, (int)EBytePacketInfo.PacketNum, 4); // pack num
+			Array.Copy(BitConverter.GetBytes(System.Convert.ToInt32(1)), 0, pack, (int)EBytePacketInfo.PacketCount, 4); // all packs
+			Array.Copy(BitConverter.GetBytes(serialized.Length), 0, pack, (int)EBytePacketInfo.QuerySize, 4); // query size
+			Array.Copy(BitConverter.GetBytes(querynum), 0, pack, (int)EBytePacketInfo.QueryNum, 8); // querynum
+			pack[(int)EBytePacketInfo.QueryType] = (byte) querytype;
 			// Casting to byte keeps only the low eight bits of the priority.
 			byte th = (byte) threadprio;
-			pack[27] = th; // thread priority
+			pack[(int)EBytePacketInfo.Priority] = th; // thread priority
 			// Iterations above 255 wrap, since only one byte is stored.
-			pack[28] = (byte) iteration; // iteration
+			pack[(int)EBytePacketInfo.Iteration] = (byte) iteration; // iteration
 			pack[29] = 0; // session
-			pack[30] = (byte) msgtype;
+			pack[(int)EBytePacketInfo.MsgType] = (byte) msgtype;
 			long crc32 = 0;
 			// Only five bytes of the zero long are copied, filling bytes 31 to 35 so the
 			// checksummed header region is fully set.
@@ -112,7 +112,7 @@ namespace lanvaria.Tcp
                     crc32num = lanvaria.Objects.Crypt.GetCRC32(pack, 0, 36);
                     break;
             }
-			Array.Copy(BitConverter.GetBytes(crc32num), 0, pack, 36, 4);
+			Array.Copy(BitConverter.GetBytes(crc32num), 0, pack, (int)EBytePacketInfo.CheckSum, 4);
 			Array.Copy(serialized, 0, pack, 40, serialized.Length);
 			switch (proto)
             {
