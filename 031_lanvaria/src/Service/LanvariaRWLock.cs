@@ -106,8 +106,8 @@ namespace lanvaria.Service {
 							m_Readers[threadid] = cntreaderContainer;
 						}
 						if (portion != null) {
-							int num = Interlocked.Decrement(ref portion.threadCount);
-							if (num == 0) {
+							int remaining = Interlocked.Decrement(ref portion.threadCount);
+							if (remaining == 0) {
 								m_Queue.Remove(portion);
 								portion.Dispose();
 							}
@@ -154,8 +154,8 @@ namespace lanvaria.Service {
 							// The last thread to leave the portion removes it from the queue and
 							// frees its event. A portion that is still referenced must stay in the
 							// queue.
-							int num = Interlocked.Decrement(ref portion.threadCount);
-							if (num == 0) {
+							int remaining = Interlocked.Decrement(ref portion.threadCount);
+							if (remaining == 0) {
 								m_Queue.Remove(portion);
 								portion.Dispose();
 							}
@@ -170,8 +170,8 @@ namespace lanvaria.Service {
 									m_Readers[threadid] = cntreaderContainer;
 								}
 								Interlocked.Exchange(ref portion.threadCount, oldCountOnWaitHandle);
-								int num = Interlocked.Decrement(ref portion.threadCount);
-								if (num == 0) {
+								int remaining = Interlocked.Decrement(ref portion.threadCount);
+								if (remaining == 0) {
 									m_Queue.Remove(portion);
 									portion.Dispose();
 								}
@@ -190,8 +190,8 @@ namespace lanvaria.Service {
 						} else {
 							m_Readers[threadid] = cntreaderContainer;
 						}
-						int num = Interlocked.Decrement(ref portion.threadCount);
-						if (num == 0) {
+						int remaining = Interlocked.Decrement(ref portion.threadCount);
+						if (remaining == 0) {
 							m_Queue.Remove(portion);
 							portion.Dispose();
 						}
@@ -311,8 +311,8 @@ namespace lanvaria.Service {
 							m_Writers[threadid] = cntwriterContainer;
 						}
 						if (portion != null) {
-							int num = Interlocked.Decrement(ref portion.threadCount);
-							if (num == 0) {
+							int remaining = Interlocked.Decrement(ref portion.threadCount);
+							if (remaining == 0) {
 								m_Queue.Remove(portion);
 								portion.Dispose();
 							}
@@ -350,8 +350,8 @@ namespace lanvaria.Service {
 							if (bIsAbort) {
 								OnWaitAbort(portion);
 							}
-							int num = Interlocked.Decrement(ref portion.threadCount);
-							if (num == 0) {
+							int remaining = Interlocked.Decrement(ref portion.threadCount);
+							if (remaining == 0) {
 								m_Queue.Remove(portion);
 								portion.Dispose();
 							}
@@ -366,8 +366,8 @@ namespace lanvaria.Service {
 									m_Writers[threadid] = cntwriterContainer;
 								}
 								Interlocked.Exchange(ref portion.threadCount, oldCountOnWaitHandle);
-								int num = Interlocked.Decrement(ref portion.threadCount);
-								if (num == 0) {
+								int remaining = Interlocked.Decrement(ref portion.threadCount);
+								if (remaining == 0) {
 									m_Queue.Remove(portion);
 									portion.Dispose();
 								}
@@ -386,8 +386,8 @@ namespace lanvaria.Service {
 						} else {
 							m_Writers[threadid] = cntwriterContainer;
 						}
-						int num = Interlocked.Decrement(ref portion.threadCount);
-						if (num == 0) {
+						int remaining = Interlocked.Decrement(ref portion.threadCount);
+						if (remaining == 0) {
 							m_Queue.Remove(portion);
 							portion.Dispose();
 						}

@@ -218,9 +218,9 @@ namespace lanvaria.Service.ThreadPools {
 					{
 						if(m_MaxThreadCount < value) 
 						{
-							int num = value - m_MaxThreadCount;
+							int added = value - m_MaxThreadCount;
 							m_MaxThreadCount = value;
-							for(int i=0; i<num; i++) 
+							for(int i=0; i<added; i++) 
 							{
 								CachedThread cthread = CreateNewThread();
 								// A new worker passes through ThreadFinal, so it either takes a
@@ -230,11 +230,11 @@ namespace lanvaria.Service.ThreadPools {
 						}
 						else 
 						{
-							int num = m_MaxThreadCount - value;
+							int removed = m_MaxThreadCount - value;
 							m_MaxThreadCount = value;
 
-							int rem = num;
-							for(int i=0; i<num; i++) 
+							int rem = removed;
+							for(int i=0; i<removed; i++) 
 							{
                                 CachedThread cthread = null;
                                 if(!m_PoolFree.TryDequeue(out cthread))
@@ -253,9 +253,9 @@ namespace lanvaria.Service.ThreadPools {
 					{
 						if(m_MaxThreadCount < value) 
 						{
-							int num = value - m_MaxThreadCount;
+							int added = value - m_MaxThreadCount;
 							m_MaxThreadCount = value;
-							for(int i=0; i<num; i++) 
+							for(int i=0; i<added; i++) 
 							{
                                 CachedThread cthread = null;
                                 // Paused workers are reused before new threads are created.
@@ -268,11 +268,11 @@ namespace lanvaria.Service.ThreadPools {
 						}
 						else 
 						{
-							int num = m_MaxThreadCount - value;
+							int removed = m_MaxThreadCount - value;
 							m_MaxThreadCount = value;
 
-							int rem = num;
-							for(int i=0; i<num; i++) 
+							int rem = removed;
+							for(int i=0; i<removed; i++) 
 							{
                                 CachedThread cthread = null;
                                 if(!m_PoolFree.TryDequeue(out cthread))

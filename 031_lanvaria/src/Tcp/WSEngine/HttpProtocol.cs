@@ -211,26 +211,26 @@ namespace lanvaria.Tcp.WSEngine
 		/// </summary>
 		public bool Ban(IPAddress remote)
 		{
-			bool flag = false;
+			bool changed = false;
 
 			for(int i = 0; i < m_Listeners.Count; i++)
 			{
-				flag |= m_Listeners[i].Ban(remote);
+				changed |= m_Listeners[i].Ban(remote);
 			}
 			
-			return flag;
+			return changed;
 		}
 
 		public bool Unban(IPAddress remote)
 		{
-			bool flag = false;
+			bool changed = false;
 
 			for(int i = 0; i < m_Listeners.Count; i++)
 			{
-				flag |= m_Listeners[i].Unban(remote);
+				changed |= m_Listeners[i].Unban(remote);
 			}
 			
-			return flag;
+			return changed;
 		}
 		
 		/// <summary>
