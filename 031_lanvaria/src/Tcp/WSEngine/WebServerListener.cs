@@ -282,7 +282,6 @@ namespace lanvaria.Tcp.WSEngine
                 {
                     _requestchanceleft--;
                     _iter++;
-                    bool _responsed = false; //если уже послали свой ответ, то ошибки обработки продолжения коннекта просто игнорируем
 
 
                     System.Collections.Specialized.StringCollection _inheaders = new System.Collections.Specialized.StringCollection();
@@ -303,7 +302,6 @@ namespace lanvaria.Tcp.WSEngine
                                             TcpLog.Write("CONNECT. Proxy connect. Responsing 200 Connected");
                                             if (tcp.Sock_HttpSendResponse(isock, TcpConnection.http_200Connected))
                                             {
-                                                _responsed = true;
                                                 break;
                                             }
                                             else
@@ -367,7 +365,6 @@ namespace lanvaria.Tcp.WSEngine
                                 TcpLog.Write("Receive Error. Responsing 400 Bad Request");
                                 if (tcp.Sock_HttpSendResponse(isock, TcpConnection.http_400BadRequest))
                                 {
-                                    _responsed = true;
                                     break;
                                 }
                                 else
