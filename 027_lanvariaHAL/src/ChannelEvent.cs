@@ -53,9 +53,8 @@ namespace lanvaria.HAL
         IP_Message          =   108,
         IP_CallTrying       =   109,
         /// <summary>
-        /// TestFlag is the high bit and is kept apart from the ordinary event codes; unchecked is
-        /// needed because 0x80000000 is written as a signed literal.
+        /// TestFlag is the high bit and is kept apart from the ordinary event codes.
         /// </summary>
-        TestFlag   = unchecked(0x80000000) //uint
+        TestFlag   = 0x80000000 //uint
     };
 }
