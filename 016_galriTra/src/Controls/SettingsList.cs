@@ -1,576 +1,506 @@
+using lanvaria;
+using lanvaria.Objects;
 using System;
-using System.Collections.Generic;
-using System.Collections;
+using System.ComponentModel;
 using System.Drawing;
+using System.Windows.Forms;
 
 namespace galriTra.Controls
 {
-	#region SettingsItem
-	[Serializable()]
-	public class SettingsItem
-	{
-		#region Private
-		protected String m_Caption;
-		protected ESettingType m_Type;
-		protected ISettingItem m_Ctrl;
-		protected ArrayList m_PrivateParams;
-		protected Object m_Tag;
-		event EventHandler OnModifiedEvent;
-		protected Boolean m_TagModified;
-		protected SettingsList m_ParentSettingsList;
-		protected SettingsFolder m_ParentFolder;
-		#endregion
+	/// <summary>
+	/// Lays out folder back panels by hand, one under another, and scrolls them through its own
+	/// vertical bar instead of the built-in scrolling.
+	/// </summary>
+	public class SettingsList : System.Windows.Forms.UserControl
+    {
+        public event CollapsedHandler OnCollapsedItem;
+        public event EnlargedHandler OnEnlargedItem;
 
-		#region Public
-		public String Caption
-		{
-			get { return m_Caption; }
-			set { m_Caption=value; }
-		}
-		public ESettingType Type
-		{
-			get { return m_Type; }
-			set { m_Type=value; }
-		}
-		public ISettingItem Ctrl
-		{
-			get { return m_Ctrl; }
-			set { m_Ctrl=value; }
-		}
-		public ArrayList PrivateParams
-		{
-			get { return m_PrivateParams; }
-			set { m_PrivateParams=value; }
-		}
-		public Object Tag
-		{
-			get { return m_Tag; }
-			set { m_Tag=value; }
-		}
-		public event EventHandler OnModified
-		{
-			// Handlers are stored in a private delegate field. m_Ctrl_OnModified forwards the
-			// editor's change notice to them, with this item as the sender and null arguments.
-			add { OnModifiedEvent=(EventHandler)Delegate.Combine(OnModifiedEvent, value); }
-			remove { OnModifiedEvent=(EventHandler)Delegate.Remove(OnModifiedEvent, value); }
-		}
-		public Boolean TagModified
-		{
-			get { return m_TagModified; }
-			set { m_TagModified=value; }
-		}
-		#endregion
+        private bool m_UseColorGroup;
 
-		#region Set Parent
-		public void SetParentFolder(SettingsFolder folder)
-		{
-			m_ParentFolder=folder;
-		}
-		#endregion
+        public bool UseColorGroup
+        {
+            get { return m_UseColorGroup; }
+            set { m_UseColorGroup = value; }
+        }
+        EColorGroup m_ColorGroup;
 
-		#region Constructor
-		/// <summary>
-		/// Every constructor and Init method goes through InitItem, so the editor is rebuilt and
-		/// recolored in one place. The parameterless constructor builds no editor until an Init
-		/// method is called.
-		/// </summary>
-		public SettingsItem(SettingsList parent, ESettingType type, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Object val, Boolean locateunderlabel, Int32 offset, Int32 width, ArrayList items, Boolean canedit)
-		{
-			InitItem(parent, type, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, items, canedit);
-		}
+        public EColorGroup ColorGroup
+        {
+            get { return m_ColorGroup; }
+            set
+            {
+                // Theme colours are copied only while UseColorGroup is already true, so set
+                // UseColorGroup before ColorGroup. The enum value is used directly as an index
+                // into the ClientColors tables.
+                m_ColorGroup = value;
+                if (m_UseColorGroup)
+                {
+                    c_Back = ClientColors.c_GridMainColumnBackColor[(int)m_ColorGroup];
+                    c_TextFolder = Color.Black;
+                    c_TextItem = Color.Black;
+                    c_Triangle = ClientColors.c_MainColor[(int)m_ColorGroup];
+                    c_ColorElementBorder = ClientColors.c_MainColor[(int)m_ColorGroup];
+                    c_ColorElementText = Color.Gray;
+                    c_ColorElementDisabledBack = Color.Gainsboro;
+                    v_Scroll.ColorGroup = m_ColorGroup;
+                }
+            }
+        }
 
-		public SettingsItem(SettingsList parent, ESettingType type, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Object val, Boolean locateunderlabel, Int32 offset, Int32 width)
-		{
-			InitItem(parent, type, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, null, false);
-		}
+        private System.Drawing.Color c_Back;
+        private System.Drawing.Color c_Triangle;
+        private System.Drawing.Color c_TextFolder;
+        private System.Drawing.Color c_TextItem;
+        private System.Drawing.Color c_ColorElementBorder = ClientColors.c_MainColor[3];
+        private System.Drawing.Color c_ColorElementText = Color.Gray;
+        private System.Drawing.Color c_ColorElementDisabledBack = Color.Gainsboro;
 
-		public SettingsItem(SettingsList parent, ESettingType type, String caption1, String caption2, String caption3, Object val, Boolean locateunderlabel, Int32 offset, Int32 width)
-		{
-			InitItem(parent, type, caption1, caption2, caption3, false, false, val, locateunderlabel, offset, width, null, false);
-		}
+        public System.Drawing.Color ColorBack
+        {
+            get { return c_Back; }
+            set
+            {
+                c_Back = value;
+            }
+        }
 
-		public SettingsItem(SettingsList parent, ESettingType type, String caption1, String caption2, Object val, Int32 offset, Int32 width)
-		{
-			InitItem(parent, type, caption1, caption2, "", false, false, val, false, offset, width, null, false);
-		}
+        public System.Drawing.Color ColorTriangle
+        {
+            get { return c_Triangle; }
+            set
+            {
+                c_Triangle = value;
+            }
+        }
 
-		public SettingsItem(SettingsList parent, ESettingType type, String caption1, Object val, Int32 offset, Int32 width)
-		{
-			InitItem(parent, type, caption1, "", "", false, false, val, false, offset, width, null, false);
-		}
+        public System.Drawing.Color ColorTextFolder
+        {
+            get { return c_TextFolder; }
+            set
+            {
+                c_TextFolder = value;
+            }
+        }
 
-		public SettingsItem(SettingsList parent, ESettingType type, String caption1, Int32 offset, Int32 width)
-		{
-			InitItem(parent, type, caption1, "", "", false, false, "", false, offset, width, null, false);
-		}
+        public System.Drawing.Color ColorTextItem
+        {
+            get { return c_TextItem; }
+            set
+            {
+                c_TextItem = value;
+            }
+        }
 
-		public SettingsItem(SettingsList parent, ESettingType type, String caption1, String caption2, String caption3, Boolean ischecked, Int32 offset)
-		{
-			// This overload always turns usecheck on and passes width -1, the same values
-			// InitCheck uses.
-			InitItem(parent, type, caption1, caption2, caption3, true, ischecked, "", false, offset, -1, null, false);
-		}
+        public System.Drawing.Color ColorElementBorder
+        {
+            get { return c_ColorElementBorder; }
+            set
+            {
+                c_ColorElementBorder = value;
+            }
+        }
 
-		public SettingsItem()
-		{
-		}
+        public System.Drawing.Color ColorElementText
+        {
+            get { return c_ColorElementText; }
+            set
+            {
+                c_ColorElementText = value;
+            }
+        }
 
-		#region Init Items
-		public void InitLabel(SettingsList parent, String caption, Int32 offset, Int32 width)
-		{
-			InitItem(parent, ESettingType.Label, caption, "", "", false, false, null, false, offset, width, null, false);
-		}
+        public System.Drawing.Color ColorElementDisabledBack
+        {
+            get { return c_ColorElementDisabledBack; }
+            set
+            {
+                c_ColorElementDisabledBack = value;
+            }
+        }
 
-		public void InitHyperLink(SettingsList parent, String caption, Int32 offset, Int32 width, Object oId, Boolean bDrawMDash)
-		{
-			// For hyperlinks the usecheck slot carries the mdash flag, and the value slot carries
-			// the link id.
-			InitItem(parent, ESettingType.HyperLink, caption, "", "", bDrawMDash, false, oId, false, offset, width, null, false);
-		}
+        private System.Drawing.Color c_ColorScrollArrow = ClientColors.c_DisabledColor[3];
+        private System.Drawing.Color c_ColorScrollBar = ClientColors.c_ButtonBackColor[3];
+        private System.Drawing.Color c_ColorScrollEmpty = ClientColors.c_DisabledColor[3];
 
-		public void InitCombo(SettingsList parent, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Object val, Boolean locateunderlabel, Int32 offset, Int32 width, ArrayList items, Boolean canedit)
-		{
-			InitItem(parent, ESettingType.ComboBox, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, items, canedit);
-		}
+        // Измененные цвета скрола
+        public System.Drawing.Color ColorScrollArrow
+        {
+            get { return c_ColorScrollArrow; }
+            set { c_ColorScrollArrow = value; ChangeScrollColors(); }
+        }
 
-		public void InitScriptsCombo(SettingsList parent, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Object val, Boolean locateunderlabel, Int32 offset, Int32 width, lanvaria.Service.ScriptLogicSpace.EScriptType scripttype, Boolean canedit)
-		{
-			ArrayList items=new ArrayList();
-			items.Add(scripttype);
-			InitItem(parent, ESettingType.ScriptCombo, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, items, canedit);
-		}
+        public System.Drawing.Color ColorScrollBar
+        {
+            get { return c_ColorScrollBar; }
+            set { c_ColorScrollBar = value; ChangeScrollColors(); }
+        }
 
-		public void InitFileFolder(SettingsList parent, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Object val, Boolean locateunderlabel, Int32 offset, Int32 width, Boolean canedit, Boolean choosefolder, Boolean onserver, Boolean userelative, String filefilter, Int32 boxheight)
-		{
-			// FileFolderSetting receives these as a positional list. The order choosefolder,
-			// onserver, userelative, filefilter, boxheight must match what it reads.
-			ArrayList items=new ArrayList();
-			items.Add(choosefolder);
-			items.Add(onserver);
-			items.Add(userelative);
-			items.Add(filefilter);
-			items.Add(boxheight);
+        public System.Drawing.Color ColorScrollEmpty
+        {
+            get { return c_ColorScrollEmpty; }
+            set { c_ColorScrollEmpty = value; ChangeScrollColors(); }
+        }
 
-			InitItem(parent, ESettingType.FileFolder, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, items, canedit);
-		}
+        private lanvariaScrollV_up v_Scroll;
+        private System.ComponentModel.Container components;
 
-		public void InitIvrFileFolder(SettingsList parent, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Object val, Boolean locateunderlabel, Int32 offset, Int32 width, Boolean canedit, Boolean choosefolder, Boolean onserver, Boolean userelative, String filefilter, Int32 boxheight, Guid projectid)
-		{
-			// This is the same list as InitFileFolder with the project id appended sixth, so the
-			// first five positions must stay in step with it.
-			ArrayList items=new ArrayList();
-			items.Add(choosefolder);
-			items.Add(onserver);
-			items.Add(userelative);
-			items.Add(filefilter);
-			items.Add(boxheight);
-			items.Add(projectid);
+        /// <summary>
+        /// All three colours are pushed together, so changing one re-applies the other two
+        /// unchanged.
+        /// </summary>
+        private void ChangeScrollColors()
+        {
+            v_Scroll.ArrowColor = c_ColorScrollArrow;
+            v_Scroll.BarColor = c_ColorScrollBar;
+            v_Scroll.EmptyColor = c_ColorScrollEmpty;
+        }
 
-			InitItem(parent, ESettingType.IvrFileFolder, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, items, canedit);
-		}
+        private SettingsFolderCollection m_Folders;
 
-		public void InitText(SettingsList parent, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Object val, Boolean locateunderlabel, Int32 offset, Int32 width)
-		{
-			InitItem(parent, ESettingType.TextBox, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, null, false);
-		}
+        public SettingsFolderCollection Folders
+        {
+            get { return m_Folders; }
+        }
 
-		public void InitTextPass(SettingsList parent, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Object val, Boolean locateunderlabel, Int32 offset, Int32 width)
-		{
-			InitItem(parent, ESettingType.TextBoxPass, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, null, false);
-		}
+        private bool m_AlwaysOpened;
 
-		public void InitCheck(SettingsList parent, String caption1, String caption2, String caption3, Boolean ischecked, Boolean locateunderlabel, Int32 offset)
-		{
-			InitItem(parent, ESettingType.CheckBox, caption1, caption2, caption3, true, ischecked, "", locateunderlabel, offset, -1, null, false);
-		}
+        public bool AlwaysOpened
+        {
+            get { return m_AlwaysOpened; }
+            set { m_AlwaysOpened = value; }
+        }
 
-		public void InitSpin(SettingsList parent, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Int32 val,  Int32 minvalue, Int32 maxvalue, Boolean locateunderlabel, Int32 offset, Int32 width, Boolean canedit, Boolean usespin, Boolean useslider)
-		{
-			// The slots are read by InitItem by position: 0 min, 1 max, 2 usespin, 3 useslider, 4
-			// increment, 5 isfloat. This overload fixes the increment at 1 and isfloat at false.
-			ArrayList items=new ArrayList();
-			items.Add(minvalue);
-			items.Add(maxvalue);
-			items.Add(usespin);
-			items.Add(useslider);
-			items.Add(1);
-			items.Add(false);
+        private int m_StartOffsetX;
 
-			InitItem(parent, ESettingType.SpinEdit, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, items, canedit);
-		}
+        public int StartOffsetX
+        {
+            get { return m_StartOffsetX; }
+            set { m_StartOffsetX = value; }
+        }
 
-		public void InitSpin(SettingsList parent, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Double val, Int32 minvalue, Int32 maxvalue, Int32 increment, Boolean isfloat, Boolean locateunderlabel, Int32 offset, Int32 width, Boolean canedit, Boolean usespin, Boolean useslider)
-		{
-			ArrayList items=new ArrayList();
-			items.Add(minvalue);
-			items.Add(maxvalue);
-			items.Add(usespin);
-			items.Add(useslider);
-			items.Add(increment);
-			items.Add(isfloat);
+        private int m_StartOffsetY;
 
-			InitItem(parent, ESettingType.SpinEdit, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, items, canedit);
-		}
+        public int StartOffsetY
+        {
+            get { return m_StartOffsetY; }
+            set { m_StartOffsetY = value; }
+        }
 
-		public void InitDateTime(SettingsList parent, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, DateTime[] val, Boolean locateunderlabel, Int32 offset, Int32 width, ECalendarViewType viewmode)
-		{
-			ArrayList items=new ArrayList();
-			items.Add(viewmode);
+        private System.Windows.Forms.Panel m_MainPanel;
 
-			InitItem(parent, ESettingType.DateTime, caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, items, false);
-		}
+        public System.Windows.Forms.Panel MainPanel
+        {
+            get { return m_MainPanel; }
+        }
 
-		public void InitArbitrary(SettingsList parent ,ISettingItem control)
-		{
-			ArrayList items=new ArrayList();
-			items.Add(control);
+        public SettingsList()
+            : base()
+        {
+            // This call is required by the Windows.Forms Designer.
+            InitializeComponent();
 
-			// An arbitrary item carries the caller's control in items[0], and no editor is built
-			// here. Captions, offset and width are unused.
-			InitItem(parent, ESettingType.Arbitrary, "", "", "", false, false, null, false, 0, 0, items, false);
-		}
+            // The bar starts hidden. UpdatePositions shows it only once the folders are taller
+            // than the control.
+            v_Scroll.Visible = false;
+            m_Folders = new SettingsFolderCollection();
+            m_Folders.OnCollapsedItem += new CollapsedHandler(m_Folders_OnCollapsedItem);
+            m_Folders.OnEnlargedItem += new EnlargedHandler(m_Folders_OnEnlargedItem);
+            // Selectable lets the control take focus, and UserMouse leaves mouse handling to this
+            // control.
+            this.SetStyle(ControlStyles.Selectable | ControlStyles.UserMouse, true);
 
-		public void InitLine(SettingsList parent)
-		{
-			InitItem(parent, ESettingType.Line, "", "", "", false, false, null, false, 0, 0, null, false);
-		}
-		#endregion
+            this.Font = CGraphic.UpdateFont(this.Font, CGraphic.DefaultFontSize);
+            var fonFamily = Lang.Get("cli.font.fontfamily", "Microsoft Sans Serif");
+            // The size coefficient comes from the language settings, with "1" as the default text.
+            m_sizecoef = (float)Utils.IsNullDouble(Lang.Get("cli.font.sizecoef", "1"), 1);
+            // A replacement family is built only when the configured family or coefficient differs
+            // from the default. The family and coefficient are static, so every instance shares
+            // them.
+            if (fonFamily.ToLower() != "microsoft sans serif" || !m_sizecoef.Equals(1))
+            {
+                m_family = new System.Drawing.FontFamily(fonFamily);
+            }
+        }
+        private static System.Drawing.FontFamily m_family = null;
+        private static float m_sizecoef = 1;
+        [System.ComponentModel.DefaultValue(typeof(Font), "Microsoft Sans Serif, 11px")]
+        public override System.Drawing.Font Font
+        {
+            get { return base.Font; }
+            set
+            {
+                // Remaps any assigned font to the configured family and scales its size. For
+                // example, 11px with coefficient 1.2 becomes 13.2px in the same style and unit. A
+                // null font is passed through unchanged.
+                if (m_family != null && value != null)
+                {
+                    base.Font = new Font(m_family, m_sizecoef * value.Size, value.Style, value.Unit);
+                }
+                else
+                {
+                    base.Font = value;
+                }
+            }
+        }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                if (components != null)
+                {
+                    components.Dispose();
+                }
+            }
+            base.Dispose(disposing);
+        }
 
-		#region InitItem
-		private void InitItem(SettingsList parent, ESettingType type, String caption1, String caption2, String caption3, Boolean usecheck, Boolean ischecked, Object val, Boolean locateunderlabel, Int32 offset, Int32 width, ArrayList items, Boolean canedit)
-		{
-			m_Caption=caption1;
-			m_Type=type;
-			#region Init item
-			// A wrong type in a positional slot, or a missing slot, throws a cast or index error
-			// here. The error is logged and swallowed, so m_Ctrl stays null, or keeps an earlier
-			// editor when an Init method is called again.
-			try
-			{
-				switch (type)
-				{
-					case ESettingType.Arbitrary:
-						// When the supplied object is not an ISettingItem, the as cast leaves
-						// m_Ctrl null, so no colors or change handler are attached below.
-						m_Ctrl=items[0] as ISettingItem;
-						System.Windows.Forms.Control ctrl=m_Ctrl as System.Windows.Forms.Control;
-						if(ctrl!=null)
-						{
-							// A control that changes size forces the folder to rebuild its items
-							// and the list to reposition them. This only happens once the item has
-							// a parent folder.
-							ctrl.SizeChanged+=new EventHandler(ctrlArbitrary_SizeChanged);
-						}
-						break;
-					case ESettingType.Label:
-						m_Ctrl=new LabelSetting(caption1, offset, width);
-						break;
-					case ESettingType.HyperLink:
-						m_Ctrl=new HyperLinkSetting(caption1, offset, width, val, usecheck);
-						break;
-					case ESettingType.DateTime:
-						m_Ctrl=new DateTimeSetting(caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, (ECalendarViewType)items[0]);
-						break;
-					case ESettingType.ComboBox:
-						m_Ctrl=new ComboSetting(caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, items, canedit);
-						break;
-					case ESettingType.ScriptCombo:
-						m_Ctrl=new ScriptComboSetting(caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, (lanvaria.Service.ScriptLogicSpace.EScriptType)items[0], canedit);
-						break;
-					case ESettingType.FileFolder:
-						m_Ctrl=new FileFolderSetting(caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, canedit, items);
-						break;
-					case ESettingType.IvrFileFolder:
-						m_Ctrl=new IvrFileFolderSetting(caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, canedit, items);
-						break;
-					case ESettingType.CheckBox:
-						m_Ctrl=new CheckSetting(caption1, caption2, caption3, ischecked, locateunderlabel, offset);
-						break;
-					case ESettingType.TextBox:
-						m_Ctrl=new TextSetting(caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width);
-						break;
-					case ESettingType.TextBoxPass:
-						m_Ctrl=new TextPassSetting(caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width);
-						break;
-					case ESettingType.SpinEdit:
-						// Increment and isfloat use Convert, while min, max and the flags are
-						// unboxed directly. Those four slots must hold exactly Int32 and Boolean.
-						m_Ctrl=new SpinSetting(caption1, caption2, caption3, usecheck, ischecked, val, locateunderlabel, offset, width, (Int32)items[0], (Int32)items[1], canedit, Convert.ToInt32(items[4]), Convert.ToBoolean(items[5]), (Boolean)items[2], (Boolean)items[3]);
-						break;
-					case ESettingType.Line:
-						m_Ctrl=new LineSetting();
-						break;
-				}
-			}
-			catch (Exception e)
-			{
-				galriTra.ClientStatic.Log(e);
-			}
-			#endregion
-			#region Set colors
-			// Colors come from the parent list, so parent must not be null when an editor was
-			// built. Labels are always gray, and check boxes also gray their element text.
-			if (m_Ctrl!=null)
-			{
-				m_Ctrl.ColorBack=parent.ColorBack;
-				m_Ctrl.ColorElementBorder=parent.ColorElementBorder;
-				m_Ctrl.ColorLabelText=Color.Gray;
-				m_Ctrl.ColorElementText=parent.ColorElementText;
-				m_Ctrl.ColorElementDisabledBack=parent.ColorElementDisabledBack;
-				if (type==ESettingType.CheckBox) m_Ctrl.ColorElementText=Color.Gray;
-				m_Ctrl.OnModified+=new System.Windows.Forms.MethodInvoker(m_Ctrl_OnModified);
-			}
-			#endregion
-			// The parent is stored after the editor is built, so a size change raised during
-			// construction does not relayout.
-			m_ParentSettingsList=parent;
-		}
-		#endregion
+        #region Component Designer generated code
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.v_Scroll = new lanvariaScrollV_up();
+            this.m_MainPanel = new System.Windows.Forms.Panel();
+            this.SuspendLayout();
+            // 
+            // v_Scroll
+            // 
+            this.v_Scroll.ArrowColor = System.Drawing.Color.Empty;
+            this.v_Scroll.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(240)), ((System.Byte)(241)), ((System.Byte)(245)));
+            this.v_Scroll.BarColor = System.Drawing.Color.Empty;
+            this.v_Scroll.ColorGroup = EColorGroup.cgOffice;
+            this.v_Scroll.Dock = System.Windows.Forms.DockStyle.Right;
+            this.v_Scroll.EmptyColor = System.Drawing.Color.Empty;
+            this.v_Scroll.ForeColor = System.Drawing.Color.FromArgb(((System.Byte)(151)), ((System.Byte)(158)), ((System.Byte)(166)));
+            this.v_Scroll.FramesPerSecond = 15;
+            this.v_Scroll.Horizontal = false;
+            this.v_Scroll.LargeChange = 10;
+            this.v_Scroll.Location = new System.Drawing.Point(523, 0);
+            this.v_Scroll.Maximum = 100;
+            this.v_Scroll.Minimum = 0;
+            this.v_Scroll.Name = "v_Scroll";
+            this.v_Scroll.PageHeight = 100;
+            this.v_Scroll.PageTop = 0;
+            this.v_Scroll.ScreenHeight = 10;
+            this.v_Scroll.ScrollBarAutoSize = true;
+            this.v_Scroll.Size = new System.Drawing.Size(13, 352);
+            this.v_Scroll.SmallChange = 1;
+            this.v_Scroll.TabIndex = 0;
+            this.v_Scroll.Value = 0;
+            this.v_Scroll.Scroll += new System.Windows.Forms.ScrollEventHandler(this.v_Scroll_Scroll);
+            // 
+            // m_MainPanel
+            // 
+            this.m_MainPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.m_MainPanel.Location = new System.Drawing.Point(0, 0);
+            this.m_MainPanel.Name = "m_MainPanel";
+            this.m_MainPanel.Size = new System.Drawing.Size(523, 352);
+            this.m_MainPanel.TabIndex = 1;
+            // 
+            // SettingsList
+            // 
+            this.AutoScroll = true;
+            this.BackColor = System.Drawing.Color.White;
+            this.Controls.Add(this.m_MainPanel);
+            this.Controls.Add(this.v_Scroll);
+            this.Name = "SettingsList";
+            this.Size = new System.Drawing.Size(536, 352);
+            this.Resize += new System.EventHandler(this.SettingsList_Resize);
+            this.ResumeLayout(false);
+        }
+        #endregion
 
-		private void ctrlArbitrary_SizeChanged(object sender, EventArgs e)
-		{
-			if(m_ParentSettingsList!=null && m_ParentFolder!=null)
-			{
-				m_ParentFolder.SetRefreshItems();
-				m_ParentSettingsList.UpdatePositions();
-			}
-		}
-		#endregion
+        /// <summary>
+        /// Item controls are disposed before the lists are cleared, because clearing drops the only
+        /// references this code holds to them.
+        /// </summary>
+        public void ClearItems()
+        {
+            for (int i = 0; i < m_Folders.Count; i++)
+            {
+                for (int j = 0; j < m_Folders[i].Items.Count; j++)
+                {
+                    ((m_Folders[i].Items[j].Ctrl) as System.Windows.Forms.Control).Dispose();
+                }
+                m_Folders[i].Items.Clear();
+            }
+            m_Folders.Clear();
+        }
 
-		#region OnModified
-		void m_Ctrl_OnModified()
-		{
-			if (OnModifiedEvent!=null) OnModifiedEvent(this, null);
-		}
-		#endregion
-	}
-	#endregion
+        private int CurrentOffsetY = 0;
 
-	#region SettingsItemCollection
-	[Serializable]
-	public class SettingsItemCollection : IList
-	{
-		#region Private
-		private ArrayList list;
-		private SettingsFolder parentfolder;
-		#endregion
+        /// <summary>
+        /// Stacks folders from StartOffsetY, shifted up by the scroll offset, with an 8px gap after
+        /// each one. For example, folders 100 and 50 high with StartOffsetY 10 and no scroll get
+        /// tops 10 and 118, and a total height of 108 + 58 + 20 = 186.
+        /// </summary>
+        public void UpdatePositions()
+        {
+            int myheight = 0;
+            int c = -CurrentOffsetY + StartOffsetY;
 
-		#region Constructor
-		public SettingsItemCollection(SettingsFolder parent)
-		{
-			this.parentfolder=parent;
-			this.list=new ArrayList(100);
-		}
-		#endregion
+            for (int i = 0; i < m_Folders.Count; i++)
+            {
+                // Folders flagged for refresh recompute RealHeight before it is used for
+                // placement.
+                if (m_Folders[i].NeedRefreshItems)
+                {
+                    m_Folders[i].RefreshSize();
+                }
+                System.Windows.Forms.Control m_backPanel = m_Folders[i].BackPanel;
+                m_backPanel.Top = c;
+                c += m_Folders[i].RealHeight + (8);
+                myheight += m_Folders[i].RealHeight + (8);
+            }
 
-		#region Utility
-		/// <summary>
-		/// The item's control is hidden and detached from its parent, so it vanishes from the
-		/// panel. The control is not disposed.
-		/// </summary>
-		private void RemoveControl(SettingsItem si)
-		{
-			if (si.Ctrl is System.Windows.Forms.Control)
-			{
-				System.Windows.Forms.Control ctrl=si.Ctrl as System.Windows.Forms.Control;
-				ctrl.Hide();
-				ctrl.Parent=null;
-			}
-		}
-		#endregion
+            // The start offset is counted once above the first folder and once below the last.
+            myheight += StartOffsetY * 2;
 
-		#region Add
-		public Int32 Add(SettingsItem value)
-		{
-			if (value==null) throw new ArgumentNullException();
-			Int32 i=this.list.Add(value);
-			value.SetParentFolder(parentfolder);
-			// Each change marks the folder's items as changed, so the folder can refresh its
-			// layout. A null folder is allowed and simply skips this.
-			if (parentfolder!=null) parentfolder.SetItemsChanged();
-			return i;
-		}
-		#endregion
+            // There are three cases: content is taller and the bar is hidden, so show it from the
+            // top; content is taller and the bar is shown, so only resize the range; content fits,
+            // so hide the bar.
+            if (Height < myheight && !v_Scroll.Visible)
+            {
+                v_Scroll.Width = 13;
+                v_Scroll.Maximum = myheight;
+                v_Scroll.Minimum = 0;
+                v_Scroll.SmallChange = 10;
+                // LargeChange equals the visible height, so one page is one screenful and the
+                // bar's range ends at Maximum minus the page.
+                v_Scroll.LargeChange = this.Height;
+                v_Scroll.Value = 0;
 
-		#region Insert
-		public void Insert(Int32 index, SettingsItem value)
-		{
-			if (value==null) throw new ArgumentNullException();
-			this.list.Insert(index, value);
-			value.SetParentFolder(parentfolder);
-			if (parentfolder!=null) parentfolder.SetItemsChanged();
-		}
-		#endregion
+                v_Scroll.Visible = true;
+            }
+            else
+            {
+                if (Height < myheight && v_Scroll.Visible)
+                {
+                    v_Scroll.Maximum = myheight;
+                    v_Scroll.LargeChange = this.Height;
+                }
+                else
+                {
+                    // The bar is hidden and the offset reset before re-laying out. The recursive
+                    // call cannot reach this branch again because the bar is no longer visible.
+                    if (Height >= myheight && v_Scroll.Visible)
+                    {
+                        v_Scroll.Visible = false;
+                        // Zero width on the right-docked bar gives its strip back to the filled
+                        // main panel.
+                        v_Scroll.Width = 0;
+                        CurrentOffsetY = 0;
+                        UpdatePositions();
+                    }
+                }
+            }
+        }
 
-		#region Remove
-		public void Remove(SettingsItem value)
-		{
-			if (value==null) throw new ArgumentNullException();
-			RemoveControl(value);
-			this.list.Remove(value);
-			if (parentfolder!=null) parentfolder.SetItemsChanged();;
-		}
+        private void m_Folders_OnCollapsedItem(SettingsFolder sf)
+        {
+            if (OnCollapsedItem != null)
+            {
+                OnCollapsedItem(sf);
+            }
+        }
 
-		public void RemoveAt(Int32 index)
-		{
-			// A bad index throws before anything is changed.
-			SettingsItem item=list[index] as SettingsItem;
-			this.RemoveControl(item);
-			this.list.RemoveAt(index);
-			if (parentfolder!=null) parentfolder.SetItemsChanged();
-		}
-		#endregion
+        private void m_Folders_OnEnlargedItem(SettingsFolder sf)
+        {
+            if (OnEnlargedItem != null)
+            {
+                OnEnlargedItem(sf);
+            }
+        }
 
-		#region Contains
-		public Boolean Contains(SettingsItem value)
-		{
-			if (value==null) return false;
-			return this.list.Contains(value);
-		}
-		#endregion
+        /// <summary>
+        /// The arguments are ignored, because the wheel handler calls this with nulls.
+        /// </summary>
+        private void v_Scroll_Scroll(object sender, System.Windows.Forms.ScrollEventArgs e)
+        {
+            CurrentOffsetY = v_Scroll.Value;
+            UpdatePositions();
+        }
 
-		#region GetByName
-		public SettingsItem GetByName(String Name)
-		{
-			for(Int32 i=0;i<list.Count;i++)
-			{
-				SettingsItem item=(SettingsItem)list[i];
-				// Captions are compared with ordinal string equality. The first match wins when
-				// captions repeat, and null is returned when none match.
-				if (item.Caption==Name) return item;
-			}
-			return null;
-		}
-		#endregion
+        #region Drawing code
+        /// <summary>
+        /// Метод котоырй обрабатывает изменение размера окна
+        /// </summary>
+        private void SettingsList_Resize(object sender, EventArgs e)
+        {
+            UpdatePositions();
+        }
 
-		#region Clear
-		public void Clear()
-		{
-			for (Int32 i=0;i<list.Count;i++)
-			{
-				SettingsItem item=this.list[i] as SettingsItem;
-				RemoveControl(item);
-			}
-			this.list.Clear();
-			if (parentfolder!=null) parentfolder.SetItemsChanged();
-		}
-		#endregion
+        #region Mouse Wheel
+        // код прокрутки ролика мыши (колеса)
 
-		#region IndexOf
-		public Int32 IndexOf(SettingsItem value)
-		{
-			if (value==null) return -1;
-			return this.list.IndexOf(value);
-		}
-		#endregion
+        // готовим для скроллинга
+        private void SettingsList_MouseWheel(object sender, MouseEventArgs e)
+        {
+            this.MouseWheelDetected(sender, e);
+        }
 
-		#region IIndexed
-		public SettingsItem this[Int32 index] 
-		{
-			get 
-			{
-				return (SettingsItem)this.list[index];
-			}
-			set 
-			{
-				if (value==null) throw new ArgumentNullException();
-				// Replacing an item through the indexer does not detach the old control, set the
-				// parent folder, or notify the folder.
-				this.list[index]=value;
-			}
-		}
-		#endregion
+        // скроллим ролик
+        int WM_MOUSEWHEEL = 0x020A;
+        /// <summary>
+        /// Wheel messages are turned into MouseWheelDetected calls here, then still passed to the
+        /// base handler.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == WM_MOUSEWHEEL)
+            {
+                int wParam;
+                // The wheel delta is the signed high word of the low 32 bits of wParam. Casting to
+                // int before the arithmetic shift keeps the sign on 64-bit, so scrolling toward
+                // the user gives a negative delta.
+                if (IntPtr.Size == 8)
+                    wParam = (int)m.WParam.ToInt64() >> 16;
+                else
+                    wParam = m.WParam.ToInt32() >> 16;
+                // lParam packs the pointer position as X in the low word and Y in the high word.
+                // These are screen coordinates, not client coordinates.
+                Point lParam = new Point((int)m.LParam.ToInt64());
+                // Generate a MouseWheel event
+                MouseEventArgs args = new MouseEventArgs(MouseButtons.None, 0, lParam.X, lParam.Y, wParam);
+                this.MouseWheelDetected(this, args);
+            }
+            // Pass along all events
+            base.WndProc(ref m);
+        }
 
-		#region ICollection
-		public Boolean IsSynchronized
-		{
-			get {return this.list.IsSynchronized;}
-		}
 
-		public Int32 Count
-		{
-			get {return this.list.Count;}
-		}
-
-		public void CopyTo(Array array, Int32 index)
-		{
-			this.list.CopyTo(array, index);
-		}
-
-		public Object SyncRoot
-		{
-			get {return this.list.SyncRoot;}
-		}
-
-		public System.Collections.IEnumerator GetEnumerator()
-		{
-			return this.list.GetEnumerator();
-		}
-		#endregion
-
-		#region IList
-		public bool IsReadOnly
-		{
-			get {return false;}
-		}
-
-		Object IList.this[Int32 index] 
-		{
-			get 
-			{
-				return this[index];
-			}
-			set 
-			{
-				if (value==null) throw new ArgumentNullException();
-				if (!(value is SettingsItem)) throw new ArgumentException();
-				this[index]=(SettingsItem)value;
-			}
-		}
-
-		void IList.Insert(Int32 index, Object value)
-		{
-			if (value==null) throw new ArgumentNullException();
-			if (!(value is SettingsItem)) throw new ArgumentException();
-			this.Insert(index, (SettingsItem)value);
-		}
-
-		void IList.Remove(Object value)
-		{
-			if (value==null) throw new ArgumentNullException();
-			if (!(value is SettingsItem)) throw new ArgumentException();
-			this.Remove((SettingsItem)value);
-		}
-
-		Boolean IList.Contains(Object value)
-		{
-			if (value==null) return false;
-			// Lookups accept null as absent but reject objects of other types with
-			// ArgumentException, unlike ArrayList itself.
-			if (!(value is SettingsItem)) throw new ArgumentException();
-			return this.Contains((SettingsItem)value);
-		}
-
-		Int32 IList.IndexOf(Object value)
-		{
-			if (value==null) return -1;
-			if (!(value is SettingsItem)) throw new ArgumentException();
-			return this.IndexOf((SettingsItem)value);
-		}
-		
-		Int32 IList.Add(Object value)
-		{
-			// A null value fails the type test, so IList.Add throws ArgumentException instead of
-			// ArgumentNullException.
-			if (!(value is SettingsItem)) throw new ArgumentException();
-			return this.Add((SettingsItem)value);
-		}
-
-		public bool IsFixedSize
-		{
-			get {return false;}
-		}
-		#endregion
-	}
-	#endregion
+        // обрабатываем обработку прокрутки ролика мыши
+        protected void MouseWheelDetected(object sender, MouseEventArgs e)
+        {
+            // Nothing scrolls while the content fits.
+            if (!this.v_Scroll.Visible)
+                return;
+            try
+            {
+                int myWheel = e.Delta;
+                // The raw delta is used as pixels, and a positive delta moves up. For example,
+                // Value 300 with delta -120 gives 420, capped at Maximum - LargeChange and floored
+                // at Minimum.
+                int val = System.Math.Max(
+                                        System.Math.Min(this.v_Scroll.Value - myWheel,
+                                                        this.v_Scroll.Maximum - this.v_Scroll.LargeChange),
+                                                        this.v_Scroll.Minimum);
+                this.v_Scroll.Value = val;
+                // Update repaints the bar at once, and the direct Scroll handler call then moves
+                // the folders to the new value.
+                this.v_Scroll.Update();
+                this.v_Scroll_Scroll(null, null);
+            }
+            catch (Exception ex)
+            {
+                // Errors are logged and swallowed so that the message still reaches base.WndProc.
+                ClientStatic.Log(ex);
+            }
+        }
+        #endregion
+        #endregion
+    }
 }
