@@ -32,9 +32,9 @@ namespace galriTra.CallCenter.Indicators
 			caption = lanvaria.Objects.Lang.Get("cli.buttons.save", "Сохранить");
 			// The tag object identifies the button when it is pressed, and the shortcut key lets
 			// the main form trigger it through KeyDownFromMainForm.
-			buttonBar.RightButtons.Add(new galriTra.Controls.ButtonProperty(caption, "F2", System.Windows.Forms.Keys.F2, (object)1));
+			buttonBar.RightButtons.Add(new galriTra.Controls.ButtonProperty(caption, "F2", System.Windows.Forms.Keys.F2, 1));
 			caption = lanvaria.Objects.Lang.Get("cli.buttons.cancel", "Отмена");
-			buttonBar.RightButtons.Add(new galriTra.Controls.ButtonProperty(caption, "Esc", System.Windows.Forms.Keys.Escape, (object)2));
+			buttonBar.RightButtons.Add(new galriTra.Controls.ButtonProperty(caption, "Esc", System.Windows.Forms.Keys.Escape, 2));
 
 			// The designer sets Pink on the policy control; this overrides both children with the
 			// caller's colour group.

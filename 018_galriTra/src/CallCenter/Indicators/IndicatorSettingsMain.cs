@@ -151,7 +151,7 @@ namespace galriTra.CallCenter.Indicators
                 this.cbxGroup.SelectedIndex = this.cbxGroup.Properties.Items.IndexOf(
                     new CIndicatorFilter(this.m_CubeIndicator.Filter));
                 this.txeHigh.EditValue = this.m_CubeIndicator.HighValue;
-                this.txeLow.EditValue = (object)this.m_CubeIndicator.LowValue;
+                this.txeLow.EditValue = this.m_CubeIndicator.LowValue;
             }
         }
         #endregion

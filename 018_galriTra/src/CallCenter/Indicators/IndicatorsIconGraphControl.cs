@@ -71,17 +71,17 @@ namespace galriTra.CallCenter.Indicators
             strName = Lang.Get(m_LangPref + "intervals.1min", "1 минута");
             // The values are minutes. Interval and GetInterval unbox them as int, so any value
             // added here must be a boxed int.
-            listInterval.Properties.Items.Add(new ItemInfo((object)1, strName));
+            listInterval.Properties.Items.Add(new ItemInfo(1, strName));
             strName = Lang.Get(m_LangPref + "intervals.5min", "5 минут");
-            listInterval.Properties.Items.Add(new ItemInfo((object)5, strName));
+            listInterval.Properties.Items.Add(new ItemInfo(5, strName));
             strName = Lang.Get(m_LangPref + "intervals.10min", "10 минут");
-            listInterval.Properties.Items.Add(new ItemInfo((object)10, strName));
+            listInterval.Properties.Items.Add(new ItemInfo(10, strName));
             strName = Lang.Get(m_LangPref + "intervals.20min", "20 минут");
-            listInterval.Properties.Items.Add(new ItemInfo((object)20, strName));
+            listInterval.Properties.Items.Add(new ItemInfo(20, strName));
             strName = Lang.Get(m_LangPref + "intervals.30min", "30 минут");
-            listInterval.Properties.Items.Add(new ItemInfo((object)30, strName));
+            listInterval.Properties.Items.Add(new ItemInfo(30, strName));
             strName = Lang.Get(m_LangPref + "intervals.60min", "60 минут");
-            listInterval.Properties.Items.Add(new ItemInfo((object)60, strName));
+            listInterval.Properties.Items.Add(new ItemInfo(60, strName));
 
             // Every live instance is kept in a static list so that GetByVGI can find the control
             // for a collection. Dispose removes it.

@@ -19,17 +19,17 @@ namespace galriTra.CallCenter.Indicators
 
 			string itemText = "";
 			itemText = Lang.Get(m_LangPref + "intervals.1min", "1 минута");
-			((CProperties.SortSwitchCollection)(listInterval.Properties.Items)).Add(new ItemInfo(1, itemText));
+			listInterval.Properties.Items.Add(new ItemInfo(1, itemText));
 			itemText = Lang.Get(m_LangPref + "intervals.5min", "5 минут");
-			((CProperties.SortSwitchCollection)(listInterval.Properties.Items)).Add(new ItemInfo(5, itemText));
+			listInterval.Properties.Items.Add(new ItemInfo(5, itemText));
 			itemText = Lang.Get(m_LangPref + "intervals.10min", "10 минут");
-			((CProperties.SortSwitchCollection)(listInterval.Properties.Items)).Add(new ItemInfo(10, itemText));
+			listInterval.Properties.Items.Add(new ItemInfo(10, itemText));
 			itemText = Lang.Get(m_LangPref + "intervals.20min", "20 минут");
-			((CProperties.SortSwitchCollection)(listInterval.Properties.Items)).Add(new ItemInfo(20, itemText));
+			listInterval.Properties.Items.Add(new ItemInfo(20, itemText));
 			itemText = Lang.Get(m_LangPref + "intervals.30min", "30 минут");
-			((CProperties.SortSwitchCollection)(listInterval.Properties.Items)).Add(new ItemInfo(30, itemText));
+			listInterval.Properties.Items.Add(new ItemInfo(30, itemText));
 			itemText = Lang.Get(m_LangPref + "intervals.60min", "60 минут");
-			((CProperties.SortSwitchCollection)(listInterval.Properties.Items)).Add(new ItemInfo(60, itemText));
+			listInterval.Properties.Items.Add(new ItemInfo(60, itemText));
 			// Every live instance is registered in a static list so that GetByVGI can find the
 			// control that shows a given source. It is removed again in Dispose.
 			m_TimeGraphControls.Add(this);

@@ -828,7 +828,7 @@ namespace galriTra.CallCenter.Operators
 				// so the text item must stay first.
 				alUserStatuses = ClientStatic.CP.CallCenter_GetUserStatesInInterval( m_Operator.Id, 
 					cbxDate.DateStart, cbxDate.DateStop, 
-					cbxStatus.SelectedIndex == 0 ? null : (object)((CUserStatus)cbxStatus.SelectedItem).Status );
+					cbxStatus.SelectedIndex == 0 ? null : ((CUserStatus)cbxStatus.SelectedItem).Status );
 
 				grdStatuses.DataSource = alUserStatuses;
 			}

@@ -1094,7 +1094,7 @@ namespace galriTra.CallCenter.Projects
 								//его из списка
 								for(int k = task.Parameters.Supervisors.Count - 1; k >= 0; k--)
 								{
-									Guid operid = (Guid)task.Parameters.Supervisors[k];
+									Guid operid = task.Parameters.Supervisors[k];
 									if(!_usersHash.Contains(operid))
 									{
 										task.Parameters.Supervisors.RemoveAt(k);
@@ -1116,7 +1116,7 @@ namespace galriTra.CallCenter.Projects
 								//его из списка
 								for(int k = task.Parameters.AvailableExtLines.Count - 1; k >= 0; k--)
 								{
-									Guid lineid = (Guid)task.Parameters.AvailableExtLines[k];
+									Guid lineid = task.Parameters.AvailableExtLines[k];
 									if(!_linesHash.Contains(lineid))
 									{
 										task.Parameters.AvailableExtLines.RemoveAt(k);

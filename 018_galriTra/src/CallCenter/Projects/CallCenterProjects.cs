@@ -172,14 +172,14 @@ namespace galriTra.CallCenter.Projects
         /// </summary>
         public void ClientShow()
         {
-            IClientControl c = m_ProjectList as IClientControl;
+            IClientControl c = m_ProjectList;
             if (c != null) c.ClientShow();
             c = null;
         }
 
         public void ClientHide()
         {
-            IClientControl c = m_ProjectList as IClientControl;
+            IClientControl c = m_ProjectList;
             if (c != null) c.ClientHide();
             c = null;
 

@@ -61,7 +61,7 @@ namespace galriTra.CallCenter.Reports
             #endregion
 
             string s1 = Lang.Get("cli.buttons.print", "Печать");
-			lanvariaButtonBar1.RightButtons.Add(new ButtonProperty(s1, "Ctrl+P", Keys.P | Keys.Control, (int)1));
+			lanvariaButtonBar1.RightButtons.Add(new ButtonProperty(s1, "Ctrl+P", Keys.P | Keys.Control, 1));
 
             // Fills the base-counter list up front so SelectedIndex is valid before the first
             // ShowDiagram. This also loads m_Counters. The handler ignores both arguments.
@@ -359,7 +359,7 @@ namespace galriTra.CallCenter.Reports
                                 foreach (lanvariaCircleDiagrammItem di in diagram.Items)
                                 {
                                     string s = di.Caption.Name;
-                                    s += " (" + ((float)(di.Value * 100.0f / (float)base_value)).ToString("0.##") + "%)";
+                                    s += " (" + ((float)(di.Value * 100.0f / base_value)).ToString("0.##") + "%)";
                                     di.Caption = new CGuidString(di.Caption.Id, s);
                                 }
                             }                            
@@ -466,7 +466,7 @@ namespace galriTra.CallCenter.Reports
             switch (t)
             {
                 // Tag 1 is the print button registered in the constructor with Ctrl+P.
-                case (int)1:
+                case 1:
                     btnPrint_Click(null, null);
                 break;            
             }

@@ -94,9 +94,9 @@ namespace galriTra.CallCenter.Reports
             talkScript.ColorLineSignBack = System.Drawing.Color.LightYellow;
             talkScript.ColorLineSignFont = System.Drawing.Color.Black;
             talkScript.ColorLineTrue = System.Drawing.Color.DarkGreen;
-            talkScript.ColorMovingObjectBorder = System.Drawing.Color.FromArgb(((System.Byte)(0)), ((System.Byte)(255)), ((System.Byte)(255)), ((System.Byte)(127)));
-            talkScript.ColorMovingTransferNo = System.Drawing.Color.FromArgb(((System.Byte)(0)), ((System.Byte)(0)), ((System.Byte)(255)), ((System.Byte)(255)));
-            talkScript.ColorMovingTransferYes = System.Drawing.Color.FromArgb(((System.Byte)(0)), ((System.Byte)(255)), ((System.Byte)(127)), ((System.Byte)(255)));
+            talkScript.ColorMovingObjectBorder = System.Drawing.Color.FromArgb((0), (255), (255), (127));
+            talkScript.ColorMovingTransferNo = System.Drawing.Color.FromArgb((0), (0), (255), (255));
+            talkScript.ColorMovingTransferYes = System.Drawing.Color.FromArgb((0), (255), (127), (255));
             talkScript.ColorObjectBorder = System.Drawing.Color.Black;
             talkScript.ColorSelectedObjectBorder = System.Drawing.Color.Black;
             talkScript.ColorSelectionDashedRect = System.Drawing.Color.Black;
@@ -460,7 +460,7 @@ namespace galriTra.CallCenter.Reports
                     string notSelect = Lang.Get(m_LangPref + "notselected", "Не выбран");
                     newItem = new lanvariaCircleDiagrammItem(
                        var == -1?notSelect : ((CRadioPair)obj.RadioPairs.Arr[var]).RadioLabel,
-                       (float)(int)arr[1]
+                       (int)arr[1]
                    );
                     circDiag.Items.Add(newItem);
                 }
@@ -487,7 +487,7 @@ namespace galriTra.CallCenter.Reports
                     // it, and the items added so far stay.
                     newItem = new lanvariaHistogrammItem(
                        ((CCheckString)obj.CheckVariants.Arr[var]).CheckLabel,
-                       (float)(int)arr[1]
+                       (int)arr[1]
                    );
                     histogram.Items.Add(newItem);
                 }
@@ -740,7 +740,7 @@ namespace galriTra.CallCenter.Reports
             // Uses reference equality. The first click on a question only shows its text. A second
             // click on the same object loads its results. Simple messages never load results.
             if (lastSelectedObject == obj && !(lastSelectedObject is CObjectHDlgSimple))
-                talkScript_OnChangeSelection(obj as CObject);
+                talkScript_OnChangeSelection(obj);
             else
                 if (obj is lanvaria.Service.ScriptLogicSpace.CObjectHDlgCheck)
                 {

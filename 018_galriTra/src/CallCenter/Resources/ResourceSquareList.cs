@@ -520,7 +520,7 @@ namespace galriTra.CallCenter.Resources
 		{
 			// Example: width 624, offsets 2*16 and 4, and pitch 26 give 588/26 = 22 columns.
 			int cols = (pBox.Width - 2*m_Offset -m_XOffset) / (m_SquareSize + m_SquareDistance);
-			int rows_count = (int)Math.Ceiling(((double)m_Items.Count / (double)cols));
+			int rows_count = (int)Math.Ceiling(((double)m_Items.Count / cols));
 			if (rows_count < 1)
 			{
 				rows_count = 1;
@@ -549,7 +549,7 @@ namespace galriTra.CallCenter.Resources
 		public void SetHeight(int newheight)
 		{
 			int cols = (pBox.Width - 2*m_Offset -m_XOffset) / (m_SquareSize + m_SquareDistance);
-			int rows_count = (int)Math.Ceiling(((double)m_Items.Count / (double)cols));
+			int rows_count = (int)Math.Ceiling(((double)m_Items.Count / cols));
 			if (rows_count < 1)
 			{
 				rows_count = 1;
@@ -575,7 +575,7 @@ namespace galriTra.CallCenter.Resources
 		public int GetRealImageHeight()
 		{
 			int cols = (pBox.Width - 2*m_Offset -m_XOffset) / (m_SquareSize + m_SquareDistance);
-			int rows_count = (int)Math.Ceiling(((double)m_Items.Count / (double)cols));
+			int rows_count = (int)Math.Ceiling(((double)m_Items.Count / cols));
 			if (rows_count < 1)
 			{
 				rows_count = 1;
@@ -637,7 +637,7 @@ namespace galriTra.CallCenter.Resources
 				// m_ColCount is computed only here. Hit testing and the selection overlay divide
 				// by it, so the back image must be drawn before either.
 				m_ColCount = (pBox.Width - 2*m_Offset -m_XOffset) / (m_SquareSize + m_SquareDistance);
-				m_RowCount = (int)Math.Ceiling(((double)m_Items.Count / (double)m_ColCount));
+				m_RowCount = (int)Math.Ceiling(((double)m_Items.Count / m_ColCount));
 				if (m_RowCount < 1)
 				{
 					m_RowCount = 1;

@@ -569,7 +569,7 @@ namespace galriTra.CallCenter.Resources
 				m_ProjectHash.Clear();
 				for (int i = 0; i < plist.Count; i++)
 				{
-					TaskProject info = plist[i] as TaskProject;
+					TaskProject info = plist[i];
 					m_ProjectHash[info.Id] = info;
 				}
 			}
@@ -1210,7 +1210,7 @@ namespace galriTra.CallCenter.Resources
 				{
 					for (int i = 0; i < m_ProjectList.Count; i++)
 					{
-						TaskProject info = m_ProjectList[i] as TaskProject;
+						TaskProject info = m_ProjectList[i];
 						cnt++;
 
 						if (!m_ItemsInFilterBoxHash.Contains(info.Id))
@@ -1221,7 +1221,7 @@ namespace galriTra.CallCenter.Resources
 
 						for (int k = 0; k < info.Tasks.Count; k++)
 						{
-							CGuidString task = info.Tasks[k] as CGuidString;
+							CGuidString task = info.Tasks[k];
 							cnt++;
 
 							if (!m_ItemsInFilterBoxHash.Contains(task.Id))
@@ -1268,7 +1268,7 @@ namespace galriTra.CallCenter.Resources
 
 						for (int i = 0; i < m_ProjectList.Count; i++)
 						{
-							TaskProject info = m_ProjectList[i] as TaskProject;
+							TaskProject info = m_ProjectList[i];
 
 							TreeSimpleItemInfo pinfo = new TreeSimpleItemInfo();
 							pinfo.Tag = info.Id;
@@ -1291,7 +1291,7 @@ namespace galriTra.CallCenter.Resources
 
 							for (int k = 0; k < info.Tasks.Count; k++)
 							{
-								CGuidString task = info.Tasks[k] as CGuidString;
+								CGuidString task = info.Tasks[k];
 
 								TreeSimpleItemInfo tinfo = new TreeSimpleItemInfo();
 								tinfo.Tag = task.Id;
@@ -1380,11 +1380,11 @@ namespace galriTra.CallCenter.Resources
 
 				for (int i = 0; i < m_ProjectList.Count; i++)
 				{
-					TaskProject info = m_ProjectList[i] as TaskProject;
+					TaskProject info = m_ProjectList[i];
 					bool act = false;
 					for (int k = 0; k < info.Tasks.Count; k++)
 					{
-						CGuidString task = info.Tasks[k] as CGuidString;
+						CGuidString task = info.Tasks[k];
 
 						if (m_ViewedHash.Contains(task.Id))
 						{
@@ -1565,7 +1565,7 @@ namespace galriTra.CallCenter.Resources
 
 					if (item.Parent != null)
 					{
-						TreeSimpleItemInfo parentproject = (TreeSimpleItemInfo)item.Parent;
+						TreeSimpleItemInfo parentproject = item.Parent;
 						Guid projectid = (Guid)parentproject.Tag;
 
 						// A task's project stays checked while at least one of its tasks is

@@ -648,7 +648,7 @@ namespace galriTra.CallCenter.Resources
         b.Dispose();
 
         bg.SmoothingMode = SmoothingMode.AntiAlias;
-        bg.TextRenderingHint = (System.Drawing.Text.TextRenderingHint)CGraphic.TextRenderingHint;
+        bg.TextRenderingHint = CGraphic.TextRenderingHint;
 
         // While false, v_Scroll_Scroll ignores Scroll events raised as the bar's range and value
         // are rewritten here, so it does not redraw from inside this method.
@@ -1119,7 +1119,7 @@ namespace galriTra.CallCenter.Resources
           finally
           {
             if (p != null)
-              ((IDisposable)p).Dispose();
+              p.Dispose();
           }
 
         }
@@ -1859,7 +1859,7 @@ namespace galriTra.CallCenter.Resources
         // Bit 8 of KeyState is the Ctrl key. Ctrl gives Copy when the source allows it; anything
         // else gives Move. pBox_DragDrop removes the resource from the source task only when the
         // effect is not Copy.
-        if (((int)e.KeyState & (int)0x8) == (0x8) && (e.AllowedEffect & DragDropEffects.Copy) == DragDropEffects.Copy)
+        if ((e.KeyState & 0x8) == (0x8) && (e.AllowedEffect & DragDropEffects.Copy) == DragDropEffects.Copy)
         {
           e.Effect = DragDropEffects.Copy;
         }

@@ -89,9 +89,9 @@ namespace galriTra.CallCenter.Resources
             // Blends each channel toward white by lp*(1-val/100): at val 0 the colour moves 75% of
             // the way to white, at val 100 it is the base colour. Example: R=100, val=0 gives
             // 100+155*0.75 = 216.
-            int nar = (int)((float)basecolor.R + ((float)255 - (float)basecolor.R) * lp * (1d - val1 / 100d));
-            int nag = (int)((float)basecolor.G + ((float)255 - (float)basecolor.G) * lp * (1d - val1 / 100d));
-            int nab = (int)((float)basecolor.B + ((float)255 - (float)basecolor.B) * lp * (1d - val1 / 100d));
+            int nar = (int)(basecolor.R + (255 - basecolor.R) * lp * (1d - val1 / 100d));
+            int nag = (int)(basecolor.G + (255 - basecolor.G) * lp * (1d - val1 / 100d));
+            int nab = (int)(basecolor.B + (255 - basecolor.B) * lp * (1d - val1 / 100d));
 
             // The clamp to 0..255 keeps Color.FromArgb from throwing on out-of-range channels.
             nar = Math.Min(Math.Max(nar, 0), 255);
@@ -116,9 +116,9 @@ namespace galriTra.CallCenter.Resources
                 val1 = 50;
             }
 
-            int nar = (int)((float)basecolor.R + ((float)255 - (float)basecolor.R) * lp * (1d - val1 / 100d));
-            int nag = (int)((float)basecolor.G + ((float)255 - (float)basecolor.G) * lp * (1d - val1 / 100d));
-            int nab = (int)((float)basecolor.B + ((float)255 - (float)basecolor.B) * lp * (1d - val1 / 100d));
+            int nar = (int)(basecolor.R + (255 - basecolor.R) * lp * (1d - val1 / 100d));
+            int nag = (int)(basecolor.G + (255 - basecolor.G) * lp * (1d - val1 / 100d));
+            int nab = (int)(basecolor.B + (255 - basecolor.B) * lp * (1d - val1 / 100d));
 
             nar = Math.Min(Math.Max(nar, 0), 255);
             nag = Math.Min(Math.Max(nag, 0), 255);
@@ -306,7 +306,7 @@ namespace galriTra.CallCenter.Resources
             double cargeval_n = Math.Min(Math.Max(0, chargeval), 100);
 
             // Example: size 26 at 50% gives Math.Round(13.0) = 13 pixels of fill.
-            int dw = (int)Math.Round((double)hgt * cargeval_n / 100, 0);
+            int dw = (int)Math.Round(hgt * cargeval_n / 100, 0);
 
             if (dw < 3) dw++;
 
@@ -382,7 +382,7 @@ namespace galriTra.CallCenter.Resources
 
             if (drawcharge)
             {
-                int size = (int)22 + 4;
+                int size = 22 + 4;
                 DrawChargeBar(g, new Point(x, y), size, charge, 7f);
                 left_right_space = size + 4;
             }

@@ -461,10 +461,10 @@ namespace galriTra.CallCenter.Statistics
                                     ((lanvariaCheckBox)o).RectColor = ClientColors.c_MainColor[(int)m_ColorGroup];
                                     ((lanvariaCheckBox)o).MarkColor = ClientColors.c_MainColor[(int)m_ColorGroup];
                                     ((lanvariaCheckBox)o).CheckByRow = true;
-                                    ((CheckBox)((lanvariaCheckBox)o)).ThreeState = true;
+                                    ((lanvariaCheckBox)o).ThreeState = true;
                                     if (fi.FilterElement is int)
                                     {
-                                        ((CheckBox)((lanvariaCheckBox)o)).CheckState = (CheckState)(int)fi.FilterElement;
+                                        ((lanvariaCheckBox)o).CheckState = (CheckState)(int)fi.FilterElement;
                                     }
                                     break;
                                 case EFilterType.Operator:
@@ -985,7 +985,7 @@ namespace galriTra.CallCenter.Statistics
                         }
                         break;
                     case EFilterType.StringText:
-                        fi.FilterElement = c.Text as string;
+                        fi.FilterElement = c.Text;
                         break;
                     case EFilterType.DoubleNumber:
                         {
@@ -1005,27 +1005,27 @@ namespace galriTra.CallCenter.Statistics
                         fi.FilterElement = ((c as lanvariaComboBox2).SelectedItem as CDateTimeGuidStringIntFloat).GuidParam;
                         break;
                     case EFilterType.CheckBoxCounter:
-                        fi.FilterElement = (c as lanvariaCheckBox).Checked as object;
+                        fi.FilterElement = (c as lanvariaCheckBox).Checked;
                         break;
                     case EFilterType.BoolCounter:
                         // CheckState is stored as an int (Unchecked 0, Checked 1, Indeterminate
                         // 2), the same form BuildFilter casts back to CheckState.
-                        fi.FilterElement = (int)((CheckBox)(c as lanvariaCheckBox)).CheckState as object;
+                        fi.FilterElement = (int)(c as lanvariaCheckBox).CheckState;
                         break;
                     case EFilterType.DateStart:
-                        fi.FilterElement = (DateTime)(c as lanvariaCalendarComboBox).DateStart;
+                        fi.FilterElement = (c as lanvariaCalendarComboBox).DateStart;
                         break;
                     case EFilterType.Time:
-                        var cur6 = (DateTime)(c as lanvariaTimeComboBox).TimeStart;
+                        var cur6 = (c as lanvariaTimeComboBox).TimeStart;
                         // Only hour and minute are kept, on 1 January 1900, so 14:37:52 is stored
                         // as 1900-01-01 14:37:00. That date lies inside the SqlDateTime range,
                         // which starts in 1753.
                         cur6 = new DateTime(1900, 1, 1, cur6.Hour, cur6.Minute, 0);
                         SqlDateTime sqlTime6 = new SqlDateTime(cur6);
-                        fi.FilterElement = (DateTime)sqlTime6.Value;
+                        fi.FilterElement = sqlTime6.Value;
                         break;
                     case EFilterType.DateTimeStart:
-                        fi.FilterElement = (DateTime)(c as lanvariaCalendarComboBox).DateStart;
+                        fi.FilterElement = (c as lanvariaCalendarComboBox).DateStart;
                         // кладем его для того чтобы потом его использовать получения второго контрола Окончания
                         st.Push(c as lanvariaCalendarComboBox);
                         break;
@@ -1036,7 +1036,7 @@ namespace galriTra.CallCenter.Statistics
                             // the stack used in BuildFilter. An empty stack throws and is reported
                             // as a missing end field.
                             c = st.Pop() as lanvariaCalendarComboBox;
-                            fi.FilterElement = (DateTime)(c as lanvariaCalendarComboBox).DateStop;
+                            fi.FilterElement = (c as lanvariaCalendarComboBox).DateStop;
                             // Gives back the index taken at the top of the loop, since this item
                             // has no control of its own.
                             index--;
@@ -1049,12 +1049,12 @@ namespace galriTra.CallCenter.Statistics
                         }
                         break;
                     case EFilterType.TimeStart:
-                        var cur = (DateTime)(c as lanvariaTimeComboBox).TimeStart;
+                        var cur = (c as lanvariaTimeComboBox).TimeStart;
                         // Same normalisation as for Time: the date becomes 1 January 1900 and
                         // seconds are dropped.
                         cur = new DateTime(1900, 1, 1, cur.Hour, cur.Minute, 0);
                         SqlDateTime sqlTime = new SqlDateTime(cur);
-                        fi.FilterElement = (DateTime)sqlTime.Value;
+                        fi.FilterElement = sqlTime.Value;
                         // кладем его для того чтобы потом его использовать получения второго контрола Окончания
                         st.Push(c as lanvariaTimeComboBox);
                         break;
@@ -1062,12 +1062,12 @@ namespace galriTra.CallCenter.Statistics
                         try
                         {
                             c = st.Pop() as lanvariaTimeComboBox;
-                            var curTime = (DateTime)(c as lanvariaTimeComboBox).TimeStop;
+                            var curTime = (c as lanvariaTimeComboBox).TimeStop;
                             // The end time is normalised the same way as the start, so both sides
                             // of the interval share the 1900 date.
                             curTime = new DateTime(1900, 1, 1, curTime.Hour, curTime.Minute, 0);
                             SqlDateTime sqlTimeStop = new SqlDateTime(curTime);
-                            fi.FilterElement = (DateTime)sqlTimeStop.Value;
+                            fi.FilterElement = sqlTimeStop.Value;
                             // Gives back the index taken at the top of the loop, since the time
                             // end item has no control of its own.
                             index--;

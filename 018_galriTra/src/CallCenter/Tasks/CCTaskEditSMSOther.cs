@@ -182,7 +182,7 @@ namespace galriTra.CallCenter.Tasks
 				// Saving is allowed only when edit mode is on and the task is either newly created
 				// or the user holds the task-edit privilege. Button tag 1 is the save button.
 				bEnabled = bEnabled && m_Task != null && (m_Task.IsJustCreated || m_Task.UserPrivileges.Contains(PolicyConstants.PrivilegeId_TaskEdit));
-				buttonBar.ChangeButtonEnable(1, (bool)bEnabled);
+				buttonBar.ChangeButtonEnable(1, bEnabled);
 				// The items must be rebuilt before values are written, because SetTaskInfo finds
 				// each control by its label and does nothing if the label is missing.
 				RefreshSL();
@@ -199,7 +199,7 @@ namespace galriTra.CallCenter.Tasks
 			set
 			{
 				m_EditMode = value;
-				buttonBar.ChangeButtonEnable(1, (bool)value);
+				buttonBar.ChangeButtonEnable(1, value);
 			}
 		}
 		#region Методы

@@ -170,7 +170,7 @@ namespace galriTra.CallCenter.Tasks
 			{
 				if (f.ShowDialog(this) != DialogResult.OK) return;
 				int type = f.SelectedType;
-				CommonTask t = type >= 2 ? (CommonTask)new TextTask() : new Task();
+				CommonTask t = type >= 2 ? new TextTask() : new Task();
 				t.Id = Guid.NewGuid();
 				t.IdProject = projectId;
 				t.Name = f.SelectedName;

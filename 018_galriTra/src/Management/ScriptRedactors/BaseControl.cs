@@ -1096,7 +1096,7 @@ namespace galriTra.Management.ScriptRedactors
             Guid curs = ClientStatic.CursorSet(Cursors.WaitCursor, this);
             try
             {
-                CScriptHandle sh = c_Editor.ScriptH as CScriptHandle;
+                CScriptHandle sh = c_Editor.ScriptH;
                 // The finally block still restores the cursor after this early return.
                 if (sh == null) return;
 
@@ -1303,7 +1303,7 @@ namespace galriTra.Management.ScriptRedactors
             string strRet = "";
             c_Editor.ActiveUserName = "";
             if (ClientStatic.User != null)
-                c_Editor.ActiveUserName = ((CUserGroup)ClientStatic.User).Name;
+                c_Editor.ActiveUserName = ClientStatic.User.Name;
 
             string caddress = c_Editor.ScriptAddress;
 
@@ -1350,7 +1350,7 @@ namespace galriTra.Management.ScriptRedactors
             string name2 = name.Replace(".", "_");
             name2 = name2.Replace("?", "").Replace("*", "").Replace(@"\", "").Replace("/", "").Replace(":", "").Replace("\"", "").Replace("<", "").Replace(">", "").Replace("|", "");
             c_Editor.ActiveUserName = "";
-            if (ClientStatic.User != null) c_Editor.ActiveUserName = ((CUserGroup)ClientStatic.User).Name;
+            if (ClientStatic.User != null) c_Editor.ActiveUserName = ClientStatic.User.Name;
             bool cancelsave = false;
             string localdir = Path.Combine(LanvariaApp.WorkDirectory, ScriptBaseFolder, StaticFunctions.GetDir(m_CurrentEditedScriptType));
             string localpath = Path.Combine(localdir, name2);

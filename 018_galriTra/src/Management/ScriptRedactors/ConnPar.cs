@@ -58,7 +58,7 @@ namespace galriTra.Management.ScriptRedactors
         {
             // Each constructor adds exactly its arguments, so a null argument is stored as a null
             // entry and still counts toward Count.
-            m_SqlDir = (ESQLDirection)dir;
+            m_SqlDir = dir;
             m_Variants.Add(var);
             m_Help = help;
         }
@@ -71,7 +71,7 @@ namespace galriTra.Management.ScriptRedactors
         /// <param name="var2">Вторая переменная запроса, которую можно изменить</param>
         public ConnPar(ESQLDirection dir, string var1, string var2, string help)
         {
-            m_SqlDir = (ESQLDirection)dir;
+            m_SqlDir = dir;
             m_Variants.Add(var1);
             m_Variants.Add(var2);
             m_Help = help;
@@ -86,7 +86,7 @@ namespace galriTra.Management.ScriptRedactors
         /// <param name="var3">Третья переменная запроса, которую можно изменить</param>
         public ConnPar(ESQLDirection dir, string var1, string var2, string var3, string help)
         {
-            m_SqlDir = (ESQLDirection)dir;
+            m_SqlDir = dir;
             m_Variants.Add(var1);
             m_Variants.Add(var2);
             m_Variants.Add(var3);
@@ -103,7 +103,7 @@ namespace galriTra.Management.ScriptRedactors
         /// <param name="var4">Четвертая переменная запроса, которую можно изменить</param>
         public ConnPar(ESQLDirection dir, string var1, string var2, string var3, string var4, string help)
         {
-            m_SqlDir = (ESQLDirection)dir;
+            m_SqlDir = dir;
             m_Variants.Add(var1);
             m_Variants.Add(var2);
             m_Variants.Add(var3);
@@ -122,7 +122,7 @@ namespace galriTra.Management.ScriptRedactors
         /// <param name="var5">Пятая переменная запроса, которую можно изменить</param>
         public ConnPar(ESQLDirection dir, string var1, string var2, string var3, string var4, string var5, string help)
         {
-            m_SqlDir = (ESQLDirection)dir;
+            m_SqlDir = dir;
             m_Variants.Add(var1);
             m_Variants.Add(var2);
             m_Variants.Add(var3);

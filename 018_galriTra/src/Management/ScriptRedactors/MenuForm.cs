@@ -332,7 +332,7 @@ namespace galriTra.Management.ScriptRedactors
                     CMenuPair mp = (CMenuPair)al[i];
                     // A stored target is shown even when it is excluded from the combo choices
                     // above.
-                    GridRow row = new GridRow(mp.Argument.ToString(), (CObject)mp.Object);  
+                    GridRow row = new GridRow(mp.Argument.ToString(), mp.Object);  
                     m_Data.Add(row);                    
                 }
                 Grid.DataSource = m_Data;

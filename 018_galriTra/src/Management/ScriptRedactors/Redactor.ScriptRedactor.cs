@@ -135,7 +135,7 @@ namespace galriTra.Management.ScriptRedactors
                     for (int j = 0; j < mnu.Pairs.Arr.Count; j++)
                     {
                         var pair = mnu.Pairs.Arr[j] as CMenuPair;
-                        var dest = (CObjectH)pair.Object;
+                        var dest = pair.Object;
                         if (dest != null)
                         {//Добавить транслиний между ними
 
@@ -666,13 +666,13 @@ namespace galriTra.Management.ScriptRedactors
                 switch (type)
                 {
                     case EScriptType.IVR:
-                        m_ScriptH = (CScriptHandle)new CIVRScript();
+                        m_ScriptH = new CIVRScript();
                         break;
                     case EScriptType.Talk:
-                        m_ScriptH = (CScriptHandle)new CTalkScript();
+                        m_ScriptH = new CTalkScript();
                         break;
                     case EScriptType.SVC:
-                        m_ScriptH = (CScriptHandle)new CSVCScript();
+                        m_ScriptH = new CSVCScript();
                         break;
                 }
                 InitProperties(type);

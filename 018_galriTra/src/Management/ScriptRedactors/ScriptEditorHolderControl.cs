@@ -135,7 +135,7 @@ namespace galriTra.Management.ScriptRedactors
 
 		private Form CurrentPanel
 		{
-			get { return m_ScriptType == EScriptType.SVC ? (Form)m_PanelSVC : (Form)m_PanelTalk; }
+			get { return m_ScriptType == EScriptType.SVC ? m_PanelSVC : m_PanelTalk; }
 		}
 
 		private void ShowObjectForm()

@@ -538,7 +538,7 @@ namespace galriTra.Management.ScriptRedactors
                     w = h * m_FieldRect.Width / m_FieldRect.Height;
                 }
 
-                float zoom = (float) w / (float) m_FieldRect.Width;
+                float zoom = (float) w / m_FieldRect.Width;
                 System.Drawing.Bitmap bmpscheme = new Bitmap(w, h, pf);
 
                 Graphics graph = Graphics.FromImage(bmpscheme);
@@ -685,7 +685,7 @@ namespace galriTra.Management.ScriptRedactors
                         // Both sides are scaled by the square root of the ratio, so the area lands
                         // near the cap and the aspect stays the same. For example, a 20000 x 10000
                         // field (200M pixels) gives zoom ≈ 0.707 and about 14142 x 7071.
-                        zoom = (float)Math.Sqrt((double)maximagesize/(double)totalsize);
+                        zoom = (float)Math.Sqrt((double)maximagesize/totalsize);
                         newW = (int) (m_FieldRect.Width*zoom);
                         newH = (int) (m_FieldRect.Height*zoom);
                     }

@@ -125,7 +125,7 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
 
       // Measuring again in the chosen box returns the size actually drawn, and charWidth and
       // charHeight report how much text fitted.
-      MaxSize = new SizeF((float)wx, (float)hy);
+      MaxSize = new SizeF(wx, hy);
       CharSize = G.MeasureString(roms, m_LineSignFnt, MaxSize, ClientStatic.SF_CenterCenter,
         out charWidth, out charHeight);
 
@@ -187,7 +187,7 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
 
     // Slope and intercept of the line through P1 and P2 in screen coordinates; a vertical line
     // divides by zero here, and float division gives infinity.
-    float alfa = (float)(P2.Y - P1.Y) / (float)(P2.X - P1.X);
+    float alfa = (float)(P2.Y - P1.Y) / (P2.X - P1.X);
     float b = P1.Y - alfa * P1.X;
 
     // Each edge test moves P1 onto that edge along the line. Only P1 is clipped; P2 is drawn where

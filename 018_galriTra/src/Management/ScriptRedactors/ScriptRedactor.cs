@@ -452,12 +452,12 @@ namespace galriTra.Management.ScriptRedactors
 				Y1 = Y1 - Y + 1;
 				Y = Y - Y + 1;
 			}
-			if (Math.Max((float)(X + m_ObjectSizeX), (float)(X1 + sz.Width)) > m_FieldRect.Right)
+			if (Math.Max(X + m_ObjectSizeX, (float)(X1 + sz.Width)) > m_FieldRect.Right)
 			{
 				X = X - Math.Max(X + m_ObjectSizeX, X1 + (int)sz.Width) + m_FieldRect.Right;
 				X1 = X1 - Math.Max(X + m_ObjectSizeX, X1 + (int)sz.Width) + m_FieldRect.Right;
 			}
-			if (Math.Max((float)(Y + m_ObjectSizeY), (float)(Y1 + sz.Height)) > m_FieldRect.Bottom)
+			if (Math.Max(Y + m_ObjectSizeY, (float)(Y1 + sz.Height)) > m_FieldRect.Bottom)
 			{
 				Y = Y - Math.Max(Y + m_ObjectSizeY, Y1 + (int)sz.Height) + m_FieldRect.Bottom;
 				Y1 = Y1 - Math.Max(Y + m_ObjectSizeY, Y1 + (int)sz.Height) + m_FieldRect.Bottom;
@@ -712,7 +712,7 @@ namespace galriTra.Management.ScriptRedactors
 				}
 				else
 				{
-					float fk = (float)(pt2.Y - pt1.Y) / (float)(pt2.X - pt1.X);
+					float fk = (float)(pt2.Y - pt1.Y) / (pt2.X - pt1.X);
 					AngleRotation = Math.Atan(fk);
 					AngleRotation = AngleRotation * 180 / Math.PI;
 

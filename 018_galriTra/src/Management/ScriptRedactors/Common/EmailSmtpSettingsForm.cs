@@ -561,8 +561,8 @@ namespace galriTra.Management.ScriptRedactors.Common
 			chUseSSLAuthorization.Checked = m_Selected.UseSSLAuthorization;
 			// A null login shows as an empty string; a CArgument is put in as the edit value
 			// itself, which the TextChanged handlers use to tell a script value from typed text.
-			txtLogin.EditValue = m_Selected.SMTPLogin == null ? (object)"" : m_Selected.SMTPLogin;
-			txtPassword.EditValue = m_Selected.SMTPPassword == null ? (object)"" : m_Selected.SMTPPassword;
+			txtLogin.EditValue = m_Selected.SMTPLogin == null ? "" : m_Selected.SMTPLogin;
+			txtPassword.EditValue = m_Selected.SMTPPassword == null ? "" : m_Selected.SMTPPassword;
 
 			ProxyPanel.Visible = (sendtypeindex == 1);
 
