@@ -1020,12 +1020,12 @@ namespace galriTra.CallCenter.Statistics {
 
             f.Task.Clear();
             foreach (TreeSimpleItemInfo ti in this.cbxTask.GetCheckedItems()) {
-                f.Task.Add((Guid)(ti.Tag as CDateTimeGuidStringIntFloat).GuidParam);
+                f.Task.Add((ti.Tag as CDateTimeGuidStringIntFloat).GuidParam);
             }
 
             f.Operator.Clear();
             foreach (TreeSimpleItemInfo ti in this.cbxOperator.GetCheckedItems()) {
-                f.Operator.Add((Guid)(ti.Tag as CDateTimeGuidStringIntFloat).GuidParam);
+                f.Operator.Add((ti.Tag as CDateTimeGuidStringIntFloat).GuidParam);
             }
 
             f.Line.Clear();
@@ -1923,7 +1923,7 @@ namespace galriTra.CallCenter.Statistics {
                     e.DisplayText = "0";
                 }
             }
-            else if ((object)e.Column == (object)this.colType && e.Value != null &&
+            else if (e.Column == this.colType && e.Value != null &&
                      e.Value is int) {
                 int intVal = (int)e.Value;
                 if (intVal == 1) {
@@ -2026,7 +2026,7 @@ namespace galriTra.CallCenter.Statistics {
                     // for the note icon on the right, then shrunk by 2 on each side to 8x8. In a
                     // 45-pixel-wide, 20-pixel-high cell it starts at Left+16-7+2 = Left+11 and
                     // Top+4+2 = Top+6.
-                    Rectangle rp = new Rectangle(e.Bounds.Left + ((int)e.Bounds.Width - dw) / 2, e.Bounds.Top + ((int)e.Bounds.Height - dh) / 2, dw, dh);
+                    Rectangle rp = new Rectangle(e.Bounds.Left + (e.Bounds.Width - dw) / 2, e.Bounds.Top + (e.Bounds.Height - dh) / 2, dw, dh);
                     rp.Offset(-7, 0);
                     rp.Inflate(-2, -2);
                     System.Drawing.Brush brr;
@@ -2076,7 +2076,7 @@ namespace galriTra.CallCenter.Statistics {
                     // The note icon is centred in the cell and then moved 7 pixels right,
                     // mirroring the circle's offset to the left, so both fit side by side in one
                     // cell.
-                    Rectangle dr = new Rectangle(e.Bounds.Left + ((int)e.Bounds.Width - iw) / 2, e.Bounds.Top + ((int)e.Bounds.Height - ih) / 2, iw, ih);
+                    Rectangle dr = new Rectangle(e.Bounds.Left + (e.Bounds.Width - iw) / 2, e.Bounds.Top + (e.Bounds.Height - ih) / 2, iw, ih);
                     dr.Offset(7, 0);
                     if (Comm)
                         galriTra.Controls.CGraphic.DrawResourceImage(e.Graphics, img, dr);
@@ -2117,7 +2117,7 @@ namespace galriTra.CallCenter.Statistics {
                             iw = img.Width;
                         }
 
-                        Rectangle dr = new Rectangle(e.Bounds.Left + ((int)e.Bounds.Width - iw) / 2, e.Bounds.Top + ((int)e.Bounds.Height - ih) / 2, iw, ih);
+                        Rectangle dr = new Rectangle(e.Bounds.Left + (e.Bounds.Width - iw) / 2, e.Bounds.Top + (e.Bounds.Height - ih) / 2, iw, ih);
                         galriTra.Controls.CGraphic.DrawResourceImage(e.Graphics, img, dr);
                     }
                     e.Handled = true;
