@@ -46,10 +46,10 @@ namespace galriTra.CallCenter.Tasks
 			if (ClientStatic.User.RightIsSet("CCTasks_Save"))
 			{
 				buttonText = Lang.Get("cli.buttons.save", "Сохранить");
-				buttonBar.RightButtons.Add(new ButtonProperty(buttonText, "F2", Keys.F2, (int)1));
+				buttonBar.RightButtons.Add(new ButtonProperty(buttonText, "F2", Keys.F2, 1));
 			}
 			buttonText = Lang.Get("cli.buttons.cancel", "Отмена");
-			buttonBar.RightButtons.Add(new ButtonProperty(buttonText, "Esc", Keys.Escape, (int)2));
+			buttonBar.RightButtons.Add(new ButtonProperty(buttonText, "Esc", Keys.Escape, 2));
 			buttonBar.OnButtonPressed += new ButtonPressed_handler(buttonBar_OnButtonPressed);
 
 
@@ -942,7 +942,7 @@ namespace galriTra.CallCenter.Tasks
 				SetVal(folder, langString, m_Task.Parameters.MaxEffortCountBusy);
 
 				langString = Lang.Get(langPref + "notrespondpause", "Пауза при сигнале «Не отвечает»:");
-				SetVal(folder, langString, (int)(m_Task.Parameters.PauseWhenNotRespond / 60));
+				SetVal(folder, langString, m_Task.Parameters.PauseWhenNotRespond / 60);
 				langString = Lang.Get(langPref + "notrespondattemptcount", "Число попыток при «Не отвечает»:");
 				SetVal(folder, langString, m_Task.Parameters.MaxEffortCountNotRespond);
 
