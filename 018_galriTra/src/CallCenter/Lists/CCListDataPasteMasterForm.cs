@@ -625,8 +625,8 @@ namespace galriTra.CallCenter.Lists
 					DataRow dataRow = this.m_Table.NewRow();
 					foreach (DictionaryEntry dictionaryEntry in this.m_ColumnsMapping)
 					{
-						int num = (int)dictionaryEntry.Key;
-						string text = (this.m_ImportArray[i, num] == null) ? "" : this.m_ImportArray[i, num].ToString();
+						int column = (int)dictionaryEntry.Key;
+						string text = (this.m_ImportArray[i, column] == null) ? "" : this.m_ImportArray[i, column].ToString();
 						// If two pasted columns map to the same target, whichever entry the
 						// Hashtable enumerates later wins.
 						dataRow[dictionaryEntry.Value as string] = text;

@@ -1014,7 +1014,7 @@ namespace galriTra.CallCenter.Reports
                         }
 
                         diagCircle.Items.Clear();
-                        foreach (object[] obj1 in resultList)
+                        foreach (object[] row in resultList)
                         {
                             string xitem = "";
                             if (formObjectType == EFormObject.pklfCheckBox)
@@ -1022,18 +1022,18 @@ namespace galriTra.CallCenter.Reports
                                 // The first column must be a boxed long. A boxed int 0 would not
                                 // equal (long)0, and the label would stay empty. Values other than
                                 // 0 and 1 also get an empty label.
-                                if (obj1[0].Equals((long)0))
+                                if (row[0].Equals((long)0))
                                 {
                                     xitem = Lang.Get(m_LangPref + "rCheckNotSet", "Нет");
                                 }
-                                else if (obj1[0].Equals((long)1))
+                                else if (row[0].Equals((long)1))
                                 {
                                     xitem = Lang.Get(m_LangPref + "rCheckSet", "Да");
                                 }
                             }
                             else
                             {
-                                long ElementId = (long)obj1[0];
+                                long ElementId = (long)row[0];
                                 xitem = Lang.Get(m_LangPref + "rElement", "Элемент: {0}");
                                 xitem = string.Format(xitem, ElementId);
                                 // The value is used as an index into the field's subscription
@@ -1049,7 +1049,7 @@ namespace galriTra.CallCenter.Reports
                                     }
                                 }
                             }
-                            float xvalue = (int)obj1[1];
+                            float xvalue = (int)row[1];
                             lanvariaCircleDiagrammItem newItem = new lanvariaCircleDiagrammItem(xitem, xvalue);
                             diagCircle.Items.Add(newItem);
                         }
@@ -1072,12 +1072,12 @@ namespace galriTra.CallCenter.Reports
                         }
 
                         diagHisto.Items.Clear();
-                        foreach (object[] obj1 in resultList)
+                        foreach (object[] row in resultList)
                         {
                             string xitem = "";
                             if (formObjectType == EFormObject.pklfDateBox)
                             {
-                                long ElementIndex = (long)obj1[0];
+                                long ElementIndex = (long)row[0];
                                 // The stored value is read as a Windows file time: 100 ns ticks
                                 // since 1601-01-01 UTC, shown as a local short date in the current
                                 // culture.
@@ -1086,11 +1086,11 @@ namespace galriTra.CallCenter.Reports
                             }
                             else if (formObjectType == EFormObject.pklfSpinBox)
                             {
-                                xitem = obj1[0].ToString();
+                                xitem = row[0].ToString();
                             }
                             else
                             {
-                                long ElementId = (long)obj1[0];
+                                long ElementId = (long)row[0];
                                 xitem = Lang.Get(m_LangPref + "rElement", "Элемент: {0}");
                                 xitem = string.Format(xitem, ElementId);
                                 if (ElementId < SecondList.Count)
@@ -1102,7 +1102,7 @@ namespace galriTra.CallCenter.Reports
                                     }
                                 }
                             }
-                            float xvalue = (int)obj1[1];
+                            float xvalue = (int)row[1];
                             lanvariaHistogrammItem newItem = new lanvariaHistogrammItem(xitem, xvalue);
                             diagHisto.Items.Add(newItem);
                         }

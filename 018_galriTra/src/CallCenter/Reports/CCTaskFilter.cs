@@ -427,17 +427,17 @@ namespace galriTra.CallCenter.Reports {
         private void pnlFilter_Resize(object sender, EventArgs e) {
             this.pnlFilter.SuspendLayout();
             base.SuspendLayout();
-            int num = 10;
+            int margin = 10;
             this.btnShow.Width = 0x60;
-            this.btnShow.Left = (this.pnlShowHide.Width - this.btnShow.Width) - num;
-            this.btnShowHide.Left = (this.pnlShowHide.Width - this.btnShowHide.Width) - num;
+            this.btnShow.Left = (this.pnlShowHide.Width - this.btnShow.Width) - margin;
+            this.btnShowHide.Left = (this.pnlShowHide.Width - this.btnShowHide.Width) - margin;
             // Two halves share what is left beside btnShow. Example: a width of 608 gives (608 -
             // 96 - 20 + 2) / 2 = 247 for each panel, and cbxTasks gets 494 - 88 = 406.
-            int num2 = (((this.pnlShowHide.Size.Width - this.btnShow.Width) - (num * 2)) + 2) / 2;
+            int halfWidth = (((this.pnlShowHide.Size.Width - this.btnShow.Width) - (margin * 2)) + 2) / 2;
             try {
-                this.pnlLeft.Width = num2;
-                this.pnlRight.Width = num2;
-                this.cbxTasks.Width = (num2 * 2) - this.cbxTasks.Left;
+                this.pnlLeft.Width = halfWidth;
+                this.pnlRight.Width = halfWidth;
+                this.cbxTasks.Width = (halfWidth * 2) - this.cbxTasks.Left;
             }
             finally {
                 this.pnlFilter.ResumeLayout();
@@ -656,16 +656,16 @@ namespace galriTra.CallCenter.Reports {
             if (this.oldSelectedIndex >= 0) {
                 selectedItemGuid = (this.cbxTasks.SelectedItem as CGuidString).Id;
             }
-            int num2 = -1;
+            int itemIndex = -1;
             this.cbxTasks.Properties.Items.BeginUpdate();
             // The list is refetched on every popup. The previous selection is found again by Id,
             // not by position.
             List<CGuidString> itemsGS = ClientStatic.CP.CallTask_GetViewedGS(true);
             this.cbxTasks.Properties.Items.Clear();
             foreach (CGuidString str in itemsGS) {
-                num2++;
+                itemIndex++;
                 if (str.Id == selectedItemGuid) {
-                    index = num2;
+                    index = itemIndex;
                 }
                 this.cbxTasks.Properties.Items.Add(str);
             }
@@ -690,9 +690,9 @@ namespace galriTra.CallCenter.Reports {
                         // Captured before SetFrame changes m_ActiveControl. When the statistics
                         // view was already active, SetFrame does not call ClientShow, so it is
                         // called here.
-                        bool flag = this.m_ActiveControl is CCTaskStat;
+                        bool wasTaskStat = this.m_ActiveControl is CCTaskStat;
                         this.SetFrame(1, this.m_TaskId, "");
-                        if (flag) {
+                        if (wasTaskStat) {
                             this.taskStat.ClientShow();
                         }
                     }

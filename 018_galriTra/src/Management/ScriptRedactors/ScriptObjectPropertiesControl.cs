@@ -447,8 +447,8 @@ namespace galriTra.Management.ScriptRedactors
 		{
 			// Tag is unboxed straight to int, so only the integer tags added in the constructor
 			// are expected.
-			int num = (int)Tag;
-			switch (num)
+			int button = (int)Tag;
+			switch (button)
 			{
 			case 0:
 				// Saves before OnExit fires, so the exit handler sees the committed properties.
@@ -500,9 +500,9 @@ namespace galriTra.Management.ScriptRedactors
 								// Any exception from ShowDialog is reported as a too-fast repeated
 								// press of the preview button. The finally block still disposes
 								// the preview form.
-								string text2 = "Слишком быстрое повторное нажатие кнопки «Просмотр»\nПовторите попытку";
-								text2 = Lang.Get(this.m_LangPref + "notify.toofastpreview", text2);
-								ClientStatic.Notify.ShowWarning(text2);
+								string message = "Слишком быстрое повторное нажатие кнопки «Просмотр»\nПовторите попытку";
+								message = Lang.Get(this.m_LangPref + "notify.toofastpreview", message);
+								ClientStatic.Notify.ShowWarning(message);
 							}
 							finally
 							{
@@ -528,8 +528,8 @@ namespace galriTra.Management.ScriptRedactors
 								if (cpluginInfo.Id == id)
 								{
 									int defaultRegLoadType = PluginWrapper.DefaultRegLoadType;
-									string text5 = Path.Combine(PluginWrapper.BasePath, cpluginInfo.Path);
-									pluginLoader = PluginWrapper.GetPluginLoader(text5, defaultRegLoadType, (int)cpluginInfo.LogMode);
+									string pluginPath = Path.Combine(PluginWrapper.BasePath, cpluginInfo.Path);
+									pluginLoader = PluginWrapper.GetPluginLoader(pluginPath, defaultRegLoadType, (int)cpluginInfo.LogMode);
 									if (pluginLoader != null)
 									{
 										break;
@@ -537,9 +537,9 @@ namespace galriTra.Management.ScriptRedactors
 									// A plugin whose id matched but failed to load ends here with
 									// its own warning, so the "not registered" warning below is
 									// never shown for it.
-									string text6 = "Модуль не удалось загрузить.\nПодробно в plugin-логе.";
-									text6 = Lang.Get(this.m_LangPref + "notify.loaderror", text6);
-									ClientStatic.Notify.ShowWarning(text6);
+									string message = "Модуль не удалось загрузить.\nПодробно в plugin-логе.";
+									message = Lang.Get(this.m_LangPref + "notify.loaderror", message);
+									ClientStatic.Notify.ShowWarning(message);
 									return;
 								}
 							}
@@ -547,9 +547,9 @@ namespace galriTra.Management.ScriptRedactors
 						// Still null here only when no plugin info had this id.
 						if (pluginLoader == null)
 						{
-							string text7 = "Модуль не зарегистрирован";
-							text7 = Lang.Get(this.m_LangPref + "notify.notregistered", text7);
-							ClientStatic.Notify.ShowWarning(text7);
+							string message = "Модуль не зарегистрирован";
+							message = Lang.Get(this.m_LangPref + "notify.notregistered", message);
+							ClientStatic.Notify.ShowWarning(message);
 							return;
 						}
 						// The plugin's designer gets the plugin id (Guid in its default string
@@ -571,11 +571,11 @@ namespace galriTra.Management.ScriptRedactors
 			case 3:
 				if (this.m_CurrentCtrl != null && (EObjectH)this.m_SelectedObject.Type2 == EObjectH.DlgWebForm && this.m_CurrentCtrl == this.m_WebDesignerCtrl)
 				{
-					string text3 = Lang.Get("cli.buttons.consistence", "Содержимое");
+					string contentsCaption = Lang.Get("cli.buttons.consistence", "Содержимое");
 					// Switches to source view only while the mode button still has its default
 					// caption. Once UpdateModeButtonText changes the caption, pressing the button
 					// does nothing here.
-					if (this.BPMode.Name == text3)
+					if (this.BPMode.Name == contentsCaption)
 					{
 						this.m_WebDesignerCtrl.BrowserMode = EBrowserModes.Sources;
 					}

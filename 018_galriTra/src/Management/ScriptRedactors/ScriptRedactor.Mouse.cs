@@ -734,11 +734,11 @@ namespace galriTra.Management.ScriptRedactors
 					if (cn.Length > FirstName.Length)
 						if (cn.Substring(0, FirstName.Length) == FirstName)
 						{
-							int num;
+							int number;
 							try
 							{
-								num = int.Parse(cn.Substring(FirstName.Length, cn.Length - FirstName.Length));
-								if (num > maxsize) maxsize = num;
+								number = int.Parse(cn.Substring(FirstName.Length, cn.Length - FirstName.Length));
+								if (number > maxsize) maxsize = number;
 							}
 							catch{}
 						}
