@@ -152,8 +152,7 @@ namespace galriTra.CallCenter.Lists
             if (!gridColumns.IsValidRowHandle(nSelectedRowNum))
                 return null;
 
-            CColumnProperty cp = gridColumns.GetRow(nSelectedRowNum) as CColumnProperty;
-            return cp;
+            return gridColumns.GetRow(nSelectedRowNum) as CColumnProperty;
         }
 
         /// <summary>

@@ -819,8 +819,7 @@ namespace galriTra.CallCenter.Resources
       int red = (int)(c1.R + (255 - c1.R) * part * (1 - doneVal / 100));
       int green = (int)(c1.G + (255 - c1.G) * part * (1 - doneVal / 100));
       int blue = (int)(c1.B + (255 - c1.B) * part * (1 - doneVal / 100));
-      Color c = Color.FromArgb(red, green, blue);
-      return c;
+      return Color.FromArgb(red, green, blue);
     }
 
     private void DrawColumn2(Graphics g, int top, double charge)

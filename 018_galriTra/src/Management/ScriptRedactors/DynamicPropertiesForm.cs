@@ -107,8 +107,7 @@ namespace galriTra.Management.ScriptRedactors
                 return 0;
             }
             public DateTime ToDateTime(IFormatProvider provider){
-                DateTime a=new DateTime();
-                return a;
+                return new DateTime();
             }
             public Single ToSingle(IFormatProvider provider) {
                 return 0;
