@@ -95,8 +95,7 @@ namespace galriTra.CallCenter.Resources
             G = Math.Min(Math.Max(G, 0), 255);
             B = Math.Min(Math.Max(B, 0), 255);
 
-            Color ColorU = Color.FromArgb(R, G, B);
-            return ColorU;
+            return Color.FromArgb(R, G, B);
         }
 
         /// <summary>
@@ -120,8 +119,7 @@ namespace galriTra.CallCenter.Resources
             G = Math.Min(Math.Max(G, 0), 255);
             B = Math.Min(Math.Max(B, 0), 255);
 
-            Color ColorU = Color.FromArgb(R, G, B);
-            return ColorU;
+            return Color.FromArgb(R, G, B);
         }
 
         /// <summary>
