@@ -78,20 +78,20 @@ namespace galriTra.CallCenter.Resources
 
             // Percent outside 0..100 is logged and replaced by 50, so the blend factor stays
             // within 0..1.
-            double val1 = val;
+            double percent = val;
 
-            if (val1 > 100 || val1 < 0)
+            if (percent > 100 || percent < 0)
             {
-                ClientStatic.Log(String.Format("Wrong percent value: {0} -> 50", val1));
-                val1 = 50;
+                ClientStatic.Log(String.Format("Wrong percent value: {0} -> 50", percent));
+                percent = 50;
             }
 
             // Blends each channel toward white by lp*(1-val/100): at val 0 the colour moves 75% of
             // the way to white, at val 100 it is the base colour. Example: R=100, val=0 gives
             // 100+155*0.75 = 216.
-            int nar = (int)(basecolor.R + (255 - basecolor.R) * lp * (1d - val1 / 100d));
-            int nag = (int)(basecolor.G + (255 - basecolor.G) * lp * (1d - val1 / 100d));
-            int nab = (int)(basecolor.B + (255 - basecolor.B) * lp * (1d - val1 / 100d));
+            int nar = (int)(basecolor.R + (255 - basecolor.R) * lp * (1d - percent / 100d));
+            int nag = (int)(basecolor.G + (255 - basecolor.G) * lp * (1d - percent / 100d));
+            int nab = (int)(basecolor.B + (255 - basecolor.B) * lp * (1d - percent / 100d));
 
             // The clamp to 0..255 keeps Color.FromArgb from throwing on out-of-range channels.
             nar = Math.Min(Math.Max(nar, 0), 255);
@@ -108,17 +108,17 @@ namespace galriTra.CallCenter.Resources
         {
             double lp = 0.50;
 
-            double val1 = val;
+            double percent = val;
 
-            if (val1 > 100 || val1 < 0)
+            if (percent > 100 || percent < 0)
             {
-                ClientStatic.Log(String.Format("Wrong percent value: {0} -> 50", val1));
-                val1 = 50;
+                ClientStatic.Log(String.Format("Wrong percent value: {0} -> 50", percent));
+                percent = 50;
             }
 
-            int nar = (int)(basecolor.R + (255 - basecolor.R) * lp * (1d - val1 / 100d));
-            int nag = (int)(basecolor.G + (255 - basecolor.G) * lp * (1d - val1 / 100d));
-            int nab = (int)(basecolor.B + (255 - basecolor.B) * lp * (1d - val1 / 100d));
+            int nar = (int)(basecolor.R + (255 - basecolor.R) * lp * (1d - percent / 100d));
+            int nag = (int)(basecolor.G + (255 - basecolor.G) * lp * (1d - percent / 100d));
+            int nab = (int)(basecolor.B + (255 - basecolor.B) * lp * (1d - percent / 100d));
 
             nar = Math.Min(Math.Max(nar, 0), 255);
             nag = Math.Min(Math.Max(nag, 0), 255);

@@ -1016,13 +1016,13 @@ namespace galriTra.CallCenter.Statistics
                         fi.FilterElement = (c as lanvariaCalendarComboBox).DateStart;
                         break;
                     case EFilterType.Time:
-                        var cur6 = (c as lanvariaTimeComboBox).TimeStart;
+                        var timeOfDay = (c as lanvariaTimeComboBox).TimeStart;
                         // Only hour and minute are kept, on 1 January 1900, so 14:37:52 is stored
                         // as 1900-01-01 14:37:00. That date lies inside the SqlDateTime range,
                         // which starts in 1753.
-                        cur6 = new DateTime(1900, 1, 1, cur6.Hour, cur6.Minute, 0);
-                        SqlDateTime sqlTime6 = new SqlDateTime(cur6);
-                        fi.FilterElement = sqlTime6.Value;
+                        timeOfDay = new DateTime(1900, 1, 1, timeOfDay.Hour, timeOfDay.Minute, 0);
+                        SqlDateTime sqlTimeOfDay = new SqlDateTime(timeOfDay);
+                        fi.FilterElement = sqlTimeOfDay.Value;
                         break;
                     case EFilterType.DateTimeStart:
                         fi.FilterElement = (c as lanvariaCalendarComboBox).DateStart;
@@ -1043,9 +1043,9 @@ namespace galriTra.CallCenter.Statistics
                         }
                         catch
                         {
-                            var msg5 = "Не найдено поле фильтра «Интервал дат (конец)»";
-                            msg5 = Lang.Get(m_LangPref + "notify.dateendnotfound", msg5);
-                            ClientStatic.Notify.ShowError(msg5);
+                            var message = "Не найдено поле фильтра «Интервал дат (конец)»";
+                            message = Lang.Get(m_LangPref + "notify.dateendnotfound", message);
+                            ClientStatic.Notify.ShowError(message);
                         }
                         break;
                     case EFilterType.TimeStart:
@@ -1074,9 +1074,9 @@ namespace galriTra.CallCenter.Statistics
                         }
                         catch
                         {
-                            var msg5 = "Не найдено поле фильтра «Временной интервал (конец)»";
-                            msg5 = Lang.Get(m_LangPref + "notify.timeendnotfound", msg5);
-                            ClientStatic.Notify.ShowError(msg5);
+                            var message = "Не найдено поле фильтра «Временной интервал (конец)»";
+                            message = Lang.Get(m_LangPref + "notify.timeendnotfound", message);
+                            ClientStatic.Notify.ShowError(message);
                         }
                         break;
                     case EFilterType.OperatorSet:

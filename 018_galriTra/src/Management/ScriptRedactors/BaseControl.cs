@@ -804,10 +804,10 @@ namespace galriTra.Management.ScriptRedactors
             }
             else
             {
-                string locmd = FileOperator.GetFileMD5(si.LocalPath);
-                string srvmd = ClientStatic.CP.Files_GetMD5(si.ServerPath, true);
+                string localMd5 = FileOperator.GetFileMD5(si.LocalPath);
+                string serverMd5 = ClientStatic.CP.Files_GetMD5(si.ServerPath, true);
 
-                if (locmd == srvmd)
+                if (localMd5 == serverMd5)
                 {
                     useserverpath = false;
                 }
@@ -1347,32 +1347,32 @@ namespace galriTra.Management.ScriptRedactors
             string s = "";
             // Dots become underscores, and characters not allowed in Windows file names are
             // dropped. For example, "Sales.v2:main" becomes "Sales_v2main".
-            string name2 = name.Replace(".", "_");
-            name2 = name2.Replace("?", "").Replace("*", "").Replace(@"\", "").Replace("/", "").Replace(":", "").Replace("\"", "").Replace("<", "").Replace(">", "").Replace("|", "");
+            string folderName = name.Replace(".", "_");
+            folderName = folderName.Replace("?", "").Replace("*", "").Replace(@"\", "").Replace("/", "").Replace(":", "").Replace("\"", "").Replace("<", "").Replace(">", "").Replace("|", "");
             c_Editor.ActiveUserName = "";
             if (ClientStatic.User != null) c_Editor.ActiveUserName = ClientStatic.User.Name;
             bool cancelsave = false;
             string localdir = Path.Combine(LanvariaApp.WorkDirectory, ScriptBaseFolder, StaticFunctions.GetDir(m_CurrentEditedScriptType));
-            string localpath = Path.Combine(localdir, name2);
+            string localpath = Path.Combine(localdir, folderName);
             string rootjsonpath = Path.Combine(localpath, "root.json");
             // An existing local folder takes precedence. The server is asked only when there is no
             // local folder and a connection exists.
             if (Directory.Exists(localpath))
             {
-                string msg1 = "В списке сценариев уже существует сценарий с таким именем.\n\nВы уверены, что хотите его перезаписать?";
-                msg1 = Lang.Get(m_LangPref + "notify.overwritelocal", msg1);
-                if (lanvariaMB.ShowQuestion(msg1) == DialogResult.Yes)
+                string question = "В списке сценариев уже существует сценарий с таким именем.\n\nВы уверены, что хотите его перезаписать?";
+                question = Lang.Get(m_LangPref + "notify.overwritelocal", question);
+                if (lanvariaMB.ShowQuestion(question) == DialogResult.Yes)
                     cancelsave = false; else cancelsave = true;
             }
             else if (ClientStatic.CP != null)
             {
                 string serverdir = Path.Combine(this.ScriptBaseFolder, StaticFunctions.GetDir(m_CurrentEditedScriptType));
-                string serverpath = Path.Combine(serverdir, name2);
+                string serverpath = Path.Combine(serverdir, folderName);
                 if (ClientStatic.CP.Files_DirectoryExists(serverpath, true))
                 {
-                    string msg1 = "На сервере уже существует сценарий с таким именем.\n\n Вы уверены, что хотите сохранить сценарий с таким же именем?";
-                    msg1 = Lang.Get(m_LangPref + "notify.overwriteserver", msg1);
-                    if (lanvariaMB.ShowQuestion(msg1) == DialogResult.Yes)
+                    string question = "На сервере уже существует сценарий с таким именем.\n\n Вы уверены, что хотите сохранить сценарий с таким же именем?";
+                    question = Lang.Get(m_LangPref + "notify.overwriteserver", question);
+                    if (lanvariaMB.ShowQuestion(question) == DialogResult.Yes)
                         cancelsave = false; else cancelsave = true;
                 }
             }
@@ -1381,7 +1381,7 @@ namespace galriTra.Management.ScriptRedactors
             if (cancelsave)
                 return "";
 
-            this.CurrentOpenedScriptName = name2;
+            this.CurrentOpenedScriptName = folderName;
             if (File.Exists(c_Editor.ScriptAddress))
             {
                 //Сценарий уже ранее хранился в виде отдельного файла
@@ -1414,9 +1414,9 @@ namespace galriTra.Management.ScriptRedactors
                 s = c_Editor.SaveScript();
             }
 
-            FocusModified(name2, c_Editor.ScriptType);
+            FocusModified(folderName, c_Editor.ScriptType);
 
-            string STCRMDpath = Path.Combine(Path.GetDirectoryName(rootjsonpath), name2 + ".xml");
+            string STCRMDpath = Path.Combine(Path.GetDirectoryName(rootjsonpath), folderName + ".xml");
             if (File.Exists(STCRMDpath))
             {
                 try

@@ -1303,8 +1303,8 @@ namespace galriTra.Management.ScriptRedactors
                     // The default hint may begin with '#'. That character is removed before it is
                     // used as the fallback text for the language lookup.
                     string defTxt = CObjectH.GetDefaultHint(type).TrimStart('#');
-                    string lgSttng = "cli.modules.admin.scripts.objects." + ValName + ".hint";
-                    defTxt = lanvaria.Objects.Lang.Get(lgSttng, defTxt);
+                    string langKey = "cli.modules.admin.scripts.objects." + ValName + ".hint";
+                    defTxt = lanvaria.Objects.Lang.Get(langKey, defTxt);
                     this.Hint.SetToolTip(btnP, defTxt);
                 }
                 obj = ScriptRedactor.GetIconByType(type);
@@ -1378,8 +1378,8 @@ namespace galriTra.Management.ScriptRedactors
             int valInt = int.Parse(ValName);
             m_SelectedType = (EObjectH)valInt;
             string defTxt = CObjectH.GetDefaultHint(m_SelectedType).TrimStart('#');
-            string lgSttng = "cli.modules.admin.scripts.objects." + ValName + ".hint";
-            this.lblCaption.Text = lanvaria.Objects.Lang.Get(lgSttng, defTxt);
+            string langKey = "cli.modules.admin.scripts.objects." + ValName + ".hint";
+            this.lblCaption.Text = lanvaria.Objects.Lang.Get(langKey, defTxt);
             
             // Both the old button and the new one are repainted, so the active highlight moves in
             // a single step.

@@ -178,25 +178,25 @@ namespace galriTra.Management.ScriptRedactors
                             }
                             if (!exist)
                             {//Если связи не существует, сцепить объекты
-                                CObjectH temp2 = null;
+                                CObjectH found = null;
                                 // The target is looked up again by Id in ObjectList, because the
                                 // reference held by the pair need not be the instance in the list.
                                 // If no object with that Id exists, the link is cleared instead of
                                 // drawing a line to an object that is not on the canvas.
                                 for (int t = 0; t < m_ScriptH.ObjectList.Count; ++t)
                                 {
-                                    temp2 = m_ScriptH.ObjectList[t] as CObjectH;
-                                    if (temp2.Id == dest.Id) break;
-                                    temp2 = null;
+                                    found = m_ScriptH.ObjectList[t] as CObjectH;
+                                    if (found.Id == dest.Id) break;
+                                    found = null;
                                 }
                                 //Он может не существовать в принципе - при обращении по uid или по номеру вместо меню
-                                if (temp2 == null)
+                                if (found == null)
                                 {//То уд. ссылку
                                     pair.Object = null;
                                 }
                                 else
                                 {
-                                    dest = temp2;
+                                    dest = found;
                                     BuildTransferLine(obj, dest, sence, title, propertyName);
                                 }
                             }
@@ -250,21 +250,21 @@ namespace galriTra.Management.ScriptRedactors
                                 }
                                 if (!exist)
                                 {//Если связи не существует, сцепить объекты
-                                    CObjectH temp2 = null;
+                                    CObjectH found = null;
                                     for (int t = 0; t < m_ScriptH.ObjectList.Count; ++t)
                                     {
-                                        temp2 = m_ScriptH.ObjectList[t] as CObjectH;
-                                        if (temp2.Id == dest.Id) break;
-                                        temp2 = null;
+                                        found = m_ScriptH.ObjectList[t] as CObjectH;
+                                        if (found.Id == dest.Id) break;
+                                        found = null;
                                     }
                                     //Он может не существовать в принципе - при обращении по uid или по номеру вместо меню
-                                    if (temp2 == null)
+                                    if (found == null)
                                     {//То уд. ссылку
                                         pair.RadioObject = null;
                                     }
                                     else
                                     {
-                                        dest = temp2;
+                                        dest = found;
                                         BuildTransferLine(obj, dest, sence, title, propertyName);
                                     }
                                 }
@@ -340,15 +340,15 @@ namespace galriTra.Management.ScriptRedactors
                                     }
                                     if (!exist)
                                     {//Если связи не существует, сцепить объекты
-                                        CObjectH temp2 = null;
+                                        CObjectH found = null;
                                         for (int j = 0; j < m_ScriptH.ObjectList.Count; ++j)
                                         {
-                                            temp2 = m_ScriptH.ObjectList[j] as CObjectH;
-                                            if (temp2.Id == dest.Id) break;
-                                            temp2 = null;
+                                            found = m_ScriptH.ObjectList[j] as CObjectH;
+                                            if (found.Id == dest.Id) break;
+                                            found = null;
                                         }
                                         //Он может не существовать в принципе - при обращении по uid или по номеру вместо меню
-                                        if (temp2 == null)
+                                        if (found == null)
                                         {//То уд. ссылку
                                             // The property is set to null when its target Id is
                                             // not on the canvas, so the dangling transfer is
@@ -357,7 +357,7 @@ namespace galriTra.Management.ScriptRedactors
                                         }
                                         else
                                         {
-                                            dest = temp2;
+                                            dest = found;
                                             BuildTransferLine(obj, dest, sence, title, prop.Name);
                                         }
                                     }

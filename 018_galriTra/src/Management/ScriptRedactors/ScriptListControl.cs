@@ -515,14 +515,14 @@ namespace galriTra.Management.ScriptRedactors
             {
                 // The localized prefix and each name are both lowered, so the prefix check ignores
                 // case.
-                string sspfx = Lang.Get(m_LangPref + "systemscriptprefix", "(Служебный)");
-                sspfx = sspfx.ToLower();
+                string systemScriptPrefix = Lang.Get(m_LangPref + "systemscriptprefix", "(Служебный)");
+                systemScriptPrefix = systemScriptPrefix.ToLower();
                 // The loop walks backwards so that RemoveAt does not shift items that have not
                 // been checked yet.
                 for(int i = ScriptsList.Count - 1;i >= 0;i--)
                 {
                     CScriptInfo sinfo = ScriptsList[i] as CScriptInfo;
-                    if(sinfo != null && sinfo.Name.ToLower().StartsWith(sspfx))
+                    if(sinfo != null && sinfo.Name.ToLower().StartsWith(systemScriptPrefix))
                     {
                         ScriptsList.RemoveAt(i);
                     }

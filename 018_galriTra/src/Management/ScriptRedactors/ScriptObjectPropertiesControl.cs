@@ -75,44 +75,44 @@ namespace galriTra.Management.ScriptRedactors
 							{
 								return this.m_SelectedObject;
 							}
-							CPluginModuleParamData cpluginModuleParamData = null;
+							CPluginModuleParamData pluginProperties = null;
 							if (this.m_CurrentCtrl is PluginPropertyControl)
 							{
-								cpluginModuleParamData = (this.m_CurrentCtrl as PluginPropertyControl).SelectedObject;
+								pluginProperties = (this.m_CurrentCtrl as PluginPropertyControl).SelectedObject;
 							}
 							CObjectHVisualForm cobjectHVisualForm = this.m_SelectedObject as CObjectHVisualForm;
 							if (cobjectHVisualForm != null)
 							{
-								cobjectHVisualForm.Properties = cpluginModuleParamData;
+								cobjectHVisualForm.Properties = pluginProperties;
 							}
 							return this.m_SelectedObject;
 						}
 						else
 						{
-							CPluginModuleParamData cpluginModuleParamData2 = null;
+							CPluginModuleParamData pluginProperties = null;
 							if (this.m_CurrentCtrl is PluginPropertyControl)
 							{
-								cpluginModuleParamData2 = (this.m_CurrentCtrl as PluginPropertyControl).SelectedObject;
+								pluginProperties = (this.m_CurrentCtrl as PluginPropertyControl).SelectedObject;
 							}
 							CObjectHPlugin cobjectHPlugin = this.m_SelectedObject as CObjectHPlugin;
 							if (cobjectHPlugin != null)
 							{
-								cobjectHPlugin.Properties = cpluginModuleParamData2;
+								cobjectHPlugin.Properties = pluginProperties;
 							}
 							return this.m_SelectedObject;
 						}
 					}
 					else
 					{
-						CPluginModuleParamData cpluginModuleParamData3 = null;
+						CPluginModuleParamData pluginProperties = null;
 						if (this.m_CurrentCtrl is PluginPropertyControl)
 						{
-							cpluginModuleParamData3 = (this.m_CurrentCtrl as PluginPropertyControl).SelectedObject;
+							pluginProperties = (this.m_CurrentCtrl as PluginPropertyControl).SelectedObject;
 						}
 						CObjectHDlgPluginForm cobjectHDlgPluginForm = this.m_SelectedObject as CObjectHDlgPluginForm;
 						if (cobjectHDlgPluginForm != null)
 						{
-							cobjectHDlgPluginForm.Properties = cpluginModuleParamData3;
+							cobjectHDlgPluginForm.Properties = pluginProperties;
 						}
 						return this.m_SelectedObject;
 					}

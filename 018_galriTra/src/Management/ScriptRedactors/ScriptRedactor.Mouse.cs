@@ -381,8 +381,8 @@ namespace galriTra.Management.ScriptRedactors
 			            // object2 to the copy of object2.
 			            if (Buffer2.Contains(t.object1) && Buffer2.Contains(t.object2))//Если это линия и ее концы были в буфере
 			            {
-			                int rep10  = Buffer2.IndexOf(t.object1);
-			                int rep2 = Buffer2.IndexOf(t.object2);
+			                int index1  = Buffer2.IndexOf(t.object1);
+			                int index2 = Buffer2.IndexOf(t.object2);
 			                //Создаем новую линию
 			                String pname = t.PropertyName;
 			                // An empty PropertyName falls back to the name derived from the line's
@@ -392,19 +392,19 @@ namespace galriTra.Management.ScriptRedactors
 			                //объекту в PropertyName 
 			                if (pname.StartsWith("Transfer"))
 			                {
-			                    Type tt = SelectedObjects[rep10].GetType();
+			                    Type tt = SelectedObjects[index1].GetType();
 			                    PropertyInfo px = tt.GetProperty(pname);
 			                    if (px != null)
 			                    {
-			                        px.SetValue(SelectedObjects[rep10], (CObject) SelectedObjects[rep2], null);
+			                        px.SetValue(SelectedObjects[index1], (CObject) SelectedObjects[index2], null);
 			                    }
 			                }else if (pname.StartsWith("Pairs"))
 			                {
-			                    Type tt = SelectedObjects[rep10].GetType();
+			                    Type tt = SelectedObjects[index1].GetType();
 			                    PropertyInfo px = tt.GetProperty(pname);
 			                    if (px != null)
 			                    {
-			                        var va = (CMenuPairArray)px.GetValue(SelectedObjects[rep10], null);
+			                        var va = (CMenuPairArray)px.GetValue(SelectedObjects[index1], null);
 			                        // Iterates backwards so that RemoveAt in the one-end case and
 			                        // replacement here both stay index-safe.
 			                        for (int i2=va.Arr.Count-1;i2 >= 0;i2--)
@@ -412,45 +412,45 @@ namespace galriTra.Management.ScriptRedactors
 			                            var xx = (CMenuPair) va.Arr[i2];
 			                            if (xx.Object.Id == t.object2.Id) 
 			                            {
-			                                xx.Object = (CObjectH)SelectedObjects[rep2];
+			                                xx.Object = (CObjectH)SelectedObjects[index2];
 			                                va.Arr[i2] = xx;
 			                            }
 			                        }
-			                        px.SetValue(SelectedObjects[rep10], va, null);
+			                        px.SetValue(SelectedObjects[index1], va, null);
 			                    }
 			                }
 			            
 				
-			                CObject o1 = (CObject)SelectedObjects[rep10];
-			                CObject o2 = (CObject)SelectedObjects[rep2];
+			                CObject o1 = (CObject)SelectedObjects[index1];
+			                CObject o2 = (CObject)SelectedObjects[index2];
 			                BuildTransferLine(o1, o2, t.Sense, t.Title, pname);
 			            }else if (Buffer2.Contains(t.object1))
 			            {
-			                int rep1 = Buffer2.IndexOf(t.object1);
+			                int index1 = Buffer2.IndexOf(t.object1);
 			                String pname = t.PropertyName;
 			                if (pname == "") pname = Redactor.GetPropNameBySense(t.Sense);
 			                
 			                if (pname.StartsWith("Transfer"))
 			                {
-			                    Type tt = SelectedObjects[rep1].GetType();
+			                    Type tt = SelectedObjects[index1].GetType();
 			                    PropertyInfo px = tt.GetProperty(pname);
 			                    if (px != null)
 			                    {
-			                        px.SetValue(SelectedObjects[rep1], null, null);
+			                        px.SetValue(SelectedObjects[index1], null, null);
 			                    }
 			                }else if (pname.StartsWith("Pairs"))
 			                {
-			                    Type tt = SelectedObjects[rep1].GetType();
+			                    Type tt = SelectedObjects[index1].GetType();
 			                    PropertyInfo px = tt.GetProperty(pname);
 			                    if (px != null)
 			                    {
-			                        var va = (CMenuPairArray)px.GetValue(SelectedObjects[rep1], null);
+			                        var va = (CMenuPairArray)px.GetValue(SelectedObjects[index1], null);
 			                        for (int i2=va.Arr.Count-1;i2 >= 0;i2--)
 			                        {
 			                            var xx = (CMenuPair) va.Arr[i2];
 			                            if (xx.Object.Id == t.object2.Id) va.Arr.RemoveAt(i2);
                                     }
-			                        px.SetValue(SelectedObjects[rep1], va, null);
+			                        px.SetValue(SelectedObjects[index1], va, null);
 			                    }
 			                }
 			            }

@@ -870,8 +870,8 @@ namespace galriTra.Management.ScriptRedactors.Common
 			requestOutputSet.Add(CMapperXmlItem.GetItem("idplugin", idmodule));
 			requestOutputSet.Add(CMapperXmlItem.GetItem("idform", formkey));
 				
-			string request2 = CMapperXmlItemSetCollection.ToXml("outputparams", requestOutput);
-			xmloutput = pl.GetOutputParams(request2);
+			string outputRequest = CMapperXmlItemSetCollection.ToXml("outputparams", requestOutput);
+			xmloutput = pl.GetOutputParams(outputRequest);
 
 			return true;
 		}
