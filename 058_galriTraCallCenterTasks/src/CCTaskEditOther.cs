@@ -332,11 +332,11 @@ namespace galriTra.CallCenter.Tasks
 			string langPref = this.m_LangPref + "taskprops.voice.";
 
 			int w = 350, h = 100;
-			// h2 limits the file folder pickers to half the height of the screen's working area
+			// pickerHeight limits the file folder pickers to half the height of the screen's working area
 			// less 20, with a ceiling of 400. For example, an 1040 px working area gives min(400,
 			// 500) = 400, and a 600 px area gives 280.
 			Rectangle scr = Screen.GetWorkingArea(RectangleToScreen(ClientRectangle));
-			int h2 = Math.Min(400, scr.Height / 2 - 20);
+			int pickerHeight = Math.Min(400, scr.Height / 2 - 20);
 
 			SettingsItem ss = new SettingsItem();
 			SettingsFolder sf = new SettingsFolder();
@@ -349,10 +349,10 @@ namespace galriTra.CallCenter.Tasks
 			scriptQuery.Add("");
 
 			// запрашиваем список сценариев в библиотеке
-			ArrayList info2 = ClientStatic.CP.CallCenter_Scripts_GetInfo(projectID);
+			ArrayList scriptInfos = ClientStatic.CP.CallCenter_Scripts_GetInfo(projectID);
 			// Service scripts go to the dial and result script lists, and dialog scripts go to the
 			// query list. Scripts of other types are left out.
-			foreach (CScriptInfo item in info2)
+			foreach (CScriptInfo item in scriptInfos)
 			{
 				switch (item.Type)
 				{
@@ -542,7 +542,7 @@ namespace galriTra.CallCenter.Tasks
 
 				langString = Lang.Get(langPref + "melodyqueue", "Воспроизведение в очереди:");
 				ss = new SettingsItem();
-				ss.InitIvrFileFolder(SL, langString, "", "", true, false, "", false, w, -1, true, true, true, false, "", h2, m_projectID);
+				ss.InitIvrFileFolder(SL, langString, "", "", true, false, "", false, w, -1, true, true, true, false, "", pickerHeight, m_projectID);
 				((Control)ss.Ctrl).Enabled = m_EditMode;
 				sf.Items.Add(ss);
 			}
@@ -577,7 +577,7 @@ namespace galriTra.CallCenter.Tasks
 
 			langString = Lang.Get(langPref + "melodyflash", "Воспроизведение во FLASH-буфере:");
 			ss = new SettingsItem();
-			ss.InitIvrFileFolder(SL, langString, "", "", true, false, "", false, w, -1, true, true, true, false, "", h2, m_projectID);
+			ss.InitIvrFileFolder(SL, langString, "", "", true, false, "", false, w, -1, true, true, true, false, "", pickerHeight, m_projectID);
 			((Control)ss.Ctrl).Enabled = m_EditMode;
 			sf.Items.Add(ss);
 
