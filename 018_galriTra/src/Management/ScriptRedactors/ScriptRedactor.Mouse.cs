@@ -392,31 +392,31 @@ namespace galriTra.Management.ScriptRedactors
 			                //объекту в PropertyName 
 			                if (pname.StartsWith("Transfer"))
 			                {
-			                    Type tt = SelectedObjects[index1].GetType();
-			                    PropertyInfo px = tt.GetProperty(pname);
-			                    if (px != null)
+			                    Type objType = SelectedObjects[index1].GetType();
+			                    PropertyInfo prop = objType.GetProperty(pname);
+			                    if (prop != null)
 			                    {
-			                        px.SetValue(SelectedObjects[index1], (CObject) SelectedObjects[index2], null);
+			                        prop.SetValue(SelectedObjects[index1], (CObject) SelectedObjects[index2], null);
 			                    }
 			                }else if (pname.StartsWith("Pairs"))
 			                {
-			                    Type tt = SelectedObjects[index1].GetType();
-			                    PropertyInfo px = tt.GetProperty(pname);
-			                    if (px != null)
+			                    Type objType = SelectedObjects[index1].GetType();
+			                    PropertyInfo prop = objType.GetProperty(pname);
+			                    if (prop != null)
 			                    {
-			                        var va = (CMenuPairArray)px.GetValue(SelectedObjects[index1], null);
+			                        var pairs = (CMenuPairArray)prop.GetValue(SelectedObjects[index1], null);
 			                        // Iterates backwards so that RemoveAt in the one-end case and
 			                        // replacement here both stay index-safe.
-			                        for (int i2=va.Arr.Count-1;i2 >= 0;i2--)
+			                        for (int i2=pairs.Arr.Count-1;i2 >= 0;i2--)
 			                        {
-			                            var xx = (CMenuPair) va.Arr[i2];
-			                            if (xx.Object.Id == t.object2.Id) 
+			                            var pair = (CMenuPair) pairs.Arr[i2];
+			                            if (pair.Object.Id == t.object2.Id) 
 			                            {
-			                                xx.Object = (CObjectH)SelectedObjects[index2];
-			                                va.Arr[i2] = xx;
+			                                pair.Object = (CObjectH)SelectedObjects[index2];
+			                                pairs.Arr[i2] = pair;
 			                            }
 			                        }
-			                        px.SetValue(SelectedObjects[index1], va, null);
+			                        prop.SetValue(SelectedObjects[index1], pairs, null);
 			                    }
 			                }
 			            
@@ -432,25 +432,25 @@ namespace galriTra.Management.ScriptRedactors
 			                
 			                if (pname.StartsWith("Transfer"))
 			                {
-			                    Type tt = SelectedObjects[index1].GetType();
-			                    PropertyInfo px = tt.GetProperty(pname);
-			                    if (px != null)
+			                    Type objType = SelectedObjects[index1].GetType();
+			                    PropertyInfo prop = objType.GetProperty(pname);
+			                    if (prop != null)
 			                    {
-			                        px.SetValue(SelectedObjects[index1], null, null);
+			                        prop.SetValue(SelectedObjects[index1], null, null);
 			                    }
 			                }else if (pname.StartsWith("Pairs"))
 			                {
-			                    Type tt = SelectedObjects[index1].GetType();
-			                    PropertyInfo px = tt.GetProperty(pname);
-			                    if (px != null)
+			                    Type objType = SelectedObjects[index1].GetType();
+			                    PropertyInfo prop = objType.GetProperty(pname);
+			                    if (prop != null)
 			                    {
-			                        var va = (CMenuPairArray)px.GetValue(SelectedObjects[index1], null);
-			                        for (int i2=va.Arr.Count-1;i2 >= 0;i2--)
+			                        var pairs = (CMenuPairArray)prop.GetValue(SelectedObjects[index1], null);
+			                        for (int i2=pairs.Arr.Count-1;i2 >= 0;i2--)
 			                        {
-			                            var xx = (CMenuPair) va.Arr[i2];
-			                            if (xx.Object.Id == t.object2.Id) va.Arr.RemoveAt(i2);
+			                            var pair = (CMenuPair) pairs.Arr[i2];
+			                            if (pair.Object.Id == t.object2.Id) pairs.Arr.RemoveAt(i2);
                                     }
-			                        px.SetValue(SelectedObjects[index1], va, null);
+			                        prop.SetValue(SelectedObjects[index1], pairs, null);
 			                    }
 			                }
 			            }
