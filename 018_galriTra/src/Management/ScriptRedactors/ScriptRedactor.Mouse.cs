@@ -125,7 +125,7 @@ namespace galriTra.Management.ScriptRedactors
 							case ERedactorObject.NewElement:
 								int type2 = 0;
 								type2 = ((IRedactorChangeParent)Parent).GetCurrentObjectTypeSelected();
-								if (type2==10)//Кадр
+								if (type2==(int)EObjectH.Region)//Кадр
 								{
 									UnselectObjects(true);
 									// Frame coordinates are in script space, so the scroll offset

@@ -568,7 +568,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 
 			// Runs last so the separate-server fields follow SMTPType even after the send-type
 			// handler has made them all visible.
-			this.UpdateVisibleProxyFields(m_Selected.SMTPType==(EProxyType)2);
+			this.UpdateVisibleProxyFields(m_Selected.SMTPType==EProxyType.Separate);
 		}
 
 		private void chUseProxy_CheckedChanged(object sender, System.EventArgs e)
@@ -591,7 +591,7 @@ namespace galriTra.Management.ScriptRedactors.Common
 			int proxytypeindex = cbProxyType.SelectedIndex;
 			m_Selected.SMTPType = (EProxyType)proxytypeindex;
 
-			UpdateVisibleProxyFields(m_Selected.SMTPType==(EProxyType)2);
+			UpdateVisibleProxyFields(m_Selected.SMTPType==EProxyType.Separate);
 		}
 
 		private void UpdateVisibleProxyFields(bool visible)
