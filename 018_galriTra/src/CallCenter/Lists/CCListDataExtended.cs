@@ -1453,7 +1453,6 @@ namespace galriTra.CallCenter.Lists
             // ShowDialog does not dispose a form when it closes, so the form is disposed here
             // whatever the result.
             frm.Dispose();
-            frm = null;
         }
         private void menuAbortSort_Click(object sender, EventArgs e)
         {
@@ -1837,7 +1836,6 @@ namespace galriTra.CallCenter.Lists
                         break;
                 }
                 grid.Dispose();
-                grid = null;
             }
         }
     }

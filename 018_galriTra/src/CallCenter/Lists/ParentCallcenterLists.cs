@@ -467,7 +467,6 @@ namespace galriTra.CallCenter.Lists
 			{
 				((IClientControl)curr).ClientShow();
 			}
-			curr = null;
 		}
 
 		public void ClientHide()
@@ -477,7 +476,6 @@ namespace galriTra.CallCenter.Lists
 			{
 				((IClientControl)curr).ClientHide();
 			}
-			curr = null;
 		}
 
 		#endregion
@@ -491,7 +489,6 @@ namespace galriTra.CallCenter.Lists
 			{
 				((IClientKeyDown)curr).KeyDownFromMainForm(e);
 			}
-			curr = null;
 		}
 
 		#endregion

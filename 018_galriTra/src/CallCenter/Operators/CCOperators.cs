@@ -231,7 +231,6 @@ namespace galriTra.CallCenter.Operators
 			IClientKeyDown ctrl = m_ActiveControl as IClientKeyDown;
 			if (ctrl != null)
 				ctrl.KeyDownFromMainForm(e);
-			ctrl = null;
 		}
 
 		/// <summary>
@@ -276,7 +275,6 @@ namespace galriTra.CallCenter.Operators
 			IClientControl ctrl = m_ActiveControl as IClientControl;
 			if (ctrl != null)
 				ctrl.ClientShow();
-			ctrl = null;
 		}
 
 		public void ClientHide()
@@ -285,7 +283,6 @@ namespace galriTra.CallCenter.Operators
 			if (ctrl != null)
 				ctrl.ClientHide();
 
-			ctrl = null;
 		}
 
 		#endregion

@@ -174,14 +174,12 @@ namespace galriTra.CallCenter.Projects
         {
             IClientControl c = m_ProjectList;
             if (c != null) c.ClientShow();
-            c = null;
         }
 
         public void ClientHide()
         {
             IClientControl c = m_ProjectList;
             if (c != null) c.ClientHide();
-            c = null;
 
         }
 

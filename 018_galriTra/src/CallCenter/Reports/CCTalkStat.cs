@@ -1364,7 +1364,6 @@ namespace galriTra.CallCenter.Reports
                     }
                 }
                 sfdExp.Dispose();
-                sfdExp = null;
             }
         }
     }

@@ -929,7 +929,6 @@ namespace galriTra.CallCenter.Reports
                         grdText.ExportToCsv(saveWindow.FileName);
                 }
                 saveWindow.Dispose();
-                saveWindow = null;
             }
         }
      

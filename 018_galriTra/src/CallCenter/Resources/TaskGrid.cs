@@ -1082,7 +1082,6 @@ namespace galriTra.CallCenter.Resources
               g.SmoothingMode = SmoothingMode.AntiAlias;
               g.DrawLine(m_BorderPen, pts[0], pts[1]);
               g.DrawLine(m_BorderPen, pts[0], pts[2]);
-              pts = null;
 
               loadresourcetooltip.Dispose();
 

@@ -771,7 +771,6 @@ namespace galriTra.CallCenter.Statistics
                         ctrl.Table = null;
                         ctrl.RefreshView();
                     }
-                    ctrl = null;
                 }
 
                 if (oldControl != m_ActiveControl)
@@ -951,7 +950,6 @@ namespace galriTra.CallCenter.Statistics
 						};
 					}
 				}
-				ctrl = null;
 			}
 		}
 		#endregion       

@@ -395,7 +395,6 @@ namespace galriTra.CallCenter.Statistics
             {
                 child.KeyDownFromMainForm(e);
             }
-            child = null;
         }
 
         public void ClientShow()
@@ -405,7 +404,6 @@ namespace galriTra.CallCenter.Statistics
             {
                 child.ClientShow();
             }
-            child = null;
         }
         public void ClientHide()
         {
@@ -421,7 +419,6 @@ namespace galriTra.CallCenter.Statistics
             {
                 child.ClientHide();
             }
-            child = null;
         }
 
         #region m_settings event handlers

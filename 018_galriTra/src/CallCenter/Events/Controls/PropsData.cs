@@ -182,7 +182,6 @@ namespace galriTra.CallCenter.Events.Controls
 					lstMaps.Add(row);
 				}
 				lstOldMaps.Clear();
-				lstOldMaps = null;
 				grdMapping.DataSource = lstMaps;
 			}
 			finally
