@@ -828,7 +828,6 @@ public partial class ScriptRedactor : System.Windows.Forms.UserControl, IRedacto
     try {
 
       bool InSelection = false;
-      bool OnObject = false;
       bool xor2 = false;
       bool ClickIfInSelection = false;
       bool ClickedOnObject2 = false;
