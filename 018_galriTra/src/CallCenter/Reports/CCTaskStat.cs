@@ -94,9 +94,9 @@ namespace galriTra.CallCenter.Reports
             talkScript.ColorLineSignBack = System.Drawing.Color.LightYellow;
             talkScript.ColorLineSignFont = System.Drawing.Color.Black;
             talkScript.ColorLineTrue = System.Drawing.Color.DarkGreen;
-            talkScript.ColorMovingObjectBorder = System.Drawing.Color.FromArgb((0), (255), (255), (127));
-            talkScript.ColorMovingTransferNo = System.Drawing.Color.FromArgb((0), (0), (255), (255));
-            talkScript.ColorMovingTransferYes = System.Drawing.Color.FromArgb((0), (255), (127), (255));
+            talkScript.ColorMovingObjectBorder = System.Drawing.Color.FromArgb(0, 255, 255, 127);
+            talkScript.ColorMovingTransferNo = System.Drawing.Color.FromArgb(0, 0, 255, 255);
+            talkScript.ColorMovingTransferYes = System.Drawing.Color.FromArgb(0, 255, 127, 255);
             talkScript.ColorObjectBorder = System.Drawing.Color.Black;
             talkScript.ColorSelectedObjectBorder = System.Drawing.Color.Black;
             talkScript.ColorSelectionDashedRect = System.Drawing.Color.Black;
