@@ -315,7 +315,7 @@ namespace galriTra.Admin.Plugins.SubControls
             {
                 CPluginMenuModuleInfo pmmi = grdList.GetRow(hitInfo.RowHandle) as CPluginMenuModuleInfo;
 
-                //#57110 Сужаем интерфейс для защиты от кражи пароля
+                //Сужаем интерфейс для защиты от кражи пароля
                 if (!ClientStatic.BlockAdmin_Check()) return;
 
                 if (hitInfo.Column == colState)
