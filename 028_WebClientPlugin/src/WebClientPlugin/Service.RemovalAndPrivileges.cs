@@ -28,7 +28,7 @@ namespace WebClientPlugin {
 			Guid userid = Utils.IsNullGuid( data["userid"], Guid.Empty );
 			string userlogin = Utils.IsNullString( data["userlogin"], "" );
 			if( String.IsNullOrEmpty(m_LanvariaVersion) )
-				m_LanvariaVersion = Utils.IsNullString(QueryToServer.GetVersion(), "");
+				m_LanvariaVersion = (string)Utils.IsNullString(QueryToServer.GetVersion(), "");
 			Assembly asm = Assembly.GetExecutingAssembly();
 			string pluginversion =  FileOperator.GetFileVersion( asm.Location );
 			if( String.IsNullOrEmpty(m_LanvariaVersion) ){
@@ -38,7 +38,7 @@ namespace WebClientPlugin {
 				return resData;
 			}
 			if( String.IsNullOrEmpty(m_LanvariaRegSerial) )
-				m_LanvariaRegSerial = Utils.IsNullString(QueryToServer.GetSerial(), "");
+				m_LanvariaRegSerial = (string)Utils.IsNullString(QueryToServer.GetSerial(), "");
 			if( String.IsNullOrEmpty(m_LanvariaRegSerial) ){
 				resData["result"] = 0;
 				resData["error"] = 1039;
