@@ -282,6 +282,62 @@ namespace SrvLib.Tests
 		}
 
 		/// <summary>
+		/// A connection the TLS listener hands over tells by Length, as a plain one does, that the
+		/// client's bytes are waiting, and they then read as the client's text.
+		/// </summary>
+		[Fact]
+		public void TlsListenerConnectionReportsWaitingBytesByLength()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "tls-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			foreach (string args in new[] {
+				"req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 1 -subj /CN=127.0.0.1",
+				"pkcs12 -export -out test.pfx -inkey key.pem -in cert.pem -passout pass:test -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1" })
+			{
+				var psi = new System.Diagnostics.ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
+				using (var p = System.Diagnostics.Process.Start(psi)) { p.StandardError.ReadToEnd(); p.WaitForExit(); }
+			}
+			lanvaria.Tcp.TcpSocketListener listener = new lanvaria.Tcp.TcpSocketListener();
+			listener.LocalPort = Loopback.FreePort();
+			listener.IpInterface = IPAddress.Loopback;
+			listener.UseTls = true;
+			listener.Certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(dir, "test.pfx"), "test");
+			Directory.Delete(dir, true);
+			string got = null;
+			Exception error = null;
+			ManualResetEvent done = new ManualResetEvent(false);
+			listener.HandleClientConnInvoker = (sender, sock) =>
+			{
+				try
+				{
+					for (int i = 0; i < 100 && sock.Length == 0; i++)
+						Thread.Sleep(50);
+					byte[] buf = new byte[16];
+					got = Encoding.ASCII.GetString(buf, 0, sock.Receive(buf));
+				}
+				catch (Exception e) { error = e; }
+				done.Set();
+			};
+			listener.Start();
+			try
+			{
+				using (TcpClient client = Loopback.Retry(() => new TcpClient("127.0.0.1", listener.LocalPort)))
+				{
+					var ssl = new System.Net.Security.SslStream(client.GetStream(), false, (a, b, c, d) => true);
+					ssl.AuthenticateAsClient("127.0.0.1", null, System.Security.Authentication.SslProtocols.Tls12, false);
+					ssl.Write(Encoding.ASCII.GetBytes("hello"));
+					Assert.True(done.WaitOne(10000));
+					Assert.Null(error);
+					Assert.Equal("hello", got);
+				}
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+
+		/// <summary>
 		/// A C-string parameter given its value in the constructor is written with that value.
 		/// </summary>
 		[Fact]

@@ -336,7 +336,7 @@ namespace ActivationLib.Tcp
         {
             get
             {
-                return m_sslStream.Length;
+                return m_socket.Available;
             }
         }
     }

@@ -350,7 +350,7 @@ namespace lanvaria.Tcp
 
         public bool IsTls { get { return true; } }
 
-        public long Length { get { return m_sslStream.Length; } }
+        public long Length { get { return m_socket.Available; } }
 
         public SslStream GetStream()
         {
