@@ -426,11 +426,11 @@ namespace lanvaria.Service.ThreadPools {
                 {
                     if(m_CachedMinimize) 
                     {
-                        m_PoolPaused.Enqueue(cthread);
+                        DisposeThread(cthread);
                     }
                     else 
                     {
-                        DisposeThread(cthread);
+                        m_PoolPaused.Enqueue(cthread);
                     }
                     return;
                 }
