@@ -50,5 +50,32 @@ namespace SrvLib.Tests
 			Assert.Equal(new HashSet<Thread>(first), new HashSet<Thread>(second));
 			pool.Dispose();
 		}
+
+		[Fact]
+		public void BlockingPoolRevivesWorkerKeptWhenLimitDropped()
+		{
+			MyThreadPoolBlocking pool = MyThreadPoolBlocking.CreatePool_ThreadInstances(2, false, null);
+			List<Thread> first = new List<Thread>(), second = new List<Thread>();
+			CountdownEvent started = new CountdownEvent(2), done = new CountdownEvent(2);
+			ManualResetEvent gate = new ManualResetEvent(false);
+			pool.StartThread(Blocked(first, started, gate, done), null);
+			pool.StartThread(Blocked(first, started, gate, done), null);
+			Assert.True(started.Wait(5000));
+			pool.MaxThreadCount = 1;
+			gate.Set();
+			Assert.True(done.Wait(5000));
+			Thread.Sleep(500);
+
+			pool.MaxThreadCount = 2;
+			started = new CountdownEvent(2); done = new CountdownEvent(2);
+			gate = new ManualResetEvent(false);
+			pool.StartThread(Blocked(second, started, gate, done), null);
+			pool.StartThread(Blocked(second, started, gate, done), null);
+			Assert.True(started.Wait(5000));
+			gate.Set();
+			Assert.True(done.Wait(5000));
+			Assert.Equal(new HashSet<Thread>(first), new HashSet<Thread>(second));
+			pool.Dispose();
+		}
 	}
 }

@@ -47,7 +47,7 @@ namespace lanvaria.Service.ThreadPools
 
 				case ThreadInstanceMode.DefaultThreadPool:
 					// Pool-backed workers own no thread, so disposeOnMinimize is ignored and
-					// excess workers are always parked.
+					// always taken as true.
 					result = new MyThreadPoolBlocking(mode, true, initialMaxThreadCount, logHandler);
 					break;
 
@@ -210,9 +210,9 @@ namespace lanvaria.Service.ThreadPools
 				{
 					m_PoolUsed.Remove(cthread);
 					if (m_CachedMinimize)
-						m_PoolPaused.Enqueue(cthread);
-					else
 						cthread.Dispose();
+					else
+						m_PoolPaused.Enqueue(cthread);
 				}
 				else if (m_Tasks.Count > 0)
 				{
