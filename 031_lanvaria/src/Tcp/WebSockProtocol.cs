@@ -1287,7 +1287,6 @@ namespace lanvaria.Tcp
                     mpdc.MessageId = msgid;
                     mpdc.Proto = conn.WSProto;
                     mpdc.PacketCount = mpartscount;
-                    mpdc.Packets = new object[mpartscount + 1];
                     mpdc.TickFirstArrive = recvtick;
 
                     conn.MultipartCollectors[msgid] = mpdc;
@@ -1301,7 +1300,6 @@ namespace lanvaria.Tcp
             case "base64":
                 {
                     byte[] bcontent = Convert.FromBase64String(mpart);
-                    mpdc.Packets[mpartsnumber] = bcontent;
                     mpdc.PacketsHash[mpartsnumber] = bcontent;
                     mpdc.CurrentContentLength += bcontent.Length;
                 }
@@ -1310,7 +1308,6 @@ namespace lanvaria.Tcp
             case "binary":
                 {
                     byte[] bcontent = Encoding.Default.GetBytes(mpart);
-                    mpdc.Packets[mpartsnumber] = bcontent;
                     mpdc.PacketsHash[mpartsnumber] = bcontent;
                     mpdc.CurrentContentLength += bcontent.Length;
                 }
@@ -1330,7 +1327,7 @@ namespace lanvaria.Tcp
 
                 for (int fi = 0; fi < mpdc.PacketCount; fi++)
                 {
-                    byte[] p = mpdc.Packets[fi] as byte[];
+                    byte[] p = mpdc.PacketsHash[fi] as byte[];
                     if (p != null)
                     {
                         Array.Copy(p, 0, docombinecontent, cscope, p.Length);
