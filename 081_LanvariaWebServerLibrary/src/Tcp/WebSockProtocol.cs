@@ -982,13 +982,11 @@ namespace Lanvaria.WebServerLibrary.Tcp
 					dc.MessageId = msgid;
 					dc.Proto = conn.WSProto;
 					dc.PacketCount = packcount;
-					dc.Packets = new object[packcount+1];
 					dc.TickFirstArrive = curtick;
 					conn.MultipartCollectors[msgid] = dc;
 				}
 			}
-			object[] packets = dc.Packets;
-			if ((dc.PacketCount != packcount) || (packets == null) || (packnumber >= packets.Length))
+			if (dc.PacketCount != packcount)
 			{
 				return true;
 			}
@@ -999,14 +997,12 @@ namespace Lanvaria.WebServerLibrary.Tcp
 			{
 				case "base64":
 					byte[] b64data = Convert.FromBase64String(content);
-					dc.Packets[packnumber] = b64data;
 					dc.PacketsHash[packnumber] = b64data;
 					dc.CurrentContentLength += b64data.Length;
 					break;
 
 				case "binary":
 					byte[] bindata = Encoding.Default.GetBytes(content);
-					dc.Packets[packnumber] = bindata;
 					dc.PacketsHash[packnumber] = bindata;
 					dc.CurrentContentLength += bindata.Length;
 					break;
@@ -1023,7 +1019,7 @@ namespace Lanvaria.WebServerLibrary.Tcp
 				int pos = 0;
 				for (int i = 0; i < dc.PacketCount; i++)
 				{
-					byte[] bi = dc.Packets[i] as byte[];
+					byte[] bi = dc.PacketsHash[i] as byte[];
 					if (bi != null)
 					{
 						Array.Copy(bi, 0, data1, pos, bi.Length);
