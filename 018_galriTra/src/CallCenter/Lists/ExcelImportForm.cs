@@ -412,9 +412,9 @@ namespace galriTra.CallCenter.Lists
             // configured string contains one. Listing sheets works the same either way.
             s = s.Replace("{FILENAME}", fileName).Replace("{HDR}", chkHeader.Checked ? "Yes" : "No");
             OleDbConnection connection = new OleDbConnection(s);
-            connection.Open();
             try
             {
+                connection.Open();
                 DataTable dTable = connection.GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Tables,
                     new object[] { null, null, null, "TABLE" });
                 foreach (DataRow dr in dTable.Rows)
