@@ -385,8 +385,8 @@ namespace galriTra.CallCenter.Lists
 		#endregion
 		#region GetTables
 		/// <summary>
-		/// Returns the sheet names of a workbook in schema order. If reading the schema fails, the
-		/// error is logged and an empty list is returned. A failure to open the file is not caught.
+		/// Returns the sheet names of a workbook in schema order. If opening the file or reading
+		/// the schema fails, the error is logged and an empty list is returned.
 		/// </summary>
 		public ArrayList GetTables(string fileName)
 		{
@@ -397,11 +397,11 @@ namespace galriTra.CallCenter.Lists
 			builder.DataSource = fileName;
 			builder["Extended Properties"] = "Excel 8.0;";
 			OleDbConnection conn = new OleDbConnection(builder.ConnectionString);
-			conn.Open();
 			try
 			{
 				try
 				{
+					conn.Open();
 					// Получаем массив таблиц. Каждая таблица - это имя листа.
 					DataTable dtable = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] {null,null,null,"TABLE"});
 					
