@@ -595,6 +595,31 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void Reports_TaskStatistics_ATaskPickedAfterTheChosenOneLeftTheList_ItsStatisticsShow()
+		{
+			LogIn("admin", "admin");
+			Guid sales = Server.CCProjects().Single(p => p.Name == "Sales").Id;
+			Task winter = new Task() { Name = "Winter calls", IdProject = sales };
+			Server.CC_SaveTask(winter);
+			BaseReportControl screen = (BaseReportControl)Open(ERoleRights.ViewCallCenterReports);
+			Field<lanvariaTabPanel>(screen, "tabPanel").ActiveTabIndex = 1;
+			CCTaskFilter filter = Field<CCTaskFilter>(screen, "taskFilter");
+			lanvariaComboBox2 tasks = Field<lanvariaComboBox2>(filter, "cbxTasks");
+			Invoke(filter, "cbxTasks_QueryPopUp", null, new System.ComponentModel.CancelEventArgs());
+			Pick(tasks, "Hotline");
+			CCTaskStat stat = Field<CCTaskStat>(filter, "taskStat");
+			Assert.True(stat.Visible);
+
+			// The chosen task leaves the server's list: the next list has no choice and hides the view.
+			Field<TaskItemCollection>(Server, "m_CCTasks").RemoveAll(t => t.Name == "Hotline");
+			Invoke(filter, "cbxTasks_QueryPopUp", null, new System.ComponentModel.CancelEventArgs());
+			Assert.False(stat.Visible);
+			Pick(tasks, "Winter calls");
+			Assert.True(stat.Visible);
+			Assert.Equal(winter.Id, Field<Guid>(filter, "m_TaskId"));
+		}
+
+		[Fact]
 		public void Reports_TalkStatistics_AFormElementsValuesInTheDates()
 		{
 			LogIn("admin", "admin");

@@ -688,11 +688,13 @@ namespace galriTra.CallCenter.Reports {
                     else {
                         this.m_TaskId = task.Id;
                         // Captured before SetFrame changes m_ActiveControl. When the statistics
-                        // view was already active, SetFrame does not call ClientShow, so it is
+                        // view was already active, SetFrame does not call Show or ClientShow, and
+                        // an earlier empty or unknown choice may have hidden it, so both are
                         // called here.
                         bool wasTaskStat = this.m_ActiveControl is CCTaskStat;
                         this.SetFrame(1, this.m_TaskId, "");
                         if (wasTaskStat) {
+                            this.taskStat.Show();
                             this.taskStat.ClientShow();
                         }
                     }
