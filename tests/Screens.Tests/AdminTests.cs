@@ -570,6 +570,32 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void HolidaysWithDaysBeforeTheYearlyOnesShowAndSave()
+		{
+			// The server lists a day of last year and one of this year before two yearly holidays, and after them this
+			// year's change of the first into a worked Monday.
+			int year = DateTime.Today.Year;
+			Server.Settings["o_HolidaysSettings"] = new CHolidaysObject() { Holidays = {
+				new CHolidaysField(new DateTime(year - 1, 3, 15), true, 0, "Last year", false),
+				new CHolidaysField(new DateTime(year, 3, 16), true, 0, "Day off", false),
+				new CHolidaysField(new DateTime(2000, 1, 2), true, 0, "Yearly", true),
+				new CHolidaysField(new DateTime(2000, 1, 3), false, 1, "Yearly worked", true),
+				new CHolidaysField(new DateTime(year, 1, 2), false, 1, "Yearly", false) } };
+			SettingsPageControl page;
+			SystemSettingsControl sys = OpenSettings(out page);
+			HolidaysControl hol = Field<HolidaysControl>(Items(sys).OfType<WeekWorkTimeControl>().Single(), "HControl");
+			OGrid2 hgrid = Field<OGrid2>(hol, "grdHoliday");
+			Assert.Equal(new[] { "1/2 False True", "1/3 False True", "3/16 True False" }, Enumerable.Range(0, hgrid.RowCount).Select(i => (CHolidaysField)hgrid.GetRow(i))
+				.OrderBy(x => x.Date).Select(x => x.Date.Month + "/" + x.Date.Day + " " + x.Type + " " + x.Default));
+			// Saved, the calendar shown goes back whole.
+			Server.Settings["o_HolidaysSettings"] = new CHolidaysObject();
+			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Save);
+			Assert.Equal(new[] { "2000-01-02 True True", "2000-01-03 False True", (year - 1) + "-03-15 True False", year + "-01-02 False False", year + "-03-16 True False" },
+				((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().OrderBy(x => x.Date)
+				.Select(x => x.Date.ToString("yyyy-MM-dd") + " " + x.Type + " " + x.Default));
+		}
+
+		[Fact]
 		public void RecordingRulesServiceTaskHolidaysAndLogs()
 		{
 			AdminSettingsControl scr = (AdminSettingsControl)Open(ERoleRights.ViewAdminSettings);

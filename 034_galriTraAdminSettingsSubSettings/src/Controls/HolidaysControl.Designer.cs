@@ -434,7 +434,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
                     fld2.Description = fld.Description;
                     fld2.Default = fld.Default;
                     Alist.Add(fld2);
-                    holiday[fld2.Date] = i;
+                    holiday[fld2.Date] = Alist.Count - 1;
                 }
                 else
                 {
@@ -584,12 +584,13 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
             }
 
             ArrayList Alist = (ArrayList)grdHoliday.DataSource;
+            int d = 0;
             for (int i = 0; i < Alist.Count; i++)
             {
                 CHolidaysField fld = (CHolidaysField)Alist[i];
                 if (!fld.Default)
                     _HolidaysSettings.Holidays.Add(fld);
-                else if (fld.Type != ((CHolidaysField)_Defaults[i]).Type)
+                else if (fld.Type != ((CHolidaysField)_Defaults[d++]).Type)
                     _HolidaysSettings.Holidays.Add(new CHolidaysField(fld.Date, fld.Type, fld.AsDayOfWeek, fld.Description, false));
             }
         }
