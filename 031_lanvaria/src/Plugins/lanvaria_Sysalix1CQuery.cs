@@ -34,7 +34,7 @@ namespace lanvaria.Plugins
             try
             {
                 BasicHttpBinding binding = new BasicHttpBinding();
-                binding.Security.Mode = BasicHttpSecurityMode.TransportCredentialOnly;
+                binding.Security.Mode = serviceUri.StartsWith("https:", StringComparison.OrdinalIgnoreCase) ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.TransportCredentialOnly;
                 binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Basic;
                 binding.MaxReceivedMessageSize = Utils.IsNullInt(Classes.AppConfiguration.AppSettings["Sysalix1CMaxMessageSize"], 1024 * 1024 * 10); //10MB
 
