@@ -109,6 +109,18 @@ namespace ClientActivation.Tests
 		}
 
 		[Fact]
+		public void ProductPage_NoProducts_LeavesNoOptionToClick()
+		{
+			using (ActivationForm form = new ActivationForm())
+			{
+				L01_Product page = Page<L01_Product>(form);
+				Assert.NotNull(Radio(page, "r00"));
+				page.SubProductsInfo = null;
+				Assert.Null(Radio(page, null));
+			}
+		}
+
+		[Fact]
 		public void Activation_RefusedByServer_EndsOnServerErrorPage()
 		{
 			int port = FreePort();

@@ -138,9 +138,6 @@ namespace galriTra.Activation.Controls
 			{
 				m_SubProductsInfo = value;
 
-				// A null value leaves the current option buttons in place.
-				if (m_SubProductsInfo == null) return;
-
 				for (int i = 0; i < Controls.Count; i++)
 				{
 					ORadioButton rb = Controls[i] as ORadioButton;
