@@ -128,7 +128,7 @@ namespace lanvaria.Plugins
                 AppDomain.CurrentDomain.ResourceResolve -= m_ResourceResolve;
 
             m_ResourceResolve = new ResolveEventHandler(CurrentDomain_ResourceResolve);
-            AppDomain.CurrentDomain.AssemblyResolve += m_ResourceResolve;
+            AppDomain.CurrentDomain.ResourceResolve += m_ResourceResolve;
 
 
 

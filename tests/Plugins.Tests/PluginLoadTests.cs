@@ -169,6 +169,34 @@ namespace Plugins.Tests
 			Assert.Equal(0, PluginWrapper.CountLoaded);
 		}
 
+		/// <summary>The loader's handlers subscribed to the domain's event of that name.</summary>
+		private static int Handlers(RemotePluginLoader loader, string domainEvent)
+		{
+			Delegate d = (Delegate)typeof(AppDomain).GetField(domainEvent, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(AppDomain.CurrentDomain);
+			return d == null ? 0 : Array.FindAll(d.GetInvocationList(), h => h.Target == loader).Length;
+		}
+
+		[Fact]
+		public void ResolveHandlersHookedOnceEachWhenSetTwice()
+		{
+			RemotePluginLoader loader = new RemotePluginLoader();
+			loader.HandleExceptions(true);
+			loader.HandleExceptions(true);
+			try
+			{
+				Assert.Equal(1, Handlers(loader, "AssemblyResolve"));
+				Assert.Equal(1, Handlers(loader, "ResourceResolve"));
+			}
+			finally
+			{
+				loader.Unhandle();
+				ResolveEventHandler res = (ResolveEventHandler)typeof(RemotePluginLoader).GetField("m_ResourceResolve", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(loader);
+				AppDomain.CurrentDomain.ResourceResolve -= res;
+				for (int i = 0; i < 2; i++)
+					AppDomain.CurrentDomain.AssemblyResolve -= res;
+			}
+		}
+
 		[Fact]
 		public void PluginLoadsInTheHostsDomain()
 		{
