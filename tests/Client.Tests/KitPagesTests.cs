@@ -90,6 +90,22 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void ConstantEditorShowsANumberArgumentAndKeepsIt()
+		{
+			var ctrl = new CtrlConstant(EColorGroup.cgAdmin);
+			var form = new Form();
+			form.Controls.Add(ctrl);
+			form.Show();
+			ctrl.Value = new CArgument { Value = "abc", VarType = EVarType.vtString };
+			ctrl.Value = new CArgument { Value = 42.5, VarType = EVarType.vtDouble };
+			Assert.Equal(0, ((lanvariaComboBox2)Kit.Field(ctrl, typeof(CtrlConstant), "cbxValueType")).SelectedIndex);
+			CArgument arg = ctrl.Value;
+			Assert.Equal(EVarType.vtDouble, arg.VarType);
+			Assert.Equal(42.5, arg.Value);
+			form.Close();
+		}
+
+		[Fact]
 		public void VariableNameFormReturnsNameTypeAndPlace()
 		{
 			var f = new VarNameForm(EColorGroup.cgAdmin);

@@ -276,7 +276,6 @@ namespace galriTra.Controls
 					switch (arg.VarType)
 					{
 						case EVarType.vtDouble:
-							break;
 						case EVarType.vtInteger:
 							cbxValueType.SelectedItem = s0;
 							txeValue.EditValue = arg.Value.ToString();
