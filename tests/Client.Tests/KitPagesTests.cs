@@ -234,5 +234,20 @@ namespace Client.Tests
 			Assert.Equal(new[] { "Monday 09:00-18:00", "Sunday 08:00-12:30" }, result);
 			form.Close();
 		}
+
+		[Fact]
+		public void TimetableLeavesPeriodsItGaveEarlierAsTheyWere()
+		{
+			var table = new PreciseTimetableControl();
+			var periods = new CTimePeriods();
+			periods.PeriodAdd(new TimePeriod(DayOfWeek.Tuesday, new DateTime(1, 1, 1, 8, 0, 0), new DateTime(1, 1, 1, 12, 0, 0)));
+			table.SetPeriods1(periods);
+			table.SetPeriods2(periods);
+			CTimePeriods work = table.GetPeriods1(), lunch = table.GetPeriods2();
+			table.GetPeriods1();
+			table.GetPeriods2();
+			Assert.Single(work.PeriodArray);
+			Assert.Single(lunch.PeriodArray);
+		}
 	}
 }

@@ -127,7 +127,6 @@ namespace galriTra.Controls
         /// </summary>
         public CTimePeriods GetPeriods1()
         {
-            m_Periods1.PeriodArray.Clear();
             m_Periods1 = new lanvaria.Objects.CTimePeriods();
             if (m_UseFill2 && m_Fill2In1)
             {
@@ -159,7 +158,6 @@ namespace galriTra.Controls
         /// </summary>
         public CTimePeriods GetPeriods2()
         {
-            m_Periods2.PeriodArray.Clear();
             m_Periods2 = new lanvaria.Objects.CTimePeriods();
             SetPeriods(m_Periods2, m_Minutes2);
             return m_Periods2;
