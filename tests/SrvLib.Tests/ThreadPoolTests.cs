@@ -22,60 +22,45 @@ namespace SrvLib.Tests
 			};
 		}
 
+		/// <summary>
+		/// Without minimizing, a busy worker over the lowered limit is kept when it finishes,
+		/// so raising the limit again runs tasks on the same two threads.
+		/// </summary>
+		private static void AssertKeptWorkersRunAgain(IThreadPool pool, Action<int> setMaxThreadCount)
+		{
+			List<Thread> first = new List<Thread>(), second = new List<Thread>();
+			foreach (List<Thread> workers in new[] { first, second })
+			{
+				CountdownEvent started = new CountdownEvent(2), done = new CountdownEvent(2);
+				ManualResetEvent gate = new ManualResetEvent(false);
+				pool.StartThread(Blocked(workers, started, gate, done), null);
+				pool.StartThread(Blocked(workers, started, gate, done), null);
+				Assert.True(started.Wait(5000));
+				if (workers == first)
+					setMaxThreadCount(1);
+				gate.Set();
+				Assert.True(done.Wait(5000));
+				if (workers == first)
+				{
+					Thread.Sleep(500);
+					setMaxThreadCount(2);
+				}
+			}
+			Assert.Equal(new HashSet<Thread>(first), new HashSet<Thread>(second));
+		}
+
 		[Fact]
 		public void ConcurrentPoolRevivesWorkerKeptWhenLimitDropped()
 		{
-			// Without minimizing, a busy worker over the lowered limit is kept when it finishes,
-			// so raising the limit again runs tasks on the same two threads.
-			MyThreadPoolConcurrent pool = MyThreadPoolConcurrent.CreatePool_ThreadInstances(2, false, null);
-			List<Thread> first = new List<Thread>(), second = new List<Thread>();
-			CountdownEvent started = new CountdownEvent(2), done = new CountdownEvent(2);
-			ManualResetEvent gate = new ManualResetEvent(false);
-			pool.StartThread(Blocked(first, started, gate, done), null);
-			pool.StartThread(Blocked(first, started, gate, done), null);
-			Assert.True(started.Wait(5000));
-			pool.MaxThreadCount = 1;
-			gate.Set();
-			Assert.True(done.Wait(5000));
-			Thread.Sleep(500);
-
-			pool.MaxThreadCount = 2;
-			started = new CountdownEvent(2); done = new CountdownEvent(2);
-			gate = new ManualResetEvent(false);
-			pool.StartThread(Blocked(second, started, gate, done), null);
-			pool.StartThread(Blocked(second, started, gate, done), null);
-			Assert.True(started.Wait(5000));
-			gate.Set();
-			Assert.True(done.Wait(5000));
-			Assert.Equal(new HashSet<Thread>(first), new HashSet<Thread>(second));
-			pool.Dispose();
+			using (MyThreadPoolConcurrent pool = MyThreadPoolConcurrent.CreatePool_ThreadInstances(2, false, null))
+				AssertKeptWorkersRunAgain(pool, n => pool.MaxThreadCount = n);
 		}
 
 		[Fact]
 		public void BlockingPoolRevivesWorkerKeptWhenLimitDropped()
 		{
-			MyThreadPoolBlocking pool = MyThreadPoolBlocking.CreatePool_ThreadInstances(2, false, null);
-			List<Thread> first = new List<Thread>(), second = new List<Thread>();
-			CountdownEvent started = new CountdownEvent(2), done = new CountdownEvent(2);
-			ManualResetEvent gate = new ManualResetEvent(false);
-			pool.StartThread(Blocked(first, started, gate, done), null);
-			pool.StartThread(Blocked(first, started, gate, done), null);
-			Assert.True(started.Wait(5000));
-			pool.MaxThreadCount = 1;
-			gate.Set();
-			Assert.True(done.Wait(5000));
-			Thread.Sleep(500);
-
-			pool.MaxThreadCount = 2;
-			started = new CountdownEvent(2); done = new CountdownEvent(2);
-			gate = new ManualResetEvent(false);
-			pool.StartThread(Blocked(second, started, gate, done), null);
-			pool.StartThread(Blocked(second, started, gate, done), null);
-			Assert.True(started.Wait(5000));
-			gate.Set();
-			Assert.True(done.Wait(5000));
-			Assert.Equal(new HashSet<Thread>(first), new HashSet<Thread>(second));
-			pool.Dispose();
+			using (MyThreadPoolBlocking pool = MyThreadPoolBlocking.CreatePool_ThreadInstances(2, false, null))
+				AssertKeptWorkersRunAgain(pool, n => pool.MaxThreadCount = n);
 		}
 	}
 }
