@@ -264,14 +264,17 @@ namespace SrvLib.Tests
 		}
 
 		[Fact]
-		public void ParserCsvStartsEachRowAfreshAndReadsLastField()
+		public void ParserCsvStartsEachRowAfreshAndKeepsLastRow()
 		{
 			var rows = ParserCSV.Parse("a,b\r\n\r\nc,d\r\n", ",", "\r\n");
 			Assert.Equal(3, rows.Count);
 			Assert.Equal(new string[] { null }, rows[1].ToArray());
 			Assert.Equal(new[] { "c", "d" }, rows[2].ToArray());
 			var last = ParserCSV.Parse("a,b\r\nc", ",", "\r\n");
-			Assert.Single(last);
+			Assert.Equal(2, last.Count);
+			Assert.Equal(new[] { "c" }, last[1].ToArray());
+			Assert.Equal(new[] { "c", "d" }, ParserCSV.Parse("a\r\nc,\"d\"", ",", "\r\n")[1].ToArray());
+			Assert.Equal(new[] { "c", "" }, ParserCSV.Parse("a\r\nc,", ",", "\r\n")[1].ToArray());
 		}
 
 		private class NotComparable

@@ -30,8 +30,8 @@ namespace lanvaria.Objects
 
         /// <summary>
         /// Splits csv into rows on rn and into fields on separator. Quoted fields may contain both,
-        /// with "" read as one quote. A row is added only when rn is seen, so a trailing row
-        /// without rn is dropped. Example: "a,b\r\nc" with "," and "\r\n" gives [[a,b]].
+        /// with "" read as one quote. A last row without rn is kept as well. Example: "a,b\r\nc"
+        /// with "," and "\r\n" gives [[a,b],[c]].
         /// </summary>
         public static List<List<string>> Parse(string csv, string separator, string rn)
         {
@@ -112,6 +112,12 @@ namespace lanvaria.Objects
                 }
             }
             while (n < len);
+
+            if (row.Count > 0 || hit != null)
+            {
+                row.Add(hit);
+                R.Add(row);
+            }
 
             return R;
         }
