@@ -58,6 +58,59 @@ namespace SrvLib.Tests
 			}
 		}
 
+		private static Hashtable RunWebRequest(string url)
+		{
+			Hashtable result = null;
+			ManualResetEvent done = new ManualResetEvent(false);
+			new CWebRequestNet().Start(new Hashtable { { "url", url } }, h => { result = h; done.Set(); });
+			done.WaitOne(10000);
+			return result;
+		}
+
+		[Fact]
+		public void WebRequestReportsRefusedConnectionAsError()
+		{
+			Hashtable result = RunWebRequest(string.Format("http://127.0.0.1:{0}/", Loopback.FreePort()));
+			Assert.NotNull(result);
+			Assert.Equal(2, result["resultcode"]);
+		}
+
+		[Fact]
+		public void WebRequestSendsCookieSetOnRedirectHop()
+		{
+			ushort port = Loopback.FreePort();
+			HttpListener web = new HttpListener();
+			web.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+			web.Start();
+			Thread t = new Thread(() =>
+			{
+				for (int i = 0; i < 2; i++)
+				{
+					HttpListenerContext c = web.GetContext();
+					if (c.Request.Url.AbsolutePath == "/a")
+					{
+						c.Response.StatusCode = 302;
+						c.Response.AddHeader("Set-Cookie", "s=1; path=/");
+						c.Response.AddHeader("Location", "/b");
+					}
+					byte[] body = Encoding.UTF8.GetBytes(c.Request.Headers["Cookie"] ?? "");
+					c.Response.OutputStream.Write(body, 0, body.Length);
+					c.Response.Close();
+				}
+			}) { IsBackground = true };
+			t.Start();
+			try
+			{
+				Hashtable result = RunWebRequest(string.Format("http://127.0.0.1:{0}/a", port));
+				Assert.NotNull(result);
+				Assert.Equal("s=1", Crypt.FromB64((string)result["responsecontent"]));
+			}
+			finally
+			{
+				web.Close();
+			}
+		}
+
 		[Fact]
 		public void WebSocketExchangesMessage()
 		{

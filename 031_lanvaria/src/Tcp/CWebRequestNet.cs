@@ -219,7 +219,8 @@ namespace lanvaria.Tcp {
 
                 string registrationcode = Utils.IsNullString(m_Data["regserial"], "0");
                 Hashtable cookiedict = m_Data["cookies"] as Hashtable;
-                m_CookieDictionary = cookiedict;
+                // A redirect pass keeps the cookies that earlier hops set when the caller gave no table.
+                m_CookieDictionary = cookiedict ?? m_CookieDictionary;
 
                 // << Content
 
@@ -1334,6 +1335,12 @@ namespace lanvaria.Tcp {
                     }
 
                     m_ComponentLog.Add(exinner.Message);
+
+                    // With no response, as when the connection fails, there is nothing to read.
+                    if (ex == null) {
+                        Generate_Error();
+                        return;
+                    }
 
                     m_CR.state = "error";
                     m_CR.response = ex;
