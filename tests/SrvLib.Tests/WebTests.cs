@@ -58,11 +58,11 @@ namespace SrvLib.Tests
 			}
 		}
 
-		private static Hashtable RunWebRequest(string url)
+		private static Hashtable RunWebRequest(string url, string addcookies = "")
 		{
 			Hashtable result = null;
 			ManualResetEvent done = new ManualResetEvent(false);
-			new CWebRequestNet().Start(new Hashtable { { "url", url } }, h => { result = h; done.Set(); });
+			new CWebRequestNet().Start(new Hashtable { { "url", url }, { "additionalcookies", addcookies } }, h => { result = h; done.Set(); });
 			done.WaitOne(10000);
 			return result;
 		}
@@ -75,14 +75,16 @@ namespace SrvLib.Tests
 			Assert.Equal(2, result["resultcode"]);
 		}
 
-		[Fact]
-		public void WebRequestSendsCookieSetOnRedirectHop()
+		/// <summary>
+		/// Serves two requests: /a sets the cookie s and redirects to /b, and each answer's body is
+		/// the Cookie header it was sent.
+		/// </summary>
+		private static HttpListener ServeCookies(ushort port, string cookie)
 		{
-			ushort port = Loopback.FreePort();
 			HttpListener web = new HttpListener();
 			web.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
 			web.Start();
-			Thread t = new Thread(() =>
+			new Thread(() =>
 			{
 				for (int i = 0; i < 2; i++)
 				{
@@ -90,20 +92,44 @@ namespace SrvLib.Tests
 					if (c.Request.Url.AbsolutePath == "/a")
 					{
 						c.Response.StatusCode = 302;
-						c.Response.AddHeader("Set-Cookie", "s=1; path=/");
+						c.Response.AddHeader("Set-Cookie", "s=" + cookie + "; path=/");
 						c.Response.AddHeader("Location", "/b");
 					}
 					byte[] body = Encoding.UTF8.GetBytes(c.Request.Headers["Cookie"] ?? "");
 					c.Response.OutputStream.Write(body, 0, body.Length);
 					c.Response.Close();
 				}
-			}) { IsBackground = true };
-			t.Start();
+			}) { IsBackground = true }.Start();
+			return web;
+		}
+
+		[Fact]
+		public void WebRequestSendsCookieSetOnRedirectHop()
+		{
+			ushort port = Loopback.FreePort();
+			HttpListener web = ServeCookies(port, "1");
 			try
 			{
 				Hashtable result = RunWebRequest(string.Format("http://127.0.0.1:{0}/a", port));
 				Assert.NotNull(result);
 				Assert.Equal("s=1", Crypt.FromB64((string)result["responsecontent"]));
+			}
+			finally
+			{
+				web.Close();
+			}
+		}
+
+		[Fact]
+		public void WebRequestSendsCookieValuesWithEqualsSigns()
+		{
+			ushort port = Loopback.FreePort();
+			HttpListener web = ServeCookies(port, "YQ==");
+			try
+			{
+				Hashtable result = RunWebRequest(string.Format("http://127.0.0.1:{0}/a", port), "k=Yg==");
+				Assert.NotNull(result);
+				Assert.Equal("s=YQ==; k=Yg==", Crypt.FromB64((string)result["responsecontent"]));
 			}
 			finally
 			{

@@ -433,9 +433,8 @@ namespace lanvaria.Tcp {
                                 string cookname = "";
                                 string cookval = "";
                                 if (stringarr.Length > 0) {
-                                    // Splitting on '=' keeps only the text between the first and
-                                    // second '=', so a value that itself holds '=' is cut short.
-                                    string[] vals = stringarr[0].Split('=');
+                                    // Only the first '=' splits, so a value may itself hold '='.
+                                    string[] vals = stringarr[0].Split(new char[] { '=' }, 2);
                                     cookname = vals[0];
                                     if (vals.Length > 1) {
                                         cookval = vals[1];
@@ -514,7 +513,7 @@ namespace lanvaria.Tcp {
                                     continue;
                                 }
 
-                                string[] values = part2.Split('=');
+                                string[] values = part2.Split(new char[] { '=' }, 2);
                                 string cookname = values[0];
                                 string cookval = values[1];
 
