@@ -112,6 +112,21 @@ namespace LanvariaLibs.Tests
         }
 
         [Fact]
+        public async Task Actor_FaultsTheTaskOfAnAsyncDelegateThatThrowsOrReturnsNoTask()
+        {
+            Actor actor = new Actor();
+            Func<Task> throws = () => { throw new InvalidOperationException("x"); };
+            Func<Task<int>> returnsNoTask = () => null;
+            Task[] tasks = { actor.Post(throws), actor.Post(returnsNoTask) };
+            foreach (Task task in tasks)
+            {
+                Assert.Same(task, await Task.WhenAny(task, Task.Delay(5000)));
+                Assert.True(task.IsFaulted);
+            }
+            Assert.IsType<InvalidOperationException>(tasks[0].Exception.InnerException);
+        }
+
+        [Fact]
         public void Json_ParsesNestedText_KeepsRepeatedNames_AndWritesItBack()
         {
             string text = "{\"a\": 1.5, \"list\": [true, null, \"q\\\"\\u0041\"], \"o\": {\"k\": \"v\"}, \"a\": 2}";

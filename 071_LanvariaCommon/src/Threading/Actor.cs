@@ -99,24 +99,31 @@ namespace Lanvaria.Common.Threading
             {
                 // The returned task is not awaited here, so the actor moves on once Invoker
                 // returns; only its synchronous part is serialized.
-                Invoker().ContinueWith(
-                    t =>
-                    {
-                        if (t.IsFaulted)
+                try
+                {
+                    Invoker().ContinueWith(
+                        t =>
                         {
-                            // Passing InnerExceptions keeps the original exceptions instead of
-                            // nesting them inside an AggregateException.
-                            TaskCompletionSource.TrySetException(t.Exception.InnerExceptions);
-                        }
-                        else if (t.IsCanceled)
-                        {
-                            TaskCompletionSource.TrySetCanceled();
-                        }
-                        else
-                        {
-                            TaskCompletionSource.TrySetResult(true);
-                        }
-                    }, TaskContinuationOptions.ExecuteSynchronously);
+                            if (t.IsFaulted)
+                            {
+                                // Passing InnerExceptions keeps the original exceptions instead of
+                                // nesting them inside an AggregateException.
+                                TaskCompletionSource.TrySetException(t.Exception.InnerExceptions);
+                            }
+                            else if (t.IsCanceled)
+                            {
+                                TaskCompletionSource.TrySetCanceled();
+                            }
+                            else
+                            {
+                                TaskCompletionSource.TrySetResult(true);
+                            }
+                        }, TaskContinuationOptions.ExecuteSynchronously);
+                }
+                catch (Exception exc)
+                {
+                    TaskCompletionSource.TrySetException(exc);
+                }
             }
         }
 
@@ -132,22 +139,29 @@ namespace Lanvaria.Common.Threading
 
             public override void Handle()
             {
-                Invoker().ContinueWith(
-                    task =>
-                    {
-                        if (task.IsFaulted)
+                try
+                {
+                    Invoker().ContinueWith(
+                        task =>
                         {
-                            TaskCompletionSource.TrySetException(task.Exception.InnerExceptions);
-                        }
-                        else if (task.IsCanceled)
-                        {
-                            TaskCompletionSource.TrySetCanceled();
-                        }
-                        else
-                        {
-                            TaskCompletionSource.TrySetResult(task.Result);
-                        }
-                    }, TaskContinuationOptions.ExecuteSynchronously);
+                            if (task.IsFaulted)
+                            {
+                                TaskCompletionSource.TrySetException(task.Exception.InnerExceptions);
+                            }
+                            else if (task.IsCanceled)
+                            {
+                                TaskCompletionSource.TrySetCanceled();
+                            }
+                            else
+                            {
+                                TaskCompletionSource.TrySetResult(task.Result);
+                            }
+                        }, TaskContinuationOptions.ExecuteSynchronously);
+                }
+                catch (Exception exc)
+                {
+                    TaskCompletionSource.TrySetException(exc);
+                }
             }
         }
 
