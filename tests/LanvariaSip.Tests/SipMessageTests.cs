@@ -88,6 +88,22 @@ namespace LanvariaSip.Tests
         }
 
         [Fact]
+        public void ParsesUriWithoutUserWhoseHeaderHoldsAt()
+        {
+            const string text = "sip:127.0.0.1;transport=udp?Replaces=a84b4c76e66710@127.0.0.1";
+            var uri = new SipUri();
+            Assert.True(uri.Parse(text));
+            Assert.Equal("", uri.User);
+            Assert.Equal("127.0.0.1", uri.Host);
+            Assert.Equal("a84b4c76e66710@127.0.0.1", uri.Headers["Replaces"]);
+
+            var proxyUri = new proxy::Lanvaria.SipStack.Protocol.SipUri();
+            Assert.True(proxyUri.Parse(text));
+            Assert.Equal("", proxyUri.User);
+            Assert.Equal("127.0.0.1", proxyUri.Host);
+        }
+
+        [Fact]
         public void ParsesViaWithBracketedIpv6SentBy()
         {
             var via = new Via();

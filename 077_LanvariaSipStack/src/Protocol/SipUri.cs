@@ -344,9 +344,10 @@ namespace Lanvaria.SipStack.Protocol
 			}
 
 			int tmpBegin = begin;
-			// The '@' search runs to the end of the string, so an '@' inside parameters or headers
-			// is also taken as the user-info end.
-			begin = str.IndexOf('@',begin);
+			// The '@' search stops at the first '?', so an '@' inside headers is not taken as the
+			// user-info end; the user may hold ';', so an '@' inside parameters still is.
+			int end = str.IndexOf('?',begin);
+			begin = str.IndexOf('@',begin,(end == -1 ? str.Length : end) - begin);
 			if(begin == -1){
 				// With no '@' the position is restored, because user info is optional.
 				begin = tmpBegin;

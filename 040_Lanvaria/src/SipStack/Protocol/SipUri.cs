@@ -321,9 +321,10 @@ namespace Lanvaria.SipStack.Protocol
 
       int beginOld = begin;
       
-      // Searches the rest of the string, so an '@' inside the parameters or headers would also be
-      // taken as the user separator.
-      begin = str.IndexOf('@', begin);
+      // Searches up to the first '?', so an '@' inside the headers is not taken as the user
+      // separator; the user may hold ';', so an '@' inside the parameters still is.
+      int end = str.IndexOf('?', begin);
+      begin = str.IndexOf('@', begin, (end == -1 ? str.Length : end) - begin);
       if(begin == -1) // No user and password part
       {
         // With no '@', the position is restored so that host parsing starts right after the
