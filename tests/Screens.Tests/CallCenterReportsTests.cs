@@ -258,6 +258,26 @@ namespace Screens.Tests
 			Assert.Equal(new[] { "Missed calls", "Talk" }, Server.Indicators(ClientStatic.User).Cast<CCubeIndicator>().Select(i => i.Name).OrderBy(n => n));
 		}
 
+		[Fact]
+		public void Indicators_AThresholdEditedToText_Warned_TheOldThresholdKept()
+		{
+			ParentCallcenterIndicators screen = (ParentCallcenterIndicators)Open(ERoleRights.ViewCallCenterIndicators);
+			const string day = "CAST(julianday(substr((SELECT MAX(CallDate) FROM calls), 1, 10)) - julianday(substr(CallDate, 1, 10)) AS INTEGER) AS Interval, MAX(CallDate) AS Time";
+			DefineIndicator(screen, "Talk", "100", "500", "SELECT " + day + ", SUM(TalkSec) AS Talk FROM calls GROUP BY 1");
+
+			// Edited: the red threshold typed with letter O for zeros, Next, Save.
+			SIndicatorsSettings settings = Field<SIndicatorsSettings>(screen, "m_IndicatorsSettings");
+			OGrid2 list = Field<OGrid2>(settings, "grdList");
+			list.FocusedRowHandle = list.GetRowHandle(0);
+			Invoke(settings, "ButtonBar_OnButtonPressed", 2);
+			IndicatorSettingsMain main = Field<IndicatorSettingsMain>(screen, "m_IndicatorSettingsMain");
+			Field<lanvariaTextEdit2>(main, "txeHigh").Text = "5OO";
+			Invoke(main, "buttonBar_OnButtonPressed", 1);
+			Assert.True(Shown("Красная граница: \"5OO\""));
+			Invoke(Field<IndicatorsSettingsEdit>(screen, "m_IndicatorsSettingsEdit"), "buttonBar_OnButtonPressed", 1);
+			Assert.Equal(500, ((CCubeIndicator)Server.Indicators(ClientStatic.User)[0]).HighValue);
+		}
+
 		/// <summary>Defines or edits a report on the settings tab: its name and view, its query, filter and columns' roles; saved.</summary>
 		private void DefineReport(CallCenterStatistics screen, bool edit, string name, int view, string sql)
 		{

@@ -245,16 +245,17 @@ namespace galriTra.CallCenter.Indicators
             {
                 this.m_CubeIndicator.Name = this.txeName.Text;
                 this.m_CubeIndicator.Description = this.txeDescription.MultilineText;
-                // Text that fails double.Parse, including empty text, stores 0.0 instead of
-                // throwing, so "abc" becomes 0.0. Parsing follows the current culture's decimal
-                // separator.
+                // Text that fails double.Parse, including empty text, keeps the indicator's value,
+                // shown again in the box, with a warning. Parsing follows the current culture's
+                // decimal separator.
                 try
                 {
                     this.m_CubeIndicator.HighValue = double.Parse(this.txeHigh.Text);
                 }
                 catch
                 {
-                    this.m_CubeIndicator.HighValue = 0.0;
+                    ClientStatic.Notify.ShowWarning(string.Format(Lang.Get(m_LangPref + "notify.wrongvalue", "{0} \"{1}\" не является числом, значение не изменено"), this.lblLevel1.Text, this.txeHigh.Text));
+                    this.txeHigh.EditValue = this.m_CubeIndicator.HighValue;
                 }
                 try
                 {
@@ -262,7 +263,8 @@ namespace galriTra.CallCenter.Indicators
                 }
                 catch
                 {
-                    this.m_CubeIndicator.LowValue = 0.0;
+                    ClientStatic.Notify.ShowWarning(string.Format(Lang.Get(m_LangPref + "notify.wrongvalue", "{0} \"{1}\" не является числом, значение не изменено"), this.lblLevel2.Text, this.txeLow.Text));
+                    this.txeLow.EditValue = this.m_CubeIndicator.LowValue;
                 }
                 // This needs a selected CIndicatorFilter in the group combo. The constructor
                 // selects the first one.
