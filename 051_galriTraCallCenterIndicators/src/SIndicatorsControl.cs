@@ -490,7 +490,7 @@ namespace galriTra.CallCenter.Indicators
 
 			m_CubeIndicator = this.IndicatorsSettingsEdit.CubeIndicator;
 
-			// A failed save is only logged; the edit mode still closes, and the edited object
+			// A failed save is logged and shown; the edit mode stays open, and the edited object
 			// stays in m_CubeIndicator.
 			try
 			{
@@ -499,6 +499,8 @@ namespace galriTra.CallCenter.Indicators
 			catch (Exception ex)
 			{
 				ClientStatic.Log(ex);
+				ClientStatic.Notify.ShowError(ex.Message);
+				return;
 			}
 
 			HeaderChange(true, 2);

@@ -278,6 +278,21 @@ namespace Screens.Tests
 			Assert.Equal(500, ((CCubeIndicator)Server.Indicators(ClientStatic.User)[0]).HighValue);
 		}
 
+		[Fact]
+		public void Indicators_SaveFailsOnTheServer_TheEditTabsStayWithTheError()
+		{
+			ParentCallcenterIndicators screen = (ParentCallcenterIndicators)Open(ERoleRights.ViewCallCenterIndicators);
+			Invoke(Field<SIndicatorsSettings>(screen, "m_IndicatorsSettings"), "ButtonBar_OnButtonPressed", 1);
+			IndicatorSettingsMain main = Field<IndicatorSettingsMain>(screen, "m_IndicatorSettingsMain");
+			Field<lanvariaTextEdit2>(main, "txeName").Text = "Talk";
+			Invoke(main, "buttonBar_OnButtonPressed", 1);
+			IndicatorsSettingsEdit edit = Field<IndicatorsSettingsEdit>(screen, "m_IndicatorsSettingsEdit");
+			Server.Stop();
+			Invoke(edit, "buttonBar_OnButtonPressed", 1);
+			Assert.Same(edit, Field<UserControl>(screen, "m_ActiveControl"));
+			Assert.Contains(ClientStatic.Notify.Records, r => r.LogType == ENotifyLogType.nltApplicationErr);
+		}
+
 		/// <summary>Defines or edits a report on the settings tab: its name and view, its query, filter and columns' roles; saved.</summary>
 		private void DefineReport(CallCenterStatistics screen, bool edit, string name, int view, string sql)
 		{

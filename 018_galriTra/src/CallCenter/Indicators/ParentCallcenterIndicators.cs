@@ -515,8 +515,8 @@ namespace galriTra.CallCenter.Indicators
 				m_CubeIndicator = m_IndicatorsSettingsEdit.CubeIndicator;
 			}
 
-			// A failed save is only logged; the view returns to the settings tab either way and
-			// access settings are not saved after a failed indicator save.
+			// A failed save is logged and shown, and the edit tabs stay open; access settings are
+			// not saved after a failed indicator save.
 			try
 			{
 				ClientStatic.CP.CallCenter_Indicator_Save(m_CubeIndicator);
@@ -528,6 +528,8 @@ namespace galriTra.CallCenter.Indicators
 			catch (Exception ex)
 			{
 				ClientStatic.Log(ex);
+				ClientStatic.Notify.ShowError(ex.Message);
+				return;
 			}
 			HeaderChange(true, 2);
 		}
