@@ -658,20 +658,24 @@ namespace galriTra.CallCenter.Reports {
             }
             int itemIndex = -1;
             this.cbxTasks.Properties.Items.BeginUpdate();
-            // The list is refetched on every popup. The previous selection is found again by Id,
-            // not by position.
-            List<CGuidString> itemsGS = ClientStatic.CP.CallTask_GetViewedGS(true);
-            this.cbxTasks.Properties.Items.Clear();
-            foreach (CGuidString str in itemsGS) {
-                itemIndex++;
-                if (str.Id == selectedItemGuid) {
-                    index = itemIndex;
+            try {
+                // The list is refetched on every popup. The previous selection is found again by Id,
+                // not by position.
+                List<CGuidString> itemsGS = ClientStatic.CP.CallTask_GetViewedGS(true);
+                this.cbxTasks.Properties.Items.Clear();
+                foreach (CGuidString str in itemsGS) {
+                    itemIndex++;
+                    if (str.Id == selectedItemGuid) {
+                        index = itemIndex;
+                    }
+                    this.cbxTasks.Properties.Items.Add(str);
                 }
-                this.cbxTasks.Properties.Items.Add(str);
+                // Stays at -1 when the previously selected task is no longer listed.
+                this.cbxTasks.SelectedIndex = index;
             }
-            // Stays at -1 when the previously selected task is no longer listed.
-            this.cbxTasks.SelectedIndex = index;
-            this.cbxTasks.Properties.Items.EndUpdate();
+            finally {
+                this.cbxTasks.Properties.Items.EndUpdate();
+            }
         }
 
         private void cbxTasks_SelectedIndexChanged(object sender, EventArgs e) {
