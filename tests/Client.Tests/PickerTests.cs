@@ -76,5 +76,17 @@ namespace Client.Tests
 				Thread.CurrentThread.CurrentCulture = old;
 			}
 		}
+
+		[Fact]
+		public void TextBoxMadeReadOnlyWhileInitialisedTakesNoTyping()
+		{
+			var box = new lanvariaTextEdit2();
+			var init = (System.ComponentModel.ISupportInitialize)box.Properties;
+			init.BeginInit();
+			box.Properties.ReadOnly = true;
+			init.EndInit();
+			Kit.Call(box, "OnKeyPress", new KeyPressEventArgs('x'));
+			Assert.Equal("", box.Text);
+		}
 	}
 }

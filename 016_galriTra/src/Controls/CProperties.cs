@@ -87,8 +87,8 @@ namespace galriTra.Controls
 						rv.ForeColor = Appearance.ForeColor;
 					}
 					// On a full refresh the TextEditStyle block below runs after this one and
-					// writes ReadOnly again, so the edit style's ReadOnly value wins over this
-					// property.
+					// writes ReadOnly again: the hiding and disabling styles set it, Standard
+					// keeps this property.
 					if (o == null || o == "ReadOnly")
 					{
 						rv.ReadOnly = ReadOnly;
@@ -96,8 +96,8 @@ namespace galriTra.Controls
 					if (o == null || o == "TextEditStyle")
 					{
 						// DisableTextEditor sets both ViewOnly and ReadOnly. HideTextEditor sets
-						// only ReadOnly. Standard clears both. Any other enum value leaves the
-						// control as it was.
+						// only ReadOnly. Standard clears ViewOnly and takes ReadOnly from the
+						// property. Any other enum value leaves the control as it was.
 						switch (m_TextEditStyle)
 						{
 							case TextEditStyles.DisableTextEditor:
@@ -110,7 +110,7 @@ namespace galriTra.Controls
 								break;
 							case TextEditStyles.Standard:
 								rv.ViewOnly = false;
-								rv.ReadOnly = false;
+								rv.ReadOnly = ReadOnly;
 								break;
 						}
 					}
