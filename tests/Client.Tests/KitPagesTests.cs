@@ -106,6 +106,39 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void ConstantEditorArrowOpensAndClosesTheMultiLineEditor()
+		{
+			var ctrl = new CtrlConstant(EColorGroup.cgAdmin);
+			var form = new Form();
+			form.Controls.Add(ctrl);
+			form.Show();
+			ctrl.Value = new CArgument { Value = "abc", VarType = EVarType.vtString };
+			var line = (Control)Kit.Field(ctrl, typeof(CtrlConstant), "txeValue");
+			var memo = (Control)Kit.Field(ctrl, typeof(CtrlConstant), "txeMemoValue");
+			var arrow = (Control)Kit.Field(ctrl, typeof(CtrlConstant), "btnUpDown");
+			Kit.Call(arrow, "OnClick", EventArgs.Empty);
+			Assert.True(memo.Visible);
+			Assert.False(line.Visible);
+			Kit.Call(arrow, "OnClick", EventArgs.Empty);
+			Assert.True(line.Visible);
+			Assert.False(memo.Visible);
+			form.Close();
+		}
+
+		[Fact]
+		public void ConstantEditorShowsAFieldForADateAfterLongText()
+		{
+			var ctrl = new CtrlConstant(EColorGroup.cgAdmin);
+			var form = new Form();
+			form.Controls.Add(ctrl);
+			form.Show();
+			ctrl.Value = new CArgument { Value = new string('a', 120), VarType = EVarType.vtString };
+			((lanvariaComboBox2)Kit.Field(ctrl, typeof(CtrlConstant), "cbxValueType")).SelectedIndex = 2;   // date and time
+			Assert.True(((Control)Kit.Field(ctrl, typeof(CtrlConstant), "txeValue")).Visible);
+			form.Close();
+		}
+
+		[Fact]
 		public void VariableNameFormReturnsNameTypeAndPlace()
 		{
 			var f = new VarNameForm(EColorGroup.cgAdmin);

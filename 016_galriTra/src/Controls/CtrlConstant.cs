@@ -321,6 +321,7 @@ namespace galriTra.Controls
 							txeValue.EditValue = arg.Value.ToString();
                             btnUpDown.Visible = false;
                             txeMemoValue.Visible = false;
+                            txeValue.Visible = true;
 							break;
 						default:
 							break;
@@ -494,11 +495,13 @@ namespace galriTra.Controls
             {
                 if (btnUpDown.ButtonType == EUpDownButtonType.Down)
                 {
-                    IsExtendedEditor = false;
+                    IsExtendedEditor = true;
+                    btnUpDown.ButtonType = EUpDownButtonType.Up;
                 }
                 else
                 {
-                    IsExtendedEditor = true;
+                    IsExtendedEditor = false;
+                    btnUpDown.ButtonType = EUpDownButtonType.Down;
                 }
             }
             finally
