@@ -19,6 +19,8 @@ using galriTra.Admin.Settings.Sub.Settings.Controls;
 using lanvaria.Service.TaskManagerSpace.SVC;
 using galriTra.Admin.Plugins.SubControls;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using galriTra.Office.Monitoring;
 using galriTra.Office.Monitoring.Sub;
 using lanvaria.ServerStandIn;
@@ -567,6 +569,43 @@ namespace Screens.Tests
 			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Defaults);
 			Assert.Equal(0, Field<OGrid2>(hol, "grdHoliday").RowCount);
 			Assert.DoesNotContain(Items(sys), i => "mail2.local".Equals(i.Value) || "pbx2@local".Equals(i.Value) || "trace".Equals(i.Value));
+		}
+
+		/// <summary>ClientStatic.CP as it is, but its write of a settings table fails as a server's does.</summary>
+		private class TableWriteFails : RealProxy
+		{
+			private readonly ICPInternal m_Server;
+			public TableWriteFails(ICPInternal server) : base(typeof(ICPInternal)) { m_Server = server; }
+			public override IMessage Invoke(IMessage msg)
+			{
+				IMethodCallMessage call = (IMethodCallMessage)msg;
+				if (call.MethodName == "Admin_Settings_SetDBTableData") return new ReturnMessage(new InvalidOperationException("The table is locked"), call);
+				object[] args = call.Args;
+				try { return new ReturnMessage(call.MethodBase.Invoke(m_Server, args), args, args.Length, call.LogicalCallContext, call); }
+				catch (TargetInvocationException e) { return new ReturnMessage(e.InnerException, call); }
+			}
+		}
+
+		[Fact]
+		public void ABreakTypeTheServerFailsToWriteIsNoticedAsAnError()
+		{
+			SettingsPageControl page;
+			SystemSettingsControl sys = OpenSettings(out page);
+			// The call centre's folder opened, a break type added to its table.
+			DBTableControl breaks = Field<DBTableControl>(sys, "dbtcontrol_lc");
+			SettingsList list = Field<SettingsList>(sys, "List");
+			for (int i = 0; i < list.Folders.Count; i++)
+				for (int j = 0; j < list.Folders[i].Items.Count; j++)
+					if (list.Folders[i].Items[j].Ctrl == breaks) Invoke(list.Folders[i], "Enlarge", true);
+			Field<lanvariaButton>(breaks, "btnAdd").PerformClick();
+			Assert.Equal(1, Field<OGrid2>(breaks, "gridTable").RowCount);
+			// Saved while the server fails the table's write: the save's error notice, not its notice of success.
+			int notices = ClientStatic.Notify.Records.Length;
+			ICPInternal server = ClientStatic.CP;
+			ClientStatic.CP = (ICPInternal)new TableWriteFails(server).GetTransparentProxy();
+			try { Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Save); }
+			finally { ClientStatic.CP = server; }
+			Assert.Equal(ENotifyLogType.nltApplicationErr, Assert.Single(ClientStatic.Notify.Records.Skip(notices)).LogType);
 		}
 
 		[Fact]

@@ -376,6 +376,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
 			catch(Exception e)
 			{
 				ClientStatic.Log(e);
+				throw;
 			}
 		}
 
