@@ -336,7 +336,7 @@ namespace galriTra.CallCenter.Lists
 		private void btnOk_Click(object sender, System.EventArgs e)
 		{			
 			// Import runs only when both a file and a sheet are chosen; otherwise m_Table keeps
-			// its previous value, which is null if no import has succeeded yet.
+			// its value, which is null if no import has run since the form was shown.
 			if( cbxListsNames.SelectedIndex >= 0 && !bteFileName.Text.Equals(string.Empty) )
 			{
 				OleDbConnectionStringBuilder builder = new OleDbConnectionStringBuilder();
@@ -375,11 +375,12 @@ namespace galriTra.CallCenter.Lists
 		{
 			if( this.Visible )
 			{
-				// Clearing the file name each time the form is shown resets it for reuse. An empty
-				// name is ignored by the EditValueChanged handler, so the sheet list is not
-				// cleared.
+				// Clearing the file name and table each time the form is shown resets it for reuse.
+				// An empty name is ignored by the EditValueChanged handler, so the sheet list is
+				// not cleared.
 				this.bteFileName.Text = "";
 				this.chkHeader.Checked = false;
+				this.m_Table = null;
 			}
 		}
 		#endregion
@@ -454,7 +455,8 @@ namespace galriTra.CallCenter.Lists
 		#endregion
 		#region Properties
 		/// <summary>
-		/// Holds the last imported sheet, or null if OK has not yet imported anything.
+		/// Holds the last imported sheet, or null if OK has not imported anything since the form
+		/// was shown.
 		/// </summary>
 		public DataTable Table
 		{

@@ -213,6 +213,10 @@ namespace Screens.Tests
 					Field<lanvariaCheckBox>(import, "chkHeader").Checked = true;
 					Invoke(import, "btnOk_Click", null, EventArgs.Empty);
 					Invoke(data, "ImportFromExcel", import.Table);
+					// Shown again and OK pressed with no file chosen: no table, not this one once more.
+					import.Show();
+					Field<lanvariaButton>(import, "btnOk").PerformClick();
+					Assert.Null(import.Table);
 				}
 			}
 			finally

@@ -322,8 +322,8 @@ namespace galriTra.CallCenter.Lists
         private void btnOk_Click(object sender, EventArgs e)
         {
             // btnOk has DialogResult.OK, so the dialog closes even when this returns early. In
-            // that case m_Table keeps its previous value, or null if nothing was loaded, so the
-            // caller must check Table.
+            // that case m_Table keeps its value, null if nothing was loaded since the form was
+            // shown, so the caller must check Table.
             if (cbxListsNames.SelectedIndex < 0 || string.IsNullOrEmpty(bteFileName.Text))
                 return;
             string fileName = bteFileName.Text;
@@ -395,10 +395,11 @@ namespace galriTra.CallCenter.Lists
         {
             if (Visible)
             {
-                // The file name and header flag are reset each time the form is shown, so a reused
-                // instance starts empty.
+                // The file name, header flag and table are reset each time the form is shown, so a
+                // reused instance starts empty.
                 bteFileName.Text = "";
                 chkHeader.Checked = false;
+                m_Table = null;
             }
         }
 
@@ -507,7 +508,8 @@ namespace galriTra.CallCenter.Lists
         }
 
         /// <summary>
-        /// This is the result of the last successful OK. It stays null until an import runs.
+        /// This is the result of the last successful OK. It is null until an import runs after the
+        /// form is shown.
         /// </summary>
         public DataTable Table
         {
