@@ -635,6 +635,23 @@ namespace Screens.Tests
 		}
 
 		[Fact]
+		public void HolidaysLoadedAgainWithOtherYearlyOnesSaveNoChangesOfThem()
+		{
+			// The yearly holidays change on the server while the screen is open; Cancel loads them, Save sends them as they are.
+			Server.Settings["o_HolidaysSettings"] = new CHolidaysObject() { Holidays = { new CHolidaysField(new DateTime(2000, 1, 2), true, 0, "Yearly", true) } };
+			SettingsPageControl page;
+			OpenSettings(out page);
+			Server.Settings["o_HolidaysSettings"] = new CHolidaysObject() { Holidays = {
+				new CHolidaysField(new DateTime(2000, 1, 1), false, 1, "Yearly worked", true),
+				new CHolidaysField(new DateTime(2000, 1, 2), true, 0, "Yearly", true) } };
+			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Cancel);
+			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Save);
+			Assert.Equal(new[] { "2000-01-01 False True", "2000-01-02 True True" },
+				((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().OrderBy(x => x.Date)
+				.Select(x => x.Date.ToString("yyyy-MM-dd") + " " + x.Type + " " + x.Default));
+		}
+
+		[Fact]
 		public void RecordingRulesServiceTaskHolidaysAndLogs()
 		{
 			AdminSettingsControl scr = (AdminSettingsControl)Open(ERoleRights.ViewAdminSettings);

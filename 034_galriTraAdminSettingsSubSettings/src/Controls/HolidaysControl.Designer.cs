@@ -323,6 +323,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
             {
                 // The designer's empty calendar (its resource) is not in the sources: none given is an empty one.
                 _HolidaysSettings = value ?? new CHolidaysObject();
+                _Defaults.Clear();
                 for (int i = 0; i < _HolidaysSettings.Holidays.Count; i++)
                 {
                     CHolidaysField fld = (CHolidaysField)_HolidaysSettings.Holidays[i];
