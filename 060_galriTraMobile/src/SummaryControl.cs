@@ -47,8 +47,8 @@ namespace galriTra.Mobile
 			PrintButton.BorderColor=ClientColors.c_ButtonBorderColor[ColorSheme];
 
 
-			this.LengthGridColumn.DisplayFormat.FormatString ="HH:mm:ss";
-			this.LengthGridColumn.DisplayFormat.FormatType=galriTra.Controls.EFormatType.DateTime;
+			this.LengthGridColumn.DisplayFormat.FormatString ="c";
+			this.LengthGridColumn.DisplayFormat.FormatType=galriTra.Controls.EFormatType.None;
 
 			this.SummaGridColumn.Alignment=StringAlignment.Far;
 
@@ -251,14 +251,14 @@ namespace galriTra.Mobile
 			set{m_Length=value;}
 			get{return m_Length;}
 		}
-		public DateTime TotalLength
+		public TimeSpan TotalLength
 		{
 			get
 			{
 				// m_Length is in minutes and one minute is 600,000,000 ticks, so 90.5 minutes
-				// gives 54,300,000,000 ticks and shows as 01:30:30.
+				// gives 54,300,000,000 ticks and shows as 01:30:30 (26 hours as 1.02:00:00).
 				TimeSpan ts=new TimeSpan((long)(m_Length*600000000f));
-				return new System.DateTime(2000,1,1, ts.Hours, ts.Minutes, ts.Seconds);
+				return new TimeSpan(ts.Days, ts.Hours, ts.Minutes, ts.Seconds);
 			}
 		}
 		public float Sum

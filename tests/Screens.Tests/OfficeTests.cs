@@ -454,6 +454,23 @@ namespace Screens.Tests
 			Assert.Equal(24, byhours.Count);
 			Assert.Equal(new[] { "10:00", "11:00", "15:00" }, Enumerable.Range(0, 24).Where(i => byhours[i].Value > 0).Select(i => byhours[i].Caption.Name));
 		}
+
+		[Fact]
+		public void Mobile_Summary_OverADayOfCalls_ShowsTheWholeTotal()
+		{
+			// ivanov's November: an hour's call on each of 26 days, 26 hours in all
+			lanvaria.ServerStandIn.StandInServer.UserRecord ivanov = Server.FindUser("ivanov");
+			for (int d = 0; d < 26; d++)
+				Field<System.Collections.Generic.List<CMobileJournalRecord>>(Server, "m_MobileCalls").Add(new CMobileJournalRecord { Id = Guid.NewGuid(), Start = new DateTime(2026, 11, 2 + d, 10, 0, 0),
+					UserId = ivanov.User.ID, UserName = ivanov.User.NonEmptyName, OutNumber = "89161234567", Length = 1 / 24.0 });
+			MobileNumbersControl stat = Assert.IsType<MobileNumbersControl>(Open(ERoleRights.ViewAdminMobileStatistics));
+			MobileStatControl body = Field<MobileStatControl>(stat, "mobileStatControl");
+			Field<DateTimePicker>(body, "dtStartDate").Value = new DateTime(2026, 11, 1);
+			Field<DateTimePicker>(body, "dtFinishDate").Value = new DateTime(2026, 11, 30);
+			body.ShowTab(2);
+			SummaryControl summary = Field<SummaryControl>(body, "m_Summary");
+			Assert.Equal("1.02:00:00", Field<lanvariaGridUI>(summary, "SummaryGridControl").GetDisplayText(0, Field<OGrid2.CDataColumn>(summary, "LengthGridColumn")));
+		}
 	
 
 		[Fact]
