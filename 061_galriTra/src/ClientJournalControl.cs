@@ -74,6 +74,8 @@ namespace galriTra
 		{
 			// Элементы формы
 			InitializeComponent();
+			// Грид
+			InitializeGridControl();
 			// Перевод формы
 			SetLanguage();
 
@@ -82,9 +84,6 @@ namespace galriTra
 			m_Calendar.Language = Thread.CurrentThread.CurrentUICulture;
 			m_Calendar.OnPeriodSelected +=new EventHandler(m_Calendar_OnPeriodSelected);
 			cbxDate.Properties.MouseDown += new MouseEventHandler(cbxDate_Properties_MouseDown);
-
-			// Грид
-			InitializeGridControl();
 		}
 
 		/// <summary>
