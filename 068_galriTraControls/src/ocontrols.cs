@@ -83,9 +83,9 @@ namespace galriTra.Controls
             set
             {
                 m_EditValue = value;
-                // The value is kept as given, and the text shows its ToString result. Assigning
-                // null throws here, after the field has already been set.
-                this.Text = m_EditValue.ToString();
+                // The value is kept as given, and the text shows its ToString result (null
+                // clears the text).
+                this.Text = m_EditValue == null ? "" : m_EditValue.ToString();
             }
         }
 
