@@ -141,9 +141,8 @@ namespace galriTra.Office.Monitoring.Sub
         {
             // An object that is not a CPreparedLink compares as equal.
             if (obj is CPreparedLink == false) return 0;
-            // A link without HasInside always reports itself as greater, without looking at the
-            // other link.
-            if (HasInside == false) return 1;
+            // A link without HasInside reports itself as greater than any link that has it.
+            if (HasInside != ((CPreparedLink)obj).HasInside) return HasInside ? -1 : 1;
 
             CPreparedLink other = obj as CPreparedLink;
 
