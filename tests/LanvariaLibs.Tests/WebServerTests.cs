@@ -385,5 +385,11 @@ namespace LanvariaLibs.Tests
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void Translit_SpellsCyrillicInLatinAndKeepsTheRest()
+        {
+            Assert.Equal("SHCHi, YOzh!", Lanvaria.WebServerLibrary.Objects.Translit.TranslitString("Щи, Ёж!"));
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace lanvaria.Objects
 		private Translit() {
 		}
 
-		private static string TranslitString(string strInput) {
+		public static string TranslitString(string strInput) {
 			StringBuilder sbSource = new StringBuilder(strInput);
 			StringBuilder sbTarget = new StringBuilder();
 			Hashtable transTable = new Hashtable();

@@ -13,7 +13,7 @@ namespace Lanvaria.WebServerLibrary.Objects {
 		/// Maps each Cyrillic code point to a Latin string; any other character is copied
 		/// unchanged. Example: "Щи" becomes "SHCHi".
 		/// </summary>
-		private static string TranslitString ( string strInput ) {
+		public static string TranslitString ( string strInput ) {
 			int i;
 			StringBuilder strIn = new StringBuilder( strInput );
 			StringBuilder TranslitText = new StringBuilder();
