@@ -104,24 +104,7 @@ namespace SrvLib.Tests
 		}
 
 		[Fact]
-		public void WebRequestSendsCookieSetOnRedirectHop()
-		{
-			ushort port = Loopback.FreePort();
-			HttpListener web = ServeCookies(port, "1");
-			try
-			{
-				Hashtable result = RunWebRequest(string.Format("http://127.0.0.1:{0}/a", port));
-				Assert.NotNull(result);
-				Assert.Equal("s=1", Crypt.FromB64((string)result["responsecontent"]));
-			}
-			finally
-			{
-				web.Close();
-			}
-		}
-
-		[Fact]
-		public void WebRequestSendsCookieValuesWithEqualsSigns()
+		public void WebRequestSendsWholeCookiesSetOnRedirectHop()
 		{
 			ushort port = Loopback.FreePort();
 			HttpListener web = ServeCookies(port, "YQ==");
