@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using lanvaria.Objects;
@@ -58,11 +59,11 @@ namespace SrvLib.Tests
 			}
 		}
 
-		private static Hashtable RunWebRequest(string url, string addcookies = "")
+		private static Hashtable RunWebRequest(string url, string addcookies = "", string responseencoding = null)
 		{
 			Hashtable result = null;
 			ManualResetEvent done = new ManualResetEvent(false);
-			new CWebRequestNet().Start(new Hashtable { { "url", url }, { "additionalcookies", addcookies } }, h => { result = h; done.Set(); });
+			new CWebRequestNet().Start(new Hashtable { { "url", url }, { "additionalcookies", addcookies }, { "responseencoding", responseencoding } }, h => { result = h; done.Set(); });
 			done.WaitOne(10000);
 			return result;
 		}
@@ -76,8 +77,8 @@ namespace SrvLib.Tests
 		}
 
 		/// <summary>
-		/// Serves two requests: /a sets the cookie s and redirects to /b, and each answer's body is
-		/// the Cookie header it was sent.
+		/// Serves two runs of two requests: /a sets the cookie s and redirects to /b?v=a%26b%3Dc, and
+		/// each answer's body is the Cookie header it was sent, then '|' and the query value v.
 		/// </summary>
 		private static HttpListener ServeCookies(ushort port, string cookie)
 		{
@@ -86,18 +87,25 @@ namespace SrvLib.Tests
 			web.Start();
 			new Thread(() =>
 			{
-				for (int i = 0; i < 2; i++)
+				try
 				{
-					HttpListenerContext c = web.GetContext();
-					if (c.Request.Url.AbsolutePath == "/a")
+					for (int i = 0; i < 4; i++)
 					{
-						c.Response.StatusCode = 302;
-						c.Response.AddHeader("Set-Cookie", "s=" + cookie + "; path=/");
-						c.Response.AddHeader("Location", "/b");
+						HttpListenerContext c = web.GetContext();
+						if (c.Request.Url.AbsolutePath == "/a")
+						{
+							c.Response.StatusCode = 302;
+							c.Response.AddHeader("Set-Cookie", "s=" + cookie + "; path=/");
+							c.Response.AddHeader("Location", "/b?v=a%26b%3Dc");
+						}
+						byte[] body = Encoding.UTF8.GetBytes((c.Request.Headers["Cookie"] ?? "") + "|" + c.Request.QueryString["v"]);
+						c.Response.OutputStream.Write(body, 0, body.Length);
+						c.Response.Close();
 					}
-					byte[] body = Encoding.UTF8.GetBytes(c.Request.Headers["Cookie"] ?? "");
-					c.Response.OutputStream.Write(body, 0, body.Length);
-					c.Response.Close();
+				}
+				catch (Exception)
+				{
+					// The listener was closed before all requests came.
 				}
 			}) { IsBackground = true }.Start();
 			return web;
@@ -112,11 +120,46 @@ namespace SrvLib.Tests
 			{
 				Hashtable result = RunWebRequest(string.Format("http://127.0.0.1:{0}/a", port), "k=Yg==");
 				Assert.NotNull(result);
-				Assert.Equal("s=YQ==; k=Yg==", Crypt.FromB64((string)result["responsecontent"]));
+				Assert.Equal("s=YQ==; k=Yg==|a&b=c", Crypt.FromB64((string)result["responsecontent"]));
+				// A response encoding that has no name is reported as an error, not waited on.
+				result = RunWebRequest(string.Format("http://127.0.0.1:{0}/a", port), "", "no-such-charset");
+				Assert.NotNull(result);
+				Assert.Equal(2, result["resultcode"]);
 			}
 			finally
 			{
 				web.Close();
+			}
+		}
+
+		[Fact]
+		public void WebRequestReportsTimedOutChunkedPortion()
+		{
+			// The server takes the chunked request but reads nothing, so once the socket buffers are
+			// full a portion times out. It lets go of the connection later, as Mono's Close of the
+			// request stream waits for that.
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Server.ReceiveBufferSize = 2048;
+			server.Start();
+			int port = ((IPEndPoint)server.LocalEndpoint).Port;
+			new Thread(() => { using (Socket s = server.AcceptSocket()) Thread.Sleep(13000); }) { IsBackground = true }.Start();
+			try
+			{
+				Hashtable result = null;
+				ManualResetEvent done = new ManualResetEvent(false);
+				CWebRequestNet web = new CWebRequestNet();
+				web.Start(new Hashtable { { "url", string.Format("http://127.0.0.1:{0}/up", port) }, { "method", "POST" }, { "sendchunked", true } }, h => { result = h; done.Set(); });
+				for (int i = 0; i < 100 && !web.Chunked_IsReady(); i++)
+					Thread.Sleep(100);
+				Assert.True(web.Chunked_IsReady());
+				for (int i = 0; i < 128; i++)
+					web.Chunked_WritePortion(new byte[65536]);
+				Assert.True(done.WaitOne(30000));
+				Assert.Equal(663, result["errorcode"]);
+			}
+			finally
+			{
+				server.Stop();
 			}
 		}
 

@@ -261,7 +261,8 @@ namespace lanvaria.Tcp {
                 // Query values are re-encoded one by one: "?q=a b&x=1" becomes "?q=" plus the
                 // encoded "a b", then "&x=1". The names and the '=' are kept as given. A part with
                 // no '=' gives index -1, so nothing is copied and the whole part is encoded as a
-                // value.
+                // value. On a redirect pass the query comes still encoded from the Location, so
+                // each value is decoded first.
                 int indexquestion = realUrl.IndexOf("?");
                 if (indexquestion >= 0) {
                     // m_RedirectAddress keeps only the part before '?', so a relative redirect
@@ -283,7 +284,7 @@ namespace lanvaria.Tcp {
                         realUrl += v.Substring(0, index + 1);
 
                         string realVal = v.Remove(0, index + 1);
-                        realUrl += Crypt.ToUrlEncodeUTF8(realVal);
+                        realUrl += Crypt.ToUrlEncodeUTF8(m_RedirectIteration > 1 ? Crypt.FromUrlEncodeUTF8(realVal) : realVal);
                     }
                 }
 
@@ -993,6 +994,7 @@ namespace lanvaria.Tcp {
                     m_ShouldReturn = true;
                     m_ChunkedRequestStream.Close();
                     m_ErrorCode = 663;
+                    return;
                 }
 
                 IAsyncResult iar = m_ChunkedRequestStream.BeginWrite(buffer, 0, buffer.Length, null, null);
@@ -1229,8 +1231,10 @@ namespace lanvaria.Tcp {
                         string addressOldBase = m_RedirectAddress;
                         string domainOldBase = m_DomainURL;
 
-                        // Если после ? нет закодированных ссылок, будет норм, а если есть - то багр;
-                        httpResponseLocation = Crypt.FromUrlEncodeUTF8(httpResponseLocation);
+                        // Only the part before '?' is decoded here; Prepare decodes each query
+                        // value after splitting, so an encoded '&' or '=' stays in its value.
+                        int locationquestion = httpResponseLocation.IndexOf("?");
+                        httpResponseLocation = locationquestion < 0 ? Crypt.FromUrlEncodeUTF8(httpResponseLocation) : Crypt.FromUrlEncodeUTF8(httpResponseLocation.Substring(0, locationquestion)) + httpResponseLocation.Substring(locationquestion);
 
                         httpResponseLocation = httpResponseLocation.Trim();
 
@@ -1557,6 +1561,7 @@ namespace lanvaria.Tcp {
             } catch (Exception ex) {
                 m_ExcLog.Add("--- Web Request. Save. " + ex.ToString());
                 m_ErrorCode = 1;
+                Generate_Error();
             }
         }
 
@@ -1696,14 +1701,14 @@ namespace lanvaria.Tcp {
                             internal_Chunked_WritePortion(bytes);
                         }
 
-                        break;
+                        return m_ShouldReturn;
 
                     case "ChunkedPortionS": {
                             string str = parts[1] as string;
                             internal_Chunked_WritePortion(str);
                         }
 
-                        break;
+                        return m_ShouldReturn;
 
                     case "ChunkedFinal": {
                             internal_Chunked_FinalizeStream();
