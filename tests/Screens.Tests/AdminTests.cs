@@ -626,10 +626,39 @@ namespace Screens.Tests
 			OGrid2 hgrid = Field<OGrid2>(hol, "grdHoliday");
 			Assert.Equal(new[] { "1/2 False True", "1/3 False True", "3/16 True False" }, Enumerable.Range(0, hgrid.RowCount).Select(i => (CHolidaysField)hgrid.GetRow(i))
 				.OrderBy(x => x.Date).Select(x => x.Date.Month + "/" + x.Date.Day + " " + x.Type + " " + x.Default));
+			// A yearly holiday's day and description take no editor, clicked twice.
+			int yearly = Enumerable.Range(0, hgrid.RowCount).First(i => ((CHolidaysField)hgrid.GetRow(i)).Default);
+			foreach (string column in new[] { "pDescription", "pDate" })
+			{
+				ClickCell(hgrid, yearly, Field<CDataColumn>(hol, column));
+				ClickCell(hgrid, yearly, Field<CDataColumn>(hol, column));
+				Assert.False(hgrid.IsEditing);
+			}
 			// Saved, the calendar shown goes back whole.
 			Server.Settings["o_HolidaysSettings"] = new CHolidaysObject();
 			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Save);
 			Assert.Equal(new[] { "2000-01-02 True True", "2000-01-03 False True", (year - 1) + "-03-15 True False", year + "-01-02 False False", year + "-03-16 True False" },
+				((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().OrderBy(x => x.Date)
+				.Select(x => x.Date.ToString("yyyy-MM-dd") + " " + x.Type + " " + x.Default));
+			// The year's day deleted and a day added with the buttons, next year picked and this one again, no cell edited:
+			// saved, the server holds the added day and not the deleted one.
+			ClickCell(hgrid, Enumerable.Range(0, hgrid.RowCount).First(i => ((CHolidaysField)hgrid.GetRow(i)).Date.Month == 3), Field<CDataColumn>(hol, "pDescription"));
+			Invoke(hol, "ButtonDel_Click", null, EventArgs.Empty);
+			Assert.Equal(2, hgrid.RowCount);
+			Invoke(hol, "ButtonAdd_Click", null, EventArgs.Empty);
+			Assert.Equal(3, hgrid.RowCount);
+			lanvariaComboBox2 years = Field<lanvariaComboBox2>(hol, "ComboYears");
+			foreach (int shown in new[] { year + 1, year })
+			{
+				years.MakePopup();
+				lanvariaListBox items = Field<lanvariaListBox>(years, "listBox");
+				int i = Enumerable.Range(0, items.Items.Count).First(k => items.Items[k].ToString() == shown.ToString());
+				Invoke(items, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, i * items.ItemHeight - items.PageTop + 1, 0));
+				Assert.Equal(shown.ToString(), years.Text);
+			}
+			Server.Settings["o_HolidaysSettings"] = new CHolidaysObject();
+			Invoke(page, "ButtonBar_OnButtonPressed", ButtonTag.Save);
+			Assert.Equal(new[] { "2000-01-02 True True", "2000-01-03 False True", (year - 1) + "-03-15 True False", year + "-01-01 True False", year + "-01-02 False False" },
 				((CHolidaysObject)Server.Settings["o_HolidaysSettings"]).Holidays.Cast<CHolidaysField>().OrderBy(x => x.Date)
 				.Select(x => x.Date.ToString("yyyy-MM-dd") + " " + x.Type + " " + x.Default));
 		}

@@ -525,6 +525,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
                 Alist.Add(field);
                 grdHoliday.DataSource = Alist;
                 Modifed = true;
+                SaveChanged();
                 int i = grdHoliday.LocateByValue(0, pNew, true);
                 if (i >= 0)
                     grdHoliday.FocusedRowHandle = i;
@@ -544,6 +545,7 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
             grdHoliday.DeleteRow(rhdl);
             UpdateEnabled();
             Modifed = true;
+            SaveChanged();
         }
 
 
@@ -638,9 +640,9 @@ namespace galriTra.Admin.Settings.Sub.Settings.Controls
            CHolidaysField fld = (CHolidaysField)grdHoliday.GetRow(grdHoliday.FocusedRowHandle);
             switch (grdHoliday.FocusedColumn.FieldName)
             {
-                case "pDate": e.Cancel = fld.Default;
+                case "Date": e.Cancel = fld.Default;
                     break;
-                case "pDescription": e.Cancel = fld.Default;
+                case "Description": e.Cancel = fld.Default;
                     break;
             }
         }
