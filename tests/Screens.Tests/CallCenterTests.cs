@@ -228,6 +228,29 @@ namespace Screens.Tests
 			Bitmap shown = new Bitmap(grid.Width, grid.Height);
 			grid.DrawToBitmap(shown, new Rectangle(Point.Empty, grid.Size));
 			Assert.True(grid.Visible && Enumerable.Range(0, 8000).Any(i => shown.GetPixel(i % 200, i / 200).R < 128)); // its captions are drawn
+			// Imported through the menu, the chosen file gone (deleted since it was picked) when OK is
+			// clicked: the error is shown, as a file that can't be read is, and no row is added.
+			int rowsBefore = Field<DataTable>(data, "table").Rows.Count, ticks = 0;
+			Timer ok = NewTimer();
+			ok.Tick += delegate
+			{
+				ExcelImportForm f = Application.OpenForms.OfType<ExcelImportForm>().FirstOrDefault();
+				if (f == null || !f.Visible) return;
+				if (ticks++ == 0)
+				{
+					Field<lanvariaButtonEdit2>(f, "bteFileName").Text = csv;
+					Control b = Field<lanvariaButton>(f, "btnOk");
+					Point p = b.PointToScreen(new Point(b.Width / 2, b.Height / 2));
+					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "mousemove " + p.X + " " + p.Y + " click 1") { UseShellExecute = false }).WaitForExit();
+				}
+				else if (ticks > 40)
+					f.DialogResult = DialogResult.Cancel; // the click missed
+			};
+			ok.Start();
+			Invoke(data, "Import");
+			ok.Stop();
+			Assert.True(ClientStatic.Notify.Records.Skip(notices).Any(r => r.TextInfo.Contains(csv)));
+			Assert.Equal(rowsBefore, Field<DataTable>(data, "table").Rows.Count);
 			foreach (object c in Field<ArrayList>(data, "m_Columns"))
 			{
 				bool phone = (string)c.GetType().GetProperty("Name").GetValue(c, null) == "Phone";

@@ -383,10 +383,10 @@ namespace galriTra.CallCenter.Lists
                             break;
                     }
                     m_Table = ParserCSV.ParseLumen(fileName, chkHeader.Checked, delimiter);
-					// A null result becomes an empty table, so a CSV import never leaves Table
-					// null.
+					// ParseLumen returns null only when the file is gone (deleted since it was picked).
+					// That is thrown like any other failure to open it, for the client to log and show.
 					if (m_Table == null)
-						m_Table = new DataTable();
+						throw new FileNotFoundException("Could not find file \"" + fileName + "\"", fileName);
 					break;
             }
         }
