@@ -1239,7 +1239,7 @@ namespace galriTra.Controls
 			}
 			if(update)
 			{
-				Invalidate(m_MinMaxButton);
+				Invalidate(new Rectangle(16, 16, 156, 16 + 16*m_LineCount));
 			}
 		}
 
