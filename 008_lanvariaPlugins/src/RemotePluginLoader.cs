@@ -598,7 +598,7 @@ namespace lanvaria.Plugins
         void CurrentDomain_AssemblyLoad(object sender, AssemblyLoadEventArgs args)
         {
             if (m_LogAssemblies)
-                LogPlugin.Write(" * loaded: " + args.LoadedAssembly.FullName + "  (" + args.LoadedAssembly.Location + ")");
+                LogPlugin.Write(" * loaded: " + args.LoadedAssembly.FullName + "  (" + (args.LoadedAssembly.IsDynamic ? "" : args.LoadedAssembly.Location) + ")");
         }
 
         public string GetDescription()
