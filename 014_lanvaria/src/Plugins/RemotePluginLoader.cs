@@ -576,7 +576,7 @@ namespace lanvaria.Plugins
 
             if (m_LogAssemblies)
             {
-                LogPlugin.Write(" * loaded: " + args.LoadedAssembly.FullName + "  (" + args.LoadedAssembly.Location + ")");
+                LogPlugin.Write(" * loaded: " + args.LoadedAssembly.FullName + "  (" + (args.LoadedAssembly.IsDynamic ? "" : args.LoadedAssembly.Location) + ")");
             }
         }
 
