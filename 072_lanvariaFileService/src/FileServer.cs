@@ -1848,8 +1848,8 @@ namespace lanvaria.FileService
             }
             byte[] resp = new byte[allsize];
             resp[0] = 0xff;
-            resp[1] = 0xff;            
-            byte[] ba = BitConverter.GetBytes((UInt16)resp.Length);
+            resp[1] = (byte)(resp.Length > 0xFFFF ? 0xfe : 0xff);
+            byte[] ba = resp.Length > 0xFFFF ? BitConverter.GetBytes(resp.Length) : BitConverter.GetBytes((UInt16)resp.Length);
             Array.Copy(ba, 0, resp, 2, ba.Length);
             ba = BitConverter.GetBytes(query.qid);
             Array.Copy(ba, 0, resp, 20, ba.Length);

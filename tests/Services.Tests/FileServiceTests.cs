@@ -57,6 +57,17 @@ namespace Services.Tests
 				Assert.True(fs.FileDelete("rec\\call1.wav"));
 				Assert.False(fs.FileCheckExists("rec\\call1.wav"));
 
+				// A read whose reply (40 + header + data bytes) passes 65535 bytes comes back whole;
+				// the client's reader takes such a frame up to a 64 KB body.
+				byte[] big = new byte[65440];
+				new Random(1).NextBytes(big);
+				string bigLocal = local + ".big";
+				File.WriteAllBytes(bigLocal, big);
+				Assert.True(fs.FileUpload("rec\\big.wav", bigLocal));
+				File.Delete(bigLocal);
+				Assert.Equal(big, fs.FileGetData("rec\\big.wav", 0, big.Length));
+				Assert.True(fs.FileDelete("rec\\big.wav"));
+
 				// A registered folder: its files are listed, downloaded and deleted.
 				fs.UpdateSpecialDirectories("calls", "calls", 600000);
 				Assert.True(fs.FileUpload("calls\\a.wav", local));
