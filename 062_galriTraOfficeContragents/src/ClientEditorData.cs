@@ -560,9 +560,10 @@ namespace galriTra.Office.Contragents
             }
             catch (Exception ex)
             {
-                // Save errors are logged and not passed on, so callers cannot tell whether the
-                // values reached the server.
+                // Save errors are logged and reported to the user; they are not passed on, so
+                // callers cannot tell whether the values reached the server.
                 ClientStatic.Log("ClientForms", ex);
+                ClientStatic.Notify.ShowWarning(ex.Message);
             }            
         }
         ////////////////////
