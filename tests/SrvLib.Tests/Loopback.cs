@@ -32,7 +32,7 @@ namespace SrvLib.Tests
 					if (res != null || i >= 50)
 						return res;
 				}
-				catch (SocketException)
+				catch (Exception e) when (e is SocketException || e is WebException && ((WebException)e).Status == WebExceptionStatus.ConnectFailure)
 				{
 					if (i >= 50) throw;
 				}
